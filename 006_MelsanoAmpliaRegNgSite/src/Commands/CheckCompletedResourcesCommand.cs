@@ -1,0 +1,54 @@
+using Hangfire;
+using Melsano.AmpliaRegNg.Api;
+using Melsano.AmpliaRegNg.Api.Requests;
+using Melsano.AmpliaRegNg.Site.Business;
+using Melsano.AmpliaRegNg.Site.Business.Repositories;
+using Melsano.AmpliaRegNg.Site.Entities;
+using Melsano.AmpliaRegNg.Site.Jobs;
+using Melsano.Spa.Engine.Commands;
+
+namespace Melsano.AmpliaRegNg.Site.Commands;
+
+[Command("check-completed-resources", "Check completed resources")]
+public partial class CheckCompletedResourcesCommand : BatchCommand<Order>
+{
+  private readonly OrderRepository orderRepository;
+  private readonly OrderService orderService;
+  private readonly EntitiesRepository entitiesRepository;
+  private readonly IBackgroundJobClient backgroundJobClient;
+  
+  public CheckCompletedResourcesCommand(
+    AppDbContext dbContext,
+    OrderRepository orderRepository,
+    OrderService orderService,
+    EntitiesRepository entitiesRepository,
+    IBackgroundJobClient backgroundJobClient)
+    : base(dbContext)
+  {
+    // The jobs below are queued inside RunEntryAsync, before the base class saves this entry.
+    CommonArgs.SaveChangesStrategy = SaveChangesStrategies.OnEntry;
+    this.orderRepository = orderRepository;
+    this.orderService = orderService;
+    this.entitiesRepository = entitiesRepository;
+    this.backgroundJobClient = backgroundJobClient;
+  }
+
+  protected override async Task RunEntryAsync(Order order)
+  {
+    (Notification holderNotification, Notification agentNotification) = await orderService.OnResourceCompletedAsync(order);
+    
+    // Records the order status that results from the check.
+    entitiesRepository.AddEvent(null, EventTypes.CheckCompletedOrder, order, $"Status after check: {order.Status}");
+    
+    // Either notification may be null; only the ones returned get a job, one job each.
+    if (holderNotification != null)
+    {
+      backgroundJobClient.Enqueue<INotifyJob>(j => j.RunAsync(holderNotification.Id, JobCancellationToken.Null));
+    }
+    
+    if (agentNotification != null)
+    {
+      backgroundJobClient.Enqueue<INotifyJob>(j => j.RunAsync(agentNotification.Id, JobCancellationToken.Null));
+    }
+  }
+}

@@ -1,0 +1,42 @@
+using Melsano.AmpliaRegNg.Site.Services.Acertpix;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Microsoft.Extensions.DependencyInjection
+{
+    public static class AcertpixServiceCollectionExtensions
+    {
+        public static IServiceCollection AddAcertpixServices(this IServiceCollection services)
+        {
+            services.addAcertpixService<DocumentoscopiaProService>();
+            services.addAcertpixService<DocumentoscopiaScoreService>();
+            services.addAcertpixService<DocumentoscopiaLiteService>();
+            services.addAcertpixService<FacematchService>();
+
+            services.addAcertpixService<AcertpixAnalysisProcessor>();
+
+            services.AddSingleton<IAcertpixAuthenticator, AcertpixAuthenticator>();
+            // This is a named client keyed by the authenticator's full type name. Any code
+            // creating the client must use that exact name to get the Acertpix handler.
+            services.AddHttpClient(typeof(AcertpixAuthenticator).FullName)
+                .ConfigurePrimaryHttpMessageHandler<AcertpixHttpMessageHandler>();
+            // The client factory resolves the primary handler each time it builds a handler chain,
+            // so the handler is registered as transient and not shared.
+            services.AddTransient<AcertpixHttpMessageHandler>();
+
+            return services;
+        }
+
+        /// <summary>
+        /// Gives TService a typed HttpClient whose primary handler is AcertpixHttpMessageHandler,
+        /// and registers TService as scoped.
+        /// </summary>
+        private static IServiceCollection addAcertpixService<TService>(this IServiceCollection services) where TService : class
+        {
+            services.AddHttpClient<TService>()
+                    .ConfigurePrimaryHttpMessageHandler<AcertpixHttpMessageHandler>();
+            services.AddScoped<TService>();
+
+            return services;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using Melsano.AmpliaRegNg.Site.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using NpgsqlTypes;
+
+#nullable disable
+
+namespace Melsano.AmpliaRegNg.Site.Migrations.Postgres
+{
+    [DbContext(typeof(PostgresDbContext))]
+    [Migration("20260715193257_AddOrderTransaction")]
+    public partial class AddOrderTransaction : Migration
+    {
+    }
+}

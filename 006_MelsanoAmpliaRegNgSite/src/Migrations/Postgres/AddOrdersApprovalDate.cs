@@ -1,0 +1,16 @@
+using Melsano.AmpliaRegNg.Site.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using NpgsqlTypes;
+
+#nullable disable
+
+namespace Melsano.AmpliaRegNg.Site.Migrations.Postgres
+{
+    /// <inheritdoc />
+    public partial class AddOrdersApprovalDate : Migration
+    {
+    }
+}

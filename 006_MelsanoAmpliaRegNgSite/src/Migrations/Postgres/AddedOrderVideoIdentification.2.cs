@@ -1,0 +1,8 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace Melsano.AmpliaRegNg.Site.Migrations.Postgres
+{
+    public partial class AddedOrderVideoIdentification : Migration
+    {
+    }
+}

@@ -1,0 +1,15 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Melsano.AmpliaRegNg.Site.Entities;
+
+#nullable disable
+
+namespace Melsano.AmpliaRegNg.Site.Migrations.Postgres
+{
+    /// <inheritdoc />
+    [DbContext(typeof(PostgresDbContext))]
+    [Migration("20251219164513_AddedOrderVideoIdentificationResponseBlobId")]
+    public partial class AddedOrderVideoIdentificationResponseBlobId : Migration
+    {
+    }
+}

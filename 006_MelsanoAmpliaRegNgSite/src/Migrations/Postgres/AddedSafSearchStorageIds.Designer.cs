@@ -1,0 +1,16 @@
+using Melsano.AmpliaRegNg.Site.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+
+#nullable disable
+
+namespace Melsano.AmpliaRegNg.Site.Migrations.Postgres
+{
+    [DbContext(typeof(PostgresDbContext))]
+    [Migration("20251124151333_AddedSafSearchStorageIds")]
+    public partial class AddedSafSearchStorageIds : Migration
+    {
+    }
+}

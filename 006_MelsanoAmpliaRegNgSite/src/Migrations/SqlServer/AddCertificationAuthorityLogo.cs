@@ -1,0 +1,15 @@
+using Melsano.AmpliaRegNg.Site.Entities;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Melsano.AmpliaRegNg.Site.Migrations.SqlServer
+{
+    /// <inheritdoc />
+    [DbContext(typeof(SqlServerDbContext))]
+    [Migration("20260310152145_AddCertificationAuthorityLogo")]
+    public partial class AddCertificationAuthorityLogo : Migration
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using Melsano.AmpliaRegNg.Site.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+
+#nullable disable
+
+namespace Melsano.AmpliaRegNg.Site.Migrations.SqlServer
+{
+    public partial class AddOrderVideoIdentificationUsingApiIntegration : Migration
+    {
+    }
+}

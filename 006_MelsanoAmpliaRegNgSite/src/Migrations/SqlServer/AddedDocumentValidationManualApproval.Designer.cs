@@ -1,0 +1,15 @@
+using Melsano.AmpliaRegNg.Site.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Melsano.AmpliaRegNg.Site.Migrations.SqlServer
+{
+    [DbContext(typeof(SqlServerDbContext))]
+    [Migration("20251006102700_AddedDocumentValidationManualApproval")]
+    public partial class AddedDocumentValidationManualApproval
+    {
+    }
+}

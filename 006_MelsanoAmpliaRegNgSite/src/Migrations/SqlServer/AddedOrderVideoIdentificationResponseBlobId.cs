@@ -1,0 +1,9 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace Melsano.AmpliaRegNg.Site.Migrations.SqlServer
+{
+    /// <inheritdoc />
+    public partial class AddedOrderVideoIdentificationResponseBlobId : Migration
+    {
+    }
+}

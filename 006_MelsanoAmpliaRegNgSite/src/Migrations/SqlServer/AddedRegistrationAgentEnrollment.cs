@@ -1,0 +1,14 @@
+using Melsano.AmpliaRegNg.Site.Entities;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Melsano.AmpliaRegNg.Site.Migrations.SqlServer;
+
+/// <inheritdoc />
+[DbContext(typeof(SqlServerDbContext))]
+[Migration("20251009211102_AddedRegistrationAgentEnrollment")]
+public partial class AddedRegistrationAgentEnrollment : Migration
+{
+}

@@ -1,0 +1,25 @@
+using System.Linq;
+using Melsano.AmpliaRegNg.Site.Entities;
+namespace Melsano.AmpliaRegNg.Site;
+
+public static class RegistrationAgentQueryExtensions
+{
+    /// <summary>
+    /// Same rules as the order filter. A null or other authority returns the query unfiltered.
+    /// </summary>
+    public static IQueryable<RegistrationAgent> WithAuthority(this IQueryable<RegistrationAgent> query, Authority authority)
+    {
+        switch (authority)
+        {
+            case RegistrationAuthority ra:
+                query = query.Where(r => r.RegistrationAuthorityId == ra.Id);
+                break;
+            case CertificationAuthority ca:
+                // Matches agents of any registration authority under the certification authority.
+                query = query.Where(r => r.RegistrationAuthority.CertificationAuthorityId == ca.Id);
+                break;
+        }
+
+        return query;
+    }
+}

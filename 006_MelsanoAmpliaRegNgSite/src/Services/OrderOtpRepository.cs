@@ -1,0 +1,31 @@
+using Melsano.AmpliaRegNg.Api;
+using Melsano.AmpliaRegNg.Site.Entities;
+using Microsoft.EntityFrameworkCore;
+
+namespace Melsano.AmpliaRegNg.Site.Services;
+
+/// <summary>
+/// Provides access to the otp table.
+/// </summary>
+public class OrderOtpRepository : IOrderOtpRepository {
+	private AppDbContext dbContext;
+
+	/// <summary>
+	/// Instantiates a <see cref="OrderOtpRepository"/>.
+	/// </summary>
+	public OrderOtpRepository(AppDbContext dbContext) {
+		this.dbContext = dbContext;
+	}
+
+	/// <summary>
+	/// Fetches the last <see cref="OrderOtp"/> by orderId and purpose.
+	/// </summary>
+	public async Task<OrderOtp?> GetLastAsync(Guid orderId, OtpPurposes purpose) {
+		// The newest row by CreationDate wins, so older codes for the same order and purpose are
+		// ignored. The result is null when none exist.
+		return await dbContext.OrderOtps
+			.Where(o => o.OrderId == orderId && o.Purpose == purpose)
+			.OrderByDescending(o => o.CreationDate)
+			.FirstOrDefaultAsync();
+	}
+}

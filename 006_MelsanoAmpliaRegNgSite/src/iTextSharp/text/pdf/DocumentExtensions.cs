@@ -1,0 +1,38 @@
+namespace iTextSharp.text.pdf
+{
+    public static class DocumentExtensions
+    {
+        /// <summary>
+        /// Null elements are skipped, so optional elements can be passed inline. Returns the same
+        /// document for chaining.
+        /// </summary>
+        public static Document Append(this Document document, params IElement[] elements)
+        {
+            return AppendRange(document, elements);
+        }
+
+        public static Document AppendRange(this Document document, IEnumerable<IElement> elements)
+        {
+            foreach (var element in elements)
+                if (element != null)
+                    document.Add(element);
+
+            return document;
+        }
+
+        public static Document AddNewPage(this Document document)
+        {
+            document.NewPage();
+            return document;
+        }
+
+        /// <summary>
+        /// Runs any step inside a fluent chain and then returns the same document.
+        /// </summary>
+        public static Document Then(this Document document, Action<Document> action)
+        {
+            action(document);
+            return document;
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace Melsano.Spa.Api.Authorization
+{
+    public class EngineRootAuthorizationData<TRootRoles>
+    {
+        /// <summary>
+        /// Holds the root roles and GrantAppId.
+        /// </summary>
+        public IEnumerable<TRootRoles> Roles { get; set; }
+        public string GrantAppId { get; set; }
+    }
+}

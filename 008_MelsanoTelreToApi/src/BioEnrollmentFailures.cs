@@ -1,0 +1,38 @@
+using Melsano.DataAnnotations;
+
+namespace Melsano.TelreTo.Api
+{
+    /// <summary>
+    /// Numbers are set by hand, so changing one breaks stored values; codes must stay unique within
+    /// this enum.
+    /// </summary>
+    public enum BioEnrollmentFailures
+    {
+        [CodeAttribute("FACENFND")]
+        FaceNotFoundWithSufficientQuality = 1,
+
+        [CodeAttribute("LVS2DFLD")]
+        FaceLiveness2dFailed = 2,
+
+        [CodeAttribute("FCCPTFLD")]
+        FaceCaptureFailed = 3,
+
+        [CodeAttribute("DCCPTFLD")]
+        DocumentCaptureFailed = 4,
+
+        [CodeAttribute("DCNTMTCH")]
+        DocumentFaceMatchFailed = 5,
+
+        [CodeAttribute("FACEIDFL")]
+        FaceIdentityVerificationFailed = 6,
+
+        [CodeAttribute("DUPFOUND")]
+        DuplicatesFound = 7,
+
+        [CodeAttribute("ATREACHD")]
+        AttemptsLimitReached = 8,
+
+        [CodeAttribute("ABORTED")]
+        SessionAborted = 9
+    }
+}

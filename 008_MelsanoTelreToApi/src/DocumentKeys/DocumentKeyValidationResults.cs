@@ -1,0 +1,13 @@
+namespace Melsano.TelreTo.Api.DocumentKeys
+{
+	/// <summary>
+	/// Passed is 1, so zero means the key was not validated.
+	/// </summary>
+	public enum DocumentKeyValidationResults
+	{
+		Passed = 1,
+		BadFormat = 2,
+		NotFound = 3,
+		AlreadyUsed = 4
+	}
+}

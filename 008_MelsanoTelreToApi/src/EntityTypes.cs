@@ -1,0 +1,55 @@
+using Melsano.DataAnnotations;
+
+namespace Melsano.TelreTo.Api
+{
+    /// <summary>
+    /// Members are numbered implicitly from 1; add new ones only at the end.
+    /// </summary>
+    public enum EntityTypes
+    {
+        [CodeAttribute("SUB")]
+        Subscription = 1,
+
+        [CodeAttribute("USR")]
+        User,
+
+        [CodeAttribute("APP")]
+        Application,
+
+        [CodeAttribute("INV")]
+        Invite,
+
+        [CodeAttribute("SGS")]
+        SignatureSession,
+
+        [CodeAttribute("DOC")]
+        Document,
+
+        [CodeAttribute("SCX")]
+        SecurityContext,
+
+        [CodeAttribute("SCA")]
+        SubCA,
+
+        [CodeAttribute("FTA")]
+        FaceTecAttempt,
+
+        [CodeAttribute("FFS")]
+        FortFaceSession,
+
+        [CodeAttribute("BSO")]
+        BioSession,
+
+        [CodeAttribute("BSJ")]
+        BioSubject,
+
+        /// <summary>
+        /// Codes are three letters; a new member needs an unused code.
+        /// </summary>
+        [CodeAttribute("BID")]
+        BioIdentificationDocument,
+        
+        [CodeAttribute("BEB")]
+        BioEnrollmentBatch
+    }
+}

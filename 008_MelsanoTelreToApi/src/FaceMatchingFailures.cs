@@ -1,0 +1,16 @@
+using Melsano.DataAnnotations;
+
+namespace Melsano.TelreTo.Api
+{
+	/// <summary>
+	/// The 1 and 2 refer to the first and second image of the compared pair.
+	/// </summary>
+	public enum FaceMatchingFailures
+	{
+		[Code("BAD_IMG1")]
+		BadFaceImage1 = 1,
+
+		[Code("BAD_IMG2")]
+		BadFaceImage2 = 2
+	}
+}

@@ -1,0 +1,11 @@
+namespace Melsano.TelreTo.Api
+{
+	/// <summary>
+	/// Zero is EntityName, so an unset holder type reads as EntityName.
+	/// </summary>
+	public enum HolderTypes
+	{
+		EntityName = 0,
+		BaseCertificateID = 1
+	}
+}

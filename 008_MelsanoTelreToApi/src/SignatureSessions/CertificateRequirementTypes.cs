@@ -1,0 +1,11 @@
+namespace Melsano.TelreTo.Api.SignatureSessions
+{
+	/// <summary>
+	/// Numbering starts at 1, so zero means no requirement type.
+	/// </summary>
+	public enum CertificateRequirementTypes
+	{
+		CryptoDevice = 1,
+		Cpf = 2
+	}
+}

@@ -1,0 +1,19 @@
+using Melsano.DataAnnotations;
+
+namespace Melsano.TelreTo.Api
+{
+	/// <summary>
+	/// The single-letter codes P, C and X are unique within this enum only.
+	/// </summary>
+	public enum SignatureTypes
+	{
+		[Code("P")]
+		Pdf = 1,
+
+		[Code("C")]
+		Cms = 2,
+
+		[Code("X")]
+		Xml = 3
+	}
+}

@@ -1,0 +1,13 @@
+using Melsano.DataAnnotations;
+
+namespace Melsano.TelreTo.Api
+{
+	/// <summary>
+	/// Single member numbered 1, so zero means no event type.
+	/// </summary>
+	public enum WebhookEventTypes
+	{
+		[Code("DOC_SCMP")]
+		DocumentSignatureCompleted = 1,
+	}
+}

@@ -1,0 +1,28 @@
+namespace Melsano.FaceTec.Api.Match
+{
+    using System.ComponentModel.DataAnnotations;
+    
+    /// <summary>
+    /// Both images are required; validation rejects a null array but lets an empty array through.
+    /// </summary>
+    public class FaceTecMatch2d2dRequest
+    {
+        /// <summary>
+        /// The first image to be compared. 
+        /// </summary> 
+        [Required]
+        public byte[] Image0 { get; set; }
+
+        /// <summary>
+        /// The second image to be compared.         
+        /// </summary> 
+        [Required]
+        public byte[] Image1 { get; set; }
+        
+        /// <summary>
+        /// This is the match level threshold...
+        /// </summary> 
+        [Required]
+        public int MinMatchLevel { get; set; }
+    }
+}

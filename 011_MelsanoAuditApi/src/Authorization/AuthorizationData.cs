@@ -1,0 +1,11 @@
+using Melsano.Spa.Api.Authorization;
+
+namespace Melsano.Audit.Api.Authorization
+{
+    /// <summary>
+    /// Binds the shared authorization data to this service's Roles enum.
+    /// </summary>
+    public class AuthorizationData : EngineAuthorizationData<Roles>
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using Melsano.Audit.Api.Organizations;
+using System.ComponentModel.DataAnnotations;
+using Melsano.Audit.Api.Usage;
+
+namespace Melsano.Audit.Api.Inventories
+{
+    /// <summary>
+    /// Adds the organization summary to the inventory fields, and that summary may be null.
+    /// </summary>
+    public class InventoryModel : InventorySummary
+    {
+        public OrganizationSummary? Organization { get; set; }
+    }
+}

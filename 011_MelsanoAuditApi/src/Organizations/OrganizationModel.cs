@@ -1,0 +1,11 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace Melsano.Audit.Api.Organizations
+{
+    /// <summary>
+    /// Adds no members and carries exactly the summary fields.
+    /// </summary>
+    public class OrganizationModel : OrganizationSummary
+    {
+    }
+}

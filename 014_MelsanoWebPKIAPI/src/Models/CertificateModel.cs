@@ -1,0 +1,84 @@
+using System;
+using Melsano.Pki;
+
+namespace Melsano.WebPKI.API.Models {
+
+    /// <summary>
+    /// Certificate info.
+    /// </summary>
+    public class CertificateModel {
+        /// <summary>
+        ///  Gets the certificate's subject name.
+        /// </summary>
+        public string SubjectName { get; set; }
+
+        /// <summary>
+        /// Gets the certificate's issuer name.
+        /// </summary>
+        public string IssuerName { get; set; }
+
+        /// <summary>
+        /// Gets the Email for the certificate, when available.
+        /// </summary>
+        public string Email { get; set; }
+
+        /// <summary>
+        /// Thumbprint of the public key
+        /// </summary>
+        public byte[] Thumbprint { get; set; }
+
+        /// <summary>
+        /// Gets the key usage of the certificate
+        /// </summary>
+        public int KeyUsage { get; set; }
+
+        /// <summary>
+        /// Gets the beginning of the validity period
+        /// </summary>
+        public DateTimeOffset ValidityStart { get; set; }
+
+        /// <summary>
+        /// Gets the end of the validity period
+        /// </summary>
+        public DateTimeOffset ValidityEnd { get; set; }
+
+        /// <summary>
+        /// ICP-Brasil specific information, if present in the certificate
+        /// </summary>
+        public PkiBrazilModel PkiBrazil { get; set; }
+
+        /// <summary>
+        /// ICP-Italy specific information, if present in the certificate
+        /// </summary>
+        public PkiItalyModel PkiItaly { get; set; }
+    }
+
+    /// <summary>
+    /// ICP-Brasil certificate fields; each is null when absent from the certificate. The names
+    /// follow the Brazilian field names.
+    /// </summary>
+    public class PkiBrazilModel {
+        public string CPF { get; set; }
+        public string CNPJ { get; set; }
+        public string Responsavel { get; set; }
+        public string DateOfBirth { get; set; }
+        public IcpBrasilCertificateFields.CertificateTypes CertificateType { get; set; }
+        public bool IsAplicacao { get; set; }
+        public bool IsPessoaFisica { get; set; }
+        public bool IsPessoaJuridica { get; set; }
+        public string CompanyName { get; set; }
+        public string Nis { get; set; }
+        public string RgEmissor { get; set; }
+        public string RgEmissorUF { get; set; }
+        public string RgNumero { get; set; }
+        public string OabNumero { get; set; }
+        public string OabUF { get; set; }
+    }
+
+    /// <summary>
+    /// Italian fiscal code taken from the certificate, when present.
+    /// </summary>
+    public class PkiItalyModel {
+        public string CodiceFiscale { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Melsano.WebPKI.API.Models {
+    /// <summary>
+    /// Software key pair request: a subject name and a key size only, with no token fields.
+    /// </summary>
+    public class GenerateSoftwareRsaKeyPairRequest {
+        public string SubjectName { get; set; }
+        public int KeySize { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Melsano.WebPKI.API.Models {
+    /// <summary>
+    /// Adds which PKCS#11 module was used, since the request may list several.
+    /// </summary>
+    public class GenerateTokenKeyPairResponse : GenerateKeyPairResponse {
+        public string Pkcs11ModuleUsed { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Melsano.WebPKI.API.Models {
+	/// <summary>
+	/// Sent first to query the helper's state.
+	/// </summary>
+	public class GetInfoRequest {
+		public bool CancelInstances { get; set; }
+	}
+}

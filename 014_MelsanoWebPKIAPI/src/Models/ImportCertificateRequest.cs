@@ -1,0 +1,20 @@
+using Melsano.Pki;
+
+
+namespace Melsano.WebPKI.API.Models {
+    /// <summary>
+    /// Flags in PasswordPolicies can combine; the minimum length is checked separately.
+    /// </summary>
+    public class ImportCertificateRequest {
+        public string CertificateContent { get; set; }
+
+        public PasswordPolicies PasswordPolicies { get; set; }
+
+        /// <summary>
+        /// Zero when not sent, because int has no null.
+        /// </summary>
+        public int PasswordMinLength { get; set; }
+
+        public bool SavePkcs12 { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Melsano.WebPKI.API.Models {
+    /// <summary>
+    /// Shared base for both import responses.
+    /// </summary>
+    public class ImportCertificateResponse {
+        public bool Imported { get; set; }
+    }
+}

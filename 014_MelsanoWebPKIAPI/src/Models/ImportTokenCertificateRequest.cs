@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+
+namespace Melsano.WebPKI.API.Models {
+    /// <summary>
+    /// Like key generation, this names candidate modules and a token serial number.
+    /// </summary>
+    public class ImportTokenCertificateRequest {
+        public List<string> Pkcs11Modules { get; set; }
+        public string TokenSerialNumber { get; set; }
+        public string CertificateContent { get; set; }
+        public string CertificateLabel { get; set; }
+    }
+}

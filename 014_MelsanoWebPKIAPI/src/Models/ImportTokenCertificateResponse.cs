@@ -1,0 +1,11 @@
+using Melsano.Pki;
+
+
+namespace Melsano.WebPKI.API.Models {
+    /// <summary>
+    /// Reports which of the requested modules performed the import.
+    /// </summary>
+    public class ImportTokenCertificateResponse : ImportCertificateResponse {
+        public string Pkcs11ModuleUsed { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using Melsano.Pki;
+
+namespace Melsano.WebPKI.API.Models {
+    /// <summary>
+    /// The policy here is not nullable, so a PAdES policy is always present.
+    /// </summary>
+    public class OpenPadesSignatureRequest : OpenSignatureRequest {
+        public PadesPolicies SpecificPolicy { get; set; }
+    }
+}

@@ -1,0 +1,19 @@
+using Melsano.Pki.Pades;
+using System.Collections.Generic;
+
+namespace Melsano.WebPKI.API.Models {
+	/// <summary>
+	/// Holds one entry per signature found in the PDF.
+	/// </summary>
+	public class PadesSignatureModel {
+		public List<PadesSignerModel> Signers { get; set; }
+	}
+
+	public class PadesSignerModel : CadesSignerModel {
+		/// <summary>
+		/// Marks a document timestamp rather than a signer signature.
+		/// </summary>
+		public bool IsDocumentTimestamp { get; set; }
+		public string SignatureFieldName { get; set; }
+	}
+}

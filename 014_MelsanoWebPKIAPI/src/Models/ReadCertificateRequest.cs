@@ -1,0 +1,8 @@
+namespace Melsano.WebPKI.API.Models {
+	/// <summary>
+	/// Finds a certificate by thumbprint bytes.
+	/// </summary>
+	public class ReadCertificateRequest {
+		public byte[] CertificateThumbprint { get; set; }
+	}
+}

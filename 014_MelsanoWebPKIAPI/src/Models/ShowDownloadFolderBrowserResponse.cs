@@ -1,0 +1,11 @@
+using System;
+
+namespace Melsano.WebPKI.API.Models {
+    /// <summary>
+    /// Returns a path relative to that location, not an absolute one.
+    /// </summary>
+    public class ShowDownloadFolderBrowserResponse {
+        public bool UserCancelled { get; set; }
+        public String RelativePath { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Melsano.WebPKI.API.Models {
+    /// <summary>
+    /// Path is meaningful only when UserCancelled is false.
+    /// </summary>
+    public class ShowFolderBrowserResponse {
+        public bool UserCancelled { get; set; }
+        public String Path { get; set; }
+    }
+}

@@ -1,0 +1,14 @@
+using Melsano.Pki.Pades;
+
+
+namespace Melsano.WebPKI.API.Models {
+    /// <summary>
+    /// Needs no certificate; only a timestamp authority is used.
+    /// </summary>
+    public class TimestampPdfRequest {
+        public string FilePath { get; set; }
+        public PadesPolicies Policy { get; set; }
+        public FileOutputModel Output { get; set; }
+        public TimestampRequesterModel TsRequester { get; set; }
+    }
+}

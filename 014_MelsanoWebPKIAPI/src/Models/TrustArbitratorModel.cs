@@ -1,0 +1,14 @@
+using System;
+
+namespace Melsano.WebPKI.API.Models {
+    /// <summary>
+    /// Type decides which of the other fields is read.
+    /// </summary>
+    public class TrustArbitratorModel {
+        public TrustArbitratorTypes Type { get; set; }
+        public StandardTrustArbitrators StandardArbitrator { get; set; }
+        public byte[] TrustedRoot { get; set; }
+        public string TslUrl { get; set; }
+        public byte[] TslRoot { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace Melsano.Signer.Site.Authorization
+{
+    public enum AuthorizationSpecifier
+    {
+        IuguAuth,
+        NFEioAuth,
+    }
+}

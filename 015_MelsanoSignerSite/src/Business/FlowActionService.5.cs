@@ -1,0 +1,259 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Melsano.Signer.Api;
+using Melsano.Signer.Api.Documents;
+using Melsano.Signer.Site.Classes;
+using Melsano.Signer.Site.Classes.Dto;
+using Melsano.Signer.Site.Entities;
+
+
+namespace Melsano.Signer.Site.Business;
+
+using Signer = Melsano.Signer.Site.Entities.Signer;
+
+public partial class FlowActionService
+{
+    /// <summary>
+    /// Puts every participant of the document back to pending, clears recorded signatures and
+    /// refusals, then reopens the first step.
+    /// </summary>
+    public List<ParticipantNotificationConfigDto> RestartDocumentFlowActions(Document doc, bool disablePendingActionNotifications)
+    {
+        foreach (var fa in doc.FlowActions)
+        {
+            fa.Status = ActionStatus.Pending;
+            fa.RefusalReason = null;
+            // Every action gets the same restart time, which later sets the newest-first order
+            // used when removing signatures.
+            fa.UpdateDate = DateTimeOffset.Now;
+
+            switch (fa)
+            {
+                case Signer signer:
+                    signer.ElectronicSignatureType = null;
+                    signer.SignatureFieldName = null;
+                    signer.SigningCertificateThumbprint = null;
+                    break;
+
+                case SignRule signRule:
+                    foreach (var signRuleUser in signRule.SignRuleUsers)
+                    {
+                        signRuleUser.ElectronicSignatureType = null;
+                        signRuleUser.SignatureFieldName = null;
+                        signRuleUser.SigningCertificateThumbprint = null;
+                        signRuleUser.SignatureDate = null;
+                        signRuleUser.RefusalDate = null;
+                        signRuleUser.RefusalReason = null;
+                    }
+                    break;
+
+                // An approver has only the common fields reset above.
+                case Approver approver:
+                    break;
+
+                case ApproverRule approverRule:
+                    foreach (var approverRuleUser in approverRule.ApproverRuleUsers)
+                    {
+                        approverRuleUser.ApprovalDateUtc = null;
+                        approverRuleUser.RefusalDate = null;
+                        approverRuleUser.RefusalReason = null;
+                    }
+                    break;
+
+                // Any new FlowAction subtype must be handled here. Actions earlier in the loop
+                // have already been reset when this throws.
+                default:
+                    throw new NotSupportedException($"Unsupported type: {fa.GetType()}");
+            }
+        }
+
+        // The flow resumes at the lowest step number, e.g. steps 2, 2 and 5 give step 2.
+        var minStep = doc.FlowActions.Select(fa => fa.Step).Min();
+        var notificationConfigs = SetStepPending(doc, minStep, disablePendingActionNotifications);
+        documentUserService.ResetPending(doc);
+
+        return notificationConfigs;
+    }
+
+    public async Task RemoveFlowActionsAndSignRuleUsersAsync(Document doc, RemoveParticipantSignatureRequest request,
+        IEnumerable<FlowAction> flowActions)
+    {
+        var flowActionsToRemove = new List<FlowAction>();
+        var signRuleUsersToRemove = new List<SignRuleUser>();
+
+        // Newest first, so when RemoveAll is false only the most recently updated matching
+        // participant loses its signature.
+        foreach (var flowAction in flowActions.OrderByDescending(f => f.UpdateDate))
+        {
+            if (flowAction is Signer signer && MatchUserByInfo(signer, request))
+            {
+                flowActionsToRemove.Add(signer);
+                if (request.RemoveAll) continue;
+                break;
+            }
+            else if (flowAction is SignRule signRule)
+            {
+                // Only signed rule users can match; a member who has not signed is never removed
+                // here. This query is deferred and runs again for the Count below.
+                var signed = signRule.SignRuleUsers.Where(sru => sru.SignatureDate.HasValue);
+                var user = signed.FirstOrDefault(sru => MatchUserByInfo(sru, request));
+                if (user != null)
+                {
+                    // If the match is the rule's only signed member, the whole rule is removed
+                    // rather than just that user.
+                    if (signed.Count() == 1)
+                        flowActionsToRemove.Add(flowAction);
+                    else
+                        signRuleUsersToRemove.Add(user);
+
+                    if (!request.RemoveAll)
+                        break;
+                }
+            }
+        }
+
+        // Nothing matched the request, so there is no signature to remove.
+        if (!flowActionsToRemove.Any() && !signRuleUsersToRemove.Any())
+        {
+            throw exception.Api(ErrorCodes.DocumentIsNotPendingForAnyRemainingParticipant);
+        }
+
+        if (flowActionsToRemove.Any())
+        {
+            // Dependents are removed by id before the flow actions themselves are marked for
+            // removal.
+            await removeFlowActionDependentsAsync(doc, flowActionsToRemove.ConvertAll(fa => fa.Id));
+            // RemoveRange only marks the entities as deleted; the caller has to save the context
+            // for the removal to persist.
+            dbContext.FlowActions.RemoveRange(flowActionsToRemove);
+        }
+
+        if (signRuleUsersToRemove.Any())
+        {
+            dbContext.SignRuleUsers.RemoveRange(signRuleUsersToRemove);
+        }
+    }
+
+    /// <summary>
+    /// Returns null for an empty id, a missing blob, or evidence data that holds nothing.
+    /// </summary>
+    public async Task<EvidenceUserDataDto?> GetEvidenceUserDataAsync(string? evidencesStorageId)
+    {
+        if (string.IsNullOrEmpty(evidencesStorageId))
+        {
+            return null;
+        }
+
+        var stream = await blobStorage.OpenReadIfExistsAsync(BlobStorageFolders.SignatureEvidences, evidencesStorageId);
+        if (stream == null)
+        {
+            return null;
+        }
+
+        var model = SignatureEvidencesModel.Deserialize(stream);
+        if (!model.HasAny())
+        {
+            return null;
+        }
+
+        return new EvidenceUserDataDto(model);
+    }
+
+    public async Task<List<SignerDto>> ConvertSignersAsync(List<FlowAction> flowActions, ValidationResultsModel? validationResults = null)
+    {
+        var signers = new List<SignerDto>();
+        foreach (var flowAction in flowActions)
+        {
+            switch(flowAction)
+            {
+                case Signer sig:
+                    // Only signers that have signed are listed. Rule members below are filtered by
+                    // their signature date instead.
+                    if(sig.Status != ActionStatus.Signed) continue;
+                    EvidenceUserDataDto? evidencesDataSig = await GetEvidenceUserDataAsync(sig.EvidencesStorageId);
+                    // A signer's date comes from its last update, while a rule member's comes from
+                    // its own signature date.
+                    signers.Add(new SignerDto(sig, timeService.GetDate(sig.UpdateDate), true, null, sig.EvidencesStorageId, sig.EvidencesSha256, evidencesDataSig, validationResults));
+                    break;
+                case SignRule signRule:
+                    var signRuleUsers = signRule.SignRuleUsers.FindAll(sru => sru.SignatureDate.HasValue);
+                    foreach (var sru in signRuleUsers)
+                    {
+                        EvidenceUserDataDto? evidencesDataSru = await GetEvidenceUserDataAsync(sru.EvidencesStorageId);
+                        signers.Add(new SignerDto(sru, timeService.GetDate(sru.SignatureDate), true, null, sru.EvidencesStorageId, sru.EvidencesSha256, evidencesDataSru, validationResults));
+                    }
+                    break;
+            }
+        }
+        return signers;
+    }
+
+    /// <summary>
+    /// The checks run in a fixed order, so a disabled site is reported before a disabled
+    /// organization, expiry or pause.
+    /// </summary>
+    public async Task<ElectronicSignatureRequiredAuthenticationDto> ValidateBasicElectronicSignatureDataAsync(FlowAction flowAction, User user, Document doc)
+    {
+        if (!electronicSignatureConfig.Value.Enabled)
+        {
+            throw exception.Api(ErrorCodes.ElectronicSignatureNotEnabledOnSite);
+        }
+        bool allowOrg = await subscriptionService.IsOrganizationElectronicSignatureEnabledAsync(doc.SubscriptionId);
+        if (!allowOrg)
+        {
+            throw exception.Api(ErrorCodes.ElectronicSignatureNotEnabled);
+        }
+        if (doc.IsExpired)
+        {
+            throw exception.Api(ErrorCodes.CannotOperateExpiredDocument);
+        }
+        if (doc.IsPaused)
+        {
+            throw exception.Api(ErrorCodes.CannotOperatePausedDocument);
+        }
+
+        // This runs before the pending check, so an unsupported participant type fails with
+        // NotSupportedException rather than an API error.
+        var requiredAuthentication = flowAction switch
+        {
+            Signer signer => new ElectronicSignatureRequiredAuthenticationDto {
+                AllowElectronicSignature = signer.RequiredAuthenticationToSignElectronically.Any(),
+                RequireEmail = signer.RequiredAuthenticationToSignElectronically.Contains(AuthenticationTypes.EmailToken),
+                RequireSms = signer.RequiredAuthenticationToSignElectronically.Contains(AuthenticationTypes.SmsToken),
+                RequireWhatsapp = signer.RequiredAuthenticationToSignElectronically.Contains(AuthenticationTypes.WhatsappToken),
+                RequireAuthenticatorApp = signer.RequiredAuthenticationToSignElectronically.Contains(AuthenticationTypes.AuthenticatorApplication),
+                RequireSelfie = signer.RequiredAuthenticationToSignElectronically.Contains(AuthenticationTypes.Selfie),
+                RequireDatavalid = signer.RequiredAuthenticationToSignElectronically.Contains(AuthenticationTypes.Datavalid),
+                RequirePix = signer.RequiredAuthenticationToSignElectronically.Contains(AuthenticationTypes.Pix),
+                RequireLiveness = signer.RequiredAuthenticationToSignElectronically.Contains(AuthenticationTypes.Liveness),
+                RequireIdScan = signer.RequiredAuthenticationToSignElectronically.Contains(AuthenticationTypes.IdScan),
+            },
+            SignRule signRule => new ElectronicSignatureRequiredAuthenticationDto {
+                AllowElectronicSignature = signRule.RequiredAuthenticationToSignElectronically.Any(),
+                RequireEmail = signRule.RequiredAuthenticationToSignElectronically.Contains(AuthenticationTypes.EmailToken),
+                RequireSms = signRule.RequiredAuthenticationToSignElectronically.Contains(AuthenticationTypes.SmsToken),
+                RequireWhatsapp = signRule.RequiredAuthenticationToSignElectronically.Contains(AuthenticationTypes.WhatsappToken),
+                RequireAuthenticatorApp = signRule.RequiredAuthenticationToSignElectronically.Contains(AuthenticationTypes.AuthenticatorApplication),
+                RequireSelfie = signRule.RequiredAuthenticationToSignElectronically.Contains(AuthenticationTypes.Selfie),
+                RequireDatavalid = signRule.RequiredAuthenticationToSignElectronically.Contains(AuthenticationTypes.Datavalid),
+                RequirePix = signRule.RequiredAuthenticationToSignElectronically.Contains(AuthenticationTypes.Pix),
+                RequireLiveness = signRule.RequiredAuthenticationToSignElectronically.Contains(AuthenticationTypes.Liveness),
+                RequireIdScan = signRule.RequiredAuthenticationToSignElectronically.Contains(AuthenticationTypes.IdScan),
+            },
+            _ => throw new NotSupportedException($"Unsupported type: {flowAction.GetType()}"),
+        };
+
+        // The flow action must be pending for this user before its authentication requirements are
+        // returned.
+        ValidateIsPendingForUser(flowAction, user);
+
+        if (!requiredAuthentication.AllowElectronicSignature)
+        {
+            throw exception.Api(ErrorCodes.ElectronicSignatureNotAllowedForUser);
+        }
+
+        return requiredAuthentication;
+    }
+}

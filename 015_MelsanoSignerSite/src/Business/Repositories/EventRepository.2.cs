@@ -1,0 +1,221 @@
+using Melsano.Spa.Api;
+using Melsano.Spa.Engine;
+using Melsano.Spa.Engine.Entities;
+using Melsano.Signer.Api;
+using Melsano.Signer.Core;
+using Melsano.Signer.Site.Classes.Dto;
+using Melsano.Signer.Site.Configuration;
+using Melsano.Signer.Site.Entities;
+using Melsano.Signer.Site.Services;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Query;
+using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.Options;
+using Melsano.Spa.Api.Events;
+using System.Linq.Expressions;
+
+namespace Melsano.Signer.Site.Business.Repositories
+{
+    public class EventRepository
+    {
+        private readonly ModelConverter modelConverter;
+        private readonly IOptions<TotalsConfig> totalsConfig;
+        private readonly IStringLocalizer<BusinessService> businessServiceLocalizer;
+        private readonly AppDbContext dbContext;
+        public EventRepository(AppDbContext dbContext, ModelConverter modelConverter, IOptions<TotalsConfig> totalsConfig,IStringLocalizer<BusinessService> businessServiceLocalizer)
+        {
+            this.dbContext = dbContext;
+            this.modelConverter = modelConverter;
+            this.totalsConfig = totalsConfig;
+            this.businessServiceLocalizer = businessServiceLocalizer;
+        }
+
+        public async Task<PaginatedSearchResponse<EventModel<EventTypes, EntityTypes>>> SelectByDocumentNameAsync(PaginatedSearchParams parameters, Guid? subscriptionId)
+        {
+            var query = dbContext.Events.AsQueryable();
+            if (subscriptionId.HasValue)
+            {
+                query = query.Where(e => e.SubscriptionId == subscriptionId.Value);
+            }
+
+            if (!string.IsNullOrEmpty(parameters.Q))
+            {
+                var docQuery = dbContext.Documents.IgnoreQueryFilters();
+                if (subscriptionId.HasValue)
+                {
+                    docQuery = docQuery.Where(d => d.SubscriptionId == subscriptionId.Value);
+                }
+                // Only the 50 most recently updated matching documents are used, so events of
+                // older matches never appear however far the caller pages. Query filters are
+                // ignored here so soft-filtered documents still match their past events.
+                var documentIds = await docQuery
+                    .Where(d => d.Name.Contains(parameters.Q))
+                    .OrderByDescending(d => d.UpdateDateUtc)
+                    .Take(50)
+                    .Select(d => d.Id)
+                    .ToListAsync();
+                // An empty id list yields no events at all rather than falling back to the
+                // unfiltered query.
+                query = query.Where(a => documentIds.Contains(a.EntityId));
+            }
+
+            // Ordering by Id keeps Skip/Take pages stable between requests; any value other than
+            // Ascending sorts newest first.
+            if (parameters.Order == PaginationOrders.Ascending)
+            {
+                query = query.OrderBy(e => e.Id);
+            }
+            else
+            {
+                query = query.OrderByDescending(e => e.Id);
+            }
+
+            var items = await query.Skip(parameters.Offset).Take(parameters.Limit).ToListAsync();
+            // The count runs on the same filtered, ordered query and receives the page size, so
+            // the threshold logic can work from what was already loaded; the config decides when
+            // the total is hidden.
+            var total = await query.TresholdCountAsync(totalsConfig.Value.HideEventPaginationTotalTreshold, parameters, items.Count, totalsConfig.Value.HideEventPaginationTotal);
+
+            // The projection is lazy, so ToModelEvent runs each time the collection is enumerated.
+            var collection = items.Select(i =>
+            {
+                var report = modelConverter.ToModelEvent(i);
+                return report;
+            });
+
+            return new PaginatedSearchResponse<EventModel<EventTypes, EntityTypes>>(collection, total);
+        }
+
+        /// <summary>
+        /// The range is half-open: an event at exactly endDateUtc is excluded, so consecutive
+        /// ranges never count one event twice. Query filters are ignored, so events of every
+        /// account are returned.
+        /// </summary>
+        public async Task<List<ConcludedDocumentEventDto>> SelectByConclusionDateAsync(DateTime startDateUtc, DateTime endDateUtc)
+        {
+            return await dbContext.Events
+                .Where(ev =>
+                    ev.DateUtc >= startDateUtc &&
+                    ev.DateUtc < endDateUtc
+                ).IgnoreQueryFilters()
+                .Select(ev => new ConcludedDocumentEventDto
+                {
+                    Id = ev.Id,
+                    AgentId = ev.AgentId,
+                    AgentName = ev.Agent.Name,
+                    EntityId = ev.EntityId,
+                    EntityType = ev.EntityType,
+                    SubscriptionId = ev.SubscriptionId,
+                    SubscriptionName = !string.IsNullOrEmpty(ev.Subscription.Alias) ? ev.Subscription.Alias :
+                        (ev.Subscription.Name ?? string.Format(businessServiceLocalizer["PersonalAccount"].Value, ev.Subscription.Owner.Name)),
+                    Details = ev.Details,
+                    Date = ev.Date,
+                    Type = ev.Type
+                })
+                .AsNoTracking().ToListAsync();
+        }
+
+        /// <summary>
+        /// With a search term only events whose EntityId matches a document with a matching name
+        /// come back; the term is not matched against any other kind of entity.
+        /// </summary>
+        public async Task<IEnumerable<EventDto>> SelectEventsWithFiltersAsync(
+            DateTime startDateUtc,
+            DateTime endDateUtc,
+            string? searchTerm = null,
+            Guid? subscriptionId = null)
+        {
+            var query = dbContext.Events.AsQueryable();
+            
+            if (subscriptionId.HasValue)
+            {
+                query = query.Where(e => e.SubscriptionId == subscriptionId.Value);
+            }
+            
+            if (!string.IsNullOrEmpty(searchTerm))
+            {
+                // Both branches apply the same half-open date range and ignore query filters, so
+                // the subscription filter added above is the only account limit.
+                return await searchEventsByTermAndDateRangeAsync(query, searchTerm, startDateUtc, endDateUtc);
+            }
+            
+            return await searchEventsByDateRangeAsync(query, startDateUtc, endDateUtc);
+        }
+        
+        private async Task<IEnumerable<EventDto>> searchEventsByTermAndDateRangeAsync(
+            IQueryable<Event<Subscription, Agent, SubscriptionAccess, EventTypes, EntityTypes, Roles, RootRoles>> query, 
+            string searchTerm, 
+            DateTime startDateUtc, 
+            DateTime endDateUtc)
+        {
+            // The inner join drops every event with no matching document row, which keeps only
+            // document events in the result.
+            var items = await query
+                .Where(ev => ev.DateUtc >= startDateUtc && ev.DateUtc < endDateUtc)
+                .Join(dbContext.Documents, ev => ev.EntityId, doc => doc.Id, (ev, doc) => new { ev, doc})
+                .Where(j => j.ev.DateUtc >= startDateUtc && j.ev.DateUtc < endDateUtc && j.doc.Name.Contains(searchTerm))
+                .IgnoreQueryFilters()
+                .Select(j => new EventDto
+                {
+                    Id = j.ev.Id,
+                    AgentId = j.ev.AgentId,
+                    AgentName = j.ev.Agent.Name,
+                    EntityId = j.ev.EntityId,
+                    EntityType = j.ev.EntityType,
+                    SubscriptionId = j.ev.SubscriptionId,
+                    SubscriptionName = !string.IsNullOrEmpty(j.ev.Subscription.Alias) ? j.ev.Subscription.Alias :
+                        (j.ev.Subscription.Name ?? string.Format(businessServiceLocalizer["PersonalAccount"].Value, j.ev.Subscription.Owner.Name)),
+                    Details = j.ev.Details,
+                    Date = j.ev.Date,
+                    Type = j.ev.Type
+                })
+                .AsNoTracking().ToListAsync();
+
+            return items;
+        }
+        
+        private async Task<IEnumerable<EventDto>> searchEventsByDateRangeAsync(
+            IQueryable<Event<Subscription, Agent, SubscriptionAccess, EventTypes, EntityTypes, Roles, RootRoles>> query, 
+            DateTime startDateUtc, 
+            DateTime endDateUtc)
+        {
+            var items = await query
+                .Where(ev => ev.DateUtc >= startDateUtc && ev.DateUtc < endDateUtc)
+                .IgnoreQueryFilters()
+                .Select(ev => new EventDto
+                {
+                    Id = ev.Id,
+                    AgentId = ev.AgentId,
+                    AgentName = ev.Agent.Name,
+                    EntityId = ev.EntityId,
+                    EntityType = ev.EntityType,
+                    SubscriptionId = ev.SubscriptionId,
+                    SubscriptionName = !string.IsNullOrEmpty(ev.Subscription.Alias) ? ev.Subscription.Alias :
+                        (ev.Subscription.Name ?? string.Format(businessServiceLocalizer["PersonalAccount"].Value, ev.Subscription.Owner.Name)),
+                    Details = ev.Details,
+                    Date = ev.Date,
+                    Type = ev.Type
+                })
+                .AsNoTracking().ToListAsync();
+
+            return items;
+        }
+
+        public IIncludableQueryable<Event<Subscription, Agent, SubscriptionAccess, EventTypes, EntityTypes, Roles, RootRoles>, Agent> GetQueryByDocument(Guid documentId, int? eventId = null)
+        {
+            // Events store the entity type as a code, so the comparison uses the encoded value of
+            // Document rather than the enum.
+            string documentCode = EnumEncoding.GetCode(EntityTypes.Document);
+            var query = dbContext.Events.AsQueryable();
+            if (eventId.HasValue)
+            {
+                query = query.Where(e => e.Id == eventId.Value);
+            }
+            // The query is returned unexecuted with Agent included, so the caller can add further
+            // filters or ordering before it runs. When eventId is given, the result is empty
+            // unless that event belongs to this document.
+            return query.Where(e => e.EntityTypeCode == documentCode && e.EntityId == documentId).Include(e => e.Agent);
+        }
+
+    }
+}

@@ -1,0 +1,9 @@
+namespace Melsano.Signer.Site.Business.Util
+{
+    public enum RuleUserDuplicateFields
+    {
+        User,
+        Email,
+        Identifier,
+    }
+}

@@ -1,0 +1,8 @@
+namespace Melsano.Signer.Site.Classes.Dto.FlowActionDto
+{
+    public enum TicketPhoneAuthenticationType
+    {
+        SMS,
+        Whatsapp
+    }
+}

@@ -1,0 +1,8 @@
+namespace Melsano.Signer.Site.Classes.Dto
+{
+    public enum PdfMarkType
+    {
+        BottomValidationMark,
+        RightValidationMark
+    }
+}

@@ -1,0 +1,8 @@
+namespace Melsano.Signer.Site.Configuration
+{
+    public enum DatavalidApiVersions
+    {
+        v2,
+        v3
+    }
+}

@@ -1,0 +1,10 @@
+namespace Melsano.Signer.Site.Configuration
+{
+    public enum MarkPositions
+    {
+        Top,
+        Bottom,
+        Left,
+        Right
+    }
+}

@@ -1,0 +1,145 @@
+using Hangfire;
+using Melsano.Signer.Site.Entities;
+using Melsano.Spa.Engine.Jobs;
+using Melsano.Spa.Engine.Services;
+using Melsano.Signer.Site.Configuration;
+using Microsoft.Data.SqlClient;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
+using System.Diagnostics;
+
+namespace Melsano.Signer.Site.Jobs
+{
+	/// <summary>
+	/// One-off build of the Documents reporting index. The existence check makes reruns after a
+	/// success do nothing.
+	/// </summary>
+	public class CreateDocumentsReportIndexJob : BaseJob, ICreateDocumentsReportIndexJob
+	{
+		private readonly ILogger<CreateDocumentsReportIndexJob> logger;
+		private readonly AppDbContext db;
+		private readonly IOptions<AppGeneralConfig> generalConfig;
+
+		/// <summary>
+		/// Must match the index name written in CreateIndexSqlTemplate. The existence check looks
+		/// up this constant, while the SQL hardcodes the name.
+		/// </summary>
+		public const string IndexName = "IX_Documents_SubscriptionId_CreationDateUtc";
+
+		private const int DefaultIndexCommandTimeoutSeconds = 7200;
+		/// <summary>
+		/// SqlClient reports a client-side command timeout as error number -2. A timed-out ONLINE
+		/// build is not retried OFFLINE within the same run.
+		/// </summary>
+		private const int SqlCommandTimeoutErrorNumber = -2;
+
+		/// <summary>
+		/// The template is passed through string.Format, so it must not contain any braces other
+		/// than {0}.
+		/// </summary>
+		private const string CreateIndexSqlTemplate = @"CREATE INDEX [IX_Documents_SubscriptionId_CreationDateUtc] ON [Documents] ([SubscriptionId] ASC, [CreationDateUtc] ASC)
+WITH (ONLINE = {0}, SORT_IN_TEMPDB = ON)";
+
+		public CreateDocumentsReportIndexJob(
+			ILoggerFactory loggerFactory,
+			IExecutionLocator executionLocator,
+			ILogger<CreateDocumentsReportIndexJob> logger,
+			AppDbContext db,
+			IOptions<AppGeneralConfig> generalConfig)
+			: base(loggerFactory, executionLocator)
+		{
+			this.logger = logger;
+			this.db = db;
+			this.generalConfig = generalConfig;
+		}
+
+		// ONLINE = ON requires an Enterprise-equivalent engine edition: Enterprise/Developer/Evaluation (3),
+		// Azure SQL Database (5) or Azure SQL Managed Instance (8).
+		private static bool isOnlineEligible(int? engineEdition) =>
+			engineEdition is 3 or 5 or 8;
+
+		public static Task<bool> IndexExistsAsync(DatabaseFacade database, CancellationToken ct) =>
+			database.SqlQueryRaw<int>(@"SELECT CAST(1 AS int) AS Value FROM sys.indexes WHERE name = {0} AND object_id = OBJECT_ID('Documents')", IndexName)
+				.AnyAsync(ct);
+
+		public async Task RunAsync(IJobCancellationToken jct) => await base.RunAsync(
+			nameof(CreateDocumentsReportIndexJob),
+			jct,
+			runAsync,
+			true);
+
+		private async Task runAsync(CancellationToken ct)
+		{
+			if (await IndexExistsAsync(db.Database, ct))
+			{
+				logger.LogInformation("{IndexName} already exists on Documents; skipping creation.", IndexName);
+				return;
+			}
+
+			// SERVERPROPERTY can return NULL, hence int?. A null edition is not eligible, so the
+			// index is built OFFLINE.
+			var engineEdition = await db.Database.SqlQueryRaw<int?>(@"SELECT CAST(SERVERPROPERTY('EngineEdition') AS int) AS Value").SingleAsync(ct);
+
+			var onlineEligible = isOnlineEligible(engineEdition);
+			logger.LogInformation(
+				"Creating {IndexName} on Documents. EngineEdition: {EngineEdition}, attempting ONLINE build: {OnlineEligible}",
+				IndexName, engineEdition, onlineEligible);
+
+			var configuredTimeout = generalConfig.Value.DocumentsReportIndexCommandTimeoutSeconds;
+			// A configured value of zero or less falls back to 7200 seconds (2 hours). It must be
+			// set before the build, because it governs the CREATE INDEX statement.
+			db.Database.SetCommandTimeout(TimeSpan.FromSeconds(configuredTimeout > 0 ? configuredTimeout : DefaultIndexCommandTimeoutSeconds));
+
+			var stopwatch = Stopwatch.StartNew();
+			try
+			{
+				if (onlineEligible)
+				{
+					await createOnlineFallingBackToOfflineAsync(engineEdition, ct);
+				}
+				else
+				{
+					logger.LogWarning(
+						"EngineEdition {EngineEdition} does not support ONLINE index builds; building {IndexName} OFFLINE, which locks the Documents table until it finishes.",
+						engineEdition, IndexName);
+					await createIndexAsync(online: false, ct);
+				}
+			}
+			catch (Exception ex) when (!ct.IsCancellationRequested)
+			{
+				logger.LogError(ex, "Failed to create {IndexName} on Documents after {ElapsedSeconds}s.", IndexName, stopwatch.Elapsed.TotalSeconds);
+				throw;
+			}
+			catch (Exception)
+			{
+				logger.LogInformation("Creation of {IndexName} was cancelled after {ElapsedSeconds}s; it will be retried.", IndexName, stopwatch.Elapsed.TotalSeconds);
+				throw;
+			}
+
+			logger.LogInformation("{IndexName} created successfully in {ElapsedSeconds}s.", IndexName, stopwatch.Elapsed.TotalSeconds);
+		}
+
+		private async Task createOnlineFallingBackToOfflineAsync(int? engineEdition, CancellationToken ct)
+		{
+			try
+			{
+				await createIndexAsync(online: true, ct);
+			}
+			catch (SqlException ex) when (ex.Number != SqlCommandTimeoutErrorNumber && !ct.IsCancellationRequested)
+			{
+				logger.LogWarning(ex,
+					"ONLINE build of {IndexName} failed even though EngineEdition {EngineEdition} looked eligible; falling back to an OFFLINE build, which locks the Documents table until it finishes.",
+					IndexName, engineEdition);
+				await createIndexAsync(online: false, ct);
+			}
+		}
+
+		private Task<int> createIndexAsync(bool online, CancellationToken ct)
+		{
+			var sql = string.Format(CreateIndexSqlTemplate, online ? "ON" : "OFF");
+			return db.Database.ExecuteSqlRawAsync(sql, ct);
+		}
+	}
+}

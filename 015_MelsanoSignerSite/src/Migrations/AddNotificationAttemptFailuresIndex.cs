@@ -1,0 +1,11 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Melsano.Signer.Site.Migrations
+{
+    /// <inheritdoc />
+    public partial class AddNotificationAttemptFailuresIndex : Migration
+    {
+    }
+}

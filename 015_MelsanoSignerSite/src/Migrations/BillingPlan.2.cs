@@ -1,0 +1,10 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Melsano.Signer.Site.Migrations;
+
+/// <inheritdoc />
+public partial class BillingPlan : Migration
+{
+}

@@ -1,0 +1,1545 @@
+#pragma warning disable 1591
+using System;
+using Melsano.Signer.Site.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace Melsano.Signer.Site.Migrations
+{
+    [DbContext(typeof(AppDbContext))]
+    [Migration("20200331215644_DocumentBatches")]
+    partial class DocumentBatches
+    {
+        protected override void BuildTargetModel(ModelBuilder modelBuilder)
+        {
+#pragma warning disable 612, 618
+            modelBuilder
+                .HasAnnotation("ProductVersion", "2.2.6-servicing-10079")
+                .HasAnnotation("Relational:MaxIdentifierLength", 128)
+                .HasAnnotation("SqlServer:ValueGenerationStrategy", SqlServerValueGenerationStrategy.IdentityColumn);
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Agent", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Discriminator")
+                        .IsRequired();
+
+                    b.Property<string>("Name")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<int>("RootRoleFlags");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("Agents");
+
+                    b.HasDiscriminator<string>("Discriminator").HasValue("Agent");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.ApplicationKey", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<Guid>("ApplicationId");
+
+                    b.Property<string>("CertificateThumbprint")
+                        .HasMaxLength(40);
+
+                    b.Property<DateTime>("DateCreatedUtc");
+
+                    b.Property<DateTime>("DateExpiresUtc");
+
+                    b.Property<string>("Description")
+                        .IsRequired()
+                        .HasMaxLength(100);
+
+                    b.Property<string>("Hash")
+                        .HasMaxLength(200);
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("ApplicationId");
+
+                    b.ToTable("ApplicationKeys");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Certificate", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("CertificateAuthority")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<string>("CompanyIdentifier")
+                        .HasMaxLength(50);
+
+                    b.Property<string>("CompanyName")
+                        .HasMaxLength(200);
+
+                    b.Property<string>("HolderIdentifier")
+                        .IsRequired()
+                        .HasMaxLength(20);
+
+                    b.Property<string>("HolderName")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<string>("HsmKeyId")
+                        .HasMaxLength(50);
+
+                    b.Property<string>("HsmUserId")
+                        .HasMaxLength(50);
+
+                    b.Property<DateTime?>("LastUsedDateUtc");
+
+                    b.Property<string>("SerialNumber")
+                        .IsRequired()
+                        .HasMaxLength(50);
+
+                    b.Property<Guid?>("SignatureImageId");
+
+                    b.Property<string>("SourceTypeCode")
+                        .IsRequired()
+                        .HasMaxLength(10);
+
+                    b.Property<string>("StorageId")
+                        .HasMaxLength(200);
+
+                    b.Property<string>("Thumbprint")
+                        .IsRequired()
+                        .HasMaxLength(44);
+
+                    b.Property<int>("TotalUses");
+
+                    b.Property<DateTime>("ValidityEndDateUtc");
+
+                    b.Property<DateTime>("ValidityStartDateUtc");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("HolderIdentifier");
+
+                    b.HasIndex("SignatureImageId");
+
+                    b.HasIndex("Thumbprint")
+                        .IsUnique();
+
+                    b.ToTable("Certificates");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Document", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("ChecksumMd5")
+                        .IsRequired()
+                        .HasMaxLength(32);
+
+                    b.Property<Guid>("CreatedById");
+
+                    b.Property<DateTime>("CreationDateUtc");
+
+                    b.Property<long>("FileSize");
+
+                    b.Property<string>("FileStorageId")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<string>("Filename")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<Guid?>("FolderId");
+
+                    b.Property<bool>("HasExternalFlow");
+
+                    b.Property<bool>("IsConcluded");
+
+                    b.Property<bool>("IsDeleted");
+
+                    b.Property<bool>("IsFlowConcluded");
+
+                    b.Property<string>("Key")
+                        .IsRequired()
+                        .HasMaxLength(20);
+
+                    b.Property<string>("MimeType")
+                        .IsRequired()
+                        .HasMaxLength(255);
+
+                    b.Property<string>("Name")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<string>("NotaryTypeCode")
+                        .HasMaxLength(3);
+
+                    b.Property<int?>("NumberOfExtraPagesToNotarize");
+
+                    b.Property<Guid>("SignedDocumentId");
+
+                    b.Property<Guid>("SubscriptionId");
+
+                    b.Property<string>("TypeCode")
+                        .HasMaxLength(3);
+
+                    b.Property<DateTime>("UpdateDateUtc");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("CreatedById");
+
+                    b.HasIndex("FolderId");
+
+                    b.HasIndex("Key")
+                        .IsUnique();
+
+                    b.HasIndex("SignedDocumentId")
+                        .IsUnique();
+
+                    b.HasIndex("SubscriptionId");
+
+                    b.ToTable("Documents");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.DocumentBatch", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<Guid>("AgentId");
+
+                    b.Property<int>("CompletedCount");
+
+                    b.Property<string>("Discriminator")
+                        .IsRequired();
+
+                    b.Property<int>("InitializedCount");
+
+                    b.Property<string>("StatusCode")
+                        .HasMaxLength(8);
+
+                    b.Property<int>("TotalDocumentsCount");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("AgentId");
+
+                    b.ToTable("DocumentBatches");
+
+                    b.HasDiscriminator<string>("Discriminator").HasValue("DocumentBatch");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.DocumentFile", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("ChecksumMd5")
+                        .IsRequired()
+                        .HasMaxLength(32);
+
+                    b.Property<Guid>("CreatedById");
+
+                    b.Property<DateTime>("CreationDateUtc");
+
+                    b.Property<Guid>("DocumentId");
+
+                    b.Property<long>("FileSize");
+
+                    b.Property<string>("FileStorageId")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<string>("Filename")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<bool>("IsSigned");
+
+                    b.Property<string>("Key")
+                        .IsRequired()
+                        .HasMaxLength(20);
+
+                    b.Property<string>("MimeType")
+                        .IsRequired()
+                        .HasMaxLength(255);
+
+                    b.Property<string>("Name")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<string>("TypeCode")
+                        .IsRequired()
+                        .HasMaxLength(3);
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("CreatedById");
+
+                    b.HasIndex("DocumentId");
+
+                    b.HasIndex("Key")
+                        .IsUnique();
+
+                    b.ToTable("DocumentFiles");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.DocumentMark", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<Guid>("DocumentId");
+
+                    b.Property<Guid?>("FlowActionId");
+
+                    b.Property<double>("Height");
+
+                    b.Property<string>("ImageBlobStorageFolderCode")
+                        .HasMaxLength(15);
+
+                    b.Property<string>("ImageMimeType")
+                        .HasMaxLength(255);
+
+                    b.Property<string>("ImageStorageId")
+                        .HasMaxLength(200);
+
+                    b.Property<bool>("IsPrePositioned");
+
+                    b.Property<bool>("IsReadyToBeStamped");
+
+                    b.Property<bool>("IsStampedOnCMS");
+
+                    b.Property<int?>("PageNumber");
+
+                    b.Property<Guid?>("SignRuleUserId");
+
+                    b.Property<double>("TopLeftX");
+
+                    b.Property<double>("TopLeftY");
+
+                    b.Property<string>("TypeCode")
+                        .IsRequired()
+                        .HasMaxLength(15);
+
+                    b.Property<double>("Width");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("DocumentId");
+
+                    b.HasIndex("FlowActionId");
+
+                    b.HasIndex("SignRuleUserId");
+
+                    b.ToTable("DocumentMarks");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.DocumentUser", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<Guid?>("ApproverId");
+
+                    b.Property<Guid>("DocumentId");
+
+                    b.Property<bool>("IsPending");
+
+                    b.Property<Guid?>("SignRuleId");
+
+                    b.Property<Guid?>("SignerId");
+
+                    b.Property<bool>("UserHasFlowAction");
+
+                    b.Property<bool>("UserHasFolderAccess");
+
+                    b.Property<bool>("UserHasSubscriptionAccess");
+
+                    b.Property<Guid>("UserId");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("ApproverId");
+
+                    b.HasIndex("SignRuleId");
+
+                    b.HasIndex("SignerId");
+
+                    b.HasIndex("UserId");
+
+                    b.HasIndex("DocumentId", "UserId")
+                        .IsUnique();
+
+                    b.ToTable("DocumentUsers");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.ElectronicSignatureAuthenticationCode", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Code");
+
+                    b.Property<DateTime>("ExpirationDateUtc");
+
+                    b.Property<Guid>("FlowActionId");
+
+                    b.Property<int>("NumberOfAttempts");
+
+                    b.Property<int>("NumberOfSmsSent");
+
+                    b.Property<Guid>("UserId");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("FlowActionId");
+
+                    b.HasIndex("UserId", "FlowActionId");
+
+                    b.ToTable("ElectronicSignatureAuthenticationCodes");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.FlowAction", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<DateTime>("CreationDateUtc");
+
+                    b.Property<string>("Discriminator")
+                        .IsRequired();
+
+                    b.Property<Guid>("DocumentId");
+
+                    b.Property<DateTime?>("PendingDateUtc");
+
+                    b.Property<string>("StatusCode")
+                        .IsRequired()
+                        .HasMaxLength(3);
+
+                    b.Property<int>("Step");
+
+                    b.Property<string>("Title")
+                        .HasMaxLength(200);
+
+                    b.Property<DateTime>("UpdateDateUtc");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("DocumentId");
+
+                    b.ToTable("FlowActions");
+
+                    b.HasDiscriminator<string>("Discriminator").HasValue("FlowAction");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Folder", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<DateTime>("CreationDateUtc");
+
+                    b.Property<string>("Name")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<Guid?>("ParentFolderId");
+
+                    b.Property<Guid>("SubscriptionId");
+
+                    b.Property<DateTime>("UpdateDateUtc");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("ParentFolderId");
+
+                    b.HasIndex("SubscriptionId");
+
+                    b.ToTable("Folders");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.FolderAccess", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<DateTime>("CreationDateUtc");
+
+                    b.Property<Guid>("FolderId");
+
+                    b.Property<int>("FolderRoleFlags");
+
+                    b.Property<int>("SubscriptionRoleFlags");
+
+                    b.Property<DateTime>("UpdateDateUtc");
+
+                    b.Property<Guid>("UserId");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("UserId");
+
+                    b.HasIndex("FolderId", "UserId")
+                        .IsUnique();
+
+                    b.ToTable("FolderAccesses");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Invoice", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasAnnotation("SqlServer:ValueGenerationStrategy", SqlServerValueGenerationStrategy.IdentityColumn);
+
+                    b.Property<string>("CloseInvoiceJobId");
+
+                    b.Property<string>("DetailsJsonStorageId")
+                        .HasMaxLength(200);
+
+                    b.Property<int>("Month");
+
+                    b.Property<string>("StatusCode")
+                        .IsRequired()
+                        .HasMaxLength(6);
+
+                    b.Property<Guid>("SubscriptionId");
+
+                    b.Property<decimal>("Value");
+
+                    b.Property<int>("Year");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("SubscriptionId", "Month", "Year")
+                        .IsUnique();
+
+                    b.ToTable("Invoices");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.InvoiceTotal", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<int>("InvoiceId");
+
+                    b.Property<int>("Total");
+
+                    b.Property<string>("TransactionTypeCode")
+                        .IsRequired()
+                        .HasMaxLength(6);
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("InvoiceId", "TransactionTypeCode")
+                        .IsUnique();
+
+                    b.ToTable("InvoiceTotals");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Notification", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Content")
+                        .IsRequired();
+
+                    b.Property<DateTime>("CreationDateUtc");
+
+                    b.Property<Guid?>("DocumentId");
+
+                    b.Property<bool>("IsContentHtml");
+
+                    b.Property<string>("Recipient")
+                        .IsRequired();
+
+                    b.Property<int>("RecipientType");
+
+                    b.Property<DateTime?>("SendDateUtc");
+
+                    b.Property<string>("Subject");
+
+                    b.Property<int>("Type");
+
+                    b.Property<Guid?>("UserId");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("DocumentId");
+
+                    b.HasIndex("UserId");
+
+                    b.ToTable("Notifications");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Observer", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<Guid>("DocumentId");
+
+                    b.Property<string>("EmailAddress")
+                        .HasMaxLength(200);
+
+                    b.Property<Guid>("UserId");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("DocumentId");
+
+                    b.HasIndex("UserId");
+
+                    b.ToTable("Observers");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Setting", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<Guid?>("AgentId");
+
+                    b.Property<string>("Key")
+                        .IsRequired()
+                        .HasMaxLength(100);
+
+                    b.Property<string>("Value")
+                        .HasMaxLength(600);
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("AgentId");
+
+                    b.HasIndex("Key", "AgentId")
+                        .IsUnique();
+
+                    b.ToTable("Settings");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.SignRuleUser", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("EmailAddress")
+                        .HasMaxLength(200);
+
+                    b.Property<string>("EvidencesSha256")
+                        .HasMaxLength(44);
+
+                    b.Property<string>("EvidencesStorageId");
+
+                    b.Property<bool>("IsElectronic");
+
+                    b.Property<DateTime?>("NotarizationDateUtc");
+
+                    b.Property<string>("NotarizationDescription")
+                        .HasMaxLength(250);
+
+                    b.Property<string>("NotarizationStatusCode")
+                        .HasMaxLength(3);
+
+                    b.Property<Guid>("SignRuleId");
+
+                    b.Property<DateTime?>("SignatureDateUtc");
+
+                    b.Property<string>("SignatureFieldName")
+                        .HasMaxLength(100);
+
+                    b.Property<string>("SigningCertificateThumbprint")
+                        .HasMaxLength(44);
+
+                    b.Property<Guid>("UserId");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("SignRuleId");
+
+                    b.HasIndex("UserId");
+
+                    b.ToTable("SignRuleUsers");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.SignatureImage", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("ImageStorageId")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<string>("MimeType")
+                        .IsRequired()
+                        .HasMaxLength(255);
+
+                    b.Property<string>("Name")
+                        .HasMaxLength(200);
+
+                    b.Property<Guid>("UserId");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("UserId");
+
+                    b.ToTable("SignatureImages");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.SignatureInitialsImage", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("ImageStorageId")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<string>("MimeType")
+                        .IsRequired()
+                        .HasMaxLength(255);
+
+                    b.HasKey("Id");
+
+                    b.ToTable("SignatureInitialsImages");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.SignedDocument", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("CMSStorageId")
+                        .HasMaxLength(200);
+
+                    b.Property<DateTime>("DateUtc");
+
+                    b.Property<byte[]>("Timestamp")
+                        .IsConcurrencyToken()
+                        .ValueGeneratedOnAddOrUpdate();
+
+                    b.HasKey("Id");
+
+                    b.ToTable("SignedDocuments");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.SignedTermsOfUse", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<DateTime>("CreationDateUtc");
+
+                    b.Property<string>("StorageId")
+                        .IsRequired();
+
+                    b.Property<int>("TermsOfUseVersionId");
+
+                    b.Property<Guid>("UserId");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("TermsOfUseVersionId");
+
+                    b.HasIndex("UserId");
+
+                    b.ToTable("SignedTermsOfUse");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Subscription", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("Alias")
+                        .HasMaxLength(300);
+
+                    b.Property<string>("BillingBlockModeCode")
+                        .HasMaxLength(8);
+
+                    b.Property<string>("BillingInformationJsonStorageId")
+                        .HasMaxLength(200);
+
+                    b.Property<decimal?>("BillingLimit");
+
+                    b.Property<string>("BillingNotifiedEmailsJsonStorageId")
+                        .HasMaxLength(200);
+
+                    b.Property<string>("BillingPriceTableJsonStorageId")
+                        .HasMaxLength(200);
+
+                    b.Property<DateTime>("CreationDateUtc");
+
+                    b.Property<bool>("HasOwnPlan");
+
+                    b.Property<string>("Identifier")
+                        .HasMaxLength(50);
+
+                    b.Property<bool>("IsBillingDisabled");
+
+                    b.Property<bool>("IsBlocked");
+
+                    b.Property<bool>("IsDeleted");
+
+                    b.Property<string>("Name")
+                        .HasMaxLength(300);
+
+                    b.Property<Guid?>("OwnerId");
+
+                    b.Property<Guid?>("ParentSubscriptionId");
+
+                    b.Property<DateTime>("UpdateDateUtc");
+
+                    b.Property<string>("WebhookSettingsJsonStorageId")
+                        .HasMaxLength(150);
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("OwnerId")
+                        .IsUnique()
+                        .HasFilter("[OwnerId] IS NOT NULL");
+
+                    b.HasIndex("ParentSubscriptionId")
+                        .IsUnique()
+                        .HasFilter("[ParentSubscriptionId] IS NOT NULL");
+
+                    b.ToTable("Subscriptions");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.SubscriptionAccess", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasAnnotation("SqlServer:ValueGenerationStrategy", SqlServerValueGenerationStrategy.IdentityColumn);
+
+                    b.Property<Guid>("AgentId");
+
+                    b.Property<int>("RoleFlags");
+
+                    b.Property<Guid>("SubscriptionId");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("SubscriptionId");
+
+                    b.HasIndex("AgentId", "SubscriptionId")
+                        .IsUnique();
+
+                    b.ToTable("SubscriptionAccess");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.TermsOfUseVersion", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasAnnotation("SqlServer:ValueGenerationStrategy", SqlServerValueGenerationStrategy.IdentityColumn);
+
+                    b.Property<DateTime>("CreationDateUtc");
+
+                    b.Property<string>("StorageId");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("TermsOfUseVersions");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Transaction", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasAnnotation("SqlServer:ValueGenerationStrategy", SqlServerValueGenerationStrategy.IdentityColumn);
+
+                    b.Property<DateTime>("DateUtc");
+
+                    b.Property<Guid>("DocumentId");
+
+                    b.Property<Guid?>("EntityId");
+
+                    b.Property<string>("EntityTypeCode")
+                        .HasMaxLength(3);
+
+                    b.Property<int>("InvoiceId");
+
+                    b.Property<string>("TypeCode")
+                        .IsRequired()
+                        .HasMaxLength(6);
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("DocumentId");
+
+                    b.HasIndex("InvoiceId", "DateUtc");
+
+                    b.HasIndex("InvoiceId", "TypeCode", "DateUtc");
+
+                    b.ToTable("Transactions");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.XadesOptions", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<bool>("DisableXPathTransformation");
+
+                    b.Property<string>("ElementToSignIdentifier");
+
+                    b.Property<string>("ElementToSignIdentifierTypeCode")
+                        .HasMaxLength(5);
+
+                    b.Property<Guid>("FlowActionId");
+
+                    b.Property<string>("InsertionOptionCode")
+                        .HasMaxLength(8);
+
+                    b.Property<string>("SignatureTypeCode")
+                        .HasMaxLength(4);
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("FlowActionId")
+                        .IsUnique();
+
+                    b.ToTable("XadesOptions");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.XmlNamespace", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<Guid>("DocumentId");
+
+                    b.Property<string>("StorageId")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("DocumentId")
+                        .IsUnique();
+
+                    b.ToTable("XmlNamespaces");
+                });
+
+            modelBuilder.Entity("Melsano.Spa.Engine.Entities.Event<Melsano.Signer.Site.Entities.Subscription, Melsano.Signer.Site.Entities.Agent, Melsano.Signer.Site.Entities.SubscriptionAccess, Melsano.Signer.Api.EventTypes, Melsano.Signer.Api.EntityTypes, Melsano.Signer.Api.Roles, Melsano.Signer.Api.RootRoles>", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasAnnotation("SqlServer:ValueGenerationStrategy", SqlServerValueGenerationStrategy.IdentityColumn);
+
+                    b.Property<Guid?>("AgentId");
+
+                    b.Property<DateTime>("DateUtc");
+
+                    b.Property<string>("Details")
+                        .HasMaxLength(1024);
+
+                    b.Property<Guid>("EntityId");
+
+                    b.Property<string>("EntityTypeCode")
+                        .IsRequired()
+                        .HasMaxLength(3);
+
+                    b.Property<Guid?>("SubscriptionId");
+
+                    b.Property<string>("TypeCode")
+                        .IsRequired()
+                        .HasMaxLength(8);
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("AgentId");
+
+                    b.HasIndex("SubscriptionId");
+
+                    b.HasIndex("EntityTypeCode", "EntityId");
+
+                    b.ToTable("Events");
+                });
+
+            modelBuilder.Entity("Melsano.Spa.Engine.Entities.Invite<Melsano.Signer.Site.Entities.Subscription, Melsano.Signer.Site.Entities.Agent, Melsano.Signer.Site.Entities.SubscriptionAccess, Melsano.Signer.Api.Authorization.AuthorizationData, Melsano.Signer.Api.Authorization.RootAuthorizationData, Melsano.Signer.Api.EntityTypes, Melsano.Signer.Api.Roles, Melsano.Signer.Api.RootRoles>", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd();
+
+                    b.Property<string>("AccessJson");
+
+                    b.Property<Guid>("AgentId");
+
+                    b.Property<string>("ClaimCode")
+                        .IsRequired()
+                        .HasMaxLength(50);
+
+                    b.Property<string>("EmailAddress")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.Property<Guid?>("SubscriptionId");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("AgentId");
+
+                    b.HasIndex("ClaimCode")
+                        .IsUnique();
+
+                    b.HasIndex("SubscriptionId");
+
+                    b.ToTable("Invites");
+                });
+
+            modelBuilder.Entity("Melsano.Spa.Engine.Entities.VerifiedChallenge", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasAnnotation("SqlServer:ValueGenerationStrategy", SqlServerValueGenerationStrategy.IdentityColumn);
+
+                    b.Property<DateTime>("DateVerifiedUtc");
+
+                    b.Property<string>("NonceDigest")
+                        .IsRequired()
+                        .HasMaxLength(32);
+
+                    b.HasKey("Id");
+
+                    b.ToTable("VerifiedChallenges");
+                });
+
+            modelBuilder.Entity("Microsoft.AspNetCore.DataProtection.EntityFrameworkCore.DataProtectionKey", b =>
+                {
+                    b.Property<int>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasAnnotation("SqlServer:ValueGenerationStrategy", SqlServerValueGenerationStrategy.IdentityColumn);
+
+                    b.Property<string>("FriendlyName");
+
+                    b.Property<string>("Xml");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("DataProtectionKeys");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Application", b =>
+                {
+                    b.HasBaseType("Melsano.Signer.Site.Entities.Agent");
+
+                    b.Property<string>("GrantAppId")
+                        .HasMaxLength(36);
+
+                    b.Property<bool>("IsDeleted");
+
+                    b.Property<Guid?>("SubscriptionId");
+
+                    b.HasIndex("GrantAppId")
+                        .IsUnique()
+                        .HasFilter("[GrantAppId] IS NOT NULL AND [IsDeleted] = 0");
+
+                    b.HasIndex("SubscriptionId", "Name")
+                        .IsUnique()
+                        .HasFilter("[SubscriptionId] IS NOT NULL AND [Name] IS NOT NULL AND [IsDeleted] = 0");
+
+                    b.HasDiscriminator().HasValue("Application");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.User", b =>
+                {
+                    b.HasBaseType("Melsano.Signer.Site.Entities.Agent");
+
+                    b.Property<string>("AuthenticatorSecret")
+                        .HasMaxLength(120);
+
+                    b.Property<string>("EmailAddress")
+                        .HasMaxLength(200);
+
+                    b.Property<string>("Identifier")
+                        .IsRequired()
+                        .HasMaxLength(11);
+
+                    b.Property<int?>("MostRecentAcceptedTermsOfUseVersionId");
+
+                    b.Property<Guid?>("SignatureInitialsImageId");
+
+                    b.Property<string>("Subject")
+                        .IsRequired()
+                        .HasMaxLength(200);
+
+                    b.HasIndex("EmailAddress");
+
+                    b.HasIndex("Identifier")
+                        .IsUnique()
+                        .HasFilter("[Identifier] IS NOT NULL");
+
+                    b.HasIndex("MostRecentAcceptedTermsOfUseVersionId");
+
+                    b.HasIndex("Name");
+
+                    b.HasIndex("SignatureInitialsImageId");
+
+                    b.HasIndex("Subject")
+                        .IsUnique()
+                        .HasFilter("[Subject] IS NOT NULL");
+
+                    b.HasDiscriminator().HasValue("User");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.DocumentGeneration", b =>
+                {
+                    b.HasBaseType("Melsano.Signer.Site.Entities.DocumentBatch");
+
+                    b.Property<Guid?>("FolderId");
+
+                    b.Property<Guid>("SubscriptionId");
+
+                    b.HasIndex("FolderId");
+
+                    b.HasIndex("SubscriptionId");
+
+                    b.HasDiscriminator().HasValue("DocumentGeneration");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Approver", b =>
+                {
+                    b.HasBaseType("Melsano.Signer.Site.Entities.FlowAction");
+
+                    b.Property<string>("EmailAddress")
+                        .HasMaxLength(200);
+
+                    b.Property<Guid>("UserId");
+
+                    b.HasIndex("UserId");
+
+                    b.ToTable("FlowActions");
+
+                    b.HasDiscriminator().HasValue("Approver");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.SignRule", b =>
+                {
+                    b.HasBaseType("Melsano.Signer.Site.Entities.FlowAction");
+
+                    b.Property<bool>("AllowElectronicSignature");
+
+                    b.Property<int>("NumberRequiredSignatures");
+
+                    b.Property<string>("RuleName");
+
+                    b.Property<bool>("ShouldNotarize");
+
+                    b.ToTable("FlowActions");
+
+                    b.HasDiscriminator().HasValue("SignRule");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Signer", b =>
+                {
+                    b.HasBaseType("Melsano.Signer.Site.Entities.FlowAction");
+
+
+                    b.Property<bool>("AllowElectronicSignature")
+                        .HasColumnName("Signer_AllowElectronicSignature");
+
+                    b.Property<string>("EmailAddress")
+                        .HasColumnName("Signer_EmailAddress")
+                        .HasMaxLength(200);
+
+                    b.Property<string>("EvidencesSha256")
+                        .HasMaxLength(44);
+
+                    b.Property<string>("EvidencesStorageId");
+
+                    b.Property<bool>("IsElectronic");
+
+                    b.Property<DateTime?>("NotarizationDateUtc");
+
+                    b.Property<string>("NotarizationDescription")
+                        .HasMaxLength(250);
+
+                    b.Property<string>("NotarizationStatusCode")
+                        .HasMaxLength(3);
+
+                    b.Property<bool>("ShouldNotarize")
+                        .HasColumnName("Signer_ShouldNotarize");
+
+                    b.Property<string>("SignatureFieldName")
+                        .HasMaxLength(100);
+
+                    b.Property<string>("SigningCertificateThumbprint")
+                        .HasMaxLength(44);
+
+                    b.Property<Guid>("UserId")
+                        .HasColumnName("Signer_UserId");
+
+                    b.HasIndex("UserId");
+
+                    b.ToTable("FlowActions");
+
+                    b.HasDiscriminator().HasValue("Signer");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.ApplicationKey", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Application", "Application")
+                        .WithMany()
+                        .HasForeignKey("ApplicationId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Certificate", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.SignatureImage", "SignatureImage")
+                        .WithMany()
+                        .HasForeignKey("SignatureImageId");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Document", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Agent", "CreatedBy")
+                        .WithMany("CreatedDocuments")
+                        .HasForeignKey("CreatedById")
+                        .OnDelete(DeleteBehavior.Restrict);
+
+                    b.HasOne("Melsano.Signer.Site.Entities.Folder", "Folder")
+                        .WithMany("Documents")
+                        .HasForeignKey("FolderId");
+
+                    b.HasOne("Melsano.Signer.Site.Entities.SignedDocument", "SignedDocument")
+                        .WithOne("Document")
+                        .HasForeignKey("Melsano.Signer.Site.Entities.Document", "SignedDocumentId")
+                        .OnDelete(DeleteBehavior.Cascade);
+
+                    b.HasOne("Melsano.Signer.Site.Entities.Subscription", "Subscription")
+                        .WithMany("Documents")
+                        .HasForeignKey("SubscriptionId")
+                        .OnDelete(DeleteBehavior.Restrict);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.DocumentBatch", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Agent", "Agent")
+                        .WithMany()
+                        .HasForeignKey("AgentId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.DocumentFile", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Agent", "CreatedBy")
+                        .WithMany()
+                        .HasForeignKey("CreatedById")
+                        .OnDelete(DeleteBehavior.Cascade);
+
+                    b.HasOne("Melsano.Signer.Site.Entities.Document", "Document")
+                        .WithMany("Files")
+                        .HasForeignKey("DocumentId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.DocumentMark", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Document", "Document")
+                        .WithMany("DocumentMarks")
+                        .HasForeignKey("DocumentId")
+                        .OnDelete(DeleteBehavior.Cascade);
+
+                    b.HasOne("Melsano.Signer.Site.Entities.FlowAction", "FlowAction")
+                        .WithMany("DocumentMarks")
+                        .HasForeignKey("FlowActionId");
+
+                    b.HasOne("Melsano.Signer.Site.Entities.SignRuleUser", "SignRuleUser")
+                        .WithMany()
+                        .HasForeignKey("SignRuleUserId");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.DocumentUser", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Approver", "Approver")
+                        .WithMany()
+                        .HasForeignKey("ApproverId");
+
+                    b.HasOne("Melsano.Signer.Site.Entities.Document", "Document")
+                        .WithMany("DocumentUsers")
+                        .HasForeignKey("DocumentId")
+                        .OnDelete(DeleteBehavior.Cascade);
+
+                    b.HasOne("Melsano.Signer.Site.Entities.SignRule", "SignRule")
+                        .WithMany()
+                        .HasForeignKey("SignRuleId");
+
+                    b.HasOne("Melsano.Signer.Site.Entities.Signer", "Signer")
+                        .WithMany()
+                        .HasForeignKey("SignerId");
+
+                    b.HasOne("Melsano.Signer.Site.Entities.User", "User")
+                        .WithMany("DocumentUsers")
+                        .HasForeignKey("UserId")
+                        .OnDelete(DeleteBehavior.Restrict);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.ElectronicSignatureAuthenticationCode", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.FlowAction", "FlowAction")
+                        .WithMany()
+                        .HasForeignKey("FlowActionId")
+                        .OnDelete(DeleteBehavior.Cascade);
+
+                    b.HasOne("Melsano.Signer.Site.Entities.User", "User")
+                        .WithMany()
+                        .HasForeignKey("UserId")
+                        .OnDelete(DeleteBehavior.Restrict);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.FlowAction", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Document", "Document")
+                        .WithMany("FlowActions")
+                        .HasForeignKey("DocumentId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Folder", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Folder", "ParentFolder")
+                        .WithMany()
+                        .HasForeignKey("ParentFolderId");
+
+                    b.HasOne("Melsano.Signer.Site.Entities.Subscription", "Subscription")
+                        .WithMany()
+                        .HasForeignKey("SubscriptionId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.FolderAccess", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Folder", "Folder")
+                        .WithMany("FolderAccesses")
+                        .HasForeignKey("FolderId")
+                        .OnDelete(DeleteBehavior.Cascade);
+
+                    b.HasOne("Melsano.Signer.Site.Entities.User", "User")
+                        .WithMany("FolderAccesses")
+                        .HasForeignKey("UserId")
+                        .OnDelete(DeleteBehavior.Restrict);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Invoice", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Subscription", "Subscription")
+                        .WithMany("Invoices")
+                        .HasForeignKey("SubscriptionId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.InvoiceTotal", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Invoice", "Invoice")
+                        .WithMany("InvoiceTotals")
+                        .HasForeignKey("InvoiceId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Notification", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Document", "Document")
+                        .WithMany("Notifications")
+                        .HasForeignKey("DocumentId");
+
+                    b.HasOne("Melsano.Signer.Site.Entities.User", "User")
+                        .WithMany("Notifications")
+                        .HasForeignKey("UserId");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Observer", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Document", "Document")
+                        .WithMany("Observers")
+                        .HasForeignKey("DocumentId")
+                        .OnDelete(DeleteBehavior.Cascade);
+
+                    b.HasOne("Melsano.Signer.Site.Entities.User", "User")
+                        .WithMany("Observers")
+                        .HasForeignKey("UserId")
+                        .OnDelete(DeleteBehavior.Restrict);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Setting", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Agent", "Agent")
+                        .WithMany()
+                        .HasForeignKey("AgentId");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.SignRuleUser", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.SignRule", "SignRule")
+                        .WithMany("SignRuleUsers")
+                        .HasForeignKey("SignRuleId")
+                        .OnDelete(DeleteBehavior.Cascade);
+
+                    b.HasOne("Melsano.Signer.Site.Entities.User", "User")
+                        .WithMany("SignRuleUsers")
+                        .HasForeignKey("UserId")
+                        .OnDelete(DeleteBehavior.Restrict);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.SignatureImage", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.User", "User")
+                        .WithMany()
+                        .HasForeignKey("UserId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.SignedTermsOfUse", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.TermsOfUseVersion", "TermsOfUseVersion")
+                        .WithMany()
+                        .HasForeignKey("TermsOfUseVersionId")
+                        .OnDelete(DeleteBehavior.Cascade);
+
+                    b.HasOne("Melsano.Signer.Site.Entities.User", "User")
+                        .WithMany()
+                        .HasForeignKey("UserId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Subscription", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.User", "Owner")
+                        .WithOne()
+                        .HasForeignKey("Melsano.Signer.Site.Entities.Subscription", "OwnerId");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.SubscriptionAccess", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Agent")
+                        .WithMany("AppSubscriptions")
+                        .HasForeignKey("AgentId")
+                        .OnDelete(DeleteBehavior.Cascade);
+
+                    b.HasOne("Melsano.Signer.Site.Entities.Subscription", "Subscription")
+                        .WithMany()
+                        .HasForeignKey("SubscriptionId")
+                        .OnDelete(DeleteBehavior.Restrict);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Transaction", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Document", "Document")
+                        .WithMany()
+                        .HasForeignKey("DocumentId")
+                        .OnDelete(DeleteBehavior.Cascade);
+
+                    b.HasOne("Melsano.Signer.Site.Entities.Invoice", "Invoice")
+                        .WithMany()
+                        .HasForeignKey("InvoiceId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.XadesOptions", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.FlowAction", "FlowAction")
+                        .WithOne()
+                        .HasForeignKey("Melsano.Signer.Site.Entities.XadesOptions", "FlowActionId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.XmlNamespace", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Document", "Document")
+                        .WithOne()
+                        .HasForeignKey("Melsano.Signer.Site.Entities.XmlNamespace", "DocumentId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+
+            modelBuilder.Entity("Melsano.Spa.Engine.Entities.Event<Melsano.Signer.Site.Entities.Subscription, Melsano.Signer.Site.Entities.Agent, Melsano.Signer.Site.Entities.SubscriptionAccess, Melsano.Signer.Api.EventTypes, Melsano.Signer.Api.EntityTypes, Melsano.Signer.Api.Roles, Melsano.Signer.Api.RootRoles>", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Agent", "Agent")
+                        .WithMany()
+                        .HasForeignKey("AgentId");
+
+                    b.HasOne("Melsano.Signer.Site.Entities.Subscription", "Subscription")
+                        .WithMany()
+                        .HasForeignKey("SubscriptionId")
+                        .OnDelete(DeleteBehavior.Restrict);
+                });
+
+            modelBuilder.Entity("Melsano.Spa.Engine.Entities.Invite<Melsano.Signer.Site.Entities.Subscription, Melsano.Signer.Site.Entities.Agent, Melsano.Signer.Site.Entities.SubscriptionAccess, Melsano.Signer.Api.Authorization.AuthorizationData, Melsano.Signer.Api.Authorization.RootAuthorizationData, Melsano.Signer.Api.EntityTypes, Melsano.Signer.Api.Roles, Melsano.Signer.Api.RootRoles>", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Agent", "Agent")
+                        .WithMany()
+                        .HasForeignKey("AgentId")
+                        .OnDelete(DeleteBehavior.Cascade);
+
+                    b.HasOne("Melsano.Signer.Site.Entities.Subscription", "Subscription")
+                        .WithMany()
+                        .HasForeignKey("SubscriptionId")
+                        .OnDelete(DeleteBehavior.Restrict);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Application", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Subscription", "Subscription")
+                        .WithMany()
+                        .HasForeignKey("SubscriptionId")
+                        .OnDelete(DeleteBehavior.Restrict);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.User", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.TermsOfUseVersion", "MostRecentAcceptedTermsOfUseVersion")
+                        .WithMany()
+                        .HasForeignKey("MostRecentAcceptedTermsOfUseVersionId");
+
+                    b.HasOne("Melsano.Signer.Site.Entities.SignatureInitialsImage", "SignatureInitialsImage")
+                        .WithMany()
+                        .HasForeignKey("SignatureInitialsImageId");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.DocumentGeneration", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.Folder", "Folder")
+                        .WithMany()
+                        .HasForeignKey("FolderId")
+                        .OnDelete(DeleteBehavior.SetNull);
+
+                    b.HasOne("Melsano.Signer.Site.Entities.Subscription", "Subscription")
+                        .WithMany()
+                        .HasForeignKey("SubscriptionId")
+                        .OnDelete(DeleteBehavior.Restrict);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Approver", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.User", "User")
+                        .WithMany("Approvers")
+                        .HasForeignKey("UserId")
+                        .OnDelete(DeleteBehavior.Cascade);
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.Signer", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.User", "User")
+                        .WithMany("Signers")
+                        .HasForeignKey("UserId")
+                        .OnDelete(DeleteBehavior.Restrict);
+                });
+#pragma warning restore 612, 618
+        }
+    }
+}
+#pragma warning restore 1591

@@ -1,0 +1,16 @@
+using Melsano.Signer.Site.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+
+#nullable disable
+
+namespace Melsano.Signer.Site.Migrations
+{
+    [DbContext(typeof(AppDbContext))]
+    [Migration("20261126205250_IdentifierNotInformed")]
+    public partial class IdentifierNotInformed : Migration
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+namespace Melsano.Signer.Site.Migrations
+{
+    public partial class Initial : Migration
+    {
+    }
+}

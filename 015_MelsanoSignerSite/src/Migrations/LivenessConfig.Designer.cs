@@ -1,0 +1,13 @@
+using Melsano.Signer.Site.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+
+#nullable disable
+
+namespace Melsano.Signer.Site.Migrations;
+
+public partial class LivenessConfig : Migration
+{
+}

@@ -1,0 +1,15 @@
+using Melsano.Signer.Site.Entities;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Melsano.Signer.Site.Migrations
+{
+    /// <inheritdoc />
+    [DbContext(typeof(AppDbContext))]
+    [Migration("20260803142346_TelriVikSessionCancellation")]
+    public partial class TelriVikSessionCancellation : Migration
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Melsano.Signer.Site.Services
+{
+    public interface ISignatureEvidencesVersionService
+    {
+        string GetVersion();
+    }
+}

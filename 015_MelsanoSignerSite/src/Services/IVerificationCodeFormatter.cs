@@ -1,0 +1,6 @@
+namespace Melsano.Signer.Site.Services;
+
+public interface IVerificationCodeFormatter
+{
+    string Format(string code);
+}

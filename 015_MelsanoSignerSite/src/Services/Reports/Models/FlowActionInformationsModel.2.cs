@@ -1,0 +1,12 @@
+namespace Melsano.Signer.Site.Services.Reports.Models;
+
+/// <summary>
+/// Flow action details kept as display strings.
+/// </summary>
+public class FlowActionInformationsModel
+{
+    public string Name { get; set; }
+    public string Identifier { get; set; }
+    public string Status { get; set; }
+    public string Title { get; set; }
+}

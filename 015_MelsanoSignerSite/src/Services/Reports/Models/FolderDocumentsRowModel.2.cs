@@ -1,0 +1,24 @@
+namespace Melsano.Signer.Site.Services.Reports.Models
+{
+    /// <summary>
+    /// Row for the folder documents report; the same as the flow row plus the Folder name, which
+    /// ReportHelper does not set.
+    /// </summary>
+    public class FolderDocumentsRowModel : IDocumentWithFlowReportRow
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
+        public string Status { get; set; }
+        public string CreationDate { get; set; }
+        public string UpdateDate { get; set; }
+        public int SignaturesCount { get; set; }
+        public string Signers { get; set; }
+        public string Approvers { get; set; }
+        public string Observers { get; set; }
+        public string CreatedBy { get; set; }
+        public string CreatorEmailAddress { get; set; }
+        public string CreatorIdentifier { get; set; }
+        public string Organization { get; set; }
+        public string Folder { get; set; }
+    }
+}

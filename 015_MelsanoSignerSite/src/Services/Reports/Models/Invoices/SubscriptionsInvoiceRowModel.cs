@@ -1,0 +1,16 @@
+namespace Melsano.Signer.Site.Services.Reports.Models.Invoices
+{
+    /// <summary>
+    /// Value stays decimal rather than a formatted string; Status can hold FormatInvoiceStatus
+    /// output.
+    /// </summary>
+    public class SubscriptionsInvoiceRowModel
+    {
+        public string Name { get; set; }
+        public string Identifier { get; set; }
+        public string Date { get; set; }
+        public string Status { get; set; }
+        public decimal Value { get; set; }
+        public int TotalDocumentsCreated { get; set; }
+    }
+}

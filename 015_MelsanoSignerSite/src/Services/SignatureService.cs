@@ -1,0 +1,469 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Http;
+using Melsano.Pki;
+using Melsano.Pki.Pades;
+using Melsano.Pki.Cades;
+using Melsano.Pki.BrazilTrustServices;
+using Microsoft.Extensions.Options;
+using Melsano.Signer.Site.Configuration;
+using Melsano.Signer.Site.Entities;
+using Melsano.Signer.Api.Signature;
+using Melsano.Commons.TrustArbitrator;
+using Melsano.Signer.Api;
+using Microsoft.AspNetCore.Http.Extensions;
+using Melsano.Amplia.Client;
+using Melsano.Amplia.Api.Extension;
+using Melsano.Signer.Site.Services.Amplia.Extension;
+using System.Collections.Generic;
+using Melsano.Amplia.Api;
+using Melsano.Signer.Site.Classes;
+using Melsano.Signer.Site.Classes.Constants;
+using Melsano.Signer.Site.Business.Util;
+using Melsano.Signer.Site.Classes.Dto;
+using Microsoft.EntityFrameworkCore;
+using Melsano.Signer.Site.Services.IdentifierHandlers;
+using Melsano.Pki.CertificateSelectionCriterias;
+using Melsano.Signer.Site.Classes.Dto.Pades;
+using Melsano.Signer.Site.Classes.Dto.Xades;
+using Melsano.Signer.Api.Authentication;
+using Melsano.Signer.Api.Extension;
+using System.Linq;
+using Melsano.Signer.Site.Business;
+using Melsano.Signer.Site.Business.Repositories;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.Logging;
+using Melsano.Signer.Site.Classes.Authentication;
+using Melsano.Cloudhub.ClientCore;
+using Melsano.Signer.Site.Business.CloudCertificates;
+using Melsano.Signer.Site.Services.CloudSignatureSession;
+using Melsano.Signer.Site.Classes.IdentifierAttributeValidation;
+using Melsano.Signer.Site.Services.XadesOptions;
+
+namespace Melsano.Signer.Site.Services
+{
+    public partial class SignatureService
+    {
+        private readonly ILogger<SignatureService> logger;
+        private readonly ITimestampRequesterFactory timestampRequesterFactory;
+
+        private readonly ModelConverter mc;
+        private readonly BlobStorage blobStorage;
+        private readonly ExceptionBuilder exception;
+        private readonly IOptions<VisualRepresentationConfig> visualRepresentationConfig;
+        private readonly SignatureImageService signatureImageService;
+        private readonly IStringLocalizer<SignatureService> signatureServiceLocalizer;
+        private readonly SettingService settingService;
+        private readonly ITrustArbitratorService arbitratorService;
+        private readonly AppDbContext dbContext;
+        private readonly ITimeService timeService;
+        private readonly IOptions<AmpliaConfig> ampliaConfig;
+        private readonly IAmpliaService ampliaService;
+        private readonly DocumentMarkService documentMarkService;
+        private readonly TimestamperConfig timestamperConfig;
+        private readonly XadesOptionsService xadesOptionsService;
+        private readonly XadesOptionsRepository xadesOptionsRepository;
+        private readonly XmlNamespaceRepository xmlNamespaceRepository;
+        private readonly IAuthenticationSignatureHelper authenticationSignatureHelper;
+        private readonly UserService userService;
+        private readonly ElectronicSignatureModeService electronicSignatureModeService;
+        private readonly IdentifierHandlerProvider identifierHandlerProvider;
+        private readonly SocialNameFormatter socialNameFormatter;
+        private readonly IOptions<AppGeneralConfig> generalConfig;
+        private readonly PkiMarkHelper pkiMarkHelper;
+        private readonly IOptions<HealthDocumentConfig> healthDocumentConfig;
+        private readonly SubscriptionService subscriptionService;
+        private readonly FlowActionService flowActionService;
+        private readonly SubscriptionRepository subscriptionRepository;
+        private readonly IOptions<TrustServicesConfig> trustServicesConfig;
+        private readonly ITrustServicesManager trustServicesManager;
+        private readonly IOptions<CloudhubOptions> cloudhubConfig;
+        private readonly ICloudhubService cloudhubService;
+        private readonly ILogger<CloudhubPrivateKey> cloudhubPrivateKeyLogger;
+        private readonly CloudSignatureSessionService cloudSignatureSessionService;
+        private readonly ITrustArbitratorServiceFactory trustArbitratorServiceFactory;
+        private readonly SecurityContextRepository securityContextRepository;
+        private readonly FlowActionRepository flowActionRepository;
+        private readonly DocumentRepository documentRepository;
+        private readonly SignatureTypesConfig signatureTypesConfig;
+        private readonly AppGeneralConfig appGeneralConfig;
+        private readonly IdentifierScopeConfig identifierScopeConfig;
+
+        private const string DigitallySignedResource = "digitally-signed-by";
+        private const string ElectronicallySignedResource = "electronically-signed-by";
+
+        /// <summary>
+        /// A new policy is built on every access, so the changes below never leak into the shared
+        /// basic policy or between signatures.
+        /// </summary>
+        private PadesPolicySpec electronicPadesPolicySpec
+        {
+            get
+            {
+                var electronicPolicy = PadesPolicySpec.GetBasic(TrustArbitrators.PkiBrazil);
+                electronicSignatureIgnoredValidationTypes.ForEach(t => electronicPolicy.SetFailureLevel(t, ValidationFailureLevels.Ignore));
+                // Timestamp validation ignores the same items as the signature itself. Otherwise a
+                // timestamp could fail on a check the signature skips.
+                electronicSignatureIgnoredValidationTypes.ForEach(t => electronicPolicy.StamperSpecs.TimestampValidationSpec.SetFailureLevel(t, ValidationFailureLevels.Ignore));
+
+                // accept untrusted root cert
+                electronicPolicy.SetFailureLevel(ValidationItemTypes.CertificateChainRootTrusted, ValidationFailureLevels.Ok);
+
+                return electronicPolicy;
+            }
+        }
+
+        /// <summary>
+        /// Unlike the PAdES policy, root trust is not relaxed here; only the listed items are
+        /// ignored.
+        /// </summary>
+        private CadesPolicySpec electronicCadesPolicySpec
+        {
+            get
+            {
+                var electronicPolicy = CadesPolicySpec.GetCadesBes();
+                electronicSignatureIgnoredValidationTypes.ForEach(t => electronicPolicy.SetFailureLevel(t, ValidationFailureLevels.Ignore));
+
+                return electronicPolicy;
+            }
+        }
+
+        public SignatureService(
+            ILogger<SignatureService> logger,
+            ModelConverter mc,
+            BlobStorage blobStorage,
+            ExceptionBuilder exception,
+            IOptions<VisualRepresentationConfig> visualRepresentationConfig,
+            SignatureImageService signatureImageService,
+            IStringLocalizer<SignatureService> signatureServiceLocalizer,
+            SettingService settingService,
+            ITrustArbitratorService arbitratorService,
+            AppDbContext dbContext,
+            ITimeService timeService,
+            IOptions<AmpliaConfig> ampliaConfig,
+            IAmpliaService ampliaService,
+            DocumentMarkService documentMarkService,
+            IOptions<TimestamperConfig> timestamperConfig,
+            XadesOptionsService xadesOptionsService,
+            XadesOptionsRepository xadesOptionsRepository,
+            XmlNamespaceRepository xmlNamespaceRepository,
+            IAuthenticationSignatureHelper authenticationSignatureHelper,
+            UserService userService,
+            ElectronicSignatureModeService electronicSignatureModeService,
+            IdentifierHandlerProvider identifierHandlerProvider,
+            SocialNameFormatter socialNameFormatter,
+            IOptions<AppGeneralConfig> generalConfig,
+            PkiMarkHelper pkiMarkHelper,
+            IOptions<HealthDocumentConfig> healthDocumentConfig,
+            SubscriptionService subscriptionService,
+            FlowActionService flowActionService,
+            SubscriptionRepository subscriptionRepository,
+            IOptions<TrustServicesConfig> trustServicesConfig,
+            ITrustServicesManager trustServicesManager,
+            IOptions<CloudhubOptions> cloudhubConfig,
+            ICloudhubService cloudhubService,
+            ILogger<CloudhubPrivateKey> cloudhubPrivateKeyLogger,
+            CloudSignatureSessionService cloudSignatureSessionService,
+            ITrustArbitratorServiceFactory trustArbitratorServiceFactory,
+            IOptions<SignatureTypesConfig> signatureTypesConfig,
+            SecurityContextRepository securityContextRepository,
+            FlowActionRepository flowActionRepository,
+            DocumentRepository documentRepository,
+            IOptions<AppGeneralConfig> appGeneralConfig,
+            IOptions<IdentifierScopeConfig> identifierScopeConfig,
+            ITimestampRequesterFactory timestampRequesterFactory)
+        {
+            this.timestampRequesterFactory = timestampRequesterFactory;
+            this.logger = logger;
+            this.mc = mc;
+            this.blobStorage = blobStorage;
+            this.exception = exception;
+            this.visualRepresentationConfig = visualRepresentationConfig;
+            this.signatureImageService = signatureImageService;
+            this.signatureServiceLocalizer = signatureServiceLocalizer;
+            this.settingService = settingService;
+            this.arbitratorService = arbitratorService;
+            this.dbContext = dbContext;
+            this.timeService = timeService;
+            this.ampliaConfig = ampliaConfig;
+            this.ampliaService = ampliaService;
+            this.documentMarkService = documentMarkService;
+            // Some options are unwrapped once here while others keep IOptions and are read through
+            // .Value at use. Both generalConfig and appGeneralConfig hold AppGeneralConfig.
+            this.timestamperConfig = timestamperConfig.Value;
+            this.xadesOptionsService = xadesOptionsService;
+            this.xadesOptionsRepository = xadesOptionsRepository;
+            this.xmlNamespaceRepository = xmlNamespaceRepository;
+            this.authenticationSignatureHelper = authenticationSignatureHelper;
+            this.userService = userService;
+            this.electronicSignatureModeService = electronicSignatureModeService;
+            this.identifierHandlerProvider = identifierHandlerProvider;
+            this.socialNameFormatter = socialNameFormatter;
+            this.generalConfig = generalConfig;
+            this.pkiMarkHelper = pkiMarkHelper;
+            this.healthDocumentConfig = healthDocumentConfig;
+            this.subscriptionService = subscriptionService;
+            this.flowActionService = flowActionService;
+            this.subscriptionRepository = subscriptionRepository;
+            this.trustServicesConfig = trustServicesConfig;
+            this.trustServicesManager = trustServicesManager;
+            this.cloudhubConfig = cloudhubConfig;
+            this.cloudhubService = cloudhubService;
+            this.cloudhubPrivateKeyLogger = cloudhubPrivateKeyLogger;
+            this.cloudSignatureSessionService = cloudSignatureSessionService;
+            this.trustArbitratorServiceFactory = trustArbitratorServiceFactory;
+            this.securityContextRepository = securityContextRepository;
+            this.flowActionRepository = flowActionRepository;
+            this.documentRepository = documentRepository;
+            this.signatureTypesConfig = signatureTypesConfig.Value;
+            this.appGeneralConfig = appGeneralConfig.Value;
+            this.identifierScopeConfig = identifierScopeConfig.Value;
+        }
+
+        /// <summary>
+        /// Decides whether a visible mark goes on the PDF. The order of checks matters: the
+        /// subscription switch overrides everything, including an explicit mark. An explicit mark
+        /// always wins over the automatic-positioning settings. Only automatic placement returns a
+        /// sheet page and reserved areas. Reserved areas stay null without a flow action.
+        /// </summary>
+        private async Task<(bool shouldIncludeVisualRepresentation, int? sheetFirstPage, List<ReservedMarkArea> reservedMarks)> resolveVisualRepresentationAsync(
+            DocumentMarkDto signatureMark,
+            bool disableAutomaticSignaturePositioning = false,
+            Guid? subscriptionId = null,
+            FlowAction flowAction = null)
+        {
+            var visualRepresentationEnabled = await subscriptionService.GetVisualRepresentationEnabledAsync(subscriptionId);
+            if (!visualRepresentationEnabled)
+            {
+                return (false, null, null);
+            }
+
+            // The caller chose where the mark goes, so no sheet page or reserved areas are needed.
+            if (signatureMark is not null)
+            {
+                return (true, null, null);
+            }
+
+            // This only blocks automatic placement. An explicit mark was already accepted above.
+            if (disableAutomaticSignaturePositioning)
+            {
+                return (false, null, null);
+            }
+
+            AutomaticSignaturePositioningModes? markAutomaticSignaturePositioning = null;
+            var sheetFirstPage = (int?)null;
+            var sheetPageCount = (int?)null;
+
+            // Selects document's mark settings override
+            if (flowAction != null)
+            {
+                (markAutomaticSignaturePositioning, sheetFirstPage, sheetPageCount) = await documentRepository.SelectAutomaticSignaturePositioningAsync(flowAction.DocumentId);
+            }
+
+            // A document-level mode from the flow action is passed in here. It stays null when
+            // there is no flow action or the document has no override.
+            var automaticSignaturePositioning = await subscriptionService.GetAutomaticSignaturePositioningAsync(subscriptionId, markAutomaticSignaturePositioning);
+
+            if (automaticSignaturePositioning == AutomaticSignaturePositioningModes.Disabled)
+            {
+                return (false, null, null);
+            }
+
+            var reservedMarks = flowAction != null
+                ? await documentMarkService.GetReservedMarkAreasAsync(flowAction.DocumentId)
+                : null;
+
+            return (true, SignatureSheetService.FootnotePage(sheetFirstPage, sheetPageCount), reservedMarks);
+        }
+
+        public async Task<StartSignatureResponse> StartSignatureAsync(
+            MemoryStream file,
+            string mimeType,
+            PKCertificate pkCert,
+            User user,
+            SignatureImage signatureImage,
+            DocumentMarkDto signatureMark,
+            SignatureCallbackArgument callbackArgument,
+            bool isFirstSignature,
+            int? userTimeZoneOffset,
+            int? numberOfExtraPagesToNotarize = null,
+            bool isAuthentication = false,
+            Guid? attributeCertificateId = null,
+            FlowAction flowAction = null,
+            AuthenticationProfile authProfile = null,
+            bool forceCadesSignature = false,
+            bool noChangesAfterSignature = false,
+            string title = null,
+            Subscription subscription = null,
+            NotaryTypes? notaryTypes = null,
+            SignatureImageUploadModel signatureImageUpload = null,
+            SignatureTypes signatureType = SignatureTypes.Unknown,
+            Guid? securityContextId = null,
+            bool? timestampEnabled = null)
+        {
+            // Resolved outside the try block, so failures here are not turned into the PDF error
+            // codes below.
+            var trustArbitrator = await getTrustArbitratorAsync(signatureType, securityContextId);
+
+            StartSignatureResponseDto response;
+            try
+            {
+                // The MIME type must equal "application/pdf" exactly; any other spelling falls
+                // through to XML or CAdES. forceCadesSignature skips both the PAdES and XAdES
+                // branches.
+                if (!forceCadesSignature && mimeType == "application/pdf")
+                {
+                    var certName = pkCert.PkiBrazil?.Responsavel ?? pkCert.SubjectDisplayName;
+
+                    PadesVisualRepresentation2 visualRepresentation = null;
+                    var (shouldIncludeVisualRepresentation, sheetFirstPage, reservedMarks) = await resolveVisualRepresentationAsync(
+                        signatureMark,
+                        disableAutomaticSignaturePositioning: noChangesAfterSignature,
+                        subscription?.Id,
+                        flowAction);
+                    // When notaryTypes is set, no visual representation is built here and a null
+                    // one is passed on. Signature marks are ignored in that case as well.
+                    var shouldGenerateVisualRepresentationAutomatically = shouldIncludeVisualRepresentation && notaryTypes == null;
+
+                    if (shouldGenerateVisualRepresentationAutomatically)
+                    {
+                        // The flow action's identifier type for this user takes precedence. The
+                        // type is inferred from the certificate only without a flow action or when
+                        // it yields none.
+                        var identifierType = flowAction?.GetIdentifierTypeForUser(user) ?? identifierHandlerProvider.InferTypeFromCertificate(pkCert);
+                        var identifierHandler = identifierHandlerProvider.GetHandlerOfType(identifierType);
+                        var (auxCompanyIdentifier, auxCompanyName) = identifierHandler.GetCompanyInfoFromPkCertificate(pkCert);
+                        var identifier = new IdentifierDto(identifierHandler.GetIdentifierFromPkCertificate(pkCert), identifierType, false);
+                        // This only affects the visual representation. startPadesSignatureAsync
+                        // always receives flowAction?.Title, which is null without a flow action,
+                        // whatever title the caller passed.
+                        title = flowAction != null ? flowAction.Title : title;
+                        visualRepresentation = await GetSignatureVisualRepresentationAsync(
+                            file, signatureMark, certName, identifier, pkCert.IssuerDisplayName, signatureImage, userTimeZoneOffset, user, numberOfExtraPagesToNotarize, isElectronic: false, isAuthentication, title, authProfile, documentKey: callbackArgument.FastSignatureDocumentKey, companyName: auxCompanyName, companyIdentifier: auxCompanyIdentifier, subscriptionId: subscription?.Id, signatureImageUpload, sheetFirstPage, reservedMarks);
+                    }
+
+                    // visualRepresentation is null when no mark is wanted or notaryTypes is set.
+                    response = await startPadesSignatureAsync(file, pkCert, visualRepresentation, callbackArgument, attributeCertificateId, title: flowAction?.Title, noChangesAfterSignature, isElectronic: false, subscription, trustArbitrator, timestampEnabled);
+                }
+                else if (!forceCadesSignature && MimeTypes.Xml.Contains(mimeType))
+                {
+                    var xadesOptions = flowAction != null
+                        ? await xadesOptionsRepository.SelectByFlowActionIdAsync(flowAction.Id)
+                        : null;
+
+                    response = await startXadesSignatureAsync(file, pkCert, callbackArgument, xadesOptions, subscription, trustArbitrator, timestampEnabled);
+                }
+                else
+                {
+                    // Only the CAdES path records whether this is the first signature. The PAdES
+                    // and XAdES paths leave the callback argument's flag untouched.
+                    callbackArgument.IsFirstSignature = isFirstSignature;
+                    response = await startCadesSignatureAsync(file, pkCert, callbackArgument, subscription, trustArbitrator, timestampEnabled);
+                }
+            }
+            catch (ValidationException vex)
+            {
+                return new StartSignatureResponse
+                {
+                    Success = false,
+                    ValidationResults = mc.ToModel(vex.ValidationResults)
+                };
+            }
+            catch (Exception ex)
+            {
+                // Both the Melsano and iTextSharp exception types are mapped, plus the
+                // append-mode-on-recovered-PDF case, so every malformed-PDF failure gives the same
+                // API error code.
+                if (ex is InvalidPdfException or iTextSharp.text.exceptions.InvalidPdfException || ex.IsAppendModeRequiresRecoveredPdfException())
+                {
+                    logger.LogWarning(ex, $"Invalid PDF while starting a signature");
+                    throw exception.Api(ErrorCodes.InvalidPdfWhileStartingSignature);
+                }
+                if (ex is PasswordProtectedPdfException or iTextSharp.text.pdf.BadPasswordException)
+                {
+                    throw exception.Api(ErrorCodes.PasswordProtectedPdf);
+                }
+
+                // Anything unrecognised is rethrown with its original stack trace.
+                throw;
+            }
+
+            return new StartSignatureResponse
+            {
+                Success = true,
+                Token = response.Token,
+                ToSignHash = response.ToSignHash,
+                DigestAlgorithm = response.DigestAlgorithm.Oid
+            };
+        }
+
+        /// <summary>
+        /// Picks the image in this order: the upload, then the organization image, then the given
+        /// signatureImage, then the user's default. The upload is only used when the organization
+        /// has no image or hasSignatureImage is set.
+        /// </summary>
+        public async Task<(SignatureImage signatureImage, byte[] signatureImageBytes, string signatureImageMimeType)> GetSignatureImageContentAsync(SignatureImage signatureImage, Guid? subscriptionId, SignatureImageUploadModel signatureImageUpload, User user)
+        {
+            var orgImage = await subscriptionService.GetOrganizationSignatureImageAsync(subscriptionId);
+
+            var replaceImage = signatureImageUpload is not null && (orgImage.image == null || orgImage.hasSignatureImage);
+            if (replaceImage)
+            {
+                signatureImage = new SignatureImage
+                {
+                    ImageStorageId = signatureImageUpload.Id,
+                    MimeType = signatureImageUpload.ContentType,
+                    AlignTextOnMiddle = signatureImageUpload.AlignTextOnMiddle,
+                    ShowSignerInformation = signatureImageUpload.ShowSignerInformation
+                };
+
+                // The upload is copied into the signature image folder under the same id, which
+                // becomes ImageStorageId above.
+                await blobStorage.CopyAsync(BlobStorageFolders.Uploads, signatureImageUpload.Id, BlobStorageFolders.SignatureImages, signatureImageUpload.Id);
+            }
+            else if (orgImage.image is not null)
+            {
+                signatureImage = orgImage.image;
+            }
+
+            // Reached only when there is no upload to use, no organization image, and the caller
+            // passed null.
+            if (signatureImage == null)
+            {
+                signatureImage ??= await signatureImageService.GetDefaultSignatureImageAsync(user);
+            }
+
+            var (signatureImageBytes, signatureImageMimeType) = await signatureImageService.GetImageAsync(signatureImage);
+            return (signatureImage, signatureImageBytes, signatureImageMimeType);
+        }
+
+        public async Task<(CompleteSignatureResponse response, CompleteSignatureResponseDto dto)> CompleteSignatureAsync(CompleteSignatureDto dto)
+        {
+            // The token is resolved only when the caller did not already supply the callback
+            // argument.
+            dto.CallbackArgument ??= await getSignatureProcessDataAsync(dto.CallbackArgumentToken);
+
+            // SignedFile is wrapped in a stream only when present; otherwise null is passed.
+            var (response, dto2) = await CompleteSignatureAsync(dto.CallbackArgument, dto.Signature, dto.Document.MimeType, dto.Document.ForceCadesSignature, dto.Document.Subscription, dto.Document.SignatureType, dto.Document.SecurityContextId, dto.Document.TimestampEnabled, dto.SignedFile != null ? new MemoryStream(dto.SignedFile) : null);
+            return (response, dto2);
+        }
+
+        public async Task<(CompleteSignatureResponse response, CompleteSignatureResponseDto dto2)> CompleteSignatureAsync(
+            string token,
+            byte[] signature,
+            string mimeType,
+            bool forceCadesSignature = false,
+            Subscription subscription = null,
+            SignatureTypes signatureType = SignatureTypes.Unknown,
+            Guid? securityContextId = null,
+            bool? timestampEnabled = null,
+            MemoryStream signedFile = null)
+        {
+            // This overload always loads the callback argument from the token.
+            var callbackArgument = await getSignatureProcessDataAsync(token);
+            return await CompleteSignatureAsync(callbackArgument, signature, mimeType, forceCadesSignature, subscription, signatureType, securityContextId, timestampEnabled, signedFile);
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace Melsano.AmpliaRegNg.Api.Devices
+{
+    /// <summary>
+    /// DevicePending is 1 through DeviceDeclined at 4; 0 names no failure.
+    /// </summary>
+    public enum DeviceCompleteEnrollmentFailures
+    {
+        DevicePending = 1,
+        DeviceSuspended,
+        DeviceDisabled,
+        DeviceDeclined
+    }
+}

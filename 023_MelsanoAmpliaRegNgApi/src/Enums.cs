@@ -1,0 +1,225 @@
+using System;
+using Melsano.DataAnnotations;
+
+// ReSharper disable once CheckNamespace
+namespace Melsano.AmpliaRegNg.Api
+{
+    /// <summary>
+    /// Client and server share these numbers and codes, so existing values must stay fixed. A new
+    /// member needs its own number and its own code.
+    /// </summary>
+    public enum ServicePlaceAmbientTypes
+    {
+        [Code("SHARED")]
+        Shared = 1,
+        [Code("DEDICATED")]
+        Dedicated = 2
+    }
+
+    public enum ServicePlaceTypes
+    {
+        [Code("TI")]
+        TechnicalInstallation = 1,
+        [Code("STI")]
+        SecundaryTechnicalInstallation = 2,
+        [Code("PP")]
+        ProvisionalPost = 3,
+        /// <summary>
+        /// "SP" is also the code of SubscriptionAccesItemTypes.ServicePlace, which is 2 there, so
+        /// codes are unique only within one enum.
+        /// </summary>
+        [Code("SP")]
+        ServicePlace = 4
+    }
+
+    public enum StartRevocationFailures
+    {
+        AuthenticationFailed = 1,
+        AlreadyRevoked,
+        NotIssued
+    }
+
+    public enum SubjectAuthenticationFailures
+    {
+        WrongNumberOrSecrets = 1,
+        WrongSecret,
+        OrderLocked
+    }
+
+    public enum SubscriptionAccesItemTypes
+    {
+        [Code("R_AUTH")]
+        RegistrationAuthority = 1,
+        [Code("SP")]
+        ServicePlace = 2,
+        [Code("R_AGENT")]
+        RegistrationAgent = 3,
+        [Code("USER")]
+        User = 4,
+        [Code("EQUIPMENT")]
+        Equipment = 5,
+        [Code("CR")]
+        ComplianceReport = 6,
+        [Code("STB")]
+        SignatoryTradeBoard = 7,
+        [Code("EA")]
+        ExpirationAlert = 8,
+        [Code("DASHBOARD")]
+        Dashboard = 9,
+        [Code("ACI_R")]
+        AciReport = 10,
+        [Code("REQUEST_R")]
+        RequestReport = 11,
+        [Code("EMISSION_R")]
+        EmissionReport = 12,
+        [Code("QUANTITY_R")]
+        QuantityReport = 13,
+        [Code("REVOCATION_R")]
+        RevocationReport = 14,
+        [Code("MC")]
+        ManualCapture = 15,
+        [Code("EVENT_N")]
+        EventNotification = 16,
+        [Code("EV")]
+        ExternalValidation = 17,
+        [Code("FD")]
+        FiscalDocument = 18,
+        /// <summary>
+        /// USER_ and DASHBOARD_ are codes separate from USER and DASHBOARD, with their own numbers
+        /// 19 and 21.
+        /// </summary>
+        [Code("USER_")]
+        User_ = 19,
+        [Code("RENOVATION")]
+        Renovation = 20,
+        [Code("DASHBOARD_")]
+        Dashboard_ = 21,
+        [Code("OC")]
+        OrderControl = 22,
+        [Code("SALES_R")]
+        SalesReport = 23,
+    }
+
+    /// <summary>
+    /// These numbers line up with SubscriptionStatus only for 1 to 3. AccreditationApprove is 4,
+    /// where status 4 is AccreditationCanceled, so map by name.
+    /// </summary>
+    public enum SubscriptionActionTypes
+    {
+        Enable = 1,
+        Disable,
+        Suspend,
+        AccreditationApprove,
+        AccreditationCancel
+    }
+
+    public enum SubscriptionStatus
+    {
+        [Code("ENE")]
+        Enabled = 1,
+        [Code("DIS")]
+        Disabled,
+        [Code("SUS")]
+        Suspended,
+        [Code("ACA")]
+        AccreditationCanceled,
+        [Code("ACC")]
+        Accreditation
+    }
+    
+    public enum SubscriptionTypes
+    {
+        /// <summary>
+        /// ServicePlace is 0, the default, so an unset field reads as ServicePlace.
+        /// </summary>
+        ServicePlace = 0,
+        RegistrationAuthority = 1,
+        CertificationAuthority = 2
+    }
+    
+    public enum TrainingType
+    {
+        [Code("PRESENTIAL")]
+        Presential = 1,
+        [Code("Online")]
+        Online
+    }
+    
+    public enum UpdateUserSubAccessFailure
+    {
+        HasRoleConflict = 0,
+        CannotRemoveLastCoordinator,
+        CannotHaveMultipleCoordinators
+    }
+
+    /// <summary>
+    /// InvalidCsr and BadKeySize are 1 and 2 here and in StartCertificateIssuingFailures.
+    /// </summary>
+    public enum UploadCsrFailures
+    {
+        InvalidCsr = 1,
+        BadKeySize,
+        CertificateAlreadyIssued
+    }
+
+    public enum VideoConferenceActionSteps
+    {
+        /// <summary>
+        /// Kept so that ImageCapture stays 2. The error flag makes any use of Agreement fail to
+        /// compile.
+        /// </summary>
+        [Obsolete("The videoconference no longer has an agreement step. Use Key instead", true)]
+        [Code("AGREE")]
+        Agreement = 1,
+
+        [Code("IMGC")]
+        ImageCapture,
+
+        [Code("LIVEN")]
+        Liveness,
+
+        [Code("KEY")]
+        Key
+    }
+
+    public enum VoterTitleTypes
+    {
+        [Code("BR")]
+        Brazilian = 1,
+        [Code("NTF")]
+        NoTitleForeigner,
+        [Code("NTBRA91")]
+        NoTitleBrazilianArt91
+    }
+
+    public enum WaitingResourcesReasons
+    {
+        Videoconference,
+        PSBio,
+        DocumentValidation
+    }
+
+    public enum WebhookAuthenticationTypes
+    {
+        /// <summary>
+        /// NoAuth is 0, so settings with this field unset mean no authentication.
+        /// </summary>
+        NoAuth,
+        Basic,
+        Bearer,
+        ApiKey,
+        CustomAuthorizationHeader
+    }
+
+    public enum WebhookEventTypes
+    {
+        [Code("ORD_SCH")]
+        OrderStatusChanged = 1,
+        [Code("OR_VIC")]
+        OrderVideoIdentificationCompleted,
+        [Code("OR_PVC")]
+        OrderPreValidationCompleted,
+        [Code("OR_VCA")]
+        OrderVideoConferenceAllowed
+    }
+}

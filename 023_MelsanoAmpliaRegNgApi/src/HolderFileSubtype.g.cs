@@ -1,0 +1,69 @@
+namespace Melsano.AmpliaRegNg.Api
+{
+    /// <summary>
+    /// Holder file subtypes, linked to holder-supplied sub-documents related to a certification order
+    /// </summary>
+    public enum HolderFileSubtypes
+    {
+        /// <summary>
+        /// RG document
+        /// </summary>
+        [DataAnnotations.Code("RG")]
+        Rg = 1,
+        /// <summary>
+        /// CNH document
+        /// </summary>
+        [DataAnnotations.Code("CNH")]
+        Cnh = 2,
+        /// <summary>
+        /// DNI document
+        /// </summary>
+        [DataAnnotations.Code("DNI")]
+        Dni = 3,
+        /// <summary>
+        /// CTPS document
+        /// </summary>
+        [DataAnnotations.Code("CTPS")]
+        CTPS = 4,
+        /// <summary>
+        /// Passport
+        /// </summary>
+        [DataAnnotations.Code("PAS")]
+        Passport = 5,
+        /// <summary>
+        /// RNE document
+        /// </summary>
+        [DataAnnotations.Code("RNE")]
+        RNE = 6,
+        /// <summary>
+        /// CIN document
+        /// </summary>
+        [DataAnnotations.Code("CNI")]
+        CIN = 7,
+        /// <summary>
+        /// OAB document
+        /// </summary>
+        [DataAnnotations.Code("OAB")]
+        OAB = 8,
+        /// <summary>
+        /// CRC document
+        /// </summary>
+        [DataAnnotations.Code("CRC")]
+        CRC = 9,
+        /// <summary>
+        /// CRM document
+        /// </summary>
+        [DataAnnotations.Code("CRM")]
+        CRM = 10,
+        /// <summary>
+        /// Professional license including OAB, CRC, CRM and all the other professional license documents to be delivered by the holder
+        /// </summary>
+        [DataAnnotations.Code("PROFLIC")]
+        ProfessionalLicense = 11,
+        /// <summary>
+        /// Undefined document (may have no image)
+        /// </summary>
+        [DataAnnotations.Code("UNDEF")]
+        Undefined = 12,
+    }
+}

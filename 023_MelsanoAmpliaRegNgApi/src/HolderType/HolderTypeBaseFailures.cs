@@ -1,0 +1,10 @@
+namespace Melsano.AmpliaRegNg.Api.HolderType
+{
+    /// <summary>
+    /// There is only one failure, numbered 1; 0 names none.
+    /// </summary>
+    public enum HolderTypeBaseFailures
+    {
+        ConflictingHolderType = 1
+    }
+}

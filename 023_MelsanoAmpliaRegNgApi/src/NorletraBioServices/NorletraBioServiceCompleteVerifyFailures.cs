@@ -1,0 +1,11 @@
+namespace Melsano.AmpliaRegNg.Api.NorletraBioServices
+{
+    /// <summary>
+    /// Numbering starts at 1.
+    /// </summary>
+    public enum NorletraBioServiceCompleteVerifyFailures
+    {
+        NoMatch = 1,
+        InvalidFinger
+    }
+}

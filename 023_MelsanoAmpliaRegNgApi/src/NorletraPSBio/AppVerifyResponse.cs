@@ -1,0 +1,9 @@
+namespace Melsano.AmpliaRegNg.Api.NorletraPSBio
+{
+    /// <summary>
+    /// Empty response.
+    /// </summary>
+    public class AppVerifyResponse
+    {
+    }
+}

@@ -1,0 +1,22 @@
+using System.Runtime.Serialization;
+
+namespace Melsano.AmpliaRegNg.Api.NorletraPSBio
+{
+    /// <summary>
+    /// Duplicate is 5 here but 7 in BiometricAuthenticationStatusTypes, though both use the same
+    /// text.
+    /// </summary>
+    public enum BodyPartStatus
+    {
+        [EnumMember(Value = "AVAILABLE")]
+        Available = 1,
+        [EnumMember(Value = "UNAVAILABLE")]
+        Unavailable,
+        [EnumMember(Value = "MISSING")]
+        Missing,
+        [EnumMember(Value = "LOW_QUALITY")]
+        LowQuality,
+        [EnumMember(Value = "DUPLICATE")]
+        Duplicate
+    }
+}

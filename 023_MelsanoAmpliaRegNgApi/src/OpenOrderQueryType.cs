@@ -1,0 +1,21 @@
+namespace Melsano.AmpliaRegNg.Api
+{
+    /// <summary>
+    /// Open order query types
+    /// </summary>
+    public enum OpenOrderQueryType
+    {
+        /// <summary>
+        /// Validations in progress
+        /// </summary>
+        InValidation = 1,
+        /// <summary>
+        /// Waiting for validation or confirmation
+        /// </summary>
+        Pending = 2,
+        /// <summary>
+        /// Waiting for issue or revocation
+        /// </summary>
+        Other = 3
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+
+namespace Melsano.AmpliaRegNg.Api.Orders
+{
+    /// <summary>
+    /// Holds the new order's id and number.
+    /// </summary>
+    public class OrderCreateResponse
+    {
+        public Guid Id { get; set; }
+        public string Number { get; set; }
+    }
+}

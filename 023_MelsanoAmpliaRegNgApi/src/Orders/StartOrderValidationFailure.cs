@@ -1,0 +1,10 @@
+namespace Melsano.AmpliaRegNg.Api.Orders
+{
+    /// <summary>
+    /// Has a single failure, with value 0.
+    /// </summary>
+    public enum StartOrderValidationFailure
+    {
+        OrderNotFound = 0
+    }
+}

@@ -1,0 +1,43 @@
+using Melsano.DataAnnotations;
+
+namespace Melsano.AmpliaRegNg.Api
+{
+    /// <summary>
+    /// Why an OTP was issued. VideoconferenceInvite (3, code VCI) is kept only to build the right
+    /// notification. Per its obsolete message, every other check should use Videoconference (2).
+    /// The attribute only raises a compile-time warning.
+    /// </summary>
+    public enum OtpPurposes
+    {
+        /// <summary>
+        /// The OTP is used to gain access to, or notification of, a video identification process.
+        /// </summary>
+        [Code("VI")]
+        VideoIdentification = 1,
+
+        /// <summary>
+        /// The OTP is used to gain access to, or notification of, a videoconference.
+        /// </summary>
+        [Code("VC")]
+        Videoconference = 2,
+
+        /// <summary>
+        /// The OTP is used to gain access to, or notification of, a videoconference. (This is the same as <see cref="Videoconference"/> it is deprecated)
+        /// </summary>
+        [Code("VCI")]       
+        [System.Obsolete("This should only be used for create correct notification, all other cases and checks shoud use Videoconference instead")]
+        VideoconferenceInvite = 3,
+
+        /// <summary>
+        /// The OTP is used to gain access to, or notification of, a holder email validation process.
+        /// </summary>
+        [Code("HEV")]
+        HolderEmailValidation = 4,
+
+        /// <summary>
+        /// Holder email verification to online issuance
+        /// </summary>
+        [Code("OI")]
+        OnlineIssuance = 5
+    }
+}

@@ -1,0 +1,12 @@
+namespace Melsano.AmpliaRegNg.Api.Otps
+{
+    /// <summary>
+    /// Numbering starts at 1.
+    /// </summary>
+    public enum ValidateOtpFailures
+    {
+        Invalid = 1,
+        Wrong,
+        Expired
+    }
+}

@@ -1,0 +1,22 @@
+using Melsano.DataAnnotations;
+
+namespace Melsano.AmpliaRegNg.Api
+{
+    /// <summary>
+    /// Paraguay holder document types
+    /// </summary>
+    public enum ParaguayDocumentTypes
+    {
+        /// <summary>
+        /// Cédula de Identidad
+        /// </summary>
+        [Code("CI")]
+        CedulaDeIdentidad = 1,
+
+        /// <summary>
+        /// Pasaporte
+        /// </summary>
+        [Code("PAS")]
+        Pasaporte = 2
+    }
+}

@@ -1,0 +1,42 @@
+using Melsano.DataAnnotations;
+
+namespace Melsano.AmpliaRegNg.Api
+{
+    /// <summary>
+    /// Why a PEP file import failed. Superseded (5) marks an error that yields to one found
+    /// earlier, so it says nothing about the file on its own.
+    /// </summary>
+    public enum PepImportFailures
+    {
+        /// <summary>
+        /// Error reading CSV
+        /// </summary>
+        [Code("ERC")]
+        ErrorReadingCsv = 1,
+        /// <summary>
+        /// Required field not found
+        /// </summary>
+        [Code("RFN")]
+        RequiredFieldsNotFound = 2,
+        /// <summary>
+        /// No records found on the input file
+        /// </summary>
+        [Code("NRF")]
+        NoRecordsFound = 3,
+        /// <summary>
+        /// A field exceeds it's maximum length
+        /// </summary>
+        [Code("FML")]
+        FieldExceedsMaxLength = 4,
+        /// <summary>
+        /// Error superseded by another that was found earlier in the processing.
+        /// </summary>
+        [Code("SUP")]
+        Superseded = 5,
+        /// <summary>
+        /// An Unexpected error
+        /// </summary>
+        [Code("UNE")]
+        UnexpectedError = 6,
+    }
+}

@@ -1,0 +1,463 @@
+namespace Melsano.AmpliaRegNg.Api
+{
+    /// <summary>
+    /// The permissions that can be granted to users
+    /// </summary>
+    public enum Permissions
+    {
+        /// <summary>
+        /// Allows read access to resources governed by this application
+        /// </summary>
+        Read = 1,
+
+        /// <summary>
+        /// Allows write access to resources governed by this application
+        /// </summary>
+        Write = 2,
+
+        /// <summary>
+        /// Allows managing registration agents
+        /// </summary>
+        ManageAgents = 3,
+
+        /// <summary>
+        /// Allows access to the hangfire interface
+        /// </summary>
+        HangfireAccess = 4,
+
+        /// <summary>
+        /// Allows use of CPF lookup API
+        /// </summary>
+        Lookup = 5,
+
+        /// <summary>
+        /// Allows viewing child roles
+        /// </summary>
+        ViewChildRoles = 6,
+
+        /// <summary>
+        /// Allows managing contact webhooks
+        /// </summary>
+        ContactWebhooks = 7,
+
+        /// <summary>
+        /// Allows editing other users
+        /// </summary>
+        EditUsers = 8,
+
+        /// <summary>
+        /// Allows viewing the history of agent events
+        /// </summary>
+        ViewAgentEvents = 9,
+
+        /// <summary>
+        /// Allows viewing the history of agent action events
+        /// </summary>
+        ViewAgentActions = 10,
+
+        /// <summary>
+        /// Allows viewing the history of subscription events
+        /// </summary>
+        ViewSubscriptionEvents = 11,
+
+        /// <summary>
+        /// Allows viewing the history of invites
+        /// </summary>
+        ViewInvites = 12,
+
+        /// <summary>
+        /// Allows viewing the list of users
+        /// </summary>
+        ViewUsers = 13,
+
+        /// <summary>
+        /// Allows viewing the list of applications
+        /// </summary>
+        ViewApplications = 14,
+
+        /// <summary>
+        /// Allows validation of certificate order
+        /// </summary>
+        ValidateOrder = 15,
+
+        /// <summary>
+        /// Allows confirmation of certificate order
+        /// </summary>
+        ConfirmOrder = 16,
+
+        /// <summary>
+        /// Allows registration agent to manage order
+        /// </summary>
+        ViewManagement = 17,
+
+        /// <summary>
+        /// Allows registration agent to view operation
+        /// </summary>
+        ViewOperation = 18,
+
+        /// <summary>
+        /// Allows viewing of reports
+        /// </summary>
+        ViewReports = 19,
+
+        /// <summary>
+        /// Allows enrolling device
+        /// </summary>
+        EnrollDevice = 20,
+
+        /// <summary>
+        /// Allows sign via device
+        /// </summary>
+        AuthenticateDevice = 21,
+
+        /// <summary>
+        /// Allows viewing order details
+        /// </summary>
+        ViewOrders = 22,
+
+        /// <summary>
+        /// Allows revoking of certificate order
+        /// </summary>
+        RevokeOrder = 23,
+
+        /// <summary>
+        /// Management crypto device api
+        /// </summary>
+        ManageDevice = 24,
+
+        /// <summary>
+        /// View crypto device api
+        /// </summary>
+        ViewDevice = 25,
+
+        /// <summary>
+        /// Allows creating a new certificate order for a pre approved certificate
+        /// </summary>
+        CreatePreApprovedOrder = 26,
+
+        /// <summary>
+        /// Allows the retrieval of videoconference events notifications
+        /// </summary>
+        NotifyVideoConferenceEvents = 27,
+
+        /// <summary>
+        /// Allows view registration agents
+        /// </summary>
+        ViewRegistrationAgents = 28,
+
+        /// <summary>
+        /// Allows manage registration agents
+        /// </summary>
+        ManageRegistrationAgents = 29,
+
+        /// <summary>
+        /// Allows view certificate type
+        /// </summary>
+        ViewCertificateType = 30,
+
+        /// <summary>
+        /// Allows manage certificate type
+        /// </summary>
+        ManageCertificateType = 31,
+
+        /// <summary>
+        /// Allows view certification authority
+        /// </summary>
+        ViewCertificationAuthority = 32,
+
+        /// <summary>
+        /// Allows manage certification authority
+        /// </summary>
+        ManageCertificationAuthority = 33,
+
+        /// <summary>
+        /// Allows view registration authority
+        /// </summary>
+        ViewRegistrationAuthority = 34,
+
+        /// <summary>
+        /// Allows manage registration authority
+        /// </summary>
+        ManageRegistrationAuthority = 35,
+
+        /// <summary>
+        /// Allows view registration place
+        /// </summary>
+        ViewServicePlace = 36,
+
+        /// <summary>
+        /// Allows manage registration place
+        /// </summary>
+        ManageServicePlace = 37,
+
+        /// <summary>
+        /// Allows to send instructions to the holder to issue the certificate
+        /// </summary>
+        SendCertificateIssueInstructions = 38,
+
+        /// <summary>
+        /// Allows to remove the order lock
+        /// </summary>
+        UnlockOrder = 39,
+
+        /// <summary>
+        /// Allows to unlink confirmation users from the order
+        /// </summary>
+        UnlinkConfirmation = 40,
+
+        /// <summary>
+        /// Allows to unlink confirmation users from the order without the reauthentication
+        /// </summary>
+        ForceUnlinkConfirmation = 41,
+
+        /// <summary>
+        /// Allows to get a protected (encrypted) key 1
+        /// </summary>
+        GetProtectedIssueKeyOne = 42,
+
+        /// <summary>
+        /// Allows to manage order
+        /// </summary>
+        ManageOrder = 43,
+
+        /// <summary>
+        /// Allows to manage users
+        /// </summary>
+        ManageUsers = 44,
+
+        /// <summary>
+        /// Allows to get a protected (encrypted) key 1 in validation state
+        /// </summary>
+        GetValidationProtectedIssueKeyOne = 45,
+
+        /// <summary>
+        /// Allows to issue certificate with invalid captcha
+        /// </summary>
+        IssueCertificateWithoutCaptcha = 46,
+
+        /// <summary>
+        /// Allows manage holder type
+        /// </summary>
+        ManageHolderType = 47,
+
+        /// <summary>
+        /// Allows edit holder order on customer account screen
+        /// </summary>
+        EditOrderCustomerAccount = 48,
+
+        /// <summary>
+        /// Allows to view customer account data
+        /// </summary>
+        ViewCustomerAccount = 49,
+
+        /// <summary>
+        /// Allows to manage customer account data
+        /// </summary>
+        ManageCustomerAccount = 50,
+
+        /// <summary>
+        /// Allows do Serpro cnpj enterprise query
+        /// </summary>
+        QuerySerproCnpjEnterprise = 51,
+
+        /// <summary>
+        /// Allows do Rfb query
+        /// </summary>
+        QueryRfb = 52,
+
+        /// <summary>
+        /// Allows to unlink validation users from the order without the reauthentication
+        /// </summary>
+        ForceUnlinkValidation = 53,
+
+        /// <summary>
+        /// Allows to unlink validation users from the order
+        /// </summary>
+        UnlinkValidation = 54,
+
+        /// <summary>
+        /// Allows performing BioAC query
+        /// </summary>
+        PerformBiometricsBioACQuery = 55,
+
+        /// <summary>
+        /// Allows to retrieve BioPS events notifications
+        /// </summary>
+        NotifyPSBioEvents = 56,
+
+        /// <summary>
+        /// Allows to evaluate biometrics
+        /// </summary>
+        EvaluateBiometrics = 57,
+
+        /// <summary>
+        /// Allows to view SAF from a certificate order
+        /// </summary>
+        ViewSaf = 58,
+
+        /// <summary>
+        /// Allows to manage SAF and tax id association
+        /// </summary>
+        ManageSaf = 59,
+
+        /// <summary>
+        /// Allows to check if a holder has an Norletra Biometric enrollment
+        /// </summary>
+        CheckBioEnrollment = 60,
+
+        /// <summary>
+        /// Allows to view certificate order status transitions
+        /// </summary>
+        ViewOrderStatusTransitions = 61,
+
+        /// <summary>
+        /// Allows to cancel a certificate order
+        /// </summary>
+        CancelOrder = 62,
+
+        /// <summary>
+        /// Allows to suspect a certificate order
+        /// </summary>
+        SuspectOrder = 63,
+
+        /// <summary>
+        /// Allows to unsuspect an automatic SAF suspected certificate order
+        /// </summary>
+        UnsuspectAutomaticSafOrder = 64,
+
+        /// <summary>
+        /// Allows to view webhook notifications
+        /// </summary>
+        ViewWebhookNotifications = 65,
+
+        /// <summary>
+        /// Allows manage daily reports
+        /// </summary>
+        ManageDailyReports = 66,
+
+        /// <summary>
+        /// Allows view daily reports
+        /// </summary>
+        ViewDailyReports = 67,
+
+        /// <summary>
+        /// Allows request document validation notifications
+        /// </summary>
+        NotifyDocumentValidationsEvents = 68,
+
+        /// <summary>
+        /// Allows enroll biometrics
+        /// </summary>
+        EnrollBiometrics = 69,
+
+        /// <summary>
+        /// Allows authenticate biometrics
+        /// </summary>
+        AuthenticateBiometrics = 70,
+
+        /// <summary>
+        /// Allows approve biometrics
+        /// </summary>
+        ApproveBiometrics = 71,
+
+        /// <summary>
+        /// Allows to authenticate registration agent certificate
+        /// </summary>
+        AuthenticateRegistrationAgentCertificate = 72,
+
+        /// <summary>
+        /// Allows to approve a certificate
+        /// </summary>
+        ApproveCertificate = 73,
+
+        /// <summary>
+        /// Allows to upload registration agent certificate
+        /// </summary>
+        UploadRegistrationAgentCertificate = 74,
+
+        /// <summary>
+        /// Allows to confirm an order as a certification authority coordinator
+        /// </summary>
+        AllowCertificationAuthorityConfirmation = 75,
+
+        /// <summary>
+        /// Allows to view CAR reports
+        /// </summary>
+        ViewCarReports = 76,
+
+        /// <summary>
+        /// Allows to view orders summary report
+        /// </summary>
+        ViewOrdersReport = 77,
+
+        /// <summary>
+        /// Allows to view order transaction report
+        /// </summary>
+        ViewOrderTransactionsReport = 78,
+
+        /// <summary>
+        /// Allows to view personal orders
+        /// </summary>
+        ViewSelfOrders = 79,
+
+        /// <summary>
+        /// Allows to remove an alert flag
+        /// </summary>
+        UnflagAlert = 80,
+
+        /// <summary>
+        /// Allows to view issuance alerts
+        /// </summary>
+        ViewAlerts = 81,
+
+        /// <summary>
+        /// Allows to use the coordinator can force the approval
+        /// </summary>
+        AllowForceApprove = 82,
+
+        /// <summary>
+        /// Allows to view root configuration
+        /// </summary>
+        ViewRootConfiguration = 83,
+
+        /// <summary>
+        /// Allows to manage root configuration
+        /// </summary>
+        ManageRootConfiguration = 84,
+
+        /// <summary>
+        /// Allows to fillin pre video identification information
+        /// </summary>
+        FillPreVideoIdentificationInformation = 85,
+
+        /// <summary>
+        /// Allows to upload PEP files
+        /// </summary>
+        ManagePep = 86,
+
+        /// <summary>
+        /// Allows to see the private key extraction audit report
+        /// </summary>
+        ViewDeviceAuditReport = 87,
+
+        /// <summary>
+        /// Allows to release face authentication attempts
+        /// </summary>
+        ReleaseFaceAuthenticationAttempts = 88,
+
+        /// <summary>
+        /// Allows to view PEP names
+        /// </summary>
+        ViewPepNames = 89,
+
+        /// <summary>
+        /// Allows to change order issue type
+        /// </summary>
+        ChangeOrderIssueType = 90,
+
+        /// <summary>
+        /// Allows to release pre-validation attempts
+        /// </summary>
+        ReleasePreValidationAttempts = 91,
+    }
+}

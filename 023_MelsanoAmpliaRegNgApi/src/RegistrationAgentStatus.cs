@@ -1,0 +1,23 @@
+using Melsano.DataAnnotations;
+
+namespace Melsano.AmpliaRegNg.Api
+{
+    /// <summary>
+    /// Starts at 0, so an unset status reads as Enabled, code ENE.
+    /// </summary>
+    public enum RegistrationAgentStatus
+    {
+        [Code("ENE")]
+        Enabled = 0,
+        [Code("DIS")]
+        Disabled = 1,
+        [Code("PEN")]
+        Pending = 2,
+        [Code("SUS")]
+        Suspended = 3,
+        [Code("CAN")]
+        Canceled = 4,
+        [Code("REGPEN")]
+        RegulationPending = 5
+    }
+}

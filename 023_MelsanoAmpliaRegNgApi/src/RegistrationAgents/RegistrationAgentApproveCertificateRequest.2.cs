@@ -1,0 +1,14 @@
+using DataAnnotations = System.ComponentModel.DataAnnotations;
+
+namespace Melsano.AmpliaRegNg.Api.RegistrationAgents
+{
+    /// <summary>
+    /// Approving a certificate requires a description of up to 500 characters.
+    /// </summary>
+    public class RegistrationAgentApproveCertificateRequest
+    {
+        [DataAnnotations.MaxLength(500)]
+        [DataAnnotations.Required]
+        public string Description { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace Melsano.AmpliaRegNg.Api.RegistrationAgents
+{
+    public class UpdateRegistrationAgentCertificateResponse : FailableResponse<UpdateRegistrationAgentCertificateFailures>
+    {
+    }
+}

@@ -1,0 +1,12 @@
+namespace Melsano.AmpliaRegNg.Api
+{
+    /// <summary>
+    /// Starts at 0, so an unset search type means Query.
+    /// </summary>
+    public enum SafSearchTypes
+    {
+        Query = 0,
+        Top = 1,
+        OrderData = 2
+    }
+}

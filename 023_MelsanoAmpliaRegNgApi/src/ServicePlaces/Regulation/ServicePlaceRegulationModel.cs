@@ -1,0 +1,15 @@
+#nullable enable
+namespace Melsano.AmpliaRegNg.Api.ServicePlaces.Regulation;
+
+/// <summary>
+/// Response shape of ServicePlaceRegulationRequest; every field may be null.
+/// </summary>
+public class ServicePlaceRegulationModel
+{
+	public string? OfficeNumber { get; set; }
+	public DateTime? Date { get; set; }
+	public RegulationSenderEntityTypes? SenderEntity { get; set; }
+	public string? ProcessNumber { get; set; }
+	public bool? IsDeferred { get; set; }
+	public string? Note { get; set; }
+}

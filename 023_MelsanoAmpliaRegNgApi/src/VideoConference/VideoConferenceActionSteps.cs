@@ -1,0 +1,3 @@
+namespace Melsano.AmpliaRegNg.Api.VideoConference
+{
+}

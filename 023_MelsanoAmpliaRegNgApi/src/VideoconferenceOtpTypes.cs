@@ -1,0 +1,16 @@
+using System.ComponentModel.DataAnnotations;
+using Melsano.Spa.Api.Support;
+using Melsano.Spa.Api.Validation;
+
+namespace Melsano.AmpliaRegNg.Api
+{
+    public enum VideoconferenceOtpTypes
+    {
+        /// <summary>
+        /// None is 0, the default when no channel is set.
+        /// </summary>
+        None = 0,
+        Sms = 1,
+        Email = 2
+    }
+}

@@ -1,0 +1,10 @@
+namespace Melsano.TelreTo.Api.Account
+{
+	/// <summary>
+	/// Current account settings.
+	/// </summary>
+	public class AccountSettingsModel
+	{
+		public bool StoreTransactionDetails { get; set; }
+	}
+}

@@ -1,0 +1,8 @@
+namespace Melsano.Psc.Api.ManagedCertificates {
+    /// <summary>
+    /// Starts at 1, so an unset value of 0 matches no failure reason.
+    /// </summary>
+    public enum ConfirmSmsAuthNumberChangeFailures {
+        WrongCode = 1
+    }
+}

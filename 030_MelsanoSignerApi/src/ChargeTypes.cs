@@ -1,0 +1,17 @@
+using Melsano.DataAnnotations;
+
+namespace Melsano.Signer.Api
+{
+    /// <summary>
+    /// Sent as member names in JSON; renaming a member changes payloads.
+    /// </summary>
+    [Newtonsoft.Json.JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
+    public enum ChargeTypes
+    {
+        [Code("BGP")]
+        BillingPlan,
+
+        [Code("ADC")]
+        AdditionalCharge
+    }
+}

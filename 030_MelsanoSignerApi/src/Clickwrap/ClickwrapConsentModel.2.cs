@@ -1,0 +1,7 @@
+namespace Melsano.Signer.Api.Clickwrap
+{
+    public class ClickwrapConsentModel
+    {
+        public string Version { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using Melsano.DataAnnotations;
+
+namespace Melsano.Signer.Api
+{
+    /// <summary>
+    /// BRL is the only member and, being zero, the default value.
+    /// </summary>
+    public enum CurrencyTypes
+    {
+        [Code("BRL")]
+        BRL,
+    }
+}

@@ -1,0 +1,34 @@
+namespace Melsano.Signer.Api
+{
+    /// <summary>
+	/// Define the <see cref="DocumentBatchAction.Type"/> field of a document batch action.
+    /// </summary>
+
+    public enum DocumentBatchActionTypes
+    {
+        /// <summary>
+        /// Sign a document.
+        /// </summary>
+        Sign,
+
+        /// <summary>
+		/// Approve a document.
+        /// </summary>
+        Approve,
+
+        /// <summary>
+		/// Move a document.
+        /// </summary>
+        Move,
+
+        /// <summary>
+		/// Remove a document
+        /// </summary>
+        Delete,
+
+        /// <summary>
+		/// Refuse to sign a document
+        /// </summary>
+        Refuse
+    }
+}

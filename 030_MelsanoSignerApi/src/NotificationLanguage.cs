@@ -1,0 +1,26 @@
+using Melsano.DataAnnotations;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json;
+namespace Melsano.Signer.Api;
+
+/// <summary>
+/// Numbering starts at 1, so zero matches no language.
+/// </summary>
+public enum NotificationLanguage
+{
+	/// <summary>
+	/// Portuguese
+	/// </summary>
+	[Code("PT")]
+	Pt = 1,
+    /// <summary>
+    /// Spanish
+    /// </summary>
+    [Code("ES")]
+	Es,
+	/// <summary>
+	/// English
+	/// </summary>
+	[Code("EN")]
+	En
+}

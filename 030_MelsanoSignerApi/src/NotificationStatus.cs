@@ -1,0 +1,36 @@
+using Melsano.DataAnnotations;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json;
+namespace Melsano.Signer.Api;
+
+/// <summary>
+/// Notification status.
+/// </summary>
+public enum NotificationStatus
+{
+	/// <summary>
+	/// Notification is pending
+	/// </summary>
+	[Code("PND")]
+	Pending,
+	/// <summary>
+	/// Notification sent succesfully
+	/// </summary>
+	[Code("SNT")]
+	Sent,
+	/// <summary>
+	/// Notification could not be sent
+	/// </summary>
+	[Code("BLK")]
+	Blocked,
+	/// <summary>
+	/// Notification is disabled.
+	/// </summary>
+	[Code("DIS")]
+	Disabled,
+	/// <summary>
+	/// Notification failed.
+	/// </summary>
+	[Code("FAI")]
+	Failed
+}

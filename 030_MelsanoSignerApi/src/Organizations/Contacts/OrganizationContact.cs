@@ -1,0 +1,20 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Runtime.CompilerServices;
+namespace Melsano.Signer.Api.Organizations.Contacts
+{
+	/// <summary>
+	/// Implicit values start at 0, so member order is part of the numeric contract.
+	/// </summary>
+	public enum ContactOrigin 
+	{
+		Contact,
+		OrganizationUser,
+		ExternalOrganizationUser
+	}
+
+	public enum BatchCreateContactsType
+	{
+		Contacts,
+		Csv,
+	}
+}

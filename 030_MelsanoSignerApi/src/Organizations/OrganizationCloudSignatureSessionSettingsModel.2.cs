@@ -1,0 +1,8 @@
+namespace Melsano.Signer.Api.Organizations
+{
+	public class OrganizationCloudSignatureSessionSettingsModel
+	{
+		public bool? Enabled { get; set; }
+		public int? DurationMinutes { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Melsano.Signer.Api.Organizations
+{
+	public class OrganizationElectronicSignatureSettingsModel
+	{
+		public bool? Enabled { get; set; }
+	}
+}

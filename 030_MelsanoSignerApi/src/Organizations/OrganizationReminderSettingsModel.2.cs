@@ -1,0 +1,7 @@
+namespace Melsano.Signer.Api.Organizations
+{
+	public class OrganizationReminderSettingsModel
+	{
+		public int PeriodInDays { get; set; }
+	}
+}

@@ -1,0 +1,10 @@
+namespace Melsano.Signer.Api.Organizations
+{
+	public class OrganizationRequireFolderSettingsModel
+	{
+		/// <summary>
+		/// Nullable toggle, so null stays distinct from an explicit false.
+		/// </summary>
+		public bool? Enabled { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Melsano.Signer.Api.Organizations
+{
+	public class OrganizationTimestamperSettingsModel
+	{
+		public bool? Enabled { get; set; }
+	}
+}

@@ -1,0 +1,18 @@
+using Melsano.DataAnnotations;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json;
+namespace Melsano.Signer.Api;
+
+/// <summary>
+/// Progress situation of a participant in a flow step.
+/// </summary>
+public enum ParticipantSituation {
+    /// <summary>
+    /// Participant is Completed
+    /// </summary>
+    Completed,
+    /// <summary>
+    /// Participant is Pending
+    /// </summary>
+    Pending
+}

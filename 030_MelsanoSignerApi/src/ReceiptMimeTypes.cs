@@ -1,0 +1,20 @@
+using Melsano.DataAnnotations;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json;
+namespace Melsano.Signer.Api;
+
+/// <summary>
+/// Valid types of mime for generating a fiscal receipt.
+/// </summary>
+public enum ReceiptMimeTypes {
+    /// <summary>
+    /// PDF
+    /// </summary>
+    [Code("PDF")]
+    Pdf = 0,
+    /// <summary>
+    /// XML
+    /// </summary>
+    [Code("XML")]
+    Xml = 1
+}

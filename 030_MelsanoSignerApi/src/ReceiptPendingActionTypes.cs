@@ -1,0 +1,20 @@
+using Melsano.DataAnnotations;
+using Newtonsoft.Json.Converters;
+using Newtonsoft.Json;
+namespace Melsano.Signer.Api;
+
+/// <summary>
+/// Pending action types for a fiscal receipt.
+/// </summary>
+public enum ReceiptPendingActionTypes {
+    /// <summary>
+    /// Issue action for the fiscal receipt.
+    /// </summary>
+    [Code("ISSUE")]
+    Issue = 0,
+    /// <summary>
+    /// Cancel action for the fiscal receipt.
+    /// </summary>
+    [Code("CANCEL")]
+    Cancel = 1
+}

@@ -1,0 +1,17 @@
+using Melsano.DataAnnotations;
+
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+
+namespace Melsano.Signer.Api
+{
+    /// <summary>
+    /// Numbered from zero by declaration order; inserting a member shifts later values.
+    /// </summary>
+    public enum ReportTypes
+    {
+        CreatedDocuments,
+        ConcludedDocuments
+    }
+}

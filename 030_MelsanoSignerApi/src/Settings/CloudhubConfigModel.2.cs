@@ -1,0 +1,7 @@
+namespace Melsano.Signer.Api.Settings
+{
+    public class CloudhubConfigModel
+    {
+        public bool Enabled { get; set; }
+    }
+}

@@ -1,0 +1,23 @@
+using Melsano.DataAnnotations;
+
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+
+namespace Melsano.Signer.Api
+{
+    /// <summary>
+    /// None is zero, so an unset value equals None, code NON.
+    /// </summary>
+    public enum SignatureInitialsModes
+    {
+        [Code("NON")]
+        None,
+
+        [Code("OPT")]
+        Optional,
+
+        [Code("REQ")]
+        Required
+    }
+}

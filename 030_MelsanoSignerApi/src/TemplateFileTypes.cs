@@ -1,0 +1,19 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+using Melsano.DataAnnotations;
+
+namespace Melsano.Signer.Api
+{
+    /// <summary>
+    /// Docx is zero, so default(TemplateFileTypes) is Docx, code DOCX.
+    /// </summary>
+    public enum TemplateFileTypes
+    {
+        [Code("DOCX")]
+        Docx,
+
+        [Code("PDF")]
+        Pdf
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+
+namespace Melsano.Signer.Api.TermsOfUse
+{
+    /// <summary>
+    /// A terms-of-use version plus the date it was signed.
+    /// </summary>
+    public class SignedTermsOfUseModel : TermsOfUseModel
+    {
+        public DateTimeOffset SignatureDate { get; set; }
+    }
+}

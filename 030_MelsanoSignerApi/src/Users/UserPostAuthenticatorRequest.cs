@@ -1,0 +1,10 @@
+namespace Melsano.Signer.Api.Users
+{
+    public class UserPostAuthenticatorRequest
+    {
+        /// <summary>
+        /// False when the field is omitted.
+        /// </summary>
+        public bool Overwrite { get; set; }
+    }
+}

@@ -1,0 +1,18 @@
+using Melsano.DataAnnotations;
+
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+
+namespace Melsano.Signer.Api
+{
+    /// <summary>
+    /// All is zero, so an unset report type equals All.
+    /// </summary>
+    public enum UsersReportTypes
+    {
+        All,
+        Admin,
+        Organizations
+    }
+}

@@ -1,0 +1,28 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+
+using Melsano.DataAnnotations;
+
+namespace Melsano.Signer.Api
+{
+    /// <summary>
+    /// NoAuth is zero, so an unset value equals NoAuth, code NOA.
+    /// </summary>
+    public enum WebhookAuthenticationTypes
+    {
+        [Code("NOA")]
+        NoAuth,
+
+        [Code("BAS")]
+        Basic,
+
+        [Code("BEA")]
+        Bearer,
+
+        [Code("XAK")]
+        ApiKey,
+
+        [Code("HMA")]
+        HmacSignature
+    }
+}

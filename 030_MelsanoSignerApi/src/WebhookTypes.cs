@@ -1,0 +1,21 @@
+namespace Melsano.Signer.Api
+{
+    /// <summary>
+    /// DocumentConcluded is 1 and the rest count up, so DocumentResumed is 11; Test stays 100.
+    /// </summary>
+    public enum WebhookTypes
+    {
+        DocumentConcluded = 1,
+        InvoiceClosed,
+        DocumentRefused,
+        DocumentApproved,
+        DocumentSigned,
+        DocumentCanceled,
+        DocumentExpired,
+        DocumentsCreated,
+        DocumentDeleted,
+        DocumentPaused,
+        DocumentResumed,
+        Test = 100
+    }
+}

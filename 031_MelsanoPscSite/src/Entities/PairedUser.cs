@@ -1,0 +1,39 @@
+using System;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Melsano.Psc.Site.Entities;
+
+/// <summary>
+/// Links one user to one certificate. At most one row exists per pair, and it is deleted with
+/// either side.
+/// </summary>
+public class PairedUser
+{
+    public Guid Id { get; set; }
+
+    public Guid UserId { get; set; }
+    public User User { get; set; }
+
+    public Guid CertificateId { get; set; }
+    public Certificate Certificate { get; set; }
+
+    [NotMapped]
+    public DateTimeOffset DatePaired { get; set; }
+    public DateTime DatePairedUtc
+    {
+        get => DatePaired.UtcDateTime;
+        set => DatePaired = new DateTimeOffset(value, TimeSpan.Zero);
+    }
+
+    /// <summary>
+    /// Null until a use is recorded.
+    /// </summary>
+    [NotMapped]
+    public DateTimeOffset? LastUsedDate { get; set; }
+    public DateTime? LastUsedDateUtc
+    {
+        get => LastUsedDate?.UtcDateTime;
+        set => LastUsedDate = value.HasValue
+            ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null;
+    }
+}

@@ -1,0 +1,3 @@
+namespace Melsano.Psc.Site.Error;
+
+public class ErrorModelResource {}

@@ -1,0 +1,11 @@
+namespace Melsano.WebPki.CommonApi
+{
+    /// <summary>
+    /// Get is 0, so it is the default.
+    /// </summary>
+    public enum HttpMethods
+    {
+        Get = 0,
+        Post = 1
+    }
+}

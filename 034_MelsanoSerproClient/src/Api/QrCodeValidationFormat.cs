@@ -1,0 +1,24 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
+using System.Runtime.Serialization;
+
+namespace Melsano.SerproClient.Api;
+
+/// <summary>
+/// Matches BiometryFaceLivenessFormat member for member, plus RAW at numeric 3.
+/// </summary>
+[JsonConverter(typeof(StringEnumConverter))]
+public enum QRCodeValidationFormat
+{
+    [EnumMember(Value = "JPG")]
+    JPG,
+
+    [EnumMember(Value = "PNG")]
+    PNG,
+
+    [EnumMember(Value = "PDF")]
+    PDF,
+
+    [EnumMember(Value = "RAW")]
+    RAW
+}

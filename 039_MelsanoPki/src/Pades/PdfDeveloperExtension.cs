@@ -1,0 +1,61 @@
+using Melsano.Pki.Pades.Valdeza;
+using Melsano.T8.text.pdf;
+
+namespace Melsano.Pki.Pades {
+	class PdfDeveloperExtension {
+		internal Melsano.T8.text.pdf.PdfDeveloperExtension T8Extension { get; set; }
+
+		/// <summary>
+		/// Unknown base versions fall back to PDF 1.7, the same version used by the static
+		/// instances below.
+		/// </summary>
+		public PdfDeveloperExtension(string prefix, PdfBaseVersions baseVersion, int level) {
+			PdfName t8BaseVersion;
+			switch (baseVersion) {
+				case PdfBaseVersions.V12:
+					t8BaseVersion = PdfWriter.PDF_VERSION_1_2;
+					break;
+				case PdfBaseVersions.V13:
+					t8BaseVersion = PdfWriter.PDF_VERSION_1_3;
+					break;
+				case PdfBaseVersions.V14:
+					t8BaseVersion = PdfWriter.PDF_VERSION_1_4;
+					break;
+				case PdfBaseVersions.V15:
+					t8BaseVersion = PdfWriter.PDF_VERSION_1_5;
+					break;
+				case PdfBaseVersions.V16:
+					t8BaseVersion = PdfWriter.PDF_VERSION_1_6;
+					break;
+				case PdfBaseVersions.V17:
+					t8BaseVersion = PdfWriter.PDF_VERSION_1_7;
+					break;
+				default:
+					t8BaseVersion = PdfWriter.PDF_VERSION_1_7;
+					break;
+			}
+			this.T8Extension = new Melsano.T8.text.pdf.PdfDeveloperExtension(
+				new PdfName(prefix), t8BaseVersion, level);
+		}
+
+		/// <remarks>
+		/// Used for static initialization. It must be kept in sync with the instance created by
+		/// the constructor.
+		/// </remarks>
+		internal PdfDeveloperExtension() { }
+
+		/// <summary>
+		/// Built through the parameterless constructor because the ESIC name is already a PdfName;
+		/// it must match what the public constructor would produce.
+		/// </summary>
+		internal static PdfDeveloperExtension EsicLevel2 = new PdfDeveloperExtension {
+			T8Extension = new Melsano.T8.text.pdf.PdfDeveloperExtension(
+				ZPdfName.ESIC, PdfWriter.PDF_VERSION_1_7, 2),
+		};
+
+		internal static PdfDeveloperExtension PbadLevel1 = new PdfDeveloperExtension {
+			T8Extension = new Melsano.T8.text.pdf.PdfDeveloperExtension(
+				new PdfName("ETSI.ADRB"), PdfWriter.PDF_VERSION_1_7, 1),
+		};
+	}
+}

@@ -1,0 +1,22 @@
+namespace Grant.Id.Client
+{
+    /// <summary>
+    /// Reasons for a sign in fail.
+    /// </summary>
+    public enum SignInFailReasons
+    {
+        /// <summary>
+        /// Values start at 1, so a default of 0 matches no reason; keep numbers fixed once in use.
+        /// </summary>
+        InvalidUsernameOrPassword = 1,
+        AccountLocked = 2,
+        ExternalFingerprintValidationFailed = 3,
+        CertificateIsNotValid = 4,
+        CpfNotFoundInCertificate = 5,
+        InvalidCertificateSetup = 6,
+        UserNotFound = 7,
+        CertificateParseError = 8,
+        SignatureParseError = 9,
+        ChallengeParseError = 10
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace Melsano.Amplia.Api.CertificateFormatting
+{
+    /// <summary>
+    /// Numbering starts at 1. FaturaEletronica keeps its value 4 so that stored data still maps to
+    /// it.
+    /// </summary>
+    public enum PkiCaboVerdeCertificateTypes
+    {
+        AssinaturaDigital = 1,
+        AutenticacaoIndividual = 2,
+        SeloElectronico = 3,
+        /// <summary>
+        /// Referencing this member raises a compiler warning, but it still binds as value 4.
+        /// </summary>
+        [Obsolete("Use SeloElectronico or AssinaturaDigital instead, with IsFaturaEletronica=true")]
+        FaturaEletronica = 4,
+    }
+}

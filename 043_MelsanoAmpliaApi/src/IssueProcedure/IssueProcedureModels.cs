@@ -1,0 +1,23 @@
+namespace Melsano.Amplia.Api.IssueProcedure
+{
+    /// <summary>
+    /// Numbering starts at 1, so zero means no mode.
+    /// </summary>
+    public enum IssueProcedureConfirmationModes
+    {
+        Phone = 1,
+        Email = 2,
+    }
+
+    /// <summary>
+    /// These are reasons a start attempt is refused. Numbering starts at 1, so zero is not a
+    /// failure.
+    /// </summary>
+    public enum StartIssueProcedureFailures
+    {
+        OrderLocked = 1,
+        OrderDeleted = 2,
+        OrderAlreadyFulfilled = 3,
+        BadSecret = 4
+    }
+}

@@ -1,0 +1,17 @@
+using Melsano.DataAnnotations;
+
+namespace Melsano.Amplia.Api
+{
+    /// <summary>
+    /// Each member has both a number and a Code text form. Either may be persisted.
+    /// </summary>
+    public enum KeyTypes
+    {
+        [Code("RSA")]
+        RSA = 1,
+        [Code("EC")]
+        EC = 2,
+        [Code("AES")]
+        AES = 3,
+    }
+}

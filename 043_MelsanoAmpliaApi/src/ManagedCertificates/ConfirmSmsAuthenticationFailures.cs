@@ -1,0 +1,13 @@
+using Melsano.Amplia.Api.Orders;
+
+namespace Melsano.Amplia.Api.ManagedCertificates
+{
+    /// <summary>
+    /// Numbering starts at 1, so zero is not a failure.
+    /// </summary>
+    public enum ConfirmSmsAuthenticationFailures
+    {
+        WrongCode = 1,
+        SmsLocked = 2,
+    }
+}

@@ -1,0 +1,12 @@
+namespace Melsano.Amplia.Api
+{
+    /// <summary>
+    /// The strategy at zero, PrintableStringsOnly, is the default when nothing is set.
+    /// </summary>
+    public enum NameTypeStrategies
+    {
+        PrintableStringsOnly = 0,
+        Utf8StringsWhenNecessary = 1,
+        Utf8StringsWhenPossible = 2
+    }
+}

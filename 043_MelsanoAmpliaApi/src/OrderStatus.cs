@@ -1,0 +1,12 @@
+namespace Melsano.Amplia.Api
+{
+    /// <summary>
+    /// Pending is zero, so a new or unset order reads as Pending.
+    /// </summary>
+    public enum OrderStatus
+    {
+        Pending = 0,
+        Locked = 1,
+        Issued = 2
+    }
+}

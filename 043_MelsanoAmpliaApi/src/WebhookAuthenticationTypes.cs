@@ -1,0 +1,14 @@
+namespace Melsano.Amplia.Api
+{
+    /// <summary>
+    /// NoAuth is zero, so an unset value means no authentication.
+    /// </summary>
+    public enum WebhookAuthenticationTypes
+    {
+        NoAuth = 0,
+        Basic = 1,
+        Bearer = 2,
+        ApiKey = 3,
+        CustomAuthorizationHeader = 4
+    }
+}

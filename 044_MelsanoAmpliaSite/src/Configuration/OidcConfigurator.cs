@@ -1,0 +1,30 @@
+using Melsano.Spa.Engine.Configuration;
+using Microsoft.Extensions.Options;
+
+namespace Melsano.Amplia.Site.Configuration;
+
+/// <summary>
+/// Only with a custom static home page is the sign-in redirect changed, to /private under the site
+/// URI; otherwise it is left as configured.
+/// </summary>
+public class OidcConfigurator : IConfigureOptions<OidcConfig>
+{
+    private readonly IOptions<GeneralConfig> generalConfig;
+    private readonly IOptions<AppGeneralConfig> appConfig;
+
+    public OidcConfigurator(IOptions<GeneralConfig> generalConfig, IOptions<AppGeneralConfig> appConfig)
+    {
+        this.generalConfig = generalConfig;
+        this.appConfig = appConfig;
+    }
+
+    public void Configure(OidcConfig options)
+    {
+        if (appConfig.Value.UseCustomStaticHomePage)
+        {
+            // Since "/private" starts with a slash, it replaces any path on the site URI, so a
+            // site at a subpath still redirects to the host root plus /private.
+            options.RedirectUri = new Uri(generalConfig.Value.GetSiteUri(), "/private").AbsoluteUri;
+        }
+    }
+}

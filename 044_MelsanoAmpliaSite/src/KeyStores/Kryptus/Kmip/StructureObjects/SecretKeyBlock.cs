@@ -1,0 +1,13 @@
+namespace Melsano.Amplia.Site.KeyStores.Kryptus.Kmip.StructureObjects
+{
+    /// <summary>
+    /// Key block whose format is always KnetSecretData.
+    /// </summary>
+    public class SecretKeyBlock : KeyBlock
+    {
+        public SecretKeyBlock(byte[] keyValue) : base(KmipKeyFormatTypes.KnetSecretData, keyValue)
+        {
+        }
+
+    }
+}

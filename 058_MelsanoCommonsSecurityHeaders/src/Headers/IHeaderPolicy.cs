@@ -1,0 +1,6 @@
+namespace Melsano.Commons.SecurityHeaders.Headers;
+
+public interface IHeaderPolicy
+{
+    void Apply(CustomHeadersResult result);
+}

@@ -1,0 +1,6 @@
+namespace Melsano.Commons.SecurityHeaders.Services;
+
+public interface IHeaderPolicySetProvider
+{
+    HeaderPolicySet GetHeaderPolicySet(string name);
+}

@@ -1,0 +1,53 @@
+using System;
+using System.Net;
+
+namespace Melsano.Commons.SmsSender.Twilio
+{
+    /// <summary>
+    /// Carries the gateway error code, the HTTP status and the raw response body for the caller to
+    /// inspect.
+    /// </summary>
+    public class TwilioException : Exception
+    {
+        public HttpStatusCode HttpStatusCode { get; }
+        public TwilioErrorCodes ErrorCode { get; }
+        public string HttpResponse { get; }
+
+        internal TwilioException(TwilioErrorCodes errorCode, HttpStatusCode httpStatusCode, string httpResponse)
+            : base($"Twilio error {errorCode}: {getErrorMessage(errorCode)}")
+        {
+            ErrorCode = errorCode;
+            HttpStatusCode = httpStatusCode;
+            HttpResponse = httpResponse;
+        }
+
+        /// <summary>
+        /// Codes without a text here still produce a message, "(unknown error)", so building the
+        /// exception never fails.
+        /// </summary>
+        private static string getErrorMessage(TwilioErrorCodes errorCode)
+        {
+            switch (errorCode)
+            {
+                case TwilioErrorCodes.FromPhoneNotProvided:
+                    return "The source 'From' phone number is required to send an SMS";
+                case TwilioErrorCodes.InvalidMobileNumber:
+                    return "'To' number is not a valid mobile number";
+                case TwilioErrorCodes.InvalidToPhoneNumber:
+                    return "Invalid 'To' Phone Number";
+                case TwilioErrorCodes.MessageMaximumSizeExceeded:
+                    return "Maximum message body exceeds the 1600 character limit";
+                case TwilioErrorCodes.MessageRateLimit:
+                    return "SMS send rate limit exceeded";
+                case TwilioErrorCodes.NumberNotReachable:
+                    return "The 'To' phone number is not currently reachable via SMS";
+                case TwilioErrorCodes.RequestRateLimitExceeded:
+                    return "Request rate limit exceeded";
+                case TwilioErrorCodes.ToPhoneNotProvided:
+                    return "The destination 'To' phone number is required to send an SMS";
+                default:
+                    return "(unknown error)";
+            }
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace Melsano.CrossAuthenticator.Models
+{
+    /// <summary>
+    /// The different types of account.
+    /// </summary>
+    public enum AccountTypes
+    {
+        /// <summary>
+        /// Default, unknown
+        /// </summary>
+        Unknown = 0,
+
+        /// <summary>
+        /// OTP 
+        /// </summary>
+        Otp = 1,
+
+        /// <summary>
+        /// Biometric
+        /// </summary>
+        Biometric = 2,
+
+        /// <summary>
+        /// Push Notification
+        /// </summary>
+        PushAuth = 3
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace Melsano.RestClient
+{
+    /// <summary>
+    /// Plain pass-throughs to the Web API Client JSON extensions; the response is returned as is,
+    /// error status codes included.
+    /// </summary>
+    public static class HttpClientExtensionsPortable
+    {
+        public static async Task<HttpResponseMessage> PostAsJsonAsyncP<T>(this HttpClient client, string requestUri, T value)
+        {
+            var response = await client.PostAsJsonAsync(requestUri, value);
+            return response;
+        }
+
+        public static async Task<HttpResponseMessage> PostAsJsonAsyncP<T>(this HttpClient client, Uri requestUri, T value)
+        {
+            var response = await client.PostAsJsonAsync(requestUri, value);
+            return response;
+        }
+
+        public static async Task<HttpResponseMessage> PutAsJsonAsyncP<T>(this HttpClient client, string requestUri, T value)
+        {
+            var response = await client.PutAsJsonAsync(requestUri, value);
+            return response;
+        }
+
+        public static async Task<HttpResponseMessage> PutAsJsonAsyncP<T>(this HttpClient client, Uri requestUri, T value)
+        {
+            var response = await client.PutAsJsonAsync(requestUri, value);
+            return response;
+        }
+    }
+}

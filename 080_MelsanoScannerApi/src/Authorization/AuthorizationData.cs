@@ -1,0 +1,10 @@
+using Melsano.Spa.Api.Authorization;
+
+namespace Melsano.Scanner.Api.Authorization;
+
+/// <summary>
+/// Binds shared authorization data to this service's Roles.
+/// </summary>
+public class AuthorizationData : EngineAuthorizationData<Roles>
+{
+}

@@ -1,0 +1,36 @@
+using Melsano.DataAnnotations;
+
+namespace Melsano.Scanner.Api;
+
+/// <summary>
+/// Starts at 0, unlike most enums here; codes pair an entity prefix with an action letter.
+/// </summary>
+public enum EventTypes
+{
+    [Code("SUB_C")]
+    SubscriptionCreated = 0,
+    [Code("SUB_U")]
+    SubscriptionUpdated = 1,
+    [Code("SUB_D")]
+    SubscriptionDeleted = 2,
+    [Code("APK_C")]
+    ApplicationKeyCreated = 3,
+    [Code("APK_D")]
+    ApplicationKeyDeleted = 4,
+    [Code("APP_C")]
+    ApplicationCreated = 5,
+    [Code("APP_D")]
+    ApplicationDeleted = 6,
+    [Code("SUA_U")]
+    SubscriptionAccessUpdated = 7,
+    [Code("USR_R")]
+    UserRegistered = 8,
+    [Code("INV_C")]
+    InviteCreated = 9,
+    [Code("INV_U")]
+    InviteUpdated = 10,
+    [Code("INV_D")]
+    InviteDeleted = 11,
+    [Code("INV_F")]
+    InviteFulfilled = 12
+}

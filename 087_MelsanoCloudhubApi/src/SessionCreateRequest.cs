@@ -1,0 +1,10 @@
+namespace Melsano.Cloudhub.Api
+{
+    public class SessionCreateRequest : SessionCreateBaseRequest
+    {
+        /// <summary>
+        /// Null leaves the kind of Identifier unspecified.
+        /// </summary>
+        public IdentifierTypes? IdentifierType { get; set; }
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Threading.Tasks;
+using Melsano.TelreTo.Api;
+using Melsano.TelreTo.Api.Documents;
+using Melsano.TelreTo.Api.Signature;
+using Melsano.TelreTo.Site.Authorization;
+using Melsano.TelreTo.Site.Business;
+using Melsano.TelreTo.Site.Services;
+using Melsano.Spa.Engine.Classes;
+using Microsoft.AspNetCore.DataProtection;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Logging;
+
+namespace Melsano.TelreTo.Site.Controllers;
+
+/// <summary>
+/// Controller with the endpoints for digital signatures.
+/// </summary>
+[DocumentedApi]
+[ApiController]
+[Route("api/signature")]
+[RequirePermission(Permissions.CreateSignatures)]
+public class SignatureController : BusinessController
+{
+    private ILogger<SignatureController> logger;
+    private IDataProtectionProvider dataProtectionProvider;
+    private ModelConverter mc;
+    private ScopedModelConverter scopedModelConverter;
+    private FileResolver fileResolver;
+
+    public SignatureController(ILogger<SignatureController> logger, BusinessService businessService,
+        IDataProtectionProvider dataProtectionProvider, ModelConverter mc,
+        ScopedModelConverter scopedModelConverter, FileResolver fileResolver
+        )
+        : base(businessService)
+    {
+        this.logger = logger;
+        this.dataProtectionProvider = dataProtectionProvider;
+        this.mc = mc;
+        this.scopedModelConverter = scopedModelConverter;
+        this.fileResolver = fileResolver;
+    }
+
+    /// <summary>
+    /// Completes the signature operation. 
+    /// </summary>
+    [HttpPost("completion")]
+    public async Task<DocumentModel> SubmitSignature(CompleteSignatureRequestV2 request)
+    {
+        // The request's state was produced by a protector with this same purpose; a different
+        // purpose or key ring makes unprotecting fail, rejecting tampered or foreign states.
+        var protector = dataProtectionProvider.CreateSignatureStateProtector();
+        var state = protector.UnprotectExternal(request.State);
+        var entity = await BusinessService.SubmitSignatureAsync(state, request.Signature);
+        // Only the resulting document is returned, converted in the caller's scope.
+        var model = await scopedModelConverter.ToModelAsync(entity.Document);
+        return model;
+    }
+
+    [HttpPost("archival-extension")]
+    public Task<ExtendArchivalSignatureResponse> ExtendArchivalSignature(ExtendArchivalSignatureRequest request)
+    {
+        // Everything, including validation of the request, is handled by the business service; the
+        // task is returned without awaiting.
+        return BusinessService.ExtendArchivalSignatureAsync(request);
+    }
+}

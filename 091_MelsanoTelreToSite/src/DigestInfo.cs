@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using System.IO;
+using Melsano.Pki;
+
+namespace Melsano.TelreTo.Site; 
+
+public static class DigestInfo {
+
+  // These prefixes are fixed for each digest algorithm and are defined in RFC3447.
+  private static readonly Dictionary<DigestAlgorithm, byte[]> Prefixes = new() {
+    { DigestAlgorithm.MD5,    new byte[] { 0x30, 0x20, 0x30, 0x0C, 0x06, 0x08, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x02, 0x05, 0x05, 0x00, 0x04, 0x10 } },
+    { DigestAlgorithm.SHA1,   new byte[] { 0x30, 0x21, 0x30, 0x09, 0x06, 0x05, 0x2B, 0x0E, 0x03, 0x02, 0x1A, 0x05, 0x00, 0x04, 0x14 } },
+    { DigestAlgorithm.SHA256, new byte[] { 0x30, 0x31, 0x30, 0x0D, 0x06, 0x09, 0x60, 0x86, 0x48, 0x01, 0x65, 0x03, 0x04, 0x02, 0x01, 0x05, 0x00, 0x04, 0x20 } },
+    { DigestAlgorithm.SHA384, new byte[] { 0x30, 0x41, 0x30, 0x0D, 0x06, 0x09, 0x60, 0x86, 0x48, 0x01, 0x65, 0x03, 0x04, 0x02, 0x02, 0x05, 0x00, 0x04, 0x30 } },
+    { DigestAlgorithm.SHA512, new byte[] { 0x30, 0x51, 0x30, 0x0D, 0x06, 0x09, 0x60, 0x86, 0x48, 0x01, 0x65, 0x03, 0x04, 0x02, 0x03, 0x05, 0x00, 0x04, 0x40 } }
+  };
+
+  public static byte[] Encode(DigestAlgorithmAndValue hash) {
+    return Encode(hash.Algorithm, hash.Value);
+  }
+
+  /// <summary>
+  /// The output is the fixed prefix followed by the raw digest. The value length is checked against
+  /// the algorithm first, and any algorithm without a prefix throws.
+  /// </summary>
+  public static byte[] Encode(DigestAlgorithm alg, byte[] value) {
+    alg.CheckLength(value);
+    if (!Prefixes.TryGetValue(alg, out byte[] prefix)) {
+      throw new Exception($"Digest algorithm not supported: {alg}");
+    }
+    using MemoryStream ms = new MemoryStream();
+    ms.Write(prefix);
+    ms.Write(value);
+    return ms.ToArray();
+  }
+
+}

@@ -1,0 +1,9 @@
+namespace Melsano.TelreTo.Site.Migrations.SqlServer
+{
+    using Microsoft.EntityFrameworkCore.Migrations;
+
+    /// <inheritdoc />
+    public partial class AddBioEnrollmentBatches : Migration
+    {
+    }
+}

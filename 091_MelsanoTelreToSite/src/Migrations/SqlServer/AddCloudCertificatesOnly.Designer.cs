@@ -1,0 +1,10 @@
+using Microsoft.EntityFrameworkCore.Migrations;
+
+#nullable disable
+
+namespace Melsano.TelreTo.Site.Migrations.SqlServer
+{
+    public partial class AddCloudCertificatesOnly : Migration
+    {
+    }
+}

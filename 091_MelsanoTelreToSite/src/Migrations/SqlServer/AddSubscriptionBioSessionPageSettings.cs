@@ -1,0 +1,46 @@
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
+using Melsano.TelreTo.Site.Entities;
+
+#nullable disable
+
+namespace Melsano.TelreTo.Site.Migrations.SqlServer
+{
+    [DbContext(typeof(SqlServerDbContext))]
+    [Migration("20260429201519_AddSubscriptionBioSessionPageSettings")]
+    public partial class AddSubscriptionBioSessionPageSettings : Migration
+    {
+        /// <inheritdoc />
+        protected override void Up(MigrationBuilder migrationBuilder)
+        {
+            // Dropping this column discards every stored flag value, and nothing copies it into
+            // the new JSON column, so the setting is not carried over.
+            migrationBuilder.DropColumn(
+                name: "ShowLogoInBioSession",
+                table: "Subscriptions");
+
+            // Nullable, so existing rows get NULL here and no default value is needed.
+            migrationBuilder.AddColumn<string>(
+                name: "BioSessionPageSettingsJson",
+                table: "Subscriptions",
+                type: "nvarchar(max)",
+                nullable: true);
+        }
+
+        /// <inheritdoc />
+        protected override void Down(MigrationBuilder migrationBuilder)
+        {
+            // Any saved page settings are lost on rollback.
+            migrationBuilder.DropColumn(
+                name: "BioSessionPageSettingsJson",
+                table: "Subscriptions");
+
+            // Restored as nullable, so every row comes back NULL rather than with its former flag.
+            migrationBuilder.AddColumn<bool>(
+                name: "ShowLogoInBioSession",
+                table: "Subscriptions",
+                type: "bit",
+                nullable: true);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Melsano.TelreTo.Site.Services.Bio.EnrollmentBatches {
+    /// <summary>
+    /// Sort keys available for listing batch entries.
+    /// </summary>
+    public enum BioEnrollmentBatchEntryOrderBy {
+        Path,
+        SubjectIdentifier,
+        Status,
+        DateProcessed
+    }
+}

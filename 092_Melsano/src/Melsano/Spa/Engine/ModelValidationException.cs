@@ -1,0 +1,36 @@
+#nullable enable
+
+using System;
+using System.Collections.Generic;
+
+namespace Melsano.Spa.Engine
+{
+    public class ModelValidationException : Exception
+    {
+        // It's a dictionary with, as the keys, field names, and, as the values, lists of validation errors.
+        public Dictionary<string, List<string>> Errors { get; private set; }
+
+        // Constructor
+        public ModelValidationException(Dictionary<string, List<string>> errors, Exception? innerException = null)
+            : base(formatMessage(errors), innerException)
+        {
+            // Keeps the caller's dictionary itself, so later changes to it show in Errors but not
+            // in Message, which is built once.
+            Errors = errors;
+        }
+
+        // Formats a message given the errors
+        private static string formatMessage(Dictionary<string, List<string>> errors)
+        {
+            string message = "One or more validation errors occurred: ";
+
+            // With null errors the message is just the fixed prefix.
+            if (errors != null)
+            {
+                message += string.Join(';', errors);
+            }
+
+            return message;
+        }
+    }
+}

@@ -1,0 +1,41 @@
+using IdentityServer4.AccessTokenValidation;
+using Melsano.Spa.Engine.Configuration;
+using Microsoft.Extensions.Options;
+
+namespace Microsoft.Extensions.DependencyInjection
+{
+    public class IdentityServerAuthenticationConfigurator : IConfigureNamedOptions<IdentityServerAuthenticationOptions>
+    {
+        private readonly IOptions<OidcConfig> oidcConfigAccessor;
+
+        public IdentityServerAuthenticationConfigurator(
+            IOptions<OidcConfig> oidcConfigAccessor)
+        {
+            this.oidcConfigAccessor = oidcConfigAccessor;
+        }
+
+        public void Configure(IdentityServerAuthenticationOptions options)
+        {
+            // Reading Value each time picks up the bound config when options are built.
+            var oidcConfig = oidcConfigAccessor.Value;
+            options.Authority = oidcConfig.Authority;
+            options.ApiName = oidcConfig.ApiName;
+            // A null or empty secret leaves ApiSecret at its current value instead of clearing it.
+            if (!string.IsNullOrEmpty(oidcConfig.ApiSecret))
+            {
+                options.ApiSecret = oidcConfig.ApiSecret;
+            }
+
+            options.RequireHttpsMetadata = oidcConfig.RequireHttps;
+        }
+
+        /// <summary>
+        /// Every named instance, whatever its scheme name, gets the same settings from the single
+        /// OidcConfig, so all bearer schemes share one issuer and API name.
+        /// </summary>
+        public void Configure(string name, IdentityServerAuthenticationOptions options)
+        {
+            Configure(options);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Melsano.WebPkiCore.Gui;
+
+namespace Melsano.WebPkiCore.Gui
+{
+    public class WaitViewModel : BaseGuiViewModel
+    {
+        public WaitViewModel()
+        {
+        }
+    }
+}
