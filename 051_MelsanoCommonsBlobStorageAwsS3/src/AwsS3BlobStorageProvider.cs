@@ -179,10 +179,10 @@ namespace Melsano.Commons.BlobStorage.AwsS3
 
             return new BlobInfo
             (
-                folderName: folder,
-                blobName: blobName,
+                folder: folder,
+                name: blobName,
                 length: response.ContentLength,
-                md5: parseETag(response.ETag)
+                checksum: parseETag(response.ETag)
             );
         }
 
@@ -214,10 +214,10 @@ namespace Melsano.Commons.BlobStorage.AwsS3
 
                     result.AddRange(
                         s3Objects.Select(o => new BlobInfo(
-                            folderName: folder,
-                            blobName: BlobUtil.RemoveFolderFromBlobName(folder.ToLower(), o.Key),
+                            folder: folder,
+                            name: BlobUtil.RemoveFolderFromBlobName(folder.ToLower(), o.Key),
                             length: o.Size ?? throw new InvalidOperationException("Expected Size property to be filled, found null instead"),
-                            md5: parseETag(o.ETag))));
+                            checksum: parseETag(o.ETag))));
                 } while (response.NextContinuationToken != null);
 
                 return result;

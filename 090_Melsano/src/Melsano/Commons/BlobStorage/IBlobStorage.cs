@@ -180,6 +180,6 @@ namespace Melsano.Commons.BlobStorage {
         /// Takes the ticket returned by StartSegmentedUploadAsync. The meaning and order of the two
         /// strings in the returned tuple are left to each implementation.
         /// </summary>
-        Task<(string, string)> GetSegmentedUploadInfoAsync(string ticket);
+        Task<(string folder, string blobName)> GetSegmentedUploadInfoAsync(string ticket);
     }
 }
