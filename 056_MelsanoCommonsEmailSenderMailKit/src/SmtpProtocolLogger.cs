@@ -51,8 +51,8 @@ internal class SmtpProtocolLogger : global::MailKit.IProtocolLogger
         {
             // if detector is not provided, explicitly assume message contains secrets
             return !useSecretDetector ||
-                   AuthenticationSecretDetector?.DetectSecrets(buffer, offset, count)?.Any()
-                   ?? true;
+                   (AuthenticationSecretDetector?.DetectSecrets(buffer, offset, count)?.Any()
+                   ?? true);
         }
 
         return false;
