@@ -3,7 +3,6 @@ using Melsano.Signer.Integrations.Telrivik.Configuration;
 using Melsano.Signer.Integrations.Telrivik.LocalProxy.Core.Json;
 using Melsano.Signer.Integrations.Telrivik.LocalProxy.Infrastructure;
 using Melsano.Signer.Integrations.Telrivik.LocalProxy.Utilities;
-using Melsano.Signer.Integrations.Telrivik.Models;
 using Microsoft.AspNetCore.Html;
 using Microsoft.AspNetCore.Mvc.ApplicationModels;
 using Microsoft.Extensions.Configuration;
