@@ -32,5 +32,34 @@ namespace Melsano.Spa.Api
         ViewUsers,
 
         ViewApplications,
+
+        // Engine permissions added after the first fourteen, so the stored values above stay as they were.
+        ViewAccess,
+
+        ManageSubscription,
+
+        Edit,
+
+        ManageMembers,
+
+        View,
+
+        Add,
+
+        Update,
+
+        FrameworkReadUsers,
+
+        AccessParentIntegration,
+
+        ViewAgentActivity,
+
+        ManageInvites,
+
+        Administer,
+
+        ViewWorkspaceAdministration,
+
+        ViewMembers,
     }
 }

@@ -321,64 +321,6 @@ public abstract partial class EngineBusinessService<
     }
 
     /// <summary>
-    /// Creates the new application entity and the default keys for the entity as defined by the <see cref="ApplicationData{TAuthorizationData,TRootAuthorizationData,TRoles,TRootRoles}"/>.
-    /// </summary>
-    public virtual async Task<TApplication> CreateApplicationAsync(
-        ApplicationData<TAuthorizationData, TRootAuthorizationData, TRoles, TRootRoles> data)
-    {
-        // validation
-        EnsureNormalSubscriptionSpecified();
-        await EnsureValidApplicationDataAsync(data);
-
-        // create the app and it's access
-        var app = new TApplication
-        {
-            Name = data.Name,
-        };
-        FillApplicationFromData(app, data);
-        // Nothing is written until a SaveChangesAsync. AddEntity only starts tracking the entity.
-        EntitiesRepository.AddEntity(app);
-
-        var access = new TSubscriptionAccess
-        {
-            Application = app,
-            SubscriptionId = RequestSubscription.Value.NormalSubscriptionId,
-            Roles = data.Roles,
-        };
-        EntitiesRepository.AddEntity(access);
-
-        // Adding the access to the navigation as well makes it visible on the in-memory
-        // application before any save.
-        app.AppSubscriptions.Add(access);
-
-        // default app key
-        await CreateApplicationKeyAsync(app, "Default key", null);
-
-        // The name comes from nameof on the same enum, so TryParse always succeeds here and the
-        // Unknown fallback is never taken.
-        var accessType = Enum.TryParse(typeof(CommonEventTypes),
-                nameof(CommonEventTypes.AppCreated), out object? parsedAccessType)
-            ? (CommonEventTypes)parsedAccessType!
-            : CommonEventTypes.Unknown;
-        AddEvent(accessType.Cast<TEventTypes>(), app, $"Created for subscription {RequestSubscription.Value.NormalSubscriptionId}");
-
-        // A grant event is recorded only when Roles differs from default(TRoles).
-        if (!EqualityComparer<TRoles>.Default.Equals(data.Roles, default!))
-        {
-            var grantType = Enum.TryParse(typeof(CommonEventTypes),
-                    nameof(CommonEventTypes.SubGrantGranted), out object? parsedGrantType)
-                ? (CommonEventTypes)parsedGrantType!
-                : CommonEventTypes.Unknown;
-            AddEvent(grantType.Cast<TEventTypes>(), app.EntityType, app.Id, RequestSubscription.Value,
-                "Granted roles: " + data.Roles.JoinAsString());
-        }
-
-        await EntitiesRepository.SaveChangesAsync();
-
-        return app;
-    }
-
-    /// <summary>
     /// Deletes the application and all application keys of the application. The entity is not wiped from the DB,
     /// it's just marked as deleted via condition while querying.
     /// </summary>
@@ -428,7 +370,7 @@ public abstract partial class EngineBusinessService<
     /// and the key only it is returned to the caller.
     /// This method also says when the key will expire at latest if not otherwise specified. 
     /// </summary>
-    public virtual async Task<(TApplicationKey appKey, string appKeySecret)> CreateApplicationKeyAsync(TApplication application, string description, DateTimeOffset? expiresOn)
+    public virtual async Task<(TApplicationKey appKey, string apiKey)> CreateApplicationKeyAsync(TApplication application, string description, DateTimeOffset? expiresOn)
     {
         // When expiresOn is null, the key expires ValidityForApiKeysWithoutExpirationYears years
         // after creation. Both dates use DateTimeOffset.Now, so they carry the server's local

@@ -69,7 +69,7 @@ public class AccessTicketProvider : IAccessTicketProvider
 	/// Returns a null path for expired, tampered or malformed tickets; the query collection is then
 	/// null too, so callers must check the path first.
 	/// </summary>
-	public (string? path, IQueryCollection query) Validate(string ticket)
+	public (string? Path, IQueryCollection Query) Validate(string ticket)
 	{
 		try
 		{

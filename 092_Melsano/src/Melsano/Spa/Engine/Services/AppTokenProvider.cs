@@ -25,7 +25,7 @@ public class AppTokenProvider : IAppTokenProvider
 		this.dataProtector = dataProtectionProvider.CreateProtector(typeof(AppTokenProvider).FullName!);
 	}
 
-	public (string token, DateTimeOffset expiresOn) Issue(Guid applicationId)
+	public (string Token, DateTimeOffset ExpirationDate) Issue(Guid applicationId)
 	{
 		var appToken = new AppToken
 		{

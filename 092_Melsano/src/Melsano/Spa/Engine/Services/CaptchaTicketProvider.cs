@@ -22,13 +22,13 @@ public class CaptchaTicketProvider : ICaptchaTicketProvider
     }
 
 
-    public (string Ticket, DateTimeOffset Expiry) Issue()
+    public (string Ticket, DateTimeOffset IssueDate) Issue()
     {
         return Issue(TimeSpan.FromSeconds(generalConfig.Value.CaptchaTicketDurationInSeconds));
     }
 
 
-    public (string Ticket, DateTimeOffset Expiry) Issue(TimeSpan validityPeriod)
+    public (string Ticket, DateTimeOffset IssueDate) Issue(TimeSpan validityPeriod)
     {
         var expiry = DateTimeOffset.Now + validityPeriod;
         // Only the expiry travels in the ticket; the 8 tick bytes are encrypted and authenticated
