@@ -278,7 +278,7 @@ namespace Melsano.Amplia.Client
         /// The returned session string must be passed back to CompleteAgreementSignatureAsync,
         /// together with a signature over tosign.
         /// </summary>
-        public Task<(string session, ToSignDocumentModel tosign)> StartAgreementSignatureAsync(Guid orderId, string csr, KeyMedia? keyMedia =null)
+        public Task<(string session, ToSignDocumentModel model)> StartAgreementSignatureAsync(Guid orderId, string csr, KeyMedia? keyMedia =null)
         {
             return service.StartAgreementSignatureAsync(orderId, csr, keyMedia);
         }

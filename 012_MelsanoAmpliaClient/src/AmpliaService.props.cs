@@ -37,7 +37,7 @@ namespace Melsano.Amplia.Client
                 // The REST client is built lazily from the cached options, so the endpoint, key
                 // and timeout are fixed at first use.
                 if (_restClient == null)
-                    _restClient = new HttpRestClient(new Uri(Options.Endpoint), this, apiKey: Options.ApiKey, requestTimeout: Options.GetTimeoutTimeSpan(), authToken: AuthTokenTypes.Bearer, httpClient: HttpClient) { Culture = Options.GetCultureInfo() };
+                    _restClient = new HttpRestClient(new Uri(Options.Endpoint), this, authToken: Options.ApiKey, timeout: Options.GetTimeoutTimeSpan(), authTokenType: AuthTokenTypes.BearerToken, httpClient: HttpClient) { Culture = Options.GetCultureInfo() };
                 return _restClient;
             }
         }

@@ -69,6 +69,12 @@ namespace Melsano.Amplia.Client
     public class Certificate<TParameters> : BaseCertificate where TParameters: CertificateParameters
     {
         public TParameters Parameters { get; set; }
+
+        internal Certificate(CertificateModel2<TParameters> model) :
+            base(model)
+        {
+            Parameters = model.Parameters;
+        }
     }
 
     /// <summary>

@@ -47,5 +47,11 @@ namespace Melsano.Amplia.Client
     public class Order<TParameters> : BaseOrder where TParameters: CertificateParameters
     {
         public TParameters Parameters { get; set; }
+
+        internal Order(OrderModel2<TParameters> model) :
+            base(model)
+        {
+            Parameters = model.Parameters;
+        }
     }
 }

@@ -61,5 +61,14 @@ namespace Melsano.Amplia.Api
         [Code("KEY_PA")] KeyPurgeApproved,
         [Code("KEY_SIF")] KeySignInFailed,
         [Code("KEY_SIS")] KeySignInSuccessful,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        [Code("KEY_IDN")] HashedCpfRequested,
+        [Code("KEY_PRL")] KeyPurgLogged,
+        [Code("KSP_OTD")] KeyStorePartitionOtpClientDeleted,
+        CaRevoked = CACertificateRevoked,
+        KeyPurgeFinished = KeyPurged,
+        KeyStorePartitionPurgeFinished = KeyStorePartitionPurged,
+        ManagedCertificateLogin = KeySignInSuccessful,
+        ManagedCertificateLoginFailure = KeySignInFailed,
     }
 }

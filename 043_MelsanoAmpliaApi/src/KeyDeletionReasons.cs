@@ -12,6 +12,11 @@ namespace Melsano.Amplia.Api
         [Code("EXP")]
         CertificateExpired = 2,
         [Code("NIS")]
-        CertificateNotIssued = 3
+        CertificateNotIssued = 3,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        [Code("CPO")] CannotPerformOperationsAnymore = 4,
+        [Code("REN")] CertificateRenewal = 5,
+        [Code("ISE")] IssueSessionExpiration = 6,
+        Expired = CertificateExpired,
     }
 }

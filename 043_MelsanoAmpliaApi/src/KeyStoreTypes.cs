@@ -14,6 +14,14 @@ namespace Melsano.Amplia.Api
         Dinamo = 7,
         GoogleKms = 8,
         AmazonKms = 9,
-        Kryptus = 10
+        Kryptus = 10,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        AmazonKMS = AmazonKms,
+        Azure = AzureKeyVault,
+        GOOGLE_KMS = GoogleKms,
+        GoogleKMS = GoogleKms,
+        P11 = Pkcs11,
+        WindowsCapi = Capi,
+        WindowsCng = Cng,
     }
 }

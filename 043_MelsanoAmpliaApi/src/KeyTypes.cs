@@ -13,5 +13,8 @@ namespace Melsano.Amplia.Api
         EC = 2,
         [Code("AES")]
         AES = 3,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        [Code("MCI")] ManagedCertificateToBeIssued = 4,
+        Aes = AES,
     }
 }

@@ -7,6 +7,9 @@ namespace Melsano.Amplia.Api
     {
         PrintableStringsOnly = 0,
         Utf8StringsWhenNecessary = 1,
-        Utf8StringsWhenPossible = 2
+        Utf8StringsWhenPossible = 2,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        OnlyBirthName = 3,
+        UnlessNonNull = 4,
     }
 }

@@ -7,6 +7,10 @@ namespace Melsano.Amplia.Api
     {
         Pending = 0,
         Locked = 1,
-        Issued = 2
+        Issued = 2,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        Finished = Issued,
+        Processing = Locked,
+        WaitingProcess = Pending,
     }
 }

@@ -9,6 +9,8 @@ namespace Melsano.Amplia.Api
         Basic = 1,
         Bearer = 2,
         ApiKey = 3,
-        CustomAuthorizationHeader = 4
+        CustomAuthorizationHeader = 4,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        Custom = CustomAuthorizationHeader,
     }
 }

@@ -9,6 +9,8 @@ namespace Melsano.Amplia.Api
     public enum WebhookEventTypes
     {
         [Code("ORD_ISSD")]
-        OrderCertificateIssued = 1
+        OrderCertificateIssued = 1,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        CertificateIssued = OrderCertificateIssued,
     }
 }

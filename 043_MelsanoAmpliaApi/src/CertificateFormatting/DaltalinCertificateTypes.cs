@@ -8,6 +8,11 @@ namespace Melsano.Amplia.Api.CertificateFormatting
         Notary = 1,
         Mobile = 2,
         NotarySubstitute = 3,
-        CryptoDevice = 4
+        CryptoDevice = 4,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        A1End = 5,
+        A3 = 6,
+        A3BitDoc = 7,
+        A3End = 8,
     }
 }

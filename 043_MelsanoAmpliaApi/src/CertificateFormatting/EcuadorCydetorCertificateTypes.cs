@@ -6,6 +6,8 @@ namespace Melsano.Amplia.Api.CertificateFormatting
     public enum EcuadorCydetorCertificateTypes
     {
         Personal = 1,
-        Company = 2
+        Company = 2,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        Person = Personal,
     }
 }

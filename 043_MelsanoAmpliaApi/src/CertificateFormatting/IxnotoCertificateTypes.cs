@@ -7,5 +7,8 @@ namespace Melsano.Amplia.Api.CertificateFormatting
     {
         PersonaNatural = 1,
         PersonaJuridica = 2,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        Company = PersonaJuridica,
+        Person = PersonaNatural,
     }
 }

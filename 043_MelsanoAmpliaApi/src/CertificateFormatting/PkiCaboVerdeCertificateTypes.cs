@@ -16,5 +16,10 @@ namespace Melsano.Amplia.Api.CertificateFormatting
         /// </summary>
         [Obsolete("Use SeloElectronico or AssinaturaDigital instead, with IsFaturaEletronica=true")]
         FaturaEletronica = 4,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        SeloPublico = 5,
+        Auth = AutenticacaoIndividual,
+        Selo = SeloElectronico,
+        Singular = AssinaturaDigital,
     }
 }

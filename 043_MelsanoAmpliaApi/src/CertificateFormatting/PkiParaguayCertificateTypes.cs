@@ -8,5 +8,9 @@ namespace Melsano.Amplia.Api.CertificateFormatting
         Firma = 1,
         Sello = 2,
         Tributario = 3,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        Seal = Sello,
+        Signature = Firma,
+        Tax = Tributario,
     }
 }

@@ -7,5 +7,8 @@ namespace Melsano.Amplia.Api.CertificateFormatting
     {
         CedulaDeIdentidad = 1,
         Pasaporte = 2,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        NationalId = CedulaDeIdentidad,
+        Passport = Pasaporte,
     }
 }

@@ -7,6 +7,10 @@ namespace Melsano.Amplia.Api.IssueProcedure
     {
         Phone = 1,
         Email = 2,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        Push = 3,
+        SimpleCode = 4,
+        Smart = 5,
     }
 
     /// <summary>
@@ -18,6 +22,11 @@ namespace Melsano.Amplia.Api.IssueProcedure
         OrderLocked = 1,
         OrderDeleted = 2,
         OrderAlreadyFulfilled = 3,
-        BadSecret = 4
+        BadSecret = 4,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        AccessTicketLinkLocked = 5,
+        InvalidStatus = 6,
+        MissingPhoneNumber = 7,
+        OrderExpired = 8,
     }
 }

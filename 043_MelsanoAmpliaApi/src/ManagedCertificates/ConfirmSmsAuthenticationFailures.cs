@@ -9,5 +9,8 @@ namespace Melsano.Amplia.Api.ManagedCertificates
     {
         WrongCode = 1,
         SmsLocked = 2,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        Locked = SmsLocked,
+        InvalidCode = WrongCode,
     }
 }

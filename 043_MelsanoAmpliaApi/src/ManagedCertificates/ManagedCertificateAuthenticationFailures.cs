@@ -11,6 +11,16 @@ namespace Melsano.Amplia.Api.ManagedCertificates
         PinOrPukLocked = 1,
         WrongOtpValue = 2,
         ReusedOtpValue = 3,
-        OtpLocked = 4
+        OtpLocked = 4,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        Otp = WrongOtpValue,
+        OtpLock = OtpLocked,
+        OtpReplay = ReusedOtpValue,
+        PinOrPuk = WrongPinOrPuk,
+        PinOrPukLock = PinOrPukLocked,
+        WrongValue = WrongPinOrPuk,
+        Locked = PinOrPukLocked,
+        CertificateInvalidated = WrongOtpValue,
+        CertificateInvalidatedAndLocked = OtpLocked,
     }
 }

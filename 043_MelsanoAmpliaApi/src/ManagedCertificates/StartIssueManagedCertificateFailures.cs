@@ -9,5 +9,15 @@ namespace Melsano.Amplia.Api.ManagedCertificates
         OrderLocked = 2,
         AlreadyIssued = 3,
         UnacceptableOrder = 4,
+        // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
+        CertificateIsAlreadyPersonalized = 5,
+        ExpiredKey = 6,
+        InternalError = 7,
+        NotPermitted = 8,
+        WrongOrExpiredKey = 9,
+        WrongPassword = 10,
+        AdditionalSecretNeeded = 11,
+        OrderCanceled = 12,
+        WrongSecret = WrongNumberOrSecret,
     }
 }
