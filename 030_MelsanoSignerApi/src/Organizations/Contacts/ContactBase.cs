@@ -1,5 +1,4 @@
 using Melsano.Signer.Api.Attributes;
-using Melsano.Signer.Api.Validations;
 
 namespace Melsano.Signer.Api.Organizations.Contacts
 {

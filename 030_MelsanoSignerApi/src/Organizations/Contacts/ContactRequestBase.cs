@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using Melsano.DataAnnotations;
-using Melsano.Signer.Api.Validations;
 
 namespace Melsano.Signer.Api.Organizations.Contacts
 {

@@ -1,0 +1,17 @@
+namespace Melsano.Signer.Api.Billing
+{
+    /// <summary>
+    /// Postal address of billing information.
+    /// </summary>
+    public class BillingAddressModel
+    {
+        public string StreetAddress { get; set; }
+        public string AddressNumber { get; set; }
+        public string AdditionalAddressInfo { get; set; }
+        public string Neighborhood { get; set; }
+        public string CityCode { get; set; }
+        public string City { get; set; }
+        public string State { get; set; }
+        public string ZipCode { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+
+using Melsano.Signer.Api.FlowActions;
+
+namespace Melsano.Signer.Api.Documents
+{
+    /// <summary>
+    /// The action of a document that waits for the current user, if any.
+    /// </summary>
+    public class PendingActionModel
+    {
+        public Guid? FlowActionId { get; set; }
+        public FlowActionType? Type { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+using Melsano.Signer.Api.Users;
+
+namespace Melsano.Signer.Api.FlowActions
+{
+    /// <summary>
+    /// An approval given on a flow action.
+    /// </summary>
+    public class ApprovalModel
+    {
+        public Guid FlowActionId { get; set; }
+        public ParticipantUserModel User { get; set; }
+        public DateTimeOffset Date { get; set; }
+    }
+}

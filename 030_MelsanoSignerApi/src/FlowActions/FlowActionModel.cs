@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+
+using Melsano.Signer.Api.Users;
+
+namespace Melsano.Signer.Api.FlowActions
+{
+    /// <summary>
+    /// An action of a document's flow as the API shows it.
+    /// </summary>
+    public class FlowActionModel
+    {
+        public Guid Id { get; set; }
+        public FlowActionType Type { get; set; }
+        public int Step { get; set; }
+        public string RuleName { get; set; }
+        public ParticipantUserModel User { get; set; }
+        public DateTimeOffset? CreationDate { get; set; }
+        public DateTimeOffset? PendingDate { get; set; }
+        public DateTimeOffset? UpdateDate { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace Melsano.Signer.Api.Refusal
+{
+    /// <summary>
+    /// Who refused a document, when and why.
+    /// </summary>
+    public class RefusalModel
+    {
+        public Guid? FlowActionId { get; set; }
+        public Guid? UserId { get; set; }
+        public string Name { get; set; }
+        public string Reason { get; set; }
+        public DateTimeOffset Date { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Melsano.Signer.Api.Settings
+{
+    /// <summary>
+    /// Support chat settings the client needs.
+    /// </summary>
+    public class SupportChatConfigModel
+    {
+
+    }
+}
