@@ -17,5 +17,20 @@ public enum SmsSendType
     /// <summary>
     /// Send a SMS using the Token service but se use a message if it fails
     /// </summary>
-    TokenToMessageFallback = 3
+    TokenToMessageFallback = 3,
+
+    /// <summary>
+    /// Sent as a WhatsApp message instead of an SMS
+    /// </summary>
+    Whatsapp = 4,
+
+    /// <summary>
+    /// Accepted by the gateway, which sends it later
+    /// </summary>
+    Accepted = 5,
+
+    /// <summary>
+    /// Sent by the gateway
+    /// </summary>
+    Sent = 6
 }

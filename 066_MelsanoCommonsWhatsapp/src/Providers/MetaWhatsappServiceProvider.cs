@@ -140,7 +140,8 @@ namespace Melsano.Commons.Whatsapp.Providers
                     to,
                     string.Format(
                         "Whatsapp message could not be sent. Response was Status Code {0} \r\nResponse: {1}",
-                        statusCode, payload)
+                        statusCode, payload),
+                    null
                 );
             }
 
