@@ -1,6 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using Melsano.Spa.Api.Support;
-using Melsano.Spa.Api.Validation;
 
 namespace Melsano.AmpliaRegNg.Api
 {

@@ -1,5 +1,4 @@
 using System;
-using Melsano.Amplia.Api.Bio;
 
 namespace Melsano.AmpliaRegNg.Api.Bio
 {

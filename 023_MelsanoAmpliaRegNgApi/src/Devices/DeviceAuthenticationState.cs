@@ -1,5 +1,4 @@
 using System;
-using Melsano.AmpliaRegNg.Api.Utils;
 using Newtonsoft.Json;
 
 namespace Melsano.AmpliaRegNg.Api.Devices

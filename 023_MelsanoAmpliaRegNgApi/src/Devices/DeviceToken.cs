@@ -1,5 +1,4 @@
 using System;
-using Melsano.AmpliaRegNg.Api.Utils;
 
 namespace Melsano.AmpliaRegNg.Api.Devices
 {

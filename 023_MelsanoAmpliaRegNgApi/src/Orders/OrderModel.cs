@@ -3,7 +3,6 @@ using Melsano.AmpliaRegNg.Api.CertificateTypes;
 using Melsano.AmpliaRegNg.Api.CustomerAccounts;
 using Melsano.AmpliaRegNg.Api.DocumentValidation;
 using Melsano.AmpliaRegNg.Api.Holders;
-using Melsano.AmpliaRegNg.Api.ScheduledAppointments;
 using Melsano.AmpliaRegNg.Api.Users;
 using Melsano.AmpliaRegNg.Api.VideoConference;
 using Melsano.DataAnnotations;

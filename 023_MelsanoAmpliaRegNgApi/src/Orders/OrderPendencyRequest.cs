@@ -1,4 +1,3 @@
-using Melsano.Amplia.Api.Infrastructure;
 using Melsano.AmpliaRegNg.Api.Orders;
 using Melsano.AmpliaRegNg.Api.Users;
 using Melsano.DataAnnotations;

@@ -1,8 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using Newtonsoft.Json;
 using Melsano.DataAnnotations;
-using Melsano.Spa.Api.Support;
-using Melsano.Spa.Api.Validation;
 
 namespace Melsano.AmpliaRegNg.Api.Orders
 {

@@ -7,7 +7,7 @@ namespace Melsano.AmpliaRegNg.Api.Users
     /// <summary>
     /// Engine user data extended with identifier, birth date and alternative contacts.
     /// </summary>
-    public class UserData : Spa.Api.Users.EngineUserData<AuthorizationData, RootAuthorizationData, Users.Roles, RootRoles>
+    public class UserData : Spa.Api.Users.EngineUserData<AuthorizationData, RootAuthorizationData, Roles, RootRoles>
     {
         public string Identifier { get; set; }
 

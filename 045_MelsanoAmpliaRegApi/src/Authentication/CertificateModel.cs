@@ -1,4 +1,5 @@
 using System;
+using Melsano.Amplia.Api.Certificates;
 
 namespace Melsano.AmpliaReg.Api.Authentication
 {
