@@ -65,10 +65,10 @@ namespace Melsano.Amplia.Api
         [Code("KEY_IDN")] HashedCpfRequested,
         [Code("KEY_PRL")] KeyPurgLogged,
         [Code("KSP_OTD")] KeyStorePartitionOtpClientDeleted,
-        CaRevoked = CACertificateRevoked,
-        KeyPurgeFinished = KeyPurged,
-        KeyStorePartitionPurgeFinished = KeyStorePartitionPurged,
-        ManagedCertificateLogin = KeySignInSuccessful,
-        ManagedCertificateLoginFailure = KeySignInFailed,
+        [Code("CAC_R")] CaRevoked = CACertificateRevoked,
+        [Code("KEY_PRG")] KeyPurgeFinished = KeyPurged,
+        [Code("KSP_PRG")] KeyStorePartitionPurgeFinished = KeyStorePartitionPurged,
+        [Code("KEY_SIS")] ManagedCertificateLogin = KeySignInSuccessful,
+        [Code("KEY_SIF")] ManagedCertificateLoginFailure = KeySignInFailed,
     }
 }

@@ -17,6 +17,6 @@ namespace Melsano.Amplia.Api
         [Code("CPO")] CannotPerformOperationsAnymore = 4,
         [Code("REN")] CertificateRenewal = 5,
         [Code("ISE")] IssueSessionExpiration = 6,
-        Expired = CertificateExpired,
+        [Code("EXP")] Expired = CertificateExpired,
     }
 }

@@ -1,3 +1,4 @@
+using Melsano.DataAnnotations;
 namespace Melsano.Amplia.Api
 {
     /// <summary>
@@ -10,14 +11,14 @@ namespace Melsano.Amplia.Api
         Mobile = 3,
         Cloud = 4,
         // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
-        CloudHsm = Cloud,
-        File = PC,
-        Pkcs11 = CryptoDevice,
-        Roaming = Cloud,
-        SmartCard = CryptoDevice,
-        Smartcard = CryptoDevice,
-        SoftToken = PC,
-        Software = PC,
-        Token = CryptoDevice,
+        [Code("Cloud")] CloudHsm = Cloud,
+        [Code("PC")] File = PC,
+        [Code("CryptoDevice")] Pkcs11 = CryptoDevice,
+        [Code("Cloud")] Roaming = Cloud,
+        [Code("CryptoDevice")] SmartCard = CryptoDevice,
+        [Code("CryptoDevice")] Smartcard = CryptoDevice,
+        [Code("PC")] SoftToken = PC,
+        [Code("PC")] Software = PC,
+        [Code("CryptoDevice")] Token = CryptoDevice,
     }
 }

@@ -1,3 +1,4 @@
+using Melsano.DataAnnotations;
 namespace Melsano.Amplia.Api
 {
     /// <summary>
@@ -16,12 +17,12 @@ namespace Melsano.Amplia.Api
         AmazonKms = 9,
         Kryptus = 10,
         // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
-        AmazonKMS = AmazonKms,
-        Azure = AzureKeyVault,
-        GOOGLE_KMS = GoogleKms,
-        GoogleKMS = GoogleKms,
-        P11 = Pkcs11,
-        WindowsCapi = Capi,
-        WindowsCng = Cng,
+        [Code("AmazonKms")] AmazonKMS = AmazonKms,
+        [Code("AzureKeyVault")] Azure = AzureKeyVault,
+        [Code("GoogleKms")] GOOGLE_KMS = GoogleKms,
+        [Code("GoogleKms")] GoogleKMS = GoogleKms,
+        [Code("Pkcs11")] P11 = Pkcs11,
+        [Code("Capi")] WindowsCapi = Capi,
+        [Code("Cng")] WindowsCng = Cng,
     }
 }

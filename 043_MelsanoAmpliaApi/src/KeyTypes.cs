@@ -15,6 +15,6 @@ namespace Melsano.Amplia.Api
         AES = 3,
         // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
         [Code("MCI")] ManagedCertificateToBeIssued = 4,
-        Aes = AES,
+        [Code("AES")] Aes = AES,
     }
 }

@@ -1,3 +1,4 @@
+using Melsano.DataAnnotations;
 namespace Melsano.Amplia.Api
 {
     /// <summary>
@@ -9,8 +10,8 @@ namespace Melsano.Amplia.Api
         Locked = 1,
         Issued = 2,
         // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
-        Finished = Issued,
-        Processing = Locked,
-        WaitingProcess = Pending,
+        [Code("Issued")] Finished = Issued,
+        [Code("Locked")] Processing = Locked,
+        [Code("Pending")] WaitingProcess = Pending,
     }
 }

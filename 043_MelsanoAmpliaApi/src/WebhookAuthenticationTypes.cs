@@ -1,3 +1,4 @@
+using Melsano.DataAnnotations;
 namespace Melsano.Amplia.Api
 {
     /// <summary>
@@ -11,6 +12,6 @@ namespace Melsano.Amplia.Api
         ApiKey = 3,
         CustomAuthorizationHeader = 4,
         // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
-        Custom = CustomAuthorizationHeader,
+        [Code("CustomAuthorizationHeader")] Custom = CustomAuthorizationHeader,
     }
 }

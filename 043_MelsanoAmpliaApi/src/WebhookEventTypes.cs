@@ -11,6 +11,6 @@ namespace Melsano.Amplia.Api
         [Code("ORD_ISSD")]
         OrderCertificateIssued = 1,
         // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
-        CertificateIssued = OrderCertificateIssued,
+        [Code("ORD_ISSD")] CertificateIssued = OrderCertificateIssued,
     }
 }

@@ -1,3 +1,4 @@
+using Melsano.DataAnnotations;
 namespace Melsano.Amplia.Api.CertificateFormatting
 {
     /// <summary>
@@ -8,6 +9,6 @@ namespace Melsano.Amplia.Api.CertificateFormatting
         Personal = 1,
         Company = 2,
         // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
-        Person = Personal,
+        [Code("Personal")] Person = Personal,
     }
 }

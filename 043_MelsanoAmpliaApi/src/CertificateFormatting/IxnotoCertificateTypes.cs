@@ -1,3 +1,4 @@
+using Melsano.DataAnnotations;
 namespace Melsano.Amplia.Api.CertificateFormatting
 {
     /// <summary>
@@ -8,7 +9,7 @@ namespace Melsano.Amplia.Api.CertificateFormatting
         PersonaNatural = 1,
         PersonaJuridica = 2,
         // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
-        Company = PersonaJuridica,
-        Person = PersonaNatural,
+        [Code("PersonaJuridica")] Company = PersonaJuridica,
+        [Code("PersonaNatural")] Person = PersonaNatural,
     }
 }

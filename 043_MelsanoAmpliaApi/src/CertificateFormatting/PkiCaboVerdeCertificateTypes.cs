@@ -1,3 +1,4 @@
+using Melsano.DataAnnotations;
 using System;
 
 namespace Melsano.Amplia.Api.CertificateFormatting
@@ -18,8 +19,8 @@ namespace Melsano.Amplia.Api.CertificateFormatting
         FaturaEletronica = 4,
         // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
         SeloPublico = 5,
-        Auth = AutenticacaoIndividual,
-        Selo = SeloElectronico,
-        Singular = AssinaturaDigital,
+        [Code("AutenticacaoIndividual")] Auth = AutenticacaoIndividual,
+        [Code("SeloElectronico")] Selo = SeloElectronico,
+        [Code("AssinaturaDigital")] Singular = AssinaturaDigital,
     }
 }

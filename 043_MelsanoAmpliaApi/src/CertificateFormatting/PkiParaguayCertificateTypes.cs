@@ -1,3 +1,4 @@
+using Melsano.DataAnnotations;
 namespace Melsano.Amplia.Api.CertificateFormatting
 {
     /// <summary>
@@ -9,8 +10,8 @@ namespace Melsano.Amplia.Api.CertificateFormatting
         Sello = 2,
         Tributario = 3,
         // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
-        Seal = Sello,
-        Signature = Firma,
-        Tax = Tributario,
+        [Code("Sello")] Seal = Sello,
+        [Code("Firma")] Signature = Firma,
+        [Code("Tributario")] Tax = Tributario,
     }
 }

@@ -1,3 +1,4 @@
+using Melsano.DataAnnotations;
 namespace Melsano.Amplia.Api.CertificateFormatting
 {
     /// <summary>
@@ -8,7 +9,7 @@ namespace Melsano.Amplia.Api.CertificateFormatting
         CedulaDeIdentidad = 1,
         Pasaporte = 2,
         // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
-        NationalId = CedulaDeIdentidad,
-        Passport = Pasaporte,
+        [Code("CedulaDeIdentidad")] NationalId = CedulaDeIdentidad,
+        [Code("Pasaporte")] Passport = Pasaporte,
     }
 }

@@ -1,3 +1,4 @@
+using Melsano.DataAnnotations;
 using Melsano.Amplia.Api.Orders;
 
 namespace Melsano.Amplia.Api.ManagedCertificates
@@ -10,7 +11,7 @@ namespace Melsano.Amplia.Api.ManagedCertificates
         WrongCode = 1,
         SmsLocked = 2,
         // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
-        Locked = SmsLocked,
-        InvalidCode = WrongCode,
+        [Code("SmsLocked")] Locked = SmsLocked,
+        [Code("WrongCode")] InvalidCode = WrongCode,
     }
 }

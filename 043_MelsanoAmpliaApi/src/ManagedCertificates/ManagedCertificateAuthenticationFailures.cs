@@ -1,3 +1,4 @@
+using Melsano.DataAnnotations;
 using Melsano.Amplia.Api.Orders;
 
 namespace Melsano.Amplia.Api.ManagedCertificates
@@ -13,14 +14,14 @@ namespace Melsano.Amplia.Api.ManagedCertificates
         ReusedOtpValue = 3,
         OtpLocked = 4,
         // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
-        Otp = WrongOtpValue,
-        OtpLock = OtpLocked,
-        OtpReplay = ReusedOtpValue,
-        PinOrPuk = WrongPinOrPuk,
-        PinOrPukLock = PinOrPukLocked,
-        WrongValue = WrongPinOrPuk,
-        Locked = PinOrPukLocked,
-        CertificateInvalidated = WrongOtpValue,
-        CertificateInvalidatedAndLocked = OtpLocked,
+        [Code("WrongOtpValue")] Otp = WrongOtpValue,
+        [Code("OtpLocked")] OtpLock = OtpLocked,
+        [Code("ReusedOtpValue")] OtpReplay = ReusedOtpValue,
+        [Code("WrongPinOrPuk")] PinOrPuk = WrongPinOrPuk,
+        [Code("PinOrPukLocked")] PinOrPukLock = PinOrPukLocked,
+        [Code("WrongPinOrPuk")] WrongValue = WrongPinOrPuk,
+        [Code("PinOrPukLocked")] Locked = PinOrPukLocked,
+        [Code("WrongOtpValue")] CertificateInvalidated = WrongOtpValue,
+        [Code("OtpLocked")] CertificateInvalidatedAndLocked = OtpLocked,
     }
 }

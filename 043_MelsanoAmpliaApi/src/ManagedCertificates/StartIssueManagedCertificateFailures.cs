@@ -1,3 +1,4 @@
+using Melsano.DataAnnotations;
 namespace Melsano.Amplia.Api.ManagedCertificates
 {
     /// <summary>
@@ -18,6 +19,6 @@ namespace Melsano.Amplia.Api.ManagedCertificates
         WrongPassword = 10,
         AdditionalSecretNeeded = 11,
         OrderCanceled = 12,
-        WrongSecret = WrongNumberOrSecret,
+        [Code("WrongNumberOrSecret")] WrongSecret = WrongNumberOrSecret,
     }
 }
