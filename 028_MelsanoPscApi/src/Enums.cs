@@ -1,0 +1,110 @@
+using Melsano.DataAnnotations;
+
+namespace Melsano.Psc.Api
+{
+    /// <summary>
+    /// Events of the PSC: the ones the engine records, then the PSC's own.
+    /// </summary>
+    public enum EventTypes
+    {
+        [Code("SUB_C")] SubscriptionCreated,
+        [Code("SUB_U")] SubscriptionUpdated,
+        [Code("SUB_D")] SubscriptionDeleted,
+        [Code("APK_C")] ApplicationKeyCreated,
+        [Code("APK_D")] ApplicationKeyDeleted,
+        [Code("APP_C")] ApplicationCreated,
+        [Code("APP_D")] ApplicationDeleted,
+        [Code("SUA_U")] SubscriptionAccessUpdated,
+        [Code("USR_R")] UserRegistered,
+        [Code("INV_C")] InviteCreated,
+        [Code("INV_U")] InviteUpdated,
+        [Code("INV_D")] InviteDeleted,
+        [Code("INV_F")] InviteFulfilled,
+        [Code("USR_LCK")] UserLocked,
+        [Code("APP_LCK")] ApplicationLocked,
+        [Code("USR_UNL")] UserUnlocked,
+        [Code("APP_UNL")] ApplicationUnlocked,
+        [Code("USR_CRE")] User_Creation,
+    }
+
+    public enum EntityTypes
+    {
+        [Code("SUB")] Subscription = 1,
+        [Code("USR")] User = 2,
+        [Code("APP")] Application = 3,
+        [Code("INV")] Invite = 4,
+        [Code("ORG")] Organization = 5,
+    }
+
+    public enum Roles
+    {
+        Admin = 0,
+        Manager = 1,
+        Monitor = 2,
+    }
+
+    public enum RootRoles
+    {
+        Owner = 0,
+        Contributor = 1,
+        Reader = 2,
+    }
+
+    public enum Permissions
+    {
+        Read = 1,
+        Write = 2,
+        ManageUsers = 3,
+        AdminRead = 4,
+        ApplicationReport = 5,
+        SubscriptionReport = 6,
+    }
+
+    public enum MobileOS
+    {
+        Android = 1,
+        IOS = 2,
+    }
+
+    /// <summary>
+    /// How the PSC authenticates to a relying party's API (pending signature conclusion).
+    /// </summary>
+    public enum ApiAuthenticationTypes
+    {
+        None = 0,
+        Basic = 1,
+        BearerToken = 2,
+        ApiKey = 3,
+    }
+
+    /// <summary>
+    /// Which page the app shows for an authorization request.
+    /// </summary>
+    public enum AuthorizationPages
+    {
+        Default = 0,
+        Simplified = 1,
+    }
+
+    /// <summary>
+    /// Where the user may keep the PIN/PUK after issue.
+    /// </summary>
+    public enum PinPukSaveOptions
+    {
+        Card = 1,
+        Email = 2,
+        Device = 3,
+    }
+
+    public enum DigestAlgorithms
+    {
+        SHA1 = 1,
+        SHA256 = 2,
+        SHA384 = 3,
+        SHA512 = 4,
+        [Code("SHA1")] Sha1 = SHA1,
+        [Code("SHA256")] Sha256 = SHA256,
+        [Code("SHA384")] Sha384 = SHA384,
+        [Code("SHA512")] Sha512 = SHA512,
+    }
+}
