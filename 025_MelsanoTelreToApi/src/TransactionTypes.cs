@@ -1,3 +1,4 @@
+using Melsano.DataAnnotations;
 namespace Melsano.TelreTo.Api
 {
 	/// <summary>

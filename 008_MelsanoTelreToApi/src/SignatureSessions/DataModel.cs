@@ -642,7 +642,7 @@ namespace Melsano.TelreTo.Api {
 				// string exercises it once under a three-second timeout; a parse error or a
 				// RegexMatchTimeoutException both land in the catch and report the value as
 				// invalid.
-				new System.Text.RegularExpressions.Regex(stringValue, System.Text.RegularExpressions.RegexOptions.None, TimeSpan.FromSeconds(3)).IsMatch("");
+				new global::System.Text.RegularExpressions.Regex(stringValue, global::System.Text.RegularExpressions.RegexOptions.None, TimeSpan.FromSeconds(3)).IsMatch("");
 				return true;
 			}
 			catch {

@@ -1,6 +1,6 @@
 namespace Melsano.TelreTo.Api.SignatureSessions
 {
-	using System;
+	using global::System;
 
 	/// <summary>
 	///     Response of signature preparation operations.

@@ -154,7 +154,7 @@ namespace Melsano.TelreTo.Client
             var _path = file.FullName;
             return new FileReference(
                 string.IsNullOrEmpty(name) ? file.Name : name,
-                MimeMapping.MimeUtility.GetMimeMapping(file.FullName),
+                HeyRed.Mime.MimeTypesMap.GetMimeType(file.FullName),
                 length: default,
                 path: _path
                 );

@@ -246,7 +246,7 @@ namespace Melsano.TelreTo.Client {
             var request = new FileDescription {
                 Name = fileInfo.Name,
                 Length = fileInfo.Length,
-                ContentType = MimeMapping.MimeUtility.GetMimeMapping(fileInfo.Name),
+                ContentType = HeyRed.Mime.MimeTypesMap.GetMimeType(fileInfo.Name),
             };
             return ValidateFileAsync(request, subscriptionId, cancellationToken);
         }

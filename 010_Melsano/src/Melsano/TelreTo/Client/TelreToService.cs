@@ -1,4 +1,4 @@
-using MimeMapping;
+using HeyRed.Mime;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.Applications;
 using Melsano.TelreTo.Api.Authentication;
@@ -238,7 +238,7 @@ namespace Melsano.TelreTo.Client {
 		/// bytes are never read. FileInfo.Length throws when the file does not exist.
 		/// </summary>
 		public Task<Melsano.TelreTo.Api.Documents.ValidateFileResponse> ValidateFileAsync(FileInfo fileInfo, Guid? subscriptionId = null, CancellationToken cancellationToken = default) {
-			return ValidateFileAsync(new FileDescription { Name = fileInfo.Name, Length = fileInfo.Length, ContentType = MimeUtility.GetMimeMapping(fileInfo.Name) }, subscriptionId, cancellationToken);
+			return ValidateFileAsync(new FileDescription { Name = fileInfo.Name, Length = fileInfo.Length, ContentType = MimeTypesMap.GetMimeType(fileInfo.Name) }, subscriptionId, cancellationToken);
 		}
 
 		public Task<UploadCertificateResponse> UploadCertificateAsync(byte[] certContent, Guid? subscriptionId = null, CancellationToken cancellationToken = default) {
