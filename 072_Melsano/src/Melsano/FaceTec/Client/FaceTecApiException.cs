@@ -1,3 +1,5 @@
+using System;
+
 namespace Melsano.FaceTec.Client;
 
 public class FaceTecApiException : Exception
