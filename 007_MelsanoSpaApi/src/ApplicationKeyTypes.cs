@@ -12,5 +12,10 @@ namespace Melsano.Spa.Api
 
         [CodeAttribute("PK")]
         PublicKey = 2,
+
+        // Other names the engine uses for the same two kinds: a secret (API) key and a certificate (public) key.
+        Api = ApiKey,
+        Secret = ApiKey,
+        JwtBearer = PublicKey,
     }
 }

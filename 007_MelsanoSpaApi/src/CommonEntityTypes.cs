@@ -15,5 +15,9 @@ namespace Melsano.Spa.Api
         Application,
         [Code("INV")]
         Invite,
+
+        // Members the engine uses, added after the first ones so stored values stay as they were.
+        [Code("ADM")]
+        Administration,
     }
 }

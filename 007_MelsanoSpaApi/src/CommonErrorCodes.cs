@@ -82,5 +82,70 @@ namespace Melsano.Spa.Api
         InvalidCaptchaTicket,
 
         CaptchaRequired,
+
+        // Members the engine uses, added after the first ones so stored values stay as they were.
+        ActionDisabled,
+
+        AlreadyExists,
+
+        BlobNotFound,
+
+        CaptchaDisabledButExpected,
+
+        CaptchaInvalid,
+
+        CaptchaResponseInvalid,
+
+        CaptchaResponseParameterRequired,
+
+        CaptchaTicketEmpty,
+
+        CaptchaTicketInvalid,
+
+        CaptchaTicketMissing,
+
+        CaptchaTicketNotFound,
+
+        Certificate_NotMatching,
+
+        Certificate_SignatureVerificationFailed,
+
+        Challenge_Reused,
+
+        Deleted,
+
+        EmailSendingDisabled,
+
+        EntityNotFound,
+
+        GrantIdApiError,
+
+        InvalidCode,
+
+        InvalidHeader,
+
+        InvalidModel,
+
+        ItemNotFound,
+
+        MissingUser,
+
+        NoRoleSpecified,
+
+        NotAllowed,
+
+        NotFound,
+
+        PublicKeyAuthentication_Expired,
+
+        PublicKeyAuthentication_InvalidState,
+
+        PublicKeyAuthentication_MissingState,
+
+        RootSubscriptionNotAllowed,
+
+        Unsupported,
+
+        UserOrAgentNotFound,
     }
 }

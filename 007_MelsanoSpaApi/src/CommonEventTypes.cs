@@ -62,5 +62,39 @@ namespace Melsano.Spa.Api
 
         [Code("APP_UNL")]
         ApplicationUnlocked,
+
+        // Members the engine uses, added after the first ones so stored values stay as they were.
+        [Code("APP_DEL")]
+        AppDeleted,
+
+        [Code("APP_SEC_CRE")]
+        AppSecretCreated,
+
+        [Code("APP_SEC_DEL")]
+        AppSecretDeleted,
+
+        [Code("APP_CRE")]
+        CreateApplication,
+
+        [Code("SUB_CRE")]
+        CreateSubscription,
+
+        [Code("USR_CRE")]
+        CreateUser,
+
+        [Code("ROOT_GRA")]
+        GrantRootAccess,
+
+        [Code("INV_MOD")]
+        InviteModified,
+
+        [Code("ROOT_GRA_GRA")]
+        RootGrantGranted,
+
+        [Code("SUB_GRA_GRA")]
+        SubGrantGranted,
+
+        [Code("SUB_UPD")]
+        UpdateSubscription,
     }
 }

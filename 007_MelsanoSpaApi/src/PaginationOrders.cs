@@ -13,6 +13,11 @@ namespace Melsano.Spa.Api
         /// <summary>
         /// Descending order.
         /// </summary>
-        Desc
+        Desc,
+
+        // The engine's names for the same two orders.
+        Ascending = Asc,
+
+        Descending = Desc,
     }
 }

@@ -14,10 +14,10 @@ public static partial class EngineUtil
 {
     public static string ConvertToHexString(byte[] bytes) => Convert.ToHexString(bytes);
 
-    public static string ConvertToBase64UrlString(byte[] bytes)
+    public static string ConvertToBase64UrlString(this byte[] bytes)
         => Convert.ToBase64String(bytes).TrimEnd('=').Replace('+', '-').Replace('/', '_');
 
-    public static byte[] ConvertFromBase64UrlString(string s)
+    public static byte[] ConvertFromBase64UrlString(this string s)
     {
         var b64 = s.Replace('-', '+').Replace('_', '/');
         switch (b64.Length % 4)
@@ -70,7 +70,7 @@ public static partial class EngineUtil
         return new DateTimeOffset(unspecified, tz.GetUtcOffset(unspecified));
     }
 
-    public static string? RemovePunctuation(string? s)
+    public static string? RemovePunctuation(this string? s)
         => s == null ? null : new string(s.Where(c => !char.IsPunctuation(c) && !char.IsSymbol(c) && !char.IsWhiteSpace(c)).ToArray());
 
     /// <summary>

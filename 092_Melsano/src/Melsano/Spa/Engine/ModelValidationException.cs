@@ -11,6 +11,14 @@ namespace Melsano.Spa.Engine
         public Dictionary<string, List<string>> Errors { get; private set; }
 
         // Constructor
+        /// <summary>
+        /// A validation error on one parameter.
+        /// </summary>
+        public static ModelValidationException ForParameter(string parameterName, string error)
+        {
+            return new ModelValidationException(new Dictionary<string, List<string>> { [parameterName] = new List<string> { error } });
+        }
+
         public ModelValidationException(Dictionary<string, List<string>> errors, Exception? innerException = null)
             : base(formatMessage(errors), innerException)
         {

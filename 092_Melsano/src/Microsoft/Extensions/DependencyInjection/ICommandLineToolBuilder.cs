@@ -1,4 +1,3 @@
-using Melsano.Spa.Api.Options;
 using Melsano.Spa.Engine.Commands;
 using Melsano.Spa.Engine.Services;
 using Microsoft.AspNetCore.Builder;

@@ -1,7 +1,5 @@
 using System.Security.Claims;
 using System.Security.Cryptography.X509Certificates;
-using Melsano.Pki;
-using Melsano.Pki.Cades;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine.Classes;
 using Melsano.Spa.Engine.Services;

@@ -6,7 +6,6 @@ using Melsano.Commons.BlobStorage;
 using Melsano.Spa.Api;
 using Melsano.Spa.Api.Applications;
 using Melsano.Spa.Api.Authorization;
-using Melsano.Spa.Api.Mails;
 using Melsano.Spa.Api.Subscriptions;
 using Melsano.Spa.Api.Users;
 using Melsano.Spa.Engine.Authentication;

@@ -1,12 +1,8 @@
 using Melsano.Spa.Api;
-using Melsano.Spa.Api.Application;
 using Melsano.Spa.Api.Applications;
 using Melsano.Spa.Api.Authorization;
-using Melsano.Spa.Api.Note;
 using Melsano.Spa.Api.Profile;
-using Melsano.Spa.Api.Subscription;
 using Melsano.Spa.Api.Subscriptions;
-using Melsano.Spa.Api.User;
 using Melsano.Spa.Api.Users;
 using Melsano.Spa.Engine.Entities;
 using Melsano.Spa.Engine.ParentIntegration;

@@ -1,6 +1,5 @@
 #region Imports
 
-using Melsano.RestClient.Model.Common;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.Net.Http.Headers;

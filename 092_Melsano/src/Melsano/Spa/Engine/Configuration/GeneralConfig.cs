@@ -20,7 +20,7 @@ public class GeneralConfig
     public bool AutoUpdateDatabase { get; set; }
     public bool AutoInitializeBlobStorages { get; set; } = true;
     public bool ProcessBackgroundJobs { get; set; } = true;
-    public TimeSpan? BackgroundJobQueuePollInterval { get; set; }
+    public TimeSpan BackgroundJobQueuePollInterval { get; set; } = TimeSpan.FromSeconds(15);
     public bool EnableSensitiveDataLogging { get; set; }
 
     public string? EncryptionCertThumb { get; set; }

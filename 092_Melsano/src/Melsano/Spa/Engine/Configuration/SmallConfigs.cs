@@ -6,8 +6,8 @@ namespace Melsano.Spa.Engine.Configuration;
 public class BindingsConfig
 {
     public string? CdnUrl { get; set; }
-    public bool HasCdn => !string.IsNullOrEmpty(CdnUrl);
-    public Uri? GetCdnUri() => HasCdn ? new Uri(CdnUrl!) : null;
+    public bool HasCdn() => !string.IsNullOrEmpty(CdnUrl);
+    public Uri? GetCdnUri(UriKind kind = UriKind.RelativeOrAbsolute) => HasCdn() ? new Uri(CdnUrl!, kind) : null;
 }
 
 /// <summary>"ParentIntegration" section.</summary>

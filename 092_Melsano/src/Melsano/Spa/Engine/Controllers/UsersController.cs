@@ -10,7 +10,6 @@ using Melsano.Spa.Engine.Authorization;
 using Melsano.Spa.Engine.Business;
 using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine.Entities;
-using Melsano.Spa.Engine.Extensions;
 using Melsano.Spa.Engine.ParentIntegration;
 using Melsano.Spa.Engine.Services;
 

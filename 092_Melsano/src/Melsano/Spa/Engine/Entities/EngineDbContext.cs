@@ -142,17 +142,17 @@ public abstract class EngineDbContext<TSubscription, TAgent, TUser, TApplication
         modelBuilder.Entity<TApplication>()
                     .HasIndex(e => new { e.SubscriptionId, e.NormalizedName })
                     .IsUnique()
-                    .HasFilter($"\"{nameof(EngineApplication<TSubscription, TSubscriptionAccess, EngineApplicationKey<TSubscription, TAgent, TApplication, TSubscriptionAccess, TEntityTypes, TRoles, TRootRoles>, TEntityTypes, TRoles, TRootRoles>.SubscriptionId)}\" IS NOT NULL" +
-                               $" AND \"{nameof(EngineApplication<TSubscription, TSubscriptionAccess, EngineApplicationKey<TSubscription, TAgent, TApplication, TSubscriptionAccess, TEntityTypes, TRoles, TRootRoles>, TEntityTypes, TRoles, TRootRoles>.NormalizedName)}\" IS NOT NULL" +
-                               $" AND \"{nameof(EngineApplication<TSubscription, TSubscriptionAccess, EngineApplicationKey<TSubscription, TAgent, TApplication, TSubscriptionAccess, TEntityTypes, TRoles, TRootRoles>, TEntityTypes, TRoles, TRootRoles>.IsDeleted)}\" = '0'");
+                    .HasFilter($"\"{nameof(IApplication<TSubscription, TSubscriptionAccess, TEntityTypes, TRoles, TRootRoles>.SubscriptionId)}\" IS NOT NULL" +
+                               $" AND \"{nameof(IApplication<TSubscription, TSubscriptionAccess, TEntityTypes, TRoles, TRootRoles>.NormalizedName)}\" IS NOT NULL" +
+                               $" AND \"{nameof(IApplication<TSubscription, TSubscriptionAccess, TEntityTypes, TRoles, TRootRoles>.IsDeleted)}\" = '0'");
 
 
         // grant app id must be unique (only applicable to applications)
         modelBuilder.Entity<TApplication>()
                     .HasIndex(e => e.GrantAppId)
                     .IsUnique()
-                    .HasFilter($"\"{nameof(EngineApplication<TSubscription, TSubscriptionAccess, EngineApplicationKey<TSubscription, TAgent, TApplication, TSubscriptionAccess, TEntityTypes, TRoles, TRootRoles>, TEntityTypes, TRoles, TRootRoles>.GrantAppId)}\" IS NOT NULL" +
-                               $" AND \"{nameof(EngineApplication<TSubscription, TSubscriptionAccess, EngineApplicationKey<TSubscription, TAgent, TApplication, TSubscriptionAccess, TEntityTypes, TRoles, TRootRoles>, TEntityTypes, TRoles, TRootRoles>.IsDeleted)}\" = '0'");
+                    .HasFilter($"\"{nameof(IApplication<TSubscription, TSubscriptionAccess, TEntityTypes, TRoles, TRootRoles>.GrantAppId)}\" IS NOT NULL" +
+                               $" AND \"{nameof(IApplication<TSubscription, TSubscriptionAccess, TEntityTypes, TRoles, TRootRoles>.IsDeleted)}\" = '0'");
 
 
         // invite claim code must be unique
