@@ -1,0 +1,181 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+
+namespace Commons.Tests;
+
+/// <summary>
+/// Small servers on 127.0.0.1 that the tests start themselves.
+/// </summary>
+static class LocalServers
+{
+    public static int FreeTcpPort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    public static async Task WaitForPortAsync(int port, Process process)
+    {
+        for (var i = 0; i < 300; i++)
+        {
+            if (process.HasExited)
+                throw new InvalidOperationException($"{process.StartInfo.FileName} exited with code {process.ExitCode}");
+            try
+            {
+                using var client = new TcpClient();
+                await client.ConnectAsync(IPAddress.Loopback, port);
+                return;
+            }
+            catch (SocketException)
+            {
+                await Task.Delay(200);
+            }
+        }
+        throw new TimeoutException($"Nothing listens on port {port}");
+    }
+
+    public static Process Start(string fileName, string arguments)
+    {
+        var psi = new ProcessStartInfo(fileName, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+        var process = Process.Start(psi)!;
+        process.OutputDataReceived += (_, _) => { };
+        process.ErrorDataReceived += (_, _) => { };
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+        return process;
+    }
+}
+
+/// <summary>
+/// moto_server (AWS S3/SES/SNS) on a free port, for the whole test collection.
+/// </summary>
+public sealed class MotoFixture : IAsyncLifetime
+{
+    private Process? process;
+    public string Endpoint { get; private set; } = "";
+
+    public async Task InitializeAsync()
+    {
+        var port = LocalServers.FreeTcpPort();
+        process = LocalServers.Start("moto_server", $"-H 127.0.0.1 -p {port}");
+        Endpoint = $"http://127.0.0.1:{port}";
+        await LocalServers.WaitForPortAsync(port, process);
+    }
+
+    public Task DisposeAsync()
+    {
+        process?.Kill(true);
+        return Task.CompletedTask;
+    }
+
+    /// <summary>
+    /// A plain request to moto's API (moto does not check signatures), e.g. to set up identities.
+    /// </summary>
+    public async Task<string> PostFormAsync(string path, string form)
+    {
+        using var http = new HttpClient();
+        http.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "AWS4-HMAC-SHA256 Credential=test/20260101/us-east-1/ses/aws4_request, SignedHeaders=host, Signature=x");
+        var response = await http.PostAsync(Endpoint + path, new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded"));
+        var text = await response.Content.ReadAsStringAsync();
+        response.EnsureSuccessStatusCode();
+        return text;
+    }
+}
+
+[CollectionDefinition("moto")]
+public class MotoCollection : ICollectionFixture<MotoFixture> { }
+
+/// <summary>
+/// A plain HTTP stand-in for an outside gateway: records each request and answers with the given function.
+/// </summary>
+sealed class HttpStandIn : IDisposable
+{
+    private readonly HttpListener listener = new();
+    public string Url { get; }
+    public List<(string Method, string Path, string Body, WebHeaderCollection Headers)> Requests { get; } = new();
+
+    public HttpStandIn(Func<string, (int Status, string Body)> respond)
+    {
+        Url = $"http://127.0.0.1:{LocalServers.FreeTcpPort()}/";
+        listener.Prefixes.Add(Url);
+        listener.Start();
+        _ = Task.Run(async () =>
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext ctx;
+                try { ctx = await listener.GetContextAsync(); } catch { return; }
+                var body = await new StreamReader(ctx.Request.InputStream).ReadToEndAsync();
+                lock (Requests) Requests.Add((ctx.Request.HttpMethod, ctx.Request.Url!.AbsolutePath, body, (WebHeaderCollection)ctx.Request.Headers));
+                var (status, responseBody) = respond(ctx.Request.Url.AbsolutePath);
+                ctx.Response.StatusCode = status;
+                ctx.Response.ContentType = "application/json";
+                var bytes = Encoding.UTF8.GetBytes(responseBody);
+                await ctx.Response.OutputStream.WriteAsync(bytes);
+                ctx.Response.Close();
+            }
+        });
+    }
+
+    public void Dispose() => listener.Close();
+}
+
+/// <summary>
+/// Accepts SMTP sessions (no TLS, no auth) and keeps each message's envelope and data.
+/// </summary>
+sealed class SmtpReceiver : IDisposable
+{
+    private readonly TcpListener listener = new(IPAddress.Loopback, 0);
+    public int Port { get; }
+    public List<(List<string> Recipients, string Data)> Messages { get; } = new();
+
+    public SmtpReceiver()
+    {
+        listener.Start();
+        Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        _ = Task.Run(async () =>
+        {
+            while (true)
+            {
+                TcpClient client;
+                try { client = await listener.AcceptTcpClientAsync(); } catch { return; }
+                _ = Task.Run(() => serveAsync(client));
+            }
+        });
+    }
+
+    private async Task serveAsync(TcpClient client)
+    {
+        using var _ = client;
+        using var stream = client.GetStream();
+        var reader = new StreamReader(stream, Encoding.ASCII);
+        var writer = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
+        await writer.WriteLineAsync("220 localhost ready");
+        var recipients = new List<string>();
+        string? line;
+        while ((line = await reader.ReadLineAsync()) != null)
+        {
+            var command = line.ToUpperInvariant();
+            if (command.StartsWith("EHLO") || command.StartsWith("HELO")) await writer.WriteLineAsync("250 localhost");
+            else if (command.StartsWith("RCPT TO:")) { recipients.Add(line.Substring(8).Trim(' ', '<', '>')); await writer.WriteLineAsync("250 OK"); }
+            else if (command.StartsWith("DATA"))
+            {
+                await writer.WriteLineAsync("354 End data with <CR><LF>.<CR><LF>");
+                var data = new StringBuilder();
+                while ((line = await reader.ReadLineAsync()) != null && line != ".") data.AppendLine(line);
+                lock (Messages) Messages.Add((recipients, data.ToString()));
+                recipients = new List<string>();
+                await writer.WriteLineAsync("250 OK queued");
+            }
+            else if (command.StartsWith("QUIT")) { await writer.WriteLineAsync("221 Bye"); return; }
+            else await writer.WriteLineAsync("250 OK");
+        }
+    }
+
+    public void Dispose() => listener.Stop();
+}
