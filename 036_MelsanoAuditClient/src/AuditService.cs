@@ -96,7 +96,7 @@ namespace Melsano.Audit.Client
         {
             return new HttpRestClient(new Uri(this.options.Value.Endpoint), this,
                 this.options.Value.ApiKey, this.options.Value.Timeout,
-                defaultAuthTokenType: AuthTokenTypes.Bearer,
+                authTokenType: AuthTokenTypes.BearerToken,
                 httpClient: this.httpClient);
         }
 

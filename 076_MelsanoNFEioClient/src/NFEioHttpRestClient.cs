@@ -13,7 +13,7 @@ namespace Melsano.NFEio.Client
             IRestExceptionBuilder exceptionBuilder,
             string authToken = null,
             TimeSpan? timeout = default(TimeSpan?),
-            AuthTokenTypes authTokenType = AuthTokenTypes.None,
+            AuthTokenTypes authTokenType = default,
             Func<Uri, Task<string>> authenticationCallback = null,
             HttpClient httpClient = null) : base(endpointUri, exceptionBuilder, authToken, timeout, authTokenType, authenticationCallback, httpClient)
         {

@@ -24,5 +24,6 @@ namespace Melsano.Cloudhub.Api
     {
         CPF = 1,
         CNPJ = 2,
+        TaxId = 3,
     }
 }

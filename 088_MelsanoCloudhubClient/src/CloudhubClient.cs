@@ -88,7 +88,7 @@ namespace Melsano.Cloudhub.Client
 			// The API key is sent as a bearer token in the Authorization header; error responses
 			// are turned into CloudhubApiException by the builder.
 			return new HttpRestClient(new Uri(this.Options.Endpoint), new CloudhubRestExceptionBuilder(),
-				this.Options.ApiKey, authTokenType: AuthTokenTypes.AuthorizationBearerHeader,
+				this.Options.ApiKey, authTokenType: AuthTokenTypes.BearerToken,
 				httpClient: this.httpClientFactory());
 		}
 

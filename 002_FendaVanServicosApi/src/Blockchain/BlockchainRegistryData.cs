@@ -1,4 +1,3 @@
-using FendaVan.Servicos.Api.Files;
 
 namespace FendaVan.Servicos.Api.Blockchain
 {

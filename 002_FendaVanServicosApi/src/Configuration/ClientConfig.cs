@@ -14,8 +14,8 @@ namespace FendaVan.Servicos.Api.Configuration
         /// Special subscription ids: SubscriptionRoot for root scope and SubscriptionNoFilter for
         /// no subscription filter.
         /// </summary>
-        public System.Guid SubscriptionRoot { get; set; }
-        public System.Guid SubscriptionNoFilter { get; set; }
+        public global::System.Guid SubscriptionRoot { get; set; }
+        public global::System.Guid SubscriptionNoFilter { get; set; }
         public string WebPkiLicense { get; set; }
         public int MaxShowingSubscriptions { get; set; }
         /// <summary>
@@ -54,7 +54,7 @@ namespace FendaVan.Servicos.Api.Configuration
         /// </summary>
         public bool SkipIssuerCheck { get; set; }
         public bool StrictDiscoveryDocumentValidation { get; set; }
-        public System.Collections.Generic.List<JwkModel> Jwks { get; set; }
+        public global::System.Collections.Generic.List<JwkModel> Jwks { get; set; }
         /// <summary>
         /// Scope to request and claim to read for the user's CPF and email address.
         /// </summary>
@@ -75,6 +75,6 @@ namespace FendaVan.Servicos.Api.Configuration
         public string X5t { get; set; }
         public string N { get; set; }
         public string E { get; set; }
-        public System.Collections.Generic.IList<string> X5c { get; set; }
+        public global::System.Collections.Generic.IList<string> X5c { get; set; }
     }
 }

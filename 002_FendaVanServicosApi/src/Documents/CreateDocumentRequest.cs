@@ -1,4 +1,3 @@
-using FendaVan.Servicos.Api.Files;
 using FendaVan.Servicos.Api.Signers;
 using System;
 using System.Collections.Generic;

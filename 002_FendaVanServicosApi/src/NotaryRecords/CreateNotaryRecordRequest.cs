@@ -1,4 +1,3 @@
-using FendaVan.Servicos.Api.Files;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 

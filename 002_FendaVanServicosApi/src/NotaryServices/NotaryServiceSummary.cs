@@ -1,4 +1,3 @@
-using FendaVan.Servicos.Api.Files;
 using System;
 
 namespace FendaVan.Servicos.Api.NotaryServices

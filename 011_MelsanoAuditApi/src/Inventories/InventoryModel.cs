@@ -1,6 +1,5 @@
 using Melsano.Audit.Api.Organizations;
 using System.ComponentModel.DataAnnotations;
-using Melsano.Audit.Api.Usage;
 
 namespace Melsano.Audit.Api.Inventories
 {

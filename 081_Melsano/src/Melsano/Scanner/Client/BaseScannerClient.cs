@@ -34,7 +34,7 @@ namespace Melsano.Scanner.Client
             this,
             Options.ApiKey,
             Options.GetTimeoutTimeSpan(),
-            AuthTokenTypes.Jwt,
+            AuthTokenTypes.BearerToken,
             null,
             HttpClient
             ));
