@@ -1,4 +1,3 @@
-using Melsano.Spa.Engine.Business;
 using Melsano.Spa.Engine.Configuration;
 using Microsoft.Extensions.Options;
 using Microsoft.Extensions.DependencyInjection;

@@ -47,6 +47,6 @@ public class ThemeAssetsController : ControllerBase
         var eTag = new EntityTagHeaderValue($"\"{Convert.ToHexString(SHA256.HashData(content))}\"");
 
         // When given an ETag, File answers matching conditional requests with 304 and no body.
-        return File(content, type, entityTag: eTag);
+        return File(content, type, lastModified: null, entityTag: eTag);
     }
 }

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Reflection;
 using Melsano.DataAnnotations;
 
-namespace Melsano.Spa.Api
+namespace Melsano.Spa.Engine.Audit
 {
     /// <summary>
     /// Converts enum values to and from the short codes of their [Code] attributes (the form stored in the database).
@@ -11,7 +11,7 @@ namespace Melsano.Spa.Api
     /// </summary>
     public static class EnumEncoding
     {
-        public static string GetCode(Enum value)
+        public static string GetCode<T>(T value)
         {
             var name = value.ToString();
             var member = value.GetType().GetField(name);
