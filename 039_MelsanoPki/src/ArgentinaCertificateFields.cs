@@ -6,7 +6,7 @@ namespace Melsano.Pki
 	/// <summary>
 	/// Argentina-specific fields present in PKCertificate objects.
 	/// </summary>
-	public class ArgentinaCertificateFields
+	public partial class ArgentinaCertificateFields
 	{
 		private readonly PKCertificate _Cert;
 		private LazyLoadedValue _Cuit;

@@ -1,6 +1,7 @@
 using System;
 using System.Numerics;
 using TorSTR = System.String;
+using BC = Org.BouncyCastle;
 
 namespace Melsano.Pki
 {
@@ -195,6 +196,10 @@ namespace Melsano.Pki
             return SignatureAlgorithm.GetInstance(this._Asn1Certificate.SignatureAlgorithm);
         }
 
+
+        public override string SubjectDisplayName => GetHolderName();
+
+        public override string IssuerDisplayName => GetIssuerName();
 
         private TorSTR GetHolderName()
         {

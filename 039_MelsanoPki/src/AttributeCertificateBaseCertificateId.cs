@@ -1,6 +1,6 @@
 namespace Melsano.Pki
 {
-    using IssuerSerial = BC.Asn1.X509.IssuerSerial;
+    using IssuerSerial = Org.BouncyCastle.Asn1.X509.IssuerSerial;
 
     /// <summary>
     /// Represents is the V2Form the issuer and serial number of the issuer?s public key certificate.

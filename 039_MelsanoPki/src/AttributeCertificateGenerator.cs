@@ -1,20 +1,21 @@
-using BC.Asn1.X509;
+using Org.BouncyCastle.Asn1.X509;
 using Melsano.Pki.Util.Licensing;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
-using BcAttributeCertificateInfo = BC.Asn1.X509.AttributeCertificateInfo;
-using BcAttrX509 = BC.Asn1.X509.AttributeX509;
-using BcAuthorityInformationAccess = BC.Asn1.X509.AuthorityInformationAccess;
-using BcDerBitString = BC.Asn1.DerBitString;
-using BcDerGeneralizedTime = BC.Asn1.DerGeneralizedTime;
-using BcDerNull = BC.Asn1.DerNull;
-using BcDerObjectIdentifier = BC.Asn1.DerObjectIdentifier;
-using BcDerSequence = BC.Asn1.DerSequence;
-using BcDerSet = BC.Asn1.DerSet;
-using BcGeneralName = BC.Asn1.X509.GeneralName;
-using BcX509GeneralNames = BC.Asn1.X509.GeneralNames;
+using BcAttributeCertificateInfo = Org.BouncyCastle.Asn1.X509.AttributeCertificateInfo;
+using BcAttrX509 = Org.BouncyCastle.Asn1.X509.AttributeX509;
+using BcAuthorityInformationAccess = Org.BouncyCastle.Asn1.X509.AuthorityInformationAccess;
+using BcDerBitString = Org.BouncyCastle.Asn1.DerBitString;
+using BcDerGeneralizedTime = Org.BouncyCastle.Asn1.DerGeneralizedTime;
+using BcDerNull = Org.BouncyCastle.Asn1.DerNull;
+using BcDerObjectIdentifier = Org.BouncyCastle.Asn1.DerObjectIdentifier;
+using BcDerSequence = Org.BouncyCastle.Asn1.DerSequence;
+using BcDerSet = Org.BouncyCastle.Asn1.DerSet;
+using BcGeneralName = Org.BouncyCastle.Asn1.X509.GeneralName;
+using BcX509GeneralNames = Org.BouncyCastle.Asn1.X509.GeneralNames;
+using BC = Org.BouncyCastle;
 
 namespace Melsano.Pki
 {
@@ -427,7 +428,7 @@ namespace Melsano.Pki
 				gen.AddAttribute(new BcAttrX509(new BcDerObjectIdentifier(e.Key), set));
 			}
 
-			var extGen = new X509ExtensionsGenerator();
+			var extGen = new Org.BouncyCastle.Asn1.X509.X509ExtensionsGenerator();
 			{
 				if (_caIssuersUri != null)
 				{

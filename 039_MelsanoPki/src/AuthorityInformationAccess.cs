@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using BC = Org.BouncyCastle;
 
 namespace Melsano.Pki
 {
@@ -56,13 +57,17 @@ namespace Melsano.Pki
         /// <summary>
         /// Gets an URI pointing to the parent CA certificates. May be null.
         /// </summary>
+        /// <summary>
+        /// The URIs of the CA issuers access descriptions.
+        /// </summary>
+        public List<Uri> CAIssuersUris => getCAIssuersUris();
+
         public Uri CAIssuersUri
         {
             get
             {
                 var caIssuersUrls = this.CAIssuersUris;
-                // The CAIssuersUris member is not shown; the null check covers it returning null,
-                // and an empty list gives null.
+                // An empty list gives null.
                 if (caIssuersUrls == null)
                 {
                     return null;

@@ -14,7 +14,6 @@ using BCOcsp = Org.BouncyCastle.Asn1.Ocsp;
 using BCX500 = Org.BouncyCastle.Asn1.X500;
 using BCX509 = Org.BouncyCastle.Asn1.X509;
 
-using CadesException = Melsano.Pki.Cades.CadesException;
 using CadesTimestamp = Melsano.Pki.Cades.CadesTimestamp;
 using CadesSignerInfo = Melsano.Pki.Cades.CadesSignerInfo;
 using CadesSignature = Melsano.Pki.Cades.CadesSignature;
@@ -158,7 +157,7 @@ namespace Melsano.Pki
                 if (useV1) {
                     essCerts.Add(new BCEss.EssCertID(certHash, issuerSerial));
                 } else {
-                    essCerts.Add(new BCEss.EssCertIDv2(new BCX509.AlgorithmIdentifier(digestAlgorithm.Oid), certHash, issuerSerial));
+                    essCerts.Add(new BCEss.EssCertIDv2(new BCX509.AlgorithmIdentifier(new BCAsn1.DerObjectIdentifier(digestAlgorithm.Oid)), certHash, issuerSerial));
                 }
             }
 
@@ -260,7 +259,7 @@ namespace Melsano.Pki
                 Uri policyUri = null)
         {
             var hashValue = new BCEsf.OtherHashAlgAndValue(
-                new BCX509.AlgorithmIdentifier(digestAlgorithmAndValue.Algorithm.Oid),
+                new BCX509.AlgorithmIdentifier(new BCAsn1.DerObjectIdentifier(digestAlgorithmAndValue.Algorithm.Oid)),
                 digestAlgorithmAndValue.Value);
 
             var qualifiers = new List<BCEsf.SigPolicyQualifierInfo>();
@@ -291,7 +290,7 @@ namespace Melsano.Pki
 
                 var sigPolicyId = BCEsf.SignaturePolicyId.GetInstance(value);
                 var oid = sigPolicyId.SigPolicyIdentifier.Id;
-                var hashAlgorithm = DigestAlgorithm.GetInstanceByOid(sigPolicyId.SigPolicyHash.HashAlgorithm.ObjectID.Id);
+                var hashAlgorithm = DigestAlgorithm.GetInstanceByOid(sigPolicyId.SigPolicyHash.HashAlgorithm.Algorithm.Id);
                 var hashValue = sigPolicyId.SigPolicyHash.GetHashValue();
 
                 Uri policyUri = null;
@@ -569,7 +568,7 @@ namespace Melsano.Pki
                 List<BCCms.Attribute> attrs,
                 DateTimeOffset? minGenTimeBatch) {
 
-            var unsignedAttributes = new BCAsn1.DerSet();
+            var unsignedAttributes = new BCAsn1.Asn1EncodableVector();
             if(!minGenTimeBatch.HasValue) {
                 foreach(var attr in attrs) {
                     unsignedAttributes.AddObject(attr);
@@ -589,7 +588,7 @@ namespace Melsano.Pki
                     unsignedAttributes.AddObject(attr);
                 }
             }
-            return new BCAsn1.DerTaggedObject(false, 1, unsignedAttributes).GetDerEncoded();
+            return new BCAsn1.DerTaggedObject(false, 1, new BCAsn1.DerSet(unsignedAttributes)).GetDerEncoded();
         }
 
         /// <summary>
@@ -651,7 +650,7 @@ namespace Melsano.Pki
         /// </summary>
         public static BCCms.Attribute EncodeCompleteCertificateReferencesAttribute(IEnumerable<Certificate> certs, DigestAlgorithm digestAlgorithm)
         {
-            var otherCertIDs = new BCAsn1.BerSequence();
+            var otherCertIDs = new BCAsn1.Asn1EncodableVector();
             foreach(var cert in certs) {
 
                 BCX509.IssuerSerial issuerSerial = null;
@@ -665,7 +664,7 @@ namespace Melsano.Pki
                 otherCertIDs.AddObject(new BCEsf.OtherCertID(certHash, issuerSerial));
             }
 
-            return EncodeSingleValueAttribute(Oids.CompleteCerticateRefsAttribute, otherCertIDs);
+            return EncodeSingleValueAttribute(Oids.CompleteCerticateRefsAttribute, new BCAsn1.BerSequence(otherCertIDs));
         }
 
         public static List<CertificateReference> DecodeCompleteCertificateReferencesAttribute(BCAsn1.Asn1Object value)
@@ -704,7 +703,7 @@ namespace Melsano.Pki
         /// </summary>
         public static BCCms.Attribute EncodeCompleteRevocationReferencesAttribute(IEnumerable<UsedRevocationValues> usedRevocationValues, DigestAlgorithm digestAlgorithm)
         {
-            var crlOcspRefs = new BCAsn1.BerSequence();
+            var crlOcspRefs = new BCAsn1.Asn1EncodableVector();
             foreach(var useValues in usedRevocationValues) {
 
                 if(useValues.UsedCrls.Count == 0 && useValues.UsedOcsps.Count == 0) {
@@ -738,7 +737,7 @@ namespace Melsano.Pki
                 var crlOcspRef = new BCEsf.CrlOcspRef(crlListId, ocspListId, otherRev: null);
                 crlOcspRefs.AddObject(crlOcspRef);
             }
-            return EncodeSingleValueAttribute(Oids.CompleteRevocationRefsAttribute, crlOcspRefs);
+            return EncodeSingleValueAttribute(Oids.CompleteRevocationRefsAttribute, new BCAsn1.BerSequence(crlOcspRefs));
         }
 
         public static CompleteRevocationReferences DecodeCompleteRevocationReferences(BCAsn1.Asn1Object value)
@@ -921,7 +920,7 @@ namespace Melsano.Pki
         /// </summary>
         public static BCAsn1.Asn1Set MergeDigestAlgorithmsSet(BCAsn1.Asn1Set set, DigestAlgorithm extra)
         {
-            var outSet = new BCAsn1.BerSet();
+            var outSet = new BCAsn1.Asn1EncodableVector();
             var digestAlgorithms = new List<DigestAlgorithm>();
             if(set == null) {
                 set = new BCAsn1.BerSet();
@@ -942,7 +941,7 @@ namespace Melsano.Pki
                 outSet.AddObject(extra.GetAsn1());
             }
 
-            return outSet;
+            return new BCAsn1.BerSet(outSet);
         }
 
         #endregion
@@ -955,7 +954,7 @@ namespace Melsano.Pki
         /// </summary>
         public static BCAsn1.Asn1Set MergeCertificatesSet(BCAsn1.Asn1Set set, IEnumerable<Certificate> cs)
         {
-            var outSet = new BCAsn1.BerSet();
+            var outSet = new BCAsn1.Asn1EncodableVector();
             var oldCertificates = new List<OldCert>();
             if(set == null) {
                 set = new BCAsn1.BerSet();
@@ -986,7 +985,7 @@ namespace Melsano.Pki
                 }
             }
 
-            return outSet;
+            return new BCAsn1.BerSet(outSet);
         }
 
         #endregion
@@ -999,7 +998,7 @@ namespace Melsano.Pki
         /// </summary>
         public static BCAsn1.Asn1Set MergeCrlsSet(BCAsn1.Asn1Set set, IEnumerable<Crl> newCrls)
         {
-            var outSet = new BCAsn1.BerSet();
+            var outSet = new BCAsn1.Asn1EncodableVector();
             var oldCrls = new List<OldCert>();
             if(set == null) {
                 set = new BCAsn1.BerSet();
@@ -1030,7 +1029,7 @@ namespace Melsano.Pki
                 }
             }
 
-            return outSet;
+            return new BCAsn1.BerSet(outSet);
         }
 
         /// <summary>
@@ -1081,7 +1080,7 @@ namespace Melsano.Pki
         /// </summary>
         public static BCAsn1.Asn1Set MergeSignerInfoSet(BCAsn1.Asn1Set set, BCCms.SignerInfo signerInfo)
         {
-            var outSet = new BCAsn1.BerSet();
+            var outSet = new BCAsn1.Asn1EncodableVector();
             if(set == null) {
                 set = new BCAsn1.BerSet();
             }
@@ -1102,7 +1101,7 @@ namespace Melsano.Pki
 
             outSet.AddObject(signerInfo);
 
-            return outSet;
+            return new BCAsn1.BerSet(outSet);
         }
 
         #endregion
@@ -1202,6 +1201,18 @@ namespace Melsano.Pki
                 get
                 {
                     return _object;
+                }
+            }
+
+            public byte[] AsBytes
+            {
+                get
+                {
+                    if (!_asBytes.IsLoaded)
+                    {
+                        _asBytes.Value = getAsBytes();
+                    }
+                    return _asBytes.Value;
                 }
             }
 

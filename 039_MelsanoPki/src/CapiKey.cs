@@ -32,6 +32,15 @@ namespace Melsano.Pki {
 			throw new NotSupportedException();
 		}
 
+		public IEncryptionCsp GetEncryptionCsp() {
+			initialize();
+
+			if(asymAlgorithm is RSACryptoServiceProvider) {
+				return new LegacyRSAEncryptionCsp((RSACryptoServiceProvider)asymAlgorithm);
+			}
+			throw new NotSupportedException();
+		}
+
 		/// <summary>
 		/// Initializes the implementation. This routine will copy the private key to
 		/// a key usable anytime.
@@ -78,7 +87,7 @@ namespace Melsano.Pki {
 									KeyNumber = (int)cspParams.KeyNumber,
 								}
 							) { PersistKeyInCsp = true };
-							if(!Utils.ByteArraySequenceEqual(keyPairNew.ExportCspBlob(false), cspParamsBlob)) {
+							if(!InternalUtil.ByteArraySequenceEqual(keyPairNew.ExportCspBlob(false), cspParamsBlob)) {
 								throw new Exception("Failed verifying the integrity of the private key");
 							}
 							asymAlgorithm = keyPairNew;

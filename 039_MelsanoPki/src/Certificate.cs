@@ -1,6 +1,6 @@
-using BC.Asn1;
-using BC.Asn1.X509;
-using BC.Ocsp;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Ocsp;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -147,6 +147,45 @@ namespace Melsano.Pki {
 					thumbprintSHA256 = DigestAlgorithm.SHA256.ComputeHash(this.EncodedValue);
 				}
 				return thumbprintSHA256;
+			}
+		}
+
+		public AuthorityInformationAccess AuthorityInformationAccess {
+			get {
+				if(!authorityInformationAccess.IsLoaded) {
+					authorityInformationAccess.Value = this.Extensions == null ? null : this.Extensions.GetAuthorityInformationAccess();
+				}
+				return authorityInformationAccess.Value;
+			}
+		}
+
+		public SignatureAlgorithm SignatureAlgorithm {
+			get {
+				if(!signatureAlgorithm.IsLoaded) {
+					signatureAlgorithm.Value = GetSignatureAlgorithm();
+				}
+				return signatureAlgorithm.Value;
+			}
+		}
+
+		/// <summary>
+		/// The key identifier of the authority key identifier extension, or null.
+		/// </summary>
+		public byte[] IssuerKeyIdentifier {
+			get {
+				if(!issuerKeyIdentifier.IsLoaded) {
+					issuerKeyIdentifier.Value = this.Extensions == null ? null : this.Extensions.GetAuthorityKeyIdentifier();
+				}
+				return issuerKeyIdentifier.Value;
+			}
+		}
+
+		public List<CrlDistributionPoint> CrlDistributionPoints {
+			get {
+				if(!crlDistributionPoints.IsLoaded) {
+					crlDistributionPoints.Value = this.Extensions == null ? new List<CrlDistributionPoint>() : this.Extensions.GetCrlDistributionPoints();
+				}
+				return crlDistributionPoints.Value;
 			}
 		}
 

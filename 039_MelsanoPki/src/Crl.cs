@@ -490,6 +490,15 @@ namespace Melsano.Pki {
 			return InternalUtil.DeriveHashCodeFromByteArray(this.ThumbprintSHA1);
 		}
 
+		/// <summary>
+		/// The DER encoding of the CRL.
+		/// </summary>
+		public byte[] EncodedValue => _loadedEncodedValue.GetValue(encodeToDer);
+
+		internal byte[] TbsCertListEncoded => encodeTbsToDer();
+
+		internal System.Collections.IEnumerable GetCrlEntries() => _loadedEntries.GetValue(getCrlEntries);
+
 		private byte[] encodeToDer() {
 			return _crlObj.GetDerEncoded();
 		}

@@ -75,6 +75,11 @@ namespace Melsano.Pki {
 			
 		private readonly static string UrnType = Resources.lblUrn;
 
+		/// <summary>
+		/// The first URI of the distribution point's full name that is not a URN, or null.
+		/// </summary>
+		public Uri Uri => _loadedUri.GetValue(getUri);
+
 		private Uri getUri() {
 			List<Uri> uris;
 			if(this.FullName.TryGetUris(out uris)) {

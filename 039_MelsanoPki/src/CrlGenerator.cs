@@ -182,12 +182,12 @@ namespace Melsano.Pki {
 
 			// Certificate list order: body, algorithm, signature. Decoding the result validates it
 			// and requires nextUpdate.
-			var seq = new BC.Asn1.DerSequence();
+			var seq = new BC.Asn1.Asn1EncodableVector();
 			seq.AddObject(_tbsCertList);
 			seq.AddObject(_signatureAlg.GetAsn1());
 			seq.AddObject(new BC.Asn1.DerBitString(signature));
 
-			return Crl.Decode(seq.GetDerEncoded());
+			return Crl.Decode(new BC.Asn1.DerSequence(seq).GetDerEncoded());
 		}
 
 		private void genTbsCertList() {

@@ -46,7 +46,7 @@ namespace Melsano.Pki {
 
 		internal static CrlReference GetInstance(Org.BouncyCastle.Asn1.Esf.CrlValidatedID entry) {
 			var result = new CrlReference();
-			result.HashAlgorithm = DigestAlgorithm.GetInstanceByOid(entry.CrlHash.HashAlgorithm.ObjectID.Id);
+			result.HashAlgorithm = DigestAlgorithm.GetInstanceByOid(entry.CrlHash.HashAlgorithm.Algorithm.Id);
 			result.HashValue = entry.CrlHash.GetHashValue();
 			// The identifier is optional, so Issuer, IssuedTime and Number all stay null when it
 			// is absent; Number can also be null on its own.

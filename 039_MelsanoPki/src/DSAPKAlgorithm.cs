@@ -39,5 +39,10 @@ namespace Melsano.Pki {
 			) {
 			return new DSASignatureAlgorithm(digestAlgorithm);
 		}
+
+		internal override Org.BouncyCastle.Asn1.X509.AlgorithmIdentifier GetAsn1(object algParams) {
+			// Like DSASignatureAlgorithm, DSA keys are only read here, never encoded.
+			throw new System.NotSupportedException();
+		}
 	}
 }

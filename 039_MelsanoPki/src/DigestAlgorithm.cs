@@ -233,7 +233,7 @@ namespace Melsano.Pki {
 		internal static DigestAlgorithm GetInstanceFromAsn1Object(
 				BC.Asn1.X509.AlgorithmIdentifier algorithmIdentifier
 			) {
-			return DigestAlgorithm.GetInstanceByOid(algorithmIdentifier.ObjectID.Id);
+			return DigestAlgorithm.GetInstanceByOid(algorithmIdentifier.Algorithm.Id);
 		}
 		
 		internal static List<DigestAlgorithm> GetSupportedAlgorithms() {

@@ -7,7 +7,7 @@ namespace Melsano.Pki
     /// Merges the fields from each issuer. For every property the first issuer in the listed order
     /// with a non-empty value wins.
     /// </summary>
-    public class EcuadorCertificateFields
+    public partial class EcuadorCertificateFields
     {
         private readonly EcuadorCydetorCertificateFields cydetor;
         private readonly EcuadorSecurityDataFields securityData;

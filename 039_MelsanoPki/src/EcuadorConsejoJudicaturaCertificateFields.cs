@@ -1,4 +1,4 @@
-using BC.Asn1;
+using Org.BouncyCastle.Asn1;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +10,7 @@ namespace Melsano.Pki
     /// Reads the fields from other-name entries in the subject alternative name, not from
     /// standalone extensions.
     /// </summary>
-    internal class EcuadorConsejoJudicaturaCertificateFields
+    internal partial class EcuadorConsejoJudicaturaCertificateFields
     {
         private readonly PKCertificate certificate;
         private GeneralNames subjectAltName;

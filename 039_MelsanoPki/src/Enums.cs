@@ -35,6 +35,11 @@ internal enum CadesMessageKeys {
     ArchiveTimestamp = 20,
     CadesCTimestamp = 21,
     SignatureTimestamp = 22,
+    SigningTime = 23,
+    CompleteCertificateReferences = 24,
+    CompleteRevocationReferences = 25,
+    CertificateValues = 26,
+    RevocationValues = 27,
 }
 
 /// <summary>
@@ -80,6 +85,9 @@ internal enum CertificateMessageKeys {
     Expires = 22,
     InvalidCertificationPathLen = 23,
     UnauthorizedACIssuer = 24,
+    IsNotYetValidWithReferenceDate = 25,
+    IsExpiredWithReferenceDate = 26,
+    RevocationWarning = 27,
 }
 
 /// <summary>
@@ -146,6 +154,40 @@ public enum ExtendedKeyUsage {
 }
 
 /// <summary>
+/// The values are BouncyCastle's key-usage bits, so a value converts to and from
+/// Org.BouncyCastle.Asn1.X509.KeyUsage.IntValue unchanged.
+/// </summary>
+[Flags]
+public enum KeyUsage {
+    None = 0,
+    EncipherOnly = 1,
+    CrlSign = 2,
+    KeyCertSign = 4,
+    KeyAgreement = 8,
+    DataEncipherment = 16,
+    KeyEncipherment = 32,
+    NonRepudiation = 64,
+    DigitalSignature = 128,
+    DecipherOnly = 32768,
+}
+
+/// <summary>
+/// The values are the CRLReason codes of RFC 5280 (7 is not used), so a code casts to this enum.
+/// </summary>
+public enum RevocationReasons {
+    Unspecified = 0,
+    KeyCompromise = 1,
+    CACompromise = 2,
+    AffiliationChanged = 3,
+    Superseded = 4,
+    CessationOfOperation = 5,
+    CertificateHold = 6,
+    RemoveFromCRL = 8,
+    PrivilegeWithdrawn = 9,
+    AACompromise = 10,
+}
+
+/// <summary>
 /// The numbers rise with strength: DontInclude 0, Should 1, Must 2. The default value is
 /// DontInclude.
 /// </summary>
@@ -153,6 +195,12 @@ public enum GenerationRequirementLevels {
     Must = 2,
     Should = 1,
     DontInclude = 0,
+    /// <summary>
+    /// Names of DontInclude in other versions of the library.
+    /// </summary>
+    NotAdd = 0,
+    Never = 0,
+    No = 0,
 }
 
 /// <summary>
@@ -165,6 +213,10 @@ internal enum HttpMethods {
 
 public enum InclusionLevel {
     None = 0,
+    /// <summary>
+    /// Name of None in other versions of the library.
+    /// </summary>
+    No = 0,
     WholeChain = 1,
     SigningCertificateOnly = 2,
     CertificateAuthoritiesOnly = 3,
@@ -217,6 +269,10 @@ internal enum OcspMessageKeys {
     ResponseWasNotYetValid = 8,
     ResponseWasExpired = 9,
     UnauthorizedResponder = 10,
+    CurrentDateBeforeReported = 11,
+    CurrentDateExceedsNextUpdate = 12,
+    ReferenceDateBeforeReported = 13,
+    ReferenceDateExceedsNextUpdate = 14,
 }
 
 /// <summary>

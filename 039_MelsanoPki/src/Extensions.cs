@@ -4,11 +4,12 @@ using System.Linq;
 using System.Numerics;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using BC.Asn1;
-using BC.Asn1.X509;
-using BC.Crypto;
-using BC.Crypto.Parameters;
-using Melsano.T8.text;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Parameters;
+using iTextSharp.text;
+using BC = Org.BouncyCastle;
 
 namespace Melsano.Pki
 {
@@ -39,18 +40,23 @@ namespace Melsano.Pki
 			return asn1Object is DerUtcTime ? ((DerUtcTime)asn1Object).ToDateTimeOffset() : ((DerGeneralizedTime)asn1Object).ToDateTimeOffset();
 		}
 
-		public static DateTimeOffset ToDateTimeOffset(this DerGeneralizedTime time)
+		public static DateTimeOffset ToDateTimeOffset(this Asn1GeneralizedTime time)
 		{
 			// The decoded DateTime is marked as UTC so the resulting offset is zero rather than
 			// the local zone's offset.
 			return new DateTimeOffset(DateTime.SpecifyKind(time.ToDateTime(), DateTimeKind.Utc));
 		}
 
-		public static DateTimeOffset ToDateTimeOffset(this DerUtcTime time)
+		public static DateTimeOffset ToDateTimeOffset(this Asn1UtcTime time)
 		{
 			// ToAdjustedDateTime expands the two-digit UTCTime year to a full year before
 			// conversion.
 			return new DateTimeOffset(time.ToAdjustedDateTime());
+		}
+
+		public static bool ByteArraySequenceEqual(byte[] first, byte[] second)
+		{
+			return K.ByteArraySequenceEqual(first, second);
 		}
 
 		public static Time ToBCTime(this DateTimeOffset dateTimeOffset)
@@ -304,7 +310,7 @@ namespace Melsano.Pki
         /// </summary>
         /// <param name="outputStream">The data output stream.</param>
         /// <param name="length">The length value to be written.</param>
-		public static void WriteLength(this DerOutputStream outputStream, long length)
+		public static void WriteLength(this System.IO.Stream outputStream, long length)
 		{
             // Lengths up to 127 fit in a single short-form byte.
             if (length > 127)

@@ -1,8 +1,9 @@
-using BC.Asn1;
-using BC.Asn1.X509;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BC = Org.BouncyCastle;
 
 namespace Melsano.Pki
 {

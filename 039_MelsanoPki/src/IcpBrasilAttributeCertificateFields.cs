@@ -1,6 +1,6 @@
 using System;
-using BC.Asn1;
-using BC.Asn1.X509;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509;
 using System.Text.RegularExpressions;
 using System.Linq;
 

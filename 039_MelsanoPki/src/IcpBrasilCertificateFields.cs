@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
-using BC.Asn1;
+using Org.BouncyCastle.Asn1;
 
 namespace Melsano.Pki {
 	/// <summary>

@@ -218,6 +218,11 @@ namespace Melsano.Pki
             }
         }
 
+        public static bool ByteArraySequenceEqual(byte[] first, byte[] second)
+        {
+            return K.ByteArraySequenceEqual(first, second);
+        }
+
         public static bool IsRequired(this ValidationRequirementLevels self)
         {
             return self == ValidationRequirementLevels.Must || self == ValidationRequirementLevels.Should;
@@ -483,7 +488,7 @@ namespace Melsano.Pki
 
         static async Task<byte[]> downloadDataAsync(Uri uri, WebRequestOptions requestOptions)
         {
-            var handler = new WebRequestHandler();
+            var handler = new HttpClientHandler();
 
             if (PkiConfig.WebProxy != null)
                 handler.Proxy = PkiConfig.WebProxy;

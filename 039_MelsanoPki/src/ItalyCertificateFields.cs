@@ -7,7 +7,7 @@ namespace Melsano.Pki
 	/// <summary>
 	/// Additional fields in Italian certificates.
 	/// </summary>
-	public class ItalyCertificateFields
+	public partial class ItalyCertificateFields
 	{
 		private PKCertificate Certificate;
 		private string SerialNumber;

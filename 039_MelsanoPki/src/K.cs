@@ -10,7 +10,7 @@ static class K {
 	/// Either argument null throws. The same instance returns true before the length or element
 	/// checks.
 	/// </summary>
-	internal static bool ByteArraySequenceEqual(byte[] first, byte[] second) {
+	internal static bool ByteArraySequenceEqual(this byte[] first, byte[] second) {
 		if (first == null || second == null) {
 			throw new ArgumentNullException();
 		}
@@ -33,7 +33,7 @@ static class K {
 	/// An empty list returns default(T), so for reference types it can't be told apart from a null
 	/// first element.
 	/// </summary>
-	internal static T ListFirstOrDefault<T>(List<T> list) {
+	internal static T ListFirstOrDefault<T>(this List<T> list) {
 		if (list == null) {
 			throw new ArgumentNullException();
 		}
@@ -45,7 +45,7 @@ static class K {
 		}
 	}
 
-	internal static bool ListAny<T>(List<T> list) {
+	internal static bool ListAny<T>(this List<T> list) {
 		if (list == null) {
 			throw new ArgumentNullException();
 		}
@@ -55,7 +55,7 @@ static class K {
 	/// <summary>
 	/// Same empty rule as ListFirstOrDefault: a zero-length array gives default(T).
 	/// </summary>
-	internal static T ArrayFirstOrDefault<T>(T[] array) {
+	internal static T ArrayFirstOrDefault<T>(this T[] array) {
 		if (array == null) {
 			throw new ArgumentNullException();
 		}

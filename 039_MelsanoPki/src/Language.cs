@@ -177,6 +177,20 @@ namespace Melsano.Pki {
             return Language.US;
         }
 
+        /// <summary>
+        /// Looks up a message by its plain key (e.g. "ex.NoContentType"); a missing key returns
+        /// the key itself, like GetString.
+        /// </summary>
+        internal static string Tag(string key, params object[] parameters) {
+            System.Globalization.CultureInfo culture = getSupportedCultureInfo();
+            var messages = languageBundle[culture.Name];
+            string val;
+            if (!messages.TryGetValue(key, out val)) {
+                return key;
+            }
+            return getStringFormatted(culture, val, parameters);
+        }
+
         private static Dictionary<string, Dictionary<string, string>> languageBundle;
 
         /// <summary>

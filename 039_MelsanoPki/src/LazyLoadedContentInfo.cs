@@ -1,5 +1,5 @@
-using BC.Asn1;
-using BC.Asn1.Cms;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Cms;
 using System;
 using System.IO;
 

@@ -1,4 +1,4 @@
-using BC.Asn1;
+using Org.BouncyCastle.Asn1;
 using System;
 using System.IO;
 
@@ -7,7 +7,7 @@ namespace Melsano.Pki {
 	/// <summary>
 	/// Representes an Asn1 OCTET STRING whose bytes are lazily loaded.
 	/// </summary>
-	internal class LazyLoadedOctetString : Asn1Object, IDisposable {
+	internal class LazyLoadedOctetString : DerOctetString, IDisposable {
 		/// <summary>
 		/// The full content is held in memory. The laziness lies only in deferring the wrapping,
 		/// not the reading.
@@ -18,7 +18,7 @@ namespace Melsano.Pki {
 		/// Creates a LazyLoadedOctetString from a existent byte[].
 		/// </summary>
 		/// <param name="bytes">The OCTET STRING bytes</param>
-		public LazyLoadedOctetString(byte[] bytes) {
+		public LazyLoadedOctetString(byte[] bytes) : base(bytes) {
 			this.bytes = bytes;
 		}
 
@@ -31,15 +31,6 @@ namespace Melsano.Pki {
 			return da.ComputeHash(bytes);
 		}
 
-		/// <summary>
-		/// The inherited encode().
-		/// </summary>
-		/// <param name="output">The output DerStream</param>
-		internal override void Encode(DerOutputStream output) {
-			// Writes the OCTET STRING tag with the raw bytes, so re-encoding reproduces the
-			// original content value.
-			output.WriteEncoded(Asn1Tags.OctetString, bytes);
-		}
 
 		/// <summary>
 		/// Write the OCTET STRING in the given stream.
@@ -55,23 +46,6 @@ namespace Melsano.Pki {
 		public void Dispose() {
 		}
 
-		/// <summary>
-		/// Doesn't work because it would have to read all the OCTET STRING to compare it.
-		/// </summary>
-		/// <param name="o">The object to compare with</param>
-		/// <returns>Never returns</returns>
-		protected override bool Asn1Equals(Asn1Object o) {
-			// Equality and hashing throw, so this object must never be used as a dictionary key or
-			// compared through ASN.1 equality.
-			throw new NotSupportedException();
-		}
 
-		/// <summary>
-		/// Doesn't work because it would have to read all the OCTET STRING to compute its hashcode.
-		/// </summary>
-		/// <returns>Never returns</returns>
-		protected override int Asn1GetHashCode() {
-			throw new NotSupportedException();
-		}
 	}
 }

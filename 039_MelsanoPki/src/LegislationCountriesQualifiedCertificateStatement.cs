@@ -1,5 +1,5 @@
-using BC.Asn1;
-using BC.Asn1.X509.Qualified;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509.Qualified;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -1,12 +1,12 @@
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 
-using BC.Asn1.X509;
-using BC.Crypto.Operators;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Crypto.Operators;
 
 using Melsano.Pki.Stores;
 using Melsano.Pki.Cades;
-using Melsano.Pki.Xades;
+using BC = Org.BouncyCastle;
 
 namespace Melsano.Pki {
 	/// <summary>

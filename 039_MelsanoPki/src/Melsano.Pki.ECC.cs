@@ -4,16 +4,17 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
-using BC.Asn1;
-using BC.Asn1.Pkcs;
-using BC.Asn1.Sec;
-using BC.Asn1.X509;
-using BC.Asn1.X9;
-using BC.Crypto;
-using BC.Crypto.Parameters;
-using BCAsym = BC.Security;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Pkcs;
+using Org.BouncyCastle.Asn1.Sec;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Asn1.X9;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Parameters;
+using BCAsym = Org.BouncyCastle.Security;
 
 using Melsano.Pki.Asn1;
+using BC = Org.BouncyCastle;
 
 namespace Melsano.Pki {
 	/// <summary>
@@ -193,7 +194,7 @@ namespace Melsano.Pki {
 					x962Parameters = new X962Parameters(new DerObjectIdentifier(Extensions.GetValue(curve.Oid)));
 				} else if (curve.IsExplicit) {
 					ECDomainParameters bcparams = curve.ToBC();
-					x962Parameters = new X962Parameters(new X9ECParameters(bcparams.Curve, bcparams.G, bcparams.N, bcparams.H, bcparams.GetSeed()));
+					x962Parameters = new X962Parameters(new X9ECParameters(bcparams.Curve, new X9ECPoint(bcparams.G, false), bcparams.N, bcparams.H, bcparams.GetSeed()));
 				} else {
 					// Curves that are neither named nor explicit, such as implicit ones, have no
 					// encoding here.
@@ -225,7 +226,7 @@ namespace Melsano.Pki {
 		internal ECPrivateKey(PrivateKeyInfo epki) {
 			// The curve OID is read from the algorithm identifier because the conversion to .NET
 			// parameters does not keep the curve name.
-			X962Parameters parameters = new X962Parameters(epki.AlgorithmID.Parameters.ToAsn1Object());
+			X962Parameters parameters = X962Parameters.GetInstance(epki.PrivateKeyAlgorithm.Parameters);
 			var ecparams = ((ECPrivateKeyParameters) BCAsym.PrivateKeyFactory.CreateKey(epki)).ToNet();
 			if (parameters.IsNamedCurve) {
 				// Replacing the explicit curve with the named one keeps the name, so a later
@@ -260,7 +261,7 @@ namespace Melsano.Pki {
 			byte[] publicKey = parameters.Q.ToBC(parameters.Curve).GetEncoded();
 			// The sign argument 1 makes D read as an unsigned big-endian value, so a leading byte
 			// of 0x80 or above is not taken as negative.
-			ECPrivateKeyStructure keyStruct = new ECPrivateKeyStructure(new BC.Math.BigInteger(1, parameters.D), new DerBitString(publicKey), null);
+			ECPrivateKeyStructure keyStruct = new ECPrivateKeyStructure(ecDsa.KeySize, new BC.Math.BigInteger(1, parameters.D), new DerBitString(publicKey), null);
 			return new PrivateKeyInfo(oid, keyStruct.ToAsn1Object());
 		}
 
@@ -300,7 +301,7 @@ namespace Melsano.Pki {
 		}
 
 		internal static ECPublicKey GetInstance(SubjectPublicKeyInfo keyInfo) {
-			X962Parameters parameters = new X962Parameters(keyInfo.AlgorithmID.Parameters.ToAsn1Object());
+			X962Parameters parameters = X962Parameters.GetInstance(keyInfo.Algorithm.Parameters);
 			ECPublicKeyParameters publicKeyParameters = (ECPublicKeyParameters) BCAsym.PublicKeyFactory.CreateKey(keyInfo);
 			System.Security.Cryptography.ECCurve curve;
 			if (parameters.IsNamedCurve) {

@@ -2,14 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using BC.Asn1;
-using BC.Asn1.Utilities;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Utilities;
 
-using BC.Asn1.X509;
-using BC.Utilities;
-using BC.Utilities.Encoders;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Utilities;
+using Org.BouncyCastle.Utilities.Encoders;
 
-using BC.Asn1.Cms;
+using Org.BouncyCastle.Asn1.Cms;
 
 namespace Melsano.Pki {
 	/// <summary>
@@ -443,6 +443,11 @@ namespace Melsano.Pki {
 			}
 		}
 
+
+		/// <summary>
+		/// The common name, or the whole name when it has none.
+		/// </summary>
+		public string DisplayName => _displayName.GetValue(getDisplayName);
 
 		/// <summary>
 		/// Gets the display name.

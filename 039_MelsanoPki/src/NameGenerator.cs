@@ -3,11 +3,11 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
-using BC.Asn1;
-using BC.Asn1.Utilities;
-using BC.Asn1.X509;
-using BC.Utilities;
-using BC.Utilities.Encoders;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Utilities;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Utilities;
+using Org.BouncyCastle.Utilities.Encoders;
 using Melsano.Pki.Issuer;
 
 namespace Melsano.Pki {

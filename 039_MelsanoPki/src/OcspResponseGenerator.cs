@@ -2,12 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Melsano.Pki.Util;
-using BCX509 = global::BC.Asn1.X509;
-using BCOcsp = global::BC.Asn1.Ocsp;
-using BC.Asn1;
-using BC.Asn1.X509;
-using BC.Asn1.Ocsp;
+using BCX509 = Org.BouncyCastle.Asn1.X509;
+using BCOcsp = Org.BouncyCastle.Asn1.Ocsp;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509;
+using Org.BouncyCastle.Asn1.Ocsp;
 using Melsano.Pki.Util.Licensing;
+using BC = Org.BouncyCastle;
 
 namespace Melsano.Pki
 {

@@ -162,6 +162,22 @@ namespace Melsano.Pki {
 
         #endregion
 
+        public DateTimeOffset ThisUpdate => getThisUpdate();
+
+        /// <summary>
+        /// The next update, or null when the response gives none.
+        /// </summary>
+        public DateTimeOffset? NextUpdate => getNextUpdate();
+
+        public OcspCertificateRevocationStatus CertificateStatus => _CertificateStatus.GetValue(getCertificateStatus);
+
+        internal BC.Ocsp.CertificateID CertificateId => singleResponse.GetCertID();
+
+        /// <summary>
+        /// The certificates embedded in the response.
+        /// </summary>
+        internal MemoryCertificateStore CertificateStore => getEmbeddedCertificateStore();
+
         #region Lazy loaded values getters
 
         /// <summary>
@@ -635,7 +651,7 @@ namespace Melsano.Pki {
         {
             var ocspReference = new OcspReference();
 
-            ocspReference.HashAlgorithm = DigestAlgorithm.GetInstanceByOid(ocspIdentifier.OcspRepHash.HashAlgorithm.ObjectID.Id);
+            ocspReference.HashAlgorithm = DigestAlgorithm.GetInstanceByOid(ocspIdentifier.OcspRepHash.HashAlgorithm.Algorithm.Id);
             ocspReference.HashValue = ocspIdentifier.OcspRepHash.GetHashValue();
             ocspReference.IssuedTime = ocspIdentifier.OcspIdentifier.ProducedAt;
 

@@ -224,6 +224,16 @@ namespace Melsano.Pki
         public static readonly string X509ExtensionQualifiedCertificateStatements = "1.3.6.1.5.5.7.1.3";
 
         /// <summary>
+        /// OID of the ETSI qualified certificate statement QcType (ETSI EN 319 412-5)
+        /// </summary>
+        public static readonly string QCStatementComplianceCertificateType = "0.4.0.1862.1.6";
+
+        /// <summary>
+        /// OID of the ETSI qualified certificate statement QcCClegislation (ETSI EN 319 412-5)
+        /// </summary>
+        public static readonly string QCStatementLegislationCountries = "0.4.0.1862.1.7";
+
+        /// <summary>
         /// OID for X509 Authority Information Access: CA Issuers location
         /// </summary>
         public static readonly string AccessDescriptionCAIssuers = "1.3.6.1.5.5.7.48.2";
@@ -491,6 +501,68 @@ namespace Melsano.Pki
             public static readonly String PrefixCertificateAE_H = ".4.2";
 
             #endregion Prefixes
+
+            #region ICP-Brasil signature policy arcs
+
+            /// <summary>
+            /// A piece of an ICP-Brasil signature policy OID (DOC-ICP-15.03): the policies are
+            /// Prefix + ".7.1." + policy number + version, where the policy number is the format's
+            /// base (CAdES 0, XAdES 5, PAdES 10) plus the policy type (AD-RB 1 ... AD-RA 5). The
+            /// fields below name the version first, so the pieces are gathered and ordered on
+            /// conversion to string.
+            /// </summary>
+            internal sealed class PolicyOidPart
+            {
+                private readonly string head;
+                private readonly string version;
+                private readonly int? formatBase;
+                private readonly int? type;
+
+                private PolicyOidPart(string head, string version, int? formatBase, int? type)
+                {
+                    this.head = head; this.version = version; this.formatBase = formatBase; this.type = type;
+                }
+
+                internal static PolicyOidPart Version(string version) => new PolicyOidPart(null, version, null, null);
+                internal static PolicyOidPart Format(int formatBase) => new PolicyOidPart(null, null, formatBase, null);
+                internal static PolicyOidPart Type(int type) => new PolicyOidPart(null, null, null, type);
+
+                public static PolicyOidPart operator +(string head, PolicyOidPart part) => new PolicyOidPart(head, part.version, part.formatBase, part.type);
+
+                public static PolicyOidPart operator +(PolicyOidPart a, PolicyOidPart b) => new PolicyOidPart(a.head, a.version ?? b.version, a.formatBase ?? b.formatBase, a.type ?? b.type);
+
+                public static implicit operator string(PolicyOidPart part) => part.head + PrefixCertificatePolicies + ".1." + (part.formatBase + part.type) + part.version;
+            }
+
+            internal static class CMSVersion
+            {
+                public static readonly PolicyOidPart V1_0 = PolicyOidPart.Version(".1");
+                public static readonly PolicyOidPart V1_1 = PolicyOidPart.Version(".1.1");
+                public static readonly PolicyOidPart V1_2 = PolicyOidPart.Version(".1.2");
+                public static readonly PolicyOidPart V1_3 = PolicyOidPart.Version(".1.3");
+                public static readonly PolicyOidPart V1_4 = PolicyOidPart.Version(".1.4");
+                public static readonly PolicyOidPart V2_0 = PolicyOidPart.Version(".2");
+                public static readonly PolicyOidPart V2_1 = PolicyOidPart.Version(".2.1");
+                public static readonly PolicyOidPart V2_2 = PolicyOidPart.Version(".2.2");
+                public static readonly PolicyOidPart V2_3 = PolicyOidPart.Version(".2.3");
+                public static readonly PolicyOidPart V2_4 = PolicyOidPart.Version(".2.4");
+                public static readonly PolicyOidPart V2_5 = PolicyOidPart.Version(".2.5");
+            }
+
+            internal static readonly PolicyOidPart CADES = PolicyOidPart.Format(0);
+            internal static readonly PolicyOidPart XADES = PolicyOidPart.Format(5);
+            internal static readonly PolicyOidPart PADES = PolicyOidPart.Format(10);
+
+            internal static class AttributeTypes
+            {
+                public static readonly PolicyOidPart ADRBasica = PolicyOidPart.Type(1);
+                public static readonly PolicyOidPart ADRTempo = PolicyOidPart.Type(2);
+                public static readonly PolicyOidPart ADRValidacao = PolicyOidPart.Type(3);
+                public static readonly PolicyOidPart ADRCompleta = PolicyOidPart.Type(4);
+                public static readonly PolicyOidPart ADRArquivamento = PolicyOidPart.Type(5);
+            }
+
+            #endregion ICP-Brasil signature policy arcs
 
             #region CMS dados encapsulados OIDs
 

@@ -1,4 +1,4 @@
-using BC.Asn1;
+using Org.BouncyCastle.Asn1;
 using System;
 
 namespace Melsano.Pki

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BC.Asn1.X509;
+using Org.BouncyCastle.Asn1.X509;
 
 namespace Melsano.Pki
 {
@@ -41,6 +41,10 @@ namespace Melsano.Pki
         /// Gets the DSA algorithm
         /// </summary>
         public static readonly PKAlgorithm DSA = new DSAPKAlgorithm();
+        /// <summary>
+        /// Gets the EC algorithm
+        /// </summary>
+        public static readonly PKAlgorithm EC = new ECPKAlgorithm();
 
         /// <summary>
         /// Only RSA is registered here. All the lookups below search this list, so any algorithm
@@ -51,7 +55,7 @@ namespace Melsano.Pki
         internal static PKAlgorithm GetInstance(AlgorithmIdentifier algId)
         {
             // Lookups match on the OID string and return null when nothing matches.
-            return instances.Find(a => a.Oid == algId.ObjectID.Id);
+            return instances.Find(a => a.Oid == algId.Algorithm.Id);
         }
 
         /// <summary>

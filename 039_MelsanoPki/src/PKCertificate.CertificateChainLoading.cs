@@ -1,4 +1,4 @@
-using BcAsn1X509 = BC.Asn1.X509;
+using BcAsn1X509 = Org.BouncyCastle.Asn1.X509;
 
 #if NET45
 
@@ -12,7 +12,7 @@ using Melsano.Pki.DotNetCore;
 
 #endif
 
-using BC.Asn1;
+using Org.BouncyCastle.Asn1;
 
 namespace Melsano.Pki {
 	public partial class PKCertificate : Certificate {

@@ -1,4 +1,3 @@
-using Melsano.Pki.CertificateFields;
 
 namespace Melsano.Pki {
 	public partial class PKCertificate : Certificate {

@@ -1,6 +1,6 @@
 using System;
-using BcAsn1 = BC.Asn1;
-using BcAsn1X509 = BC.Asn1.X509;
+using BcAsn1 = Org.BouncyCastle.Asn1;
+using BcAsn1X509 = Org.BouncyCastle.Asn1.X509;
 
 
 #if NETSTANDARD

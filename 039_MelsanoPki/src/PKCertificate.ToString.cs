@@ -12,8 +12,8 @@ using Melsano.Pki.DotNetCore;
 
 #endif
 
-using BcAsn1 = BC.Asn1;
-using BcAsn1X509 = BC.Asn1.X509;
+using BcAsn1 = Org.BouncyCastle.Asn1;
+using BcAsn1X509 = Org.BouncyCastle.Asn1.X509;
 
 namespace Melsano.Pki {
     public partial class PKCertificate : Certificate {

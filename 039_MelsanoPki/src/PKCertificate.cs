@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 
-using BcAsn1 = BC.Asn1;
-using BcAsn1X509 = BC.Asn1.X509;
+using BcAsn1 = Org.BouncyCastle.Asn1;
+using BcAsn1X509 = Org.BouncyCastle.Asn1.X509;
 
 #if NET45
 
@@ -56,7 +56,7 @@ namespace Melsano.Pki {
 			Version = value.Version;
 			SubjectName = Name.GetInstance(value.Subject);
 			IssuerName = Name.GetInstance(value.Issuer);
-			SubjectPKAlgorithm = PKAlgorithm.GetInstance(value.SubjectPublicKeyInfo.AlgorithmID);
+			SubjectPKAlgorithm = PKAlgorithm.GetInstance(value.SubjectPublicKeyInfo.Algorithm);
 			ValidityStart = Melsano.Pki.Extensions.ToDateTimeOffset(value.StartDate);
 			ValidityEnd = Melsano.Pki.Extensions.ToDateTimeOffset(value.EndDate);
 			SignatureValue = value.Signature.GetBytes();

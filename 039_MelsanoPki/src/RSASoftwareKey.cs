@@ -22,6 +22,10 @@ namespace Melsano.Pki {
 			// A new signer is built from the stored parameters on every call.
 			return new RSASignatureCsp(digestAlgorithm, rsaParams);
 		}
+
+		public IEncryptionCsp GetEncryptionCsp() {
+			return new LegacyRSAEncryptionCsp(rsaParams);
+		}
 		
 	}
 }

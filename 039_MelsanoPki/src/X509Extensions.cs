@@ -1,3 +1,4 @@
+using BC = Org.BouncyCastle;
 namespace Melsano.Pki {
 	/// <summary>
 	/// One certificate attribute: its type OID and the DER encoding of each value in the order they
@@ -386,6 +387,20 @@ namespace Melsano.Pki {
 			bool found = this.TryGet(Oids.X509ExtensionSubjectKeyIdentifier, out ext);
 			if (!found) return null;
 			return BC.Asn1.Asn1OctetString.GetInstance(InternalUtil.ToAsn1Object(ext.ValueEncoded)).GetOctets();
+		}
+
+		/// <summary>
+		/// The policies of the certificate policies extension, in order; empty when the extension
+		/// is absent.
+		/// </summary>
+		public System.Collections.Generic.List<CertificatePolicy> GetCertificatePolicies() {
+			var policies = new System.Collections.Generic.List<CertificatePolicy>();
+			X509Extension ext;
+			if (!this.TryGet(Oids.X509ExtensionCertificatePolicies, out ext)) return policies;
+			foreach (var policyInfo in BC.Asn1.Asn1Sequence.GetInstance(InternalUtil.ToAsn1Object(ext.ValueEncoded))) {
+				policies.Add(CertificatePolicy.GetInstance(policyInfo));
+			}
+			return policies;
 		}
 
 		public System.Collections.Generic.List<CrlDistributionPoint> GetCrlDistributionPoints() {

@@ -5,7 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Numerics;
 
-using BC.Asn1;
+using Org.BouncyCastle.Asn1;
 
 namespace Melsano.Pki.Asn1
 {
@@ -440,7 +440,7 @@ namespace Melsano.Pki.Asn1
 
 				// the .NET type should be decorable with Asn1SequenceElementAttribute
 
-				var seq = new DerSequence();
+				var seq = new Asn1EncodableVector();
 
 				var properties = getSequenceElementProperties(netType);
 				// The loop runs once per annotated property. For example, indexes 0,1,3 give Count
@@ -461,14 +461,14 @@ namespace Melsano.Pki.Asn1
 					seq.AddObject(encodable);
 				}
 
-				return seq;
+				return new DerSequence(seq);
 
 			} else if (typeAttr is Asn1SequenceOfAttribute) {
 
 				// the .NET type should be an IEnumerable<T>
 
 				var sequenceOfAttr = (Asn1SequenceOfAttribute)typeAttr;
-				var seq = new DerSequence();
+				var seq = new Asn1EncodableVector();
 
 				// Enumeration order becomes element order in the encoding.
 				foreach (var item in (IEnumerable)obj) {
@@ -480,7 +480,7 @@ namespace Melsano.Pki.Asn1
 					}
 					seq.AddObject(element);
 				}
-				return seq;
+				return new DerSequence(seq);
 			}
 
 			throw new NotImplementedException();

@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
-using BC.Asn1;
-using BC.Asn1.X9;
-using BC.Math;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X9;
+using Org.BouncyCastle.Math;
 
 namespace Melsano.Pki.Asn1
 {

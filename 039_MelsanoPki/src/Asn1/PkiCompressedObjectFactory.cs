@@ -1,4 +1,4 @@
-using BC.Asn1;
+using Org.BouncyCastle.Asn1;
 
 namespace Melsano.Pki.Asn1
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BC.Asn1;
+using Org.BouncyCastle.Asn1;
 
 namespace Melsano.Pki.Asn1
 {

@@ -1,19 +1,20 @@
-using Asn1Object = BC.Asn1.Asn1Object;
-using DerBoolean = BC.Asn1.DerBoolean;
-using DerInteger = BC.Asn1.DerInteger;
-using DerObjectIdentifier = BC.Asn1.DerObjectIdentifier;
-using DerUtf8String = BC.Asn1.DerUtf8String;
+using Asn1Object = Org.BouncyCastle.Asn1.Asn1Object;
+using DerBoolean = Org.BouncyCastle.Asn1.DerBoolean;
+using DerInteger = Org.BouncyCastle.Asn1.DerInteger;
+using DerObjectIdentifier = Org.BouncyCastle.Asn1.DerObjectIdentifier;
+using DerUtf8String = Org.BouncyCastle.Asn1.DerUtf8String;
 using Exception = System.Exception;
 using List = System.Collections.Generic.List<string>;
 using ObsoleteAttribute = System.ObsoleteAttribute;
-using PkiFailureInfo = BC.Asn1.Cmp.PkiFailureInfo;
-using PkiFreeText = BC.Asn1.Cmp.PkiFreeText;
-using PkiStatusInfo = BC.Asn1.Cmp.PkiStatusInfo;
-using TimeStampReq = BC.Asn1.Tsp.TimeStampReq;
-using TimeStampResp = BC.Asn1.Tsp.TimeStampResp;
-using X509Extensions = BC.Asn1.X509.X509Extensions;
-using ContentInfo = BC.Asn1.Cms.ContentInfo;
+using PkiFailureInfo = Org.BouncyCastle.Asn1.Cmp.PkiFailureInfo;
+using PkiFreeText = Org.BouncyCastle.Asn1.Cmp.PkiFreeText;
+using PkiStatusInfo = Org.BouncyCastle.Asn1.Cmp.PkiStatusInfo;
+using TimeStampReq = Org.BouncyCastle.Asn1.Tsp.TimeStampReq;
+using TimeStampResp = Org.BouncyCastle.Asn1.Tsp.TimeStampResp;
+using X509Extensions = Org.BouncyCastle.Asn1.X509.X509Extensions;
+using ContentInfo = Org.BouncyCastle.Asn1.Cms.ContentInfo;
 using Melsano.Pki.Cades;
+using BC = Org.BouncyCastle;
 
 namespace Melsano.Pki.Asn1
 {
@@ -148,7 +149,7 @@ namespace Melsano.Pki.Asn1
             tsaPolicyId = ts.ReqPolicy != null ? ts.ReqPolicy.Id : null;
 
             return new DigestAlgorithmAndValue(
-                DigestAlgorithm.GetInstanceByOid(ts.MessageImprint.HashAlgorithm.ObjectID.Id),
+                DigestAlgorithm.GetInstanceByOid(ts.MessageImprint.HashAlgorithm.Algorithm.Id),
                 ts.MessageImprint.GetHashedMessage());
         }
 
@@ -172,7 +173,7 @@ namespace Melsano.Pki.Asn1
             // TimestampRequestException carrying the status, all status texts and failInfo.
             var status = (Rfc3161StatusCodes)timestampResp.Status.Status.IntValue;
             if (status != Rfc3161StatusCodes.Granted && status != Rfc3161StatusCodes.GrantedWithMods) {
-                List statusStrings = new List();
+                System.Collections.Generic.List<string> statusStrings = new System.Collections.Generic.List<string>();
                 if (timestampResp.Status.StatusString != null) {
                     for (var i = 0; i < timestampResp.Status.StatusString.Count; i++) {
                         statusStrings.Add( timestampResp.Status.StatusString[i].GetString() );
@@ -231,7 +232,7 @@ namespace Melsano.Pki.Asn1
             var certReq = DerBoolean.True;
         
             // No request extensions are ever sent.
-            X509Extensions extensions = null;
+            Org.BouncyCastle.Asn1.X509.X509Extensions extensions = null;
 
             return new TimeStampReq(mi, reqPolicy, derNonce, certReq, extensions);
         }

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BC = BouncyCastleForMelsanoPki;
 using Melsano.Pki.Asn1;
 using Melsano.Pki.Stores;
+using BC = Org.BouncyCastle;
 
 namespace Melsano.Pki.Cades
 {

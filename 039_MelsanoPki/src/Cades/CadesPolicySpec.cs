@@ -252,7 +252,7 @@ namespace Melsano.Pki.Cades
 				throw new Exception(Strings.CadesPolicySpec.RevocationValuesRequireReferences);
 			}
 
-			if (!KList.ListAny<ITrustArbitrator>(linkedTrustArbitrator.Arbitrators))
+			if (!K.ListAny<ITrustArbitrator>(linkedTrustArbitrator.Arbitrators))
 			{
 				throw new Exception(Strings.CadesPolicySpec.AnchorsRequired);
 			}

@@ -7,13 +7,13 @@ namespace Melsano.Pki.Cades
     using System.IO;
     using System.Linq;
     using System.Numerics;
-    using BC.Asn1;
-    using BC.Asn1.Cms;
-    using BC.Asn1.X509;
+    using Org.BouncyCastle.Asn1;
+    using Org.BouncyCastle.Asn1.Cms;
+    using Org.BouncyCastle.Asn1.X509;
     using Stores;
     using Util;
     using Util.Licensing;
-    using Attribute = BC.Asn1.Cms.Attribute;
+    using Attribute = Org.BouncyCastle.Asn1.Cms.Attribute;
 
     #endregion
 
@@ -166,18 +166,18 @@ namespace Melsano.Pki.Cades
             var signerInfo_ = SignerInfo.GetInstance(signerInfoObj);
             var signerInfo = new CadesSignerInfo(signerInfo_);
 
-            signerInfo.DigestAlgorithm = DigestAlgorithm.GetInstanceByOid(signerInfo_.DigestAlgorithm.ObjectID.Id);
+            signerInfo.DigestAlgorithm = DigestAlgorithm.GetInstanceByOid(signerInfo_.DigestAlgorithm.Algorithm.Id);
             try
             {
                 // Some signers put only a public-key algorithm OID in this field. In that case the
                 // signature algorithm is rebuilt from that key algorithm plus the digest
                 // algorithm. An OID that is neither rethrows the original error.
-                signerInfo.SignatureAlgorithm = SignatureAlgorithm.GetInstanceByOid(signerInfo_.DigestEncryptionAlgorithm.ObjectID.Id);
+                signerInfo.SignatureAlgorithm = SignatureAlgorithm.GetInstanceByOid(signerInfo_.DigestEncryptionAlgorithm.Algorithm.Id);
             }
             catch
             {
                 // try to get the signature algorithm by specifying the digest algorithm
-                var pkAlgorithm = PKAlgorithm.GetInstanceByOID(signerInfo_.DigestEncryptionAlgorithm.ObjectID.Id);
+                var pkAlgorithm = PKAlgorithm.GetInstanceByOID(signerInfo_.DigestEncryptionAlgorithm.Algorithm.Id);
                 if (pkAlgorithm == null)
                 {
                     throw;
@@ -407,12 +407,12 @@ namespace Melsano.Pki.Cades
 
         public Dictionary<CadesSignerInfo, ValidationResults> ValidateAllSignatures(CadesPolicySpec policy, ValidationContext validationContext)
         {
-            return ValidateAllSignatures(new CadesStaticPolicyMapper(policy), validationContext);
+            return ValidateAllSignatures((ICadesPolicyMapperBySignerInfo)new CadesStaticPolicyMapper(policy), validationContext);
         }
 
         public Dictionary<CadesSignerInfo, ValidationResults> ValidateAllSignatures(ICadesPolicyMapper policyMapper, ValidationContext validationContext)
         {
-            return ValidateAllSignatures(new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper), validationContext);
+            return ValidateAllSignatures((ICadesPolicyMapperBySignerInfo)new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper), validationContext);
         }
 
         public Dictionary<CadesSignerInfo, ValidationResults> ValidateAllSignatures(ICadesPolicyMapperBySignerInfo policyMapper, ValidationContext validationContext)
@@ -422,12 +422,12 @@ namespace Melsano.Pki.Cades
 
         public Dictionary<CadesSignerInfo, ValidationResults> ValidateAllSignatures(CadesPolicySpec policy, DateTimeOffset? dateReference = null, IReferencedCrlStore crlStore = null)
         {
-            return ValidateAllSignatures(new CadesStaticPolicyMapper(policy), dateReference, crlStore);
+            return ValidateAllSignatures((ICadesPolicyMapperBySignerInfo)new CadesStaticPolicyMapper(policy), dateReference, crlStore);
         }
 
         public Dictionary<CadesSignerInfo, ValidationResults> ValidateAllSignatures(ICadesPolicyMapper policyMapper, DateTimeOffset? dateReference = null, IReferencedCrlStore crlStore = null)
         {
-            return ValidateAllSignatures(new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper), dateReference, crlStore);
+            return ValidateAllSignatures((ICadesPolicyMapperBySignerInfo)new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper), dateReference, crlStore);
         }
 
         public Dictionary<CadesSignerInfo, ValidationResults> ValidateAllSignatures(ICadesPolicyMapperBySignerInfo policyMapper, DateTimeOffset? dateReference = null, IReferencedCrlStore crlStore = null)
@@ -452,12 +452,12 @@ namespace Melsano.Pki.Cades
 
         public ValidationResults ValidateSignature(CadesSignerInfo signerInfo, CadesPolicySpec policy, ValidationContext validationContext)
         {
-            return ValidateSignature(signerInfo, new CadesStaticPolicyMapper(policy), validationContext);
+            return ValidateSignature(signerInfo, (ICadesPolicyMapperBySignerInfo)new CadesStaticPolicyMapper(policy), validationContext);
         }
 
         public ValidationResults ValidateSignature(CadesSignerInfo signerInfo, ICadesPolicyMapper policyMapper, ValidationContext validationContext)
         {
-            return ValidateSignature(signerInfo, new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper), validationContext);
+            return ValidateSignature(signerInfo, (ICadesPolicyMapperBySignerInfo)new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper), validationContext);
         }
 
         public ValidationResults ValidateSignature(CadesSignerInfo signerInfo, ICadesPolicyMapperBySignerInfo policyMapper, ValidationContext validationContext)
@@ -467,12 +467,12 @@ namespace Melsano.Pki.Cades
 
         public ValidationResults ValidateSignature(CadesSignerInfo signerInfo, CadesPolicySpec policy, DateTimeOffset? dateReference = null, IReferencedCrlStore crlStore = null)
         {
-            return ValidateSignature(signerInfo, new CadesStaticPolicyMapper(policy), dateReference, crlStore);
+            return ValidateSignature(signerInfo, (ICadesPolicyMapperBySignerInfo)new CadesStaticPolicyMapper(policy), dateReference, crlStore);
         }
 
         public ValidationResults ValidateSignature(CadesSignerInfo signerInfo, ICadesPolicyMapper policyMapper, DateTimeOffset? dateReference = null, IReferencedCrlStore crlStore = null)
         {
-            return ValidateSignature(signerInfo, new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper), dateReference, crlStore);
+            return ValidateSignature(signerInfo, (ICadesPolicyMapperBySignerInfo)new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper), dateReference, crlStore);
         }
 
         public ValidationResults ValidateSignature(CadesSignerInfo signerInfo, ICadesPolicyMapperBySignerInfo policyMapper, DateTimeOffset? dateReference = null, IReferencedCrlStore crlStore = null)
@@ -482,7 +482,7 @@ namespace Melsano.Pki.Cades
 
         internal ValidationResults ValidateSignature(CadesSignerInfo signerInfo, CadesPolicySpec policy, DateTimeOffset? dateReference, IReferencedCrlStore crlStore, ValidationContext validationContext)
         {
-            return ValidateSignature(signerInfo, new CadesStaticPolicyMapper(policy), dateReference, crlStore, validationContext);
+            return ValidateSignature(signerInfo, (ICadesPolicyMapperBySignerInfo)new CadesStaticPolicyMapper(policy), dateReference, crlStore, validationContext);
         }
 
         internal ValidationResults ValidateSignature(CadesSignerInfo signerInfo, ICadesPolicyMapperBySignerInfo policyMapper, DateTimeOffset? dateReference, IReferencedCrlStore crlStore, ValidationContext validationContext)
@@ -1345,7 +1345,7 @@ namespace Melsano.Pki.Cades
 
             // A missing TimeStamping EKU is recorded without returning, so the imprint and the
             // signature are still checked and reported.
-            if ((archiveTimestamp.Signers.First().SigningCertificate.ExtendedKeyUsage & ExtendedKeyUsage.TimeStamping) != ExtendedKeyUsage.TimeStamping)
+            if ((archiveTimestamp.Signers.First().SigningCertificate.ExtendedKeyUsage & Melsano.Pki.ExtendedKeyUsage.TimeStamping) != Melsano.Pki.ExtendedKeyUsage.TimeStamping)
             {
                 results.AddError(new ValidationItem(
                     ValidationItemTypes.InvalidKeyUsage,
@@ -1460,7 +1460,7 @@ namespace Melsano.Pki.Cades
                 return results;
             }
 
-            if ((cadesCTimestamp.Signers.First().SigningCertificate.ExtendedKeyUsage & ExtendedKeyUsage.TimeStamping) != ExtendedKeyUsage.TimeStamping)
+            if ((cadesCTimestamp.Signers.First().SigningCertificate.ExtendedKeyUsage & Melsano.Pki.ExtendedKeyUsage.TimeStamping) != Melsano.Pki.ExtendedKeyUsage.TimeStamping)
             {
                 results.AddError(new ValidationItem(
                     ValidationItemTypes.InvalidKeyUsage,
@@ -1572,7 +1572,7 @@ namespace Melsano.Pki.Cades
                 return results;
             }
 
-            if ((timestamp.Signers.First().SigningCertificate.ExtendedKeyUsage & ExtendedKeyUsage.TimeStamping) != ExtendedKeyUsage.TimeStamping)
+            if ((timestamp.Signers.First().SigningCertificate.ExtendedKeyUsage & Melsano.Pki.ExtendedKeyUsage.TimeStamping) != Melsano.Pki.ExtendedKeyUsage.TimeStamping)
             {
                 results.AddError(new ValidationItem(
                     ValidationItemTypes.InvalidKeyUsage,
@@ -1670,6 +1670,13 @@ namespace Melsano.Pki.Cades
 
             return results;
         }
+
+        /// <summary>
+        /// The CRLs stored in the signed data.
+        /// </summary>
+        public List<Crl> Crls => lazyLoadedValue.GetValue(getCrls);
+
+        internal LazyLoadedSignedData SignedData => signedData;
 
         private List<Crl> getCrls()
         {

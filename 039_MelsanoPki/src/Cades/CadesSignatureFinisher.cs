@@ -257,7 +257,7 @@ namespace Melsano.Pki.Cades {
 		public void SetPolicyMapper(ICadesPolicyMapper policyMapper) {
 			// Wraps a certificate-based mapper so that the rest of the class only has to deal with
 			// per-signer-info lookups.
-			SetPolicyMapper(new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper));
+			SetPolicyMapper((ICadesPolicyMapperBySignerInfo)new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper));
 		}
 
 		/// <summary>
@@ -266,7 +266,7 @@ namespace Melsano.Pki.Cades {
 		/// <param name="policy">The policy.</param>
 		public void SetPolicy(CadesPolicySpec policy) {
 			// With a static mapper, every signer gets the same policy.
-			SetPolicyMapper(new CadesStaticPolicyMapper(policy));
+			SetPolicyMapper((ICadesPolicyMapperBySignerInfo)new CadesStaticPolicyMapper(policy));
 		}
 
 		/// <summary>
@@ -568,7 +568,7 @@ namespace Melsano.Pki.Cades {
 		private void checkArchivetimestampIntegrity(int signerIndex, CadesPolicySpec policy) {
 
 			// Check archivetimestamp integrity
-			if (policy.AttributeGeneration.IncludeCertificatesInSignedData != GenerationRequirementLevels.NotAdd ||
+			if (policy.AttributeGeneration.IncludeCertificatesInSignedData != InclusionLevel.No ||
 				policy.AttributeGeneration.IncludeCrlsInSignedData) {
 				
 				// This uses the current Signature, so any signer that has an archive timestamp

@@ -793,10 +793,7 @@ namespace Melsano.Pki.Cades
             BC.Asn1.Cms.SignedData signedDataAsn1 = new BC.Asn1.Cms.SignedData(signedDataDigAlgs, encapContentInfo, certificatesAsn1, asn1Crls, signerInfosAsn1);
             BC.Asn1.Cms.ContentInfo ci = new BC.Asn1.Cms.ContentInfo(new BC.Asn1.DerObjectIdentifier(CmsContentType.SignedData.Oid), signedDataAsn1);
 
-            using (BC.Asn1.DerOutputStream derOut = new BC.Asn1.DerOutputStream(stream))
-            {
-                ci.ToAsn1Object().Encode(derOut);
-            }
+            ci.ToAsn1Object().EncodeTo(stream, BC.Asn1.Asn1Encodable.Der);
         }
         
         /// <summary>

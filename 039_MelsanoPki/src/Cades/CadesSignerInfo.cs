@@ -1,10 +1,10 @@
-using BC.Asn1;
-using BC.Asn1.Cms;
-using BC.Asn1.X509;
-using Melsano.T8;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Cms;
+using Org.BouncyCastle.Asn1.X509;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using BC = Org.BouncyCastle;
 
 namespace Melsano.Pki.Cades {
 

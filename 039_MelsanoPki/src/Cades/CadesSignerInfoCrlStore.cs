@@ -1,6 +1,5 @@
-using BC.Asn1.X509;
+using Org.BouncyCastle.Asn1.X509;
 using Melsano.Pki.Stores;
-using Melsano.T8;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,5 @@
-using BC.Asn1;
-using BC.Asn1.Cms;
-using Melsano.T8;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Cms;
 using System;
 using System.IO;
 
@@ -55,8 +54,32 @@ namespace Melsano.Pki.Cades {
             get { return TstInfo.GenTime; }
         }
 
+        /// <summary>
+        /// The TSTInfo of the token.
+        /// </summary>
+        public TstInfo TstInfo {
+            get {
+                if (!tstInfo.IsLoaded) {
+                    tstInfo.Value = getTstInfo();
+                }
+                return tstInfo.Value;
+            }
+        }
+
+        /// <summary>
+        /// The attribute certificate of the TSA carried in the token, or null.
+        /// </summary>
+        public AttributeCertificate Tac {
+            get {
+                if (!tac.IsLoaded) {
+                    tac.Value = getTac();
+                }
+                return tac.Value;
+            }
+        }
+
         AttributeCertificate getTac() {
-            var certificates = SignedData.Certificates;
+            var certificates = this.SignedData.Certificates;
             foreach (object certificate in certificates) {
                 // Only tagged entries in the certificates set are tried as attribute certificates;
                 // plain certificates are skipped.

@@ -1,11 +1,12 @@
-using BC.Asn1;
-using BC.Asn1.X509;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509;
 using Melsano.Pki.Asn1;
 using Melsano.Pki.Util.Licensing;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
+using BC = Org.BouncyCastle;
 
 namespace Melsano.Pki.Issuer {
     /// <summary>
@@ -361,7 +362,7 @@ namespace Melsano.Pki.Issuer {
 
 			// extensions
 
-			var extGen = new X509ExtensionsGenerator();
+			var extGen = new Org.BouncyCastle.Asn1.X509.X509ExtensionsGenerator();
 
 			// basic constraints
 			var bscEndEntity = new BasicConstraints(false);
@@ -376,27 +377,27 @@ namespace Melsano.Pki.Issuer {
                 case CertificateChainLevels.EndEntity:
 					// Only end-entity certificates take their criticality from a setting; both CA
 					// branches always mark basicConstraints critical.
-					extGen.AddExtension(X509Extensions.BasicConstraints, this.EndEntityBasicConstraintsCritical, bscEndEntity);
+					extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.BasicConstraints, this.EndEntityBasicConstraintsCritical, bscEndEntity);
 					break;
 				case CertificateChainLevels.RootCA:
                     if (this.IsFinalCA) {
-						extGen.AddExtension(X509Extensions.BasicConstraints, true, bscNotFinalCA);
+						extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.BasicConstraints, true, bscNotFinalCA);
                     } else {
-						extGen.AddExtension(X509Extensions.BasicConstraints, true, bscRootCA);
+						extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.BasicConstraints, true, bscRootCA);
                     }
 					break;
 				case CertificateChainLevels.Subordinate:
                     if (this.IsFinalCA) {
-						extGen.AddExtension(X509Extensions.BasicConstraints, true, bscNotFinalCA);
+						extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.BasicConstraints, true, bscNotFinalCA);
                     } else {
-						extGen.AddExtension(X509Extensions.BasicConstraints, true, bscRootCA);
+						extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.BasicConstraints, true, bscRootCA);
                     }
 					break;
 			}
 
 			// subject key identifier
             if (this.IncludeSubjectKeyId) {
-                extGen.AddExtension(X509Extensions.SubjectKeyIdentifier, false, new SubjectKeyIdentifier(subjectPublicKeyInfo));
+                extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.SubjectKeyIdentifier, false, new SubjectKeyIdentifier(subjectPublicKeyInfo));
             }
 
 			// authority key identifier
@@ -405,44 +406,44 @@ namespace Melsano.Pki.Issuer {
                 // branch choice must match checkIsSelfSigned. For a self-signed certificate the
                 // identifier comes from its own key.
                 var keyId = checkIsSelfSigned() ? subjectPublicKeyInfo : issuerCertificate.SubjectPublicKeyInfo;
-                extGen.AddExtension(X509Extensions.AuthorityKeyIdentifier, false, new AuthorityKeyIdentifier(keyId));
+                extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.AuthorityKeyIdentifier, false, new AuthorityKeyIdentifier(keyId));
             }
 
 			// key usage
 			if (this.KeyUsage != null) {
                 // Key usage is always marked critical, and the flag value is passed to
                 // X509KeyUsage as its bit mask.
-                extGen.AddExtension(X509Extensions.KeyUsage, true, new BC.X509.X509KeyUsage((int)this.KeyUsage.Value));
+                extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.KeyUsage, true, new BC.X509.X509KeyUsage((int)this.KeyUsage.Value));
             }
 
 			// SAN
 			if (this.SanFields != null) {
-                extGen.AddExtension(X509Extensions.SubjectAlternativeName, false, Asn1Sequence.GetInstance(this.SanFields.Encode()));
+                extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.SubjectAlternativeName, false, Asn1Sequence.GetInstance(this.SanFields.Encode()));
             }
 
 			// certificate policies
             if (this.CertificatePolicies.ListAny()) {
-                extGen.AddExtension(X509Extensions.CertificatePolicies, false, ExtensionsEncoder.EncodeCertificatePolicies(this.CertificatePolicies));
+                extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.CertificatePolicies, false, ExtensionsEncoder.EncodeCertificatePolicies(this.CertificatePolicies));
             }
 
 			// CRL distribution points
             if (this.CrlDistributionPoints.ListAny()) {
-                extGen.AddExtension(X509Extensions.CrlDistributionPoints, false, ExtensionsEncoder.EncodeCrlDistributionPoints(this.CrlDistributionPoints));
+                extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.CrlDistributionPoints, false, ExtensionsEncoder.EncodeCrlDistributionPoints(this.CrlDistributionPoints));
             }
 
 			// extended key usage
 			if (this.ExtendedKeyUsage != null) {
-                extGen.AddExtension(X509Extensions.ExtendedKeyUsage, this.ExtendedKeyUsageCritical, ExtensionsEncoder.EncodeExtendedKeyUsage(this.ExtendedKeyUsage.Value));
+                extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.ExtendedKeyUsage, this.ExtendedKeyUsageCritical, ExtensionsEncoder.EncodeExtendedKeyUsage(this.ExtendedKeyUsage.Value));
             }
 
 			// authority info access
             if (this.AuthorityInformationAccess.ListAny()) {
-                extGen.AddExtension(X509Extensions.AuthorityInfoAccess, false, ExtensionsEncoder.EncodeAuthorityInfoAccess(this.AuthorityInformationAccess));
+                extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.AuthorityInfoAccess, false, ExtensionsEncoder.EncodeAuthorityInfoAccess(this.AuthorityInformationAccess));
             }
 
 			// QC statements
             if (this.QualifiedCertificateStatements.ListAny()) {
-                extGen.AddExtension(X509Extensions.QCStatements, this.QualifiedCertificateStatementsCritical, ExtensionsEncoder.EncodeQCStatements(this.QualifiedCertificateStatements));
+                extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.QCStatements, this.QualifiedCertificateStatementsCritical, ExtensionsEncoder.EncodeQCStatements(this.QualifiedCertificateStatements));
             }
 
             // custom extensions

@@ -5,6 +5,10 @@ namespace Melsano.Pki.Issuer {
 	public enum CertificateChainLevels {
 		RootCA = 1,
 		IntermediateCA = 2,
+		/// <summary>
+		/// Name of IntermediateCA in other versions of the library.
+		/// </summary>
+		Subordinate = 2,
 		EndEntity = 3
 	}
 }

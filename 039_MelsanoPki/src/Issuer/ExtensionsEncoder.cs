@@ -1,8 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BC.Asn1;
-using BC.Asn1.X509;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509;
+using BC = Org.BouncyCastle;
 
 namespace Melsano.Pki.Issuer
 {
@@ -26,7 +27,7 @@ namespace Melsano.Pki.Issuer
             foreach (var uri in distPointUris)
             {
                 distPoints.Add(new DistributionPoint(
-                    new DistributionPointName(DistributionPointName.FullName, new GeneralName(GeneralName.UniformResourceIdentifier, uri.AbsoluteUri)),
+                    new DistributionPointName(DistributionPointName.FullName, new Org.BouncyCastle.Asn1.X509.GeneralName(Org.BouncyCastle.Asn1.X509.GeneralName.UniformResourceIdentifier, uri.AbsoluteUri)),
                     null, null));
             }
             return new CrlDistPoint(distPoints.ToArray());
@@ -110,9 +111,9 @@ namespace Melsano.Pki.Issuer
                     // Any type outside the two known ones stops encoding the whole extension.
                     default: throw new Exception("invalid access description type: " + item.Type.ToString());
 				}
-                vector.Add(new AccessDescription(new DerObjectIdentifier(oid), new GeneralName(GeneralName.UniformResourceIdentifier, item.Uri.AbsoluteUri)));
+                vector.Add(new AccessDescription(new DerObjectIdentifier(oid), new Org.BouncyCastle.Asn1.X509.GeneralName(Org.BouncyCastle.Asn1.X509.GeneralName.UniformResourceIdentifier, item.Uri.AbsoluteUri)));
 			}
-			return AuthorityInformationAccess.GetInstance(new DerSequence(vector));
+			return Org.BouncyCastle.Asn1.X509.AuthorityInformationAccess.GetInstance(new DerSequence(vector));
 		}
 
 		public static Asn1Encodable EncodeQCStatements(List<QualifiedCertificateStatement> statements)

@@ -1,5 +1,5 @@
-using BC.Asn1;
-using BC.Asn1.X509;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509;
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -78,28 +78,28 @@ namespace Melsano.Pki.Issuer {
 
 			foreach (var dns in DnsNames) {
 				checkIA5String(dns);
-				ev.Add(new GeneralName(GeneralName.DnsName, new DerIA5String(dns)));
+				ev.Add(new Org.BouncyCastle.Asn1.X509.GeneralName(Org.BouncyCastle.Asn1.X509.GeneralName.DnsName, new DerIA5String(dns)));
 			}
 
 			foreach (var email in Rfc822Names) {
 				checkIA5String(email);
-				ev.Add(new GeneralName(GeneralName.Rfc822Name, new DerIA5String(email)));
+				ev.Add(new Org.BouncyCastle.Asn1.X509.GeneralName(Org.BouncyCastle.Asn1.X509.GeneralName.Rfc822Name, new DerIA5String(email)));
 			}
 
 			foreach (var dn in DirectoryNames) {
-				ev.Add(new GeneralName(GeneralName.DirectoryName, dn.Asn1Object));
+				ev.Add(new Org.BouncyCastle.Asn1.X509.GeneralName(Org.BouncyCastle.Asn1.X509.GeneralName.DirectoryName, dn.Asn1Object));
 			}
 
 			foreach (var uri in Uris) {
 				// AbsoluteUri is checked rather than the original string, because that is the form
 				// that gets encoded.
 				checkIA5String(uri.AbsoluteUri);
-				ev.Add(new GeneralName(GeneralName.UniformResourceIdentifier, new DerIA5String(uri.AbsoluteUri)));
+				ev.Add(new Org.BouncyCastle.Asn1.X509.GeneralName(Org.BouncyCastle.Asn1.X509.GeneralName.UniformResourceIdentifier, new DerIA5String(uri.AbsoluteUri)));
 			}
 
 			foreach (var ip in IPAddresses) {
 				// The IP is passed as text so that GeneralName converts it to the address bytes.
-				ev.Add(new GeneralName(GeneralName.IPAddress, ip.ToString()));
+				ev.Add(new Org.BouncyCastle.Asn1.X509.GeneralName(Org.BouncyCastle.Asn1.X509.GeneralName.IPAddress, ip.ToString()));
 			}
 
 			// With all lists empty, this produces an empty SEQUENCE.

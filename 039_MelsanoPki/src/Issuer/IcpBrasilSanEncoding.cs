@@ -1,6 +1,5 @@
-using BC;
-using BC.Asn1;
-using BC.Asn1.X509;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509;
 using Melsano.Pki;
 using System;
 using System.Linq;

@@ -1,3 +1,4 @@
+using BC = Org.BouncyCastle;
 namespace Melsano.Pki.Issuer
 {
 	/// <summary>

@@ -1,4 +1,5 @@
 using System;
+using BC = Org.BouncyCastle;
 
 namespace Melsano.Pki.Issuer
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using BC = Org.BouncyCastle;
 
 namespace Melsano.Pki.Issuer
 {

@@ -1,8 +1,9 @@
-using BC.Asn1;
-using BC.Asn1.Esf;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Esf;
 using System;
 using System.Collections.Generic;
 using System.Numerics;
+using BC = Org.BouncyCastle;
 namespace Melsano
 {
 	namespace Pki
@@ -322,7 +323,7 @@ namespace Melsano
 						$"Unexpected OID for policy qualifier; expecting {Oids.X509CertificatePolicyQualifierTypeUserNotice}, found {policyInfo.policyQualifierId.Id}"
 					);
 
-				var notice = new BC.Asn1.X509.UserNotice( (Asn1Sequence)policyInfo.qualifier );
+				var notice = BC.Asn1.X509.UserNotice.GetInstance( policyInfo.qualifier );
 
 				var instance = new CertificatePolicyQualifierUserNotice();
 				
@@ -406,7 +407,7 @@ namespace Melsano
 				var instance = new CertificateReference();
 				// The hash algorithm is looked up by OID, so a hash algorithm this library does
 				// not know fails at this point.
-				instance.HashAlgorithm = DigestAlgorithm.GetInstanceByOid( id.OtherCertHash.HashAlgorithm.ObjectID.Id );
+				instance.HashAlgorithm = DigestAlgorithm.GetInstanceByOid( id.OtherCertHash.HashAlgorithm.Algorithm.Id );
 				instance.HashValue = id.OtherCertHash.GetHashValue();
 				// The issuer-and-serial part is optional, so a reference may identify a
 				// certificate by its hash alone.

@@ -1,5 +1,5 @@
 using System;
-using Melsano.T8.text;
+using iTextSharp.text;
 
 namespace Melsano.Pki.Pades {
 	/// <summary>

@@ -1,9 +1,9 @@
 using Melsano.Pki.Pades.Valdeza;
-using Melsano.T8.text.pdf;
+using iTextSharp.text.pdf;
 
 namespace Melsano.Pki.Pades {
 	class PdfDeveloperExtension {
-		internal Melsano.T8.text.pdf.PdfDeveloperExtension T8Extension { get; set; }
+		internal iTextSharp.text.pdf.PdfDeveloperExtension T8Extension { get; set; }
 
 		/// <summary>
 		/// Unknown base versions fall back to PDF 1.7, the same version used by the static
@@ -34,7 +34,7 @@ namespace Melsano.Pki.Pades {
 					t8BaseVersion = PdfWriter.PDF_VERSION_1_7;
 					break;
 			}
-			this.T8Extension = new Melsano.T8.text.pdf.PdfDeveloperExtension(
+			this.T8Extension = new iTextSharp.text.pdf.PdfDeveloperExtension(
 				new PdfName(prefix), t8BaseVersion, level);
 		}
 
@@ -49,12 +49,12 @@ namespace Melsano.Pki.Pades {
 		/// it must match what the public constructor would produce.
 		/// </summary>
 		internal static PdfDeveloperExtension EsicLevel2 = new PdfDeveloperExtension {
-			T8Extension = new Melsano.T8.text.pdf.PdfDeveloperExtension(
+			T8Extension = new iTextSharp.text.pdf.PdfDeveloperExtension(
 				ZPdfName.ESIC, PdfWriter.PDF_VERSION_1_7, 2),
 		};
 
 		internal static PdfDeveloperExtension PbadLevel1 = new PdfDeveloperExtension {
-			T8Extension = new Melsano.T8.text.pdf.PdfDeveloperExtension(
+			T8Extension = new iTextSharp.text.pdf.PdfDeveloperExtension(
 				new PdfName("ETSI.ADRB"), PdfWriter.PDF_VERSION_1_7, 1),
 		};
 	}

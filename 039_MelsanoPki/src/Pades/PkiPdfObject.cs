@@ -1,8 +1,8 @@
 using System;
 using System.Linq;
 
-using Melsano.T8.text;
-using Melsano.T8.text.pdf;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
 
 namespace Melsano.Pki.Pades {
     /// <summary>

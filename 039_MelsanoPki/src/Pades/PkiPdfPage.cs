@@ -1,5 +1,5 @@
 using Melsano.Pki;
-using Melsano.T8.text.pdf;
+using iTextSharp.text.pdf;
 
 namespace Melsano.Pki.Pades
 {

@@ -36,7 +36,7 @@ namespace Melsano.Pki.Pdf
             {
                 // Only the reader constructor is wrapped; reader errors become library exceptions
                 // through TryMapT8Exception.
-                return new PdfContext { Reader = new T8.text.pdf.PdfReader(pdf) };
+                return new PdfContext { Reader = new iTextSharp.text.pdf.PdfReader(pdf) };
             }
             catch (Exception ex)
             {
@@ -73,20 +73,20 @@ namespace Melsano.Pki.Pdf
             mapped = null;
             // Both a bad password and unsupported encryption are reported as password protected.
             if (
-                exception is T8.text.pdf.BadPasswordException
+                exception is iTextSharp.text.pdf.BadPasswordException
                 ||
-                exception is T8.text.exceptions.UnsupportedPdfEncryptionException
+                exception is iTextSharp.text.exceptions.UnsupportedPdfEncryptionException
                 )
             {
                 mapped = new PasswordProtectedPdfException(exception.Message, exception);
                 return true;
             }
-            else if (exception is T8.text.exceptions.InvalidPdfException)
+            else if (exception is iTextSharp.text.exceptions.InvalidPdfException)
             {
                 mapped = new InvalidPdfException(exception.Message, exception);
                 return true;
             }
-            else if (exception is T8.text.DocumentException)
+            else if (exception is iTextSharp.text.DocumentException)
             {
                 // Only a DocumentException whose message contains "missing endstream", in any
                 // case, counts as an invalid PDF; other DocumentExceptions are not mapped.

@@ -23,7 +23,7 @@ namespace Melsano.Pki.Stores
         }
 
 
-        public bool IsSameReference(Melsano.T8.text.pdf.PRIndirectReference refe)
+        public bool IsSameReference(iTextSharp.text.pdf.PrIndirectReference refe)
         {
             return IsSameReference(refe.Generation, refe.Number);
         }

@@ -228,7 +228,7 @@ namespace Melsano.Pki.Stores
             {
                 // A failed direct download is only logged; the Lapp client is then tried as a
                 // fallback.
-                downloadedData = InternalUtil.DownloadData(uri, PkiConfig.CAIssuersDownloadTimeout, userAgent: "Melsano PKI");
+                downloadedData = InternalUtil.DownloadData(uri, PkiConfig.CAIssuersDownloadTimeout, "The certificate could not be downloaded");
             }
             catch(Exception ex)
             {

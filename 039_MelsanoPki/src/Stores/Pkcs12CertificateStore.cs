@@ -1,6 +1,7 @@
+using BC = Org.BouncyCastle;
 namespace Melsano.Pki.Stores
 {
-    using BC.Pkcs;
+    using Org.BouncyCastle.Pkcs;
     using System;
     using System.Collections.Generic;
     using System.IO;
@@ -63,7 +64,8 @@ namespace Melsano.Pki.Stores
                 try
                 {
                     // A null password is treated as an empty one.
-                    pkcs12 = new BC.Pkcs.Pkcs12Store(ms, (password ?? string.Empty).ToCharArray());
+                    pkcs12 = new BC.Pkcs.Pkcs12StoreBuilder().Build();
+                    pkcs12.Load(ms, (password ?? string.Empty).ToCharArray());
                 }
                 catch (Exception ex)
                 {

@@ -1,9 +1,10 @@
+using BC = Org.BouncyCastle;
 namespace Melsano.Pki.Stores
 {
-    using BC.Pkcs;
-    using BC.Asn1.X509;
-    using BC.Security;
-    using BC.X509;
+    using Org.BouncyCastle.Pkcs;
+    using Org.BouncyCastle.Asn1.X509;
+    using Org.BouncyCastle.Security;
+    using Org.BouncyCastle.X509;
     using System;
     using System.Collections.Generic;
     using System.IO;
@@ -27,7 +28,7 @@ namespace Melsano.Pki.Stores
         /// </summary>
         public Pkcs12Generator()
         {
-            store = new Pkcs12Store();
+            store = new Pkcs12StoreBuilder().Build();
         }
 
         /// <summary>

@@ -1,10 +1,10 @@
 namespace Melsano.Pki.Stores
 {
-    using BC.Asn1;
-    using BC.Asn1.Cms;
-    using BC.Asn1.X509;
-    using BC.X509;
-    using BC.X509.Store;
+    using Org.BouncyCastle.Asn1;
+    using Org.BouncyCastle.Asn1.Cms;
+    using Org.BouncyCastle.Asn1.X509;
+    using Org.BouncyCastle.X509;
+    using Org.BouncyCastle.X509.Store;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -96,7 +96,7 @@ namespace Melsano.Pki.Stores
         {
             // The certificate set is built in the given order, with no sorting. The false flag
             // leaves the set unsorted.
-            var derSetTest = new DerSet(new Asn1EncodableVector(certificates.ToList().ConvertAll(cert => cert.GetAsn1Object()).ToArray()), false);
+            var derSetTest = new DLSet(new Asn1EncodableVector(certificates.ToList().ConvertAll(cert => cert.GetAsn1Object()).ToArray()));
             // This is a certificates-only signed-data: no digest algorithms, no signers and no
             // content, with the inner content type set to data.
             var encapsulated = new SignedData(new DerSet(),

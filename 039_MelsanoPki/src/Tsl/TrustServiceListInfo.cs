@@ -80,7 +80,7 @@ namespace Melsano.Pki.Tsl
 				// Throws if a service's Name list is empty. A name match alone is not enough,
 				// because the certificate must also be equal below.
 				if (names.Any(n => service.Name.First().Value.Contains(n))
-					|| (service.SubjectKeyIdentifier != null && certificate.SubjectKeyIdentifier != null && ArrayUtil.ByteArraySequenceEqual(service.SubjectKeyIdentifier, certificate.SubjectKeyIdentifier))
+					|| (service.SubjectKeyIdentifier != null && certificate.SubjectKeyIdentifier != null && InternalUtil.ByteArraySequenceEqual(service.SubjectKeyIdentifier, certificate.SubjectKeyIdentifier))
 					|| (service.SubjectName != null && service.SubjectName.IsEquivalent(certificate.SubjectName))) {
 
 					if (service.Certificate?.Equals(certificate) ?? false) {

@@ -12,7 +12,7 @@ namespace Melsano.Pki.Xml {
 		public DetachedResourceXmlSigner() {
 		}
 
-		private protected override XmlSignedEntityTypes GetXmlSignedObjectType() {
+		private protected override XmlSignedEntityTypes GetToBeSignedEntityType() {
 			return XmlSignedEntityTypes.DetachedResource;
 		}
 

@@ -10,7 +10,7 @@ namespace Melsano.Pki.Xml {
 		}
 
 
-		private protected override XmlSignedEntityTypes GetXmlSignedObjectType() {
+		private protected override XmlSignedEntityTypes GetToBeSignedEntityType() {
 			return XmlSignedEntityTypes.FullXml;
 		}
 

@@ -15,7 +15,7 @@ namespace Melsano.Pki.Xml {
 		public OnlineResourceXmlSigner() {
 		}
 
-		private protected override XmlSignedEntityTypes GetXmlSignedObjectType() {
+		private protected override XmlSignedEntityTypes GetToBeSignedEntityType() {
 			return XmlSignedEntityTypes.DetachedResource;
 		}
 

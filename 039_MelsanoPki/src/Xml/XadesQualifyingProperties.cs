@@ -4,11 +4,11 @@ using System.Linq;
 using System.Numerics;
 using System.Security.Cryptography;
 using System.Xml;
-using BC.Asn1;
-using BC.Asn1.Ocsp;
-using BC.Asn1.X509;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.Ocsp;
+using Org.BouncyCastle.Asn1.X509;
 using Melsano.Pki.Cades;
-using CX509 = BC.Asn1.X509;
+using CX509 = Org.BouncyCastle.Asn1.X509;
 
 namespace Melsano.Pki.Xml {
 

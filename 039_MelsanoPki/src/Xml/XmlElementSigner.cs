@@ -17,7 +17,7 @@ namespace Melsano.Pki.Xml
         /// Gets the type of the signed entities.
         /// </summary>
         /// <returns>The type of the signed entities.</returns>
-        private protected override XmlSignedEntityTypes GetToSignEntityType()
+        private protected override XmlSignedEntityTypes GetToBeSignedEntityType()
         {
             return XmlSignedEntityTypes.XmlElement;
         }

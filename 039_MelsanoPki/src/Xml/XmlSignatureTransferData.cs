@@ -1,5 +1,5 @@
 using System;
-using BC.Asn1;
+using Org.BouncyCastle.Asn1;
 using Melsano.Pki;
 
 namespace Melsano.Pki.Xml
@@ -326,7 +326,7 @@ namespace Melsano.Pki.Xml
 
 			// The set is built unsorted, so the namespaces are written in the manager's order
 			// rather than DER-sorted.
-			return new DerSet(asn1Vec, false);
+			return new DLSet(asn1Vec);
 		}
 
 		/// <summary>

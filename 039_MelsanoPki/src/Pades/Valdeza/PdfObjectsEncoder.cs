@@ -2,13 +2,12 @@ namespace Melsano.Pki.Pades.Valdeza
 {
     using Melsano.Pki.Cades;
     using Melsano.Pki.Pdf;
-    using Melsano.Pki.StampGenerators;
     using Melsano.Pki.Stores;
     using Melsano.Pki.Xml;
-    using Melsano.T8.BC.Asn1;
-    using Melsano.T8.BC.Asn1.Ocsp;
-    using Melsano.T8.text;
-    using Melsano.T8.text.pdf;
+    using Org.BouncyCastle.Asn1;
+    using Org.BouncyCastle.Asn1.Ocsp;
+    using iTextSharp.text;
+    using iTextSharp.text.pdf;
     using System;
     using System.Collections;
     using System.Collections.Generic;
@@ -284,7 +283,7 @@ namespace Melsano.Pki.Pades.Valdeza
                 var artifactReferencesArray = ZPdfArray.GetInstance(dictionary.GetAsArray(nameEntry));
                 if (artifactReferencesArray != null)
                 {
-                    foreach (PRIndirectReference reference in artifactReferencesArray)
+                    foreach (PrIndirectReference reference in artifactReferencesArray)
                     {
                         if (reference == null) continue;
 
@@ -631,7 +630,7 @@ namespace Melsano.Pki.Pades.Valdeza
         private static void decodeArtifacts<T>(List<DssArtifact<T>> artifacts, PdfReader reader, Func<byte[], T> createFromBytes, ZPdfArray dssEntriesArray)
         {
             if (dssEntriesArray == null) return;
-            foreach (PRIndirectReference reference in dssEntriesArray)
+            foreach (PrIndirectReference reference in dssEntriesArray)
             {
                 if (reference == null) continue;
 
@@ -874,7 +873,7 @@ namespace Melsano.Pki.Pades.Valdeza
         /// XObjects, and returns the first XObject whose /Subtype is /Image. Any missing link or
         /// failure gives null.
         /// </summary>
-        private static PRStream getVisualRepresentationImageReference(PdfReader reader, PdfDictionary dict)
+        private static PrStream getVisualRepresentationImageReference(PdfReader reader, PdfDictionary dict)
         {
             // Retorna a referência da imagem (bitmap ou WMF) que compõe a representação visual da assinatura (aspecto N).
             try
@@ -894,7 +893,7 @@ namespace Melsano.Pki.Pades.Valdeza
                         var subtype = stream?.Get(PdfName.SUBTYPE);
                         if (subtype == PdfName.IMAGE)
                         {
-                            return objN1.GetAsStream(keyName) as PRStream;
+                            return objN1.GetAsStream(keyName) as PrStream;
                         }
                     }
                 }
@@ -924,12 +923,12 @@ namespace Melsano.Pki.Pades.Valdeza
         /// Signature fields are excluded. A field that cannot be read is logged and skipped. A
         /// failure reading the form as a whole returns null rather than an empty list.
         /// </summary>
-        public static List<PdfFormField> GetFormFields(PdfReader reader)
+        public static List<Melsano.Pki.Pdf.PdfFormField> GetFormFields(PdfReader reader)
         {
             var result = new List<PdfFormField>();
             try
             {
-                foreach (PRAcroForm.FieldInformation p in reader.AcroForm.Fields)
+                foreach (PrAcroForm.FieldInformation p in reader.AcroForm.Fields)
                 {
                     try
                     {
@@ -958,7 +957,7 @@ namespace Melsano.Pki.Pades.Valdeza
             return null;
         }
 
-        private static PdfFormFieldTypes getItemType(PRAcroForm.FieldInformation item)
+        private static PdfFormFieldTypes getItemType(PrAcroForm.FieldInformation item)
         {
             try
             {
@@ -989,7 +988,7 @@ namespace Melsano.Pki.Pades.Valdeza
         /// Name values are decoded from their #xx escapes; strings go through PDF text decoding.
         /// Fields with no /V give null.
         /// </summary>
-        private static string getItemValue(PRAcroForm.FieldInformation item)
+        private static string getItemValue(PrAcroForm.FieldInformation item)
         {
             try
             {
@@ -1333,9 +1332,9 @@ namespace Melsano.Pki.Pades.Valdeza
         {
             try
             {
-                var parentReference = reader.GetPageNRelease(1).Get(PdfName.PARENT) as PRIndirectReference;
+                var parentReference = reader.GetPageNRelease(1).Get(PdfName.PARENT) as PrIndirectReference;
                 if (parentReference == null) return false;
-                parentReference = new PRIndirectReference(reader, parentReference.Number);
+                parentReference = new PrIndirectReference(reader, parentReference.Number);
 
                 var parentDictionary = PdfReader.GetPdfObject(parentReference) as PdfDictionary;
                 if (parentDictionary == null) return false;
@@ -1373,9 +1372,9 @@ namespace Melsano.Pki.Pades.Valdeza
         /// Indirect references are resolved. Anything that is not a stream read from the file gives
         /// null.
         /// </summary>
-        private static PRStream getStreamByObject(PdfReader reader, PdfObject obj)
+        private static PrStream getStreamByObject(PdfReader reader, PdfObject obj)
         {
-            if (PdfReader.GetPdfObject(obj) is PRStream prStream)
+            if (PdfReader.GetPdfObject(obj) is PrStream prStream)
             {
                 return prStream;
             }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Melsano.Pki.Pades.Valdeza;
-using Melsano.T8.text.pdf;
+using iTextSharp.text.pdf;
 
 namespace Melsano.Pki.Pades.Valdeza
 {
@@ -67,7 +67,7 @@ namespace Melsano.Pki.Pades.Valdeza
             }
 
             // Object streams are handled after the plain objects because locating them depends on
-            // the PRStream objects that the loop above has just read.
+            // the PrStream objects that the loop above has just read.
             foreach (var tableToLoad in getXReferenceObjectsStreams())
             {
                 loadStreamReference(tableToLoad.Key, tableToLoad.Value);
@@ -97,16 +97,16 @@ namespace Melsano.Pki.Pades.Valdeza
                 if (!allXReferencesByObjectsNumber.TryGetValue(currentOffset, out var objectsOffSetCurrent))
                     return;
 
-                if (!objectsOffSetCurrent.Any(refe => refe.PdfObject is PRStream))
+                if (!objectsOffSetCurrent.Any(refe => refe.PdfObject is PrStream))
                     return;
 
                 // Among the stream objects found, the one with the highest stream offset whose
                 // object number does not exceed the table offset is chosen; null entries are
                 // skipped before the cast.
-                var streamObjects = objectsOffSetCurrent.Where(refe => refe != null && refe.PdfObject is PRStream)
-                    .OrderByDescending(refe => ((PRStream)refe.PdfObject).Offset)
+                var streamObjects = objectsOffSetCurrent.Where(refe => refe != null && refe.PdfObject is PrStream)
+                    .OrderByDescending(refe => ((PrStream)refe.PdfObject).Offset)
                     .FirstOrDefault(refe => refe.Number <= currentOffset)?
-                    .PdfObject as PRStream;
+                    .PdfObject as PrStream;
 
                 if (streamObjects == null) return;
 
@@ -147,7 +147,7 @@ namespace Melsano.Pki.Pades.Valdeza
                 tokens.Seek(reference.Offset);
                 tokens.NextValidToken();
 
-                if (tokens.TokenType != PRTokeniser.TK_NUMBER)
+                if (tokens.TokenType != PrTokeniser.TK_NUMBER)
                 {
                     return false;
                 }
@@ -155,7 +155,7 @@ namespace Melsano.Pki.Pades.Valdeza
                 var num = tokens.IntValue;
                 tokens.NextValidToken();
 
-                if (tokens.TokenType != PRTokeniser.TK_NUMBER)
+                if (tokens.TokenType != PrTokeniser.TK_NUMBER)
                 {
                     return false;
                 }
@@ -189,7 +189,7 @@ namespace Melsano.Pki.Pades.Valdeza
         /// <param name="stream">stream a ser processado</param>
         /// <param name="numLoad">Lista de números de objeto a serem carregados</param>
         /// <param name="offset">Deslocamento do stream tratado na tabela de referências</param>
-        private void readObjectStream(PRStream stream, IList<int> numLoad, int offset)
+        private void readObjectStream(PrStream stream, IList<int> numLoad, int offset)
         {
             // A missing stream or an empty list of positions returns early without touching the
             // tokeniser.
@@ -204,7 +204,7 @@ namespace Melsano.Pki.Pades.Valdeza
             // The shared tokeniser is swapped for one over the decoded stream bytes and is always
             // restored in the finally block, even when the header is malformed.
             var saveTokens = tokens;
-            tokens = new PRTokeniser(ab);
+            tokens = new PrTokeniser(ab);
 
             try
             {
@@ -224,7 +224,7 @@ namespace Melsano.Pki.Pades.Valdeza
                         break;
                     }
 
-                    if (tokens.TokenType != PRTokeniser.TK_NUMBER)
+                    if (tokens.TokenType != PrTokeniser.TK_NUMBER)
                     {
                         ok = false;
                         break;
@@ -238,7 +238,7 @@ namespace Melsano.Pki.Pades.Valdeza
                         break;
                     }
 
-                    if (tokens.TokenType != PRTokeniser.TK_NUMBER)
+                    if (tokens.TokenType != PrTokeniser.TK_NUMBER)
                     {
                         ok = false;
                         break;

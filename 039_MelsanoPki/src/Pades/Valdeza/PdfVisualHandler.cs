@@ -4,11 +4,11 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using Melsano.Pki.Pades.Valdeza;
-using Melsano.T8.text;
-using Melsano.T8.text.pdf;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
 using Color = System.Drawing.Color;
-using Font = Melsano.T8.text.Font;
-using Rectangle = Melsano.T8.text.Rectangle;
+using Font = iTextSharp.text.Font;
+using Rectangle = iTextSharp.text.Rectangle;
 
 namespace Melsano.Pki.Pades.Valdeza
 {
@@ -232,7 +232,7 @@ namespace Melsano.Pki.Pades.Valdeza
 
             if (visualRepresentation.Text.FontColor != Color.Black)
             {
-                font.Color = new T8.text.Color(visualRepresentation.Text.FontColor);
+                font.Color = new iTextSharp.text.Color(visualRepresentation.Text.FontColor);
             }
 
             var text = visualRepresentation.Text.GetFormattedText(signingTime);
@@ -481,7 +481,7 @@ namespace Melsano.Pki.Pades.Valdeza
             if (visualRepresentation.Image == null || visualRepresentation.Image.Content == null)
                 return;
 
-            var image = T8.text.Image.GetInstance(visualRepresentation.Image.Content);
+            var image = iTextSharp.text.Image.GetInstance(visualRepresentation.Image.Content);
 
             image.ScaleToFit(signatureRectangle.Width, signatureRectangle.Height);
             var isFitWidth = false;
@@ -558,7 +558,7 @@ namespace Melsano.Pki.Pades.Valdeza
             var bgPdfLayer = outputStream.Duplicate;
             outputStream.SaveState();
 
-            bgPdfLayer.SetColorFill(new T8.text.Color(backgroundColor));
+            bgPdfLayer.SetColorFill(new iTextSharp.text.Color(backgroundColor));
             if (backgroundColor.A < 255)
             {
                 var FillAlpha = new PdfGState
@@ -588,9 +588,9 @@ namespace Melsano.Pki.Pades.Valdeza
             // For bottom alignment, the padding is 0.28 times the largest chunk font size, which
             // lifts the descenders clear of the edge. For example, a 10 pt font gives 2.8 pt of
             // padding.
-            if (vAlign == T8.text.Element.ALIGN_BOTTOM)
+            if (vAlign == iTextSharp.text.Element.ALIGN_BOTTOM)
             {
-                padding = ((ArrayList)phrase).ToArray().ToList().FindAll(r => r is T8.text.Chunk).Max(r => (r as T8.text.Chunk).Font.Size) * .28f;
+                padding = ((ArrayList)phrase).ToArray().ToList().FindAll(r => r is iTextSharp.text.Chunk).Max(r => (r as iTextSharp.text.Chunk).Font.Size) * .28f;
             }
 
             var table = new PdfPTable(1);

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Melsano.T8.text.pdf;
+using iTextSharp.text.pdf;
 
 namespace Melsano.Pki.Pades.Valdeza
 {

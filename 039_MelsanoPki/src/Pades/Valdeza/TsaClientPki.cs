@@ -1,8 +1,8 @@
 using System;
 using Melsano.Pki.Cades;
 using Melsano.Pki.Util;
-using Melsano.T8.BC.Crypto;
-using Melsano.T8.BC.Crypto.Digests;
+using Org.BouncyCastle.Crypto;
+using Org.BouncyCastle.Crypto.Digests;
 
 namespace Melsano.Pki.Pades.Valdeza {
 	internal class TsaClientPki {

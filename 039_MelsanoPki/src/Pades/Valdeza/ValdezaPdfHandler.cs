@@ -3,8 +3,8 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Melsano.T8.text;
-using Melsano.T8.text.pdf;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
 using Melsano.Pki.Pdf;
 using Melsano.Pki.Stores;
 
@@ -75,7 +75,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 			this.originalPdf = pdf;
 			try {
 				if (mustBuildReaderForMetadata) {
-					reader = new T8.text.pdf.PdfReader(new T8.text.pdf.RandomAccessFileOrArray(pdf), null);
+					reader = new iTextSharp.text.pdf.PdfReader(new iTextSharp.text.pdf.RandomAccessFileOrArray(pdf), null);
 					return;
 				}
 
@@ -84,7 +84,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 					return;
 				}
 
-				reader = new T8.text.pdf.PdfReader(pdf);
+				reader = new iTextSharp.text.pdf.PdfReader(pdf);
 			} catch (Exception e) {
 				Exception pkiException;
 				if (PdfContext.TryMapT8Exception(e, out pkiException)) {
@@ -107,7 +107,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 				stamperStream = new MemoryStream();
 				// Opened in append mode, so existing signatures keep their byte ranges and only an
 				// incremental update is added.
-				stamper = new T8.text.pdf.PdfStamper(reader, this.stamperStream, '\0', true);
+				stamper = new iTextSharp.text.pdf.PdfStamper(reader, this.stamperStream, '\0', true);
 				stamper.SetImmutableMetadata(IsPdfA);
 			} catch (Exception e) {
 				Exception pkiException;
@@ -134,8 +134,8 @@ namespace Melsano.Pki.Pades.Valdeza {
 			try {
 				// The stamper writes to a stream that only counts bytes; the signed output is read
 				// later from the appearance's Sigout stream instead.
-				this.stamper = T8.text.pdf.PdfStamper.CreateSignature(this.reader, new DummyStream(), '\0', null, true);
-				this.stamper.Writer.SetPdfVersion(T8.text.pdf.PdfWriter.PDF_VERSION_1_7);
+				this.stamper = iTextSharp.text.pdf.PdfStamper.CreateSignature(this.reader, new DummyStream(), '\0', null, true);
+				this.stamper.Writer.SetPdfVersion(iTextSharp.text.pdf.PdfWriter.PDF_VERSION_1_7);
 				this.stamper.SetImmutableMetadata(IsPdfA);
 			} catch (Exception e) {
 				Exception pkiException;
@@ -265,11 +265,11 @@ namespace Melsano.Pki.Pades.Valdeza {
 			if (!getSignatureAppearance().IsPreClosed()) {
 				this.signatureSize = size;
 
-				Dictionary<T8.text.pdf.PdfName, int> exc = new Dictionary<T8.text.pdf.PdfName, int>();
+				Dictionary<iTextSharp.text.pdf.PdfName, int> exc = new Dictionary<iTextSharp.text.pdf.PdfName, int>();
 				// The Contents placeholder is written as hex inside angle brackets, so each
 				// signature byte needs two characters plus two for the brackets; a size of 8192
 				// reserves 16386.
-				exc.Add(T8.text.pdf.PdfName.CONTENTS, size * 2 + 2);
+				exc.Add(iTextSharp.text.pdf.PdfName.CONTENTS, size * 2 + 2);
 				this.getSignatureAppearance().PreClose(new Hashtable(exc));
 			}
 
@@ -289,11 +289,11 @@ namespace Melsano.Pki.Pades.Valdeza {
 
 			var dic = new PdfDictionary();
 			if (p7s.Length == this.signatureSize) {
-				dic.Put(T8.text.pdf.PdfName.CONTENTS, new PdfString(p7s).SetHexWriting(true));
+				dic.Put(iTextSharp.text.pdf.PdfName.CONTENTS, new PdfString(p7s).SetHexWriting(true));
 			} else {
 				var paddedP7s = new Byte[this.signatureSize];
 				Array.Copy(p7s, paddedP7s, p7s.Length);
-				dic.Put(T8.text.pdf.PdfName.CONTENTS, new PdfString(paddedP7s).SetHexWriting(true));
+				dic.Put(iTextSharp.text.pdf.PdfName.CONTENTS, new PdfString(paddedP7s).SetHexWriting(true));
 			}
 
 			this.getSignatureAppearance().Close(dic);

@@ -1,4 +1,4 @@
-using Melsano.T8.text;
+using iTextSharp.text;
 
 namespace Melsano.Pki.Pades.Valdeza {
 	/// <summary>

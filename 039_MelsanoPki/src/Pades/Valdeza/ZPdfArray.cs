@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Melsano.T8.text.pdf;
+using iTextSharp.text.pdf;
 
 namespace Melsano.Pki.Pades.Valdeza
 {

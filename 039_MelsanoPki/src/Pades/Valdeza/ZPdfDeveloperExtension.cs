@@ -1,4 +1,4 @@
-using Melsano.T8.text.pdf;
+using iTextSharp.text.pdf;
 
 namespace Melsano.Pki.Pades.Valdeza
 {

@@ -18,6 +18,12 @@ namespace Melsano.Pki.Tsl.Xml
 		private XmlNamespaceManager nsmgr;
 		private LazyLoadedValue<PKCertificate> certificate;
 		public override PKCertificate Certificate {
+			get {
+				if (!certificate.IsLoaded) {
+					certificate.Value = getCertificate();
+				}
+				return certificate.Value;
+			}
 			protected set { }
 		}
 

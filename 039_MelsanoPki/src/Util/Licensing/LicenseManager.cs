@@ -348,7 +348,7 @@ namespace Melsano.Pki.Util.Licensing {
 			// Runs forever on a long-running task. Every checkInterval it forces the next Check to
 			// reload and revalidate, so expiry and revocation take effect within about a minute.
 			while (true) {
-				Util.InternalUtil.WaitDelay(checkInterval);
+				InternalUtil.WaitDelay(checkInterval);
 
 				// Blow away license in memory, so next time it is checked again.
 				lock (sync) {
@@ -393,7 +393,7 @@ namespace Melsano.Pki.Util.Licensing {
 					Logger.Info(ex, "Error checking revocation status for license {0}", licenseId);
 				}
 				if (!status.HasValue) {
-					Util.InternalUtil.WaitDelay(revocationCheckMaxRetryInterval);
+					InternalUtil.WaitDelay(revocationCheckMaxRetryInterval);
 				}
 			}
 

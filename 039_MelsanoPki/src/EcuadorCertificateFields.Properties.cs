@@ -1,0 +1,15 @@
+namespace Melsano.Pki
+{
+	public partial class EcuadorCertificateFields
+	{
+		internal EcuadorCydetorCertificateFields Cydetor => getCydetor();
+
+		internal EcuadorSecurityDataFields SecurityData => getSecurityData();
+
+		internal EcuadorAnfACFields Anfac => getAnfac();
+
+		internal EcuadorAnfHighAssuranceCAFields AnfHighAssurance => getAnfHighAssurance();
+
+		internal EcuadorConsejoJudicaturaCertificateFields ConsejoJudicatura => getConsejoJudicatura();
+	}
+}

@@ -1,0 +1,9 @@
+namespace Melsano.Pki
+{
+	public partial class ItalyCertificateFields
+	{
+		public string CodiceFiscale => getFiscalCode();
+
+		public string IdCarta => getIdCarta();
+	}
+}

@@ -1,0 +1,120 @@
+using System;
+using System.Security.Cryptography;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509;
+using BC = Org.BouncyCastle;
+
+namespace Melsano.Pki {
+	/// <summary>
+	/// Base class of the public keys (RSA, DSA, EC).
+	/// </summary>
+	public abstract class PublicKey {
+		/// <summary>
+		/// The contents of the subjectPublicKey BIT STRING, when the key was decoded.
+		/// </summary>
+		private byte[] keyData;
+
+		protected PublicKey(byte[] keyData) {
+			this.keyData = keyData;
+		}
+
+		public abstract PKAlgorithm Algorithm { get; }
+
+		public abstract int KeySize { get; }
+
+		/// <summary>
+		/// The contents of the subjectPublicKey BIT STRING (used e.g. for OCSP issuer key hashes).
+		/// </summary>
+		public byte[] GetKeyData() {
+			if (keyData == null) {
+				keyData = GetAsn1().PublicKeyData.GetBytes();
+			}
+			return keyData;
+		}
+
+		/// <summary>
+		/// The key as a .NET object (RSA keys only).
+		/// </summary>
+		internal virtual AsymmetricAlgorithm Key => null;
+
+		internal virtual SubjectPublicKeyInfo GetAsn1() {
+			throw new NotSupportedException("Encoding of " + Algorithm.Name + " public keys is not supported");
+		}
+
+		internal static PublicKey GetInstance(SubjectPublicKeyInfo keyInfo) {
+			var oid = keyInfo.Algorithm.Algorithm.Id;
+			var keyData = keyInfo.PublicKeyData.GetBytes();
+			if (oid == Oids.RSA) {
+				var rsa = RsaPublicKeyStructure.GetInstance(keyInfo.ParsePublicKey());
+				return new RSAPublicKey(new RSAParameters() {
+					Modulus = rsa.Modulus.ToByteArrayUnsigned(),
+					Exponent = rsa.PublicExponent.ToByteArrayUnsigned()
+				}, keyData);
+			}
+			if (oid == Oids.EC) {
+				return ECPublicKey.GetInstance(keyInfo);
+			}
+			if (oid == Oids.DSA) {
+				return DSAPublicKey.GetInstance(DsaParameter.GetInstance(keyInfo.Algorithm.Parameters), DerInteger.GetInstance(keyInfo.ParsePublicKey()));
+			}
+			throw new NotSupportedException("Public key algorithm not supported: " + oid);
+		}
+
+		/// <summary>
+		/// The public part of a .NET key.
+		/// </summary>
+		internal static PublicKey GetInstance(AsymmetricAlgorithm key) {
+			if (key is RSA) {
+				return new RSAPublicKey(((RSA)key).ExportParameters(false));
+			}
+			if (key is ECDsa) {
+				return new ECPublicKey(((ECDsa)key).ExportParameters(false));
+			}
+			throw new NotSupportedException("Key type not supported: " + key.GetType().Name);
+		}
+	}
+
+	/// <summary>
+	/// An RSA public key.
+	/// </summary>
+	public class RSAPublicKey : PublicKey {
+		private readonly RSAParameters rsaParameters;
+
+		public RSAPublicKey(RSAParameters parameters) : this(parameters, null) {
+		}
+
+		internal RSAPublicKey(RSAParameters parameters, byte[] keyData) : base(keyData) {
+			// Only the public part is kept.
+			this.rsaParameters = new RSAParameters() { Modulus = parameters.Modulus, Exponent = parameters.Exponent };
+		}
+
+		public override PKAlgorithm Algorithm {
+			get { return PKAlgorithm.RSA; }
+		}
+
+		public RSAParameters RSAParameters {
+			get { return rsaParameters; }
+		}
+
+		public override int KeySize {
+			get { return new BC.Math.BigInteger(1, rsaParameters.Modulus).BitLength; }
+		}
+
+		public ISignatureCsp GetSignatureCsp(DigestAlgorithm digestAlgorithm) {
+			return new CngRSASignatureCsp(digestAlgorithm, this);
+		}
+
+		internal override AsymmetricAlgorithm Key {
+			get {
+				var csp = new RSACryptoServiceProvider();
+				csp.ImportParameters(rsaParameters);
+				return csp;
+			}
+		}
+
+		internal override SubjectPublicKeyInfo GetAsn1() {
+			var structure = new RsaPublicKeyStructure(new BC.Math.BigInteger(1, rsaParameters.Modulus), new BC.Math.BigInteger(1, rsaParameters.Exponent));
+			return new SubjectPublicKeyInfo(new AlgorithmIdentifier(new DerObjectIdentifier(Oids.RSA), DerNull.Instance), structure.ToAsn1Object());
+		}
+	}
+}
