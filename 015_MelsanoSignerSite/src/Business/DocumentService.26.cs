@@ -115,7 +115,6 @@ namespace Melsano.Signer.Site.Business;
 public partial class DocumentService
 {
     private readonly ILogger<DocumentService> logger;
-    private readonly IAccessTicketProvider accessTicketProvider;
     
     /// <summary>
     /// Option values are read once in the constructor, so these fields keep the configuration in
@@ -142,7 +141,6 @@ public partial class DocumentService
     private readonly CertificateService certificateService;
     private readonly IAuthorizationService authService;
     private readonly DocumentUserService documentUserService;
-    private readonly IStringLocalizer<ErrorModelResource> errorLocalizer;
     private readonly IStringLocalizer<PrinterFriendlyHelper> printerFriendlyLocalizer;
     private readonly FolderService folderService;
     private readonly IPrinterFriendlyHelper printerFriendlyHelper;
@@ -156,8 +154,6 @@ public partial class DocumentService
     private readonly HsmConfig hsmConfig;
     private readonly NotarizeConfig notarizeConfig;
     private readonly IFlowActionTicketProvider flowActionTicketProvider;
-    private readonly AuthenticatorService authenticatorService;
-    private readonly ITimeService timeService;
     private readonly SubscriptionRepository subscriptionRepository;
     private readonly DocumentMarkService documentMarkService;
     private readonly DocumentMarkRepository documentMarkRepository;
@@ -165,7 +161,6 @@ public partial class DocumentService
     private readonly XmlNamespaceRepository xmlNamespaceRepository;
     private readonly ISigningTagsHelper signingTagsHelper;
     private readonly PdfFormService pdfFormService;
-    private readonly IOptions<GeneralConfig> generalConfig;
     private readonly ApproverService approverService;
     private readonly IOptions<ElectronicSignatureConfig> electronicSignatureConfig;
     private readonly IdentifierHandlerProvider identifierHandlerProvider;
@@ -173,7 +168,6 @@ public partial class DocumentService
     private readonly UserService userService;
     private readonly DocumentUserRepository documentUserRepository;
     private readonly IOptions<ValidationStampConfig> validationStampConfig;
-    private readonly IObserverTicketProvider observerTicketProvider;
     private readonly ContactRepository contactRepository;
     private readonly IOptions<VisualRepresentationConfig> visualRepresentationConfig;
     private readonly DocumentManifestService documentManifestService;
@@ -202,7 +196,6 @@ public partial class DocumentService
     private readonly TemplateValidationService templateValidationService;
     private readonly TemplateRepository templateRepository;
     private readonly FolderRepository folderRepository;
-    private readonly IJobScheduler jobScheduler;
     private readonly EventRepository eventRepository;
     private readonly SignatureTypesConfig signatureTypesConfig;
     private readonly IHttpContextAccessor httpContextAccessor;
@@ -214,196 +207,6 @@ public partial class DocumentService
     private readonly TelrivikConfig telrivikConfig;
     private readonly PdfApiService pdfApiService;
 
-    public DocumentService(
-        ILogger<DocumentService> logger,
-        AppDbContext dbContext,
-        BlobStorage blobStorage,
-        BusinessService business,
-        IOptions<AppGeneralConfig> appGeneralConfig,
-        ModelConverter mc,
-        AttachmentService attachmentService,
-        IAccessTicketProvider accessTicketProvider,
-        ExceptionBuilder exception,
-        ApproverRepository approverRepository,
-        UserRepository userRepository,
-        DocumentRepository documentRepository,
-        FlowActionService flowActionService,
-        SignedDocumentService signedDocumentService,
-        NotificationService notificationService,
-        CertificateService certificateService,
-        IAuthorizationService authService,
-        DocumentUserService documentUserService,
-        IStringLocalizer<ErrorModelResource> errorLocalizer,
-        FolderService folderService,
-        IPrinterFriendlyHelper printerFriendlyHelper,
-        IStringLocalizer<PrinterFriendlyHelper> printerFriendlyLocalizer,
-        CertificateRepository certificateRepository,
-        SubscriptionService subscriptionService,
-        PkiMarkHelper markHelper,
-        DocumentFileRepository documentFileRepository,
-        SignatureService signatureService,
-        RoleAuthorizationService roleAuthorizationService,
-        FlowActionRepository flowActionRepository,
-        ElectronicSignatureCertificateService electronicSignatureCertificateService,
-        ElectronicSignatureAuthenticationService electronicSignatureAuthenticationService,
-        ObserverService observerService,
-        IOptions<HsmConfig> hsmConfig,
-        IOptions<NotarizeConfig> notarizeConfig,
-        IFlowActionTicketProvider flowActionTicketProvider,
-        AuthenticatorService authenticatorService,
-        ITimeService timeService,
-        SubscriptionRepository subscriptionRepository,
-        DocumentMarkService documentMarkService,
-        DocumentMarkRepository documentMarkRepository,
-        TransactionService transactionService,
-        XmlNamespaceRepository xmlNamespaceRepository,
-        ISigningTagsHelper signingTagsHelper,
-        PdfFormService pdfFormService,
-        IOptions<GeneralConfig> generalConfig,
-        ApproverService approverService,
-        IOptions<ElectronicSignatureConfig> electronicSignatureConfig,
-        UserService userService,
-        IdentifierHandlerProvider identifierHandlerProvider,
-        DocumentUserRepository documentUserRepository,
-        IOptions<DocumentTypesConfig> documentTypesConfig,
-        IOptions<ValidationStampConfig> validationStampConfig,
-        IObserverTicketProvider observerTicketProvider,
-        ContactRepository contactRepository,
-        IOptions<VisualRepresentationConfig> visualRepresentationConfig,
-        DocumentManifestService documentManifestService,
-        AttachmentRepository attachmentRepository,
-        NotificationRepository notificationRepository,
-        ScanService scanService,
-        IOptions<Melsano.Scanner.Client.ScannerOptions> scannerOptions,
-        SelfieImageService selfieImageService,
-        JsonService jsonService,
-        IOptions<BatchesConfig> batchesConfig,
-        MailFormatter mailFormatter,
-        DatavalidValidationService datavalidValidationService,
-        ISignatureEvidencesVersionService signatureEvidencesVersionService,
-        IOptions<EnvelopesConfig> envelopesConfig,
-        ElectronicSignatureAuthenticationRepository electronicSignatureAuthenticationRepository,
-        SettingService settingService,
-        FileValidatorService fileValidatorService,
-        SignatureInitialsImageService signatureInitialsImageService,
-        ReminderRepository reminderRepository,
-        ReminderService reminderService,
-        SignRuleUserRepository signRuleUserRepository,
-        DocumentTagRepository documentTagRepository,
-        SignatureImageService signatureImageService,
-        WebhookService webhookService,
-        TemplateService templateService,
-        TemplateValidationService templateValidationService,
-        TemplateRepository templateRepository,
-        FolderRepository folderRepository,
-        IJobScheduler jobScheduler,
-        EventRepository eventRepository,
-        IOptions<SignatureTypesConfig> signatureTypesConfig,
-        IHttpContextAccessor httpContextAccessor,
-        CloudSignatureSessionService cloudSignatureSessionService,
-        SignerDateFormatter signerDateFormatter,
-        IOptions<IdentifierScopeConfig> identifierScopeConfig,
-        IOptions<DocumentAccessValidationConfig> documentAccessValidationConfig,
-        DocumentAccessValidationHandlerProvider documentAccessValidationHandlerProvider,
-        PdfApiService pdfApiService,
-        IOptions<DocumentDownloadConfig> documentDownloadConfig, IOptions<TelrivikConfig> telrivikConfig
-    )
-    {
-        // Each dependency is stored exactly as injected; none is checked for null here.
-        this.dbContext = dbContext;
-        this.logger = logger;
-        this.blobStorage = blobStorage;
-        this.business = business;
-        this.appGeneralConfig = appGeneralConfig.Value;
-        this.documentDownloadConfig = documentDownloadConfig.Value;
-        this.mc = mc;
-        this.attachmentService = attachmentService;
-        this.accessTicketProvider = accessTicketProvider;
-        this.exception = exception;
-        this.approverRepository = approverRepository;
-        this.userRepository = userRepository;
-        this.documentRepository = documentRepository;
-        this.documentFileRepository = documentFileRepository;
-        this.certificateRepository = certificateRepository;
-        this.flowActionService = flowActionService;
-        this.signedDocumentService = signedDocumentService;
-        this.notificationService = notificationService;
-        this.certificateService = certificateService;
-        this.authService = authService;
-        this.documentUserService = documentUserService;
-        this.errorLocalizer = errorLocalizer;
-        this.folderService = folderService;
-        this.subscriptionService = subscriptionService;
-        this.printerFriendlyHelper = printerFriendlyHelper;
-        this.printerFriendlyLocalizer = printerFriendlyLocalizer;
-        this.markHelper = markHelper;
-        this.signatureService = signatureService;
-        this.roleAuthorizationService = roleAuthorizationService;
-        this.flowActionRepository = flowActionRepository;
-        this.electronicSignatureCertificateService = electronicSignatureCertificateService;
-        this.electronicSignatureAuthenticationService = electronicSignatureAuthenticationService;
-        this.observerService = observerService;
-        this.hsmConfig = hsmConfig.Value;
-        this.notarizeConfig = notarizeConfig.Value;
-        this.flowActionTicketProvider = flowActionTicketProvider;
-        this.authenticatorService = authenticatorService;
-        this.timeService = timeService;
-        this.subscriptionRepository = subscriptionRepository;
-        this.documentMarkService = documentMarkService;
-        this.documentMarkRepository = documentMarkRepository;
-        this.transactionService = transactionService;
-        this.xmlNamespaceRepository = xmlNamespaceRepository;
-        this.signingTagsHelper = signingTagsHelper;
-        this.pdfFormService = pdfFormService;
-        this.generalConfig = generalConfig;
-        this.approverService = approverService;
-        this.electronicSignatureConfig = electronicSignatureConfig;
-        this.identifierHandlerProvider = identifierHandlerProvider;
-        this.documentTypesConfig = documentTypesConfig.Value;
-        this.userService = userService;
-        this.documentUserRepository = documentUserRepository;
-        this.validationStampConfig = validationStampConfig;
-        this.observerTicketProvider = observerTicketProvider;
-        this.contactRepository = contactRepository;
-        this.visualRepresentationConfig = visualRepresentationConfig;
-        this.documentManifestService = documentManifestService;
-        this.attachmentRepository = attachmentRepository;
-        this.notificationRepository = notificationRepository;
-        this.scanService = scanService;
-        this.scannerOptions = scannerOptions;
-        this.selfieImageService = selfieImageService;
-        this.datavalidValidationService = datavalidValidationService;
-        this.signatureEvidencesVersionService = signatureEvidencesVersionService;
-        this.envelopesConfig = envelopesConfig;
-        this.electronicSignatureAuthenticationRepository = electronicSignatureAuthenticationRepository;
-        this.settingService = settingService;
-        this.fileValidatorService = fileValidatorService;
-        this.signatureInitialsImageService = signatureInitialsImageService;
-        this.reminderRepository = reminderRepository;
-        this.reminderService = reminderService;
-        this.documentTagRepository = documentTagRepository;
-        this.signatureImageService = signatureImageService;
-        this.webhookService = webhookService;
-        this.templateService = templateService;
-        this.templateValidationService = templateValidationService;
-        this.templateRepository = templateRepository;
-        this.folderRepository = folderRepository;
-        this.jsonService = jsonService;
-        this.batchesConfig = batchesConfig;
-        this.mailFormatter = mailFormatter;
-        this.signRuleUserRepository = signRuleUserRepository;
-        this.jobScheduler = jobScheduler;
-        this.eventRepository = eventRepository;
-        this.signatureTypesConfig = signatureTypesConfig.Value;
-        this.httpContextAccessor = httpContextAccessor;
-        this.cloudSignatureSessionService = cloudSignatureSessionService;
-        this.signerDateFormatter = signerDateFormatter;
-        this.identifierScopeConfig = identifierScopeConfig.Value;
-        this.documentAccessValidationConfig = documentAccessValidationConfig.Value;
-        this.documentAccessValidationHandlerProvider = documentAccessValidationHandlerProvider;
-        this.pdfApiService = pdfApiService;
-        this.telrivikConfig = telrivikConfig.Value;
-    }
 
     /// <summary>
     /// Returns "-preview" only when preview is set and true; null and false both give an empty

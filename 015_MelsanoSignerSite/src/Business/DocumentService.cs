@@ -48,106 +48,20 @@ namespace Melsano.Signer.Site.Business
 {
     public partial class DocumentService
     {
-        private readonly IdentifierScopeConfig identifierScopeConfig;
-        private readonly DocumentAccessValidationConfig documentAccessValidationConfig;
-        private readonly DocumentAccessValidationHandlerProvider documentAccessValidationHandlerProvider;
         private readonly CentralizedLinkConfig centralizedLinkConfig;
         private readonly ClickwrapConsentService clickwrapConsentService;
         private readonly BiometricConsentService biometricConsentService;
-        private readonly ILogger<DocumentService> logger;
         private readonly Spa.Engine.Services.IAccessTicketProvider accessTicketProvider;
-        private readonly AppGeneralConfig appGeneralConfig;
-        private readonly DocumentDownloadConfig documentDownloadConfig;
-        private readonly ModelConverter mc;
-        private readonly AttachmentService attachmentService;
-        private readonly AppDbContext dbContext;
-        private readonly BlobStorage blobStorage;
-        private readonly BusinessService business;
-        private readonly ExceptionBuilder exception;
-        private readonly ApproverRepository approverRepository;
-        private readonly UserRepository userRepository;
-        private readonly DocumentRepository documentRepository;
-        private readonly DocumentFileRepository documentFileRepository;
-        private readonly CertificateRepository certificateRepository;
-        private readonly SubscriptionService subscriptionService;
         private readonly SignatureSheetService signatureSheetService;
-        private readonly FlowActionService flowActionService;
-        private readonly SignedDocumentService signedDocumentService;
-        private readonly NotificationService notificationService;
-        private readonly CertificateService certificateService;
-        private readonly IAuthorizationService authService;
-        private readonly DocumentUserService documentUserService;
         private readonly IStringLocalizer<Error.ErrorModelResource> errorLocalizer;
-        private readonly IStringLocalizer<PrinterFriendlyHelper> printerFriendlyLocalizer;
-        private readonly FolderService folderService;
-        private readonly IPrinterFriendlyHelper printerFriendlyHelper;
-        private readonly PkiMarkHelper markHelper;
-        private readonly SignatureService signatureService;
-        private readonly RoleAuthorizationService roleAuthorizationService;
-        private readonly FlowActionRepository flowActionRepository;
-        private readonly ElectronicSignatureCertificateService electronicSignatureCertificateService;
-        private readonly ElectronicSignatureAuthenticationService electronicSignatureAuthenticationService;
-        private readonly ObserverService observerService;
-        private readonly HsmConfig hsmConfig;
-        private readonly NotarizeConfig notarizeConfig;
-        private readonly IFlowActionTicketProvider flowActionTicketProvider;
         private readonly Services.Authenticator.AuthenticatorService authenticatorService;
         private readonly Services.ITimeService timeService;
-        private readonly SubscriptionRepository subscriptionRepository;
-        private readonly DocumentMarkService documentMarkService;
-        private readonly DocumentMarkRepository documentMarkRepository;
-        private readonly TransactionService transactionService;
-        private readonly XmlNamespaceRepository xmlNamespaceRepository;
-        private readonly ISigningTagsHelper signingTagsHelper;
-        private readonly PdfFormService pdfFormService;
         private readonly AnchoredMarkService anchoredMarkService;
         private readonly IOptions<Spa.Engine.Configuration.GeneralConfig> generalConfig;
-        private readonly ApproverService approverService;
-        private readonly IOptions<ElectronicSignatureConfig> electronicSignatureConfig;
         private readonly IOptions<DigitalSignatureConfig> digitalSignatureConfig;
-        private readonly IdentifierHandlerProvider identifierHandlerProvider;
-        private readonly DocumentTypesConfig documentTypesConfig;
-        private readonly UserService userService;
-        private readonly DocumentUserRepository documentUserRepository;
-        private readonly IOptions<ValidationStampConfig> validationStampConfig;
         private readonly Services.IObserverTicketProvider observerTicketProvider;
-        private readonly ContactRepository contactRepository;
-        private readonly IOptions<VisualRepresentationConfig> visualRepresentationConfig;
-        private readonly DocumentManifestService documentManifestService;
-        private readonly AttachmentRepository attachmentRepository;
-        private readonly NotificationRepository notificationRepository;
-        private readonly SelfieImageService selfieImageService;
-        private readonly JsonService jsonService;
-        private readonly IOptions<BatchesConfig> batchesConfig;
-        private readonly MailFormatter mailFormatter;
-        private readonly ScanService scanService;
-        private readonly IOptions<ScannerOptions> scannerOptions;
-        private readonly DatavalidValidationService datavalidValidationService;
-        private readonly ISignatureEvidencesVersionService signatureEvidencesVersionService;
-        private readonly IOptions<EnvelopesConfig> envelopesConfig;
-        private readonly ElectronicSignatureAuthenticationRepository electronicSignatureAuthenticationRepository;
-        private readonly SettingService settingService;
-        private readonly FileValidatorService fileValidatorService;
-        private readonly SignatureInitialsImageService signatureInitialsImageService;
-        private readonly ReminderRepository reminderRepository;
-        private readonly ReminderService reminderService;
-        private readonly SignRuleUserRepository signRuleUserRepository;
-        private readonly DocumentTagRepository documentTagRepository;
-        private readonly SignatureImageService signatureImageService;
-        private readonly WebhookService webhookService;
-        private readonly TemplateService templateService;
-        private readonly TemplateValidationService templateValidationService;
-        private readonly TemplateRepository templateRepository;
-        private readonly FolderRepository folderRepository;
         private readonly DocumentGroupRepository documentGroupRepository;
         private readonly Spa.Engine.Services.IJobScheduler jobScheduler;
-        private readonly EventRepository eventRepository;
-        private readonly SignatureTypesConfig signatureTypesConfig;
-        private readonly IHttpContextAccessor httpContextAccessor;
-        private readonly CloudSignatureSessionService cloudSignatureSessionService;
-        private readonly SignerDateFormatter signerDateFormatter;
-        private readonly TelrivikConfig telrivikConfig;
-        private readonly PdfApiService pdfApiService;
         private readonly IOptions<HomologationWatermarkConfig> homologationWatermarkConfig;
         private readonly HomologationWatermarkService homologationWatermarkService;
         private readonly SocialNameFormatter socialNameFormatter;
@@ -365,143 +279,6 @@ namespace Melsano.Signer.Site.Business
             this.telrivikConfig = telrivikConfig.Value;
             this.homologationWatermarkConfig = homologationWatermarkConfig;
             this.homologationWatermarkService = homologationWatermarkService;
-        }
-
-        /// <summary>
-        /// Turns a nullable flag into the path suffix used by the download routes. True gives
-        /// "-preview", while false and null both give an empty string.
-        /// </summary>
-        private string buildPreviewParameter(bool? preview)
-        {
-            string previewString = string.Empty;
-            if (preview is not null && preview.Value)
-                previewString = "-preview";
-
-            return previewString;
-        }
-
-        /// <summary>
-        /// Records an audit event and returns a download link for one rendering of a document. The
-        /// permission check runs only when claims are given; with null claims nothing is checked
-        /// here.
-        /// </summary>
-        public async Task<string> GenerateDocumentDownloadTicketAsync(Document document, DocumentTicketType type, ClaimsPrincipal claims, bool preview, string ipAddress, string ticket = null)
-        {
-            if (claims is not null)
-            {
-                var permissions = roleAuthorizationService.GetPermissions(claims, document);
-
-                // For documents with an external flow, printer-friendly, signature-mark and signed
-                // downloads need DocumentGetDownloadticket. The other ticket types are not gated
-                // here.
-                if (document.HasExternalFlow)
-                {
-                    if (type == DocumentTicketType.PrinterFriendly || type == DocumentTicketType.SignatureMark || type == DocumentTicketType.Signed)
-                    {
-                        // While the flow is still open, a preview passes without the permission.
-                        // Once the flow is concluded, preview and non-preview requests alike need
-                        // it.
-                        if (document.IsFlowConcluded || preview is not true)
-                        {
-                            if (!permissions.Contains(Permissions.DocumentGetDownloadticket))
-                                throw exception.Api(ErrorCodes.ExternalFlowForbiddenForInternalUsers);
-                        }
-                    }
-                }
-            }
-
-            // The route segment for each type. VisualRepresentation maps to "signatures-manifest",
-            // and any type without a case of its own falls back to "original".
-            string method = type switch
-            {
-                DocumentTicketType.PrinterFriendly => "printer-friendly",
-                DocumentTicketType.SignatureMark => "signature-marks",
-                DocumentTicketType.Signed => "signatures",
-                DocumentTicketType.OriginalWithMarks => "original-with-marks",
-                DocumentTicketType.SigningTags => "signing-tags",
-                DocumentTicketType.VisualRepresentation => "signatures-manifest",
-                _ => "original"
-            };
-
-            // Any preview is logged as DocumentDownloadTicketIssuedForPreview, whatever the type.
-            // Otherwise, types with no case of their own, VisualRepresentation among them, are
-            // logged as an original download.
-            EventTypes eventType;
-            if (preview)
-                eventType = EventTypes.DocumentDownloadTicketIssuedForPreview ;
-            else
-                eventType = type switch
-                {
-                    DocumentTicketType.PrinterFriendly => EventTypes.DocumentDownloadPrinterFriendlyDownloaded,
-                    DocumentTicketType.SignatureMark => EventTypes.DocumentDownloadSignatureMarkDownloaded,
-                    DocumentTicketType.Signed => EventTypes.DocumentDownloadSignedDownloaded,
-                    DocumentTicketType.OriginalWithMarks => EventTypes.DocumentDownloadOriginalWithMarkDownloaded,
-                    DocumentTicketType.SigningTags => EventTypes.DocumentDownloadSigningTagsDownloaded,
-                    _ => EventTypes.DocumentDownloadOriginalDownloaded
-                };
-
-
-            // The event is saved before the link is returned, so it marks the issuing of the link
-            // rather than a completed download. If saving throws, no link is returned.
-            await business.SaveEventAsync(document: document, ipAddress, ticket, eventType, flowActionService);
-
-            // A Signed ticket with preview true yields a link for
-            // "/api/documents/{id}/signatures-preview". With preview false, it yields
-            // "/api/documents/{id}/signatures".
-            return accessTicketProvider.GetDownloadLink($"/api/documents/{document.Id}/{method}{buildPreviewParameter(preview)}");
-        }
-
-        /// <summary>
-        /// Returns the document's events as models, one per stored event. A document with no events
-        /// gives an empty list.
-        /// </summary>
-        public async Task<List<DocumentEventModel>> GetDocumentEventsAsync(Guid documentId)
-        {
-            var events = await eventRepository.SelectByDocumentAsync(documentId);
-            return events.ConvertAll(e => mc.ToModel(e));
-        }
-
-        /// <summary>
-        /// Works like the document ticket, but for a single file and with no permission check of
-        /// its own. Here preview is nullable, and null is treated as false.
-        /// </summary>
-        public async Task<string> GenerateDocumentFileDownloadTicketAsync(DocumentFile file, bool printVersion, string ipAddress, bool? preview = null, string ticket = null)
-        {
-            string previewString = buildPreviewParameter(preview);
-
-            // The preview suffix follows "printer-friendly" but comes before the file id on the
-            // plain route. With preview true that gives
-            // "/api/documents/files/{fileId}/printer-friendly-preview" or
-            // "/api/documents/files-preview/{fileId}". A print version requested for an unsigned
-            // file falls back to the plain file route.
-            string location;
-            if (printVersion && file.IsSigned)
-                location = $"/{file.Id}/printer-friendly{previewString}";
-            else
-                location = $"{previewString}/{file.Id}";
-
-            EventTypes eventType;
-            // Only Document and EnvelopePart files are served. Any other type throws
-            // NotSupportedException before an event is saved or a link is built.
-            switch (file.Type)
-            {
-                case DocumentFileTypes.Document:
-                    eventType = preview is not null && preview.Value ? EventTypes.DocumentFileDownloadTicketIssuedForPreview : EventTypes.DocumentFileDownloaded;
-                    break;
-
-                case DocumentFileTypes.EnvelopePart:
-                    eventType = preview is not null && preview.Value ? EventTypes.DocumentFileDownloadTicketForEnvelopePartIssuedForPreview : EventTypes.DocumentFileDownloadedForEnvelopePart;
-                    break;
-
-                default:
-                    throw new NotSupportedException();
-            }
-
-            // The event is filed under the owning document through file.Document, with the file id
-            // attached so the specific file can be told apart.
-            await business.SaveEventAsync(document: file.Document, ipAddress: ipAddress, ticket: ticket, type: eventType, flowActionService: flowActionService, fileId: file.Id);
-
-            return accessTicketProvider.GetDownloadLink("/api/documents/files" + location);
         }
 
         /// <summary>

@@ -38,64 +38,6 @@ namespace Melsano.Signer.Site.Business;
 
 public partial class DocumentService
 {
-    public async Task<TicketModel> GenerateCsvTemplateAsync(string uploadedTemplateId, string filename, Template template)
-    {
-        HashSet<string> textFIeldKeys = [];
-
-        // With no uploaded id, the template holds only the default first-signer columns; with a
-        // template, its fillable keys are used; otherwise the fields are read from the uploaded
-        // PDF.
-        if (String.IsNullOrEmpty(uploadedTemplateId))
-        {
-            uploadedTemplateId = Guid.NewGuid().ToString();
-            textFIeldKeys = ["Signer_1.Name", "Signer_1.Identifier", "Signer_1.Email"];
-        }
-        else if (template != null)
-        {
-            textFIeldKeys = templateService.GetFillableFieldKeys(template);
-            // A fresh id is used, so the temporary CSV never reuses the blob name of an upload.
-            uploadedTemplateId = Guid.NewGuid().ToString();
-        }
-        else
-        {
-            byte[] file = await blobStorage.GetAsync(BlobStorageFolders.Uploads, uploadedTemplateId);
-            var pdfForm = pdfFormService.ReadPdfFormFields(file);
-            textFIeldKeys = pdfForm.TextFields;
-        }
-
-        // The filename column comes first and is left unquoted; field keys are wrapped in quotes
-        // with embedded quotes doubled. For example, a key written a"b becomes "a""b".
-        var headers = textFIeldKeys
-            .Select(f => "\"" + f.Replace("\"", "\"\"") + "\"")
-            .Prepend("[filename]");
-
-        char separator = Constants.CsvDelimiters.First();
-
-        using (var stream = await blobStorage.OpenWriteAsync(BlobStorageFolders.Temp, uploadedTemplateId))
-        {
-            // The CSV is written in ISO-8859-1, so characters outside Latin-1 cannot be
-            // represented in the headers.
-            using (var writer = new StreamWriter(stream, Encoding.GetEncoding("ISO-8859-1")))
-            {
-                // The first line "SEP=" tells spreadsheet programs which delimiter to use when
-                // opening the file.
-                writer.WriteLine($"SEP={separator}");
-                writer.WriteLine(String.Join(separator, headers));
-            }
-        }
-
-        return new TicketModel
-        {
-            Location = generateCsvDownloadTicket(uploadedTemplateId, filename)
-        };
-    }
-
-    private string generateCsvDownloadTicket(string id, string filename)
-    {
-        var baseUrl = accessTicketProvider.GetDownloadLink($"/api/documents/csv-template/{id}");
-        // The filename is appended without URL encoding.
-        return $"{baseUrl}&filename={filename}";
-    }
 
     private async System.Threading.Tasks.Task validateGenerationCsvFlowDataItemAsync(int index, List<FlowActionCreateModel> flowActions, List<ObserverCreateModel> observers, List<string> notifiedEmails, string filename, bool requireFilename,
         SignatureTypes signatureType = SignatureTypes.Undefined, Guid? securityContextId = null, Guid? subscriptionId = null)

@@ -29,59 +29,6 @@ namespace Melsano.Signer.Site.Services
 {
 	public partial class ModelConverter : EngineModelConverter<Subscription, Agent, User, Application, SubscriptionAccess, ApplicationKey, SubscriptionModel, UserModel, AuthorizationData, RootAuthorizationData, SubscriptionAccessModel, SubscriptionAccessDetailedModel, EventTypes, EntityTypes, Roles, RootRoles>
 	{
-		/// <summary>
-		/// A null selected id never equals a card id, so no card is marked selected.
-		/// </summary>
-		public CreditcardModel ToModel(Creditcard creditcard, Guid? selectedCreditcardId)
-			=> this.ToModel(creditcard, creditcard.Id == selectedCreditcardId);
-
-		public CreditcardModel ToModel(Creditcard creditcard, bool isSelected)
-			=> new CreditcardModel
-			{
-				Id = creditcard.Id,
-				Brand = creditcard.Brand,
-				Description = creditcard.Description,
-				DisplayNumber = creditcard.DisplayNumber,
-				HolderName = creditcard.HolderName,
-				Month = creditcard.Month,
-				Year = creditcard.Year,
-				IsSelected = isSelected,
-			};
-
-		public InvoicePixModel ToModel(GatewayInvoice gatewayInvoice, string ticket) => new()
-		{
-			Text = gatewayInvoice.PixText,
-			QrCodeTicket = new TicketModel { Location = ticket },
-		};
-
-		/// <summary>
-		/// Unlike the summary, this needs no Invoice loaded with the receipt.
-		/// </summary>
-		public ReceiptModel ToModel(Receipt receipt)
-			=> new()
-			{
-				Id = receipt.Id,
-				Type = receipt.Type!,
-				Status = receipt.ReceiptStatus,
-				PendingAction = receipt.PendingAction,
-				HasPdf = !string.IsNullOrEmpty(receipt.PdfStorageId),
-				HasXml = !string.IsNullOrEmpty(receipt.XmlStorageId),
-				CreationDate = receipt.CreationDate,
-			};
-
-		public ReceiptSummaryModel ToSummaryModel(Receipt receipt)
-		{
-			var model = new ReceiptSummaryModel();
-			populateReceiptSummary(model, receipt);
-			return model;
-		}
-
-		public FolderDetailsModel ToDetailsModel(Folder folder) => new()
-		{
-			Id = folder.Id,
-			Name = folder.Name,
-			FolderAccesses = folder.FolderAccesses.ConvertAll(fa => this.ToModel(fa)),
-		};
 
 		public ReceiptDetailsModel ToDetailsModel(Receipt receipt)
 		{
@@ -128,104 +75,6 @@ namespace Melsano.Signer.Site.Services
 			return model;
 		}
 
-		public ReceiptDetailsModel ToDetailsModel(Receipt receipt, BillingInformationModel? billingInfo,
-			List<string> notifiedEmails)
-		{
-			var model = this.ToDetailsModel(receipt, billingInfo);
-			model.NotifiedEmails = notifiedEmails;
-			return model;
-		}
-
-		/// <summary>
-		/// Returns null when there is no street, even if a city is present. A state without a city
-		/// is dropped. For example, "Rua A", "10", "Centro", "Recife", "PE" gives "Rua A, 10 —
-		/// Centro — Recife/PE".
-		/// </summary>
-		private static string? formatReceiptAddress(BillingAddressModel address)
-		{
-			if (string.IsNullOrEmpty(address.StreetAddress))
-				return null;
-
-			var parts = new List<string>();
-
-			var street = address.AddressNumber is { Length: > 0 }
-				? address.StreetAddress + ", " + address.AddressNumber
-				: address.StreetAddress;
-
-			parts.Add(street);
-
-			if (!string.IsNullOrEmpty(address.Neighborhood))
-				parts.Add(address.Neighborhood);
-
-			if (!string.IsNullOrEmpty(address.City))
-			{
-				if (!string.IsNullOrEmpty(address.State))
-					parts.Add(address.City + "/" + address.State);
-				else
-					parts.Add(address.City);
-			}
-
-			return string.Join(" — ", parts);
-		}
-
-		private static void populateReceiptSummary(ReceiptSummaryModel model, Receipt receipt)
-		{
-			model.Id = receipt.Id;
-			model.Status = receipt.ReceiptStatus;
-			model.PendingAction = receipt.PendingAction;
-			model.Type = receipt.Type!;
-			model.HasPdf = !string.IsNullOrEmpty(receipt.PdfStorageId);
-			model.HasXml = !string.IsNullOrEmpty(receipt.XmlStorageId);
-			model.CreationDate = receipt.CreationDate;
-			model.IssueDate = receipt.IssueDate;
-			model.InvoiceId = receipt.InvoiceId;
-			model.InvoiceMonth = receipt.Invoice!.Month;
-			model.InvoiceYear = receipt.Invoice.Year;
-			model.InvoiceValue = receipt.Invoice.Value;
-
-			// Invoice and Invoice.Subscription must both be loaded. Owner may be absent, in which
-			// case the subscription name is used.
-			var subscription = receipt.Invoice.Subscription!;
-			model.SubscriptionId = receipt.Invoice.SubscriptionId;
-			model.IsSubscriptionDeleted = subscription.IsDeleted;
-			// A subscription counts as a personal account exactly when it has an owner id.
-			model.IsPersonalAccount = subscription.OwnerId.HasValue;
-			model.SubscriptionName = subscription.OwnerId.HasValue
-				? (subscription.Owner?.Name ?? subscription.Name)
-				: subscription.Name;
-		}
-
-		public GatewayCustomerValidateModel ToModel(IGatewayErrorTemplate gatewayErrors) => new()
-		{
-			InvalidNeighborhood = gatewayErrors.CustomerNeighborhood?.Count > 0,
-			InvalidStreet = gatewayErrors.CustomerStreet?.Count > 0,
-			InvalidZipCode = gatewayErrors.CustomerZipCode?.Count > 0
-		};
-
-		/// <summary>
-		/// With no gateway customer, both the default type and the card list are null, not empty.
-		/// </summary>
-		public PaymentMethodsResponse ToModel(GatewayCustomer? gatewayCustomer) => new()
-		{
-			DefaultPaymentMethodType = gatewayCustomer?.DefaultPaymentMethodType,
-			Creditcards = gatewayCustomer?.Creditcards.ConvertAll(
-				c => this.ToModel(c, gatewayCustomer.SelectedCreditcardId))
-		};
-
-		public PaymentMethodModel ToPaymentMethodModel(GatewayCustomer gatewayCustomer)
-		{
-			var model = new PaymentMethodModel
-			{
-				Type = gatewayCustomer.DefaultPaymentMethodType,
-			};
-
-			// Only the selected card is included, and it is always marked selected.
-			if (gatewayCustomer.SelectedCreditcard is not null)
-				model.Creditcard = this.ToModel(gatewayCustomer.SelectedCreditcard, true);
-
-			return model;
-		}
-
 		public DocumentFlowModel ToModel(Site.Entities.DocumentFlow flow) => new()
 		{
 			Id = flow.Id,
@@ -239,14 +88,6 @@ namespace Melsano.Signer.Site.Services
 				SocialName = this.socialNameFormatter.GetSocialName(flow.CreatedBy),
 			}
 		};
-
-		public DocumentFlowDetailsModel ToModel(Site.Entities.DocumentFlow flow, DocumentFlowInformation info)
-			=> new(this.ToModel(flow))
-			{
-				AreActionsOrdered = info.AreActionsOrdered,
-				FlowActions = info.FlowActions,
-				Observers = info.Observers
-			};
 
 		/// <summary>
 		/// Returns the model passed in, so derived batch models can be filled and then returned in
@@ -263,33 +104,6 @@ namespace Melsano.Signer.Site.Services
 			model.Type = batch.Type;
 			return model;
 		}
-
-		public MeetingModel ToModel(Meeting meeting) => new()
-		{
-			Id = meeting.Id,
-			Date = meeting.Date,
-			IsRecordingProcessed = !string.IsNullOrEmpty(meeting.RecordingStorageId),
-		};
-
-		public DocumentFlowJson ToJson(DocumentFlowInformation model) => new()
-		{
-			Version = "1",
-			AreActionsOrdered = model.AreActionsOrdered,
-			FlowActions = model.FlowActions,
-			Observers = model.Observers
-		};
-
-		public DocumentFlowInformation ToModel(DocumentFlowJson json) => new()
-		{
-			AreActionsOrdered = json.AreActionsOrdered,
-			FlowActions = json.FlowActions,
-			Observers = json.Observers
-		};
-
-		public DocumentPendingFlowActionsResponse ToModel(List<FlowAction> flowActions) => new()
-		{
-			Actions = flowActions.ConvertAll(fa => this.ToFlowActionUserNamesModel(fa))
-		};
 
 		public FlowActionUserNamesModel ToFlowActionUserNamesModel(FlowAction flowAction)
 		{
@@ -321,28 +135,6 @@ namespace Melsano.Signer.Site.Services
 			};
 		}
 
-		public ThemeConfigModel ToModel(Theme theme) => new()
-		{
-			Primary = theme.Primary,
-			Accent = theme.Accent
-		};
-
-
-
-		public ReminderConfigModel ToModel(ReminderConfig reminderConfig) => new()
-		{
-			DefaultReminderPeriodInDays = reminderConfig.DefaultReminderPeriodInDays
-		};
-
-		public GoogleTagManagerConfigModel ToModel(GoogleTagManagerConfig config) => new()
-		{
-			Id = config.Id,
-			Auth = config.Auth,
-			CspNonce = config.CspNonce,
-			Preview = config.Preview,
-			ResourcePath = config.ResourcePath
-		};
-
 		public LegalConfigModel ToModel(LegalConfig config) => new()
 		{
 			EnablePages = config.EnablePages,
@@ -350,18 +142,6 @@ namespace Melsano.Signer.Site.Services
 			ConsentVersion = config.ConsentVersion,
 			TrackingExcludedPaths = config.TrackingExcludedPaths,
 		};
-
-		public TimestamperConfigModel ToModel(TimestamperConfig config) => new()
-		{
-			Enabled = config.Enabled,
-			DisableOrganizationSettingsByNonInstanceAdmin = config.Organization.DisableSettingsByNonInstanceAdmin
-		};
-
-		public CloudSignatureSessionConfigModel ToModel(CloudSignatureSessionConfig config) => new()
-        {
-            Enabled = config.Enabled,
-            CheckboxCheckedByDefault = config.CheckboxCheckedByDefault
-        };
 
 		public SignatureTypesConfigModel ToModel(SignatureTypesConfig config)
 		{
@@ -382,58 +162,6 @@ namespace Melsano.Signer.Site.Services
 
 			return model;
         }
-
-		public SimpleSignatureAuthenticationConfigModel? ToModel(SimpleSignatureAuthenticationConfig config)
-		{
-			// A null configuration gives a null model instead of an exception, even though the
-			// parameter is not declared nullable.
-			if (config is null) return null;
-			return new()
-			{
-				EnableDatavalidAuthentication = config.EnableDatavalidAuthentication,
-				EnableOtpAuthentication = config.EnableOtpAuthentication,
-				EnablePixAuthentication = config.EnablePixAuthentication,
-				EnableSelfieAuthentication = config.EnableSelfieAuthentication,
-				EnableSmsAuthentication = config.EnableSmsAuthentication,
-				EnableWhatsappAuthentication = config.EnableWhatsappAuthentication,
-				EnableLivenessAuthentication = config.EnableLivenessAuthentication,
-				EnableIdScanAuthentication = config.EnableIdScanAuthentication,
-				RequireLivenessOnSelfieAuthentication = config.RequireLivenessOnSelfieAuthentication,
-				RequireLivenessOnDatavalidAuthentication = config.RequireLivenessOnDatavalidAuthentication
-			};
-		}
-
-		public DateTimeConfigModel ToModel(CultureInfo culture) => new()
-		{
-			ShortDatePattern = culture.DateTimeFormat.ShortDatePattern,
-		};
-
-		public WhatsappConfigModel ToModel(WhatsappConfig config) => new()
-		{
-			EnableSendingRemindersViaLinkSharingOption = config.EnableSendingRemindersViaLinkSharingOption
-		};
-
-		public IdentifierScopeModel ToModel(IdentifierScopeConfig config) => new()
-		{
-			EnableMultipleIdentifiersPerUser = config.EnableMultipleIdentifiersPerUser,
-			AllowedIdentifierTypes = config.GetAllowedIdentifierTypes(),
-			DefaultIdentifierType = config.GetDefaultIdentifierType(),
-			IdentifierModes = config.GetIdentifierModes(),
-			GrantIdentifierTypeIsLogin = oidcConfig.IsUsernameCpf(),
-			RequireAtLeastOneIdentifier = config.RequireAtLeastOneIdentifier
-		};
-
-		public List<DocumentTagModel>? ToModel(List<DocumentTag>? tags)
-		{
-			// Both a null list and an empty list give null, not an empty list.
-			if (tags is null || !tags.Any())
-				return null;
-
-			return tags
-				.OrderBy(t => t.Label != null ? t.Label : "ZZZZZ" + t.Value)
-				.Select(t => this.ToModel(t))
-				.ToList();
-		}
 
 		public DocumentTagModel ToModel(DocumentTag tag) => new()
 		{

@@ -280,48 +280,6 @@ namespace Melsano.Signer.Site.Services
 			};
 		}
 
-		public ReceiptDetailsModel ToDetailsModel(Receipt receipt)
-		{
-			var model = new ReceiptDetailsModel();
-			populateReceiptSummary(model, receipt);
-
-			model.GatewayReceiptKey = receipt.GatewayReceiptKey;
-			model.FlowMessage = receipt.FlowMessage;
-			model.CancelDate = receipt.CancelDate;
-			model.FetchDate = receipt.FetchDate;
-			// The gross value adds back the billing credits used on the invoice, and those credits
-			// are reported as the discount. For example, Value 80 with 20 credits used gives
-			// GrossValue 100 and Discounts 20.
-			model.GrossValue = receipt.Invoice.Value + receipt.Invoice.UsedBillingCredits;
-			model.Discounts = receipt.Invoice.UsedBillingCredits;
-
-			return model;
-		}
-
-		public ReceiptDetailsModel ToDetailsModel(Receipt receipt, BillingInformationModel? billingInfo)
-		{
-			// The base details are built first, then the taker is added only when billing info is
-			// present. Without billing info, Taker keeps whatever the base model leaves in it.
-			var model = ToDetailsModel(receipt);
-			if (billingInfo is not null)
-			{
-				model.Taker = new NfsePartyModel
-				{
-					Type = billingInfo.Type,
-					Name = billingInfo.Type == BillingInformationTypes.Individual
-						? billingInfo.Individual?.Name
-						: billingInfo.Company?.Name,
-					Identifier = billingInfo.Type == BillingInformationTypes.Individual
-						? billingInfo.Individual?.Identifier
-						: billingInfo.Company?.Identifier,
-					MunicipalRegistration = billingInfo.Company?.MunicipalRegistration,
-					Address = formatReceiptAddress(billingInfo),
-				};
-			}
-
-			return model;
-		}
-
 		public ReceiptDetailsModel ToDetailsModel(Receipt receipt, BillingInformationModel? billingInfo, List<string>? notifiedEmails)
 		{
 			var model = ToDetailsModel(receipt, billingInfo);
@@ -421,26 +379,6 @@ namespace Melsano.Signer.Site.Services
 			return paymentMethod;		
 		}
 
-		#endregion
-
-		#region DocumentFlows
-
-		public DocumentFlowModel ToModel(DocumentFlow flow)
-		{
-			return new DocumentFlowModel
-			{
-				Id = flow.Id,
-				Name = flow.Name,
-				CreationDate = flow.CreationDate,
-				UpdateDate = flow.UpdateDate,
-				CreatedBy = new CreatorModel
-				{
-					Id = flow.CreatedBy.Id,
-					Name = flow.CreatedBy.Name
-				}
-			};
-		}
-
 		public DocumentFlowDetailsModel ToModel(DocumentFlow flow, DocumentFlowInformation info)
 		{
 			return new DocumentFlowDetailsModel(ToModel(flow))
@@ -449,28 +387,6 @@ namespace Melsano.Signer.Site.Services
 				FlowActions = info.FlowActions,
 				Observers = info.Observers
 			};
-		}
-
-		#endregion DocumentFlows
-
-		#region DocumentBatch
-
-		/// <summary>
-		/// The same model instance is filled and returned. This lets each batch subtype set its own
-		/// fields first and keep its concrete type.
-		/// </summary>
-		private T fillDocumentBatch<T>(DocumentBatch batch, T model)
-			where T : DocumentBatchModel
-		{
-			model.Id = batch.Id;
-			model.AgentId = batch.AgentId;
-			model.CompletedCount = batch.CompletedCount;
-			model.InitializedCount = batch.InitializedCount;
-			model.TotalDocumentsCount = batch.TotalDocumentsCount;
-			model.Status = batch.Status;
-			model.Type = batch.Type;
-
-			return model;
 		}
 		#endregion
 
@@ -521,45 +437,6 @@ namespace Melsano.Signer.Site.Services
 				Actions = flowActions.ConvertAll(fa => ToFlowActionUserNamesModel(fa))
 			};
 		}
-
-		public FlowActionUserNamesModel ToFlowActionUserNamesModel(FlowAction flowAction)
-		{
-			FlowActionType type;
-			List<string> names;
-			// Rule-based actions can name several users, while single signer or approver actions
-			// always give exactly one name. Each variant dereferences User, so users must be
-			// loaded.
-			switch (flowAction)
-			{
-				case Entities.Signer s:
-					type = FlowActionType.Signer;
-					names = new List<string> { s.User.Name };
-					break;
-				case SignRule sr:
-					type = FlowActionType.SignerRule;
-					names = sr.SignRuleUsers.ConvertAll(sru => sru.User.Name);
-					break;
-				case Approver a:
-					type = FlowActionType.Approver;
-					names = new List<string> { a.User.Name };
-					break;
-				case ApproverRule ar:
-					type = FlowActionType.ApproverRule;
-					names = ar.ApproverRuleUsers.ConvertAll(aru => aru.User.Name);
-					break;
-				default:
-					// Any flow action subtype not listed here throws, so adding a new subtype
-					// requires a case here.
-					throw new Exception("Invalid flow action");
-			}
-
-			return new FlowActionUserNamesModel
-			{
-				Type = type,
-				Names = names,
-				DocumentId = flowAction.DocumentId
-			};
-		}
 		#endregion
 
 		#region Settings
@@ -608,26 +485,6 @@ namespace Melsano.Signer.Site.Services
 				Enabled = config.Enabled,
 				CheckboxCheckedByDefault = config.CheckboxCheckedByDefault
 			};
-		}
-
-		public SignatureTypesConfigModel ToModel(SignatureTypesConfig config)
-		{
-			var model = new SignatureTypesConfigModel
-			{
-				Enabled = config.Enabled,
-				DefaultType = config.DefaultType,
-				Advanced = new AdvancedSignatureConfigModel
-				{
-					DisplaySecurityContextNames = config.Advanced.DisplaySecurityContextNames
-				},
-				Simple = new SimpleSignatureConfigModel
-				{
-					Disabled = config.Simple.Disabled,
-					Authentication = ToModel(config.Simple.Authentication)
-				}
-			};
-
-			return model;
 		}
 
 		public SimpleSignatureAuthenticationConfigModel? ToModel(SimpleSignatureAuthenticationConfig? config)

@@ -46,53 +46,12 @@ namespace Melsano.Signer.Site.Services
 {
     public partial class SignatureService
     {
-        private readonly ILogger<SignatureService> logger;
-        private readonly ITimestampRequesterFactory timestampRequesterFactory;
-
-        private readonly ModelConverter mc;
-        private readonly BlobStorage blobStorage;
-        private readonly ExceptionBuilder exception;
-        private readonly IOptions<VisualRepresentationConfig> visualRepresentationConfig;
-        private readonly SignatureImageService signatureImageService;
-        private readonly IStringLocalizer<SignatureService> signatureServiceLocalizer;
-        private readonly SettingService settingService;
-        private readonly ITrustArbitratorService arbitratorService;
-        private readonly AppDbContext dbContext;
-        private readonly ITimeService timeService;
-        private readonly IOptions<AmpliaConfig> ampliaConfig;
-        private readonly IAmpliaService ampliaService;
-        private readonly DocumentMarkService documentMarkService;
-        private readonly TimestamperConfig timestamperConfig;
-        private readonly XadesOptionsService xadesOptionsService;
-        private readonly XadesOptionsRepository xadesOptionsRepository;
-        private readonly XmlNamespaceRepository xmlNamespaceRepository;
-        private readonly IAuthenticationSignatureHelper authenticationSignatureHelper;
-        private readonly UserService userService;
         private readonly ElectronicSignatureModeService electronicSignatureModeService;
-        private readonly IdentifierHandlerProvider identifierHandlerProvider;
         private readonly SocialNameFormatter socialNameFormatter;
-        private readonly IOptions<AppGeneralConfig> generalConfig;
-        private readonly PkiMarkHelper pkiMarkHelper;
-        private readonly IOptions<HealthDocumentConfig> healthDocumentConfig;
-        private readonly SubscriptionService subscriptionService;
-        private readonly FlowActionService flowActionService;
-        private readonly SubscriptionRepository subscriptionRepository;
-        private readonly IOptions<TrustServicesConfig> trustServicesConfig;
-        private readonly ITrustServicesManager trustServicesManager;
         private readonly IOptions<CloudhubOptions> cloudhubConfig;
         private readonly ICloudhubService cloudhubService;
         private readonly ILogger<CloudhubPrivateKey> cloudhubPrivateKeyLogger;
-        private readonly CloudSignatureSessionService cloudSignatureSessionService;
-        private readonly ITrustArbitratorServiceFactory trustArbitratorServiceFactory;
-        private readonly SecurityContextRepository securityContextRepository;
-        private readonly FlowActionRepository flowActionRepository;
         private readonly DocumentRepository documentRepository;
-        private readonly SignatureTypesConfig signatureTypesConfig;
-        private readonly AppGeneralConfig appGeneralConfig;
-        private readonly IdentifierScopeConfig identifierScopeConfig;
-
-        private const string DigitallySignedResource = "digitally-signed-by";
-        private const string ElectronicallySignedResource = "electronically-signed-by";
 
         /// <summary>
         /// A new policy is built on every access, so the changes below never leak into the shared
@@ -110,21 +69,6 @@ namespace Melsano.Signer.Site.Services
 
                 // accept untrusted root cert
                 electronicPolicy.SetFailureLevel(ValidationItemTypes.CertificateChainRootTrusted, ValidationFailureLevels.Ok);
-
-                return electronicPolicy;
-            }
-        }
-
-        /// <summary>
-        /// Unlike the PAdES policy, root trust is not relaxed here; only the listed items are
-        /// ignored.
-        /// </summary>
-        private CadesPolicySpec electronicCadesPolicySpec
-        {
-            get
-            {
-                var electronicPolicy = CadesPolicySpec.GetCadesBes();
-                electronicSignatureIgnoredValidationTypes.ForEach(t => electronicPolicy.SetFailureLevel(t, ValidationFailureLevels.Ignore));
 
                 return electronicPolicy;
             }
