@@ -39,9 +39,15 @@ static class LocalServers
         throw new TimeoutException($"Nothing listens on port {port}");
     }
 
-    public static Process Start(string fileName, string arguments)
+    public static string RepoRoot { get; } = Path.GetFullPath(Path.Combine(thisFileDir(), "..", ".."));
+
+    private static string thisFileDir([System.Runtime.CompilerServices.CallerFilePath] string path = "") => Path.GetDirectoryName(path)!;
+
+    public static Process Start(string fileName, string arguments, params (string Name, string Value)[] environment)
     {
         var psi = new ProcessStartInfo(fileName, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+        foreach (var (name, value) in environment)
+            psi.Environment[name] = value;
         var process = Process.Start(psi)!;
         process.OutputDataReceived += (_, _) => { };
         process.ErrorDataReceived += (_, _) => { };
@@ -62,7 +68,8 @@ public sealed class MotoFixture : IAsyncLifetime
     public async Task InitializeAsync()
     {
         var port = LocalServers.FreeTcpPort();
-        process = LocalServers.Start("moto_server", $"-H 127.0.0.1 -p {port}");
+        // flask-cors is not on the machine: stubs/flask_cors stands in for it.
+        process = LocalServers.Start("moto_server", $"-H 127.0.0.1 -p {port}", ("PYTHONPATH", Path.Combine(LocalServers.RepoRoot, "stubs", "flask_cors")));
         Endpoint = $"http://127.0.0.1:{port}";
         await LocalServers.WaitForPortAsync(port, process);
     }
@@ -74,13 +81,17 @@ public sealed class MotoFixture : IAsyncLifetime
     }
 
     /// <summary>
-    /// A plain request to moto's API (moto does not check signatures), e.g. to set up identities.
+    /// A plain request to moto's API for setting things up (moto reads the service from the credential scope
+    /// and checks no signature).
     /// </summary>
-    public async Task<string> PostFormAsync(string path, string form)
+    public async Task<string> SendAsync(HttpMethod method, string path, string service, string? form = null)
     {
         using var http = new HttpClient();
-        http.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "AWS4-HMAC-SHA256 Credential=test/20260101/us-east-1/ses/aws4_request, SignedHeaders=host, Signature=x");
-        var response = await http.PostAsync(Endpoint + path, new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded"));
+        var request = new HttpRequestMessage(method, Endpoint + path);
+        request.Headers.TryAddWithoutValidation("Authorization", $"AWS4-HMAC-SHA256 Credential=test/20260101/us-east-1/{service}/aws4_request, SignedHeaders=host, Signature=x");
+        if (form != null)
+            request.Content = new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded");
+        var response = await http.SendAsync(request);
         var text = await response.Content.ReadAsStringAsync();
         response.EnsureSuccessStatusCode();
         return text;

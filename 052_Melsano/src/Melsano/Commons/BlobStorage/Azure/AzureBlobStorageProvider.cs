@@ -51,7 +51,15 @@ internal class AzureBlobStorageProvider : IBlobStorageProvider {
 
 	public bool CanPut => true;
 
-	private async Task<BlockBlobClient> getBlobAsync(string folder, string blobName) {
+	private async Task<BlobClient> getBlobAsync(string folder, string blobName) {
+		await this.containerCreation.Value;
+		return this.container.GetBlobClient(BlobUtil.FormatBlobName(folder, blobName));
+	}
+
+	/// <summary>
+	/// Segments are staged as blocks, which the client-side encryption of the SDK does not support.
+	/// </summary>
+	private async Task<BlockBlobClient> getBlockBlobAsync(string folder, string blobName) {
 		await this.containerCreation.Value;
 		return this.container.GetBlockBlobClient(BlobUtil.FormatBlobName(folder, blobName));
 	}
@@ -122,8 +130,7 @@ internal class AzureBlobStorageProvider : IBlobStorageProvider {
 	}
 
 	public async Task PutAsync(string folder, string blobName, Stream stream) {
-		var blob = await this.getBlobAsync(folder, blobName);
-		await this.container.GetBlobClient(blob.Name).UploadAsync(stream, overwrite: true);
+		await (await this.getBlobAsync(folder, blobName)).UploadAsync(stream, overwrite: true);
 	}
 
 	#region Segmented upload
@@ -147,7 +154,7 @@ internal class AzureBlobStorageProvider : IBlobStorageProvider {
 		var info = readTicket(ticket);
 		var blockId = getBlockId(segmentNumber);
 		try {
-			await (await this.getBlobAsync(info.Folder, info.BlobName)).StageBlockAsync(blockId, segmentStream, segmentMD5 != null ? new BlockBlobStageBlockOptions { TransferValidation = new UploadTransferValidationOptions { ChecksumAlgorithm = StorageChecksumAlgorithm.MD5, PrecalculatedChecksum = segmentMD5 } } : null);
+			await (await this.getBlockBlobAsync(info.Folder, info.BlobName)).StageBlockAsync(blockId, segmentStream, segmentMD5 != null ? new BlockBlobStageBlockOptions { TransferValidation = new UploadTransferValidationOptions { ChecksumAlgorithm = StorageChecksumAlgorithm.MD5, PrecalculatedChecksum = segmentMD5 } } : null);
 		} catch (RequestFailedException ex) when (ex.ErrorCode == "Md5Mismatch") {
 			throw new BlobCorruptedSegmentException($"The segment data does not match the digest for blob segment {segmentNumber}", ex);
 		}
@@ -159,7 +166,7 @@ internal class AzureBlobStorageProvider : IBlobStorageProvider {
 
 	public async Task CompleteSegmentedUploadAsync(string ticket, IEnumerable<string> segmentIds) {
 		var info = readTicket(ticket);
-		await (await this.getBlobAsync(info.Folder, info.BlobName)).CommitBlockListAsync(segmentIds);
+		await (await this.getBlockBlobAsync(info.Folder, info.BlobName)).CommitBlockListAsync(segmentIds);
 	}
 
 	public Task<(string folder, string blobName)> GetSegmentedUploadInfoAsync(string ticket) {
