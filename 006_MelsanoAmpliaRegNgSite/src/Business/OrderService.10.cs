@@ -1,3 +1,4 @@
+using DigestAlgorithmAndValueModel = Melsano.AmpliaRegNg.Api.DigestAlgorithmAndValueModel;
 using Hangfire;
 using iTextSharp.text;
 using Melsano.Abstractions;

@@ -1,3 +1,4 @@
+using Order = Melsano.AmpliaRegNg.Site.Entities.Order;
 using Melsano.Amplia.Client;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.Contact;

@@ -1,3 +1,4 @@
+using Order = Melsano.AmpliaRegNg.Site.Entities.Order;
 using System.Security.Claims;
 using System.Security.Principal;
 using System.Text.Json;

@@ -1,3 +1,6 @@
+using WebhookEventTypes = Melsano.AmpliaRegNg.Api.WebhookEventTypes;
+using EventTypes = Melsano.AmpliaRegNg.Api.EventTypes;
+using Order = Melsano.AmpliaRegNg.Site.Entities.Order;
 using Melsano.Abstractions;
 using Melsano.Amplia.Api;
 using Melsano.Amplia.Client;

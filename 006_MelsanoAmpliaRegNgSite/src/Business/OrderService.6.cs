@@ -1,3 +1,4 @@
+using Order = Melsano.AmpliaRegNg.Site.Entities.Order;
 using Grant.Id.Api.Users;
 using Grant.Id.Api.Users.Dto;
 using Melsano.Abstractions;

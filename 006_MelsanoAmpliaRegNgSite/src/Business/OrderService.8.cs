@@ -1,3 +1,4 @@
+using Order = Melsano.AmpliaRegNg.Site.Entities.Order;
 using System;
 using System.Threading.Tasks;
 using Melsano.Abstractions;

@@ -1,3 +1,4 @@
+using Order = Melsano.AmpliaRegNg.Site.Entities.Order;
 using System.Diagnostics.CodeAnalysis;
 using System.Web;
 using Melsano.AmpliaRegNg.Api;

@@ -1,3 +1,4 @@
+using Permissions = Melsano.AmpliaRegNg.Api.Permissions;
 using Melsano.Amplia.Api;
 using Melsano.Amplia.Api.CertificateFormatting;
 using Melsano.AmpliaRegNg.Api;

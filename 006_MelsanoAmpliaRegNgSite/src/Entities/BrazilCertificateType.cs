@@ -1,3 +1,4 @@
+using PkiBrazilCertificateTypes = Melsano.AmpliaRegNg.Api.PkiBrazilCertificateTypes;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;

@@ -1,3 +1,4 @@
+using EntityTypes = Melsano.AmpliaRegNg.Api.EntityTypes;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

@@ -1,3 +1,5 @@
+using OrderStatus = Melsano.AmpliaRegNg.Api.OrderStatus;
+using EntityTypes = Melsano.AmpliaRegNg.Api.EntityTypes;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Collections.Generic;

@@ -1,3 +1,4 @@
+using PkiBrazilCertificateTypes = Melsano.AmpliaRegNg.Api.PkiBrazilCertificateTypes;
 using Microsoft.EntityFrameworkCore;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Api;

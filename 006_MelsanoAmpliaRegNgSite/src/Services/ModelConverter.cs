@@ -1,3 +1,6 @@
+using HolderTypeSummary = Melsano.AmpliaRegNg.Api.HolderType.HolderTypeSummary;
+using HolderTypeModel = Melsano.AmpliaRegNg.Api.HolderType.HolderTypeModel;
+using DigestAlgorithmAndValueModel = Melsano.AmpliaRegNg.Api.DigestAlgorithmAndValueModel;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Entities;
 using Melsano.Spa.Engine.Services;
@@ -57,6 +60,8 @@ using Microsoft.Extensions.Logging.Abstractions;
 
 namespace Melsano.AmpliaRegNg.Site.Services
 {
+    using DocumentValidation = Melsano.AmpliaRegNg.Site.Entities.DocumentValidation;
+
     /// <summary>
     /// Converts stored entities into API response models and CSV rows. Download locations are
     /// produced as links from the access ticket provider. Several results depend on configuration

@@ -1,3 +1,4 @@
+using OrderStatus = Melsano.AmpliaRegNg.Api.OrderStatus;
 using Melsano.Amplia.Api;
 using CsvHelper.Configuration.Attributes;
 using Melsano.AmpliaRegNg.Api;

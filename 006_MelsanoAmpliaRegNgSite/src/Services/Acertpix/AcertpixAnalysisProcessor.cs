@@ -11,6 +11,7 @@ using System;
 using System.Threading.Tasks;
 
 namespace Melsano.AmpliaRegNg.Site.Services.Acertpix;
+using DocumentValidation = Melsano.AmpliaRegNg.Site.Entities.DocumentValidation;
 
 /// <summary>
 /// Handles document validation processing logic and internal status mapping.

@@ -1,3 +1,4 @@
+using Order = Melsano.AmpliaRegNg.Site.Entities.Order;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;

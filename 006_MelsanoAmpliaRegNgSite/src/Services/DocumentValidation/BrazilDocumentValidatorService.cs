@@ -9,6 +9,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 
 namespace Melsano.AmpliaRegNg.Site.Services.DocumentValidation;
+using DocumentValidation = Melsano.AmpliaRegNg.Site.Entities.DocumentValidation;
 
 public class BrazilDocumentValidatorService {
   private static readonly List<HolderFileSubtypes> WithPhotoPreference =

@@ -1,3 +1,4 @@
+using Order = Melsano.AmpliaRegNg.Site.Entities.Order;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.NorletraPSBio;
 using Melsano.AmpliaRegNg.Api.Holders;

@@ -9,6 +9,7 @@ using Melsano.AmpliaRegNg.Site.Services.Acertpix;
 using Melsano.AmpliaRegNg.Site.Services.Acertpix.Models;
 
 namespace Melsano.AmpliaRegNg.Site.Services.DocumentValidation.Handlers;
+using DocumentValidation = Melsano.AmpliaRegNg.Site.Entities.DocumentValidation;
 
 /// <summary>
 /// Base class for Acertpix documentoscopia handlers.

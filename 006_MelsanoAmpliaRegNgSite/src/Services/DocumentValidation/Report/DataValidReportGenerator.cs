@@ -14,6 +14,7 @@ using Paragraph = iTextSharp.text.Paragraph;
 using Newtonsoft.Json;
 
 namespace Melsano.AmpliaRegNg.Site.Services.DocumentValidation.Report;
+using DocumentValidation = Melsano.AmpliaRegNg.Site.Entities.DocumentValidation;
 
 /// <summary>
 /// Builds the Datavalid report, with the summary, biometry and QR code tables first and the

@@ -13,6 +13,7 @@ using PdfCopy = iTextSharp.text.pdf.PdfCopy;
 using Newtonsoft.Json;
 
 namespace Melsano.AmpliaRegNg.Site.Services.DocumentValidation.Report;
+using DocumentValidation = Melsano.AmpliaRegNg.Site.Entities.DocumentValidation;
 
 /// <summary>
 /// Shared base for document validation reports. It appends the document images and loads the facial
