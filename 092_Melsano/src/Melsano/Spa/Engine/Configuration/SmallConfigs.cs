@@ -6,6 +6,8 @@ namespace Melsano.Spa.Engine.Configuration;
 public class BindingsConfig
 {
     public string? CdnUrl { get; set; }
+    public HttpsModes HttpsMode { get; set; } = HttpsModes.Optional;
+    public int? SslPort { get; set; }
     public bool HasCdn() => !string.IsNullOrEmpty(CdnUrl);
     public Uri? GetCdnUri(UriKind kind = UriKind.RelativeOrAbsolute) => HasCdn() ? new Uri(CdnUrl!, kind) : null;
 }

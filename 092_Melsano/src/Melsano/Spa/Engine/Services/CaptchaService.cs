@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Melsano.Spa.Api;
+using Melsano.Spa.Api.Parameters;
 using Melsano.Spa.Engine.Configuration;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Logging;
