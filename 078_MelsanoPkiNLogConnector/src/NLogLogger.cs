@@ -62,13 +62,13 @@ namespace Melsano.Pki.NLogConnector
         /// </summary>
         private LogLevel translateLogLevel(LogLevels level) {
             switch (level) {
-                case LogLevels.TRACE:
+                case LogLevels.Trace:
                     return LogLevel.Trace;
-                case LogLevels.INFO:
+                case LogLevels.Info:
                     return LogLevel.Info;
-                case LogLevels.WARN:
+                case LogLevels.Warning:
                     return LogLevel.Warn;
-                case LogLevels.ERROR:
+                case LogLevels.Error:
                     return LogLevel.Error;
                 // Unlisted values, including any DEBUG-style level, fall back to Info rather than
                 // being dropped.
