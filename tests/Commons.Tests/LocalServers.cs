@@ -71,6 +71,9 @@ public sealed class MotoFixture : IAsyncLifetime
         // flask-cors is not on the machine: stubs/flask_cors stands in for it.
         process = LocalServers.Start("moto_server", $"-H 127.0.0.1 -p {port}", ("PYTHONPATH", Path.Combine(LocalServers.RepoRoot, "stubs", "flask_cors")));
         Endpoint = $"http://127.0.0.1:{port}";
+        // The SES and SNS clients find moto like the AWS SDK finds a custom endpoint.
+        Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_SESV2", Endpoint);
+        Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_SNS", Endpoint);
         await LocalServers.WaitForPortAsync(port, process);
     }
 
