@@ -241,6 +241,10 @@ public enum NameGeneratorTypePolicies {
     Utf8StringsOnly = 2,
     Utf8StringsWhenNecessary = 3,
     Utf8StringsWhenPossible = 4,
+    /// <summary>
+    /// Name of Utf8StringsWhenNecessary in other versions of the library.
+    /// </summary>
+    PreferPrintableString = 3,
 }
 
 /// <summary>

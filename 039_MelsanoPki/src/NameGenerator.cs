@@ -59,8 +59,8 @@ namespace Melsano.Pki {
 		/// <returns>The <see cref="Name"/> instance.</returns>
 		public static Name GenerateFromModel(NameModel nameModel, NameGeneratorTypePolicies typePolicy) {
 
-			var oids = new ArrayList();
-			var values = new ArrayList();
+			var oids = new List<DerObjectIdentifier>();
+			var values = new List<string>();
 
 			// The order of these calls is the order of attributes in the encoded name; changing it
 			// changes the DER bytes and the default string form.
@@ -112,8 +112,8 @@ namespace Melsano.Pki {
 		/// <returns>The <see cref="Name"/> instance.</returns>
 		public static Name GenerateFromOidsAndValues(NameValueCollection oidsAndValues, NameGeneratorTypePolicies typePolicy) {
 
-			var oids = new ArrayList();
-			var values = new ArrayList();
+			var oids = new List<DerObjectIdentifier>();
+			var values = new List<string>();
 
 			// AllKeys comes from the collection's own key order; every value under a key becomes a
 			// separate attribute of that type.
@@ -137,7 +137,7 @@ namespace Melsano.Pki {
 		}
 
 
-		private static void addField(ArrayList oids, ArrayList values, DerObjectIdentifier identifier, string value) {
+		private static void addField(List<DerObjectIdentifier> oids, List<string> values, DerObjectIdentifier identifier, string value) {
 			// Null and empty values are silently skipped, so an empty field never produces an
 			// attribute.
 			if (!string.IsNullOrEmpty(value)) {
@@ -147,6 +147,18 @@ namespace Melsano.Pki {
 		}
 
 		#region Custom options for name generation
+
+		/// <summary>
+		/// ICP-Brasil name attribute types.
+		/// </summary>
+		private static class PkiBrazil {
+			internal static class Oids {
+				/// <summary>
+				/// The CEI (INSS registration) number, 2.16.76.1.3.6.
+				/// </summary>
+				internal static readonly string CEI = Melsano.Pki.Oids.IcpBrasil.Prefix + Melsano.Pki.Oids.IcpBrasil.PrefixCertificateA3 + ".6";
+			}
+		}
 
 		/// <summary>
 		/// Custom X509NameEntryConverter that allows the user to force recognized attributes to be created in pure Ascii (PrintableString) or UTF8 encoding,

@@ -23,7 +23,7 @@ namespace Melsano.Pki {
 		/// <summary>
 		/// The last exception the library's logger got.
 		/// </summary>
-		public static Exception LastLogException { get; internal set; }
+		public static Exception LastLogException { get; set; }
 
 		public static void FlushLog() {
 			PkiConfig.Logger?.Flush();

@@ -63,7 +63,25 @@ namespace Melsano.Pki {
 		/// <summary>
 		/// The public part of a .NET key.
 		/// </summary>
-		internal static PublicKey GetInstance(AsymmetricAlgorithm key) {
+		/// <summary>
+		/// A CSP that verifies signatures made with this key and the given digest.
+		/// </summary>
+		public virtual ISignatureCsp GetSignatureCsp(DigestAlgorithm digestAlgorithm) {
+			return Algorithm.GetSignatureAlgorithm(digestAlgorithm).GetCsp(this);
+		}
+
+		public bool VerifyHash(DigestAlgorithm digestAlgorithm, byte[] hash, byte[] signature) {
+			return GetSignatureCsp(digestAlgorithm).VerifyHash(hash, signature);
+		}
+
+		/// <summary>
+		/// A CSP that encrypts with this key (RSA keys only).
+		/// </summary>
+		public virtual IEncryptionCsp GetEncryptionCsp() {
+			throw new NotSupportedException("Encryption with " + Algorithm.Name + " public keys is not supported");
+		}
+
+		public static PublicKey GetInstance(AsymmetricAlgorithm key) {
 			if (key is RSA) {
 				return new RSAPublicKey(((RSA)key).ExportParameters(false));
 			}
@@ -100,8 +118,8 @@ namespace Melsano.Pki {
 			get { return new BC.Math.BigInteger(1, rsaParameters.Modulus).BitLength; }
 		}
 
-		public ISignatureCsp GetSignatureCsp(DigestAlgorithm digestAlgorithm) {
-			return new CngRSASignatureCsp(digestAlgorithm, this);
+		public override IEncryptionCsp GetEncryptionCsp() {
+			return new LegacyRSAEncryptionCsp(this);
 		}
 
 		internal override AsymmetricAlgorithm Key {
