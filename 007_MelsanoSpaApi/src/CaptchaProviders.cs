@@ -9,5 +9,9 @@ namespace Melsano.Spa.Api
         Recaptcha,
         HCaptcha,
         Turnstile,
+
+        // The engine's names for the same providers.
+        GoogleReCaptcha = Recaptcha,
+        CloudFlareTurnstile = Turnstile,
     }
 }

@@ -119,12 +119,12 @@ public static class MelsanoAuthorizationServiceCollectionExtensions
             {
                 // forAgents selects which of the two parent-integration checks the policy
                 // enforces.
-                policy.Requirements.Add(new IsParentIntegrationDisabledRequirement(forAgents: true));
+                policy.Requirements.Add(new IsParentIntegrationDisabledRequirement(requireAlsoForApplications: true));
             });
 
             options.AddPolicy("EnsureParentIntegrationDisabledForUsers", policy =>
             {
-                policy.Requirements.Add(new IsParentIntegrationDisabledRequirement(forAgents: false));
+                policy.Requirements.Add(new IsParentIntegrationDisabledRequirement(requireAlsoForApplications: false));
             });
 
             // Two policies are added for each permission value, one that ignores authentication
