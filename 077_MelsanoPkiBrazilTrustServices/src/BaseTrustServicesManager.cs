@@ -401,9 +401,9 @@ namespace Melsano.Pki.BrazilTrustServices {
 		internal async Task<byte[]> SignHashAsync(TrustServiceSession session, string certAlias, byte[] hash, DigestAlgorithm digestAlgorithm) {
 			ensureCanSign(session);
 			if(isGovBRVariant(GetServiceInfo(session.Service))) {
-				var signature = await govBRSignHashAsync(session, hash, digestAlgorithm);
+				var govBRSignature = await govBRSignHashAsync(session, hash, digestAlgorithm);
 				session.SignatureOperations++;
-				return signature;
+				return govBRSignature;
 			}
 			var hashModel = createHashModel(session.Service, Guid.NewGuid().ToString(), "Digital signature", hash, digestAlgorithm);
 			var request = new SignatureRequest() {
@@ -774,7 +774,7 @@ namespace Melsano.Pki.BrazilTrustServices {
 				}
 				// Catch-alls
 				if(httpResponse.StatusCode == HttpStatusCode.Forbidden) {
-					return new TrustServiceBadClientCredentialsException(serviceInfo.Service, httpRequest.Method, httpRequest.RequestUri.AbsoluteUri, content: httpResponseContent);
+					return new TrustServiceBadClientCredentialsException(serviceInfo.Service, httpRequest.Method, httpRequest.RequestUri.AbsoluteUri, response: httpResponseContent);
 				}
 			} catch(Exception exParse) {
 				LogError(exParse, "Could not parse trust service error response");
@@ -821,15 +821,15 @@ namespace Melsano.Pki.BrazilTrustServices {
 		}
 
 		protected void LogWarning(Exception exception, string message, Guid? correlationId = null) {
-			Log(LogLevels.Warn, message, exception, correlationId);
+			Log(LogLevels.Warning, message, exception, correlationId);
 		}
 
 		protected void LogWarning(string message, Guid? correlationId = null) {
-			Log(LogLevels.Warn, message, null, correlationId);
+			Log(LogLevels.Warning, message, null, correlationId);
 		}
 
 		protected void LogInformation(string message, Guid? correlationId = null) {
-			Log(LogLevels.Information, message, null, correlationId);
+			Log(LogLevels.Info, message, null, correlationId);
 		}
 
 		protected void LogTrace(string message, Guid? correlationId = null) {

@@ -8,11 +8,11 @@ namespace Melsano.Pki.BrazilTrustServices {
 		public string Alias { get; }
 
 		internal TrustServicePKCertificate(BrazilTrustServices.Models.CertificateModel model)
-				: base(Encoding.UTF8.GetBytes(model.Certificate)) {
+				: base(Encoding.UTF8.GetBytes(model.Certificate), false, null) {
 			Alias = model.Alias;
 		}
 
-		internal TrustServicePKCertificate(byte[] content) : base(content) {
+		internal TrustServicePKCertificate(byte[] content) : base(content, false, null) {
 		}
 
 	}
