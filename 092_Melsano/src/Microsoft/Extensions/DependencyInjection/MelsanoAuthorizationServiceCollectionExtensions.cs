@@ -127,16 +127,16 @@ public static class MelsanoAuthorizationServiceCollectionExtensions
                 policy.Requirements.Add(new IsParentIntegrationDisabledRequirement(requireAlsoForApplications: false));
             });
 
-            // Two policies are added for each permission value, one that ignores authentication
-            // when there is no auth header and one that does not. For example, 3 permissions give
-            // 6 policies.
+            // Two policies are added for each permission value, one checked on the request's
+            // subscription and one on the root subscription. For example, 3 permissions give 6
+            // policies.
             foreach (TPermissions permission in Enum.GetValues(typeof(TPermissions)))
             {
-                foreach (var ignoreAuthOnNoToken in new[] { false, true })
+                foreach (var onRoot in new[] { false, true })
                 {
                     var requirement = new HasPermissionRequirement<TPermissions>(
                         requiredPermission: permission,
-                        ignoreAuthenticationOnNoAuthHeader: ignoreAuthOnNoToken
+                        onRoot: onRoot
                     );
 
                     // Names come from the requirement itself, so callers must use

@@ -1,4 +1,4 @@
-namespace Melsano.Spa.Engine;
+namespace Melsano.Spa.Engine.Configuration;
 
 /// <summary>
 /// Engine settings of the "Email" section (the sender's own settings are bound by the e-mail sender).

@@ -1,4 +1,4 @@
-namespace Melsano.Spa.Engine;
+namespace Melsano.Spa.Engine.Configuration;
 
 /// <summary>
 /// Cron schedules of the engine's recurring jobs ("JobSchedules" section).

@@ -1,7 +1,7 @@
 using System.Globalization;
 using Melsano.Spa.Api;
 
-namespace Melsano.Spa.Engine;
+namespace Melsano.Spa.Engine.Configuration;
 
 /// <summary>
 /// Settings of the "General" section.
@@ -22,6 +22,8 @@ public class GeneralConfig
     public bool ProcessBackgroundJobs { get; set; } = true;
     public TimeSpan BackgroundJobQueuePollInterval { get; set; } = TimeSpan.FromSeconds(15);
     public bool EnableSensitiveDataLogging { get; set; }
+    /// <summary>Comma-separated request headers added to the log scope of each request.</summary>
+    public string? LogRequestHeaders { get; set; }
 
     public string? EncryptionCertThumb { get; set; }
     public string? EncryptionKey { get; set; }

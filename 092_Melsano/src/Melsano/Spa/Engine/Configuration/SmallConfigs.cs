@@ -118,4 +118,7 @@ public class HealthCheckConfig
 public class ThemesConfig
 {
     public List<Theme> Themes { get; set; } = new();
+
+    /// <summary>The theme used when none is chosen (its code is empty).</summary>
+    public Theme? Default { get; set; }
 }

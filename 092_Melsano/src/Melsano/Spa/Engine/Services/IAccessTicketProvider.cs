@@ -36,3 +36,18 @@ namespace Melsano.Spa.Engine.Services
 		(string Path, IQueryCollection Query) Validate(string ticket);
 	}
 }
+
+namespace Melsano.Spa.Engine.Services
+{
+	public static class AccessTicketProviderExtensions
+	{
+		/// <summary>
+		/// The path with its query and an access ticket issued for both ("access_ticket" query value).
+		/// </summary>
+		public static string GetDownloadLink(this IAccessTicketProvider provider, string path, QueryString query)
+		{
+			var ticket = provider.Issue(path, query);
+			return path + query.Add("access_ticket", ticket).ToUriComponent();
+		}
+	}
+}
