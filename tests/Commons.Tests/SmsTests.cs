@@ -134,7 +134,7 @@ public class AmazonSnsSmsTests
 public class OlderSmsServicesTests
 {
     [Fact]
-    public async Task Older_sender_uses_its_simulator_and_wraps_failures()
+    public async Task Older_sender_logs_through_its_simulator()
     {
         var logs = new LogCapture();
         using var sp = SmsSetup.Build(new() { ["SmsServices:Type"] = "Simulator" }, logs);
