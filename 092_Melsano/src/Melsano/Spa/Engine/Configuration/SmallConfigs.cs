@@ -81,7 +81,8 @@ public class UploadConfig
 public class TelemetryConfig
 {
     public bool FilterBlobStorageDependencyNoise { get; set; } = true;
-    public string[] TraceSources { get; set; } = [];
+    /// <summary>Comma-separated extra trace sources.</summary>
+    public string? TraceSources { get; set; }
     public OtlpConfig? Otlp { get; set; }
 }
 
