@@ -11,7 +11,6 @@ using Melsano.Amplia.Api.Authorization;
 using Melsano.Amplia.Api.CertificateFormatting;
 using Melsano.Amplia.Api.Certificates;
 using Melsano.Amplia.Api.Orders;
-using Melsano.Amplia.Api.ParentIntegration;
 using Melsano.Amplia.Api.Subscriptions;
 using Melsano.Amplia.Api.Users;
 using Melsano.Amplia.Site.Classes;

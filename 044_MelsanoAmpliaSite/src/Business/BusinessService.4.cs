@@ -4,7 +4,6 @@ using Melsano.Amplia.Api.Authorization;
 using Melsano.Amplia.Api.CertificateFormatting;
 using Melsano.Amplia.Api.IssueProcedure;
 using Melsano.Amplia.Api.Orders;
-using Melsano.Amplia.Site.Business.Webhooks;
 using Melsano.Amplia.Site.Classes;
 using Melsano.Amplia.Site.Entities;
 using Melsano.Amplia.Site.Services;

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.AspNetCore.Http;
 using Melsano.Amplia.Api;
-using Melsano.Amplia.Site.Data.Model;
 using Melsano.Pki;
 
 namespace Melsano.Amplia.Site.Classes

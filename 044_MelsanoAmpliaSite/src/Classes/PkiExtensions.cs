@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using Microsoft.EntityFrameworkCore;
 using Melsano.Amplia.Api;
 using Melsano.Amplia.Api.Orders;
-using Melsano.Amplia.Site.Data;
-using Melsano.Amplia.Site.Data.Model;
 using Melsano.Pki;
 using Melsano.Pki.Issuer;
 

@@ -2,7 +2,6 @@ using Melsano.Abstractions;
 using Melsano.Amplia.Api;
 using Melsano.Amplia.Api.IssueProcedure;
 using Melsano.Amplia.Api.Notifications;
-using Melsano.Amplia.Site.Attributes;
 using Melsano.Amplia.Site.Business;
 using Melsano.Amplia.Site.Classes;
 using Melsano.Amplia.Site.Entities;

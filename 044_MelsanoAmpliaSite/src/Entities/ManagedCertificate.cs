@@ -7,7 +7,6 @@ using Melsano.Spa.Engine.EntityFramework;
 using Melsano.Amplia.Api;
 using Melsano.Pki;
 using System.ComponentModel.DataAnnotations;
-using Melsano.Amplia.Site.Stores;
 using Melsano.Amplia.Site.Classes;
 using Melsano.Amplia.Api.CertificateFormatting;
 

@@ -6,7 +6,6 @@ using System.Runtime.CompilerServices;
 using Melsano.Amplia.Api;
 using Melsano.Amplia.Api.CertificateFormatting;
 using Melsano.Amplia.Api.Orders;
-using Melsano.Amplia.Api.TemplateParameters;
 using Melsano.Amplia.Api.Templates;
 using Melsano.Amplia.Site.Classes;
 using Melsano.Pki;

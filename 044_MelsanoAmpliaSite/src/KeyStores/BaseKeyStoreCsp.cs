@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Localization;
 
 using Melsano.Amplia.Api.Keys;
-using Melsano.Amplia.Site.Localization;
 using Melsano.Pki;
 
 namespace Melsano.Amplia.Site.KeyStores

@@ -1,5 +1,4 @@
 using Melsano.Amplia.Site.Configuration;
-using Melsano.Amplia.Site.Models;
 using Microsoft.Extensions.DependencyInjection;
 using Melsano.Amplia.Site.KeyStores.Dinamo;
 using Melsano.Amplia.Site.KeyStores.Kryptus;

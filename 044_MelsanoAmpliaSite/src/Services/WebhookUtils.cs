@@ -1,6 +1,5 @@
 using Melsano.Amplia.Api;
 using Melsano.Amplia.Site.Classes;
-using Melsano.Amplia.Site.Models.Webhook;
 using Microsoft.AspNetCore.DataProtection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
