@@ -274,7 +274,7 @@ internal class DatabaseBlobStorageProvider
 		}.Serialize();
 	}
 
-	public async Task<(string Folder, string Name)> GetSegmentedUploadInfoAsync(string ticket)
+	public async Task<(string folder, string blobName)> GetSegmentedUploadInfoAsync(string ticket)
 	{
 		SegmentedUploadSession session = SegmentedUploadSession.DeserializeAndCheck(ticket);
 		SegmentedUpload upload = await getSegmentedUploadAsync(session.UploadId);
@@ -408,7 +408,7 @@ internal class DatabaseBlobStorageProvider
 	{
 		using var buffer = new MemoryStream();
 		// Compute the digest
-		string digest = (await BlobUtil.CopyToAndComputeDigestAsync(stream, buffer)).HexDigest;
+		string digest = (await BlobUtil.CopyToAndComputeDigestAsync(stream, buffer)).Checksum;
 		return (buffer.ToArray(), digest);
 	}
 
