@@ -370,7 +370,7 @@ namespace Melsano.Commons.BlobStorage.Gcp
             }
         }
 
-        public async Task<(string Folder, string BlobName)> GetSegmentedUploadInfoAsync(string ticket)
+        public async Task<(string folder, string blobName)> GetSegmentedUploadInfoAsync(string ticket)
         {
             var ticketInfo = SegmentedUploadTicketInfo.FromTicket(ticket);
             return await Task.FromResult( (ticketInfo.Folder, ticketInfo.BlobName) );
