@@ -1,0 +1,32 @@
+using Melsano.Pki;
+using Melsano.Pki.Cades;
+
+namespace Pki.Tests;
+
+/// <summary>
+/// The PKI SDK's licence stays in force: no licence is installed here, so every licensed job stops
+/// at the check, and a licence not signed by the vendor's key is refused.
+/// </summary>
+public class LicenceTests
+{
+    [Fact]
+    public void CertificateDecodeStopsAtLicenceCheck()
+    {
+        var (_, der) = TestCertificates.SelfSigned();
+        var ex = Assert.Throws<LicenseException>(() => PKCertificate.Decode(der));
+        Assert.Contains("Melsano.xml", ex.Message);
+    }
+
+    [Fact]
+    public void CadesSignatureOpenStopsAtLicenceCheck()
+    {
+        Assert.Throws<LicenseException>(() => CadesSignature.Open(new byte[] { 0x30, 0x00 }));
+    }
+
+    [Fact]
+    public void LoadLicenseRefusesContentThatIsNoLicence()
+    {
+        Assert.ThrowsAny<Exception>(() => PkiConfig.LoadLicense(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }));
+        Assert.ThrowsAny<Exception>(() => PkiConfig.LoadRestrictedLicense("Melsano TELRETO", new byte[] { 9, 9, 9 }, true));
+    }
+}
