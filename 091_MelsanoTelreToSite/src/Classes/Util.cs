@@ -4,7 +4,7 @@ using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Site.Entities;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Configuration;
-using MimeMapping;
+using HeyRed.Mime;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Options;
@@ -210,8 +210,8 @@ public static class Util
 
     public static bool TryGetMimeMapping(string name, out string type)
     {
-        type = MimeUtility.GetMimeMapping(name);
-        // MimeMapping returns this generic type for unknown extensions, so it is treated as "no
+        type = MimeTypesMap.GetMimeType(name);
+        // MimeTypesMap returns this generic type for unknown extensions, so it is treated as "no
         // mapping" rather than a real match.
         if (type == "application/octet-stream")
         {

@@ -11,7 +11,7 @@ using Melsano.TelreTo.Site.Configuration;
 using Melsano.TelreTo.Site.Entities;
 using Melsano.TelreTo.Site.Jobs;
 using Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices;
-using MimeMapping;
+using HeyRed.Mime;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 
@@ -276,7 +276,7 @@ public partial class BioEnrollmentBatchService(
 					DateModified = zipEntry.LastWriteTime,
 					Path = zipEntry.FullName.Crop(256),
 					PathDigest = pathDigest,
-					ContentType = MimeUtility.GetMimeMapping(zipEntry.Name)?.Crop(256),
+					ContentType = MimeTypesMap.GetMimeType(zipEntry.Name)?.Crop(256),
 				};
 
 				// The checks run in order: path length, identifier extraction, identifier length,
