@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using NameModel = Melsano.Pki.Issuer.NameModel;
 namespace Melsano.Amplia.Site.CertificateFormatting
 {
     /// <summary>

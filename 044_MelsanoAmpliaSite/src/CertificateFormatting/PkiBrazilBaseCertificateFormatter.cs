@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 
+using NameModel = Melsano.Pki.Issuer.NameModel;
 namespace Melsano.Amplia.Site.CertificateFormatting
 {
 	public abstract class PkiBrazilBaseCertificateFormatter<TCertificateParameters, TTemplateParameters> :

@@ -14,6 +14,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 
+using GeneralName = Org.BouncyCastle.Asn1.X509.GeneralName;
 namespace Melsano.Amplia.Site.CertificateFormatting;
 
 /// <summary>

@@ -9,6 +9,7 @@ using Melsano.Pki;
 using LSP = Melsano.Spa.Engine;
 using Microsoft.Extensions.Logging;
 
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 namespace Melsano.Amplia.Site.KeyStores;
 
 public class AmazonKmsKeyParameters : KeyStoreParameters

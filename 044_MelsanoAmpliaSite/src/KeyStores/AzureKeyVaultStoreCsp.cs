@@ -18,6 +18,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 
+using PublicKey = Melsano.Pki.PublicKey;
 namespace Melsano.Amplia.Site.KeyStores;
 
 // https://learn.microsoft.com/en-us/rest/api/keyvault

@@ -90,7 +90,7 @@ namespace Melsano.Amplia.Site.KeyStores
 
         protected virtual Task DeleteKeyAsync(TKeyParams keyParams) => throw new NotSupportedException();
 
-        public virtual Task<(string token, TimeSpan lifetime)> IssueAuthenticationTokenAsync(TimeSpan proposedLifetime) => throw new NotSupportedException();
+        public virtual Task<(string value, TimeSpan lifetime)> IssueAuthenticationTokenAsync(TimeSpan proposedLifetime) => throw new NotSupportedException();
 
         public virtual Task<(string seed, byte[] publicKey)> GenerateOtpSeedAsync(IKeyStorePartitionInfo partitionInfo, int stepSeconds) => throw new NotSupportedException();
 

@@ -283,7 +283,7 @@ public class DatabaseKeyStore : BaseKeyStore<DatabaseKeyStoreConfig> {
         /// Only a partition connection can issue a token; on the root the null partition key
         /// throws. The proposed lifetime is echoed back and nothing in the token carries it.
         /// </summary>
-        public override Task<(string AuthenticationToken, TimeSpan LifeTime)> IssueAuthenticationTokenAsync(TimeSpan proposedLifetime) {
+        public override Task<(string value, TimeSpan lifetime)> IssueAuthenticationTokenAsync(TimeSpan proposedLifetime) {
             var protectedToken = getAuthTokenProtector().Protect(partitionKey ?? throw new InvalidOperationException());
             var tokenString = Convert.ToBase64String(protectedToken);
             return Task.FromResult((tokenString, proposedLifetime));

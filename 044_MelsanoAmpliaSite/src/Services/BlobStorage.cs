@@ -156,7 +156,7 @@ namespace Melsano.Amplia.Site.Services
 			return provider.CompleteSegmentedUploadAsync(ticket, segmentIds);
 		}
 
-		public Task<(string BlobName, string Ticket)> GetSegmentedUploadInfoAsync(string ticket)
+		public Task<(string folder, string blobName)> GetSegmentedUploadInfoAsync(string ticket)
 		{
 			return provider.GetSegmentedUploadInfoAsync(ticket);
 		}

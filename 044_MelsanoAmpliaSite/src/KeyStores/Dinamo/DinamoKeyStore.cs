@@ -363,7 +363,7 @@ public class DinamoKeyStore : BaseKeyStore<DinamoKeyStoreConfig>
             return await csp.SignHashAsync(keyParams, hash, hashAlgorithm, null, default);
         }
 
-        public override async Task<(string, TimeSpan)> IssueAuthenticationTokenAsync(TimeSpan proposedLifetime)
+        public override async Task<(string value, TimeSpan lifetime)> IssueAuthenticationTokenAsync(TimeSpan proposedLifetime)
         {
             var now = await keyStore.GetDateAsync();
             // Token expiry is based on HSM time, not the local clock, so the lifetime is measured

@@ -257,7 +257,7 @@ namespace Melsano.Amplia.Site.KeyStores.Kryptus
 				return res.SignedHash;
 			}
 
-			public override async Task<(string authToken, TimeSpan lifetime)> IssueAuthenticationTokenAsync(TimeSpan proposedLifetime)
+			public override async Task<(string value, TimeSpan lifetime)> IssueAuthenticationTokenAsync(TimeSpan proposedLifetime)
 			{
 				var res = await client.GetSessionCredentialAsync();
 				// The proposed lifetime is echoed back unchanged; the token's real lifetime is
