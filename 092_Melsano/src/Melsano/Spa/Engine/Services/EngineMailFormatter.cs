@@ -60,11 +60,11 @@ public class EngineMailFormatter<TSubscription, TAgent, TSubscriptionAccess, TAu
     }
 
     /// <summary>
-    /// The template text; by default the embedded resource "Templates/{name}.html" of the site, else of the engine.
+    /// The template text; by default the embedded resource "Templates.{name}.html" of the site, else of the engine.
     /// </summary>
     protected virtual string LoadTemplate(string templateName)
     {
-        var fileName = "Templates/" + (Path.HasExtension(templateName) ? templateName : templateName + ".html");
+        var fileName = "Templates." + (Path.HasExtension(templateName) ? templateName : templateName + ".html");
         var bytes = ResourceLoader.GetFileIfExists(fileName, AppManager.AppAssembly) ?? ResourceLoader.GetFile(fileName, GetType().Assembly);
         return Encoding.UTF8.GetString(bytes);
     }
