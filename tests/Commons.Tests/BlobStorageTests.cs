@@ -156,7 +156,12 @@ public class AzureBlobStorageTests
     {
         var port = LocalServers.FreeTcpPort();
         var dir = BlobStorageSetup.TempDir();
-        using var azurite = LocalServers.Start("azurite-blob", $"--blobHost 127.0.0.1 --blobPort {port} --location {dir} --skipApiVersionCheck --silent");
+        var arguments = $"--blobHost 127.0.0.1 --blobPort {port} --location {dir} --skipApiVersionCheck --silent";
+        var azuriteBlob = LocalServers.FindCommand("azurite-blob");
+        // Without a global install (npm install -g azurite), npx fetches the package from the npm registry.
+        using var azurite = File.Exists(azuriteBlob)
+            ? LocalServers.Start(azuriteBlob, arguments)
+            : LocalServers.Start("npx", "--yes --package=azurite@3.37.0 azurite-blob " + arguments);
         try
         {
             await LocalServers.WaitForPortAsync(port, azurite);

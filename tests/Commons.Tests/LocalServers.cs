@@ -43,6 +43,15 @@ static class LocalServers
 
     private static string thisFileDir([System.Runtime.CompilerServices.CallerFilePath] string path = "") => Path.GetDirectoryName(path)!;
 
+    /// <summary>
+    /// The full path of a command on PATH, else of the first fallback that exists, else the name itself.
+    /// </summary>
+    public static string FindCommand(string name, params string[] fallbacks)
+    {
+        var onPath = (Environment.GetEnvironmentVariable("PATH") ?? "").Split(':').Select(d => Path.Combine(d, name)).FirstOrDefault(File.Exists);
+        return onPath ?? fallbacks.FirstOrDefault(File.Exists) ?? name;
+    }
+
     public static Process Start(string fileName, string arguments, params (string Name, string Value)[] environment)
     {
         var psi = new ProcessStartInfo(fileName, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
@@ -69,7 +78,8 @@ public sealed class MotoFixture : IAsyncLifetime
     {
         var port = LocalServers.FreeTcpPort();
         // flask-cors is not on the machine: stubs/flask_cors stands in for it.
-        process = LocalServers.Start("moto_server", $"-H 127.0.0.1 -p {port}", ("PYTHONPATH", Path.Combine(LocalServers.RepoRoot, "stubs", "flask_cors")));
+        var motoServer = LocalServers.FindCommand("moto_server", Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? "/root", ".pyenv", "shims", "moto_server"));
+        process = LocalServers.Start(motoServer, $"-H 127.0.0.1 -p {port}", ("PYTHONPATH", Path.Combine(LocalServers.RepoRoot, "stubs", "flask_cors")));
         Endpoint = $"http://127.0.0.1:{port}";
         // The SES and SNS clients find moto like the AWS SDK finds a custom endpoint.
         Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_SESV2", Endpoint);
