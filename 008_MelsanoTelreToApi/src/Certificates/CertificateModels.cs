@@ -117,3 +117,15 @@ namespace Melsano.TelreTo.Api {
 	}
 }
 
+
+namespace Melsano.TelreTo.Api {
+
+	/// <summary>
+	/// The older error shape: a string code and a detail; ErrorModelV2 carries the typed code.
+	/// </summary>
+	public class ErrorModel {
+		public string Code { get; set; }
+		public string Detail { get; set; }
+		public ValidationResultsModel ValidationResults { get; set; }
+	}
+}

@@ -2,8 +2,6 @@ using System;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.DocumentKeys;
 using Melsano.TelreTo.Api.Documents;
-using Melsano.TelreTo.Api.PdfMarks;
-using Melsano.TelreTo.Api.OpenXmlSignature;
 using Melsano.TelreTo.Api.SignatureSessions;
 
 namespace Melsano.TelreTo.Client

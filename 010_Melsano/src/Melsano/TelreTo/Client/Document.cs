@@ -1,6 +1,4 @@
 using Melsano.TelreTo.Api.Documents;
-using Melsano.TelreTo.Api.OpenXmlSignature;
-using Melsano.TelreTo.Api.PdfMarks;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;

@@ -117,6 +117,6 @@ namespace Melsano.TelreTo.Client
         Task<FaceMatchingResponse> MatchFacesAsync(FaceMatchingRequest request, CancellationToken cancellationToken = default);
 
         // ===== Lists ======
-        Task<PaginatedSearchResponse<BioSubjectSummary>> ListSubjectsPaginatedAsync(ListBioSubjectsPaginatedRequest request, CancellationToken cancellationToken = default);
+        Task<PaginatedSearchResponse<BioSubjectSummary>> ListSubjectsPaginatedAsync(ListBioSubjectsPaginatedRequest request, Guid? subscriptionId = default, CancellationToken cancellationToken = default);
     }
 }

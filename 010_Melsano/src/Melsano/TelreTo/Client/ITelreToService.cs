@@ -13,6 +13,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using X509Certificate2 = System.Security.Cryptography.X509Certificates.X509Certificate2;
+using FileInfo = System.IO.FileInfo;
 
 namespace Melsano.TelreTo.Client
 {
@@ -65,7 +66,7 @@ namespace Melsano.TelreTo.Client
         /// <summary>
         /// Creates the application and a key in one call; the string in the tuple carries the key.
         /// </summary>
-        Task<(ApplicationModel, String)> CreateApplicationAndKeyAsync(
+        Task<(ApplicationModel Application, String AccessTokenKey)> CreateApplicationAndKeyAsync(
             String name,
             IEnumerable<Roles> roles,
             NameValueCollection defaultDocumentMetadata = null,

@@ -1,5 +1,6 @@
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.Signature;
+using Melsano.TelreTo.Api.SignatureSessions;
 using Melsano.TelreTo.Client;
 using System;
 

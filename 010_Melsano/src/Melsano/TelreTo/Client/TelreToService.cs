@@ -30,6 +30,7 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
+using FileInfo = System.IO.FileInfo;
 
 namespace Melsano.TelreTo.Client {
 
