@@ -201,6 +201,7 @@ public enum GenerationRequirementLevels {
     NotAdd = 0,
     Never = 0,
     No = 0,
+    NoNeed = 0,
 }
 
 /// <summary>
@@ -425,6 +426,9 @@ public enum ValidationItemTypes {
     InvalidPdfByteRange = 53,
     RequiredDssEntryMissing = 54,
     InvalidDocumentTimestamp = 55,
+    CannotValidateArchiveTimestampPrecedence = 56,
+    CannotValidateSigAndRefsTimestampPrecedence = 57,
+    CannotValidateSignatureTimestampPrecedence = 58,
 }
 
 internal enum ValidationMessageKeys {

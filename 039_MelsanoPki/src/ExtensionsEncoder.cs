@@ -197,7 +197,7 @@ namespace Melsano.Pki
                     new BC.Asn1.X509.GeneralName(BC.Asn1.X509.GeneralName.UniformResourceIdentifier, entry.Uri.AbsoluteUri)));
             }
             // GetInstance re-reads the raw sequence as the typed structure.
-            return AuthorityInformationAccess.GetInstance(new DerSequence(stackAccessDescription));
+            return BC.Asn1.X509.AuthorityInformationAccess.GetInstance(new DerSequence(stackAccessDescription));
         }
 
         public static Asn1Encodable EncodeQCStatements(List<QualifiedCertificateStatement> qcStatements)

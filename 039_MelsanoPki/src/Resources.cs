@@ -35,9 +35,9 @@ namespace Melsano.Pki
 		internal const string language_en_US = "";
 		internal const string language_pt_BR = "";
 		internal const string language_es_ES = "";
-		internal static readonly string xmldsig_core_schema = null;
-		internal static readonly string XAdES = null;
-		internal static readonly string XAdESv141 = null;
+		internal static readonly byte[] xmldsig_core_schema = null;
+		internal static readonly byte[] XAdES = null;
+		internal static readonly byte[] XAdESv141 = null;
 		internal static readonly byte[] Roboto_Regular_ttf = null;
 	}
 

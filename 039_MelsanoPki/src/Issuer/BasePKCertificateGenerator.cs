@@ -423,12 +423,12 @@ namespace Melsano.Pki.Issuer {
 
 			// certificate policies
             if (this.CertificatePolicies.ListAny()) {
-                extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.CertificatePolicies, false, ExtensionsEncoder.EncodeCertificatePolicies(this.CertificatePolicies));
+                extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.CertificatePolicies, false, Melsano.Pki.ExtensionsEncoder.EncodeCertificatePolicies(this.CertificatePolicies));
             }
 
 			// CRL distribution points
             if (this.CrlDistributionPoints.ListAny()) {
-                extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.CrlDistributionPoints, false, ExtensionsEncoder.EncodeCrlDistributionPoints(this.CrlDistributionPoints));
+                extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.CrlDistributionPoints, false, Melsano.Pki.ExtensionsEncoder.EncodeCrlDistributionPoints(this.CrlDistributionPoints));
             }
 
 			// extended key usage
@@ -438,7 +438,7 @@ namespace Melsano.Pki.Issuer {
 
 			// authority info access
             if (this.AuthorityInformationAccess.ListAny()) {
-                extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.AuthorityInfoAccess, false, ExtensionsEncoder.EncodeAuthorityInfoAccess(this.AuthorityInformationAccess));
+                extGen.AddExtension(Org.BouncyCastle.Asn1.X509.X509Extensions.AuthorityInfoAccess, false, Melsano.Pki.ExtensionsEncoder.EncodeAuthorityInfoAccess(this.AuthorityInformationAccess));
             }
 
 			// QC statements

@@ -95,7 +95,7 @@ namespace Melsano.Pki.Issuer
             }
             // The order of purposes is fixed by these checks, not by the flag values; an empty
             // flag set gives an empty sequence.
-            return new BC.Asn1.X509.ExtendedKeyUsage((System.Collections.IEnumerable)keyUsages).ToAsn1Object();
+            return new BC.Asn1.X509.ExtendedKeyUsage(keyUsages).ToAsn1Object();
         }
 
 		public static Asn1Encodable EncodeAuthorityInfoAccess(List<AiaEntry> items)

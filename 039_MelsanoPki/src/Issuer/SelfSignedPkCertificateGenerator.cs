@@ -57,7 +57,7 @@ namespace Melsano.Pki.Issuer
 			// The CSR is signed with the same key and digest as the certificate, then stored in
 			// Csr.
 			csrGenerator.SetPrecomputedSignature(this.SignatureAlgorithm, csrSignature, csrSignBytes);
-			this.Csr = csrGenerator.Generate(signCsr: true);
+			this.Csr = csrGenerator.Generate(verifySignature: true);
 
 			// TbsCert is built only after Csr is set.
 			GenerateTbsCertificate();

@@ -135,7 +135,7 @@ namespace Melsano.Pki.Xml {
 				globalIdAttrs = new List<XmlNodeName>(_idResolutionTable.GetGlobalIdAttributes());
 			} else {
 				globalIdAttrs = new List<XmlNodeName>();
-				globalIdAttrs.Add(new XmlNodeName("Object", XmlDsigNamespaceUri));
+				globalIdAttrs.Add(new XmlNodeName("Object", XmlDsigNamespaceUrl));
 				globalIdAttrs.Add(new XmlNodeName("Manifest", null));
 				globalIdAttrs.Add(new XmlNodeName("SignedProperties", null));
 				globalIdAttrs.Add(new XmlNodeName("Object", null));

@@ -22,7 +22,7 @@ namespace Melsano.Pki.Xml
 
             // Network fetching is off, so chain building uses only the certificates found in the
             // signature or the local store.
-            policy.AddTrustArbitrator(TrustArbitrators.PkiBrazil, allowNetworkFetching: false);
+            policy.AddTrustArbitrator(TrustArbitrators.PkiBrazil);
 
             // Only the signer certificate goes into X509Data.
             policy.Generation.X509DataCertificates = InclusionLevel.SigningCertificateOnly;

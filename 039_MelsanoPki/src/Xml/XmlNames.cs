@@ -30,8 +30,12 @@ namespace Melsano.Pki.Xml
             public static readonly string NFe = "nfe";
         }
 
+        public static readonly string XAdESNamespace = ExtendedSignedXml.XadesNamespaceUri;
+
         public static class XmlDSig
         {
+            public static readonly string Namespace = System.Security.Cryptography.Xml.SignedXml.XmlDsigNamespaceUrl;
+
             public static readonly XmlName Signature = new XmlDSigName("Signature");
             public static readonly XmlName SignedInfo = new XmlDSigName("SignedInfo");
             public static readonly XmlName KeyInfo = new XmlDSigName("KeyInfo");
