@@ -108,3 +108,82 @@ namespace Melsano.Psc.Api
         [Code("SHA512")] Sha512 = SHA512,
     }
 }
+
+namespace Melsano.Psc.Api
+{
+    /// <summary>
+    /// Kinds of identifier a relying party may look a user or certificate up by. The codes are
+    /// stored (authorizations) and travel in the OAuth API.
+    /// </summary>
+    public enum IdentifierTypes
+    {
+        [Code("unknown")] Unknown = 0,
+        [Code("cpf")] Cpf = 1,
+        [Code("cnpj")] Cnpj = 2,
+        [Code("email")] Email = 3,
+        [Code("phone")] Phone = 4,
+        [Code("user_id")] UserId = 5,
+        [Code("amplia_id")] AmpliaId = 6,
+        [Code("authentication_identifier")] AuthenticationIdentifier = 7,
+        [Code("foreigner_identifier")] ForeignerIdentifier = 8,
+        [Code("voting_registration_document")] VotingRegistrationDocument = 9,
+        [Code("ci")] Ci = 10,
+        [Code("cedula_identidad")] CedulaIdentidad = 11,
+        [Code("ruc")] Ruc = 12,
+        [Code("pass")] Pass = 13,
+        [Code("pasaporte_impar")] PasaporteImpar = 14,
+        [Code("outra_numeracao")] OutraNumeracao = 15,
+    }
+
+    public enum NotificationTypes
+    {
+        [Code("PUSH")] Push = 1,
+        [Code("PPC")] PinPukCard = 2,
+    }
+
+    public enum RecipientTypes
+    {
+        [Code("EMAIL")] Email = 1,
+        [Code("PUSH")] Push = 2,
+        [Code("USER")] PscUser = 3,
+        [Code("DEVICE")] PscMobileDevice = 4,
+    }
+
+    /// <summary>
+    /// Product variant of the site (selects the flavour service).
+    /// </summary>
+    public enum Flavours
+    {
+        Normal = 0,
+        DigitalSignature = 1,
+    }
+
+    /// <summary>
+    /// How the API docs show the user-discovery response.
+    /// </summary>
+    public enum DocsUserDiscoveryFormat
+    {
+        Slots = 0,
+        Certificates = 1,
+    }
+
+    /// <summary>
+    /// Result of a relying party's discovery call; sent as its code.
+    /// </summary>
+    public enum DiscoveryStatus
+    {
+        [Code("success")] Success = 1,
+        [Code("not_found")] NotFound = 2,
+    }
+
+    /// <summary>
+    /// Which credential a managed-certificate authentication failure concerns.
+    /// </summary>
+    public enum ManagedCertificateAuthenticationTypes
+    {
+        Pin = 1,
+        Puk = 2,
+        Otp = 3,
+        SmsConfirm = 4,
+    }
+}

@@ -2,7 +2,6 @@ using Grant.Id.Client;
 using Melsano.Commons.BlobStorage;
 using Melsano.Psc.Api;
 using Melsano.Psc.Api.Authorization;
-using Melsano.Psc.Api.EnrollmentIntentions;
 using Melsano.Psc.Api.Subscriptions;
 using Melsano.Psc.Api.Users;
 using Melsano.Psc.Site.Classes;

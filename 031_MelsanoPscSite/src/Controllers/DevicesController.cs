@@ -1,5 +1,4 @@
 using Melsano.Psc.Api.Devices;
-using Melsano.Psc.Api.General;
 using Melsano.Psc.Site.Business;
 using Melsano.Psc.Site.Business.Repositories;
 using Melsano.Psc.Site.Entities;

@@ -1,4 +1,3 @@
-using Melsano.Psc.Api.Files;
 using Melsano.Spa.Engine.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;

@@ -3,7 +3,6 @@ using Melsano.Amplia.Client;
 using Melsano.Amplia.Client.CertificateManagement;
 using Melsano.Commons.Extensions;
 using Melsano.Psc.Api.CertificateIssue;
-using Melsano.Psc.Api.General;
 using Melsano.Psc.Site.Business;
 using Melsano.Psc.Site.Classes;
 using Melsano.Psc.Site.Configuration;
