@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Melsano.Commons.SmsSender.Simulator;
+using Melsano.Commons.SmsSender.SmsToken;
 using Melsano.Commons.SmsSender.Tigo;
 using Melsano.Commons.SmsSender.TotalVoice;
 using Melsano.Commons.SmsSender.Twilio;
@@ -44,6 +45,7 @@ public static class SmsSenderBuilderExtensions
             .AddProviderFactory<ZenviaOptions, ZenviaProviderFactory>(ZenviaProvider.ProviderType)
             .AddProviderFactory<TotalVoiceOptions, TotalVoiceProviderFactory>(TotalVoiceProvider.ProviderType)
             .AddProviderFactory<TigoOptions, TigoProviderFactory>(TigoProvider.ProviderType)
+            .AddProviderFactory<SmsTokenOptions, SmsTokenProviderFactory>(SmsTokenProvider.ProviderType)
             .AddProviderFactory<SimulatorOptions, SimulatorProviderFactory>(SimulatorProvider.ProviderType);
     }
 }

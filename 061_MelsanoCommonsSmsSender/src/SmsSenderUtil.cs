@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http.Headers;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Melsano.Commons.SmsSender;
 
@@ -30,4 +31,32 @@ public static class SmsSenderUtil
     }
 
     public static string FormatToken(SmsTokenMessage message) => message.Token.ToString();
+
+    /// <summary>
+    /// The token placeholder of a template, "{" and one 9 per digit and "}" (e.g. "{999999}"), and its digit
+    /// count; a template without one gives an empty placeholder and 0 digits.
+    /// </summary>
+    public static (string Placeholder, int Digits) ExtractTemplateDetails(string template)
+    {
+        var match = Regex.Match(template ?? string.Empty, @"\{9+\}");
+        return match.Success ? (match.Value, match.Length - 2) : (string.Empty, 0);
+    }
+
+    /// <summary>
+    /// Replaces the first count digits of s, the i-th by replacement(i); e.g. ("999}", i => i &lt; 1 ? "0" : "{9", 2)
+    /// gives "0{99}".
+    /// </summary>
+    public static string ReplaceDigitsWithSequence(string s, Func<int, string> replacement, int count)
+    {
+        var result = new StringBuilder();
+        var replaced = 0;
+        foreach (var c in s)
+        {
+            if (replaced < count && char.IsDigit(c))
+                result.Append(replacement(replaced++));
+            else
+                result.Append(c);
+        }
+        return result.ToString();
+    }
 }

@@ -83,6 +83,20 @@ public class SmsSenderTests
     }
 
     [Fact]
+    public async Task SmsToken_pads_the_template_placeholder_for_a_shorter_token()
+    {
+        using var api = new HttpStandIn(_ => (200, "{\"situacao\":\"OK\",\"id\":\"t-1\"}"));
+        using var sp = SmsSetup.Build(new() { ["SMS:Type"] = "SmsToken", ["SMS:Key"] = "k", ["SMS:Endpoint"] = api.Url });
+        using var scope = sp.CreateScope();
+        var result = await scope.ServiceProvider.GetRequiredService<ISmsSender>().SendTokenAsync(new SmsTokenMessage("+5511987654321", 1234, "Code {999999}", "otp"));
+
+        Assert.Equal("t-1", result.MessageId);
+        var request = JsonDocument.Parse(Assert.Single(api.Requests).Body).RootElement;
+        Assert.Equal("Code 00{9999}", request.GetProperty("template").GetString());
+        Assert.Equal(1234, request.GetProperty("code").GetInt32());
+    }
+
+    [Fact]
     public async Task WhatsApp_provider_sends_the_token_as_a_whatsapp_template()
     {
         var logs = new LogCapture();
