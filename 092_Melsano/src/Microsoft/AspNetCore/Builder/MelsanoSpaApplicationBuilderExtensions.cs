@@ -33,7 +33,7 @@ public static class MelsanoSpaApplicationBuilderExtensions
         step(app, options.BeforeRemoteIpLogEnrichment, options.AfterRemoteIpLogEnrichment, a => a.Use(async (context, next) =>
         {
             var logger = context.RequestServices.GetRequiredService<ILoggerFactory>().CreateLogger("Melsano.Spa.Engine.Requests");
-            using (logger.BeginScope(new Dictionary<string, object?> { ["RemoteIpAddress"] = context.Connection.RemoteIpAddress?.ToString() }))
+            using (logger.BeginScope(new Dictionary<string, object?> { [EngineConstants.LogEnrichmentProperties.RemoteIp] = context.Connection.RemoteIpAddress?.ToString() }))
             {
                 await next(context);
             }
@@ -69,8 +69,8 @@ public static class MelsanoSpaApplicationBuilderExtensions
             var logger = context.RequestServices.GetRequiredService<ILoggerFactory>().CreateLogger("Melsano.Spa.Engine.Requests");
             using (logger.BeginScope(new Dictionary<string, object?>
             {
-                ["AgentId"] = Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.GetAgentId(context.User),
-                ["RequestSubscription"] = context.GetRequestSubscription()?.ToString(),
+                [EngineConstants.LogEnrichmentProperties.AgentId] = Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.GetAgentId(context.User),
+                [EngineConstants.LogEnrichmentProperties.ApplicationKeyId] = Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.GetApplicationKeyId(context.User),
             }))
             {
                 await next(context);

@@ -63,7 +63,7 @@ public class EngineSpaDefaultPageParametersProvider : ISpaDefaultPageParametersP
     public ValueTask<SpaDefaultPageParameters> GetAsync()
     {
         var parameters = new SpaDefaultPageParameters();
-        parameters.Values["DEPLOY_URL"] = bindingsConfig.Value.GetCdnUri(UriKind.Absolute)?.AbsoluteUri ?? "";
+        parameters.Values[EngineConstants.SpaDefaultPageParameterNames.DeployUrl] = bindingsConfig.Value.GetCdnUri(UriKind.Absolute)?.AbsoluteUri ?? "";
         return ValueTask.FromResult(parameters);
     }
 }
