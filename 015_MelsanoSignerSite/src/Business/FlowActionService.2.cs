@@ -20,64 +20,7 @@ namespace Melsano.Signer.Site.Business
 {
     public partial class FlowActionService
     {
-        #region Private Internal Methods
 
-        private void validateResolvedRuleUsersAreDistinct<T>(List<T> actionsToAdd) where T : FlowActionCreateModel
-        {
-            foreach (var row in actionsToAdd)
-            {
-                //import aciton models are not saved with resolved rule users, so we should not validate them
-                if (row is FlowActionImportModel)
-                    continue;
-
-                if (row.RuleUsers != null)
-                {
-                    // Rule users without an Id aren't compared, so any number of them pass. Ids
-                    // [a, b, a] report a, and only the first duplicated Id is reported.
-                    var duplicatedRuleUserId = row.RuleUsers
-                        .Where(ru => ru.Id.HasValue)
-                        .GroupBy(ru => ru.Id.Value)
-                        .FirstOrDefault(g => g.Count() > 1)?.Key;
-
-                    exception.Assert(duplicatedRuleUserId is null, ErrorCodes.DuplicateRuleUsers, () => duplicatedRuleUserId);
-                }
-            }
-        }
-
-        /// <summary>
-        /// Sign rule actions cannot carry AllowTelrivikSignature.
-        /// </summary>
-        private void validateTelrivikNotUsedWithSignRule(List<FlowActionEditModel> flowActionEdit, List<FlowAction> flowActions)
-        {
-            foreach (var edit in flowActionEdit)
-            {
-                if (edit.AllowTelrivikSignature != true) continue;
-                // An edit whose FlowActionId matches no existing action gives null, which is not a
-                // SignRule, so it passes.
-                var existing = flowActions.FirstOrDefault(fa => fa.Id == edit.FlowActionId);
-                exception.Assert(!(existing is SignRule), ErrorCodes.TelrivikNotAllowedWithSignRule, () => edit.FlowActionId);
-            }
-        }
-
-        private void validateNoDuplicateRuleUsers(List<FlowAction> flowActions)
-        {
-            foreach (var signRule in flowActions.OfType<SignRule>())
-            {
-                // Distinct count below total means a repeat: users [u1, u2, u1] give 2 against 3.
-                exception.Assert(
-                    signRule.SignRuleUsers.Select(sru => sru.UserId).Distinct().Count() == signRule.SignRuleUsers.Count,
-                    ErrorCodes.DuplicateRuleUsers, () => signRule.Id);
-            }
-
-            foreach (var approverRule in flowActions.OfType<ApproverRule>())
-            {
-                exception.Assert(
-                    approverRule.ApproverRuleUsers.Select(aru => aru.UserId).Distinct().Count() == approverRule.ApproverRuleUsers.Count,
-                    ErrorCodes.DuplicateRuleUsers, () => approverRule.Id);
-            }
-        }
-
-        #endregion
 
         #region Public Methods
 

@@ -16,6 +16,14 @@ public abstract class AppDbContext
 {
     public AppDbContext(DbContextOptions options) : base(options) { }
 
+    public DbSet<Approver> Approvers { get; set; }
+    public DbSet<ApproverRule> ApproverRules { get; set; }
+    public DbSet<ApproverRuleUser> ApproverRuleUsers { get; set; }
+    public DbSet<Attachment> Attachments { get; set; }
+    public DbSet<BlockedRecipient> BlockedRecipients { get; set; }
+    public DbSet<Certificate> Certificates { get; set; }
+    public DbSet<CertificateUser> CertificateUsers { get; set; }
+    public DbSet<Charge> Charges { get; set; }
     public DbSet<Contact> Contacts { get; set; }
     public DbSet<CloudSignatureSessionBlob> CloudSignatureSessionBlobs { get; set; }
     public DbSet<Creditcard> Creditcards { get; set; }

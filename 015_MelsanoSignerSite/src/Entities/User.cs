@@ -14,7 +14,7 @@ namespace Melsano.Signer.Site.Entities
     /// User account entity. Identifiers are soft-deleted, so every lookup here treats an identifier
     /// with IsDeleted set as absent.
     /// </summary>
-    public class User : Agent, IUser<Subscription, SubscriptionAccess, EntityTypes, Roles, RootRoles>
+    public partial class User : Agent, IUser<Subscription, SubscriptionAccess, EntityTypes, Roles, RootRoles>
     {
         public override AgentTypes Type => AgentTypes.User;
 

@@ -12,7 +12,7 @@ namespace Melsano.Signer.Site.Services;
 /// Failures are recorded as model errors under requestKey. Only EnsureValidImage goes on to call
 /// EnsureValidModel.
 /// </summary>
-public class FileValidatorService
+public partial class FileValidatorService
 {
     private IOptions<AppGeneralConfig> appGeneralConfig;
     private IMimeTypeService mimeTypeService;

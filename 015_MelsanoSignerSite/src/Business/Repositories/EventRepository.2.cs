@@ -16,19 +16,8 @@ using System.Linq.Expressions;
 
 namespace Melsano.Signer.Site.Business.Repositories
 {
-    public class EventRepository
+    public partial class EventRepository
     {
-        private readonly ModelConverter modelConverter;
-        private readonly IOptions<TotalsConfig> totalsConfig;
-        private readonly IStringLocalizer<BusinessService> businessServiceLocalizer;
-        private readonly AppDbContext dbContext;
-        public EventRepository(AppDbContext dbContext, ModelConverter modelConverter, IOptions<TotalsConfig> totalsConfig,IStringLocalizer<BusinessService> businessServiceLocalizer)
-        {
-            this.dbContext = dbContext;
-            this.modelConverter = modelConverter;
-            this.totalsConfig = totalsConfig;
-            this.businessServiceLocalizer = businessServiceLocalizer;
-        }
 
         public async Task<PaginatedSearchResponse<EventModel<EventTypes, EntityTypes>>> SelectByDocumentNameAsync(PaginatedSearchParams parameters, Guid? subscriptionId)
         {
@@ -87,35 +76,6 @@ namespace Melsano.Signer.Site.Business.Repositories
         }
 
         /// <summary>
-        /// The range is half-open: an event at exactly endDateUtc is excluded, so consecutive
-        /// ranges never count one event twice. Query filters are ignored, so events of every
-        /// account are returned.
-        /// </summary>
-        public async Task<List<ConcludedDocumentEventDto>> SelectByConclusionDateAsync(DateTime startDateUtc, DateTime endDateUtc)
-        {
-            return await dbContext.Events
-                .Where(ev =>
-                    ev.DateUtc >= startDateUtc &&
-                    ev.DateUtc < endDateUtc
-                ).IgnoreQueryFilters()
-                .Select(ev => new ConcludedDocumentEventDto
-                {
-                    Id = ev.Id,
-                    AgentId = ev.AgentId,
-                    AgentName = ev.Agent.Name,
-                    EntityId = ev.EntityId,
-                    EntityType = ev.EntityType,
-                    SubscriptionId = ev.SubscriptionId,
-                    SubscriptionName = !string.IsNullOrEmpty(ev.Subscription.Alias) ? ev.Subscription.Alias :
-                        (ev.Subscription.Name ?? string.Format(businessServiceLocalizer["PersonalAccount"].Value, ev.Subscription.Owner.Name)),
-                    Details = ev.Details,
-                    Date = ev.Date,
-                    Type = ev.Type
-                })
-                .AsNoTracking().ToListAsync();
-        }
-
-        /// <summary>
         /// With a search term only events whose EntityId matches a document with a matching name
         /// come back; the term is not matched against any other kind of entity.
         /// </summary>
@@ -140,65 +100,6 @@ namespace Melsano.Signer.Site.Business.Repositories
             }
             
             return await searchEventsByDateRangeAsync(query, startDateUtc, endDateUtc);
-        }
-        
-        private async Task<IEnumerable<EventDto>> searchEventsByTermAndDateRangeAsync(
-            IQueryable<Event<Subscription, Agent, SubscriptionAccess, EventTypes, EntityTypes, Roles, RootRoles>> query, 
-            string searchTerm, 
-            DateTime startDateUtc, 
-            DateTime endDateUtc)
-        {
-            // The inner join drops every event with no matching document row, which keeps only
-            // document events in the result.
-            var items = await query
-                .Where(ev => ev.DateUtc >= startDateUtc && ev.DateUtc < endDateUtc)
-                .Join(dbContext.Documents, ev => ev.EntityId, doc => doc.Id, (ev, doc) => new { ev, doc})
-                .Where(j => j.ev.DateUtc >= startDateUtc && j.ev.DateUtc < endDateUtc && j.doc.Name.Contains(searchTerm))
-                .IgnoreQueryFilters()
-                .Select(j => new EventDto
-                {
-                    Id = j.ev.Id,
-                    AgentId = j.ev.AgentId,
-                    AgentName = j.ev.Agent.Name,
-                    EntityId = j.ev.EntityId,
-                    EntityType = j.ev.EntityType,
-                    SubscriptionId = j.ev.SubscriptionId,
-                    SubscriptionName = !string.IsNullOrEmpty(j.ev.Subscription.Alias) ? j.ev.Subscription.Alias :
-                        (j.ev.Subscription.Name ?? string.Format(businessServiceLocalizer["PersonalAccount"].Value, j.ev.Subscription.Owner.Name)),
-                    Details = j.ev.Details,
-                    Date = j.ev.Date,
-                    Type = j.ev.Type
-                })
-                .AsNoTracking().ToListAsync();
-
-            return items;
-        }
-        
-        private async Task<IEnumerable<EventDto>> searchEventsByDateRangeAsync(
-            IQueryable<Event<Subscription, Agent, SubscriptionAccess, EventTypes, EntityTypes, Roles, RootRoles>> query, 
-            DateTime startDateUtc, 
-            DateTime endDateUtc)
-        {
-            var items = await query
-                .Where(ev => ev.DateUtc >= startDateUtc && ev.DateUtc < endDateUtc)
-                .IgnoreQueryFilters()
-                .Select(ev => new EventDto
-                {
-                    Id = ev.Id,
-                    AgentId = ev.AgentId,
-                    AgentName = ev.Agent.Name,
-                    EntityId = ev.EntityId,
-                    EntityType = ev.EntityType,
-                    SubscriptionId = ev.SubscriptionId,
-                    SubscriptionName = !string.IsNullOrEmpty(ev.Subscription.Alias) ? ev.Subscription.Alias :
-                        (ev.Subscription.Name ?? string.Format(businessServiceLocalizer["PersonalAccount"].Value, ev.Subscription.Owner.Name)),
-                    Details = ev.Details,
-                    Date = ev.Date,
-                    Type = ev.Type
-                })
-                .AsNoTracking().ToListAsync();
-
-            return items;
         }
 
         public IIncludableQueryable<Event<Subscription, Agent, SubscriptionAccess, EventTypes, EntityTypes, Roles, RootRoles>, Agent> GetQueryByDocument(Guid documentId, int? eventId = null)

@@ -25,7 +25,7 @@ namespace Melsano.Signer.Site.Business.Repositories;
 /// <summary>
 /// Audit-event queries and the bulk-delete event insert for the signing service.
 /// </summary>
-public class EventRepository
+public partial class EventRepository
 {
 	private readonly ModelConverter modelConverter;
 	private readonly IOptions<TotalsConfig> totalsConfig;

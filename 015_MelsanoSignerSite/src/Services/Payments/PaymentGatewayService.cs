@@ -6,7 +6,7 @@ using Melsano.Signer.Site.Services.Payments.Settings;
 
 namespace Melsano.Signer.Site.Services.Payments;
 
-public class PaymentGatewayService
+public partial class PaymentGatewayService
 {
     ExceptionBuilder exceptionBuilder;
     private readonly IPaymentGatewaySettingsProvider settingsProvider;
