@@ -1,6 +1,8 @@
 using System;
 using System.Linq;
+using Melsano.Commons.SmsSender.Generic;
 using Melsano.Commons.SmsSender.Simulator;
+using Melsano.Commons.SmsSender.SmsEmpresa;
 using Melsano.Commons.SmsSender.SmsToken;
 using Melsano.Commons.SmsSender.Tigo;
 using Melsano.Commons.SmsSender.TotalVoice;
@@ -45,6 +47,8 @@ public static class SmsSenderBuilderExtensions
             .AddProviderFactory<ZenviaOptions, ZenviaProviderFactory>(ZenviaProvider.ProviderType)
             .AddProviderFactory<TotalVoiceOptions, TotalVoiceProviderFactory>(TotalVoiceProvider.ProviderType)
             .AddProviderFactory<TigoOptions, TigoProviderFactory>(TigoProvider.ProviderType)
+            .AddProviderFactory<SmsEmpresaOptions, SmsEmpresaProviderFactory>(SmsEmpresaProvider.ProviderType)
+            .AddProviderFactory<GenericOptions, GenericProviderFactory>(GenericProvider.ProviderType)
             .AddProviderFactory<SmsTokenOptions, SmsTokenProviderFactory>(SmsTokenProvider.ProviderType)
             .AddProviderFactory<SimulatorOptions, SimulatorProviderFactory>(SimulatorProvider.ProviderType);
     }

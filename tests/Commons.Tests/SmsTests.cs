@@ -83,6 +83,19 @@ public class SmsSenderTests
     }
 
     [Fact]
+    public async Task Generic_posts_to_any_gateway_with_the_configured_authentication()
+    {
+        using var gateway = new HttpStandIn(_ => (200, "{}"));
+        using var sp = SmsSetup.Build(new() { ["SMS:Type"] = "Generic", ["SMS:Endpoint"] = gateway.Url + "sms", ["SMS:AuthType"] = "ApiKey", ["SMS:ApiKey"] = "k-9" });
+        using var scope = sp.CreateScope();
+        await scope.ServiceProvider.GetRequiredService<ISmsSender>().SendAsync("+15555550100", "hi");
+
+        var request = Assert.Single(gateway.Requests);
+        Assert.Equal("k-9", request.Headers["X-Api-Key"]);
+        Assert.Equal("+15555550100", JsonDocument.Parse(request.Body).RootElement.GetProperty("to").GetString());
+    }
+
+    [Fact]
     public async Task SmsToken_pads_the_template_placeholder_for_a_shorter_token()
     {
         using var api = new HttpStandIn(_ => (200, "{\"situacao\":\"OK\",\"id\":\"t-1\"}"));
