@@ -410,7 +410,7 @@ namespace Melsano.Pki
 
 			gen.SetIssuer(aci);
 
-			gen.SetSignature(new AlgorithmIdentifier(_signatureAlg.Oid));
+			gen.SetSignature(new AlgorithmIdentifier(new BcDerObjectIdentifier(_signatureAlg.Oid)));
 			gen.SetSerialNumber(_serialNumber.Value.ToDerInteger());
 
 			gen.SetStartDate(new BcDerGeneralizedTime(_notBefore.Value.UtcDateTime));
@@ -419,13 +419,13 @@ namespace Melsano.Pki
 			// loop through the attributes, adding them to the request
 			foreach (var e in _attributes)
 			{
-				var set = new BcDerSet();
+				var set = new BC.Asn1.Asn1EncodableVector();
 
 				foreach (var raw in e.Value)
 				{
 					set.AddObject(raw.ToAsn1Object());
 				}
-				gen.AddAttribute(new BcAttrX509(new BcDerObjectIdentifier(e.Key), set));
+				gen.AddAttribute(new BcAttrX509(new BcDerObjectIdentifier(e.Key), new BcDerSet(set)));
 			}
 
 			var extGen = new Org.BouncyCastle.Asn1.X509.X509ExtensionsGenerator();
@@ -440,13 +440,13 @@ namespace Melsano.Pki
 
 				if (_crlDistributionPointUri != null)
 				{
-					var seq = new BcDerSequence();
+					var seq = new BC.Asn1.Asn1EncodableVector();
 					var distPoint = new DistributionPoint(
 						new DistributionPointName(new BcX509GeneralNames(new BcGeneralName(BcGeneralName.UniformResourceIdentifier, _crlDistributionPointUri.AbsoluteUri))),
 						null, null);
 					seq.AddObject(distPoint);
 
-					extGen.AddExtension(new BcDerObjectIdentifier(Oids.X509ExtensionCrlDistributionPoints), false, seq);
+					extGen.AddExtension(new BcDerObjectIdentifier(Oids.X509ExtensionCrlDistributionPoints), false, new BcDerSequence(seq));
 				}
 
 				// verifyStartParameters rejects this flag together with a CRL distribution point,
@@ -491,7 +491,7 @@ namespace Melsano.Pki
 			// exists.
 			byte[] signature = _presignature ?? _issuerWithKey.SignData(_signatureAlg, cInfo.GetDerEncoded());
 
-			var bcCert = new BC.Asn1.X509.AttributeCertificate(cInfo, new AlgorithmIdentifier(_signatureAlg.Oid), new BcDerBitString(signature));
+			var bcCert = new BC.Asn1.X509.AttributeCertificate(cInfo, new AlgorithmIdentifier(new BcDerObjectIdentifier(_signatureAlg.Oid)), new BcDerBitString(signature));
 
 			var encoded = bcCert.GetDerEncoded();
 
@@ -511,7 +511,7 @@ namespace Melsano.Pki
 			{
 				// Validation will fail if any of the following conditions are true
 				// - The certificate is not within the validity period (note that the PkiTimeProvider is used)
-				var validationResults = tbsCert.Validate(new CertificateValidationOptions { ValidateIssuer = false, ValidateRevocationStatus = false });
+				var validationResults = tbsCert.Validate(new CertificateValidationOptions((ITrustArbitrator)null) { ValidateIssuer = false, ValidateRevocationStatus = false });
 				if (!validationResults.IsValid)
 				{
 					throw new ValidationException(validationResults);

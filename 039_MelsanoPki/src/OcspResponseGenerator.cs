@@ -345,7 +345,7 @@ namespace Melsano.Pki
             {
                 // return a simple OCSP response (that failed) before anything because this doesn't need any signature at all
                 var responseStatus = new OcspResponseStatus((int)ResponseStatus);
-                var ocspResponse = new OcspResponse(responseStatus, null);
+                var ocspResponse = new BCOcsp.OcspResponse(responseStatus, null);
                 return new BC.Ocsp.OcspResp(ocspResponse).GetEncoded();
             }
 
@@ -384,7 +384,7 @@ namespace Melsano.Pki
 
             // The status here is always Successful, because other statuses returned earlier.
             var responseStatus2 = new OcspResponseStatus((int)ResponseStatus);
-            var ocspResponse2 = new OcspResponse(
+            var ocspResponse2 = new BCOcsp.OcspResponse(
                 responseStatus2,
                 responseBytes
             );

@@ -34,6 +34,14 @@ namespace Melsano.Pki.Asn1 {
 			}
 		}
 
+		public Org.BouncyCastle.Asn1.X509.CertificateList[] GetCrlVals() {
+			return CrlVals == null ? new Org.BouncyCastle.Asn1.X509.CertificateList[0] : CrlVals.Cast<Asn1Encodable>().Select(Org.BouncyCastle.Asn1.X509.CertificateList.GetInstance).ToArray();
+		}
+
+		public Asn1Encodable[] GetOcspVals() {
+			return OcspVals == null ? null : OcspVals.Cast<Asn1Encodable>().ToArray();
+		}
+
 		public static RevocationValuesCades221 GetInstance(object obj) {
 			if (obj is RevocationValuesCades221) {
 				return (RevocationValuesCades221)obj;

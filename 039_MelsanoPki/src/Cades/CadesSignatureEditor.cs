@@ -118,10 +118,7 @@ namespace Melsano.Pki.Cades
 		/// <param name="stream">The stream to write to</param>
 		public void GetSignature(Stream stream)
 		{
-			using (var outStream = new BC.Asn1.DerOutputStream(stream))
-			{
-				this._encodableSignature.ToAsn1Object().Encode(outStream);
-			}
+			this._encodableSignature.ToAsn1Object().EncodeTo(stream, BC.Asn1.Asn1Encodable.Der);
 		}
 
 		/// <summary>
@@ -199,7 +196,7 @@ namespace Melsano.Pki.Cades
 			var si = BC.Asn1.Cms.SignerInfo.GetInstance(contentInfo.SignerInfos[signerIndex]);
 
 			// add the unsigned attributes
-			var unsigned = new BC.Asn1.BerSet();
+			var unsigned = new BC.Asn1.Asn1EncodableVector();
 
 			foreach (BC.Asn1.Asn1Encodable unsignedAttr in si.UnauthenticatedAttributes)
 			{
@@ -239,9 +236,9 @@ namespace Melsano.Pki.Cades
 			// Only the unsigned attributes change. The signed attributes and signature value are
 			// reused, so the signature stays verifiable.
 			var newSi = new BC.Asn1.Cms.SignerInfo(si.SignerID, si.DigestAlgorithm, si.AuthenticatedAttributes,
-				si.DigestEncryptionAlgorithm, si.EncryptedDigest, unsigned);
+				si.DigestEncryptionAlgorithm, si.EncryptedDigest, new BC.Asn1.BerSet(unsigned));
 
-			var siSet = new BC.Asn1.BerSet();
+			var siSet = new BC.Asn1.Asn1EncodableVector();
 			for (int i = 0; i < contentInfo.SignerInfos.Count; i++)
 			{
 				if (i == signerIndex)
@@ -255,7 +252,7 @@ namespace Melsano.Pki.Cades
 			}
 
 			var newSignedData = new BC.Asn1.Cms.SignedData(contentInfo.DigestAlgorithms, contentInfo.EncapContentInfo,
-				contentInfo.Certificates, contentInfo.CRLs, siSet);
+				contentInfo.Certificates, contentInfo.CRLs, new BC.Asn1.BerSet(siSet));
 
 			// update the content info
 			this.updateContentInfo(newSignedData);
@@ -275,11 +272,11 @@ namespace Melsano.Pki.Cades
 
 			var contentInfo = BC.Asn1.Cms.SignedData.GetInstance(this._encodableSignature.Content);
 
-			var noRevocationValuesSis = new BC.Asn1.BerSet();
+			var noRevocationValuesSis = new BC.Asn1.Asn1EncodableVector();
 
 			foreach (BC.Asn1.Asn1Encodable encodable in contentInfo.SignerInfos)
 			{
-				var unsigned = new BC.Asn1.BerSet();
+				var unsigned = new BC.Asn1.Asn1EncodableVector();
 				si = BC.Asn1.Cms.SignerInfo.GetInstance(encodable);
 
 				bool mustRebuildSi = false;
@@ -322,7 +319,7 @@ namespace Melsano.Pki.Cades
 				if (mustRebuildSi)
 				{
 					var newSi = new BC.Asn1.Cms.SignerInfo(si.SignerID, si.DigestAlgorithm, si.AuthenticatedAttributes,
-						si.DigestEncryptionAlgorithm, si.EncryptedDigest, unsigned);
+						si.DigestEncryptionAlgorithm, si.EncryptedDigest, new BC.Asn1.BerSet(unsigned));
 					noRevocationValuesSis.AddObject(newSi.ToAsn1Object());
 				}
 				else
@@ -332,7 +329,7 @@ namespace Melsano.Pki.Cades
 			}
 
 			var newSignedData = new BC.Asn1.Cms.SignedData(contentInfo.DigestAlgorithms, contentInfo.EncapContentInfo,
-				contentInfo.Certificates, contentInfo.CRLs, noRevocationValuesSis);
+				contentInfo.Certificates, contentInfo.CRLs, new BC.Asn1.BerSet(noRevocationValuesSis));
 
 			// update the content info
 			this.updateContentInfo(newSignedData);
@@ -730,11 +727,12 @@ namespace Melsano.Pki.Cades
 			}
 			else
 			{
-				unsigned = encodable.UnauthenticatedAttributes;
+				var merged = new BC.Asn1.Asn1EncodableVector(encodable.UnauthenticatedAttributes.ToArray());
 				foreach (var attribute in attributes)
 				{
-					unsigned.AddObject(attribute);
+					merged.Add(attribute);
 				}
+				unsigned = new BC.Asn1.BerSet(merged);
 			}
 
 			return new BC.Asn1.Cms.SignerInfo(encodable.SignerID, encodable.DigestAlgorithm, encodable.AuthenticatedAttributes,
@@ -753,11 +751,12 @@ namespace Melsano.Pki.Cades
 			}
 			else
 			{
-				unsigned = encodable.UnauthenticatedAttributes;
+				var merged = new BC.Asn1.Asn1EncodableVector(encodable.UnauthenticatedAttributes.ToArray());
 				foreach (var attribute in attributes)
 				{
-					unsigned.AddObject(InternalUtil.ToAsn1Object(attribute));
+					merged.Add(InternalUtil.ToAsn1Object(attribute));
 				}
+				unsigned = new BC.Asn1.BerSet(merged);
 			}
 
 			return new BC.Asn1.Cms.SignerInfo(encodable.SignerID, encodable.DigestAlgorithm, encodable.AuthenticatedAttributes,
@@ -1177,11 +1176,11 @@ namespace Melsano.Pki.Cades
 			
 			// This keeps every unsigned attribute except those about to be regenerated. The new
 			// ones are appended after the preserved ones.
-			var newUnsigned = new BC.Asn1.BerSet(new BC.Asn1.Asn1EncodableVector(
+			var newUnsigned = new BC.Asn1.Asn1EncodableVector(
 				signerInfo.UnsignedAttributes
 				.FindAll((attr) => !attrsToRemove.Any((oid) => oid == attr.AttrType.Id))
 				.ToArray()
-			));
+			);
 
 			// add CAdES-X attributes, just to avoid having to validate them later on.
 			var usedCertificates = validationResults.GetValidatedCertificates()
@@ -1233,7 +1232,7 @@ namespace Melsano.Pki.Cades
 
 			var si = signerInfo.Asn1Encodable;
 			return new BC.Asn1.Cms.SignerInfo(si.SignerID, si.DigestAlgorithm, si.AuthenticatedAttributes,
-				si.DigestEncryptionAlgorithm, si.EncryptedDigest, newUnsigned);
+				si.DigestEncryptionAlgorithm, si.EncryptedDigest, new BC.Asn1.BerSet(newUnsigned));
 		}
 
 		// updates the certificate and revocation references and values of a signerinfo
@@ -1332,14 +1331,14 @@ namespace Melsano.Pki.Cades
 
 			// The old certificate values attribute is dropped and a single merged one is appended
 			// last.
-			var unsigned = new BC.Asn1.BerSet(new BC.Asn1.Asn1EncodableVector(
+			var unsigned = new BC.Asn1.Asn1EncodableVector(
 				signerInfo.UnsignedAttributes.FindAll((attr) => attr.AttrType.Id != Oids.CertificateValuesAttribute).ToArray()
-			));
+			);
 			unsigned.AddObject(CadesEncoding.EncodeCertificateValuesAttribute(certs));
 
 			var si = signerInfo.Asn1Encodable;
 			return new BC.Asn1.Cms.SignerInfo(si.SignerID, si.DigestAlgorithm, si.AuthenticatedAttributes,
-				si.DigestEncryptionAlgorithm, si.EncryptedDigest, unsigned);
+				si.DigestEncryptionAlgorithm, si.EncryptedDigest, new BC.Asn1.BerSet(unsigned));
 		}
 
 		// gets the index of a signer info
@@ -1456,7 +1455,7 @@ namespace Melsano.Pki.Cades
 		{
 			var si = signerInfo.Asn1Encodable;
 
-			var newUnsigned = new BC.Asn1.BerSet();
+			var newUnsigned = new BC.Asn1.Asn1EncodableVector();
 			
 			// Without filters, every unsigned attribute is dropped.
 			if ((attributesToKeep != null && attributesToKeep.Any()) || (attributesToRemove != null && attributesToRemove.Any()))
@@ -1475,7 +1474,7 @@ namespace Melsano.Pki.Cades
 			}
 
 			return new BC.Asn1.Cms.SignerInfo(si.SignerID, si.DigestAlgorithm, si.AuthenticatedAttributes,
-				si.DigestEncryptionAlgorithm, si.EncryptedDigest, newUnsigned);
+				si.DigestEncryptionAlgorithm, si.EncryptedDigest, new BC.Asn1.BerSet(newUnsigned));
 		}
 		#endregion
 		#region Static Methods

@@ -327,31 +327,31 @@ namespace Melsano.Pki.Issuer
 				// COMPANY NAME
 
 				vector.Add(
-					new GeneralName(
-						GeneralName.OtherName,
+					new Org.BouncyCastle.Asn1.X509.GeneralName(
+						Org.BouncyCastle.Asn1.X509.GeneralName.OtherName,
 						createOtherName(Oids.IcpBrasil.SanCertificadoPessoaJuridicaNomeEmpresarial, nomeEmpresarialNormalized)
 					)
 				);
 
 				// CNPJ
 				vector.Add(
-					new GeneralName(
-						GeneralName.OtherName,
+					new Org.BouncyCastle.Asn1.X509.GeneralName(
+						Org.BouncyCastle.Asn1.X509.GeneralName.OtherName,
 						createOtherName(Oids.IcpBrasil.SanCertificadoPessoaJuridicaNumeroCNPJ, cnpjNormalized)))
 						;
 
 				// RESPONSIBLE PERSON NAME
 				vector.Add(
-					new GeneralName(
-						GeneralName.OtherName,
+					new Org.BouncyCastle.Asn1.X509.GeneralName(
+						Org.BouncyCastle.Asn1.X509.GeneralName.OtherName,
 						createOtherName(Oids.IcpBrasil.SanCertificadoPessoaJuridicaNomeResponsavel, nomeResponsavelNormalized)
 					)
 				);
 
 				// BASIC DATA
 				vector.Add(
-					new GeneralName(
-						GeneralName.OtherName,
+					new Org.BouncyCastle.Asn1.X509.GeneralName(
+						Org.BouncyCastle.Asn1.X509.GeneralName.OtherName,
 						createOtherName(Oids.IcpBrasil.SanCertificadoPessoaJuridicaDadosResponsavel, encodeBasicData())
 					)
 				);
@@ -538,24 +538,24 @@ namespace Melsano.Pki.Issuer
 
 				// BASIC DATA
 				vector.Add(
-					new GeneralName(
-						GeneralName.OtherName,
+					new Org.BouncyCastle.Asn1.X509.GeneralName(
+						Org.BouncyCastle.Asn1.X509.GeneralName.OtherName,
 						createOtherName(Oids.IcpBrasil.SanCertificadoPessoaFisicaDadosBasicos, encodeBasicData())
 					)
 				);
 
 				// INSS DATA
 				vector.Add(
-					new GeneralName(
-						GeneralName.OtherName,
+					new Org.BouncyCastle.Asn1.X509.GeneralName(
+						Org.BouncyCastle.Asn1.X509.GeneralName.OtherName,
 						createOtherName(Oids.IcpBrasil.SanCertificadoPessoaFisicaNumeroINSS, encodeINSS())
 					)
 				);
 
 				// VOTING DATA
 				vector.Add(
-					new GeneralName(
-						GeneralName.OtherName,
+					new Org.BouncyCastle.Asn1.X509.GeneralName(
+						Org.BouncyCastle.Asn1.X509.GeneralName.OtherName,
 						createOtherName(Oids.IcpBrasil.SanCertificadoPessoaFisicaDadosEleitorais, encodeVotingData())
 					)
 				);
@@ -564,8 +564,8 @@ namespace Melsano.Pki.Issuer
 				if (!string.IsNullOrEmpty(NomeSocial))
 				{
 					vector.Add(
-						new GeneralName(
-							GeneralName.OtherName,
+						new Org.BouncyCastle.Asn1.X509.GeneralName(
+							Org.BouncyCastle.Asn1.X509.GeneralName.OtherName,
 							createOtherName(Oids.IcpBrasil.SanNomeSocial, nomeSocial)
 						)
 					);
@@ -575,7 +575,7 @@ namespace Melsano.Pki.Issuer
 				if (!string.IsNullOrEmpty(Email))
 				{
 					vector.Add(
-						new GeneralName(GeneralName.Rfc822Name, new DerIA5String(Email))
+						new Org.BouncyCastle.Asn1.X509.GeneralName(Org.BouncyCastle.Asn1.X509.GeneralName.Rfc822Name, new DerIA5String(Email))
 					);
 				}
 
@@ -673,32 +673,32 @@ namespace Melsano.Pki.Issuer
 
 				// BASIC DATA
 				vector.Add(
-					new GeneralName(
-						GeneralName.OtherName,
+					new Org.BouncyCastle.Asn1.X509.GeneralName(
+						Org.BouncyCastle.Asn1.X509.GeneralName.OtherName,
 						createOtherName(Oids.IcpBrasil.SanCertificadoPessoaJuridicaDadosResponsavel, encodeBasicData())
 					)
 				);
 
 				// RESPONSIBLE PERSON NAME
 				vector.Add(
-					new GeneralName(
-						GeneralName.OtherName,
+					new Org.BouncyCastle.Asn1.X509.GeneralName(
+						Org.BouncyCastle.Asn1.X509.GeneralName.OtherName,
 						createOtherName(Oids.IcpBrasil.SanCertificadoPessoaJuridicaNomeResponsavel, nomeResponsavelNormalized)
 					)
 				);
 
 				// CNPJ
 				vector.Add(
-					new GeneralName(
-						GeneralName.OtherName,
+					new Org.BouncyCastle.Asn1.X509.GeneralName(
+						Org.BouncyCastle.Asn1.X509.GeneralName.OtherName,
 						createOtherName(Oids.IcpBrasil.SanCertificadoPessoaJuridicaNumeroCNPJ, cnpjNormalized)
 					)
 				);
 
 				// INSS
 				vector.Add(
-					new GeneralName(
-						GeneralName.OtherName,
+					new Org.BouncyCastle.Asn1.X509.GeneralName(
+						Org.BouncyCastle.Asn1.X509.GeneralName.OtherName,
 						createOtherName(Oids.IcpBrasil.SanCertificadoPessoaJuridicaNumeroINSS, inssNormalized)
 					)
 				);
@@ -707,7 +707,7 @@ namespace Melsano.Pki.Issuer
 				if (!string.IsNullOrEmpty(Email))
 				{
 					vector.Add(
-						new GeneralName(GeneralName.Rfc822Name, new DerIA5String(Email))
+						new Org.BouncyCastle.Asn1.X509.GeneralName(Org.BouncyCastle.Asn1.X509.GeneralName.Rfc822Name, new DerIA5String(Email))
 					);
 				}
 
@@ -768,8 +768,8 @@ namespace Melsano.Pki.Issuer
 				var vector = new Asn1EncodableVector();
 
 				vector.Add(
-					new GeneralName(
-						GeneralName.OtherName,
+					new Org.BouncyCastle.Asn1.X509.GeneralName(
+						Org.BouncyCastle.Asn1.X509.GeneralName.OtherName,
 						createOtherName(Oids.IcpBrasil.SanCertificadoPessoaJuridicaNumeroCNPJ, cnpjNormalized)
 					)
 				);
@@ -777,7 +777,7 @@ namespace Melsano.Pki.Issuer
 				if (!string.IsNullOrEmpty(Email))
 				{
 					vector.Add(
-						new GeneralName(GeneralName.Rfc822Name, new DerIA5String(Email))
+						new Org.BouncyCastle.Asn1.X509.GeneralName(Org.BouncyCastle.Asn1.X509.GeneralName.Rfc822Name, new DerIA5String(Email))
 					);
 				}
 

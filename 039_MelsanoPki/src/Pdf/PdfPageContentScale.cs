@@ -12,7 +12,7 @@ namespace Melsano.Pki.Pdf {
         /// </summary>
         private double? _ResizeScale = null;
         private PadesVisualRectangle _ResizeRectangle = null;
-        private PdfMarkPageOptions _PageOption = null;
+        private PdfMarkPageOptions _PageOption = default;
         private int _PageOptionNumber = 0;
         private PadesHorizontalAlign _HorizontalAlign = PadesHorizontalAlign.Left;
         private PadesVerticalAlign _VerticalAlign = PadesVerticalAlign.Bottom;
