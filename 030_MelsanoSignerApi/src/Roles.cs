@@ -14,5 +14,18 @@ namespace Melsano.Signer.Api
         Manager,
         Basic,
         Operator,
+        // Members the site uses that this version lacked (values appended).
+        Signer = 4,
+        Administrator = Admin,
+        SignerUser = 5,
+        CanManageFolderAccesses = 6,
+        SubscriptionAdministrator = 7,
+        SubscriptionAgent = 8,
+        SubscriptionAdmin = 9,
+        SubscriptionOwner = 10,
+        None = 11,
+        RootFolder = 12,
+        AppBoss = 13
+
     }
 }

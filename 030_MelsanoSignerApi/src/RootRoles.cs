@@ -17,5 +17,8 @@ namespace Melsano.Signer.Api
         BillingAdmin,
         DsrAdmin,
         Monitor,
+        // Members the site uses that this version lacked (values appended).
+        Administrator = Admin
+
     }
 }

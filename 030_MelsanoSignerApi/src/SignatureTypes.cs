@@ -21,5 +21,22 @@ namespace Melsano.Signer.Api
 
         [Code("QFD")]
         Qualified,
+        // Members the site uses that this version lacked (values appended).
+        Manifest = 4,
+        ICPBrasil = 5,
+        Cades = 6,
+        CadesAndPades = 7,
+        ElectronicSignature = 8,
+        DigitalSignature = 9,
+        ICP_BRASIL = 10,
+        CosignedDocument = 11,
+        Approval = 12,
+        OnlyElectronic = 13,
+        OnlyIcp = 14,
+        NotDefined = 15,
+        Undefined = 16,
+        Unknown = 17,
+        CertificateSignature = 18
+
     }
 }
