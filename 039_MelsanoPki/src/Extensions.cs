@@ -29,15 +29,15 @@ namespace Melsano.Pki
 		public static DateTimeOffset ToDateTimeOffset(this Time time)
 		{
 			var asn1Object = time.ToAsn1Object();
-			// A Time holds either UTCTime or GeneralizedTime, so anything that is not DerUtcTime
-			// is cast to DerGeneralizedTime.
-			return asn1Object is DerUtcTime ? ((DerUtcTime)asn1Object).ToDateTimeOffset() : ((DerGeneralizedTime)asn1Object).ToDateTimeOffset();
+			// A Time holds either UTCTime or GeneralizedTime, so anything that is not UTCTime is
+			// GeneralizedTime.
+			return asn1Object is Asn1UtcTime ? ((Asn1UtcTime)asn1Object).ToDateTimeOffset() : ((Asn1GeneralizedTime)asn1Object).ToDateTimeOffset();
 		}
 
 		public static DateTimeOffset ToDateTimeOffset(this BC.Asn1.Cms.Time time)
 		{
 			var asn1Object = time.ToAsn1Object();
-			return asn1Object is DerUtcTime ? ((DerUtcTime)asn1Object).ToDateTimeOffset() : ((DerGeneralizedTime)asn1Object).ToDateTimeOffset();
+			return asn1Object is Asn1UtcTime ? ((Asn1UtcTime)asn1Object).ToDateTimeOffset() : ((Asn1GeneralizedTime)asn1Object).ToDateTimeOffset();
 		}
 
 		public static DateTimeOffset ToDateTimeOffset(this Asn1GeneralizedTime time)

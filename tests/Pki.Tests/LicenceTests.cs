@@ -30,3 +30,25 @@ public class LicenceTests
         Assert.ThrowsAny<Exception>(() => PkiConfig.LoadRestrictedLicense("Melsano TELRETO", new byte[] { 9, 9, 9 }, true));
     }
 }
+
+/// <summary>
+/// The signing and issuing jobs check the licence before anything else.
+/// </summary>
+public class SignerLicenceTests
+{
+    public static TheoryData<string> Jobs => new() { "CAdES signer", "XML signer", "CRL generator", "CSR generator" };
+
+    [Theory]
+    [MemberData(nameof(Jobs))]
+    public void JobStopsAtLicenceCheck(string job)
+    {
+        Action start = job switch
+        {
+            "CAdES signer" => () => new Melsano.Pki.Cades.CadesSigner(),
+            "XML signer" => () => new Melsano.Pki.Xml.FullXmlSigner(),
+            "CRL generator" => () => new CrlGenerator(),
+            _ => () => new CsrGenerator().GenerateCsr(),
+        };
+        Assert.Throws<LicenseException>(start);
+    }
+}
