@@ -2,7 +2,9 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Melsano.Commons.SecurityHeaders;
 using Melsano.Commons.SecurityHeaders.Configuration;
 
 namespace Commons.Tests;
@@ -12,11 +14,13 @@ public class SecurityHeadersTests
     /// <summary>
     /// A site with the strict default set plus a script nonce, and a named "Embeddable" set chosen per request.
     /// </summary>
-    private static async Task<TestServer> startAsync()
+    private static async Task<TestServer> startAsync(Dictionary<string, string?>? settings = null)
     {
         var builder = WebApplication.CreateBuilder();
         builder.WebHost.UseTestServer();
-        builder.Services.AddSecurityHeaders(o => { o.Strict(); o.Csp.ScriptSrc.Self().WithNonce(); });
+        builder.Configuration.AddInMemoryCollection(settings ?? new());
+        builder.Services.AddSecurityHeaders(o => { o.Strict(); o.Csp.ScriptSrc.Self().WithNonce(); })
+            .PostConfigure(builder.Configuration.GetSection("SecurityHeaders"));
         builder.Services.Configure<HeaderPolicySetOptions>("Embeddable", o => o.XFrameOptions.SameOrigin());
         var app = builder.Build();
         app.UseSecurityHeaders();
@@ -49,5 +53,20 @@ public class SecurityHeadersTests
 
         Assert.Equal("SAMEORIGIN", response.Headers.GetValues("X-Frame-Options").Single());
         Assert.False(response.Headers.Contains("Content-Security-Policy"));
+    }
+
+    [Fact]
+    public async Task Settings_add_to_the_policy_set_built_in_code()
+    {
+        using var server = await startAsync(new()
+        {
+            ["SecurityHeaders:Default:Csp:AddScriptSrc"] = "https://cdn.example, https://static.example",
+            ["SecurityHeaders:Default:ReferrerPolicy"] = "same-origin",
+        });
+        var response = await server.CreateClient().GetAsync("/");
+        var nonce = await response.Content.ReadAsStringAsync();
+
+        Assert.Contains($"script-src 'self' 'nonce-{nonce}' https://cdn.example https://static.example", response.Headers.GetValues("Content-Security-Policy").Single());
+        Assert.Equal("same-origin", response.Headers.GetValues("Referrer-Policy").Single());
     }
 }
