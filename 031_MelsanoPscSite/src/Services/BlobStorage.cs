@@ -147,7 +147,7 @@ namespace Melsano.Psc.Site.Services
             return this.provider.CompleteSegmentedUploadAsync(ticket, segmentIds);
         }
 
-        public Task<(string BlobName, string ContainerSasUri)> GetSegmentedUploadInfoAsync(string ticket)
+        public Task<(string folder, string blobName)> GetSegmentedUploadInfoAsync(string ticket)
         {
             return this.provider.GetSegmentedUploadInfoAsync(ticket);
         }
@@ -179,7 +179,7 @@ namespace Melsano.Psc.Site.Services
         /// </summary>
         public static async Task<T> GetJsonIfExistsAsync<T>(this BlobStorage blobStorage, BlobStorageFolders folder, Guid id)
         {
-            var bytes = await blobStorage.GetIfExistsAsync(folder, id);
+            var bytes = await blobStorage.GetIfExistsAsync(folder, id.ToString());
             // A missing blob yields default(T): null for reference types and the zero value for
             // structs. A stored JSON "null" gives the same result, so the two cases look alike.
             if (bytes == null)
