@@ -19,7 +19,7 @@ namespace Melsano.Signer.Site
     /// Startup wires the request pipeline. AppInitializer schedules jobs and checks the PKI
     /// licence.
     /// </summary>
-    public class Startup
+    public partial class Startup
     {
         public Startup(IConfiguration configuration)
         {

@@ -1,0 +1,151 @@
+using System.Reflection;
+using Melsano.PgccService;
+using Melsano.Signer.Api;
+using Melsano.Signer.Api.Authorization;
+using Melsano.Signer.Api.Subscriptions;
+using Melsano.Signer.Api.Users;
+using Melsano.Signer.Integrations.Telrivik.LocalProxy;
+using Melsano.Signer.Site.Authentication;
+using Melsano.Signer.Site.Business;
+using Melsano.Signer.Site.Business.Repositories;
+using Melsano.Signer.Site.Classes;
+using Melsano.Signer.Site.Commands;
+using Melsano.Signer.Site.Configuration;
+using Melsano.Signer.Site.Entities;
+using Melsano.Signer.Site.Jobs;
+using Melsano.Signer.Site.ParentIntegration;
+using Melsano.Signer.Site.Services;
+using Melsano.Signer.Site.Services.DocumentAccessValidationHandlers;
+using Melsano.Signer.Site.Services.Integrations.Telrivik;
+using Melsano.Spa.Engine;
+using Melsano.Spa.Engine.DataStorage;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Melsano.Signer.Site
+{
+    public partial class Startup
+    {
+        /// <summary>
+        /// Registers the engine (database from General:DatabaseProvider / ConnectionStrings, Hangfire,
+        /// authentication, blob storage, e-mail) with the site's types, then the site's settings,
+        /// services, jobs and command-line tools.
+        /// </summary>
+        public void ConfigureServices(IServiceCollection services)
+        {
+            services.AddMelsanoSpa<
+                BusinessService, EntitiesRepository, AppDbContext, RoleAuthorizationService, SubscriptionMapper,
+                SubscriptionCache, MailFormatter, ModelConverter, ParentIntegrationHelper, PostAuthenticationMiddleware,
+                Subscription, Agent, User, Application, SubscriptionAccess, ApplicationKey,
+                SubscriptionData, SubscriptionModel, UserData, UserModel, AuthorizationData, RootAuthorizationData,
+                SubscriptionAccessModel, SubscriptionAccessDetailedModel, EventTypes, EntityTypes, ErrorCodes,
+                Roles, RootRoles, Permissions, BlobStorageFolders>(
+                    Configuration, configureSpaOptions, dataStorageSetupAction: configureDataStorage)
+                .AddInitializer<AppInitializer>();
+
+            services.AddRateLimiter(configureRateLimiter);
+            services.AddCustomDataProtection(Configuration);
+
+            services.Configure<AccessControlConfig>(Configuration.GetSection("AccessControl"));
+            services.Configure<AdvancedSearchConfig>(Configuration.GetSection("AdvancedSearch"));
+            services.Configure<AmpliaConfig>(Configuration.GetSection("Amplia"));
+            services.Configure<AppEmailConfig>(Configuration.GetSection("Email"));
+            services.Configure<AppGeneralConfig>(Configuration.GetSection("General"));
+            services.Configure<AppScannerConfig>(Configuration.GetSection("Scanner"));
+            services.Configure<AuthenticatorConfig>(Configuration.GetSection("Authenticator"));
+            services.Configure<BatchesConfig>(Configuration.GetSection("Batches"));
+            services.Configure<BillingConfig>(Configuration.GetSection("Billing"));
+            services.Configure<BusinessHoursConfig>(Configuration.GetSection("BusinessHours"));
+            services.Configure<CentralizedLinkConfig>(Configuration.GetSection("CentralizedLink"));
+            services.Configure<ClickwrapConsentConfig>(Configuration.GetSection("ClickwrapConsent"));
+            services.Configure<CloudSignatureSessionConfig>(Configuration.GetSection("CloudSignatureSession"));
+            services.Configure<ContactConfig>(Configuration.GetSection("Contact"));
+            services.Configure<CscConfig>(Configuration.GetSection("Csc"));
+            services.Configure<CustomResourcesConfig>(Configuration.GetSection("CustomResources"));
+            services.Configure<DatavalidConfig>(Configuration.GetSection("Datavalid"));
+            services.Configure<DigitalSignatureConfig>(Configuration.GetSection("DigitalSignature"));
+            services.Configure<DocumentAccessValidationConfig>(Configuration.GetSection("DocumentAccessValidation"));
+            services.Configure<DocumentDownloadConfig>(Configuration.GetSection("DocumentDownload"));
+            services.Configure<DocumentTypesConfig>(Configuration.GetSection("DocumentTypes"));
+            services.Configure<ElectronicSignatureAuthenticationCodeConfig>(Configuration.GetSection("ElectronicSignatureAuthenticationCode"));
+            services.Configure<ElectronicSignatureConfig>(Configuration.GetSection("ElectronicSignature"));
+            services.Configure<ElectronicSignaturePixAuthenticationConfig>(Configuration.GetSection("ElectronicSignaturePixAuthentication"));
+            services.Configure<EnvelopesConfig>(Configuration.GetSection("Envelopes"));
+            services.Configure<FaceTecConfig>(Configuration.GetSection("FaceTec"));
+            services.Configure<GoogleTagManagerConfig>(Configuration.GetSection("GoogleTagManager"));
+            services.Configure<GraphConfig>(Configuration.GetSection("Graph"));
+            services.Configure<HealthDocumentConfig>(Configuration.GetSection("HealthDocument"));
+            services.Configure<HomologationWatermarkConfig>(Configuration.GetSection("HomologationWatermark"));
+            services.Configure<HsmConfig>(Configuration.GetSection("Hsm"));
+            services.Configure<IdentifierScopeConfig>(Configuration.GetSection("IdentifierScope"));
+            services.Configure<InstanceSignatureCertificateConfig>(Configuration.GetSection("InstanceSignatureCertificate"));
+            services.Configure<InvoiceReceiptConfig>(Configuration.GetSection("InvoiceReceipt"));
+            services.Configure<IuguConfig>(Configuration.GetSection("Iugu"));
+            services.Configure<LegalConfig>(Configuration.GetSection("Legal"));
+            services.Configure<NFEioConfig>(Configuration.GetSection("NFEio"));
+            services.Configure<NotarizeConfig>(Configuration.GetSection("Notarize"));
+            services.Configure<NotificationProvidersConfig>(Configuration.GetSection("NotificationProviders"));
+            services.Configure<PaymentGatewayConfig>(Configuration.GetSection("PaymentGateway"));
+            services.Configure<PdfConfig>(Configuration.GetSection("Pdf"));
+            services.Configure<PrinterFriendlyConfig>(Configuration.GetSection("PrinterFriendly"));
+            services.Configure<PushNotificationConfig>(Configuration.GetSection("PushNotification"));
+            services.Configure<ReminderConfig>(Configuration.GetSection("Reminder"));
+            services.Configure<SocialNameConfig>(Configuration.GetSection("SocialName"));
+            services.Configure<TelrivikConfig>(Configuration.GetSection("Telrivik"));
+            services.Configure<TimestamperConfig>(Configuration.GetSection("Timestamper"));
+            services.Configure<TotalsConfig>(Configuration.GetSection("Totals"));
+            services.Configure<TrustServicesConfig>(Configuration.GetSection("TrustServices"));
+            services.Configure<ValidationStampConfig>(Configuration.GetSection("ValidationStamp"));
+            services.Configure<ValidationWarmupConfig>(Configuration.GetSection("ValidationWarmup"));
+            services.Configure<VisualRepresentationConfig>(Configuration.GetSection("VisualRepresentation"));
+            services.Configure<WhatsappConfig>(Configuration.GetSection("Whatsapp"));
+            services.Configure<ZoomConfig>(Configuration.GetSection("Zoom"));
+
+            services.AddTelrivikLocalProxy<TelrivikDataProtector, TelrivikDataStorage>(Configuration.GetSection("Telrivik"));
+            services.AddPgccService().Configure(Configuration.GetSection("Pgcc")).AddStandardProviders();
+            services.AddDocumentAccessValidationHandlers();
+            services.AddHttpClient();
+            addSiteServices(services);
+            services.AddJobs();
+
+            services.AddCommandLineTool()
+                .AddCommand<ReprotectTicketsCommand>()
+                .AddCommand<EncryptDataProtectionKeysCommand>();
+        }
+
+        /// <summary>
+        /// SQL Server as the site's migrations are written, and PostgreSQL; the engine picks one from
+        /// General:DatabaseProvider (or the connection string's provider name).
+        /// </summary>
+        private void configureDataStorage(DataStorageBuilder<AppDbContext> builder)
+        {
+            builder.AddProvider(new SqlServerDatabaseProvider<AppDbContext, SqlServerDbContext>(Configuration), isDefault: true);
+            builder.AddProvider(new PostgresDatabaseProvider<AppDbContext, PostgresDbContext>());
+        }
+
+        private static readonly string[] serviceSuffixes =
+            ["Service", "Repository", "Provider", "Helper", "Formatter", "Converter", "Cache", "Mapper", "Factory", "Store", "Protector", "Storage", "Manager"];
+
+        /// <summary>
+        /// The site's services, repositories and helpers (one per request), each also under the
+        /// site interface named after it (IFooService for FooService) when it has one.
+        /// </summary>
+        private static void addSiteServices(IServiceCollection services)
+        {
+            var types = typeof(Startup).Assembly.GetTypes()
+                .Where(t => t.IsClass && !t.IsAbstract && !t.IsGenericTypeDefinition && !t.IsNested
+                    && t.Namespace?.StartsWith("Melsano.Signer.Site.") == true
+                    && serviceSuffixes.Any(s => t.Name.EndsWith(s))
+                    && t.GetConstructors().Length > 0
+                    && !services.Any(d => d.ServiceType == t));
+            foreach (var type in types)
+            {
+                services.AddScoped(type);
+                var contract = type.GetInterface("I" + type.Name);
+                if (contract != null && contract.Namespace?.StartsWith("Melsano.Signer.Site") == true)
+                {
+                    services.AddScoped(contract, sp => sp.GetRequiredService(type));
+                }
+            }
+        }
+    }
+}
