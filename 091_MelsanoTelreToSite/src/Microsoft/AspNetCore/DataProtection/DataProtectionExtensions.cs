@@ -84,9 +84,9 @@ public static class DataProtectorExtensions
         }
         catch (System.Security.Cryptography.CryptographicException ex)
         {
-            // Any tampered, expired or foreign payload surfaces as an API error, GENERIC_BAD_STATE
+            // Any tampered, expired or foreign payload surfaces as an API error, BadState
             // unless the caller chooses another code.
-            throw new ApiException(errorCode ?? ErrorCodesV2.GENERIC_BAD_STATE, "Bad state", ex);
+            throw new ApiException(errorCode ?? ErrorCodesV2.BadState, "Bad state", ex);
         }
     }
 }
