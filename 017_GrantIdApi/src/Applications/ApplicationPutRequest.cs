@@ -1,0 +1,7 @@
+namespace Grant.Id.Api.Applications
+{
+    public class ApplicationPutRequest
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace Grant.Id.Api.Models
+{
+    public class IntrospectionResponse
+    {
+        public bool IsActive { get; set; }
+    }
+}

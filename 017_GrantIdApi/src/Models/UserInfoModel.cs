@@ -1,0 +1,9 @@
+namespace Grant.Id.Api.Models
+{
+    public class UserInfoModel
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
+        public string Email { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Grant.Id.Api.Scopes
+{
+    public class IdentityScopePostRequest
+    {
+
+    }
+}

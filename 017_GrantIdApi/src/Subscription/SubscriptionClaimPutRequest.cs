@@ -1,0 +1,7 @@
+namespace Grant.Id.Api.Subscription
+{
+    public class SubscriptionClaimPutRequest
+    {
+
+    }
+}

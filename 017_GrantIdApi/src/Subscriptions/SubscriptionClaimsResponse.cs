@@ -1,0 +1,7 @@
+namespace Grant.Id.Api.Subscriptions
+{
+    public class SubscriptionClaimsResponse
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace Grant.Id.Api.Users
+{
+    public class UserEmailFactorVerificationRequest
+    {
+
+    }
+}
