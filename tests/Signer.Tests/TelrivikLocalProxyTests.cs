@@ -5,6 +5,7 @@ using Melsano.Signer.Integrations.Telrivik.Abstractions;
 using Melsano.Signer.Integrations.Telrivik.Abstractions.DTOs;
 using Melsano.Signer.Integrations.Telrivik.LocalProxy;
 using Melsano.Signer.Integrations.Telrivik.LocalProxy.Infrastructure;
+using Melsano.Signer.Site.Services.Integrations.Telrivik;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.AspNetCore.TestHost;
@@ -16,19 +17,12 @@ using Xunit;
 namespace Signer.Tests;
 
 /// <summary>
-/// The Telrivik local proxy (021) as the site joins it: AddTelrivikLocalProxy with a data
-/// protector and a storage, and the provider's three callbacks over HTTP.
+/// The Telrivik local proxy (021) as the site joins it: AddTelrivikLocalProxy with the site's
+/// TelrivikDataProtector and a storage, and the provider's three callbacks over HTTP.
 /// </summary>
 public class TelrivikLocalProxyTests : IAsyncLifetime
 {
-    // Same shape as the site's TelrivikDataProtector (purpose "Telrivik").
-    public class Protector(IDataProtectionProvider dpp) : ITelrivikDataProtector
-    {
-        private readonly IDataProtector dp = dpp.CreateProtector("Telrivik");
-        public Task<string> ProtectAsync(string data) => Task.FromResult(dp.Protect(data));
-        public Task<string> UnprotectAsync(string protectedData) => Task.FromResult(dp.Unprotect(protectedData));
-    }
-
+    // Stands in for the site's TelrivikDataStorage (blob folder Telrivik), whose blob storage is not in the build yet.
     public class MemoryStorage : ITelrivikDataStorage
     {
         public static readonly Dictionary<string, byte[]> Items = new();
@@ -52,7 +46,7 @@ public class TelrivikLocalProxyTests : IAsyncLifetime
         });
         builder.Services.AddDataProtection().UseEphemeralDataProtectionProvider();
         builder.Services.AddControllers().AddNewtonsoftJson();
-        builder.Services.AddTelrivikLocalProxy<Protector, MemoryStorage>(builder.Configuration.GetSection("Telrivik"));
+        builder.Services.AddTelrivikLocalProxy<TelrivikDataProtector, MemoryStorage>(builder.Configuration.GetSection("Telrivik"));
         app = builder.Build();
         app.MapControllers();
         await app.StartAsync();
