@@ -6,7 +6,10 @@ namespace Melsano.Spa.Api
         /// Success is 1, so a default of 0 matches neither result.
         /// </summary>
         Success = 1,
-        InvalidPassword
+        InvalidPassword,
+
+        // The engine's name for a refused login.
+        Failed = InvalidPassword,
     }
 
 }

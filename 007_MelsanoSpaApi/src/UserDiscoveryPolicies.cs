@@ -8,5 +8,9 @@ namespace Melsano.Spa.Api
         None = 1,
 
         RestrictSubscription,
+
+        // The engine's names: users of any subscription can be found, or only those of the request's subscription.
+        AnySubscription = None,
+        SameSubscription = RestrictSubscription,
     }
 }

@@ -9,5 +9,11 @@ namespace Melsano.Spa.Api.Authorization
         /// </summary>
         public IEnumerable<TRootRoles> Roles { get; set; }
         public string GrantAppId { get; set; }
+
+        /// <summary>
+        /// The engine's name for <see cref="Roles"/>.
+        /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
+        public IEnumerable<TRootRoles> RootRoles { get => Roles; set => Roles = value; }
     }
 }

@@ -7,5 +7,9 @@ namespace Melsano.Spa.Api.Invites
     {
         InternalServerError,
         EmailDisabled,
+
+        // The engine's names for the same reasons.
+        EmailSendingDisabled = EmailDisabled,
+        ErrorSendingEmail = InternalServerError,
     }
 }

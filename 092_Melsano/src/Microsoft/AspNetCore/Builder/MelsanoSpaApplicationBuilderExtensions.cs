@@ -2,6 +2,7 @@ using AspNetCoreRateLimit;
 using Hangfire;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Authorization;
+using Melsano.Spa.Engine.Classes;
 using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine.Services;
 using Microsoft.Extensions.Options;

@@ -41,7 +41,7 @@ public class GeneralConfig
     public int MaxFilenameSize { get; set; } = 255;
     public double SegmentedUploadThresholdMB { get; set; } = 10;
     public string? Theme { get; set; }
-    public UserDiscoveryPolicies UserDiscoveryPolicy { get; set; }
+    public UserDiscoveryPolicies UserDiscoveryPolicy { get; set; } = UserDiscoveryPolicies.SameSubscription;
 
     public Uri GetSiteUri() => new Uri(SiteUrl ?? throw new InvalidOperationException("The setting General:SiteUrl is not set"));
 

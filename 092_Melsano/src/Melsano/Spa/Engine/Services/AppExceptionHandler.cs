@@ -14,11 +14,6 @@ using System.Threading.Tasks;
 
 namespace Melsano.Spa.Engine.Services
 {
-    public interface IAppExceptionHandler
-    {
-        Task HandleAsync(HttpContext context);
-    }
-
     internal class AppExceptionHandler<TErrorCodes> : IAppExceptionHandler
     {
         private readonly ILogger<AppExceptionHandler<TErrorCodes>> logger;
