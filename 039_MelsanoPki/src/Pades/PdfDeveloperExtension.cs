@@ -13,25 +13,25 @@ namespace Melsano.Pki.Pades {
 			PdfName t8BaseVersion;
 			switch (baseVersion) {
 				case PdfBaseVersions.V12:
-					t8BaseVersion = PdfWriter.PDF_VERSION_1_2;
+					t8BaseVersion = PdfWriter.PdfVersion12;
 					break;
 				case PdfBaseVersions.V13:
-					t8BaseVersion = PdfWriter.PDF_VERSION_1_3;
+					t8BaseVersion = PdfWriter.PdfVersion13;
 					break;
 				case PdfBaseVersions.V14:
-					t8BaseVersion = PdfWriter.PDF_VERSION_1_4;
+					t8BaseVersion = PdfWriter.PdfVersion14;
 					break;
 				case PdfBaseVersions.V15:
-					t8BaseVersion = PdfWriter.PDF_VERSION_1_5;
+					t8BaseVersion = PdfWriter.PdfVersion15;
 					break;
 				case PdfBaseVersions.V16:
-					t8BaseVersion = PdfWriter.PDF_VERSION_1_6;
+					t8BaseVersion = PdfWriter.PdfVersion16;
 					break;
 				case PdfBaseVersions.V17:
-					t8BaseVersion = PdfWriter.PDF_VERSION_1_7;
+					t8BaseVersion = PdfWriter.PdfVersion17;
 					break;
 				default:
-					t8BaseVersion = PdfWriter.PDF_VERSION_1_7;
+					t8BaseVersion = PdfWriter.PdfVersion17;
 					break;
 			}
 			this.T8Extension = new iTextSharp.text.pdf.PdfDeveloperExtension(
@@ -50,12 +50,12 @@ namespace Melsano.Pki.Pades {
 		/// </summary>
 		internal static PdfDeveloperExtension EsicLevel2 = new PdfDeveloperExtension {
 			T8Extension = new iTextSharp.text.pdf.PdfDeveloperExtension(
-				ZPdfName.ESIC, PdfWriter.PDF_VERSION_1_7, 2),
+				ZPdfName.ESIC, PdfWriter.PdfVersion17, 2),
 		};
 
 		internal static PdfDeveloperExtension PbadLevel1 = new PdfDeveloperExtension {
 			T8Extension = new iTextSharp.text.pdf.PdfDeveloperExtension(
-				new PdfName("ETSI.ADRB"), PdfWriter.PDF_VERSION_1_7, 1),
+				new PdfName("ETSI.ADRB"), PdfWriter.PdfVersion17, 1),
 		};
 	}
 }

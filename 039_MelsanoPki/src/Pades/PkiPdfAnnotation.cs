@@ -21,7 +21,7 @@ namespace Melsano.Pki.Pades
 
 			try
 			{
-				PdfName pdfName = annotation.GetAsName(PdfName.SUBTYPE);
+				PdfName pdfName = annotation.GetAsName(PdfName.Subtype);
 				// The name's string form carries a leading slash, which is trimmed so it can be
 				// matched to an enum member name.
 				var typeName = pdfName != null ? pdfName.ToString().Trim('/') : null;
@@ -46,7 +46,7 @@ namespace Melsano.Pki.Pades
 
 			// True only when FT is present and is the name Sig; FT of another type makes the
 			// lookup null and counts as false.
-			SetIsSignature(annotation.Contains(PdfName.FT) && (annotation.GetAsName(PdfName.FT)?.Equals(PdfName.SIG) ?? false));
+			SetIsSignature(annotation.Contains(PdfName.Ft) && (annotation.GetAsName(PdfName.Ft)?.Equals(PdfName.Sig) ?? false));
 			if (IsSignature)
 			{
 				// The field name stays null when T is missing or is not a string.

@@ -29,7 +29,7 @@ namespace Melsano.Pki.Pades
 			{
 				// Direct objects in the array are skipped; only indirect references are kept, in
 				// their array order.
-				var reference = arrayItem as PRIndirectReference;
+				var reference = arrayItem as PrIndirectReference;
 				if (reference == null)
 					continue;
 

@@ -18,7 +18,7 @@ namespace Melsano.Pki.Pades
 		internal PkiPdfPage(PdfDictionary pdfPage) : base(pdfPage)
 		{
 			// A page without Annots leaves both annotation properties null.
-			PdfObject annotObj = pdfPage.Get(PdfName.ANNOTS);
+			PdfObject annotObj = pdfPage.Get(PdfName.Annots);
 			if (annotObj == null)
 			{
 				return;
@@ -26,7 +26,7 @@ namespace Melsano.Pki.Pades
 
 			// Annots given as an indirect reference only records that reference; the array it
 			// points to is not read here, so AnnotationsRef stays null.
-			var indirectRef = annotObj as PRIndirectReference;
+			var indirectRef = annotObj as PrIndirectReference;
 			if (indirectRef != null)
 			{
 				AnnotationsIndirectRef = new PkiPdfObjectReference(indirectRef.Number, indirectRef.Generation);

@@ -20,7 +20,7 @@ namespace Melsano.Pki.Pades
 		{
 			// A node with a missing Kids entry, or a Kids entry that is not an array, leaves Pages
 			// null.
-			PdfArray kids = pdfPages.GetAsArray(PdfName.KIDS);
+			PdfArray kids = pdfPages.GetAsArray(PdfName.Kids);
 			if (kids == null)
 			{
 				return;

@@ -523,7 +523,7 @@ namespace Melsano.Pki.Pades.Valdeza
             var result = new List<BufferSegment>();
             try
             {
-                var byteRangeArray = (PdfArray)PdfReader.GetPdfObject(dictionary.Get(PdfName.BYTERANGE));
+                var byteRangeArray = (PdfArray)PdfReader.GetPdfObject(dictionary.Get(PdfName.Byterange));
                 if (byteRangeArray == null || byteRangeArray.Size <= 0)
                 {
                     throw new InvalidOperationException(TXT("65eefba0e76a") + signatureName);
@@ -725,7 +725,7 @@ namespace Melsano.Pki.Pades.Valdeza
         {
             if (value is PdfDictionary dictionary)
             {
-                var typeKeys = new PdfName[] { PdfName.TYPE, PdfName.SUBTYPE };
+                var typeKeys = new PdfName[] { PdfName.TYPE, PdfName.Subtype };
                 strWriter.WriteLine(string.Format(TXT("bcdb8a5e399b"), dictionary));
                 foreach (PdfName key in typeKeys)
                 {
@@ -810,7 +810,7 @@ namespace Melsano.Pki.Pades.Valdeza
                     var item = reader.AcroFields.GetFieldItem(signatureName);
                     for (int j = 0; j < item.Size; j++)
                     {
-                        var rectangle = item.GetWidget(j).GetAsArray(PdfName.RECT);
+                        var rectangle = item.GetWidget(j).GetAsArray(PdfName.Rect);
                         if (rectangle == null) continue;
                         result.Add(new VisualRepresentationItem
                         {
@@ -847,7 +847,7 @@ namespace Melsano.Pki.Pades.Valdeza
                 var item = reader.AcroFields.GetFieldItem(signatureName);
                 for (int i = 0; i < item.Size; i++)
                 {
-                    var rectangle = item.GetWidget(i).GetAsArray(PdfName.RECT);
+                    var rectangle = item.GetWidget(i).GetAsArray(PdfName.Rect);
                     if (rectangle == null) continue;
                     var pageNumber = item.GetPage(i);
 
@@ -878,11 +878,11 @@ namespace Melsano.Pki.Pades.Valdeza
             // Retorna a referência da imagem (bitmap ou WMF) que compõe a representação visual da assinatura (aspecto N).
             try
             {
-                var objNFrmN2 = dict.GetAsDict(PdfName.DR)?.GetAsDict(PdfName.XOBJECT)?.GetAsIndirectObject(PdfName.FRM);
+                var objNFrmN2 = dict.GetAsDict(PdfName.Dr)?.GetAsDict(PdfName.Xobject)?.GetAsIndirectObject(PdfName.Frm);
                 // A number of -1 stands for a missing link and is expected to yield null from
                 // GetPdfObject, which ends the chain.
-                var objN2 = (reader.GetPdfObject(objNFrmN2?.Number ?? -1) as PdfDictionary)?.GetAsDict(PdfName.RESOURCES)?.GetAsDict(PdfName.XOBJECT)?.GetAsIndirectObject(PdfName.N2);
-                var objN1 = (reader.GetPdfObject(objN2?.Number ?? -1) as PdfDictionary)?.GetAsDict(PdfName.RESOURCES)?.GetAsDict(PdfName.XOBJECT);
+                var objN2 = (reader.GetPdfObject(objNFrmN2?.Number ?? -1) as PdfDictionary)?.GetAsDict(PdfName.Resources)?.GetAsDict(PdfName.Xobject)?.GetAsIndirectObject(PdfName.N2);
+                var objN1 = (reader.GetPdfObject(objN2?.Number ?? -1) as PdfDictionary)?.GetAsDict(PdfName.Resources)?.GetAsDict(PdfName.Xobject);
                 if (objN1 != null && objN1.Keys.Count > 0)
                 {
                     foreach (DictionaryEntry objPair in objN1)
@@ -890,8 +890,8 @@ namespace Melsano.Pki.Pades.Valdeza
                         var keyName = objPair.Key as PdfName;
                         var value = objN1.GetAsIndirectObject(keyName);
                         var stream = reader.GetPdfObject(value?.Number ?? -1) as PdfDictionary;
-                        var subtype = stream?.Get(PdfName.SUBTYPE);
-                        if (subtype == PdfName.IMAGE)
+                        var subtype = stream?.Get(PdfName.Subtype);
+                        if (subtype == PdfName.Image)
                         {
                             return objN1.GetAsStream(keyName) as PrStream;
                         }
@@ -932,7 +932,7 @@ namespace Melsano.Pki.Pades.Valdeza
                 {
                     try
                     {
-                        if (PdfName.SIG.Equals(p.Info.GetAsName(PdfName.FT)))
+                        if (PdfName.Sig.Equals(p.Info.GetAsName(PdfName.Ft)))
                             continue;
 
                         result.Add(new PdfFormField
@@ -961,16 +961,16 @@ namespace Melsano.Pki.Pades.Valdeza
         {
             try
             {
-                var type = item.Info.GetAsName(PdfName.FT);
-                if (PdfName.TX.Equals(type))
+                var type = item.Info.GetAsName(PdfName.Ft);
+                if (PdfName.Tx.Equals(type))
                 {
                     return PdfFormFieldTypes.Text;
                 }
-                if (PdfName.CH.Equals(type))
+                if (PdfName.Ch.Equals(type))
                 {
                     return PdfFormFieldTypes.Choice;
                 }
-                if (PdfName.BTN.Equals(type))
+                if (PdfName.Btn.Equals(type))
                 {
                     return PdfFormFieldTypes.Button;
                 }
@@ -1027,10 +1027,10 @@ namespace Melsano.Pki.Pades.Valdeza
             //    - b) Aplicando rotação https://github.com/itext/itextsharp/blob/7.0.0/src/core/iTextSharp/text/pdf/PdfReader.cs#L560.
 
             var page = reader.pageRefs.GetPageNRelease(pageNumber);
-            var mediaBox = PdfReader.GetNormalizedRectangle(page.GetAsArray(PdfName.MEDIABOX));
+            var mediaBox = PdfReader.GetNormalizedRectangle(page.GetAsArray(PdfName.Mediabox));
             var rect = mediaBox;
 
-            var cropBox = PdfReader.GetPdfObjectRelease(page.Get(PdfName.CROPBOX)) as PdfArray;
+            var cropBox = PdfReader.GetPdfObjectRelease(page.Get(PdfName.Cropbox)) as PdfArray;
             Rectangle cropRect = null;
             if (cropBox != null)
             {
@@ -1065,7 +1065,7 @@ namespace Melsano.Pki.Pades.Valdeza
         public static bool GetHasIccProfile(PdfReader reader)
         {
             // O campo Catalog representa a raiz do arquivo PDF.
-            var pdfOutputIntents = reader.Catalog.GetAsArray(PdfName.OUTPUTINTENTS);
+            var pdfOutputIntents = reader.Catalog.GetAsArray(PdfName.Outputintents);
             if (!(pdfOutputIntents?.Size > 0)) return false;
 
             foreach (PdfObject outputIntentObject in pdfOutputIntents.ArrayList)
@@ -1073,7 +1073,7 @@ namespace Melsano.Pki.Pades.Valdeza
                 if (!(PdfReader.GetPdfObject(outputIntentObject) is PdfDictionary dictionary)) continue;
                 if (dictionary.GetAsName(PdfName.S)?.ToString()?.StartsWith(TXT("6884078bf772"), StringComparison.OrdinalIgnoreCase) ?? false)
                 {
-                    return dictionary.GetAsStream(PdfName.DESTOUTPUTPROFILE) != null;
+                    return dictionary.GetAsStream(PdfName.Destoutputprofile) != null;
                 }
             }
             return false;
@@ -1088,10 +1088,10 @@ namespace Melsano.Pki.Pades.Valdeza
             {
                 foreach (var pageIndex in Enumerable.Range(1, reader.NumberOfPages))
                 {
-                    var pageResources = reader.GetPageNRelease(pageIndex)?.GetAsDict(PdfName.RESOURCES);
+                    var pageResources = reader.GetPageNRelease(pageIndex)?.GetAsDict(PdfName.Resources);
                     if (pageResources == null) continue;
 
-                    var colorSpaceResources = pageResources.GetAsDict(PdfName.COLORSPACE);
+                    var colorSpaceResources = pageResources.GetAsDict(PdfName.Colorspace);
                     if (colorSpaceResources == null) continue;
 
                     foreach (PdfName colorSpaceResourceName in colorSpaceResources.Keys)
@@ -1103,7 +1103,7 @@ namespace Melsano.Pki.Pades.Valdeza
                         }
                         if (!(colorSpaceObject is PdfArray array && array.Size > 0)) continue;
                         var array0Name = array[0] as PdfName;
-                        if (array0Name != null && array0Name.Equals(PdfName.ICCBASED))
+                        if (array0Name != null && array0Name.Equals(PdfName.Iccbased))
                         {
                             return true;
                         }
@@ -1135,16 +1135,16 @@ namespace Melsano.Pki.Pades.Valdeza
             var iccProfileIndirectObject = stamper.Writer.AddToBody(iccProfileStream);
 
             string outputCondition = TXT("47c4a082fbda");
-            var outputIntents = new PdfDictionary(PdfName.OUTPUTINTENT);
-            outputIntents.Put(PdfName.S, PdfName.GTS_PDFA1);
-            outputIntents.Put(PdfName.OUTPUTCONDITIONIDENTIFIER, new PdfString(outputCondition));
-            outputIntents.Put(PdfName.INFO, new PdfString(outputCondition));
-            outputIntents.Put(PdfName.DESTOUTPUTPROFILE, iccProfileIndirectObject.IndirectReference);
+            var outputIntents = new PdfDictionary(PdfName.Outputintent);
+            outputIntents.Put(PdfName.S, PdfName.GtsPdfa1);
+            outputIntents.Put(PdfName.Outputconditionidentifier, new PdfString(outputCondition));
+            outputIntents.Put(PdfName.Info, new PdfString(outputCondition));
+            outputIntents.Put(PdfName.Destoutputprofile, iccProfileIndirectObject.IndirectReference);
 
-            var pdfOutputIntents = catalogDictionary.GetAsArray(PdfName.OUTPUTINTENTS) ?? new PdfArray();
+            var pdfOutputIntents = catalogDictionary.GetAsArray(PdfName.Outputintents) ?? new PdfArray();
             pdfOutputIntents.AddFirst(outputIntents);
 
-            catalogDictionary.Put(PdfName.OUTPUTINTENTS, pdfOutputIntents);
+            catalogDictionary.Put(PdfName.Outputintents, pdfOutputIntents);
             // Without marking, the changed catalog would not be part of the incremental update.
             ZExtensions.MarkUsed(stamper, catalogDictionary);
         }
@@ -1196,16 +1196,16 @@ namespace Melsano.Pki.Pades.Valdeza
 
             if (boxType == TXT("6884078bf772"))
             {
-                box = PdfReader.GetPdfObjectRelease(page.Get(PdfName.MEDIABOX)) as PdfArray;
+                box = PdfReader.GetPdfObjectRelease(page.Get(PdfName.Mediabox)) as PdfArray;
 
                 // Captura a rotação da página. Esse valor não é obtido através da propriedade GetPageRotation.
                 // Esse método aplica a rotação no MEDIABOX da página, e a entrada desse método está relacionada
                 // a rotação original da página.
-                rotate = page.GetAsNumber(PdfName.ROTATE)?.IntValue ?? 0;
+                rotate = page.GetAsNumber(PdfName.Rotate)?.IntValue ?? 0;
             }
             else if (boxType == TXT("32648abff2ac"))
             {
-                box = PdfReader.GetPdfObjectRelease(page.Get(PdfName.CROPBOX)) as PdfArray;
+                box = PdfReader.GetPdfObjectRelease(page.Get(PdfName.Cropbox)) as PdfArray;
             }
             else
             {
@@ -1332,13 +1332,13 @@ namespace Melsano.Pki.Pades.Valdeza
         {
             try
             {
-                var parentReference = reader.GetPageNRelease(1).Get(PdfName.PARENT) as PrIndirectReference;
+                var parentReference = reader.GetPageNRelease(1).Get(PdfName.Parent) as PrIndirectReference;
                 if (parentReference == null) return false;
                 parentReference = new PrIndirectReference(reader, parentReference.Number);
 
                 var parentDictionary = PdfReader.GetPdfObject(parentReference) as PdfDictionary;
                 if (parentDictionary == null) return false;
-                return PdfReader.GetPdfObject(parentDictionary.Get(PdfName.CROPBOX), parentDictionary) != null;
+                return PdfReader.GetPdfObject(parentDictionary.Get(PdfName.Cropbox), parentDictionary) != null;
             }
             catch
             {
@@ -1356,7 +1356,7 @@ namespace Melsano.Pki.Pades.Valdeza
         {
             try
             {
-                var metadata = reader.Catalog.Get(PdfName.METADATA);
+                var metadata = reader.Catalog.Get(PdfName.Metadata);
                 return getContentByObject(reader, metadata);
             }
             catch
@@ -1460,10 +1460,10 @@ namespace Melsano.Pki.Pades.Valdeza
 
             // /Contents is reserved with a fixed size, so its original bytes can hold padding
             // after the DER object.
-            var contents = signatureDictionary.GetAsString(PdfName.CONTENTS).GetOriginalBytes();
+            var contents = signatureDictionary.GetAsString(PdfName.Contents).GetOriginalBytes();
 
             // Para carimbos do tempo (ETSI.RFC3161), o conteúdo é lido como objeto ASN.1 e codificado novamente.
-            if (ZPdfName.ETSI_RFC3161.Equals(signatureDictionary.GetAsName(PdfName.SUBFILTER)))
+            if (ZPdfName.ETSI_RFC3161.Equals(signatureDictionary.GetAsName(PdfName.Subfilter)))
             {
                 // Reading one ASN.1 object and re-encoding it keeps only that object, so for
                 // timestamps any bytes after it in /Contents are left out of the hash.

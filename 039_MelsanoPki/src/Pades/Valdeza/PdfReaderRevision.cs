@@ -198,7 +198,7 @@ namespace Melsano.Pki.Pades.Valdeza
                 return;
             }
 
-            var first = ((PdfDictionary)stream).GetAsNumber(PdfName.FIRST).IntValue;
+            var first = ((PdfDictionary)stream).GetAsNumber(PdfName.First).IntValue;
             var n = ((PdfDictionary)stream).GetAsNumber(PdfName.N).IntValue;
             var ab = GetStreamBytes(stream, tokens.File);
             // The shared tokeniser is swapped for one over the decoded stream bytes and is always

@@ -135,7 +135,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 				// The stamper writes to a stream that only counts bytes; the signed output is read
 				// later from the appearance's Sigout stream instead.
 				this.stamper = iTextSharp.text.pdf.PdfStamper.CreateSignature(this.reader, new DummyStream(), '\0', null, true);
-				this.stamper.Writer.SetPdfVersion(iTextSharp.text.pdf.PdfWriter.PDF_VERSION_1_7);
+				this.stamper.Writer.SetPdfVersion(iTextSharp.text.pdf.PdfWriter.PdfVersion17);
 				this.stamper.SetImmutableMetadata(IsPdfA);
 			} catch (Exception e) {
 				Exception pkiException;
@@ -147,19 +147,19 @@ namespace Melsano.Pki.Pades.Valdeza {
 
 			switch (padesFilters) {
 				case PadesFilters.AdobePPKLite:
-					filter = PdfName.ADOBE_PPKLITE;
+					filter = PdfName.AdobePpklite;
 					break;
 				case PadesFilters.AdobePPKMS:
-					filter = PdfName.ADOBE_PPKMS;
+					filter = PdfName.AdobePpkms;
 					break;
 				case PadesFilters.VerisignPPKVS:
-					filter = PdfName.VERISIGN_PPKVS;
+					filter = PdfName.VerisignPpkvs;
 					break;
 				case PadesFilters.PbadPades:
 					filter = new PdfName("PBAD.PADES");
 					break;
 				default:
-					filter = PdfName.ADOBE_PPKLITE;
+					filter = PdfName.AdobePpklite;
 					break;
 			}
 
@@ -168,7 +168,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 					subffilter = ZPdfName.ETSI_CADES_DETACHED;
 					break;
 				case PadesSubFilters.AdbePkcs7Detached:
-					subffilter = PdfName.ADBE_PKCS7_DETACHED;
+					subffilter = PdfName.AdbePkcs7Detached;
 					break;
 				case PadesSubFilters.PbadPades:
 					subffilter = new PdfName("PBAD.PADES");
@@ -269,7 +269,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 				// The Contents placeholder is written as hex inside angle brackets, so each
 				// signature byte needs two characters plus two for the brackets; a size of 8192
 				// reserves 16386.
-				exc.Add(iTextSharp.text.pdf.PdfName.CONTENTS, size * 2 + 2);
+				exc.Add(iTextSharp.text.pdf.PdfName.Contents, size * 2 + 2);
 				this.getSignatureAppearance().PreClose(new Hashtable(exc));
 			}
 
@@ -289,11 +289,11 @@ namespace Melsano.Pki.Pades.Valdeza {
 
 			var dic = new PdfDictionary();
 			if (p7s.Length == this.signatureSize) {
-				dic.Put(iTextSharp.text.pdf.PdfName.CONTENTS, new PdfString(p7s).SetHexWriting(true));
+				dic.Put(iTextSharp.text.pdf.PdfName.Contents, new PdfString(p7s).SetHexWriting(true));
 			} else {
 				var paddedP7s = new Byte[this.signatureSize];
 				Array.Copy(p7s, paddedP7s, p7s.Length);
-				dic.Put(iTextSharp.text.pdf.PdfName.CONTENTS, new PdfString(paddedP7s).SetHexWriting(true));
+				dic.Put(iTextSharp.text.pdf.PdfName.Contents, new PdfString(paddedP7s).SetHexWriting(true));
 			}
 
 			this.getSignatureAppearance().Close(dic);
@@ -383,7 +383,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 		/// </summary>
 		private PadesSignerInfo getSigner(string signatureFieldName) {
 			var sigDictionary = reader.AcroFields.GetSignatureDictionary(signatureFieldName);
-			var p7sContent = (PdfString) PdfReader.GetPdfObject(sigDictionary.Get(PdfName.CONTENTS));
+			var p7sContent = (PdfString) PdfReader.GetPdfObject(sigDictionary.Get(PdfName.Contents));
 
 			var communicatedSigningTimestamp = (PdfString) sigDictionary.Get(PdfName.M);
 			DateTime? parsedSigningTimestamp = null;
@@ -391,9 +391,9 @@ namespace Melsano.Pki.Pades.Valdeza {
 				parsedSigningTimestamp = PdfDate.Decode(communicatedSigningTimestamp.ToString());
 			}
 
-			var reason = sigDictionary.Get(PdfName.REASON) as PdfString;
+			var reason = sigDictionary.Get(PdfName.Reason) as PdfString;
 			var reasonStr = reason?.ToString();
-			var location = sigDictionary.GetAsString(PdfName.LOCATION)?.ToUnicodeString();
+			var location = sigDictionary.GetAsString(PdfName.Location)?.ToUnicodeString();
 			var padesCertificationLevel = GetSignerCertificationLevel(sigDictionary);
 			var byteRange = PdfObjectsEncoder.GetByteRange(sigDictionary, signatureFieldName);
 
@@ -422,10 +422,10 @@ namespace Melsano.Pki.Pades.Valdeza {
 		internal PadesCertificationLevel GetSignerCertificationLevel(PdfDictionary signatureFieldDict) {
 			var padesCertificationLevel = PadesCertificationLevel.NotCertified;
 			try {
-				var tmpRef = signatureFieldDict.Get(PdfName.REFERENCE) as PdfArray;
+				var tmpRef = signatureFieldDict.Get(PdfName.Reference) as PdfArray;
 				if (tmpRef != null && tmpRef.Size > 0) {
 					var pdfDictionary = tmpRef[0] as PdfDictionary;
-					var tmpTransformParams = pdfDictionary?.Get(PdfName.TRANSFORMPARAMS) as PdfDictionary;
+					var tmpTransformParams = pdfDictionary?.Get(PdfName.Transformparams) as PdfDictionary;
 					if (tmpTransformParams != null && tmpTransformParams.Contains(PdfName.P)) {
 						int tmpNum;
 						if (int.TryParse(tmpTransformParams.Get(PdfName.P)?.ToString(), out tmpNum)) {
@@ -545,7 +545,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 					continue;
 				}
 
-				if (!(pdfDictionary.GetAsName(PdfName.TYPE)?.Equals(PdfName.ANNOT) ?? false)) {
+				if (!(pdfDictionary.GetAsName(PdfName.TYPE)?.Equals(PdfName.Annot) ?? false)) {
 					continue;
 				}
 
@@ -585,7 +585,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 					continue;
 				}
 
-				if (!(pdfDictionary.GetAsName(PdfName.TYPE)?.Equals(PdfName.PAGE) ?? false)) {
+				if (!(pdfDictionary.GetAsName(PdfName.TYPE)?.Equals(PdfName.Page) ?? false)) {
 					continue;
 				}
 
@@ -611,11 +611,11 @@ namespace Melsano.Pki.Pades.Valdeza {
 					continue;
 				}
 
-				if (!(pdfDictionary.GetAsName(PdfName.TYPE)?.Equals(PdfName.PAGES) ?? false)) {
+				if (!(pdfDictionary.GetAsName(PdfName.TYPE)?.Equals(PdfName.Pages) ?? false)) {
 					continue;
 				}
 
-				if (!pdfDictionary.Contains(PdfName.KIDS)) {
+				if (!pdfDictionary.Contains(PdfName.Kids)) {
 					continue;
 				}
 

@@ -19,7 +19,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 				return false;
 			}
 
-			var filter = dic.GetAsName(PdfName.SUBFILTER);
+			var filter = dic.GetAsName(PdfName.Subfilter);
 			return ZPdfName.ETSI_RFC3161.Equals(filter);
 		}
 
