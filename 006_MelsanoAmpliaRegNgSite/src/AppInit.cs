@@ -4,7 +4,6 @@ using Melsano.Amplia.Client;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Authorization;
 using Melsano.AmpliaRegNg.Site.Business;
-using Melsano.AmpliaRegNg.Site.Business.Factories;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Entities;

@@ -2,7 +2,6 @@ using Melsano.Amplia.Api.CAs;
 using Melsano.Amplia.Client;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.Authorities.CertificationAuthorities;
-using Melsano.AmpliaRegNg.Api.Resources;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Entities;

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Melsano.AmpliaRegNg.Api;
-using Melsano.AmpliaRegNg.Api.Utils;
-using Melsano.AmpliaRegNg.Site.Business.Extensions;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Configuration;
 using Melsano.AmpliaRegNg.Site.Entities;

@@ -1,7 +1,5 @@
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.NorletraPSBio;
-using Melsano.AmpliaRegNg.Api.Certificates;
-using Melsano.AmpliaRegNg.Api.DocumentValidations;
 using Melsano.AmpliaRegNg.Api.Orders;
 using Melsano.AmpliaRegNg.Api.Otps;
 using Melsano.AmpliaRegNg.Api.Saf;

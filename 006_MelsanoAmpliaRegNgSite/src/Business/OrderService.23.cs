@@ -2,7 +2,6 @@ using Melsano.AmpliaRegNg.Api.Orders;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Classes;
-using Melsano.AmpliaRegNg.Site.Mappers;
 using Melsano.AmpliaRegNg.Site.Models;
 using Melsano.Abstractions;
 using Melsano.Commons.BlobStorage;
@@ -12,8 +11,6 @@ using Melsano.SafClient.Api.Collaborators;
 using Melsano.Pki;
 using Grant.Id.Client;
 using Melsano.SerproClient;
-using Melsano.SerproClient.Api.CertidaoAutoridadeCertificadora;
-using Melsano.SerproClient.Api.Cpf;
 using Melsano.SerproClient.Api.CnpjEnterpriseV2;
 using SerproModels = Melsano.SerproClient.Models;
 
@@ -22,7 +19,6 @@ using Melsano.Spa.Engine;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using Melsano.SerproClient.Api.CnpjRaizV2;
 
 namespace Melsano.AmpliaRegNg.Site.Business;
 

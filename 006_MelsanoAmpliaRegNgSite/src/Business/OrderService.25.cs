@@ -1,11 +1,8 @@
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.NorletraPSBio;
 using Melsano.AmpliaRegNg.Api.Orders;
-using Melsano.AmpliaRegNg.Api.Signer;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;
-using Melsano.AmpliaRegNg.Site.Classes.Configurations;
-using Melsano.AmpliaRegNg.Site.Classes.SqlSequencers;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.Commons.BlobStorage;

@@ -1,7 +1,6 @@
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.Orders;
 using Melsano.AmpliaRegNg.Site.Classes;
-using Melsano.AmpliaRegNg.Site.Dtos;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.Commons.BlobStorage;

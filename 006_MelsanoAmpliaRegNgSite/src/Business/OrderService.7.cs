@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Melsano.Abstractions;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.Orders;
-using Melsano.AmpliaRegNg.Site.Booting;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.Commons.BlobStorage;
 using Microsoft.EntityFrameworkCore;

@@ -4,16 +4,13 @@ using System.Linq;
 using System.Net.Mime;
 using System.Threading.Tasks;
 using Melsano.AmpliaRegNg.Api;
-using Melsano.AmpliaRegNg.Api.DataValid;
 using Melsano.AmpliaRegNg.Api.Orders;
-using Melsano.AmpliaRegNg.I18n;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Configuration;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.AmpliaRegNg.Site.Services.DocumentGeneration;
-using Melsano.AmpliaRegNg.Site.Services.DocumentGeneration.Model;
 using Melsano.Audit.Client;
 using Melsano.TelreToCore.Client;
 using Melsano.Amplia.Api;
@@ -37,7 +34,6 @@ using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using NorletraPSBioApiTypes = Melsano.AmpliaRegNg.Api.NorletraPSBio.NorletraPSBioOperationTypes;
-using Melsano.AmpliaRegNg.Site.Classes.Recurrency;
 
 namespace Melsano.AmpliaRegNg.Site.Business
 {

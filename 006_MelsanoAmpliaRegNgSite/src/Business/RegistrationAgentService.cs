@@ -1,9 +1,7 @@
 using System.Text.Json;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.NorletraPSBio;
-using Melsano.AmpliaRegNg.Api.LocalizeIdentifiers;
 using Melsano.AmpliaRegNg.Api.RegistrationAgents;
-using Melsano.AmpliaRegNg.Site.Business.Enrichment;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Configuration;

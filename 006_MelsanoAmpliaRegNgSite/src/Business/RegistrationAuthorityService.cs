@@ -3,7 +3,6 @@ using Melsano.AmpliaRegNg.Api.Authorities.CertificationAuthorities;
 using Melsano.AmpliaRegNg.Api.Authorities.RegistrationAuthorities;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Entities;
-using Melsano.AmpliaRegNg.Site.Settings;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.EntityFrameworkCore;
 using System;

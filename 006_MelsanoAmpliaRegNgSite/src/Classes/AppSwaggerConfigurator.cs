@@ -5,7 +5,7 @@ using Melsano.Spa.Api;
 using Melsano.Spa.Engine.Classes;
 using Microsoft.AspNetCore.Mvc.ApiExplorer;
 using Microsoft.Extensions.Options;
-using Microsoft.OpenApi.Models;
+using Microsoft.OpenApi;
 using Swashbuckle.AspNetCore.SwaggerGen;
 
 namespace Melsano.AmpliaRegNg.Site.Classes;

@@ -1,6 +1,5 @@
 using Hangfire;
 using Melsano.AmpliaRegNg.Api;
-using Melsano.AmpliaRegNg.Api.Requests;
 using Melsano.AmpliaRegNg.Site.Business;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Entities;

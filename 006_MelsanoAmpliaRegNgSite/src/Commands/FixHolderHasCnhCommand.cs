@@ -2,7 +2,6 @@ using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services;
-using Melsano.SerproClient.Api.PFBasicaQRCodeV5;
 using Melsano.SerproClient.Api.PFBasicaV4;
 using Melsano.SerproClient.Api.PFFacialQRCodeV4;
 using Melsano.SerproClient.Api.PFFacialV4;

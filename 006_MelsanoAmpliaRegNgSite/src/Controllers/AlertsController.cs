@@ -2,7 +2,6 @@ using Melsano.AmpliaRegNg.Api.Alerts;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Models;
 using Melsano.AmpliaRegNg.Site.Services;
-using Melsano.AmpliaRegNg.Site.Spa;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;

@@ -1,5 +1,4 @@
 using Melsano.AmpliaRegNg.Api;
-using Melsano.AmpliaRegNg.Api.EmailUnsubscribeRequests;
 using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.Spa.Engine.Authorization;
 using Microsoft.AspNetCore.Authorization;

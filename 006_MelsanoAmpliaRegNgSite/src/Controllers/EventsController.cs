@@ -1,5 +1,4 @@
 using Melsano.AmpliaRegNg.Api;
-using Melsano.AmpliaRegNg.Api.EventDataModels;
 using Melsano.AmpliaRegNg.Site.Business;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Entities;

@@ -3,7 +3,6 @@ using Melsano.AmpliaRegNg.Api.Holders;
 using Melsano.AmpliaRegNg.Api.Orders;
 using Melsano.AmpliaRegNg.Api.Orders.Adss;
 using Melsano.AmpliaRegNg.Api.Otps;
-using Melsano.AmpliaRegNg.Api.SubjectIdentities;
 using Melsano.AmpliaRegNg.Api.VideoConference;
 using Melsano.AmpliaRegNg.Site.Authorization;
 using Melsano.AmpliaRegNg.Site.Business;
@@ -26,7 +25,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Melsano.SerproClient.Model;
 
 namespace Melsano.AmpliaRegNg.Site.Controllers
 {

@@ -9,7 +9,6 @@ using Melsano.AmpliaRegNg.Api.Orders;
 using Melsano.AmpliaRegNg.Site.Business;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;
-using Melsano.AmpliaRegNg.Site.Classes.ApplicationControl.MvcFilters;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.AmpliaRegNg.Site.Services.Formats;

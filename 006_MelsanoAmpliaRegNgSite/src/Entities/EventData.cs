@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Melsano.AmpliaRegNg.Api;
-using Melsano.AmpliaRegNg.Api.Biometry;
 using Melsano.AmpliaRegNg.Api.Saf;
 using Melsano.AmpliaRegNg.Site.Services.NorletraPSBio;
 using Melsano.Spa.Engine;

@@ -1,5 +1,4 @@
 using Melsano.AmpliaRegNg.Api;
-using Melsano.AmpliaRegNg.Api.X509Request;
 using Melsano.Commons;
 using Melsano.Pki;
 using Melsano.Spa.Engine;

@@ -1,7 +1,6 @@
 #nullable disable
 
 using Melsano.AmpliaRegNg.Api;
-using Melsano.AmpliaRegNg.Api.Classes;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine;

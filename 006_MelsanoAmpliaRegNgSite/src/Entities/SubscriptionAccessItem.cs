@@ -4,7 +4,6 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
 using Melsano.AmpliaRegNg.Api;
-using Melsano.AmpliaRegNg.Api.Classes;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine;

@@ -3,7 +3,6 @@ using Hangfire;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.Abstractions;
 using Melsano.AmpliaRegNg.Api;
-using Melsano.AmpliaRegNg.KeyStorage;
 using Melsano.AmpliaRegNg.Site.Configuration;
 using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine.Jobs;

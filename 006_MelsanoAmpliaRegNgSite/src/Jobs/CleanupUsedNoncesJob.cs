@@ -1,6 +1,5 @@
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.Abstractions;
-using Melsano.AmpliaRegNg.KeyStorage;
 using Melsano.Spa.Engine.Jobs;
 using Melsano.Spa.Engine.Services;
 using Hangfire;

@@ -4,7 +4,6 @@ using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Configuration;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services;
-using Melsano.AmpliaRegNg.Site.Services.Serpro;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Entities;
 using Melsano.Spa.Engine.Jobs;

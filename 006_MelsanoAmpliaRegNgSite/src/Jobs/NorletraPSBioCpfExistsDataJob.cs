@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Hangfire;
 using Melsano.AmpliaRegNg.Site.Business;
-using Melsano.AmpliaRegNg.Site.ClientAuth.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services.NorletraPSBio;
 using Melsano.Spa.Engine.Configuration;

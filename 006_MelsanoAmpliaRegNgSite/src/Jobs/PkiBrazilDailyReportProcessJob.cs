@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Hangfire;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.NorletraPSBio;
-using Melsano.AmpliaRegNg.Api.PkiBrazil;
 using Melsano.AmpliaRegNg.Site.Business;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;

@@ -1,4 +1,3 @@
-using Melsano.AmpliaRegNg.Api.ToSign;
 using Melsano.AmpliaRegNg.Site.Business;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;

@@ -2,14 +2,10 @@ using PkiBrazilCertificateTypes = Melsano.AmpliaRegNg.Api.PkiBrazilCertificateTy
 using Microsoft.EntityFrameworkCore;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Api;
-using static Melsano.AmpliaRegNg.Site.Entities.Lookups;
 using Melsano.AmpliaRegNg.Site.Services.Flavours;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Business;
 using Melsano.AmpliaRegNg.Site.Services.Formats;
-using Melsano.AmpliaRegNg.Api.Hsm;
-using Melsano.AmpliaRegNg.Api.CertificateFormatting;
-using Melsano.AmpliaRegNg.Api.Wonderland;
 using Melsano.AmpliaRegNg.Site.Configuration;
 using Microsoft.Extensions.Options;
 using Melsano.Amplia.Client;

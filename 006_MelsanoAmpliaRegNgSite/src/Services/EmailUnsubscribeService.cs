@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Melsano.AmpliaRegNg.Api;
-using Melsano.AmpliaRegNg.Api.EmailUnsubscribeRequests;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.Abstractions;
 using Microsoft.EntityFrameworkCore;

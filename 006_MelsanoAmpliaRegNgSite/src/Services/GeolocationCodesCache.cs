@@ -4,7 +4,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Classes;
-using Melsano.AmpliaRegNg.Site.Classes.GeolocationCodes;
 using Melsano.Spa.Engine.Services;
 using Newtonsoft.Json;
 

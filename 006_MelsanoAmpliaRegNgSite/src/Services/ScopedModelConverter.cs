@@ -1,16 +1,12 @@
-using Melsano.AmpliaRegNg.Api.Attachments;
 using Melsano.AmpliaRegNg.Api.Authorization;
 using Melsano.AmpliaRegNg.Api.CertificateTypes;
 using Melsano.AmpliaRegNg.Api.CustomerAccounts;
 using Melsano.AmpliaRegNg.Api.Holders;
 using Melsano.AmpliaRegNg.Api.Orders;
-using Melsano.AmpliaRegNg.Api.Signatures;
-using Melsano.AmpliaRegNg.Api.Stamping;
 using Melsano.AmpliaRegNg.Api.Users;
 using Melsano.AmpliaRegNg.Site.Authorization;
 using Melsano.AmpliaRegNg.Site.Business;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
-using Melsano.AmpliaRegNg.Site.Business.Security;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Entities;
 using System;

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using Melsano.AmpliaRegNg.Api.Attributes;
-using Melsano.AmpliaRegNg.Api.Exceptions;
 using Melsano.AmpliaRegNg.Api.Validators;
 using Melsano.DataAnnotations;
 using Microsoft.AspNetCore.Http;

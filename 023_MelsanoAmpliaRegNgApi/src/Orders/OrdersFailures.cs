@@ -49,7 +49,12 @@ namespace Melsano.AmpliaRegNg.Api.Orders
         HolderPrimaryEmailInUseForAnotherPerson = 0,
         HolderAlternativeEmailInUseForAnotherPerson,
         HolderBothEmailsInUseForAnotherPerson,
-        PresentialValidationRequired
+        PresentialValidationRequired,
+        // Biometric enrollment failures the site reports instead of an error (OrderService.CreateFailableAsync).
+        EnrollmentFailedWithRaAddress,
+        EnrollmentFailedWithCpfAddress,
+        EnrollmentFailedInternal,
+        NotTheSameICPInPuboSubject
     }
 
     public enum PrepareOnlineIssuanceFailures

@@ -1,12 +1,10 @@
 using Melsano.AmpliaRegNg.Api.Orders;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;
-using Melsano.AmpliaRegNg.Site.Common.Helpers;
 using Melsano.AmpliaRegNg.Site.Configuration;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services.Flavours;
 using Melsano.AmpliaRegNg.Site.Services.Formats;
-using Melsano.AmpliaRegNg.Site.Services.TermDefinitions;
 using Melsano.Pki.Pdf;
 using Melsano.TelreToCore;
 using Melsano.Spa.Engine.Configuration;

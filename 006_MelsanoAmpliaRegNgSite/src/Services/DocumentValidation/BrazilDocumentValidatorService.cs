@@ -1,5 +1,4 @@
 using Melsano.AmpliaRegNg.Api;
-using Melsano.AmpliaRegNg.Api.DocumentCollectionService;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Configuration;

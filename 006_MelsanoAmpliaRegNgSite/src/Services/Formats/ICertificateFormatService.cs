@@ -2,7 +2,6 @@ using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.Addresses;
 using Melsano.AmpliaRegNg.Api.CertificateTypes;
 using Melsano.AmpliaRegNg.Api.Orders;
-using Melsano.AmpliaRegNg.Api.PersonalData;
 using Melsano.AmpliaRegNg.Site.Business;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Entities;
