@@ -6,6 +6,10 @@ namespace Melsano.Pki.Pades {
 	/// </summary>
 	public enum PadesVisualPosition {
 		Footnote = 0,
-		NewPage = 1
+		NewPage = 1,
+		/// <summary>
+		/// Name used by other versions of the library for a footnote on the last page.
+		/// </summary>
+		LastPage = 2
 	}
 }
