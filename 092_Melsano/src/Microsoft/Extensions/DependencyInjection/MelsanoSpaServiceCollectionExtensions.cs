@@ -27,6 +27,7 @@ using Melsano.Spa.Engine.DataProtection;
 using Melsano.Spa.Engine.DataStorage;
 using Melsano.Spa.Engine.Entities;
 using Melsano.Spa.Engine.ParentIntegration;
+using Melsano.Spa.Engine.Security;
 using Melsano.Spa.Engine.Services;
 using Microsoft.ApplicationInsights.AspNetCore.Extensions;
 using Microsoft.ApplicationInsights.DependencyCollector;

@@ -1,5 +1,4 @@
 using System.Xml.Linq;
-using GrantId.CommonApiAggregates.Models.Errors;
 using Grant.Id.Client;
 using Melsano.Commons.BlobStorage;
 using Melsano.Spa.Api;

@@ -9,7 +9,6 @@ using Melsano.Spa.Engine.ParentIntegration;
 using Melsano.Spa.Engine.Services;
 using System.Linq.Expressions;
 using Grant.Id.Api.Models;
-using Grant.Id.Api.Service;
 using Microsoft.EntityFrameworkCore;
 
 namespace Melsano.Spa.Engine.Business;

@@ -1,5 +1,4 @@
 using Grant.Id.Api.Models;
-using Grant.Id.Api.ServiceClient;
 
 using Melsano.Spa.Api;
 using Melsano.Spa.Api.Agents;
