@@ -9,7 +9,8 @@ namespace Grant.Id.Client
 {
     /// <summary>
     /// Grant.Id User Service: users, claims, passwords, tokens and resource owner sign-ins.
-    /// The members are those DisabledGrantIdUserService implements.
+    /// The members are those DisabledGrantIdUserService implements. The overloads taking a page
+    /// offset have no default for it here, so a call without one picks the overload without offset.
     /// </summary>
     public interface IGrantIdUserService
     {
@@ -26,14 +27,14 @@ namespace Grant.Id.Client
         Task<List<UserClaimModel>> GetUserClaimsAsync(string userId);
         Task<UserInfoResponse> GetUserInfoAsync(string accessToken);
         Task<UserLockoutStatusResponse> GetUserLockoutStatusAsync(string userId);
-        Task<List<UserModel>> GetUsersAsync(int pageSize = 10, int pageOffset = 0, IEnumerable<Guid> applicationIds = null, string claimType = null, string claimValue = null, IEnumerable<string> claimsToReturn = null);
+        Task<List<UserModel>> GetUsersAsync(int pageSize, int pageOffset, IEnumerable<Guid> applicationIds = null, string claimType = null, string claimValue = null, IEnumerable<string> claimsToReturn = null);
         Task<List<UserModel>> GetUsersAsync(int pageSize = 10, IEnumerable<Guid> applicationIds = null, string claimType = null, string claimValue = null, IEnumerable<string> claimsToReturn = null);
         Task<List<UserModel>> GetUsersAsync(bool exactSearch, int pageSize = 10, IEnumerable<Guid> applicationIds = null, string claimType = null, string claimValue = null, IEnumerable<string> claimsToReturn = null);
         Task<List<UserModel>> GetUsersByClaimAsync(string claimType, string claimValue);
         Task<UserListPaginatedResponse> GetUsersPaginatedAsync(int pageSize = 10, int pageOffset = 0, IEnumerable<Guid> applicationIds = null, string claimType = null, string claimValue = null, IEnumerable<string> claimsToReturn = null);
         Task<List<TokenModel>> GetUserTokensAsync(string userId);
         Task LockUserAsync(string userId);
-        Task<List<UserModel>> QueryUsersAsync(string query, int pageSize = 10, int pageOffset = 0, IEnumerable<Guid> applicationIds = null);
+        Task<List<UserModel>> QueryUsersAsync(string query, int pageSize, int pageOffset, IEnumerable<Guid> applicationIds = null);
         Task<List<UserModel>> QueryUsersAsync(string query, int pageSize = 10, IEnumerable<Guid> applicationIds = null);
         Task<UserListPaginatedResponse> QueryUsersPaginatedAsync(string query, int pageSize = 10, int pageOffset = 0, IEnumerable<Guid> applicationIds = null);
         Task<PasswordUpdateResult> ResetPasswordAsync(string userId, string currentPassword, string newPassword);
