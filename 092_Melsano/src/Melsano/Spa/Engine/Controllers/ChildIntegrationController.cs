@@ -229,7 +229,7 @@ public class ChildIntegrationController<
     // Returns one page of users for the child. A null namespace is passed through unchanged to the
     // business service.
     [HttpGet("users")]
-    public async Task<PaginatedSearchResponse<TUserModel>> GetUsers(
+    public async Task<PaginatedSearchResponse<EngineUserModel<EngineSubscriptionAccessModel<string>, string>>> GetUsers(
         [FromQuery] PaginatedSearchParams paramaters,
         [FromQuery]string? @namespace) =>
         await BusinessService.GetUsersForChildAsync(paramaters,@namespace);
@@ -240,7 +240,7 @@ public class ChildIntegrationController<
     /// <param name="subject">The subject the remote user</param>
     /// <param name="namespace">The remote (child) subscription name</param>
     [HttpGet]
-    public async Task<TUserModel> GetUserAccess([FromQuery] string subject, [FromQuery]string? @namespace) => 
+    public async Task<EngineUserModel<EngineSubscriptionAccessModel<string>, string>> GetUserAccess([FromQuery] string subject, [FromQuery]string? @namespace) => 
         (await BusinessService.GetUserAccessForChildAsync(subject,@namespace)).Model
             ?? throw new ApiException<TErrorCodes>(
                 EnumConversion.TransformEnum<CommonErrorCodes, TErrorCodes>(CommonErrorCodes.UserNotFound, null),
@@ -250,7 +250,7 @@ public class ChildIntegrationController<
     // under /api/v2. Unlike the v1 action, it returns the whole response wrapper even when Model
     // is null, and leaves it to the caller to handle a missing user.
     [HttpGet("/api/v2/child-integration")]
-    public async Task<ParentIntegrationResponse<TUserModel>> GetUserAccess2([FromQuery] string subject, [FromQuery] string? @namespace) =>
+    public async Task<ParentIntegrationResponse<EngineUserModel<EngineSubscriptionAccessModel<string>, string>>> GetUserAccess2([FromQuery] string subject, [FromQuery] string? @namespace) =>
         await BusinessService.GetUserAccessForChildAsync(subject, @namespace);
 
     /// <summary>
@@ -259,19 +259,19 @@ public class ChildIntegrationController<
     /// <param name="subject">The subject the remote user</param>
     /// <param name="namespace">The remote (child) subscription name</param>
     [HttpGet("detailed")]
-    public async Task<TUserModel> GetUserAccessDetailed([FromQuery] string subject,[FromQuery]string? @namespace) =>
+    public async Task<EngineUserModel<EngineSubscriptionAccessModel<string>, string>> GetUserAccessDetailed([FromQuery] string subject,[FromQuery]string? @namespace) =>
         await BusinessService.GetUserAccessDetailedForChildAsync(subject,@namespace);
     
     // May return an empty sequence; the business service decides what an unknown namespace yields.
     [HttpGet("subscriptions")]
-    public async Task<IEnumerable<TSubscriptionModel>> GetSubscriptions([FromQuery] string? @namespace) =>
+    public async Task<IEnumerable<EngineSubscriptionModel>> GetSubscriptions([FromQuery] string? @namespace) =>
         await BusinessService.GetSubscriptionsForChildAsync(@namespace);
 
     // v1 contract: a null Model becomes an ApiException rather than a null body. The common
     // SubscriptionNotFound code is mapped into the host's TErrorCodes enum so clients see the
     // host's own codes.
     [HttpGet("subscriptions/{id}")]
-    public async Task<TSubscriptionModel> GetSubscription([FromRoute]Guid id, [FromQuery]string? @namespace) => 
+    public async Task<EngineSubscriptionModel> GetSubscription([FromRoute]Guid id, [FromQuery]string? @namespace) => 
         (await BusinessService.GetSubscriptionForChildAsync(id,@namespace)).Model
             ?? throw new ApiException<TErrorCodes>(
                 EnumConversion.TransformEnum<CommonErrorCodes, TErrorCodes>(CommonErrorCodes.SubscriptionNotFound, null),
@@ -280,6 +280,6 @@ public class ChildIntegrationController<
     // Absolute v2 route. It returns the wrapper as is, with no exception when the subscription is
     // missing.
     [HttpGet("/api/v2/child-integration/subscriptions/{id}")]
-    public async Task<ParentIntegrationResponse<TSubscriptionModel>> GetSubscription2([FromRoute] Guid id, [FromQuery] string? @namespace) =>
+    public async Task<ParentIntegrationResponse<EngineSubscriptionModel>> GetSubscription2([FromRoute] Guid id, [FromQuery] string? @namespace) =>
         await BusinessService.GetSubscriptionForChildAsync(id, @namespace);
 }

@@ -181,7 +181,7 @@ public class ConfigurationController<TBusinessService, TEntitiesRepository, TApp
                 SubscriptionGender = labelsConfig.SubscriptionGender,
             },
             HasParentIntegration = parentConfig.Enabled,
-            ParentUrl = parentConfig.GetPublicUrl(),
+            ParentUrl = parentConfig.GetPublicUrl()?.AbsoluteUri,
             ParentName = parentConfig.ParentName,
             AppInsightsConnectionString = appInsightsConfig.ConnectionString,
             GoogleAnalyticsTrackingId = googleAnalyticsConfig.TrackingId,
