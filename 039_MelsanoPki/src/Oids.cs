@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Melsano.Pki
 {
@@ -505,14 +506,24 @@ namespace Melsano.Pki
             #region ICP-Brasil signature policy arcs
 
             /// <summary>
-            /// A piece of an ICP-Brasil signature policy OID (DOC-ICP-15.03): the policies are
-            /// Prefix + ".7.1." + policy number + version, where the policy number is the format's
-            /// base (CAdES 0, XAdES 5, PAdES 10) plus the policy type (AD-RB 1 ... AD-RA 5). The
-            /// fields below name the version first, so the pieces are gathered and ordered on
-            /// conversion to string.
+            /// A piece of an ICP-Brasil signature policy OID (DOC-ICP-15.03): a policy is
+            /// Prefix + ".7.1." + policy number + "." + major [+ "." + minor] of the policy
+            /// document's version, where the policy number is the format's base (CAdES 0, XAdES 5,
+            /// PAdES 10) plus the policy type (AD-RB 1 ... AD-RA 5). The fields below name the
+            /// library's version label first, so the pieces are gathered and ordered on conversion
+            /// to string. XAdES and PAdES labels are the document versions; the CAdES labels map to
+            /// the documents their policies point at (PA_AD_xx_vM_N.der in CadesPolicySpec).
             /// </summary>
             internal sealed class PolicyOidPart
             {
+                private static readonly Dictionary<string, string> cadesDocumentVersions = new Dictionary<string, string> {
+                    { "1.0", "2.1" }, { "1.1", "2.2" }, { "2.0", "2.3" }, { "2.1", "2.4" }, { "2.2", "2.6" }, { "2.3", "2.7" }, { "2.4", "2.8" },
+                };
+
+                private static readonly Dictionary<string, string> cadesArchivalDocumentVersions = new Dictionary<string, string> {
+                    { "2.0", "2.3" }, { "2.1", "2.4" }, { "2.2", "2.5" }, { "2.3", "2.7" }, { "2.4", "2.6" }, { "2.5", "2.8" },
+                };
+
                 private readonly string head;
                 private readonly string version;
                 private readonly int? formatBase;
@@ -531,22 +542,31 @@ namespace Melsano.Pki
 
                 public static PolicyOidPart operator +(PolicyOidPart a, PolicyOidPart b) => new PolicyOidPart(a.head, a.version ?? b.version, a.formatBase ?? b.formatBase, a.type ?? b.type);
 
-                public static implicit operator string(PolicyOidPart part) => part.head + PrefixCertificatePolicies + ".1." + (part.formatBase + part.type) + part.version;
+                public static implicit operator string(PolicyOidPart part)
+                {
+                    var documentVersion = part.version;
+                    if (part.formatBase == 0)
+                    {
+                        documentVersion = (part.type == 5 ? cadesArchivalDocumentVersions : cadesDocumentVersions)[part.version];
+                    }
+                    var arcs = documentVersion.Split('.');
+                    return part.head + PrefixCertificatePolicies + ".1." + (part.formatBase + part.type) + "." + arcs[0] + (arcs[1] == "0" ? "" : "." + arcs[1]);
+                }
             }
 
             internal static class CMSVersion
             {
-                public static readonly PolicyOidPart V1_0 = PolicyOidPart.Version(".1");
-                public static readonly PolicyOidPart V1_1 = PolicyOidPart.Version(".1.1");
-                public static readonly PolicyOidPart V1_2 = PolicyOidPart.Version(".1.2");
-                public static readonly PolicyOidPart V1_3 = PolicyOidPart.Version(".1.3");
-                public static readonly PolicyOidPart V1_4 = PolicyOidPart.Version(".1.4");
-                public static readonly PolicyOidPart V2_0 = PolicyOidPart.Version(".2");
-                public static readonly PolicyOidPart V2_1 = PolicyOidPart.Version(".2.1");
-                public static readonly PolicyOidPart V2_2 = PolicyOidPart.Version(".2.2");
-                public static readonly PolicyOidPart V2_3 = PolicyOidPart.Version(".2.3");
-                public static readonly PolicyOidPart V2_4 = PolicyOidPart.Version(".2.4");
-                public static readonly PolicyOidPart V2_5 = PolicyOidPart.Version(".2.5");
+                public static readonly PolicyOidPart V1_0 = PolicyOidPart.Version("1.0");
+                public static readonly PolicyOidPart V1_1 = PolicyOidPart.Version("1.1");
+                public static readonly PolicyOidPart V1_2 = PolicyOidPart.Version("1.2");
+                public static readonly PolicyOidPart V1_3 = PolicyOidPart.Version("1.3");
+                public static readonly PolicyOidPart V1_4 = PolicyOidPart.Version("1.4");
+                public static readonly PolicyOidPart V2_0 = PolicyOidPart.Version("2.0");
+                public static readonly PolicyOidPart V2_1 = PolicyOidPart.Version("2.1");
+                public static readonly PolicyOidPart V2_2 = PolicyOidPart.Version("2.2");
+                public static readonly PolicyOidPart V2_3 = PolicyOidPart.Version("2.3");
+                public static readonly PolicyOidPart V2_4 = PolicyOidPart.Version("2.4");
+                public static readonly PolicyOidPart V2_5 = PolicyOidPart.Version("2.5");
             }
 
             internal static readonly PolicyOidPart CADES = PolicyOidPart.Format(0);
