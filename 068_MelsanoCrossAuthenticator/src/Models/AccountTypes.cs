@@ -23,6 +23,16 @@ namespace Melsano.CrossAuthenticator.Models
         /// <summary>
         /// Push Notification
         /// </summary>
-        PushAuth = 3
+        PushAuth = 3,
+
+        /// <summary>
+        /// Name AccountService uses for OTP accounts
+        /// </summary>
+        OneTimePass = Otp,
+
+        /// <summary>
+        /// Stored by AccountService for a parsed type other than Totp or Hotp
+        /// </summary>
+        HeadOrTailsPass = 4
     }
 }

@@ -3,6 +3,7 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using Melsano.CrossAuthenticator.Database;
 using Melsano.CrossAuthenticator.Models;
+using OtpNet;
 
 namespace Melsano.CrossAuthenticator.Otp
 {
