@@ -32,7 +32,7 @@ namespace Melsano.Pki {
 
 		public string OabUF => oabFieldsValue.GetValue(getOabFields)?.Item2;
 
-		public string TituloEleitor => titulo.GetValue(getTitulo) ?? dadosEleitorais?.Titulo;
+		public string TituloEleitor => dadosEleitorais?.Titulo;
 
 		public string ZonaEleitoral => dadosEleitorais?.ZonaEleitoral;
 
@@ -42,7 +42,16 @@ namespace Melsano.Pki {
 
 		public string UFEleitoral => dadosEleitorais?.UF;
 
-		public string NIS => nis.GetValue(getINSS);
+		/// <summary>
+		/// The NIS (PIS/PASEP) of the basic data: the 11 characters at offset 19, which getTitulo
+		/// reads.
+		/// </summary>
+		public string NIS => nis.GetValue(getTitulo);
+
+		/// <summary>
+		/// The CEI (INSS registration, 12 digits).
+		/// </summary>
+		public string Cei => getINSS();
 
 		public string RegistroIdentidadeCivil => registroIdentidadeCivil.GetValue(getRegistroIdentidadeCivil);
 
