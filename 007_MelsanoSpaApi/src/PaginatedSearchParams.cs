@@ -12,5 +12,9 @@ namespace Melsano.Spa.Api
         public int Offset { get; set; }
         public string Cursor { get; set; }
         public PaginationOrders Order { get; set; }
+        /// <summary>
+        /// The sort direction the engine appends to its sort field ("asc" or "desc"); empty leaves the order unset.
+        /// </summary>
+        public string SortBy { get; set; }
     }
 }

@@ -4,6 +4,7 @@ using Melsano.Commons.BlobStorage;
 using Melsano.Spa.Api;
 using Melsano.Spa.Api.Authorization;
 using Melsano.Spa.Api.Agents;
+using Melsano.Spa.Api.Applications;
 using Melsano.Spa.Api.Events;
 using Melsano.Spa.Api.Subscriptions;
 using Melsano.Spa.Api.Users;
@@ -275,6 +276,36 @@ public abstract partial class EngineBusinessService<TEntitiesRepository, TAppDbC
     }
 
     /// <summary>
+    /// Ensures that the root subscription is the one specified in the request
+    /// </summary>
+    protected virtual void EnsureRootSubscriptionSpecified()
+    {
+        EnsureSubscriptionSpecified();
+        if (!RequestSubscription.Value.IsRoot)
+        {
+            throw new ApiException<TErrorCodes>(CommonErrorCodes.NotAllowed.TransformEnum<CommonErrorCodes, TErrorCodes>(),
+                $"You must specify the root subscription");
+        }
+    }
+
+    /// <summary>
+    /// Ensures that a given root-level permission set is valid
+    /// </summary>
+    protected virtual void EnsureRootAuthorizationDataIsValid(TRootAuthorizationData authorizationData)
+    {
+        // Do nothing
+    }
+
+    /// <summary>
+    /// Maps an application to its model, with its accesses.
+    /// </summary>
+    protected virtual ApplicationModel<TSubscriptionAccessModel, TRoles, TRootRoles> MapApplicationModel(TApplication app, bool includeDeletedAccesses)
+    {
+        var accesses = (app.AppSubscriptions ?? new List<TSubscriptionAccess>()).Select(s => ModelConverter.ToModel(s));
+        return ModelConverter.ToModel(app, RequestSubscription, accesses);
+    }
+
+    /// <summary>
     /// Ensures that a given missing singleton permission set (role "assignment") is valid
     /// </summary>
     protected virtual void EnsureAuthorizationDataIsValid(TAuthorizationData authorizationData)
@@ -309,6 +340,14 @@ public abstract partial class EngineBusinessService<TEntitiesRepository, TAppDbC
         // is written by the save that follows it.
         EntitiesRepository.AddEntity(Event<TSubscription, TAgent, TSubscriptionAccess, TEventTypes, TEntityTypes, TRoles, TRootRoles>.Create(Agent, type,
             entityType, entityId, subscription, details, ip, port));
+    }
+
+    /// <summary>
+    /// Adds a new event about a root-level change (recorded against the root subscription)
+    /// </summary>
+    protected virtual void AddEvent(TEventTypes type, TEntityTypes entityType, Guid entityId, string? details)
+    {
+        AddEvent(type, entityType, entityId, SubscriptionSpecifier.Root, details);
     }
 
     protected virtual void AddEvent(TEventTypes type, TApplication app, string? details = null)

@@ -255,7 +255,7 @@ public abstract partial class EngineBusinessService<TEntitiesRepository, TAppDbC
 
         var query = FilterSubscription(globalSearch);
 
-        query = query.UserWithSearchTerm(parameters.Q);
+        query = query.UserWithSearchTerm<TSubscription, TAgent, TUser, TSubscriptionAccess, TEntityTypes, TRoles, TRootRoles>(parameters.Q);
         query = query.OrderBy(u => u.NormalizedName, parameters.Order);
 
         var list = await query.Skip(parameters.Offset).Take(parameters.Limit).ToListAsync();

@@ -101,7 +101,7 @@ public abstract partial class EngineBusinessService
 
         // A user is kept if they have any subscription or root role. Users with neither are kept
         // only if they have a non-empty email that does not end with "@company.example".
-        return models.Where(u => u.Subscriptions.Count > 0 || u.RootRoles.Count > 0 || (!string.IsNullOrEmpty(u.Email) && !u.Email.EndsWith("@company.example"))).ToList();
+        return models.Where(u => u.Subscriptions.Any() || u.RootRoles.Any() || (!string.IsNullOrEmpty(u.EmailAddress) && !u.EmailAddress.EndsWith("@company.example"))).ToList();
     }
 
     public virtual Task<IEnumerable<TSubscriptionAccessModel>> GetAgentSubscriptionsAsync(TAgent agent)

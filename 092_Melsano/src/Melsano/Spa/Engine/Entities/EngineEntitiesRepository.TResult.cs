@@ -42,6 +42,11 @@ public class EngineEntitiesRepository<TAppDbContext, TSubscription, TAgent, TUse
     /// </summary>
     public virtual IQueryable<TAgent> Agents => parentConfig.Enabled ? DbContext.Agents : DbContext.Agents.Include(a => a.AppSubscriptions);
     public virtual IQueryable<TApplication> Applications => DbContext.Applications;
+    /// <summary>The applications not deleted.</summary>
+    public virtual IQueryable<TApplication> ActiveApplications => DbContext.Applications.Where(a => !a.IsDeleted);
+    /// <summary>The keys of the application that are not deleted.</summary>
+    public virtual IQueryable<TApplicationKey> GetActiveKeysForAppAsync(TApplication application) =>
+        DbContext.ApplicationKeys.Where(k => k.ApplicationId == application.Id && !k.IsDeleted);
     public virtual IQueryable<TApplicationKey> ApplicationKeys => DbContext.ApplicationKeys;
     /// <summary>
     /// Same rule as Agents: users carry AppSubscriptions only when parentConfig.Enabled is false,

@@ -104,6 +104,18 @@ namespace Melsano.Spa.Engine.Services
             return FillModel(user, subscriptionSpecifier, subAccessModels);
         }
 
+        /// <summary>
+        /// Completes a model made from the sign-in server's data with the local user's id, state, root roles and accesses.
+        /// </summary>
+        public virtual void FillUser(TUserModel model, TUser user)
+        {
+            model.Id = user.Id;
+            model.IsLocked = user.IsLocked;
+            model.ParentId = user.ParentId;
+            model.RootRoles = user.AllRootRoles;
+            model.Subscriptions = (user.AppSubscriptions ?? new List<TSubscriptionAccess>()).Select(s => ToModel(s)).ToList();
+        }
+
         protected TUserModel FillModel(
             TUser user,
             SubscriptionSpecifier? subscriptionSpecifier,
