@@ -88,7 +88,7 @@ namespace Grant.Id.Client
             foreach (var property in JObject.Parse(content).Properties())
             {
                 var values = property.Value is JArray array ? array.Select(v => v.ToString()) : new[] { property.Value.ToString() };
-                claims.AddRange(values.Select(v => new ClaimModel { Type = property.Name, Value = v }));
+                claims.AddRange(values.Select(v => new ClaimModel { Name = property.Name, Value = v }));
             }
             return new UserInfoResponse { Succeeded = true, Claims = claims };
         }

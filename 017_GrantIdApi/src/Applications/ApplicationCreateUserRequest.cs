@@ -9,6 +9,10 @@ namespace Grant.Id.Api.Applications
         public string Email { get; set; }
         public string Phone { get; set; }
         public string Username { get; set; }
+        public string Password { get; set; }
+        public bool IsEmailConfirmed { get; set; }
+        public bool SendSetPasswordEmail { get; set; }
+        public string ReturnUrl { get; set; }
         public List<ClaimModel> Claims { get; set; }
     }
 }

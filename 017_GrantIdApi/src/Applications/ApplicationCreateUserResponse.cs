@@ -2,6 +2,6 @@ namespace Grant.Id.Api.Applications
 {
     public class ApplicationCreateUserResponse
     {
-
+        public string Id { get; set; }
     }
 }

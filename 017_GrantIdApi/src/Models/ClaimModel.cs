@@ -2,7 +2,8 @@ namespace Grant.Id.Api.Models
 {
     public class ClaimModel
     {
-        public string Type { get; set; }
+        public string Name { get; set; }
+        public string DisplayName { get; set; }
         public string Value { get; set; }
     }
 }

@@ -5,5 +5,7 @@ namespace Grant.Id.Api.Models
         public string Id { get; set; }
         public string Name { get; set; }
         public string Email { get; set; }
+        public string Phone { get; set; }
+        public string Username { get; set; }
     }
 }
