@@ -271,6 +271,27 @@ namespace Grant.Id.Api
 
         LdapBindError,
 
-        LdapConnectionError
+        LdapConnectionError,
+
+        // Codes the sites test for (appended, so earlier values keep their numbers).
+        EmailAlreadyTaken,
+
+        InvalidCredentials,
+
+        CreateWithPasswordEmailAlreadyExists,
+
+        ClaimAlreadyBeingUsed,
+
+        BadEmail,
+
+        BadUsername,
+
+        Grant_Id_Apis_Identity_Validation_Exceptions_InvalidEmailException,
+
+        Grant_Id_Apis_Identity_Validation_Exceptions_InvalidMobilePhone,
+
+        Token_NotFound,
+
+        IDENTIFIER_NOT_FOUND
     }
 }
