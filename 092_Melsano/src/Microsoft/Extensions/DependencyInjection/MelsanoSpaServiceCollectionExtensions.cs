@@ -938,3 +938,246 @@ public static class MelsanoSpaServiceCollectionExtensions
         return new MelsanoSpaBuilder(services, appManager);
     }
 }
+
+/// <summary>
+/// The form of AddMelsanoSpa that takes the service collection again as its first argument (as some sites call it).
+/// </summary>
+public static class MelsanoSpaServiceCollectionCompatExtensions
+{
+    public static IMelsanoSpaBuilder AddMelsanoSpa<
+        TBusinessService,
+        TEntitiesRepository,
+        TAppDbContext,
+        TRoleAuthorizationService,
+        TSubscriptionMapper,
+        TSubscriptionCache,
+        TMailFormatter,
+        TModelConverter,
+        TParentIntegrationHelper,
+        TPostAuthenticationMiddleware,
+        TSubscription,
+        TAgent,
+        TUser,
+        TApplication,
+        TSubscriptionAccess,
+        TApplicationKey,
+        TSubscriptionData,
+        TSubscriptionModel,
+        TUserData,
+        TUserModel,
+        TAuthorizationData,
+        TRootAuthorizationData,
+        TSubscriptionAccessModel,
+        TSubscriptionAccessDetailedModel,
+        TEventTypes,
+        TEntityTypes,
+        TErrorCodes,
+        TRoles,
+        TRootRoles,
+        TPermissions,
+        TBlobStorageFolders>(
+            this IServiceCollection _,
+            IServiceCollection services,
+            IConfiguration configuration,
+            Action<MelsanoSpaOptions>? setupAction = null,
+            Action<DbContextOptionsBuilder>? dbContextSetupAction = null,
+            Action<SqlServerStorageOptions>? hangfireSqlServerStorageSetupAction = null,
+            Action<AuthenticationBuilder>? authenticationSetupAction = null,
+            Func<HttpContext, string?>? authenticationSchemeSelector = null,
+            Action<DataStorageBuilder<TAppDbContext>>? configureDataStorage = null,
+            Action<IEmailSenderBuilder>? configureEmailSender = null)
+        where TBusinessService : EngineBusinessService<
+            TEntitiesRepository,
+            TAppDbContext,
+            TRoleAuthorizationService,
+            TSubscriptionMapper,
+            TSubscriptionCache,
+            TMailFormatter,
+            TModelConverter,
+            TParentIntegrationHelper,
+            TSubscription,
+            TAgent,
+            TUser,
+            TApplication,
+            TSubscriptionAccess,
+            TApplicationKey,
+            TSubscriptionData,
+            TSubscriptionModel,
+            TUserData,
+            TUserModel,
+            TAuthorizationData,
+            TRootAuthorizationData,
+            TSubscriptionAccessModel,
+            TSubscriptionAccessDetailedModel,
+            TEventTypes,
+            TEntityTypes,
+            TErrorCodes,
+            TRoles,
+            TRootRoles,
+            TPermissions,
+            TBlobStorageFolders>
+        where TEntitiesRepository : EngineEntitiesRepository<
+            TAppDbContext,
+            TSubscription,
+            TAgent,
+            TUser,
+            TApplication,
+            TSubscriptionAccess,
+            TApplicationKey,
+            TAuthorizationData,
+            TRootAuthorizationData,
+            TEventTypes,
+            TEntityTypes,
+            TRoles,
+            TRootRoles>
+        where TAppDbContext : EngineDbContext<
+            TSubscription,
+            TAgent,
+            TUser,
+            TApplication,
+            TSubscriptionAccess,
+            TApplicationKey,
+            TAuthorizationData,
+            TRootAuthorizationData,
+            TEventTypes,
+            TEntityTypes,
+            TRoles,
+            TRootRoles>
+        where TRoleAuthorizationService : EngineRoleAuthorizationService<
+            TSubscriptionMapper,
+            TSubscription,
+            TAgent,
+            TApplication,
+            TSubscriptionAccess,
+            TApplicationKey,
+            TAuthorizationData,
+            TRootAuthorizationData,
+            TSubscriptionAccessModel,
+            TEntityTypes,
+            TRoles,
+            TRootRoles,
+            TPermissions>
+        where TSubscriptionMapper : EngineSubscriptionMapper<
+            TSubscription,
+            TAgent,
+            TApplication,
+            TSubscriptionAccess,
+            TApplicationKey,
+            TAuthorizationData,
+            TRootAuthorizationData,
+            TEntityTypes,
+            TRoles,
+            TRootRoles>
+        where TSubscriptionCache : EngineSubscriptionCache<
+            TEntitiesRepository,
+            TAppDbContext,
+            TSubscription,
+            TAgent,
+            TUser,
+            TApplication,
+            TSubscriptionAccess,
+            TApplicationKey,
+            TAuthorizationData,
+            TRootAuthorizationData,
+            TEventTypes,
+            TEntityTypes,
+            TRoles,
+            TRootRoles>
+        where TMailFormatter : EngineMailFormatter<
+            TSubscription,
+            TAgent,
+            TSubscriptionAccess,
+            TAuthorizationData,
+            TRootAuthorizationData,
+            TEventTypes,
+            TEntityTypes,
+            TRoles,
+            TRootRoles>
+        where TModelConverter : EngineModelConverter<
+            TSubscription,
+            TAgent,
+            TUser,
+            TApplication,
+            TSubscriptionAccess,
+            TApplicationKey,
+            TSubscriptionModel,
+            TUserModel,
+            TAuthorizationData,
+            TRootAuthorizationData,
+            TSubscriptionAccessModel,
+            TSubscriptionAccessDetailedModel,
+            TEventTypes,
+            TEntityTypes,
+            TRoles,
+            TRootRoles>
+        where TParentIntegrationHelper : EngineParentIntegrationHelper<
+            TEntitiesRepository,
+            TAppDbContext,
+            TRoleAuthorizationService,
+            TSubscriptionMapper,
+            TSubscriptionCache,
+            TSubscription,
+            TAgent,
+            TUser,
+            TApplication,
+            TSubscriptionAccess,
+            TApplicationKey,
+            TSubscriptionModel,
+            TUserModel,
+            TAuthorizationData,
+            TRootAuthorizationData,
+            TSubscriptionAccessModel,
+            TSubscriptionAccessDetailedModel,
+            TEventTypes,
+            TEntityTypes,
+            TErrorCodes,
+            TRoles,
+            TRootRoles,
+            TPermissions>
+        where TPostAuthenticationMiddleware : EnginePostAuthenticationMiddleware<
+            TBusinessService,
+            TEntitiesRepository,
+            TAppDbContext,
+            TRoleAuthorizationService,
+            TSubscriptionMapper,
+            TSubscriptionCache,
+            TParentIntegrationHelper,
+            TSubscription,
+            TAgent,
+            TUser,
+            TApplication,
+            TSubscriptionAccess,
+            TApplicationKey,
+            TSubscriptionData,
+            TSubscriptionModel,
+            TUserData,
+            TUserModel,
+            TAuthorizationData,
+            TRootAuthorizationData,
+            TSubscriptionAccessModel,
+            TSubscriptionAccessDetailedModel,
+            TEventTypes,
+            TEntityTypes,
+            TErrorCodes,
+            TRoles,
+            TRootRoles,
+            TPermissions>
+        where TSubscription : EngineSubscription, ISubscription
+        where TAgent : class, IAgent<TSubscription, TSubscriptionAccess, TEntityTypes, TRoles, TRootRoles>
+        where TUser : class, TAgent, IUser<TSubscription, TSubscriptionAccess, TEntityTypes, TRoles, TRootRoles>, new()
+        where TApplication : class, TAgent, IApplication<TSubscription, TSubscriptionAccess, TEntityTypes, TRoles, TRootRoles>, new()
+        where TSubscriptionAccess : EngineSubscriptionAccess<TSubscription, TRoles>, new()
+        where TApplicationKey : EngineApplicationKey<TSubscription, TAgent, TApplication, TSubscriptionAccess, TEntityTypes, TRoles, TRootRoles>, new()
+        where TSubscriptionData : class
+        where TSubscriptionModel : EngineSubscriptionModel, new()
+        where TUserData : EngineUserData<TAuthorizationData, TRootAuthorizationData, TRoles, TRootRoles>
+        where TUserModel : EngineUserModel<TSubscriptionAccessModel, TRootRoles>, new()
+        where TAuthorizationData : EngineAuthorizationData<TRoles>, new()
+        where TRootAuthorizationData : EngineRootAuthorizationData<TRootRoles>, new()
+        where TSubscriptionAccessModel : EngineSubscriptionAccessModel<TRoles>, new()
+        where TSubscriptionAccessDetailedModel : TSubscriptionAccessModel, ISubscriptionAccessDetailedModel<TSubscriptionModel>, new()
+    {
+        return services.AddMelsanoSpa<TBusinessService, TEntitiesRepository, TAppDbContext, TRoleAuthorizationService, TSubscriptionMapper, TSubscriptionCache, TMailFormatter, TModelConverter, TParentIntegrationHelper, TPostAuthenticationMiddleware, TSubscription, TAgent, TUser, TApplication, TSubscriptionAccess, TApplicationKey, TSubscriptionData, TSubscriptionModel, TUserData, TUserModel, TAuthorizationData, TRootAuthorizationData, TSubscriptionAccessModel, TSubscriptionAccessDetailedModel, TEventTypes, TEntityTypes, TErrorCodes, TRoles, TRootRoles, TPermissions, TBlobStorageFolders>(configuration, setupAction, dbContextSetupAction, hangfireSqlServerStorageSetupAction,
+            authenticationSetupAction, authenticationSchemeSelector, configureDataStorage, configureEmailSender);
+    }
+}
