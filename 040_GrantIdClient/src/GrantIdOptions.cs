@@ -17,9 +17,13 @@ namespace Grant.Id.Client
         /// </summary>
         public string IdentityServiceUri { get; set; }
 
-        public string ClientId { get; set; }
+        /// <summary>
+        /// The application credentials (client id and secret) used for the client-credentials token and
+        /// resource owner sign-ins.
+        /// </summary>
+        public string ResourceOwnerPasswordAppId { get; set; }
 
-        public string ClientSecret { get; set; }
+        public string ResourceOwnerPasswordAppSecret { get; set; }
 
         /// <summary>
         /// Culture name sent as Accept-Language, e.g. "pt-BR".

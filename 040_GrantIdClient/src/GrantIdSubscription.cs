@@ -31,7 +31,7 @@ namespace Grant.Id.Client
         {
             AuthServerUri = string.IsNullOrEmpty(options.AuthServerUri) ? null : new Uri(options.AuthServerUri);
             IdentityServiceUri = string.IsNullOrEmpty(options.IdentityServiceUri) ? AuthServerUri : new Uri(options.IdentityServiceUri);
-            ResourceOwnerPasswordCredentials = new ApplicationCredentials { ClientId = options.ClientId, ClientSecret = options.ClientSecret };
+            ResourceOwnerPasswordCredentials = new ApplicationCredentials { ClientId = options.ResourceOwnerPasswordAppId, ClientSecret = options.ResourceOwnerPasswordAppSecret };
             Culture = string.IsNullOrEmpty(options.Culture) ? CultureInfo.InvariantCulture : new CultureInfo(options.Culture);
         }
 

@@ -66,8 +66,8 @@ public class GrantIdTests
         {
             o.Enabled = true;
             o.AuthServerUri = server.Url;
-            o.ClientId = "app";
-            o.ClientSecret = "secret";
+            o.ResourceOwnerPasswordAppId = "app";
+            o.ResourceOwnerPasswordAppSecret = "secret";
         });
         using var scope = provider.CreateScope();
         var users = scope.ServiceProvider.GetRequiredService<IGrantIdUserService>();
