@@ -9,7 +9,6 @@ using Melsano.Pki.Pades;
 using Melsano.Pki.Cades;
 using Melsano.Pki.Xades;
 using Melsano.Pki.Cms;
-using Melsano.WebPKI.API.Models;
 using System.Xml;
 using Melsano.Pki.Xml;
 using Melsano.Pki.Pdf;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using Melsano.WebPki.CommonApi;
 
 namespace Melsano.WebPKI.API
 {
@@ -194,7 +195,7 @@ namespace Melsano.WebPKI.API
             this.HomologDomains = new List<string>();
             try
             {
-                var license = token.ToObject<Models.LicenseModel>();
+                var license = token.ToObject<LicenseModel>();
 
                 this.Format = license.Format;
                 this.AllowedDomains = license.AllowedDomains;
@@ -241,7 +242,7 @@ namespace Melsano.WebPKI.API
             if (this.Signature == null)
                 throw new InvalidOperationException("Signature not computed");
 
-            var model = new Models.LicenseModel()
+            var model = new LicenseModel()
             {
                 Format = this.Format,
                 AllowedDomains = AllowedDomains,

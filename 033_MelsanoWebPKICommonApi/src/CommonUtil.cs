@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
+using Melsano.WebPKI.API;
 using System.Net;
 using System.Numerics;
 using System.Security.Cryptography;
@@ -272,8 +273,8 @@ namespace Melsano.WebPki.CommonApi
             {
                 return false;
             }
-            // The whole pattern, including its leading "!", is passed to the subnet parser.
-            return LSubnet.Parse(notation).Belongs(ip);
+            // The leading "!" marks a subnet pattern; the subnet parser takes what follows it.
+            return LSubnet.Parse(notation.Substring(1)).Belongs(ip);
         }
         
         /// <summary>

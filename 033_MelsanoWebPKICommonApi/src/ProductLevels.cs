@@ -17,6 +17,12 @@ namespace Melsano.WebPki.CommonApi
         /// Web PKI service license for certification authority
         /// </summary>
         CA = 2,
-        Pro = 4
+        Pro = 4,
+
+        // Names the native hosts' commands and licence checks use for the same levels.
+        None = Undefined,
+        AuthenticationOnly = Standard,
+        Signer = Standard,
+        CertificationAuthority = CA
     }
 }

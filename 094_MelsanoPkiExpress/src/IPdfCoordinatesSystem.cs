@@ -1,6 +1,7 @@
 namespace Melsano.PkiExpress
 {
-	using Api = Melsano.TelreTo.Api;
+	using Melsano.Pki.Pades;
+	using Melsano.WebPki.CommonApi;
 
 	/// <summary>
 	/// Page measurement units and optimization used to place visible signatures; a null unit leaves
@@ -11,11 +12,11 @@ namespace Melsano.PkiExpress
 		/// <summary>
 		/// Measurement units of coordinates on PDF pages.
 		/// </summary>
-		Api.PadesSignature.PadesMeasurementUnits? MeasurementUnits { get; }
+		PadesMeasurementUnits? MeasurementUnits { get; }
 
 		/// <summary>
 		/// Page optimization model.
 		/// </summary>
-		Api.PadesSignature.PadesPageOptimizationModel PageOptimization { get; }
+		PadesPageOptimizationModel PageOptimization { get; }
 	}
 }

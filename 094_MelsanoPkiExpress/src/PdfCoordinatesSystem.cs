@@ -1,5 +1,5 @@
-using Melsano.TelreTo.Api.PadesSignature;
-
+using Melsano.Pki.Pades;
+using Melsano.WebPki.CommonApi;
 namespace Melsano.PkiExpress {
 
     // An implementation of IPdfCoordinatesSystem that uses Cartesian coordinates for positioning

@@ -4,6 +4,7 @@ using System.Text;
 using Melsano.CrossAuthenticator;
 using Melsano.CrossAuthenticator.Otp;
 using Melsano.CrossAuthenticator.QRCode;
+using Melsano.WebPkiApp.ViewModels;
 
 namespace WebPki.Tests;
 
@@ -65,6 +66,21 @@ public class MobileAuthenticatorTests
 
 		await AccountService.RemoveAccountAsync(accounts[0].Id);
 		Assert.Equal(2, (await AccountService.GetAccountsAsync()).Count);
+	}
+
+	// The accounts page's view model (083) over the same database.
+	[Fact]
+	public async Task AccountsPageListsAddedAndRemovedAccounts()
+	{
+		var vm = new AccountsViewModel();
+		await vm.AddAccountAsync(OtpQRCode.Parse("otpauth://totp/Page:bob?secret=JBSWY3DPEHPK3PXP&issuer=Page"));
+		var item = Assert.Single(vm.Items, i => i.Account.User == "bob");
+		Assert.Same(vm, item.ViewModel);
+		Assert.False(vm.IsEmpty.Value);
+		Assert.False(vm.IsBusy);
+
+		await vm.RemoveAccountAsync(item.Account.Id);
+		Assert.DoesNotContain(vm.Items, i => i.Account.User == "bob");
 	}
 
 	[Theory]

@@ -1,6 +1,6 @@
 using Melsano.Pki;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
 
     public class AuthenticatedRequestModel {
 		public string Url { get; set; } // Url to request

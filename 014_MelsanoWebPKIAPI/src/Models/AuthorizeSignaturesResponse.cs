@@ -1,4 +1,4 @@
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// The certificate is returned together with the user's choice.
     /// </summary>

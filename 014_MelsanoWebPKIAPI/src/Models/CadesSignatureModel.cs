@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     public class CadesSignatureModel {
 		public CmsContentTypes EncapsulatedContentType { get; set; }
 		public bool HasEncapsulatedContent { get; set; }

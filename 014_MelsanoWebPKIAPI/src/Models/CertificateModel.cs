@@ -1,7 +1,7 @@
 using System;
 using Melsano.Pki;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
 
     /// <summary>
     /// Certificate info.

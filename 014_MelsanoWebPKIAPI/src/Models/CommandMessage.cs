@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
 	/// <summary>
 	/// Represents a command request which is sent to the Web PKI native component
 	/// </summary>
@@ -56,5 +56,10 @@ namespace Melsano.WebPKI.API.Models {
 		/// Root path for store apps.
 		/// </summary>
 		public string AppDataRootPath { get; set; }
+
+		/// <summary>
+		/// Asks for the domain licence check even for a command that does not need it.
+		/// </summary>
+		public bool RequireLicense { get; set; }
 	}
 }

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
 	/// <summary>
 	/// Represents the response for a command executed
 	/// </summary>
@@ -26,5 +26,13 @@ namespace Melsano.WebPKI.API.Models {
 		/// The RequestId from the request
 		/// </summary>
 		public string RequestId { get; set; }
+
+		/// <summary>
+		/// Set when the response was too long for one message and was kept to be read in parts
+		/// (readBufferedResponse): the stream id and the length of the kept response.
+		/// </summary>
+		public string StreamId { get; set; }
+
+		public int StreamLength { get; set; }
 	}
 }

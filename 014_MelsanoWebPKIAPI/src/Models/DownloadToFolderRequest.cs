@@ -1,4 +1,4 @@
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
 
     /// <summary>
     /// Filename is the requested name; the response returns the name actually used.

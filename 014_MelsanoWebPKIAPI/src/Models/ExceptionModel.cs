@@ -1,6 +1,6 @@
 using System;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
 	/// <summary>
 	/// Error data sent to the web page. Message and Complete may hold sensitive detail; UserMessage
 	/// is meant to be displayed.

@@ -1,6 +1,6 @@
 using System;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// One filter entry for the file dialog.
     /// </summary>

@@ -1,4 +1,4 @@
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
 	public class FileModel {
 		/// <summary>
 		/// Full path to the file

@@ -1,4 +1,4 @@
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// FolderPath applies to SaveInFolder mode.
     /// </summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// Token key generation request. Modules are a list, so more than one PKCS#11 library can be
     /// named.

@@ -1,4 +1,4 @@
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
 	/// <summary>
 	/// Sent first to query the helper's state.
 	/// </summary>

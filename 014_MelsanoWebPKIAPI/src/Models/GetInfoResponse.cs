@@ -1,6 +1,6 @@
 using System;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// Version and OS are strings, so callers compare them as text.
     /// </summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
 	/// <summary>
 	/// Status is the text of the status line and StatusCode is its number.
 	/// </summary>

@@ -1,7 +1,7 @@
 using Melsano.Pki;
 
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// Flags in PasswordPolicies can combine; the minimum length is checked separately.
     /// </summary>

@@ -1,4 +1,4 @@
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// Adds whether a PKCS#12 file was written, as asked by SavePkcs12.
     /// </summary>

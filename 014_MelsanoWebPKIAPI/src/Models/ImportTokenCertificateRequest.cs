@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// Like key generation, this names candidate modules and a token serial number.
     /// </summary>

@@ -1,7 +1,7 @@
 using Melsano.Pki;
 
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// Reports which of the requested modules performed the import.
     /// </summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// Set either SpecificPolicy or AcceptablePolicies; a null SpecificPolicy means none is fixed.
     /// </summary>

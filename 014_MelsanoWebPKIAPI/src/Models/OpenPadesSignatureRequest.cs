@@ -1,6 +1,6 @@
 using Melsano.Pki;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// The policy here is not nullable, so a PAdES policy is always present.
     /// </summary>

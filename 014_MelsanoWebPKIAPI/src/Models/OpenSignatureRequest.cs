@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// The signature comes either as a file path or as inline content.
     /// </summary>

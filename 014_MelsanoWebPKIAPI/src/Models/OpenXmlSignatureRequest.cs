@@ -1,7 +1,7 @@
 using Melsano.Pki.Xml;
 using System.Collections.Generic;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// Same policy pair as CAdES, plus ID resolution for referenced elements.
     /// </summary>

@@ -1,7 +1,7 @@
 using Melsano.Pki.Pades;
 using System.Collections.Generic;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
 	/// <summary>
 	/// Holds one entry per signature found in the PDF.
 	/// </summary>

@@ -1,4 +1,4 @@
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
 	/// <summary>
 	/// Finds a certificate by thumbprint bytes.
 	/// </summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// Returns a path relative to that location, not an absolute one.
     /// </summary>

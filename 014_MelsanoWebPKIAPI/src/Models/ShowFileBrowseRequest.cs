@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// With Multiselect false, at most one file comes back.
     /// </summary>

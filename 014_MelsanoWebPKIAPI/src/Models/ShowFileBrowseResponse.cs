@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// Check UserCancelled before reading Files.
     /// </summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// Path is meaningful only when UserCancelled is false.
     /// </summary>

@@ -1,7 +1,7 @@
 using Melsano.Pki.Pades;
 
 
-namespace Melsano.WebPKI.API.Models {
+namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// Needs no certificate; only a timestamp authority is used.
     /// </summary>

@@ -8,18 +8,15 @@ using System.Drawing.Imaging;
 using Melsano.Pki;
 using Melsano.Pki.Stores;
 using Melsano.Pki.Cades;
-using Melsano.Pki.Asic;
 using Melsano.Pki.Pades;
 using Melsano.Pki.Pdf;
-using Melsano.Pki.Xades;
-using Melsano.Pki.Cms;
 using QRCoder;
 using Newtonsoft.Json;
 using Melsano.PkiExpress.ConsoleOutput;
 using System.Security.Principal;
 using Melsano.PkiExpress.Configuration;
-using Pdfg = Melsano.Pki.Pades.Graphics;
 using Melsano.PkiExpress.Licensing;
+using Melsano.PkiExpress.Attributes;
 
 namespace Melsano.PkiExpress.Commands {
 	/// <summary>
@@ -384,7 +381,7 @@ namespace Melsano.PkiExpress.Commands {
 		private void getRequest(License license) {
 
 			// Obtains the the to-be-signed activation
-			ActivationTbs request = Activation.GetTbsActivation(license);
+			TbsActivation request = Activation.GetTbsActivation(license);
 			string requestText = request.GetPemEncoded();
 
 			// Print request text

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using System.Reflection;
 using System.ComponentModel.DataAnnotations;
 using Melsano.PkiExpress.Configuration;
@@ -13,15 +14,9 @@ using Melsano.Pki;
 using Melsano.Pki.Stores;
 using Melsano.Pki.Cades;
 using Melsano.Pki.Pades;
-using Melsano.Pki.Xades;
 using System.Net.NetworkInformation;
 using Melsano.PkiExpress.Attributes;
 using System.Text;
-using Melsano.PkiExpress.SignatureFiles;
-using Melsano.Pki.Cms;
-using Melsano.PkiExpress.Commands.V2;
-using Melsano.PkiExpress.Commands.CadesSignature;
-using Melsano.Pki.Crl;
 using Melsano.PkiExpress.Licensing;
 
 namespace Melsano.PkiExpress.Commands {
@@ -215,7 +210,7 @@ namespace Melsano.PkiExpress.Commands {
 					if(activationCheck != ActivationStates.Active) {
 
 						// Tries to reactivate, in case the activation cannot be renewed normally
-						if(renewableActivation == null || !Activation.TryRenewActivation(renewableActivation)) {
+						if(renewableActivation == null || !Activation.TryRenewActivation(renewableActivation.TbsActivation.License)) {
 							throw new CommandException(
 								activationCheck == ActivationStates.Stale ? "O número de série " +
 									"da(s) máquina(s) na licença é diferente do(s) da local" : "Nenhuma licença foi encontrada para esta máquina. " +

@@ -1,7 +1,7 @@
 using Melsano.PkiExpress.ConsoleOutput;
+using Melsano.WebPki.CommonApi;
 using Melsano.Pki;
 using Melsano.Pki.Stores;
-using Melsano.TelreTo.Api;
 using System;
 using System.Collections.Generic;
 using System.IO;

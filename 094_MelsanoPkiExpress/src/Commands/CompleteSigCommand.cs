@@ -1,9 +1,9 @@
 using Melsano.PkiExpress.ConsoleOutput;
+using Melsano.WebPki.CommonApi;
 using Melsano.Pki;
 using Melsano.Pki.Cades;
 using Melsano.Pki.Pades;
 using Melsano.Pki.Xml;
-using Melsano.TelreTo.Api;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,5 @@
 using Melsano.Pki.Pdf;
-using Melsano.TelreTo.Api.PadesSignature;
+using Melsano.WebPki.CommonApi;
 using Newtonsoft.Json;
 using Serilog;
 using System;

@@ -1,5 +1,4 @@
 using Melsano.Pki;
-using Melsano.Pki.Crypto;
 using System.Text;
 
 namespace Melsano.PkiExpress.Commands

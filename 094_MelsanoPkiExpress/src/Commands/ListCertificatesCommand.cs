@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Melsano.TelreTo.Api;
+using Melsano.WebPki.CommonApi;
 
 namespace Melsano.PkiExpress.Commands {
     /// <summary>

@@ -1,5 +1,5 @@
-using Melsano.TelreTo.Api;
 using System.Collections.Generic;
+using Melsano.WebPki.CommonApi;
 using System.Text;
 
 namespace Melsano.PkiExpress.Commands {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
+using Melsano.WebPki.CommonApi;
 using System;
 using System.Linq;
-using Melsano.TelreTo.Api;
 
 namespace Melsano.PkiExpress.Commands {
 

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
+using Melsano.WebPki.CommonApi;
 using System.IO;
 using System.Linq.Expressions;
-using Melsano.TelreTo.Api;
-using Melsano.TelreTo.Api.CadesSignature;
-using Melsano.TelreTo.Api.PadesSignature;
 using Melsano.Pki;
 using Melsano.Pki.Cades;
 

@@ -1,12 +1,10 @@
 using System.Collections.Generic;
+using Melsano.WebPki.CommonApi;
 using Melsano.Pki.Cades;
-using Melsano.TelreTo.Api;
-using Melsano.TelreTo.Api.PadesSignature;
 using Melsano.Pki.Pades;
 using System.Linq;
 using Melsano.PkiExpress.ConsoleOutput;
 using System;
-using Melsano.TelreTo.Api.CadesSignature;
 
 namespace Melsano.PkiExpress.Commands
 {
@@ -41,8 +39,8 @@ namespace Melsano.PkiExpress.Commands
                 var cert = new ConsoleOutputTable();
                 ConsoleOutputConversions.AddConsoleOutputItems(signer.Certificate, cert);
                 // The digest is always printed, so MessageDigest must not be null for any signer.
-                cert.Add("Digest Algorithm", string.Format(Constants.FormattedHexValue, signer.MessageDigest.Algorithm,
-                    signer.MessageDigest.HexValue));
+                cert.Add("Digest Algorithm", string.Format(Constants.FormattedHexValue, signer.MessageDigest.DigestAlgorithmName,
+                    System.Convert.ToHexString(signer.MessageDigest.DigestValue)));
 
                 // Optional timing attributes are printed only when the signer has them.
                 if (signer.SigningTime != null) {

@@ -1,5 +1,5 @@
 using Melsano.PkiExpress.ConsoleOutput;
-using Melsano.TelreTo.Api.PadesSignature;
+using Melsano.WebPki.CommonApi;
 using System.Collections.Generic;
 
 namespace Melsano.PkiExpress.Commands {
@@ -25,7 +25,7 @@ namespace Melsano.PkiExpress.Commands {
 				var table = new ConsoleOutputTable();
 				ConsoleOutputConversions.AddConsoleOutputItems(signature.Certificate, table);
 				// MessageDigest is read without a null check, so every signer must carry one.
-				table.Add(Resources.OpenPadesCommand_MessageDigest, string.Format(Resources.MessageDigest_AlgorithmHex, signature.MessageDigest.Algorithm, signature.MessageDigest.HexValue));
+				table.Add(Resources.OpenPadesCommand_MessageDigest, string.Format(Resources.MessageDigest_AlgorithmHex, signature.MessageDigest.DigestAlgorithmName, System.Convert.ToHexString(signature.MessageDigest.DigestValue)));
 				// Signing time and certified date reference are optional and their rows are left
 				// out when null.
 				if (signature.SigningTime != null) {

@@ -1,5 +1,5 @@
-using Melsano.TelreTo.Api.PadesSignature;
 using System.Collections.Generic;
+using Melsano.WebPki.CommonApi;
 
 namespace Melsano.PkiExpress.Commands {
 

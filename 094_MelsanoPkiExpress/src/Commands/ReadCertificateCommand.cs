@@ -1,5 +1,4 @@
 using Melsano.Pki;
-using Melsano.Pki.Pkcs;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

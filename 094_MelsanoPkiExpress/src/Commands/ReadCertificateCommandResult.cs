@@ -1,8 +1,8 @@
 using System;
+using Melsano.WebPki.CommonApi;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Melsano.TelreTo.Api;
 
 namespace Melsano.PkiExpress.Commands {
 	class ReadCertificateCommandResult : IBinaryResult {

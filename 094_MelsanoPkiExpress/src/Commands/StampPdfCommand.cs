@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Melsano.WebPki.CommonApi;
 using System.IO;
 using System.Text;
 using Melsano.Pki;
@@ -6,7 +7,6 @@ using Melsano.Pki.Pades;
 using Melsano.PkiExpress;
 using Melsano.PkiExpress.Attributes;
 using Melsano.PkiExpress.Models;
-using Melsano.TelreTo.Api;
 using Newtonsoft.Json;
 using StringResources;
 

@@ -1,11 +1,11 @@
 using System.Collections.Generic;
+using Melsano.WebPki.CommonApi;
 using System.IO;
 using System.Text;
 using Melsano.Pki;
 using Melsano.Pki.Cades;
 using Melsano.PkiExpress;
 using Melsano.PkiExpress.Attributes;
-using Melsano.TelreTo.Api;
 using Newtonsoft.Json;
 using StringResources;
 

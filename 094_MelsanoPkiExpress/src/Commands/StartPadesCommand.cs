@@ -1,4 +1,5 @@
 using System;
+using Melsano.WebPki.CommonApi;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -7,7 +8,6 @@ using Melsano.Pki.Pades;
 using Melsano.PkiExpress;
 using Melsano.PkiExpress.Attributes;
 using Melsano.PkiExpress.Models;
-using Melsano.TelreTo.Api;
 using Newtonsoft.Json;
 using StringResources;
 

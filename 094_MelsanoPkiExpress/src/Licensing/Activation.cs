@@ -2,6 +2,7 @@ using Melsano.Pki;
 using Melsano.PkiExpress.Configuration;
 using Newtonsoft.Json;
 using Serilog;
+using ILogger = Serilog.ILogger;
 using System;
 using System.IO;
 using System.Linq;

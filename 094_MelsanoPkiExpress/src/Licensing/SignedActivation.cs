@@ -2,6 +2,7 @@ using Melsano.Pki;
 using StringResources;
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace Melsano.PkiExpress.Licensing
@@ -91,6 +92,47 @@ namespace Melsano.PkiExpress.Licensing
                     Signature = LicenseEncoding.Read(stream)
                 };
             }
+        }
+
+        /// <summary>
+        /// Checks the activation: it must be signed with the vendor's key, carry a licence that is
+        /// itself validly signed, not expired and usable by this version, and have been issued for
+        /// this machine (name and at least one of its network cards); otherwise NotActive, or Stale
+        /// when only the machine differs.
+        /// </summary>
+        public ActivationStates Active()
+        {
+            if (TbsActivation == null || Signature == null || string.IsNullOrEmpty(DigestAlgorithm))
+            {
+                return ActivationStates.NotActive;
+            }
+            using (var rsa = new System.Security.Cryptography.RSACryptoServiceProvider())
+            {
+                rsa.ImportCspBlob(License.PublicKeyContent);
+                if (!rsa.VerifyData(TbsActivation.GetEncodedBody(), DigestAlgorithm, Signature))
+                {
+                    return ActivationStates.NotActive;
+                }
+            }
+
+            var license = License.DecodeBinary(TbsActivation.License);
+            if (!license.VerifySignature()
+                || (license.Expiration != null && license.Expiration < DateTimeOffset.Now)
+                || (license.VersionNumberLimit != null && Util.GetAssemblyVersion(typeof(SignedActivation).Assembly) > license.VersionNumberLimit))
+            {
+                return ActivationStates.NotActive;
+            }
+
+            var localInterfaces = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces()
+                .Select(n => new NetworkInterfaceModel(n))
+                .Where(m => !string.IsNullOrEmpty(m.PhysicalAddress))
+                .ToList();
+            if (!string.Equals(TbsActivation.MachineName, Environment.MachineName, StringComparison.OrdinalIgnoreCase)
+                || !TbsActivation.NetworkInterfaces.Any(n => localInterfaces.Contains(n)))
+            {
+                return ActivationStates.Stale;
+            }
+            return ActivationStates.Active;
         }
     }
 }

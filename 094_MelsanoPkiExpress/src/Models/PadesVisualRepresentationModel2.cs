@@ -1,5 +1,4 @@
-using Melsano.TelreTo.Api.PadesSignature;
-
+using Melsano.WebPki.CommonApi;
 namespace Melsano.PkiExpress.Models {
 
     /// <summary>
