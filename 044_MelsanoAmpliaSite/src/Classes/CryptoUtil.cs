@@ -26,7 +26,7 @@ namespace Melsano.Amplia.Site.Classes
 		{
 			public static readonly KeyUsage KeyUsage = KeyUsage.DigitalSignature | KeyUsage.NonRepudiation | KeyUsage.KeyEncipherment;
 
-			public static readonly ExtendedKeyUsage ExtendedKeyUsage = ExtendedKeyUsage.ClientAuthentication | ExtendedKeyUsage.EmailProtection;
+			public static readonly ExtendedKeyUsage ExtendedKeyUsage = ExtendedKeyUsage.ClientAuth | ExtendedKeyUsage.EmailProtection;
 		}
 
 		public static class PemHeaders

@@ -1,6 +1,7 @@
 namespace Melsano.Amplia.Site.Controllers;
 
 using Melsano.Amplia.Api.CertificateFormatting;
+using Melsano.Amplia.Api.Templates;
 using Melsano.Amplia.Site.Services;
 
 [DocumentedApi]

@@ -92,7 +92,7 @@ namespace Melsano.Amplia.Site.KeyStores
 
         public virtual Task<(string value, TimeSpan lifetime)> IssueAuthenticationTokenAsync(TimeSpan proposedLifetime) => throw new NotSupportedException();
 
-        public virtual Task<(string seed, byte[] publicKey)> GenerateOtpSeedAsync(IKeyStorePartitionInfo partitionInfo, int stepSeconds) => throw new NotSupportedException();
+        public virtual Task<(string otpSeedName, byte[] seedValue)> GenerateOtpSeedAsync(IKeyStorePartitionInfo partitionInfo, int stepSeconds) => throw new NotSupportedException();
 
         public virtual Task ChangePinAsync(IKeyStorePartitionInfo partitionInfo, string oldPin, string newPin) => throw new NotSupportedException();
 

@@ -293,7 +293,7 @@ public class DatabaseKeyStore : BaseKeyStore<DatabaseKeyStoreConfig> {
         /// The new seed goes into partitionInfo.ProtectedState, which the caller must persist; a
         /// partition whose OtpSeeds is null makes Add throw.
         /// </summary>
-        public override Task<(string OtpSeedName, byte[] OtpSeed)> GenerateOtpSeedAsync(IKeyStorePartitionInfo partitionInfo, int stepSeconds) {
+        public override Task<(string otpSeedName, byte[] seedValue)> GenerateOtpSeedAsync(IKeyStorePartitionInfo partitionInfo, int stepSeconds) {
             var partitionState = PartitionState.Deserialize(partitionInfo.ProtectedState);
             string otpSeedName = Guid.NewGuid().ToString();
             var otpSeed = new byte[OtpSeedLength];

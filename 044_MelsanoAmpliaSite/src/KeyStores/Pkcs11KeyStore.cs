@@ -17,6 +17,7 @@ using System.Collections.Generic;
 
 #nullable enable
 
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 namespace Melsano.Amplia.Site.KeyStores
 {
 	/// <summary>

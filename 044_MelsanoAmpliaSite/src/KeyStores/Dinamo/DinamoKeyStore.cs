@@ -372,7 +372,7 @@ public class DinamoKeyStore : BaseKeyStore<DinamoKeyStoreConfig>
             return (token, proposedLifetime);
         }
 
-        public override async Task<(string, byte[])> GenerateOtpSeedAsync(IKeyStorePartitionInfo partitionInfo, int stepSeconds)
+        public override async Task<(string otpSeedName, byte[] seedValue)> GenerateOtpSeedAsync(IKeyStorePartitionInfo partitionInfo, int stepSeconds)
         {
             await Task.Yield();
             var state = PartitionState.Deserialize(partitionInfo.ProtectedState);

@@ -265,7 +265,7 @@ namespace Melsano.Amplia.Site.KeyStores.Kryptus
 				return (res.SessionToken, proposedLifetime);
 			}
 
-			public override async Task<(string otpSeedName, byte[] otpSeedValue)> GenerateOtpSeedAsync(IKeyStorePartitionInfo partitionInfo, int stepSeconds)
+			public override async Task<(string otpSeedName, byte[] seedValue)> GenerateOtpSeedAsync(IKeyStorePartitionInfo partitionInfo, int stepSeconds)
 			{
 				var state = PartitionState.Deserialize(partitionInfo.ProtectedState);
 				var name = Guid.NewGuid().ToString();
