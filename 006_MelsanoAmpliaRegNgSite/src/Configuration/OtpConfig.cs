@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Options;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Classes;
 

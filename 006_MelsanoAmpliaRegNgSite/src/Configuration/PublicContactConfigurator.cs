@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Options;
 using Melsano.Spa.Engine.Configuration;
 
 namespace Melsano.AmpliaRegNg.Site.Configuration;

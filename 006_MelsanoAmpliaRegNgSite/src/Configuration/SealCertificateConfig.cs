@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Options;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Microsoft.Extensions.DependencyInjection;
 

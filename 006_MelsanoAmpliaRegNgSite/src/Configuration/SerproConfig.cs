@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Options;
 using Melsano.SerproClient;
 using Melsano.Spa.Engine.Configuration;
 
