@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 
-namespace Melsano.WebPKI.API.PKI {
+namespace Melsano.WebPki.CommonApi {
 	/// <summary>
 	/// Builds the DER DigestInfo used for PKCS#1 v1.5 signing: a fixed prefix for each algorithm
 	/// followed by the raw hash.
