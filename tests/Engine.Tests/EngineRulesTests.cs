@@ -4,7 +4,6 @@ using Melsano.Spa.Api.Authorization;
 using Melsano.Spa.Api.Subscriptions;
 using Melsano.Spa.Api.Users;
 using Melsano.Spa.Engine;
-using Melsano.Spa.Engine.Audit;
 using Melsano.Spa.Engine.ChildIntegration;
 using Melsano.Spa.Engine.Classes;
 using Melsano.Spa.Engine.Services;

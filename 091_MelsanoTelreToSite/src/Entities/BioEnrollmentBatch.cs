@@ -1,6 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using Melsano.Spa.Engine.Audit;
+using Melsano.Spa.Engine;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Site.Classes;
 

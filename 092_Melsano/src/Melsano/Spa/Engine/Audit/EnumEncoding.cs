@@ -3,7 +3,7 @@ using System.Linq;
 using System.Reflection;
 using Melsano.DataAnnotations;
 
-namespace Melsano.Spa.Engine.Audit
+namespace Melsano.Spa.Engine
 {
     /// <summary>
     /// Converts enum values to and from the short codes of their [Code] attributes (the form stored in the database).

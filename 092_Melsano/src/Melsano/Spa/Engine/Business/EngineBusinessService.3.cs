@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using Melsano.Spa.Api;
 using Melsano.Spa.Api.Events;
 using Melsano.Spa.Api.Invites;
-using Melsano.Spa.Engine.Audit;
+using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Classes;
 using Melsano.Spa.Engine.Entities;
 using Melsano.Spa.Engine.Services;

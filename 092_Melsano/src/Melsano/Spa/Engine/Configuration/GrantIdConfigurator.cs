@@ -25,8 +25,8 @@ public class GrantIdConfigurator : IConfigureOptions<GrantIdOptions>
         options.Enabled = oidc.Enabled && !string.IsNullOrEmpty(oidc.Authority);
         section.Bind(options);
         options.AuthServerUri ??= oidc.Authority;
-        options.ClientId ??= oidc.ApiName;
-        options.ClientSecret ??= oidc.ApiSecret;
+        options.ResourceOwnerPasswordAppId ??= oidc.ApiName;
+        options.ResourceOwnerPasswordAppSecret ??= oidc.ApiSecret;
         options.Culture ??= oidc.Culture;
     }
 }

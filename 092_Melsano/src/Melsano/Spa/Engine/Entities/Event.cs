@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using Melsano.Spa.Engine.Audit;
+using Melsano.Spa.Engine;
 
 namespace Melsano.Spa.Engine.Entities
 {
