@@ -311,8 +311,8 @@ public class BlobStorage : IBlobStorage<BlobStorageFolders> {
     /// <summary>
     /// See <see cref="IBlobStorage{TFolders}.GetSegmentedUploadInfoAsync(string)"/>.
     /// </summary>
-    public Task<(string blobName, string? contentType)> GetSegmentedUploadInfoAsync(string ticket) {
-        // Returns the blob name and content type recorded for the ticket.
+    public Task<(string folder, string blobName)> GetSegmentedUploadInfoAsync(string ticket) {
+        // Returns the folder and blob name recorded for the ticket.
         return provider.GetSegmentedUploadInfoAsync(ticket);
     }
 }
