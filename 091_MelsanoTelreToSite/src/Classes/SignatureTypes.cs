@@ -1,3 +1,4 @@
+using Melsano.DataAnnotations;
 using Melsano.Pki;
 using Melsano.TelreTo.Api;
 
