@@ -1,3 +1,4 @@
+using Melsano.FaceTec.Client;
 using Melsano.TelreTo.Site.Classes.FaceTec;
 
 namespace Melsano.TelreTo.Site

@@ -1,3 +1,4 @@
+using Melsano.DataAnnotations;
 using Melsano.TelreTo.Api;
 
 namespace Melsano.TelreTo.Site.Classes.BlobStorage {

@@ -1,3 +1,4 @@
+using Melsano.FaceTec.Api;
 using System;
 
 namespace Melsano.TelreTo.Site.Classes.FaceTec

@@ -1,3 +1,4 @@
+using Melsano.FaceTec.Engine;
 using Melsano.TelreTo.Site.Classes.FaceTec.Storage;
 using Melsano.TelreTo.Site.Classes.FaceTec.Server;
 using Newtonsoft.Json;

@@ -1,3 +1,4 @@
+using Melsano.FaceTec.Client;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Site.Classes.FaceTec.Api.Liveness;
 using Melsano.TelreTo.Site.Classes.FaceTec.Configuration;

@@ -1,3 +1,4 @@
+using Melsano.FaceTec.Client;
 using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;

@@ -1,3 +1,4 @@
+using Melsano.FaceTec.Client;
 using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Classes.FaceTec;
 using Melsano.TelreTo.Site.Entities;

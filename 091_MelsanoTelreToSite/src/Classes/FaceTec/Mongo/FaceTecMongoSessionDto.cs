@@ -1,3 +1,4 @@
+using Melsano.FaceTec.Engine;
 using Melsano.TelreTo.Site.Classes.FaceTec.Api.Liveness;
 using Melsano.TelreTo.Site.Classes.FaceTec.Api.Match;
 using MongoDB.Bson;

@@ -1,3 +1,4 @@
+using Melsano.FaceTec.Engine;
 namespace Melsano.TelreTo.Site.Classes.FaceTec.Server
 {
     /// <summary>

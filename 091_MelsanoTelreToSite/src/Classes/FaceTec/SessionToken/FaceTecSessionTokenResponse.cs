@@ -1,3 +1,4 @@
+using Melsano.FaceTec.Api;
 namespace Melsano.TelreTo.Site.Classes.FaceTec.SessionToken;
 
 /// <summary>

@@ -1,3 +1,4 @@
+using Melsano.FaceTec.Api;
 using Melsano.TelreTo.Site.Classes.FaceTec;
 using Melsano.TelreTo.Site.Entities;
 using Microsoft.EntityFrameworkCore.Storage;
