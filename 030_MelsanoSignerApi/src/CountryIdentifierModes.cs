@@ -21,6 +21,10 @@ namespace Melsano.Signer.Api
         /// <summary>
         /// Nullable type with unique constraint.
         /// </summary>
-        NullableUnique = 3
+        NullableUnique = 3,
+        /// <summary>
+        /// No identifier is asked for.
+        /// </summary>
+        NoIdentifier = 4
     }
 }

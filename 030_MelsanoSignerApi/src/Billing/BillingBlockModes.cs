@@ -1,0 +1,9 @@
+namespace Melsano.Signer.Api
+{
+	/// <summary>
+	/// How a subscription is blocked when its billing is due (stored by code on the subscription).
+	/// </summary>
+	public enum BillingBlockModes
+	{
+	}
+}
