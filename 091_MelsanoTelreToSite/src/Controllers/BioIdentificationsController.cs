@@ -1,3 +1,4 @@
+using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Site.Authorization;
 using Melsano.TelreTo.Site.Entities;
 using Melsano.TelreTo.Site.Filters;

@@ -1,3 +1,4 @@
+using Melsano.FaceTec.Api;
 using Melsano.FaceTec.Client;
 namespace Melsano.TelreTo.Site.Classes.FaceTec;
 
