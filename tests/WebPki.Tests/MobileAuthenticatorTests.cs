@@ -9,6 +9,9 @@ using Melsano.WebPkiApp.ViewModels;
 namespace WebPki.Tests;
 
 // 068's authenticator: otpauth:// QR codes -> accounts database (sqlite-net on a temp file) -> TOTP codes.
+// One collection: the app opens its databases with table creation racing the first query, so keep these runs apart
+// and load SQLite first.
+[Collection("Mobile databases")]
 public class MobileAuthenticatorTests
 {
 	static MobileAuthenticatorTests()
@@ -17,6 +20,7 @@ public class MobileAuthenticatorTests
 		var dir = Path.Combine(Path.GetTempPath(), "mobile-auth-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
+		new SQLite.SQLiteConnection(":memory:").Dispose();
 	}
 
 	// A local server whose HTTP Date header says 2009-02-13 23:31:40 UTC: inside the 30 s step of RFC 6238 test time 1234567890 (the token reads the clock before fetching the offset, so a step start would fall back one step).

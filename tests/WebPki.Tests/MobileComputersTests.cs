@@ -1,0 +1,72 @@
+using System.Reflection;
+using Melsano.WebPkiApp.Base;
+using Melsano.WebPkiApp.Base.Database;
+using Melsano.WebPkiApp.Base.Models;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace WebPki.Tests;
+
+// 085's paired computers: the sessions a pairing stores in the app database (sqlite-net on a temp file)
+// and the computers page items made from them.
+// One collection: the app opens its databases with table creation racing the first query, so keep these runs apart
+// and load SQLite first.
+[Collection("Mobile databases")]
+public class MobileComputersTests
+{
+	// The host's part: Forms platform services (Device.RuntimePlatform picks the database folder).
+	class TestPlatform : IPlatformServices
+	{
+		public bool IsInvokeRequired => false;
+		public OSAppTheme RequestedTheme => OSAppTheme.Unspecified;
+		public string RuntimePlatform => "Test";
+		public void BeginInvokeOnMainThread(Action action) => action();
+		public Ticker CreateTicker() => throw new NotSupportedException();
+		public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+		public string GetHash(string input) => input;
+		public string GetMD5Hash(string input) => input;
+		public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => 14;
+		public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => default;
+		public Color GetNamedColor(string name) => Color.Default;
+		public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException();
+		public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+		public void OpenUriAction(Uri uri) { }
+		public void QuitApplication() { }
+		public void StartTimer(TimeSpan interval, Func<bool> callback) { }
+	}
+
+	static MobileComputersTests()
+	{
+		var dir = Path.Combine(Path.GetTempPath(), "mobile-computers-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
+		new SQLite.SQLiteConnection(":memory:").Dispose();
+		Device.PlatformServices = new TestPlatform();
+	}
+
+	[Fact]
+	public async Task PairedComputerIsStoredAndListed()
+	{
+		WebPkiAppConnector.Resources.LastActivity = "Last activity:";
+		var guid = Guid.NewGuid();
+		var secret = new byte[] { 1, 2, 3, 4 };
+		await AppDatabase.Instance.SaveSessionAsync(new Session
+		{
+			Guid = guid.ToString(),
+			Browser = "chrome",
+			OperatingSystem = "Windows",
+			KeyB64 = Convert.ToBase64String(secret),
+			UpdateDateUtc = DateTime.UtcNow,
+		});
+
+		Assert.True(await AppDatabase.Instance.HasSessionAsync(guid.ToString()));
+		var item = Assert.Single((await AppDatabase.Instance.ListSessionsAsync()).ConvertAll(s => s.ToViewModel()), c => c.Guid == guid);
+		Assert.Equal(secret, Convert.FromBase64String((await AppDatabase.Instance.GetSessionAsync(item.Id)).KeyB64));
+		Assert.Equal(Browsers.Chrome, item.Browser);
+		Assert.Equal("chrome.png", item.Icon);
+		Assert.StartsWith("Last activity: ", item.LastActivity);
+
+		await AppDatabase.Instance.DeleteSessionAsync(item.Id);
+		Assert.False(await AppDatabase.Instance.HasSessionAsync(guid.ToString()));
+	}
+}
