@@ -20,6 +20,8 @@ using Melsano.Psc.Api.Users;
 using Melsano.Psc.Api;
 using Melsano.Psc.Api.CertificateNotifications;
 using Melsano.Amplia.Api.ManagedCertificates;
+using PendingSignatureModel = Melsano.Amplia.Api.ManagedCertificates.PendingSignatureModel;
+using PendingSignatureDocumentModel = Melsano.Amplia.Api.ManagedCertificates.PendingSignatureDocumentModel;
 using Microsoft.AspNetCore.WebUtilities;
 using UAParser;
 using Microsoft.Extensions.Primitives;

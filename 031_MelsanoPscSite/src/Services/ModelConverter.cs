@@ -25,6 +25,8 @@ using Melsano.Psc.Site.Configuration;
 using Melsano.Psc.Site.Classes;
 using Melsano.Psc.Site.Classes.Json;
 using Melsano.Amplia.Api.ManagedCertificates;
+using PendingSignatureModel = Melsano.Psc.Api.PendingSignatures.PendingSignatureModel;
+using PendingSignatureDocumentModel = Melsano.Psc.Api.PendingSignatures.PendingSignatureDocumentModel;
 using Melsano.Amplia.Client.CertificateManagement;
 using Melsano.Pki;
 using Melsano.Spa.Engine;

@@ -1,0 +1,17 @@
+using Melsano.Psc.Api;
+using Melsano.Psc.Api.Authorization;
+using Melsano.Psc.Site.Entities;
+using Melsano.Spa.Engine.Services;
+
+namespace Melsano.Psc.Site.Services;
+
+/// <summary>
+/// Works out what a member may do in a subscription. Written from its callers: the site's own table of
+/// permissions per role is not known, so no role-to-permission mapping is added here and the engine's
+/// rule applies (a role grants nothing until a site maps it).
+/// </summary>
+public class RoleAuthorizationService(SubscriptionMapper subMapper) : EngineRoleAuthorizationService<
+	SubscriptionMapper, Entities.Subscription, Agent, Application, SubscriptionAccess, ApplicationKey,
+	AuthorizationData, RootAuthorizationData, SubscriptionAccessModel, EntityTypes, Roles, RootRoles, Permissions>(subMapper)
+{
+}
