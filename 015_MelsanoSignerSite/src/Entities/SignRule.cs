@@ -1,6 +1,7 @@
 namespace Melsano.Signer.Site.Entities;
 
 using Melsano.Signer.Api;
+using Melsano.Spa.Engine;
 using Melsano.Signer.Site.Entities.Contracts;
 using Melsano.Spa.Api;
 using System;

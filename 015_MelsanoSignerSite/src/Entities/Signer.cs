@@ -4,6 +4,7 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Linq;
 using Melsano.Signer.Api;
+using Melsano.Spa.Api;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Entities.Contracts;
 using Melsano.Spa.Engine;

@@ -1,6 +1,7 @@
 namespace Melsano.Signer.Site.Entities;
 
 using Melsano.Signer.Api;
+using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Entities;
 using System;
 using System.Collections.Generic;
