@@ -44,7 +44,7 @@ namespace Melsano.Commons.TrustArbitrator.BlobStorage
         /// <summary>
         /// Nothing is cached; every call reads the blob again.
         /// </summary>
-        public async Task<(List<JsonStandardPkis> standardPkis, List<string> trustedRoots)> DecodeTrustArbitratorAsync()
+        public async Task<(List<JsonStandardPkis> standards, List<string> roots)> DecodeTrustArbitratorAsync()
         {
             return await blobTrustArbitratorService.Decode(getBlobName());
         }
