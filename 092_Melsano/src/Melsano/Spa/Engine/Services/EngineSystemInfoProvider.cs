@@ -19,7 +19,7 @@ public class EngineSystemInfoProvider : ISystemInfoProvider
         this.applicationManager = applicationManager;
     }
 
-    public SystemInfo GetSystemInfo() => new SystemInfo
+    public virtual SystemInfo GetSystemInfo() => new SystemInfo
     {
         ProductName = spaOptions.Value.ProductName,
         ProductVersion = getVersion(applicationManager.AppAssembly),

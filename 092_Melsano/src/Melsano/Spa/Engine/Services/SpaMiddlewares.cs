@@ -60,7 +60,7 @@ public class EngineSpaDefaultPageParametersProvider : ISpaDefaultPageParametersP
         this.bindingsConfig = bindingsConfig;
     }
 
-    public ValueTask<SpaDefaultPageParameters> GetAsync()
+    public virtual ValueTask<SpaDefaultPageParameters> GetAsync()
     {
         var parameters = new SpaDefaultPageParameters();
         parameters.Values[EngineConstants.SpaDefaultPageParameterNames.DeployUrl] = bindingsConfig.Value.GetCdnUri(UriKind.Absolute)?.AbsoluteUri ?? "";
