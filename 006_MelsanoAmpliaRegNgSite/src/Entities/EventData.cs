@@ -1,6 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Melsano.AmpliaRegNg.Api;
+using Melsano.AmpliaRegNg.Api.NorletraPSBio;
 using Melsano.AmpliaRegNg.Api.Saf;
 using Melsano.AmpliaRegNg.Site.Services.NorletraPSBio;
 using Melsano.Spa.Engine;
