@@ -25,7 +25,6 @@ using Melsano.Pki;
 using Melsano.Pki.Cades;
 using Melsano.Pki.Issuer;
 using Melsano.Spa.Api;
-using Melsano.Spa.Api.Engine;
 using Melsano.Spa.Engine.Business;
 using Melsano.Spa.Engine.Entities;
 using Microsoft.AspNetCore.DataProtection;

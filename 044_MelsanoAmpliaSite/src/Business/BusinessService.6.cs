@@ -1,8 +1,6 @@
 #pragma warning disable CS1591 // public members missing XML comments
 using Grant.Id.Api;
 using Grant.Id.Api.Applications;
-using Grant.Id.Api.Grants;
-using Grant.Id.Api.Grants.Token;
 using Grant.Id.Api.Tenants;
 using Grant.Id.Api.Users;
 using Melsano.Amplia.Api;

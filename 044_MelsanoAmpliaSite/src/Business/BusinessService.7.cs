@@ -18,7 +18,6 @@ using Melsano.Commons.BlobStorage;
 using Melsano.Commons.EmailSender;
 using Melsano.Commons.SmsSender;
 using Melsano.Pki;
-using Melsano.Pki.DataProtection;
 using Melsano.Pki.Stores;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine;

@@ -13,7 +13,6 @@ using Melsano.Amplia.Site.Jobs;
 using Melsano.Amplia.Site.Services;
 using Melsano.Spa.Api.Http;
 using Melsano.Spa.Engine.Entities;
-using Melsano.Spa.Engine.Http;
 using Melsano.Spa.Engine.Services;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Options;

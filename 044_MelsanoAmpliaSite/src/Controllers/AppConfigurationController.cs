@@ -8,7 +8,6 @@ using Melsano.Amplia.Site.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Options;
-using Melsano.Spa.Engine.Http;
 using Melsano.Spa.Engine.Configuration;
 using UriQuery = Melsano.Amplia.Api.UriQuery;
 

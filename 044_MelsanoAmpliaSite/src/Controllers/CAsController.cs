@@ -8,7 +8,6 @@ using Melsano.Commons.BlobStorage;
 using Melsano.Pki;
 using Melsano.Spa.Engine.Authorization;
 using Melsano.Spa.Engine.Classes;
-using Melsano.Spa.Engine.Models;
 using Melsano.Spa.Engine.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Melsano.Commons.BlobStorage;
 using Newtonsoft.Json;
 using Melsano.Spa.Engine;
-using Melsano.Spa.Engine.EntityFramework;
 using Melsano.Amplia.Api;
 using Melsano.Pki;
 using System.ComponentModel.DataAnnotations;

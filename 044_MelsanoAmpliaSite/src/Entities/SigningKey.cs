@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Melsano.Commons.BlobStorage;
 
 using Melsano.Spa.Engine;
-using Melsano.Spa.Engine.EntityFramework;
 using Melsano.Amplia.Api;
 using Melsano.Pki;
 using Melsano.Spa.Engine.Entities;

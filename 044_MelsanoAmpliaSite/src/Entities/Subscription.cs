@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Melsano.Amplia.Site.Classes;
+using Melsano.Spa.Engine;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Linq.Expressions;
+using Melsano.Spa.Engine;
 using Newtonsoft.Json;
 
 namespace Melsano.Amplia.Site.Entities

@@ -7,7 +7,6 @@ using Melsano.Amplia.Api;
 using Melsano.Amplia.Site.Classes;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine;
-using Melsano.Spa.Engine.Cryptography;
 using PhoneNumbers;
 
 namespace Melsano.Amplia.Site.Entities

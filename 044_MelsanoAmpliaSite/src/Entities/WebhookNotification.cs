@@ -9,7 +9,6 @@ using Melsano.Amplia.Site.Jobs;
 using Melsano.Amplia.Site.Services;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Entities;
-using Melsano.Spa.Engine.Http;
 using Melsano.Spa.Engine.Services;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
