@@ -19,6 +19,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 using PublicKey = Melsano.Pki.PublicKey;
+using SignatureAlgorithm = Azure.Security.KeyVault.Keys.Cryptography.SignatureAlgorithm;
 namespace Melsano.Amplia.Site.KeyStores;
 
 // https://learn.microsoft.com/en-us/rest/api/keyvault

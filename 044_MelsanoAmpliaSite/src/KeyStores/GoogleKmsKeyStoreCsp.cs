@@ -11,6 +11,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using PublicKey = Melsano.Pki.PublicKey;
 
 namespace Melsano.Amplia.Site.KeyStores;
 

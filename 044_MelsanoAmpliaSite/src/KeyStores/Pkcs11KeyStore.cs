@@ -235,7 +235,7 @@ namespace Melsano.Amplia.Site.KeyStores
 
             var key = getAesKey(context, keyParams);
 
-            return context.Token.EncryptAes(key, iv: iv, data: plaintext);
+            return context.Token.EncryptAes(key, iv: iv, plaintext: plaintext);
         }
 
         protected override async Task<byte[]> DecryptAesAsync(Pkcs11KeyParameters keyParams, byte[] ciphertext, byte[] iv)

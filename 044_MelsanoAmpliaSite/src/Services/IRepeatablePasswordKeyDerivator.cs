@@ -1,3 +1,4 @@
+using Melsano.Amplia.Site.Utils;
 namespace Melsano.Amplia.Site.Services
 {
     /// <summary>

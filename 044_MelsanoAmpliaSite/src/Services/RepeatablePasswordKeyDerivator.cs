@@ -1,3 +1,4 @@
+using Melsano.Amplia.Site.Utils;
 using System;
 using System.Security.Cryptography;
 using Microsoft.AspNetCore.Cryptography.KeyDerivation;
