@@ -247,7 +247,7 @@ namespace Melsano.Amplia.Site.KeyStores
 
             var key = getAesKey(context, keyParams);
 
-            return context.Token.DecryptAes(key, iv: iv, data: ciphertext);
+            return context.Token.DecryptAes(key, iv: iv, ciphertext: ciphertext);
         }
 
         protected override async Task<Pkcs11KeyParameters> CreateRSAKeyAsync(string name, int size)
