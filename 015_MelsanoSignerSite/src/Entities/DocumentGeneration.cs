@@ -8,7 +8,7 @@ namespace Melsano.Signer.Site.Entities
         /// <summary>
         /// The batch kind is fixed by the subclass and cannot be set.
         /// </summary>
-        public override BatchTypes Type => BatchTypes.DocumentGeneration;
+        public override BatchTypes Type => BatchTypes.Generation;
 
         /// <summary>
         /// Folder is optional; FolderId is null when none is set.

@@ -10,7 +10,7 @@ namespace Melsano.Signer.Site.Entities
         /// <summary>
         /// Get-only override, so every RestorationBatch reports RestorationV1.
         /// </summary>
-        public override BatchTypes Type => BatchTypes.RestorationV1;
+        public override BatchTypes Type => BatchTypes.Restoration;
 
         [MaxLength(200)]
         public string ArgumentsStorageId { set; get; }

@@ -10,7 +10,7 @@ namespace Melsano.Signer.Site.Entities
         /// <summary>
         /// Get-only override, so every SignatureBatch reports SignatureV1.
         /// </summary>
-        public override BatchTypes Type => BatchTypes.SignatureV1;
+        public override BatchTypes Type => BatchTypes.Signature;
 
         /// <summary>
         /// Storage ids for this batch's inputs and results are limited to 200 characters each.
