@@ -5,7 +5,7 @@ using Melsano.WebPkiApp.Base.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
-namespace WebPki.Tests;
+namespace Mobile.Tests;
 
 // 085's paired computers: the sessions a pairing stores in the app database (sqlite-net on a temp file)
 // and the computers page items made from them.

@@ -9,7 +9,7 @@ using Microsoft.AspNetCore.DataProtection;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 
-namespace Amplia.Tests;
+namespace Psc.Tests;
 
 /// <summary>
 /// PSC (031) keeps each flow's state, with its Amplia session, in blob storage; the app holds

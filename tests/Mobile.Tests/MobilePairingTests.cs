@@ -1,7 +1,7 @@
 using System.Security.Cryptography;
 using Melsano.WebPkiApp.Base;
 
-namespace WebPki.Tests;
+namespace Mobile.Tests;
 
 // 085's pairing with a computer: the computer's QR code carries the X of its P-256 key; the phone answers
 // with its ephemeral X||Y and both sides hash the ECDH shared value with SHA-256.

@@ -6,7 +6,7 @@ using Melsano.CrossAuthenticator.Otp;
 using Melsano.CrossAuthenticator.QRCode;
 using Melsano.WebPkiApp.ViewModels;
 
-namespace WebPki.Tests;
+namespace Mobile.Tests;
 
 // 068's authenticator: otpauth:// QR codes -> accounts database (sqlite-net on a temp file) -> TOTP codes.
 // One collection: the app opens its databases with table creation racing the first query, so keep these runs apart
