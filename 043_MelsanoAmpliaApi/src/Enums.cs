@@ -79,6 +79,25 @@ namespace Melsano.Amplia.Api
         [Code("PY")] PKIParaguay = PkiParaguay,
         [Code("PY")] PKI_PARAGUAY = PkiParaguay,
         [Code("PRID")] PRIVATE_ID = PrivateID,
+        [Code("BR")] Brazil = PkiBrazil,
+        [Code("BR")] IcpBrasil = PkiBrazil,
+        [Code("BR")] OurBrazilianCertificate = PkiBrazil,
+        [Code("BR")] BrazilianIcpPFCertificate = PkiBrazil,
+        [Code("BR")] BrazilStandardV2 = PkiBrazil,
+        [Code("BR")] Format1 = PkiBrazil,
+        [Code("BR")] Modern = PkiBrazil,
+        [Code("BR")] P7 = PkiBrazil,
+        [Code("PY")] Paraguay = PkiParaguay,
+        [Code("PY")] IcpParaguay = PkiParaguay,
+        [Code("PY")] ParaguayanCertificate = PkiParaguay,
+        [Code("PY")] BrazilianPfParaguayStandard = PkiParaguay,
+        [Code("PY")] AmpliaBridgeHsmParaguay = PkiParaguay,
+        [Code("CV")] CaboVerde = PkiCaboVerde,
+        [Code("CV")] IcpCaboVerde = PkiCaboVerde,
+        [Code("CV")] CaboVerdePfCertificate = PkiCaboVerde,
+        [Code("CV")] AmpliaBridgeHsmCaboVerde = PkiCaboVerde,
+        [Code("CV")] AmpliaNectGovDocumentos = PkiCaboVerde,
+        [Code("SSL")] GlobalSslCertificate = Ssl,
         [Code("SSL")] SSL = Ssl,
     }
 
@@ -105,6 +124,8 @@ namespace Melsano.Amplia.Api
         [Code("PK")] PK = PublicKey,
         [Code("PK")] PKCertificate = PublicKey,
         [Code("PK")] PrimitiveCertificate = PublicKey,
+        [Code("PK")] Ae1 = PublicKey,
+        [Code("PK")] CertificateApi = PublicKey,
         [Code("PK")] PublicKeyCertificate = PublicKey,
     }
 
@@ -118,6 +139,10 @@ namespace Melsano.Amplia.Api
         SHA256 = 2,
         SHA384 = 3,
         SHA512 = 4,
+        // Names used by the clients of other versions; aliases share the value of the name they repeat.
+        Sha1 = SHA1,
+        Sha256 = SHA256,
+        Sha512 = SHA512,
     }
 
     /// <summary>

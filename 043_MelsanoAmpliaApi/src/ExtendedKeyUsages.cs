@@ -15,5 +15,8 @@ namespace Melsano.Amplia.Api
         IpsecTunnel = 7,
         IpsecUser = 8,
         Any = 9,
+        // Names used by the clients of other versions; aliases share the value of the name they repeat.
+        ClientAuthentication = ClientAuth,
+        ServerAuthentication = ServerAuth,
     }
 }

@@ -7,6 +7,11 @@ namespace Melsano.Amplia.Api
     {
         ElectronicSignature = 1,
         ElectronicSeal = 2,
-        WebsiteAuthentication = 3
+        WebsiteAuthentication = 3,
+        // Names used by the clients of other versions; aliases share the value of the name they repeat.
+        Personal = ElectronicSignature,
+        Professional = ElectronicSeal,
+        Company = WebsiteAuthentication,
+        WebSiteAuthenticationEV = WebsiteAuthentication,
     }
 }

@@ -22,5 +22,14 @@ namespace Melsano.Amplia.Api.CertificateFormatting
         [Code("AutenticacaoIndividual")] Auth = AutenticacaoIndividual,
         [Code("SeloElectronico")] Selo = SeloElectronico,
         [Code("AssinaturaDigital")] Singular = AssinaturaDigital,
+        [Code("AssinaturaDigital")] Shop = AssinaturaDigital,
+        [Code("AutenticacaoIndividual")] ShopAt = AutenticacaoIndividual,
+        [Code("SeloElectronico")] Cashier = SeloElectronico,
+        [Code("FaturaEletronica")] FeSoftware = 4,
+        [Code("AssinaturaDigital")] Assinatura = AssinaturaDigital,
+        [Code("FaturaEletronica")] FaturaEletronicaPessoaFisica = 4,
+        [Code("AssinaturaDigital")] CaboVerdeSingular = AssinaturaDigital,
+        [Code("AutenticacaoIndividual")] CaboVerdeSingularCitizenCard = AutenticacaoIndividual,
+        [Code("SeloElectronico")] CaboVerdeEmpresarial = SeloElectronico,
     }
 }

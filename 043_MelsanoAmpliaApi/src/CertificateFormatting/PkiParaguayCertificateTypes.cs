@@ -13,5 +13,17 @@ namespace Melsano.Amplia.Api.CertificateFormatting
         [Code("Sello")] Seal = Sello,
         [Code("Firma")] Signature = Firma,
         [Code("Tributario")] Tax = Tributario,
+        [Code("Firma")] Physical = Firma,
+        [Code("Sello")] Legal = Sello,
+        [Code("Tributario")] Organizational = Tributario,
+        [Code("Firma")] FirmaFisica = Firma,
+        [Code("Sello")] SelloAutomatico = Sello,
+        [Code("Tributario")] SelloPublico = Tributario,
+        [Code("Firma")] FirmaPersonaFisica = Firma,
+        [Code("Sello")] SigilloFuncionarioPublico = Sello,
+        [Code("Tributario")] SigilloTributos = Tributario,
+        [Code("Firma")] DigitalSignature = Firma,
+        [Code("Sello")] DigitalSeal = Sello,
+        [Code("Tributario")] DigitalTaxSignature = Tributario,
     }
 }
