@@ -22,6 +22,9 @@ namespace Melsano.Pki.Cades {
         /// </summary>
         /// <param name="signature">The CAdES signature</param>
         /// <param name="fallbackStore">External store used when the signature does not directly provide a CRL</param>
+        public CadesSignatureCrlStore(CadesSignature signature) : this(signature, null) {
+        }
+
         public CadesSignatureCrlStore(CadesSignature signature, IReferencedCrlStore fallbackStore) {
             _signature = signature;
             _fallbackStore = fallbackStore;

@@ -199,7 +199,7 @@ namespace Melsano.Pki.Pades
 		/// <param name="validationContext">The context containing information useful for validating the signature.</param>
 		/// <returns>A dictionary from the signers to the validation results of their signatures</returns>
 		public Dictionary<PadesSignerInfo, ValidationResults> ValidateAllSignatures(PadesPolicySpec policy, ValidationContext validationContext) {
-			return ValidateAllSignatures(new PadesStaticPolicyMapper(policy), validationContext);
+			return ValidateAllSignatures((IPadesPolicyMapperBySignerInfo)new PadesStaticPolicyMapper(policy), validationContext);
 		}
 
 		/// <summary>
@@ -229,7 +229,7 @@ namespace Melsano.Pki.Pades
 		/// <param name="dateReference">The reference date that should be used for performing the validation.</param>
 		/// <returns>A dictionary from the signers to the validation results of their signatures</returns>
 		public Dictionary<PadesSignerInfo, ValidationResults> ValidateAllSignatures(PadesPolicySpec policy, DateTimeOffset? dateReference) {
-			return ValidateAllSignatures(new PadesStaticPolicyMapper(policy), dateReference);
+			return ValidateAllSignatures((IPadesPolicyMapperBySignerInfo)new PadesStaticPolicyMapper(policy), dateReference);
 		}
 
 		/// <summary>
@@ -247,7 +247,7 @@ namespace Melsano.Pki.Pades
 		/// <param name="policy">The policy that should be used for validating the signatures.</param>
 		/// <returns>A dictionary from the signers to the validation results of their signatures</returns>
 		public Dictionary<PadesSignerInfo, ValidationResults> ValidateAllSignatures(PadesPolicySpec policy) {
-			return ValidateAllSignatures(new PadesStaticPolicyMapper(policy));
+			return ValidateAllSignatures((IPadesPolicyMapperBySignerInfo)new PadesStaticPolicyMapper(policy));
 		}
 
 		/// <summary>
@@ -347,7 +347,7 @@ namespace Melsano.Pki.Pades
 		/// <param name="validationContext">The context containing information useful for validating the signature.</param>
 		/// <returns>The validation results.</returns>
 		public ValidationResults ValidateSignature(PadesSignerInfo signerInfo, PadesPolicySpec policy, ValidationContext validationContext) {
-			return ValidateSignature(signerInfo, new PadesStaticPolicyMapper(policy), validationContext);
+			return ValidateSignature(signerInfo, (IPadesPolicyMapperBySignerInfo)new PadesStaticPolicyMapper(policy), validationContext);
 		}
 
 		/// <summary>
@@ -388,7 +388,7 @@ namespace Melsano.Pki.Pades
 		/// <param name="policy">The policy that should be used for validating the signature.</param>
 		/// <returns>The validation results.</returns>
 		public ValidationResults ValidateSignature(PadesSignerInfo signerInfo, PadesPolicySpec policy) {
-			return ValidateSignature(signerInfo, new PadesStaticPolicyMapper(policy));
+			return ValidateSignature(signerInfo, (IPadesPolicyMapperBySignerInfo)new PadesStaticPolicyMapper(policy));
 		}
 
 		/// <summary>
@@ -399,7 +399,7 @@ namespace Melsano.Pki.Pades
 		/// <param name="dateReference">The reference date that should be used for performing the validation.</param>
 		/// <returns>The validation results.</returns>
 		public ValidationResults ValidateSignature(PadesSignerInfo signerInfo, PadesPolicySpec policy, DateTimeOffset? dateReference) {
-			return ValidateSignature(signerInfo, new PadesStaticPolicyMapper(policy), dateReference);
+			return ValidateSignature(signerInfo, (IPadesPolicyMapperBySignerInfo)new PadesStaticPolicyMapper(policy), dateReference);
 		}
 
 		/// <summary>

@@ -8,7 +8,7 @@ namespace Melsano.Pki.Pades
     /// <summary>
     /// Representa um dos signatários de uma assinatura PAdES.
     /// </summary>
-    public class PadesSignerInfo
+    public partial class PadesSignerInfo
     {
         /// <summary>
         /// Shared with the reader that produced this signer; lookups by field name depend on it
@@ -31,7 +31,7 @@ namespace Melsano.Pki.Pades
             internal set;
         }
 
-        private LazyLoadedValue m_isTimestamp = null;
+        private LazyLoadedValue m_isTimestamp;
         
         /// <summary>
         /// Tells document timestamps apart from ordinary signatures by the field name.

@@ -120,7 +120,7 @@ namespace Melsano.Pki.Pades {
 			sv.Add(new BC.Asn1.DerOctetString(Encoding.UTF8.GetBytes(SignatureFieldName)));
 			// Here the content comes from DummyPadesStream, while decoding fills DummyPadesContent
 			// instead, so a decoded instance cannot be re-encoded as it is.
-			sv.Add(new DerStreamOctetString(DummyPadesStream));
+			sv.Add(new BC.Asn1.DerOctetString(DummyPadesStream.ToArray()));
 			sv.Add(new BC.Asn1.DerInteger(CmsLength));
 			if (Version > 1)
 				sv.Add(new BC.Asn1.DerOctetString(ToSignBytes));

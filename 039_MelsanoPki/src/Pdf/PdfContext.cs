@@ -75,7 +75,7 @@ namespace Melsano.Pki.Pdf
             if (
                 exception is iTextSharp.text.pdf.BadPasswordException
                 ||
-                exception is iTextSharp.text.exceptions.UnsupportedPdfEncryptionException
+                exception is iTextSharp.text.exceptions.UnsupportedPdfException
                 )
             {
                 mapped = new PasswordProtectedPdfException(exception.Message, exception);

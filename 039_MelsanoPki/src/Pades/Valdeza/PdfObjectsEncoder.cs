@@ -15,7 +15,7 @@ namespace Melsano.Pki.Pades.Valdeza
     using System.Linq;
     using System.Xml;
 
-    internal class PdfObjectsEncoder
+    internal partial class PdfObjectsEncoder
     {
         /// <summary>
         /// Names used for the aggregate entries inside the DSS dictionary. The reader and writer
@@ -56,7 +56,7 @@ namespace Melsano.Pki.Pades.Valdeza
             x => x.Key,
             x => new PdfName(x.Value)
         );
-        private static byte[] iccProfileContent = Convert.FromBase64String(TXT("27b8251737d6829128d67e123fc18b0bc780c082"));
+        private static byte[] iccProfileContent => Convert.FromBase64String(TXT("27b8251737d6829128d67e123fc18b0bc780c082"));
 
         /// <summary>
         /// Writes each entry's certificates, CRLs and OCSPs as Flate-compressed streams. Each
@@ -66,7 +66,7 @@ namespace Melsano.Pki.Pades.Valdeza
         /// </summary>
         public static void AddToDss(PdfStamper stamper, IEnumerable<DssEntry> entries)
         {
-            stamper.Writer.AddDeveloperExtension(PdfDeveloperExtension.EsicLevel2.T8Extension);
+            stamper.Writer.AddDeveloperExtension(Melsano.Pki.Pades.PdfDeveloperExtension.EsicLevel2.T8Extension);
             // Keys are SHA-256 hex of the uncompressed artifact bytes from both the aggregate
             // arrays and every VRI. Matching content is reused instead of written again, both from
             // earlier revisions and within this call.
@@ -885,7 +885,7 @@ namespace Melsano.Pki.Pades.Valdeza
                 var objN1 = (reader.GetPdfObject(objN2?.Number ?? -1) as PdfDictionary)?.GetAsDict(PdfName.Resources)?.GetAsDict(PdfName.Xobject);
                 if (objN1 != null && objN1.Keys.Count > 0)
                 {
-                    foreach (DictionaryEntry objPair in objN1)
+                    foreach (var objPair in objN1)
                     {
                         var keyName = objPair.Key as PdfName;
                         var value = objN1.GetAsIndirectObject(keyName);
@@ -925,7 +925,7 @@ namespace Melsano.Pki.Pades.Valdeza
         /// </summary>
         public static List<Melsano.Pki.Pdf.PdfFormField> GetFormFields(PdfReader reader)
         {
-            var result = new List<PdfFormField>();
+            var result = new List<Melsano.Pki.Pdf.PdfFormField>();
             try
             {
                 foreach (PrAcroForm.FieldInformation p in reader.AcroForm.Fields)
@@ -935,7 +935,7 @@ namespace Melsano.Pki.Pades.Valdeza
                         if (PdfName.Sig.Equals(p.Info.GetAsName(PdfName.Ft)))
                             continue;
 
-                        result.Add(new PdfFormField
+                        result.Add(new Melsano.Pki.Pdf.PdfFormField
                         {
                             Name = p.Name,
                             Value = getItemValue(p),
@@ -1026,7 +1026,7 @@ namespace Melsano.Pki.Pades.Valdeza
             //    - a) Obtendo o MEDIABOX https://github.com/itext/itextsharp/blob/7.0.0/src/core/iTextSharp/text/pdf/PdfReader.cs#L557
             //    - b) Aplicando rotação https://github.com/itext/itextsharp/blob/7.0.0/src/core/iTextSharp/text/pdf/PdfReader.cs#L560.
 
-            var page = reader.pageRefs.GetPageNRelease(pageNumber);
+            var page = reader.GetPageNRelease(pageNumber);
             var mediaBox = PdfReader.GetNormalizedRectangle(page.GetAsArray(PdfName.Mediabox));
             var rect = mediaBox;
 
@@ -1037,7 +1037,7 @@ namespace Melsano.Pki.Pades.Valdeza
                 cropRect = PdfReader.GetNormalizedRectangle(cropBox);
                 rect = cropRect;
             }
-            var rotation = reader.GetPageRotation(page);
+            var rotation = reader.GetPageRotation(pageNumber);
             var needsTransform = (rotation > 0 && cropRect != null && !cropRect.HasSameSize(mediaBox));
             while (rotation > 0)
             {
@@ -1190,7 +1190,7 @@ namespace Melsano.Pki.Pades.Valdeza
         {
             List<double> pointList;
             PdfArray box;
-            var page = reader.pageRefs.GetPageNRelease(pageNumber);
+            var page = reader.GetPageNRelease(pageNumber);
             boxType = boxType?.ToLower();
             double? rotate = null;
 
@@ -1334,9 +1334,8 @@ namespace Melsano.Pki.Pades.Valdeza
             {
                 var parentReference = reader.GetPageNRelease(1).Get(PdfName.Parent) as PrIndirectReference;
                 if (parentReference == null) return false;
-                parentReference = new PrIndirectReference(reader, parentReference.Number);
 
-                var parentDictionary = PdfReader.GetPdfObject(parentReference) as PdfDictionary;
+                var parentDictionary = reader.GetPdfObject(parentReference.Number) as PdfDictionary;
                 if (parentDictionary == null) return false;
                 return PdfReader.GetPdfObject(parentDictionary.Get(PdfName.Cropbox), parentDictionary) != null;
             }
@@ -1425,7 +1424,7 @@ namespace Melsano.Pki.Pades.Valdeza
         {
             try
             {
-                return OcspResponse.GetInstance(encodedValue).GetOcsp();
+                return Melsano.Pki.OcspResponse.GetInstance(encodedValue).GetOcsp();
             }
             catch (Exception ex)
             {

@@ -9,7 +9,7 @@ namespace Melsano.Pki.Pades.Valdeza
     /// <summary>
     /// Classe auxiliar que estende o PdfReader e registra as referências de cada revisão do PDF
     /// </summary>
-    internal class PdfReaderRevision : PdfReader
+    internal class PdfReaderRevision : XReferencesPdfReader
     {
         private LazyLoadedValue lazyXReferencesObject;
         private LazyLoadedValue lazyReferences;
@@ -34,6 +34,17 @@ namespace Melsano.Pki.Pades.Valdeza
         {
 
         }
+
+        /// <summary>
+        /// Referências de todas as revisões indexadas pelo número do objeto, com os objetos carregados
+        /// </summary>
+        public Dictionary<int, List<XRefElement>> XReferences =>
+            lazyXReferencesObject.GetValue(loadXReferencesObjects, true);
+
+        /// <summary>
+        /// Referências de todas as revisões, ordenadas pelo deslocamento
+        /// </summary>
+        public List<XRefElement> RevisionElements => lazyReferences.GetValue(orderedReferences, true);
 
         /// <summary>
         /// Retorna o dicionário de referências indexadas pelo número do objeto
@@ -144,33 +155,33 @@ namespace Melsano.Pki.Pades.Valdeza
 
                 // The header at the offset must be "num gen obj"; anything else leaves the
                 // reference without an object and returns false.
-                tokens.Seek(reference.Offset);
-                tokens.NextValidToken();
+                Tokens.Seek(reference.Offset);
+                Tokens.NextValidToken();
 
-                if (tokens.TokenType != PrTokeniser.TK_NUMBER)
+                if (Tokens.TokenType != PrTokeniser.TK_NUMBER)
                 {
                     return false;
                 }
 
-                var num = tokens.IntValue;
-                tokens.NextValidToken();
+                var num = Tokens.IntValue;
+                Tokens.NextValidToken();
 
-                if (tokens.TokenType != PrTokeniser.TK_NUMBER)
+                if (Tokens.TokenType != PrTokeniser.TK_NUMBER)
                 {
                     return false;
                 }
 
-                var gen = tokens.IntValue;
-                tokens.NextValidToken();
+                var gen = Tokens.IntValue;
+                Tokens.NextValidToken();
 
-                if (!tokens.StringValue.Equals("obj"))
+                if (!Tokens.StringValue.Equals("obj"))
                 {
                     return false;
                 }
 
                 // The parsed object records the offset, number and generation it was actually read
                 // from, which may differ from those in the reference if the file is inconsistent.
-                reference.PdfObject = ReadPRObject();
+                reference.PdfObject = ReadPrObject();
                 reference.PdfObject.ReadOffset = reference.Offset;
                 reference.PdfObject.ReadNumber = num;
                 reference.PdfObject.ReadGeneration = gen;
@@ -200,11 +211,11 @@ namespace Melsano.Pki.Pades.Valdeza
 
             var first = ((PdfDictionary)stream).GetAsNumber(PdfName.First).IntValue;
             var n = ((PdfDictionary)stream).GetAsNumber(PdfName.N).IntValue;
-            var ab = GetStreamBytes(stream, tokens.File);
+            var ab = GetStreamBytes(stream, Tokens.File);
             // The shared tokeniser is swapped for one over the decoded stream bytes and is always
             // restored in the finally block, even when the header is malformed.
-            var saveTokens = tokens;
-            tokens = new PrTokeniser(ab);
+            var saveTokens = Tokens;
+            Tokens = new PrTokeniser(ab);
 
             try
             {
@@ -217,34 +228,34 @@ namespace Melsano.Pki.Pades.Valdeza
                 // with /First 40 and a pair "12 15", object 12 starts at byte 55.
                 for (var k = 0; k < n; ++k)
                 {
-                    ok = tokens.NextToken();
+                    ok = Tokens.NextToken();
 
                     if (!ok)
                     {
                         break;
                     }
 
-                    if (tokens.TokenType != PrTokeniser.TK_NUMBER)
+                    if (Tokens.TokenType != PrTokeniser.TK_NUMBER)
                     {
                         ok = false;
                         break;
                     }
 
-                    objNumber[k] = tokens.IntValue;
-                    ok = tokens.NextToken();
+                    objNumber[k] = Tokens.IntValue;
+                    ok = Tokens.NextToken();
 
                     if (!ok)
                     {
                         break;
                     }
 
-                    if (tokens.TokenType != PrTokeniser.TK_NUMBER)
+                    if (Tokens.TokenType != PrTokeniser.TK_NUMBER)
                     {
                         ok = false;
                         break;
                     }
 
-                    address[k] = tokens.IntValue + first;
+                    address[k] = Tokens.IntValue + first;
                 }
 
                 // A truncated or non-numeric header means none of the addresses can be trusted, so
@@ -260,8 +271,8 @@ namespace Melsano.Pki.Pades.Valdeza
                     // compared against the index k.
                     if (numLoad.Contains(k))
                     {
-                        tokens.Seek(address[k]);
-                        var loadedObject = ReadPRObject();
+                        Tokens.Seek(address[k]);
+                        var loadedObject = ReadPrObject();
                         // The recorded offset is the stream offset plus the offset inside the
                         // stream. It is only a key for lookup and not a real file position.
                         // Generation is always 0 for objects inside a stream.
@@ -271,7 +282,7 @@ namespace Melsano.Pki.Pades.Valdeza
             }
             finally
             {
-                tokens = saveTokens;
+                Tokens = saveTokens;
             }
         }
 

@@ -232,7 +232,7 @@ namespace Melsano.Pki.Pades.Valdeza
 
             if (visualRepresentation.Text.FontColor != Color.Black)
             {
-                font.Color = new iTextSharp.text.Color(visualRepresentation.Text.FontColor);
+                font.Color = new iTextSharp.text.BaseColor(visualRepresentation.Text.FontColor);
             }
 
             var text = visualRepresentation.Text.GetFormattedText(signingTime);
@@ -558,7 +558,7 @@ namespace Melsano.Pki.Pades.Valdeza
             var bgPdfLayer = outputStream.Duplicate;
             outputStream.SaveState();
 
-            bgPdfLayer.SetColorFill(new iTextSharp.text.Color(backgroundColor));
+            bgPdfLayer.SetColorFill(new iTextSharp.text.BaseColor(backgroundColor));
             if (backgroundColor.A < 255)
             {
                 var FillAlpha = new PdfGState
@@ -590,7 +590,7 @@ namespace Melsano.Pki.Pades.Valdeza
             // padding.
             if (vAlign == iTextSharp.text.Element.ALIGN_BOTTOM)
             {
-                padding = ((ArrayList)phrase).ToArray().ToList().FindAll(r => r is iTextSharp.text.Chunk).Max(r => (r as iTextSharp.text.Chunk).Font.Size) * .28f;
+                padding = phrase.ToList().FindAll(r => r is iTextSharp.text.Chunk).Max(r => (r as iTextSharp.text.Chunk).Font.Size) * .28f;
             }
 
             var table = new PdfPTable(1);

@@ -196,7 +196,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 			// keeps the last value and existing keys not set here survive.
 			if (customInformation.Any()) {
 				if (this.stamper.MoreInfo == null) {
-					this.stamper.MoreInfo = reader.Info ?? new Hashtable();
+					this.stamper.MoreInfo = reader.Info ?? new System.util.NullValueDictionary<string, string>();
 				}
 
 				var customInformationKeys = this.customInformation.Keys.ToList();
@@ -265,12 +265,12 @@ namespace Melsano.Pki.Pades.Valdeza {
 			if (!getSignatureAppearance().IsPreClosed()) {
 				this.signatureSize = size;
 
-				Dictionary<iTextSharp.text.pdf.PdfName, int> exc = new Dictionary<iTextSharp.text.pdf.PdfName, int>();
+				var exc = new System.util.NullValueDictionary<iTextSharp.text.pdf.PdfName, int>();
 				// The Contents placeholder is written as hex inside angle brackets, so each
 				// signature byte needs two characters plus two for the brackets; a size of 8192
 				// reserves 16386.
 				exc.Add(iTextSharp.text.pdf.PdfName.Contents, size * 2 + 2);
-				this.getSignatureAppearance().PreClose(new Hashtable(exc));
+				this.getSignatureAppearance().PreClose(exc);
 			}
 
 			var dataRange = this.GetCurrentByteRange();

@@ -29,7 +29,7 @@ namespace Melsano.Pki.Pades.Valdeza
         {
         }
 
-        public ZPdfArray(ArrayList arrayList)
+        public ZPdfArray(System.Collections.Generic.List<PdfObject> arrayList)
             : base(arrayList)
         {
         }

@@ -8,6 +8,6 @@ namespace Melsano.Pki.Pades.Valdeza
         /// Extension level 5 of the ESIC prefix against PDF 1.7, declared in the catalog when PAdES
         /// structures are written.
         /// </summary>
-        public static readonly PdfDeveloperExtension ESIC_1_7_EXTENSIONLEVEL5 = new PdfDeveloperExtension(ZPdfName.ESIC, PdfWriter.PdfVersion17, 5);
+        public static readonly iTextSharp.text.pdf.PdfDeveloperExtension ESIC_1_7_EXTENSIONLEVEL5 = new iTextSharp.text.pdf.PdfDeveloperExtension(ZPdfName.ESIC, PdfWriter.PdfVersion17, 5);
     }
 }
