@@ -1,7 +1,6 @@
 using Melsano.Pki;
 using Melsano.Pki.Asn1;
 using Melsano.Pki.Cades;
-using Melsano.Pki.Icp.Cades;
 using Melsano.Pki.Stores;
 using Melsano.Pki.Xml;
 using Melsano.WebPki.CommonApi;

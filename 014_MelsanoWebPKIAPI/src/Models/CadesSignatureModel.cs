@@ -42,6 +42,7 @@ namespace Melsano.WebPki.CommonApi {
 		/// </summary>
 		public System.DateTimeOffset? CertifiedDateReference { get; set; }
 		public List<CadesTimestampModel> Timestamps { get; set; }
+		public string SigningDescription { get; set; }
 		/// <summary>
 		/// Null when no validation was done.
 		/// </summary>

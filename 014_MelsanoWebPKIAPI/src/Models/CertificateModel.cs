@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Melsano.Pki;
 
 namespace Melsano.WebPki.CommonApi {
@@ -12,10 +13,14 @@ namespace Melsano.WebPki.CommonApi {
         /// </summary>
         public string SubjectName { get; set; }
 
+        public string SubjectDN { get; set; }
+
         /// <summary>
         /// Gets the certificate's issuer name.
         /// </summary>
         public string IssuerName { get; set; }
+
+        public string IssuerDN { get; set; }
 
         /// <summary>
         /// Gets the Email for the certificate, when available.
@@ -32,6 +37,10 @@ namespace Melsano.WebPki.CommonApi {
         /// </summary>
         public int KeyUsage { get; set; }
 
+        public int? ExtendedKeyUsage { get; set; }
+
+        public List<CertificatePolicyModel> CertificatePolicies { get; set; }
+
         /// <summary>
         /// Gets the beginning of the validity period
         /// </summary>
@@ -43,6 +52,16 @@ namespace Melsano.WebPki.CommonApi {
         public DateTimeOffset ValidityEnd { get; set; }
 
         /// <summary>
+        /// Whether the certificate may be removed from the store it was listed from.
+        /// </summary>
+        public bool CanRemove { get; set; }
+
+        /// <summary>
+        /// Whether the certificate lives on a remote (mobile) device.
+        /// </summary>
+        public bool IsRemote { get; set; }
+
+        /// <summary>
         /// ICP-Brasil specific information, if present in the certificate
         /// </summary>
         public PkiBrazilModel PkiBrazil { get; set; }
@@ -51,6 +70,14 @@ namespace Melsano.WebPki.CommonApi {
         /// ICP-Italy specific information, if present in the certificate
         /// </summary>
         public PkiItalyModel PkiItaly { get; set; }
+
+        public PkiArgentinaModel PkiArgentina { get; set; }
+
+        public PkiEcuadorModel PkiEcuador { get; set; }
+
+        public PkiParaguayModel PkiParaguay { get; set; }
+
+        public PkiPeruModel PkiPeru { get; set; }
     }
 
     /// <summary>
@@ -61,11 +88,13 @@ namespace Melsano.WebPki.CommonApi {
         public string CPF { get; set; }
         public string CNPJ { get; set; }
         public string Responsavel { get; set; }
+        public string NomeSocial { get; set; }
         public string DateOfBirth { get; set; }
         public IcpBrasilCertificateFields.CertificateTypes CertificateType { get; set; }
         public bool IsAplicacao { get; set; }
         public bool IsPessoaFisica { get; set; }
         public bool IsPessoaJuridica { get; set; }
+        public bool IsSeloEletronico { get; set; }
         public string CompanyName { get; set; }
         public string Nis { get; set; }
         public string RgEmissor { get; set; }

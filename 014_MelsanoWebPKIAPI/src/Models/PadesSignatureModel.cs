@@ -6,6 +6,9 @@ namespace Melsano.WebPki.CommonApi {
 	/// Holds one entry per signature found in the PDF.
 	/// </summary>
 	public class PadesSignatureModel {
+		public PdfAStandards? PdfAStandard { get; set; }
+		public int PagesCount { get; set; }
+		public Dictionary<string, string> Metadata { get; set; }
 		public List<PadesSignerModel> Signers { get; set; }
 	}
 
@@ -15,5 +18,7 @@ namespace Melsano.WebPki.CommonApi {
 		/// </summary>
 		public bool IsDocumentTimestamp { get; set; }
 		public string SignatureFieldName { get; set; }
+		public string Reason { get; set; }
+		public string Location { get; set; }
 	}
 }

@@ -1,3 +1,4 @@
+using Melsano.Pki.Pades;
 using Melsano.Pki.Pdf;
 using Melsano.WebPki.CommonApi;
 using Newtonsoft.Json;

@@ -26,6 +26,11 @@ namespace Melsano.WebPkiCore.Store.Internal {
             return new TkSignatureCsp(token, privateKey, digestAlgorithm);
         }
 
+        public IEncryptionCsp GetEncryptionCsp() {
+            // Only signing goes through the token here, so encryption is not offered.
+            throw new NotSupportedException();
+        }
+
     }
 
 }
