@@ -13,7 +13,10 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("SHARED")]
         Shared = 1,
         [Code("DEDICATED")]
-        Dedicated = 2
+        Dedicated = 2,
+        // Members the site (006) uses.
+        [Code("FIXED")] Fixed = 3,
+        [Code("HA")] HomologationAmbient = 4,
     }
 
     public enum ServicePlaceTypes
@@ -29,7 +32,10 @@ namespace Melsano.AmpliaRegNg.Api
         /// codes are unique only within one enum.
         /// </summary>
         [Code("SP")]
-        ServicePlace = 4
+        ServicePlace = 4,
+        // Members the site (006) uses.
+        [Code("CD")] CertificateDesk = 5,
+        [Code("NA")] NotAssigned = 6,
     }
 
     public enum StartRevocationFailures
@@ -43,7 +49,13 @@ namespace Melsano.AmpliaRegNg.Api
     {
         WrongNumberOrSecrets = 1,
         WrongSecret,
-        OrderLocked
+        OrderLocked,
+        // Members the site (006) uses.
+        Blocked = 4,
+        IssueCodeIncorrect = 5,
+        IssueCodeIncorrectKeepTrying = 6,
+        OrderNotFoundOrNotWaitingIssue = 7,
+        TooManyAttempts = 8,
     }
 
     public enum SubscriptionAccesItemTypes
@@ -110,7 +122,18 @@ namespace Melsano.AmpliaRegNg.Api
         Disable,
         Suspend,
         AccreditationApprove,
-        AccreditationCancel
+        AccreditationCancel,
+        // Members the site (006) uses.
+        [global::Melsano.DataAnnotations.Code("Enable")] Activation = Enable,
+        Add = 6,
+        [global::Melsano.DataAnnotations.Code("AccreditationApprove")] ApproveAccreditation = AccreditationApprove,
+        [global::Melsano.DataAnnotations.Code("AccreditationCancel")] CancelAccreditation = AccreditationCancel,
+        Create = 7,
+        [global::Melsano.DataAnnotations.Code("Disable")] Deactivation = Disable,
+        Remove = 8,
+        Select = 9,
+        [global::Melsano.DataAnnotations.Code("Suspend")] Suspension = Suspend,
+        Update = 10,
     }
 
     public enum SubscriptionStatus
@@ -124,7 +147,20 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("ACA")]
         AccreditationCanceled,
         [Code("ACC")]
-        Accreditation
+        Accreditation,
+        // Members the site (006) uses.
+        [Code("ENE")] Active = Enabled,
+        [Code("APP")] Approved = 6,
+        [Code("BLO")] Blocked = 7,
+        [Code("CAN")] Cancelled = 8,
+        [Code("ACA")] CancelledAccreditation = AccreditationCanceled,
+        [Code("DIS")] Deactivated = Disabled,
+        [Code("DIS")] Inactive = Disabled,
+        [Code("LOC")] Locked = 9,
+        [Code("LFF")] LockedForFix = 10,
+        [Code("REL")] Released = 11,
+        [Code("STA")] Starting = 12,
+        [Code("WA")] WaitingApproval = 13,
     }
     
     public enum SubscriptionTypes
@@ -134,7 +170,9 @@ namespace Melsano.AmpliaRegNg.Api
         /// </summary>
         ServicePlace = 0,
         RegistrationAuthority = 1,
-        CertificationAuthority = 2
+        CertificationAuthority = 2,
+        // Members the site (006) uses.
+        POSTPAID_SUBSCRIPTION = 3,
     }
     
     public enum TrainingType
@@ -149,7 +187,14 @@ namespace Melsano.AmpliaRegNg.Api
     {
         HasRoleConflict = 0,
         CannotRemoveLastCoordinator,
-        CannotHaveMultipleCoordinators
+        CannotHaveMultipleCoordinators,
+        // Members the site (006) uses.
+        AgentIsUniqueCoordinator = 3,
+        AuthorityMustHaveCoordinator = 4,
+        CoordinatorMissing = 5,
+        CoordinatorSwap = 6,
+        RoleConflict = 7,
+        RolesConflict = 8,
     }
 
     /// <summary>
@@ -159,7 +204,10 @@ namespace Melsano.AmpliaRegNg.Api
     {
         InvalidCsr = 1,
         BadKeySize,
-        CertificateAlreadyIssued
+        CertificateAlreadyIssued,
+        // Members the site (006) uses.
+        BadCsr = 4,
+        KeySizeMismatch = 5,
     }
 
     public enum VideoConferenceActionSteps
@@ -179,7 +227,10 @@ namespace Melsano.AmpliaRegNg.Api
         Liveness,
 
         [Code("KEY")]
-        Key
+        Key,
+        // Members the site (006) uses.
+        [Code("AAR")] AgreementAcceptanceRequired = 5,
+        [Code("LR")] LivenessRequired = 6,
     }
 
     public enum VoterTitleTypes
@@ -196,7 +247,12 @@ namespace Melsano.AmpliaRegNg.Api
     {
         Videoconference,
         PSBio,
-        DocumentValidation
+        DocumentValidation,
+        // Members the site (006) uses.
+        BiometricsAnalysis = 3,
+        PSBioEnrollmentValidation = 4,
+        ToFlags = 5,
+        [global::Melsano.DataAnnotations.Code("Videoconference")] VideoConference = Videoconference,
     }
 
     public enum WebhookAuthenticationTypes
@@ -208,7 +264,12 @@ namespace Melsano.AmpliaRegNg.Api
         Basic,
         Bearer,
         ApiKey,
-        CustomAuthorizationHeader
+        CustomAuthorizationHeader,
+        // Members the site (006) uses.
+        ApiKeyBearerToken = 5,
+        ApiKeyHeader = 6,
+        BasicAuth = 7,
+        StaticHeader = 8,
     }
 
     public enum WebhookEventTypes
@@ -220,6 +281,15 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("OR_PVC")]
         OrderPreValidationCompleted,
         [Code("OR_VCA")]
-        OrderVideoConferenceAllowed
+        OrderVideoConferenceAllowed,
+        // Members the site (006) uses.
+        [Code("CON_ORD")] ConfirmOrder = 5,
+        [Code("EXP_ORD")] ExpireOrder = 6,
+        [Code("OR_VCA")] OrderAllowedVideoConference = OrderVideoConferenceAllowed,
+        [Code("ORD_PEN_SAF_CHE")] OrderPendingSafCheck = 7,
+        [Code("ORD_SCH")] OrderStatusTransition = OrderStatusChanged,
+        [Code("REJ_ORD")] RejectOrder = 8,
+        [Code("SEN_SMS_FAI")] SendSmsFailure = 9,
+        [Code("OR_VIC")] VideoIdConcluded = OrderVideoIdentificationCompleted,
     }
 }

@@ -7,6 +7,11 @@ namespace Melsano.AmpliaRegNg.Api
     {
         Brazil = 1,
         Paraguay = 2,
-        CaboVerde = 3
+        CaboVerde = 3,
+        // Members the site (006) uses.
+        ALR_BRAZIL = 4,
+        ALR_CAPE_VERT = 5,
+        ALR_PARAGUAY = 6,
+        Gov = 7,
     }
 }

@@ -13,6 +13,11 @@ namespace Melsano.AmpliaRegNg.Api
 
         [Code("M")] Male = 1,
         [Code("F")] Female = 2,
-        [Code("N")] Neutral = 3
+        [Code("N")] Neutral = 3,
+        // Members the site (006) uses.
+        [Code("2")] Feminine = 4,
+        [Code("3")] Masculine = 5,
+        [Code("4")] NeutralPlural = 6,
+        [Code("U")] Unspecified = 7,
     }
 }

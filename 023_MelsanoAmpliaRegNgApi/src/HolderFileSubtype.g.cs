@@ -65,5 +65,21 @@ namespace Melsano.AmpliaRegNg.Api
         /// </summary>
         [DataAnnotations.Code("UNDEF")]
         Undefined = 12,
+        // Members the site (006) uses.
+        [DataAnnotations.Code("CF")] CIE_Frente = 13,
+        [DataAnnotations.Code("CV")] CIE_Verso = 14,
+        [DataAnnotations.Code("CNH")] CNH = Cnh,
+        [DataAnnotations.Code("CPF_FRE")] CPF_Frente = 15,
+        [DataAnnotations.Code("CRNM_FR")] CRNM_Frente = 16,
+        [DataAnnotations.Code("CRNM_VE")] CRNM_Verso = 17,
+        [DataAnnotations.Code("CNHFRON")] CnhFront = 18,
+        [DataAnnotations.Code("DC")] DigitalCnh = 19,
+        [DataAnnotations.Code("DL")] DriverLicense = 20,
+        [DataAnnotations.Code("RA")] RG_Antigo = 21,
+        [DataAnnotations.Code("RF")] RG_Frente = 22,
+        [DataAnnotations.Code("RN")] RG_Novo = 23,
+        [DataAnnotations.Code("RNE_FRE")] RNE_Frente = 24,
+        [DataAnnotations.Code("RV")] RNE_Verso = 25,
+        [DataAnnotations.Code("RNM_FRE")] RNM_Frente = 26,
     }
 }

@@ -6,6 +6,9 @@ namespace Melsano.AmpliaRegNg.Api
     public enum HolderTypeActionTypes
     {
         Enable = 1,
-        Disable = 2
+        Disable = 2,
+        // Members the site (006) uses.
+        Activate = 3,
+        Deactivate = 4,
     }
 }

@@ -17,5 +17,27 @@ namespace Melsano.AmpliaRegNg.Api
         VideoIdentification = 4,
         [Code("OI")]
         OnlineIssuance = 5,
+        // Members the site (006) uses.
+        [Code("AP")] AppPhotoId = 6,
+        [Code("BL")] Blank = 7,
+        [Code("CL")] CompanyLegalRepThroughParent = 8,
+        [Code("PR")] FaceToFace = Presential,
+        [Code("FD")] FacialDocument = 9,
+        [Code("PR")] InPerson = Presential,
+        [Code("IW")] IssueWithoutReview = 10,
+        [Code("LE")] Legal = 11,
+        [Code("NO")] Normal = 12,
+        [Code("OR")] OrganizationalId = 13,
+        [Code("RE")] Recurrence = 14,
+        [Code("R2")] RemoteEndorsed = 15,
+        [Code("RS")] RemoteSigned = 16,
+        [Code("SA")] Safe = 17,
+        [Code("TO")] Token = 18,
+        [Code("UN")] Unroutable = 19,
+        [Code("VC")] ViaVideoConference = VideoConference,
+        [Code("V2")] Video = 20,
+        [Code("VC")] Videoconference = VideoConference,
+        [Code("IS")] iccSignIcpBrasilA3 = 21,
+        [Code("SS")] singleSignIcpBrasilA3 = 22,
     }
 }

@@ -20,6 +20,22 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("CL")]
         Cloud = 3,
         [Code("AS")]
-        Adss = 4
+        Adss = 4,
+        // Members the site (006) uses.
+        [Code("PC")] A1 = PC,
+        [Code("CD")] A3 = CryptoDevice,
+        [Code("A3")] A3SmartCloud = 5,
+        [Code("AD")] ActiveDirectory = 6,
+        [Code("CH")] CloudHardware = 7,
+        [Code("C2")] CloudHsmMobileApp = 8,
+        [Code("DI")] Disco = 9,
+        [Code("CD")] Hardware = CryptoDevice,
+        [Code("HC")] HardwareCryptographyModule = 10,
+        [Code("HS")] Hsm = 11,
+        [Code("CL")] Nuvem = Cloud,
+        [Code("CL")] Online = Cloud,
+        [Code("CD")] SmartCard = CryptoDevice,
+        [Code("PC")] Software = PC,
+        [Code("CD")] Token = CryptoDevice,
     }
 }

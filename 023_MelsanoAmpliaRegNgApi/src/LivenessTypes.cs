@@ -13,5 +13,10 @@ namespace Melsano.AmpliaRegNg.Api
         FaceTecWithDocument = 2,
         [Code("FF")]
         FortFace = 3,
+        // Members the site (006) uses.
+        [Code("DISA")] Disabled = 4,
+        [Code("MF")] MoveForward = 5,
+        [Code("PASS")] Passive = 6,
+        [Code("PA")] Passive3d = 7,
     }
 }

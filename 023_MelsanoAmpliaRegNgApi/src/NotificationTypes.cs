@@ -82,5 +82,30 @@ namespace Melsano.AmpliaRegNg.Api
         /// </summary>
         [Code("PT")]
         PreValidationAttemptsReleased = 14,
+        // Members the site (006) uses.
+        [Code("AG")] AgentCertificateIssuanceAlert = 15,
+        [Code("AU")] Automatic = 16,
+        [Code("CA")] CertificateApproval = 17,
+        [Code("CE")] CertificateAwaitingConfirmation = 18,
+        [Code("C2")] CertificationRenewalAlert = 19,
+        [Code("EI")] EarlyIssueKey2Alert = 20,
+        [Code("HE")] HolderEmailValidationInstruction = 21,
+        [Code("IS")] Issuance = 22,
+        [Code("ON")] OnlineIssuanceNotificationEmail = 23,
+        [Code("OA")] OrderApproved = 24,
+        [Code("OR")] OrderApprovedAlert = 25,
+        [Code("O2")] OrderPendencyAlert = 26,
+        [Code("O3")] OrderPendingGeneration = 27,
+        [Code("O4")] OrderPendingValidationWithAgent = 28,
+        [Code("OW")] OrderWithPendency = 29,
+        [Code("PV")] PreValidationCompletedAlert = 30,
+        [Code("P2")] PreValidationLinkAccessFailed = 31,
+        [Code("P3")] PreValidationOpened = 32,
+        [Code("RV")] ResendVideoIdentificationInviteToHolder = 33,
+        [Code("SP")] SendPreValidationLinkToHolder = 34,
+        [Code("VC")] VideoConferenceEmailInvite = 35,
+        [Code("V2")] VideoIdentificationNotificationEmail = 36,
+        [Code("VI")] VideoconferenceInvite = VideoConferenceInvite,
+        [Code("EV")] holderEmailValidation = HolderEmailValidation,
     }
 }

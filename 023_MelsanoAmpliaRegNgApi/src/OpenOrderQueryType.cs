@@ -16,6 +16,11 @@ namespace Melsano.AmpliaRegNg.Api
         /// <summary>
         /// Waiting for issue or revocation
         /// </summary>
-        Other = 3
+        Other = 3,
+        // Members the site (006) uses.
+        CurrentValidation = 4,
+        CurrentValidationByOtherUser = 5,
+        CurrentValidationByOtherUserForManager = 6,
+        ToBeValidated = 7,
     }
 }

@@ -56,6 +56,8 @@ namespace Melsano.AmpliaRegNg.Api
         /// Other
         /// </summary>
         [Code("OTH")]
-        Other = 100
+        Other = 100,
+        // Members the site (006) uses.
+        [Code("INV_PS_BIO_ENR_WIT_CNH")] InvalidPSBioEnrollmentWithoutCnh = 101,
     }
 }

@@ -41,6 +41,10 @@ namespace Melsano.AmpliaRegNg.Api
         /// Other
         /// </summary>
         [Code("OTH")]
-        Other = 100
+        Other = 100,
+        // Members the site (006) uses.
+        [Code("FRA_AND_FOR")] FraudAndForgery = 101,
+        [Code("LIV_NOT_DON")] LivenessNotDone = 102,
+        [Code("SUB_NAM_IN_RFB_MIS")] SubjectNameInRfbMismatch = 103,
     }
 }

@@ -76,6 +76,9 @@ namespace Melsano.AmpliaRegNg.Api
         /// Document face matching was performed (ID doc x Face photo)
         /// </summary>
         [Code("DFM")]
-        DocumentFaceMatching = 15
+        DocumentFaceMatching = 15,
+        // Members the site (006) uses.
+        [Code("FAC_REC")] FaceRecognition = 16,
+        [Code("PS_BIO")] PsBio = 17,
     }
 }

@@ -38,6 +38,19 @@ namespace Melsano.AmpliaRegNg.Api
         /// Holder email verification to online issuance
         /// </summary>
         [Code("OI")]
-        OnlineIssuance = 5
+        OnlineIssuance = 5,
+        // Members the site (006) uses.
+        [Code("AVC")] AcceptVideoConferenceTerms = 6,
+        [Code("EV")] EmailValidation = 7,
+        [Code("HI")] HolderIdentification = 8,
+        [Code("IDE")] Identification = 9,
+        [Code("OIV")] OrderIssuerValidation = 10,
+        [Code("OTH")] Other = 11,
+        [Code("PC")] PhoneChange = 12,
+        [Code("PV")] PhoneValidation = 13,
+        [Code("PRE")] PreValidation = 14,
+        [Code("SD")] SignDocument = 15,
+        [Code("VHE")] ValidateHolderEmail = 16,
+        [Code("VC")] VideoConference = Videoconference,
     }
 }

@@ -17,6 +17,9 @@ namespace Melsano.AmpliaRegNg.Api
         /// Pasaporte
         /// </summary>
         [Code("PAS")]
-        Pasaporte = 2
+        Pasaporte = 2,
+        // Members the site (006) uses.
+        [Code("CED")] Cedula = 3,
+        [Code("PA")] Passport = 4,
     }
 }

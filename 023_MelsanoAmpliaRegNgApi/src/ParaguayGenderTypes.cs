@@ -17,6 +17,9 @@ namespace Melsano.AmpliaRegNg.Api
         /// Female
         /// </summary>
         [Code("F")]
-        Female = 2
+        Female = 2,
+        // Members the site (006) uses.
+        [Code("2")] Feminine = 3,
+        [Code("3")] Masculine = 4,
     }
 }

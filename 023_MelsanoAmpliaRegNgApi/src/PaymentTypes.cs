@@ -42,6 +42,10 @@ namespace Melsano.AmpliaRegNg.Api
         /// Others
         /// </summary>
         [Code("OTHERS")]
-        Others = 7
+        Others = 7,
+        // Members the site (006) uses.
+        [Code("CC")] CreditCart = 8,
+        [Code("IBA")] InvoiceByAr = 9,
+        [Code("MONEY")] Money = 10,
     }
 }

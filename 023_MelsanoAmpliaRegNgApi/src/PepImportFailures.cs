@@ -38,5 +38,12 @@ namespace Melsano.AmpliaRegNg.Api
         /// </summary>
         [Code("UNE")]
         UnexpectedError = 6,
+        // Members the site (006) uses.
+        [Code("CI")] ConcurrentImport = 7,
+        [Code("FS")] FileStructure = 8,
+        [Code("FUE")] FileUnknownError = 9,
+        [Code("IE")] InternalError = 10,
+        [Code("NVR")] NoValidRows = 11,
+        [Code("VEM")] ValueExceedsMaxLength = 12,
     }
 }

@@ -16,6 +16,13 @@ namespace Melsano.AmpliaRegNg.Api
         /// Pessoa jurídica
         /// </summary>
         [Code("PJ")]
-        PessoaJuridica = 2
+        PessoaJuridica = 2,
+        // Members the site (006) uses.
+        [Code("A3")] A3 = 3,
+        [Code("CO")] Company = 4,
+        [Code("EN")] Enterprise = 5,
+        [Code("OV")] OrganizationValidated = 6,
+        [Code("PV")] PersonValidated = 7,
+        [Code("PE")] Personal = 8,
     }
 }

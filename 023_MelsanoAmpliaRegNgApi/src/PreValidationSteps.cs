@@ -19,6 +19,8 @@ namespace Melsano.AmpliaRegNg.Api
         /// <summary>
         /// The used document to verify briefly check for validity.
         /// </summary>
-        HolderDocument = 3
+        HolderDocument = 3,
+        // Members the site (006) uses.
+        HolderEmailAddress = 4,
     }
 }

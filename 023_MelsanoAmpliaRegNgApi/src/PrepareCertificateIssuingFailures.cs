@@ -8,6 +8,10 @@ namespace Melsano.AmpliaRegNg.Api
         AuthenticationFailed = 1,
         AlreadyIssued = 2,
         WrongStatus = 3,
-        PresentialValidationRequired = 4
+        PresentialValidationRequired = 4,
+        // Members the site (006) uses.
+        InvalidAuthenticationInfo = 5,
+        OrderIsNoLongerWaitingIssue = 6,
+        OrderNotFoundOrIncorrectlyAuthenticated = 7,
     }
 }

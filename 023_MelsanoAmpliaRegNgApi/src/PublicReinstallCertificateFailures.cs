@@ -6,6 +6,9 @@ namespace Melsano.AmpliaRegNg.Api
     public enum PublicReinstallCertificateFailures
     {
         AuthenticationFailed = 1,
-        WrongStatus = 2
+        WrongStatus = 2,
+        // Members the site (006) uses.
+        InvalidAuthenticationInfo = 3,
+        OrderInvalidOrNotFound = 4,
     }
 }

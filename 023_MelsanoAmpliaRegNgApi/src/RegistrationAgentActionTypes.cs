@@ -11,6 +11,8 @@ namespace Melsano.AmpliaRegNg.Api
         Suspend = 3,
         Approve = 4,
         Cancel = 5,
-        ApproveRegulation = 6
+        ApproveRegulation = 6,
+        // Members the site (006) uses.
+        Edit = 7,
     }
 }

@@ -14,6 +14,16 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("UPD")]
         Updated = 2,
         [Code("CER")]
-        CertificateChanged = 3
+        CertificateChanged = 3,
+        // Members the site (006) uses.
+        [Code("AC")] AgentCreated = 4,
+        [Code("AD")] AgentDisabled = 5,
+        [Code("CE")] Certificate = 6,
+        [Code("CON")] Configuration = 7,
+        [Code("CRE")] Created = 8,
+        [Code("INS")] Instructor = 9,
+        [Code("MOD")] Module = 10,
+        [Code("RAC")] RegistrationAgentCertificateAdded = 11,
+        [Code("RAU")] RegistrationAgentUpdated = 12,
     }
 }

@@ -18,6 +18,13 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("CAN")]
         Canceled = 4,
         [Code("REGPEN")]
-        RegulationPending = 5
+        RegulationPending = 5,
+        // Members the site (006) uses.
+        [Code("APPROV")] Approved = 6,
+        [Code("PRA")] PendingRegulatoryApproval = 7,
+        [Code("PV")] PendingValidation = 8,
+        [Code("REMOVE")] Removed = 9,
+        [Code("VALIDA")] Validating = 10,
+        [Code("WAITIN")] Waiting = 11,
     }
 }

@@ -48,6 +48,12 @@ namespace Melsano.AmpliaRegNg.Api
         /// <summary>
         /// For Pending/Disabled/Suspended/Canceled Registration Agents
         /// </summary>
-        PendingRegistrationAgent = 11
+        PendingRegistrationAgent = 11,
+        // Members the site (006) uses.
+        AgentLegalRepresentative = 12,
+        AgentPendingRegulatoryApproval = 13,
+        AgentValidator = 14,
+        RAAgent = 15,
+        ToFlags = 16,
     }
 }

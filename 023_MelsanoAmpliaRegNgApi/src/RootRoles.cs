@@ -33,6 +33,14 @@ namespace Melsano.AmpliaRegNg.Api
         /// <summary>
         /// Puritty document validation service
         /// </summary>
-        DocumentValidationService = 7
+        DocumentValidationService = 7,
+        // Members the site (006) uses.
+        Administrator = 8,
+        Auditor = 9,
+        Financial = 10,
+        Operator = 11,
+        Supervisor = 12,
+        Supplier = 13,
+        User = 14,
     }
 }

@@ -17,5 +17,12 @@ namespace Melsano.AmpliaRegNg.Api
         Diligencias = 4,
         [Code("ORG")]
         OrgaosEmissores = 5,
+        // Members the site (006) uses.
+        [Code("AR")] AR = 6,
+        [Code("CO")] Codename = 7,
+        [Code("DI")] Diligence = 8,
+        [Code("DT")] DocumentType = 9,
+        [Code("IDT")] IdentityDocType = 10,
+        [Code("IA")] IssuingAuthority = 11,
     }
 }

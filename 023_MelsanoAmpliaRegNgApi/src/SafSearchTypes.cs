@@ -7,6 +7,11 @@ namespace Melsano.AmpliaRegNg.Api
     {
         Query = 0,
         Top = 1,
-        OrderData = 2
+        OrderData = 2,
+        // Members the site (006) uses.
+        GenericSearchByFeature = 3,
+        SearchByOrderData = 4,
+        Test = 5,
+        Validation = 6,
     }
 }

@@ -5,6 +5,8 @@ namespace Melsano.AmpliaRegNg.Api.CertificateTypes
     /// </summary>
     public enum CertificateTypeBaseFailures
     {
-        ConflictingCertificateType = 1
+        ConflictingCertificateType = 1,
+        // Members the site (006) uses.
+        CodeUniqueConstraintViolation = 2,
     }
 }

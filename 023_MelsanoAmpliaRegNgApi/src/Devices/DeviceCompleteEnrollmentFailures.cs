@@ -8,6 +8,11 @@ namespace Melsano.AmpliaRegNg.Api.Devices
         DevicePending = 1,
         DeviceSuspended,
         DeviceDisabled,
-        DeviceDeclined
+        DeviceDeclined,
+        // Members the site (006) uses.
+        DeviceIsDisabled = 5,
+        DeviceIsNotApproved = 6,
+        DeviceIsRejected = 7,
+        DeviceIsSuspended = 8,
     }
 }

@@ -5,6 +5,8 @@ namespace Melsano.AmpliaRegNg.Api.HolderType
     /// </summary>
     public enum HolderTypeBaseFailures
     {
-        ConflictingHolderType = 1
+        ConflictingHolderType = 1,
+        // Members the site (006) uses.
+        HolderTypeConflict = 2,
     }
 }

@@ -6,6 +6,9 @@ namespace Melsano.AmpliaRegNg.Api.NorletraBioServices
     public enum NorletraBioServiceCompleteVerifyFailures
     {
         NoMatch = 1,
-        InvalidFinger
+        InvalidFinger,
+        // Members the site (006) uses.
+        BiometricMismatch = 3,
+        InvalidBiometricStatus = 4,
     }
 }

@@ -6,6 +6,9 @@ namespace Melsano.AmpliaRegNg.Api.NorletraBioServices
     public enum NorletraBioServiceStartVerifyFailures
     {
         NotEnrolled = 1,
-        WaitingApproval
+        WaitingApproval,
+        // Members the site (006) uses.
+        AgentNotEnrolled = 3,
+        InvalidEnrollmentStatus = 4,
     }
 }

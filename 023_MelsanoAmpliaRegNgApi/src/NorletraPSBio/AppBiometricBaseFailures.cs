@@ -9,5 +9,7 @@ namespace Melsano.AmpliaRegNg.Api.NorletraPSBio
         BodyPartDuplicated,
         EvaluateBiometricsFailed,
         IcaoWarnings,
+        // Members the site (006) uses.
+        BiometricEvaluationFailure = 5,
     }
 }

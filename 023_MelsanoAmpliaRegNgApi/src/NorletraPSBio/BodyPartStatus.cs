@@ -17,6 +17,11 @@ namespace Melsano.AmpliaRegNg.Api.NorletraPSBio
         [EnumMember(Value = "LOW_QUALITY")]
         LowQuality,
         [EnumMember(Value = "DUPLICATE")]
-        Duplicate
+        Duplicate,
+        // Members the site (006) uses.
+        Acquisitioned = 6,
+        Enrolled = 7,
+        NewFingerEnrolled = 8,
+        Success = 9,
     }
 }

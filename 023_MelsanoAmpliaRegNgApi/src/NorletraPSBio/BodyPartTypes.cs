@@ -29,6 +29,19 @@ namespace Melsano.AmpliaRegNg.Api.NorletraPSBio
         [EnumMember(Value = "RIGHT_HAND_PINKY")]
         RightHandPinky,
         [EnumMember(Value = "FACE")]
-        Face
+        Face,
+        // Members the site (006) uses.
+        [global::Melsano.DataAnnotations.Code("Face")] FaceImage = Face,
+        [global::Melsano.DataAnnotations.Code("Face")] FacialPhoto = Face,
+        [global::Melsano.DataAnnotations.Code("LeftHandIndex")] LHandIndex = LeftHandIndex,
+        [global::Melsano.DataAnnotations.Code("LeftHandPinky")] LHandLittle = LeftHandPinky,
+        [global::Melsano.DataAnnotations.Code("LeftHandMiddle")] LHandMiddle = LeftHandMiddle,
+        [global::Melsano.DataAnnotations.Code("LeftHandRing")] LHandRing = LeftHandRing,
+        [global::Melsano.DataAnnotations.Code("LeftHandThumb")] LHandThumb = LeftHandThumb,
+        [global::Melsano.DataAnnotations.Code("RightHandIndex")] RHandIndex = RightHandIndex,
+        [global::Melsano.DataAnnotations.Code("RightHandPinky")] RHandLittle = RightHandPinky,
+        [global::Melsano.DataAnnotations.Code("RightHandMiddle")] RHandMiddle = RightHandMiddle,
+        [global::Melsano.DataAnnotations.Code("RightHandRing")] RHandRing = RightHandRing,
+        [global::Melsano.DataAnnotations.Code("RightHandThumb")] RHandThumb = RightHandThumb,
     }
 }

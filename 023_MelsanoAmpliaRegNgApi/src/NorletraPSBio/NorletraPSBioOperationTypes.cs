@@ -29,6 +29,10 @@ namespace Melsano.AmpliaRegNg.Api.NorletraPSBio
         Delete,
         [EnumMember(Value = "IDN_QUERY")]
         [Code("IDNQ")]
-        IdnQuery
+        IdnQuery,
+        // Members the site (006) uses.
+        [Code("ENRO")] Enrollment = 8,
+        [Code("VALI")] Validation = 9,
+        [Code("COOE")] createOrOverwriteEnrollment = 10,
     }
 }

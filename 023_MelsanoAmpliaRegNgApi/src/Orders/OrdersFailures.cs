@@ -6,6 +6,8 @@ namespace Melsano.AmpliaRegNg.Api.Orders
     public enum AcceptHolderEmailValidationFailures
     {
         EmailInUseForAnotherPerson,
+        // Members the site (006) uses.
+        EmailAlreadyVerified = 1,
     }
 
     /// <summary>
@@ -15,7 +17,11 @@ namespace Melsano.AmpliaRegNg.Api.Orders
     {
         WrongSecret,
         OrderLocked,
-        PresentialValidationRequired
+        PresentialValidationRequired,
+        // Members the site (006) uses.
+        AuthenticationFailed = 3,
+        ValidationRequired = 4,
+        WrongKeys = 5,
     }
 
     public enum CreateAndSendOtpFailures
@@ -33,6 +39,10 @@ namespace Melsano.AmpliaRegNg.Api.Orders
         HolderPrimaryEmailInUseForAnotherPerson = 0,
         HolderAlternativeEmailInUseForAnotherPerson,
         HolderBothEmailsInUseForAnotherPerson,
+        // Members the site (006) uses.
+        FacePhotoNotFound = 3,
+        IssuerHolderFacialPhotoNotAllowed = 4,
+        IssuerNotAllowedToChangeHolderStatus = 5,
     }
 
     /// <summary>
@@ -41,7 +51,10 @@ namespace Melsano.AmpliaRegNg.Api.Orders
     public enum IssuerValidateTokenFailures
     {
         InvalidToken = 1,
-        OrderIsNotWaitingVideoIdentification
+        OrderIsNotWaitingVideoIdentification,
+        // Members the site (006) uses.
+        CouldNotParseRequest = 3,
+        OrderNotInRightStep = 4,
     }
 
     public enum OrderCreateFailures
@@ -62,7 +75,10 @@ namespace Melsano.AmpliaRegNg.Api.Orders
         AuthenticationFailed = 1,
         WrongStatus,
         OnlineIssuanceNotAllowed,
-        AlreadyIssued
+        AlreadyIssued,
+        // Members the site (006) uses.
+        Authentication = 5,
+        Unexpected = 6,
     }
 
     /// <summary>
@@ -73,6 +89,10 @@ namespace Melsano.AmpliaRegNg.Api.Orders
     {
         OrganizationNotFound = 1,
         ResponsibleNotInOrganization,
+        // Members the site (006) uses.
+        NoCnpjRegistered = 3,
+        NotFound = 4,
+        PersonNotPartner = 5,
     }
 
     public enum ReuseOrderFailures
@@ -80,12 +100,19 @@ namespace Melsano.AmpliaRegNg.Api.Orders
         HolderPrimaryEmailInUseForAnotherPerson,
         HolderAlternativeEmailInUseForAnotherPerson,
         HolderBothEmailsInUseForAnotherPerson,
+        // Members the site (006) uses.
+        CertificateTypeKeySizeMismatch = 3,
+        HolderTypeMismatch = 4,
+        HolderTypeNotAccepted = 5,
     }
 
     public enum StartCertificateIssuingFailures
     {
         InvalidCsr = 1,
-        BadKeySize
+        BadKeySize,
+        // Members the site (006) uses.
+        BadCsrSize = 3,
+        CsrInvalid = 4,
     }
 
     /// <summary>
@@ -104,6 +131,18 @@ namespace Melsano.AmpliaRegNg.Api.Orders
         HolderEmailInUseForAnotherPerson,
         OrganizationNotActive,
         PresentialValidationRequired,
+        // Members the site (006) uses.
+        BindingHolderEmailError = 12,
+        CertificateIsNotA3 = 13,
+        CertificateIsNotPessoaFisica = 14,
+        CertificateNotTrusted = 15,
+        CertificateNotValidForSigning = 16,
+        CnpjRegisterNotFound = 17,
+        HolderDataNotFound = 18,
+        HolderQueryFailed = 19,
+        HolderRequiresPresentialValidation = 20,
+        NotActiveCompany = 21,
+        OrderHolderIdentifierDoesNotMatch = 22,
     }
 
     public enum StartOrderConfirmationFailure
@@ -112,12 +151,19 @@ namespace Melsano.AmpliaRegNg.Api.Orders
         ConfirmationAgentHasToBeDifferentFromValidationAgent,
         InConfirmationByAnotherAgent,
         OrderNotFound,
-        ConfirmationDeadlineExceeded
+        ConfirmationDeadlineExceeded,
+        // Members the site (006) uses.
+        MaxConfirmationDateExpired = 5,
+        NotExpectingConfirmation = 6,
+        OrderIsAlreadyBeingConfirmed = 7,
+        ValidationAgentsConflict = 8,
     }
 
     public enum StartOrderConfirmationFromQueueFailure
     {
         NoOrderWaitingConfirmation = 0,
+        // Members the site (006) uses.
+        OrderNotFound = 1,
     }
 
     /// <summary>
@@ -136,19 +182,31 @@ namespace Melsano.AmpliaRegNg.Api.Orders
         DifferentCertificationAuthority,
         OrderIsNotPresential,
         OrderNotFound,
-        SelfOperationDenied
+        SelfOperationDenied,
+        // Members the site (006) uses.
+        CannotOperateOnSelfIssuedOrder = 7,
+        DenyValidationAcrossCertificationAuthorities = 8,
+        DenyValidationAcrossRegistrationAuthorities = 9,
+        InvalidIssueType = 10,
+        InvalidOrderStatus = 11,
     }
 
     public enum StartVideoIdentificationValidationFailure
     {
         OrderIsNotIssuedByVideoIdentification = 0,
         VideoIdentificationIsNotPendingValidation,
-        InValidationByAnotherAgent
+        InValidationByAnotherAgent,
+        // Members the site (006) uses.
+        CannotStartValidationForIssueType = 3,
+        OrderIsAlreadyBeingValidated = 4,
+        OrderIsNotPending = 5,
     }
 
     public enum StartVideoIdentificationValidationFromQueueFailure
     {
         NoOrderWaitingValidation = 0,
+        // Members the site (006) uses.
+        OrderNotFound = 1,
     }
 
     public enum UpdateOrderHolderFailures
@@ -156,5 +214,9 @@ namespace Melsano.AmpliaRegNg.Api.Orders
         HolderPrimaryEmailInUseForAnotherPerson = 0,
         HolderAlternativeEmailInUseForAnotherPerson,
         HolderBothEmailsInUseForAnotherPerson,
+        // Members the site (006) uses.
+        CannotUseCustomerAccount = 3,
+        CustomerAccountNotFound = 4,
+        InvalidCustomerAccount = 5,
     }
 }

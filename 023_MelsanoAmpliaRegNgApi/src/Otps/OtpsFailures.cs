@@ -4,7 +4,12 @@ namespace Melsano.AmpliaRegNg.Api.Otps
     {
         CoolingDown = 1,
         NoValidMobileNumbersAvailable,
-        OrderNotEditable
+        OrderNotEditable,
+        // Members the site (006) uses.
+        Other = 4,
+        PhonesWithoutStaticNumbers = 5,
+        ShouldWait = 6,
+        TooEarlyToResend = 7,
     }
 
     /// <summary>
@@ -15,6 +20,10 @@ namespace Melsano.AmpliaRegNg.Api.Otps
         Invalid = 1,
         Wrong,
         Expired,
-        OrderNotEditable
+        OrderNotEditable,
+        // Members the site (006) uses.
+        AlreadyExists = 5,
+        Incorrect = 6,
+        Other = 7,
     }
 }

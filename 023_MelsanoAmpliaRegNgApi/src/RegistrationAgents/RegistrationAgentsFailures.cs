@@ -7,7 +7,11 @@ namespace Melsano.AmpliaRegNg.Api.RegistrationAgents
     {
         NoCertificateFound = 1,
         WaitingApproval,
-        CertificateMismatch
+        CertificateMismatch,
+        // Members the site (006) uses.
+        AgentCertificateNotMatch = 4,
+        CertificateNotApproved = 5,
+        NoCertificate = 6,
     }
 
     public enum UpdateRegistrationAgentCertificateFailures

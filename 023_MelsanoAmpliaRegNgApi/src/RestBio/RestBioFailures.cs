@@ -12,12 +12,23 @@ namespace Melsano.AmpliaRegNg.Api.RestBio
         FaceMatchTooLow,
         DocumentEvaluationFailed,
         DigitalCnhNotValidated,
-        DigitalCnhValidationFailed
+        DigitalCnhValidationFailed,
+        // Members the site (006) uses.
+        DataValidDocumentRejected = 9,
+        DataValidServiceError = 10,
+        DocumentNotValidated = 11,
+        FaceImageQualityInsufficient = 12,
+        FaceNotFoundInDocument = 13,
+        FacesDoNotMatch = 14,
+        InternalError = 15,
+        ValidationAttemptsExceeded = 16,
     }
 
     public enum PreValidationStartFailures
     {
-        LivenessAttemptsExceeded = 1
+        LivenessAttemptsExceeded = 1,
+        // Members the site (006) uses.
+        ValidationAttemptsExceeded = 2,
     }
 
     public enum RestBioCompleteFailures
@@ -25,7 +36,12 @@ namespace Melsano.AmpliaRegNg.Api.RestBio
         Failed = 1,
         Incomplete,
         Aborted,
-        BiometricsEvaluationFailed
+        BiometricsEvaluationFailed,
+        // Members the site (006) uses.
+        InternalError = 5,
+        LivenessFailed = 6,
+        RefusedOutdatedVersion = 7,
+        UnableToFinishLivenessSession = 8,
     }
 
     /// <summary>
@@ -38,6 +54,13 @@ namespace Melsano.AmpliaRegNg.Api.RestBio
         LivenessFailed,
         DocumentCaptureFailed,
         VideoCaptureFailed,
-        FaceMatchFailed
+        FaceMatchFailed,
+        // Members the site (006) uses.
+        DocumentInvalidFormat = 7,
+        DocumentNotAccepted = 8,
+        IdentityNotVerified = 9,
+        InsufficientImageQuality = 10,
+        Timeout = 11,
+        UnableToFinishSession = 12,
     }
 }

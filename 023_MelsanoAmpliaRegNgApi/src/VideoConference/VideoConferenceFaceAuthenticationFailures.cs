@@ -13,6 +13,16 @@ namespace Melsano.AmpliaRegNg.Api.VideoConference
         BadCapturedImage,
         BadSubjectFaceImage,
         AttemptsExceeded,
-        ImageNotFound
+        ImageNotFound,
+        // Members the site (006) uses.
+        FaceCaptureAborted = 10,
+        FaceCaptureTimeout = 11,
+        FaceLivenessFailed = 12,
+        FacesAreFromDifferentSubjects = 13,
+        InternalError = 14,
+        InvalidOperationOrder = 15,
+        MultipleFacesDetected = 16,
+        SubjectNotFound = 17,
+        ValidationAttemptsExceeded = 18,
     }
 }

@@ -6,5 +6,7 @@ namespace Melsano.AmpliaRegNg.Api.Orders.Adss
     public enum AdssOtpConfirmationFailures
     {
         InvalidOtp = 1,
+        // Members the site (006) uses.
+        OtpIsInvalidOrExpired = 2,
     }
 }
