@@ -696,7 +696,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 			}
 
 			public override long Seek(long offset, SeekOrigin origin) {
-				throw new NotSupportedException();
+				return position = origin == SeekOrigin.Begin ? offset : origin == SeekOrigin.Current ? position + offset : length + offset;
 			}
 
 			public override void SetLength(long value) {

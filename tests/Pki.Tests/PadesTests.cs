@@ -1,0 +1,95 @@
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+using Melsano.Pki;
+using Melsano.Pki.Pades;
+using Melsano.Pki.Pades.Valdeza;
+using Org.BouncyCastle.Cms;
+using Org.BouncyCastle.Security;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+
+namespace Pki.Tests;
+
+/// <summary>
+/// PAdES: PadesSigner and PadesSignature stop at the licence check; the PDF handler behind them
+/// (signature dictionary, byte range, signed revision, cross references) is run for real, with the
+/// CMS made here and checked by the PDF library's own verifier.
+/// </summary>
+public class PadesTests
+{
+    [Fact]
+    public void PadesSignerAndSignatureStopAtLicenceCheck()
+    {
+        Assert.Throws<LicenseException>(() => new PadesSigner());
+        Assert.Throws<LicenseException>(() => PadesSignature.Open(NewPdf()));
+    }
+
+    [Fact]
+    public void PdfSignedThroughTheHandlerVerifies()
+    {
+        var signed = Sign(NewPdf(), "Signature1");
+
+        var reader = new PdfReader(signed);
+        var name = Assert.Single(reader.AcroFields.GetSignatureNames());
+        Assert.Equal("Signature1", name);
+        Assert.True(reader.AcroFields.SignatureCoversWholeDocument(name));
+        Assert.True(reader.AcroFields.VerifySignature(name).Verify());
+
+        // the signed revision is appended: the revision reader sees the objects of both revisions
+        var handler = new ValdezaPdfHandler();
+        handler.SetPdf(signed, false, true);
+        var xrefs = handler.GetPdfXReferences();
+        Assert.Contains(xrefs.Values, refs => refs.Count > 1);
+        Assert.All(handler.GetPdfObjects(), o => Assert.True(o.Offset > 0));
+    }
+
+    [Fact]
+    public void TamperedSignedPdfFailsVerification()
+    {
+        var signed = Sign(NewPdf(), "Signature1");
+        var content = System.Text.Encoding.ASCII.GetString(signed).IndexOf("stream", StringComparison.Ordinal) + 10;
+        signed[content] ^= 0x01; // a byte of the page's content stream, inside the signed range
+        var reader = new PdfReader(signed);
+        Assert.False(reader.AcroFields.VerifySignature("Signature1").Verify());
+    }
+
+    private static byte[] NewPdf()
+    {
+        using var ms = new MemoryStream();
+        var doc = new Document();
+        PdfWriter.GetInstance(doc, ms);
+        doc.Open();
+        doc.Add(new Paragraph("Hello PAdES"));
+        doc.Close();
+        return ms.ToArray();
+    }
+
+    private static byte[] Sign(byte[] pdf, string fieldName)
+    {
+        using var rsa = RSA.Create(2048);
+        var request = new CertificateRequest("CN=Pades Test Signer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        using var cert = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
+
+        var handler = new ValdezaPdfHandler();
+        handler.SetPdf(pdf);
+        handler.SetSignatureFieldName(fieldName);
+        handler.CreateSignatureDictionary(PadesFilters.AdobePPKLite, PadesSubFilters.AdbePkcs7Detached);
+        handler.SetSigningDateM(DateTimeOffset.Now);
+        handler.SetVisibleSignature(null, null);
+        byte[] toSign;
+        using (var range = handler.GenarateRangeStream(8192))
+        using (var copy = new MemoryStream())
+        {
+            range.CopyTo(copy);
+            toSign = copy.ToArray();
+        }
+
+        var generator = new CmsSignedDataGenerator();
+        generator.AddSigner(DotNetUtilities.GetRsaKeyPair(rsa).Private, DotNetUtilities.FromX509Certificate(cert), CmsSignedGenerator.DigestSha256);
+        generator.AddCertificates(Org.BouncyCastle.Utilities.Collections.CollectionUtilities.CreateStore(new[] { DotNetUtilities.FromX509Certificate(cert) }));
+        var cms = generator.Generate(new CmsProcessableByteArray(toSign), false).GetEncoded();
+
+        handler.Finalize(cms);
+        return handler.GetSignedPdfStream().ToArray();
+    }
+}
