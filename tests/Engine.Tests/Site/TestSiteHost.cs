@@ -12,6 +12,10 @@ using Microsoft.Extensions.Hosting;
 using Npgsql;
 using Xunit;
 
+// What the Web SDK writes into a site's assembly for its references that hold controllers: the engine's own
+// (non-generic) controllers are found through it.
+[assembly: Microsoft.AspNetCore.Mvc.ApplicationParts.ApplicationPart("Melsano.Spa.Engine")]
+
 namespace Engine.Tests.Site;
 
 /// <summary>The test site's Startup, as a site's: AddMelsanoSpa with its own types, UseMelsanoSpa.</summary>

@@ -11,7 +11,8 @@ public class GeneralConfig
     public string? SiteUrl { get; set; }
     public string? SiteName { get; set; }
     public string? SupportEmailAddress { get; set; }
-    public string? DefaultCulture { get; set; }
+    /// <summary>One of the engine's request cultures (en, pt, es); sites read it without a null check.</summary>
+    public string? DefaultCulture { get; set; } = "en";
     public string? DefaultTimeZone { get; set; }
     public string? AppDiscriminator { get; set; }
 

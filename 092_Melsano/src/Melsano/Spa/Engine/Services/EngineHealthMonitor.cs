@@ -49,7 +49,7 @@ public class EngineHealthMonitor<TAppDbContext, TSubscription, TAgent, TUser, TA
         using (var scope = services.CreateScope())
         {
             var db = scope.ServiceProvider.GetRequiredService<TAppDbContext>();
-            var server = new Server { Id = Guid.NewGuid(), Name = executionLocator.GetCurrentLocation(), StartDate = DateTimeOffset.UtcNow, LastHeartbeat = DateTimeOffset.UtcNow };
+            var server = new Server { Id = Guid.NewGuid(), Name = executionLocator.GetCurrentLocation(), StartDate = DateTimeOffset.UtcNow, LastHeartbeat = DateTimeOffset.UtcNow, FailedHealthCheck = "" };
             db.Servers.Add(server);
             await db.SaveChangesAsync();
             serverId = server.Id;
@@ -104,7 +104,7 @@ public class EngineHealthMonitor<TAppDbContext, TSubscription, TAgent, TUser, TA
             {
                 server.LastHeartbeat = DateTimeOffset.UtcNow;
                 server.IsHealthy = failed == null;
-                server.FailedHealthCheck = failed;
+                server.FailedHealthCheck = failed ?? ""; // the column is required: empty while healthy
                 await db.SaveChangesAsync(ct);
             }
         }
