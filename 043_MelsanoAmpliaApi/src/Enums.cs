@@ -98,6 +98,7 @@ namespace Melsano.Amplia.Api
         [Code("CV")] AmpliaBridgeHsmCaboVerde = PkiCaboVerde,
         [Code("CV")] AmpliaNectGovDocumentos = PkiCaboVerde,
         [Code("SSL")] GlobalSslCertificate = Ssl,
+        [Code("BR")] Cpf = PkiBrazil,
         [Code("SSL")] SSL = Ssl,
     }
 
@@ -478,5 +479,14 @@ namespace Melsano.Amplia.Api
         ValidationError = 272,
         ValidityEndPosteriorToIssuerCert = 273,
         ValidityStartAnteriorToIssuerCert = 274,
+        BadIssueSecret = 275,
+        BadOrderNumberOrSecrets = 276,
+        AdminKeyIdDifferentFromOtpClientId = 277,
+        GeneratedKeyAlreadyExists = 278,
+        InvalidOtp = 279,
+        OrderIsLocked = OrderLocked,
+        CertificateAlreadyIssued = OrderAlreadyIssued,
+        CertificationAuthorityNotFound = CANotFound,
+        INVALID_PARAMETERS = BadTemplateParameters,
     }
 }

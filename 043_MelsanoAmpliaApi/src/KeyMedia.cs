@@ -12,6 +12,9 @@ namespace Melsano.Amplia.Api
         Cloud = 4,
         // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
         [Code("Cloud")] CloudHsm = Cloud,
+        [Code("CryptoDevice")] Hardware = CryptoDevice,
+        [Code("Cloud")] Hsm = Cloud,
+        [Code("CryptoDevice")] PhysicalMedia = CryptoDevice,
         [Code("PC")] File = PC,
         [Code("CryptoDevice")] Pkcs11 = CryptoDevice,
         [Code("Cloud")] Roaming = Cloud,

@@ -90,5 +90,15 @@ namespace Melsano.Amplia.Api
         SigningKeyUse = 80,
         ViewAuditLogs = 81,
         WriteAsset = 82,
+        AccessCertificates = ViewCertificates,
+        AccessOrders = ViewOrders,
+        RevokeCertificates = DeleteCertificates,
+        LIST_TEMPLATES = ViewTemplates,
+        CREATE_TEMPLATE = CreateTemplates,
+        UPDATE_TEMPLATE = UpdateTemplates,
+        REMOVE_TEMPLATE = DeleteTemplates,
+        GET_OWN_USER = Read,
+        MANAGE_WEBHOOK_SETTINGS = ManageSettings,
+        Download = ViewCAs,
     }
 }

@@ -8,5 +8,7 @@ namespace Melsano.Amplia.Api.ManagedCertificates
     public enum ConfirmSmsAuthNumberChangeFailures
     {
         WrongCode = 1,
+        // Name used by the clients of other versions; it shares the value of the name it repeats.
+        InvalidConfirmationCode = WrongCode,
     }
 }

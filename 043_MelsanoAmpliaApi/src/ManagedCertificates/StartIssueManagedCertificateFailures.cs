@@ -20,5 +20,8 @@ namespace Melsano.Amplia.Api.ManagedCertificates
         AdditionalSecretNeeded = 11,
         OrderCanceled = 12,
         [Code("WrongNumberOrSecret")] WrongSecret = WrongNumberOrSecret,
+        [Code("WrongNumberOrSecret")] BadIssueSecret = WrongNumberOrSecret,
+        [Code("OrderLocked")] OrderIsNotAvailable = OrderLocked,
+        [Code("AlreadyIssued")] CertificateAlreadyIssued = AlreadyIssued,
     }
 }
