@@ -151,6 +151,8 @@ public enum ExtendedKeyUsage {
     IpsecTunnel = 128,
     IpsecUser = 256,
     Any = 512,
+    DocumentSigning = 1024,
+    ClientAuthentication = ClientAuth,
 }
 
 /// <summary>
@@ -456,5 +458,15 @@ public enum ValidationRequirementLevels {
     May = 0,
     ShouldNot = 3,
     MustNot = 4,
+    // Names other versions of the SDK give the same levels, as the parts built on them call them.
+    Required = Must,
+    Mandatory = Must,
+    Allowed = May,
+    Optional = May,
+    // "Not checked": the attribute may be present or not.
+    NotPresent = May,
+    Disabled = May,
+    Ignore = May,
+    NoCheck = May,
 }
 }

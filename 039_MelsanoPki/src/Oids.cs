@@ -304,6 +304,9 @@ namespace Melsano.Pki
         /// </summary>
         public static readonly string ExtendedKeyUsageOcspSigning = "1.3.6.1.5.5.7.3.9";
 
+        // id-kp-documentSigning (RFC 9336)
+        public static readonly string ExtendedKeyUsageDocumentSigning = "1.3.6.1.5.5.7.3.36";
+
         #endregion X509 v3 extension related OIDs
 
         #region PKCS9 OIDs

@@ -74,6 +74,10 @@ namespace Melsano.Pki {
 			return GetSignatureCsp(digestAlgorithm).VerifyHash(hash, signature);
 		}
 
+		public bool VerifyData(DigestAlgorithm digestAlgorithm, byte[] data, byte[] signature) {
+			return GetSignatureCsp(digestAlgorithm).VerifyData(data, signature);
+		}
+
 		/// <summary>
 		/// A CSP that encrypts with this key (RSA keys only).
 		/// </summary>

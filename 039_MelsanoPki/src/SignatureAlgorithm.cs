@@ -14,6 +14,9 @@ namespace Melsano.Pki {
 		public static readonly SignatureAlgorithm SHA256WithRSA = new RSASignatureAlgorithm(DigestAlgorithm.SHA256);
 		public static readonly SignatureAlgorithm SHA384WithRSA = new RSASignatureAlgorithm(DigestAlgorithm.SHA384);
 		public static readonly SignatureAlgorithm SHA512WithRSA = new RSASignatureAlgorithm(DigestAlgorithm.SHA512);
+		public static readonly SignatureAlgorithm SHA1WithDSA = new DSASignatureAlgorithm(DigestAlgorithm.SHA1);
+		public static readonly SignatureAlgorithm SHA256WithDSA = new DSASignatureAlgorithm(DigestAlgorithm.SHA256);
+		public static readonly SignatureAlgorithm SHA256WithECDsa = new ECDsaSignatureAlgorithm(DigestAlgorithm.SHA256);
 
 		public abstract string Name { get; }
 		public abstract string Oid { get; }

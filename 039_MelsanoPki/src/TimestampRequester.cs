@@ -14,6 +14,7 @@ namespace Melsano.Pki {
 		private readonly Uri uri;
 		private readonly ICredentials credentials;
 		private readonly string bearerToken;
+		private readonly PKCertificateWithKey clientCertificate;
 
 		public TimestampRequester(Uri uri) {
 			this.uri = uri ?? throw new ArgumentNullException(nameof(uri));
@@ -27,7 +28,17 @@ namespace Melsano.Pki {
 			this.bearerToken = bearerToken;
 		}
 
+		/// <summary>
+		/// Authenticates to the authority with a client certificate (TLS mutual authentication).
+		/// </summary>
+		public TimestampRequester(Uri uri, PKCertificateWithKey clientCertificate) : this(uri) {
+			this.clientCertificate = clientCertificate;
+		}
+
 		public TimestampRequester(string url) : this(new Uri(url)) {
+		}
+
+		public TimestampRequester(string url, PKCertificateWithKey clientCertificate) : this(new Uri(url), clientCertificate) {
 		}
 
 		public TimestampRequester(string url, string username, string password) : this(new Uri(url), new NetworkCredential(username, password)) {
@@ -47,6 +58,7 @@ namespace Melsano.Pki {
 				ContentType = "application/timestamp-query",
 				Accept = "application/timestamp-reply",
 				Credentials = credentials,
+				ClientCertificate = clientCertificate?.CapiCertificate,
 			};
 			if (bearerToken != null) {
 				options.AuthorizationScheme = "Bearer";

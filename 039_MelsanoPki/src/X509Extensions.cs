@@ -468,6 +468,8 @@ namespace Melsano.Pki {
 					usage |= ExtendedKeyUsage.TimeStamping;
 				} else if (oid == Oids.ExtendedKeyUsageOcspSigning) {
 					usage |= ExtendedKeyUsage.OcspSigning;
+				} else if (oid == Oids.ExtendedKeyUsageDocumentSigning) {
+					usage |= ExtendedKeyUsage.DocumentSigning;
 				}
 			}
 

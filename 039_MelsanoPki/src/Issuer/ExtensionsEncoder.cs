@@ -72,7 +72,7 @@ namespace Melsano.Pki.Issuer
 
         public static Asn1Encodable EncodeExtendedKeyUsage(ExtendedKeyUsage keyPurposes)
         {
-            var keyUsages = new List<KeyPurposeID>();            
+            var keyUsages = new List<DerObjectIdentifier>();            
             if ((keyPurposes & ExtendedKeyUsage.ClientAuth) == ExtendedKeyUsage.ClientAuth)
             {
                 keyUsages.Add(KeyPurposeID.IdKPClientAuth);
@@ -92,6 +92,10 @@ namespace Melsano.Pki.Issuer
             if ((keyPurposes & ExtendedKeyUsage.TimeStamping) == ExtendedKeyUsage.TimeStamping)
             {
                 keyUsages.Add(KeyPurposeID.IdKPTimeStamping);
+            }
+            if ((keyPurposes & ExtendedKeyUsage.DocumentSigning) == ExtendedKeyUsage.DocumentSigning)
+            {
+                keyUsages.Add(new DerObjectIdentifier(Oids.ExtendedKeyUsageDocumentSigning));
             }
             // The order of purposes is fixed by these checks, not by the flag values; an empty
             // flag set gives an empty sequence.
