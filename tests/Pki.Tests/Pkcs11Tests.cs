@@ -52,6 +52,14 @@ public class Pkcs11Tests
     }
 
     [Fact]
+    public void LazyStoreOpensTheTokensOnFirstUse()
+    {
+        Assert.True(token.Value);
+        using var store = Pkcs11TokenStore.Load(modulePaths: new[] { Library }, loginProvider: new StaticLoginProvider(Pin), lazy: true);
+        Assert.NotNull(openToken(store));
+    }
+
+    [Fact]
     public void TokenAesKeyEncryptsAndDecrypts()
     {
         Assert.True(token.Value);

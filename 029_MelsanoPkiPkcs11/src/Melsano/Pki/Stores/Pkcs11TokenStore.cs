@@ -24,6 +24,11 @@ namespace Melsano.Pki.Stores
         private List<Pkcs11Token> tokens;
 
         /// <summary>
+        /// What a lazily loaded store opens its tokens from on first use.
+        /// </summary>
+        private Func<List<Pkcs11Token>> loadTokens;
+
+        /// <summary>
         /// Indicates if this store was already disposed (and thus cannot be used
         /// anymore).
         /// </summary>
@@ -85,6 +90,15 @@ namespace Melsano.Pki.Stores
         }
 
         /// <summary>
+        /// Create a <see cref="Pkcs11TokenStore"/>; a lazy store opens its tokens on the first
+        /// <see cref="GetTokens"/>.
+        /// </summary>
+        public static Pkcs11TokenStore Load(IEnumerable<string> modulePaths, IPkcs11LoginProvider loginProvider, bool lazy, bool ignoreTokensWithError = false)
+        {
+            return new Pkcs11TokenStore(modulePaths, loginProvider, ignoreTokensWithError, lazy);
+        }
+
+        /// <summary>
         /// Create a <see cref="Pkcs11TokenStore"/>.
         /// </summary>
         /// <param name="libraries">The full paths to the PKCS#11 libraries.</param>
@@ -92,7 +106,7 @@ namespace Melsano.Pki.Stores
         /// for handling PINs and token login.</param>
         /// <param name="ignoreTokenErrors">If true, tokens with initialization errors will 
         /// be ignored</param>
-        private Pkcs11TokenStore(IEnumerable<string> libraries, IPkcs11LoginProvider loginProvider, bool ignoreTokenErrors = false)
+        private Pkcs11TokenStore(IEnumerable<string> libraries, IPkcs11LoginProvider loginProvider, bool ignoreTokenErrors = false, bool lazy = false)
         {
             // The error policy must be set on the context before GetTokens runs, because that call
             // initializes the tokens and may fail.
@@ -102,7 +116,11 @@ namespace Melsano.Pki.Stores
             };
 
             // create the PKCS#11 tokens, signaling the user if needed
-            tokens = context.GetTokens(libraries, loginProvider);
+            loadTokens = () => context.GetTokens(libraries, loginProvider);
+            if (!lazy)
+            {
+                tokens = loadTokens();
+            }
         }
 
         /// <summary>
@@ -119,7 +137,7 @@ namespace Melsano.Pki.Stores
             }
 
             // Returns the store's own list, so changes the caller makes to it are seen by Dispose.
-            return tokens;
+            return tokens ?? (tokens = loadTokens());
         }
 
         /// <summary>
@@ -130,7 +148,7 @@ namespace Melsano.Pki.Stores
         {
             if (!disposed)
             {
-                foreach (Pkcs11Token t in tokens)
+                foreach (Pkcs11Token t in tokens ?? new List<Pkcs11Token>())
                 {
                     t.Dispose();
                 }
