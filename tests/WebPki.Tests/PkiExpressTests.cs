@@ -10,7 +10,9 @@ namespace WebPki.Tests;
 public class PkiExpressTests : IDisposable
 {
     private static readonly object consoleLock = new();
-    private readonly string home = Directory.CreateTempSubdirectory("pkie-test-").FullName;
+    // Taken once, before a run points TMPDIR into a test folder that is deleted afterwards.
+    private static readonly string tempRoot = Path.GetTempPath();
+    private readonly string home = Directory.CreateDirectory(Path.Combine(tempRoot, "pkie-test-" + Guid.NewGuid().ToString("N"))).FullName;
 
     private (int code, string output) run(params string[] args)
     {
@@ -18,7 +20,7 @@ public class PkiExpressTests : IDisposable
         {
             Environment.SetEnvironmentVariable("HOME", home);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
-            Environment.SetEnvironmentVariable("TMPDIR", Path.Combine(home, "tmp"));
+            Environment.SetEnvironmentVariable("TMPDIR", Directory.CreateDirectory(Path.Combine(home, "tmp")).FullName);
             var program = Assembly.Load("Melsano.PkiExpress").GetType("Melsano.PkiExpress.Program", true);
             var previous = Console.Out;
             var output = new StringWriter();
@@ -104,6 +106,14 @@ public class PkiExpressTests : IDisposable
     [InlineData("sign-cades", "data.txt", "data.p7s")]
     [InlineData("listtimezones", "--utc-offset", "-03:00")]
     [InlineData("certificate read", "-f", "cert.cer")]
+    [InlineData("importpfx", "signer.pfx", "-pw", "1234")]
+    [InlineData("sign-pades", "in.pdf", "out.pdf", "-p12", "signer.pfx", "-pw", "1234", "-p", "pades-t")]
+    [InlineData("sign-xml", "doc.xml", "out.xml", "-p12", "signer.pfx", "-pw", "1234")]
+    [InlineData("sig-complete", "doc.xml", "transfer.json", "AAAA", "out.xml")]
+    [InlineData("start-auth")]
+    [InlineData("openpades", "in.pdf", "--validate")]
+    [InlineData("timestamp-pdf", "in.pdf", "out.pdf", "--tsa-url", "http://127.0.0.1:9/tsa")]
+    [InlineData("mergecms", "a.p7s", "b.p7s", "c.p7s")]
     public void CommandsNeedAnActivatedMachine(params string[] args)
     {
         var (code, output) = run(args);
