@@ -11,5 +11,10 @@ namespace Melsano.Commons.BlobStorage.Gcp
         public string PrivateKeyId {get;set;}        
         public string PrivateKey {get;set;}        
         public string ClientEmail {get;set;}        
+        /// <summary>
+        /// Storage and token endpoints; empty means Google's. A setting points them at a local server.
+        /// </summary>
+        public string StorageApiUrl {get;set;}
+        public string TokenServerUrl {get;set;}
     }
 }

@@ -268,7 +268,7 @@ namespace Melsano.Commons.BlobStorage.Gcp
             }
 
             var accessToken=await getAccessTokenAsync();
-            using(var client = httpClientFactory.CreateClient(nameof(GcpBlobStorageProvider)))
+            using(var client = createHttpClient())
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(GcpBlobStorageConstants.BearerScheme, accessToken);
                 var response = await client.GetAsync(relativeUrl+queryString.ToString());
@@ -310,7 +310,7 @@ namespace Melsano.Commons.BlobStorage.Gcp
                 // UploadId.
                 var relativeUrl=BucketName+"/"+objectName+"?uploads";
                 var accessToken=await getAccessTokenAsync();
-                using(var client = httpClientFactory.CreateClient(nameof(GcpBlobStorageProvider)))
+                using(var client = createHttpClient())
                 {
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(GcpBlobStorageConstants.BearerScheme, accessToken);
                     var response = await client.PostAsync(relativeUrl, default);
@@ -353,7 +353,7 @@ namespace Melsano.Commons.BlobStorage.Gcp
                 queryString = queryString.Add("uploadId",ticketInfo.UploadId);
 
                 var accessToken=await getAccessTokenAsync();
-                using(var client = httpClientFactory.CreateClient(nameof(GcpBlobStorageProvider)))
+                using(var client = createHttpClient())
                 {
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(GcpBlobStorageConstants.BearerScheme, accessToken);
 
@@ -435,7 +435,7 @@ namespace Melsano.Commons.BlobStorage.Gcp
                 // segment order. The sequence is enumerated only once, when the XML is built.
                 var xml=new XElement("CompleteMultipartUpload",segmentIds.Select(id => new XElement("Part",new XElement("PartNumber",partNumber++),new XElement("ETag",id))));
                 
-                using(var client = httpClientFactory.CreateClient(nameof(GcpBlobStorageProvider)))
+                using(var client = createHttpClient())
                 {
                     
                     var accessToken=await getAccessTokenAsync();
@@ -503,7 +503,7 @@ namespace Melsano.Commons.BlobStorage.Gcp
             {
                 if(storageClient == null)
                 {
-                    storageClient = await StorageClient.CreateAsync(getGoogleCredentials());
+                    storageClient = await new StorageClientBuilder { Credential = getGoogleCredentials(), BaseUri = String.IsNullOrEmpty(options.Value.StorageApiUrl) ? null : options.Value.StorageApiUrl.TrimEnd('/') + "/storage/v1/" }.BuildAsync();
                 }
             }
             finally
@@ -553,10 +553,23 @@ namespace Melsano.Commons.BlobStorage.Gcp
             return await ((ITokenAccess)credentials.UnderlyingCredential).GetAccessTokenForRequestAsync();
         }
 
+        /// <summary>
+        /// The named client's base address is Google's; a StorageApiUrl setting replaces it.
+        /// </summary>
+        private HttpClient createHttpClient()
+        {
+            var client = httpClientFactory.CreateClient(nameof(GcpBlobStorageProvider));
+            if(!String.IsNullOrEmpty(options.Value.StorageApiUrl))
+            {
+                client.BaseAddress = new Uri(options.Value.StorageApiUrl);
+            }
+            return client;
+        }
+
         private GoogleCredential getGoogleCredentials()
         {
             var serviceCredentials=new ServiceAccountCredential(
-                new ServiceAccountCredential.Initializer(options.Value.ClientEmail)
+                new ServiceAccountCredential.Initializer(options.Value.ClientEmail, String.IsNullOrEmpty(options.Value.TokenServerUrl) ? GoogleAuthConsts.OidcTokenUrl : options.Value.TokenServerUrl)
                 {
                     ProjectId=options.Value.ProjectId,
                     KeyId=options.Value.PrivateKeyId                    

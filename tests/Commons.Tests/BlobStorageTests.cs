@@ -16,7 +16,7 @@ public enum TestFolders { Documents, Images }
 /// </summary>
 static class BlobStorageSetup
 {
-    public static ServiceProvider Build(Dictionary<string, string?> settings, Action<IServiceCollection>? more = null)
+    public static ServiceProvider Build(Dictionary<string, string?> settings, Action<IServiceCollection>? more = null, Action<IBlobStorageBuilder>? provider = null)
     {
         var section = new ConfigurationBuilder().AddInMemoryCollection(settings.ToDictionary(kv => "BlobStorage:" + kv.Key, kv => kv.Value)).Build().GetSection("BlobStorage");
         var services = new ServiceCollection();
@@ -24,7 +24,9 @@ static class BlobStorageSetup
         more?.Invoke(services);
         if (!services.Any(d => d.ServiceType == typeof(IDataProtectionProvider)))
             services.AddDataProtection().UseEphemeralDataProtectionProvider();
-        services.AddBlobStorage<TestFolders>().AddAllProviders().Configure(section);
+        var builder = services.AddBlobStorage<TestFolders>().AddAllProviders();
+        provider?.Invoke(builder);
+        builder.Configure(section);
         return services.BuildServiceProvider();
     }
 
@@ -184,5 +186,32 @@ public class AzureBlobStorageTests
         {
             azurite.Kill(true);
         }
+    }
+}
+
+public class GcpBlobStorageTests
+{
+    [Fact]
+    public async Task Gcp_provider_serves_the_blob_operations_against_a_local_storage_server()
+    {
+        using var server = new GcsServer.GcsServer();
+        using var key = RSA.Create(2048);
+        using var sp = BlobStorageSetup.Build(new()
+        {
+            ["Type"] = "Gcp", ["BucketName"] = "test-bucket", ["ProjectId"] = "p", ["PrivateKeyId"] = "k1",
+            ["PrivateKey"] = key.ExportPkcs8PrivateKeyPem(), ["ClientEmail"] = "svc@p.iam.gserviceaccount.com",
+            ["StorageApiUrl"] = server.Url, ["TokenServerUrl"] = server.Url + "/token",
+        }, provider: b => Melsano.Commons.BlobStorage.Gcp.GcpBlobStorageBuilderExtensions.AddGoogleCloudStorage(b));
+        using var scope = sp.CreateScope();
+        var storage = scope.ServiceProvider.GetRequiredService<IBlobStorage<TestFolders>>();
+        await BlobStorageSetup.RoundTripAsync(storage);
+
+        var ticket = await storage.StartSegmentedUploadAsync(TestFolders.Documents, "multi.bin");
+        await storage.UploadSegmentAsync(ticket, 0, new MemoryStream(new byte[] { 7, 8 }), null);
+        await storage.UploadSegmentAsync(ticket, 1, new MemoryStream(new byte[] { 9 }), null);
+        await storage.CompleteSegmentedUploadAsync(ticket, 2);
+        Assert.Equal(new byte[] { 7, 8, 9 }, await storage.GetAsync(TestFolders.Documents, "multi.bin"));
+        await Assert.ThrowsAsync<BlobNotFoundException>(() => storage.OpenReadAsync(TestFolders.Documents, "missing"));
+        Assert.Empty(server.Unserved);
     }
 }
