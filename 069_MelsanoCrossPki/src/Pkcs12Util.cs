@@ -91,7 +91,8 @@ namespace Melsano.CrossPki
         {
             using (var inputStream = new MemoryStream(pkcs12))
             {
-                var store = new Pkcs12Store(inputStream, (password ?? string.Empty).ToCharArray());
+                var store = new Pkcs12StoreBuilder().Build();
+                store.Load(inputStream, (password ?? string.Empty).ToCharArray());
                 using (var memoryStream = new MemoryStream())
                 {
                     // Null is treated as empty here too, so an empty new password is accepted.
