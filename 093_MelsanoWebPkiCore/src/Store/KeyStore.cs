@@ -2,6 +2,7 @@ using Melsano.Pki;
 using Melsano.Pki.Pkcs11;
 using Melsano.Pki.Stores;
 using Melsano.WebPki.CommonApi;
+using Melsano.WebPkiCore.CommonApi;
 using Melsano.WebPkiCore.Store.Internal;
 using System;
 using System.Collections.Generic;
@@ -10,6 +11,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using PublicKey = Melsano.Pki.PublicKey;
 
 namespace Melsano.WebPkiCore.Store
 {
@@ -472,11 +474,11 @@ namespace Melsano.WebPkiCore.Store
         {
             var publicKey = PublicKey.GetInstance(keyPair);
 
-            NameGenerator subjectNameGenerator;
+            Name subjectNameGenerator;
 
             if (subjectName != null)
             {
-                subjectNameGenerator = NameGenerator.GenerateFromDNString(subjectName);
+                subjectNameGenerator = NameGenerator.GenerateFromDNString(subjectName, NameGeneratorTypePolicies.PrintableStringsOnly);
             }
             else
             {
