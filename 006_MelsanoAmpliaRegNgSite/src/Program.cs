@@ -12,7 +12,6 @@ using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Configuration;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Jobs;
-using Melsano.AmpliaRegNg.Site.ParentIntegration;
 using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.AmpliaRegNg.Site.Validators;
 using Melsano.Commons.Whatsapp;

@@ -4,7 +4,6 @@ using Hangfire.PostgreSql;
 using Hangfire.SqlServer;
 using Melsano.Amplia.Client;
 using Melsano.Audit.Client;
-using Melsano.AmpliaRegNg.Site.ParentIntegration;
 using Melsano.AmpliaRegNg.Site.Authentication;
 using Melsano.AmpliaRegNg.Site.Business;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;

@@ -6,7 +6,6 @@ using Melsano.AmpliaRegNg.Api.Users;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Entities;
-using Melsano.AmpliaRegNg.Site.ParentIntegration;
 using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.Commons.BlobStorage;
 using Melsano.Spa.Api;

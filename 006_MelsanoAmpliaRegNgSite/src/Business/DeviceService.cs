@@ -16,7 +16,6 @@ using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.Pki;
 using Melsano.Spa.Engine;
-using Melsano.Spa.Engine.Api;
 using Melsano.Spa.Engine.Configuration;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.AspNetCore.Http;

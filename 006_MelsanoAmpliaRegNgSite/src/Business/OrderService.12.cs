@@ -12,7 +12,6 @@ using Melsano.AmpliaRegNg.Site.Services.Flavours;
 using Melsano.AmpliaRegNg.Site.Services.Formats;
 using Melsano.Commons.BlobStorage;
 using Melsano.Pki;
-using Melsano.TelreToCore;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine.Services;
 using Microsoft.AspNetCore.DataProtection;

@@ -20,7 +20,6 @@ using Melsano.Pki.Pades;
 using Melsano.SerproClient.Api;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine.Configuration;
-using Melsano.Spa.Engine.Localization;
 using Melsano.SerproClient.Api.CnpjEnterpriseV2;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.Extensions.DependencyInjection;

@@ -12,7 +12,6 @@ using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.AmpliaRegNg.Site.Services.NorletraPSBio;
 using Melsano.AmpliaRegNg.Site.Services.DocumentValidation;
 using Melsano.Spa.Engine.Configuration;
-using Melsano.Spa.Api.Enums;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;

@@ -11,7 +11,6 @@ using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Configuration;
 using Melsano.AmpliaRegNg.Site.Entities;
-using Melsano.AmpliaRegNg.Site.Extensions;
 using Melsano.AmpliaRegNg.Site.Jobs;
 using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.AmpliaRegNg.Site.Services.NorletraPSBio;

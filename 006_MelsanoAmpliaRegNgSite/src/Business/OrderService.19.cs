@@ -3,7 +3,6 @@ using Melsano.AmpliaRegNg.Api.Orders;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Entities;
-using Melsano.AmpliaRegNg.Site.Models.Orders;
 using Melsano.Commons.BlobStorage;
 using Melsano.Pki;
 using Microsoft.EntityFrameworkCore;

@@ -1,12 +1,9 @@
 using Melsano.AmpliaRegNg.Api.Orders;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Entities;
-using Melsano.AmpliaRegNg.Site.Models;
 using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.Audit.Client;
 using Melsano.Commons.BlobStorage;
-using Melsano.Pki.AdrBrasil;
-using Melsano.Spa.Engine.Models;
 using Melsano.Spa.Engine.Services;
 using Microsoft.AspNetCore.Mvc.Rendering;
 using Microsoft.EntityFrameworkCore;

@@ -6,7 +6,6 @@ using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.Commons.BlobStorage;
-using Melsano.TelreToCore.Api;
 using Melsano.SafClient;
 using Melsano.SerproClient;
 using Microsoft.EntityFrameworkCore;

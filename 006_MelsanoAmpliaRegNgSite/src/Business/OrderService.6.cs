@@ -1,6 +1,5 @@
 using Order = Melsano.AmpliaRegNg.Site.Entities.Order;
 using Grant.Id.Api.Users;
-using Grant.Id.Api.Users.Dto;
 using Melsano.Abstractions;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.Orders;
@@ -12,9 +11,7 @@ using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.AmpliaRegNg.Site.Services.Ascertia;
 using Melsano.AmpliaRegNg.Site.Services.Formats;
 using Melsano.Amplia.Api;
-using Melsano.Amplia.Api.Accounts;
 using Melsano.Amplia.Api.Orders;
-using Melsano.Amplia.Api.Specimens;
 using Melsano.Amplia.Client;
 using Melsano.Commons.BlobStorage;
 using Melsano.Commons.EmailSender;

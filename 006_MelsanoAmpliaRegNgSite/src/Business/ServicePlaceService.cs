@@ -7,7 +7,6 @@ using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Configuration;
 using Melsano.AmpliaRegNg.Site.Entities;
-using Melsano.AmpliaRegNg.Site.Extensions;
 using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.Commons.BlobStorage;
 using Melsano.Pki;

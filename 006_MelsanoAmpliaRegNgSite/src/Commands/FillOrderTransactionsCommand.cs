@@ -5,7 +5,6 @@ using Melsano.TelreTo.Api.Bio.Sessions;
 using Melsano.TelreTo.Client;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Commands;
-using Melsano.Spa.Engine.Exceptions;
 using Microsoft.EntityFrameworkCore;
 using RT.Comb;
 using System.Text.RegularExpressions;

@@ -1,6 +1,5 @@
 using Melsano.AmpliaRegNg.Api.Alerts;
 using Melsano.AmpliaRegNg.Site.Entities;
-using Melsano.AmpliaRegNg.Site.Models;
 using Melsano.AmpliaRegNg.Site.Services;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Localization;

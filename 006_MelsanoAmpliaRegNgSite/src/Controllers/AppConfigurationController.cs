@@ -5,7 +5,6 @@ using Melsano.AmpliaRegNg.Site.Configuration;
 using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.AmpliaRegNg.Site.Services.DocumentGeneration;
 using Melsano.AmpliaRegNg.Site.Services.Flavours;
-using Melsano.Pki.ChainValidation;
 using Melsano.Spa.Engine.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;

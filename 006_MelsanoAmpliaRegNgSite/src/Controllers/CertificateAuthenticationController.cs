@@ -6,7 +6,6 @@ using Melsano.AmpliaRegNg.Site.Authorization;
 using Melsano.AmpliaRegNg.Site.Business;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Services;
-using Melsano.AmpliaRegNg.Site.Shared;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 

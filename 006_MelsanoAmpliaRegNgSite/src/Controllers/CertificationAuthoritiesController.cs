@@ -10,7 +10,6 @@ using Melsano.AmpliaRegNg.Site.Business;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Services;
-using Melsano.AmpliaRegNg.Site.Shared;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine.Authorization;
 using Melsano.Spa.Engine.Classes;

@@ -8,7 +8,6 @@ using Melsano.AmpliaRegNg.Site.Business;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services;
-using Melsano.AmpliaRegNg.Site.Shared.Validation;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine.Authorization;
 using Melsano.Spa.Engine.Classes;

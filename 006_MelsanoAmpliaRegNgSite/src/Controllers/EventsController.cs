@@ -5,7 +5,6 @@ using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.Spa.Api;
 using Melsano.Spa.Api.Events;
-using Melsano.Spa.Api.Queries;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Authorization;
 using Microsoft.AspNetCore.Authorization;

@@ -10,7 +10,6 @@ using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.Commons.BlobStorage;
 using Melsano.Spa.Engine.Jobs;
 using Melsano.Spa.Engine.Services;
-using Melsano.Spa.Engine.Utils;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;

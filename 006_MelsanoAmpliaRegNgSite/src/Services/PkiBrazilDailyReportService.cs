@@ -3,7 +3,6 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using Hangfire;
 using Melsano.Abstractions;
-using Melsano.Amplia.Api.Validation;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.DailyReport;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;

@@ -5,7 +5,6 @@ using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine;
-using Melsano.Spa.Engine.Repositories;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Linq;

@@ -2,7 +2,6 @@ using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.ServicePlaces;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Entities;
-using Melsano.AmpliaRegNg.Site.Entities.Base;
 using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.Spa.Api;
 using Microsoft.EntityFrameworkCore;

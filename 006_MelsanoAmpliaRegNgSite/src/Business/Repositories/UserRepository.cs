@@ -1,7 +1,6 @@
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Entities;
-using Melsano.AmpliaRegNg.Site.Entities.Base;
 using Melsano.AmpliaRegNg.Site.Services;
 using Microsoft.EntityFrameworkCore;
 using System;

@@ -5,7 +5,6 @@ using iTextSharpLGPLv2Core::iTextSharp.text.pdf.draw;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.NorletraPSBio;
 using Melsano.AmpliaRegNg.Api.Orders;
-using Melsano.AmpliaRegNg.Client;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Configuration;

@@ -6,7 +6,6 @@ using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services.Flavours;
 using Melsano.AmpliaRegNg.Site.Services.Formats;
 using Melsano.Pki.Pdf;
-using Melsano.TelreToCore;
 using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine.Services;
 using Microsoft.AspNetCore.DataProtection;

@@ -33,7 +33,6 @@ using Melsano.Pki.Pades;
 using Melsano.Pki.Pdf;
 using Melsano.Spa.Api.Events;
 using Melsano.Spa.Engine.Configuration;
-using Melsano.Spa.Engine.Services.AssetLoaders;
 using Newtonsoft.Json;
 
 namespace Melsano.AmpliaRegNg.Site.Services.DocumentGeneration

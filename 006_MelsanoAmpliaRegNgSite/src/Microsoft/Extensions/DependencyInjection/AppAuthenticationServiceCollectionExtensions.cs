@@ -1,5 +1,4 @@
 using Melsano.AmpliaRegNg.Site.Authentication;
-using Melsano.AmpliaRegNg.Site.Models.File;
 using Melsano.Spa.Engine;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;

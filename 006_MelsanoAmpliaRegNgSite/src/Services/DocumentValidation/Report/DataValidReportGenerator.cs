@@ -1,6 +1,5 @@
 using System.Text.Json;
 using Melsano.AmpliaRegNg.Site.Entities;
-using Melsano.AmpliaRegNg.Site.Extensions;
 using Melsano.AmpliaRegNg.Site.Configuration;
 using Melsano.SerproClient.Api.PFFacialQRCodeV4;
 using Melsano.SerproClient.Api.Result;

@@ -2,7 +2,6 @@ using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.NorletraPSBio;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Classes;
-using Melsano.AmpliaRegNg.Site.Extensions;
 using Melsano.Commons.BlobStorage;
 using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine.Services;

@@ -1,6 +1,5 @@
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Classes;
-using Melsano.AmpliaRegNg.Site.Extensions;
 
 namespace Melsano.Spa.Engine.Services
 {
