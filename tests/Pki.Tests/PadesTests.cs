@@ -53,18 +53,22 @@ public class PadesTests
         Assert.False(reader.AcroFields.VerifySignature("Signature1").Verify());
     }
 
-    private static byte[] NewPdf()
+    internal static byte[] NewPdf(int pages = 1)
     {
         using var ms = new MemoryStream();
         var doc = new Document();
         PdfWriter.GetInstance(doc, ms);
         doc.Open();
-        doc.Add(new Paragraph("Hello PAdES"));
+        for (var i = 0; i < pages; i++)
+        {
+            doc.NewPage();
+            doc.Add(new Paragraph("Hello PAdES"));
+        }
         doc.Close();
         return ms.ToArray();
     }
 
-    private static byte[] Sign(byte[] pdf, string fieldName)
+    internal static byte[] Sign(byte[] pdf, string fieldName)
     {
         using var rsa = RSA.Create(2048);
         var request = new CertificateRequest("CN=Pades Test Signer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);

@@ -1,0 +1,68 @@
+using iTextSharp.text.pdf;
+using Melsano.Pki;
+using Melsano.Pki.Exceptions;
+using Melsano.Pki.Pades;
+using Melsano.Pki.Pdf;
+
+namespace Pki.Tests;
+
+/// <summary>
+/// PDF marks: text written on the chosen pages, a new page, and the refusal to mark signed PDFs.
+/// </summary>
+public class PdfMarkerTests
+{
+    private static PdfMark textMark(PdfMarkPageOptions option, int number = 0) => new PdfMark
+    {
+        PageOption = option,
+        PageOptionNumber = number,
+        Container = new PadesVisualRectangle { Left = 1, Right = 1, Bottom = 1, Height = 2 },
+        Elements = { new PdfMarkText { Texts = { new PdfTextSection { Text = "Hello mark", FontSize = 10 } }, Rotation = PdfMarkRotation.D90, Opacity = 50 } },
+    };
+
+    /// <summary>The text drawn in the form XObjects of a page.</summary>
+    private static string markedText(PdfReader reader, int page)
+    {
+        var xobjects = reader.GetPageN(page).GetAsDict(PdfName.Resources)?.GetAsDict(PdfName.Xobject);
+        return xobjects == null ? "" : string.Concat(xobjects.Keys.Select(k => System.Text.Encoding.ASCII.GetString(
+            PdfReader.GetStreamBytes((PrStream)PdfReader.GetPdfObject(xobjects.Get(k))))));
+    }
+
+    [Fact]
+    public void MarksAreWrittenOnTheChosenPages()
+    {
+        var marker = new PdfMarker();
+        marker.AddMark(textMark(PdfMarkPageOptions.SinglePageFromEnd, 0));
+        marker.AddMark(textMark(PdfMarkPageOptions.NewPage));
+        marker.AddMetadata("Author", "Pki Tests");
+
+        var reader = new PdfReader(marker.WriteMarksToStream(new MemoryStream(PadesTests.NewPdf(2))).ToArray());
+
+        Assert.Equal(3, reader.NumberOfPages);
+        Assert.DoesNotContain("Hello mark", markedText(reader, 1));
+        Assert.Contains("Hello mark", markedText(reader, 2));
+        Assert.Contains("Hello mark", markedText(reader, 3));
+        Assert.Equal("Pki Tests", reader.Info["Author"]);
+    }
+
+    [Fact]
+    public void PageOutsideTheDocumentIsRefused()
+    {
+        var marker = new PdfMarker();
+        marker.AddMark(textMark(PdfMarkPageOptions.SinglePage, 3));
+        Assert.Throws<InvalidParameterException>(() => marker.WriteMarksToStream(new MemoryStream(PadesTests.NewPdf(2))));
+    }
+
+    [Fact]
+    public void SignedPdfIsMarkedOnlyWhenAllowedAndLosesItsSignature()
+    {
+        var signed = PadesTests.Sign(PadesTests.NewPdf(), "Signature1");
+        var marker = new PdfMarker();
+        marker.AddMark(textMark(PdfMarkPageOptions.AllPages));
+        Assert.Throws<SignedPdfToMarkException>(() => marker.WriteMarksToStream(new MemoryStream(signed)));
+
+        marker.ThrowIfSignedPdf = false;
+        var reader = new PdfReader(marker.WriteMarksToStream(new MemoryStream(signed)).ToArray());
+        Assert.Empty(reader.AcroFields.GetSignatureNames());
+        Assert.Contains("Hello mark", markedText(reader, 1));
+    }
+}
