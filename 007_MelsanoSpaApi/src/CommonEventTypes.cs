@@ -63,14 +63,15 @@ namespace Melsano.Spa.Api
         [Code("APP_UNL")]
         ApplicationUnlocked,
 
-        // Members the engine uses, added after the first ones so stored values stay as they were.
+        // Members the engine uses, added after the first ones so stored values stay as they were (codes fit
+        // the 8-character Events.TypeCode column).
         [Code("APP_DEL")]
         AppDeleted,
 
-        [Code("APP_SEC_CRE")]
+        [Code("APP_SC")]
         AppSecretCreated,
 
-        [Code("APP_SEC_DEL")]
+        [Code("APP_SD")]
         AppSecretDeleted,
 
         [Code("APP_CRE")]
@@ -88,10 +89,10 @@ namespace Melsano.Spa.Api
         [Code("INV_MOD")]
         InviteModified,
 
-        [Code("ROOT_GRA_GRA")]
+        [Code("ROOT_GG")]
         RootGrantGranted,
 
-        [Code("SUB_GRA_GRA")]
+        [Code("SUB_GG")]
         SubGrantGranted,
 
         [Code("SUB_UPD")]

@@ -74,12 +74,12 @@ public class ApiKeyAuthenticationHandler<
 
         // Valid! Add claims for the application
         var identity = new ClaimsIdentity("ApiKey");
-        identity.AddClaim(new Claim("http://spa3.lacunasoftware.com/appid", appId.ToString()!));
+        identity.AddClaim(new Claim(Claims.AppId, appId.ToString()!));
 
         // The key was already parsed during validation, so this parse is expected to succeed; the
         // key-id claim is simply omitted if it does not.
         if (StructuredApiKey.TryParse(apiKey, out var decodedKey)) {
-            identity.AddClaim(new Claim("http://spa3.lacunasoftware.com/applicationkeyid", decodedKey.Id.ToString()!));
+            identity.AddClaim(new Claim(Claims.ApplicationKeyId, decodedKey.Id.ToString()!));
         }
 
         var principal = new ClaimsPrincipal(identity);

@@ -79,7 +79,7 @@ public class AppTokenAuthenticationHandler<TSubscription, TEventTypes, TEntityTy
         var appIdentity = new System.Security.Claims.ClaimsIdentity("AppToken");
         // The post-authentication middleware reads this same claim type to find the calling
         // application, so both places must keep the same string.
-        appIdentity.AddClaim(new System.Security.Claims.Claim("http://spa3.lacunasoftware.com/appid", appid.Value.ToString()));
+        appIdentity.AddClaim(new System.Security.Claims.Claim(Claims.AppId, appid.Value.ToString()));
 
         var principal = new System.Security.Claims.ClaimsPrincipal(
             new[] { appIdentity }

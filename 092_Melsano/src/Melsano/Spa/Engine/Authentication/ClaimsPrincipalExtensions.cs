@@ -16,20 +16,20 @@ public static class ClaimsPrincipalExtensions
         this ClaimsPrincipal user,
         Guid agentId)
     {
-        getClaimsIdentity(user).AddClaim(new Claim("http://spa3.lacunasoftware.com/agentid", agentId.ToString()));
+        getClaimsIdentity(user).AddClaim(new Claim(Claims.AgentId, agentId.ToString()));
     }
 
     public static void SetIsParent(
         this ClaimsPrincipal user,
         bool isParent)
     {
-        getClaimsIdentity(user).AddClaim(new Claim("http://spa3.lacunasoftware.com/isParent", isParent.ToString()));
+        getClaimsIdentity(user).AddClaim(new Claim(Claims.IsParent, isParent.ToString()));
     }
 
     public static Guid? GetAgentId(
         this ClaimsPrincipal user)
     {
-        var claim = user.FindFirst("http://spa3.lacunasoftware.com/agentid");
+        var claim = user.FindFirst(Claims.AgentId);
         // A missing or non-GUID claim value yields null rather than throwing.
         return claim != null && Guid.TryParse(claim.Value, out Guid claimValue) ? claimValue : null;
     }
@@ -37,14 +37,14 @@ public static class ClaimsPrincipalExtensions
     public static Guid? GetApplicationKeyId(
        this ClaimsPrincipal user)
     {
-        var claim = user.FindFirst("http://spa3.lacunasoftware.com/applicationkeyid");
+        var claim = user.FindFirst(Claims.ApplicationKeyId);
         return claim != null && Guid.TryParse(claim.Value, out Guid claimValue) ? claimValue : null;
     }
 
     public static bool IsParent(
         this ClaimsPrincipal user)
     {
-        var claim = user.FindFirst("http://spa3.lacunasoftware.com/isParent");
+        var claim = user.FindFirst(Claims.IsParent);
         // Only a claim whose value parses as true counts; a missing or unparseable claim reads as
         // false.
         return claim != null && bool.TryParse(claim.Value, out bool claimValue) && claimValue;
@@ -96,7 +96,7 @@ public static class ClaimsPrincipalExtensions
     {
         // Matches both per-subscription and root access claims, since both types begin with this
         // prefix.
-        var claims = user.FindAll(c => c.Type.StartsWith("http://spa3.lacunasoftware.com/sa"));
+        var claims = user.FindAll(c => c.Type.StartsWith(Claims.SubscriptionAccessPrefix));
 
         return getRoles<TRoles>(claims).Count() > 0 || getRoles<TRootRoles>(claims).Count() > 0;
 	}
@@ -106,7 +106,7 @@ public static class ClaimsPrincipalExtensions
 	{
 		getClaimsIdentity(user).AddClaim(
 			new Claim(
-				"http://spa3.lacunasoftware.com/islocked",
+				Claims.IsLocked,
 				$"{true}"
 				)
 			);
@@ -117,14 +117,14 @@ public static class ClaimsPrincipalExtensions
 	{
 		// Must match the exact text written by SetIsLocked; any other value under this type does
 		// not count as locked.
-		return user.HasClaim("http://spa3.lacunasoftware.com/islocked", $"{true}");
+		return user.HasClaim(Claims.IsLocked, $"{true}");
 	}
 
 	private static string getSubscriptionAccessClaim(SubscriptionSpecifier subscriptionSpecifier)
     {
         // The claim type is the prefix, a colon, then the specifier, so each subscription and the
         // root get a distinct claim type.
-        return $"{"http://spa3.lacunasoftware.com/sa"}:{subscriptionSpecifier.Specifier}";
+        return $"{Claims.SubscriptionAccessPrefix}:{subscriptionSpecifier.Specifier}";
     }
 
     private static List<T> getRoles<T>(IEnumerable<Claim> claims)

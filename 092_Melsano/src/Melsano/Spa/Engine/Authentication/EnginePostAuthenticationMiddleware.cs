@@ -83,8 +83,8 @@ public class EnginePostAuthenticationMiddleware<TBusinessService, TEntitiesRepos
 
     public async Task InvokeAsync(HttpContext context, RequestDelegate next)
     {
-        var appIdStr = context.User.FindFirst("http://spa3.lacunasoftware.com/appid")?.Value;
-        var agentIdStr = context.User.FindFirst("http://spa3.lacunasoftware.com/agentid")?.Value;
+        var appIdStr = context.User.FindFirst(Claims.AppId)?.Value;
+        var agentIdStr = context.User.FindFirst(Claims.AgentId)?.Value;
         var oidcSubject = context.User.FindFirst("sub")?.Value;
         var grantIdAppId = context.User.FindFirst("application_id")?.Value;
 

@@ -100,7 +100,7 @@ public class RootTokenAuthenticationHandler<TSubscription, TEventTypes, TEntityT
         var ci = new ClaimsIdentity(RootTokenAuthenticationConstants.Scheme);
         // The resulting principal carries only the root agent ID claim, with no name or role
         // claims.
-        ci.AddClaim(new Claim("http://claims.example/agentid", EngineConstants.RootAgentId.ToString()));
+        ci.AddClaim(new Claim(Claims.AgentId, EngineConstants.RootAgentId.ToString()));
         return Task.FromResult(AuthenticateResult.Success(
             new AuthenticationTicket(
                 new ClaimsPrincipal(ci),

@@ -87,9 +87,9 @@ namespace Melsano.Spa.Engine.Authorization
 
             // An authenticated principal without the agent id claim is refused before any
             // subscription lookup.
-            if (!context.User.HasClaim((c) => c.Type == "http://spa3.lacunasoftware.com/agentid"))
+            if (!context.User.HasClaim((c) => c.Type == Claims.AgentId))
             {
-                logger.LogTrace("No http://spa3.lacunasoftware.com/agentid claim");
+                logger.LogTrace("No {ClaimType} claim", Claims.AgentId);
                 return false;
             }
 

@@ -54,8 +54,8 @@ public class IsAuthenticatedHandler : AuthorizationHandler<IsAuthenticatedRequir
             return false;
         }
 
-        if (!context.User.HasClaim(c => c.Type == "http://spa3.lacunasoftware.com/agentid")) {
-            logger.LogTrace("No http://spa3.lacunasoftware.com/agentid claim");
+        if (!context.User.HasClaim(c => c.Type == Claims.AgentId)) {
+            logger.LogTrace("No {ClaimType} claim", Claims.AgentId);
             return false;
         }
 
