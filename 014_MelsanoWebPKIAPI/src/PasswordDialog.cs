@@ -51,11 +51,11 @@ namespace Melsano.WebPKI.API
             // A minSize of zero or less makes this always true, matching the hidden length panel.
             bool isValidLength = firstField.Length >= minSize;
             bool isValidConfirm = firstField == confirmField;
-            bool isValidLettersAndNumbers = validateRequirement(PasswordPolicies.MUST_INCLUDE_LETTERS_AND_NUMBERS, firstField, "[a-zA-Z]", "[0-9]");
-            bool isValidUpperAndLower = validateRequirement(PasswordPolicies.MUST_INCLUDE_UPPERCASE_AND_LOWERCASE_LETTERS, firstField, "[a-z]", "[A-Z]");
+            bool isValidLettersAndNumbers = validateRequirement(PasswordPolicies.LettersAndNumbers, firstField, "[a-zA-Z]", "[0-9]");
+            bool isValidUpperAndLower = validateRequirement(PasswordPolicies.UpperAndLowerCase, firstField, "[a-z]", "[A-Z]");
             // Any character that is not a word character or whitespace counts as special, for
             // example "!" or "@".
-            bool isValidSpecial = validateRequirement(PasswordPolicies.MUST_INCLUDE_SPECIAL_CHARACTERS, firstField, @"[^\w\s]");
+            bool isValidSpecial = validateRequirement(PasswordPolicies.SpecialCharacters, firstField, @"[^\w\s]");
 
             
             UpdateState(IconLength, TxtLength, isValidLength);

@@ -38,11 +38,11 @@ namespace Melsano.WebPKI.API {
             // Only one warning is shown: locked takes precedence over final try, which takes
             // precedence over low count.
             if (this.PinLocked)
-                StatusLabel.Content = Language.GetString(Messages.PinLocked);
+                StatusLabel.Content = Melsano.WebPKI.API.Language.GetString(Messages.PinLocked);
             else if (this.FinalTry)
-                StatusLabel.Content = Language.GetString(Messages.FinalTry);
+                StatusLabel.Content = Melsano.WebPKI.API.Language.GetString(Messages.FinalTry);
             else if (this.CountLow)
-                StatusLabel.Content = Language.GetString(Messages.CountLow);
+                StatusLabel.Content = Melsano.WebPKI.API.Language.GetString(Messages.CountLow);
             else
                 StatusLabel.Content = string.Empty;
         }
