@@ -2,6 +2,8 @@ namespace Melsano.Pki
 {
 	public partial class EcuadorCertificateFields
 	{
+		public CertificateTypes CertificateType => mapCertificateType();
+
 		internal EcuadorCydetorCertificateFields Cydetor => getCydetor();
 
 		internal EcuadorSecurityDataFields SecurityData => getSecurityData();

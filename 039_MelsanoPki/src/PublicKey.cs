@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Security.Cryptography;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.X509;
@@ -72,6 +73,25 @@ namespace Melsano.Pki {
 
 		public bool VerifyHash(DigestAlgorithm digestAlgorithm, byte[] hash, byte[] signature) {
 			return GetSignatureCsp(digestAlgorithm).VerifyHash(hash, signature);
+		}
+
+		/// <summary>
+		/// Whether both are the same key (same algorithm and key data).
+		/// </summary>
+		public bool IsEquivalent(PublicKey other) {
+			return other != null && Algorithm == other.Algorithm && GetKeyData().SequenceEqual(other.GetKeyData());
+		}
+
+		/// <summary>
+		/// Decodes a SubjectPublicKeyInfo given in PEM or in Base64.
+		/// </summary>
+		public static PublicKey Decode(string content) {
+			var base64 = string.Concat(content.Split('\n').Select(l => l.Trim()).Where(l => !l.StartsWith("-----")));
+			return Decode(Convert.FromBase64String(base64));
+		}
+
+		public static PublicKey Decode(byte[] encoded) {
+			return GetInstance(SubjectPublicKeyInfo.GetInstance(encoded));
 		}
 
 		public bool VerifyData(DigestAlgorithm digestAlgorithm, byte[] data, byte[] signature) {

@@ -38,6 +38,18 @@ public class KeyAndSignatureAlgorithmTests
     }
 
     [Fact]
+    public void PublicKeyDecodedFromPemIsTheSameKey()
+    {
+        using var rsa = RSA.Create(2048);
+        using var other = RSA.Create(2048);
+        var decoded = PublicKey.Decode(rsa.ExportSubjectPublicKeyInfoPem());
+        Assert.True(decoded.IsEquivalent(PublicKey.GetInstance(rsa)));
+        Assert.False(decoded.IsEquivalent(PublicKey.GetInstance(other)));
+        var signature = rsa.SignData(data, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+        Assert.True(decoded.VerifyData(DigestAlgorithm.SHA256, data, signature));
+    }
+
+    [Fact]
     public void AlgorithmsAreFoundByOidAndXmlUri()
     {
         Assert.Equal(SignatureAlgorithm.SHA256WithRSA, SignatureAlgorithm.GetInstanceByOid("1.2.840.113549.1.1.11"));

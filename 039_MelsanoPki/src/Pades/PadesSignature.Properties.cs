@@ -13,6 +13,11 @@ namespace Melsano.Pki.Pades {
 		/// </summary>
 		public List<PadesSignerInfo> Signers => _signers ?? (_signers = getSigners());
 
+		/// <summary>
+		/// The entries of the document's Info dictionary.
+		/// </summary>
+		public IDictionary<string, string> Metadata => _pdfHandler.GetMetadata();
+
 		internal List<PkiPdfAnnotation> PdfAnnotations => _annotations.IsLoaded ? _annotations.Value : (_annotations.Value = getAnnotations());
 
 		internal IEnumerable<PkiPdfPage> PdfPages => _pdfPages.IsLoaded ? _pdfPages.Value : (_pdfPages.Value = getPages());
