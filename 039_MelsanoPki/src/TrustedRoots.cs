@@ -68,6 +68,18 @@ namespace Melsano.Pki {
 		/// </summary>
 		public static ITrustArbitrator PkiItaly { get; } = new TrustedRoots();
 
+		/// <summary>
+		/// The Peruvian roots: none is in the library, so it trusts none.
+		/// </summary>
+		public static ITrustArbitrator PkiPeru { get; } = new TrustedRoots();
+
+		/// <summary>
+		/// The GOV.BR root.
+		/// </summary>
+		public static ITrustArbitrator GovBR => govBR.Value;
+
+		private static readonly Lazy<ITrustArbitrator> govBR = new Lazy<ITrustArbitrator>(() => new TrustedRoots(CoreCertificateStore.Instance.GovBRRoot));
+
 		private static IEnumerable<PKCertificate> loadSystemRoots() {
 			var result = new List<PKCertificate>();
 			using (var store = new System.Security.Cryptography.X509Certificates.X509Store(System.Security.Cryptography.X509Certificates.StoreName.Root, System.Security.Cryptography.X509Certificates.StoreLocation.LocalMachine)) {
