@@ -35,6 +35,9 @@ namespace Melsano.Signer.Api
         /// If the secure mode is on, the authenticated user still can open it after the forgot password link was sent.
         /// </summary>
         [DataAnnotations.Code("NONE")]
-        None = 5
+        None = 5,
+
+        [DataAnnotations.Code("SEVC")]
+        SendEmailVerificationCode = 6
     }
 }

@@ -38,6 +38,17 @@ namespace Melsano.Signer.Api
         /// <summary>
 		/// File that contains the summary of all decorations made in the document (signature marks and signing tags).
         /// </summary>
-        SignaturesManifest
+        SignaturesManifest,
+
+        /// <summary>
+        /// No file (e.g. nothing to attach).
+        /// </summary>
+        None,
+
+        // Names the site's newer code uses for the same downloads.
+        PrinterFriendly = PrinterFriendlyVersion,
+        Signed = Signatures,
+        Cms = Signatures,
+        RubricSigningTags = SigningTags
     }
 }

@@ -40,6 +40,7 @@ namespace Melsano.Signer.Api
         /// <summary>
 		/// Only documents waiting for signature or approval, that are not paused.
         /// </summary>
-        PendingExcludingPaused
+        PendingExcludingPaused,
+		Attention
 	}
 }

@@ -51,5 +51,19 @@ public enum IdentifierTypes {
     /// Employer Identification Number (USA)
     /// </summary>
 	[Code("EIN")]
-    Ein
+    Ein,
+	[Code("NUI")]
+	NumericUserId,
+	[Code("GID")]
+	GrantId,
+	[Code("PJ")]
+	Cnpj,
+	[Code("CCN")]
+	CertificateCommonName,
+	[Code("IBG")]
+	IBGEMunicipalityCode,
+	[Code("XCP")]
+	XspaceCPF,
+	[Code("EML")]
+	Email
 }

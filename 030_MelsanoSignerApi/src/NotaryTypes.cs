@@ -21,6 +21,14 @@ public enum NotaryTypes
 	[Code("COR")]
 	CORI,
 	[Code("PRIVETRA")]
-	PRIVETRA
+	PRIVETRA,
+
+	// Names the site's newer code uses for the same notaries.
+	[Code("DALTALIN")]
+	DaltalinSiscebi = DALTALIN,
+	[Code("COR")]
+	PrivetraDalvanex = CORI,
+	[Code("PRIVETRA")]
+	PrivetraNested = PRIVETRA
 
 }

@@ -32,5 +32,10 @@ public enum NotificationStatus
 	/// Notification failed.
 	/// </summary>
 	[Code("FAI")]
-	Failed
+	Failed,
+	/// <summary>
+	/// Not sent yet (the name the site's entity uses for Pending).
+	/// </summary>
+	[Code("PND")]
+	PlannedToSend = Pending
 }

@@ -17,6 +17,18 @@ namespace Melsano.Signer.Api
         PredefinedInformation,
 
         [Code("FILD")]
-        DefinedByFields
+        DefinedByFields,
+
+        // Names the site's newer code uses for the same recipient types.
+        [Code("FILD")]
+        DefinedByKey = DefinedByFields,
+        [Code("PRED")]
+        Listed = PredefinedInformation,
+        [Code("PRED")]
+        PreDefined = PredefinedInformation,
+        [Code("POST")]
+        NotListedExternal = PostdefinedInformation,
+        [Code("POST")]
+        PostDefinedByUser = PostdefinedInformation
     }
 }

@@ -1,4 +1,3 @@
-using Melsano.Signer.Api.Plans;
 
 namespace Melsano.Signer.Site.Configuration
 {

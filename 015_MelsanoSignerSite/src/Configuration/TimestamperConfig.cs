@@ -1,8 +1,5 @@
 using Melsano.Pki;
 using Melsano.Pki.Stores;
-using Melsano.Pki.Timestamping;
-using Melsano.Signer.Commons;
-using Melsano.Signer.Commons.Database;
 using Melsano.Signer.Site.Services;
 using Microsoft.EntityFrameworkCore;
 

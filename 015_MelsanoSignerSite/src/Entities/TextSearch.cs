@@ -79,7 +79,7 @@ namespace Melsano.Signer.Site.Entities
             // Same empty-term shortcut as withSearchTerm; the contact predicate is built
             // separately because it combines several conditions.
             if (string.IsNullOrEmpty(s)) return q;
-            return q.Where(SubscriptionContactPredicates.TermMatcher(s));
+            return q.Where(SubscriptionContactPredicates.TermMatcher(s, searchDefaultIdentifier: true));
         }
 
         // Generic way to filter the query using the given search term!

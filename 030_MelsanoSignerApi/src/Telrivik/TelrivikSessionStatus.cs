@@ -16,5 +16,8 @@ namespace Melsano.Signer.Api.Telrivik
         /// </summary>
         [DataAnnotations.Code("X")]
         Cancelled,
+
+        [DataAnnotations.Code("P")]
+        Pending,
     }
 }

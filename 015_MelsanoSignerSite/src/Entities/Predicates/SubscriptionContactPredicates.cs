@@ -57,7 +57,7 @@ public static class SubscriptionContactPredicates
         p => p.EmailAddress ?? p.Identifier;
 
     public static readonly Expression<System.Func<ParticipantSearchItem, int>> OriginPriorityRankExpr =
-        p => p.Origin == ParticipantSearchOrigin.OrganizationUserInternal ? PriorityOrganizationUser
-            : p.Origin == ParticipantSearchOrigin.OrganizationUserExternal ? PriorityExternalOrganizationUser
+        p => p.Origin == ContactOrigin.OrganizationUser ? PriorityOrganizationUser
+            : p.Origin == ContactOrigin.ExternalOrganizationUser ? PriorityExternalOrganizationUser
             : PriorityContact;
 }

@@ -1,0 +1,79 @@
+using LinqKit;
+using Melsano.Signer.Api;
+using Melsano.Signer.Api.Documents;
+using Melsano.Signer.Site.Classes;
+using Melsano.Signer.Site.Configuration;
+using Melsano.Signer.Site.Entities.Predicates;
+using Melsano.Spa.Engine;
+
+namespace Melsano.Signer.Site.Entities
+{
+    /// <summary>
+    /// The search and status filters WithFilter applies, written from WithFilter and the piece's
+    /// DocumentUser filter.
+    /// </summary>
+    public static partial class DocumentFilter
+    {
+        private static IQueryable<Document> WithSearchFilter(this IQueryable<Document> q, AppDbContext dbContext, AdvancedSearchParameters advancedParameters, IdentifierScopeConfig identifierScopeConfig, bool searchSocialName)
+        {
+            if (advancedParameters == null)
+                return q;
+
+            var text = advancedParameters.Q;
+            if (!string.IsNullOrEmpty(text) || advancedParameters.QueryType == DocumentQueryTypes.Tag)
+            {
+                switch (advancedParameters.QueryType)
+                {
+                    case DocumentQueryTypes.Key:
+                        q = q.Where(d => d.Key == text);
+                        break;
+                    case DocumentQueryTypes.Id:
+                        Guid.TryParse(text, out var id);
+                        q = q.Where(d => d.Id == id);
+                        break;
+                    case DocumentQueryTypes.CreatorName:
+                        q = q.Where(d => d.CreatedBy.Name.Contains(text));
+                        break;
+                    case DocumentQueryTypes.Tag:
+                        q = q.FilterTags(dbContext, advancedParameters.Tags ?? string.Empty);
+                        break;
+                    default:
+                        q = q.Where(d => d.Name.Contains(text));
+                        break;
+                }
+            }
+
+            var participant = advancedParameters.ParticipantQ;
+            if (!string.IsNullOrEmpty(participant))
+            {
+                var matcher = advancedParameters.ParticipantQueryType switch
+                {
+                    ParticipantQueryTypes.Email => UserPredicates.EmailMatcher(participant),
+                    ParticipantQueryTypes.Phone => UserPredicates.PhoneMatcher(participant),
+                    ParticipantQueryTypes.Identifier => UserPredicates.IdentifierMatcher(participant, identifierScopeConfig),
+                    _ => UserPredicates.NameMatcher(participant, searchSocialName),
+                };
+                q = q.Where(d => d.DocumentUsers.Any(du => matcher.Invoke(du.User))).AsExpandable();
+            }
+            return q;
+        }
+
+        private static IQueryable<Document> WithStatus(this IQueryable<Document> q, DocumentFilterStatus status)
+        {
+            string[] codes = status switch
+            {
+                DocumentFilterStatus.Pending => PendingStatusCodes,
+                DocumentFilterStatus.PendingExcludingPaused => PendingExcludingPausedStatusCodes,
+                DocumentFilterStatus.PendingOrRefused or DocumentFilterStatus.Attention => PendingOrRefusedStatusCodes,
+                DocumentFilterStatus.Concluded => [EnumEncoding.GetCode(DocumentStatus.Concluded), EnumEncoding.GetCode(DocumentStatus.Completed)],
+                DocumentFilterStatus.CanceledOrExpired => [EnumEncoding.GetCode(DocumentStatus.Canceled), EnumEncoding.GetCode(DocumentStatus.Expired)],
+                DocumentFilterStatus.Refused => [EnumEncoding.GetCode(DocumentStatus.Refused)],
+                DocumentFilterStatus.Canceled => [EnumEncoding.GetCode(DocumentStatus.Canceled)],
+                DocumentFilterStatus.Expired => [EnumEncoding.GetCode(DocumentStatus.Expired)],
+                DocumentFilterStatus.Paused => [EnumEncoding.GetCode(DocumentStatus.Paused)],
+                _ => PendingStatusCodes,
+            };
+            return q.Where(d => codes.Contains(d.StatusCode));
+        }
+    }
+}
