@@ -36,7 +36,7 @@ public class LicenceTests
 /// </summary>
 public class SignerLicenceTests
 {
-    public static TheoryData<string> Jobs => new() { "CAdES signer", "XML signer", "CRL generator", "CSR generator" };
+    public static TheoryData<string> Jobs => new() { "CAdES signer", "XML signer", "CRL generator", "CSR generator", "certificate issuer", "OCSP response generator", "attribute certificate generator" };
 
     [Theory]
     [MemberData(nameof(Jobs))]
@@ -47,6 +47,9 @@ public class SignerLicenceTests
             "CAdES signer" => () => new Melsano.Pki.Cades.CadesSigner(),
             "XML signer" => () => new Melsano.Pki.Xml.FullXmlSigner(),
             "CRL generator" => () => new CrlGenerator(),
+            "certificate issuer" => () => new Melsano.Pki.Issuer.PKCertificateGenerator(),
+            "OCSP response generator" => () => new OcspResponseGenerator(),
+            "attribute certificate generator" => () => new AttributeCertificateGenerator(),
             _ => () => new CsrGenerator().GenerateCsr(),
         };
         Assert.Throws<LicenseException>(start);
