@@ -64,4 +64,69 @@ public class JobTests
         var failed = await json(await site.Client.PostAsJsonAsync("api/root-auth", new { rootPassword = "wrong" }));
         Assert.Equal("InvalidPassword", failed.GetProperty("result").GetString());
     }
+
+    [Fact]
+    public async Task Members_UserInSubscription_Invite_EmailedClaimedAndFulfilled_AgentLocked()
+    {
+        var (root, subId) = await newSubscriptionAsync();
+        var user = await json(await root.SendAsync(inSubscription(HttpMethod.Post, "api/users", subId,
+            new { name = "Ann", emailAddress = "ann@localhost", subject = Guid.NewGuid().ToString(), authorizationData = new { roles = new[] { "Member" } } })));
+        var userId = user.GetProperty("id").GetGuid();
+        var users = await json(await root.SendAsync(inSubscription(HttpMethod.Get, "api/users", subId)));
+        Assert.Contains(users.GetProperty("items").EnumerateArray(), u => u.GetProperty("id").GetGuid() == userId);
+
+        var created = await json(await root.SendAsync(inSubscription(HttpMethod.Post, "api/invites", subId,
+            new { emailAddress = "bob@localhost", inviteAuthorizationData = new { authorizationData = new { roles = new[] { "Admin" } } } })));
+        Assert.True(created.GetProperty("emailSent").GetBoolean());
+        var inviteId = created.GetProperty("invite").GetProperty("id").GetGuid();
+        var code = await json(await root.SendAsync(inSubscription(HttpMethod.Get, $"api/invites/{inviteId}/claim-code", subId)));
+        Assert.Equal(created.GetProperty("claimCode").GetString(), code.GetString());
+        lock (OutboxProviderFactory.Sent) Assert.Contains(OutboxProviderFactory.Sent, m => m.Body.Contains(code.GetString()!));
+
+        await json(await root.SendAsync(inSubscription(HttpMethod.Post, $"api/invites/{inviteId}/fulfill", subId, new { userId, deleteInvite = true })));
+        var permissions = await json(await root.SendAsync(inSubscription(HttpMethod.Get, $"api/users/{userId}/permissions", subId)));
+        Assert.Contains("Admin", permissions.ToString());
+
+        await json(await root.SendAsync(inSubscription(HttpMethod.Put, $"api/agents/{userId}/lock-status", subId, new { @lock = true, description = "test" })));
+        var locked = await json(await root.SendAsync(inSubscription(HttpMethod.Get, $"api/users/{userId}", subId)));
+        Assert.True(locked.GetProperty("isLocked").GetBoolean());
+    }
+
+    [Fact]
+    public async Task Audit_EventsOfTheSubscription_AndEntityLookup()
+    {
+        var (root, subId) = await newSubscriptionAsync();
+        var app = await json(await root.SendAsync(inSubscription(HttpMethod.Post, "api/applications", subId, new { name = "Audited", authorizationData = new { roles = new[] { "Member" } } })));
+        var appId = app.GetProperty("id").GetGuid();
+
+        var events = await json(await root.SendAsync(inSubscription(HttpMethod.Get, "api/events", subId)));
+        Assert.NotEmpty(events.GetProperty("items").EnumerateArray());
+        var lookup = await json(await root.SendAsync(inSubscription(HttpMethod.Put, "api/entities/bulk-lookup", subId, new[] { new { type = "Application", id = appId } })));
+        Assert.Contains("Audited", lookup.ToString());
+    }
+
+    [Fact]
+    public async Task Uploads_WholeFile_DownloadsByItsLink()
+    {
+        var root = await site.RootClientAsync();
+        var form = new MultipartFormDataContent
+        {
+            { new StringContent("note.txt"), "name" },
+            { new StringContent("text/plain"), "contentType" },
+            { new ByteArrayContent("hello engine"u8.ToArray()), "file", "note.txt" },
+        };
+        var file = await json(await root.PostAsync("api/uploads", form));
+        var download = await site.Client.GetAsync(file.GetProperty("location").GetString());
+        Assert.Equal("hello engine", await download.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task Operations_SystemHealth_I18n_ClientConfiguration()
+    {
+        await json(await site.Client.GetAsync("api/system/health"));
+        var i18n = await site.Client.GetAsync("api/i18n/en");
+        Assert.True(i18n.IsSuccessStatusCode);
+        var config = await json(await site.Client.GetAsync("api/configuration"));
+        Assert.False(config.GetProperty("oidc").GetProperty("enabled").GetBoolean());
+    }
 }

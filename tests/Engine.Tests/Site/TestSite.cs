@@ -31,7 +31,7 @@ namespace Engine.Tests.Site;
 
 public enum Roles { Admin = 0, Member = 1 }
 public enum RootRoles { Owner = 0, Reader = 1 }
-public enum BlobStorageFolders { Uploads }
+public enum BlobStorageFolders { Uploads = 1, AppCerts, Assets, ServerHeartbeats }
 
 public class Subscription : EngineSubscription, ISubscription
 {

@@ -113,15 +113,18 @@ public class TestSiteHost : IAsyncLifetime
         Client = Host.GetTestClient();
     }
 
-    /// <summary>A client signed in with the root password (root-password login, Oidc:Enabled=false).</summary>
+    private HttpClient? rootClient;
+
+    /// <summary>A client signed in once with the root password (root-password login, Oidc:Enabled=false; logins are rate limited).</summary>
     public async Task<HttpClient> RootClientAsync()
     {
+        if (rootClient != null) return rootClient;
         var login = await Client.PostAsJsonAsync("api/root-auth", new { rootPassword = RootPassword });
         login.EnsureSuccessStatusCode();
         var token = (await login.Content.ReadFromJsonAsync<System.Text.Json.JsonElement>()).GetProperty("rootToken").GetString();
         var client = Host.GetTestClient();
         client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("RootToken", token);
-        return client;
+        return rootClient = client;
     }
 
     public async Task DisposeAsync()

@@ -146,6 +146,8 @@ public static class MelsanoServicesServiceCollectionExtensions
         // registering it before this method runs. A later registration has no effect on these.
         services.TryAddScoped<ISpaDefaultPageParametersProvider, EngineSpaDefaultPageParametersProvider>();
         services.TryAddScoped<ICaptchaService, CaptchaService<TErrorCodes>>();
+        // The captcha service calls the providers' verification APIs through IHttpClientFactory.
+        services.AddHttpClient();
 
         // misc
         services.AddTransient<JwtAuthorityRedirectingMessageHandler>();
