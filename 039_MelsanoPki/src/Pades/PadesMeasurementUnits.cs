@@ -6,6 +6,8 @@ namespace Melsano.Pki.Pades {
 	/// </summary>
 	public enum PadesMeasurementUnits {
 		Centimeters = 1,
-		PdfPoints = 2
+		PdfPoints = 2,
+		// Name other versions of the SDK give.
+		Cm = Centimeters,
 	}
 }

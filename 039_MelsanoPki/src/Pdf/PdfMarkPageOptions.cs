@@ -6,6 +6,10 @@ namespace Melsano.Pki.Pdf {
 		AllPages = 0,
 		SinglePage = 1,
 		SinglePageFromEnd = 2,
-		NewPage = 3
+		NewPage = 3,
+		// Names other versions of the SDK give.
+		All = AllPages,
+		EveryPage = AllPages,
+		JustInThisPage = SinglePage,
 	}
 }
