@@ -53,6 +53,24 @@ public class PadesTests
         Assert.False(reader.AcroFields.VerifySignature("Signature1").Verify());
     }
 
+    [Fact]
+    public void TransferDataCarriesThePreparedPdfBetweenTheSteps()
+    {
+        var prepared = System.Text.Encoding.ASCII.GetBytes("%PDF-1.7 <0000> rest");
+        var range = new List<BufferSegment> { new BufferSegment(0, 9), new BufferSegment(15, 5) };
+        var data = new PadesTransferData(null, new byte[] { 1, 2 }, "Signature1", new MemoryStream(prepared), 4096,
+            new byte[] { 3 }, PadesCertificationLevel.CertifiedFormFilling, range, true);
+
+        var decoded = PadesTransferData.GetInstance(data.Encode());
+
+        Assert.Equal(5, decoded.Version);
+        Assert.Equal("Signature1", decoded.SignatureFieldName);
+        Assert.Equal(4096, decoded.CmsLength);
+        Assert.Equal(PadesCertificationLevel.CertifiedFormFilling, decoded.CertificationLevel);
+        Assert.True(decoded.HasDss);
+        Assert.Equal("%PDF-1.7  rest", System.Text.Encoding.ASCII.GetString(decoded.GetRangeStream().ToArray()));
+    }
+
     internal static byte[] NewPdf(int pages = 1)
     {
         using var ms = new MemoryStream();
