@@ -134,5 +134,10 @@ namespace Melsano.Psc.Api
         UserIsLockedOut,
         Usuário_do_authorize_não_bate_com_usuário_do_direct_authorize,
         WRONG_2FA_CODE,
+        // Used by the site (031).
+        AccountNotFound,
+        AdminKeyIdDifferentFromOtpClientId,
+        GeneratedKeyAlreadyExists,
+        InvalidOtp,
     }
 }

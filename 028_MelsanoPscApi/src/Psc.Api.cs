@@ -17,7 +17,20 @@ namespace Melsano.Psc.Api {
         MultiSignature,
 
         [Code("signature_session")]
-        SignatureSession
+        SignatureSession,
+
+        // The site's names for the same scopes (same value and code as the member above each).
+        [Code("authentication_session")]
+        Certificates = AuthenticationSession,
+
+        [Code("single_signature")]
+        SignSingleHash = SingleSignature,
+
+        [Code("multi_signature")]
+        SignMultipleHash = MultiSignature,
+
+        [Code("signature_session")]
+        SignManyDocuments = SignatureSession
     }
 
     public enum SignatureFormats {
@@ -25,7 +38,14 @@ namespace Melsano.Psc.Api {
         Raw,
 
         [Code("CMS")]
-        CMS
+        CMS,
+
+        // The site's names for the CMS (PKCS#7) format.
+        [Code("CMS")]
+        Cms = CMS,
+
+        [Code("CMS")]
+        Pkcs7 = CMS
     }
 
     /// <summary>

@@ -35,6 +35,7 @@ namespace Grant.Id.Client
         public Task<ApplicationCreateUserResponse> CreateUserAsync(ApplicationCreateUserRequest request) => client.SendAsync<ApplicationCreateUserResponse>(HttpMethod.Post, "api/users", request);
         public Task CreateUserClaimAsync(string userId, ClaimModel claim) => client.SendAsync(HttpMethod.Post, $"api/users/{userId}/claims", claim);
         public Task DeleteClaimFromUserAsync(string userId, int userClaimId) => client.SendAsync(HttpMethod.Delete, $"api/users/{userId}/claims/{userClaimId}");
+        public Task DeleteUserAsync(string userId) => client.SendAsync(HttpMethod.Delete, $"api/users/{userId}");
         public Task<UserGenerateSetPasswordUrlResponse> GenerateSetPasswordUrlAsync(string userId, string returnUrl, int? expirationInMinutes = null) => client.SendAsync<UserGenerateSetPasswordUrlResponse>(HttpMethod.Post, $"api/users/{userId}/set-password-url" + Query(("returnUrl", returnUrl), ("expirationInMinutes", expirationInMinutes)));
         public Task<byte[]> GetChallenge() => client.SendAsync<byte[]>(HttpMethod.Get, "api/users/challenge");
         public Task<UserInfoModel> GetUserAsync(string userId) => client.SendAsync<UserInfoModel>(HttpMethod.Get, $"api/users/{userId}");

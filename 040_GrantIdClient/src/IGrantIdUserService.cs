@@ -20,6 +20,7 @@ namespace Grant.Id.Client
         Task<ApplicationCreateUserResponse> CreateUserAsync(ApplicationCreateUserRequest request);
         Task CreateUserClaimAsync(string userId, ClaimModel claim);
         Task DeleteClaimFromUserAsync(string userId, int userClaimId);
+        Task DeleteUserAsync(string userId);
         Task<UserGenerateSetPasswordUrlResponse> GenerateSetPasswordUrlAsync(string userId, string returnUrl, int? expirationInMinutes = null);
         Task<byte[]> GetChallenge();
         Task<UserInfoModel> GetUserAsync(string userId);

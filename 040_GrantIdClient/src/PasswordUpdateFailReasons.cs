@@ -9,6 +9,9 @@ namespace Grant.Id.Client
         /// Starts at 1, so 0 matches no reason.
         /// </summary>
         PasswordMismatch = 1,
-        ValidationFailed = 2
+        ValidationFailed = 2,
+        // As the server names them (read by 031).
+        INVALID_CURRENT_PASSWORD = 3,
+        INVALID_NEW_PASSWORD = 4
     }
 }

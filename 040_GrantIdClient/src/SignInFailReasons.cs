@@ -17,6 +17,12 @@ namespace Grant.Id.Client
         UserNotFound = 7,
         CertificateParseError = 8,
         SignatureParseError = 9,
-        ChallengeParseError = 10
+        ChallengeParseError = 10,
+        // Further reasons as the server names them in error_description (read by 031).
+        UserCanceled = 11,
+        OnlySignatureMaxSignInFails = 12,
+        INVALID_EMAIL_OR_PASSWORD = 13,
+        ACCOUNT_LOCKED_OUT = 14,
+        EMAIL_NOT_CONFIRMED = 15
     }
 }

@@ -60,7 +60,7 @@ namespace Melsano.Psc.Api.AuthorizationRequest
     public class DirectAuthorizationRequestData
     {
         public string ClientId { get; set; }
-        public Guid? CertificateId { get; set; }
+        public Guid CertificateId { get; set; }
         public Guid? ManagedCertificateId { get; set; }
         public string Scope { get; set; }
         public int? Lifetime { get; set; }

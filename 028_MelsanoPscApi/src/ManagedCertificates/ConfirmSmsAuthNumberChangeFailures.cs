@@ -3,6 +3,8 @@ namespace Melsano.Psc.Api.ManagedCertificates {
     /// Starts at 1, so an unset value of 0 matches no failure reason.
     /// </summary>
     public enum ConfirmSmsAuthNumberChangeFailures {
-        WrongCode = 1
+        WrongCode = 1,
+        // The site's (031) name for it.
+        InvalidConfirmationCode = WrongCode
     }
 }

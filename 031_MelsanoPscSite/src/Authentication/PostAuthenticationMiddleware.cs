@@ -35,7 +35,11 @@ public class PostAuthenticationMiddleware : EnginePostAuthenticationMiddleware<
         EntitiesRepository entitiesRepository,
         ILogger<PostAuthenticationMiddleware> logger,
         ParentIntegrationHelper parentIntegrationHelper,
-        BusinessService businessService)
-        : base(entitiesRepository, logger, parentIntegrationHelper, businessService) {
+        BusinessService businessService,
+        Microsoft.Extensions.Options.IOptions<Melsano.Spa.Engine.Configuration.MelsanoSpaOptions> spaOptions,
+        Microsoft.Extensions.Options.IOptions<Melsano.Spa.Engine.Configuration.GeneralConfig> generalConfig,
+        Microsoft.Extensions.Caching.Memory.IMemoryCache memoryCache,
+        SubscriptionCache subscriptionCache)
+        : base(entitiesRepository, logger, parentIntegrationHelper, businessService, spaOptions, generalConfig, memoryCache, subscriptionCache) {
     }
 }

@@ -85,10 +85,11 @@ public class BusinessService : EngineBusinessService<
         IChildMapperProvider<SubscriptionModel, SubscriptionAccessModel, UserModel, Roles, RootRoles> childRoleMapperProvider,
         IGrantIdUserService grantIdUserService,
         IStringLocalizerHelper stringLocalizerHelper,
-        DeviceService deviceService)
+        DeviceService deviceService,
+        Microsoft.AspNetCore.Http.IHttpContextAccessor httpContextAccessor)
         : base(entitiesRepository, logger, apiKeyHasher, oidcConfig, emailConfigAccessor, subscriptionCache,
             mailFormatter, mailSender, generalConfig, parentIntegrationHelper, modelConverter, blobStorage,
-            roleAuthorizationService, childRoleMapperProvider, grantIdUserService, stringLocalizerHelper)
+            roleAuthorizationService, childRoleMapperProvider, grantIdUserService, stringLocalizerHelper, httpContextAccessor)
     {
         this.deviceService = deviceService;
     }

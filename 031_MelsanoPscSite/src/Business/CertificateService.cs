@@ -16,6 +16,7 @@ using PscApplicationRepository = Melsano.Psc.Site.Business.Repositories.PscAppli
 using CertificateRepository = Melsano.Psc.Site.Business.Repositories.CertificateRepository;
 using UserRepository = Melsano.Psc.Site.Business.Repositories.UserRepository;
 using DeviceRepository = Melsano.Psc.Site.Business.Repositories.DeviceRepository;
+using Certificate = Melsano.Psc.Site.Entities.Certificate;
 
 namespace Melsano.Psc.Site.Business;
 
@@ -98,7 +99,7 @@ public class CertificateService
     public void VerifyRedirectUris(List<Uri> redirectUris, PKCertificate certificate)
     {
         var hostList = redirectUris.ConvertAll(u => u.DnsSafeHost);
-        if (hostList.Any() && hostList.All(h => certificate.DnsNames.Contains(h)))
+        if (hostList.Any() && hostList.All(h => certificate.Extensions.GetDnsNames().Contains(h)))
             return;
 
         throw exception.Api(ErrorCodes.InvalidRedirectUri);

@@ -12,6 +12,7 @@ using Melsano.Psc.Site.Configuration;
 using Melsano.Psc.Site.Entities;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using Notification = FirebaseAdmin.Messaging.Notification;
 
 namespace Melsano.Psc.Site.Business;
 

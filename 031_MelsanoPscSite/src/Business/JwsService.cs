@@ -93,7 +93,7 @@ namespace Melsano.Psc.Site.Business
             var signerCertificateHash = digestAlgorithm.ComputeHash(base64EncodedSigningData);
 
             // Proceed with signature validation
-            var verify = Pki.SignatureAlgorithm.SHA256WithRSA.VerifyHash(certificate.SubjectPublicKey, signerCertificateHash, signature);
+            var verify = certificate.SubjectPublicKey.VerifyHash(digestAlgorithm, signerCertificateHash, signature);
             if (!verify)
             {
                 throw exception.Api(ErrorCodes.InvalidOrMalformedCertificate);

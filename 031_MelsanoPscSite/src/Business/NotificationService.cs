@@ -14,6 +14,7 @@ using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
+using LocalizedString = Melsano.Psc.Api.LocalizedString;
 
 namespace Melsano.Psc.Site.Business;
 

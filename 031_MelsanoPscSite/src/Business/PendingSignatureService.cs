@@ -6,7 +6,6 @@ using Melsano.Psc.Site.Business.Repositories;
 using Melsano.Psc.Site.Classes;
 using Melsano.Psc.Site.Configuration;
 using Melsano.Psc.Site.Entities;
-using Melsano.Psc.Site.Mappers;
 using Melsano.Psc.Site.Services;
 using Melsano.Psc.Site.Services.TicketProviders;
 using Microsoft.EntityFrameworkCore;

@@ -13,14 +13,16 @@ using Melsano.Psc.Site.Configuration;
 using Melsano.Psc.Site.Entities;
 using Melsano.Psc.Site.Services;
 using Melsano.Psc.Site.Services.PolicyWrappers;
-using Melsano.Spa.Commons;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using OpenIddict.Core;
+using OpenIddict.Abstractions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Certificate = Melsano.Psc.Site.Entities.Certificate;
+using ErrorCodes = Melsano.Psc.Api.ErrorCodes;
 
 namespace Melsano.Psc.Site.Business
 {

@@ -17,6 +17,7 @@ using System.Collections.Generic;
 using System.Security.Claims;
 using System.Security.Principal;
 using System.Threading.Tasks;
+using UserModel = Grant.Id.Api.Models.UserModel;
 
 namespace Melsano.Psc.Site.Business
 {

@@ -8,6 +8,8 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using System.Numerics;
 using ToSignHashData = Melsano.Psc.Api.Signatures.ToSignHashData;
+using Certificate = Melsano.Psc.Site.Entities.Certificate;
+using Melsano.Spa.Engine;
 
 namespace Melsano.Psc.Site.Commands;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Melsano.Amplia.Client.CertificateManagement;
+using ManagedCertificateSmsAuthNumberChangeSession = Melsano.Amplia.Client.ManagedCertificateSmsAuthNumberChangeSession;
 using Melsano.Psc.Api;
 using Melsano.Psc.Api.Certificates;
 using Melsano.Psc.Api.CertificateNotifications;
@@ -132,7 +133,7 @@ namespace Melsano.Psc.Site.Controllers
         [HttpPut]
         public async Task<ChangeCertificatePinPukModel> UpdatePinPuk([FromBody] ChangeCertificatePinPukData data)
         {
-            var (user, device) = await BusinessService.CheckUserDeviceAsync(Request, mustBePaired: true);
+            var (user, device) = await BusinessService.CheckUserDeviceAsync(Request, ensureValidDevice: true);
 
             // The usage session must belong to this device and user, and the user must be paired
             // with its certificate.
@@ -156,7 +157,7 @@ namespace Melsano.Psc.Site.Controllers
         [HttpPost("sms-auth-number")]
         public async Task StartSmsAuthNumberUpdate([FromBody] StartSmsAuthNumberChangeData data)
         {
-            var (user, device) = await BusinessService.CheckUserDeviceAsync(Request, mustBePaired: true);
+            var (user, device) = await BusinessService.CheckUserDeviceAsync(Request, ensureValidDevice: true);
 
             var (sessionData, session) = await certificateUsageSessionService.GetAsync(data.CertificateUsageSession,
                 deviceId: device.Id, user, checkUserPairing: true);
@@ -174,7 +175,7 @@ namespace Melsano.Psc.Site.Controllers
         public async Task<ConfirmSmsAuthNumberChangeModel> ConfirmSmsAuthNumberUpdate(
             [FromBody] ConfirmSmsAuthNumberChangeData data)
         {
-            var (user, device) = await BusinessService.CheckUserDeviceAsync(Request, mustBePaired: true);
+            var (user, device) = await BusinessService.CheckUserDeviceAsync(Request, ensureValidDevice: true);
 
             // Reads the session stored by StartSmsAuthNumberUpdate, typed as the SMS-number change
             // session.
@@ -243,7 +244,7 @@ namespace Melsano.Psc.Site.Controllers
         [HttpGet("{certificateId}/metadata")]
         public async Task<ManagedCertificateMetadataModel> GetManagedCertificateMetadata([FromRoute] Guid certificateId)
         {
-            var (user, device) = await BusinessService.CheckUserDeviceAsync(Request, mustBePaired: true);
+            var (user, device) = await BusinessService.CheckUserDeviceAsync(Request, ensureValidDevice: true);
 
             var cert = await certificateRepository.SelectByIdRequiredAsync(certificateId);
             await userService.EnsureUserIsPairedWithCertificateAsync(user, cert.Id);
@@ -272,7 +273,7 @@ namespace Melsano.Psc.Site.Controllers
         [HttpGet("{certificateId}/pin-puk-policy")]
         public async Task<PinPukPolicyModel> GetPinPukPolicy([FromRoute] Guid certificateId)
         {
-            var (user, _) = await BusinessService.CheckUserDeviceAsync(Request, mustBePaired: true);
+            var (user, _) = await BusinessService.CheckUserDeviceAsync(Request, ensureValidDevice: true);
 
             var cert = await certificateRepository.SelectByIdRequiredAsync(certificateId);
             await userService.EnsureUserIsPairedWithCertificateAsync(user, cert.Id);
@@ -284,7 +285,7 @@ namespace Melsano.Psc.Site.Controllers
         [HttpPost("certificate-deactivation")]
         public async Task DeactivateCertificate([FromBody] CertificateDeactivationData data)
         {
-            var (user, device) = await BusinessService.CheckUserDeviceAsync(Request, mustBePaired: true);
+            var (user, device) = await BusinessService.CheckUserDeviceAsync(Request, ensureValidDevice: true);
 
             // Uses an SMS authentication session, not a certificate usage session, bound to this
             // device and the user's subject.
@@ -310,7 +311,7 @@ namespace Melsano.Psc.Site.Controllers
         [HttpPost("certificate-activation")]
         public async Task<OtpClientModel> ActivateCertificate([FromBody] CertificateActivationData data)
         {
-            var (user, device) = await BusinessService.CheckUserDeviceAsync(Request, mustBePaired: true);
+            var (user, device) = await BusinessService.CheckUserDeviceAsync(Request, ensureValidDevice: true);
 
             var (sessionData, amplaSession) = await certificateUsageSessionService.GetAsync(
                 data.CertificateUsageSession, device.Id, user, false, true);
@@ -348,7 +349,7 @@ namespace Melsano.Psc.Site.Controllers
             // even if the user is paired with this one.
             var notification = await certificateNotificationRepository.SelectByIdAndCertificateIdRequiredAsync(notificationId, certificateId);
             // Marks the discard as done by the user.
-            await certificateNotificationService.DiscardAsync(notification, userDiscarded: true);
+            await certificateNotificationService.DiscardAsync(notification);
         }
 
         [HttpPost("{certificateId}/notifications")]

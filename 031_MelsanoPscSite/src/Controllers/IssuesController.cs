@@ -1,7 +1,6 @@
 using Grant.Id.Api.Models;
 using Melsano.Amplia.Client;
 using Melsano.Amplia.Client.CertificateManagement;
-using Melsano.Commons.Extensions;
 using Melsano.Psc.Api.CertificateIssue;
 using Melsano.Psc.Site.Business;
 using Melsano.Psc.Site.Classes;
@@ -100,7 +99,7 @@ public class IssuesController : BusinessController
       res,
       orderNumber,
       locale,
-      grantIdUserId: user?.Id);
+      subject: user?.Id);
   }
 
   [HttpPost("key-generation")]

@@ -3,7 +3,6 @@ using Melsano.Psc.Api;
 using Melsano.Psc.Api.Certificates;
 using Melsano.Psc.Api.OAuthClients;
 using Melsano.Psc.Api.Signatures;
-using Melsano.Psc.Site.Attributes;
 using Melsano.Psc.Site.Business;
 using Melsano.Psc.Site.Business.Repositories;
 using Melsano.Psc.Site.Classes;
@@ -17,6 +16,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using OpenIddict.Abstractions;
 using OpenIddict.Server.AspNetCore;
+using Certificate = Melsano.Psc.Site.Entities.Certificate;
 using System.Security.Claims;
 
 namespace Melsano.Psc.Site.Controllers;

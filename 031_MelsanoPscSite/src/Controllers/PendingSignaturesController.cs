@@ -59,7 +59,7 @@ public class PendingSignaturesController : BusinessController
     public async Task<PendingSignatureModel> GetPendingSignature([FromRoute] Guid pendingSignatureId)
     {
         // Check user and device
-        var (user, _) = await this.BusinessService.CheckUserDeviceAsync(this.Request, allowAnonymous: false);
+        var (user, _) = await this.BusinessService.CheckUserDeviceAsync(this.Request, ensureValidDevice: true);
 
         // Try to find the pending signature filtering by signer user
         var pendingSignature = await this.pendingSignatureService.GetPairedPendingSignatureAsync(pendingSignatureId, user);
@@ -92,7 +92,7 @@ public class PendingSignaturesController : BusinessController
     public async Task<SignatureResponseModel> CompleteSignature([FromRoute] Guid pendingSignatureId, ConsentData data)
     {
         // Check user and device
-        (User? user, var device) = await this.BusinessService.CheckUserDeviceAsync(this.Request, allowAnonymous: false);
+        (User? user, var device) = await this.BusinessService.CheckUserDeviceAsync(this.Request, ensureValidDevice: true);
 
         // Recover certificate usage session
         var (sessionData, ampliaSession) = await this.certificateUsageSessionService.GetAsync(data.CertificateUsageSession, device?.Id, user, requireAccessTokenToBeAssociated: true, requireConsentConfirmation: false);
@@ -106,7 +106,7 @@ public class PendingSignaturesController : BusinessController
         // Handle signature
         var signatureClaims = new SignatureAuthorizationClaims(certificate.Id, sessionData.SerializedAmpliaSession, Scopes.SingleSignature, null);
         var toSignHash = await this.pendingSignatureService.CreateToSignHashDataAsync(pendingSignature, signatureClaims);
-        var res = await this.signatureService.HandleSignaturesAsync(new List<ToSignHashData> { toSignHash }, signatureClaims, skipPermissionCheck: false);
+        var res = await this.signatureService.HandleSignaturesAsync(new List<ToSignHashData> { toSignHash }, signatureClaims);
 
         // Remove certificate usage session data
         await this.certificateUsageSessionService.DeleteSessionDataAsync(sessionData);

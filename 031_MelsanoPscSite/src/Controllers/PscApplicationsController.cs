@@ -90,7 +90,7 @@ public class PscApplicationsController : BusinessController
         this.BusinessService.EnsureValidModel();
 
         // Create on database
-        var (app, secret) = await this.pscApplicationRepository.CreateAsync(new NewClientWithoutCertificateData(request), createIssuer: null, isPublicApp: request.IsPublic);
+        var (app, secret) = await this.pscApplicationRepository.CreateAsync(new NewClientWithoutCertificateData(request), certificate: null, isPublic: request.IsPublic);
 
         // Return
         return new()

@@ -75,7 +75,7 @@ public class UsersController : BusinessController
         await this.ignoreRequestAgentAsync();
 
         // Sign in
-        var res = await this.userService.SignInAsync(request.Email, request.Password, remember: true);
+        var res = await this.userService.SignInAsync(request.Email, request.Password, throwOnFailure: true);
 
         // Must ensure that user is created in the database (first login)
         var sub = await this.userService.RegisterNewUserAsync(res);
@@ -134,7 +134,7 @@ public class UsersController : BusinessController
         var sub = await this.userService.CreateNewUserAsync(request.Email, request.Password, request.CertificateIssueSession);
 
         // Must sign in because database creation of key is async
-        var res = await this.userService.SignInAsync(request.Email, request.Password, remember: true);
+        var res = await this.userService.SignInAsync(request.Email, request.Password, throwOnFailure: true);
 
         var userInfo = await this.grantIdUserService.GetUserAsync(sub);
 
@@ -184,7 +184,7 @@ public class UsersController : BusinessController
         // Check code
         var sent = await this.userService.CheckEmailConfirmationAsync(OAuthClaims.GetSubject(this.User), request, ensureIsVerified);
 
-        return this.mc.ToModel(sent, accountRecoverySessionId: null);
+        return this.mc.ToModel(sent, accountRecoverySession: null);
     }
 
     [AllowAnonymous]
@@ -257,7 +257,7 @@ public class UsersController : BusinessController
     public async Task<UserRecoveryModel> PasswordReset(UserPasswordResetData request)
     {
         // Requester user
-        var (user, _) = await this.BusinessService.CheckUserDeviceAsync(this.Request, allowAnonymous: true);
+        var (user, _) = await this.BusinessService.CheckUserDeviceAsync(this.Request, ensureValidDevice: false);
 
         // Reset password
         var res = await this.userService.PasswordResetAsync(user.Subject, request.CurrentPassword, request.NewPassword);
@@ -267,20 +267,20 @@ public class UsersController : BusinessController
     [HttpPost("deletion")]
     public async Task<UserDeletionResponse> UserDeletion(UserDeletionData request)
     {
-        if (this.appGeneralConfig.Value.AccountDeletionMode == Commons.Configuration.DataProtectionDeletionMode.DeletionDisabled)
+        if (this.appGeneralConfig.Value.AccountDeletionMode == AccountDeletionModes.Disabled)
             throw this.exception.Api(ErrorCodes.UserDeletionDisabled);
 
         // Get user
-        (var user, _) = await this.BusinessService.CheckUserDeviceAsync(this.Request, allowAnonymous: true);
+        (var user, _) = await this.BusinessService.CheckUserDeviceAsync(this.Request, ensureValidDevice: false);
 
         // Validate if password is correct
-        var res = await this.userService.SignInAsync(user.EmailAddress, request.Password, remember: false);
+        var res = await this.userService.SignInAsync(user.EmailAddress, request.Password, throwOnFailure: false);
         if (!res.Succeeded)
             return this.mc.ToUserDeletionResponseModel(Utils.ToUserDeletionFailures(res.FailReason));
 
         // Delete user
         await this.userService.DeleteUserAsync(user);
 
-        return this.mc.ToUserDeletionResponseModel(failures: null);
+        return this.mc.ToUserDeletionResponseModel(failure: null);
     }
 }

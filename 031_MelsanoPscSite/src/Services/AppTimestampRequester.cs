@@ -63,7 +63,8 @@ namespace Melsano.Psc.Site.Services
                     }
                     catch (TimestampException e)
                     {
-                        logger.LogWarning(e, "Error requesting timestamp from " + requester.Uri.Authority);
+                        // Requesters are built one per configured timestamper, in config order.
+                        logger.LogWarning(e, "Error requesting timestamp from " + new Uri(timestampConfig.Value.Timestampers.ElementAt(requesters.IndexOf(requester)).Url).Authority);
                         exceptions.Add(e);
                     }
                 }

@@ -192,5 +192,12 @@ namespace Melsano.Psc.Site.Services
 
             return obj;
         }
+
+        // Blobs keyed by id use the Guid's default string form as name, as above.
+        public static Task PutAsync(this BlobStorage blobStorage, BlobStorageFolders folder, Guid id, byte[] content) => blobStorage.PutAsync(folder, id.ToString(), content);
+
+        public static Task<byte[]> GetAsync(this BlobStorage blobStorage, BlobStorageFolders folder, Guid id) => blobStorage.GetAsync(folder, id.ToString());
+
+        public static Task DeleteAsync(this BlobStorage blobStorage, BlobStorageFolders folder, Guid id) => blobStorage.DeleteAsync(folder, id.ToString());
     }
 }

@@ -43,11 +43,11 @@ public class MailFormatter :
         var text = string.Format(mailFormatterLocalizer["PinPukCardText"], orderNumber);
 
         // These keys must match the placeholders of the SimpleInfo template.
-        var props = new Dictionary<string, string>
+        var props = new Dictionary<string, HtmlValue>
         {
             ["logoUrl"] = logoUri.AbsoluteUri,
             ["text"] = text,
-            ["contactMessage"] = mailFormatterLocalizer["ContactMessage"],
+            ["contactMessage"] = mailFormatterLocalizer["ContactMessage"].Value,
             ["supportEmail"] = Config.SupportEmailAddress
         };
 

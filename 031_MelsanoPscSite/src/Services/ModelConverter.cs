@@ -293,7 +293,7 @@ namespace Melsano.Psc.Site.Services
             return new DiscoveredCertificateModel()
             {
                 Alias = alias,
-                Certificate = PkiUtil.EncodePem(PemObjects.CertificateBinary, certificate)
+                Certificate = PkiUtil.EncodePem(PemObjects.PKCertificate, certificate)
             };
         }
 
@@ -574,7 +574,7 @@ namespace Melsano.Psc.Site.Services
                 Comments = pscApplication.Comments,
                 RedirectUris = pscApplication.RedirectUris != null ? Newtonsoft.Json.JsonConvert.DeserializeObject<List<string>>(pscApplication.RedirectUris) : new List<string>(),
                 Email = pscApplication.EmailAddress,
-                IsPublic = pscApplication.Type == OpenIddict.Abstractions.OpenIddictConstants.ClientTypes.Public
+                IsPublic = pscApplication.ClientType == OpenIddict.Abstractions.OpenIddictConstants.ClientTypes.Public
             };
             // The return value is ignored because the model object itself is filled in place.
             fillSummary(pscApplication, model);

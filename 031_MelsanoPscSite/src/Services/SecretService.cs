@@ -28,21 +28,30 @@ public class SecretService
 		dataProtector = dataProtectionProvider.CreateProtector(typeof(SecretService).FullName);
 	}
 
+	/// <summary>
+	/// Creates the seed at start if it is not stored yet.
+	/// </summary>
+	public void InitializeMobileDiagnosticCodeSeedIfNecessary()
+	{
+		GetMobileDiagnosticCodeSeedAsync().GetAwaiter().GetResult();
+	}
+
 	public async Task<byte[]> GetMobileDiagnosticCodeSeedAsync()
 	{
+		var typeCode = Spa.Engine.EnumEncoding.GetCode(SecretTypes.MobileDiagnosticCodeSeed);
 		var secret = await dbContext.Secrets
-			.SingleOrDefaultAsync(s => s.Id == Constants.Secrets.MobileDiagnosticsCode);
+			.SingleOrDefaultAsync(s => s.TypeCode == typeCode);
 		
 		if (secret != null)
-			return dataProtector.Unprotect(secret.Value);
+			return dataProtector.Unprotect(Convert.FromBase64String(secret.ProtectedValue));
 		
 		// Only the first call creates the seed: 16 random bytes, stored protected. Every later
 		// call reuses that stored value.
 		var seed = KeyGeneration.GenerateRandomKey(16);
 		dbContext.Secrets.Add(new Entities.Secret
 		{
-			Id = Constants.Secrets.MobileDiagnosticsCode,
-			Value = dataProtector.Protect(seed)
+			Type = SecretTypes.MobileDiagnosticCodeSeed,
+			ProtectedValue = Convert.ToBase64String(dataProtector.Protect(seed))
 		});
 		await dbContext.SaveChangesAsync();
 		return seed;

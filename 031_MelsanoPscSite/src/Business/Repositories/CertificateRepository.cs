@@ -6,6 +6,7 @@ using Microsoft.EntityFrameworkCore;
 using Melsano.Pki;
 using Melsano.Spa.Api;
 using RT.Comb;
+using Melsano.Spa.Engine;
 using Certificate = Melsano.Psc.Site.Entities.Certificate;
 
 

@@ -13,6 +13,7 @@ using Melsano.Spa.Api;
 using Melsano.Psc.Api.PscApplication;
 using OpenIddict.Core;
 using Microsoft.EntityFrameworkCore;
+using Melsano.Psc.Api;
 
 namespace Melsano.Psc.Site.Business.Repositories;
 
@@ -105,7 +106,7 @@ public class PscApplicationRepository
 		{
 			ClientId = Guid.NewGuid().ToString(),
 			DisplayName = data.Name,
-			Type = isPublic ? OpenIddictConstants.ClientTypes.Public : OpenIddictConstants.ClientTypes.Confidential,
+			ClientType = isPublic ? OpenIddictConstants.ClientTypes.Public : OpenIddictConstants.ClientTypes.Confidential,
 		};
 
 		// Endpoint permissions

@@ -44,7 +44,7 @@ namespace Melsano.Psc.Site.Classes.Json
         /// </summary>
         public AuthorizationRequestJsonV1(
             HttpContext context,
-            AuthorizationRequest.DirectAuthorizationRequestData data,
+            Api.AuthorizationRequest.DirectAuthorizationRequestData data,
             Entities.User authorizingUser
         )
         {

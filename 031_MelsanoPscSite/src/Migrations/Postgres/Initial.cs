@@ -13,6 +13,18 @@ namespace Melsano.Psc.Site.Migrations.Postgres
             // Tables that depend on others are dropped first. A new table's drop belongs above the
             // drops of the tables it references.
             migrationBuilder.DropTable(
+                name: "PendingSignatures");
+
+            migrationBuilder.DropTable(
+                name: "Secrets");
+
+            migrationBuilder.DropTable(
+                name: "Servers");
+
+            migrationBuilder.DropTable(
+                name: "CertificateNotifications");
+
+            migrationBuilder.DropTable(
                 name: "ApplicationKeys");
 
             migrationBuilder.DropTable(

@@ -180,7 +180,8 @@ public class OpenIddictConfigurator
 		try
 		{
 			// Register the ASP.NET Core host.
-			builder.UseLocalServer()
+			builder.UseLocalServer();
+			builder
 				.EnableAuthorizationEntryValidation()
 				.EnableTokenEntryValidation()
 				.UseAspNetCore();

@@ -69,7 +69,7 @@ public class HandlePublicClientAuthorizationCodeFlowUsage : IOpenIddictServerHan
 
         var application = await applicationManager.FindByClientIdAsync(context.ClientId);
         // If the application type is not public, skip it.
-        if (application.Type != OpenIddictConstants.ClientTypes.Public)
+        if (application.ClientType != OpenIddictConstants.ClientTypes.Public)
         {
             return;
         }

@@ -33,7 +33,7 @@ public class CadesPolicyMapperWrapper : ICadesPolicyMapper
 		// validation.
 		if (generalConfig.Value.AllowRevocationStatusUnknown)
 		{
-			policy.SetFailureLevel(ValidationItemTypes.CertificateRevocation, ValidationFailureLevels.Warning);
+			policy.SetFailureLevel(ValidationItemTypes.CertificateRevocationStatusUnknown, ValidationFailureLevels.Warning);
 		}
 
 		return policy;

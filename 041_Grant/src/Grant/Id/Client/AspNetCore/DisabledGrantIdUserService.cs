@@ -43,6 +43,11 @@ namespace Grant.Id.Client.AspNetCore
             throw ex();
         }
 
+        public Task DeleteUserAsync(string userId)
+        {
+            throw ex();
+        }
+
         public Task<UserGenerateSetPasswordUrlResponse> GenerateSetPasswordUrlAsync(string userId, string returnUrl, int? expirationInMinutes = null)
         {
             throw ex();
