@@ -10,6 +10,7 @@ namespace Grant.Id.Api.Models
         public string Phone { get; set; }
         public string Username { get; set; }
         public bool HasPassword { get; set; }
+        public bool EmailConfirmed { get; set; }
         public List<ClaimModel> Claims { get; set; }
     }
 }
