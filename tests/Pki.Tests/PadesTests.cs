@@ -86,7 +86,29 @@ public class PadesTests
         return ms.ToArray();
     }
 
-    internal static byte[] Sign(byte[] pdf, string fieldName)
+    [Fact]
+    public void VisibleSignatureIsDrawnInItsRectangle()
+    {
+        var representation = new PadesVisualRepresentation2
+        {
+            Text = new PadesVisualText { CustomText = "Signed by Pades Test Signer", FontSize = 10 },
+            Position = new PadesVisualManualPositioning
+            {
+                PageNumber = 1,
+                MeasurementUnits = PadesMeasurementUnits.PdfPoints,
+                SignatureRectangle = new PadesVisualRectangle { Left = 50, Bottom = 50, Width = 200, Height = 60 },
+            },
+        };
+        var reader = new PdfReader(Sign(NewPdf(), "Signature1", representation));
+
+        Assert.True(reader.AcroFields.VerifySignature("Signature1").Verify());
+        var widget = reader.AcroFields.GetFieldItem("Signature1").GetWidget(0);
+        var rect = PdfReader.GetNormalizedRectangle(widget.GetAsArray(PdfName.Rect));
+        Assert.Equal(new[] { 50f, 50f, 250f, 110f }, new[] { rect.Left, rect.Bottom, rect.Right, rect.Top });
+        Assert.NotNull(widget.GetAsDict(PdfName.Ap));
+    }
+
+    internal static byte[] Sign(byte[] pdf, string fieldName, PadesVisualRepresentation2 representation = null)
     {
         using var rsa = RSA.Create(2048);
         var request = new CertificateRequest("CN=Pades Test Signer", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
@@ -97,7 +119,7 @@ public class PadesTests
         handler.SetSignatureFieldName(fieldName);
         handler.CreateSignatureDictionary(PadesFilters.AdobePPKLite, PadesSubFilters.AdbePkcs7Detached);
         handler.SetSigningDateM(DateTimeOffset.Now);
-        handler.SetVisibleSignature(null, null);
+        handler.SetVisibleSignature(representation, DateTimeOffset.Now);
         byte[] toSign;
         using (var range = handler.GenarateRangeStream(8192))
         using (var copy = new MemoryStream())
