@@ -54,7 +54,7 @@ namespace Melsano.WebPki.CommonApi
             } else {
                 // Each accepted policy family adds every version listed for it, so a signature
                 // made under any of them can be matched.
-                CadesAcceptablePoliciesCatalog acceptablePoliciesCatalog = new CadesAcceptablePoliciesCatalog(null);
+                CadesAcceptablePoliciesCatalog acceptablePoliciesCatalog = new CadesAcceptablePoliciesCatalog();
                 foreach (CadesPolicies cadesPolicy in acceptablePolicies) {
                     // Values with no case here, such as Cms or CadesBes, add nothing and raise no
                     // error, unlike the XML mapper, which throws on them.
@@ -145,7 +145,7 @@ namespace Melsano.WebPki.CommonApi
                 WebPkiXmlPolicyMapper mapper = new WebPkiXmlPolicyMapper(specificPolicy.Value, trustArbitrator, clearPolicyArbitrators, false);
                 return mapper.GetPolicy(signature.SigningCertificate);
             } else {
-                XmlAcceptablePoliciesCatalog acceptablePoliciesCatalog = new XmlAcceptablePoliciesCatalog(null);
+                XmlAcceptablePoliciesCatalog acceptablePoliciesCatalog = new XmlAcceptablePoliciesCatalog();
                 // A null or empty list skips filling the catalog, and the lookup below then runs
                 // against an empty catalog.
                 if (acceptablePolicies != null && acceptablePolicies.Any()) {
