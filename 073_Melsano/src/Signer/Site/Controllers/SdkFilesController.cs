@@ -1,4 +1,5 @@
 using Melsano.Commons.SecurityHeaders;
+using Melsano.FaceTec.Engine;
 using Melsano.FaceTec.Engine.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Cors;
