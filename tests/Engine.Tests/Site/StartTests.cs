@@ -1,3 +1,4 @@
+using Microsoft.AspNetCore.Hosting;
 using Npgsql;
 using Xunit;
 
@@ -21,5 +22,16 @@ public class StartTests
         var info = await site.Client.GetAsync("api/system/info");
         Assert.True(info.IsSuccessStatusCode, await info.Content.ReadAsStringAsync());
         Assert.Contains("Engine Test Site", await info.Content.ReadAsStringAsync());
+    }
+
+    [Theory]
+    [InlineData("")]
+    [InlineData("not base64!")]
+    public async Task Start_StopsWithoutABase64PkiSdkLicense(string license)
+    {
+        var settings = site.Settings();
+        settings["PkiSuite:SdkLicense"] = license;
+        using var host = site.CreateHostBuilder(settings).Build();
+        await Assert.ThrowsAsync<Melsano.Spa.Engine.EngineStartupException>(() => host.StartMelsanoSpaAsync());
     }
 }
