@@ -24,4 +24,9 @@ public static class EnumsExtensions
     {
         return EnumEncoding.GetCode(type);
     }
+
+    public static T GetValue<T>(this string code) where T : Enum
+    {
+        return EnumEncoding.GetValue<T>(code);
+    }
 }

@@ -9,9 +9,15 @@ namespace Melsano.AmpliaRegNg.Api
         Paraguay = 2,
         CaboVerde = 3,
         // Members the site (006) uses.
-        ALR_BRAZIL = 4,
-        ALR_CAPE_VERT = 5,
-        ALR_PARAGUAY = 6,
+        [global::Melsano.DataAnnotations.Code("Brazil")] ALR_BRAZIL = Brazil,
+        [global::Melsano.DataAnnotations.Code("CaboVerde")] ALR_CAPE_VERT = CaboVerde,
+        [global::Melsano.DataAnnotations.Code("Paraguay")] ALR_PARAGUAY = Paraguay,
+        [global::Melsano.DataAnnotations.Code("CaboVerde")] CapeVerde = CaboVerde,
+        [global::Melsano.DataAnnotations.Code("Brazil")] IcpBrasil = Brazil,
         Gov = 7,
+        Ampliatrust = 8,
+        Croatia = 9,
+        Dominican = 10,
+        KantaraUma = 11,
     }
 }

@@ -58,7 +58,7 @@ public partial class OrderService : IOrderService
 
                     if (order.CsrStorageId != null)
                     {
-                        using (var stream = await blobStorage.OpenReadAsync(BlobStorageFolders.Csr, order.CsrStorageId.Value))
+                        using (var stream = await blobStorage.OpenReadAsync(BlobStorageFolders.OrderCsrs, order.CsrStorageId.Value))
                         {
                             var zipFile = zip.CreateEntry($"{order.Number}/{localizer["Csr"]}/{fileNames.Value.Csr}", appConfig.Value.ZipCompressionLevel);
                             using (var zipFileStream = zipFile.Open())
@@ -109,7 +109,7 @@ public partial class OrderService : IOrderService
 
                     if (order.DossierStorageId != null)
                     {
-                        using (var stream = await blobStorage.OpenReadAsync(BlobStorageFolders.Dossiers, order.DossierStorageId.Value))
+                        using (var stream = await blobStorage.OpenReadAsync(BlobStorageFolders.OrderDossier, order.DossierStorageId.Value))
                         {
                             var zipFile = zip.CreateEntry($"{order.Number}/{localizer["Dossier"]}/{fileNames.Value.Dossier}", appConfig.Value.ZipCompressionLevel);
                             using (var zipFileStream = zipFile.Open())
@@ -169,7 +169,7 @@ public partial class OrderService : IOrderService
                     // if existed in storage, just copy it
                     else if (order.LivenessTrailStorageId != null)
                     {
-                        using (var document = await blobStorage.OpenReadAsync(BlobStorageFolders.LivenessTrails, order.LivenessTrailStorageId.Value))
+                        using (var document = await blobStorage.OpenReadAsync(BlobStorageFolders.LivenessTrail, order.LivenessTrailStorageId.Value))
                         {
                             var file = zip.CreateEntry($"{order.Number}/{localizer["LivenessTrail"]}/{fileNames.Value.LegacyLivenessTrail}{".zip"}", appConfig.Value.ZipCompressionLevel);
                             using (var of = file.Open())

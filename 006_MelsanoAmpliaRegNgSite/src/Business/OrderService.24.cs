@@ -112,12 +112,12 @@ namespace Melsano.AmpliaRegNg.Site.Business
             if (externalBlobStorage.IsConfigured())
             {
                 videoConference.EncryptedRecordingStorageId = System.Guid.NewGuid();
-                await externalBlobStorage.PutAsync(BlobStorageFolders.VideoconferenceRecordings, videoConference.EncryptedRecordingStorageId.Value, stream);
+                await externalBlobStorage.PutAsync(BlobStorageFolders.VideoConferenceRecordings, videoConference.EncryptedRecordingStorageId.Value, stream);
             }
             else
             {
                 videoConference.RecordingStorageId = System.Guid.NewGuid();
-                using (var outputStream = await blobStorage.OpenWriteAsync(BlobStorageFolders.VideoconferenceRecordings, videoConference.RecordingStorageId.Value))
+                using (var outputStream = await blobStorage.OpenWriteAsync(BlobStorageFolders.VideoConferenceRecordings, videoConference.RecordingStorageId.Value))
                     stream.CopyTo(outputStream);
             }
 
@@ -130,7 +130,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
 
             // The culture context makes the "G" date format below use the default culture.
             using (generalConfig.Value.GetDefaultCultureInfo().CreateContext())
-            using (var outputStream = await blobStorage.OpenWriteAsync(BlobStorageFolders.VideoconferenceRecordingSubtitles, videoConference.SubtitlesStorageId.Value))
+            using (var outputStream = await blobStorage.OpenWriteAsync(BlobStorageFolders.VideoConferenceRecordingSubtitles, videoConference.SubtitlesStorageId.Value))
             using (var writer = new StreamWriter(outputStream, Encoding.UTF8))
             {
                 writer.Write("WEBVTT\n\n");

@@ -67,6 +67,11 @@ public enum BlobStorageFolders
     videoIdentificationResponses,
     CertificationAuthorityLogos,
     Pep,
+    VideoConferenceRecordings,
+    VideoConferenceRecordingSubtitles,
+    VideoIdentificationResultFiles,
+    VideoIdentificationVideos,
+    RevocationRequestLetters,
 }
 
 public enum CertificateSources

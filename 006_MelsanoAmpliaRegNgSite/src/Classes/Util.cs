@@ -40,4 +40,67 @@ public static class Util {
 		64 => EngineUtil.CreateHashAlgorithm(HashAlgorithmName.SHA512),
 		_ => throw new NotSupportedException($"Unsupported hash length: {byteLength}"),
 	};
+
+	/// <summary>
+	/// Comma-separated enum names; empty or null gives an empty list.
+	/// </summary>
+	public static List<T> ParseEnumListOrNone<T>(string list) where T : struct, Enum
+		=> string.IsNullOrWhiteSpace(list) ? new List<T>() : parseEnumList<T>(list);
+
+	/// <summary>
+	/// Comma-separated enum names; empty or null gives every value of the enum.
+	/// </summary>
+	public static List<T> ParseEnumListOrAll<T>(string list) where T : struct, Enum
+		=> string.IsNullOrWhiteSpace(list) ? Enum.GetValues<T>().Distinct().ToList() : parseEnumList<T>(list);
+
+	private static List<T> parseEnumList<T>(string list) where T : struct, Enum
+		=> list.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(n => Enum.Parse<T>(n, true)).ToList();
+
+	/// <summary>
+	/// Dates as yyyy-MM-dd.
+	/// </summary>
+	public static bool TryParseIso8601Date(string s, out DateTime date)
+		=> DateTime.TryParseExact(s, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out date);
+
+	public static DateTime ParseIso8601Date(string s)
+		=> TryParseIso8601Date(s, out var date) ? date : throw new FormatException($"Invalid ISO 8601 date: '{s}'");
+
+	/// <summary>
+	/// With the first issue key disabled the second one is the only key, so it carries no number.
+	/// </summary>
+	public static string GetIssueKey2Suffix(bool disableIssueKey1) => disableIssueKey1 ? "" : " 2";
+
+	/// <summary>
+	/// Luhn check digit of the number.
+	/// </summary>
+	public static int GetOrderNumberCheckDigit(int number) {
+		var sum = 0;
+		var doubleIt = true;
+		for (var n = number; n > 0; n /= 10, doubleIt = !doubleIt) {
+			var d = n % 10;
+			if (doubleIt) {
+				d *= 2;
+				if (d > 9) d -= 9;
+			}
+			sum += d;
+		}
+		return (10 - sum % 10) % 10;
+	}
+
+	/// <summary>
+	/// A PEM or bare base64 RSA private key, PKCS#8 unless PKCS#1 is given.
+	/// </summary>
+	public static RSA DecodePrivateKey(string content, PKType? type) {
+		var rsa = RSA.Create();
+		if (content.Contains("-----BEGIN")) {
+			rsa.ImportFromPem(content);
+			return rsa;
+		}
+		var bytes = Convert.FromBase64String(content.Trim());
+		if (type == PKType.PKCS1)
+			rsa.ImportRSAPrivateKey(bytes, out _);
+		else
+			rsa.ImportPkcs8PrivateKey(bytes, out _);
+		return rsa;
+	}
 }

@@ -78,8 +78,8 @@ public class MigrateVideoconferencesToExternalStorageCommand : ICommand
                 {
                     logIfFrequency(index, $"({index}/{totalPending}) Migrating videoconference {vc.Id}...");
 
-                    using var fromStream = await blobStorage.OpenReadAsync(BlobStorageFolders.VideoConferenceRecording, vc.RecordingStorageId!.Value);
-                    await externalBlobStorage.PutAsync(BlobStorageFolders.VideoConferenceRecording, vc.RecordingStorageId.Value, fromStream);
+                    using var fromStream = await blobStorage.OpenReadAsync(BlobStorageFolders.VideoConferenceRecordings, vc.RecordingStorageId!.Value);
+                    await externalBlobStorage.PutAsync(BlobStorageFolders.VideoConferenceRecordings, vc.RecordingStorageId.Value, fromStream);
 
                     vc.EncryptedRecordingStorageId = vc.RecordingStorageId.Value;
                     // Saving after each copy keeps rows already migrated even if a later one

@@ -7,6 +7,7 @@ using System.Linq;
 using Melsano.Amplia.Api;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Classes;
+using ErrorCodes = Melsano.AmpliaRegNg.Api.ErrorCodes;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Entities;
 using Newtonsoft.Json;

@@ -11,7 +11,7 @@ public class User : Agent, IUser<Subscription, SubscriptionAccess, EntityTypes, 
 	private string emailAddress;
 	private string identifier;
 
-	public override Melsano.Spa.Api.AgentTypes Type => Melsano.Spa.Api.AgentTypes.Agent;
+	public override Melsano.Spa.Api.AgentTypes Type => Melsano.Spa.Api.AgentTypes.User;
 
 	public override EntityTypes EntityType => EntityTypes.User;
 

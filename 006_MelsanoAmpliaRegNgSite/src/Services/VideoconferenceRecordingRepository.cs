@@ -113,11 +113,11 @@ namespace Melsano.AmpliaRegNg.Site.Services
             Stream source;
             if (isEncrypted)
             {
-                source = await externalBlobStorage.OpenReadAsync(BlobStorageFolders.VideoconferenceRecordings, order.ActiveVideoConference.EncryptedRecordingStorageId!.Value);
+                source = await externalBlobStorage.OpenReadAsync(BlobStorageFolders.VideoConferenceRecordings, order.ActiveVideoConference.EncryptedRecordingStorageId!.Value);
             }
             else
             {
-                source = await blobStorage.OpenReadAsync(BlobStorageFolders.VideoconferenceRecordings, order.ActiveVideoConference.RecordingStorageId!.Value);
+                source = await blobStorage.OpenReadAsync(BlobStorageFolders.VideoConferenceRecordings, order.ActiveVideoConference.RecordingStorageId!.Value);
             }
             using (source)
             {

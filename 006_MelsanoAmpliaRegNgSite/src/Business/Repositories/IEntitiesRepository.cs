@@ -32,7 +32,7 @@ public interface IEntitiesRepository
 
     #region Event --------------------------------------------------------------------------------------------------------------------------------------------------------------------------------
 
-    (Event<Subscription, Agent, SubscriptionAccess, EventTypes, EntityTypes, Roles, RootRoles>, EventData) AddEvent(
+    (Event<Subscription, Agent, SubscriptionAccess, EventTypes, EntityTypes, Roles, RootRoles> agentEvent, EventData eventData) AddEvent(
         Agent agent,
         EventTypes type,
         IEntity entity,
