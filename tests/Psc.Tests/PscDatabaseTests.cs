@@ -1,0 +1,123 @@
+using Melsano.Psc.Api;
+using Melsano.Psc.Site.Business;
+using Melsano.Psc.Site.Classes;
+using Melsano.Psc.Site.Configuration;
+using Melsano.Psc.Site.Entities;
+using Melsano.Psc.Site.Jobs;
+using Melsano.Psc.Site.Services;
+using Melsano.Spa.Engine.Services;
+using Microsoft.AspNetCore.DataProtection;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using OtpNet;
+
+namespace Psc.Tests;
+
+/// <summary>
+/// PSC (031) on PostgreSQL (127.0.0.1:5432, user postgres, as .ci/run starts it; PSC_TEST_PGPORT
+/// names another port): each test gets its own database, created by the site's Initial migration.
+/// </summary>
+public sealed class PscDatabaseTests : IAsyncLifetime
+{
+    private readonly string connectionString = $"Host=127.0.0.1;Port={Environment.GetEnvironmentVariable("PSC_TEST_PGPORT") ?? "5432"};Username=postgres;Database=psc_{Guid.NewGuid():N}";
+    private ServiceProvider sp = null!;
+
+    public async Task InitializeAsync()
+    {
+        var services = new ServiceCollection();
+        services.AddLogging();
+        services.AddLocalization();
+        services.AddDataProtection().UseEphemeralDataProtectionProvider();
+        services.AddDbContext<AppDbContext, PostgresDbContext>(o => o.UseNpgsql(connectionString)
+            .UseOpenIddict<PscApplication, PscAuthorization, PscScope, PscToken, Guid>());
+        services.AddSingleton<ExceptionBuilder>();
+        services.Configure<MobileDiagnosticsCodeConfig>(_ => { });
+        services.Configure<CertificateNotificationsConfig>(_ => { });
+        services.AddSingleton<IExecutionLocator, ExecutionLocator>();
+        services.AddScoped<SecretService>();
+        services.AddScoped<CertificateNotificationService>();
+        services.AddScoped<CheckExpirationOfCertificateNotificationsJob>();
+        sp = services.BuildServiceProvider();
+        using var scope = sp.CreateScope();
+        await scope.ServiceProvider.GetRequiredService<AppDbContext>().Database.MigrateAsync();
+    }
+
+    public async Task DisposeAsync()
+    {
+        using (var scope = sp.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<AppDbContext>().Database.EnsureDeletedAsync();
+        await sp.DisposeAsync();
+    }
+
+    [Fact]
+    public async Task InitialMigrationCreatesTheModelSchema()
+    {
+        using var scope = sp.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+        Assert.Empty(await db.Database.GetPendingMigrationsAsync());
+        Assert.Equal(0, await db.Certificates.CountAsync());
+        Assert.Equal(0, await db.PendingSignatures.CountAsync());
+    }
+
+    [Fact]
+    public async Task MobileDiagnosticCodeIsCheckedAgainstTheStoredSeed()
+    {
+        byte[] seed;
+        using (var scope = sp.CreateScope())
+        {
+            // The start (AppInit) creates the seed once; a later instance reads the same one.
+            scope.ServiceProvider.GetRequiredService<SecretService>().InitializeMobileDiagnosticCodeSeedIfNecessary();
+        }
+        using (var scope = sp.CreateScope())
+        {
+            var secrets = scope.ServiceProvider.GetRequiredService<SecretService>();
+            seed = await secrets.GetMobileDiagnosticCodeSeedAsync();
+            var config = new MobileDiagnosticsCodeConfig();
+            var code = new Totp(seed, (int)config.Period.TotalSeconds, config.HashMode, config.Length).ComputeTotp();
+
+            await secrets.EnsureValidMobileDiagnosticCodeAsync(code);
+            var wrong = ((int.Parse(code) + 5000) % 10000).ToString("D4");
+            var ex = await Assert.ThrowsAsync<ApiException>(() => secrets.EnsureValidMobileDiagnosticCodeAsync(wrong));
+            Assert.Equal(ErrorCodes.MobileDiagnosticCodeInvalid, ex.ErrorCode);
+            Assert.Equal(1, await scope.ServiceProvider.GetRequiredService<AppDbContext>().Secrets.CountAsync());
+        }
+    }
+
+    [Fact]
+    public async Task ExpirationJobMarksOnlyOverdueOpenNotifications()
+    {
+        Guid overdue, closed, future;
+        using (var scope = sp.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var certificate = new Certificate
+            {
+                Id = Guid.NewGuid(), ManagedCertificateId = Guid.NewGuid(), SubjectName = "Maria", SubjectIdentifier = "12345678909",
+                CertificateType = "A1", CertificateAuthority = "CA", Thumbprint = "T", SerialNumber = "1", OrderNumber = "ORD-1",
+                ValidityStartDate = DateTimeOffset.UtcNow.AddDays(-1), ValidityEndDate = DateTimeOffset.UtcNow.AddYears(1),
+            };
+            db.Certificates.Add(certificate);
+            CertificateNotification notification(CertificateNotificationStatus status, int days) => new()
+            {
+                Id = Guid.NewGuid(), Certificate = certificate, Name = "n", Details = "d", Status = status,
+                ActionId = Guid.NewGuid(), ExpirationDate = DateTimeOffset.UtcNow.AddDays(days),
+            };
+            var list = new[] { notification(CertificateNotificationStatus.Sent, -1), notification(CertificateNotificationStatus.Closed, -1), notification(CertificateNotificationStatus.Sent, 1) };
+            db.CertificateNotifications.AddRange(list);
+            await db.SaveChangesAsync();
+            (overdue, closed, future) = (list[0].Id, list[1].Id, list[2].Id);
+        }
+        using (var scope = sp.CreateScope())
+        {
+            await scope.ServiceProvider.GetRequiredService<CheckExpirationOfCertificateNotificationsJob>().RunAsync(null!);
+        }
+        using (var scope = sp.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            async Task<CertificateNotificationStatus> status(Guid id) => (await db.CertificateNotifications.SingleAsync(n => n.Id == id)).Status;
+            Assert.Equal(CertificateNotificationStatus.ExpiredWithoutAction, await status(overdue));
+            Assert.Equal(CertificateNotificationStatus.Closed, await status(closed));
+            Assert.Equal(CertificateNotificationStatus.Sent, await status(future));
+        }
+    }
+}
