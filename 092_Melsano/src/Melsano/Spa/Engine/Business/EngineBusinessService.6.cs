@@ -1,5 +1,3 @@
-using Ifx;
-
 using OpenTelemetry.Trace;
 
 using Melsano.Spa.Api;
@@ -7,18 +5,15 @@ using Melsano.Spa.Api.Applications;
 using Melsano.Spa.Api.Authorization;
 using Melsano.Spa.Api.Events;
 using Melsano.Spa.Api.Subscriptions;
-using Melsano.Spa.Api.Subscriptions.Csv;
 using Melsano.Spa.Api.Users;
-using Melsano.Spa.Core.FileFormats;
-using Melsano.Spa.Engine.BlobStorage;
 using Melsano.Spa.Engine.Entities;
-using Melsano.Spa.Engine.Extensions;
-using Melsano.Spa.Engine.ObservableTraces;
 using Melsano.Spa.Engine.ParentIntegration;
 using Melsano.Spa.Engine.Services;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using System.Security.Cryptography.X509Certificates;
+// The search parameters under their earlier name.
+using SearchParams = Melsano.Spa.Api.PaginatedSearchParams;
 
 namespace Melsano.Spa.Engine.Business
 {
@@ -284,7 +279,7 @@ namespace Melsano.Spa.Engine.Business
 			else
 			{
 				applications =
-					applications.ApplicationWithSearchTerm(searchParams.Q);
+					applications.ApplicationWithSearchTerm<TSubscription, TAgent, TApplication, TSubscriptionAccess, TEntityTypes, TRoles, TRootRoles>(searchParams.Q);
 			}
 
 			// The ordering must come before Skip/Take so that paging gives stable, non-overlapping
