@@ -1,4 +1,6 @@
-using IdentityServer4.AccessTokenValidation;
+// IdentityServer4.AccessTokenValidation is not served: its options are the JwtBearer ones here (ApiName is the
+// audience; the API secret serves only reference-token introspection, which OAuth2InstrospectionConfigurator sets).
+using IdentityServerAuthenticationOptions = Microsoft.AspNetCore.Authentication.JwtBearer.JwtBearerOptions;
 using Melsano.Spa.Engine.Configuration;
 using Microsoft.Extensions.Options;
 
@@ -19,13 +21,7 @@ namespace Microsoft.Extensions.DependencyInjection
             // Reading Value each time picks up the bound config when options are built.
             var oidcConfig = oidcConfigAccessor.Value;
             options.Authority = oidcConfig.Authority;
-            options.ApiName = oidcConfig.ApiName;
-            // A null or empty secret leaves ApiSecret at its current value instead of clearing it.
-            if (!string.IsNullOrEmpty(oidcConfig.ApiSecret))
-            {
-                options.ApiSecret = oidcConfig.ApiSecret;
-            }
-
+            options.Audience = oidcConfig.ApiName;
             options.RequireHttpsMetadata = oidcConfig.RequireHttps;
         }
 
