@@ -141,6 +141,8 @@ public enum DistributionPointConstraints {
 [Flags]
 public enum ExtendedKeyUsage {
     None = 0,
+    // Name other versions of the SDK give; declared first so that ClientAuth stays the name shown.
+    ClientAuthentication = 1,
     ClientAuth = 1,
     ServerAuth = 2,
     CodeSigning = 4,
@@ -152,7 +154,6 @@ public enum ExtendedKeyUsage {
     IpsecUser = 256,
     Any = 512,
     DocumentSigning = 1024,
-    ClientAuthentication = ClientAuth,
 }
 
 /// <summary>
@@ -350,6 +351,8 @@ public enum ValidationFailureLevels {
     Error = 0,
     Warning = 1,
     Ignore = 2,
+    // Name other versions of the SDK give.
+    NotAllowed = Error,
 }
 
 /// <summary>

@@ -15,5 +15,13 @@ namespace Melsano.Pki
 		public string SecondDocumentId => getSecondDocumentId();
 
 		public string ThirdDocumentId => getThirdDocumentId();
+
+		// The names other versions of the SDK give the three documents, in the same order (CI,
+		// CIE, passport).
+		public string CI => FirstDocumentId;
+
+		public string CIE => SecondDocumentId;
+
+		public string Pasaporte => ThirdDocumentId;
 	}
 }
