@@ -80,6 +80,7 @@ public class TestSiteHost : IAsyncLifetime
 
     public Dictionary<string, string?> Settings() => new()
     {
+        ["Logging:LogLevel:Default"] = "Warning",
         ["General:DatabaseProvider"] = "Postgres",
         ["General:AutoUpdateDatabase"] = "true",
         ["General:SiteUrl"] = "http://localhost/",

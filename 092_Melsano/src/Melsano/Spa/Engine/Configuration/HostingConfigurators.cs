@@ -90,14 +90,3 @@ public class BlobStorageDependencyNoiseFilter : ITelemetryProcessor
         next.Process(item);
     }
 }
-
-/// <summary>
-/// The rate limiting configuration of the "IpRateLimiting" and "ClientRateLimiting" sections.
-/// </summary>
-public class EngineRateLimitConfiguration : RateLimitConfiguration
-{
-    public EngineRateLimitConfiguration(IOptions<IpRateLimitOptions> ipOptions, IOptions<ClientRateLimitOptions> clientOptions)
-        : base(ipOptions, clientOptions)
-    {
-    }
-}

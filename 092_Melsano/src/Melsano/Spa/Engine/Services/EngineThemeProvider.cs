@@ -17,6 +17,15 @@ public class EngineThemeProvider : IThemeProvider
         this.themesConfig = themesConfig;
     }
 
+    /// <summary>For sites' theme providers, which pass their logger.</summary>
+    public EngineThemeProvider(IOptions<GeneralConfig> generalConfig, IOptions<ThemesConfig> themesConfig, ILogger logger)
+        : this(generalConfig, themesConfig)
+    {
+        Logger = logger;
+    }
+
+    protected ILogger? Logger { get; }
+
     public Theme Value
     {
         get
@@ -30,7 +39,7 @@ public class EngineThemeProvider : IThemeProvider
         }
     }
 
-    public string GetThemeCss()
+    public virtual string GetThemeCss()
     {
         var theme = Value;
         return $":root{{--base-color:#{theme.Primary};--accent-color:#{theme.Accent};}}";
