@@ -121,6 +121,24 @@ public class JobTests
     }
 
     [Fact]
+    public async Task Uploads_Segmented_LastSegmentCompletesTheFile()
+    {
+        var root = await site.RootClientAsync();
+        var ticket = await json(await root.PostAsync("api/uploads/segmented-upload-ticket", null));
+        var bytes = "in one segment"u8.ToArray();
+        var form = new MultipartFormDataContent
+        {
+            { new StringContent("seg.txt"), "name" },
+            { new StringContent("text/plain"), "contentType" },
+            { new ByteArrayContent(bytes), "file", "seg.txt" },
+        };
+        form.Headers.ContentRange = new System.Net.Http.Headers.ContentRangeHeaderValue(0, bytes.Length - 1, bytes.Length);
+        var file = await json(await root.PostAsync($"api/uploads?ticket={Uri.EscapeDataString(ticket.GetString()!)}", form));
+        var download = await site.Client.GetAsync(file.GetProperty("location").GetString());
+        Assert.Equal("in one segment", await download.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
     public async Task Operations_SystemHealth_I18n_ClientConfiguration()
     {
         await json(await site.Client.GetAsync("api/system/health"));
