@@ -103,4 +103,11 @@ public static class Util {
 			rsa.ImportPkcs8PrivateKey(bytes, out _);
 		return rsa;
 	}
+
+	/// <summary>
+	/// Content octets of a DER INTEGER: minimal two's complement, big-endian.
+	/// </summary>
+	public static byte[] GetDerValue(System.Numerics.BigInteger value) => value.ToByteArray(isUnsigned: false, isBigEndian: true);
+
+	public static string ConvertToHexString(this byte[] bytes) => Convert.ToHexString(bytes);
 }

@@ -2,6 +2,7 @@ using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Classes;
+using Melsano.Spa.Engine;
 
 namespace Melsano.AmpliaRegNg.Site.Entities
 {

@@ -1166,7 +1166,7 @@ public abstract class Order : IEntity, IHasId
 			BiometricCollectionStatus valueOrDefault = norletraPSBiometricCollectionStatus.GetValueOrDefault();
 			if (valueOrDefault == BiometricCollectionStatus.PendingAnalysis || valueOrDefault == BiometricCollectionStatus.InAnalysis)
 			{
-				list.Add(WaitingResourcesReasons.BiometricsAnalysis);
+				list.Add(Melsano.AmpliaRegNg.Api.WaitingResourcesReasons.BiometricsAnalysis);
 			}
 		}
 		// When DocumentValidations is not loaded (null), no pending document analysis is reported.
@@ -1174,7 +1174,7 @@ public abstract class Order : IEntity, IHasId
 		List<DocumentValidation> documentValidations = DocumentValidations;
 		if (documentValidations != null && documentValidations.Any((DocumentValidation v) => !v.RequiresManualApproval && !v.CompletedDate.HasValue))
 		{
-			list.Add(WaitingResourcesReasons.DocumentValidation);
+			list.Add(Melsano.AmpliaRegNg.Api.WaitingResourcesReasons.DocumentValidation);
 		}
 		return list;
 	}

@@ -1,4 +1,5 @@
 using Melsano.Abstractions;
+using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.CertificateTypes;
 using Melsano.AmpliaRegNg.Api.Holders;
 using Melsano.AmpliaRegNg.Api.Orders;
@@ -232,7 +233,7 @@ namespace Melsano.AmpliaRegNg.Client
         {
             // This instance is passed in as the exception builder, so error responses from the
             // service come back as AmpliaRegException built from the service's error body.
-            return new HttpRestClient(new Uri(options.Value.Endpoint), this, options.Value.ApiKey, options.Value.Timeout, authTokenTypes: AuthTokenTypes.ApiKey, httpClient: httpClient);
+            return new HttpRestClient(new Uri(options.Value.Endpoint), this, options.Value.ApiKey, options.Value.Timeout, authTokenType: AuthTokenTypes.ApiKey, httpClient: httpClient);
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using Melsano.AmpliaNg;
 using Microsoft.Extensions.Options;
 using System;
 using System.Net.Http;
