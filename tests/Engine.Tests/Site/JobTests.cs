@@ -65,6 +65,24 @@ public class JobTests
         Assert.Equal("InvalidPassword", failed.GetProperty("result").GetString());
     }
 
+    /// <summary>Public-key login rests on the PKI SDK, whose licence check stays in force: without a licence the key is refused.</summary>
+    [Fact]
+    public async Task ApiClients_PublicKeyRefused_WithoutAPkiSdkLicence()
+    {
+        var (root, subId) = await newSubscriptionAsync();
+        var app = await json(await root.SendAsync(inSubscription(HttpMethod.Post, "api/applications", subId,
+            new { name = "PkApp", authorizationData = new { roles = new[] { "Admin" } } })));
+        using var rsa = System.Security.Cryptography.RSA.Create(2048);
+        var cert = new System.Security.Cryptography.X509Certificates.CertificateRequest("CN=PkApp", rsa,
+                System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(30)).RawData;
+
+        var response = await root.SendAsync(inSubscription(HttpMethod.Post, $"api/applications/{app.GetProperty("id").GetGuid()}/public-keys", subId,
+            new { description = "pk", certificateContent = cert }));
+        Assert.Equal(HttpStatusCode.UnprocessableEntity, response.StatusCode);
+        Assert.Contains("BadCertificate", await response.Content.ReadAsStringAsync());
+    }
+
     [Fact]
     public async Task Members_UserInSubscription_Invite_EmailedClaimedAndFulfilled_AgentLocked()
     {
