@@ -10,7 +10,7 @@ namespace Melsano.Signer.Site.Entities;
 /// The site's model over the engine's (subscriptions, agents, events...). Each database engine has
 /// its own concrete context below, as the engine's database providers register them.
 /// </summary>
-public abstract class AppDbContext
+public abstract partial class AppDbContext
     : EngineDbContext<Subscription, Agent, User, Application, SubscriptionAccess, ApplicationKey,
         AuthorizationData, RootAuthorizationData, EventTypes, EntityTypes, Roles, RootRoles>
 {

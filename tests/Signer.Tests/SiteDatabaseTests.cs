@@ -1,0 +1,25 @@
+using Melsano.Signer.Site.Entities;
+using Microsoft.EntityFrameworkCore;
+using Xunit;
+
+namespace Signer.Tests;
+
+/// <summary>
+/// The site's model on PostgreSQL: .ci/run starts one on 127.0.0.1:5432 (user postgres, trust auth);
+/// SIGNER_TEST_PG points elsewhere.
+/// </summary>
+public class SiteDatabaseTests
+{
+    internal static string PgServer => Environment.GetEnvironmentVariable("SIGNER_TEST_PG") ?? "Host=127.0.0.1;Port=5432;Username=postgres";
+
+    internal static PostgresDbContext NewContext(string database)
+        => new(new DbContextOptionsBuilder<PostgresDbContext>().UseNpgsql($"{PgServer};Database={database}").Options);
+
+    [Fact]
+    public void SchemaIsCreatedOnPostgres()
+    {
+        using var db = NewContext("signer_schema");
+        db.Database.EnsureDeleted();
+        Assert.True(db.Database.EnsureCreated());
+    }
+}
