@@ -9,6 +9,12 @@ using Melsano.Spa.Engine.Services;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Grant.Id.Api;
+using Grant.Id.Client;
+using Melsano.Amplia.Client.CertificateManagement;
+using Melsano.Psc.Api.Devices;
+using Melsano.Psc.Site.Business.Repositories;
+using Microsoft.Extensions.Logging.Abstractions;
 using OtpNet;
 
 namespace Psc.Tests;
@@ -118,6 +124,49 @@ public sealed class PscDatabaseTests : IAsyncLifetime
             Assert.Equal(CertificateNotificationStatus.ExpiredWithoutAction, await status(overdue));
             Assert.Equal(CertificateNotificationStatus.Closed, await status(closed));
             Assert.Equal(CertificateNotificationStatus.Sent, await status(future));
+        }
+    }
+
+    [Fact]
+    public async Task LoginFromAKnownDeviceRotatesItsGrantIdTokens()
+    {
+        var revoked = new List<string>();
+        var grantId = Fake<IGrantIdUserService>.Create((m, a) =>
+        {
+            Assert.Equal(nameof(IGrantIdUserService.RevokeTokenAsync), m.Name);
+            revoked.Add((string)a[1]!);
+            // A token Grant ID no longer knows counts as revoked.
+            return a[1] is "refresh-1" ? Task.FromException(new GrantIdApiException(ErrorCode.Token_NotFound, "gone")) : Task.CompletedTask;
+        });
+        var amplia = Fake<IAmpliaCertificateManagementService>.Create((m, a) => throw new InvalidOperationException("no pairing, no Amplia call"));
+        var data = new DeviceData { Name = "Phone", Platform = "android", PlatformVersion = "14", PlatformDeviceId = "dev-1" };
+
+        async Task<Device> login(string access, string refresh)
+        {
+            using var scope = sp.CreateScope();
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var exception = scope.ServiceProvider.GetRequiredService<ExceptionBuilder>();
+            var devices = new DeviceService(db, exception, new DeviceRepository(db, exception), new UserRepository(db, exception, null!),
+                amplia, grantId, NullLogger<DeviceService>.Instance);
+            return await devices.RegisterDeviceLoginAsync("sub-maria", data, access, refresh);
+        }
+
+        using (var scope = sp.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            db.Users.Add(new User { Id = Guid.NewGuid(), Name = "Maria", Subject = "sub-maria", EmailAddress = "maria@example.com" });
+            await db.SaveChangesAsync();
+        }
+        var first = await login("access-1", "refresh-1");
+        data.PlatformVersion = "15";
+        var second = await login("access-2", "refresh-2");
+
+        Assert.Equal(first.Id, second.Id);
+        Assert.Equal(new[] { "access-1", "refresh-1" }, revoked);
+        using (var scope = sp.CreateScope())
+        {
+            var device = await scope.ServiceProvider.GetRequiredService<AppDbContext>().Devices.SingleAsync();
+            Assert.Equal(("access-2", "refresh-2", "15"), (device.AccessTokenKey, device.RefreshTokenKey, device.PlatformVersion));
         }
     }
 }
