@@ -16,5 +16,7 @@ namespace Melsano.Amplia.Api
         // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
         [Code("MCI")] ManagedCertificateToBeIssued = 4,
         [Code("AES")] Aes = AES,
+        [Code("AES")] AesCryptography = AES,
+        [Code("RSA")] RsaCryptography = RSA,
     }
 }

@@ -12,9 +12,10 @@ public class RequirePermissionAttribute : AuthorizeAttribute
 {
     /// <summary>
     /// onRoot defaults to false, so the permission is checked on the regular scope unless the root
-    /// scope is asked for.
+    /// scope is asked for. The policy always asks for the permission on the whole subscription, so a
+    /// partial grant never passes it, whatever allowPartialOperation says.
     /// </summary>
-    public RequirePermissionAttribute(Permissions permission, bool onRoot = false) 
+    public RequirePermissionAttribute(Permissions permission, bool onRoot = false, bool allowPartialOperation = false) 
         : base(Policies.FormatPolicyName(permission, onRoot))
     { 
     }

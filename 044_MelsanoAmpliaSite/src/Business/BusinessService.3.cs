@@ -6,7 +6,6 @@ using Melsano.Amplia.Api.Certificates;
 using Melsano.Amplia.Api.Subscriptions;
 using Melsano.Amplia.Api.Users;
 using Melsano.Amplia.Site.Classes;
-using Melsano.Amplia.Site.Classes.DocumentGeneration;
 using Melsano.Amplia.Site.CertificateFormatting;
 using Melsano.Amplia.Site.Configuration;
 using Melsano.Amplia.Site.Entities;
@@ -15,10 +14,7 @@ using Melsano.Amplia.Site.ParentIntegration;
 using Melsano.Amplia.Site.Services;
 using Melsano.Amplia.Site.Services.Documents;
 using Melsano.Commons.BlobStorage;
-using Melsano.Pki.Asn1.X509;
-using Melsano.Pki.Pkcs10;
 using Melsano.Pki.Stores;
-using Melsano.Pki.X509;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Authentication;
@@ -54,29 +50,16 @@ using SubscriptionAccessDetailedModelRes = Melsano.Amplia.Api.Authorization.Subs
 
 using EventEntity = Melsano.Spa.Engine.Entities.Event<Melsano.Amplia.Site.Entities.Subscription, Melsano.Amplia.Site.Entities.Agent, Melsano.Amplia.Site.Entities.SubscriptionAccess, Melsano.Amplia.Api.EventTypes, Melsano.Amplia.Api.EntityTypes, Melsano.Amplia.Api.Roles, Melsano.Amplia.Api.RootRoles>;
 
-using Melsano.Spa.Engine.Types;
-using Melsano.Amplia.Api.OtpClients;
-using Melsano.Amplia.Site.Classes.CertificateInfo;
-using Melsano.Amplia.Api.TimestampArchives;
 using Melsano.Pki;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using Microsoft.AspNetCore.Cryptography.KeyDerivation;
-using Melsano.Pki.BouncyCastle;
 using Melsano.Pki.Cades;
-using Melsano.Spa.Engine.Utils;
-using Melsano.Amplia.Api.Approvals;
-using Melsano.Amplia.Site.Services.Documents.Client;
-using Melsano.Spa.Engine.Crypto;
-using Melsano.Amplia.Api.SigningKeys;
-using Melsano.Amplia.Api.KeyStorePartitions;
 using Melsano.DataAnnotations;
 using Microsoft.Extensions.Primitives;
-using Melsano.Amplia.Api.Templates.OtpClientModels;
-using Melsano.Pki.LightKeyStore;
-using X509CertificateInfo = Melsano.Amplia.Site.Classes.CertificateInfo.X509CertificateInfo;
 using Microsoft.Extensions.DependencyInjection;
-using Melsano.Amplia.Site.Services.Documents.Client.v1;
+using Crl = Melsano.Amplia.Site.Entities.Crl;
+using ICertificateStore = Melsano.Amplia.Site.Services.ICertificateStore;
 
 namespace Melsano.Amplia.Site.Business;
 

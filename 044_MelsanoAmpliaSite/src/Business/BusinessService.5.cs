@@ -16,6 +16,7 @@ using Melsano.Spa.Engine.Business;
 using Melsano.Spa.Engine;
 using Melsano.Pki;
 using Melsano.Commons.SmsSender;
+using UserModel = Melsano.Amplia.Api.Users.UserModel;
 
 namespace Melsano.Amplia.Site.Business;
 

@@ -1,7 +1,6 @@
 #pragma warning disable CS1591 // public members missing XML comments
 using Grant.Id.Api;
 using Grant.Id.Api.Applications;
-using Grant.Id.Api.Tenants;
 using Grant.Id.Api.Users;
 using Melsano.Amplia.Api;
 using Melsano.Amplia.Api.Authorization;
@@ -27,9 +26,7 @@ using Melsano.Spa.Api.Users;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Business;
 using Melsano.Spa.Engine.Entities;
-using Melsano.Spa.Engine.ExceptionHandling;
 using Melsano.Spa.Engine.Services;
-using Melsano.Spa.Engine.Utils;
 using Microsoft.EntityFrameworkCore;
 using Newtonsoft.Json;
 using Org.BouncyCastle.Pkcs;

@@ -32,6 +32,7 @@ using Microsoft.Extensions.Options;
 using Microsoft.Extensions.Primitives;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using UserModel = Melsano.Amplia.Api.Users.UserModel;
 
 namespace Melsano.Amplia.Site.Business {
 	public partial class BusinessService : EngineBusinessService<

@@ -1,7 +1,6 @@
 using Melsano.Amplia.Api;
 using Melsano.Amplia.Api.CertificateFormatting;
 using Melsano.Amplia.Site.Classes;
-using Melsano.Amplia.Site.Classes.CryptoUtil;
 using Melsano.Amplia.Site.Services;
 using Melsano.Pki;
 using Melsano.Pki.Issuer;

@@ -1,6 +1,6 @@
 using System.Text;
+using AttributeCertificate = Melsano.Pki.AttributeCertificate;
 using System.Text.RegularExpressions;
-using Melsano.Abstractions.Model;
 using Melsano.Amplia.Api.CertificateFormatting;
 using Melsano.Amplia.Site.Classes;
 using Melsano.Pki;
@@ -270,10 +270,10 @@ namespace Melsano.Amplia.Site.CertificateFormatting
 
         [Asn1SequenceElement(1)]
         public string Numero { get; set; }
-        [Asn1SequenceElement(2, Asn1PrimitiveTypes.Utf8String)]
+        [Asn1SequenceElement(2, Asn1PrimitiveTypes.UTF8String)]
 
         public string Nome { get; set; }
-        [Asn1SequenceElement(3, Asn1PrimitiveTypes.Utf8String)]
+        [Asn1SequenceElement(3, Asn1PrimitiveTypes.UTF8String)]
 
         public string Oficial { get; set; }
 
@@ -332,21 +332,21 @@ namespace Melsano.Amplia.Site.CertificateFormatting
     [Asn1Sequence]
     public class DalvanexEnderecoAsn1
     {
-        [Asn1SequenceElement(0, Asn1PrimitiveTypes.Utf8String)]
+        [Asn1SequenceElement(0, Asn1PrimitiveTypes.UTF8String)]
         public string Logradouro { get; set; }
         
-        [Asn1SequenceElement(1, Asn1PrimitiveTypes.Utf8String)]
+        [Asn1SequenceElement(1, Asn1PrimitiveTypes.UTF8String)]
         public string Numero { get; set; }
-        [Asn1SequenceElement(2, Asn1PrimitiveTypes.Utf8String)]
+        [Asn1SequenceElement(2, Asn1PrimitiveTypes.UTF8String)]
 
         public string Complemento { get; set; }
-        [Asn1SequenceElement(3, Asn1PrimitiveTypes.Utf8String)]
+        [Asn1SequenceElement(3, Asn1PrimitiveTypes.UTF8String)]
 
         public string Distrito { get; set; }
-        [Asn1SequenceElement(4, Asn1PrimitiveTypes.Utf8String)]
+        [Asn1SequenceElement(4, Asn1PrimitiveTypes.UTF8String)]
 
         public string Comarca { get; set; }
-        [Asn1SequenceElement(5, Asn1PrimitiveTypes.Utf8String)]
+        [Asn1SequenceElement(5, Asn1PrimitiveTypes.UTF8String)]
 
         public string Municipio { get; set; }
 

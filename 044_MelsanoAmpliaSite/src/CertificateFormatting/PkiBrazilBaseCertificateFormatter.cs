@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine;
 using Melsano.Amplia.Api;
 using Melsano.Amplia.Api.CertificateFormatting;
 using Melsano.Amplia.Site.Classes;
@@ -345,7 +346,7 @@ namespace Melsano.Amplia.Site.CertificateFormatting
 				}
 				catch (FormatException exc)
 				{
-					throw new ApiException(ErrorCodes.InvalidPhoneNumber, message: exc.Message, innerException: exc);
+					throw new ApiException(ErrorCodes.InvalidPhoneNumber, errorMessage: exc.Message, innerException: exc);
 				}
 			}
 

@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine;
 using Melsano.Amplia.Api;
 using Melsano.Amplia.Api.CertificateFormatting;
 using Melsano.Amplia.Site.Classes;

@@ -43,7 +43,7 @@ public class PkiParaguayCertificateFormatter : BaseCertificateFormatter<PkiParag
 		}
 		catch (ArgumentException e)
 		{
-			throw new ApiException(ErrorCodes.InvalidCertificateParameters, $"Bad document type: {certParams.DocumentType}", inner: e);
+			throw new ApiException(ErrorCodes.InvalidCertificateParameters, $"Bad document type: {certParams.DocumentType}", innerException: e);
 		}
 
 		// The type on the certificate parameters wins over the template's; with neither set this

@@ -9,6 +9,7 @@ using Microsoft.Extensions.Logging;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.X509;
 using System;
+using AttributeCertificate = Melsano.Pki.AttributeCertificate;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;

@@ -3,7 +3,6 @@ using Melsano.Amplia.Api;
 using Melsano.Amplia.Site.Classes;
 using Melsano.Pki.Asn1;
 using Melsano.Pki.Issuer;
-using Melsano.AmpliaRegNg.Api.Certificates;
 using Melsano.Pki;
 using Melsano.Amplia.Site.Services;
 using Microsoft.Extensions.Logging;
@@ -42,7 +41,7 @@ namespace Melsano.Amplia.Site.CertificateFormatting
             [Asn1SequenceElement(1, Asn1PrimitiveTypes.PrintableString)]
             public string RegistrationCountry { get; set; }
 
-            [Asn1SequenceElement(2, Asn1PrimitiveTypes.Utf8String)]
+            [Asn1SequenceElement(2, Asn1PrimitiveTypes.UTF8String)]
             public string? RegistrationReference { get; set; }
         }
         

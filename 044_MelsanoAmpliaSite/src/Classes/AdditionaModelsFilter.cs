@@ -12,7 +12,7 @@ namespace Melsano.Amplia.Site.Classes;
 public class AdditionaModelsFilter : IDocumentFilter
 {
 	// Bypassing swagger limitation of not producing schemas for not response or request list models
-	public void Apply(Microsoft.OpenApi.Models.OpenApiDocument swaggerDoc, DocumentFilterContext context)
+	public void Apply(Microsoft.OpenApi.OpenApiDocument swaggerDoc, DocumentFilterContext context)
 	{
 		// The error response schema is not always part of some routes' descriptions, so we push it to SwaggerGenerator
 		context.SchemaGenerator.GenerateSchema(typeof(ErrorModel), context.SchemaRepository, null);

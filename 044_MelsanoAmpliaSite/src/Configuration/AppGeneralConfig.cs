@@ -1,5 +1,6 @@
 namespace Melsano.Amplia.Site.Configuration;
 
+using System.Globalization;
 using Melsano.Amplia.Api.CertificateFormatting;
 using Melsano.Amplia.Site.Services.Documents;
 

@@ -11,7 +11,6 @@ using Melsano.Amplia.Site.Entities;
 using Melsano.Amplia.Site.KeyStores;
 using Melsano.Amplia.Site.Jobs;
 using Melsano.Amplia.Site.Services;
-using Melsano.Spa.Api.Http;
 using Melsano.Spa.Engine.Entities;
 using Melsano.Spa.Engine.Services;
 using Microsoft.AspNetCore.Mvc;

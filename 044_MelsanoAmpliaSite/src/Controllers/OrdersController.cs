@@ -120,7 +120,7 @@ public class OrdersController : BusinessController
         {
             // The decoder's message is appended to the API error text, and the original exception
             // is kept as the inner exception.
-            throw new ApiException(ErrorCodes.CertificateParametersInvalid, "Bad certificate parameters: " + ex.Message, inner: ex);
+            throw new ApiException(ErrorCodes.CertificateParametersInvalid, "Bad certificate parameters: " + ex.Message, innerException: ex);
         }
 
         var order = await businessService.CreateOrderAsync(request, parameters, null);

@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine.Classes;
 namespace Melsano.Amplia.Site.Controllers;
 
 using Melsano.Amplia.Api.CertificateFormatting;

@@ -1,3 +1,6 @@
+using Melsano.Amplia.Site.Authorization;
+using Melsano.Spa.Api;
+
 namespace Melsano.Amplia.Site.Controllers;
 
 using Melsano.Amplia.Api.Webhooks;

@@ -38,7 +38,7 @@ public class DeleteKeyFromStoreJob : BaseJob
     /// <summary>
     /// Runs sharing the same keyId never overlap, so two deletions of one key cannot race.
     /// </summary>
-    [DisableConcurrentExecutionWithSameArgument]
+    [DisableConcurrentExecutionWithSameArgument(0)]
     public async Task RunAsync(Guid keyId, IJobCancellationToken jct)
     {
         await base.RunAsync(null, jct, ct => runAsync(keyId, ct), true);

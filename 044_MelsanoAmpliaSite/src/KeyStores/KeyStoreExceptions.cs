@@ -52,13 +52,19 @@ public class KeyStoreIncorrectPinException : KeyStoreException {
 }
 
 /// <summary>
-/// Has no constructor of its own, so the base needs a parameterless constructor for this to
-/// compile, and these properties stay unset.
+/// The partition's token was refused; the lock state is what the key store reported, if anything.
 /// </summary>
 public class KeyStoreBadAuthenticationTokenException : KeyStoreException {
     public string PartitionName { get; }
     public bool? PartitionLocked { get; }
     public int? FailedLoginAttempts { get; }
+
+    public KeyStoreBadAuthenticationTokenException(string keyStoreName, string partitionName, bool? partitionLocked, int? failedLoginAttempts, Exception innerException = null)
+        : base("Bad authentication token", keyStoreName, innerException) {
+        PartitionName = partitionName;
+        PartitionLocked = partitionLocked;
+        FailedLoginAttempts = failedLoginAttempts;
+    }
 }
 
 public class KeyStorePinRequiredException : KeyStoreException {

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
@@ -160,5 +161,31 @@ namespace Melsano.Amplia.Site.Services
 		{
 			return provider.GetSegmentedUploadInfoAsync(ticket);
 		}
+
+		// Blobs named by an entity id are stored under the id's text.
+
+		public Task<byte[]> GetAsync(BlobStorageFolders folder, Guid blobId) => GetAsync(folder, blobId.ToString());
+
+		public Task<byte[]?> GetIfExistsAsync(BlobStorageFolders folder, Guid blobId) => GetIfExistsAsync(folder, blobId.ToString());
+
+		public Task<Stream> OpenReadAsync(BlobStorageFolders folder, Guid blobId) => OpenReadAsync(folder, blobId.ToString());
+
+		public Task<Stream> OpenWriteAsync(BlobStorageFolders folder, Guid blobId) => OpenWriteAsync(folder, blobId.ToString());
+
+		public Task PutAsync(BlobStorageFolders folder, Guid blobId, byte[] content) => PutAsync(folder, blobId.ToString(), content);
+
+		public Task PutAsync(BlobStorageFolders folder, Guid blobId, Stream stream) => PutAsync(folder, blobId.ToString(), stream);
+
+		public Task<BlobInfo> PutAndComputeDigestAsync(BlobStorageFolders folder, Guid blobId, byte[] content) => PutAndComputeDigestAsync(folder, blobId.ToString(), content);
+
+		public Task<BlobInfo> PutAndComputeDigestAsync(BlobStorageFolders folder, Guid blobId, Stream stream) => PutAndComputeDigestAsync(folder, blobId.ToString(), stream);
+
+		public Task CopyAsync(BlobStorageFolders sourceFolder, Guid sourceId, BlobStorageFolders destFolder, Guid destId) => CopyAsync(sourceFolder, sourceId.ToString(), destFolder, destId.ToString());
+
+		public Task DeleteAsync(BlobStorageFolders folder, Guid blobId) => DeleteAsync(folder, blobId.ToString());
+
+		public Task DeleteIfExistsAsync(BlobStorageFolders folder, Guid blobId) => DeleteIfExistsAsync(folder, blobId.ToString());
+
+		public Task<bool> ExistsAsync(BlobStorageFolders folder, Guid blobId) => ExistsAsync(folder, blobId.ToString());
 	}
 }

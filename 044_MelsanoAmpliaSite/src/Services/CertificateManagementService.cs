@@ -22,6 +22,8 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using OtpNet;
 using RT.Comb;
+using Melsano.Abstractions;
+using Org.BouncyCastle.Security;
 
 namespace Melsano.Amplia.Site.Services;
 

@@ -2,6 +2,7 @@ using Melsano.Amplia.Site.Classes;
 using Melsano.Amplia.Site.Entities;
 using Melsano.Commons.BlobStorage;
 using Melsano.Pki;
+using Certificate = Melsano.Amplia.Site.Entities.Certificate;
 
 namespace Melsano.Amplia.Site.Services;
 

@@ -30,6 +30,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using static Melsano.Amplia.Site.KeyStores.IKeyStoreCsp;
+using Melsano.Abstractions;
 
 namespace Melsano.Amplia.Site.Services;
 

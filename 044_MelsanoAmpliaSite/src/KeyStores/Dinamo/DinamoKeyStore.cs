@@ -1,4 +1,5 @@
 using Dinamo.Hsm;
+using ILogger = Microsoft.Extensions.Logging.ILogger;
 using Melsano.Amplia.Site.Classes;
 using Melsano.Pki;
 using Melsano.Pki.Dinamo;

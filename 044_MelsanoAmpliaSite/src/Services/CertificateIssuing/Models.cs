@@ -2,6 +2,7 @@ using System.Collections.Specialized;
 using Melsano.Amplia.Api.ManagedCertificates;
 using Melsano.Amplia.Site.Entities;
 using Melsano.Pki;
+using Certificate = Melsano.Amplia.Site.Entities.Certificate;
 
 namespace Melsano.Amplia.Site.Services.CertificateIssuing;
 

@@ -12,6 +12,7 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using Certificate = Melsano.Amplia.Site.Entities.Certificate;
 
 namespace Melsano.Amplia.Site.Services.Documents
 {

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 
 using Melsano.Amplia.Site.Entities;
 using Melsano.Pki;
+using Certificate = Melsano.Amplia.Site.Entities.Certificate;
 
 namespace Melsano.Amplia.Site.Services.Documents {
     /// <summary>

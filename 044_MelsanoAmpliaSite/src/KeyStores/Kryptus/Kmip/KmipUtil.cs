@@ -157,7 +157,7 @@ public static class KmipUtil
 
     public static void EnsureResponseStatusSuccess(this List<ResponseBatchItem> responseItems)
     {
-        var notSuccessfulItems = responseItems.Where(i => i.Status != KmipStatus.Success);
+        var notSuccessfulItems = responseItems.Where(i => i.Status != KmipResultStatus.Success);
 
         if (!notSuccessfulItems.Any())
         {

@@ -1,9 +1,14 @@
+using System.Collections.Generic;
+
 namespace Melsano.Amplia.Site.KeyStores.Kryptus.Kmip.Payloads
 {
     /// <summary>
-    /// Has no members, because nothing from the ModifyAttribute response payload is read.
+    /// Nothing from the ModifyAttribute response payload is read.
     /// </summary>
     public class ModifyAttributeResponsePayload
     {
+        public ModifyAttributeResponsePayload(List<Kmip.MessageObjects.ResponseBatchItem> responseItems)
+        {
+        }
     }
 }

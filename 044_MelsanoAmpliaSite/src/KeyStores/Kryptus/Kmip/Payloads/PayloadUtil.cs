@@ -100,9 +100,9 @@ public static class PayloadUtil
     public static GetRequestPayload BuildGetRequestPayload(
         string? uniqueIdentifier,
         KmipKeyFormatTypes? keyFormatType,
-        KmipKeyWrapTypes? keyWrapType,
-        KmipKeyCompressionTypes? keyCompressionType,
-        KeyWrappingSpecification? keyWrappingSpecification) => new()
+        KmipKeyWrapTypes? keyWrapType = null,
+        KmipKeyCompressionTypes? keyCompressionType = null,
+        KeyWrappingSpecification? keyWrappingSpecification = null) => new()
     {
         UniqueIdentifier = uniqueIdentifier,
         KeyFormatType = keyFormatType,
