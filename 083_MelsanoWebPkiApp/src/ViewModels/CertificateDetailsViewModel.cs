@@ -1,5 +1,4 @@
 using Melsano.CrossPki;
-using Melsano.WebPkiApp.Helpers;
 using Melsano.WebPkiApp.Models;
 using Melsano.WebPkiApp.Resx;
 using Melsano.Xam.XLogger;

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Melsano.WebPkiApp.Views
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class CertificateDetailsPage : ContentPage
 	{
 		public CertificateDetailsPage ()
