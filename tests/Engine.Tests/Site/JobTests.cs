@@ -48,6 +48,20 @@ public class JobTests
     }
 
     [Fact]
+    public async Task Tenancy_ClaimAccess_WithAnInviteCode_GivesItsRoles()
+    {
+        var (root, subId) = await newSubscriptionAsync();
+        var created = await json(await root.SendAsync(inSubscription(HttpMethod.Post, "api/invites", subId,
+            new { emailAddress = "root@localhost", inviteAuthorizationData = new { authorizationData = new { roles = new[] { "Member" } } } })));
+
+        await json(await root.PostAsJsonAsync("api/claim-access", new { claimCode = created.GetProperty("claimCode").GetString() }));
+        var rootId = Melsano.Spa.Engine.EngineConstants.RootAgentId;
+        var permissions = await json(await root.SendAsync(inSubscription(HttpMethod.Get, $"api/users/{rootId}/permissions", subId)));
+        Assert.Equal("Member", permissions.GetProperty("roles").EnumerateArray().Single().GetString());
+        Assert.False((await root.PostAsJsonAsync("api/claim-access", new { claimCode = created.GetProperty("claimCode").GetString() })).IsSuccessStatusCode);
+    }
+
+    [Fact]
     public async Task ApiClients_ApplicationWithApiKey_CallsTheApi_WrongPasswordRefused()
     {
         var (root, subId) = await newSubscriptionAsync();
