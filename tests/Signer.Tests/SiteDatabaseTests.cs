@@ -16,10 +16,12 @@ public class SiteDatabaseTests
         => new(new DbContextOptionsBuilder<PostgresDbContext>().UseNpgsql($"{PgServer};Database={database}").Options);
 
     [Fact]
-    public void SchemaIsCreatedOnPostgres()
+    public void PostgresMigrationCreatesTheSchema()
     {
         using var db = NewContext("signer_schema");
         db.Database.EnsureDeleted();
-        Assert.True(db.Database.EnsureCreated());
+        db.Database.Migrate();
+        Assert.Empty(db.Database.GetPendingMigrations());
+        Assert.Equal(0, db.Documents.Count());
     }
 }
