@@ -179,4 +179,18 @@ public class JobTests
         var config = await json(await site.Client.GetAsync("api/configuration"));
         Assert.False(config.GetProperty("oidc").GetProperty("enabled").GetBoolean());
     }
+
+    [Fact]
+    public async Task Operations_Servers_AndHangfireDashboardByTicket()
+    {
+        var root = await site.RootClientAsync();
+        var servers = await json(await root.GetAsync("api/servers"));
+        Assert.NotEmpty(servers.EnumerateArray());
+
+        Assert.NotEqual(HttpStatusCode.OK, (await site.Client.GetAsync("hangfire")).StatusCode);
+        var ticket = await json(await root.GetAsync("api/admin/hangfire-ticket"));
+        var dashboard = new HttpRequestMessage(HttpMethod.Get, "hangfire");
+        dashboard.Headers.Add("Cookie", "hangfire_ticket=" + Uri.EscapeDataString(ticket.GetString()!));
+        Assert.Equal(HttpStatusCode.OK, (await site.Client.SendAsync(dashboard)).StatusCode);
+    }
 }
