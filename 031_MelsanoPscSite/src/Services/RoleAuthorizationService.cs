@@ -6,12 +6,37 @@ using Melsano.Spa.Engine.Services;
 namespace Melsano.Psc.Site.Services;
 
 /// <summary>
-/// Works out what a member may do in a subscription. Written from its callers: the site's own table of
-/// permissions per role is not known, so no role-to-permission mapping is added here and the engine's
-/// rule applies (a role grants nothing until a site maps it).
+/// Works out what a member may do in a subscription. The table below is written from the callers
+/// (all check on the root subscription: ManageUsers for the accounts admin, AdminRead for the PSC
+/// applications admin, ApplicationReport and SubscriptionReport for the certificate reports) and from
+/// the role names: a root Owner may do everything, a Contributor everything but manage users, a
+/// Reader only read and report; in a subscription, Admin manages its users, Manager writes, Monitor reads.
 /// </summary>
 public class RoleAuthorizationService(SubscriptionMapper subMapper) : EngineRoleAuthorizationService<
 	SubscriptionMapper, Entities.Subscription, Agent, Application, SubscriptionAccess, ApplicationKey,
 	AuthorizationData, RootAuthorizationData, SubscriptionAccessModel, EntityTypes, Roles, RootRoles, Permissions>(subMapper)
 {
+	protected override IEnumerable<Permissions> GetSubscriptionPermissionsFromRoles(IEnumerable<Roles> subRoles, IEnumerable<RootRoles> rootRoles,
+		Spa.Engine.SubscriptionSpecifier sub)
+	{
+		return subRoles.SelectMany(getPermissionsForRole)
+			.Concat(rootRoles.SelectMany(getPermissionsForRootRole))
+			.Distinct();
+	}
+
+	private static IEnumerable<Permissions> getPermissionsForRole(Roles role) => role switch
+	{
+		Roles.Admin => [Permissions.Read, Permissions.Write, Permissions.ManageUsers],
+		Roles.Manager => [Permissions.Read, Permissions.Write],
+		Roles.Monitor => [Permissions.Read],
+		_ => [],
+	};
+
+	private static IEnumerable<Permissions> getPermissionsForRootRole(RootRoles role) => role switch
+	{
+		RootRoles.Owner => Enum.GetValues<Permissions>(),
+		RootRoles.Contributor => [Permissions.Read, Permissions.Write, Permissions.AdminRead, Permissions.ApplicationReport, Permissions.SubscriptionReport],
+		RootRoles.Reader => [Permissions.Read, Permissions.AdminRead, Permissions.ApplicationReport, Permissions.SubscriptionReport],
+		_ => [],
+	};
 }
