@@ -234,6 +234,11 @@ public enum LogLevels {
     Info = 1,
     Warning = 2,
     Error = 3,
+    // Names other versions of the SDK give the four levels, in the same order.
+    TraceVerb = Trace,
+    TraceErr = Info,
+    LogWarn = Warning,
+    LogErr = Error,
 }
 
 /// <summary>
