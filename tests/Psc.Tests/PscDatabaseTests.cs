@@ -13,6 +13,8 @@ using Grant.Id.Api;
 using Grant.Id.Client;
 using Melsano.Amplia.Client.CertificateManagement;
 using Melsano.Psc.Api.Devices;
+using Melsano.Psc.Api.Signatures;
+using Microsoft.Extensions.Options;
 using Melsano.Psc.Site.Business.Repositories;
 using Microsoft.Extensions.Logging.Abstractions;
 using OtpNet;
@@ -96,12 +98,7 @@ public sealed class PscDatabaseTests : IAsyncLifetime
         using (var scope = sp.CreateScope())
         {
             var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
-            var certificate = new Certificate
-            {
-                Id = Guid.NewGuid(), ManagedCertificateId = Guid.NewGuid(), SubjectName = "Maria", SubjectIdentifier = "12345678909",
-                CertificateType = "A1", CertificateAuthority = "CA", Thumbprint = "T", SerialNumber = "1", OrderNumber = "ORD-1",
-                ValidityStartDate = DateTimeOffset.UtcNow.AddDays(-1), ValidityEndDate = DateTimeOffset.UtcNow.AddYears(1),
-            };
+            var certificate = newCertificate();
             db.Certificates.Add(certificate);
             CertificateNotification notification(CertificateNotificationStatus status, int days) => new()
             {
@@ -167,6 +164,61 @@ public sealed class PscDatabaseTests : IAsyncLifetime
         {
             var device = await scope.ServiceProvider.GetRequiredService<AppDbContext>().Devices.SingleAsync();
             Assert.Equal(("access-2", "refresh-2", "15"), (device.AccessTokenKey, device.RefreshTokenKey, device.PlatformVersion));
+        }
+    }
+
+    private static Certificate newCertificate() => new()
+    {
+        Id = Guid.NewGuid(), ManagedCertificateId = Guid.NewGuid(), SubjectName = "Maria", SubjectIdentifier = "12345678909",
+        CertificateType = "A1", CertificateAuthority = "CA", Thumbprint = "T", SerialNumber = "1", OrderNumber = "ORD-1",
+        ValidityStartDate = DateTimeOffset.UtcNow.AddDays(-1), ValidityEndDate = DateTimeOffset.UtcNow.AddYears(1),
+    };
+
+    [Fact]
+    public async Task PendingSignatureIsSignedOnlyByAPairedUserWhileItIsOpen()
+    {
+        var maria = new User { Id = Guid.NewGuid(), Name = "Maria", Subject = "sub-maria", EmailAddress = "maria@example.com" };
+        var joao = new User { Id = Guid.NewGuid(), Name = "Joao", Subject = "sub-joao", EmailAddress = "joao@example.com" };
+        var certificate = newCertificate();
+        var hash = System.Security.Cryptography.SHA256.HashData("document"u8);
+        CertificateNotification notification(int days) => new()
+        {
+            Id = Guid.NewGuid(), Certificate = certificate, Name = "Contract", Details = "d", Status = CertificateNotificationStatus.Sent,
+            ActionId = Guid.NewGuid(), ActionType = CertificateNotificationActionTypes.PendingSignature, ExpirationDate = DateTimeOffset.UtcNow.AddDays(days),
+        };
+        var open = new PendingSignature { Id = Guid.NewGuid(), CertificateNotification = notification(1), HashToBeSigned = hash };
+        var lapsed = new PendingSignature { Id = Guid.NewGuid(), CertificateNotification = notification(-1), HashToBeSigned = hash };
+        using (var scope = sp.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            db.AddRange(maria, joao, certificate, open, lapsed);
+            db.PairedUsers.Add(new PairedUser { Id = Guid.NewGuid(), User = maria, Certificate = certificate, DatePaired = DateTimeOffset.UtcNow });
+            await db.SaveChangesAsync();
+        }
+
+        using (var scope = sp.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var exception = scope.ServiceProvider.GetRequiredService<ExceptionBuilder>();
+            var users = new UserService(NullLogger<UserService>.Instance, exception, null!, null!, null!, new UserRepository(db, exception, null!), null!,
+                Options.Create(new AppGeneralConfig()), Options.Create(new Melsano.Spa.Engine.Configuration.OidcConfig()));
+            var service = new PendingSignatureService(db, exception, NullLogger<PendingSignatureService>.Instance, null!, users,
+                new PendingSignatureRepository(db, exception), scope.ServiceProvider.GetRequiredService<CertificateNotificationService>(),
+                null!, null!, Options.Create(new PendingSignaturesConfig()), null!);
+            var claims = new SignatureAuthorizationClaims(certificate.Id, "amplia-session", Scopes.SingleSignature);
+
+            var pending = await service.GetPairedPendingSignatureAsync(open.Id, db.Users.Single(u => u.Id == maria.Id));
+            var toSign = await service.CreateToSignHashDataAsync(pending, claims);
+            Assert.Equal(SignatureFormats.CMS, toSign.SignatureFormat);
+            Assert.Equal(hash, toSign.Hash);
+            Assert.True(claims.CanSign && claims.EnsureSingleSignature);
+
+            var notPaired = await Assert.ThrowsAsync<ApiException>(() => service.GetPairedPendingSignatureAsync(open.Id, db.Users.Single(u => u.Id == joao.Id)));
+            Assert.Equal(ErrorCodes.CERTIFICATE_NOT_ASSOCIATED_WITH_USER, notPaired.ErrorCode);
+
+            var late = await service.GetPairedPendingSignatureAsync(lapsed.Id, db.Users.Single(u => u.Id == maria.Id));
+            var expired = await Assert.ThrowsAsync<ApiException>(() => service.CreateToSignHashDataAsync(late, claims));
+            Assert.Equal(ErrorCodes.NotificationExpiredWithoutAction, expired.ErrorCode);
         }
     }
 }
