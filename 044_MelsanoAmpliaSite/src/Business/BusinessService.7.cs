@@ -68,7 +68,6 @@ namespace Melsano.Amplia.Site.Business {
 	{
 		#region Orders
 
-#if GRANT_ID_USER_ORDER // BusinessService.4.cs builds CreateUserOrderAsync (parent integration); this version looks the user up in Grant ID
 		public async Task<Order> CreateUserOrderAsync(CreateUserOrderRequest request) {
 			EnsureNormalSubscriptionSpecified();
 
@@ -223,7 +222,6 @@ namespace Melsano.Amplia.Site.Business {
 
 			return order;
 		}
-#endif
 
 		/// <summary>
 		/// Issues a software certificate and private key.

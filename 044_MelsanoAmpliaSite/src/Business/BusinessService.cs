@@ -350,7 +350,7 @@ public partial class BusinessService : EngineBusinessService<EntitiesRepository,
     }
 
     public async Task<(Certificate, PkiCertificate)> IssueCertificateAsync(
-        Order order, string? csr, KeyMedia? keyMedia, Guid? keyId,
+        Order order, string? csr, KeyMedia? keyMedia, Guid? keyId = null,
         DocumentSignatureSession? agreementSignatureSession = null, byte[]? agreementSignature = null)
     {
         // The session and the signature must be given together or not at all; later steps read one
