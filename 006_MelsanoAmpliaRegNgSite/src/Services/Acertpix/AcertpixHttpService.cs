@@ -1,4 +1,5 @@
 using Melsano.AmpliaRegNg.Site.Configuration;
+using Melsano.AmpliaRegNg.Site.Services.Acertpix.Models;
 using Melsano.Spa.Engine.Configuration;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
