@@ -41,7 +41,7 @@ public class CsrAndCrlTests
     private static byte[] makeCrl(bool withNextUpdate)
     {
         var keys = GeneratorUtilities.GetKeyPairGenerator("RSA");
-        keys.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(new SecureRandom(), 2048));
+        keys.Init(new Org.BouncyCastle.Crypto.KeyGenerationParameters(new Org.BouncyCastle.Security.SecureRandom(), 2048));
         var pair = keys.GenerateKeyPair();
         var gen = new X509V2CrlGenerator();
         gen.SetIssuerDN(new X509Name("CN=Pki Tests CA"));
