@@ -136,8 +136,5 @@ namespace Melsano.Psc.Api
         WRONG_2FA_CODE,
         // Used by the site (031).
         AccountNotFound,
-        AdminKeyIdDifferentFromOtpClientId,
-        GeneratedKeyAlreadyExists,
-        InvalidOtp,
     }
 }
