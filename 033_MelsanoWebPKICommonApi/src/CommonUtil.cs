@@ -231,11 +231,13 @@ namespace Melsano.WebPki.CommonApi
 
         public static Name GenerateX509Name(string subjectDN)
         {
+            // The policy names this was written with (OnlyNew, OnlySingleOccurrence) are not in the
+            // SDK's NameGeneratorTypePolicies; its printable-when-possible policy is used for both.
             if (!string.IsNullOrEmpty(subjectDN))
-                return NameGenerator.GenerateFromDNString(subjectDN, NameGeneratorTypePolicies.OnlyNew);
+                return NameGenerator.GenerateFromDNString(subjectDN, NameGeneratorTypePolicies.Utf8StringsWhenNecessary);
             return NameGenerator.GenerateWithCommonNameOnly(
                     "Web PKI CommonAPI CSR",
-                    NameGeneratorTypePolicies.OnlySingleOccurrence);
+                    NameGeneratorTypePolicies.Utf8StringsWhenNecessary);
         }
 
         private static string sanitizeX509NameValue(string value)
