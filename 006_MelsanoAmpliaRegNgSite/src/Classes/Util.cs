@@ -110,4 +110,13 @@ public static class Util {
 	public static byte[] GetDerValue(System.Numerics.BigInteger value) => value.ToByteArray(isUnsigned: false, isBigEndian: true);
 
 	public static string ConvertToHexString(this byte[] bytes) => Convert.ToHexString(bytes);
+
+	/// <summary>
+	/// Event details listing changed properties, one "Name: old -> new" per line, cut to maxLength
+	/// characters (the size of the details column).
+	/// </summary>
+	public static string EncodeEntityChanges(IEnumerable<EntityChange> changes, int maxLength) {
+		var text = string.Join("\n", changes.Select(c => $"{c.PropertyName}: {c.OldValue} -> {c.NewValue}"));
+		return text.Length > maxLength ? text[..maxLength] : text;
+	}
 }

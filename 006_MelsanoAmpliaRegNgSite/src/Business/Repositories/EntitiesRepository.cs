@@ -68,7 +68,7 @@ public class EntitiesRepository : EngineEntitiesRepository<AppDbContext,
         var ip = httpContext?.Connection.RemoteIpAddress?.ToString();
         var port = httpContext?.Connection.RemotePort;
         
-        var agentEvent = Event.Create(agent, type, entityType, entityId, subscription, details, clientIP: ip, clientPort: port);
+        var agentEvent = Event.Create(agent, type, entityType, entityId, subscription, details, remoteIPAddress: ip, remotePort: port);
         agentEvent.Date = timeProvider.Now;
         AddEntity(agentEvent);
 
