@@ -17,6 +17,7 @@ using Melsano.Psc.Api.Signatures;
 using Microsoft.Extensions.Options;
 using Melsano.Psc.Site.Business.Repositories;
 using Microsoft.Extensions.Logging.Abstractions;
+using Microsoft.Extensions.Logging;
 using OtpNet;
 
 namespace Psc.Tests;
@@ -219,6 +220,49 @@ public sealed class PscDatabaseTests : IAsyncLifetime
             var late = await service.GetPairedPendingSignatureAsync(lapsed.Id, db.Users.Single(u => u.Id == maria.Id));
             var expired = await Assert.ThrowsAsync<ApiException>(() => service.CreateToSignHashDataAsync(late, claims));
             Assert.Equal(ErrorCodes.NotificationExpiredWithoutAction, expired.ErrorCode);
+        }
+    }
+
+    [Fact]
+    public async Task PushJobWithFirebaseOffFailsForHangfireToRetryAndLeavesTheNotificationUnsent()
+    {
+        var maria = new User { Id = Guid.NewGuid(), Name = "Maria", Subject = "sub-maria", EmailAddress = "maria@example.com" };
+        var device = new Device { Id = Guid.NewGuid(), User = maria, Platform = "android", PlatformDeviceId = "dev-1", Name = "Phone", FriendlyName = "Phone", CloudMessagingToken = "fcm-token" };
+        Notification push(DateTimeOffset? sent) => new()
+        {
+            Id = Guid.NewGuid(), Type = NotificationTypes.Push, RecipientType = RecipientTypes.Push, Recipient = device.Id.ToString(), User = maria,
+            Subject = "{\"Default\":\"Sign\"}", Content = "{\"Default\":\"A document waits\"}", SendDate = sent,
+        };
+        var unsent = push(null);
+        var sent = push(DateTimeOffset.UtcNow.AddMinutes(-1));
+        using (var scope = sp.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            db.AddRange(maria, device, unsent, sent);
+            await db.SaveChangesAsync();
+        }
+
+        SendPushNotificationJob job(IServiceScope scope)
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var exception = scope.ServiceProvider.GetRequiredService<ExceptionBuilder>();
+            var notifications = new NotificationRepository(db, exception, null!, null!, null!);
+            var cloudMessaging = new CloudMessagingService(exception, NullLogger<CloudMessagingService>.Instance, Options.Create(new FirebaseConfig()), null!);
+            var service = new NotificationService(db, notifications, cloudMessaging, new DeviceRepository(db, exception), null!, null!, NullLogger<NotificationService>.Instance, null!);
+            return new SendPushNotificationJob(scope.ServiceProvider.GetRequiredService<ILoggerFactory>(), new ExecutionLocator(),
+                NullLogger<SendPushNotificationJob>.Instance, exception, service, notifications);
+        }
+
+        using (var scope = sp.CreateScope())
+        {
+            var ex = await Assert.ThrowsAsync<InvalidOperationException>(() => job(scope).RunAsync(unsent.Id, null!));
+            Assert.Contains("not enabled", ex.Message);
+            // An already sent push is skipped before Firebase is asked.
+            await job(scope).RunAsync(sent.Id, null!);
+        }
+        using (var scope = sp.CreateScope())
+        {
+            Assert.Null((await scope.ServiceProvider.GetRequiredService<AppDbContext>().Notifications.SingleAsync(n => n.Id == unsent.Id)).SendDate);
         }
     }
 }
