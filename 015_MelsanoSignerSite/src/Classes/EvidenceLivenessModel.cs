@@ -1,5 +1,3 @@
-using Melsano.Commons.Base;
-using Melsano.Commons.Utils;
 using Melsano.FaceTec.Api.Liveness;
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Signature;

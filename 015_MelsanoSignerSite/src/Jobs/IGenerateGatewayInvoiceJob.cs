@@ -1,5 +1,4 @@
 using Hangfire;
-using Melsano.Signer.Site.Jobs.Filters;
 
 namespace Melsano.Signer.Site.Jobs;
 

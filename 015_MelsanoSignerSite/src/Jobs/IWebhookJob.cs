@@ -1,6 +1,5 @@
 using Hangfire;
 using Melsano.Signer.Api.Webhooks;
-using Melsano.Signer.Site.Jobs.Filters;
 
 namespace Melsano.Signer.Site.Jobs;
 

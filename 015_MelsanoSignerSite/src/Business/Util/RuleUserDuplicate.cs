@@ -1,5 +1,3 @@
-using Melsano.Signer.Site.Data;
-using Melsano.Signer.Site.Data.Entity;
 
 namespace Melsano.Signer.Site.Business.Util;
 
