@@ -6,6 +6,7 @@ using Melsano.Amplia.Site.Classes;
 using Melsano.Pki;
 using Melsano.Pki.Issuer;
 using Microsoft.Extensions.Logging;
+using NameModel = Melsano.Pki.Issuer.NameModel;
 
 namespace Melsano.Amplia.Site.CertificateFormatting;
 

@@ -9,6 +9,7 @@ using Melsano.Pki.Certificates.Attributes;
 using Melsano.Pki.Issuer;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.X509;
+using NameModel = Melsano.Pki.Issuer.NameModel;
 
 namespace Melsano.Amplia.Site.CertificateFormatting
 {

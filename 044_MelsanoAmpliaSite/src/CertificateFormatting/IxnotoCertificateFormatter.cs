@@ -1,3 +1,4 @@
+using NameModel = Melsano.Pki.Issuer.NameModel;
 namespace Melsano.Amplia.Site.CertificateFormatting;
 
 using Melsano.Amplia.Api;

@@ -7,6 +7,7 @@ using Microsoft.Extensions.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using NameModel = Melsano.Pki.Issuer.NameModel;
 
 namespace Melsano.Amplia.Site.CertificateFormatting;
 

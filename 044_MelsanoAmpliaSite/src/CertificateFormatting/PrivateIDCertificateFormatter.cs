@@ -16,6 +16,7 @@ using System.Text;
 using System.Text.RegularExpressions;
 
 using GeneralName = Org.BouncyCastle.Asn1.X509.GeneralName;
+using NameModel = Melsano.Pki.Issuer.NameModel;
 namespace Melsano.Amplia.Site.CertificateFormatting;
 
 /// <summary>

@@ -126,7 +126,7 @@ namespace Melsano.Amplia.Site.Classes
 			return sum % 11 == 0 || (digits[^1] == 0 && (sum + 10) % 11 == 0);
 		}
 
-		public static List<TEnum> ParseEnumList<TEnum>(string list) where TEnum : struct
+		public static List<TEnum> ParseEnumList<TEnum>(this string list) where TEnum : struct
 			=> (list ?? throw new ArgumentNullException(nameof(list))).Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries)
 				.Select(f => Enum.Parse<TEnum>(f, ignoreCase: true)).ToList();
 

@@ -23,7 +23,7 @@ using Microsoft.Extensions.Options;
 using OtpNet;
 using RT.Comb;
 using Melsano.Abstractions;
-using Org.BouncyCastle.Security;
+using NameModel = Melsano.Pki.Issuer.NameModel;
 
 namespace Melsano.Amplia.Site.Services;
 

@@ -12,6 +12,7 @@ using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.X509;
 using Org.BouncyCastle.X509.Extension;
 using System;
+using X509Extensions = Org.BouncyCastle.Asn1.X509.X509Extensions;
 
 namespace Melsano.Amplia.Site.Services;
 

@@ -31,6 +31,7 @@ using System.Text;
 using System.Threading.Tasks;
 using static Melsano.Amplia.Site.KeyStores.IKeyStoreCsp;
 using Melsano.Abstractions;
+using Certificate = Melsano.Amplia.Site.Entities.Certificate;
 
 namespace Melsano.Amplia.Site.Services;
 

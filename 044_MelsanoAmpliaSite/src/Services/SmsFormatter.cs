@@ -3,6 +3,7 @@ using Melsano.Amplia.Site.Configuration;
 using Melsano.Spa.Engine.Configuration;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Options;
+using Melsano.Spa.Engine;
 
 namespace Melsano.Amplia.Site.Services
 {

@@ -8,7 +8,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
 using OtpNet;
-using Org.BouncyCastle.Security;
 using System;
 using System.Net.Http;
 using System.Security.Cryptography;

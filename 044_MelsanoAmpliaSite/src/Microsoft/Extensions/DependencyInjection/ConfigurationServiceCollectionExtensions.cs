@@ -5,6 +5,7 @@ using Melsano.Commons.SecurityHeaders.Configuration;
 using Melsano.Spa.Engine.Configuration;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Options;
+using Melsano.Amplia.Site.Utils;
 
 namespace Microsoft.Extensions.DependencyInjection;
 

@@ -12,6 +12,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using NameModel = Melsano.Pki.Issuer.NameModel;
 
 namespace Melsano.Amplia.Site.Services.CertificateIssuing.CaldaVio
 {

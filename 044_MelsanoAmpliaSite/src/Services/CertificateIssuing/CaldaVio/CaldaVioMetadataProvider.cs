@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Melsano.Spa.Engine;
 
 namespace Melsano.Amplia.Site.Services.CertificateIssuing.CaldaVio
 {
