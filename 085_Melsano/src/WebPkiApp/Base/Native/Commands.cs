@@ -1,8 +1,6 @@
-using Melsano.Cloud.Client;
 using Melsano.Pki;
 using Melsano.WebPki.CommonApi;
 using Melsano.WebPki.MobileSdk.Models;
-using Melsano.Xam.Clients;
 using Melsano.Xam.XLogger;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -13,11 +11,13 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Threading.Tasks;
-using Xamarin.Auth;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Melsano.WebPkiApp.Base.Clients;
 using Melsano.CrossPki;
+using ErrorCodes = Melsano.WebPki.CommonApi.ErrorCodes;
+using ImportCertificateRequest = Melsano.WebPki.MobileSdk.Models.ImportCertificateRequest;
+using ValidationException = Melsano.WebPki.MobileSdk.Models.ValidationException;
 
 namespace Melsano.WebPkiApp.Base.Native {
     public class Commands : CommandsBase {
@@ -151,7 +151,7 @@ namespace Melsano.WebPkiApp.Base.Native {
             if (string.IsNullOrEmpty(request.DigestAlgorithm))
                 throw new WebPkiException("The DigestAlgorithm field cannot be empty", ErrorCodes.SdkBadArgument);
 
-            DigestAlgorithm digestAlgorithm = request.DigestAlgorithm.ResolveDigestAlgorithm();
+            DigestAlgorithm digestAlgorithm = CommonUtil.ResolveDigestAlgorithm(request.DigestAlgorithm);
 
             var mobileCert = LocateCertificate(request.CertificateThumbprint);
             checkDomainsWhitelist();
@@ -175,7 +175,7 @@ namespace Melsano.WebPkiApp.Base.Native {
             if (string.IsNullOrEmpty(request.DigestAlgorithm))
                 throw new WebPkiException("The DigestAlgorithm field cannot be empty", ErrorCodes.SdkBadArgument);
 
-            DigestAlgorithm digestAlgorithm = request.DigestAlgorithm.ResolveDigestAlgorithm();
+            DigestAlgorithm digestAlgorithm = CommonUtil.ResolveDigestAlgorithm(request.DigestAlgorithm);
 
             var mobileCert = LocateCertificate(request.CertificateThumbprint);
             checkDomainsWhitelist();
@@ -199,7 +199,7 @@ namespace Melsano.WebPkiApp.Base.Native {
             if (string.IsNullOrEmpty(request.DigestAlgorithm))
                 throw new WebPkiException("The DigestAlgorithm field cannot be empty", ErrorCodes.SdkBadArgument);
 
-            DigestAlgorithm digestAlgorithm = request.DigestAlgorithm.ResolveDigestAlgorithm();
+            DigestAlgorithm digestAlgorithm = CommonUtil.ResolveDigestAlgorithm(request.DigestAlgorithm);
 
             var mobileCert = LocateCertificate(request.CertificateThumbprint);
             checkDomainsWhitelist();
@@ -225,7 +225,7 @@ namespace Melsano.WebPkiApp.Base.Native {
             if (string.IsNullOrEmpty(request.DigestAlgorithm))
                 throw new WebPkiException("The DigestAlgorithm field cannot be empty", ErrorCodes.SdkBadArgument);
 
-            DigestAlgorithm digestAlgorithm = request.DigestAlgorithm.ResolveDigestAlgorithm();
+            DigestAlgorithm digestAlgorithm = CommonUtil.ResolveDigestAlgorithm(request.DigestAlgorithm);
 
             checkDomainsWhitelist();
 
@@ -239,7 +239,7 @@ namespace Melsano.WebPkiApp.Base.Native {
             if (request.Hash == null || request.Hash.Length == 0)
                 throw new WebPkiException("The Hash field cannot be empty", ErrorCodes.SdkBadArgument);
 
-            DigestAlgorithm digestAlgorithm = request.DigestAlgorithm.ResolveDigestAlgorithm();
+            DigestAlgorithm digestAlgorithm = CommonUtil.ResolveDigestAlgorithm(request.DigestAlgorithm);
 
             checkDomainsWhitelist();
 
