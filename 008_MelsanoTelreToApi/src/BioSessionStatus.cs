@@ -22,5 +22,9 @@ namespace Melsano.TelreTo.Api
         /// The operation was not completed in BioSettings.SessionTimeoutMinutes, after which the code will expire.
         /// </summary>
         Expired,
-    }
+        // Names the site's services use for the states above.
+        Created = Pending,
+        InProgress = Started,
+        Succeeded = Success,
+	}
 }

@@ -59,6 +59,8 @@ namespace Melsano.TelreTo.Api
         /// 25-character long, 32-symbol alphabet identifier (e.g. 4FPAVJBVMBTVQE6LC6Y6X3SDP, in the future, this will be the default key type.
         /// </summary>
         [CodeAttribute("AC25")]
-        AlphaCode25
-    }
+        AlphaCode25,
+        [CodeAttribute("UNENC")]
+        Unencrypted
+	}
 }

@@ -50,6 +50,9 @@ namespace Melsano.TelreTo.Api
         BioIdentificationDocument,
         
         [CodeAttribute("BEB")]
-        BioEnrollmentBatch
-    }
+        BioEnrollmentBatch,
+		// The name the site's batch service uses for BioEnrollmentBatch.
+		[CodeAttribute("BEB")]
+		EnrollmentBatch = BioEnrollmentBatch
+	}
 }

@@ -120,5 +120,52 @@ namespace Melsano.TelreTo.Api
 
 		[Code("BIO_SG_U")]
 		BioSessionGeolocationSettingsUpdated = 34,
+		// Names the site's services use for the events above (another generation of the names): same values and codes.
+		[Code("SCX_C")]
+		SecurityContextCreate = SecurityContextCreated,
+		[Code("SCX_U")]
+		SecurityContextUpdate = SecurityContextUpdated,
+		[Code("SCX_D")]
+		SecurityContextDelete = SecurityContextDeleted,
+		[Code("SGS_C")]
+		SignatureSessionCreate = SignatureSessionCreated,
+		[Code("SCA_D")]
+		SubCARemoved = SubCADeleted,
+		[Code("APP_UDDM")]
+		ApplicationDefaultDocumentMetadataUpdate = UpdatedApplicationDefaultDocumentMetadata,
+		[Code("AFP_U")]
+		SubscriptionAcceptablePatternsChange = AcceptableFileNamePatternsUpdated,
+		[Code("BIO_SG_U")]
+		SubscriptionBioSessionGeolocationSettingsChange = BioSessionGeolocationSettingsUpdated,
+		[Code("BIO_SP_U")]
+		SubscriptionBioSessionPageSettingsChange = BioSessionPageSettingsUpdated,
+		[Code("BIO_ST_U")]
+		SubscriptionBioSettingsChange = BioSettingsUpdated,
+		[Code("DTS_U")]
+		SubscriptionDateTimeSettingsChange = DateTimeSettingsUpdated,
+		[Code("FVL_ST_U")]
+		SubscriptionFileValidationSettingsChange = FileValidationSettingsUpdated,
+		[Code("PDF_ST_U")]
+		SubscriptionPdfSettingsChange = PdfSettingsUpdated,
+		[Code("GEN_ST_U")]
+		SubscriptionSettingsChange = GeneralSettingsUpdated,
+		[Code("THM_ST_U")]
+		SubscriptionThemeSettingsChange = ThemeSettingsUpdated,
+		[Code("WBK_ST_U")]
+		SubscriptionWebhookSettingsChange = WebhookSettingsUpdated,
+		[Code("BIO_EB_C")]
+		BatchCreated = BioEnrollmentBatchCreated,
+
+		// Enrollment batch state changes (the site's BioEnrollmentBatchService).
+		[Code("BIO_EB_A")]
+		BatchAborted = 35,
+		[Code("BIO_EB_P")]
+		BatchPaused = 36,
+		[Code("BIO_EB_R")]
+		BatchResumed = 37,
+		[Code("BIO_EB_S")]
+		BatchSuspended = 38,
+		[Code("BIO_EB_S")]
+		BioEnrollmentBatchSuspended = BatchSuspended,
 	}
 }

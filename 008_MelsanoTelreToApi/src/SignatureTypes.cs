@@ -14,6 +14,12 @@ namespace Melsano.TelreTo.Api
 		Cms = 2,
 
 		[Code("X")]
-		Xml = 3
+		Xml = 3,
+		// Names the site uses for the same types.
+		[Code("P")]
+		Pades = Pdf,
+
+		[Code("C")]
+		Cades = Cms
 	}
 }

@@ -103,3 +103,32 @@ public class FaceTecMatchLevelTests
         Assert.Throws<InvalidOperationException>(() => FaceTecMatchLevelConverter.ToFalseAcceptanceRate(-1));
     }
 }
+
+// Bio session connections: a device's geolocation is kept only as plain decimals within range; an
+// optional accuracy out of range is dropped, a required coordinate refuses the capture.
+public class GeolocationCaptureTests
+{
+    private static Melsano.TelreTo.Site.ClientAppApi.Geolocation.GeolocationCaptureRequest capture(string lat, string lon, string acc = null)
+        => new() { Latitude = lat, Longitude = lon, Accuracy = acc };
+
+    [Fact]
+    public void Capture_keeps_the_given_text_and_cuts_extra_decimals()
+    {
+        var data = GeolocationCaptureValidator.ValidateAndNormalize(capture("-23.5505199", "-46.63330940000000000001", "99999999"));
+
+        Assert.Equal("-23.5505199", data.Latitude);
+        Assert.Equal("-46.633309400000000", data.Longitude);
+        Assert.Null(data.Accuracy);
+    }
+
+    [Theory]
+    [InlineData("91", "0")]
+    [InlineData("1e2", "0")]
+    [InlineData("", "0")]
+    [InlineData("0", "-180.5")]
+    public void Bad_coordinates_are_refused(string lat, string lon)
+    {
+        var ex = Assert.Throws<Melsano.TelreTo.Site.Classes.ApiException>(() => GeolocationCaptureValidator.ValidateAndNormalize(capture(lat, lon)));
+        Assert.Equal(ErrorCodesV2.InvalidValueForAttribute, ex.ErrorCode);
+    }
+}

@@ -67,7 +67,7 @@ namespace Melsano.TelreTo.Site.Classes {
             }
 
             if (IgnoreRevocationStatusUnknown) {
-                policy.SetFailureLevel(ValidationItemTypes.Revocation, ValidationFailureLevels.Warning);
+                policy.SetFailureLevel(ValidationItemTypes.CertificateRevocationStatusUnknown, ValidationFailureLevels.Warning);
             }
             if (IgnoreRequiredAttributesMissing) {
                 policy.SetFailureLevel(ValidationItemTypes.RequiredAttributeAbsent, ValidationFailureLevels.Warning);
@@ -150,7 +150,7 @@ namespace Melsano.TelreTo.Site.Classes {
             }
 
             if (IgnoreRevocationStatusUnknown) {
-                policy.SetFailureLevel(ValidationItemTypes.Revocation, ValidationFailureLevels.Warning);
+                policy.SetFailureLevel(ValidationItemTypes.CertificateRevocationStatusUnknown, ValidationFailureLevels.Warning);
             }
             if (IgnoreRequiredAttributesMissing) {
                 policy.SetFailureLevel(ValidationItemTypes.RequiredAttributeAbsent, ValidationFailureLevels.Warning);
@@ -237,7 +237,7 @@ namespace Melsano.TelreTo.Site.Classes {
             }
 
             if (IgnoreRevocationStatusUnknown) {
-                policy.SetFailureLevel(ValidationItemTypes.Revocation, ValidationFailureLevels.Warning);
+                policy.SetFailureLevel(ValidationItemTypes.CertificateRevocationStatusUnknown, ValidationFailureLevels.Warning);
             }
             if (IgnoreRequiredAttributesMissing) {
                 policy.SetFailureLevel(ValidationItemTypes.RequiredAttributeAbsent, ValidationFailureLevels.Warning);
@@ -517,7 +517,7 @@ namespace Melsano.TelreTo.Site.Classes {
         /// Offers no certificate store, so this arbitrator contributes no certificates for building
         /// chains.
         /// </summary>
-        public Stores.ICertificateStore GetCertificateStore() => null;
+        public Melsano.Pki.Stores.ICertificateStore GetCertificateStore() => null;
 
         public bool IsRootTrusted(PKCertificate root, System.DateTimeOffset? dateReference, out ValidationResults vr) {
             vr = null;

@@ -224,15 +224,15 @@ namespace Melsano.TelreTo.Site.Entities
 				// here.
 				switch (SignatureType)
 				{
-					case SignatureTypes.PadesSignatureExplicitWithTag:
+					case SignatureTypes.Pades:
 						contentType = "application/pdf";
 						break;
 
-					case SignatureTypes.CadesSignatureWithEmbeddedContent:
+					case SignatureTypes.Cades:
 						contentType = "application/pkcs7-signature";
 						break;
 
-					case SignatureTypes.XmlSignatureEnveloping:
+					case SignatureTypes.Xml:
 						contentType = "application/xml";
 						break;
 
@@ -253,7 +253,7 @@ namespace Melsano.TelreTo.Site.Entities
 				string fileName;
 				switch (SignatureType)
 				{
-					case SignatureTypes.CadesSignatureWithEmbeddedContent:
+					case SignatureTypes.Cades:
 						// A CAdES result is served with ".p7s" appended to the original name, for
 						// example "contract.pdf" becomes "contract.pdf.p7s". Every other type
 						// keeps the original file name.

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 
@@ -21,6 +22,11 @@ public class FaceTecFaceMap
 	[NotMapped]
 	public DateTimeOffset DateCreated { get; set; }
 	public DateTime DateCreatedUtc { get => DateCreated.UtcDateTime; set => DateCreated = new DateTimeOffset(value, TimeSpan.Zero); }
+
+	/// <summary>
+	/// The subjects whose current face map this is (FaceTecSubject.CurrentFaceMap).
+	/// </summary>
+	public List<FaceTecSubject>? CurrentOf { get; set; }
 }
 
 /// <summary>

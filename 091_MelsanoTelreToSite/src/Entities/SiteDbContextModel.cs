@@ -535,7 +535,7 @@ namespace Melsano.TelreTo.Site.Entities
         /// True iff this session has been automatically created because the subject was pre-scanned when calling the
         /// faceTecSubjectInitialize method.
         /// </summary>
-        public bool ImplicitFromFaceTecSession => this.InteractionMethod == TelreTo.Api.BioSessionInteractionMethods.FaceTec;
+        public bool ImplicitFromFaceTecSession => this.InteractionMethod == TelreTo.Api.BioSessionInteractionMethods.FaceTecProxy;
 
         /// <summary>
         /// This value indicates the format and contents of the result data blob.

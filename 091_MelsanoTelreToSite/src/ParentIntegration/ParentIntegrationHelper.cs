@@ -1,4 +1,5 @@
 using Grant.Id.Client;
+using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.Authorization;
 using Melsano.TelreTo.Api.Subscriptions;
 using Melsano.TelreTo.Api.Users;

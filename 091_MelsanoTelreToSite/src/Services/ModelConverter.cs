@@ -815,7 +815,7 @@ public class ModelConverter(
         {
             PkiBrazil = e.HasFlag(StandardTrustedArbitrators.PkiBrazil),
             PkiBrazilExtended = e.HasFlag(StandardTrustedArbitrators.PkiBrazilExtended),
-            GovBR = e.HasFlag(StandardTrustedArbitrators.GovBr),
+            GovBR = e.HasFlag(StandardTrustedArbitrators.GovBR),
             PkiItaly = e.HasFlag(StandardTrustedArbitrators.PkiItaly),
             WindowsServer = e.HasFlag(StandardTrustedArbitrators.WindowsServer),
             MelsanoTest = e.HasFlag(StandardTrustedArbitrators.MelsanoTest),
@@ -844,7 +844,7 @@ public class ModelConverter(
 
         if (m.GovBR)
         {
-            arbitrators |= StandardTrustedArbitrators.GovBr;
+            arbitrators |= StandardTrustedArbitrators.GovBR;
         }
 
         if (m.PkiItaly)

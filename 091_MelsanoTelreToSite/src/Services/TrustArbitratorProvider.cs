@@ -277,8 +277,8 @@ namespace Melsano.TelreTo.Site.Services
             return arbitrator switch
             {
                 StandardTrustedArbitrators.PkiBrazil => TrustArbitrators.PkiBrazil,
-                StandardTrustedArbitrators.ItalianPki => TrustArbitrators.PkiItaly,
-                StandardTrustedArbitrators.Windows => TrustArbitrators.Windows,
+                StandardTrustedArbitrators.PkiItaly => TrustArbitrators.PkiItaly,
+                StandardTrustedArbitrators.WindowsServer => TrustArbitrators.Windows,
                 StandardTrustedArbitrators.MelsanoTest => knownRootCAProvider.MelsanoTestTrustArbitator,
                 StandardTrustedArbitrators.GovBR => TrustArbitrators.GovBR,
                 // Compound: covers both the Govbr AC root and any ICP-Brasil root that serves as GovBR's issuer.

@@ -60,5 +60,5 @@ public static class StringExtensions {
     }
 
     // https://en.wikipedia.org/wiki/Levenshtein_distance
-    private static readonly Lazy<Accord.Math.Distances.Levenshtein> levenshtein = new Lazy<Accord.Math.Distances.Levenshtein>();
+    private static readonly Lazy<F23.StringSimilarity.Levenshtein> levenshtein = new Lazy<F23.StringSimilarity.Levenshtein>();
 }
