@@ -44,6 +44,17 @@ public class PadesTests
     }
 
     [Fact]
+    public void RevisionsOfAPdfWithCrossReferenceStreamsAreRead()
+    {
+        var handler = new ValdezaPdfHandler();
+        handler.SetPdf(Sign(NewPdf(2, fullCompression: true), "Signature1"), false, true);
+
+        var references = handler.GetPdfXReferences().Values.SelectMany(r => r).ToList();
+        Assert.Contains(references, r => r.IsFromStream && r.PdfObject != null);
+        Assert.Equal(2, handler.GetPagesRevisionsDictionary().Count);
+    }
+
+    [Fact]
     public void TamperedSignedPdfFailsVerification()
     {
         var signed = Sign(NewPdf(), "Signature1");
@@ -71,11 +82,15 @@ public class PadesTests
         Assert.Equal("%PDF-1.7  rest", System.Text.Encoding.ASCII.GetString(decoded.GetRangeStream().ToArray()));
     }
 
-    internal static byte[] NewPdf(int pages = 1)
+    internal static byte[] NewPdf(int pages = 1, bool fullCompression = false)
     {
         using var ms = new MemoryStream();
         var doc = new Document();
-        PdfWriter.GetInstance(doc, ms);
+        var writer = PdfWriter.GetInstance(doc, ms);
+        if (fullCompression)
+        {
+            writer.SetFullCompression();
+        }
         doc.Open();
         for (var i = 0; i < pages; i++)
         {

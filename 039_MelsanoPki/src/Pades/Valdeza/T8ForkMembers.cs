@@ -34,6 +34,18 @@ namespace Melsano.Pki.Pades.Valdeza {
 			}
 		}
 
+		/// <summary>
+		/// Reads the object at the tokeniser's position; a stream gets its length from its
+		/// /Length entry, so its bytes can be read.
+		/// </summary>
+		protected new PdfObject ReadPrObject() {
+			var obj = base.ReadPrObject();
+			if (obj is PrStream stream && stream.Length == 0 && stream.GetAsNumber(PdfName.LENGTH) is PdfNumber length) {
+				stream.Length = length.IntValue;
+			}
+			return obj;
+		}
+
 		private void readXReferenceSection(int offset) {
 			Tokens.Seek(offset);
 			Tokens.NextValidToken();
