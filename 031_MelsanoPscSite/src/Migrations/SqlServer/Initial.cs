@@ -14,6 +14,21 @@ namespace Melsano.Psc.Site.Migrations.SqlServer
         protected override void Down(MigrationBuilder migrationBuilder)
         {
             migrationBuilder.DropTable(
+                name: "PendingSignatures");
+
+            migrationBuilder.DropTable(
+                name: "Notifications");
+
+            migrationBuilder.DropTable(
+                name: "Secrets");
+
+            migrationBuilder.DropTable(
+                name: "Servers");
+
+            migrationBuilder.DropTable(
+                name: "CertificateNotifications");
+
+            migrationBuilder.DropTable(
                 name: "ApplicationKeys");
 
             migrationBuilder.DropTable(
