@@ -114,13 +114,22 @@ public class PadesTests
                 SignatureRectangle = new PadesVisualRectangle { Left = 50, Bottom = 50, Width = 200, Height = 60 },
             },
         };
-        var reader = new PdfReader(Sign(NewPdf(), "Signature1", representation));
+        var pdf = NewPdf();
+        var signed = Sign(pdf, "Signature1", representation);
+        var reader = new PdfReader(signed);
 
         Assert.True(reader.AcroFields.VerifySignature("Signature1").Verify());
         var widget = reader.AcroFields.GetFieldItem("Signature1").GetWidget(0);
         var rect = PdfReader.GetNormalizedRectangle(widget.GetAsArray(PdfName.Rect));
         Assert.Equal(new[] { 50f, 50f, 250f, 110f }, new[] { rect.Left, rect.Bottom, rect.Right, rect.Top });
         Assert.NotNull(widget.GetAsDict(PdfName.Ap));
+
+        // the revision reader finds the signature's annotation in the appended revision
+        var handler = new ValdezaPdfHandler();
+        handler.SetPdf(signed, false, true);
+        var annotation = Assert.Single(handler.GetAnnotations(), a => a.IsSignature);
+        Assert.Equal("Signature1", annotation.SignatureFieldname);
+        Assert.True(annotation.Offset >= pdf.Length);
     }
 
     internal static byte[] Sign(byte[] pdf, string fieldName, PadesVisualRepresentation2 representation = null)
