@@ -2,6 +2,7 @@ using Hangfire;
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Site.Business.Repositories;
+using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
@@ -49,6 +50,26 @@ public class SiteDocumentsTests
         Assert.Equal(["old contract"], list(true, null));
         Assert.Equal(["contract", "lease", "refused"], list(false, DocumentFilterStatus.PendingOrRefused));
         Assert.Equal(["contract"], list(false, null, "contr"));
+    }
+
+    [Fact]
+    public void OrganizationContactsSearchByNameDescriptionAndIdentifier()
+    {
+        using var db = migrated("signer_org_contacts");
+        var sub = new Subscription { Name = "Org" };
+        SubscriptionContact contact(string name, string identifier, string description) => new()
+        {
+            Id = Guid.NewGuid(), Name = name, EmailAddress = name.Split(' ')[0].ToLowerInvariant() + "@example.com", Identifier = identifier,
+            Description = description, DescriptionNormalized = description.NormalizeForSearch(), Subscription = sub,
+        };
+        db.AddRange(contact("Maria Souza", "11122233344", "Financeiro São Paulo"), contact("João Lima", "12345678909", "Jurídico"));
+        db.SaveChanges();
+        List<string> search(string term) => db.SubscriptionContacts.WithSearchTerm(term).Select(c => c.Name).ToList();
+
+        Assert.Equal(["Maria Souza"], search("Souza"));
+        Assert.Equal(["Maria Souza"], search("sao paulo"));
+        Assert.Equal(["João Lima"], search("123.456.789"));
+        Assert.Empty(search("123@"));
     }
 
     [Fact]

@@ -68,4 +68,21 @@ public static class StringExtensions
 	/// </summary>
 	public static string Truncate(this string str, int maxLength)
 		=> str == null || str.Length <= maxLength ? str : str.Substring(0, maxLength);
+
+	private static readonly Regex namedPlaceholder = new(@"\{(\w+)\}");
+
+	/// <summary>
+	/// Fills "{Name}" placeholders from the object's properties, e.g. "Invalid e-mail {Email}" with
+	/// new { Email = "a@b" }; placeholders the object lacks stay as they are.
+	/// </summary>
+	public static string NameFormat(this string str, object properties)
+	{
+		if (string.IsNullOrEmpty(str) || properties == null)
+			return str;
+		return namedPlaceholder.Replace(str, m =>
+		{
+			var property = properties.GetType().GetProperty(m.Groups[1].Value);
+			return property == null ? m.Value : Convert.ToString(property.GetValue(properties), CultureInfo.InvariantCulture);
+		});
+	}
 }

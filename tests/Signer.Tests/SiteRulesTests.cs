@@ -1,0 +1,45 @@
+using Melsano.Signer.Api;
+using Melsano.Signer.Site.Configuration;
+using Melsano.Signer.Site.Entities;
+using Melsano.Spa.Engine.Configuration;
+using Microsoft.Extensions.Options;
+using Xunit;
+
+namespace Signer.Tests;
+
+/// <summary>
+/// Rules of the site's entities and settings that the jobs rest on.
+/// </summary>
+public class SiteRulesTests
+{
+    [Fact]
+    public void NotificationStatusFollowsSendDateAndBlock()
+    {
+        var notification = new Notification();
+        Assert.Equal(NotificationStatus.PlannedToSend, notification.Status);
+
+        notification.SendDate = DateTimeOffset.UtcNow;
+        Assert.Equal(NotificationStatus.Sent, notification.Status);
+
+        notification.Status = NotificationStatus.Blocked;
+        Assert.Equal("BLK", notification.StatusCode);
+        Assert.True(notification.ShouldBeBlocked);
+    }
+
+    private static IdentifierScopeConfig configure(IdentifierScopeConfig options)
+    {
+        var general = Options.Create(new AppGeneralConfig { IdentifierType = IdentifierTypes.Cpf });
+        new IdentifierScopeConfigConfigurator(general, Options.Create(new OidcConfig())).Configure(options);
+        return options;
+    }
+
+    [Fact]
+    public void IdentifierScopeTakesTheLegacyTypeAndRefusesInconsistentSettings()
+    {
+        var single = configure(new IdentifierScopeConfig { AllowedIdentifierTypes = "Passport,Cpf" });
+        Assert.Equal(IdentifierTypes.Cpf, single.GetDefaultIdentifierType());
+        Assert.Equal([IdentifierTypes.Cpf], single.GetAllowedIdentifierTypes());
+
+        Assert.Throws<InvalidOperationException>(() => configure(new IdentifierScopeConfig { RequireAtLeastOneIdentifier = true }));
+    }
+}
