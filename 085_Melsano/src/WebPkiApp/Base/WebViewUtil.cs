@@ -12,7 +12,6 @@ using Melsano.WebPkiApp.Base.Models;
 using Xamarin.Forms;
 using Melsano.Xam.Common;
 using Xamarin.Essentials;
-using Globals = Melsano.WebPkiApp.Base.Constants;
 using Melsano.Xam.XLogger;
 using Newtonsoft.Json.Linq;
 using Melsano.WebPkiApp.Base;

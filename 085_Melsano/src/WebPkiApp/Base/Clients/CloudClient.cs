@@ -83,7 +83,7 @@ namespace Melsano.WebPkiApp.Base.Clients {
 			Logger.Debug("Posting response: " + sessionId + " (msgId: " + message.Id + ")");
 			// The content is rebuilt per attempt for the same reason as in
 			// GetRequestAndPostReceipt.
-			await HandleResponse(fnMsg: () => RequestWithAttempts(() => client.PostAsync("api/Sessions/" + sessionId + "/Response", BaseClient.BuildContent(message)), 3, 1500));
+			await HandleResponse(() => RequestWithAttempts(() => client.PostAsync("api/Sessions/" + sessionId + "/Response", BaseClient.BuildContent(message)), 3, 1500));
 		}
 		
 		public async Task<byte[]> GetCertificate(string id) {

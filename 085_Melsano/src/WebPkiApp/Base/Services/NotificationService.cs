@@ -1,7 +1,6 @@
 using Melsano.Cloud.Api.Models;
 using Melsano.WebPkiApp.Base.Clients;
 using Melsano.WebPkiApp.Base.Database;
-using Melsano.WebPkiApp.Base.Helpers;
 using Melsano.Xam.XLogger;
 using Plugin.FirebasePushNotification;
 using System;
