@@ -585,5 +585,18 @@ namespace Melsano.AmpliaRegNg.Api
         UseVideoIdentification_External_OnRa = 214,
         ViewEvents = 215,
         VisualizarSolicitacao = 216,
+        Activity = 217,
+        CreateOrder = 218,
+        EnrollOwnSelfie = 219,
+        PE_Confirmacao = 220,
+        PE_Consulta_Status_Pedidos = 221,
+        PE_Consultar_Pedidos = 222,
+        PE_Consultar_Pedidos_Proprios = 223,
+        PE_Consultar_TodosAlertas = 224,
+        PE_Default = 225,
+        PE_Webhook_Hablitar_Biometria = 226,
+        Pep_SeeMaskedList = 227,
+        PerformHolderVerification = 228,
+        Purge = 229,
     }
 }
