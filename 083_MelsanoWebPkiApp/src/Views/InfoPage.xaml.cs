@@ -8,6 +8,7 @@ using Melsano.Pki;
 using Melsano.WebPkiApp.Base.Clients;
 using Melsano.WebPkiApp.Resx;
 using Melsano.Xam.XLogger;
+using LogLevels = Melsano.Xam.XLogger.LogLevels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -105,7 +106,7 @@ namespace Melsano.WebPkiApp.Views
             {
                 // Only entries at DEBUG level or above are written, so TRACE entries never reach
                 // the report. The catch keeps a failing log read from blocking the send.
-                foreach(LogItem logItem in Logger.LogsTail.Where(i => i.Level >= LogLevels.DEBUG))
+                foreach(LogItem logItem in Logger.LogsTail.Where(i => i.Level >= LogLevels.Debug))
                 {
                     writer.WriteLine(LogItemToString(logItem));
                 }
@@ -134,11 +135,11 @@ namespace Melsano.WebPkiApp.Views
         {
             string levelStr = string.Empty;
             switch(item.Level) {
-                case LogLevels.TRACE: levelStr = "TRC"; break;
-                case LogLevels.DEBUG: levelStr = "DBG"; break;
-                case LogLevels.INFO: levelStr = "INF"; break;
-                case LogLevels.WARN: levelStr = "WRN"; break;
-                case LogLevels.ERROR: levelStr = "ERR"; break;
+                case LogLevels.Trace: levelStr = "TRC"; break;
+                case LogLevels.Debug: levelStr = "DBG"; break;
+                case LogLevels.Info: levelStr = "INF"; break;
+                case LogLevels.Warn: levelStr = "WRN"; break;
+                case LogLevels.Error: levelStr = "ERR"; break;
             }
 
             // The exception text is appended only when present, on its own lines below the
