@@ -11,6 +11,14 @@ namespace Melsano.TelreTo.Api
         Short,
         LongDateShortTime,
         ShortDateLongTime,
-        ShortDateFullTime
+        ShortDateFullTime,
+
+        // Names the site's Util uses (ToNetFormat/ParseNetFormat) for the formats above, after the
+        // .NET patterns they map to: F, g, f, G; and ISO 8601.
+        FullDateTimeLong = Long,
+        FullDateTimeShort = Short,
+        FullJustDateTimeLong = LongDateShortTime,
+        FullJustDateTimeShort = ShortDateLongTime,
+        Iso8601 = 6
     }
 }

@@ -131,5 +131,6 @@ namespace Melsano.TelreTo.Api
 		UseBioSessions = 119,
 		User = 120,
 		ValidateSignatures = 121,
+		AccessSubCA = 122,
 	}
 }

@@ -104,6 +104,13 @@ namespace Melsano.TelreTo.Api
 
 		[Code("PDFA_VLD")]
 		PdfAValidation = 29,
+
+		// Names the site's controllers use for the same transactions.
+		[Code("PDF_MRK")]
+		PdfAddMarks = AddPdfMarks,
+
+		[Code("FT_LV3D")]
+		FaceTecLiveness = FaceTecLiveness3d,
 	}
 
 }
