@@ -8,5 +8,15 @@ namespace Melsano.Spa.Api
         User = 1,
 
         Application,
+
+        // Agent types of the OAuth tokens a site issues (the agent_type claim): a person is a
+        // user; client-credentials clients and the certified/uncertified flows get their own.
+        Person = User,
+
+        ApiClient = 3,
+
+        Certified = 4,
+
+        Uncertified = 5,
     }
 }
