@@ -10,6 +10,9 @@ using Melsano.Pki.Issuer;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.X509;
 using NameModel = Melsano.Pki.Issuer.NameModel;
+using GeneralName = Org.BouncyCastle.Asn1.X509.GeneralName;
+using GeneralNames = Org.BouncyCastle.Asn1.X509.GeneralNames;
+using X509Attributes = Org.BouncyCastle.Asn1.X509.X509Attributes;
 
 namespace Melsano.Amplia.Site.CertificateFormatting
 {

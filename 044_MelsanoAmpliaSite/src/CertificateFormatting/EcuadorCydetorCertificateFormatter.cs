@@ -1,4 +1,3 @@
-using NameModel = Melsano.Pki.Issuer.NameModel;
 namespace Melsano.Amplia.Site.CertificateFormatting
 {
 	using Melsano.Amplia.Api;
@@ -11,6 +10,7 @@ namespace Melsano.Amplia.Site.CertificateFormatting
 	using System.Collections.Generic;
 	using System;
 	using System.Linq;
+	using NameModel = Melsano.Pki.Issuer.NameModel;
 
 	/// <summary>
 	/// Formats CYDETOR certificates.

@@ -17,6 +17,7 @@ using System.Text.RegularExpressions;
 
 using GeneralName = Org.BouncyCastle.Asn1.X509.GeneralName;
 using NameModel = Melsano.Pki.Issuer.NameModel;
+using OtherName = Melsano.Pki.OtherName;
 namespace Melsano.Amplia.Site.CertificateFormatting;
 
 /// <summary>

@@ -29,6 +29,12 @@ namespace Melsano.Amplia.Site.Classes
 			public static readonly ExtendedKeyUsage ExtendedKeyUsage = ExtendedKeyUsage.ClientAuth | ExtendedKeyUsage.EmailProtection;
 		}
 
+		/// <summary>
+		/// Named-curve OIDs (SEC 2) of the EC keys the cloud key stores support.
+		/// </summary>
+		public const string SECT_OID_secp256r1 = "1.2.840.10045.3.1.7";
+		public const string SECT_OID_secp384r1 = "1.3.132.0.34";
+
 		public static class PemHeaders
 		{
 			public const string Certificate = "CERTIFICATE";

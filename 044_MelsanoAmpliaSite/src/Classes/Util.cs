@@ -67,9 +67,9 @@ namespace Melsano.Amplia.Site.Classes
 			return DateTime.ParseExact(s.Trim(), new[] { "yyyy-MM-dd", "dd/MM/yyyy", "yyyy-MM-ddTHH:mm:ss", "yyyy-MM-ddTHH:mm:ssK" }, CultureInfo.InvariantCulture, DateTimeStyles.None).Date;
 		}
 
-		public static bool IsValidCpf(string cpf, bool ignorePunctuation = true)
+		public static bool IsValidCpf(string cpf, bool normalize = true)
 		{
-			var digits = ignorePunctuation ? cpf?.RemovePunctuation() : cpf;
+			var digits = normalize ? cpf?.RemovePunctuation() : cpf;
 			if (digits == null || !Regex.IsMatch(digits, @"^\d{11}$") || digits.Distinct().Count() == 1)
 				return false;
 			return checkDigit(digits, 9, 10) == digits[9] - '0' && checkDigit(digits, 10, 11) == digits[10] - '0';

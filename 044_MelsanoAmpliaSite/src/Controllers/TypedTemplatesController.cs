@@ -1,4 +1,5 @@
 using Melsano.Spa.Engine.Classes;
+using System.Reflection;
 namespace Melsano.Amplia.Site.Controllers;
 
 using Melsano.Amplia.Api.CertificateFormatting;

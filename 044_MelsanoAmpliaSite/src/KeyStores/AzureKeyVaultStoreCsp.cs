@@ -94,7 +94,7 @@ public class AzureKeyVaultStoreCsp : BaseKeyStoreCsp<AzureKeyParameters>
 	protected KeyClient KeyClient => _keyClient ??= new KeyClient(
 		new Uri(config.Endpoint),
 		credential,
-		new KeyClientOptions(KeyClientOptions.ServiceVersion.V2025_07_01)
+		new KeyClientOptions(KeyClientOptions.ServiceVersion.V7_6)
 		{
 			Transport = Transport
 		});
@@ -108,7 +108,7 @@ public class AzureKeyVaultStoreCsp : BaseKeyStoreCsp<AzureKeyParameters>
 	/// race, GetOrAdd may build a second client, but only one is kept.
 	/// </summary>
 	private CryptographyClient getCryptographyClient(string kid) => cryptographyClients.GetOrAdd(kid, k =>
-		new CryptographyClient(new Uri(k), credential, new CryptographyClientOptions(CryptographyClientOptions.ServiceVersion.V2025_07_01)
+		new CryptographyClient(new Uri(k), credential, new CryptographyClientOptions(CryptographyClientOptions.ServiceVersion.V7_6)
 		{
 			Transport = Transport
 		}));
