@@ -249,6 +249,20 @@ namespace Melsano.WebPki.CommonApi
         select_cancelled,
         syntax_error,
         token_not_supported,
-        unsupportedEncryptionAlgorithm
+        unsupportedEncryptionAlgorithm,
+
+        // Codes of the mobile app's commands (085).
+        SdkBadArgument,
+        SdkCommandUnknown,
+        AuthorizeNegativeCount,
+        SdkNoCertValidForKey,
+        SdkDomainWhitelistViolation,
+        SdkGeoLocationPermissionRequired,
+        SdkTelreToReadPendingSigFail,
+        SdkTelreToSigValidationFail,
+        SdkTelreToPostSigFail,
+        ActionCanceledByUser,
+        UserAuthenticationFailed,
+        SessionNotAuthorizedDevice
     }
 }
