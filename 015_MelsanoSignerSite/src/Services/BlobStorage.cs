@@ -188,7 +188,7 @@ namespace Melsano.Signer.Site.Services
             return underlyingProvider.CompleteSegmentedUploadAsync(ticket, segmentIds);
         }
 
-        public Task<(string ticket, string url)> GetSegmentedUploadInfoAsync(string ticket)
+        public Task<(string folder, string blobName)> GetSegmentedUploadInfoAsync(string ticket)
         {
             return underlyingProvider.GetSegmentedUploadInfoAsync(ticket);
         }
