@@ -181,13 +181,17 @@ public class EntitiesRepository : EngineEntitiesRepository<
     /// </summary>
     public async Task<Crl> GetLastCrlAsync(CA ca) => await Crls.Where(c => c.CAId == ca.Id).OrderByDescending(c => c.Id).FirstOrDefaultAsync();
 
-    public async Task<Order> GetOrderAsync(Guid id, bool includeDeleted = false) => await getOrders(includeDeleted).FirstOrDefaultAsync(o => o.Id == id);
+    /// <summary>
+    /// With tracking false the order is read without change tracking (for reads that save nothing).
+    /// </summary>
+    public async Task<Order> GetOrderAsync(Guid id, bool includeDeleted = false, bool tracking = true)
+        => await (tracking ? getOrders(includeDeleted) : getOrders(includeDeleted).AsNoTracking()).FirstOrDefaultAsync(o => o.Id == id);
 
     /// <summary>
     /// The Required variants turn a null lookup into a plain Exception with the id in the message.
     /// Callers that expect "not found" as a normal outcome should use the non-required method.
     /// </summary>
-    public async Task<Order> GetRequiredOrderAsync(Guid id, bool includeDeleted = false) => await GetOrderAsync(id, includeDeleted) ?? throw new Exception($"No order was found with id {id}");
+    public async Task<Order> GetRequiredOrderAsync(Guid id, bool includeDeleted = false, bool trackResult = true) => await GetOrderAsync(id, includeDeleted, trackResult) ?? throw new Exception($"No order was found with id {id}");
 
     public async Task<Order> GetOrderBySecretAsync(string secret, bool includeDeleted = false) => await getOrders(includeDeleted).FirstOrDefaultAsync(o => o.Secret == secret);
 
