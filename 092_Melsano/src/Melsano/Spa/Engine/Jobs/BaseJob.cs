@@ -20,9 +20,10 @@ public abstract class BaseJob
     }
 
     /// <summary>
-    /// Runs the work. A failure is logged; it is rethrown (so Hangfire retries the job) only when throwOnFailure is set.
+    /// Runs the work. A failure is logged; it is rethrown (so Hangfire retries the job) only when throwOnError is set.
+    /// A long-running job (one that waits on an outside endpoint) runs and logs the same way.
     /// </summary>
-    protected async Task RunAsync(string? args, IJobCancellationToken? jobCancellationToken, Func<CancellationToken, Task> work, bool throwOnFailure)
+    protected async Task RunAsync(string? args, IJobCancellationToken? jobCancellationToken, Func<CancellationToken, Task> work, bool throwOnError = true, bool longRunning = false)
     {
         var jobName = GetType().Name;
         var location = ExecutionLocator.GetCurrentLocation();
@@ -36,7 +37,7 @@ public abstract class BaseJob
         catch (Exception ex)
         {
             Logger.LogError(EventIds.JobError, ex, "Job {JobName} failed ({JobArgs}) on {Location}", jobName, args, location);
-            if (throwOnFailure)
+            if (throwOnError)
             {
                 throw;
             }

@@ -25,7 +25,7 @@ public class CleanupBlobStoragesJob : BaseJob, ICleanupBlobStoragesJob
     [DisableConcurrentExecution(1)]
     public Task RunAsync(IJobCancellationToken jct)
     {
-        return RunAsync(null, jct, (ct) => runAsync(ct), throwOnFailure: false);
+        return RunAsync(null, jct, (ct) => runAsync(ct), throwOnError: false);
     }
 
     private Task runAsync(CancellationToken ct)

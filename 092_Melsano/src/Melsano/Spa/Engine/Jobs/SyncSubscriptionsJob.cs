@@ -50,7 +50,7 @@ public class SyncSubscriptionsJob<TEntitiesRepository, TAppDbContext, TRoleAutho
 
     public Task RunAsync(IJobCancellationToken jct)
     {
-        return RunAsync(null, jct, runAsync, throwOnFailure: false);
+        return RunAsync(null, jct, runAsync, throwOnError: false);
     }
 
     private async Task runAsync(CancellationToken ct)
