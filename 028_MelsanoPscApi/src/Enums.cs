@@ -25,6 +25,18 @@ namespace Melsano.Psc.Api
         [Code("USR_UNL")] UserUnlocked,
         [Code("APP_UNL")] ApplicationUnlocked,
         [Code("USR_CRE")] User_Creation,
+        // Events the engine records by these names (its CommonEventTypes), with the engine's codes.
+        [Code("USR_CRE")] CreateUser = User_Creation,
+        [Code("APP_DEL")] AppDeleted,
+        [Code("APP_SC")] AppSecretCreated,
+        [Code("APP_SD")] AppSecretDeleted,
+        [Code("APP_CRE")] CreateApplication,
+        [Code("SUB_CRE")] CreateSubscription,
+        [Code("ROOT_GRA")] GrantRootAccess,
+        [Code("INV_MOD")] InviteModified,
+        [Code("ROOT_GG")] RootGrantGranted,
+        [Code("SUB_GG")] SubGrantGranted,
+        [Code("SUB_UPD")] UpdateSubscription,
     }
 
     public enum EntityTypes
