@@ -1,6 +1,6 @@
 using System.Globalization;
-using System.Text;
 using System.Text.RegularExpressions;
+using Melsano.Spa.Engine;
 using PhoneNumbers;
 
 namespace Melsano.Signer.Site.Classes;
@@ -22,19 +22,6 @@ public static class StringExtensions
 
 	public static string RemoveNonDigits(this string str)
 		=> string.IsNullOrEmpty(str) ? str : nonDigits.Replace(str, string.Empty);
-
-	public static string RemoveDiacritics(this string str)
-	{
-		if (string.IsNullOrEmpty(str))
-			return str;
-		var sb = new StringBuilder();
-		foreach (var c in str.Normalize(NormalizationForm.FormD))
-		{
-			if (CharUnicodeInfo.GetUnicodeCategory(c) != UnicodeCategory.NonSpacingMark)
-				sb.Append(c);
-		}
-		return sb.ToString().Normalize(NormalizationForm.FormC);
-	}
 
 	/// <summary>
 	/// Lower case without diacritics and with single spaces, e.g. " José  Silva" gives "jose silva".
