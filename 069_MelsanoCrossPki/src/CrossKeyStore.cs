@@ -31,23 +31,9 @@ namespace Melsano.CrossPki
         }
 
         /// <summary>
-        /// A CSR for a generated key pair, signed with its key (SHA-256 with RSA). The same steps as
-        /// Util.GenerateCsr, whose file stays out of this build (its AppInfo reads Android).
+        /// A CSR for a generated key pair, signed with its key (SHA-256 with RSA).
         /// </summary>
-        public static Csr GenerateCsr(MobileKeyPair keyPair)
-        {
-            if (!(keyPair.PublicKey is RSAPublicKey rsa))
-            {
-                throw new NotSupportedException(string.Format("Public key algorithm not supported: {0}", keyPair.PublicKey));
-            }
-            var generator = new CsrGenerator();
-            generator.SetPublicKeyParameters(rsa.RSAParameters);
-            var toSign = generator.GetToSignBytes();
-            var signature = keyPair.PrivateKey.GetSignatureCsp(DigestAlgorithm.SHA256).SignData(toSign);
-            generator = new CsrGenerator();
-            generator.SetPrecomputedSignature(SignatureAlgorithm.SHA256WithRSA, signature, toSign);
-            return generator.GenerateCsr(true);
-        }
+        public static Csr GenerateCsr(MobileKeyPair keyPair) => Util.GenerateCsr(keyPair);
 
         static ICrossKeyStore CreateCrossKeyStore()
         {

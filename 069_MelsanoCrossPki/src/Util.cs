@@ -46,16 +46,4 @@ namespace Melsano.CrossPki
             return generator.GenerateCsr(true);
         }
     }
-
-
-    static class AppInfo
-    {
-        public static string BundleId
-        {
-            get
-            {
-                return Android.App.Application.Context.PackageName;
-            }
-        }
-    }
 }

@@ -1,0 +1,13 @@
+namespace Melsano.CrossPki
+{
+    static class AppInfo
+    {
+        public static string BundleId
+        {
+            get
+            {
+                return Android.App.Application.Context.PackageName;
+            }
+        }
+    }
+}
