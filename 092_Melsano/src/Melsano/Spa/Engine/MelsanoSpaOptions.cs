@@ -1,6 +1,6 @@
 using Microsoft.AspNetCore.Mvc.Filters;
 
-namespace Melsano.Spa.Engine.Configuration;
+namespace Melsano.Spa.Engine;
 
 /// <summary>
 /// Options a site sets in code when it adds the engine.
