@@ -439,6 +439,14 @@ public enum ValidationItemTypes {
     CannotValidateArchiveTimestampPrecedence = 56,
     CannotValidateSigAndRefsTimestampPrecedence = 57,
     CannotValidateSignatureTimestampPrecedence = 58,
+    // Items other versions of the SDK report apart, which policies set levels for; this version
+    // raises none of them (a chain certificate's revocation is its issuer's
+    // CertificateRevocationStatusUnknown, and a CRL's chain is a warning of InvalidCrl).
+    ChainRevocationUnknown = 59,
+    UntrustedCrlChain = 60,
+    SignatureTimestampRequiredAttributeAbsent = 61,
+    SignatureTimestampForbiddenAttributePresent = 62,
+    UnknownAttributeInSignatureTimestamp = 63,
 }
 
 internal enum ValidationMessageKeys {

@@ -12,6 +12,27 @@ namespace Melsano.Pki {
 			public static ValidationItemTypes SignaturePolicies => ValidationItemTypes.UnacceptableSignaturePolicy;
 			public static ValidationItemTypes PadesSignaturePolicies => ValidationItemTypes.PdfAnnotationChangesAfterSignature;
 			public static ValidationItemTypes ChainOk => ValidationItemTypes.CertificateValidationFailed;
+			// The same items under the names other versions give them.
+			public static ValidationItemTypes Revocation => ValidationItemTypes.CertificateRevocationStatusUnknown;
+			public static ValidationItemTypes RevocationUnknown => ValidationItemTypes.CertificateRevocationStatusUnknown;
+			public static ValidationItemTypes UntrustedChain => ValidationItemTypes.CertificateChainRootNotTrusted;
+			public static ValidationItemTypes SigningTimeBefore => ValidationItemTypes.SigningTimeOutOfCertificateValidity;
+			public static ValidationItemTypes SigningTimeAfter => ValidationItemTypes.SigningTimeOutOfCertificateValidity;
+			public static ValidationItemTypes RequiredAttributeAbsent => ValidationItemTypes.RequiredSignedAttributeMissing;
+			public static ValidationItemTypes UnknownAttribute => ValidationItemTypes.UnknownSignedAttributesPresent;
+			public static ValidationItemTypes ForbiddenAttributePresent => ValidationItemTypes.ForbiddenSignedAttributePresent;
+		}
+		extension(InclusionLevel) {
+			/// <summary>
+			/// "Must include": here the fullest inclusion, the whole chain.
+			/// </summary>
+			public static InclusionLevel Required => InclusionLevel.WholeChain;
+		}
+		extension(X509DataFields) {
+			public static X509DataFields IssuerSerial => X509DataFields.X509IssuerSerial;
+		}
+		extension(Pades.PadesSubFilters) {
+			public static Pades.PadesSubFilters AdobeExtension => Pades.PadesSubFilters.AdbePkcs7Detached;
 		}
 	}
 }
