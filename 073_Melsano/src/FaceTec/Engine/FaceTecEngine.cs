@@ -21,9 +21,9 @@ namespace Melsano.FaceTec.Engine
         public async Task<FaceTecLiveness3dServerResponse> Liveness3dAsync(FaceTecLiveness3dRequest request, FaceTecApiHeaders headers)
         {
             var response = await httpClient.ApiPostAsync<FaceTecLiveness3dServerResponse>(
-                apiPath: "liveness-3d",
+                route: "liveness-3d",
                 headers: headers,
-                request: request);
+                content: request);
 
             return response;
         }
@@ -35,9 +35,9 @@ namespace Melsano.FaceTec.Engine
         public async Task<FaceTecLiveness3dServerResponse> Enrollment3dAsync(FaceTecEnrollment3dRequest request, FaceTecApiHeaders headers)
         {
             var response = await httpClient.ApiPostAsync<FaceTecLiveness3dServerResponse>(
-                apiPath: "enrollment-3d",
+                route: "enrollment-3d",
                 headers: headers,
-                request: request);
+                content: request);
 
             return response;
         }
@@ -45,9 +45,9 @@ namespace Melsano.FaceTec.Engine
         public async Task<FaceTecLiveness3dServerResponse> Match3d3dAsync(FaceTecMatch3d3dRequest request, FaceTecApiHeaders headers)
         {
             var response = await httpClient.ApiPostAsync<FaceTecLiveness3dServerResponse>(
-                apiPath: "match-3d-3d",
+                route: "match-3d-3d",
                 headers: headers,
-                request: request);
+                content: request);
 
             return response;
         }
@@ -58,9 +58,9 @@ namespace Melsano.FaceTec.Engine
         public async Task<FaceTecIdScanServerResponse> IdScanOnlyAsync(FaceTecIdScanExtendedRequest request, FaceTecApiHeaders headers)
         {
             var response = await httpClient.ApiPostAsync<FaceTecIdScanServerResponse>(
-               apiPath: "idscan-only",
+               route: "idscan-only",
                headers: headers,
-               request: request);
+               content: request);
 
             return response;
         }

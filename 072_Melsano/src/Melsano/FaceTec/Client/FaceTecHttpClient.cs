@@ -21,7 +21,7 @@ namespace Melsano.FaceTec.Client
     /// <summary>
     /// Http client for communication with FaceTec magic endpoints <see href="https://dev.facetec.com/#core-endpoints"/>
     /// </summary>
-    internal class FaceTecHttpClient : IFaceTecHttpClient
+    public class FaceTecHttpClient : IFaceTecHttpClient
     {
         private readonly HttpClient httpClient;
         private readonly ILogger<FaceTecHttpClient> logger;
@@ -66,7 +66,7 @@ namespace Melsano.FaceTec.Client
             Formatting = Formatting.None
         };
 
-        private string serialize(object toSerialize)
+        public string Serialize(object toSerialize)
         {
             return JsonConvert.SerializeObject(toSerialize, serializerSettings);
         }
@@ -108,7 +108,7 @@ namespace Melsano.FaceTec.Client
             {
                 // A string is taken as ready-made JSON and sent unchanged; any other object is
                 // serialized.
-                string json = content is String s ? s : serialize(content);
+                string json = content is String s ? s : Serialize(content);
 
                 // wrap json content in StringContent
                 request.Content = new StringContent(json, FaceTecClientConstants.ResponseEncoding, "application/json");

@@ -23,7 +23,7 @@ namespace Melsano.FaceTec.Client
     /// <summary>
     /// Transient service, so each instance re-reads options and shares only the IMemoryCache.
     /// </summary>
-    internal class FaceTecClient : IFaceTecClient
+    internal partial class FaceTecClient : IFaceTecClient
     {
         private const string DefaultAssetsPath = "/assets/facetec-sdk/";
         private readonly Lazy<FaceTecOptions> options;

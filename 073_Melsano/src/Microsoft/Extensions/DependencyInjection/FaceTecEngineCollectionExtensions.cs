@@ -1,4 +1,5 @@
 using Melsano.Commons.SecurityHeaders;
+using Melsano.FaceTec.Client;
 using Melsano.FaceTec.Engine;
 using Melsano.FaceTec.Engine.Services;
 using System;
@@ -14,6 +15,7 @@ namespace Microsoft.Extensions.DependencyInjection
         public static IFaceTecEngineIntegrationBuilder AddFaceTecEngine(this IServiceCollection services)
         {
             IFaceTecClientIntegrationBuilder client = services.AddFaceTecClient();
+            services.AddTransient(s => (FaceTecHttpClient)s.GetRequiredService<IFaceTecHttpClient>());
             services.AddSingleton<IFaceTecEngine, FaceTecEngine>();
 
             // Any failure while registering the header policy is rethrown wrapped, so startup
