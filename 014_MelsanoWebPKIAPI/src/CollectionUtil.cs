@@ -7,7 +7,7 @@ namespace Melsano.WebPKI.API {
         /// Throws on a null list rather than treating it as empty, so callers must pass an
         /// initialized list.
         /// </summary>
-        internal static bool ListAny<T>(List<T> t) {
+        internal static bool ListAny<T>(this List<T> t) {
             if (t == null) {
                 throw new ArgumentNullException();
             }
@@ -17,7 +17,7 @@ namespace Melsano.WebPKI.API {
         /// Content comparison; throws when either array is null, and two distinct empty arrays
         /// compare equal.
         /// </summary>
-        internal static bool ByteArraySequenceEqual(byte[] b1, byte[] b2) {
+        internal static bool ByteArraySequenceEqual(this byte[] b1, byte[] b2) {
             if (b1 == null || b2 == null) {
                 throw new ArgumentNullException();
             }

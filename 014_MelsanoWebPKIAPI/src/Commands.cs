@@ -1020,7 +1020,7 @@ namespace Melsano.WebPKI.API
 
             HttpManager httpManager = new HttpManager(Config.ProductDisplayName, new RegistryNetworkCredentialStore(Config.AppRegKey, StringResolver.GetString(1677261856)));
             Util.Trace(StringResolver.GetString(1677262027), request.Url);
-            var resp = httpManager.PerformRequest(uri, new HttpRequestOptions { Method = HttpMethods.GET });
+            var resp = httpManager.PerformRequest(uri, new HttpRequestOptions { Method = HttpMethods.Get });
 
             string filename;
             //try to use the request filename
@@ -1328,7 +1328,7 @@ namespace Melsano.WebPKI.API
 
             // If the user asked for no checkings, configure the method to ignore all
             // side validations
-            if (request.CertificateValidationLevel == CertificateValidationLevels.NONE)
+            if (request.CertificateValidationLevel == CertificateValidationLevels.None)
             {
                 signer.SetCertificateValidationConfigurator(configureNoValidation);
             }
@@ -1435,7 +1435,7 @@ namespace Melsano.WebPKI.API
                 try
                 {
                     marks.ForEach(mark => marker.AddMark(mark));
-                    markedFile = marker.WriteMarks(originalFile);
+                    markedFile = marker.WriteMarksToStream(new MemoryStream(originalFile)).ToArray();
                     marksWritten = true;
                 }
                 catch (Melsano.Pki.Exceptions.SignedPdfToMarkException e)
@@ -1489,7 +1489,7 @@ namespace Melsano.WebPKI.API
                         certificateInfo.Certificate));
             }
 
-            if (request.CertificateValidationLevel == CertificateValidationLevels.NONE)
+            if (request.CertificateValidationLevel == CertificateValidationLevels.None)
             {
                 signer.SetCertificateValidationConfigurator(configureNoValidation);
             }
@@ -1581,7 +1581,7 @@ namespace Melsano.WebPKI.API
             // if signing by element we must determine in which elements we will sign.
             var sigCount = 1;
             var toSignElementsIds = new List<string>();
-            if (request.SignerType == XmlSignedEntityTypes.Element)
+            if (request.SignerType == XmlSignedEntityTypes.XmlElement)
             {
                 toSignElementsIds = CommonUtil.GetXmToSignlElementsIds(originalXml, request);
                 sigCount = toSignElementsIds.Count;
@@ -1596,7 +1596,7 @@ namespace Melsano.WebPKI.API
                 xmlSignatureVerifier = null;
                 switch (request.SignerType)
                 {
-                    case XmlSignedEntityTypes.Element:
+                    case XmlSignedEntityTypes.XmlElement:
                         xmlSigner = new XmlElementSigner();
                         xmlSignatureVerifier = new XmlElementSigner();
                         Util.Trace(StringResolver.GetString(1677261349) + toSignElementsIds[acum]);
@@ -1607,12 +1607,12 @@ namespace Melsano.WebPKI.API
                         }
                         break;
 
-                    case XmlSignedEntityTypes.RootElement:
+                    case XmlSignedEntityTypes.FullXml:
                         xmlSigner = new FullXmlSigner();
                         xmlSignatureVerifier = new FullXmlSigner();
                         break;
 
-                    case XmlSignedEntityTypes.UnknownXmlSigning:
+                    case XmlSignedEntityTypes.DetachedResource:
                         break;
                 }
 
@@ -1639,7 +1639,7 @@ namespace Melsano.WebPKI.API
                 xmlSigner.SetPolicy(policyMapper);
                 xmlSigner.SetTimestampRequester(createTimestampRequester(request));
                 xmlSigner.SetDataObjectFormat(request.SigningDescription);
-                if (request.CertificateValidationLevel == CertificateValidationLevels.NONE)
+                if (request.CertificateValidationLevel == CertificateValidationLevels.None)
                 {
                     xmlSigner.SetCertificateValidationConfigurator(configureNoValidation);
                     xmlSignatureVerifier.SetCertificateValidationConfigurator(configureNoValidation);
@@ -1717,7 +1717,7 @@ namespace Melsano.WebPKI.API
         {
             returnContent = null;
             returnFile = null;
-            if (request.Output.Mode == FileOutputModes.RETURN_CONTENT)
+            if (request.Output.Mode == FileOutputModes.ReturnContent)
             {
                 if (BufferizeContentReturn && content.Length > MAX_BIDIR_BUFFER_SIZE)
                 {
@@ -2101,7 +2101,7 @@ namespace Melsano.WebPKI.API
             // Check if the name is valid (if informed by user)
             if (!string.IsNullOrEmpty(request.SubjectName))
             {
-                NameGenerator.GenerateFromDNString(request.SubjectName, NameGeneratorTypePolicies.ABORT);
+                NameGenerator.GenerateFromDNString(request.SubjectName, NameGeneratorTypePolicies.PrintableStringsOnly);
             }
 
             // Use default digest algorithm
@@ -2859,26 +2859,26 @@ namespace Melsano.WebPKI.API
 
             foreach (var element in rootTrustElements)
             {
-                if (element.Type == TrustArbitratorTypes.STANDARD_ARBITRATOR)
+                if (element.Type == TrustArbitratorTypes.Standard)
                 {
                     Util.Trace(string.Format(StringResolver.GetString(1677258386), element.StandardArbitrator));
                     switch (element.StandardArbitrator)
                     {
-                        case StandardTrustArbitrators.PKI_BRAZIL:
+                        case StandardTrustArbitrators.PkiBrazil:
                             linked.Add(Melsano.Pki.TrustArbitrators.PkiBrazil);
                             break;
-                        case StandardTrustArbitrators.PKI_ITALY:
+                        case StandardTrustArbitrators.PkiItaly:
                             linked.Add(Melsano.Pki.TrustArbitrators.PkiItaly);
                             break;
-                        case StandardTrustArbitrators.PKI_PERU:
+                        case StandardTrustArbitrators.PkiPeru:
                             linked.Add(Melsano.Pki.TrustArbitrators.PkiPeru);
                             break;
-                        case StandardTrustArbitrators.WINDOWS:
+                        case StandardTrustArbitrators.Windows:
                             linked.Add(Melsano.Pki.TrustArbitrators.Windows);
                             break;
                     }
                 }
-                else if (element.Type == TrustArbitratorTypes.TRUSTED_ROOTS)
+                else if (element.Type == TrustArbitratorTypes.TrustedRoot)
                 {
                     if (element.TrustedRoot == null || element.TrustedRoot.Length == 0)
                     {
@@ -2902,7 +2902,7 @@ namespace Melsano.WebPKI.API
                     linked.Add(new Melsano.Pki.TrustedRoots(new[] { c }));
                     Util.Trace(StringResolver.GetString(1677257069) + c.SubjectDisplayName);
                 }
-                else if (element.Type == TrustArbitratorTypes.TSL)
+                else if (element.Type == TrustArbitratorTypes.Tsl)
                 {
                     if (string.IsNullOrEmpty(element.TslUrl))
                     {
@@ -2934,18 +2934,18 @@ namespace Melsano.WebPKI.API
                                                                        getAutoSaveFileName(req.FilePath, extension, req.Output.FileNameSuffix);
             defaultFileName = PathUtil.SanitizeFilename(defaultFileName, string.Empty, 200);
 
-            if (req.Output.Mode == FileOutputModes.SAVE_IN_ORIGIN_DIRECTORY)
+            if (req.Output.Mode == FileOutputModes.SaveInFolder)
             {
                 var origFile = new FileInfo(req.FilePath);
                 saveFilePath = Path.Combine(origFile.Directory.FullName, defaultFileName);
                 saveFilePath = getNonExistingFilePath(saveFilePath);
             }
-            else if (req.Output.Mode == FileOutputModes.SAVE_IN_PERSONALIZED_DIRECTORY)
+            else if (req.Output.Mode == FileOutputModes.AutoSave)
             {
                 saveFilePath = Path.Combine(req.Output.FolderPath, defaultFileName);
                 saveFilePath = getNonExistingFilePath(saveFilePath);
             }
-            else if (req.Output.Mode == FileOutputModes.SHOW_DIALOG)
+            else if (req.Output.Mode == FileOutputModes.ShowSaveFileDialog)
             {
                 var saveFilter = string.Format(StringResolver.GetString(1677256813), extension);
 
@@ -3023,7 +3023,7 @@ namespace Melsano.WebPKI.API
         private void checkPadesPolicyArbitratorRequirement(PadesPolicies policy, List<TrustArbitratorModel> trustArbitrators)
         {
             bool haveArgs = (trustArbitrators != null && trustArbitrators.ListAny());
-            if (policy == PadesPolicies.PADES_ICPBR_CADES_ADRT && !haveArgs)
+            if (policy == PadesPolicies.BrazilAdrTempo && !haveArgs)
             {
                 throw new WebPkiException(string.Format(StringResolver.GetString(1677256918), policy.ToString()), ErrorCodes.INVALID_PARAM_VALUE);
             }
@@ -3032,7 +3032,7 @@ namespace Melsano.WebPKI.API
         private void checkXmlPolicyArbitratorRequirement(XmlPolicies? policy, List<TrustArbitratorModel> trustArbitrators)
         {
             bool haveArgs = (trustArbitrators != null && trustArbitrators.ListAny());
-            if ((policy == XmlPolicies.XmldsigAdrt || policy == XmlPolicies.XmldsigAdrtT)
+            if ((policy == XmlPolicies.BrazilAdrBasica || policy == XmlPolicies.BrazilAdrTempo)
                 && (!haveArgs))
             {
                 throw new WebPkiException(string.Format(StringResolver.GetString(1677256918), policy.ToString()), ErrorCodes.INVALID_PARAM_VALUE);
@@ -3041,7 +3041,7 @@ namespace Melsano.WebPKI.API
 
         private void checkCadesPolicyArbitratorRequirement(CadesPolicies policy, List<TrustArbitratorModel> trustArbitrators)
         {
-            if ((policy == CadesPolicies.Brasil_ADR_T || policy == CadesPolicies.PadesBES_ADR_T)
+            if ((policy == CadesPolicies.BrazilAdrBasica || policy == CadesPolicies.BrazilAdrTempo)
                 && (trustArbitrators == null || !trustArbitrators.ListAny()))
             {
                 throw new WebPkiException(string.Format(StringResolver.GetString(1677256918), policy.ToString()), ErrorCodes.INVALID_PARAM_VALUE);
@@ -3053,15 +3053,15 @@ namespace Melsano.WebPKI.API
             checkSignRequest(request);
             switch (request.SignerType)
             {
-                case XmlSignedEntityTypes.Element:
+                case XmlSignedEntityTypes.XmlElement:
                     if (string.IsNullOrEmpty(request.ToSignElementId) &&
                            (request.ToSignElementsIds == null || !request.ToSignElementsIds.ListAny()) &&
                            string.IsNullOrEmpty(request.ToSignElementsXPath))
-                        throw new WebPkiException(string.Format(StringResolver.GetString(1677256853), StringResolver.GetString(1677257548), StringResolver.GetString(1677257590), StringResolver.GetString(1677257502), XmlSignedEntityTypes.Element)
+                        throw new WebPkiException(string.Format(StringResolver.GetString(1677256853), StringResolver.GetString(1677257548), StringResolver.GetString(1677257590), StringResolver.GetString(1677257502), XmlSignedEntityTypes.XmlElement)
                             , ErrorCodes.INVALID_PARAM_VALUE);
                     break;
-                case XmlSignedEntityTypes.RootElement:
-                case XmlSignedEntityTypes.UnknownXmlSigning:
+                case XmlSignedEntityTypes.FullXml:
+                case XmlSignedEntityTypes.DetachedResource:
                 default:
                     break;
             }
@@ -3111,14 +3111,14 @@ namespace Melsano.WebPKI.API
             if (req.Output == null)
                 throw new WebPkiException(StringResolver.GetString(1677257245), ErrorCodes.INVALID_PARAM_VALUE);
 
-            if (req.Output.Mode == FileOutputModes.SAVE_IN_ORIGIN_DIRECTORY
-                    || req.Output.Mode == FileOutputModes.SAVE_IN_PERSONALIZED_DIRECTORY)
+            if (req.Output.Mode == FileOutputModes.SaveInFolder
+                    || req.Output.Mode == FileOutputModes.AutoSave)
             {
                 if (string.IsNullOrEmpty(req.FilePath))
                 {
                     throw new WebPkiException(string.Format(StringResolver.GetString(1677257256), req.Output.Mode), ErrorCodes.INVALID_PARAMETER);
                 }
-                if (req.Output.Mode == FileOutputModes.SAVE_IN_PERSONALIZED_DIRECTORY)
+                if (req.Output.Mode == FileOutputModes.AutoSave)
                 {
                     if (string.IsNullOrEmpty(req.Output.FolderPath))
                     {
@@ -3130,7 +3130,7 @@ namespace Melsano.WebPKI.API
                     }
                 }
             }
-            else if (req.Output.Mode != FileOutputModes.SHOW_DIALOG && req.Output.Mode != FileOutputModes.RETURN_CONTENT)
+            else if (req.Output.Mode != FileOutputModes.ShowSaveFileDialog && req.Output.Mode != FileOutputModes.ReturnContent)
             {
                 throw new WebPkiException(StringResolver.GetString(1677251867) + req.Output.Mode.ToString(), ErrorCodes.INVALID_PARAMETER);
             }
@@ -3206,21 +3206,21 @@ namespace Melsano.WebPKI.API
             var auth = request.TimestampRequester.Authentication;
             switch (auth.Method)
             {
-                case AuthenticationMethods.NONE:
+                case AuthenticationMethods.None:
                     return new TimestampRequester(url);
-                case AuthenticationMethods.HTTP_BASIC:
+                case AuthenticationMethods.Basic:
                     if (auth.Username == null || auth.Password == null)
                     {
                         throw new WebPkiException(StringResolver.GetString(1677251816), ErrorCodes.INVALID_PARAM_VALUE);
                     }
-                    return new TimestampRequester(url, auth.Username, auth.Password);
-                case AuthenticationMethods.HTTP_BEARER:
+                    return new TimestampRequester(url, new System.Net.NetworkCredential(auth.Username, auth.Password));
+                case AuthenticationMethods.BearerToken:
                     if (string.IsNullOrEmpty(auth.BearerToken))
                     {
                         throw new WebPkiException(StringResolver.GetString(1677251750), ErrorCodes.INVALID_PARAM_VALUE);
                     }
                     return new TimestampRequester(url, auth.BearerToken);
-                case AuthenticationMethods.TLS_CERTIFICATE:
+                case AuthenticationMethods.Mutual:
                     if (auth.CertificateThumbprint == null || auth.CertificateThumbprint.Length == 0)
                     {
                         throw new WebPkiException(StringResolver.GetString(1677252377), ErrorCodes.INVALID_PARAM_VALUE);

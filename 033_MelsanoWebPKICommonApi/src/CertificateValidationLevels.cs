@@ -12,6 +12,10 @@ namespace Melsano.WebPki.CommonApi
         /// <summary>
         /// The only the trust chain validation will be done, and the OCSP and CRL checks will be skipped. This is faster than “Full” and it will not fail if OCSP and CRL services are not available, but it can potentially sign using invalid/revoked certificates.
         /// </summary>
-        Offline = 1
+        Offline = 1,
+        /// <summary>
+        /// No certificate validation at all: 014's signing commands then skip every side validation.
+        /// </summary>
+        None = 2
     }
 }

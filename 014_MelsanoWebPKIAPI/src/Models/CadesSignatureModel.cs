@@ -4,6 +4,7 @@ namespace Melsano.WebPki.CommonApi {
     public class CadesSignatureModel {
 		public CmsContentTypes EncapsulatedContentType { get; set; }
 		public bool HasEncapsulatedContent { get; set; }
+		public byte[] EncapsulatedContent { get; set; }
 		public List<CadesSignerModel> Signers { get; set; }
 	}
 

@@ -14,6 +14,10 @@ namespace Melsano.WebPki.CommonApi {
 		/// Just the name of the file, i.e, just the actual filename without paths.
 		/// </summary>
 		public string Name { get; set; }
+		/// <summary>
+		/// Id of the buffered content holding a file too large to return at once.
+		/// </summary>
+		public string StreamId { get; set; }
 	}
 
 }

@@ -5,8 +5,7 @@ namespace Melsano.WebPki.CommonApi {
     /// <summary>
     /// Flags in PasswordPolicies can combine; the minimum length is checked separately.
     /// </summary>
-    public class ImportCertificateRequest {
-        public string CertificateContent { get; set; }
+    public class ImportCertificateRequest : ImportCertificateRequestBase {
 
         public PasswordPolicies PasswordPolicies { get; set; }
 

@@ -12,5 +12,6 @@ namespace Melsano.WebPki.CommonApi {
         /// </summary>
         public string OriginalFilePath { get; set; }
         public byte[] OriginalContent { get; set; }
+        public bool ReturnEncapsulatedContent { get; set; }
     }
 }

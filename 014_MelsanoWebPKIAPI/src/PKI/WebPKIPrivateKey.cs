@@ -8,6 +8,7 @@ using Melsano.Pki;
 using Melsano.Pki.Pkcs11;
 using Melsano.Security.Cryptography.X509Certificates;
 using Melsano.Security.Cryptography;
+using RSACng = Melsano.Security.Cryptography.RSACng;
 using PublicKey = Melsano.Pki.PublicKey;
 
 namespace Melsano.WebPKI.API.PKI {
