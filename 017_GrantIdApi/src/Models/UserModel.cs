@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Grant.Id.Api.Models
 {
     public class UserModel
@@ -7,5 +9,6 @@ namespace Grant.Id.Api.Models
         public string Email { get; set; }
         public string Phone { get; set; }
         public string Username { get; set; }
+        public List<ClaimModel> Claims { get; set; }
     }
 }
