@@ -61,4 +61,28 @@ public class CommonApiTests
         var model = ExceptionModel.Create(new SensitiveInformationException("Invalid license", "domain x not in y", ErrorCodes.INVALID_PRODUCT_LICENSE_DOMAIN));
         Assert.Equal("Invalid license", model.Message);
     }
+
+    [Fact]
+    public void RelayMessageToTheMobileDeviceIsReadBackWithTheSessionKey()
+    {
+        var key = new byte[32];
+        key[0] = 7;
+        var json = JsonConvert.SerializeObject(new CommandMessage { Command = "signHash", RequestId = "r2" });
+
+        var encrypted = Crypto.AesEncryptMessage(json, key);
+
+        Assert.NotEqual(encrypted, Crypto.AesEncryptMessage(json, key));
+        Assert.Equal("r2", JsonConvert.DeserializeObject<CommandMessage>(Crypto.AesDecryptMessage(encrypted, key)).RequestId);
+    }
+
+    [Fact]
+    public void AlteredRelayMessageIsRejected()
+    {
+        var key = new byte[32];
+        var encrypted = Crypto.AesEncryptMessage("{\"command\":\"signHash\"}", key);
+        encrypted[^1] ^= 1;
+
+        var ex = Assert.Throws<WebPkiException>(() => Crypto.AesDecryptMessage(encrypted, key));
+        Assert.Equal(ErrorCodes.CommandDecryptError, ex.Code);
+    }
 }

@@ -1,5 +1,8 @@
+using System.Diagnostics;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using Melsano.Pki;
+using Melsano.Pki.Pkcs11;
 using Melsano.WebPkiCore.Store;
 
 namespace WebPki.Tests;
@@ -34,5 +37,31 @@ public class WebPkiCoreTests
         var key = KeyStore.Instance.GetPrivateKey("test-key");
         var signature = key.GetSignatureCsp(DigestAlgorithm.SHA256).SignData(new byte[] { 1, 2, 3 });
         Assert.Equal(256, signature.Length);
+    }
+
+    [DllImport("libc")]
+    private static extern int setenv(string name, string value, int overwrite);
+
+    [Fact]
+    public void TokensOfTheAddOnsPkcs11ModuleAreListed()
+    {
+        // A SoftHSM2 token (Debian softhsm2) in a folder of the test's own; the module reads
+        // SOFTHSM2_CONF from the native environment. Pkcs11Interop's libraries are mapped as the
+        // host's start (Util.SetupPkcs11LibResolver) maps them.
+        const string module = "/usr/lib/softhsm/libsofthsm2.so";
+        Assert.True(File.Exists(module), "SoftHSM2 is not installed (apt-get install softhsm2)");
+        NativeLibrary.SetDllImportResolver(Pkcs11Util.InternalLibAssembly,
+            (name, assembly, path) => NativeLibrary.Load(Pkcs11Util.MapLibrary(name), assembly, path));
+        var conf = Path.Combine(home, "softhsm2.conf");
+        File.WriteAllText(conf, $"directories.tokendir = {Directory.CreateDirectory(Path.Combine(home, "tokens")).FullName}\nobjectstore.backend = file\nlog.level = ERROR\n");
+        Environment.SetEnvironmentVariable("SOFTHSM2_CONF", conf);
+        Assert.Equal(0, setenv("SOFTHSM2_CONF", conf, 1));
+        var init = Process.Start(new ProcessStartInfo("softhsm2-util", "--init-token --free --label webpki-tests --so-pin 5678 --pin 1234") { RedirectStandardOutput = true })!;
+        init.WaitForExit();
+        Assert.Equal(0, init.ExitCode);
+
+        var tokens = KeyStore.Instance.LoadTokens(new List<string> { module });
+
+        Assert.Contains(tokens, t => t.TokenInfo.Label.Trim() == "webpki-tests");
     }
 }
