@@ -1,6 +1,5 @@
 using Melsano.WebPkiApp.Base.Models;
 using Melsano.WebPkiApp.Base.Services;
-using Melsano.WebPkiApp.Base.Utils;
 using Melsano.WebPkiApp.Resx;
 using Melsano.WebPkiApp.ViewModels;
 using Melsano.Xam.XLogger;

@@ -4,7 +4,6 @@ using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Melsano.WebPkiApp.Base;
-using Melsano.WebPkiApp.Base.Resx;
 using Melsano.WebPkiApp.Resx;
 using Melsano.WebPkiApp.Base.Models;
 using Melsano.Xam.XLogger;
