@@ -1,7 +1,11 @@
+using System.Net;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 using Melsano.WebPkiApp.Base;
 using Melsano.WebPkiApp.Base.Database;
 using Melsano.WebPkiApp.Base.Models;
+using Melsano.WebPkiApp.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 
@@ -68,5 +72,52 @@ public class MobileComputersTests
 
 		await AppDatabase.Instance.DeleteSessionAsync(item.Id);
 		Assert.False(await AppDatabase.Instance.HasSessionAsync(guid.ToString()));
+	}
+
+	// Pairing as the computers page does it with a scanned code (name:version:session id:computer's key X):
+	// the phone registers with the cloud relay (a fake one on this machine), connects to the session and
+	// stores it, and the page lists the computer.
+	[Fact]
+	public async Task ScannedCodePairsWithTheComputerThroughTheRelay()
+	{
+		using var listener = new HttpListener();
+		var baseUrl = $"http://127.0.0.1:{Random.Shared.Next(20000, 60000)}/";
+		listener.Prefixes.Add(baseUrl);
+		listener.Start();
+		WebPkiAppConnector.Configuration.CloudClientAddress = baseUrl;
+		var deviceId = Guid.NewGuid();
+		var requests = new List<string>();
+		var server = Task.Run(async () =>
+		{
+			for (var i = 0; i < 2; i++)
+			{
+				var ctx = await listener.GetContextAsync();
+				requests.Add(ctx.Request.HttpMethod + " " + ctx.Request.Url.AbsolutePath);
+				var body = ctx.Request.Url.AbsolutePath == "/api/Devices"
+					? $"{{\"id\":\"{deviceId}\"}}"
+					: "{\"properties\":{\"browser\":\"Firefox\",\"operatingSystem\":\"Linux\"}}";
+				await ctx.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(body));
+				ctx.Response.Close();
+			}
+		});
+
+		var sessionId = Guid.NewGuid();
+		using var computerKey = ECDiffieHellman.Create(ECCurve.NamedCurves.nistP256);
+		var x = computerKey.ExportParameters(false).Q.X;
+		var code = $"webpki:1:{Convert.ToBase64String(sessionId.ToByteArray())}:{Convert.ToBase64String(x)}";
+
+		var vm = new ComputersViewModel();
+		await vm.ConnectComputer(code);
+		await server;
+
+		Assert.Equal(new[] { "POST /api/Devices", $"POST /api/Sessions/{sessionId}/Producer" }, requests);
+		var item = Assert.Single(vm.ComputerItems, c => c.Guid == sessionId);
+		Assert.Equal("Linux", item.OperatingSystem);
+		Assert.False(vm.IsEmpty.Value);
+		await vm.RemoveConnectedComputer(item.Id);
+
+		// A code that is not a pairing code pairs nothing and is not thrown.
+		await vm.ConnectComputer("not-a-code");
+		Assert.DoesNotContain(vm.ComputerItems, c => c.Guid == sessionId);
 	}
 }
