@@ -36,7 +36,7 @@ public class PostAuthenticationMiddleware : EnginePostAuthenticationMiddleware<
         ILogger<PostAuthenticationMiddleware> logger,
         ParentIntegrationHelper parentIntegrationHelper,
         BusinessService businessService,
-        Microsoft.Extensions.Options.IOptions<Melsano.Spa.Engine.Configuration.MelsanoSpaOptions> spaOptions,
+        Microsoft.Extensions.Options.IOptions<Melsano.Spa.Engine.MelsanoSpaOptions> spaOptions,
         Microsoft.Extensions.Options.IOptions<Melsano.Spa.Engine.Configuration.GeneralConfig> generalConfig,
         Microsoft.Extensions.Caching.Memory.IMemoryCache memoryCache,
         SubscriptionCache subscriptionCache)
