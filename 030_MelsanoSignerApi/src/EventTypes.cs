@@ -501,7 +501,31 @@ namespace Melsano.Signer.Api
     SignDocumentWithLimitedTicket = 212,
     ApproveDocumentWithLimitedTicket = 213,
     Update = 214,
-    InstanceElectronicSignatureModeChanged = 215
+    InstanceElectronicSignatureModeChanged = 215,
+
+    // Events the engine records by these names (its CommonEventTypes), with the engine's codes.
+    [Code("APP_DEL")]
+    AppDeleted = 216,
+    [Code("APP_SC")]
+    AppSecretCreated = 217,
+    [Code("APP_SD")]
+    AppSecretDeleted = 218,
+    [Code("APP_CRE")]
+    CreateApplication = 219,
+    [Code("SUB_CRE")]
+    CreateSubscription = 220,
+    [Code("USR_CRE")]
+    CreateUser = 221,
+    [Code("ROOT_GRA")]
+    GrantRootAccess = 222,
+    [Code("INV_MOD")]
+    InviteModified = 223,
+    [Code("ROOT_GG")]
+    RootGrantGranted = 224,
+    [Code("SUB_GG")]
+    SubGrantGranted = 225,
+    [Code("SUB_UPD")]
+    UpdateSubscription = 226
 
   }
 }

@@ -26,6 +26,14 @@ public class SiteRulesTests
         Assert.True(notification.ShouldBeBlocked);
     }
 
+    [Fact]
+    public void EveryEngineEventHasASignerEventOfItsName()
+    {
+        // The engine records its events in the site's event types by name; a missing name throws.
+        foreach (var engineEvent in Enum.GetValues<Melsano.Spa.Api.CommonEventTypes>())
+            Assert.True(Enum.IsDefined(Melsano.Spa.Api.EnumConversion.TransformEnum<Melsano.Spa.Api.CommonEventTypes, EventTypes>(engineEvent)), engineEvent.ToString());
+    }
+
     private static IdentifierScopeConfig configure(IdentifierScopeConfig options)
     {
         var general = Options.Create(new AppGeneralConfig { IdentifierType = IdentifierTypes.Cpf });

@@ -18,12 +18,14 @@ using Melsano.Signer.Site.Business;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Entities;
-using Melsano.Signer.Site.Exceptions;
+using FlowActionDto = Melsano.Signer.Site.Classes.Dto.FlowActionDto;
 using Melsano.Spa.Api;
 using Melsano.Spa.Api.Agents;
 using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine.Entities;
 using Melsano.Spa.Engine.Services;
+using Melsano.Spa.Engine.ChildIntegration;
+using Microsoft.Extensions.Options;
 
 namespace Melsano.Signer.Site.Services;
 
@@ -46,6 +48,28 @@ public partial class ModelConverter :
         Api.Roles,
         Api.RootRoles>
 {
+    private readonly SocialNameFormatter socialNameFormatter;
+    private readonly SignerDateFormatter dateFormatter;
+    private readonly GeneralConfig generalConfig;
+
+    public ModelConverter(
+        IChildMapperProvider<Api.SubscriptionModel, Api.Authorization.SubscriptionAccessModel, Api.Users.UserModel, Api.Roles, Api.RootRoles> childRoleMapperProvider,
+        SocialNameFormatter socialNameFormatter,
+        SignerDateFormatter dateFormatter,
+        IOptions<GeneralConfig> generalConfig)
+        : base(childRoleMapperProvider)
+    {
+        this.socialNameFormatter = socialNameFormatter;
+        this.dateFormatter = dateFormatter;
+        this.generalConfig = generalConfig.Value;
+    }
+
+    /// <summary>
+    /// Only identifiers not deleted are shown.
+    /// </summary>
+    private static List<UserIdentifierModel>? toActiveIdentifierModels(List<Identifier>? identifiers)
+        => identifiers?.Where(i => !i.IsDeleted).Select(i => new UserIdentifierModel { Id = i.Id, Type = i.Type, Value = i.Value }).ToList();
+
     /// <summary>
     /// Builds the document model. When userId is omitted or null, IsOwner is always false.
     /// </summary>

@@ -1,7 +1,6 @@
 using System;
 using Melsano.Signer.Site.Business.Util;
 using Melsano.Signer.Site.Configuration;
-using Melsano.Signer.Site.Extensions;
 using Melsano.Signer.Site.Services.IdentifierHandlers;
 using Melsano.Spa.Engine.Configuration;
 using Microsoft.Extensions.Options;
