@@ -120,4 +120,28 @@ public class MobileComputersTests
 		await vm.ConnectComputer("not-a-code");
 		Assert.DoesNotContain(vm.ComputerItems, c => c.Guid == sessionId);
 	}
+
+	// A paired computer's request to sign a hash, as it comes through the relay: the phone decrypts it
+	// with the session's key and runs it on its command host, which stops at the PKI SDK's licence (see
+	// MobileCommandsTests), so the computer gets an error answer. A session the phone never paired is refused.
+	[Fact]
+	public async Task ComputersSignHashRequestIsDecryptedAndAnsweredWithTheLicenceError()
+	{
+		var sessionId = Guid.NewGuid().ToString();
+		var key = RandomNumberGenerator.GetBytes(32);
+		await AppDatabase.Instance.SaveSessionAsync(new Session { Guid = sessionId, Browser = "chrome", OperatingSystem = "Windows", KeyB64 = Convert.ToBase64String(key), EncodedXYB64 = "", UpdateDateUtc = DateTime.UtcNow });
+		var command = "{\"command\":\"signHash\",\"requestId\":\"r1\",\"domain\":\"example.com\",\"request\":{\"certificateThumbprint\":\"AQID\",\"digestAlgorithm\":\"SHA-256\",\"hash\":\"AQID\"}}";
+		var request = new Melsano.WebPki.CommonApi.CloudRequestMessageModel { Id = "m1", Type = Melsano.WebPki.CommonApi.CloudMessageTypes.Request, Content = Melsano.WebPki.CommonApi.Crypto.AesEncryptMessage(command, key) };
+
+		var response = await Melsano.WebPkiApp.Base.Services.NativeCommandsService.Instance.ProcessCloudAsync(request, sessionId);
+
+		Assert.Equal("m1", response.Id);
+		Assert.Equal("Error", response.Type);
+		Assert.Contains("Base-64", response.Content);
+
+		var refused = await Melsano.WebPkiApp.Base.Services.NativeCommandsService.Instance.ProcessCloudAsync(new Melsano.WebPki.CommonApi.CloudRequestMessageModel { Id = "m2", Content = request.Content }, Guid.NewGuid().ToString());
+		Assert.Equal("Error", refused.Type);
+		Assert.Contains("session_not_authorized_device", refused.Content);
+		await AppDatabase.Instance.DeleteSessionAsync((await AppDatabase.Instance.ListSessionsAsync()).Single(s => s.Guid == sessionId).Id);
+	}
 }
