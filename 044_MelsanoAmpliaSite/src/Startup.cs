@@ -166,17 +166,13 @@ namespace Melsano.Amplia.Site
 		}
 
 		/// <summary>
-		/// Registers both database providers; only SQL Server gets the command timeout interceptor.
+		/// Registers both database providers.
 		/// </summary>
 		void configureDataStorage(DataStorageBuilder<AppDbContext> dbBuilder)
 		{
 			dbBuilder
-				.AddSqlServer<SqlServerDbContext>(
-					useCommandTimeoutInterceptor: true
-				)
-				.AddPostgres<PostgresDbContext>(
-					useCommandTimeoutInterceptor: false
-				);
+				.AddSqlServer<SqlServerDbContext>()
+				.AddPostgres<PostgresDbContext>();
 		}
 
 		/// <summary>

@@ -319,7 +319,7 @@ namespace Melsano.Amplia.Site.Business
             }
             certFormatter.FormatAttributeCertificate(certGen, order.GetParameters(), order.Template?.GetParameters(), caCertWithKey.Certificate);
             // The generator is asked to validate the certificate it produces before returning it.
-            AttributeCertificate certificate = certGen.Generate(validateCertificate: true);
+            AttributeCertificate certificate = certGen.Generate(validate: true);
             return certificate;
         }
 
@@ -343,7 +343,7 @@ namespace Melsano.Amplia.Site.Business
             ensureNotRevoked(certificate);
             certificate.DateRevokedExplicitly = timeProvider.Now;
             // Revoking a CA is logged as its own event type and recorded as a root action.
-            addEvent(certificate.IsCA ? EventTypes.CaRevoked : EventTypes.CertificateRevoked, certificate, isRootAction: certificate.IsCA);
+            addEvent(certificate.IsCA ? EventTypes.CaRevoked : EventTypes.CertificateRevoked, certificate, isCA: certificate.IsCA);
             await this.EntitiesRepository.SaveChangesAsync();
         }
 
@@ -437,6 +437,14 @@ namespace Melsano.Amplia.Site.Business
                 parameters = certificateFormatterProvider.GetCertificateFormatter(certificate.Format.Value).DecodeCertificate(decodedCert);
             }
 
+            return ModelConverter.ToModel2(certificate, decodedCert, parameters, fillContent);
+        }
+
+        public async Task<CertificateModel2<TParameters>> GetModelAsync<TParameters>(Entities.Certificate certificate, bool fillContent) where TParameters : CertificateParameters
+        {
+            var bytes = await BlobStorage.GetAsync(BlobStorageFolders.Certificates, certificate.Id);
+            var decodedCert = Classes.Util.DecodeCertificate(bytes, certificate.Kind);
+            var parameters = certificate.Format != null ? (TParameters)certificateFormatterProvider.GetCertificateFormatter(certificate.Format.Value).DecodeCertificate(decodedCert) : null;
             return ModelConverter.ToModel2(certificate, decodedCert, parameters, fillContent);
         }
 

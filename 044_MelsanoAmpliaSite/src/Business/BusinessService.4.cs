@@ -313,7 +313,7 @@ partial class BusinessService
             _ => query
         };
 
-        bool excludeByOrderExpiration = this.subscriptionCache.GetSubscriptionById(RequestSubscription.Value.NormalSubscriptionId).ExcludeExpiredOrders;
+        bool excludeByOrderExpiration = SubscriptionCache.Get(RequestSubscription.Value.NormalSubscriptionId).ExcludeExpiredOrders;
         if (excludeByOrderExpiration) {
             var refDate = timeProvider.Now;
             // Orders with no secret expiry never drop out. One whose expiry equals the current

@@ -253,7 +253,7 @@ namespace Melsano.Amplia.Site.Business {
 			var model = await GetModelAsync(entity, fillContent: fillModelContent);
 
 			var builder = new Pkcs12Generator();
-			builder.AddKeyEntry(order.Alias, key, cert, null);
+			builder.AddKeyEntry(order.Alias, key, PKCertificate.Decode(cert.EncodedValue), null);
 
 			// A null password becomes an empty string, so the PKCS#12 is still produced and is
 			// opened with an empty password.

@@ -89,7 +89,7 @@ public partial class BusinessService : EngineBusinessService<EntitiesRepository,
 
     #region Public methods
 
-    public async Task<CAModel> GetModelAsync(CA ca, bool fillContent)
+    public async Task<CAModel> GetModelAsync(CA ca, bool fillContent = false)
     {
         int certificatesIssued = await EntitiesRepository.Certificates.CountAsync(c => c.CAId == ca.Id);
         int crlsIssued = await EntitiesRepository.Crls.CountAsync(c => c.CAId == ca.Id);
@@ -467,7 +467,7 @@ public partial class BusinessService : EngineBusinessService<EntitiesRepository,
         using (IDbContextTransaction transaction = await EntitiesRepository.BeginTransactionAsync())
         {
             EntitiesRepository.AddEntity(certEntity);
-            addEvent(isCA ? EventTypes.CACertificateIssued : EventTypes.CertificateIssued, certEntity, audit: false);
+            addEvent(isCA ? EventTypes.CACertificateIssued : EventTypes.CertificateIssued, certEntity, isCA: isCA);
             await EntitiesRepository.SaveChangesAsync();
 
             // Compare-and-set on the order: the update only succeeds while "CertificateId" is

@@ -170,9 +170,9 @@ namespace Melsano.Amplia.Site.CertificateFormatting
             // them.
             return new CustomTemplateParameters()
             {
-                KeyUsages = modelConverter.ToModel(EndUserCertificateDefaults.KeyUsage),
+                KeyUsages = modelConverter.ToModel(CryptoUtil.EndUserCertificateDefaults.KeyUsage),
                 AllowCustomKeyUsages = true,
-                ExtendedKeyUsages = modelConverter.ToModel(EndUserCertificateDefaults.ExtendedKeyUsage),
+                ExtendedKeyUsages = modelConverter.ToModel(CryptoUtil.EndUserCertificateDefaults.ExtendedKeyUsage),
                 AllowCustomExtendedKeyUsages = true,
                 TypeStrategy = NameTypeStrategies.UnlessNonNull
             };

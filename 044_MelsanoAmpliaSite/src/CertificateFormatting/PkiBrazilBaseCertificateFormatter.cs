@@ -342,7 +342,7 @@ namespace Melsano.Amplia.Site.CertificateFormatting
 					// The parsed form replaces the raw input, so the stored number is whatever
 					// format the handler returns; FormatException is mapped to an API error and
 					// other exceptions pass through.
-					certParams.PhoneNumber = phoneNumberHandler.ParsePhoneNumber(certParams.PhoneNumber, throwOnInvalidNumber: true);
+					certParams.PhoneNumber = phoneNumberHandler.ParsePhoneNumber(certParams.PhoneNumber);
 				}
 				catch (FormatException exc)
 				{

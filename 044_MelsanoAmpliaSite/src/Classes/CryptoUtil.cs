@@ -243,7 +243,7 @@ namespace Melsano.Amplia.Site.Classes
 		/// Only RSA and EC keys are supported; a null key from the platform throws instead of being
 		/// returned.
 		/// </summary>
-		public static AsymmetricAlgorithm GetCertificatePublicCsp(X509Certificate2 cert)
+		public static AsymmetricAlgorithm GetCertificatePublicCsp(this X509Certificate2 cert)
 		{
 			PKAlgorithm algorithm = PKAlgorithm.GetInstanceByOID(cert.GetKeyAlgorithm());
 			if(algorithm == PKAlgorithm.RSA)
@@ -258,7 +258,7 @@ namespace Melsano.Amplia.Site.Classes
 		/// <summary>
 		/// Throws when the certificate has no accessible private key, rather than returning null.
 		/// </summary>
-		public static AsymmetricAlgorithm GetCertificatePrivateCsp(X509Certificate2 cert)
+		public static AsymmetricAlgorithm GetCertificatePrivateCsp(this X509Certificate2 cert)
 		{
 			PKAlgorithm algorithm = PKAlgorithm.GetInstanceByOID(cert.GetKeyAlgorithm());
 			if(algorithm == PKAlgorithm.RSA)

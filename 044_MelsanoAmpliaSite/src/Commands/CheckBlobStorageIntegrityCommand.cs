@@ -166,7 +166,7 @@ public class CheckBlobStorageIntegrityCommand : ICommand
             {
                 // Backup archived CRL
 
-                await checkBlobAsync(CheckCategories.LatestCrls, ca.LatestCrl.Id.ToString(), ca.LatestCrl.DateIssued, BlobStorageFolders.CrlArchive, $"{ca.Id}/{ca.LatestCrl.Number:D6}", ca.LatestCrl.ContentLength, ca.LatestCrl.ContentChecksum);
+                await checkBlobAsync(CheckCategories.LatestCrls, ca.LatestCrl.Id.ToString(), ca.LatestCrl.DateIssued, BlobStorageFolders.Crls, $"{ca.Id}/{ca.LatestCrl.Number:D6}", ca.LatestCrl.ContentLength, ca.LatestCrl.ContentChecksum);
 
                 await checkBlobAsync(CheckCategories.LatestCrls, ca.LatestCrl.Id.ToString(), ca.LatestCrl.DateIssued, BlobStorageFolders.LatestCrls, $"{ca.RepositoryName}", ca.LatestCrl.ContentLength, ca.LatestCrl.ContentChecksum);
             }
@@ -238,7 +238,7 @@ public class CheckBlobStorageIntegrityCommand : ICommand
                 break;
             }
 
-            await checkBlobAsync(CheckCategories.CrlArchive, crl.Id.ToString(), crl.DateIssued, BlobStorageFolders.CrlArchive, $"{crl.CAId}/{crl.Number:D6}", crl.ContentLength, crl.ContentChecksum);
+            await checkBlobAsync(CheckCategories.CrlArchive, crl.Id.ToString(), crl.DateIssued, BlobStorageFolders.Crls, $"{crl.CAId}/{crl.Number:D6}", crl.ContentLength, crl.ContentChecksum);
         }
     }
 

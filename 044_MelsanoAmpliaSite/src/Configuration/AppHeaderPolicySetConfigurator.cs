@@ -16,9 +16,9 @@ public class AppHeaderPolicySetConfigurator : IConfigureNamedOptions<HeaderPolic
         // are left unchanged.
         if (policySetName == string.Empty)
         {
-            options.AddGoogleFonts()
-                .AddGoogleAnalytics()
-                .Csp.ImgSrc.From("https://www.gstatic.com/firebasejs/ui/2.0.0/images/auth/flags_sprite_2x.png");
+            options.AddGoogleFonts();
+            options.AddGoogleAnalytics();
+            options.Csp.ImgSrc.From("https://www.gstatic.com/firebasejs/ui/2.0.0/images/auth/flags_sprite_2x.png");
         }
     }
 }

@@ -63,7 +63,7 @@ public class CrlsController : BusinessController
 
         // This is done without authorization checks
 
-        var bytes = await blobStorage.GetAsync(BlobStorageFolders.CAHistory, $"{crl.CAId}/{crl.Number:D6}");
+        var bytes = await blobStorage.GetAsync(BlobStorageFolders.Crls, $"{crl.CAId}/{crl.Number:D6}");
 
         return File(bytes, "application/pkix-crl", Util.GetCrlFileName(crl));
     }

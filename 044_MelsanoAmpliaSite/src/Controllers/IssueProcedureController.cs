@@ -184,7 +184,7 @@ public class IssueProcedureController : BusinessController
         var session = getSession();
         var (certificate, certificateFile) = await BusinessService.CompleteIssueProcedureAsync(session, request.Csr, request.KeyMedia);
         return new CompleteIssueProcedureResponse {
-            Certificate = modelConverter.ToModel(certificate, certificateFile, includeDocuments: true)
+            Certificate = modelConverter.ToModel(certificate, certificateFile, fillContent: true)
         };
     }
 
@@ -222,7 +222,7 @@ public class IssueProcedureController : BusinessController
         var session = getSession();
         var (certificate, certificateFile) = await BusinessService.SubmitSignedAgreementAsync(session, request.Signature);
         return new CompleteIssueProcedureResponse {
-            Certificate = modelConverter.ToModel(certificate, certificateFile, includeDocuments: true)
+            Certificate = modelConverter.ToModel(certificate, certificateFile, fillContent: true)
         };
     }
 

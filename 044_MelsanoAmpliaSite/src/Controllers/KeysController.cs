@@ -152,7 +152,7 @@ public class KeysController : ControllerBase
 
 		var (csrEncoded, csrInfo) = await keyService.UpdateKeyCsrAsync(
 			key, request?.DigestAlgorithm?.ToPki() ?? CryptoUtil.DefaultDigestAlgorithm,
-			commonNameOverride: Util.GenerateNameOrNull(request?.Subject, request?.SubjectName));
+			subject: Util.GenerateNameOrNull(request?.Subject, request?.SubjectName));
 
 		return new IssueCustomCsrResponse
 		{

@@ -42,6 +42,8 @@ public abstract partial class TypedOrdersController<TParameters> : BusinessContr
     /// </summary>
     protected CertificateFormats Format => GetType().GetCustomAttribute<CertificateFormatAttribute>().Format;
 
+    private static TParameters getTypedParameters(Order order) => (TParameters)order.GetParameters();
+
     [HttpPost]
     [RequirePermission(Permissions.CreateOrders)]
     public async Task<OrderModel2<TParameters>> Create([FromBody] CreateOrderRequest2<TParameters> request)

@@ -19,6 +19,8 @@ public abstract partial class TypedTemplatesController<TParameters>(
     /// </summary>
     protected CertificateFormats Format => GetType().GetCustomAttribute<CertificateFormatAttribute>()!.Format;
 
+    private static TParameters getTypedParameters(Entities.Template template) => (TParameters)template.GetParameters();
+
     [HttpGet("{id}")]
     public async Task<ITemplateModel<TParameters>> Get(Guid id)
     {

@@ -133,6 +133,12 @@ namespace Melsano.Amplia.Site.Entities
 		[MaxLength(32)]
         public string Secret { get; set; }
 
+		/// <summary>When the secret stops unlocking the issue (null: never).</summary>
+		public DateTimeOffset? SecretExpiresOn { get; set; }
+
+		/// <summary>The media the order's key may be kept on (the pending-orders filter matches each one).</summary>
+		public KeyMediaFlags KeyMedia { get; set; }
+
 
         // Parameters / Additional data description - PARAMETERS
         public string ParametersJson { get; set; }

@@ -142,6 +142,11 @@ namespace Melsano.Amplia.Site.Entities
         }
 
         /// <summary>
+        /// Whether orders whose secret has expired are left out of the pending-orders lists
+        /// </summary>
+        public bool ExcludeExpiredOrders { get; set; }
+
+        /// <summary>
         /// Whether the webhook feature is enabled for this subscription
         /// </summary>
         [NotMapped]

@@ -38,7 +38,7 @@ public class CheckCrlsJob : BaseJob
 		var expiresThreshold = timeProvider.Now + ampliaConfig.Value.CrlIssueLookahead;
 
 		var casDue = await entitiesRepository.Context
-			.SelectCAsDueToIssueCrl(now: timeProvider.Now, expiresBefore: expiresThreshold.UtcDateTime)
+			.SelectCAsDueToIssueCrl(now: timeProvider.Now, nextCheck: expiresThreshold)
 			.ToListAsync(ct);
 
 		if(!casDue.Any())

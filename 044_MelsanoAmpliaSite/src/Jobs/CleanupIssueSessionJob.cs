@@ -54,9 +54,8 @@ public class CleanupIssueSessionJob : BaseJob
 	{
 		ct.ThrowIfCancellationRequested();
 
-		// The key is loaded for update, which keeps the deleted check and the deletion below
-		// consistent.
-		var key = await entitiesRepository.GetRequiredKeyAsync(keyId, isForUpdate: true);
+		// Deleted keys are loaded too, so a key already deleted ends in the check below.
+		var key = await entitiesRepository.GetRequiredKeyAsync(keyId, includeDeleted: true);
 		if(key.IsDeleted)
 		{
 			logger.LogWarning("Key {keyId} was already deleted on {DateDeleted}, aborting job", key.Id, key.DateDeleted);
@@ -79,7 +78,6 @@ public class CleanupIssueSessionJob : BaseJob
 
 		ct.ThrowIfCancellationRequested();
 
-		// acceptDeleted covers a deletion that happens after the check above.
-		await keyService.DeleteKeyAsync(key, KeyDeletionReasons.IssueSessionExpiration, acceptDeleted: true);
+		await keyService.DeleteKeyAsync(key, KeyDeletionReasons.IssueSessionExpiration);
 	}
 }

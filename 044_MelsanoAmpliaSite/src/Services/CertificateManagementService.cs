@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Melsano.Amplia.Api;
@@ -104,7 +105,7 @@ public class CertificateManagementService
 
         var session = new ManagedCertificateIssueSession()
         {
-            SubscriptionId = context.RequestSubscription!.Value.NormalSubscriptionId!.Value,
+            SubscriptionId = context.RequestSubscription!.Value.NormalSubscriptionId,
             IssuingServiceSession = startIssueResult.Session,
             KeySize = startIssueResult.KeySize,
             OrderNumber = request.OrderNumber,
@@ -293,7 +294,7 @@ public class CertificateManagementService
         {
             throw new ApiException(ErrorCodes.ManagedCertificateAuthenticationFailed,
                 $"Managed certificate authentication failed: {ex.Failure}",
-                metadata: new()
+                details: new
                 {
                     ManagedCertificateAuthenticationFailures = ex.Failure
                 },
@@ -447,8 +448,7 @@ public class CertificateManagementService
 
         var smsBody = smsFormatter.FormatManagedCertificateAuthentication(session.Code, appHashString);
         await notificationService.SendSmsMessageAsync(
-            new SmsMessage(managedCertificate.Key.Partition.SmsAuthNumber, smsBody),
-            RemoteServiceAccessPoint.ProcessingCritical);
+            new SmsMessage(managedCertificate.Key.Partition.SmsAuthNumber, smsBody));
 
         await entitiesRepository.SaveChangesAsync();
 
@@ -581,8 +581,7 @@ public class CertificateManagementService
 
         var smsBody = smsFormatter.FormatNumberOwnershipVerification(numberChangeSession.Code, appHashString);
 
-        await notificationService.SendSmsMessageAsync(new SmsMessage(newSmsAuthNumber, smsBody),
-            RemoteServiceAccessPoint.ProcessingCritical);
+        await notificationService.SendSmsMessageAsync(new SmsMessage(newSmsAuthNumber, smsBody));
 
         return numberChangeSession;
     }

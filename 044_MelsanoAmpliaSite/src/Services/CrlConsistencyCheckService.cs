@@ -143,7 +143,7 @@ public class CrlConsistencyCheckService(
         var hashAlgorithm = signatureAlgorithm.DigestAlgorithm.HashAlgorithmName;
         
         var tbsCertList = crl.GetTbsCertList();
-        var hasher = hashAlgorithm.CreateHashAlgorithm();
+        var hasher = Melsano.Spa.Engine.EngineUtil.CreateHashAlgorithm(hashAlgorithm);
         // The signature covers the DER-encoded TBSCertList, so that exact byte range is hashed.
         var tbsCertListHash = hasher.ComputeHash(tbsCertList);
         

@@ -178,9 +178,9 @@ public class KeyService {
     }
 
     public async Task<SigningKey> GetKeyAsync(Guid id) {
-        // The key is looked up with demandNotDeleted, and IsDeleted is also checked here, so a
+        // The key is looked up without deleted keys, and IsDeleted is also checked here, so a
         // deleted key always ends in KeyIsDeleted rather than being returned.
-        var key = await entitiesRepository.GetKeyAsync(id, demandNotDeleted: true)
+        var key = await entitiesRepository.GetKeyAsync(id, includeDeleted: false)
                ?? throw new ApiException(ErrorCodes.KeyNotFound, $"Signing key not found: {id}");
         if (key.IsDeleted) {
             throw new ApiException(ErrorCodes.KeyIsDeleted, $"The key was deleted: {id}");
@@ -282,7 +282,7 @@ public class KeyService {
         var keyId = combProvider.Create();
         KeyStoreParameters keyParams;
         using (var csp = isPinProtected
-                ? await keyStore.ConnectPartitionPinAsync(keyStorePartition, pin, bypassOtp: false, isLastAuthAttempt: false)
+                ? await keyStore.ConnectPartitionPinAsync(keyStorePartition, pin, bypassOtp: false, isLastAttempt: false)
                 : await keyStore.ConnectRootAsync()) {
 
             keyParams = await genKeyAsync.Invoke(csp, keyId.ToString());
@@ -622,7 +622,7 @@ public class KeyService {
         var keyId = combProvider.Create();
         KeyStoreParameters keyParams;
         using (var csp = isPinProtected
-                ? await keyStore.ConnectPartitionPinAsync(keyStorePartition, pin, bypassOtp: false, isLastAuthAttempt: false)
+                ? await keyStore.ConnectPartitionPinAsync(keyStorePartition, pin, bypassOtp: false, isLastAttempt: false)
                 : await keyStore.ConnectRootAsync()) {
 
             keyParams = await importActionAsync(csp, keyId.ToString());
@@ -762,7 +762,7 @@ public class KeyService {
             // parameters.
             var csrGen = new CsrGenerator { PublicKey = key };
             var toSignHash = csrGen.GetToSignHash();
-            byte[] signature = await csp.SignHashAsync(normalizedKeyStoreParams, toSignHash.Value, toSignHash.Algorithm.HashAlgorithmName, pin: legacyPin);
+            byte[] signature = await csp.SignHashAsync(normalizedKeyStoreParams, toSignHash.Value, toSignHash.Algorithm.HashAlgorithmName, legacyPin: legacyPin);
             csrGen.SetPrecomputedSignature(toSignHash, signature);
             csr = csrGen.Generate(includeHeaders: true);
         } else if (keyInfo.Type == KeyTypes.AES) {
@@ -972,9 +972,9 @@ public class KeyService {
     /// <param name="user">The current user from the current request, that is required for checking permissions.</param>
     /// <exception cref="ApiException"></exception>
     public async Task ApproveKeyPurgeAsync(List<Guid> keyIds, ClaimsPrincipal user) {
-        // The keys are loaded with demandNotDeleted, as used elsewhere. Missing ids fail the whole
+        // The keys are loaded without deleted keys, as elsewhere. Missing ids fail the whole
         // request before anything is saved.
-        var keys = await entitiesRepository.GetKeysAsync(keyIds, demandNotDeleted: true);
+        var keys = await entitiesRepository.GetKeysAsync(keyIds, includeDeleted: false);
 
         // Ensure that all the keys belongs to a key store
         // that supports deletion before logging
@@ -1209,7 +1209,7 @@ public class KeyService {
         var cachedIdn = await entitiesRepository.CachedIdns.FirstOrDefaultAsync(ci => ci.Cpf == completeCpf);
         if (cachedIdn != null) {
             // A cache hit still records an audit event, marked Cached: true.
-            var cachedIdnValue = Encoding.UTF8.GetString(createCachedIdnDataProtector().Unprotect(cachedIdn.ProtectedIdn));
+            var cachedIdnValue = createCachedIdnDataProtector().Unprotect(cachedIdn.ProtectedIdn);
             entitiesRepository.AddEvent(requestContext.Agent, EventTypes.HashedCpfRequested, key, $"CPF: {cpf}, IDN: {maskIdn(cachedIdnValue)}, Cached: true");
             await entitiesRepository.SaveChangesAsync();
             return cachedIdnValue;
@@ -1220,7 +1220,7 @@ public class KeyService {
             Id = combProvider.Create(),
             DateCreated = timeProvider.Now,
             Cpf = completeCpf,
-            ProtectedIdn = createCachedIdnDataProtector().Protect(Encoding.UTF8.GetBytes(idn))
+            ProtectedIdn = createCachedIdnDataProtector().Protect(idn)
         };
         entitiesRepository.AddEntity(newCachedIdn);
         entitiesRepository.AddEvent(requestContext.Agent, EventTypes.HashedCpfRequested, key, $"CPF: {cpf}, IDN: {maskIdn(idn)}, Cached: false");

@@ -26,6 +26,7 @@ using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine.Services;
 using Microsoft.Extensions.Options;
 using System.Security.Cryptography;
+using System.Collections.Specialized;
 using Melsano.Abstractions;
 using Melsano.Spa.Api;
 using Microsoft.Extensions.Configuration;
@@ -572,6 +573,29 @@ namespace Melsano.Amplia.Site.Services
         public KeySummary ToSummary(SigningKey key, CA associatedCA)
         {
             return fillSummary(key, associatedCA, new KeySummary());
+        }
+
+        /// <summary>
+        /// Convert a signing key entity to a <see cref="KeyModel" />; the public-key fields come from the key's CSR, if it has one.
+        /// </summary>
+        public KeyModel ToModel(SigningKey key, CA associatedCA, Melsano.Pki.Csr csr, bool canDelete)
+        {
+            var model = fillSummary(key, associatedCA, new KeyModel()
+            {
+                CanDelete = canDelete,
+                KeyType = key.GetType(csr),
+                KeyStore = key.Partition.KeyStore,
+                KeyStorePartitionName = key.Partition.Name,
+            });
+            if (csr != null)
+            {
+                model.Size = key.GetSize(csr);
+                model.Csr = csr.GetPemEncoded();
+                model.CsrInfo = ToModel(csr);
+                model.PublicKey = csr.SubjectPublicKey.GetPemEncoded();
+                model.RecommendedDigestAlgorithm = ToModel(CryptoUtil.GetRecommendedDigestAlgorithm(csr.SubjectPublicKey));
+            }
+            return model;
         }
 
         /// <summary>

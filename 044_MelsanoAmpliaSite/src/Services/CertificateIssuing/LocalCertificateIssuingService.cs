@@ -34,9 +34,7 @@ namespace Melsano.Amplia.Site.Services.CertificateIssuing
 		{
 			try
 			{
-				// Passing getOrderData: true is what makes order available for the subject fields
-				// and parameters read below.
-				var (order, issueSession) = await this.businessService.StartIssueProcedureAsync(request.IssueSecret, getOrderData: true);
+				var (order, issueSession) = await this.businessService.StartIssueProcedureAsync(request.IssueSecret);
 
 				var parameters = order.GetParameters();
 
