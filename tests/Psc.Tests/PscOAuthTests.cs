@@ -25,42 +25,10 @@ using OpenIddict.Server.AspNetCore;
 namespace Psc.Tests;
 
 /// <summary>
-/// The relying-party OAuth jobs, behind the licence check: the host is built as Program builds it
-/// (the site's own registrations, on PostgreSQL), and the controllers and services run from its
-/// container.
+/// The relying-party OAuth jobs, behind the licence check.
 /// </summary>
-public sealed class PscOAuthTests : IAsyncLifetime
+public sealed class PscOAuthTests : PscHostTests
 {
-    private readonly string database = $"psc_oauth_{Guid.NewGuid():N}";
-    private IHost host = null!;
-
-    public async Task InitializeAsync()
-    {
-        host = Melsano.Psc.Site.Program.CreateHostBuilder(new[]
-        {
-            "--General:DatabaseProvider=Postgres", "--Oidc:Enabled=false", "--General:SiteUrl=https://psc.example.com/",
-            $"--ConnectionStrings:DefaultConnection=Host=127.0.0.1;Port={Environment.GetEnvironmentVariable("PSC_TEST_PGPORT") ?? "5432"};Username=postgres;Database={database}",
-            "--BlobStorage:Type=FileSystem", $"--BlobStorage:Path={Directory.CreateTempSubdirectory("psc").FullName}",
-            "--Logging:LogLevel:Default=Warning",
-        }).Build();
-        using var scope = host.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<AppDbContext>().Database.MigrateAsync();
-    }
-
-    public async Task DisposeAsync()
-    {
-        using (var scope = host.Services.CreateScope())
-            await scope.ServiceProvider.GetRequiredService<AppDbContext>().Database.EnsureDeletedAsync();
-        host.Dispose();
-    }
-
-    private T controller<T>(IServiceScope scope, ClaimsPrincipal user = null) where T : ControllerBase
-    {
-        var c = ActivatorUtilities.CreateInstance<T>(scope.ServiceProvider);
-        c.ControllerContext = new ControllerContext { HttpContext = new DefaultHttpContext { RequestServices = scope.ServiceProvider, User = user ?? new ClaimsPrincipal() } };
-        return c;
-    }
-
     private async Task<NewClientWithoutCertificateModel> registerAsync()
     {
         using var scope = host.Services.CreateScope();

@@ -1,0 +1,85 @@
+using System.Reflection;
+using Melsano.Amplia.Api.ManagedCertificates;
+using Melsano.Amplia.Client.CertificateManagement;
+using Melsano.Psc.Site.Entities;
+using Melsano.Psc.Site.Jobs;
+using Melsano.Spa.Engine;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.Hosting;
+
+namespace Psc.Tests;
+
+/// <summary>
+/// The Hangfire job and the CLI commands 031 registers, run from the host's container.
+/// </summary>
+public sealed class PscJobsTests : PscHostTests
+{
+    private readonly Guid deletedAtAmplia = Guid.NewGuid();
+    private readonly List<Guid> askedAmplia = new();
+
+    // Amplia keeps the keys; it answers whether a managed certificate's key was deleted.
+    protected override void ConfigureOutsideServices(IServiceCollection services) =>
+        services.AddScoped(_ => Fake<IAmpliaCertificateManagementService>.Create((m, a) =>
+        {
+            var id = (Guid)a[0]!;
+            askedAmplia.Add(id);
+            var model = new ManagedCertificateModel { Id = id, IsKeyDeleted = id == deletedAtAmplia };
+            return Task.FromResult((ManagedCertificate)Activator.CreateInstance(typeof(ManagedCertificate), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { model }, null)!);
+        }));
+
+    private static Certificate certificate(Guid managedCertificateId, DateTimeOffset? lastCheck) => new()
+    {
+        Id = Guid.NewGuid(), ManagedCertificateId = managedCertificateId, SubjectName = "Maria", SubjectIdentifier = "52998224725",
+        CertificateType = "A1", CertificateAuthority = "CA", Thumbprint = managedCertificateId.ToString("N"), SerialNumber = "1", OrderNumber = "ORD-" + managedCertificateId.ToString("N")[..6],
+        ValidityStartDate = DateTimeOffset.UtcNow.AddDays(-1), ValidityEndDate = DateTimeOffset.UtcNow.AddYears(1), DateOfLastKeyDeletionCheck = lastCheck,
+    };
+
+    [Fact]
+    public async Task KeyDeletionJobAsksAmpliaOnlyForCertificatesNotCheckedLatelyAndMarksDeletedKeys()
+    {
+        var kept = Guid.NewGuid();
+        var checkedLately = Guid.NewGuid();
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            db.Certificates.AddRange(certificate(deletedAtAmplia, null), certificate(kept, DateTimeOffset.UtcNow.AddDays(-2)), certificate(checkedLately, DateTimeOffset.UtcNow.AddHours(-1)));
+            await db.SaveChangesAsync();
+        }
+        using (var scope = host.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<CheckKeyDeletionJob>().RunAsync(null!);
+
+        Assert.Equal(new[] { deletedAtAmplia, kept }.OrderBy(g => g), askedAmplia.OrderBy(g => g));
+        using (var scope = host.Services.CreateScope())
+        {
+            var all = await scope.ServiceProvider.GetRequiredService<AppDbContext>().Certificates.ToListAsync();
+            Assert.Equal(new[] { deletedAtAmplia }, all.Where(c => c.IsKeyDeleted).Select(c => c.ManagedCertificateId));
+            Assert.All(all.Where(c => c.ManagedCertificateId != checkedLately), c => Assert.True(c.DateOfLastKeyDeletionCheck > DateTimeOffset.UtcNow.AddMinutes(-5)));
+        }
+    }
+
+    [Fact]
+    public async Task MobileDiagnosticSeedCommandPrintsTheStoredSeed()
+    {
+        byte[] seed;
+        using (var scope = host.Services.CreateScope())
+        {
+            var secrets = scope.ServiceProvider.GetRequiredService<Melsano.Psc.Site.Services.SecretService>();
+            secrets.InitializeMobileDiagnosticCodeSeedIfNecessary();
+            seed = await secrets.GetMobileDiagnosticCodeSeedAsync();
+        }
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(output);
+        try
+        {
+            host.RunWebAppOrToolWithMelsanoSpa(new List<string> { "get-mobile-diag-seed" });
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.Contains("(base32): " + OtpNet.Base32Encoding.ToString(seed).Replace("=", ""), output.ToString());
+    }
+}
