@@ -121,8 +121,9 @@ namespace Melsano.Pki {
 		/// <remarks>The call to this method must be performed after SetPrecomputedSignature().
 		/// The omission of such call may result in an InvalidOperationException.</remarks>
 		/// <param name="verifySignature">whether to verify the CSR signature</param>
+		/// <param name="includeHeaders">no effect here (a CSR object's GetPemEncoded always writes the PEM header lines); taken as other versions take it</param>
 		/// <returns>A CSR object</returns>
-		public Csr GenerateCsr(bool verifySignature = true) {
+		public Csr GenerateCsr(bool verifySignature = true, bool includeHeaders = true) {
 			verifyParameters(true);
 			
 			BC.Asn1.Pkcs.CertificationRequestInfo info = generateCsrInfo();
@@ -149,9 +150,11 @@ namespace Melsano.Pki {
 		/// <remarks>The call to this method must be performed after SetPrecomputedSignature().
 		/// The omission of such call may result in an InvalidOperationException.</remarks>
 		/// <param name="verifySignature">whether to verify the CSR signature</param>
+		/// <param name="includeHeaders">whether the PEM header and footer lines are written, or only the Base64 body</param>
 		/// <returns>A CSR object</returns>
-		public string Generate(bool verifySignature = true) {
-			return GenerateCsr(verifySignature).GetPemEncoded();
+		public string Generate(bool verifySignature = true, bool includeHeaders = true) {
+			var pem = GenerateCsr(verifySignature).GetPemEncoded();
+			return includeHeaders ? pem : string.Concat(pem.Split('\n').Where(l => !l.StartsWith("-----")).Select(l => l.Trim()));
 		}
 		
 		private void verifyParameters(

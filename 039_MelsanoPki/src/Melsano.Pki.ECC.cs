@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 
@@ -315,6 +316,31 @@ namespace Melsano.Pki {
 				Curve = curve,
 				Q = publicKeyParameters.Q.ToNet()
 			});
+		}
+
+		/// <summary>
+		/// A key from its point in uncompressed form (0x04 || X || Y) on the named curve of the OID.
+		/// When strict, a point not on the curve is refused.
+		/// </summary>
+		public static ECPublicKey CreateFromQ(byte[] q, string curveOid, bool strict = true) {
+			if (q == null || q.Length < 3 || q[0] != 0x04 || q.Length % 2 == 0) {
+				throw new ArgumentException("The EC point must be uncompressed (0x04 || X || Y)", nameof(q));
+			}
+			var coordinateLength = (q.Length - 1) / 2;
+			var parameters = new System.Security.Cryptography.ECParameters() {
+				Curve = System.Security.Cryptography.ECCurve.CreateFromValue(curveOid),
+				Q = new System.Security.Cryptography.ECPoint() {
+					X = q.Skip(1).Take(coordinateLength).ToArray(),
+					Y = q.Skip(1 + coordinateLength).ToArray()
+				}
+			};
+			if (strict) {
+				// Importing checks that the point lies on the curve.
+				using (var ecdsa = System.Security.Cryptography.ECDsa.Create()) {
+					ecdsa.ImportParameters(parameters);
+				}
+			}
+			return new ECPublicKey(parameters);
 		}
 
 		public System.Security.Cryptography.ECParameters ECParameters {

@@ -57,7 +57,7 @@ namespace Melsano.Pki {
 		/// <param name="nameModel">The <see cref="NameModel">name model</see> that describes the Name to be created.</param>
 		/// <param name="typePolicy">Defines in which types a name attribute will be encoded.</param>
 		/// <returns>The <see cref="Name"/> instance.</returns>
-		public static Name GenerateFromModel(NameModel nameModel, NameGeneratorTypePolicies typePolicy) {
+		public static Name GenerateFromModel(NameModel nameModel, NameGeneratorTypePolicies typePolicy = NameGeneratorTypePolicies.PrintableStringsOnly) {
 
 			var oids = new List<DerObjectIdentifier>();
 			var values = new List<string>();

@@ -225,6 +225,21 @@ namespace Melsano.Pki
         public static readonly string X509ExtensionQualifiedCertificateStatements = "1.3.6.1.5.5.7.1.3";
 
         /// <summary>
+        /// OID of the ETSI qualified certificate statement QcCompliance (ETSI EN 319 412-5)
+        /// </summary>
+        public static readonly string QCStatementCompliance = "0.4.0.1862.1.1";
+
+        /// <summary>
+        /// OID of the ETSI qualified certificate statement QcRetentionPeriod (ETSI EN 319 412-5)
+        /// </summary>
+        public static readonly string QCStatementRetentionPeriod = "0.4.0.1862.1.3";
+
+        /// <summary>
+        /// OID of the ETSI qualified certificate statement QcSSCD, the key in a qualified device (ETSI EN 319 412-5)
+        /// </summary>
+        public static readonly string QCStatementQualifiedDevice = "0.4.0.1862.1.4";
+
+        /// <summary>
         /// OID of the ETSI qualified certificate statement QcType (ETSI EN 319 412-5)
         /// </summary>
         public static readonly string QCStatementComplianceCertificateType = "0.4.0.1862.1.6";

@@ -24,6 +24,20 @@ namespace Melsano.Pki {
 		internal abstract AsymmetricKeyParameter ExportBC();
 
 		/// <summary>
+		/// The key as a PKCS#8 PrivateKeyInfo (DER, unencrypted), the form Decode reads back.
+		/// </summary>
+		public byte[] Export() {
+			return ExportAsn1().GetDerEncoded();
+		}
+
+		/// <summary>
+		/// Decodes a PKCS#8 PrivateKeyInfo (DER, unencrypted).
+		/// </summary>
+		public static PrivateKey Decode(byte[] encoded) {
+			return GetInstance(BC.Security.PrivateKeyFactory.CreateKey(encoded));
+		}
+
+		/// <summary>
 		/// Wraps a .NET private key.
 		/// </summary>
 		public static PrivateKey GetInstance(AsymmetricAlgorithm key) {

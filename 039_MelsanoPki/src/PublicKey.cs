@@ -42,6 +42,20 @@ namespace Melsano.Pki {
 			throw new NotSupportedException("Encoding of " + Algorithm.Name + " public keys is not supported");
 		}
 
+		/// <summary>
+		/// The SubjectPublicKeyInfo (DER), the form Decode reads back.
+		/// </summary>
+		public byte[] GetEncodedValue() {
+			return GetAsn1().GetDerEncoded();
+		}
+
+		/// <summary>
+		/// The SubjectPublicKeyInfo as PEM ("PUBLIC KEY").
+		/// </summary>
+		public string GetPemEncoded() {
+			return PkiUtil.EncodePem(PemObjects.PublicKey, GetEncodedValue());
+		}
+
 		internal static PublicKey GetInstance(SubjectPublicKeyInfo keyInfo) {
 			var oid = keyInfo.Algorithm.Algorithm.Id;
 			var keyData = keyInfo.PublicKeyData.GetBytes();
@@ -123,6 +137,12 @@ namespace Melsano.Pki {
 		private readonly RSAParameters rsaParameters;
 
 		public RSAPublicKey(RSAParameters parameters) : this(parameters, null) {
+		}
+
+		/// <summary>
+		/// A key from its modulus and public exponent (unsigned big-endian).
+		/// </summary>
+		public RSAPublicKey(byte[] modulus, byte[] exponent) : this(new RSAParameters() { Modulus = modulus, Exponent = exponent }) {
 		}
 
 		internal RSAPublicKey(RSAParameters parameters, byte[] keyData) : base(keyData) {

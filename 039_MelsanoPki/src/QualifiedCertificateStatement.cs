@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.X509.Qualified;
 
@@ -14,6 +15,16 @@ namespace Melsano.Pki {
 		protected QualifiedCertificateStatement(string oid) {
 			Oid = oid;
 		}
+
+		/// <summary>
+		/// QcCompliance: the certificate is an EU qualified certificate.
+		/// </summary>
+		public static readonly QualifiedCertificateStatement Compliance = new QualifiedCertificateStatement(Oids.QCStatementCompliance);
+
+		/// <summary>
+		/// QcSSCD: the private key is held in a qualified signature/seal creation device.
+		/// </summary>
+		public static readonly QualifiedCertificateStatement QualifiedDevice = new QualifiedCertificateStatement(Oids.QCStatementQualifiedDevice);
 
 		private QualifiedCertificateStatement(QCStatement statement) {
 			Oid = statement.StatementId.Id;
@@ -32,6 +43,9 @@ namespace Melsano.Pki {
 			}
 			if (oid == Oids.QCStatementLegislationCountries) {
 				return new LegislationCountriesQualifiedCertificateStatement(statement);
+			}
+			if (oid == Oids.QCStatementRetentionPeriod) {
+				return new RetentionPeriodQualifiedCertificateStatement(statement);
 			}
 			return new QualifiedCertificateStatement(statement);
 		}
@@ -62,6 +76,10 @@ namespace Melsano.Pki {
 		public static readonly QualifiedCertificateType ElectronicSignature = new QualifiedCertificateType("0.4.0.1862.1.6.1");
 		public static readonly QualifiedCertificateType ElectronicSeal = new QualifiedCertificateType("0.4.0.1862.1.6.2");
 		public static readonly QualifiedCertificateType WebSiteAuthentication = new QualifiedCertificateType("0.4.0.1862.1.6.3");
+		/// <summary>
+		/// Name of WebSiteAuthentication in other versions of the library.
+		/// </summary>
+		public static readonly QualifiedCertificateType WebsiteAuthentication = WebSiteAuthentication;
 
 		public QualifiedCertificateType(string id) {
 			Id = id;
@@ -96,5 +114,30 @@ namespace Melsano.Pki {
 		public List<QualifiedCertificateStatement> Statements { get; private set; }
 
 		public bool IsCritical { get; private set; }
+
+		public bool HasComplianceStatement => Statements.Any(s => s.Oid == Oids.QCStatementCompliance);
+
+		public bool HasQualifiedDeviceStatement => Statements.Any(s => s.Oid == Oids.QCStatementQualifiedDevice);
+
+		/// <summary>
+		/// The QcType, or null. A known type is the library's instance, so it compares with == to
+		/// QualifiedCertificateType.ElectronicSignature and the like.
+		/// </summary>
+		public QualifiedCertificateType CertificateType {
+			get {
+				var type = Statements.OfType<CertificateTypeQualifiedCertificateStatement>().FirstOrDefault()?.Type;
+				return new[] { QualifiedCertificateType.ElectronicSignature, QualifiedCertificateType.ElectronicSeal, QualifiedCertificateType.WebSiteAuthentication }.FirstOrDefault(t => t.Equals(type)) ?? type;
+			}
+		}
+
+		/// <summary>
+		/// The QcRetentionPeriod in years, or null.
+		/// </summary>
+		public int? RetentionPeriodYears => Statements.OfType<RetentionPeriodQualifiedCertificateStatement>().FirstOrDefault()?.Years;
+
+		/// <summary>
+		/// The QcCClegislation country codes, or null.
+		/// </summary>
+		public List<string> LegislationCountries => Statements.OfType<LegislationCountriesQualifiedCertificateStatement>().FirstOrDefault()?.CountryCodes;
 	}
 }

@@ -22,17 +22,5 @@ namespace Melsano.Pki {
 			public static ValidationItemTypes UnknownAttribute => ValidationItemTypes.UnknownSignedAttributesPresent;
 			public static ValidationItemTypes ForbiddenAttributePresent => ValidationItemTypes.ForbiddenSignedAttributePresent;
 		}
-		extension(InclusionLevel) {
-			/// <summary>
-			/// "Must include": here the fullest inclusion, the whole chain.
-			/// </summary>
-			public static InclusionLevel Required => InclusionLevel.WholeChain;
-		}
-		extension(X509DataFields) {
-			public static X509DataFields IssuerSerial => X509DataFields.X509IssuerSerial;
-		}
-		extension(Pades.PadesSubFilters) {
-			public static Pades.PadesSubFilters AdobeExtension => Pades.PadesSubFilters.AdbePkcs7Detached;
-		}
 	}
 }
