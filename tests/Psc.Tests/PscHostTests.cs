@@ -25,6 +25,7 @@ public abstract class PscHostTests : IAsyncLifetime
         host = Melsano.Psc.Site.Program.CreateHostBuilder(new[]
         {
             "--General:DatabaseProvider=Postgres", "--Oidc:Enabled=false", "--General:SiteUrl=https://psc.example.com/",
+            "--PkiSuite:SdkLicense=" + Convert.ToBase64String("no licence"u8.ToArray()),
             $"--ConnectionStrings:DefaultConnection=Host=127.0.0.1;Port={Environment.GetEnvironmentVariable("PSC_TEST_PGPORT") ?? "5432"};Username=postgres;Database={database}",
             "--BlobStorage:Type=FileSystem", $"--BlobStorage:Path={Directory.CreateTempSubdirectory("psc").FullName}",
             "--Logging:LogLevel:Default=Warning",

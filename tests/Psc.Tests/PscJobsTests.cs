@@ -69,17 +69,47 @@ public sealed class PscJobsTests : PscHostTests
             secrets.InitializeMobileDiagnosticCodeSeedIfNecessary();
             seed = await secrets.GetMobileDiagnosticCodeSeedAsync();
         }
+        var (exitCode, output) = tool("get-mobile-diag-seed");
+        Assert.Equal(0, exitCode);
+        Assert.Contains("(base32): " + OtpNet.Base32Encoding.ToString(seed).Replace("=", ""), output);
+    }
+
+    [Fact]
+    public void GenCertCommandWritesASelfSignedTokenSigningCertificate()
+    {
+        var pfx = Path.Combine(Directory.CreateTempSubdirectory("psc").FullName, "oauth.pfx");
+        Assert.Equal(0, tool("gen-cert", "psc-tokens", "pw", pfx).exitCode);
+        using var certificate = System.Security.Cryptography.X509Certificates.X509CertificateLoader.LoadPkcs12FromFile(pfx, "pw");
+        Assert.Equal("CN=psc-tokens", certificate.Subject);
+        Assert.True(certificate.HasPrivateKey);
+    }
+
+    [Theory]
+    [InlineData("issue-cert")]
+    [InlineData("test-cms-signature")]
+    public void PkiCommandsStopAtTheSdkLicence(string command)
+    {
+        var (exitCode, output) = tool(command, "ORD-1");
+        Assert.Equal(1, exitCode);
+        Assert.Contains("licen", output, StringComparison.OrdinalIgnoreCase);
+    }
+
+    private (int exitCode, string output) tool(params string[] args)
+    {
         var output = new StringWriter();
-        var console = Console.Out;
+        var (console, error) = (Console.Out, Console.Error);
         Console.SetOut(output);
+        Console.SetError(output);
         try
         {
-            host.RunWebAppOrToolWithMelsanoSpa(new List<string> { "get-mobile-diag-seed" });
+            host.RunWebAppOrToolWithMelsanoSpa(args.ToList());
+            return (Environment.ExitCode, output.ToString());
         }
         finally
         {
             Console.SetOut(console);
+            Console.SetError(error);
+            Environment.ExitCode = 0;
         }
-        Assert.Contains("(base32): " + OtpNet.Base32Encoding.ToString(seed).Replace("=", ""), output.ToString());
     }
 }
