@@ -21,6 +21,8 @@ using Microsoft.AspNetCore.Mvc;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using WebhookSettingsModel = Melsano.TelreTo.Api.SettingsManagement.WebhookSettingsModel;
+using FileValidationSettingsModel = Melsano.TelreTo.Api.SettingsManagement.FileValidationSettingsModel;
 
 namespace Melsano.TelreTo.Site.Controllers
 {

@@ -7,6 +7,8 @@ using Melsano.TelreTo.Site.ClientAppApi.Settings;
 using Melsano.TelreTo.Site.Authorization;
 using Melsano.Spa.Engine.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using WebhookSettingsModel = Melsano.TelreTo.Site.ClientAppApi.Settings.WebhookSettingsModel;
+using FileValidationSettingsModel = Melsano.TelreTo.Site.ClientAppApi.Settings.FileValidationSettingsModel;
 
 namespace Melsano.TelreTo.Site.Controllers;
 

@@ -1,5 +1,5 @@
 using Melsano.Pki;
-using Melsano.Pki.IcpBrasilCertificateFields;
+using static Melsano.Pki.IcpBrasilCertificateFields;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.SignatureSessions;
 using Melsano.TelreTo.Site.Classes;
@@ -64,7 +64,7 @@ namespace Melsano.TelreTo.Site.Services
 
 		private class CryptoDeviceRequirementHandler : IRequirementHandler
 		{
-			private static readonly CertificateTypes[] AcceptableTypes = [ CertificateTypes.IcpBrasilA3, CertificateTypes.IcpBrasilA4 ];
+			private static readonly CertificateTypes[] AcceptableTypes = [ CertificateTypes.A3, CertificateTypes.A4 ];
 
 			public CertificateRequirement ValidateRequirement(CertificateRequirement requirement)
 			{

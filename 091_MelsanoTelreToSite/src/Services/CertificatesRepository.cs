@@ -11,6 +11,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using System;
 using System.Threading.Tasks;
+using Certificate = Melsano.TelreTo.Site.Entities.Certificate;
 
 namespace Melsano.TelreTo.Site.Services
 {

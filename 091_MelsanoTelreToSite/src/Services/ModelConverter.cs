@@ -44,6 +44,12 @@ using Melsano.TelreTo.Site.ClientAppApi.Settings;
 using Melsano.TelreTo.Site.ClientAppApi.SubCA;
 using Melsano.TelreTo.Site.Services.Bio;
 using Melsano.TelreTo.Site.Services.OtherNameFormatter;
+using WebhookSettingsModel = Melsano.TelreTo.Site.ClientAppApi.Settings.WebhookSettingsModel;
+using FileValidationSettingsModel = Melsano.TelreTo.Site.ClientAppApi.Settings.FileValidationSettingsModel;
+using Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard;
+using BioSessionModel = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.BioSessionModel;
+using BioSessionSummary = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.BioSessionSummary;
+using BioSubjectSummary = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.BioSubjectSummary;
 
 namespace Melsano.TelreTo.Site.Services;
 

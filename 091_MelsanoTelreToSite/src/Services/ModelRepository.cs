@@ -66,11 +66,11 @@ public class ModelRepository(BlobStorage blobStorage, SignatureServiceProvider s
     /// </summary>
     private class SignerModelV2 : SignerModelV1
     {
-        public Signature.SignaturePolicyIdentifierModel? SignaturePolicy { get; set; }
-        public List<CadesSignature.CadesTimestampModel>? Timestamps { get; set; }
+        public SignaturePolicyIdentifierModel? SignaturePolicy { get; set; }
+        public List<Melsano.TelreTo.Api.CadesSignature.CadesTimestampModel>? Timestamps { get; set; }
         public bool? HasLtv { get; set; }
-        public XmlSignedEntityTypes? XmlSignedEntityType { get; set; }
-        public XmlSignature.XmlElementModel? XmlSignedElement { get; set; }
+        public Melsano.TelreTo.Api.XmlSignature.XmlSignedEntityTypes? XmlSignedEntityType { get; set; }
+        public Melsano.TelreTo.Api.XmlSignature.XmlElementModel? XmlSignedElement { get; set; }
         public DateTimeOffset Date { get; set; }
     }
 }

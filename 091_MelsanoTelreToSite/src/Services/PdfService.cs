@@ -13,7 +13,6 @@ using Melsano.Pki.Pdf;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.PadesSignature;
 using Melsano.TelreTo.Api.Pdf;
-using Melsano.TelreTo.Api.StampPdf;
 using Melsano.TelreTo.Site.ClientAppApi.Documents;
 using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Configuration;

@@ -1,7 +1,6 @@
 using System.Text.RegularExpressions;
 using Melsano.Pki.Exceptions;
 using Melsano.TelreTo.Api;
-using Melsano.TelreTo.Api.BioPortal;
 using Melsano.TelreTo.Site.ClientAppApi.Settings;
 using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Configuration;
@@ -13,6 +12,8 @@ using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Configuration;
 using Microsoft.Extensions.Options;
 using TimeZoneConverter;
+using WebhookSettingsModel = Melsano.TelreTo.Site.ClientAppApi.Settings.WebhookSettingsModel;
+using FileValidationSettingsModel = Melsano.TelreTo.Site.ClientAppApi.Settings.FileValidationSettingsModel;
 
 namespace Melsano.TelreTo.Site.Services;
 

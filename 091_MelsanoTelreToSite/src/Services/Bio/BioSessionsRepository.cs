@@ -13,6 +13,7 @@ using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Services;
 using Microsoft.EntityFrameworkCore;
 using RT.Comb;
+using BioSessionSummary = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.BioSessionSummary;
 
 /// <summary>
 /// Adds and changes are only tracked in the shared context. The caller must save them, except in

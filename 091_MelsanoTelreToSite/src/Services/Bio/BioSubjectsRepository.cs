@@ -12,6 +12,7 @@ using Melsano.Spa.Api;
 using Melsano.Spa.Engine;
 using Microsoft.EntityFrameworkCore;
 using RT.Comb;
+using BioSubjectSummary = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.BioSubjectSummary;
 
 namespace Melsano.TelreTo.Site.Services.Bio;
 

@@ -4,7 +4,7 @@ using Melsano.TelreTo.Api;
 using Microsoft.Extensions.DependencyInjection;
 
 using Melsano.TelreTo.Site.Classes;
-using Melsano.TelreTo.Site.Classes.Constants;
+using static Melsano.TelreTo.Site.Classes.Constants;
 
 namespace Melsano.TelreTo.Site.Services.RemoteSignature
 {

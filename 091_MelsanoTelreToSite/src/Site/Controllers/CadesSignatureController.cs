@@ -1,3 +1,19 @@
+using Melsano.Pki;
+using Melsano.TelreTo.Api;
+using Melsano.TelreTo.Api.CadesSignature;
+using Melsano.TelreTo.Api.File;
+using Melsano.TelreTo.Api.Signature;
+using Melsano.TelreTo.Site.Classes;
+using Melsano.TelreTo.Site.Entities;
+using Melsano.TelreTo.Site.Services;
+using Melsano.Spa.Engine.Classes;
+using Melsano.Spa.Engine.Configuration;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.Options;
+using Swashbuckle.AspNetCore.Annotations;
+using RemoteSignature = Melsano.TelreTo.Site.Services.RemoteSignature;
+
 namespace Site.Controllers;
 
 /// <summary>

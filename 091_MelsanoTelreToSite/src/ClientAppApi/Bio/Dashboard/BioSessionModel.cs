@@ -17,7 +17,7 @@ namespace Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard
         /// Marks a session created as a by-product of a FaceTec session and not requested directly.
         /// </summary>
         public bool ImplicitFromFaceTecSession { get; set; }
-        public Classes.BioSessionAbortReasons? AbortReason { get; set; }
+        public Melsano.TelreTo.Api.BioSessionAbortReasons? AbortReason { get; set; }
         public int ResultBlobVersion { get; set; }
         /// <summary>
         /// Lists of connections and provider sub-sessions, each provider kept in its own list; any

@@ -1,4 +1,3 @@
-using Melsano.TelreTo.Site.Model;
 using System;
 
 namespace Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard;

@@ -1,3 +1,4 @@
+using Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.SensitiveData;
 using Melsano.TelreToCore.Api;
 
 namespace Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.SensitiveData;
