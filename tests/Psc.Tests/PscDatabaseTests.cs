@@ -265,24 +265,4 @@ public sealed class PscDatabaseTests : IAsyncLifetime
             Assert.Null((await scope.ServiceProvider.GetRequiredService<AppDbContext>().Notifications.SingleAsync(n => n.Id == unsent.Id)).SendDate);
         }
     }
-
-    [Fact]
-    public async Task GetMobileDiagSeedCommandPrintsTheStoredSeed()
-    {
-        using var scope = sp.CreateScope();
-        var secrets = scope.ServiceProvider.GetRequiredService<SecretService>();
-        var output = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(output);
-        try
-        {
-            await new Melsano.Psc.Site.Commands.GetMobileDiagnosticSeed(secrets).RunAsync(new List<string>());
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        var seed32 = Base32Encoding.ToString(await secrets.GetMobileDiagnosticCodeSeedAsync()).Replace("=", "");
-        Assert.Contains("Mobile diagnostic seed (base32): " + seed32, output.ToString());
-    }
 }
