@@ -89,7 +89,7 @@ public static partial class EngineUtil
     /// <summary>
     /// Whether the exception (or an inner one) is a unique-key violation of SQL Server (2601, 2627) or PostgreSQL (23505).
     /// </summary>
-    public static bool IsUniqueViolationSqlException(Exception ex)
+    public static bool IsUniqueViolationSqlException(this Exception ex)
     {
         for (var e = ex; e != null; e = e.InnerException)
         {

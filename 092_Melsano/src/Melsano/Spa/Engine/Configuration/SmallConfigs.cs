@@ -8,7 +8,11 @@ public class BindingsConfig
     public string? CdnUrl { get; set; }
     public HttpsModes HttpsMode { get; set; } = HttpsModes.Optional;
     public int? SslPort { get; set; }
-    public bool HasCdn() => !string.IsNullOrEmpty(CdnUrl);
+    /// <summary>
+    /// Set in code by a site whose front end can be served from a CDN: the CDN URL is used only then.
+    /// </summary>
+    public bool CdnSupported { get; set; }
+    public bool HasCdn() => CdnSupported && !string.IsNullOrEmpty(CdnUrl);
     public Uri? GetCdnUri(UriKind kind = UriKind.RelativeOrAbsolute) => HasCdn() ? new Uri(CdnUrl!, kind) : null;
 }
 

@@ -42,9 +42,9 @@ namespace Melsano.Spa.Engine.Services
 	public static class AccessTicketProviderExtensions
 	{
 		/// <summary>
-		/// The path with its query and an access ticket issued for both ("access_ticket" query value).
+		/// The path with its query (none by default) and an access ticket issued for both ("access_ticket" query value).
 		/// </summary>
-		public static string GetDownloadLink(this IAccessTicketProvider provider, string path, QueryString query)
+		public static string GetDownloadLink(this IAccessTicketProvider provider, string path, QueryString query = default)
 		{
 			var ticket = provider.Issue(path, query);
 			return path + query.Add("access_ticket", ticket).ToUriComponent();
