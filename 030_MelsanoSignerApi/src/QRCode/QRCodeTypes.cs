@@ -8,7 +8,9 @@ namespace Melsano.Signer.Api.QRCode
         PublicSignature = 1,
         Signature,
         Access,
-        PublicSignatureV2
+        PublicSignatureV2,
+        // A signer QR whose URL the mobile app keeps as its favourite signer.
+        POSTReport
     }
 
     public enum QRCodeErrors

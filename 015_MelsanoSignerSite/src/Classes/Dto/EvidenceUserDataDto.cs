@@ -7,7 +7,7 @@ public class EvidenceUserDataDto
     public string SocialName { get; set; }
     public string Identifier { get; set; }
     public bool UseEvidenceIdentifier { get; set; }
-    public Api.IdentifierTypes? IdentifierType { get; set; }
+    public Melsano.Signer.Api.IdentifierTypes? IdentifierType { get; set; }
 
     public EvidenceUserDataDto(SignatureEvidencesModel evidences)
     {
