@@ -19,7 +19,7 @@ namespace Mobile.Tests;
 public class MobileComputersTests
 {
 	// The host's part: Forms platform services (Device.RuntimePlatform picks the database folder).
-	class TestPlatform : IPlatformServices
+	internal class TestPlatform : IPlatformServices
 	{
 		public bool IsInvokeRequired => false;
 		public OSAppTheme RequestedTheme => OSAppTheme.Unspecified;
