@@ -47,4 +47,25 @@ public abstract class PscHostTests : IAsyncLifetime
         c.ControllerContext = new ControllerContext { HttpContext = new DefaultHttpContext { RequestServices = scope.ServiceProvider, User = user ?? new ClaimsPrincipal() } };
         return c;
     }
+
+    // As the engine's action filter does: the business service acts for the signed-in user, whose
+    // device (if any) is named by the X-Device-Id header.
+    protected static async Task<T> controller<T>(IServiceScope scope, User user, Guid? device = null) where T : Melsano.Psc.Site.Controllers.BusinessController
+    {
+        var identity = new ClaimsIdentity("test");
+        identity.AddClaim(new Claim("sub", user.Subject));
+        var c = controller<T>(scope, new ClaimsPrincipal(identity));
+        if (device != null) c.Request.Headers["X-Device-Id"] = device.ToString();
+        await c.BusinessService.InitializeAsync(user.Id, null);
+        return c;
+    }
+
+    protected async Task<T> addAsync<T>(T entity) where T : class
+    {
+        using var scope = host.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+        db.Add(entity);
+        await db.SaveChangesAsync();
+        return entity;
+    }
 }
