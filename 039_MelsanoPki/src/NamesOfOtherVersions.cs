@@ -12,6 +12,8 @@ namespace Melsano.Pki {
 		}
 		extension(X509DataFields) {
 			public static X509DataFields IssuerSerial => X509DataFields.X509IssuerSerial;
+			public static X509DataFields SubjectName => X509DataFields.X509SubjectName;
+			public static X509DataFields SKI => X509DataFields.X509Ski;
 		}
 		extension(Pades.PadesSubFilters) {
 			public static Pades.PadesSubFilters AdobeExtension => Pades.PadesSubFilters.AdbePkcs7Detached;
