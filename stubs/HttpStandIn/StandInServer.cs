@@ -30,7 +30,7 @@ public abstract class StandInServer : IDisposable
         _ = Task.Run(serveAsync);
     }
 
-    protected record Answer(int Status, string ContentType, byte[] Body);
+    protected record Answer(int Status, string ContentType, byte[] Body, string Location = null);
 
     protected abstract Answer Respond(HttpListenerRequest request, byte[] body);
 
@@ -59,6 +59,8 @@ public abstract class StandInServer : IDisposable
             catch (Exception e) { answer = new(500, "text/plain", Encoding.UTF8.GetBytes(e.Message)); }
             ctx.Response.StatusCode = answer.Status;
             ctx.Response.ContentType = answer.ContentType;
+            if (answer.Location != null)
+                ctx.Response.RedirectLocation = answer.Location;
             await ctx.Response.OutputStream.WriteAsync(answer.Body);
             ctx.Response.Close();
         }

@@ -1,35 +1,33 @@
+using System.Text;
 using Melsano.PdfService.Api;
 using Melsano.PdfService.Api.Validation;
 using Melsano.PdfService.Client;
 using Microsoft.Extensions.DependencyInjection;
+using StandIns;
 
 namespace Clients.Tests;
 
 public class PdfServiceTests
 {
-    /// <summary>
-    /// PDF service stand-in: needs the API key in X-Api-Key, answers a validation, and refuses a blob it
-    /// can't read with the service's 422 error model.
-    /// </summary>
     [Fact]
     public async Task ValidatePdfA_ReadsTheResultAndMapsErrorsToPdfServiceException()
     {
-        using var server = new LocalHttp((request, body) =>
-        {
-            if (request.Headers["X-Api-Key"] != "key")
-                return (401, "");
-            return body.Contains("\"good\"")
-                ? (200, "{\"isCompliant\":true,\"profile\":\"" + PdfAProfiles.PdfA2b + "\",\"failures\":[]}")
-                : (422, "{\"code\":\"InvalidPdfFile\"}");
-        });
+        using var server = new PdfServiceServer("key");
+        server.Blobs["docs/declared.pdf"] = Encoding.ASCII.GetBytes("%PDF-1.7\n<rdf:Description pdfaid:part=\"2\" pdfaid:conformance=\"B\"/>\n%%EOF");
+        server.Blobs["docs/plain.pdf"] = Encoding.ASCII.GetBytes("%PDF-1.7\n%%EOF");
+        server.Blobs["docs/notes.txt"] = Encoding.ASCII.GetBytes("notes");
         var services = new ServiceCollection();
         services.AddPdfService(o => { o.Endpoint = server.Url; o.ApiKey = "key"; });
         var client = services.BuildServiceProvider().GetRequiredService<IPdfServiceClient>();
 
-        var result = await client.ValidatePdfAAsync(new ValidatePdfARequest { InputBlob = new BlobReference { Name = "good" } });
-        Assert.True(result.IsCompliant);
+        var declared = await client.ValidatePdfAAsync(new ValidatePdfARequest { InputBlob = new BlobReference { Folder = "docs", Name = "declared.pdf" } });
+        Assert.True(declared.IsCompliant);
+        Assert.Equal(PdfAProfiles.PdfA2b, declared.Profile);
+        var plain = await client.ValidatePdfAAsync(new ValidatePdfARequest { InputBlob = new BlobReference { Folder = "docs", Name = "plain.pdf" } });
+        Assert.False(plain.IsCompliant);
+        Assert.NotEmpty(plain.Failures);
 
-        var error = await Assert.ThrowsAsync<PdfServiceException>(() => client.ValidatePdfAAsync(new ValidatePdfARequest { InputBlob = new BlobReference { Name = "bad" } }));
+        var error = await Assert.ThrowsAsync<PdfServiceException>(() => client.ValidatePdfAAsync(new ValidatePdfARequest { InputBlob = new BlobReference { Folder = "docs", Name = "notes.txt" } }));
         Assert.Equal(ErrorCodes.InvalidPdfFile, error.ErrorCode);
     }
 }

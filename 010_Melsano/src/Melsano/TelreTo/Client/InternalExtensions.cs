@@ -10,6 +10,15 @@ namespace Melsano.TelreTo.Client
 {
     internal static class InternalExtensions
     {
+        extension(Melsano.Pki.SignatureAlgorithm)
+        {
+            /// <summary>
+            /// The PKI signature algorithm of the API's algorithm identifier, looked up by its OID.
+            /// </summary>
+            internal static Melsano.Pki.SignatureAlgorithm GetInstanceByApiModel(Melsano.TelreTo.Api.SignatureAlgorithmIdentifier model) =>
+                Melsano.Pki.SignatureAlgorithm.GetInstanceByOid(model.Oid);
+        }
+
         const string SubscriptionHeaderName = "X-Subscription";
 
         internal static System.Net.Http.HttpRequestMessage WithSubscription(this System.Net.Http.HttpRequestMessage request, Guid? subscriptionId)

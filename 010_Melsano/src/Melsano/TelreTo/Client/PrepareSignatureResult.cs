@@ -3,6 +3,7 @@ using Melsano.TelreTo.Api.Signature;
 using Melsano.TelreTo.Api.SignatureSessions;
 using Melsano.TelreTo.Client;
 using System;
+using PrepareSignatureResponse = Melsano.TelreTo.Api.Signature.PrepareSignatureResponse;
 
 namespace Melsano.TelreTo.Client
 {

@@ -30,12 +30,11 @@ namespace Melsano.TelreTo.Client
 	    /// Uri constructor throws.
 	    /// </summary>
 	    protected HttpRestClient RestClient => _restClient ?? (_restClient = new HttpRestClient(
-		    endpointAbsoluteUri: new Uri(Options.Endpoint),
-		    restExceptionBuilder: this,
-		    apiKey: Options.ApiKey,
+		    endpointUri: new Uri(Options.Endpoint),
+		    exceptionBuilder: this,
+		    authToken: Options.ApiKey,
 		    timeout: Options.Timeout,
-		    authTokenType: AuthTokenTypes.Header,
-		    customHttpHandler: null,
+		    authTokenType: AuthTokenTypes.ApiKey,
 		    httpClient: httpClient));
 
 	    public TelreToHttpClient(HttpClient httpClient, Func<TelreToOptions> optionsAccessor)

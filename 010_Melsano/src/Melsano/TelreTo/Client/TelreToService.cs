@@ -31,6 +31,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using FileInfo = System.IO.FileInfo;
+using PrepareSignatureRequest = Melsano.TelreTo.Api.Signature.PrepareSignatureRequest;
+using PrepareSignatureResponse = Melsano.TelreTo.Api.Signature.PrepareSignatureResponse;
 
 namespace Melsano.TelreTo.Client {
 

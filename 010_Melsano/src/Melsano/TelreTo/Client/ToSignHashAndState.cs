@@ -21,11 +21,11 @@ namespace Melsano.TelreTo.Client
 
         public String State { get; }
 
-        internal ToSignHashAndState(SignatureParametersModel toSignModel, String state)
+        internal ToSignHashAndState(SignatureParametersModel toSign, String state)
         {
             // Both arguments are checked up front, so an instance always has a ToSign and a
             // non-null State.
-            ToSign = new SignatureParameters(toSignModel ?? throw new ArgumentNullException(nameof(toSignModel)));
+            ToSign = new SignatureParameters(toSign ?? throw new ArgumentNullException(nameof(toSign)));
             State = state ?? throw new ArgumentNullException(nameof(state));
         }
     }
