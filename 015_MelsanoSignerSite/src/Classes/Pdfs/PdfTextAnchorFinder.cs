@@ -30,7 +30,7 @@ namespace Melsano.Signer.Site.Classes.Pdfs
                 return result;
             }
 
-            using var reader = new PdfReader(pdf, partialRead: true);
+            using var reader = new PdfReader(pdf, forceRead: false);
 
             findInto(result, reader);
             return result;
@@ -94,7 +94,7 @@ namespace Melsano.Signer.Site.Classes.Pdfs
         {
             var result = new List<PdfTextPatternMatch>();
 
-            using var reader = new PdfReader(pdf, partialRead: true);
+            using var reader = new PdfReader(pdf, forceRead: false);
             pageCount = reader.NumberOfPages;
 
             foreach (var page in readPages(reader))
