@@ -24,7 +24,10 @@ namespace Melsano.WebPkiApp.ViewModels
 	public class IssueCertificateViewModel : BaseViewModel
 	{
 		/// <summary>Seconds before the code can be asked for again.</summary>
-		public static int ResendCodeSeconds { get; set; } = 30;
+		const int ResendCodeSeconds = 30;
+
+		/// <summary>Amplia's confirmation codes have six digits.</summary>
+		const int CodeLength = 6;
 
 		readonly IAmpliaService amplia;
 		readonly string issueSecret;
@@ -63,8 +66,6 @@ namespace Melsano.WebPkiApp.ViewModels
 					await ConfirmCodeAsync(code.Trim());
 			});
 		}
-
-		public static int CodeLength { get; set; } = 6;
 
 		public async Task FetchOrder()
 		{
