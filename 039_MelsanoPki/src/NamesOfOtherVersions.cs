@@ -18,6 +18,9 @@ namespace Melsano.Pki {
 		extension(Pades.PadesSubFilters) {
 			public static Pades.PadesSubFilters AdobeExtension => Pades.PadesSubFilters.AdbePkcs7Detached;
 		}
+		extension(Pdf.PdfTextStyle) {
+			public static Pdf.PdfTextStyle None => Pdf.PdfTextStyle.Normal;
+		}
 		extension(KeyUsage) {
 			/// <summary>
 			/// RFC 5280's later name of the nonRepudiation bit.

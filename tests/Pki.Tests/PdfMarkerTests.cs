@@ -45,6 +45,18 @@ public class PdfMarkerTests
     }
 
     [Fact]
+    public void NewPagesTakeTheTemplateSize()
+    {
+        var marker = new PdfMarker { NewPagesTemplate = new PdfPageTemplate { PageSize = PaperSizes.A5, PageOrientation = PageOrientations.Landscape } };
+        marker.AddMark(textMark(PdfMarkPageOptions.NewPage));
+
+        var reader = new PdfReader(marker.WriteMarksToStream(new MemoryStream(PadesTests.NewPdf(1))).ToArray());
+
+        var added = reader.GetPageSizeWithRotation(2);
+        Assert.Equal((iTextSharp.text.PageSize.A5.Height, iTextSharp.text.PageSize.A5.Width), (added.Width, added.Height));
+    }
+
+    [Fact]
     public void PageOutsideTheDocumentIsRefused()
     {
         var marker = new PdfMarker();

@@ -11,5 +11,6 @@ namespace Melsano.Pki.Pdf {
 		All = AllPages,
 		EveryPage = AllPages,
 		JustInThisPage = SinglePage,
+		GivenPage = SinglePage,
 	}
 }

@@ -30,6 +30,12 @@ namespace Melsano.Pki.Pdf
         /// </summary>
         public bool PreserveSignaturesVisualRepresentation { get; set; }
 
+        /// <summary>
+        /// Size and orientation of the pages the marks add (<see cref="PdfMarkPageOptions.NewPage"/>);
+        /// without it (or with a custom size) a new page is as large as the last page.
+        /// </summary>
+        public PdfPageTemplate NewPagesTemplate { get; set; }
+
         public void AddMark(PdfMark mark)
         {
             marks.Add(mark);
@@ -105,7 +111,7 @@ namespace Melsano.Pki.Pdf
 
             foreach (var mark in marks)
             {
-                foreach (var page in getPages(mark, stamper))
+                foreach (var page in getPages(mark, stamper, NewPagesTemplate))
                 {
                     writeMark(mark, stamper.GetOverContent(page), reader.GetPageSizeWithRotation(page));
                 }
@@ -113,7 +119,7 @@ namespace Melsano.Pki.Pdf
             stamper.Close();
         }
 
-        private static IEnumerable<int> getPages(PdfMark mark, PdfStamper stamper)
+        private static IEnumerable<int> getPages(PdfMark mark, PdfStamper stamper, PdfPageTemplate newPagesTemplate)
         {
             var count = stamper.Reader.NumberOfPages;
             int page;
@@ -122,7 +128,7 @@ namespace Melsano.Pki.Pdf
                 case PdfMarkPageOptions.AllPages:
                     return Enumerable.Range(1, count);
                 case PdfMarkPageOptions.NewPage:
-                    stamper.InsertPage(count + 1, stamper.Reader.GetPageSizeWithRotation(count));
+                    stamper.InsertPage(count + 1, newPagesTemplate?.GetPageSize() ?? stamper.Reader.GetPageSizeWithRotation(count));
                     return new[] { count + 1 };
                 case PdfMarkPageOptions.SinglePageFromEnd:
                     // 0 is the last page, as for the page number of a visual representation
@@ -186,8 +192,15 @@ namespace Melsano.Pki.Pdf
                 var phrase = new Phrase();
                 foreach (var section in text.Texts ?? new List<PdfTextSection>())
                 {
-                    var font = new Font(Font.HELVETICA, (float)(section.FontSize ?? 12), (int)section.Style, new BaseColor(section.Color));
-                    phrase.Add(new Chunk(section.Text ?? string.Empty, font));
+                    var isLink = section.Style.HasFlag(PdfTextStyle.Link);
+                    var style = isLink ? (section.Style & ~PdfTextStyle.Link) | PdfTextStyle.Underline : section.Style;
+                    var font = new Font(Font.HELVETICA, (float)(section.FontSize ?? 12), (int)style, new BaseColor(section.Color));
+                    var chunk = new Chunk(section.Text ?? string.Empty, font);
+                    if (isLink && !string.IsNullOrEmpty(section.Text))
+                    {
+                        chunk.SetAnchor(section.Text);
+                    }
+                    phrase.Add(chunk);
                 }
                 var column = new ColumnText(template);
                 column.AddElement(PdfVisualHandler.CreateTextTable(phrase, new Rectangle(width, height), text.Align, text.VerticalAlign,

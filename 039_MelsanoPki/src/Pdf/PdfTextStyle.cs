@@ -11,6 +11,11 @@ namespace Melsano.Pki.Pdf {
 		Normal = 0,
 		Bold = 1,
 		Italic = 2,
-		Underline = 4
+		Underline = 4,
+		/// <summary>
+		/// The text is a link to itself (a URI): written underlined, with the link on it. Not a
+		/// font style, so it is taken out before the style goes to the font.
+		/// </summary>
+		Link = 16
 	}
 }
