@@ -31,6 +31,12 @@ namespace Melsano.Pki.Cades {
 
         public List<AttributeCertificate> SignerAttributes => get(ref signerAttributeAttribute, getSignerAttributeAttribute);
 
+        /// <summary>
+        /// The attribute certificates of the signer attribute (roles and authorities), as other
+        /// versions of the SDK name them: <see cref="SignerAttributes"/>.
+        /// </summary>
+        public List<AttributeCertificate> AttributeCertificates => SignerAttributes;
+
         public List<PKCertificate> CertificateValues => get(ref certValuesAttribute, getCertValuesAttribute);
 
         public RevocationValues RevocationValues => get(ref revocationValuesAttribute, getRevocationValuesAttribute);
