@@ -18,3 +18,12 @@ public class Fake<T> : DispatchProxy where T : class
 
     protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => handler(targetMethod!, args!);
 }
+
+/// <summary>
+/// Amplia's client builds its results from Amplia's responses itself (internal constructors).
+/// </summary>
+public static class AmpliaAnswer
+{
+    public static T Of<T>(params object?[] response)
+        => (T)Activator.CreateInstance(typeof(T), BindingFlags.NonPublic | BindingFlags.Instance, null, response, null)!;
+}
