@@ -2,6 +2,7 @@ using System.Text;
 using Melsano.PdfService.Api;
 using Melsano.PdfService.Api.Validation;
 using Melsano.PdfService.Client;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using StandIns;
 
@@ -17,7 +18,11 @@ public class PdfServiceTests
         server.Blobs["docs/plain.pdf"] = Encoding.ASCII.GetBytes("%PDF-1.7\n%%EOF");
         server.Blobs["docs/notes.txt"] = Encoding.ASCII.GetBytes("notes");
         var services = new ServiceCollection();
-        services.AddPdfService(o => { o.Endpoint = server.Url; o.ApiKey = "key"; });
+        services.AddPdfService().Configure(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["PdfService:Endpoint"] = server.Url,
+            ["PdfService:ApiKey"] = "key",
+        }).Build().GetSection("PdfService"));
         var client = services.BuildServiceProvider().GetRequiredService<IPdfServiceClient>();
 
         var declared = await client.ValidatePdfAAsync(new ValidatePdfARequest { InputBlob = new BlobReference { Folder = "docs", Name = "declared.pdf" } });
