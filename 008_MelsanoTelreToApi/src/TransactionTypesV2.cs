@@ -111,6 +111,135 @@ namespace Melsano.TelreTo.Api
 
 		[Code("FT_LV3D")]
 		FaceTecLiveness = FaceTecLiveness3d,
+
+		// Names another version of the site uses: the same transactions where the meaning
+		// matches, new members for the others.
+		[Code("TST")]
+		Timestamps = Timestamp,
+
+		[Code("SIG_VAL")]
+		ValidationV2 = SignatureValidation,
+
+		[Code("SIG_INS")]
+		InspectionV2 = SignatureInspection,
+
+		[Code("PDF_MRK")]
+		PdfMarks = AddPdfMarks,
+
+		[Code("CER_AUTH")]
+		Authentications = CertificateAuthentication,
+
+		[Code("CMS_SIG")]
+		SignaturesCades = CmsSignature,
+
+		[Code("DTV_FV3")]
+		DatavalidFaceValidationV3 = DatavalidFacialVerificationV3,
+
+		[Code("FT_L3DMU")]
+		FaceTecLiveness3DMonthlyUser = FaceTecLiveness3dMonthlyUser,
+
+		[Code("FF_LVNS")]
+		FortFaceLiveness = FortFaceSdkLiveness,
+
+		[Code("FF_CPTR")]
+		FortFaceCaptureV1 = FortFaceCapture,
+
+		[Code("PDF_ASE")]
+		PAdESLTExtension = PdfArchivalSignatureExtension,
+
+		[Code("CMS_ASE")]
+		CAdESAExtension = CmsArchivalSignatureExtension,
+
+		[Code("XML_ASE")]
+		XAdESAExtension = XmlArchivalSignatureExtension,
+
+		[Code("FT_3D3D")]
+		FaceTec3d3dLiveness = FaceTecMatch3d3d,
+
+		[Code("SIG_PDXD")]
+		SignaturesPadesOrXades = 30,
+
+		[Code("SIG_RAW")]
+		SignaturesRaw = 31,
+
+		[Code("DOC_VLD")]
+		DocumentValidation = 32,
+
+		[Code("OPR_INS")]
+		OperationInspection = 33,
+
+		[Code("INT_VAL")]
+		InteractiveValidation = 34,
+
+		[Code("PDF_OPN")]
+		PadesOpen = 35,
+
+		[Code("DOC_VIEW")]
+		ViewDocument = 36,
+
+		[Code("DOC_VWAW")]
+		ViewDocumentAwaiting = 37,
+
+		[Code("RSIG_CLI")]
+		EmitClientApiRemoteSignature = 38,
+
+		[Code("RSIG_SRV")]
+		EmitServerSignature = 39,
+
+		[Code("PDF_SIGR")]
+		PadesSignatureWithRevocationInfo = 40,
+
+		[Code("TST_REV")]
+		TimestampWithRevocationInfo = 41,
+
+		[Code("TST_PUR")]
+		TimestampPurchase = 42,
+
+		[Code("CER_AUTN")]
+		CertificateAuthenticationWithNonce = 43,
+
+		[Code("CPT_FT3D")]
+		CaptureFaceTecLiveness3D = 44,
+
+		[Code("CPT_L2DI")]
+		CaptureLiveness2DInitiated = 45,
+
+		[Code("CPT_L3DI")]
+		CaptureLiveness3DInitiated = 46,
+
+		[Code("FAU_L2D")]
+		FaceAuthenticationLiveness2D = 47,
+
+		[Code("FAU_L3D")]
+		FaceAuthenticationLiveness3D = 48,
+
+		[Code("FID_VRF")]
+		FaceIdentityVerification = 49,
+
+		[Code("FLV_2DC")]
+		FaceLiveness2DCheck = 50,
+
+		[Code("FT_IDOCR")]
+		FaceTecDataIdOcr = 51,
+
+		[Code("FT_IDOCM")]
+		FaceTecDataIdOcrWithFaceTecMatch = 52,
+
+		[Code("IDFM_NM")]
+		IdentificationDocumentFaceMatchingExecutedNotMatching = 53,
+
+		[Code("IDPP_EX")]
+		IdentificationDocumentPinpointExecuted = 54,
+
+		[Code("SRP_SML2")]
+		SerproSML2IdentityVerified = 55,
+
+		[Code("VGF1_DM")]
+		VigiFaceV1DocumentMatching = 56,
+
+		[Code("VGF2_DM")]
+		VigiFaceV2DocumentMatching = 57,
 	}
+
 
 }

@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using System;
-using Melsano.TelreTo.Api.Bio.V3;
 
 namespace Melsano.TelreTo.Site.Classes
 {
