@@ -27,6 +27,7 @@ using Melsano.Pki.Issuer;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine.Business;
 using Melsano.Spa.Engine.Entities;
+using Melsano.Spa.Engine.Services;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;

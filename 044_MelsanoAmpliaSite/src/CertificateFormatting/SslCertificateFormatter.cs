@@ -255,7 +255,7 @@ namespace Melsano.Amplia.Site.CertificateFormatting
         {
             var certParams = new SslCertificateParameters
             {
-                DnsNames = certificate.DnsNames,
+                DnsNames = certificate.Extensions.GetDnsNames(),
                 SubjectName = modelConverter.ToModel(certificate.SubjectName)
             };
 

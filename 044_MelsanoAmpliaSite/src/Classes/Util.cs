@@ -135,6 +135,15 @@ namespace Melsano.Amplia.Site.Classes
 		public static ExtendedKeyUsage ParseExtendedKeyUsage(ExtendedKeyUsages usage) => Enum.Parse<ExtendedKeyUsage>(usage.ToString());
 
 		/// <summary>
+		/// The API type of a certificate's QcType; a type this API does not name gives null.
+		/// </summary>
+		public static QualifiedCertificateTypes? ParseQualifiedCertificateType(QualifiedCertificateType type)
+			=> type.Equals(QualifiedCertificateType.ElectronicSignature) ? QualifiedCertificateTypes.ElectronicSignature
+			: type.Equals(QualifiedCertificateType.ElectronicSeal) ? QualifiedCertificateTypes.ElectronicSeal
+			: type.Equals(QualifiedCertificateType.WebsiteAuthentication) ? QualifiedCertificateTypes.WebsiteAuthentication
+			: null;
+
+		/// <summary>
 		/// No list means no constraint (null); an empty list allows no medium.
 		/// </summary>
 		public static KeyMediaFlags? ParseKeyMediaConstraints(IEnumerable<KeyMedia> media)

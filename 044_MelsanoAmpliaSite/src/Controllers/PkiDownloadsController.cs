@@ -98,7 +98,7 @@ public class PkiDownloadsController : Controller
             return NotFound();
         }
         // PEM text is pure ASCII, so ASCII encoding keeps it byte-for-byte intact.
-        byte[] content = plainText ? System.Text.Encoding.ASCII.GetBytes(PkiUtil.EncodePem(PemObjects.Certificate, cert)) : cert;
+        byte[] content = plainText ? System.Text.Encoding.ASCII.GetBytes(PkiUtil.EncodePem(PemObjects.PKCertificate, cert)) : cert;
         return File(
             content,
             plainText ? "text/plain" : "application/pkix-cert"

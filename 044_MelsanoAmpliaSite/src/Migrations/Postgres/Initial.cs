@@ -17,6 +17,12 @@ namespace Melsano.Amplia.Site.Migrations.Postgres
         /// </summary>
         protected override void Down(MigrationBuilder migrationBuilder)
         {
+            // Tables the model gained since this Down was written; nothing references them.
+            migrationBuilder.DropTable(name: "CertificateChainItens");
+            migrationBuilder.DropTable(name: "WebhookNotifications");
+            migrationBuilder.DropTable(name: "CachedIdns");
+            migrationBuilder.DropTable(name: "Servers");
+
             // These five constraints form the cycle that ordering alone could not break, so they
             // are dropped explicitly, not left to go with their tables.
             migrationBuilder.DropForeignKey(

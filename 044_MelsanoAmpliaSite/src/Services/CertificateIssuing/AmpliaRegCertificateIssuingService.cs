@@ -54,7 +54,7 @@ public class AmpliaRegCertificateIssuingService : ICertificateIssuingService
         {
             // Assumes a failed result always carries a Failure value; a null value throws
             // InvalidOperationException here.
-            result.Failure = mapFailure(ampliaRegResult.Failure.Value, ampliaRegResult.AuthenticationResult?.Failure);
+            result.Failure = mapFailure(ampliaRegResult.Failure.Value, ampliaRegResult.Response.AuthenticationResult?.Failure);
 
             // The order counts as locked only when an unlock time is given, regardless of which
             // failure was mapped.
@@ -67,7 +67,7 @@ public class AmpliaRegCertificateIssuingService : ICertificateIssuingService
 
         // Only software keys can be issued here; other key media are reported as an internal
         // error, not as a distinct failure.
-        if (ampliaRegResult.KeyMediaType != AmpliaRegNg.Api.KeyMediaTypes.Software)
+        if (ampliaRegResult.Response.KeyMediaType != AmpliaRegNg.Api.KeyMediaTypes.Software)
         {
             result.Failure = StartIssueManagedCertificateFailures.InternalError;
 
@@ -76,17 +76,17 @@ public class AmpliaRegCertificateIssuingService : ICertificateIssuingService
 
         result.Success = true;
 
-        result.Session = new CertificateIssuingServiceIssueSession(ampliaRegResult.State);
+        result.Session = new CertificateIssuingServiceIssueSession(ampliaRegResult.Response.State);
 
         // Falls back to 2048 bits when the service gives no key size.
-        result.KeySize = ampliaRegResult.KeySize ?? DefaultKeySize;
-        result.CertificateType = ampliaRegResult.CertificateType;
-        result.SubjectIdentifier = ampliaRegResult.SubjectIdentifier;
-        result.SubjectDisplayName = ampliaRegResult.SubjectName;
-        result.SubjectEmailAddress = ampliaRegResult.HolderEmailAddress;
+        result.KeySize = ampliaRegResult.Response.KeySize ?? DefaultKeySize;
+        result.CertificateType = ampliaRegResult.Response.CertificateType;
+        result.SubjectIdentifier = ampliaRegResult.Response.SubjectIdentifier;
+        result.SubjectDisplayName = ampliaRegResult.Response.SubjectName;
+        result.SubjectEmailAddress = ampliaRegResult.Response.HolderEmailAddress;
         // Keeps only digits and "+", e.g. "+55 (11) 9876-5432" becomes "+551198765432"; a missing
         // phone becomes an empty string, not null.
-        result.SubjectMobileNumber = Regex.Replace(ampliaRegResult.HolderPhone ?? "", "[^0-9+]", "");
+        result.SubjectMobileNumber = Regex.Replace(ampliaRegResult.Response.HolderPhone ?? "", "[^0-9+]", "");
 
         result.Metadata = getMetadata(ampliaRegResult);
 
@@ -101,33 +101,33 @@ public class AmpliaRegCertificateIssuingService : ICertificateIssuingService
     {
         var metadata = new NameValueCollection();
 
-        if (!string.IsNullOrEmpty(ampliaRegResult.OrganizationIdentifier))
+        if (!string.IsNullOrEmpty(ampliaRegResult.Response.OrganizationIdentifier))
         {
-            metadata.Add(AmpliaRegCertificateIssuingMetadataProvider.MetadataNames.OrganizationIdentifier, ampliaRegResult.OrganizationIdentifier);
+            metadata.Add(AmpliaRegCertificateIssuingMetadataProvider.MetadataNames.OrganizationIdentifier, ampliaRegResult.Response.OrganizationIdentifier);
         }
 
-        if (!string.IsNullOrEmpty(ampliaRegResult.OrganizationName))
+        if (!string.IsNullOrEmpty(ampliaRegResult.Response.OrganizationName))
         {
-            metadata.Add(AmpliaRegCertificateIssuingMetadataProvider.MetadataNames.OrganizationName, ampliaRegResult.OrganizationName);
+            metadata.Add(AmpliaRegCertificateIssuingMetadataProvider.MetadataNames.OrganizationName, ampliaRegResult.Response.OrganizationName);
         }
 
-        if (!string.IsNullOrEmpty(ampliaRegResult.HolderIdentifier))
+        if (!string.IsNullOrEmpty(ampliaRegResult.Response.HolderIdentifier))
         {
             // An identifier that passes the CPF check is stored formatted under HolderCpf; any
             // other identifier is stored as given under HolderIdentifier, never under both.
-            if (Util.IsValidCpf(ampliaRegResult.HolderIdentifier, true))
+            if (Util.IsValidCpf(ampliaRegResult.Response.HolderIdentifier, true))
             {
-                metadata.Add(AmpliaRegCertificateIssuingMetadataProvider.MetadataNames.HolderCpf, Util.FormatCpf(ampliaRegResult.HolderIdentifier));
+                metadata.Add(AmpliaRegCertificateIssuingMetadataProvider.MetadataNames.HolderCpf, Util.FormatCpf(ampliaRegResult.Response.HolderIdentifier));
             }
             else
             {
-                metadata.Add(AmpliaRegCertificateIssuingMetadataProvider.MetadataNames.HolderIdentifier, ampliaRegResult.HolderIdentifier);
+                metadata.Add(AmpliaRegCertificateIssuingMetadataProvider.MetadataNames.HolderIdentifier, ampliaRegResult.Response.HolderIdentifier);
             }
         }
 
-        if (!string.IsNullOrEmpty(ampliaRegResult.HolderName))
+        if (!string.IsNullOrEmpty(ampliaRegResult.Response.HolderName))
         {
-            metadata.Add(AmpliaRegCertificateIssuingMetadataProvider.MetadataNames.HolderName, ampliaRegResult.HolderName);
+            metadata.Add(AmpliaRegCertificateIssuingMetadataProvider.MetadataNames.HolderName, ampliaRegResult.Response.HolderName);
         }
 
         return metadata;
@@ -177,19 +177,19 @@ public class AmpliaRegCertificateIssuingService : ICertificateIssuingService
 
         // Downloads the agreement from the URL returned by the service, relative to the endpoint
         // base address when the URL is relative.
-        var agreementContent = await httpClient.Value.GetByteArrayAsync(ampliaRegResult.AgreementUrl);
+        var agreementContent = await httpClient.Value.GetByteArrayAsync(ampliaRegResult.Response.AgreementUrl);
 
         // The service returns a new State at each step; it must be stored before
         // CompleteIssueAsync, which sends session.State.
-        session.State = ampliaRegResult.State;
+        session.State = ampliaRegResult.Response.State;
 
         return new CertificateIssuingServiceGetAgreementResult
         {
             Content = agreementContent,
             ContentType = "application/pdf",
             Hash = new Melsano.Pki.DigestAlgorithmAndValue(
-                Melsano.Pki.DigestAlgorithm.GetInstanceByOid(ampliaRegResult.DigestAlgorithm),
-                ampliaRegResult.ToSignHash)
+                Melsano.Pki.DigestAlgorithm.GetInstanceByOid(ampliaRegResult.Response.DigestAlgorithm),
+                ampliaRegResult.Response.ToSignHash)
         };
     }
 

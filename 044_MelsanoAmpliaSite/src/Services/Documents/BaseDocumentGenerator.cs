@@ -3,6 +3,7 @@ using Melsano.Amplia.Site.Classes;
 using Melsano.Amplia.Site.Configuration;
 using Melsano.Amplia.Site.Entities;
 using Melsano.Pki;
+using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine.Services;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Options;

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Melsano.Amplia.Api.CertificateFormatting;
 using Melsano.Amplia.Site.Entities;
 using Melsano.Pki;
+using Melsano.Spa.Engine.Configuration;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Options;
 
