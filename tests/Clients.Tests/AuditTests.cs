@@ -1,29 +1,18 @@
 using Melsano.Audit.Api;
+using Melsano.Audit.Api.Organizations;
 using Melsano.Audit.Client;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using StandIns;
 
 namespace Clients.Tests;
 
 public class AuditTests
 {
-    /// <summary>
-    /// Audit API stand-in: knows one organization, requires the API key as bearer token and answers
-    /// an unknown one with the API's 422 error model.
-    /// </summary>
     [Fact]
-    public async Task SearchOrganization_FoundAndNotFoundMapsToAuditException()
+    public async Task Organization_CreatedThenFoundByIdentifier_UnknownMapsToAuditException()
     {
-        var known = Guid.NewGuid();
-        using var server = new LocalHttp((request, body) =>
-        {
-            if (request.Headers["Authorization"] != "Bearer key")
-                return (401, "");
-            var id = request.Url!.AbsolutePath.Split('/').Last();
-            return id == known.ToString()
-                ? (200, $"{{\"id\":\"{known}\",\"name\":\"Org\"}}")
-                : (422, "{\"code\":\"OrganizationNotFound\",\"message\":\"Organization not found\"}");
-        });
+        using var server = new AuditServer("key");
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
             ["Audit:Endpoint"] = server.Url,
@@ -34,8 +23,11 @@ public class AuditTests
         services.AddAudit().Configure(configuration.GetSection("Audit"));
         var audit = services.BuildServiceProvider().GetRequiredService<IAuditService>();
 
-        var organization = await audit.SearchOrganizationByIdentifier(known);
-        Assert.Equal("Org", organization.Name);
+        var identifier = Guid.NewGuid();
+        var created = await audit.CreateOrganization(new OrganizationCreateRequest { Identifier = identifier, Name = "Org", Key = "org" });
+        var found = await audit.SearchOrganizationByIdentifier(identifier);
+        Assert.Equal(created.Id, found.Id);
+        Assert.Equal("Org", found.Name);
 
         var error = await Assert.ThrowsAsync<AuditException>(() => audit.SearchOrganizationByIdentifier(Guid.NewGuid()));
         Assert.Equal(ErrorCodes.OrganizationNotFound, error.Code);
