@@ -27,6 +27,32 @@ public class KeyAndSignatureAlgorithmTests
     }
 
     [Fact]
+    public void ExportedKeysDecodeToTheSameKeyPair()
+    {
+        // 044's database key store keeps the private key as PKCS#8 and the public key as its
+        // SubjectPublicKeyInfo, and signs with the decoded key.
+        using var rsa = RSA.Create(2048);
+        var privateKey = PrivateKey.Decode(PrivateKey.GetInstance(rsa).Export());
+        var publicKey = PublicKey.Decode(PublicKey.GetInstance(rsa).GetEncodedValue());
+
+        var signature = privateKey.GetSignatureCsp(DigestAlgorithm.SHA256).SignData(data);
+        Assert.True(SignatureAlgorithm.SHA256WithRSA.VerifyData(publicKey, data, signature));
+    }
+
+    [Fact]
+    public void EcPointIsCheckedOnItsCurveWhenStrict()
+    {
+        using var ec = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+        var q = ec.ExportParameters(false).Q;
+        var point = new byte[] { 0x04 }.Concat(q.X!).Concat(q.Y!).ToArray();
+        Assert.True(PublicKey.GetInstance(ec).IsEquivalent(ECPublicKey.CreateFromQ(point, "1.2.840.10045.3.1.7")));
+
+        point[^1] ^= 1;
+        Assert.ThrowsAny<CryptographicException>(() => ECPublicKey.CreateFromQ(point, "1.2.840.10045.3.1.7"));
+        Assert.NotNull(ECPublicKey.CreateFromQ(point, "1.2.840.10045.3.1.7", strict: false));
+    }
+
+    [Fact]
     public void EcKeySignsAndVerifiesThroughItsAlgorithm()
     {
         using var ec = ECDsa.Create(ECCurve.NamedCurves.nistP256);
