@@ -57,6 +57,16 @@ public class PdfMarkerTests
     }
 
     [Fact]
+    public void PageDimensionsInMillimetersAndPercentages()
+    {
+        using var context = new PdfMarker().CreateContext(new MemoryStream(PadesTests.NewPdf(1)));
+        var mm = context.GetPageDimensions(1, PadesMeasurementUnits.Millimeter);
+        Assert.Equal((210, 297), ((int)Math.Round(mm.Width), (int)Math.Round(mm.Height)));
+        var percent = context.GetPageDimensions(1, PadesMeasurementUnits.Percentage);
+        Assert.Equal((100d, 100d), ((double)percent.Width, (double)percent.Height));
+    }
+
+    [Fact]
     public void PageOutsideTheDocumentIsRefused()
     {
         var marker = new PdfMarker();

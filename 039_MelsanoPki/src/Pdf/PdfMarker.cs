@@ -147,8 +147,8 @@ namespace Melsano.Pki.Pdf
 
         private static void writeMark(PdfMark mark, PdfContentByte canvas, Rectangle pageRect)
         {
-            var factor = mark.MeasurementUnits == PadesMeasurementUnits.PdfPoints ? 1 : PdfRectangleUtil.ComputePointsPerCmFactor(pageRect, mark.PageOptimization);
-            var container = mark.Container == null ? pageRect : PdfRectangleUtil.CreateRelativeRectangle(mark.Container, factor, pageRect);
+            var factor = pointsPerUnit(mark.MeasurementUnits, pageRect, mark.PageOptimization);
+            var container = mark.Container == null ? pageRect : relativeRectangle(mark.Container, mark.MeasurementUnits, factor, pageRect);
 
             if (mark.BackgroundColor.A > 0)
             {
@@ -171,9 +171,38 @@ namespace Melsano.Pki.Pdf
 
             foreach (var element in mark.Elements ?? new List<PdfMarkElement>())
             {
-                var rect = element.RelativeContainer == null ? container : PdfRectangleUtil.CreateRelativeRectangle(element.RelativeContainer, factor, container);
+                var rect = element.RelativeContainer == null ? container : relativeRectangle(element.RelativeContainer, mark.MeasurementUnits, factor, container);
                 writeElement(element, canvas, rect);
             }
+        }
+
+        /// <summary>
+        /// PDF points per unit. Percentages are of the enclosing rectangle (see relativeRectangle),
+        /// so only the border width, taken in points, uses this factor for them.
+        /// </summary>
+        private static double pointsPerUnit(PadesMeasurementUnits units, Rectangle pageRect, PadesPageOptimization pageOptimization)
+        {
+            switch (units)
+            {
+                case PadesMeasurementUnits.PdfPoints:
+                case PadesMeasurementUnits.Percentage:
+                    return 1;
+                case PadesMeasurementUnits.Millimeter:
+                    return PdfRectangleUtil.ComputePointsPerCmFactor(pageRect, pageOptimization) / 10;
+                default:
+                    return PdfRectangleUtil.ComputePointsPerCmFactor(pageRect, pageOptimization);
+            }
+        }
+
+        private static Rectangle relativeRectangle(PadesVisualRectangle rect, PadesMeasurementUnits units, double factor, Rectangle parent)
+        {
+            if (units == PadesMeasurementUnits.Percentage)
+            {
+                double? x(double? value) => value * parent.Width / 100;
+                double? y(double? value) => value * parent.Height / 100;
+                rect = new PadesVisualRectangle { Left = x(rect.Left), Right = x(rect.Right), Width = x(rect.Width), Top = y(rect.Top), Bottom = y(rect.Bottom), Height = y(rect.Height) };
+            }
+            return PdfRectangleUtil.CreateRelativeRectangle(rect, factor, parent);
         }
 
         /// <summary>
@@ -257,12 +286,13 @@ namespace Melsano.Pki.Pdf
             public PageDimensions GetPageDimensions(int pageNumber, PadesMeasurementUnits measurementUnits)
             {
                 var rect = Reader.GetPageSizeWithRotation(pageNumber);
-                var factor = measurementUnits == PadesMeasurementUnits.PdfPoints ? 1 : PdfRectangleUtil.ComputePointsPerCmFactor(rect, null);
+                var percentage = measurementUnits == PadesMeasurementUnits.Percentage;
+                var factor = pointsPerUnit(measurementUnits, rect, null);
                 return new PageDimensions
                 {
                     MeasurementUnits = measurementUnits,
-                    Width = rect.Width / factor,
-                    Height = rect.Height / factor,
+                    Width = percentage ? 100 : rect.Width / factor,
+                    Height = percentage ? 100 : rect.Height / factor,
                     Rotation = Reader.GetPageRotation(pageNumber),
                 };
             }
