@@ -1,30 +1,27 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using Melsano.Cloudhub.Api;
 using Melsano.Cloudhub.Client;
 using Melsano.Cloudhub.ClientCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using StandIns;
 
 namespace Clients.Tests;
 
 public class CloudhubTests
 {
     /// <summary>
-    /// Cloudhub stand-in: requires the API key as bearer token, knows the trust services "vault"
-    /// (with a certificate for CPF 11111111111) and answers any other service with a 422 error model.
+    /// The cloud signing flow the Signer site runs: discover the holder's trust services, the user authorizes at
+    /// one, the site reads the session's certificate and has a hash signed with its key.
     /// </summary>
     [Fact]
-    public async Task ServiceAvailability_AndUnknownServiceMapsToCloudhubApiException()
+    public async Task Session_DiscoveredAuthorizedThenSignsAHash()
     {
-        using var server = new LocalHttp((request, body) =>
-        {
-            if (request.Headers["Authorization"] != "Bearer key")
-                return (401, "");
-            var service = request.Url!.AbsolutePath.Split('/')[4];
-            if (service != "vault")
-                return (422, "{\"code\":\"ServiceNotFound\",\"message\":\"Service not found\"}");
-            var found = request.QueryString["identifier"] == "11111111111" && request.QueryString["identifierType"] == "CPF";
-            return (200, $"{{\"discoveryAvailable\":true,\"certificateFound\":{found.ToString().ToLowerInvariant()}}}");
-        });
+        using var rsa = RSA.Create(2048);
+        using var certificate = new CertificateRequest("CN=Holder", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+        using var server = new CloudhubServer("key", new CloudhubServer.Holder("vault", "11111111111", certificate));
         var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
         {
             ["Cloudhub:Endpoint"] = server.Url,
@@ -34,14 +31,26 @@ public class CloudhubTests
         services.AddCloudhub().Configure(configuration.GetSection("Cloudhub"));
         var cloudhub = services.BuildServiceProvider().GetRequiredService<ICloudhubService>();
 
-        var known = await cloudhub.GetServiceAvailabilityAsync("vault", "11111111111", IdentifierTypes.CPF);
-        Assert.True(known.DiscoveryAvailable);
-        Assert.True(known.CertificateFound);
-        var unknown = await cloudhub.GetServiceAvailabilityAsync("vault", "22222222222", IdentifierTypes.CPF);
-        Assert.False(unknown.CertificateFound);
+        var discovered = await cloudhub.CreateSessionAsync(new SessionCreateRequest
+        {
+            Identifier = "11111111111", IdentifierType = IdentifierTypes.CPF, RedirectUri = "https://site.test/back", CustomState = "doc-1",
+        });
+        var service = Assert.Single(discovered.Services);
+        Assert.Equal("vault", service.ServiceInfo.ServiceName);
 
-        var error = await Assert.ThrowsAsync<CloudhubApiException>(() => cloudhub.GetServiceAvailabilityAsync("other", "11111111111", IdentifierTypes.CPF));
-        Assert.Equal("ServiceNotFound", error.CodeStr);
-        Assert.Equal("Service not found", error.ErrorMessage);
+        using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+        var back = (await browser.GetAsync(service.AuthUrl)).Headers.Location!;
+        var session = System.Web.HttpUtility.ParseQueryString(back.Query)["session"]!;
+
+        var held = await cloudhub.GetCertificateModelAsync(session);
+        Assert.Equal(certificate.RawData, held.Content);
+        Assert.Equal("doc-1", await cloudhub.GetCustomStateAsync(session));
+        var hash = SHA256.HashData("to sign"u8);
+        var signature = await cloudhub.SignHashAsync(new SignHashRequest { Session = session, Hash = hash, DigestAlgorithmOid = "2.16.840.1.101.3.4.2.1" });
+        using var publicKey = X509CertificateLoader.LoadCertificate(held.Content).GetRSAPublicKey()!;
+        Assert.True(publicKey.VerifyHash(hash, signature, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+
+        var error = await Assert.ThrowsAsync<CloudhubApiException>(() => cloudhub.SignHashAsync(new SignHashRequest { Session = "other", Hash = hash, DigestAlgorithmOid = "2.16.840.1.101.3.4.2.1" }));
+        Assert.Equal("SessionInvalidOrAlreadyUsed", error.CodeStr);
     }
 }
