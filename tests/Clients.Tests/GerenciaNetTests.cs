@@ -1,63 +1,17 @@
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using System.Text;
 using Melsano.GerenciaNet.Api.Common;
 using Melsano.GerenciaNet.Api.Pix.Request;
 using Melsano.GerenciaNet.Client;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Newtonsoft.Json.Linq;
+using StandIns;
 
 namespace Clients.Tests;
 
 public class GerenciaNetTests
 {
-    /// <summary>
-    /// Stand-in for the Pix gateway: issues a token for the Basic client credentials, keeps the
-    /// charges it creates (always unpaid: ATIVA, no Pix received) and answers unknown charges with
-    /// the gateway's error shape.
-    /// </summary>
-    private static LocalHttp PixGateway()
-    {
-        var charges = new Dictionary<string, JObject>();
-        var basic = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("client:secret"));
-        return new LocalHttp((request, body) =>
-        {
-            var path = request.Url!.AbsolutePath;
-            if (path == "/oauth/token")
-                return request.Headers["Authorization"] == basic
-                    ? (200, "{\"access_token\":\"tok\",\"token_type\":\"Bearer\",\"expires_in\":3600}")
-                    : (401, "{\"error\":\"invalid_client\",\"error_description\":\"bad credentials\"}");
-            if (request.Headers["Authorization"] != "Bearer tok")
-                return (401, "{\"nome\":\"nao_autorizado\",\"mensagem\":\"token\"}");
-            lock (charges)
-            {
-                if (path == "/v2/cob" && request.HttpMethod == "POST")
-                {
-                    var charge = JObject.Parse(body);
-                    charge["txid"] = Guid.NewGuid().ToString("N");
-                    charge["status"] = "ATIVA";
-                    charge["loc"] = new JObject { ["id"] = charges.Count + 1 };
-                    charges[(string)charge["txid"]!] = charge;
-                    return (201, charge.ToString());
-                }
-                if (path.StartsWith("/v2/cob/"))
-                    return charges.TryGetValue(path.Substring(8), out var charge)
-                        ? (200, charge.ToString())
-                        : (404, "{\"nome\":\"cobranca_nao_encontrada\",\"mensagem\":\"Nenhuma cobranca encontrada\"}");
-                if (path.StartsWith("/v2/loc/") && path.EndsWith("/qrcode"))
-                {
-                    var charge = charges.Values.Single(c => (int)c["loc"]!["id"]! == int.Parse(path.Split('/')[3]));
-                    return (200, new JObject { ["qrcode"] = $"pix:{charge["chave"]}:{charge["valor"]!["original"]}" }.ToString());
-                }
-                if (path == "/v2/pix" && request.QueryString["inicio"] != null && request.QueryString["txid"] != null)
-                    return (200, "{\"pix\":[]}");
-            }
-            return (400, "{\"nome\":\"requisicao_invalida\",\"mensagem\":\"invalid\"}");
-        });
-    }
-
     private static IGerenciaNetService Client(string endpoint, bool disabled = false)
     {
         using var key = RSA.Create(2048);
@@ -80,7 +34,7 @@ public class GerenciaNetTests
     [Fact]
     public async Task ImmediateCharge_QrCode_AndQueries_AgainstUnpaidGateway()
     {
-        using var gateway = PixGateway();
+        using var gateway = new PixGateway("client", "secret");
         var client = Client(gateway.Url);
 
         var charge = await client.CobrancaImediataAsync(new CobrancaImediataRequest
@@ -108,7 +62,7 @@ public class GerenciaNetTests
     [Fact]
     public async Task GatewayError_IsMappedToClientException()
     {
-        using var gateway = PixGateway();
+        using var gateway = new PixGateway("client", "secret");
         var client = Client(gateway.Url);
 
         var ex = await Assert.ThrowsAsync<GerenciaNetClientException>(() => client.ConsultarCobrancaAsync("unknown"));
@@ -120,7 +74,7 @@ public class GerenciaNetTests
     [Fact]
     public async Task Disabled_RefusesBeforeCallingTheGateway()
     {
-        using var gateway = PixGateway();
+        using var gateway = new PixGateway("client", "secret");
         var client = Client(gateway.Url, disabled: true);
 
         var ex = await Assert.ThrowsAsync<InvalidOperationException>(() => client.ConsultarCobrancaAsync("any"));

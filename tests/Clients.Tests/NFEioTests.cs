@@ -1,7 +1,7 @@
 using Melsano.NFEio.Client;
 using Melsano.NFEio.Client.Models;
 using Melsano.NFEio.Client.Models.Request;
-using Newtonsoft.Json.Linq;
+using StandIns;
 
 namespace Clients.Tests;
 
@@ -20,40 +20,10 @@ public class NFEioTests
         }
     }
 
-    /// <summary>
-    /// Stand-in invoice service: checks the bare API key, keeps the invoices it is sent under new
-    /// ids, answers a missing description with the service's 400 message shape.
-    /// </summary>
-    private static LocalHttp InvoiceService()
-    {
-        var invoices = new Dictionary<string, JObject>();
-        return new LocalHttp((request, body) =>
-        {
-            if (request.Headers["Authorization"] != "key1")
-                return (401, "{}");
-            var path = request.Url!.AbsolutePath;
-            lock (invoices)
-            {
-                if (request.HttpMethod == "POST" && path == "/v1/companies/c1/serviceinvoices")
-                {
-                    var invoice = JObject.Parse(body);
-                    if (string.IsNullOrEmpty((string)invoice["description"]))
-                        return (400, "{\"message\":\"description is required\"}");
-                    invoice["id"] = Guid.NewGuid().ToString("N");
-                    invoice["flowStatus"] = "WaitingSend";
-                    invoices[(string)invoice["id"]!] = invoice;
-                    return (202, invoice.ToString());
-                }
-                var id = path.Split('/').Last();
-                return invoices.TryGetValue(id, out var found) ? (200, found.ToString()) : (404, "{}");
-            }
-        });
-    }
-
     [Fact]
     public async Task Invoice_is_created_and_read_back_and_errors_map_to_codes()
     {
-        using var service = InvoiceService();
+        using var service = new NFEioServer("key1", "c1");
         var factory = new NFEioClientFactory("key1", new HttpClient(new ToLocal(service.Url)));
         var invoices = factory.CreateServiceInvoicesClient("c1");
 
