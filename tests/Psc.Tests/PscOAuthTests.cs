@@ -29,6 +29,17 @@ namespace Psc.Tests;
 /// </summary>
 public sealed class PscOAuthTests : PscHostTests
 {
+    private readonly List<string> amplia = new();
+
+    // Amplia keeps the certificates and signs with their keys.
+    protected override void ConfigureOutsideServices(IServiceCollection services) =>
+        services.AddScoped(_ => Fake<Melsano.Amplia.Client.CertificateManagement.IAmpliaCertificateManagementService>.Create((m, a) =>
+        {
+            amplia.Add(m.Name);
+            return Task.FromResult(AmpliaAnswer.Of<Melsano.Amplia.Client.CertificateManagement.ManagedCertificate>(
+                new Melsano.Amplia.Api.ManagedCertificates.ManagedCertificateModel { Id = (Guid)a[0]!, CertificateContent = new byte[] { 0x30, 0x00 } }));
+        }));
+
     private async Task<NewClientWithoutCertificateModel> registerAsync()
     {
         using var scope = host.Services.CreateScope();
@@ -117,22 +128,28 @@ public sealed class PscOAuthTests : PscHostTests
         Assert.Contains("identifier", invalid.Errors.Keys);
     }
 
-    [Fact]
-    public async Task AuthorizeFlowStartKeepsTheRequestForThePageUnderAFreshId()
+    // The relying party sends the user's browser to v0/oauth/authorize; OpenIddict has parsed the request.
+    private async Task<Guid> startAuthorizeFlowAsync(string clientId, string scope = null)
     {
-        var client = await registerAsync();
-        using var scope = host.Services.CreateScope();
-        var oauth = controller<OAuthController>(scope);
+        using var serviceScope = host.Services.CreateScope();
+        var oauth = controller<OAuthController>(serviceScope);
         var request = new OpenIddictRequest
         {
-            ClientId = client.ClientId, RedirectUri = "https://rp.example.com/callback", ResponseType = "code",
-            State = "s2", CodeChallenge = "challenge", CodeChallengeMethod = "S256",
+            ClientId = clientId, RedirectUri = "https://rp.example.com/callback", ResponseType = "code",
+            State = "s2", CodeChallenge = "challenge", CodeChallengeMethod = "S256", Scope = scope,
         };
         oauth.HttpContext.Features.Set(new OpenIddictServerAspNetCoreFeature { Transaction = new OpenIddictServerTransaction { Request = request } });
 
         var redirect = Assert.IsType<LocalRedirectResult>(await oauth.StartAuthorizeFlow(null, minimalPage: true));
-        var rid = Guid.Parse(QueryHelpers.ParseQuery(new Uri(new Uri("https://psc.example.com"), redirect.Url).Query)["rid"]!);
+        return Guid.Parse(QueryHelpers.ParseQuery(new Uri(new Uri("https://psc.example.com"), redirect.Url).Query)["rid"]!);
+    }
 
+    [Fact]
+    public async Task AuthorizeFlowStartKeepsTheRequestForThePageUnderAFreshId()
+    {
+        var client = await registerAsync();
+        var rid = await startAuthorizeFlowAsync(client.ClientId);
+        using var scope = host.Services.CreateScope();
         var authorizations = controller<AuthorizationsController>(scope);
         Assert.Equal(AuthorizationRequestStatus.Pending, (await authorizations.CheckAuthorization(rid)).Status);
         var kept = await authorizations.GetAuthorizationRequestOAuthParamsV1(rid);
@@ -165,5 +182,92 @@ public sealed class PscOAuthTests : PscHostTests
         var repository = scope.ServiceProvider.GetRequiredService<PscApplicationRepository>();
         Assert.False(await repository.ValidateClientCredentialsAsync(clientId, created.Secret));
         Assert.True(await repository.ValidateClientCredentialsAsync(clientId, renewed.Secret));
+    }
+
+    private async Task<(User, Certificate, string usageSession)> pairedUserWithUsageSessionAsync()
+    {
+        var user = await addAsync(new User { Id = Guid.NewGuid(), Name = "Maria", Subject = "sub-maria", EmailAddress = "maria@example.com" });
+        var certificate = await addAsync(new Certificate
+        {
+            Id = Guid.NewGuid(), ManagedCertificateId = Guid.NewGuid(), SubjectName = "Maria", SubjectIdentifier = "52998224725",
+            CertificateType = "A3", CertificateAuthority = "CA", Thumbprint = "T", SerialNumber = "1", OrderNumber = "ORD-1",
+            ValidityStartDate = DateTimeOffset.UtcNow.AddDays(-1), ValidityEndDate = DateTimeOffset.UtcNow.AddYears(1),
+        });
+        await addAsync(new PairedUser { Id = Guid.NewGuid(), UserId = user.Id, CertificateId = certificate.Id, DatePaired = DateTimeOffset.UtcNow });
+        using var scope = host.Services.CreateScope();
+        // The app's certificate usage session, opened with the user's OTP and PIN (no device: a web sign-in).
+        var session = await scope.ServiceProvider.GetRequiredService<Melsano.Psc.Site.Services.CertificateUsageSessionService>()
+            .CreateAsync(new Melsano.Amplia.Client.ManagedCertificateSession { State = "amplia" }, TimeSpan.FromMinutes(5), certificate.ManagedCertificateId, null, user.Subject);
+        return (user, certificate, session);
+    }
+
+    [Fact]
+    public async Task ApprovedAuthorizationBecomesTheCodeFlowPrincipalOnceAndADenialDropsTheRequest()
+    {
+        var client = await registerAsync();
+        var (user, certificate, session) = await pairedUserWithUsageSessionAsync();
+        var approved = await startAuthorizeFlowAsync(client.ClientId, "single_signature");
+        var denied = await startAuthorizeFlowAsync(client.ClientId);
+        async Task<AuthorizationRequestStatus> status(Guid rid)
+        {
+            using var scope = host.Services.CreateScope();
+            return (await controller<AuthorizationsController>(scope).CheckAuthorization(rid)).Status;
+        }
+
+        using (var scope = host.Services.CreateScope())
+            await (await controller<AuthorizationsController>(scope, user)).CreateAuthorization(approved, new ConsentData { CertificateUsageSession = session });
+        using (var scope = host.Services.CreateScope())
+            await (await controller<AuthorizationsController>(scope, user)).DenyAuthorization(denied);
+        Assert.Equal((AuthorizationRequestStatus.Approved, AuthorizationRequestStatus.NotFound), (await status(approved), await status(denied)));
+
+        using (var scope = host.Services.CreateScope())
+        {
+            var principal = await scope.ServiceProvider.GetRequiredService<OAuthService>().GetAuthorizationClaimsPrincipalAsync(client.ClientId, approved.ToString());
+            Assert.Equal(("sub-maria", certificate.Id, Scopes.SingleSignature), (principal.GetSubject(), OAuthClaims.GetCertificateId(principal), OAuthClaims.GetScope(principal)));
+            Assert.Equal("amplia", Melsano.Amplia.Client.ApiSession.Deserialize<Melsano.Amplia.Client.ManagedCertificateSession>(OAuthClaims.GetManagedCertificateSession(principal)).State);
+        }
+        // The Amplia session was handed over once; the usage session is gone too.
+        using (var scope = host.Services.CreateScope())
+        {
+            await Assert.ThrowsAsync<ApiException>(() => scope.ServiceProvider.GetRequiredService<OAuthService>().GetAuthorizationClaimsPrincipalAsync(client.ClientId, approved.ToString()));
+            var reused = await Assert.ThrowsAsync<ApiException>(async () => await (await controller<AuthorizationsController>(scope, user)).CreateAuthorization(approved, new ConsentData { CertificateUsageSession = session }));
+            Assert.Equal(ErrorCodes.InvalidTicket, reused.ErrorCode);
+        }
+    }
+
+    [Fact]
+    public async Task CertificateDiscoveryAndSignatureOfACertifiedTokenStopAtThePkiSdkLicence()
+    {
+        var (_, certificate, _) = await pairedUserWithUsageSessionAsync();
+        ClaimsPrincipal token(Scopes scope, AgentTypes agentType = AgentTypes.Certified)
+        {
+            var identity = new ClaimsIdentity("test");
+            identity.SetSubject("sub-maria");
+            identity.SetAgentType(agentType);
+            identity.SetCertificateId(certificate.Id);
+            identity.SetManagedCertificateSession(new Melsano.Amplia.Client.ManagedCertificateSession { State = "amplia" }.Serialize());
+            var principal = new ClaimsPrincipal(identity);
+            principal.SetScope(scope.GetCode());
+            return principal;
+        }
+        async Task<T> call<T>(ClaimsPrincipal user, Func<OAuthController, Task<T>> action)
+        {
+            using var scope = host.Services.CreateScope();
+            return await action(controller<OAuthController>(scope, user));
+        }
+        var hash = new Melsano.Psc.Api.Signatures.ToSignHashData { Id = "1", Alias = "doc", Hash = new byte[32], HashAlgorithm = "SHA256", SignatureFormat = SignatureFormats.Raw };
+        Melsano.Psc.Api.Signatures.SignatureRequestData sign(int count) => new() { Hashes = Enumerable.Repeat(hash, count).ToList() };
+
+        Assert.Equal(DiscoveryStatus.NotFound.GetCode(), (await call(new ClaimsPrincipal(new ClaimsIdentity()), o => o.CertificateDiscovery(null!))).Status);
+        await Assert.ThrowsAsync<Melsano.Pki.LicenseException>(() => call(token(Scopes.Certificates), o => o.CertificateDiscovery(null!)));
+
+        Assert.Equal(ErrorCodes.RequiredAgentTypeWasNotMet, (await Assert.ThrowsAsync<ApiException>(() => call(token(Scopes.SingleSignature, AgentTypes.User), o => o.Signature(sign(1))))).ErrorCode);
+        Assert.Equal(ErrorCodes.INSUFFICIENT_SCOPE, (await Assert.ThrowsAsync<ApiException>(() => call(token(Scopes.Certificates), o => o.Signature(sign(1))))).ErrorCode);
+        Assert.Equal(ErrorCodes.SIGNATURE_NOT_SINGLE, (await Assert.ThrowsAsync<ApiException>(() => call(token(Scopes.SingleSignature), o => o.Signature(sign(2))))).ErrorCode);
+        // The trust arbitrator loads its roots through the PKI SDK first (a type initializer: the licence error comes wrapped).
+        var stop = await Assert.ThrowsAnyAsync<Exception>(() => call(token(Scopes.SingleSignature), o => o.Signature(sign(1))));
+        Assert.IsType<Melsano.Pki.LicenseException>(stop.GetBaseException());
+        // Amplia is never asked to sign.
+        Assert.DoesNotContain("SignHashesAsync", amplia);
     }
 }
