@@ -66,7 +66,7 @@ namespace Melsano.Signer.Site.Services
 				case WebhookAuthenticationTypes.ApiKey:
 					request.Headers.Add("X-Api-Key", webhookSettings.Token);
 					break;
-				case WebhookAuthenticationTypes.HmacSha256:
+				case WebhookAuthenticationTypes.HmacSignature:
 					// The signature covers the exact payload string sent as the body. Its
 					// timestamp is taken when the request is built, so each attempt is signed
 					// afresh.
