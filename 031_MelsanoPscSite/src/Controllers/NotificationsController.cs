@@ -108,7 +108,8 @@ public class NotificationsController : BusinessController
         ManagedCertificate managedCertificate = await certificateManagementService.GetAsync(
             certificate.ManagedCertificateId);
 
-        using var cardContent = new MemoryStream();
+        // Not disposed here: the file result writes it after the action returns, then disposes it.
+        var cardContent = new MemoryStream();
         await pdfService.GeneratePinPukCardAsync(cardContent, cardData, managedCertificate.Certificate);
         // Rewound so the response body starts at the first byte of the PDF.
         cardContent.Position = 0;
