@@ -51,3 +51,21 @@ public class SiteRulesTests
         Assert.Throws<InvalidOperationException>(() => configure(new IdentifierScopeConfig { RequireAtLeastOneIdentifier = true }));
     }
 }
+
+public class SiteThrottlingTests
+{
+    [Fact]
+    public void DocumentKeyQueriesPastTheLimitAreRefusedPerAddress()
+    {
+        var config = new ThrottlingConfig { DocumentKeyThrottling = new ThrottlingParameters { Enabled = true, Limit = 2, IntervalInSeconds = 60 } };
+        var throttling = new Melsano.Signer.Site.Services.ThrottlingService(
+            new Microsoft.Extensions.Caching.Memory.MemoryCache(new Microsoft.Extensions.Caching.Memory.MemoryCacheOptions()),
+            Options.Create(config), Microsoft.Extensions.Logging.Abstractions.NullLogger<Melsano.Signer.Site.Services.ThrottlingService>.Instance);
+
+        throttling.ProtectDocumentKeyQuery("10.0.0.1");
+        throttling.ProtectDocumentKeyQuery("10.0.0.1");
+        var refused = Assert.ThrowsAny<Exception>(() => throttling.ProtectDocumentKeyQuery("10.0.0.1"));
+        Assert.Equal("TooManyRequestsException", refused.GetType().Name);
+        throttling.ProtectDocumentKeyQuery("10.0.0.2"); // another address counts apart
+    }
+}
