@@ -20,6 +20,10 @@ namespace Melsano.Pki {
 		}
 		extension(Pdf.PdfTextStyle) {
 			public static Pdf.PdfTextStyle None => Pdf.PdfTextStyle.Normal;
+			public static Pdf.PdfTextStyle Regular => Pdf.PdfTextStyle.Normal;
+		}
+		extension(PemObjects) {
+			public static PemObjects Certificate => PemObjects.PKCertificate;
 		}
 		extension(KeyUsage) {
 			/// <summary>
