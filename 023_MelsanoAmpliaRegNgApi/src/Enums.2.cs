@@ -198,6 +198,7 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("SDVB")] SerproDataValidBasic = 23,
         [Code("SDVF")] SerproDataValidFacial = 24,
         [Code("SVDS")] SerproValidDocumentoscopiaScore = 25,
+        [Code("SER_VAL_DOC_TOT_VAL")] SerproValidDocumentoscopiaTotalValid = 26,
     }
 
     public enum CertificateDownloadOptions
@@ -218,6 +219,8 @@ namespace Melsano.AmpliaRegNg.Api
         // Members the site (006) uses.
         [Code("NA")] NotAllowed = 4,
         [Code("RFH")] RequiredFromHolder = 5,
+        [Code("ALW_FOR")] AlwaysForbidden = 6,
+        [Code("ALW_REQ")] AlwaysRequired = 7,
     }
 
     public enum CertificateTypeActionTypes
@@ -288,6 +291,16 @@ namespace Melsano.AmpliaRegNg.Api
         ToFlags = 39,
         VideoIdentificationWaivedCriteriaAcceptance = 40,
         WasEverPending = 41,
+        IsCocgEnterprise = 42,
+        IsCoinEnterprise = 43,
+        IsInss80Enterprise = 44,
+        IsMinor = 45,
+        IsOilAndGasEnterprise = 46,
+        IsPoorMan = 47,
+        IsRedzEnterprise = 48,
+        IsScppEnterprise = 49,
+        IsSrecEnterprise = 50,
+        IsZfmEnterprise = 51,
     }
 
     public enum CustomerAccountActionTypes
@@ -395,6 +408,12 @@ namespace Melsano.AmpliaRegNg.Api
         UnexpectedOrSuspicious = 34,
         Unknown = 35,
         ValidBiometry = 36,
+        AwaitingNewCollectionAttemptDueToAnErrorInVerification = 37,
+        Initiated = 38,
+        PermanentFail = 39,
+        Successful = 40,
+        Suspicious_Data = 41,
+        WaitingDocumentationDueToAnErrorInVerification = 42,
     }
 
     public enum BiometricCollectionTypes
@@ -441,6 +460,7 @@ namespace Melsano.AmpliaRegNg.Api
         InterestConflict,
         // Members the site (006) uses.
         CnpjAlreadyRegistered = 2,
+        MissingCoordinator = 3,
     }
 
     public enum DeviceAuthenticationFailures

@@ -96,5 +96,8 @@ namespace Melsano.AmpliaRegNg.Api
         /// Source as reported in the CPF lookup response.
         /// </summary>
         public Site.Services.NorletraPSBio.NorletraPSBioSources? NorletraPSBioSource { get; set; }
+        public bool? DocumentFaceMatched { get; set; }
+        public int? DocumentMatchLevel { get; set; }
+        public string EmailAddress { get; set; }
     }
 }

@@ -39,5 +39,7 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("VC")] Videoconference = VideoConference,
         [Code("IS")] iccSignIcpBrasilA3 = 21,
         [Code("SS")] singleSignIcpBrasilA3 = 22,
+        [Code("DUP")] Duplicate = 23,
+        [Code("POR_WIT_DOC")] PortraitWithDocument = 24,
     }
 }

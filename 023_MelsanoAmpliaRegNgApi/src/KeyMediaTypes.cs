@@ -37,5 +37,11 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("CD")] SmartCard = CryptoDevice,
         [Code("PC")] Software = PC,
         [Code("CD")] Token = CryptoDevice,
+        [Code("AS")] Remote_ADSS = Adss,
+        [Code("PC")] File = PC,
+        [Code("PC")] StoreSoft = PC,
+        [Code("CD")] StoreHard = CryptoDevice,
+        [Code("HS")] StoreHsm = Hsm,
+        [Code("CL")] StoreCloud = Cloud,
     }
 }

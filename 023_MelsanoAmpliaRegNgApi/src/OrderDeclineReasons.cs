@@ -59,5 +59,7 @@ namespace Melsano.AmpliaRegNg.Api
         Other = 100,
         // Members the site (006) uses.
         [Code("INV_PS_BIO_ENR_WIT_CNH")] InvalidPSBioEnrollmentWithoutCnh = 101,
+        [Code("IDE_CRO_ERR_NOT_FIX")] IdentityCrossingErrorNotFixed = 102,
+        [Code("PS_BIO_IDE_CRO_ERR")] PSBioIdentityCrossingError = 103,
     }
 }

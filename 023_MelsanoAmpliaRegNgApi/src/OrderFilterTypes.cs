@@ -22,6 +22,9 @@ namespace Melsano.AmpliaRegNg.Api
         /// Gets orders that have a pending video identification process either 
         /// pending initialize or in progress
         /// </summary>
-        VideoIdentificationQueue = 3
+        VideoIdentificationQueue = 3,
+        // Members the site (006) uses.
+        DeadlineExpired = 4,
+        ImminentDeadline = 5,
     }
 }

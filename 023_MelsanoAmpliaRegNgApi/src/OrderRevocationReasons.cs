@@ -61,6 +61,9 @@ namespace Melsano.AmpliaRegNg.Api
         /// Other
         /// </summary>
         [Code("OTH")]
-        Other = 100
+        Other = 100,
+        // Members the site (006) uses.
+        [Code("IDE_CRO_ERR_NOT_FIX")] IdentityCrossingErrorNotFixed = 101,
+        [Code("PS_BIO_IDE_CRO_ERR")] PSBioIdentityCrossingError = 102,
     }
 }

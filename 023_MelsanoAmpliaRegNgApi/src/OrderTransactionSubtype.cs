@@ -318,5 +318,7 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("VID_IDE_COM")] VideoIdentificationCompleted = 120,
         [Code("VID_IDE_EMA")] VideoIdentificationEmail = 121,
         [Code("VID_IDE_SES")] VideoIdentificationSession = 122,
+        [Code("NOR_PS_ENR")] NorletraPSEnroll = 123,
+        [Code("NOR_PS_VER")] NorletraPSVerify = 124,
     }
 }

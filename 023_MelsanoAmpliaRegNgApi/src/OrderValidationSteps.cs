@@ -84,5 +84,6 @@ namespace Melsano.AmpliaRegNg.Api
         TemporaryCertificateIssuance = 45,
         VerifyDocument = 46,
         VideoconferenceEvaluation = 47,
+        DuplicateCertificate = 48,
     }
 }

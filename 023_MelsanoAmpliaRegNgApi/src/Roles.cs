@@ -55,5 +55,7 @@ namespace Melsano.AmpliaRegNg.Api
         AgentValidator = 14,
         RAAgent = 15,
         ToFlags = 16,
+        Administrator = 17,
+        GeneralManager = 18,
     }
 }

@@ -1,9 +1,9 @@
 namespace Melsano.AmpliaRegNg.Api
 {
     /// <summary>
-    /// Empty body; success is signalled by the response itself.
+    /// Failure and low-quality body parts of the face check the photo passed through.
     /// </summary>
-    public class SubmitPhotoResponse
+    public class SubmitPhotoResponse : NorletraPSBio.AppBiometricBaseResponse
     {
     }
 }

@@ -8,5 +8,7 @@ namespace Melsano.AmpliaRegNg.Api
         HasRoleConflict = 0,
         CannotRemoveLastCoordinator = 1,
         CannotHaveMultipleCoordinators = 2,
+        // Members the site (006) uses.
+        UserWithoutClearance = 3,
     }
 }

@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine.Services;
 using Grant.Id.Client;
 using Melsano.AmpliaRegNg.Api.Authorities;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;

@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.Authorities.CertificationAuthorities;
 using Melsano.AmpliaRegNg.Api.CustomerAccounts;

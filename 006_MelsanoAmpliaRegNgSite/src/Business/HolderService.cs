@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine.Services;
 using Melsano.AmpliaRegNg.Api;
 using System;
 using System.Collections.Generic;

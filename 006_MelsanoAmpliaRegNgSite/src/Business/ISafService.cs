@@ -18,11 +18,11 @@ public interface ISafService
     /// The index picks one of the occurrence's face images. The tuple has everything needed to
     /// return it as a file download.
     /// </summary>
-    public Task<(byte[] bytes, string contentType, string filename)> GetFaceBiometricsAsync(
+    public Task<(byte[] Content, string FileName, string ContentType)> GetFaceBiometricsAsync(
         SafOccurrence occurrence,
         int index);
 
-    public Task<(byte[] bytes, string contentType, string filename)> GetAttachmentAsync(
+    public Task<(byte[] Content, string FileName, string ContentType)> GetAttachmentAsync(
         SafOccurrence occurrence,
         int index);
 

@@ -28,6 +28,8 @@ using Microsoft.Extensions.Options;
 using RT.Comb;
 using System.Text.RegularExpressions;
 using AccessTicketProviderExtensions = Melsano.Spa.Engine.Services.AccessTicketProviderExtensions;
+using ErrorCodes = Melsano.AmpliaRegNg.Api.ErrorCodes;
+using EventTypes = Melsano.AmpliaRegNg.Api.EventTypes;
 
 namespace Melsano.AmpliaRegNg.Site.Business;
 

@@ -1,3 +1,5 @@
+using Melsano.Spa.Engine.Services;
+using Melsano.Abstractions;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.Orders;
 using Melsano.AmpliaRegNg.Api.Orders.Adss;
@@ -12,7 +14,6 @@ using Melsano.AmpliaRegNg.Site.Services.Flavours;
 using System.Security.Cryptography.X509Certificates;
 using iTextSharp.text.pdf.security;
 using Melsano.Pki;
-using Organization = Melsano.AmpliaRegNg.Api.Organization;
 using Grant.Id.Api.Models;
 using Grant.Id.Client;
 using Melsano.Commons.BlobStorage;

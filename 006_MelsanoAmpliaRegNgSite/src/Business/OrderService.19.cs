@@ -1,3 +1,5 @@
+using Melsano.Spa.Engine.Services;
+using Melsano.Spa.Engine.Configuration;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.Orders;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;

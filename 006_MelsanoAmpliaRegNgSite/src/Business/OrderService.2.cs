@@ -1,3 +1,6 @@
+using Melsano.Spa.Engine.Services;
+using Melsano.Commons.BlobStorage;
+using Melsano.Spa.Engine;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.Orders;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;

@@ -1,3 +1,5 @@
+using Melsano.Spa.Api;
+using Melsano.Spa.Engine.Configuration;
 using Melsano.AmpliaRegNg.Api.Orders;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Entities;

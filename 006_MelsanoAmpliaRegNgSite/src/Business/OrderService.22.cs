@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine.Services;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.Orders;
 using Melsano.AmpliaRegNg.Api.People;

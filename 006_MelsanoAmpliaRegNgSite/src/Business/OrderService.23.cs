@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine.Services;
 using Melsano.AmpliaRegNg.Api.Orders;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Entities;
@@ -9,13 +10,14 @@ using Melsano.Pki;
 using Grant.Id.Client;
 using Melsano.SerproClient;
 using Melsano.SerproClient.Api.CnpjEnterpriseV2;
-using SerproModels = Melsano.SerproClient.Models;
 
 using Melsano.Amplia.Api;
 using Melsano.Spa.Engine;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using ErrorCodes = Melsano.AmpliaRegNg.Api.ErrorCodes;
+using EventTypes = Melsano.AmpliaRegNg.Api.EventTypes;
 
 namespace Melsano.AmpliaRegNg.Site.Business;
 

@@ -40,6 +40,7 @@ using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine;
 using Hangfire.Common;
 using Hangfire.Storage;
+using ErrorCodes = Melsano.AmpliaRegNg.Api.ErrorCodes;
 
 namespace Melsano.AmpliaRegNg.Site.Business
 {

@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine.Services;
 using Order = Melsano.AmpliaRegNg.Site.Entities.Order;
 using System.Security.Claims;
 using System.Security.Principal;
@@ -29,8 +30,10 @@ using Microsoft.AspNetCore.Http;
 using Melsano.PdfService;
 using Melsano.PdfService.Client;
 using Melsano.Spa.Engine.Authorization;
-using RequiredAttribute = Melsano.AmpliaRegNg.Site.Classes.Validation.Attributes.RequiredAttribute;
 using Melsano.Spa.Api;
+using ErrorCodes = Melsano.AmpliaRegNg.Api.ErrorCodes;
+using EventTypes = Melsano.AmpliaRegNg.Api.EventTypes;
+using Permissions = Melsano.AmpliaRegNg.Api.Permissions;
 
 
 namespace Melsano.AmpliaRegNg.Site.Business;

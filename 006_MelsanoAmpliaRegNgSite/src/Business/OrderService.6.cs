@@ -30,6 +30,9 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
+using ErrorCodes = Melsano.AmpliaRegNg.Api.ErrorCodes;
+using EventTypes = Melsano.AmpliaRegNg.Api.EventTypes;
+using OrderStatus = Melsano.AmpliaRegNg.Api.OrderStatus;
 
 namespace Melsano.AmpliaRegNg.Site.Business
 {

@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine.Services;
 using System;
 using System.Threading.Tasks;
 using Melsano.Abstractions;

@@ -21,6 +21,8 @@ using Melsano.Pki;
 using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine.Services;
 using Microsoft.Extensions.Logging;
+using ErrorCodes = Melsano.AmpliaRegNg.Api.ErrorCodes;
+using OrderStatus = Melsano.AmpliaRegNg.Api.OrderStatus;
 
 namespace Melsano.AmpliaRegNg.Site.Business;
 

@@ -28,6 +28,9 @@ using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using NorletraPSBioApiTypes = Melsano.AmpliaRegNg.Api.NorletraPSBio.NorletraPSBioOperationTypes;
+using ErrorCodes = Melsano.AmpliaRegNg.Api.ErrorCodes;
+using EventTypes = Melsano.AmpliaRegNg.Api.EventTypes;
+using OrderStatus = Melsano.AmpliaRegNg.Api.OrderStatus;
 
 namespace Melsano.AmpliaRegNg.Site.Business
 {

@@ -38,17 +38,18 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Net.Http.Headers;
-using ActionDescriptor = Melsano.AmpliaRegNg.Site.Entities.ActionDescriptor;
 using Melsano.Commons.BlobStorage;
 using Melsano.Pki;
 using Melsano.Pki.Cades;
-using Melsano.Pki.Extensions;
 using Melsano.Pki.Pades;
 using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine.Services;
 using Melsano.SerproClient;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Localization;
+using ErrorCodes = Melsano.AmpliaRegNg.Api.ErrorCodes;
+using EventTypes = Melsano.AmpliaRegNg.Api.EventTypes;
+using OrderStatus = Melsano.AmpliaRegNg.Api.OrderStatus;
 
 namespace Melsano.AmpliaRegNg.Site.Business
 {

@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine.Services;
 using System.Text.Json;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.NorletraPSBio;
@@ -11,6 +12,7 @@ using Melsano.AmpliaRegNg.Site.Services.NorletraBioServices;
 using Melsano.AmpliaRegNg.Site.Services.Flavours;
 using Melsano.Commons.BlobStorage;
 using Melsano.Commons.TrustArbitrator;
+using Melsano.Abstractions;
 using Melsano.Spa.Engine;
 using Microsoft.AspNetCore.DataProtection;
 using Microsoft.EntityFrameworkCore;

@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine;
 using System.Linq;
 using Melsano.AmpliaRegNg.Api.Saf;
 using Melsano.AmpliaRegNg.Site.Classes;

@@ -20,6 +20,9 @@ public enum BiometricSource
 
     [Code("PS")]
     NorletraPSBio = 2,
+    // Members the site (006) uses.
+    [Code("BRA_ORD")] BrazilOrder = 3,
+    [Code("NOR_BIO_DAT")] NorletraBioData = 4,
 }
 
 /// <summary>

@@ -19,6 +19,11 @@ public class ApproveAllRegistrationAgentsCommand : BatchCommand<RegistrationAgen
     }
 
     /// <summary>
+    /// Every registration agent not yet approved.
+    /// </summary>
+    protected override IQueryable<RegistrationAgent> GetQuery() => DbContext.RegistrationAgents.Where(ra => ra.Status != RegistrationAgentStatus.Approved);
+
+    /// <summary>
     /// Every entry gets an Approve action with the same fixed reason. No state check is made here
     /// before approving.
     /// </summary>

@@ -1,3 +1,6 @@
+using Melsano.AmpliaRegNg.Api;
+using Melsano.AmpliaRegNg.Site.Classes;
+using Microsoft.EntityFrameworkCore;
 using Melsano.AmpliaRegNg.Api.NorletraPSBio;
 using Melsano.AmpliaRegNg.Site.Business;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
@@ -22,6 +25,15 @@ public partial class CancelCanceledOrdersEnrollmentTcn : BatchCommand<BrazilOrde
     CommonArgs.SaveChangesStrategy = SaveChangesStrategies.OnEntry;
     this.orderService = orderService;
     this.dbContext = dbContext;
+  }
+
+  /// <summary>
+  /// Canceled Brazilian orders whose TCN cancellation has not started.
+  /// </summary>
+  protected override IQueryable<BrazilOrder> GetQuery()
+  {
+    var canceledCode = OrderStatus.Canceled.GetCode();
+    return dbContext.BrazilOrders.Include(o => o.Holder).Where(o => o.StatusCode == canceledCode && !o.TcnCancellationStarted);
   }
 
   protected override async Task RunEntryAsync(BrazilOrder order)

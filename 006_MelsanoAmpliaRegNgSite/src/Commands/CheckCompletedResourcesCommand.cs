@@ -1,3 +1,5 @@
+using Melsano.AmpliaRegNg.Site.Classes;
+using Microsoft.EntityFrameworkCore;
 using Hangfire;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Business;
@@ -30,6 +32,15 @@ public partial class CheckCompletedResourcesCommand : BatchCommand<Order>
     this.orderService = orderService;
     this.entitiesRepository = entitiesRepository;
     this.backgroundJobClient = backgroundJobClient;
+  }
+
+  /// <summary>
+  /// Orders still waiting for resources.
+  /// </summary>
+  protected override IQueryable<Order> GetQuery()
+  {
+    var waitingCode = OrderStatus.WaitingResources.GetCode();
+    return DbContext.Orders.Where(o => o.StatusCode == waitingCode);
   }
 
   protected override async Task RunEntryAsync(Order order)

@@ -1,3 +1,6 @@
+using Melsano.AmpliaRegNg.Api.NorletraPSBio;
+using Melsano.AmpliaRegNg.Site.Classes;
+using Microsoft.EntityFrameworkCore;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Entities;
@@ -26,6 +29,15 @@ public partial class CheckOrdersVideoconferencePSBioEnrollWithoutDatavalid : Bat
     this.entitiesRepository = entitiesRepository;
   }
   
+  /// <summary>
+  /// Brazilian orders with a video conference whose PSBio operation was an enrollment.
+  /// </summary>
+  protected override IQueryable<BrazilOrder> GetQuery()
+  {
+    var enrollmentCode = NorletraPSBioOperationTypes.Enrollment.GetCode();
+    return DbContext.BrazilOrders.Include(o => o.Holder).Where(o => o.VideoConferences.Any() && o.NorletraPSBioOperationCode == enrollmentCode);
+  }
+
   protected override async Task RunEntryAsync(BrazilOrder order)
   {
     var result = await serproService.ValidatePfBasicaV4Async(new PFBasicaV4Input()

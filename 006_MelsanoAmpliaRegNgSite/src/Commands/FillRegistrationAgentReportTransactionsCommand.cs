@@ -43,6 +43,8 @@ public class FillRegistrationAgentReportTransactionsCommand : BatchCommand<Regis
         ];
     }
 
+    protected override IQueryable<RegistrationAgent> GetQuery() => DbContext.RegistrationAgents;
+
     protected override async Task RunEntryAsync(RegistrationAgent registrationAgent)
     {
         // These codes come from the same map used for grouping below. Every loaded event therefore

@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine.Services;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services;

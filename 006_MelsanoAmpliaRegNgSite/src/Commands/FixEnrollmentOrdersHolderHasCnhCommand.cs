@@ -1,3 +1,5 @@
+using Melsano.AmpliaRegNg.Api.NorletraPSBio;
+using Melsano.AmpliaRegNg.Site.Classes;
 using System;
 using System.Threading.Tasks;
 using Melsano.AmpliaRegNg.Site.Entities;
@@ -26,6 +28,15 @@ public class FixEnrollmentOrdersHolderHasCnhCommand: BatchCommand<BrazilOrder>
 		
 		this.dbContext = dbContext;
 		this.serproService = serproService;
+	}
+
+	/// <summary>
+	/// Enrollment orders whose holder licence flag is unknown.
+	/// </summary>
+	protected override IQueryable<BrazilOrder> GetQuery()
+	{
+		var enrollmentCode = NorletraPSBioOperationTypes.Enrollment.GetCode();
+		return dbContext.BrazilOrders.Include(o => o.Holder).Where(o => o.HolderHasCnh == null && o.NorletraPSBioOperationCode == enrollmentCode);
 	}
 
 	protected override async Task RunEntryAsync(BrazilOrder order)

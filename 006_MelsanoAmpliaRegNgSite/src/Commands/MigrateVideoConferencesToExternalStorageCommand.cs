@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine.Services;
 using System.Security.Cryptography;
 using Melsano.AmpliaRegNg.Site.Business;
 using Melsano.AmpliaRegNg.Site.Classes;

@@ -1,3 +1,5 @@
+using Melsano.Spa.Engine.Services;
+using Melsano.Commons.BlobStorage;
 using Melsano.Spa.Engine.Commands;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services;

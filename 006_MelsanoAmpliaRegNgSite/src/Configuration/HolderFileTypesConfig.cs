@@ -4,6 +4,7 @@ using Melsano.AmpliaRegNg.Api;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using HolderFileType = Melsano.AmpliaRegNg.Api.HolderFileType;
 
 namespace Melsano.AmpliaRegNg.Site.Configuration
 {

@@ -8,6 +8,7 @@ using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.FaceTec.Api.Configuration;
 using Melsano.FaceTec.Api.Liveness;
 using Melsano.FaceTec.Api.SessionToken;
+using FaceTecSessionTokenResponse = Melsano.FaceTec.Api.SessionToken.FaceTecSessionTokenResponse;
 using Melsano.FaceTec.Client;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;

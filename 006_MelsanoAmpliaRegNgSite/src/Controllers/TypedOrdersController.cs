@@ -21,6 +21,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using ErrorCodes = Melsano.AmpliaRegNg.Api.ErrorCodes;
 
 namespace Melsano.AmpliaRegNg.Site.Controllers;
 

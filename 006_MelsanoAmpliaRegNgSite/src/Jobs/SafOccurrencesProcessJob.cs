@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine;
 using Hangfire;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Configuration;

@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine;
 using Hangfire;
 using Melsano.Abstractions;
 using Melsano.AmpliaRegNg.Api;

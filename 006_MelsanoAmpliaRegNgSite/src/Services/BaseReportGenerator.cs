@@ -16,7 +16,7 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using ApiErrorCodes = Melsano.AmpliaRegNg.Api.ErrorCodes;
-using DateTimeOffsetExtensions = Melsano.AmpliaRegNg.Site.Classes.DateTimeOffsetExtensions;
+using DateTimeOffsetExtensions = Melsano.AmpliaRegNg.Site.DateTimeOffsetExtensions;
 
 namespace Melsano.AmpliaRegNg.Site.Services;
 

@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine;
 using PkiBrazilCertificateTypes = Melsano.AmpliaRegNg.Api.PkiBrazilCertificateTypes;
 using Microsoft.EntityFrameworkCore;
 using Melsano.AmpliaRegNg.Site.Entities;
@@ -14,6 +15,8 @@ using Melsano.Amplia.Api.CertificateFormatting;
 using Melsano.Abstractions;
 using Melsano.AmpliaRegNg.Api.Contact;
 using Melsano.AmpliaRegNg.Api.Addresses;
+using EventTypes = Melsano.AmpliaRegNg.Api.EventTypes;
+using Roles = Melsano.AmpliaRegNg.Api.Roles;
 
 namespace Melsano.AmpliaRegNg.Site.Services
 {

@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine.Services;
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -14,6 +15,7 @@ using Melsano.Commons.BlobStorage;
 using Melsano.FaceTec.Api.Configuration;
 using Melsano.FaceTec.Api.Liveness;
 using Melsano.FaceTec.Api.SessionToken;
+using FaceTecSessionTokenResponse = Melsano.FaceTec.Api.SessionToken.FaceTecSessionTokenResponse;
 using Melsano.FaceTec.Client;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;

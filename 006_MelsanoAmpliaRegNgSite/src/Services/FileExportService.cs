@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine.Services;
 using System;
 using System.IO;
 using System.Threading.Tasks;

@@ -7,7 +7,7 @@ using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services.Flavours;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Options;
-using BrazilExceptionCodes = Melsano.AmpliaRegNg.Api.BrazilIcpSupportedValidations.ErrorCodes;
+using BrazilExceptionCodes = Melsano.AmpliaRegNg.Api.ErrorCodes;
 using ApiException = Melsano.AmpliaRegNg.Site.Classes.ApiException;
 
 namespace Melsano.AmpliaRegNg.Site.Services {

@@ -15,8 +15,6 @@ using Melsano.AmpliaRegNg.Site.Configuration;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Api.Reports;
-using BlinkIDModel = Melsano.AmpliaRegNg.Site.Entities.BlinkIDModel;
-using FaceBiometricsComparison = Melsano.AmpliaRegNg.Site.Entities.FaceBiometricsComparison;
 using Melsano.AmpliaRegNg.Api.Holders;
 using Melsano.AmpliaRegNg.Api.RegistrationAgents;
 using Melsano.AmpliaRegNg.Site.Services.Flavours;
@@ -48,10 +46,10 @@ using Grant.Id.Client;
 using Melsano.AmpliaRegNg.Api.Webhooks;
 using Melsano.SafClient;
 using Microsoft.Extensions.Logging.Abstractions;
+using OrderStatus = Melsano.AmpliaRegNg.Api.OrderStatus;
 
 namespace Melsano.AmpliaRegNg.Site.Services
 {
-    using DocumentValidation = Melsano.AmpliaRegNg.Site.Entities.DocumentValidation;
 
     /// <summary>
     /// Converts stored entities into API response models and CSV rows. Download locations are
@@ -135,7 +133,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
         /// Shared by both event model types. It returns the same instance so callers can return it
         /// directly.
         /// </summary>
-        private static TModel fillEventModel<TModel>(TModel model, Spa.Engine.Entities.Event<Site.Entities.Subscription, Site.Entities.Agent, Site.Entities.SubscriptionAccess, Api.EventTypes, Api.EntityTypes, Api.Roles, Api.RootRoles> e) where TModel : Api.EventModel
+        private TModel fillEventModel<TModel>(TModel model, Spa.Engine.Entities.Event<Site.Entities.Subscription, Site.Entities.Agent, Site.Entities.SubscriptionAccess, Api.EventTypes, Api.EntityTypes, Api.Roles, Api.RootRoles> e) where TModel : Api.EventModel
         {
             model.Id = e.Id;
             model.SubscriptionId = e.SubscriptionSpecifier.Specifier;
@@ -563,7 +561,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
         /// files must not be null because ConvertAll runs on it directly. documentValidations may
         /// be null, and then every file reports no validations.
         /// </summary>
-        public HolderModel<TParams> ToModel<TParams>(Site.Entities.Holder holder, List<Site.Entities.HolderFile> files, List<DocumentValidation> documentValidations = null) where TParams : class
+        public HolderModel<TParams> ToModel<TParams>(Site.Entities.Holder holder, List<Site.Entities.HolderFile> files, List<Site.Entities.DocumentValidation> documentValidations = null) where TParams : class
         {
             var model = new HolderModel<TParams>
             {
@@ -619,7 +617,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
             summary.Permissions = ToPermissions(subscription);
         }
 
-        public OrderModel<TOrderParams, THolderParams> ToModel<TOrderParams, THolderParams>(Order order, Site.Entities.Agent agent, System.Security.Claims.ClaimsPrincipal claims, List<Site.Entities.HolderFile> holderFiles, List<DocumentValidation> documentValidations, bool canCurrentlyBeIssuedByAgents) where TOrderParams : class where THolderParams : class
+        public OrderModel<TOrderParams, THolderParams> ToModel<TOrderParams, THolderParams>(Order order, Site.Entities.Agent agent, System.Security.Claims.ClaimsPrincipal claims, List<Site.Entities.HolderFile> holderFiles, List<Site.Entities.DocumentValidation> documentValidations, bool canCurrentlyBeIssuedByAgents) where TOrderParams : class where THolderParams : class
         {
             // Permissions are computed once from the caller's claims for this order and then used
             // for CanStartValidation.

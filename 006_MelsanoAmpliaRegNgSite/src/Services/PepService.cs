@@ -22,7 +22,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
     {
         private readonly PepRepository pepRepository;
         private readonly EntitiesRepository entitiesRepository;
-        private readonly BlobStorage.BlobStorage blobStorage;
+        private readonly BlobStorage blobStorage;
         private readonly RequestContext requestContext;
         private readonly ICombProvider combProvider;
         private readonly ITimeProvider timeProvider;
@@ -36,7 +36,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
         public PepService(
             PepRepository pepRepository,
             EntitiesRepository entitiesRepository, 
-            BlobStorage.BlobStorage blobStorage,
+            BlobStorage blobStorage,
             RequestContext requestContext,
             ICombProvider combProvider,
             ITimeProvider timeProvider,

@@ -18,6 +18,8 @@ using Melsano.Spa.Api;
 using Melsano.Spa.Engine.Services;
 using Entities = Melsano.AmpliaRegNg.Site.Entities;
 using ApiFlavours = Melsano.AmpliaRegNg.Api.Flavours;
+using ErrorCodes = Melsano.AmpliaRegNg.Api.ErrorCodes;
+using EventTypes = Melsano.AmpliaRegNg.Api.EventTypes;
 
 namespace Melsano.AmpliaRegNg.Site.Services;
 

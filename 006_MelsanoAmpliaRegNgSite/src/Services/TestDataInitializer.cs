@@ -15,6 +15,8 @@ using Melsano.AmpliaRegNg.Site.Services.Flavours;
 using Melsano.AmpliaRegNg.Site.Services.Formats;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
+using EventTypes = Melsano.AmpliaRegNg.Api.EventTypes;
+using Roles = Melsano.AmpliaRegNg.Api.Roles;
 
 namespace Melsano.AmpliaRegNg.Site.Services
 {

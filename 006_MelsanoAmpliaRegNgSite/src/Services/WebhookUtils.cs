@@ -1,6 +1,7 @@
 using System.Net.Http;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Classes;
+using Melsano.AmpliaRegNg.Site.Entities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Serialization;

@@ -57,5 +57,6 @@ namespace Melsano.AmpliaRegNg.Api.CertificateTypes
         /// PeriodModel is used here, while requests use PeriodData.
         /// </summary>
         public List<PeriodModel> ValidityOptions { get; set; }
+        public bool AllowOnlineIssuance { get; set; }
     }
 }

@@ -21,5 +21,6 @@ namespace Melsano.AmpliaRegNg.Api.Devices
         public DateTimeOffset? AuditDueDate { get; set; }
 
         public DeviceAuditStatus? AuditStatus { get; set; }
+        public RegistrationAgentStatus RegistrationAgentStatus { get; set; }
     }
 }

@@ -18,5 +18,8 @@ namespace Melsano.AmpliaRegNg.Api.Devices
         public ServicePlaceSummary ServicePlace { get; set; }
         public RegistrationAgentInfo RegistrationAgent { get; set; }
         public AuthoritySummary RegistrationAuthority { get; set; }
+        public DateTimeOffset? AuditDate { get; set; }
+        public DateTimeOffset? AuditDueDate { get; set; }
+        public DeviceAuditStatus? AuditStatus { get; set; }
     }
 }

@@ -11,5 +11,8 @@ namespace Melsano.AmpliaRegNg.Api.NorletraPSBio
         IcaoWarnings,
         // Members the site (006) uses.
         BiometricEvaluationFailure = 5,
+        AlreadyRegistered,
+        Retry,
+        ServiceIsUnavailable,
     }
 }

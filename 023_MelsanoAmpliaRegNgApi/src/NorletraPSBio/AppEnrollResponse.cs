@@ -1,9 +1,9 @@
 namespace Melsano.AmpliaRegNg.Api.NorletraPSBio
 {
     /// <summary>
-    /// Empty response.
+    /// Failure and low-quality body parts of the biometric step.
     /// </summary>
-    public class AppEnrollResponse
+    public class AppEnrollResponse : AppBiometricBaseResponse
     {
     }
 }

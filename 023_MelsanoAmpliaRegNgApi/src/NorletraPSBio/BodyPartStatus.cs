@@ -23,5 +23,9 @@ namespace Melsano.AmpliaRegNg.Api.NorletraPSBio
         Enrolled = 7,
         NewFingerEnrolled = 8,
         Success = 9,
+        Acquired = 10,
+        AlreadyRegistered = 11,
+        PermanentlyAbsent = 12,
+        Temporarily_Absent = 13,
     }
 }

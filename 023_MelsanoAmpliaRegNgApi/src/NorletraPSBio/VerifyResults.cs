@@ -12,6 +12,12 @@ namespace Melsano.AmpliaRegNg.Api.NorletraPSBio
         [EnumMember(Value = "NO MATCH")]
         NoMatch,
         [EnumMember(Value = "NOT_APPLICABLE")]
-        NotApplicable
+        NotApplicable,
+        // Members the site (006) uses.
+        Erro_Criticidade_Alta = 4,
+        Erro_Criticidade_Baixa = 5,
+        Identificado = 6,
+        Identificado_Com_Recadastro_Altertado = 7,
+        NegadoPorSuspeitaDeFraude = 8,
     }
 }

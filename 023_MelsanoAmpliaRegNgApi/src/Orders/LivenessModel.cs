@@ -13,5 +13,7 @@ namespace Melsano.AmpliaRegNg.Api.Orders {
         public int Count { get; set; }
         public bool CanBypass { get; set; }
         public bool Succeeded { get; set; }
+        public string DocumentCaptureTrailUrl { get; set; }
+        public DateTimeOffset? Date { get; set; }
     }
 }

@@ -160,6 +160,10 @@ namespace Melsano.AmpliaRegNg.Api.Orders
 		/// </summary>
 		public LivenessModel Liveness { get; set; }
 		/// <summary>
+		/// Informações sobre a autenticação facial na videoconferência
+		/// </summary>
+		public FaceAuthenticationModel FaceAuthentication { get; set; }
+		/// <summary>
 		/// Indica se o pedido pode ser cancelado
 		/// </summary>
 		public bool CanCancel { get; set; }
@@ -195,5 +199,7 @@ namespace Melsano.AmpliaRegNg.Api.Orders
 		/// Indica se o pedido alguma vez já esteve com status Pendente (para exibição em emails de mudanças de status de pedidos)
 		/// </summary>
 		public bool WasEverPending { get; set; }
+		public RegistrationAuthoritySummary OriginalRegistrationAuthority { get; set; }
+		public bool CanForcePendency { get; set; }
 	}
 }

@@ -133,5 +133,10 @@ namespace Melsano.AmpliaRegNg.Api.Orders
 		/// Data de fim da validade do certificado
 		/// </summary>
 		public DateTimeOffset? CertificateValidityEndDate { get; set; }
+		public PreValidationModel PreValidation { get; set; }
+		public string HolderEmailAddress { get; set; }
+		public bool HolderEmailAddressVerified { get; set; }
+		public IssueTypes? OriginalIssueType { get; set; }
+		public bool CanChangeIssueType { get; set; }
 	}
 }

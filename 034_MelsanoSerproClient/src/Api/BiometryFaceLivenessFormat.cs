@@ -16,4 +16,7 @@ public enum BiometryFaceLivenessFormat
     PNG,
     [EnumMember(Value = "PDF")]
     PDF,
+    // The name the site (006) uses.
+    [EnumMember(Value = "JPG")]
+    JPEG = JPG,
 }

@@ -20,5 +20,12 @@ public enum QRCodeValidationFormat
     PDF,
 
     [EnumMember(Value = "RAW")]
-    RAW
+    RAW,
+
+    // Names the site (006) uses for the same formats.
+    [EnumMember(Value = "JPG")]
+    JPEG = JPG,
+
+    [EnumMember(Value = "RAW")]
+    TXT = RAW,
 }

@@ -9,4 +9,7 @@ public enum TipoDocumento
 	Profissional,
 	Passaporte,
 	Reservista,
+	// The driver licence, as the site (006) names it.
+	Cnh,
+	CNH = Cnh,
 }

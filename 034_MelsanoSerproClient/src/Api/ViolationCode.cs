@@ -149,4 +149,25 @@ public enum ViolationCode
     DV172,
     [Description("Quantidade de tentativas excedida")]
     DV173,
+    // Codes of the facial and QR code validations named by the site (006).
+    [Description("CPF não associado ao nome ou à data de nascimento")]
+    CPFNotAssociatedNameOrBorndate,
+    [Description("Foto de referência indisponível")]
+    PictureReferenceUnavailable,
+    [Description("Imagem da face desfocada")]
+    BlurScore,
+    [Description("CNH não encontrada no sistema consultado")]
+    CNHNotFoundInRequestedSystem,
+    [Description("Provedor ativo indisponível ou erro de E/S")]
+    ActiveProviderOrIOERROR,
+    [Description("Meio da foto seriamente comprometido")]
+    PictureMediumIsSeriouslyImpaired,
+    [Description("Informação referenciada pelo QR Code seriamente comprometida")]
+    QRCodeReferencedInformationIsSeriouslyImpaired,
+    [Description("Situação do documento de origem diferente de regular")]
+    OriginDocumentSituationDifferentOfRegular,
+    [Description("Documento sem restrições")]
+    DocumentWithoutRestrictions,
+    [Description("Categoria não habilitada")]
+    CategoryNotEnabled,
 }

@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Microsoft.EntityFrameworkCore;
 

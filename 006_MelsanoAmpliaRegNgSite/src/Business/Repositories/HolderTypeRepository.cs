@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine;
 using System;
 using System.Collections.Generic;
 using System.Linq;

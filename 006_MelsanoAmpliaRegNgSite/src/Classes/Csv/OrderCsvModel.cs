@@ -1,6 +1,7 @@
 using OrderStatus = Melsano.AmpliaRegNg.Api.OrderStatus;
 using Melsano.Amplia.Api;
 using CsvHelper.Configuration.Attributes;
+using CsvHelper.TypeConversion;
 using Melsano.AmpliaRegNg.Api;
 using System;
 

@@ -19,7 +19,7 @@ public interface IDocumentValidationHandler
     /// <summary>
     /// Returns a stream with its filename and content type.
     /// </summary>
-    Task<(Stream stream, string filename, string contentType)> GenerateReportAsync(
+    Task<(Stream Stream, string FileName, string MimeType)> GenerateReportAsync(
         Entities.DocumentValidation documentValidation);
 
     /// <summary>

@@ -88,7 +88,7 @@ public interface IFlavourService
     /// Check if there are required HolderFileSubtypes in the list per HolderType
     /// The current required HolderFileSubtype is CNIS_PIS
     /// </summary>
-    void ValidateRequiredHolderFileSubtypes(IEnumerable<(string holderFileType, HolderFileSubtypes? holderFileSubtype, DocumentParts? documentPart)> types, HolderType holderType);
+    void ValidateRequiredHolderFileSubtypes(IEnumerable<(string type, HolderFileSubtypes? subtype, DocumentParts? part)> types, HolderType holderType);
 
     /// <summary>
     /// Get the verificationCode from Subject Alternative Names to use on FormatDetected

@@ -194,7 +194,7 @@ namespace Melsano.AmpliaRegNg.Site.Services.Formats
         /// A null status still produces a model carrying the TCN and operation. The other status
         /// fields are null and ConfirmedFraud is false.
         /// </summary>
-        private Api.NorletraPSBio.NorletraPSBioStatusModel getStatusModel(string tcn, Entities.NorletraPSBioStatusModel status, NorletraPSBioOperationTypes? operation)
+        private Api.NorletraPSBio.NorletraPSBioStatusModel getStatusModel(string tcn, Site.NorletraPSBioStatusModel status, NorletraPSBioOperationTypes? operation)
         {
             return new Api.NorletraPSBio.NorletraPSBioStatusModel()
             {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Amplia = Melsano.Amplia.Api;
 using Api = Melsano.AmpliaRegNg.Api;
 using Entities = Melsano.AmpliaRegNg.Site.Entities;
 using Business = Melsano.AmpliaRegNg.Site.Business;
@@ -11,6 +10,7 @@ using Melsano.AmpliaRegNg.Site.Services.Flavours;
 
 namespace Melsano.AmpliaRegNg.Site.Services.Formats
 {
+using Amplia = Melsano.Amplia.Api;
 /// <summary>
 /// Format service for SSL/TLS server certificate orders. It validates and stores holder data and
 /// turns it into subject, DNS name and extension parameters for issuance.

@@ -187,6 +187,33 @@ namespace Melsano.AmpliaRegNg.Site.Services.Formats
             return GetHolderIdentifierWithLabel(typedOrder);
         }
 
+        public void UpdateHolderParameters<TParams>(Holder holder, TParams parameters)
+        {
+            if (!(holder is THolder typedHolder))
+            {
+                throw new InvalidOperationException("Only " + typeof(THolder).Name + " is supported");
+            }
+            UpdateHolderParameters(typedHolder, (THolderUpdateParameters)(object)parameters!);
+        }
+
+        public void ValidateHolderParameters<TParams>(Order order, TParams parameters, BusinessService business)
+        {
+            if (!(order is TOrder typedOrder))
+            {
+                throw new InvalidOperationException("Only " + typeof(TOrder).Name + " is supported");
+            }
+            ValidateHolderParameters(typedOrder, (THolderUpdateParameters)(object)parameters!, business);
+        }
+
+        public Order CreatePreApprovedOrder<TParams>(CertificateType certificateType, TParams request, BusinessService business)
+        {
+            if (!(certificateType is TCertificateType typedCertificateType))
+            {
+                throw new InvalidOperationException("Only " + typeof(TCertificateType).Name + " is supported");
+            }
+            return CreatePreApprovedOrder(typedCertificateType, (TCreatePreApprovedOrderRequest)(object)request!, business);
+        }
+
         public void ReuseHolderParameters(Holder holder, Holder reusedHolder)
         {
             // Both holders must be of this format's holder class; a single mismatch rejects the

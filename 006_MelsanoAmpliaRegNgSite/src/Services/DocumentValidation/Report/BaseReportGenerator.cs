@@ -35,9 +35,9 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentValidation.Report
         protected static readonly BaseColor HeaderBackgroundColor = new(90, 90, 90);
         protected static readonly BaseColor AlternateRowColor = new(240, 240, 240);
 
-        protected abstract string GetReportLogoName();
+        protected abstract string ReportLogoName { get; }
 
-        protected abstract string GetReportTitle();
+        protected abstract string ReportTitle { get; }
 
         protected BaseReportGenerator(
             ICustomizableAssetLoader customizableAssetLoader,
@@ -103,7 +103,7 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentValidation.Report
 
         protected async Task AppendReportBackgroundAsync(Document doc)
         {
-            var reportLogoImage = await LoadLogoAsync(GetReportLogoName());
+            var reportLogoImage = await LoadLogoAsync(ReportLogoName);
             var regLogoImage = await LoadLogoAsync(AmpliaRegLogo);
 
             // Two equal columns, with the report-specific logo on the left and the AmpliaReg logo
@@ -116,7 +116,7 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentValidation.Report
 
         protected void AddHeader(Document doc)
         {
-            doc.Add(new Paragraph(GetReportTitle(), HeaderFont)
+            doc.Add(new Paragraph(ReportTitle, HeaderFont)
             {
                 Alignment = Element.ALIGN_CENTER,
                 SpacingAfter = 20

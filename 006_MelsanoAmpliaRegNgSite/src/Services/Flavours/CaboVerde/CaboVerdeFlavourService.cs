@@ -13,6 +13,7 @@ using Melsano.Pki;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using ErrorCodes = Melsano.AmpliaRegNg.Api.ErrorCodes;
 
 namespace Melsano.AmpliaRegNg.Site.Services.Flavours.CaboVerde
 {

@@ -13,6 +13,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Validations = Melsano.AmpliaRegNg.Api.Attributes.Validations;
 
 namespace Melsano.AmpliaRegNg.Site.Services.Flavours.Paraguay
 {
