@@ -1,6 +1,6 @@
 // Stand-in for a TelreTo server (the 091 site does not start here yet): serves, for one API key, the calls
 // the 010 client makes for document keys (allocate, query) and bio liveness sessions (start, the user's
-// session page, status, completion). It has no face capture: a session page visit ends the session as
+// session page, status, details, completion). It has no face capture: a session page visit ends the session as
 // failed liveness and sends the user back to the return URL with the completion ticket.
 using System.Net;
 using System.Security.Cryptography;
@@ -62,6 +62,15 @@ public sealed class TelreToServer : StandInServer
                 return Guid.TryParse(statusId, out var id) && sessions.TryGetValue(id, out var current)
                     ? Json(200, status(current))
                     : error("BioSessionNotFound", "Session not found");
+            case ("GET", ["api", "bio", "sessions", var detailId]):
+                if (!Guid.TryParse(detailId, out var did) || !sessions.TryGetValue(did, out var detailed))
+                    return error("BioSessionNotFound", "Session not found");
+                var details = status(detailed);
+                details["id"] = detailed.Id;
+                details["sessionType"] = "Liveness";
+                details["status"] = detailed.Ended ? "Failed" : "Started";
+                details["success"] = false;
+                return Json(200, details);
             case ("POST", ["api", "bio", "sessions", "liveness", "completion"]):
                 var ticket = (string)field(body, "ticket");
                 var completed = sessions.Values.SingleOrDefault(s => s.Ticket != null && s.Ticket == ticket);

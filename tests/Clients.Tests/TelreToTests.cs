@@ -40,7 +40,7 @@ public class TelreToTests
 
     /// <summary>
     /// The liveness flow the sites run: start a session, the user visits its page and comes back with a
-    /// ticket, the site completes with the ticket (once). The stand-in can't capture a face: liveness fails.
+    /// ticket, the site completes with the ticket (once) and reads the session's details as its own type. The stand-in can't capture a face: liveness fails.
     /// </summary>
     [Fact]
     public async Task LivenessSession_CompletesOnceWithTheReturnedTicket()
@@ -59,6 +59,9 @@ public class TelreToTests
         Assert.Equal(session.SessionId, result.SessionId);
         Assert.False(result.Success);
         Assert.Equal(BioLivenessFailures.FaceLivenessFailed, result.Failure);
+
+        var details = Assert.IsType<BioLivenessSessionModel>(await bio.GetSessionDetailsAsync(session.SessionId));
+        Assert.Equal(BioLivenessFailures.FaceLivenessFailed, details.Failure);
 
         var again = await Assert.ThrowsAsync<TelreToExceptionV2>(() => bio.CompleteLivenessSessionAsync(ticket));
         Assert.Equal(ErrorCodesV2.BioSessionNotFound, again.ErrorCode);

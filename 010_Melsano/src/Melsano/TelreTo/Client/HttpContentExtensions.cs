@@ -20,10 +20,7 @@ namespace Melsano.TelreTo.Client
         private static readonly List<JsonMediaTypeFormatter> Formatters = new List<JsonMediaTypeFormatter> {
             new JsonMediaTypeFormatter
             {
-                SerializerSettings = new JsonSerializerSettings {
-		            NullValueHandling = NullValueHandling.Ignore,
-		            Converters = { new TimeSpanMillisecondsConverter() }
-	            }
+                SerializerSettings = TelreToJsonSettings.CreateClientSettings()
             }
         };
 

@@ -73,6 +73,10 @@ namespace Melsano.TelreTo.Client
         /// </summary>
         Task<BioSessionResultDataModel> GetSessionResultDataAsync(Guid sessionId, CancellationToken cancellationToken = default);
         Task<Stream> OpenResultReportAsync(Guid sessionId, CancellationToken cancellationToken = default);
+        /// <summary>
+        /// The session as its own session type (BioLivenessSessionModel, ...), read by its SessionType.
+        /// </summary>
+        Task<BioSessionModel> GetSessionDetailsAsync(Guid sessionId, CancellationToken cancellationToken = default);
 
         // ===== Subjects ======
         Task<BioSubjectModel> GetSubjectByIdAsync(Guid subjectId, CancellationToken cancellationToken = default);
