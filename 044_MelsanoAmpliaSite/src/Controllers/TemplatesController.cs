@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine.Authorization;
 using Melsano.Amplia.Api.CertificateFormatting;
 using Melsano.Amplia.Api.Templates;
 using Melsano.Amplia.Site.Authorization;

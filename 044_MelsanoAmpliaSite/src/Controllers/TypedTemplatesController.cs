@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine.Authorization;
 using Melsano.Spa.Engine.Classes;
 using System.Reflection;
 namespace Melsano.Amplia.Site.Controllers;

@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine.Authorization;
 using Melsano.Amplia.Site.Authorization;
 using Melsano.Spa.Api;
 
