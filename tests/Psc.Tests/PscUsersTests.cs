@@ -23,14 +23,16 @@ public sealed class PscUsersTests : PscHostTests
     private readonly List<(string method, object?[] args)> grantId = new();
 
     // Grant ID: "123456" is the e-mail code it sent, "secret" the current password.
-    protected override void ConfigureOutsideServices(IServiceCollection services) =>
-        services.AddSingleton(Fake<IGrantIdUserService>.Create((m, a) =>
+    protected override void ConfigureOutsideServices(IServiceCollection services) => services
+        .Configure<Melsano.Psc.Site.Configuration.AppGeneralConfig>(c => c.AccountDeletionMode = Melsano.Psc.Site.Configuration.AccountDeletionModes.Total)
+        .AddSingleton(Fake<IGrantIdUserService>.Create((m, a) =>
         {
             grantId.Add((m.Name, a));
             return m.Name switch
             {
                 nameof(IGrantIdUserService.CreateUserAsync) => Task.FromResult(new ApplicationCreateUserResponse { Id = "sub-maria" }),
-                nameof(IGrantIdUserService.ResourceOwnerPasswordSignInAsync) => Task.FromResult(signIn()),
+                nameof(IGrantIdUserService.ResourceOwnerPasswordSignInAsync) => Task.FromResult(signIn((string)a[1]! == "secret")),
+                nameof(IGrantIdUserService.RevokeTokenAsync) or nameof(IGrantIdUserService.DeleteUserAsync) => Task.CompletedTask,
                 nameof(IGrantIdUserService.GetUserAsync) => Task.FromResult(new UserInfoModel { Id = (string)a[0]!, Email = "maria@example.com" }),
                 nameof(IGrantIdUserService.SendEmailFactorRequestAsync) => Task.FromResult(new UserEmailFactorResponse { EmailSent = true }),
                 nameof(IGrantIdUserService.CheckEmailFactorAsync) => Task.FromResult(((UserEmailFactorVerificationRequest)a[1]!).Code == "123456"
@@ -44,10 +46,10 @@ public sealed class PscUsersTests : PscHostTests
             };
         }));
 
-    private static SignInResult signIn()
+    private static SignInResult signIn(bool succeeded)
     {
         var r = (SignInResult)Activator.CreateInstance(typeof(SignInResult), nonPublic: true)!;
-        (r.Succeeded, r.AccessTokenKey, r.RefreshTokenKey) = (true, "ak", "rk");
+        (r.Succeeded, r.AccessTokenKey, r.RefreshTokenKey, r.FailReason) = (succeeded, "ak", "rk", succeeded ? null : (SignInFailReasons?)SignInFailReasons.UserCanceled);
         return r;
     }
 
@@ -74,6 +76,18 @@ public sealed class PscUsersTests : PscHostTests
             Assert.Equal(("sub-maria", "maria@example.com"), (user.Subject, user.EmailAddress));
             Assert.Equal(("ak", "rk"), (user.Devices.Single().AccessTokenKey, user.Devices.Single().RefreshTokenKey));
         }
+    }
+
+    [Fact]
+    public async Task AnIssueSessionForTheSameAddressStandsForTheEmailConfirmation()
+    {
+        string session;
+        using (var scope = host.Services.CreateScope())
+            session = await scope.ServiceProvider.GetRequiredService<Melsano.Psc.Site.Services.CertificateIssueSessionService>()
+                .CreateAsync(new Melsano.Amplia.Client.ManagedCertificateIssueSession { State = "started" }, "0012345", "Maria@Example.com");
+        using (var scope = host.Services.CreateScope())
+            await controller<UsersController>(scope).Registration(new UserRegistrationData { Email = "maria@example.com", Password = "secret", CertificateIssueSession = session });
+        Assert.True(((ApplicationCreateUserRequest)grantId.First().args[0]!).IsEmailConfirmed);
     }
 
     [Fact]
@@ -117,5 +131,26 @@ public sealed class PscUsersTests : PscHostTests
         Assert.Equal(("sub-maria", "n3w"), grantId.Where(g => g.method == nameof(IGrantIdUserService.SetPasswordAsync)).Select(g => ((string)g.args[0]!, (string)g.args[1]!)).Single());
         var reused = await Assert.ThrowsAsync<ApiException>(() => call(u => u.Recovery(new UserRecoveryData { AccountRecoverySession = session, NewPassword = "again" })));
         Assert.Equal(ErrorCodes.InvalidTicket, reused.ErrorCode);
+    }
+
+    [Fact]
+    public async Task DeletionWithThePasswordRemovesTheUserItsDevicesAndTheGrantIdAccount()
+    {
+        var user = await maria();
+        await addAsync(new Device { Id = Guid.NewGuid(), UserId = user.Id, Platform = "android", PlatformDeviceId = "dev-1", Name = "Phone", FriendlyName = "Phone", AccessTokenKey = "ak1" });
+        async Task<UserDeletionResponse> delete(string password)
+        {
+            using var scope = host.Services.CreateScope();
+            return await (await controller<UsersController>(scope, user)).UserDeletion(new UserDeletionData { Password = password });
+        }
+
+        Assert.Equal(UserDeletionFailures.UserCanceled, (await delete("wrong")).Failure);
+        Assert.Null((await delete("secret")).Failure);
+        Assert.Equal(new[] { "RevokeTokenAsync:ak1", "DeleteUserAsync:sub-maria" },
+            grantId.Where(g => g.method is "RevokeTokenAsync" or "DeleteUserAsync").Select(g => $"{g.method}:{g.args[^1]}"));
+        using var scope = host.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+        Assert.Empty(await db.Users.ToListAsync());
+        Assert.Empty(await db.Devices.ToListAsync());
     }
 }

@@ -273,6 +273,8 @@ namespace Melsano.Psc.Site.Business
 
         public async Task DeleteUserAsync(Entities.User user)
         {
+            // The signed-in agent comes without its devices: load the user with them.
+            user = await userRepository.SelectBySubjectWithDevicesAsync(user.Subject);
             // Copied first so the loop does not enumerate user.Devices while devices are being
             // deleted.
             var devices = new List<Entities.Device>(user.Devices);
