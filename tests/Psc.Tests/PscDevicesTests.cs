@@ -138,4 +138,36 @@ public sealed class PscDevicesTests : PscHostTests
         using var scope = host.Services.CreateScope();
         Assert.True((await scope.ServiceProvider.GetRequiredService<AppDbContext>().Certificates.SingleAsync()).IsKeyDeleted);
     }
+
+    [Fact]
+    public async Task CertificateDeactivationWithAVerifiedSmsSessionUnpairsTheUserAndItsDevices()
+    {
+        await setUpAsync(paired: false);
+        var usage = await usageSessionAsync(phone.Id);
+        var pairing = await call<CertificatesController, Melsano.Psc.Api.OtpClients.OtpClientModel>(c => c.ActivateCertificate(new CertificateActivationData { CertificateUsageSession = usage }));
+        Guid pairedUser;
+        string sms;
+        using (var scope = host.Services.CreateScope())
+        {
+            pairedUser = (await scope.ServiceProvider.GetRequiredService<AppDbContext>().PairedUsers.SingleAsync()).Id;
+            var sessions = scope.ServiceProvider.GetRequiredService<SmsAuthenticationSessionService>();
+            sms = await sessions.CreateAsync(new ManagedCertificateAuthenticationSession { State = "sms" }, certificate.ManagedCertificateId, phone.Id, maria.Subject);
+        }
+        CertificateDeactivationData data() => new() { SmsAuthenticationSession = sms, PairedUserId = pairedUser };
+
+        // The code sent by SMS must be verified first.
+        await Assert.ThrowsAsync<ApiException>(() => call<CertificatesController, bool>(async c => { await c.DeactivateCertificate(data()); return true; }));
+        using (var scope = host.Services.CreateScope())
+        {
+            var sessions = scope.ServiceProvider.GetRequiredService<SmsAuthenticationSessionService>();
+            var (sessionData, ampliaSession) = await sessions.GetAsync(sms, phone.Id, maria.Subject, false);
+            await sessions.UpdateWithCodeVerifiedAsync(sessionData, ampliaSession);
+        }
+        await call<CertificatesController, bool>(async c => { await c.DeactivateCertificate(data()); return true; });
+
+        Assert.Equal(new[] { pairing.ClientId }, (IEnumerable<Guid>)amplia.Single(c => c.method == nameof(IAmpliaCertificateManagementService.DeleteOtpClientsAsync)).args[0]!);
+        Assert.Empty(await call<CertificatesController, List<Melsano.Psc.Api.Certificates.CertificateSummary>>(c => c.List2()));
+        using var check = host.Services.CreateScope();
+        Assert.Empty(await check.ServiceProvider.GetRequiredService<AppDbContext>().PairedDevices.ToListAsync());
+    }
 }
