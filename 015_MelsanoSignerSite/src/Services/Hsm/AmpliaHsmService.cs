@@ -152,7 +152,7 @@ public class AmpliaHsmService : IHsmService
 
     private Exception handleException(Exception ex)
     {
-        if (ex is IncorrectPinException)
+        if (ex is Melsano.Amplia.Client.IncorrectPinException)
         {
             return exception.Api(ex, Melsano.Signer.Api.ErrorCodes.IncorrectPin);
         }
