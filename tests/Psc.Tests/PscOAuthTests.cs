@@ -222,7 +222,13 @@ public sealed class PscOAuthTests : PscHostTests
 
         using (var scope = host.Services.CreateScope())
         {
-            var principal = await scope.ServiceProvider.GetRequiredService<OAuthService>().GetAuthorizationClaimsPrincipalAsync(client.ClientId, approved.ToString());
+            // The direct grant's completion hands the approved consent to OpenIddict as the principal.
+            var authorizations = await controller<AuthorizationsController>(scope, user);
+            // The engine's post-authentication middleware names the request's agent.
+            scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = authorizations.HttpContext;
+            authorizations.HttpContext.SetAgent(user);
+            var completion = await authorizations.CompleteDirectAuthorizationFlow(approved, client.ClientId, "direct");
+            var principal = Assert.IsType<Microsoft.AspNetCore.Mvc.SignInResult>(completion).Principal;
             Assert.Equal(("sub-maria", certificate.Id, Scopes.SingleSignature), (principal.GetSubject(), OAuthClaims.GetCertificateId(principal), OAuthClaims.GetScope(principal)));
             Assert.Equal("amplia", Melsano.Amplia.Client.ApiSession.Deserialize<Melsano.Amplia.Client.ManagedCertificateSession>(OAuthClaims.GetManagedCertificateSession(principal)).State);
         }

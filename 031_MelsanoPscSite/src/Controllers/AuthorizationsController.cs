@@ -176,9 +176,9 @@ public class AuthorizationsController : BusinessController
         var (status, authorization) = await this.authorizationService
                                           .GetAuthorizationRequestStatusAsync(authorizationRequestId);
 
-        // A request that is not yet completed returns 200 with its status rather than an error, so
+        // A request that is not yet approved returns 200 with its status rather than an error, so
         // the client can keep polling.
-        if (status != AuthorizationRequestStatus.Completed)
+        if (status != AuthorizationRequestStatus.Approved)
         {
             return Ok(this.mc.ToDirectAuthorizationCompletionModel(status));
         }
@@ -187,7 +187,7 @@ public class AuthorizationsController : BusinessController
 
         var user = this.requestContext.GetUserAgent();
 
-        // A Completed status is taken to carry an authorization with a UserId and an Application.
+        // An Approved status is taken to carry an authorization with a UserId and an Application.
         // The caller must be the account that approved it.
         if (authorization!.UserId!.Value != user.Id)
         {
