@@ -8,5 +8,9 @@ namespace Melsano.TelreTo.Api
 		Owner = 1,
 		Contributor = 2,
 		Reader = 3,
+		// Names another version of the site gives the same roles.
+		Admin = Owner,
+		Manager = Contributor,
+		Cashier = Reader,
 	}
 }

@@ -20,6 +20,19 @@ namespace Melsano.TelreTo.Api
 		Pades = Pdf,
 
 		[Code("C")]
-		Cades = Cms
+		Cades = Cms,
+
+		[Code("X")]
+		Xades = Xml,
+
+		[Code("X")]
+		XmlDSig = Xml,
+
+		// Kinds the site's transaction registration tells apart.
+		[Code("R")]
+		RawSignature = 4,
+
+		[Code("PX")]
+		PadesOrXades = 5,
 	}
 }

@@ -24,6 +24,8 @@ public class FaceTecAbisDatabase
 	[NotMapped]
 	public FaceTecAbisDatabaseTypes Type { get; set; }
 
+	public DateTimeOffset DateCreated { get; set; }
+
 	[Required, MaxLength(8)]
 	public string TypeCode
 	{

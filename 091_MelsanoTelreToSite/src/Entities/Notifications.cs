@@ -13,6 +13,7 @@ public class WebhookNotification
 	[Key, DatabaseGenerated(DatabaseGeneratedOption.None)]
 	public Guid Id { get; set; }
 	public Guid SubscriptionId { get; set; }
+	public SubscriptionSpecifier SubscriptionSpecifier => new SubscriptionSpecifier(SubscriptionId);
 
 	[NotMapped]
 	public WebhookEventTypes Type { get; set; }

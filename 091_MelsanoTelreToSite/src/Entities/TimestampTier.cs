@@ -6,7 +6,7 @@ namespace Melsano.TelreTo.Site.Entities;
 /// <summary>
 /// A timestamping tier (table TimestampTiers); its providers answer the requests made in it.
 /// </summary>
-public class TimestampTier
+public class TimestampTier : IConfigurableEntity
 {
 	[Key, DatabaseGenerated(DatabaseGeneratedOption.None)]
 	public Guid Id { get; set; }

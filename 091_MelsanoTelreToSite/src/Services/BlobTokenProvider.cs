@@ -59,19 +59,19 @@ public class BlobTokenProvider {
     /// <param name="name">The name of the blob within the folder.</param>
     /// <param name="mimeType">The mime type of the blob.</param>
     /// <param name="length">The length of the blob.</param>
-    public string Issue(BlobStorageFolders folder, string name, string mimeType, long length, bool permanent = false) {
+    public string Issue(BlobStorageFolders folder, string name, string mimeType, long length, bool persistent = false) {
         return Issue(new BlobTokenData {
             Folder = folder, 
             Name = name,
             MimeType = mimeType,
             Length = length
-        }, permanent);
+        }, persistent);
     }
 
-    public string Issue(BlobTokenData tokenData, bool permanent = false) {
+    public string Issue(BlobTokenData tokenData, bool persistent = false) {
         // Any ExpiresOn already on the passed data is overwritten, and the passed object is
         // changed in place.
-        tokenData.ExpiresOn = permanent ? null : DateTimeOffset.Now + appConfig.Value.BlobTokenValidity;
+        tokenData.ExpiresOn = persistent ? null : DateTimeOffset.Now + appConfig.Value.BlobTokenValidity;
         // The protector both encrypts and authenticates the JSON, so a token that has been altered
         // fails in Unprotect.
         var protectedData = dataProtectionProvider.CreateBlobTokenProtector().Protect(tokenData.Serialize());

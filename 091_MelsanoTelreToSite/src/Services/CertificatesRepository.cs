@@ -4,6 +4,7 @@ using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Configuration;
 using Melsano.TelreTo.Site.Entities;
 using Melsano.Spa.Engine;
+using Melsano.Spa.Engine.Services;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.DependencyInjection;

@@ -7,7 +7,6 @@ using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.ClientAppApi;
 using Melsano.TelreTo.Site.ClientAppApi.SearchParams;
 using Melsano.TelreTo.Site.Entities;
-using Melsano.TelreTo.Site.Enums;
 using Melsano.Spa.Api;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;

@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using Melsano.Spa.Engine;
 
 namespace System;
 

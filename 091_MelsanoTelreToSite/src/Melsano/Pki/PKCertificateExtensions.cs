@@ -48,7 +48,7 @@ public static class PKCertificateExtensions
 	/// <summary>
 	/// Gets the PEM-encoded version of this certificate.
 	/// </summary>
-	public static string GetPemEncoded(this PKCertificate certificate) => PkiUtil.EncodePem(PemObjects.X509Certificate, certificate.EncodedValue);
+	public static string GetPemEncoded(this PKCertificate certificate) => PkiUtil.EncodePem(PemObjects.PKCertificate, certificate.EncodedValue);
 
 	/// <summary>
 	/// Checks if the certificate is currently in validity.

@@ -6,7 +6,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Options;
 using System.Threading;
 using Melsano.Abstractions;
-using Melsano.Commons.Extensions;
+using Melsano.FaceTec.Client;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.Bio;
 using Melsano.TelreTo.Api.Bio.Sessions;
