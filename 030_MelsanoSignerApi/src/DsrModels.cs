@@ -22,7 +22,11 @@ namespace Melsano.Signer.Api
         /// <summary>
         /// Processing interrupted. Will not be fulfilled.
         /// </summary>
-        Cancelled
+        Cancelled,
+
+        // The answer the site gives at once: whether the subject was found.
+        Found,
+        NotFound
     }
 
     /// <summary>
