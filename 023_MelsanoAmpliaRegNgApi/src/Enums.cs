@@ -195,6 +195,7 @@ namespace Melsano.AmpliaRegNg.Api
         CoordinatorSwap = 6,
         RoleConflict = 7,
         RolesConflict = 8,
+        UserWithoutClearance = 9,
     }
 
     /// <summary>

@@ -7,5 +7,6 @@ namespace Melsano.AmpliaRegNg.Api
     /// </summary>
     public class EventModel : EventModel<EventTypes, EntityTypes>
     {
+        public bool IsAgentAnonymized { get; set; }
     }
 }

@@ -407,13 +407,13 @@ namespace Melsano.AmpliaRegNg.Site.Business
             {
                 // B64 and Pem produce the same bytes. Only the extension and content type differ.
                 case CertificateDownloadOptions.B64:
-                    var base64Cert = PkiUtil.EncodePem(PemObjects.Certificate, cert.EncodedValue);
+                    var base64Cert = PkiUtil.EncodePem(PemObjects.PKCertificate, cert.EncodedValue);
                     return (System.Text.Encoding.ASCII.GetBytes(base64Cert), $"{getCertificateFileName(order)}.crt", "application/pkix-cert");
                 case CertificateDownloadOptions.Der:
                     return (cert.EncodedValue, $"{getCertificateFileName(order)}.cer", "application/pkix-cert");
 
                 case CertificateDownloadOptions.Pem:
-                    var pemCert = PkiUtil.EncodePem(PemObjects.Certificate, cert.EncodedValue);
+                    var pemCert = PkiUtil.EncodePem(PemObjects.PKCertificate, cert.EncodedValue);
                     return (System.Text.Encoding.ASCII.GetBytes(pemCert), $"{getCertificateFileName(order)}.pem", "text/plain");
 
                 default:

@@ -1,3 +1,4 @@
+using Melsano.Pki;
 using Melsano.Spa.Engine.Services;
 using System.Text.Json;
 using Melsano.AmpliaRegNg.Api;

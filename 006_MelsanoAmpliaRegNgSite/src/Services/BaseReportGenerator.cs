@@ -31,10 +31,10 @@ public abstract class BaseReportGenerator
     private readonly ILogger logger;
     protected readonly BlobStorage BlobStorage;
 
-    protected static readonly Font HeaderFont = new(Font.FontFamily.HELVETICA, 15f, Font.BOLD);
-    protected static readonly Font SectionTitleFont = new(Font.FontFamily.HELVETICA, 12f, Font.BOLD);
-    protected static readonly Font RegularFont = new(Font.FontFamily.HELVETICA, 10f, Font.NORMAL);
-    protected static readonly Font BoldFont = new(Font.FontFamily.HELVETICA, 10f, Font.BOLD);
+    protected static readonly Font HeaderFont = new(Font.HELVETICA, 15f, Font.BOLD);
+    protected static readonly Font SectionTitleFont = new(Font.HELVETICA, 12f, Font.BOLD);
+    protected static readonly Font RegularFont = new(Font.HELVETICA, 10f, Font.NORMAL);
+    protected static readonly Font BoldFont = new(Font.HELVETICA, 10f, Font.BOLD);
 
     protected static readonly BaseColor HeaderBackgroundColor = new(90, 90, 90);
     protected static readonly BaseColor AlternateRowColor = new(240, 240, 240);

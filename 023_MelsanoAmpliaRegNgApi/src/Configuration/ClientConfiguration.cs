@@ -82,5 +82,8 @@ namespace Melsano.AmpliaRegNg.Api.Configuration
         public PublicContactConfigModel PublicContactConfig { get; set; }
 
         public AlertConfigModel AlertConfig { get; set; }
+        public bool OnlineIssuanceEnabled { get; set; }
+        public bool EnableRegistrationAgentRegulation { get; set; }
+        public bool EnablePep { get; set; }
     }
 }

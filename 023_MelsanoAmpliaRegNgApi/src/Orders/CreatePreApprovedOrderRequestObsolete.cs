@@ -22,5 +22,7 @@ namespace Melsano.AmpliaRegNg.Api.Orders {
         /// No required attribute, so a missing Type arrives as the enum default.
         /// </summary>
         public HolderFileTypes Type { get; set; }
+        public HolderFileSubtypes? Subtype { get; set; }
+        public DocumentParts? DocumentPart { get; set; }
     }
 }

@@ -31,5 +31,8 @@ namespace Melsano.AmpliaRegNg.Api.Orders
         /// Contact is optional here, though the pre-approved request requires it.
         /// </summary>
         public Contact.ContactData Contact { get; set; }
+        public Melsano.AmpliaRegNg.Api.Addresses.AddressRequest Address { get; set; }
+        public string ExternalVideoConferenceUrl { get; set; }
+        public OrderCreateVideoIdentificationRequest VideoIdentification { get; set; }
     }
 }

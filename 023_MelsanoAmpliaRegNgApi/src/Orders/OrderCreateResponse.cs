@@ -9,5 +9,7 @@ namespace Melsano.AmpliaRegNg.Api.Orders
     {
         public Guid Id { get; set; }
         public string Number { get; set; }
+        public OrderCreateVideoIdentificationResponse VideoIdentification { get; set; }
+        public PreValidationLinkResponse PreValidation { get; set; }
     }
 }

@@ -201,5 +201,6 @@ namespace Melsano.AmpliaRegNg.Api.Orders
 		public bool WasEverPending { get; set; }
 		public RegistrationAuthoritySummary OriginalRegistrationAuthority { get; set; }
 		public bool CanForcePendency { get; set; }
+		public bool IsConfirmationAgentAnonymized { get; set; }
 	}
 }

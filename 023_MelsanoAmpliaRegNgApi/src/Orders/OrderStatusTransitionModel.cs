@@ -63,5 +63,6 @@ namespace Melsano.AmpliaRegNg.Api.Orders
 		/// Opcional - Descrição breve da razão, para melhor entendimento do usuário
 		/// </summary>
 		public string ReasonDesc { get; set; }
+		public bool IsConfirmationAgentAnonymized { get; set; }
 	}
 }

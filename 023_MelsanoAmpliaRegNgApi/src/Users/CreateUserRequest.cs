@@ -12,5 +12,6 @@ namespace Melsano.AmpliaRegNg.Api.Users
         [FlavourIdentifier]
         [Required]
         public string Identifier { get; set; }
+        public Melsano.AmpliaRegNg.Api.Contact.ContactData Contact { get; set; }
     }
 }

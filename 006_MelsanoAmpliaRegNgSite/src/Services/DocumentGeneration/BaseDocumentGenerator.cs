@@ -59,17 +59,17 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentGeneration
 		/// <summary>
 		/// Each access builds a new Font, so changing a returned font does not affect other text.
 		/// </summary>
-		protected virtual Font HeaderRegularFont => new Font(Font.FontFamily.HELVETICA, 7, Font.NORMAL);
-		protected virtual Font HeaderBoldFont => new Font(Font.FontFamily.HELVETICA, 7, Font.BOLD);
-		protected virtual Font HeaderLinkFont =>  new Font(Font.FontFamily.HELVETICA, 7, Font.BOLD | Font.UNDERLINE) { Color = BaseColor.Blue };
-		protected virtual Font BodyRegularFont => new Font(Font.FontFamily.HELVETICA, 7, Font.NORMAL);
-		protected virtual Font BodyBoldFont => new Font(Font.FontFamily.HELVETICA, 7, Font.BOLD);
-		protected virtual Font BodyItalicFont => new Font(Font.FontFamily.HELVETICA, 7, Font.ITALIC);
-		protected virtual Font HeadingFont => new Font(Font.FontFamily.HELVETICA, 10, Font.BOLD);
-		protected virtual Font DocumentCoverSheetFont => new Font(Font.FontFamily.HELVETICA, 42, Font.BOLD);
-		protected virtual Font BodyLinkFont => new Font(Font.FontFamily.HELVETICA, 7, Font.BOLD | Font.UNDERLINE) { Color = BaseColor.Blue };
-		protected virtual Font AgreementBlanksFont => new Font(Font.FontFamily.HELVETICA, 8, Font.NORMAL);
-		protected virtual Font IssueKeyFont => new Font(Font.FontFamily.HELVETICA, 16, Font.BOLD);
+		protected virtual Font HeaderRegularFont => new Font(Font.HELVETICA, 7, Font.NORMAL);
+		protected virtual Font HeaderBoldFont => new Font(Font.HELVETICA, 7, Font.BOLD);
+		protected virtual Font HeaderLinkFont =>  new Font(Font.HELVETICA, 7, Font.BOLD | Font.UNDERLINE) { Color = BaseColor.Blue };
+		protected virtual Font BodyRegularFont => new Font(Font.HELVETICA, 7, Font.NORMAL);
+		protected virtual Font BodyBoldFont => new Font(Font.HELVETICA, 7, Font.BOLD);
+		protected virtual Font BodyItalicFont => new Font(Font.HELVETICA, 7, Font.ITALIC);
+		protected virtual Font HeadingFont => new Font(Font.HELVETICA, 10, Font.BOLD);
+		protected virtual Font DocumentCoverSheetFont => new Font(Font.HELVETICA, 42, Font.BOLD);
+		protected virtual Font BodyLinkFont => new Font(Font.HELVETICA, 7, Font.BOLD | Font.UNDERLINE) { Color = BaseColor.Blue };
+		protected virtual Font AgreementBlanksFont => new Font(Font.HELVETICA, 8, Font.NORMAL);
+		protected virtual Font IssueKeyFont => new Font(Font.HELVETICA, 16, Font.BOLD);
 
 		protected virtual int DefaultParagraphLeading => 12;
 		protected virtual int SpaceBeforeClausule => 4;

@@ -1268,13 +1268,13 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentGeneration
             IElement[] header =
             {
                 new Paragraph("REPÚBLICA FEDERATIVA DO BRASIL",
-                        new Font(Font.FontFamily.HELVETICA, 15, Font.BOLD))
+                        new Font(Font.HELVETICA, 15, Font.BOLD))
                     {
                         Alignment = Element.ALIGN_CENTER,
                         SpacingBefore = 10
                     },
                 new Paragraph("CADASTRO NACIONAL DE PESSOA JURÍDICA",
-                        new Font(Font.FontFamily.HELVETICA, 12, Font.BOLD))
+                        new Font(Font.HELVETICA, 12, Font.BOLD))
                     { SpacingBefore = 5, Alignment = Element.ALIGN_CENTER },
             };
 

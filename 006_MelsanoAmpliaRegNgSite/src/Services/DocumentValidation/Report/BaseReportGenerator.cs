@@ -28,10 +28,10 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentValidation.Report
         protected const string AmpliaRegLogo = "dark-logo.png";
 
         // Common font styles
-        protected static readonly Font HeaderFont = new(Font.FontFamily.HELVETICA, 15, Font.BOLD);
-        protected static readonly Font SectionTitleFont = new(Font.FontFamily.HELVETICA, 12, Font.BOLD);
-        protected static readonly Font RegularFont = new(Font.FontFamily.HELVETICA, 10, Font.NORMAL);
-        protected static readonly Font BoldFont = new(Font.FontFamily.HELVETICA, 10, Font.BOLD);
+        protected static readonly Font HeaderFont = new(Font.HELVETICA, 15, Font.BOLD);
+        protected static readonly Font SectionTitleFont = new(Font.HELVETICA, 12, Font.BOLD);
+        protected static readonly Font RegularFont = new(Font.HELVETICA, 10, Font.NORMAL);
+        protected static readonly Font BoldFont = new(Font.HELVETICA, 10, Font.BOLD);
         protected static readonly BaseColor HeaderBackgroundColor = new(90, 90, 90);
         protected static readonly BaseColor AlternateRowColor = new(240, 240, 240);
 
