@@ -13,6 +13,7 @@ public class Transaction
 	[Key, DatabaseGenerated(DatabaseGeneratedOption.None)]
 	public Guid Id { get; set; }
 	public Guid SubscriptionId { get; set; }
+	public SubscriptionSpecifier SubscriptionSpecifier => new SubscriptionSpecifier(SubscriptionId);
 	public Guid? AgentId { get; set; }
 	public Guid? InvoiceId { get; set; }
 

@@ -214,7 +214,7 @@ public class TimestampManager
 					            ? Convert.FromBase64String(provider.PfxContent)
 					            : File.ReadAllBytes(provider.PfxPath);
 				clientCertificate = X509CertificateLoader.LoadPkcs12(
-					pkcs12Data: bytes,
+					data: bytes,
 					password: provider.PfxPassword,
 					keyStorageFlags: X509KeyStorageFlags.DefaultKeySet);
 			}
