@@ -6,6 +6,9 @@ namespace Melsano.TelreTo.Api
 	public enum HolderTypes
 	{
 		EntityName = 0,
-		BaseCertificateID = 1
+		BaseCertificateID = 1,
+		// Names another version of the site uses for the same holder kinds.
+		Certificate = BaseCertificateID,
+		GeneralName = EntityName,
 	}
 }

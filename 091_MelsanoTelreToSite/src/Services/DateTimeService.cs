@@ -1,7 +1,5 @@
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.SignatureSessions;
-using Melsano.TelreTo.Api.SignatureStarters;
-using Melsano.TelreTo.Api.StampCreation;
 using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Configuration;
 using Melsano.TelreTo.Site.Entities;

@@ -7,6 +7,7 @@ using Melsano.TelreTo.Site.Configuration;
 using Melsano.TelreTo.Site.Entities;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine;
+using Melsano.Spa.Engine.Services;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json.Serialization;
