@@ -64,6 +64,22 @@ namespace Melsano.TelreTo.Api
         [CodeAttribute("GEO_TMOT")]
         GeolocationTimeout,
         [CodeAttribute("GEO_NSUP")]
-        GeolocationNotSupported
+        GeolocationNotSupported,
+
+        // Reasons another version of the site gives.
+        [CodeAttribute("TX_LMTR")]
+        ExceededTransactionLimit = TransactionLimitReached,
+        [CodeAttribute("SES_TMOT")]
+        TimedOut = 24,
+        [CodeAttribute("UNEXPCTD")]
+        Unexpected = 25,
+        [CodeAttribute("SES_TXLM")]
+        ExceededSessionTransactionLimit = 26,
+        [CodeAttribute("FF_ATLM")]
+        ExceededFortFaceLivenessAttempts = 27,
+        [CodeAttribute("IMG_QCF")]
+        ImageQualityCheckFailed = 28,
+        [CodeAttribute("LVN_FAIL")]
+        LivenessDetectionFailed = 29,
     }
 }

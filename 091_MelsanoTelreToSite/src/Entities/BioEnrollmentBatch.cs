@@ -15,6 +15,7 @@ public class BioEnrollmentBatch
 	[Key, DatabaseGenerated(DatabaseGeneratedOption.None)]
 	public Guid Id { get; set; }
 	public Guid SubscriptionId { get; set; }
+	public SubscriptionSpecifier SubscriptionSpecifier => new SubscriptionSpecifier(SubscriptionId);
 	public Guid CreatedById { get; set; }
 
 	[NotMapped]
