@@ -56,6 +56,10 @@ namespace Melsano.AmpliaRegNg.Api
         IssueCodeIncorrectKeepTrying = 6,
         OrderNotFoundOrNotWaitingIssue = 7,
         TooManyAttempts = 8,
+        // Names Amplia's (044) issuing client uses.
+        WrongKey = IssueCodeIncorrectKeepTrying,
+        WrongOrExpiredKey = IssueCodeIncorrect,
+        KeyExpired = 9,
     }
 
     public enum SubscriptionAccesItemTypes

@@ -13,5 +13,8 @@ namespace Melsano.AmpliaRegNg.Api
         InvalidAuthenticationInfo = 5,
         OrderIsNoLongerWaitingIssue = 6,
         OrderNotFoundOrIncorrectlyAuthenticated = 7,
+        // Names Amplia's (044) issuing client uses.
+        UnableToAuthenticateSubject = InvalidAuthenticationInfo,
+        Locked = 8,
     }
 }

@@ -92,6 +92,7 @@ namespace Melsano.AmpliaRegNg.Client
         public PrepareCertificateIssuingFailures? Failure { get; private set; }
         public PrepareCertificateIssuingResponse Response { get; private set; }
         public DateTimeOffset? ExpiresOn { get; private set; }
+        public DateTimeOffset? UnlocksOn { get; private set; }
 
         internal PrepareCertificateIssuingResult(PrepareCertificateIssuingResponse response, ITimeProvider timeProvider)
         {
@@ -99,6 +100,8 @@ namespace Melsano.AmpliaRegNg.Client
             Failure = response.Failure;
             Response = response;
             ExpiresOn = response.ExpiresIn.HasValue ? timeProvider.Now.AddSeconds(response.ExpiresIn.Value) : null;
+            // The site gives the lock's remaining time in milliseconds (006 ModelConverter).
+            UnlocksOn = response.AuthenticationResult?.LockState?.UnlocksIn is int unlocksIn ? timeProvider.Now.AddMilliseconds(unlocksIn) : null;
         }
     }
 
