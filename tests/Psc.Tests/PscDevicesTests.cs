@@ -26,12 +26,9 @@ public sealed class PscDevicesTests : PscHostTests
     private readonly List<string> revoked = new();
     private readonly Guid otpClient = Guid.NewGuid();
     private readonly User maria = new() { Id = Guid.NewGuid(), Name = "Maria", Subject = "sub-maria", EmailAddress = "maria@example.com" };
-    private readonly Certificate certificate = new()
-    {
-        Id = Guid.NewGuid(), ManagedCertificateId = Guid.NewGuid(), SubjectName = "Maria", SubjectIdentifier = "52998224725",
-        CertificateType = "A1", CertificateAuthority = "CA", Thumbprint = "T", SerialNumber = "1", OrderNumber = "0012345",
-        ValidityStartDate = DateTimeOffset.UtcNow.AddDays(-1), ValidityEndDate = DateTimeOffset.UtcNow.AddYears(1), PinPukVersion = 1,
-    };
+    private readonly Certificate certificate = newCertificate("0012345");
+
+    public PscDevicesTests() => certificate.PinPukVersion = 1;
     private Device phone = null!;
 
     protected override void ConfigureOutsideServices(IServiceCollection services)

@@ -60,6 +60,21 @@ public abstract class PscHostTests : IAsyncLifetime
         return c;
     }
 
+    /// <summary>
+    /// Maria's certificate as Amplia recorded it (thumbprint and order number unique per certificate).
+    /// </summary>
+    protected static Certificate newCertificate(string orderNumber = null, string certificateType = "A1")
+    {
+        var id = Guid.NewGuid();
+        return new()
+        {
+            Id = id, ManagedCertificateId = Guid.NewGuid(), SubjectName = "Maria", SubjectIdentifier = "52998224725",
+            CertificateType = certificateType, CertificateAuthority = "CA", Thumbprint = id.ToString("N"), SerialNumber = "1",
+            OrderNumber = orderNumber ?? "ORD-" + id.ToString("N")[..6],
+            ValidityStartDate = DateTimeOffset.UtcNow.AddDays(-1), ValidityEndDate = DateTimeOffset.UtcNow.AddYears(1),
+        };
+    }
+
     protected async Task<T> addAsync<T>(T entity) where T : class
     {
         using var scope = host.Services.CreateScope();

@@ -29,12 +29,12 @@ public sealed class PscJobsTests : PscHostTests
             return Task.FromResult((ManagedCertificate)Activator.CreateInstance(typeof(ManagedCertificate), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { model }, null)!);
         }));
 
-    private static Certificate certificate(Guid managedCertificateId, DateTimeOffset? lastCheck) => new()
+    private static Certificate certificate(Guid managedCertificateId, DateTimeOffset? lastCheck)
     {
-        Id = Guid.NewGuid(), ManagedCertificateId = managedCertificateId, SubjectName = "Maria", SubjectIdentifier = "52998224725",
-        CertificateType = "A1", CertificateAuthority = "CA", Thumbprint = managedCertificateId.ToString("N"), SerialNumber = "1", OrderNumber = "ORD-" + managedCertificateId.ToString("N")[..6],
-        ValidityStartDate = DateTimeOffset.UtcNow.AddDays(-1), ValidityEndDate = DateTimeOffset.UtcNow.AddYears(1), DateOfLastKeyDeletionCheck = lastCheck,
-    };
+        var certificate = newCertificate();
+        (certificate.ManagedCertificateId, certificate.DateOfLastKeyDeletionCheck) = (managedCertificateId, lastCheck);
+        return certificate;
+    }
 
     [Fact]
     public async Task KeyDeletionJobAsksAmpliaOnlyForCertificatesNotCheckedLatelyAndMarksDeletedKeys()

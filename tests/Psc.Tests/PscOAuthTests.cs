@@ -109,12 +109,7 @@ public sealed class PscOAuthTests : PscHostTests
         var client = await registerAsync();
         using var scope = host.Services.CreateScope();
         var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
-        db.Certificates.Add(new Certificate
-        {
-            Id = Guid.NewGuid(), ManagedCertificateId = Guid.NewGuid(), SubjectName = "Maria", SubjectIdentifier = "52998224725",
-            CertificateType = "A1", CertificateAuthority = "CA", Thumbprint = "T", SerialNumber = "1", OrderNumber = "ORD-1",
-            ValidityStartDate = DateTimeOffset.UtcNow.AddDays(-1), ValidityEndDate = DateTimeOffset.UtcNow.AddYears(1),
-        });
+        db.Certificates.Add(newCertificate());
         await db.SaveChangesAsync();
         UserCertificatesDiscoveryData data(string cpf, string secret) => new() { ClientId = client.ClientId, ClientSecret = secret, IdentifierType = IdentifierTypes.Cpf, Identifier = cpf };
 
@@ -187,12 +182,7 @@ public sealed class PscOAuthTests : PscHostTests
     private async Task<(User, Certificate, string usageSession)> pairedUserWithUsageSessionAsync()
     {
         var user = await addAsync(new User { Id = Guid.NewGuid(), Name = "Maria", Subject = "sub-maria", EmailAddress = "maria@example.com" });
-        var certificate = await addAsync(new Certificate
-        {
-            Id = Guid.NewGuid(), ManagedCertificateId = Guid.NewGuid(), SubjectName = "Maria", SubjectIdentifier = "52998224725",
-            CertificateType = "A3", CertificateAuthority = "CA", Thumbprint = "T", SerialNumber = "1", OrderNumber = "ORD-1",
-            ValidityStartDate = DateTimeOffset.UtcNow.AddDays(-1), ValidityEndDate = DateTimeOffset.UtcNow.AddYears(1),
-        });
+        var certificate = await addAsync(newCertificate(certificateType: "A3"));
         await addAsync(new PairedUser { Id = Guid.NewGuid(), UserId = user.Id, CertificateId = certificate.Id, DatePaired = DateTimeOffset.UtcNow });
         using var scope = host.Services.CreateScope();
         // The app's certificate usage session, opened with the user's OTP and PIN (no device: a web sign-in).

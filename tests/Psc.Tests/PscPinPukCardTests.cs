@@ -61,12 +61,7 @@ public sealed class PscPinPukCardTests : PscHostTests
     {
         var phone = new Device { Id = Guid.NewGuid(), User = maria, Platform = "android", PlatformDeviceId = "dev-1", Name = "Phone", FriendlyName = "Phone" };
         await addAsync(phone);
-        await addAsync(new Certificate
-        {
-            Id = Guid.NewGuid(), ManagedCertificateId = Guid.NewGuid(), SubjectName = "Maria", SubjectIdentifier = "52998224725", CertificateType = "A3",
-            CertificateAuthority = "CA", Thumbprint = "T", SerialNumber = "1", OrderNumber = "123456",
-            ValidityStartDate = DateTimeOffset.UtcNow.AddDays(-1), ValidityEndDate = DateTimeOffset.UtcNow.AddYears(1),
-        });
+        await addAsync(newCertificate("123456", "A3"));
         CultureInfo.CurrentUICulture = new CultureInfo("pt-BR");
         using (var scope = host.Services.CreateScope())
             await scope.ServiceProvider.GetRequiredService<Melsano.Psc.Site.Services.BlobStorage>().PutAsync(BlobStorageFolders.Assets, "pin-puk-card-pt.pdf", template());
