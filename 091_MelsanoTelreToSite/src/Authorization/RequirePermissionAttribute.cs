@@ -12,9 +12,10 @@ namespace Melsano.TelreTo.Site.Authorization
         /// <summary>
         /// The policy name is built from the permission and the root flag, so the same permission
         /// checked on root and on a subscription maps to two distinct policies that must both be
-        /// registered.
+        /// registered. The engine's policies know no cross-account, on-behalf or dashboard variant:
+        /// those flags are accepted and the permission is required either way.
         /// </summary>
-        public RequirePermissionAttribute(Permissions permission, bool onRoot = false)
+        public RequirePermissionAttribute(Permissions permission, bool onRoot = false, bool crossAccount = true, bool onBehalf = false, bool isDashboardPermission = false)
             : base(Policies.FormatPolicyName(permission, onRoot))
         {
         }
