@@ -1,3 +1,4 @@
+using Melsano.TelreTo.Api;
 namespace Melsano.TelreTo.Site.Classes.FortFace {
 
 	/// <summary>

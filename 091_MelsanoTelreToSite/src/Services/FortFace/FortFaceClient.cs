@@ -1,4 +1,3 @@
-using Melsano.DataAnnotations.Attributes;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Site.Classes.FortFace;
 using Melsano.TelreTo.Site.Configuration;
@@ -191,7 +190,7 @@ namespace Melsano.TelreTo.Site.Services.FortFace
         /// SDK and backoffice handshakes send no token, so they authenticate with the API key when
         /// one is configured.
         /// </summary>
-        public async Task<FortFaceServerHandshakeResponse> SdkHandshakeAsync(FortFaceServerSdkHandshakeRequest request)
+        public async Task<FortFaceServerHandshakeResponse> SdkHandshakeAsync(FortFaceServerHandshakeRequest request)
         {
             return await apiPostAsync<FortFaceServerHandshakeResponse>(getSdkRoute("handshake"), request);
         }

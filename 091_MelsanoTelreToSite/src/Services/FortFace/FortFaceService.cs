@@ -92,7 +92,7 @@ public class FortFaceService
 
         // FortFace/sdk/liveness
         FortFaceServerSdkLivenessResponse sdkLivenessResponse = null;
-        FortFaceSdkLivenessSessionStorageData storageData = null;
+        FortFaceSdkLivenessStorageData storageData = null;
         try
         {
             var clearSessionToken = dataProtector.Value.Unprotect(sessionOrigin.ProtectedSessionToken);
@@ -118,7 +118,7 @@ public class FortFaceService
         //store liveness checking data
         if (sdkLivenessResponse != null)
         {
-            storageData = new FortFaceSdkLivenessSessionStorageData
+            storageData = new FortFaceSdkLivenessStorageData
             {
                 Api = sdkLivenessResponse.Api,
                 ImageHash = sdkLivenessResponse.Hash,
@@ -217,7 +217,7 @@ public class FortFaceService
     private async Task<string> sdkHandshakeAsync(FortFaceSession session, string deviceRequestInfo)
     {
         //If it fails, an exception will be raised (caught up by our Exception Handler)
-        FortFaceServerHandshakeResponse handshakeResponse = await fortFaceClient.SdkHandshakeAsync(new FortFaceServerSdkHandshakeRequest
+        FortFaceServerHandshakeResponse handshakeResponse = await fortFaceClient.SdkHandshakeAsync(new FortFaceServerHandshakeRequest
         {
             Action = session.Action,
             AccountName = config.Value.AccountName,
@@ -484,7 +484,7 @@ public class FortFaceService
             throw new NotSupportedException();
 
         var sessionData = session.JsonStorageBlobVersion == 0 ? null :
-            await fortFaceRepository.GetSessionDataAsync<FortFaceSdkLivenessSessionStorageData>(session);
+            await fortFaceRepository.GetSessionDataAsync<FortFaceSdkLivenessStorageData>(session);
 
         return sessionData == null ? null : cropLivenessImageToFace(sessionData);
     }
@@ -545,7 +545,7 @@ public class FortFaceService
         };
     }
 
-    private static BlobModel cropLivenessImageToFace(FortFaceSdkLivenessSessionStorageData sessionData)
+    private static BlobModel cropLivenessImageToFace(FortFaceSdkLivenessStorageData sessionData)
     {
         // target height / width ratio
         const double targetAspectRatio = 1.487603305785124;

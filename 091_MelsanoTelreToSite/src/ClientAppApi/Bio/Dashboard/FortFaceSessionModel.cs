@@ -1,3 +1,4 @@
+using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Site.Classes.FortFace;
 using System;
 

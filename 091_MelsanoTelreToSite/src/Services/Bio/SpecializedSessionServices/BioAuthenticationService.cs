@@ -192,7 +192,7 @@ public class BioAuthenticationService : SpecializedBioSessionServiceBase<BioAuth
 
 	protected override async Task<FortFaceSdkLivenessResponse> ProcessFortFaceCaptureAsync(BioAuthenticationSession authentication, FortFaceSdkLivenessRequest request)
 	{
-		FortFaceSdkLivenessResult livenessResult = await fortFaceService.ProcessSdkLivenessAsync(authentication, request, processLivenessImmediately: true);
+		FortFaceSdkLivenessResult livenessResult = await fortFaceService.ProcessSdkLivenessAsync(authentication, request, returnCapturedPhoto: true);
 		FortFaceSdkLivenessResponse response = livenessResult.Response;
 
 		// The 2D match runs only when the SDK returned a captured face. A failed match flags the

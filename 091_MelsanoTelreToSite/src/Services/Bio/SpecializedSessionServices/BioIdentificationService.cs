@@ -134,7 +134,7 @@ namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices
 
         protected async override Task<FortFaceSdkLivenessResponse> ProcessFortFaceCaptureAsync(BioIdentificationSession identification, FortFaceSdkLivenessRequest request)
         {
-            var result = await fortFaceService.ProcessSdkLivenessAsync(identification, request, makeCapturedFacePublic: true);
+            var result = await fortFaceService.ProcessSdkLivenessAsync(identification, request, returnCapturedPhoto: true);
             var response = result.Response;
             if (result.CapturedFace is not null)
             {
@@ -177,7 +177,7 @@ namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices
             // session untouched here.
             if (context.AttemptStorageData.Success)
             {
-                var capturedFace = await bioLivenessService.LoadLastCapturedFaceFromSessionAsync(identification, makeCapturedFacePublic: true);
+                var capturedFace = await bioLivenessService.LoadLastCapturedFaceFromSessionAsync(identification, returnCapturedPhoto: true);
                 await identifyAsync(identification, capturedFace);
             }
         }
