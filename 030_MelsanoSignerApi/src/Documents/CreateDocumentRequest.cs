@@ -13,7 +13,7 @@ namespace Melsano.Signer.Api.Documents
     /// Full create payload: the document settings plus the files. With IsEnvelope set, several
     /// files form one envelope named EnvelopeName.
     /// </summary>
-    public class CreateDocumentRequest : CreateDocumentDetails, IBaseCreateEnvelopeRequest
+    public class CreateDocumentRequest : CreateDocumentsDataModel, IBaseCreateEnvelopeRequest
     {
         /// <summary>
         /// Indicates whether the files were scanned for viruses (true) or not (false)

@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using Melsano.Signer.Api.Attachments;
+using Melsano.Signer.Api.DocumentMark;
+using Melsano.Signer.Api.Documents;
+using Melsano.Signer.Api.FlowActions;
+using Melsano.Signer.Api.Observers;
+using Melsano.Signer.Api.Organizations;
+using Melsano.Signer.Api.Payments;
+using Melsano.Signer.Api.Signature;
+using Melsano.Signer.Api.Transactions;
+using Melsano.Signer.Api.Users;
+
+namespace Melsano.Signer.Api.Billing;
+
+public class BillingPlanPriceModel
+{
+    public decimal AdditionalCharges { get; set; }
+    public decimal Discount { get; set; }
+    public Guid Id { get; set; }
+    public string Name { get; set; }
+    public decimal Price { get; set; }
+    public decimal Total { get; set; }
+}
+
+public class BillingPlanModel
+{
+
+}
+
+public class BillingPlanDisplayModel
+{
+
+}
+
+public class BillingOrganizationSettingsModel
+{
+    public BillingPlanModel BillingPlan { get; set; }
+    public CustomBillingPlanModel CustomPlan { get; set; }
+    public bool IsBillingDisabled { get; set; }
+    public bool IsBlocked { get; set; }
+    public List<string> NotifiedEmails { get; set; }
+    public PendingBillingPlanModel PendingBillingPlan { get; set; }
+}
+
+public class BillingPlanListParameters
+{
+    public bool? IsAvailable { get; set; }
+    public int Limit { get; set; }
+    public int Offset { get; set; }
+    public string Q { get; set; }
+}
+
+public class BillingPlanPaymentResponse
+{
+    public TicketModel Bankslip { get; set; }
+    public Guid? GatewayInvoiceId { get; set; }
+    public bool IsPaid { get; set; }
+    public InvoicePixModel Pix { get; set; }
+}
+
+public class BillingRootSettingsModel
+{
+    public WebhookSettingsModel Webhook { get; set; }
+}
+
+public class BillingPlanData
+{
+    public decimal? BillingLimit { get; set; }
+    public BillingBlockModes BlockMode { get; set; }
+    public string Description { get; set; }
+    public int DisplayOrder { get; set; }
+    public bool IsAvailable { get; set; }
+    public bool IsDefaultPlan { get; set; }
+    public bool IsPrepaid { get; set; }
+    public string Name { get; set; }
+    public List<string> NotifiedEmails { get; set; }
+    public decimal? Price { get; set; }
+    public List<TransactionPriceModel> PriceTable { get; set; }
+}
+
+public class BillingOrganizationUpdateSettingsRequest
+{
+    public Guid? BillingPlanId { get; set; }
+    public CustomBillingPlanModel CustomPlan { get; set; }
+    public bool IsBillingDisabled { get; set; }
+    public bool IsBlocked { get; set; }
+    public List<string> NotifiedEmails { get; set; }
+}
+
+public class BillingDetailsModel
+{
+    public decimal BillingCredits { get; set; }
+    public BillingPlanModel BillingPlan { get; set; }
+    public bool CanManage { get; set; }
+    public bool CanPayInvoices { get; set; }
+    public bool CanViewPaymentInfo { get; set; }
+    public CustomBillingPlanModel CustomPlan { get; set; }
+    public BillingInformationModel Information { get; set; }
+    public bool IsBlocked { get; set; }
+    public List<string> NotifiedEmails { get; set; }
+    public OrganizationInfoModel Organization { get; set; }
+    public PendingBillingPlanModel PendingBillingPlan { get; set; }
+    public DateTimeOffset? TrialUntilDate { get; set; }
+}
+
+public class BillingPlanUpdateRequest
+{
+    public Guid BillingPlanId { get; set; }
+}
+
+public class BillingPlanPaymentRequest
+{
+    public CreditcardPayInvoiceRequest Creditcard { get; set; }
+    public Guid OrganizationId { get; set; }
+    public PaymentMethodTypes PaymentMethod { get; set; }
+}
+
+public class PendingBillingPlanModel
+{
+    public Guid Id { get; set; }
+    public string Name { get; set; }
+}
+
+public class CustomBillingPlanModel
+{
+    public decimal? BillingLimit { get; set; }
+    public BillingBlockModes BlockMode { get; set; }
+    public List<TransactionPriceModel> PriceTable { get; set; }
+}
+
+public class BillingIntegrationsModel
+{
+    public WebhookSettingsData Webhook { get; set; }
+}
+
+public class BillingIdentificationModel
+{
+    public CompanyBillingInformationModel Company { get; set; }
+    public IndividualBillingInformationModel Individual { get; set; }
+    public BillingInformationTypes Type { get; set; }
+}

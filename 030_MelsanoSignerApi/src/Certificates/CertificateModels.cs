@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using Melsano.Signer.Api.Attachments;
+using Melsano.Signer.Api.Billing;
+using Melsano.Signer.Api.DocumentMark;
+using Melsano.Signer.Api.Documents;
+using Melsano.Signer.Api.FlowActions;
+using Melsano.Signer.Api.Observers;
+using Melsano.Signer.Api.Organizations;
+using Melsano.Signer.Api.Payments;
+using Melsano.Signer.Api.Signature;
+using Melsano.Signer.Api.Transactions;
+using Melsano.Signer.Api.Users;
+
+namespace Melsano.Signer.Api.Certificates;
+
+public class CertificateModel
+{
+
+}
+
+public class CreateCertificateRequest
+{
+    public UploadModel Certificate { get; set; }
+}
+
+public class CertificateOptionsResponse
+{
+
+}
+
+public class CAOrderModel
+{
+    public DateTime? BirthDate { get; set; }
+    public string Cpf { get; set; }
+    public string EmailAddress { get; set; }
+    public Guid Id { get; set; }
+    public string Name { get; set; }
+    public string PhoneNumber { get; set; }
+}
+
+public class CAOrderSummary
+{
+    public Guid Id { get; set; }
+}
+
+public class ImportHsmCertificatesRequest
+{
+
+}
+
+public class ImportHsmCertificateResult
+{
+
+}
+
+public class AttributeCertificateModel
+{
+
+}
+
+public class IssueCACertificateRequest
+{
+
+}
+
+public class IssueLocalCAHsmCertificateRequest
+{
+
+}

@@ -1,0 +1,29 @@
+using System;
+using System.Collections.Generic;
+using Melsano.Signer.Api.Attachments;
+using Melsano.Signer.Api.Billing;
+using Melsano.Signer.Api.DocumentMark;
+using Melsano.Signer.Api.Documents;
+using Melsano.Signer.Api.FlowActions;
+using Melsano.Signer.Api.Observers;
+using Melsano.Signer.Api.Organizations;
+using Melsano.Signer.Api.Payments;
+using Melsano.Signer.Api.Signature;
+using Melsano.Signer.Api.Transactions;
+using Melsano.Signer.Api.Users;
+
+namespace Melsano.Signer.Api.Refusal;
+
+public class RefusalRequest
+{
+    public Guid? FlowActionId { get; set; }
+    public string Reason { get; set; }
+}
+
+public class PublicRefusalRequest
+{
+    public Guid FlowActionId { get; set; }
+    public string Reason { get; set; }
+    public string Ticket { get; set; }
+    public Guid UserId { get; set; }
+}
