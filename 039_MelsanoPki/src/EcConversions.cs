@@ -53,8 +53,8 @@ namespace Melsano.Pki
 			return new ECCurve() {
 				CurveType = ECCurve.ECCurveType.PrimeShortWeierstrass,
 				Prime = parameters.Curve.Field.Characteristic.ToByteArrayUnsigned(),
-				A = pad(parameters.Curve.A.ToBigInteger(), length),
-				B = pad(parameters.Curve.B.ToBigInteger(), length),
+				A = Pad(parameters.Curve.A.ToBigInteger(), length),
+				B = Pad(parameters.Curve.B.ToBigInteger(), length),
 				G = parameters.G.ToNet(),
 				Order = parameters.N.ToByteArrayUnsigned(),
 				Cofactor = parameters.H.ToByteArrayUnsigned(),
@@ -68,7 +68,7 @@ namespace Melsano.Pki
 			var curve = key.PublicKeyParamSet != null ? ECCurve.CreateFromValue(key.PublicKeyParamSet.Id) : parameters.ToNet();
 			return new ECParameters() {
 				Curve = curve,
-				D = pad(key.D, (parameters.N.BitLength + 7) / 8),
+				D = Pad(key.D, (parameters.N.BitLength + 7) / 8),
 				Q = parameters.G.Multiply(key.D).ToNet()
 			};
 		}
@@ -83,7 +83,10 @@ namespace Melsano.Pki
 			return new BC.Math.BigInteger(1, unsigned);
 		}
 
-		private static byte[] pad(BC.Math.BigInteger value, int length)
+		/// <summary>
+		/// The unsigned big-endian bytes of value, left-padded with zeros to length.
+		/// </summary>
+		internal static byte[] Pad(BC.Math.BigInteger value, int length)
 		{
 			var bytes = value.ToByteArrayUnsigned();
 			if (bytes.Length >= length) {

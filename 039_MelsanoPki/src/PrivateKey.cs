@@ -86,13 +86,7 @@ namespace Melsano.Pki {
 			if (half) {
 				length = (length + 1) / 2;
 			}
-			var bytes = value.ToByteArrayUnsigned();
-			if (bytes.Length >= length) {
-				return bytes;
-			}
-			var padded = new byte[length];
-			Buffer.BlockCopy(bytes, 0, padded, length - bytes.Length, bytes.Length);
-			return padded;
+			return EcConversions.Pad(value, length);
 		}
 	}
 
