@@ -17,6 +17,15 @@ namespace Melsano.TelreTo.Api
         Completed,
 
         [CodeAttribute("E")]
-        ProcessingError
+        ProcessingError,
+
+        // Names another version of the site gives the same states (same codes, so either name
+        // encodes alike): a signature not yet signed is pending and available to sign.
+        [CodeAttribute("P")]
+        Pending = PendingSignature,
+        [CodeAttribute("P")]
+        Available = PendingSignature,
+        [CodeAttribute("C")]
+        Complete = Completed,
     }
 }

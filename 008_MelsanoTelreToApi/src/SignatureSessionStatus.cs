@@ -31,5 +31,15 @@ namespace Melsano.TelreTo.Api
 		/// </summary>
 		[Code("E")]
 		ProcessingError = 6,
+
+		// Names another version of the site gives the same states (same codes, so either name
+		// encodes alike): a closed session takes no more signatures and is processing the ones it
+		// has until it completes.
+		[Code("R")]
+		Closed = Processing,
+		[Code("R")]
+		Executing = Processing,
+		[Code("Q")]
+		Cancelled = UserCancelled,
 	}
 }

@@ -9,5 +9,9 @@ namespace Melsano.TelreTo.Api
 	{
 		[Code("DOC_SCMP")]
 		DocumentSignatureCompleted = 1,
+
+		// Name another version of the site gives it (same code).
+		[Code("DOC_SCMP")]
+		DocumentSigned = DocumentSignatureCompleted,
 	}
 }

@@ -7,6 +7,11 @@ namespace Melsano.TelreTo.Api.Authentication
 	{
 		CertificateFailedValidation = 1,
 		StaleSession = 2,
-		NonceReused = 3
+		NonceReused = 3,
+
+		// Names another version of the site gives the same failures.
+		InvalidCertificate = CertificateFailedValidation,
+		Expired = StaleSession,
+		NonceAlreadyUsed = NonceReused,
 	}
 }

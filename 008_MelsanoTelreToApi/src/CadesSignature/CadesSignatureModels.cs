@@ -1,3 +1,4 @@
+using Melsano.TelreTo.Api.File;
 using System;
 using System.Collections.Generic;
 
@@ -6,6 +7,7 @@ namespace Melsano.TelreTo.Api.CadesSignature {
 	public class CadesSignatureModel {
 		public CmsContentTypes EncapsulatedContentType { get; set; }
 		public bool HasEncapsulatedContent { get; set; }
+		public FileModel EncapsulatedContent { get; set; }
 		public List<CadesSignerModel> Signers { get; set; }
 	}
 

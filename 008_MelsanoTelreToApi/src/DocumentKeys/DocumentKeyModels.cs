@@ -35,3 +35,17 @@ namespace Melsano.TelreTo.Api.DocumentKeys {
 		public List<SignerModel> Signers { get; set; }
 	}
 }
+
+namespace Melsano.TelreTo.Api.DocumentKeys {
+
+	/// <summary>
+	/// A signature session checks a key the signer typed before it is used.
+	/// </summary>
+	public class ValidateDocumentKeyRequest {
+		public string Key { get; set; }
+	}
+
+	public class ValidateDocumentKeyResponse {
+		public DocumentKeyValidationResults Result { get; set; }
+	}
+}

@@ -8,6 +8,12 @@ namespace Melsano.TelreTo.Api.DocumentKeys
 		Passed = 1,
 		BadFormat = 2,
 		NotFound = 3,
-		AlreadyUsed = 4
+		AlreadyUsed = 4,
+
+		// Names another version of the site gives the same results.
+		Ok = Passed,
+		InvalidKeyFormat = BadFormat,
+		KeyNotAllocated = NotFound,
+		KeyAlreadyInUse = AlreadyUsed,
 	}
 }

@@ -36,5 +36,9 @@ namespace Melsano.TelreTo.Api.Documents {
 		public string Pattern { get; set; }
 		public bool CaseSensitive { get; set; }
 		public bool MatchNameOnly { get; set; }
+		/// <summary>
+		/// Whether a file of this pattern may be given by typing its document key.
+		/// </summary>
+		public bool AllowKeyInput { get; set; }
 	}
 }

@@ -26,5 +26,9 @@ namespace Melsano.TelreTo.Api.Signature {
 		public XmlSignatureTypes Type { get; set; }
 		public string ElementToSignId { get; set; }
 		public XmlElementLocationModel SignatureElementLocation { get; set; }
+		/// <summary>
+		/// Set instead of ElementToSignId to find the element by XPath; the site resolves it to an ID.
+		/// </summary>
+		public XmlXPathModel ElementToSignXPath { get; set; }
 	}
 }

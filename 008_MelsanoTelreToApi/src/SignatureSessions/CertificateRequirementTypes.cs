@@ -6,6 +6,9 @@ namespace Melsano.TelreTo.Api.SignatureSessions
 	public enum CertificateRequirementTypes
 	{
 		CryptoDevice = 1,
-		Cpf = 2
+		Cpf = 2,
+
+		// Name another version of the site gives it.
+		MatchesCpf = Cpf,
 	}
 }

@@ -8,5 +8,9 @@ namespace Melsano.TelreTo.Api.SignatureSessions
 		ValidationFailed = 1,
 		UnfulfilledRequirement = 2,
 		NoSuitableAttributeCertificateAvailable = 3,
+
+		// Names another version of the site gives the same failures.
+		RequirementNotMet = UnfulfilledRequirement,
+		NoAttrCertAvailable = NoSuitableAttributeCertificateAvailable,
 	}
 }
