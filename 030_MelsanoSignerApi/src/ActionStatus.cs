@@ -12,6 +12,22 @@ namespace Melsano.Signer.Api
 		Refused,
 		Signed,
 		Approved,
-		Rejected
+		Rejected,
+		// Members the site uses that this version lacked (appended).
+		Active,
+		Canceled,
+		Closed,
+		Concluded,
+		Done,
+		ExternallyConcluded,
+		InProgress,
+		NotReady,
+		NotReleased,
+		Running,
+		SIGNED_COMPLETED,
+		APPROVED = Approved,
+		CREATED = Created,
+		PENDING = Pending,
+		REFUSED = Refused
 	}
 }

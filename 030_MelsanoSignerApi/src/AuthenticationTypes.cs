@@ -39,6 +39,10 @@ namespace Melsano.Signer.Api
         LIVENESS,
         IDSCAN,
         Otp,
-        Liveness3D
+        Liveness3D,
+        // Members the site uses that this version lacked (appended).
+        AccountVerification,
+        Application,
+        Sms = SMS
     }
 }

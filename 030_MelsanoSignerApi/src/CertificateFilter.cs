@@ -16,6 +16,10 @@ namespace Melsano.Signer.Api
         /// <summary>
         /// Only certificates expiring in the next 7 days.
         /// </summary>
-        ExpiringInSevenDays
+        ExpiringInSevenDays,
+        // Members the site uses that this version lacked (appended).
+        NextDay,
+        NextWeek,
+        Overdue
     }
 }

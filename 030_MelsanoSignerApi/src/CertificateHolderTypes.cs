@@ -17,6 +17,8 @@ namespace Melsano.Signer.Api
         /// Legal person (CNPJ).
         /// </summary>
         [Code("COMP")]
-        Company
+        Company,
+        // Members the site uses that this version lacked (appended).
+        Pj
     }
 }

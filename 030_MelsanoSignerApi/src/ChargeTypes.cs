@@ -12,6 +12,11 @@ namespace Melsano.Signer.Api
         BillingPlan,
 
         [Code("ADC")]
-        AdditionalCharge
+        AdditionalCharge,
+        // Members the site uses that this version lacked (appended).
+        AdditionalCharges,
+        ChargingFeature,
+        InvoiceAdditional,
+        Plan
     }
 }

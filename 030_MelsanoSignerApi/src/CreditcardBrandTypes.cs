@@ -41,6 +41,9 @@ namespace Melsano.Signer.Api
         /// </summary>
         [Code("AMEX")]
         [EnumMember(Value = "AMEX")]
-        AmericanExpress
+        AmericanExpress,
+        // Members the site uses that this version lacked (appended).
+        Amex,
+        Master
     }
 }

@@ -16,6 +16,10 @@ namespace Melsano.Signer.Api
         /// <summary>
         /// A new, full credit card data.
         /// </summary>
-        NewCreditcard
+        NewCreditcard,
+        // Members the site uses that this version lacked (appended).
+        Existing,
+        New,
+        Token
     }
 }

@@ -9,5 +9,7 @@ namespace Melsano.Signer.Api
     {
         [Code("BRL")]
         BRL,
+        // Members the site uses that this version lacked (appended).
+        USD
     }
 }

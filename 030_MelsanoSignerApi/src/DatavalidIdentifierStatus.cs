@@ -29,6 +29,12 @@ namespace Melsano.Signer.Api
 		/// The facial biometrics of the given identifier exists.
         /// </summary>
         [Code("FB_EXST")]
-        FacialBiometricsExists = 3
+        FacialBiometricsExists = 3,
+        // Members the site uses that this version lacked (appended).
+        BiometryNotAvailable,
+        Checked,
+        NotFound,
+        SubmissionAvailable,
+        Unset
     }
 }

@@ -13,6 +13,9 @@ namespace Melsano.Signer.Api
 		/// <summary>
 		/// The element will be deleted definitively.
 		/// </summary>
-		DeleteContent = 1
+		DeleteContent = 1,
+		// Members the site uses that this version lacked (appended).
+		Cascade,
+		MoveToAnotherOrganization
 	}
 }

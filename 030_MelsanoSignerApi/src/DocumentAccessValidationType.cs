@@ -38,6 +38,9 @@ namespace Melsano.Signer.Api
         None = 5,
 
         [DataAnnotations.Code("SEVC")]
-        SendEmailVerificationCode = 6
+        SendEmailVerificationCode = 6,
+        // Members the site uses that this version lacked (appended).
+        Identifier,
+        ParticipateInSubscription
     }
 }

@@ -29,6 +29,17 @@ namespace Melsano.Signer.Api
         /// <summary>
 		/// Refuse to sign a document
         /// </summary>
-        Refuse
+        Refuse,
+        // Members the site uses that this version lacked (appended).
+        ApprovalConcluded,
+        ApproveRejection,
+        Cancel,
+        DocumentDeleted,
+        Moved,
+        Refused,
+        Removed,
+        Signature,
+        SignatureConcluded,
+        Signing
     }
 }

@@ -49,6 +49,13 @@ namespace Melsano.Signer.Api
         PrinterFriendly = PrinterFriendlyVersion,
         Signed = Signatures,
         Cms = Signatures,
-        RubricSigningTags = SigningTags
+        RubricSigningTags = SigningTags,
+        // Members the site uses that this version lacked (appended).
+        MarksInDocument,
+        OriginalWithSignatureMarks,
+        Print,
+        Printable,
+        SignaturesAppended,
+        WithSignatures
     }
 }

@@ -11,6 +11,8 @@ namespace Melsano.Signer.Api
         AuthenticationStamp,
         VisualRepresentation,
         SignatureTitle,
-        SignatureMark
+        SignatureMark,
+        // Members the site uses that this version lacked (appended).
+        Rubric
     }
 }

@@ -24,6 +24,8 @@ namespace Melsano.Signer.Api
         /// <summary>
         /// By tag.
         /// </summary>
-        Tag
+        Tag,
+        // Members the site uses that this version lacked (appended).
+        ImmutableId
     }
 }

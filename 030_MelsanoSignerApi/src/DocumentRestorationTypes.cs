@@ -13,5 +13,8 @@ namespace Melsano.Signer.Api
 		/// The document status will be reset.
 		/// </summary>
 		Status,
+		// Members the site uses that this version lacked (appended).
+		CanceledOrExpired,
+		Simple
 	}
 }

@@ -32,6 +32,12 @@ namespace Melsano.Signer.Api
         /// <summary>
         /// File that contains the summary of all decorations made in the document (signature marks and signing tags).
         /// </summary>
-        SignaturesManifest
+        SignaturesManifest,
+        // Members the site uses that this version lacked (appended).
+        Download,
+        MarksInDocument,
+        PrintVersion,
+        PrinterFriendly,
+        Signed
     }
 }

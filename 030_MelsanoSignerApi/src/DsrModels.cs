@@ -96,6 +96,12 @@ namespace Melsano.Signer.Api
         /// <summary>
         /// Residential ISO country code or country name.
         /// </summary>
-        GEO_COUNTRY
+        GEO_COUNTRY,
+        // Members the site uses that this version lacked (appended).
+        CpfNumber,
+        Email,
+        LastName,
+        Name,
+        Phone
     }
 }

@@ -11,5 +11,8 @@ namespace Melsano.Signer.Api
         Configuration,
 
         Setting,
+        // Members the site uses that this version lacked (appended).
+        Config,
+        SuperAdmin
     }
 }

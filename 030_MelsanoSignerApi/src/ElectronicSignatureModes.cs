@@ -16,6 +16,8 @@ namespace Melsano.Signer.Api
         /// <summary>
         /// Modo que utiliza um certificado próprio auto-assinado.
         /// </summary>
-        SelfSigned
+        SelfSigned,
+        // Members the site uses that this version lacked (appended).
+        Automatic
     }
 }

@@ -525,7 +525,8 @@ namespace Melsano.Signer.Api
     [Code("SUB_GG")]
     SubGrantGranted = 225,
     [Code("SUB_UPD")]
-    UpdateSubscription = 226
-
+    UpdateSubscription = 226,
+    // Members the site uses that this version lacked (appended).
+    UserRemoveEditPermissionBySubscription
   }
 }

@@ -23,4 +23,20 @@ public enum FlowActionType {
     /// Used when the role of the participant in the flow action is <c>ApproverRule</c>.
     /// </summary>
     ApproverRule,
+    // Members the site uses that this version lacked (appended).
+    CircularAnd,
+    CircularOr,
+    EVIDENCE,
+    NotifiersGroup,
+    RuleAction,
+    Sign,
+    Signature,
+    SignerEmail,
+    SignerMultipleCnpjAllNeed,
+    SignerMultipleCnpjAnyoneCan,
+    SignerRule,
+    SignersGroup,
+    UserSignature,
+    VisualRepresentationAction,
+    SIGN_RULE = SignRule
 }

@@ -32,5 +32,9 @@ public enum FlowReceiptStatus
 	/// NOTA BRASIL: Nota Fiscal de Serviço está em processamento.
 	/// </summary>
     [Code("PROCESSING")]
-    Processing
+    Processing,
+    // Members the site uses that this version lacked (appended).
+    AwaitingAuthorizationFromSefin,
+    Failed,
+    Unknown
 }

@@ -52,5 +52,17 @@ public enum GatewayInvoiceStatus
     /// Invoice has a ChargeBack.
     /// </summary>
 	[Code("CHARGEBACK")]
-    Chargeback
+    Chargeback,
+    // Members the site uses that this version lacked (appended).
+    ChargebackDemanded,
+    ChargebackDispute,
+    Created,
+    DECLINED,
+    Deleted,
+    PendingRefund,
+    Received,
+    RefundRequested,
+    Waiting,
+    AUTHORIZED = Authorized,
+    CANCELED = Canceled
 }

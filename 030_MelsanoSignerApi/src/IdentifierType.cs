@@ -23,6 +23,8 @@ namespace Melsano.Signer.Api
         ///     Paraguay's Cedula de Identidad.
         /// </summary>
         [Display(Name = "Paraguay Cedula de Identidad")]
-        ParaguayCedulaIdentidad = 2
+        ParaguayCedulaIdentidad = 2,
+        // Members the site uses that this version lacked (appended).
+        EquadorCydetor
     }
 }

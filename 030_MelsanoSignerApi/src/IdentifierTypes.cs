@@ -65,5 +65,9 @@ public enum IdentifierTypes {
 	[Code("XCP")]
 	XspaceCPF,
 	[Code("EML")]
-	Email
+	Email,
+	// Members the site uses that this version lacked (appended).
+	EcuadorId,
+	ParaguayId,
+	Ruc
 }

@@ -26,6 +26,8 @@ namespace Melsano.Signer.Api {
         /// <summary>
         /// Used when the certificate is expired.
         /// </summary>
-        Expired
+        Expired,
+        // Members the site uses that this version lacked (appended).
+        Danger
     }
 }

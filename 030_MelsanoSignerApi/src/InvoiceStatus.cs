@@ -23,4 +23,10 @@ public enum InvoiceStatus {
 	/// </summary>
 	[Code("PAID")]
 	Paid,
+	// Members the site uses that this version lacked (appended).
+	Draft,
+	Finished,
+	Opened,
+	Overdue,
+	Pending
 }

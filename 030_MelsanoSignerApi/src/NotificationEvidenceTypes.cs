@@ -22,4 +22,7 @@ public enum NotificationEvidenceTypes {
     /// </summary>
     [Code("LNK")]
     Link,
+    // Members the site uses that this version lacked (appended).
+    EmailReadPixel,
+    LinkVisit
 }

@@ -22,5 +22,9 @@ public enum NotificationLanguage
 	/// English
 	/// </summary>
 	[Code("EN")]
-	En
+	En,
+	// Members the site uses that this version lacked (appended).
+	English,
+	Portuguese,
+	Spanish
 }

@@ -37,5 +37,12 @@ public enum NotificationStatus
 	/// Not sent yet (the name the site's entity uses for Pending).
 	/// </summary>
 	[Code("PND")]
-	PlannedToSend = Pending
+	PlannedToSend = Pending,
+	// Members the site uses that this version lacked (appended).
+	ErrorTryingToSend,
+	NotSent_Blocked,
+	NotSent_NotificationsDisabled,
+	SendError,
+	SentToProvider,
+	Waiting
 }

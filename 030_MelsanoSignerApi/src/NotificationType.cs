@@ -84,5 +84,37 @@ public enum NotificationType {
     /// <summary>Notification for when a webhook is suspended.</summary>
     WebhookSuspended = 34,
     /// <summary>Notification for when a webhook is skipped due to an invalid client signature.</summary>
-    WebhookUnavailable = 35
+    WebhookUnavailable = 35,
+    // Members the site uses that this version lacked (appended).
+    AddedObserver,
+    AdminInvoiceChargedFailure,
+    AdminInvoiceChargedSuccess,
+    AdminInvoiceInfo,
+    AdminInvoicePending,
+    AdminInvoiceReminder,
+    AdminReceiptInfo,
+    AuthenticationCodeOnElectronicSignature,
+    DocumentCancelled,
+    DocumentCompleted,
+    DocumentCreated,
+    DocumentFlowEdited,
+    DocumentPending,
+    DocumentRejected,
+    DocumentRejected_Observers,
+    GatheringSignatureConfirmation,
+    InstanceSignatureCertificateExpiration,
+    Invoice,
+    InvoiceError,
+    LogBatchNotification,
+    NotifyDelete,
+    NotifyDeleteGroup,
+    NotifyTermination,
+    NotifyTerminationGroup,
+    NotifyUpdateTermsOfUse,
+    ObserverOrParticipantCode,
+    PendingAction,
+    RefusedDocument,
+    RequestAccess,
+    TermsOfUseUpdated,
+    Token
 }

@@ -16,4 +16,7 @@ public enum OrganizationType {
     /// Organizations that are shared with the user.
     /// </summary>
     SharedWithMe,
+    // Members the site uses that this version lacked (appended).
+    Business,
+    Subaccount
 }

@@ -17,5 +17,8 @@ public enum OrganizationsInvoicesReportTypes {
 	/// <summary>
 	/// Only personal accounts
 	/// </summary>
-	PersonalAccounts
+	PersonalAccounts,
+	// Members the site uses that this version lacked (appended).
+	OrganizationOnly,
+	PersonalAccountOnly
 }

@@ -22,5 +22,14 @@ public enum ParticipantNotificationType {
     /// <summary>
     /// The participant is an owner.
     /// </summary>
-    Owner
+    Owner,
+    // Members the site uses that this version lacked (appended).
+    Approve,
+    DocumentCreator,
+    FlowActionApprover,
+    FlowActionSigner,
+    Observation,
+    Observe,
+    ObserverAccess,
+    Sign
 }

@@ -23,5 +23,10 @@ public enum ParticipantQueryTypes
     /// <summary>
     /// Participant is searched by the phone number.
     /// </summary>
-    Phone
+    Phone,
+    // Members the site uses that this version lacked (appended).
+    IDENTIFIERS,
+    EMAIL = Email,
+    NAME = Name,
+    PHONE = Phone
 }

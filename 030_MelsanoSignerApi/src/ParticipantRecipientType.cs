@@ -18,5 +18,8 @@ public enum ParticipantRecipientType {
     /// <summary>
     /// Participant will receive notifications by the Whatsapp messaging channel.
     /// </summary>
-    Whatsapp
+    Whatsapp,
+    // Members the site uses that this version lacked (appended).
+    None,
+    WhatsApp = Whatsapp
 }

@@ -14,5 +14,8 @@ public enum ParticipantSituation {
     /// <summary>
     /// Participant is Pending
     /// </summary>
-    Pending
+    Pending,
+    // Members the site uses that this version lacked (appended).
+    ALREADY_DONE,
+    WAITING_ON
 }

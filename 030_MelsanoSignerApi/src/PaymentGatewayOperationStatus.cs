@@ -22,5 +22,8 @@ public enum PaymentGatewayOperationStatus
 	/// Information.
 	/// </summary>
 	[Code("I")]
-	Info
+	Info,
+	// Members the site uses that this version lacked (appended).
+	Error,
+	Success
 }

@@ -43,6 +43,11 @@ public enum PaymentGatewayOperationTypes
 	/// Settings change for client
 	/// </summary>
 	[Code("STNG")]
-	SettingsChange
-
+	SettingsChange,
+	// Members the site uses that this version lacked (appended).
+	CancelInvoice,
+	Charge,
+	ChargeInvoice,
+	CreateInvoice,
+	FetchInvoice
 }

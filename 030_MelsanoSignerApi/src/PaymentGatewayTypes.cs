@@ -12,5 +12,7 @@ public enum PaymentGatewayTypes
 	/// https://dev.iugu.com/
 	/// </summary>
 	[Code("IUGU")]
-	Iugu = 0
+	Iugu = 0,
+	// Members the site uses that this version lacked (appended).
+	IUGU = Iugu
 }

@@ -61,5 +61,17 @@ public enum PdfAProfile {
     /// Profile assures document conversion to level <c>PDF/A-4f</c>.
     /// </summary>
     [Code("4F")]
-    PdfA4f
+    PdfA4f,
+    // Members the site uses that this version lacked (appended).
+    A1A,
+    A1B,
+    A2A,
+    A2B,
+    A2U,
+    A3A,
+    A3B,
+    A3U,
+    A4,
+    Jpeg,
+    Pdf
 }

@@ -222,7 +222,9 @@ namespace Melsano.Signer.Api
     BillingViewPaymentInfo = 205,
     BillingPayInvoice = 206,
     Sessions_Create = 207,
-    ManageDocument = 208
-
+    ManageDocument = 208,
+    // Members the site uses that this version lacked (appended).
+    protected_document_createFolder,
+    protected_document_resume
   }
 }

@@ -23,4 +23,7 @@ public enum Probability {
     /// Score ranging from 80 to 100.
     /// </summary>
 	VeryHigh = 3,
+	// Members the site uses that this version lacked (appended).
+	Conclusive,
+	Medium
 }

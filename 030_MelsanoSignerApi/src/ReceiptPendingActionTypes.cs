@@ -16,5 +16,7 @@ public enum ReceiptPendingActionTypes {
     /// Cancel action for the fiscal receipt.
     /// </summary>
     [Code("CANCEL")]
-    Cancel = 1
+    Cancel = 1,
+    // Members the site uses that this version lacked (appended).
+    WaitingStatus
 }

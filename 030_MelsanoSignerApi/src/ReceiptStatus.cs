@@ -31,5 +31,7 @@ public enum ReceiptStatus {
     /// Status returned when a invoice is cancelled.
     /// </summary>
     [Code("CANCELLED")]
-    Cancelled = 4
+    Cancelled = 4,
+    // Members the site uses that this version lacked (appended).
+    Failed
 }

@@ -11,6 +11,8 @@ namespace Melsano.Signer.Api
     public enum ReceiptTypes
     {
         [Code("NFSE")]
-        NFSe
+        NFSe,
+        // Members the site uses that this version lacked (appended).
+        ServiceInvoice
     }
 }

@@ -21,6 +21,11 @@ namespace Melsano.Signer.Api
         Push,
 
         [Code("WPP")]
-        Whatsapp
+        Whatsapp,
+        // Members the site uses that this version lacked (appended).
+        Phone,
+        PhoneNumber,
+        PushNotification,
+        WhatsappPhone
     }
 }

@@ -13,6 +13,8 @@ namespace Melsano.Signer.Api
     {
         Xlsx,
         Csv,
-        Pdf
+        Pdf,
+        // Members the site uses that this version lacked (appended).
+        Excel
     }
 }

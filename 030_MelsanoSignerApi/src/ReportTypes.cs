@@ -12,6 +12,8 @@ namespace Melsano.Signer.Api
     public enum ReportTypes
     {
         CreatedDocuments,
-        ConcludedDocuments
+        ConcludedDocuments,
+        // Members the site uses that this version lacked (appended).
+        Documents
     }
 }

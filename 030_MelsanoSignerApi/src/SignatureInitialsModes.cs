@@ -18,6 +18,12 @@ namespace Melsano.Signer.Api
         Optional,
 
         [Code("REQ")]
-        Required
+        Required,
+        // Members the site uses that this version lacked (appended).
+        Disabled,
+        NoInitials,
+        Normal,
+        UsedGeneral,
+        ViaApi
     }
 }

@@ -19,5 +19,10 @@ namespace Melsano.Signer.Api
         Checkbox,
         Number,
         Currency,
+        // Members the site uses that this version lacked (appended).
+        GlobalHiddenField,
+        Name,
+        Phone,
+        SingleSelectionList
     }
 }

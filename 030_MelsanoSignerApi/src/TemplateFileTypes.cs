@@ -14,6 +14,10 @@ namespace Melsano.Signer.Api
         Docx,
 
         [Code("PDF")]
-        Pdf
+        Pdf,
+        // Members the site uses that this version lacked (appended).
+        Form,
+        TEMPLATE_FILE_PDF,
+        PDF = Pdf
     }
 }

@@ -12,6 +12,12 @@ namespace Melsano.Signer.Api
     {
         NoCharge,
         Simple,
-        Range
+        Range,
+        // Members the site uses that this version lacked (appended).
+        Fixed,
+        FixedPrice,
+        Free,
+        PerRangePrice,
+        Variable
     }
 }

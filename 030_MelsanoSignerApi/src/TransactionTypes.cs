@@ -52,5 +52,12 @@ namespace Melsano.Signer.Api
 
         [Code("IDSLF")]
         IdScanSelfie = 14,
+        // Members the site uses that this version lacked (appended).
+        DocumentCreation,
+        EletronicSignature,
+        ICPSignature,
+        IpesDocumentCreation,
+        SmsAuthenticationCode,
+        WhatsappAuthenticationCode
     }
 }

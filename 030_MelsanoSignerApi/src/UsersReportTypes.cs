@@ -13,6 +13,9 @@ namespace Melsano.Signer.Api
     {
         All,
         Admin,
-        Organizations
+        Organizations,
+        // Members the site uses that this version lacked (appended).
+        InstanceAdmins,
+        OrganizationsUsers
     }
 }

@@ -23,6 +23,9 @@ namespace Melsano.Signer.Api
         ApiKey,
 
         [Code("HMA")]
-        HmacSignature
+        HmacSignature,
+        // Members the site uses that this version lacked (appended).
+        HmacHeader,
+        None
     }
 }

@@ -18,6 +18,9 @@ namespace Melsano.Signer.Api
         Resend = 2,
 
         [Code("TST")]
-        Test = 3
+        Test = 3,
+        // Members the site uses that this version lacked (appended).
+        Bulk,
+        Normal
     }
 }

@@ -21,6 +21,9 @@ namespace Melsano.Signer.Api
         Skipped = 3,
 
         [Code("SUS")]
-        Suspended = 4
+        Suspended = 4,
+        // Members the site uses that this version lacked (appended).
+        NotSent,
+        SuspensionActive
     }
 }

@@ -25,5 +25,6 @@ namespace Melsano.Signer.Api
         public bool UnavailabilityAlertsEnabled { get; set; }
 
         public bool RegenerateSecret { get; set; }
+        public bool Enabled { get; set; }
     }
 }

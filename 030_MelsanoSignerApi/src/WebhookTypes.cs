@@ -16,6 +16,19 @@ namespace Melsano.Signer.Api
         DocumentDeleted,
         DocumentPaused,
         DocumentResumed,
-        Test = 100
+        Test = 100,
+        // Members the site uses that this version lacked (appended).
+        DocumentsDeleted,
+        DocumentsDeletedQueued,
+        WhenDocumentApproved,
+        WhenDocumentCanceled,
+        WhenDocumentConcluded,
+        WhenDocumentExpired,
+        WhenDocumentPaused,
+        WhenDocumentRefused,
+        WhenDocumentResumed,
+        WhenDocumentSigned,
+        WhenDocumentsCreated,
+        WhenDocumentsDeleted
     }
 }

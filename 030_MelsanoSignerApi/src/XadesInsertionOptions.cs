@@ -19,6 +19,13 @@ namespace Melsano.Signer.Api
         AppendSibling = 3,
 
         [Code("PRE_SIBL")]
-        PrependSibling = 4
+        PrependSibling = 4,
+        // Members the site uses that this version lacked (appended).
+        AppendToRoot,
+        AppendToSignatureElement,
+        Child,
+        EnvelopedSignatureTransformOnRoot,
+        EnvelopedSignatureTransformOnSignatureElement,
+        Sibling
     }
 }

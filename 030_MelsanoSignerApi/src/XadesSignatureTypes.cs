@@ -16,6 +16,12 @@ namespace Melsano.Signer.Api
         XmlElement = 2,
 
         [Code("F_RC")]
-        FullXmlAdRc = 3
+        FullXmlAdRc = 3,
+        // Members the site uses that this version lacked (appended).
+        Detached,
+        Enveloped,
+        Enveloping,
+        Envelopping,
+        Internally
     }
 }

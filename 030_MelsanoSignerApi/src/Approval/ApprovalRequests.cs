@@ -14,6 +14,7 @@ namespace Melsano.Signer.Api.Approval
         public Guid? FlowActionId { get; set; }
         public List<DocumentMarkPositionModel> SignatureInitialsPositions { get; set; }
         public ImageUploadModel InitialsImage { get; set; }
+        public Guid? UserId { get; set; }
     }
 
     /// <summary>

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System;
 using Melsano.Spa.Api.Authorization;
 
 namespace Melsano.Signer.Api.Authorization
@@ -7,5 +9,8 @@ namespace Melsano.Signer.Api.Authorization
     /// </summary>
     public class SubscriptionAccessModel : EngineSubscriptionAccessModel<Roles>
     {
+        public List<AuthenticationTypes> AuthenticationTypes { get; set; }
+        public string IpAddress { get; set; }
+        public DateTimeOffset VersionCreationDate { get; set; }
     }
 }

@@ -13,5 +13,14 @@ namespace Melsano.Signer.Api.Billing
         public string City { get; set; }
         public string State { get; set; }
         public string ZipCode { get; set; }
+        public string Address { get; set; }
+
+        /// <summary>
+        /// Empties the address fields (kept: the city code), as the site does when the address came without a city code.
+        /// </summary>
+        public void ClearAddressInformation()
+        {
+            Address = StreetAddress = AddressNumber = AdditionalAddressInfo = Neighborhood = City = State = ZipCode = null;
+        }
     }
 }

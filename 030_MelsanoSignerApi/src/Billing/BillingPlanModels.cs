@@ -120,6 +120,7 @@ public class PendingBillingPlanModel
 {
     public Guid Id { get; set; }
     public string Name { get; set; }
+    public Guid? GatewayInvoiceId { get; set; }
 }
 
 public class CustomBillingPlanModel

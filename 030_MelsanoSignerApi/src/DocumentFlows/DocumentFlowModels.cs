@@ -24,6 +24,7 @@ namespace Melsano.Signer.Api.DocumentFlows
 
     public class DocumentFlowCreateRequest : DocumentFlowData
     {
+        public Guid? OrganizationId { get; set; }
     }
 
     public class DocumentFlowModel

@@ -17,7 +17,7 @@ namespace Melsano.Signer.Api.DocumentGroups;
 public class CreateDocumentGroupRequest
 {
     public string Description { get; set; }
-    public List<CreateDocumentRequest> Documents { get; set; }
+    public List<CreateDocumentGroupDocumentRequest> Documents { get; set; }
     public string Name { get; set; }
     public Guid? OrganizationId { get; set; }
 }
@@ -119,4 +119,13 @@ public class DocumentGroupCentralizedActionModel
     public ActionStatus Status { get; set; }
     public int Step { get; set; }
     public FlowActionType Type { get; set; }
+}
+
+/// <summary>
+/// An entry of a new group: either an existing document (DocumentId) or a document to create (Document), never both.
+/// </summary>
+public class CreateDocumentGroupDocumentRequest
+{
+    public Guid? DocumentId { get; set; }
+    public CreateDocumentRequest Document { get; set; }
 }

@@ -77,6 +77,7 @@ namespace Melsano.Signer.Api.Documents
         /// Identifier of the created attachments
         /// </summary>
         public List<CreateAttachmentResult> Attachments { get; set; }
+        public List<string> MissingAnchors { get; set; }
     }
 
     /// <summary>

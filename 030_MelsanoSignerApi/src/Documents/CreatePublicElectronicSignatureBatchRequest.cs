@@ -1,3 +1,4 @@
+using System;
 namespace Melsano.Signer.Api.Documents
 {
     /// <summary>
@@ -5,6 +6,6 @@ namespace Melsano.Signer.Api.Documents
     /// </summary>
     public class CreatePublicElectronicSignatureBatchRequest : BaseCreatePublicSignatureBatchRequest
     {
-
+        public Guid? UserId { get; set; }
     }
 }

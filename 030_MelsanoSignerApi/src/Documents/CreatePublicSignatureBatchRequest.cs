@@ -1,3 +1,4 @@
+using System;
 namespace Melsano.Signer.Api.Documents
 {
     /// <summary>
@@ -12,5 +13,6 @@ namespace Melsano.Signer.Api.Documents
         /// User time zone offset in minutes
         /// </summary>
         public int? UserTimeZoneOffset { get; set; }
+        public Guid? UserId { get; set; }
     }
 }

@@ -24,6 +24,7 @@ namespace Melsano.Signer.Api.Documents
         public AdvancedSearchParameters() : base()
         {
         }
+        public ParticipantSituation? ParticipantSituation { get; set; }
     }
 
     /// <summary>
@@ -66,5 +67,13 @@ namespace Melsano.Signer.Api.Documents
         /// Folder type
         /// </summary>
         public FolderType FolderType { get; set; } = Api.FolderType.Normal;
+        public int DashboardMode { get; set; }
+        public int Start { get; set; }
+        public int Length { get; set; }
+        public string Search { get; set; }
+        public int OrderColumn { get; set; }
+        public string OrderDirection { get; set; }
+        public Guid? SubmittedById { get; set; }
+        public Guid? TagId { get; set; }
     }
 }

@@ -131,7 +131,11 @@ public class DocumentSignaturesInfoResponse
 
 public class DocumentSignaturesInfoModel
 {
-
+    public Guid Id { get; set; }
+    public string Name { get; set; }
+    public DocumentTypes? Type { get; set; }
+    public bool IsConcluded { get; set; }
+    public List<SignerModel> Signers { get; set; }
 }
 
 public class DocumentRecentPendingParameters
@@ -216,6 +220,7 @@ public class CreateDocumentsDataModel : CreateDocumentDetails
 {
     public AutomaticSignaturePositioningModes? AutomaticSignaturePositioning { get; set; }
     public bool? SignerPositioningEnabled { get; set; }
+    public bool AllowOperators { get; set; }
 }
 
 public class PostDocumentFilesRequest
@@ -258,8 +263,13 @@ public class EvidenceFileModel
 public class CentralizedLinkParticipant
 {
     public Guid DocumentId { get; set; }
+    public Guid FlowActionId { get; set; }
+    public Guid UserId { get; set; }
 }
 
 public class FlowActionUserNamesModel
 {
+    public Guid DocumentId { get; set; }
+    public FlowActionType Type { get; set; }
+    public List<string> Names { get; set; }
 }

@@ -11,5 +11,7 @@ namespace Melsano.Signer.Api.Documents
         public Guid Id { get; set; }
         public int Index { get; set; }
         public string Text { get; set; }
+        public string Label { get; set; }
+        public string Value { get; set; }
     }
 }

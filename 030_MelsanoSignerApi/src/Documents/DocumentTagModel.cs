@@ -10,5 +10,6 @@ namespace Melsano.Signer.Api.Documents
     {
         public string Label { get; set; }
         public string Value { get; set; }
+        public Guid Id { get; set; }
     }
 }

@@ -12,5 +12,7 @@ namespace Melsano.Signer.Api.Documents
     {
         public Guid? FlowActionId { get; set; }
         public FlowActionType? Type { get; set; }
+        public Guid? SignerId { get; set; }
+        public Guid? SignRuleId { get; set; }
     }
 }

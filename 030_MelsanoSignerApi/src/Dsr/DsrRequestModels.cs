@@ -12,6 +12,7 @@ namespace Melsano.Signer.Api.Dsr
         public Guid SubjectRequestId { get; set; }
         public string ApiVersion { get; set; }
         public List<SubjectIdentityModel> SubjectIdentities { get; set; } = new List<SubjectIdentityModel>();
+        public DsrSubjectRequestType SubjectRequestType { get; set; }
     }
 
     public class SubjectIdentityModel

@@ -18,5 +18,8 @@ namespace Melsano.Signer.Api.FlowActions
         public DateTimeOffset? CreationDate { get; set; }
         public DateTimeOffset? PendingDate { get; set; }
         public DateTimeOffset? UpdateDate { get; set; }
+        public bool CanSignElectronically { get; set; }
+        public bool RequireBiometricConsent { get; set; }
+        public bool RequireDatavalidAuthenticationToSignElectronically { get; set; }
     }
 }

@@ -69,6 +69,7 @@ namespace Melsano.Signer.Api.FlowActions
     public class DocumentFlowEditResponse
     {
         public List<RectifiedParticipantModel> RectifiedParticipants { get; set; }
+        public List<string> MissingAnchors { get; set; }
     }
 
     public class FlowActionCreateModel : FlowActionCreateBaseModel
@@ -152,6 +153,7 @@ namespace Melsano.Signer.Api.FlowActions
                 RuleUsers = legacyRuleUsers;
             }
         }
+        public string OperatorEmail { get; set; }
     }
 
     public class SignRuleUserEditModel
@@ -164,6 +166,7 @@ namespace Melsano.Signer.Api.FlowActions
         public string? PhoneNumber { get; set; }
 
         public IdentifierTypes? IdentifierType { get; set; }
+        public string OperatorEmail { get; set; }
     }
 
     /// <summary>

@@ -14,5 +14,11 @@ namespace Melsano.Signer.Api.Organizations
         public bool FilterByDocumentType { get; set; }
         public DocumentTypes? DocumentType { get; set; }
         public bool IsDeleted { get; set; }
+        public int Start { get; set; }
+        public int Length { get; set; }
+        public string Search { get; set; }
+        public int OrderColumn { get; set; }
+        public string OrderDirection { get; set; }
+        public Guid? TagId { get; set; }
     }
 }

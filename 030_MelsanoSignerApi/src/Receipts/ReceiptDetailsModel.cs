@@ -28,4 +28,9 @@ public class ReceiptDetailsModel
 
 public class NfsePartyModel
 {
+    public BillingInformationTypes Type { get; set; }
+    public string Name { get; set; }
+    public string Identifier { get; set; }
+    public string MunicipalRegistration { get; set; }
+    public string Address { get; set; }
 }

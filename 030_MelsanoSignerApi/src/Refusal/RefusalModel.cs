@@ -13,5 +13,7 @@ namespace Melsano.Signer.Api.Refusal
         public string Name { get; set; }
         public string Reason { get; set; }
         public DateTimeOffset Date { get; set; }
+        public string Identifier { get; set; }
+        public string EmailAddress { get; set; }
     }
 }

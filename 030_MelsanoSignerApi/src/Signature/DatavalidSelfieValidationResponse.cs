@@ -39,6 +39,7 @@ namespace Melsano.Signer.Api.Signature
         [Required]
         [RegularExpression("^[0-9a-f]{64}$")]
         public string TextHash { get; set; }
+        public Guid AuthenticationId { get; set; }
     }
 
     /// <summary>

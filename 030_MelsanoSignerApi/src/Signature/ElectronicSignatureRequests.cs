@@ -135,5 +135,7 @@ namespace Melsano.Signer.Api.Signature
         /// Providing consent is optional but highly recommended for consent transparency and validation purposes.
         /// </summary>
         public ClickwrapConsentModel Consent { get; set; }
+        public Guid? AuthenticationId { get; set; }
+        public Guid? SelfieSessionId { get; set; }
     }
 }

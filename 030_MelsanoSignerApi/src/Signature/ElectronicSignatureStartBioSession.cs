@@ -20,5 +20,8 @@ namespace Melsano.Signer.Api.Signature
     {
         public string SessionUrl { get; set; }
         public Guid AuthenticationId { get; set; }
+        public string BioSessionToken { get; set; }
+        public string BioSessionPurpose { get; set; }
+        public string BioSessionDeviceRestrictionType { get; set; }
     }
 }

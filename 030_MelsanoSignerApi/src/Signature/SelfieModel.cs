@@ -27,4 +27,7 @@ public class SelfieModel
     /// Information from datavalid validation
     /// </summary>
     public DatavalidSelfieValidationResponse ValidationResponse { get; set; }
+    public byte[] FaceImageData { get; set; }
+    public string FaceImageContentType { get; set; }
+    public string DatavalidReferenceId { get; set; }
 }

@@ -27,4 +27,7 @@ public class SignatureEvidencesFromClientModel
     /// Id of Liveness (from DataValid integration).
     /// </summary>
     public Guid? LivenessAuthenticationId { get; set; }
+    public string Ip { get; set; }
+    public double? Latitude { get; set; }
+    public double? Longitude { get; set; }
 }

@@ -22,5 +22,6 @@ namespace Melsano.Signer.Api.Telrivik
         public List<DocumentMarkPositionModel> SignatureInitialsPositions { get; set; }
         public string Ticket { get; set; }
         public Guid FlowActionId { get; set; }
+        public Clickwrap.ClickwrapConsentModel Consent { get; set; }
     }
 }

@@ -11,5 +11,7 @@ namespace Melsano.Signer.Api.Transactions
         public TransactionTypes? Type { get; set; }
         public DateTimeOffset? StartDateUtc { get; set; } 
         public DateTimeOffset? EndDateUtc { get; set; }
+        public int PageIndex { get; set; }
+        public int PageSize { get; set; }
     } 
 }

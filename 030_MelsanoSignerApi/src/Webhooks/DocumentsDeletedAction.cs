@@ -12,6 +12,10 @@ namespace Melsano.Signer.Api.Webhooks
     {
         DeletedByOrganization,
         DeletedByFolder,
-        DeletedByUserOrApplication
+        DeletedByUserOrApplication,
+        // Members the site uses that this version lacked (appended).
+        ConcludedAndSigned,
+        Delete,
+        MarkedAsDeleted
     }
 }

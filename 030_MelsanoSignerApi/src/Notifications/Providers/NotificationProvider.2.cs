@@ -18,14 +18,20 @@ namespace Melsano.Signer.Api.Notifications.Providers
     {
         Empty,
         AppSettings,
-        Ui
+        Ui,
+        // Members the site uses that this version lacked (appended).
+        NotConfigured,
+        Stored
     }
 
     public enum NotificationProviderOrigin
     {
         AppSettings,
         AppSettingsOverridden,
-        Ui
+        Ui,
+        // Members the site uses that this version lacked (appended).
+        Created,
+        Overridden
     }
 
     /// <summary>

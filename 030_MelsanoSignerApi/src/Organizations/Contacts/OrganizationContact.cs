@@ -9,12 +9,20 @@ namespace Melsano.Signer.Api.Organizations.Contacts
 	{
 		Contact,
 		OrganizationUser,
-		ExternalOrganizationUser
+		ExternalOrganizationUser,
+		// Members the site uses that this version lacked (appended).
+		ExternalUser,
+		Global,
+		Subscription,
+		User
 	}
 
 	public enum BatchCreateContactsType
 	{
 		Contacts,
 		Csv,
+		// Members the site uses that this version lacked (appended).
+		CsvFile,
+		JsonList
 	}
 }
