@@ -24,10 +24,10 @@ public class AuthenticationProfileData
     public string CompanyIdentifier { get; set; }
     public string CompanyName { get; set; }
     public string Document { get; set; }
-    public DateTimeOffset DocumentEmissionDate { get; set; }
-    public Guid ImageStorageId { get; set; }
+    public DateTime? DocumentEmissionDate { get; set; }
+    public string ImageStorageId { get; set; }
     public string MimeType { get; set; }
     public bool RemoveImage { get; set; }
-    public string Type { get; set; }
+    public AuthenticatorType Type { get; set; }
     public string Uf { get; set; }
 }
