@@ -788,6 +788,12 @@ namespace Melsano.TelreTo.Site.Entities
         public bool? BioIdentificationsEnabled { get; set; }
 
         /// <summary>
+        /// If bio manual validations are enabled for this subscription; unset falls back to the
+        /// configured default.
+        /// </summary>
+        public bool? BioManualValidationsEnabled { get; set; }
+
+        /// <summary>
         /// Whether to check for duplicate or Existing identities when a new Identification is enrolled
         /// </summary>
         public bool? EnrollmentIdentifyDuplicates { get; set; }
