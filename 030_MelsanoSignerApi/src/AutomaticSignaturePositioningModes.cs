@@ -24,6 +24,8 @@ namespace Melsano.Signer.Api
         /// Signature block will be drawn at position defined in company settings. 
         /// </summary>
         [Code("APSH")]
-        SignatureSheet = 3
+        SignatureSheet = 3,
+        // Members the site uses that this version lacked (appended).
+        None
     }
 }

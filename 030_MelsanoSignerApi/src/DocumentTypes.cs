@@ -5,6 +5,8 @@ namespace Melsano.Signer.Api
     /// </summary>
     public enum DocumentTypes
     {
-        CLOUDHUB
+        CLOUDHUB,
+        // Members the site uses that this version lacked (appended).
+        ICP_Brasil_Telrivik
     }
 }

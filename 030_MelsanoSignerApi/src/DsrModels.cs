@@ -45,7 +45,9 @@ namespace Melsano.Signer.Api
         /// <summary>
         /// Requests complete removal of the subject from records.
         /// </summary>
-        Erasure
+        Erasure,
+        // Members the site uses that this version lacked (appended).
+        None
     }
 
     /// <summary>

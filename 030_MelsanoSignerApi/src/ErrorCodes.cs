@@ -509,6 +509,13 @@ namespace Melsano.Signer.Api
         WebhookInvalidCompanyId,
         WebhookInvalidNFEioConfig,
         WrongSigningCertificateDiffersFromPreviousSignaturesCertificate,
-        InvalidPDF = InvalidPdf
+        InvalidPDF = InvalidPdf,
+        // Members the site uses that this version lacked (appended).
+        BatchSignatureInvalidPhoneNumber,
+        CertificateIsNotHsmCertificate,
+        DocumentMarkInitialsPositionsMissing,
+        DocumentMarkSignaturePositionsMissing,
+        HsmIsDisabled,
+        NoFlowActionForDocument
     }
 }

@@ -527,6 +527,8 @@ namespace Melsano.Signer.Api
     [Code("SUB_UPD")]
     UpdateSubscription = 226,
     // Members the site uses that this version lacked (appended).
-    UserRemoveEditPermissionBySubscription
+    UserRemoveEditPermissionBySubscription,
+    // Members the site uses that this version lacked (appended).
+    DocumentElectronicallySigned
   }
 }

@@ -116,5 +116,7 @@ public enum NotificationType {
     RefusedDocument,
     RequestAccess,
     TermsOfUseUpdated,
-    Token
+    Token,
+    // Members the site uses that this version lacked (appended).
+    ForwardedDocument
 }
