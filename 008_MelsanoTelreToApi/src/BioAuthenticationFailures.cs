@@ -34,7 +34,24 @@ namespace Melsano.TelreTo.Api
         BadCapturedImage = 6,
 
         [CodeAttribute("BD_SBIMG")]
-        BadSubjectFaceImage = 7
+        BadSubjectFaceImage = 7,
+
+        // Names another version of the site gives (aliases keep the code of the value they name;
+        // new failures continue the numbering).
+        [CodeAttribute("MTCH_FLD")]
+        FaceNotMatching = NoMatch,
+        [CodeAttribute("BD_2DIMG")]
+        NoFaceDetectedOnApi = BadImage,
+        [CodeAttribute("BD_CPIMG")]
+        NoFaceDetected = BadCapturedImage,
+        [CodeAttribute("BD_SBIMG")]
+        NoFaceDetectedStored = BadSubjectFaceImage,
+        [CodeAttribute("OTHER")]
+        Other = 8,
+        [CodeAttribute("OTHER")]
+        Unknown = Other,
+        [CodeAttribute("TIMEDOUT")]
+        TimedOut = 9,
     }
 
     /// <summary>
@@ -52,7 +69,20 @@ namespace Melsano.TelreTo.Api
         NoMatch = 3,
 
         [CodeAttribute("BD_2DIMG")]
-        BadImage = 4
+        BadImage = 4,
+
+        // Names another version of the site gives (aliases keep the code of the value they name;
+        // new failures continue the numbering).
+        [CodeAttribute("MTCH_FLD")]
+        NotFound = NoMatch,
+        [CodeAttribute("LVNS_FLD")]
+        InsufficientLiveness = LivenessFailed,
+        [CodeAttribute("LVNS_FLD")]
+        SpoofingDetected = LivenessFailed,
+        [CodeAttribute("TIMEDOUT")]
+        TimedOut = 5,
+        [CodeAttribute("UNKNOWN")]
+        Unknown = 6,
     }
     
     /// <summary>
@@ -70,6 +100,17 @@ namespace Melsano.TelreTo.Api
         DocumentFaceMatchFailed = 3,
 
         [CodeAttribute("ABORTED")]
-        SessionAborted = 4
+        SessionAborted = 4,
+
+        // Names another version of the site gives (aliases keep the code of the value they name;
+        // new failures continue the numbering).
+        [CodeAttribute("FCLVNFLD")]
+        EmptyFace = FaceLivenessFailed,
+        [CodeAttribute("DCCPTFLD")]
+        EmptyDocument = DocumentCaptureFailed,
+        [CodeAttribute("DCNTMTCH")]
+        DocumentFaceMatchFailureOnVerification = DocumentFaceMatchFailed,
+        [CodeAttribute("UNKNOWN")]
+        UnknownFailure = 5,
     }
 }

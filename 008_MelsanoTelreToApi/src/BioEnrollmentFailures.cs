@@ -33,6 +33,25 @@ namespace Melsano.TelreTo.Api
         AttemptsLimitReached = 8,
 
         [CodeAttribute("ABORTED")]
-        SessionAborted = 9
+        SessionAborted = 9,
+
+        // Names another version of the site gives (aliases keep the code of the value they name;
+        // new failures continue the numbering).
+        [CodeAttribute("FACENFND")]
+        ImageQualityCheckFailed = FaceNotFoundWithSufficientQuality,
+        [CodeAttribute("LVS2DFLD")]
+        IsSpoof = FaceLiveness2dFailed,
+        [CodeAttribute("FCCPTFLD")]
+        FaceNotCaptured = FaceCaptureFailed,
+        [CodeAttribute("DCCPTFLD")]
+        IdentificationDocumentNotCaptured = DocumentCaptureFailed,
+        [CodeAttribute("FACEIDFL")]
+        IdentityVerificationFailed = FaceIdentityVerificationFailed,
+        [CodeAttribute("ALRDYENR")]
+        AlreadyEnrolled = 10,
+        [CodeAttribute("LVNSNPRV")]
+        LivenessNotProven = 11,
+        [CodeAttribute("UNDEFNED")]
+        Undefined = 12,
     }
 }

@@ -81,5 +81,9 @@ namespace Melsano.TelreTo.Api
         ImageQualityCheckFailed = 28,
         [CodeAttribute("LVN_FAIL")]
         LivenessDetectionFailed = 29,
+
+        // Given to the sessions of an enrollment batch aborted all at once.
+        [CodeAttribute("BULK_ABT")]
+        BulkSessionAbortReason = 30,
     }
 }

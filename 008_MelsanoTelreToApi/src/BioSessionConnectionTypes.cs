@@ -13,5 +13,14 @@ namespace Melsano.TelreTo.Api
         SessionUrl = 2,
         [CodeAttribute("AUX")]
         Auxiliary = 3,
+
+        // Names another version of the site gives (aliases keep the code of the value they name; new
+        // values continue the numbering).
+        [CodeAttribute("WID")]
+        IFrame = Widget,
+        [CodeAttribute("MAIN_RST")]
+        MainRest = 4,
+        [CodeAttribute("MAIN_SGR")]
+        MainSignalR = 5,
     }
 }

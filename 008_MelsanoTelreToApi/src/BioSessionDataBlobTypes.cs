@@ -18,6 +18,21 @@ namespace Melsano.TelreTo.Api
         [CodeAttribute("VDI_PCFR")]
         VideoIdentificationProcessedFrame,
         [CodeAttribute("RST_RPRT")]
-        ResultReport
+        ResultReport,
+
+        // Names another version of the site gives (aliases keep the code of the value they name; new
+        // values continue the numbering).
+        [CodeAttribute("FACE_IMG")]
+        LivenessFaceImage = FaceImage,
+        [CodeAttribute("FACE_IMG")]
+        LastCapturedFace = FaceImage,
+        [CodeAttribute("DOC_IMG")]
+        IdentificationDocument = IdentificationDocumentImage,
+        [CodeAttribute("IDVF_IMG")]
+        IdentityVerificationFaceImage = FaceIdentityVerificationImage,
+        [CodeAttribute("IDVF_PRP")]
+        IdentityVerificationPreparedFace = 7,
+        [CodeAttribute("SUBJ_IMG")]
+        SubjectFaceImage = 8,
     }
 }

@@ -17,6 +17,23 @@ namespace Melsano.TelreTo.Api
         NoMatch = 3,
 
         [CodeAttribute("LOW_MTCH")]
-        LowMatch = 4
+        LowMatch = 4,
+
+        // Names another version of the site gives (aliases keep the code of the value they name; new
+        // values continue the numbering).
+        [CodeAttribute("BAD_FIMG")]
+        SubjectPortraitNonProcessable = BadFaceImage,
+        [CodeAttribute("BAD_FIMG")]
+        FaceNotDetected = BadFaceImage,
+        [CodeAttribute("BAD_DIMG")]
+        DocumentPortraitNonProcessable = BadDocumentImage,
+        [CodeAttribute("BAD_DIMG")]
+        DocumentNotRecognized = BadDocumentImage,
+        [CodeAttribute("NO_MATCH")]
+        NoMatchObtained = NoMatch,
+        [CodeAttribute("LOW_MTCH")]
+        FaceMatchingFailed = LowMatch,
+        [CodeAttribute("LOW_MTCH")]
+        MatchLevelBelowMinimum = LowMatch,
     }
 }

@@ -389,5 +389,14 @@ namespace Melsano.TelreTo.Api
 		WRONG_CERTIFICATE = 3149,
 		WRONG_FILE_CONTENT_TYPE = 3150,
 		WrongRemoteSignatureToken = 3151,
+
+		// Names another version of the site gives (aliases of the same errors; new errors take the next
+		// numbers of the last block).
+		FaceTecProviderNotEnabled = FaceTecNotEnabled,
+		BioSessionInvalidTrustedOrigin = BioSessionBadTrustedOrigin,
+		SubjectAlreadyEnrolled = FaceTecSubjectAlreadyEnrolled,
+		BioSessionConnectionTicketAlreadyUsed = 3152,
+		BioSessionInvalidInteractionMethodConfiguration = 3153,
+		BioSessionInvalidReturnUrl = 3154,
 	}
 }

@@ -17,6 +17,23 @@ namespace Melsano.TelreTo.Api
 		FaceTecMatch3d2d = 2,
 
 		[Code("FT_2D2D")]
-		FaceTecMatch2d2d = 3
+		FaceTecMatch2d2d = 3,
+
+		// Names another version of the site gives (aliases keep the code of the value they name; new
+		// values continue the numbering).
+		[Code("FT_3D3D")]
+		FaceTec = FaceTecMatch3d3d,
+		[Code("FF_AUTH")]
+		FortFace = 4,
+		[Code("FT_FF")]
+		Both = 5,
+		[Code("PKI")]
+		Pki = 6,
+		[Code("NX_2D")]
+		Nexus2d = 7,
+		[Code("NX_3D")]
+		Nexus3d = 8,
+		[Code("LMBD_V2")]
+		LambdaV2 = 9,
 	}
 }

@@ -15,5 +15,14 @@ namespace Melsano.TelreTo.Api
 
 		[Code("FF_SLVN")]
 		FortFaceSdkLiveness = 2,
+
+		// Names another version of the site gives (aliases keep the code of the value they name; new
+		// values continue the numbering).
+		[Code("FT_LV3D")]
+		FaceTec = FaceTecLiveness3d,
+		[Code("FF_SLVN")]
+		FortFace = FortFaceSdkLiveness,
+		[Code("DPEY_LVN")]
+		DeepEye = 3,
 	}
 }

@@ -12,5 +12,12 @@ namespace Melsano.TelreTo.Api
 
 		[Code("FORTF")]
 		FortFace = 2,
+
+		// Names another version of the site gives (aliases keep the code of the value they name; new
+		// values continue the numbering).
+		[Code("DTVLD")]
+		Serpro = Datavalid,
+		[Code("VGF_V2")]
+		VigiFaceV2 = 3,
 	}
 }

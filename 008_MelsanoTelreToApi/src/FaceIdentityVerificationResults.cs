@@ -23,6 +23,21 @@ namespace Melsano.TelreTo.Api
 		Unavailable = 4,
 
 		[Code("BAD_IMGE")]
-		BadImage = 5
+		BadImage = 5,
+
+		// Names another version of the site gives (aliases keep the code of the value they name; new
+		// values continue the numbering).
+		[Code("M_GOOD")]
+		Good = GoodMatch,
+		[Code("M_GOOD")]
+		Match = GoodMatch,
+		[Code("M_GOOD")]
+		Success = GoodMatch,
+		[Code("M_UNCRTN")]
+		Uncertain = UncertainMatch,
+		[Code("M_BAD")]
+		NoMatch = BadMatch,
+		[Code("UNAVLBLE")]
+		MissingImage = Unavailable,
 	}
 }

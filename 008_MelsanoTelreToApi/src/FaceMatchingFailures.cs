@@ -11,6 +11,13 @@ namespace Melsano.TelreTo.Api
 		BadFaceImage1 = 1,
 
 		[Code("BAD_IMG2")]
-		BadFaceImage2 = 2
+		BadFaceImage2 = 2,
+
+		// Names another version of the site gives (aliases keep the code of the value they name; new
+		// values continue the numbering).
+		[Code("BAD_IMG1")]
+		FirstImageNotADocument = BadFaceImage1,
+		[Code("BAD_IMG2")]
+		SecondImageNotADocument = BadFaceImage2,
 	}
 }

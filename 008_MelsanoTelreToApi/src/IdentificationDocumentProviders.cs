@@ -9,5 +9,20 @@ namespace Melsano.TelreTo.Api
 	{
 		[Code("FT_IDSC")]
 		FaceTecIdScan = 1,
+
+		// Names another version of the site gives (aliases keep the code of the value they name; new
+		// values continue the numbering).
+		[Code("FT_IDSC")]
+		FaceTec = FaceTecIdScan,
+		[Code("FT_IDSC")]
+		FaceTec_IdScan = FaceTecIdScan,
+		[Code("FF_SDOC")]
+		FortFaceSdkDocument = 2,
+		[Code("FRONTEND")]
+		Frontend = 3,
+		[Code("FRST_IDN")]
+		FrostIdns = 4,
+		[Code("IDDC_VID")]
+		IdDocVideo = 5,
 	}
 }

@@ -14,7 +14,13 @@ namespace Melsano.TelreTo.Api {
         MilitaryId = 5,
         ProfessionalId = 6,
         StudentId = 7,
-        Other = 8
+        Other = 8,
+
+        // Names another version of the site gives the same types.
+        PhotoIdentification = NationalId,
+        DriversLicence = DriverLicense,
+        StudentIdDocument = StudentId,
+        UnknownIdentificationDocument = Other,
     }
 
 }

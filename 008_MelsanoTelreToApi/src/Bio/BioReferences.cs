@@ -25,5 +25,9 @@ namespace Melsano.TelreTo.Api.Bio {
 	public class IdentificationDocumentReference {
 		public Guid? IdentificationDocumentId { get; set; }
 		public BlobModel File { get; set; }
+		/// <summary>
+		/// The current identification document of a subject.
+		/// </summary>
+		public BioSubjectReference Subject { get; set; }
 	}
 }

@@ -47,6 +47,7 @@ namespace Melsano.TelreTo.Api.Bio.Sessions {
 		public FaceCaptureProviders? FaceCaptureProvider { get; set; }
 		public bool CaptureIdentificationDocument { get; set; }
 		public bool DangerousOverrideIfAlreadyEnrolled { get; set; }
+		public bool? VerifyFaceIdentityExternally { get; set; }
 	}
 
 	public class StartBioAuthenticationSessionRequest : StartBioSessionRequest {
