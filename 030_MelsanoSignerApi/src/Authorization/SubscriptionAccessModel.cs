@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System;
 using Melsano.Spa.Api.Authorization;
 
 namespace Melsano.Signer.Api.Authorization
@@ -9,8 +7,5 @@ namespace Melsano.Signer.Api.Authorization
     /// </summary>
     public class SubscriptionAccessModel : EngineSubscriptionAccessModel<Roles>
     {
-        public List<AuthenticationTypes> AuthenticationTypes { get; set; }
-        public string IpAddress { get; set; }
-        public DateTimeOffset VersionCreationDate { get; set; }
     }
 }

@@ -273,3 +273,15 @@ public class FlowActionUserNamesModel
     public FlowActionType Type { get; set; }
     public List<string> Names { get; set; }
 }
+
+public class ElectronicSignatureBatchModel : DocumentBatchModel
+{
+    public bool RequireSms { get; set; }
+    public bool RequireWhatsapp { get; set; }
+    public bool RequireAuthenticatorApp { get; set; }
+    public bool RequireSelfie { get; set; }
+    public bool RequireDatavalid { get; set; }
+    public bool RequirePix { get; set; }
+    public bool RequireLiveness { get; set; }
+    public bool RequireIdScan { get; set; }
+}

@@ -28,11 +28,6 @@ public class ElectronicSignatureBatchArgumentsModel
 
 }
 
-public class ElectronicSignatureBatchModel
-{
-
-}
-
 public class EvidenceSelfieModel
 {
     public string ContentB64 { get; set; }
