@@ -48,6 +48,9 @@ public abstract class AmpliaHostTests : IAsyncLifetime
     /// agent and its role there ride on the request, and the business service acts for the agent.
     /// </summary>
     protected T controller<T>(IServiceScope scope, Roles? role = Roles.Admin, RootRoles? rootRole = null) where T : ControllerBase
+        => (T)controller(typeof(T), scope, role, rootRole);
+
+    protected ControllerBase controller(Type type, IServiceScope scope, Roles? role = Roles.Admin, RootRoles? rootRole = null)
     {
         var user = new ClaimsPrincipal(new ClaimsIdentity("test"));
         user.SetAgentId(ana.Id);
@@ -62,7 +65,7 @@ public abstract class AmpliaHostTests : IAsyncLifetime
         business.InitializeAsync(agent, specifier).Wait();
         context.SetAgent(agent);
         scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = context;
-        var c = ActivatorUtilities.CreateInstance<T>(scope.ServiceProvider);
+        var c = (ControllerBase)ActivatorUtilities.CreateInstance(scope.ServiceProvider, type);
         c.ControllerContext = new ControllerContext { HttpContext = context };
         return c;
     }
@@ -83,6 +86,19 @@ public abstract class AmpliaHostTests : IAsyncLifetime
         repository.AddEntity(key);
         await repository.SaveChangesAsync();
         return key;
+    }
+
+    /// <summary>
+    /// An active CA of the subscription as the site records it (its certificate is made only behind the licence).
+    /// </summary>
+    protected async Task<CA> seedCAAsync(string name, CertificateKinds kind = CertificateKinds.PublicKey)
+    {
+        var key = await seedKeyAsync(name + "-key");
+        return await addAsync(new CA
+        {
+            Id = Guid.NewGuid(), Name = name, KeyId = key.Id, SubjectName = $"CN={name}", Kind = kind, ContentDigest = "", IsActive = true,
+            CrlIssuePeriod = TimeSpan.FromHours(1), CrlIssueValidity = TimeSpan.FromDays(1),
+        });
     }
 
     protected async Task<T> addAsync<T>(T entity) where T : class
