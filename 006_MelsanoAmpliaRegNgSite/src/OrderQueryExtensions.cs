@@ -1,5 +1,7 @@
 using System.Linq;
+using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Entities;
+using Melsano.Abstractions;
 
 namespace Melsano.AmpliaRegNg.Site;
 
@@ -44,4 +46,17 @@ public static partial class OrderQueryExtensions
 
         return query;
     }
+
+    /// <summary>
+    /// Orders waiting for confirmation, of the authority when one is given.
+    /// </summary>
+    public static IQueryable<Order> WithPendingConfirmation(this IQueryable<Order> query, ITimeProvider timeProvider, Authority authority = null)
+        => query.Where(o => o.Status == OrderStatus.PendingConfirmation).WithAuthority(authority);
+
+    /// <summary>
+    /// Orders whose video identification is complete and waits for an agent's validation (the completion
+    /// sets PendingValidation and the queue entry date), of the authority when one is given.
+    /// </summary>
+    public static IQueryable<Order> WithPendingVideoIdentification(this IQueryable<Order> query, Authority authority = null)
+        => query.Where(o => o.Status == OrderStatus.PendingValidation && o.VideoIdentificationValidationQueueEnterDate != null).WithAuthority(authority);
 }

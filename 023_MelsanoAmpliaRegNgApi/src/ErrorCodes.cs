@@ -610,5 +610,9 @@ namespace Melsano.AmpliaRegNg.Api
 		VideoconferenceRecordingUploadedNotificationInvalidRoomName = 582,
 		WRONG_DATE_MIN_MAX = 583,
 		WRONG_ORDER_STATE = 584,
+		CaboVerdeParameterRequired = 585,
+		CaboVerdeNifParameterRequired = 586,
+		CaboVerdeIdentificationParameterRequired = 587,
+		CaboVerdeIdentificationCountryCodeParameterRequired = 588,
 	}
 }

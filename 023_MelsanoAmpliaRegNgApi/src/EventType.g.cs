@@ -2044,5 +2044,7 @@ namespace Melsano.AmpliaRegNg.Api
         [DataAnnotations.Code("VAL_REQ")] ValidationRequested = 440,
         [DataAnnotations.Code("VID_CON_STA")] VideoConferenceStarted = 441,
         [DataAnnotations.Code("VID_IDE_NOT_EMA_REQ")] VideoIdentificationNotificationEmailRequested = 442,
+        [DataAnnotations.Code("DEV_REJ")] DeviceRejected = 443,
+        [DataAnnotations.Code("DEV_REA")] DeviceReactivated = 444,
     }
 }

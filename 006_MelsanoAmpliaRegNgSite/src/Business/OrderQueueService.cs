@@ -55,7 +55,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
                     // Reset on every pass so that only a failed save repeats the loop.
                     raceLost = false;
 
-                    var ordersQuery = orderService.GetFromConfirmationQueue(assignedToMine: true, authority: authority);
+                    var ordersQuery = orderService.GetFromConfirmationQueue(startConfirmation: true, authority: authority);
                     order = await ordersQuery.FirstOrDefaultAsync();
                     // An empty queue ends the loop and returns null.
                     if (order == null)
@@ -66,8 +66,8 @@ namespace Melsano.AmpliaRegNg.Site.Business
                     order.ConfirmationAgentId = user.Id;
                     await orderService.SetStatusAsync(order, OrderStatus.Reading);
 
-                    var (ev, evd) = entitiesRepository.AddEvent(user: user, eventType: EventTypes.StartOrder, order: order,
-                        eventData: new EventData { OrderFromQueue = true });
+                    var (ev, evd) = entitiesRepository.AddEvent(user, EventTypes.StartOrder, order,
+                        data: new EventData { OrderFromQueue = true });
 
                     try
                     {

@@ -51,7 +51,7 @@ public partial class OrderService : IOrderService
         await this.SetStatusAsync(order, OrderStatus.OnValidation);
 
         entitiesRepository.AddEvent(user, EventTypes.StartVideoIdentificationValidation, order,
-            eventData: new EventData { OrderFromQueue = false });
+            data: new EventData { OrderFromQueue = false });
 
         try
         {
@@ -122,7 +122,7 @@ public partial class OrderService : IOrderService
 
         await this.SetStatusAsync(order, OrderStatus.PendingConfirmation);
 
-        entitiesRepository.AddEvent(user, EventTypes.StartOrderConfirmation, order, eventData: new EventData { OrderFromQueue = false });
+        entitiesRepository.AddEvent(user, EventTypes.StartOrderConfirmation, order, data: new EventData { OrderFromQueue = false });
 
         try
         {

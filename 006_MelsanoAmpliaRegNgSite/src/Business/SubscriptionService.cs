@@ -103,7 +103,7 @@ public class SubscriptionService
 
         // The event is added after the status has changed, and it is keyed by the requested action
         // type.
-        entitiesRepository.AddEvent(user, subscription.GetEvent(request.Type), subscription, reason: request.Reason);
+        entitiesRepository.AddEvent(user, subscription.GetEvent(request.Type), subscription, details: request.Reason);
 
         subscription.UpdateDate = timeProvider.Now;
 

@@ -62,9 +62,9 @@ public static class Constants
 	/// <summary>
 	/// Files that belong to the order (made during its processing), not to the holder's documents.
 	/// </summary>
-	public static readonly IReadOnlyCollection<HolderFileTypes> OrderFileTypes = new HashSet<HolderFileTypes> {
-		HolderFileTypes.Revocation,
-		HolderFileTypes.Photo,
+	public static readonly IReadOnlyCollection<string> OrderFileTypes = new HashSet<string> {
+		HolderFileTypes.Revocation.ToString(),
+		HolderFileTypes.Photo.ToString(),
 	};
 
 	public static readonly DigestAlgorithm AgreementSignatureDigestAlgorithm = DigestAlgorithm.SHA256;

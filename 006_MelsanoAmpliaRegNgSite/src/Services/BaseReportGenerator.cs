@@ -336,7 +336,7 @@ public abstract class BaseReportGenerator
         // Null gives an empty string; otherwise the value is converted to the configured default
         // time zone first.
         return date.HasValue
-            ? EngineUtil.ConvertToDefaultTimeZone(date.Value, generalConfig).ToDateTimeGmtString()
+            ? EngineUtil.ConvertToDefaultTimeZone(date.Value, generalConfig.Value).ToDateTimeGmtString()
             : "";
     }
 

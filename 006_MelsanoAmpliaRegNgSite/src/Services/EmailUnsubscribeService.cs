@@ -33,19 +33,21 @@ public class EmailUnsubscribeService
   }
   
   /// <summary>
-  /// Repeating a request for the same address and type adds nothing, so Requested keeps the time of
+  /// Repeating a request for the same address and type adds nothing, so Date keeps the time of
   /// the first request.
   /// </summary>
   public async Task UnsubscribeAsync(string emailAddress, NotificationTypes notificationType)
   {
-    var request = await dbContext.EmailUnsubscribeRequests.FirstOrDefaultAsync(r => r.EmailAddress == emailAddress && r.NotificationType == notificationType);
+    var normalizedEmailAddress = emailAddress.DbNormalizeEmail();
+    var typeCode = notificationType.GetCode();
+    var request = await dbContext.EmailUnsubscribeRequests.FirstOrDefaultAsync(r => r.NormalizedEmailAddress == normalizedEmailAddress && r.TypeCode == typeCode);
     if (request == null)
     {
       request = new EmailUnsubscribeRequest
       {
-        EmailAddress = emailAddress,
-        NotificationType = notificationType,
-        Requested = timeProvider.GetUtcNow(),
+        NormalizedEmailAddress = normalizedEmailAddress,
+        Type = notificationType,
+        Date = timeProvider.Now,
       };
       dbContext.EmailUnsubscribeRequests.Add(request);
     }

@@ -18,5 +18,20 @@ namespace Melsano.AmpliaRegNg.Api.Webhooks
         /// Available when Type is OrderStatusTransition
         /// </summary>
         public OrderStatusTransitionModel OrderStatusTransitionModel { get; set; }
+
+        /// <summary>
+        /// Available when Type is OrderVideoIdentificationCompleted
+        /// </summary>
+        public VideoIdentificationCompletedModel VideoIdentificationCompletedModel { get; set; }
+
+        /// <summary>
+        /// Available when Type is OrderPreValidationCompleted
+        /// </summary>
+        public PreValidationCompletedModel PreValidationCompletedModel { get; set; }
+
+        /// <summary>
+        /// Available when Type is OrderVideoConferenceAllowed
+        /// </summary>
+        public VideoConferenceAllowedModel VideoConferenceAllowedModel { get; set; }
     }
 }

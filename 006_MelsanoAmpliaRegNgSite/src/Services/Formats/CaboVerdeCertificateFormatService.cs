@@ -1,3 +1,4 @@
+using Melsano.AmpliaRegNg.Api;
 using Melsano.Amplia.Api.CertificateFormatting;
 using Melsano.AmpliaRegNg.Api.Addresses;
 using Melsano.AmpliaRegNg.Api.CertificateTypes;

@@ -308,7 +308,7 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentValidation.Report
                 return "";
             }
 
-            return EngineUtil.ConvertToDefaultTimeZone(date.Value, generalConfig).ToDateTimeGmtString();
+            return EngineUtil.ConvertToDefaultTimeZone(date.Value, generalConfig.Value).ToDateTimeGmtString();
         }
 
         protected string FormatBoolean(bool? value)
