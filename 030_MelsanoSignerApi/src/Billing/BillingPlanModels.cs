@@ -135,7 +135,10 @@ public class BillingIntegrationsModel
     public WebhookSettingsData Webhook { get; set; }
 }
 
-public class BillingIdentificationModel
+/// <summary>
+/// Who is billed (a person or a company, as Type says) and where: the site validates it as a billing address.
+/// </summary>
+public class BillingIdentificationModel : BillingAddressModel
 {
     public CompanyBillingInformationModel Company { get; set; }
     public IndividualBillingInformationModel Individual { get; set; }
