@@ -35,7 +35,7 @@ public class BatchOnGoingDocumentsRequest
     public List<Guid> DocumentIds { get; set; }
 }
 
-public class UpdateDocumentInformationsRequest
+public class UpdateDocumentInformationsRequest : BaseDocumentExpirationDateRequest
 {
     public DocumentAccessValidationType? AccessValidationType { get; set; }
     public List<DocumentTagData> AddedTags { get; set; }
@@ -68,7 +68,7 @@ public class ZoomCreateMeetingResponse
     public Guid Id { get; set; }
 }
 
-public class RemoveParticipantSignatureRequest
+public class RemoveParticipantSignatureRequest : IActionInfo
 {
     public string EmailAddress { get; set; }
     public string Identifier { get; set; }
@@ -181,7 +181,7 @@ public class MoveDocumentBatchRequest
     public Guid OrganizationId { get; set; }
 }
 
-public class ActionUrlRequest
+public class ActionUrlRequest : IActionInfo
 {
     public string EmailAddress { get; set; }
     public Guid? FlowActionId { get; set; }

@@ -14,7 +14,7 @@ using Melsano.Signer.Api.Users;
 
 namespace Melsano.Signer.Api.Receipts;
 
-public class ReceiptDetailsModel
+public class ReceiptDetailsModel : ReceiptSummaryModel
 {
     public DateTimeOffset? CancelDate { get; set; }
     public decimal Discounts { get; set; }

@@ -14,7 +14,7 @@ using Melsano.Signer.Api.Users;
 
 namespace Melsano.Signer.Api.SecurityContexts;
 
-public class SecurityContextModel
+public class SecurityContextModel : SecurityContextSummary
 {
     public StandardPkisModel StandardPkis { get; set; }
     public List<UploadModel> TrustedRoots { get; set; }
