@@ -140,6 +140,32 @@ public class BillingIntegrationsModel
 /// </summary>
 public class BillingIdentificationModel : BillingAddressModel
 {
+    public BillingIdentificationModel()
+    {
+    }
+
+    /// <summary>
+    /// The identification with the fields of the given address.
+    /// </summary>
+    public BillingIdentificationModel(BillingInformationTypes type, BillingAddressModel address, IndividualBillingInformationModel individual, CompanyBillingInformationModel company)
+    {
+        Type = type;
+        Individual = individual;
+        Company = company;
+        if (address != null)
+        {
+            Address = address.Address;
+            StreetAddress = address.StreetAddress;
+            AddressNumber = address.AddressNumber;
+            AdditionalAddressInfo = address.AdditionalAddressInfo;
+            Neighborhood = address.Neighborhood;
+            CityCode = address.CityCode;
+            City = address.City;
+            State = address.State;
+            ZipCode = address.ZipCode;
+        }
+    }
+
     public CompanyBillingInformationModel Company { get; set; }
     public IndividualBillingInformationModel Individual { get; set; }
     public BillingInformationTypes Type { get; set; }

@@ -22,6 +22,19 @@ public class GenerateDocumentsRequest : CreateDocumentDetails
 
 public class BatchStepResult<T>
 {
+    public BatchStepResult()
+    {
+        Results = new List<ItemResultModel<T>>();
+    }
+
+    /// <summary>
+    /// A copy of the results of an earlier run, to which the next run's results are added.
+    /// </summary>
+    public BatchStepResult(BatchStepResult<T> previous)
+    {
+        Results = new List<ItemResultModel<T>>(previous?.Results ?? new List<ItemResultModel<T>>());
+    }
+
     public List<ItemResultModel<T>> Results { get; set; }
 }
 

@@ -10,6 +10,20 @@ namespace Melsano.Signer.Api.FlowActions
     /// </summary>
     public class ApprovalModel
     {
+        public ApprovalModel()
+        {
+        }
+
+        /// <summary>
+        /// The action and participant of an updated flow action (a missing date stays the default).
+        /// </summary>
+        public ApprovalModel(FlowActionUpdatedModel updated)
+        {
+            FlowActionId = updated.FlowActionId;
+            Date = updated.Date ?? default;
+            User = new ParticipantUserModel { Id = updated.UserId, Name = updated.Name, Identifier = updated.Identifier, Email = updated.EmailAddress };
+        }
+
         public Guid FlowActionId { get; set; }
         public ParticipantUserModel User { get; set; }
         public DateTimeOffset Date { get; set; }

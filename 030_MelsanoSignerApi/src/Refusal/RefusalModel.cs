@@ -8,6 +8,23 @@ namespace Melsano.Signer.Api.Refusal
     /// </summary>
     public class RefusalModel
     {
+        public RefusalModel()
+        {
+        }
+
+        /// <summary>
+        /// The action and participant of an updated flow action (a missing date stays the default).
+        /// </summary>
+        public RefusalModel(FlowActions.FlowActionUpdatedModel updated)
+        {
+            FlowActionId = updated.FlowActionId;
+            UserId = updated.UserId;
+            Name = updated.Name;
+            Identifier = updated.Identifier;
+            EmailAddress = updated.EmailAddress;
+            Date = updated.Date ?? default;
+        }
+
         public Guid? FlowActionId { get; set; }
         public Guid? UserId { get; set; }
         public string Name { get; set; }
