@@ -390,13 +390,14 @@ namespace Melsano.TelreTo.Api
 		WRONG_FILE_CONTENT_TYPE = 3150,
 		WrongRemoteSignatureToken = 3151,
 
-		// Names another version of the site gives (aliases of the same errors; new errors take the next
-		// numbers of the last block).
-		FaceTecProviderNotEnabled = FaceTecNotEnabled,
-		BioSessionInvalidTrustedOrigin = BioSessionBadTrustedOrigin,
-		SubjectAlreadyEnrolled = FaceTecSubjectAlreadyEnrolled,
+		// Errors another version of the site gives, with the next numbers of the last block (kept apart
+		// from the like FaceTecNotEnabled, BioSessionBadTrustedOrigin and FaceTecSubjectAlreadyEnrolled,
+		// whose names go out on the wire unchanged).
 		BioSessionConnectionTicketAlreadyUsed = 3152,
 		BioSessionInvalidInteractionMethodConfiguration = 3153,
 		BioSessionInvalidReturnUrl = 3154,
+		FaceTecProviderNotEnabled = 3155,
+		BioSessionInvalidTrustedOrigin = 3156,
+		SubjectAlreadyEnrolled = 3157,
 	}
 }
