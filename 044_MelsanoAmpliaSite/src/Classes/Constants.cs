@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using QRCoder;
@@ -115,19 +116,9 @@ public static class Constants
 
 	public const int SuggestedDefaultKeySize = 2048;
 
-	public static readonly List<CertificateFormats> DefaultCertificateFormats = new()
-	{
-		CertificateFormats.PkiBrasil_v1,
-		CertificateFormats.PkiBrasil_v2_HighRisk_Web,
-		CertificateFormats.ICPEdu,
-		CertificateFormats.NewGroup_A1,
-		CertificateFormats.NewGroup_A3,
-		CertificateFormats.NewGroup_A1_Plus,
-		CertificateFormats.NewGroup_A3_Plus,
-		CertificateFormats.NewGroup_CF,
-		CertificateFormats.NewGroup_CD,
-		CertificateFormats.NewGroup_IOT
-	};
+	// The formats CertificateFormatterProvider formats (PkiBrazil to PkiCaboVerde).
+	public static readonly List<CertificateFormats> DefaultCertificateFormats = Enum.GetValues<CertificateFormats>()
+		.Where(f => f >= CertificateFormats.PkiBrazil && f <= CertificateFormats.PkiCaboVerde).Distinct().ToList();
 
 	public static readonly int[] SupportedAesKeyLengths = { 128, 192, 256 };
 
