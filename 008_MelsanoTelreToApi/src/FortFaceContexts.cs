@@ -12,5 +12,9 @@ namespace Melsano.TelreTo.Api
 
 		[Code("BOF")]
 		BackOffice = 1,
+
+		// Name another version of the site gives the back-office (server face matching) context.
+		[Code("BOF")]
+		FaceMatching = BackOffice,
 	}
 }
