@@ -1,4 +1,3 @@
-using Melsano.TelreTo.Site.ClientAppApi.Configuration;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Services;

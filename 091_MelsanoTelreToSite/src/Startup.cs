@@ -32,7 +32,6 @@ using Melsano.Spa.Engine.Authentication;
 using Melsano.Amplia.Client;
 using Melsano.TelreTo.Site.ParentIntegration;
 using Microsoft.AspNetCore.Mvc;
-using Melsano.TelreTo.Site.Classes.SecurityContexts;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Routing;
 using RT.Comb;

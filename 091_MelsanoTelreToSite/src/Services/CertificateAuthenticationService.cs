@@ -4,7 +4,6 @@ using Melsano.TelreTo.Api.Authentication;
 using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Configuration;
 using Melsano.TelreTo.Site.Entities;
-using Melsano.TelreTo.Site.Entities.Billing;
 using Melsano.TelreTo.Site.Services.RemoteSignature;
 using Melsano.Spa.Engine;
 using Microsoft.AspNetCore.DataProtection;

@@ -1,8 +1,6 @@
 using System.Collections.Concurrent;
 using Melsano.TelreTo.Api.PadesSignature;
-using Melsano.TelreTo.Site.Api.PadesSignature;
 using Melsano.TelreTo.Site.Classes;
-using Melsano.TelreTo.Site.Api.Signatures;
 using Newtonsoft.Json;
 using OpenTelemetry.Trace;
 using Microsoft.Extensions.Options;

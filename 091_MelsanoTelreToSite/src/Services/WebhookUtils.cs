@@ -1,7 +1,6 @@
 using System.Net;
 using System.Net.Http.Headers;
 using System.Text;
-using Melsano.Abstractions.Utils;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Site.Classes;
 using Microsoft.AspNetCore.DataProtection;

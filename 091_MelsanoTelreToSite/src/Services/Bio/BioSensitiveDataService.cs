@@ -10,7 +10,6 @@ using Melsano.TelreTo.Site.Services.FortFace;
 using System;
 using System.Threading.Tasks;
 using Melsano.TelreTo.Site.Classes.FaceTec;
-using Melsano.TelreTo.Site.Db;
 using Melsano.TelreTo.Site.Services.FaceTec;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;

@@ -6,9 +6,7 @@ using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Classes.Bio;
 using Melsano.TelreTo.Site.Configuration;
 using Melsano.TelreTo.Site.Entities;
-using Melsano.TelreTo.Site.Services.Bio.Sessions;
 using Melsano.TelreTo.Site.Services.FaceTec;
-using Melsano.TelreTo.Site.Services.FaceTec.Models;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 

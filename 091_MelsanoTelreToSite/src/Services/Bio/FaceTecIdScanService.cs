@@ -3,7 +3,6 @@ using Melsano.TelreTo.Api.Bio.IdentificationDocuments;
 using Melsano.TelreTo.Api.Bio.Sessions;
 using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Classes.Bio;
-using Melsano.TelreTo.Site.Classes.Bio.Services;
 using Melsano.TelreTo.Site.Classes.Bio.Settings;
 using Melsano.TelreTo.Site.Classes.FaceTec;
 using Melsano.TelreTo.Site.Configuration;

@@ -5,6 +5,7 @@ using Melsano.TelreTo.Site.Entities;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using IFaceTecHttpClient = Melsano.TelreTo.Site.Classes.FaceTec.IFaceTecHttpClient;
 
 namespace Melsano.TelreTo.Site.Services.FaceTec;
 

@@ -1,7 +1,6 @@
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Site.Classes.FaceTec.Api.Match;
 using Melsano.TelreTo.Site.Classes.FaceTec.Server;
-using Melsano.TelreTo.Site.Services.Transaction;
 using System.Threading;
 using System.Threading.Tasks;
 

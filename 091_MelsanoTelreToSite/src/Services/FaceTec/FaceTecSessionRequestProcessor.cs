@@ -13,6 +13,7 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
 using RT.Comb;
+using FaceTecBehaviorOverrides = Melsano.TelreTo.Site.Classes.FaceTecBehaviorOverrides;
 
 namespace Melsano.TelreTo.Site.Services.FaceTec;
 

@@ -39,7 +39,7 @@ namespace Melsano.TelreTo.Site.Classes.FaceTec.Server
         // MatchFaceMap - bool
         // UseAdaptiveVerificationPreEnroll - bool
         // Unknown extra keys that are received may be asserted or ignored per API integrator and use case design.
-        public List<FaceTecBehaviorOverrides>? BehaviorOverrides { get; set; }
+        public List<Classes.FaceTecBehaviorOverrides>? BehaviorOverrides { get; set; }
     }
 
     /// <summary>

@@ -1,5 +1,5 @@
 using Melsano.TelreTo.Site.Classes.FaceTec.Api;
-using Melsano.TelreTo.Site.Classes.FaceTec.ServerDependencies;
+using Melsano.FaceTec.Engine;
 using System;
 
 namespace Melsano.TelreTo.Site.Classes.FaceTec.Server

@@ -1,6 +1,6 @@
 using Melsano.TelreTo.Site.Classes.FaceTec.Api;
 using Melsano.TelreTo.Site.Classes.FaceTec.Server;
-using Melsano.TelreTo.Site.Classes.FaceTec.ServerDependencies;
+using Melsano.FaceTec.Engine;
 using MongoDB.Bson;
 using Newtonsoft.Json;
 

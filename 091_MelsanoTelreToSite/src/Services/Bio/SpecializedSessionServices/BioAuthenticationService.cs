@@ -573,4 +573,9 @@ public class BioAuthenticationService : SpecializedBioSessionServiceBase<BioAuth
 			ResultDataAvailable = session.HasResultBlob
 		};
 	}
+
+	/// <summary>Authentications have no result report.</summary>
+	protected override Task GenerateResultReportAsync(BioAuthenticationSession session, Stream outStream, bool forceRegeneration) {
+		throw new NotSupportedException();
+	}
 }

@@ -5,7 +5,6 @@ using Melsano.TelreTo.Api.Bio.Sessions;
 using Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.SensitiveData;
 using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Classes.Bio;
-using Melsano.TelreTo.Site.Classes.DataConverters;
 using Melsano.TelreTo.Site.Classes.FaceTec;
 using Melsano.TelreTo.Site.Classes.FortFace;
 using Melsano.TelreTo.Site.Configuration;
@@ -556,5 +555,11 @@ namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices
 
         /// <inheritdoc/>
         protected override Task<FaceTecV10SdkActions> GetNextIdScanSdkActionAsync(BioEnrollmentSession session) => _bioLivenessService.GetNextIdScanSdkActionAsync(session);
+
+        /// <summary>Enrollments have no result report.</summary>
+        protected override Task GenerateResultReportAsync(BioEnrollmentSession session, Stream outStream, bool forceRegeneration)
+        {
+            throw new NotSupportedException();
+        }
     }
 }

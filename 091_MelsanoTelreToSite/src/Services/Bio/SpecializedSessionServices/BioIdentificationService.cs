@@ -10,7 +10,6 @@ using Melsano.TelreTo.Site.Configuration;
 using Melsano.TelreTo.Site.Entities;
 using Melsano.TelreTo.Site.Services.FaceTec;
 using Melsano.TelreTo.Site.Services.FortFace;
-using Melsano.TelreTo.Site.Services.Subscriptions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using RT.Comb;

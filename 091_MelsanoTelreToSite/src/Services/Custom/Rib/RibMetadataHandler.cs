@@ -2,7 +2,6 @@ using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Site.Services;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Configuration;
-using Melsano.Spa.Engine.Resources;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using System;

@@ -1,9 +1,7 @@
 using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Classes.FaceTec;
-using Melsano.TelreTo.Site.Classes.FaceTec.Api.Enums;
 using Melsano.TelreTo.Site.Classes.FaceTec.Api.IdScan;
 using Melsano.TelreTo.Site.Classes.FaceTec.Server;
-using Melsano.TelreTo.Site.Classes.FaceTec.Server.Enums;
 using Melsano.TelreTo.Site.Services.Bio;
 using Microsoft.Extensions.Logging;
 using System;

@@ -1,5 +1,5 @@
 using Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.SensitiveData;
-using Melsano.TelreToCore.Api;
+using Melsano.TelreTo.Api;
 
 namespace Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.SensitiveData;
 
