@@ -15,6 +15,8 @@ namespace Melsano.Signer.Api.FlowActions
 {
     public class BaseFlowActionData
     {
+        public string OperatorEmail { get; set; }
+
         /// <summary>
         /// Step orders the action within the flow.
         /// </summary>
@@ -153,7 +155,6 @@ namespace Melsano.Signer.Api.FlowActions
                 RuleUsers = legacyRuleUsers;
             }
         }
-        public string OperatorEmail { get; set; }
     }
 
     public class SignRuleUserEditModel
