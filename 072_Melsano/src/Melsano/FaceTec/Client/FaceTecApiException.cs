@@ -5,8 +5,9 @@ namespace Melsano.FaceTec.Client;
 public class FaceTecApiException : Exception
 {
     /// <summary>
-    /// Internal constructors mean only this assembly raises it; callers just catch it.
+    /// Raised by this assembly and by exceptions derived from it (the site's FaceTec processing
+    /// error); callers just catch it.
     /// </summary>
-    internal FaceTecApiException(string message) : base(message) {}
-    internal FaceTecApiException(string message, Exception innerException) : base(message, innerException) {}
+    protected internal FaceTecApiException(string message) : base(message) {}
+    protected internal FaceTecApiException(string message, Exception innerException) : base(message, innerException) {}
 }
