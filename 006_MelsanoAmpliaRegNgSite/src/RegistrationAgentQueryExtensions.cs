@@ -22,4 +22,10 @@ public static class RegistrationAgentQueryExtensions
 
         return query;
     }
+
+    /// <summary>
+    /// Agents neither removed nor canceled (RegistrationAgent.IsActive as a query).
+    /// </summary>
+    public static IQueryable<RegistrationAgent> WhereIsActive(this IQueryable<RegistrationAgent> query)
+        => query.Where(r => r.Status != Melsano.AmpliaRegNg.Api.RegistrationAgentStatus.Removed && r.Status != Melsano.AmpliaRegNg.Api.RegistrationAgentStatus.Canceled);
 }

@@ -89,6 +89,17 @@ public static class Constants
 	/// <summary>
 	/// Keys of the state entries (name/value rows) the caches and jobs keep.
 	/// </summary>
+	/// <summary>
+	/// E-mail templates a subscription may replace with its own asset (the certificate renewal mails).
+	/// </summary>
+	public static class CustomizableEmailTemplates
+	{
+		public static readonly IReadOnlyCollection<string> Templates = new HashSet<string> {
+			"CertificateRenewalExpiredTemplate.html",
+			"CertificateRenewalNearExpirationTemplate.html",
+		};
+	}
+
 	public static class StateEntries
 	{
 		public const string AlertCacheUpdateDateUtcTicks = "AlertCacheUpdateDateUtcTicks";

@@ -13,7 +13,7 @@ public static class PaginatedSearchUtils
     /// Order query first, or pages can overlap.
     /// </summary>
     public static async Task<PaginatedSearchResponse<TModel>> GetAsync<TItem, TModel>(
-        IQueryable<TItem> query, PaginatedSearchParams searchParams,
+        this IQueryable<TItem> query, PaginatedSearchParams searchParams,
         Func<TItem, TModel> map)
     {
         var count = await query.CountAsync();

@@ -15,7 +15,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
     /// API client application. It belongs to at most one subscription. Its webhook settings are
     /// stored as JSON, and its webhook secret is kept only in protected form.
     /// </summary>
-    public class Application : Agent, IApplication<Subscription, SubscriptionAccess, EntityTypes, Roles, RootRoles>
+    public class Application : Agent, IApplication<Subscription, SubscriptionAccess, EntityTypes, Roles, RootRoles>, IEntity
     {
         static readonly JsonSerializerSettings JsonSerializerSettings = new JsonSerializerSettings
         {

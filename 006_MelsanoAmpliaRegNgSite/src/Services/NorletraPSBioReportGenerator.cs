@@ -161,6 +161,42 @@ namespace Melsano.AmpliaRegNg.Site.Services
             }
         }
 
+        private void addBiometricValidationSummary(Document doc, BrazilOrder brazilOrder, Api.NorletraPSBio.BiometricsData biometricsData)
+        {
+            var summaryTable = this.CreateAutoAlternatingTable(2, new float[] { 40f, 60f });
+
+            this.AddTableHeaders(summaryTable.GetTable(), "Campo", "Valor");
+
+            summaryTable
+                .AddDataRow("Protocolo", brazilOrder.Number)
+                .AddDataRow("Nome", brazilOrder.TypedHolder.Name)
+                .AddDataRow("CPF", Classes.Util.FormatCpf(brazilOrder.TypedHolder.Cpf))
+                .AddDataRow("Partes biométricas coletadas", (biometricsData?.BodyParts?.Count ?? 0).ToString());
+
+            if (!string.IsNullOrWhiteSpace(biometricsData?.IcaoJustification))
+            {
+                summaryTable.AddDataRow("Justificativa ICAO", biometricsData.IcaoJustification);
+            }
+
+            this.AddSection(doc, "Resumo da validação biométrica", summaryTable.GetTable());
+        }
+
+        private void addBiometricTransactionDetails(Document doc, string title, string? tcn, Api.NorletraPSBio.NorletraPSBioOperationTypes? operation, NorletraPSBioStatusModel? status)
+        {
+            var detailsTable = this.CreateAutoAlternatingTable(2, new float[] { 40f, 60f });
+
+            this.AddTableHeaders(detailsTable.GetTable(), "Campo", "Valor");
+
+            detailsTable
+                .AddDataRow("TCN", tcn)
+                .AddDataRow("Operação", operation?.ToString())
+                .AddDataRow("Situação local", status?.LocalStatus)
+                .AddDataRow("Situação PSBio", status?.PsbioStatus)
+                .AddDataRow("Fraude confirmada", status == null ? null : (status.ConfirmedFraud ? "Sim" : "Não"));
+
+            this.AddSection(doc, title, detailsTable.GetTable());
+        }
+
         private async Task addBiometricPhotoAsync(PdfCopy pdfCopy, Api.NorletraPSBio.BiometricsData biometricsData)
         {
             // BodyParts may be null, and only the first Face entry is used. With no face entry, or

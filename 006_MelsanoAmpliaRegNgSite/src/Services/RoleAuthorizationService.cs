@@ -305,6 +305,16 @@ namespace Melsano.AmpliaRegNg.Site.Services
         }
 
         /// <summary>
+        /// The permissions a subscription role grants on a subscription of the given type. The site's table of
+        /// subscription roles is not in this tree; until it is, a subscription role grants nothing (the stricter
+        /// answer), and only root roles and the explicit grants above give permissions.
+        /// </summary>
+        private List<Permissions> getPermissionsForRole(Roles role, SubscriptionTypes subscriptionType)
+        {
+            return [];
+        }
+
+        /// <summary>
         /// Fixed permission list for each root role. A role not handled here gets an empty list,
         /// and so no root permissions.
         /// </summary>

@@ -38,6 +38,8 @@ namespace Melsano.AmpliaRegNg.Api.CertificateTypes
 
         public bool NonExportableKey { get; set; }
 
+        public bool AllowOnlineIssuance { get; set; }
+
         public List<Guid> AllowedHolderTypes { get; set; }
 
         /// <summary>

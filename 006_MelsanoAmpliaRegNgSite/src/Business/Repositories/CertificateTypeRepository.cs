@@ -1,3 +1,5 @@
+using Melsano.AmpliaRegNg.Site.Classes;
+using Melsano.AmpliaRegNg.Api.CertificateTypes;
 using Melsano.Spa.Engine;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Microsoft.EntityFrameworkCore;
@@ -81,6 +83,26 @@ public class CertificateTypeRepository
     /// </summary>
     public async Task<CertificateType> SelectFullByIdRequiredAsync(Guid id)
          => await SelectFullByIdAsync(id) ?? throw new Exception($"Certificate type not found: {id}");
+
+    /// <summary>
+    /// Select by certification authority narrowed by the list's name part, key media, code and disabled state
+    /// (disabled types only when asked for).
+    /// </summary>
+    public Task<List<CertificateType>> SelectByCAIdAsync(Guid caId, CertificateTypeListParameters searchParams)
+    {
+        var q = getSimpleTypes()
+            .Where(t => t.CertificationAuthorityId == caId && t.IsDisabled == (searchParams.IsDisabled ?? false));
+        if (!string.IsNullOrEmpty(searchParams.Name))
+        {
+            var name = searchParams.Name.DbNormalize();
+            q = q.Where(t => t.NormalizedName.Contains(name));
+        }
+        if (searchParams.KeyMediaType.HasValue)
+            q = q.Where(t => t.KeyMediaType == searchParams.KeyMediaType.Value);
+        if (!string.IsNullOrEmpty(searchParams.Code))
+            q = q.Where(t => t.Code == searchParams.Code);
+        return q.OrderBy(t => t.NormalizedName).ToListAsync();
+    }
 
     /// <summary>
     /// Select by certification authority, with simple certificate types (no relations loaded).

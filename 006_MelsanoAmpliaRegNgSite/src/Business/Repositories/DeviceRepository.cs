@@ -29,6 +29,28 @@ public partial class DeviceRepository
     }
 
     /// <summary>
+    /// The devices of the search's certification authority, narrowed by registration authority, service place,
+    /// alias part and status when given.
+    /// </summary>
+    private IQueryable<Device> queryWithParams(DeviceSearchParams searchParams)
+    {
+        var query = dbContext.Devices
+            .Where(d => d.RegistrationAuthority.CertificationAuthorityId == searchParams.CertificationAuthorityId);
+        if (searchParams.RegistrationAuthorityId.HasValue)
+            query = query.Where(d => d.RegistrationAuthorityId == searchParams.RegistrationAuthorityId.Value);
+        if (searchParams.ServicePlaceId.HasValue)
+            query = query.Where(d => d.ServicePlaceId == searchParams.ServicePlaceId.Value);
+        if (!string.IsNullOrEmpty(searchParams.Alias))
+        {
+            var alias = searchParams.Alias.DbNormalize();
+            query = query.Where(d => d.NormalizedAlias.Contains(alias));
+        }
+        if (searchParams.Status.HasValue)
+            query = query.Where(d => d.Status == searchParams.Status.Value);
+        return query;
+    }
+
+    /// <summary>
     /// Ordering by CreationDateUtc happens before counting and paging. The count is the total
     /// number of matches, not the page size.
     /// </summary>

@@ -130,6 +130,12 @@ public partial class RegistrationAgentRepository
         return list;
     }
 
+    private IQueryable<RegistrationAgent> queryByUserAndSubscription(Guid userId, Guid registrationAuthorityId)
+        => dbContext.RegistrationAgents
+            .Include(rau => rau.User)
+            .Include(rau => rau.RegistrationAuthority)
+            .Where(rau => rau.UserId == userId && rau.RegistrationAuthorityId == registrationAuthorityId);
+
     public async Task<RegistrationAgent?> SelectByUserAndSubscriptionAsync(Guid userId, Guid registrationAuthorityId)
     {
         var agent = await queryByUserAndSubscription(userId, registrationAuthorityId).FirstOrDefaultAsync();

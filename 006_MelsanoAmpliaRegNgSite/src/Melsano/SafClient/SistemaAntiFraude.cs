@@ -233,6 +233,7 @@ namespace Melsano.SafClient
         /// <summary>Code of the TTipoDeDocumento.</summary>
         public int tipo { get; set; }
         public string nome { get; set; }
+        public string descricao { get; set; }
         public byte[] conteudo { get; set; }
     }
 

@@ -31,7 +31,7 @@ public class AdssService(RasClientService rasClientService, ILogger<AdssService>
     {
 		try
 		{
-			_ = await this.rasClientService.RegisterUserAsync(userId, password, email, phoneNumber);
+			await this.rasClientService.RegisterUserAsync(userId, password, email, phoneNumber);
 			// If not error, then the user was just registered and we would have thrown an exception by now, so no authentication failures
 			return null;
 		}
@@ -130,7 +130,7 @@ public class AdssService(RasClientService rasClientService, ILogger<AdssService>
             // Generate Key Pair
             try
             {
-                var response = await this.rasClientService.GenerateKeyPairAsync(userId, keyId, password);
+                await this.rasClientService.GenerateKeyPairAsync(userId, keyId, password);
 
                 return keyId;
             }

@@ -90,7 +90,7 @@ public class DocumentValidationService
 			return;
 		}
 
-		var validations = await validationRepository.ListByOrderAsync(order, includeDocuments: false, includeDocumentData: false);
+		var validations = await validationRepository.ListByOrderAsync(order, detached: false);
 
 		// Only Pending checks without manual approval are queued. If none qualify, nothing is
 		// recorded or saved.

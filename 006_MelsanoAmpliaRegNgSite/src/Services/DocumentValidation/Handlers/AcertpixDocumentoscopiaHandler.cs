@@ -1,3 +1,6 @@
+using Melsano.Spa.Engine.Configuration;
+using Melsano.Spa.Engine.Services;
+using Melsano.AmpliaRegNg.Site.Services;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -26,6 +29,31 @@ public class AcertpixDocumentoscopiaHandler : AcertpixDocumentoscopiaBaseHandler
     private readonly EntitiesRepository _entitiesRepository;
     private readonly RequestContext _requestContext;
     private readonly OrderTransactionService _orderTransactionService;
+
+    public AcertpixDocumentoscopiaHandler(
+        BlobStorage blobStorage,
+        ILogger<AcertpixDocumentoscopiaBaseHandler> baseLogger,
+        FileNamesProvider fileNames,
+        IStringLocalizer<ModelConverter> localizer,
+        IOptions<AcertpixConfig> acertpixConfig,
+        ITimeProvider timeProvider,
+        DocumentoscopiaScoreService documentoscopiaScoreService,
+        AcertpixAnalysisProcessor analysisProcessor,
+        AcertpixReportGenerator reportGenerator,
+        ILogger<AcertpixDocumentoscopiaHandler> logger,
+        EntitiesRepository entitiesRepository,
+        RequestContext requestContext,
+        OrderTransactionService orderTransactionService)
+        : base(blobStorage, baseLogger, fileNames, localizer, acertpixConfig, timeProvider)
+    {
+        _documentoscopiaScoreService = documentoscopiaScoreService;
+        _analysisProcessor = analysisProcessor;
+        _reportGenerator = reportGenerator;
+        _logger = logger;
+        _entitiesRepository = entitiesRepository;
+        _requestContext = requestContext;
+        _orderTransactionService = orderTransactionService;
+    }
 
     /// <summary>
     /// Sends score analyses to Acertpix, and later polls their status and builds their reports.

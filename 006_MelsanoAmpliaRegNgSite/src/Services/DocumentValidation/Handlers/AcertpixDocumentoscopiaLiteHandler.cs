@@ -1,3 +1,10 @@
+using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.Options;
+using Melsano.Abstractions;
+using Melsano.AmpliaRegNg.Site.Configuration;
+using Melsano.Spa.Engine.Configuration;
+using Melsano.Spa.Engine.Services;
+using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;
@@ -26,6 +33,31 @@ public class AcertpixDocumentoscopiaLiteHandler : AcertpixDocumentoscopiaBaseHan
     private readonly EntitiesRepository _entitiesRepository;
     private readonly RequestContext _requestContext;
     private readonly OrderTransactionService _orderTransactionService;
+
+    public AcertpixDocumentoscopiaLiteHandler(
+        BlobStorage blobStorage,
+        ILogger<AcertpixDocumentoscopiaBaseHandler> baseLogger,
+        FileNamesProvider fileNames,
+        IStringLocalizer<ModelConverter> localizer,
+        IOptions<AcertpixConfig> acertpixConfig,
+        ITimeProvider timeProvider,
+        DocumentoscopiaLiteService documentoscopiaLiteService,
+        AcertpixAnalysisProcessor analysisProcessor,
+        AcertpixReportGenerator reportGenerator,
+        ILogger<AcertpixDocumentoscopiaLiteHandler> logger,
+        EntitiesRepository entitiesRepository,
+        RequestContext requestContext,
+        OrderTransactionService orderTransactionService)
+        : base(blobStorage, baseLogger, fileNames, localizer, acertpixConfig, timeProvider)
+    {
+        _documentoscopiaLiteService = documentoscopiaLiteService;
+        _analysisProcessor = analysisProcessor;
+        _reportGenerator = reportGenerator;
+        _logger = logger;
+        _entitiesRepository = entitiesRepository;
+        _requestContext = requestContext;
+        _orderTransactionService = orderTransactionService;
+    }
 
     /// <inheritdoc/>
     public override DocumentValidationTypes Type => DocumentValidationTypes.AcertpixDocumentoscopiaLite;

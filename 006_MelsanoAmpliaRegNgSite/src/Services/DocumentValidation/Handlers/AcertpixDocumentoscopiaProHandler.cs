@@ -1,3 +1,10 @@
+using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.Options;
+using Melsano.Abstractions;
+using Melsano.AmpliaRegNg.Site.Configuration;
+using Melsano.Spa.Engine.Configuration;
+using Melsano.Spa.Engine.Services;
+using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;
@@ -26,6 +33,31 @@ public class AcertpixDocumentoscopiaProHandler : AcertpixDocumentoscopiaBaseHand
     private readonly EntitiesRepository _entitiesRepository;
     private readonly RequestContext _requestContext;
     private readonly OrderTransactionService _orderTransactionService;
+
+    public AcertpixDocumentoscopiaProHandler(
+        BlobStorage blobStorage,
+        ILogger<AcertpixDocumentoscopiaBaseHandler> baseLogger,
+        FileNamesProvider fileNames,
+        IStringLocalizer<ModelConverter> localizer,
+        IOptions<AcertpixConfig> acertpixConfig,
+        ITimeProvider timeProvider,
+        ILogger<AcertpixDocumentoscopiaProHandler> logger,
+        DocumentoscopiaProService documentoscopiaProService,
+        AcertpixAnalysisProcessor analysisProcessor,
+        AcertpixReportGenerator reportGenerator,
+        EntitiesRepository entitiesRepository,
+        RequestContext requestContext,
+        OrderTransactionService orderTransactionService)
+        : base(blobStorage, baseLogger, fileNames, localizer, acertpixConfig, timeProvider)
+    {
+        _logger = logger;
+        _documentoscopiaProService = documentoscopiaProService;
+        _analysisProcessor = analysisProcessor;
+        _reportGenerator = reportGenerator;
+        _entitiesRepository = entitiesRepository;
+        _requestContext = requestContext;
+        _orderTransactionService = orderTransactionService;
+    }
 
     /// <inheritdoc/>
     public override DocumentValidationTypes Type => DocumentValidationTypes.AcertpixDocumentoscopiaPro;

@@ -1,3 +1,10 @@
+using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.Options;
+using Melsano.Abstractions;
+using Melsano.AmpliaRegNg.Site.Configuration;
+using Melsano.Spa.Engine.Configuration;
+using Melsano.Spa.Engine.Services;
+using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
 using Melsano.AmpliaRegNg.Site.Classes;
@@ -30,6 +37,32 @@ public class AcertpixFacematchHandler : BaseDocumentValidationHandler
 
     // Similarity threshold for facial matching (percentage)
     private readonly int minSimilarityThreshold;
+
+    public AcertpixFacematchHandler(
+        BlobStorage blobStorage,
+        FileNamesProvider fileNames,
+        IStringLocalizer<ModelConverter> localizer,
+        IOptions<AcertpixConfig> acertpixConfig,
+        FacematchService facematchService,
+        AcertpixFacematchReportGenerator reportGenerator,
+        ILogger<AcertpixFacematchHandler> logger,
+        EntitiesRepository entitiesRepository,
+        RequestContext requestContext,
+        IPdfServiceClient pdfServiceClient,
+        Melsano.Abstractions.ITimeProvider timeProvider,
+        OrderTransactionService orderTransactionService)
+        : base(blobStorage, logger, fileNames, localizer)
+    {
+        _facematchService = facematchService;
+        _reportGenerator = reportGenerator;
+        _logger = logger;
+        _entitiesRepository = entitiesRepository;
+        _requestContext = requestContext;
+        _pdfServiceClient = pdfServiceClient;
+        _timeProvider = timeProvider;
+        _orderTransactionService = orderTransactionService;
+        minSimilarityThreshold = acertpixConfig.Value.Facematch.MinSimilarityThreshold;
+    }
 
     /// <inheritdoc/>
     public override DocumentValidationTypes Type => DocumentValidationTypes.AcertpixFacematch;

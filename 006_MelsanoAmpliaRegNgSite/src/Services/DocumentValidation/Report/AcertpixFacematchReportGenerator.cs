@@ -1,3 +1,10 @@
+using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.Options;
+using Melsano.Abstractions;
+using Melsano.AmpliaRegNg.Site.Configuration;
+using Melsano.Spa.Engine.Configuration;
+using Melsano.Spa.Engine.Services;
+using Melsano.AmpliaRegNg.Site.Services;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Melsano.AmpliaRegNg.Api;
@@ -10,6 +17,13 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentValidation.Report;
 public class AcertpixFacematchReportGenerator : DocumentValidationReportGenerator
 {
 	private ILogger<AcertpixReportGenerator> Logger { get; }
+
+	public AcertpixFacematchReportGenerator(ICustomizableAssetLoader customizableAssetLoader, IOptions<GeneralConfig> generalConfig, IStringLocalizer<ModelConverter> localizer,
+		ILogger<AcertpixReportGenerator> logger, BlobStorage blobStorage, AppDbContext dbContext)
+		: base(customizableAssetLoader, generalConfig, localizer, logger, blobStorage, dbContext)
+	{
+		Logger = logger;
+	}
 
 	protected override string ReportLogoName => "acertpix-logo.png";
 

@@ -1,3 +1,10 @@
+using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.Options;
+using Melsano.Abstractions;
+using Melsano.AmpliaRegNg.Site.Configuration;
+using Melsano.Spa.Engine.Configuration;
+using Melsano.Spa.Engine.Services;
+using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services.Acertpix.Models;
@@ -19,6 +26,18 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentValidation.Report
         protected override string ReportLogoName => "acertpix-logo.png";
         protected override string ReportTitle => "Relatório de Validação - Acertpix";
         private readonly ILogger<AcertpixReportGenerator> _logger;
+
+        public AcertpixReportGenerator(
+            ICustomizableAssetLoader customizableAssetLoader,
+            IOptions<GeneralConfig> generalConfig,
+            IStringLocalizer<ModelConverter> localizer,
+            ILogger<AcertpixReportGenerator> logger,
+            BlobStorage blobStorage,
+            AppDbContext dbContext)
+            : base(customizableAssetLoader, generalConfig, localizer, logger, blobStorage, dbContext)
+        {
+            _logger = logger;
+        }
 
         public async Task GenerateReportAsync(
             Stream outStream,

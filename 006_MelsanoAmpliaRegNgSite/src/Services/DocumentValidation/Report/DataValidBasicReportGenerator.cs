@@ -1,3 +1,10 @@
+using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.Options;
+using Melsano.Abstractions;
+using Melsano.AmpliaRegNg.Site.Configuration;
+using Melsano.Spa.Engine.Configuration;
+using Melsano.Spa.Engine.Services;
+using Melsano.AmpliaRegNg.Site.Services;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
 using Melsano.AmpliaRegNg.Api;
@@ -15,6 +22,18 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentValidation.Report
         protected override string ReportLogoName => "datavalid-logo.png";
         protected override string ReportTitle => "Relatório de Validação - Datavalid";
         private readonly ILogger<DataValidBasicReportGenerator> _logger;
+
+        public DataValidBasicReportGenerator(
+            ICustomizableAssetLoader customizableAssetLoader,
+            IOptions<GeneralConfig> generalConfig,
+            IStringLocalizer<ModelConverter> localizer,
+            ILogger<DataValidBasicReportGenerator> logger,
+            BlobStorage blobStorage,
+            AppDbContext dbContext)
+            : base(customizableAssetLoader, generalConfig, localizer, logger, blobStorage, dbContext)
+        {
+            _logger = logger;
+        }
 
         public async Task GenerateReportAsync(
             Stream outStream,

@@ -1,3 +1,6 @@
+using Microsoft.Extensions.Localization;
+using Melsano.Abstractions;
+using Melsano.AmpliaRegNg.Site.Services;
 using System.Text.Json;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Configuration;
@@ -22,6 +25,20 @@ using DocumentValidation = Melsano.AmpliaRegNg.Site.Entities.DocumentValidation;
 public class DataValidReportGenerator : DocumentValidationReportGenerator
 {
     private readonly ILogger<DataValidReportGenerator> _logger;
+
+    public DataValidReportGenerator(
+        ICustomizableAssetLoader customizableAssetLoader,
+        IOptions<GeneralConfig> generalConfig,
+        IStringLocalizer<ModelConverter> localizer,
+        ILogger<DataValidReportGenerator> logger,
+        BlobStorage blobStorage,
+        AppDbContext dbContext,
+        IOptions<SerproConfig> serproConfig)
+        : base(customizableAssetLoader, generalConfig, localizer, logger, blobStorage, dbContext)
+    {
+        _logger = logger;
+        _serproConfig = serproConfig;
+    }
     private readonly IOptions<SerproConfig> _serproConfig;
 
     protected override string ReportLogoName => "datavalid-logo.png";

@@ -1,3 +1,7 @@
+using Microsoft.Extensions.Localization;
+using Melsano.Abstractions;
+using Melsano.AmpliaRegNg.Site.Configuration;
+using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.NorletraPSBio;
 using Melsano.AmpliaRegNg.Site.Entities;
@@ -20,8 +24,9 @@ using DocumentValidation = Melsano.AmpliaRegNg.Site.Entities.DocumentValidation;
 /// </summary>
 public abstract class DocumentValidationReportGenerator : BaseReportGenerator
 {
-    protected DocumentValidationReportGenerator(ICustomizableAssetLoader customizableAssetLoader, IOptions<GeneralConfig> generalConfig, Microsoft.Extensions.Logging.ILogger logger, BlobStorage blobStorage)
-        : base(customizableAssetLoader, generalConfig, logger, blobStorage) { }
+    protected DocumentValidationReportGenerator(ICustomizableAssetLoader customizableAssetLoader, IOptions<GeneralConfig> generalConfig, IStringLocalizer localizer,
+        Microsoft.Extensions.Logging.ILogger logger, BlobStorage blobStorage, AppDbContext dbContext)
+        : base(customizableAssetLoader, generalConfig, localizer, logger, blobStorage, dbContext) { }
 
     /// <summary>
     /// Adds document images to the PDF copy. Adds front, back, QR code, and biometric images if available.
