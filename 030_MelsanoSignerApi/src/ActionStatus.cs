@@ -28,6 +28,8 @@ namespace Melsano.Signer.Api
 		APPROVED = Approved,
 		CREATED = Created,
 		PENDING = Pending,
-		REFUSED = Refused
+		REFUSED = Refused,
+		// Members the site uses that this version lacked (appended).
+		NotSeen
 	}
 }

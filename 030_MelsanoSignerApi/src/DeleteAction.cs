@@ -16,6 +16,9 @@ namespace Melsano.Signer.Api
 		DeleteContent = 1,
 		// Members the site uses that this version lacked (appended).
 		Cascade,
-		MoveToAnotherOrganization
+		MoveToAnotherOrganization,
+		// Members the site uses that this version lacked (appended).
+		MoveDocuments,
+		NoAction
 	}
 }

@@ -1,3 +1,4 @@
+using System;
 using Melsano.Spa.Api.Authorization;
 
 namespace Melsano.Signer.Api.Authorization
@@ -7,5 +8,6 @@ namespace Melsano.Signer.Api.Authorization
     /// </summary>
     public class SubscriptionAccessModel : EngineSubscriptionAccessModel<Roles>
     {
+        public Guid AgentId { get; set; }
     }
 }

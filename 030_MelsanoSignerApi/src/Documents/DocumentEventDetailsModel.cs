@@ -7,5 +7,6 @@ namespace Melsano.Signer.Api.Documents
     public class DocumentEventDetailsModel : DocumentEventModel
     {
         public object Details { get; set; }
+        public string UserAgent { get; set; }
     }
 }

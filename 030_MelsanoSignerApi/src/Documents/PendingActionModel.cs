@@ -14,5 +14,7 @@ namespace Melsano.Signer.Api.Documents
         public FlowActionType? Type { get; set; }
         public Guid? SignerId { get; set; }
         public Guid? SignRuleId { get; set; }
+        public Guid? ApproverId { get; set; }
+        public Guid? ApproverRuleId { get; set; }
     }
 }

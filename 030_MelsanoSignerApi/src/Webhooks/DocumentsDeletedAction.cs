@@ -16,6 +16,8 @@ namespace Melsano.Signer.Api.Webhooks
         // Members the site uses that this version lacked (appended).
         ConcludedAndSigned,
         Delete,
-        MarkedAsDeleted
+        MarkedAsDeleted,
+        // Members the site uses that this version lacked (appended).
+        MoveDocuments
     }
 }
