@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
+using Melsano.Pki;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Site.Configuration;
 using Melsano.TelreTo.Site.Entities;
@@ -54,44 +53,27 @@ public class GuidDocumentKeyGenerator : IDocumentKeyGenerator
 }
 
 /// <summary>
-/// A random code of letters and digits (none that read alike: 0/O, 1/I) whose last character is
-/// a checksum of the others, shown in equal groups joined by dashes. It does not tell the
-/// document id.
+/// A random code over the 32-symbol alphabet of Melsano.Pki.AlphaCode (A-Z and 2-7), shown in
+/// equal groups joined by dashes. It does not tell the document id.
 /// </summary>
 public class AlphaCodeDocumentKeyGenerator(int length, int groups) : IDocumentKeyGenerator
 {
-	private const string Alphabet = "23456789ABCDEFGHJKLMNPQRSTUVWXYZ";
-
 	public int Length => length;
 
 	public string? Mask => groups > 1
 		? string.Join("-", Enumerable.Repeat(new string('A', length / groups), groups))
 		: null;
 
-	public string Generate(Guid? documentId = default)
-	{
-		var sb = new StringBuilder(length);
-		for (int i = 0; i < length - 1; i++)
-		{
-			sb.Append(Alphabet[RandomNumberGenerator.GetInt32(Alphabet.Length)]);
-		}
-		sb.Append(checksum(sb.ToString()));
-		return sb.ToString();
-	}
+	public string Generate(Guid? documentId = default) => AlphaCode.Generate(length);
 
 	public Guid? GetDocumentId(string key) => null;
 
-	public string Format(string key)
-	{
-		var value = TryParse(key, out var k) ? k : key;
-		if (groups <= 1 || value.Length != length)
-		{
-			return value;
-		}
-		var size = length / groups;
-		return string.Join("-", Enumerable.Range(0, groups).Select(g => value.Substring(g * size, g == groups - 1 ? length - g * size : size)));
-	}
+	public string Format(string key) => AlphaCode.Format(TryParse(key, out var k) ? k : key, groups);
 
+	/// <summary>
+	/// Dashes, spaces, plus signs and underscores are dropped and letters taken in upper case; the
+	/// rest must be a code of the type's length over the alphabet.
+	/// </summary>
 	public bool TryParse(string s, out string key)
 	{
 		key = null;
@@ -99,22 +81,12 @@ public class AlphaCodeDocumentKeyGenerator(int length, int groups) : IDocumentKe
 		{
 			return false;
 		}
-		var value = new string(s.Where(char.IsLetterOrDigit).Select(char.ToUpperInvariant).ToArray());
-		if (value.Length != length || value.Any(c => Alphabet.IndexOf(c) < 0) || checksum(value[..^1]) != value[^1])
+		var value = AlphaCode.Parse(s).ToUpperInvariant();
+		if (value.Length != length || value.Any(c => !(c is >= 'A' and <= 'Z' or >= '2' and <= '7')))
 		{
 			return false;
 		}
 		key = value;
 		return true;
-	}
-
-	private static char checksum(string value)
-	{
-		int sum = 0;
-		for (int i = 0; i < value.Length; i++)
-		{
-			sum += (i + 1) * Alphabet.IndexOf(value[i]);
-		}
-		return Alphabet[sum % Alphabet.Length];
 	}
 }

@@ -16,6 +16,7 @@ using Melsano.Spa.Engine.Classes;
 using Melsano.Spa.Engine.Services;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Options;
+using FaceTecOptions = Melsano.FaceTec.Client.FaceTecOptions;
 
 namespace Melsano.TelreTo.Site.Services;
 
