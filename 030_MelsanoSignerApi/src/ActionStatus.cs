@@ -25,10 +25,6 @@ namespace Melsano.Signer.Api
 		NotReleased,
 		Running,
 		SIGNED_COMPLETED,
-		APPROVED = Approved,
-		CREATED = Created,
-		PENDING = Pending,
-		REFUSED = Refused,
 		// Members the site uses that this version lacked (appended).
 		NotSeen
 	}

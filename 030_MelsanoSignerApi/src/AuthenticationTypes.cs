@@ -42,7 +42,6 @@ namespace Melsano.Signer.Api
         Liveness3D,
         // Members the site uses that this version lacked (appended).
         AccountVerification,
-        Application,
-        Sms = SMS
+        Application
     }
 }

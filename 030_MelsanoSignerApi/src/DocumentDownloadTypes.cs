@@ -45,17 +45,17 @@ namespace Melsano.Signer.Api
         /// </summary>
         None,
 
-        // Names the site's newer code uses for the same downloads.
-        PrinterFriendly = PrinterFriendlyVersion,
-        Signed = Signatures,
-        Cms = Signatures,
-        RubricSigningTags = SigningTags,
         // Members the site uses that this version lacked (appended).
         MarksInDocument,
         OriginalWithSignatureMarks,
         Print,
         Printable,
         SignaturesAppended,
-        WithSignatures
+        WithSignatures,
+        // Names the site's newer code uses for the same downloads.
+        PrinterFriendly = PrinterFriendlyVersion,
+        Signed = Signatures,
+        Cms = Signatures,
+        RubricSigningTags = SigningTags
     }
 }

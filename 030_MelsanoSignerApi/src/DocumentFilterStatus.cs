@@ -41,8 +41,7 @@ namespace Melsano.Signer.Api
 		/// Only documents waiting for signature or approval, that are not paused.
         /// </summary>
         PendingExcludingPaused,
-		Attention,
+		Attention
 		// Members the site uses that this version lacked (appended).
-		PENDING = Pending
 	}
 }

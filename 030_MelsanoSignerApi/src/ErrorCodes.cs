@@ -509,7 +509,6 @@ namespace Melsano.Signer.Api
         WebhookInvalidCompanyId,
         WebhookInvalidNFEioConfig,
         WrongSigningCertificateDiffersFromPreviousSignaturesCertificate,
-        InvalidPDF = InvalidPdf,
         // Members the site uses that this version lacked (appended).
         BatchSignatureInvalidPhoneNumber,
         CertificateIsNotHsmCertificate,

@@ -37,6 +37,5 @@ public enum FlowActionType {
     SignerRule,
     SignersGroup,
     UserSignature,
-    VisualRepresentationAction,
-    SIGN_RULE = SignRule
+    VisualRepresentationAction
 }

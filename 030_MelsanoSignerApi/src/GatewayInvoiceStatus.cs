@@ -62,7 +62,5 @@ public enum GatewayInvoiceStatus
     PendingRefund,
     Received,
     RefundRequested,
-    Waiting,
-    AUTHORIZED = Authorized,
-    CANCELED = Canceled
+    Waiting
 }

@@ -33,16 +33,16 @@ public enum NotificationStatus
 	/// </summary>
 	[Code("FAI")]
 	Failed,
-	/// <summary>
-	/// Not sent yet (the name the site's entity uses for Pending).
-	/// </summary>
-	[Code("PND")]
-	PlannedToSend = Pending,
 	// Members the site uses that this version lacked (appended).
 	ErrorTryingToSend,
 	NotSent_Blocked,
 	NotSent_NotificationsDisabled,
 	SendError,
 	SentToProvider,
-	Waiting
+	Waiting,
+	/// <summary>
+	/// Not sent yet (the name the site's entity uses for Pending).
+	/// </summary>
+	[Code("PND")]
+	PlannedToSend = Pending
 }

@@ -25,8 +25,5 @@ public enum ParticipantQueryTypes
     /// </summary>
     Phone,
     // Members the site uses that this version lacked (appended).
-    IDENTIFIERS,
-    EMAIL = Email,
-    NAME = Name,
-    PHONE = Phone
+    IDENTIFIERS
 }

@@ -20,6 +20,5 @@ public enum ParticipantRecipientType {
     /// </summary>
     Whatsapp,
     // Members the site uses that this version lacked (appended).
-    None,
-    WhatsApp = Whatsapp
+    None
 }

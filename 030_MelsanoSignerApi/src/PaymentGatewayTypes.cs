@@ -12,7 +12,6 @@ public enum PaymentGatewayTypes
 	/// https://dev.iugu.com/
 	/// </summary>
 	[Code("IUGU")]
-	Iugu = 0,
+	Iugu = 0
 	// Members the site uses that this version lacked (appended).
-	IUGU = Iugu
 }

@@ -22,9 +22,6 @@ public enum PaymentMethodTypes {
     /// Payment method that allows payment by pix. This payment method is available for signers and approver-only participants from companies.
     /// </summary>
     [Code("PIX")]
-    Pix,
+    Pix
     // Members the site uses that this version lacked (appended).
-    Bankslip = BankSlip,
-    CreditCard = Creditcard,
-    PIX = Pix
 }

@@ -16,8 +16,6 @@ public enum ReceiptMimeTypes {
     /// XML
     /// </summary>
     [Code("XML")]
-    Xml = 1,
+    Xml = 1
     // Members the site uses that this version lacked (appended).
-    PDF = Pdf,
-    XML = Xml
 }

@@ -17,7 +17,6 @@ namespace Melsano.Signer.Api
         Pdf,
         // Members the site uses that this version lacked (appended).
         Form,
-        TEMPLATE_FILE_PDF,
-        PDF = Pdf
+        TEMPLATE_FILE_PDF
     }
 }
