@@ -298,3 +298,7 @@ public class ElectronicSignatureBatchModel : DocumentBatchModel
     public bool RequireLiveness { get; set; }
     public bool RequireIdScan { get; set; }
 }
+
+public class BatchDocumentList
+{
+}
