@@ -3,16 +3,17 @@ using System;
 namespace Melsano.TelreTo.Api.Bio.Sessions {
 
 	// One model per session type (BioSessionModel.SessionType tells which), as the site's
-	// dashboard gives them and the client's BioSessionModelConverter reads them.
+	// dashboard gives them and the client's BioSessionModelConverter reads them. The site fills the
+	// liveness and document-capture parts through their interfaces.
 
-	public class BioLivenessSessionModel : BioSessionModel {
+	public class BioLivenessSessionModel : BioSessionModel, IFaceLivenessSessionModel, IBioIdentificationDocumentCaptureSessionModel {
 		public FaceLivenessProviders? FaceLivenessProvider { get; set; }
 		public bool? MatchFaceToDocument { get; set; }
 		public IdentificationDocumentProviders? IdentificationDocumentProvider { get; set; }
 		public BioLivenessFailures? Failure { get; set; }
 	}
 
-	public class BioEnrollmentSessionModel : BioSessionModel {
+	public class BioEnrollmentSessionModel : BioSessionModel, IFaceLivenessSessionModel, IBioIdentificationDocumentCaptureSessionModel {
 		public FaceLivenessProviders? FaceLivenessProvider { get; set; }
 		public IdentificationDocumentProviders? IdentificationDocumentProvider { get; set; }
 		public BioEnrollmentFailures? Failure { get; set; }
@@ -25,7 +26,7 @@ namespace Melsano.TelreTo.Api.Bio.Sessions {
 		public FaceIdentityVerificationResults? FaceIdentityVerificationResult { get; set; }
 	}
 
-	public class BioAuthenticationSessionModel : BioSessionModel {
+	public class BioAuthenticationSessionModel : BioSessionModel, IFaceLivenessSessionModel {
 		public FaceLivenessProviders? FaceLivenessProvider { get; set; }
 		public FaceAuthenticationProviders? FaceAuthenticationProvider { get; set; }
 		public BioAuthenticationFailures? Failure { get; set; }
@@ -35,13 +36,13 @@ namespace Melsano.TelreTo.Api.Bio.Sessions {
 		public bool VerifyFaceIdentityExternallyOnNoMatch { get; set; }
 	}
 
-	public class BioIdentificationSessionModel : BioSessionModel {
+	public class BioIdentificationSessionModel : BioSessionModel, IFaceLivenessSessionModel {
 		public FaceLivenessProviders? FaceLivenessProvider { get; set; }
 		public BioIdentificationFailures? Failure { get; set; }
 		public Guid? IdentifiedSubjectId { get; set; }
 	}
 
-	public class BioIdentificationDocumentCaptureSessionModel : BioSessionModel {
+	public class BioIdentificationDocumentCaptureSessionModel : BioSessionModel, IBioIdentificationDocumentCaptureSessionModel {
 		public bool? MatchFaceToDocument { get; set; }
 		public IdentificationDocumentProviders? IdentificationDocumentProvider { get; set; }
 	}
@@ -56,7 +57,7 @@ namespace Melsano.TelreTo.Api.Bio.Sessions {
 		public DocumentFaceMatchingFailures? Failure { get; set; }
 	}
 
-	public class BioVideoIdentificationSessionModel : BioSessionModel {
+	public class BioVideoIdentificationSessionModel : BioSessionModel, IFaceLivenessSessionModel, IBioIdentificationDocumentCaptureSessionModel {
 		public FaceLivenessProviders? FaceLivenessProvider { get; set; }
 		public bool? MatchFaceToDocument { get; set; }
 		public IdentificationDocumentProviders? IdentificationDocumentProvider { get; set; }
