@@ -9,6 +9,10 @@ namespace Melsano.TelreTo.Api.Bio.IdentificationDocuments
     {
         public string DocumentCountry { get; set; }
         public string DocumentType { get; set; }
+        /// <summary>
+        /// The kind of document, as the site reads it from DocumentType; null when not known.
+        /// </summary>
+        public IdentificationDocumentTypes? Type { get; set; }
         public string FullName { get; set; }
         public string FirstName { get; set; }
         public string LastName { get; set; }
