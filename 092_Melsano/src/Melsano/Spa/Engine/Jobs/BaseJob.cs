@@ -20,24 +20,41 @@ public abstract class BaseJob
     }
 
     /// <summary>
-    /// Runs the work. A failure is logged; it is rethrown (so Hangfire retries the job) only when throwOnError is set.
-    /// A long-running job (one that waits on an outside endpoint) runs and logs the same way.
+    /// How long a run with useLock waits for a run of the same job and scope to end before it fails.
     /// </summary>
-    protected async Task RunAsync(string? args, IJobCancellationToken? jobCancellationToken, Func<CancellationToken, Task> work, bool throwOnError = true, bool longRunning = false)
+    protected static readonly TimeSpan LockTimeout = TimeSpan.FromMinutes(1);
+
+    /// <summary>
+    /// Runs the work. A failure is logged; it is rethrown (so Hangfire retries the job) only when throwOnError is set
+    /// and unhandledExceptionSwallowed is not. A long-running job (one that waits on an outside endpoint) runs and logs
+    /// the same way. With useLock the work runs under Hangfire's distributed lock on the job type and loggingScopeId,
+    /// so two runs of the same job for the same scope do not overlap.
+    /// </summary>
+    protected async Task RunAsync(string? loggingScopeId, IJobCancellationToken? jobCancellationToken, Func<CancellationToken, Task> work,
+        bool throwOnError = true, bool longRunning = false, bool useLock = false, bool unhandledExceptionSwallowed = false)
     {
         var jobName = GetType().Name;
         var location = ExecutionLocator.GetCurrentLocation();
         var ct = jobCancellationToken?.ShutdownToken ?? CancellationToken.None;
-        Logger.LogInformation(EventIds.JobStarted, null, "Job {JobName} started ({JobArgs}) on {Location}", jobName, args, location);
+        Logger.LogInformation(EventIds.JobStarted, null, "Job {JobName} started ({JobArgs}) on {Location}", jobName, loggingScopeId, location);
         try
         {
-            await work(ct);
-            Logger.LogInformation(EventIds.JobCompleted, null, "Job {JobName} completed ({JobArgs})", jobName, args);
+            if (useLock)
+            {
+                using var connection = JobStorage.Current.GetConnection();
+                using var distributedLock = connection.AcquireDistributedLock($"{GetType().FullName}:{loggingScopeId}", LockTimeout);
+                await work(ct);
+            }
+            else
+            {
+                await work(ct);
+            }
+            Logger.LogInformation(EventIds.JobCompleted, null, "Job {JobName} completed ({JobArgs})", jobName, loggingScopeId);
         }
         catch (Exception ex)
         {
-            Logger.LogError(EventIds.JobError, ex, "Job {JobName} failed ({JobArgs}) on {Location}", jobName, args, location);
-            if (throwOnError)
+            Logger.LogError(EventIds.JobError, ex, "Job {JobName} failed ({JobArgs}) on {Location}", jobName, loggingScopeId, location);
+            if (throwOnError && !unhandledExceptionSwallowed)
             {
                 throw;
             }
