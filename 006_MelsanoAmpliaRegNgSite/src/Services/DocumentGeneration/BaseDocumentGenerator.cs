@@ -1,4 +1,11 @@
 extern alias iTextSharpLGPLv2Core;
+using static iTextSharp.text.pdf.DocumentExtensions;
+using static iTextSharp.text.pdf.ListItemExtensions;
+using static iTextSharp.text.pdf.MultiColumnTextExtensions;
+using static iTextSharp.text.pdf.ParagraphExtensions;
+using static iTextSharp.text.pdf.PdfCopyExtensions;
+using static iTextSharp.text.pdf.PdfPCellExtensions;
+using static iTextSharp.text.pdf.PdfPTableExtensions;
 using iTextSharpLGPLv2Core::iTextSharp.text;
 using iTextSharpLGPLv2Core::iTextSharp.text.pdf;
 using iTextSharpLGPLv2Core::iTextSharp.text.pdf.draw;
@@ -625,5 +632,10 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentGeneration
 				canvas.Fill();
 			}
 		}
-	}
+	
+		/// <summary>
+		/// The revocation reason as the UI language names it.
+		/// </summary>
+		protected string getRevocationReason(StartAgentRevocationRequest request) => Localizer[$"OrderRevocationReasons.{request.Reason}"];
+}
 }

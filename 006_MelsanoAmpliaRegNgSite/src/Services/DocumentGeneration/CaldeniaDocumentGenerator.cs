@@ -693,7 +693,7 @@ public class CaldeniaDocumentGenerator : BaseDocumentGenerator
                 .Append(GetChunk(@"Solicitud: ", HeaderRegularFont), GetChunk(order.Number, HeaderBoldFont)),
             GetParagraph().IndentLeft(150).Append(GetChunk(@"Tipo de certificado: ", HeaderRegularFont),GetChunk(order.Type.Name, HeaderBoldFont)),
             GetParagraph().IndentLeft(150).Append(GetChunk(@"Fecha/Hora: ", HeaderRegularFont),
-                GetChunk(Melsano.Spa.Engine.EngineUtil.ConvertToDefaultTimeZone(order.UpdateDate, generalConfig).ToDateTimeGmtString(),
+                GetChunk(Melsano.Spa.Engine.EngineUtil.ConvertToDefaultTimeZone(order.UpdateDate, generalConfig.Value).ToDateTimeGmtString(),
                     HeaderBoldFont)),
         };
         return ret;

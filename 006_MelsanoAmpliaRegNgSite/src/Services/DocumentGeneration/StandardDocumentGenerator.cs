@@ -750,6 +750,58 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentGeneration
             return sections;
         }
 
+        protected virtual AuditTrailSection GetAuditTrailOrderInfo(Order order)
+        {
+            var sec = new AuditTrailSection("Informações do Pedido");
+
+            sec["Protocolo"] = order.Number;
+            sec["Tipo de certificado"] = order.Type?.Name;
+            sec["Data/Hora da criação"] = order.CreationDate.ToDefaultTimeZone(generalConfig.Value).ToDateTimeGmtString();
+            sec["Situação"] = order.Status.ToString();
+
+            return sec;
+        }
+
+        protected virtual AuditTrailSection GetAuditTrailValidationInfo(Order order)
+        {
+            var sec = new AuditTrailSection("Informações da validação");
+
+            sec["Nome do agente de validação"] = order.ValidationAgent?.Name;
+            if (order.ValidationDate != null)
+                sec["Data/Hora da validação"] = order.ValidationDate.Value.ToDefaultTimeZone(generalConfig.Value).ToDateTimeGmtString();
+            if (order.ApprovalDate != null)
+                sec["Data/Hora da aprovação"] = order.ApprovalDate.Value.ToDefaultTimeZone(generalConfig.Value).ToDateTimeGmtString();
+
+            return sec;
+        }
+
+        /// <summary>
+        /// A PS-Bio transaction of the order (other: the related transaction).
+        /// </summary>
+        protected virtual AuditTrailSection GetAuditTrailBiometricInfo(bool other, Api.NorletraPSBio.NorletraPSBioOperationTypes? operation, string tcn, NorletraPSBioStatusModel status)
+        {
+            var sec = new AuditTrailSection(other ? "Transação biométrica relacionada" : "Transação biométrica");
+
+            sec["TCN"] = tcn;
+            sec["Operação"] = operation?.ToString();
+            sec["Situação PSBio"] = status?.PsbioStatus;
+
+            return sec;
+        }
+
+        protected virtual AuditTrailSection GetAuditTrailEventInfo(AuditTrailEventModel ev, EventData data)
+        {
+            var sec = new AuditTrailSection(ev.Type.ToString());
+
+            sec["Data/Hora"] = ev.Date.ToDefaultTimeZone(generalConfig.Value).ToDateTimeGmtString();
+            sec["Agente"] = ev.IsAgentAnonymized ? AnonymizedValue : ev.AgentName;
+            sec["Endereço IP"] = ev.RemoteIPAddress;
+            if (!string.IsNullOrEmpty(ev.Details))
+                sec["Detalhes"] = ev.Details;
+
+            return sec;
+        }
+
         protected virtual AuditTrailSection GetAuditTrailHolderInfo(Order order)
         {
             var sec = new AuditTrailSection("Informações do Titular");
@@ -968,7 +1020,7 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentGeneration
             return sec;
         }
 
-        private string getAgentIdentifierLabel() => flavourService.Flavour == Flavours.Gov ? "CPF" : "Identificador";
+        private string getAgentIdentifierLabel() => flavourService.Flavour == Api.Flavours.Gov ? "CPF" : "Identificador";
         /// <summary>
         /// A null agent does not match the pattern, so agent?.Name yields null and
         /// GetAuditTrailCell prints an empty cell. Anonymized agents show AnonymizedValue for both
@@ -986,7 +1038,7 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentGeneration
         private string formatAgentIdentifier(string? identifier)
         {
             if (identifier == null) return null;
-            return flavourService.Flavour == Flavours.Gov ? Util.FormatCpf(identifier) : identifier;
+            return flavourService.Flavour == Api.Flavours.Gov ? Util.FormatCpf(identifier) : identifier;
         }
 
         protected virtual async Task<AuditTrailSection> GetAuditTrailAgreementInfoAsync(Order order)
@@ -1591,7 +1643,7 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentGeneration
                     .IndentLeft(HeaderIndentLeft)
                     .Append(
                         GetChunk("Data/Hora: ", HeaderRegularFont),
-                        GetChunk(EngineUtil.ConvertToDefaultTimeZone(order.UpdateDate, generalConfig).ToDateTimeGmtString(),
+                        GetChunk(EngineUtil.ConvertToDefaultTimeZone(order.UpdateDate, generalConfig.Value).ToDateTimeGmtString(),
                             HeaderBoldFont)
                     )
             };

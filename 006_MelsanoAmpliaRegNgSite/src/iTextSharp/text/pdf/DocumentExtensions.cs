@@ -11,6 +11,14 @@ namespace iTextSharp.text.pdf
             return AppendRange(document, elements);
         }
 
+        /// <summary>
+        /// Appends a group of elements (a title with its separators) and then the others.
+        /// </summary>
+        public static Document Append(this Document document, IElement[] first, IElement second, params IElement[] elements)
+        {
+            return AppendRange(AppendRange(document, first).Append(second), elements);
+        }
+
         public static Document AppendRange(this Document document, IEnumerable<IElement> elements)
         {
             foreach (var element in elements)

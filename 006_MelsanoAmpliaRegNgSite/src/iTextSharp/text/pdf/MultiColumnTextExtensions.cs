@@ -25,6 +25,12 @@ namespace iTextSharp.text.pdf
         }
 
         /// <summary>
+        /// The same with the items first, as the document generators call it.
+        /// </summary>
+        public static MultiColumnText AppendConverting<T>(this MultiColumnText multiColumnText, IEnumerable<T> items, Func<T, IElement> converter)
+            => AppendConverting(multiColumnText, converter, items.ToArray());
+
+        /// <summary>
         /// Runs any step inside a fluent chain and then returns the same instance.
         /// </summary>
         public static MultiColumnText Then(this MultiColumnText multiColumnText, Action<MultiColumnText> action)
