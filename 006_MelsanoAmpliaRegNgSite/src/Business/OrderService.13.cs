@@ -120,9 +120,9 @@ namespace Melsano.AmpliaRegNg.Site.Business
             if (holder.EmailAddress == contact.EmailAddress && holder.AlternativeEmailAddress == contact.AlternativeEmailAddress) return;
 
             (var email1MatchesEmailOfOtherIdentifier, var email2MatchesEmailOfOtherIdentifier) = await this.identifierEmailAddressService.GetEmailMatchesAsync(
-                dbNormalizedEmail1: contact.EmailAddress.DbNormalizeEmail(),
-                dbNormalizedEmail2: contact.AlternativeEmailAddress.DbNormalizeEmail(),
-                identifierDbNormalized: holder.Identifier
+                contact.EmailAddress.DbNormalizeEmail(),
+                contact.AlternativeEmailAddress.DbNormalizeEmail(),
+                holder.Identifier
             );
 
             if (!email1MatchesEmailOfOtherIdentifier && !email2MatchesEmailOfOtherIdentifier) return;

@@ -257,8 +257,8 @@ public partial class OrderService : IOrderService
             IssueKey1 = issueKey1,
             IssueKey2 = issueKey2,
             IssueLink = urlProvider.GetIssueLink(order),
-            IssueLinkWithKey1 = urlProvider.GetIssueLink(order, key1: issueKey1),
-            IssueLinkWithKeys = urlProvider.GetIssueLink(order, key1: issueKey1, key2: issueKey2),
+            IssueLinkWithKey1 = urlProvider.GetIssueLink(order, issueKey1: issueKey1),
+            IssueLinkWithKeys = urlProvider.GetIssueLink(order, issueKey1: issueKey1, key2: issueKey2),
         };
     }
 }

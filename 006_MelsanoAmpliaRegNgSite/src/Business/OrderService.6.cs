@@ -192,7 +192,6 @@ namespace Melsano.AmpliaRegNg.Site.Business
 
             switch (order.Status)
             {
-                case OrderStatus.ValidationApproved:
                 case OrderStatus.PreApproved:
                 case OrderStatus.PresentialHandlingCompleted:
                 case OrderStatus.Approved:

@@ -164,7 +164,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
             string state = apiSessionProvider.CreateValidationSignaturesSession(
                 order.Number,
                 agreementTransferDataId,
-                dossierTransferDataId).state;
+                dossierTransferDataId).token;
 
             await dbContext.SaveChangesAsync();
 
@@ -339,7 +339,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
                 // Avoids a repeated transition when an order already waiting is re-evaluated.
                 if (order.Status != OrderStatus.WaitingResources)
                 {
-                    await SetStatusAsync(order, OrderStatus.WaitingResources, transitionDescDto: transitionDescDto);
+                    await SetStatusAsync(order, OrderStatus.WaitingResources, transitionDesc: transitionDescDto);
                 }
 
                 return (null, null);
@@ -359,7 +359,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
             var confirmationRequirements = await getConfirmationRequirementReasonsAsync(order);
             if (confirmationRequirements.Any())
             {
-                await SetStatusAsync(order, OrderStatus.WaitingConfirmation, transitionDescDto: transitionDescDto);
+                await SetStatusAsync(order, OrderStatus.WaitingConfirmation, transitionDesc: transitionDescDto);
                 // The queue date is reset each time the order enters confirmation.
                 order.ConfirmationQueueEnterDate = timeProvider.Now;
                 order.ConfirmationRequirementReasons = confirmationRequirements;
