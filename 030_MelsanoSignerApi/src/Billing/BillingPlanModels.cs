@@ -61,7 +61,7 @@ public class BillingPlanPaymentResponse
 
 public class BillingRootSettingsModel
 {
-    public WebhookSettingsModel Webhook { get; set; }
+    public WebhookSettingsRequest Webhook { get; set; }
 }
 
 public class BillingPlanData
