@@ -2,7 +2,6 @@ using Hangfire;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.Bio.Sessions;
 using Melsano.TelreTo.Api.Bio.Subjects;
-using Melsano.TelreTo.Api.Bio.Tokens;
 using Melsano.TelreTo.Site.Authorization;
 using Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard;
 using Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.SensitiveData;

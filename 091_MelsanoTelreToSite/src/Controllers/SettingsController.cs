@@ -1,5 +1,4 @@
 using Melsano.TelreTo.Api;
-using Melsano.TelreTo.Api.Certificates;
 using Melsano.TelreTo.Api.DateTime;
 using Melsano.TelreTo.Api.Documents;
 using Melsano.TelreTo.Api.SettingsManagement;

@@ -1,6 +1,5 @@
 using Melsano.Pki.BrazilTrustServices;
 using Melsano.TelreTo.Api;
-using Melsano.TelreTo.Api.Cades;
 using Melsano.TelreTo.Api.DocumentKeys;
 using Melsano.TelreTo.Api.Documents;
 using Melsano.TelreTo.Api.Signature;

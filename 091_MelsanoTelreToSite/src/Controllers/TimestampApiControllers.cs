@@ -1,5 +1,4 @@
 using Melsano.TelreTo.Api;
-using Melsano.TelreTo.Api.FileReferences;
 using Melsano.TelreTo.Api.Timestamp;
 using Melsano.TelreTo.Site.Authorization;
 using Melsano.TelreTo.Site.Business.Dtos;

@@ -1,5 +1,4 @@
 using Melsano.TelreTo.Api;
-using Melsano.TelreTo.Api.PadesSignature.V2;
 using Melsano.TelreTo.Api.XmlSignature;
 using Melsano.TelreTo.Site.Authorization;
 using Melsano.TelreTo.Site.Entities;

@@ -142,7 +142,7 @@ public class SignatureInspectionService
                 {
                     // Data file takes priority over data hashes when both are given; hashes are
                     // used only when no data file was sent.
-                    openSignatureResult = await signatureService.OpenAsync(fileStream, request.DataHashes!.Select(item => item.Parse()), validationOptions);
+                    openSignatureResult = await signatureService.OpenAsync(fileStream, request.DataHashes!.Select(item => Util.Parse(item)), validationOptions);
                 }
                 else
                 {

@@ -63,7 +63,7 @@ namespace Melsano.TelreTo.Site.Services.FaceTec
             {
                 // Only Match3D3D checks with a subject are grouped per subject. Failed attempts
                 // join only when the config groups them.
-                bool sameMatch3d3d = authSubject != null && sessionType == FaceTecSessionTypes.Match3D3D && (success || _invoicingConfig.Value.GroupUnsuccessfullMatch3d3dAttemptsOnSameFaceTecLiveness3dMonthlyUser);
+                bool sameMatch3d3d = authSubject != null && sessionType == FaceTecSessionTypes.Match3d3d && (success || _invoicingConfig.Value.GroupUnsuccessfullMatch3d3dAttemptsOnSameFaceTecLiveness3dMonthlyUser);
 
                 InvoicePeriod period = InvoiceService.GetMonthPeriodUtc(_timeProvider.Now);
 

@@ -184,7 +184,7 @@ public class FortFaceService
         FortFaceSession session = new()
         {
             Id = combProvider.Create(),
-            Context = FortFaceContexts.SDK,
+            Context = FortFaceContexts.Sdk,
             Action = FortFaceActions.Liveness,
             BioSessionId = bioSession.Id,
             BioSession = bioSession
@@ -353,7 +353,7 @@ public class FortFaceService
         {
             Id = combProvider.Create(),
             Context = FortFaceContexts.FaceMatching,
-            Action = FortFaceActions.Delete,
+            Action = FortFaceActions.DeleteEnroll,
             BioSessionId = bioSession.Id,
             BioSession = bioSession,
             DateStarted = timeProvider.Now
@@ -480,7 +480,7 @@ public class FortFaceService
 
     public async Task<BlobModel> LoadLastCapturedFaceImageAsync(FortFaceSession session)
     {
-        if (session.Action != FortFaceActions.Liveness || session.Context != FortFaceContexts.SDK)
+        if (session.Action != FortFaceActions.Liveness || session.Context != FortFaceContexts.Sdk)
             throw new NotSupportedException();
 
         var sessionData = session.JsonStorageBlobVersion == 0 ? null :

@@ -1,6 +1,5 @@
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.Signature;
-using Melsano.TelreTo.Api.Validation;
 using Melsano.TelreTo.Site.Classes;
 using System.IO;
 using System.Threading.Tasks;

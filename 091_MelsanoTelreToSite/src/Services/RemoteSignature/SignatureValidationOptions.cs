@@ -1,4 +1,3 @@
-using Melsano.TelreTo.Api.Validation;
 using System.Collections.Generic;
 
 namespace Melsano.TelreTo.Site.Services.RemoteSignature;

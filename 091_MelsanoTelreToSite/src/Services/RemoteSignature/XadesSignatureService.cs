@@ -297,7 +297,7 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
         }
 
         private async Task<(IXmlPolicyMapper PolicyMapper, Guid? TimestampTierId)> getSignaturePolicyAsync(SignaturePolicy policy, SubscriptionTrustArbitrator trustArbitrator, bool ignoreRevocationStatusUnknown) {
-            policy?.EnsureIsOfType(SignatureTypes.CadesOrXades);
+            policy?.EnsureIsOfType(SignatureTypes.Xades);
             var policyId = policy?.Id;
             var timestampingRequired = false;
             var isCodSpec = false;

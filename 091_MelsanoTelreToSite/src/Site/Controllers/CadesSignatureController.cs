@@ -165,7 +165,7 @@ public class CadesSignatureController(
         // Only NeedDataHash is turned into an API error. Any other failure value falls through to
         // building the model.
         switch (response.Failure) {
-            case SignatureInspection.InspectSignatureFailures.NeedDataHash:
+            case Melsano.TelreTo.Api.SignatureInspection.InspectSignatureFailures.NeedDataHash:
                 throw new ApiException(ErrorCodesV2.CadesSignatureMissingDataHash, $"A {response.MissingDataHash} digest of the signed data is needed but was not given");
         }
         return new CadesSignatureModel {

@@ -32,6 +32,6 @@ namespace Melsano.TelreTo.Site.Services.FaceTec.Processors
 		) : base(logger, timeProvider, faceTecService, faceTecRepository, replayCheckService, bioService, bioSessionsRepository, faceTecServerClient)
 		{
 		}
-		public override Api.FaceTecSessionTypes SessionType => Api.FaceTecSessionTypes.Liveness3D;
+		public override Api.FaceTecSessionTypes SessionType => Api.FaceTecSessionTypes.Liveness3d;
 	}
 }
