@@ -51,6 +51,8 @@ using Microsoft.Extensions.DependencyInjection;
 using Swashbuckle.AspNetCore.Filters;
 using Pky = Melsano.Pki;
 using SubscriptionData = Melsano.Signer.Api.Subscriptions.SubscriptionData;
+using UserModel = Melsano.Signer.Api.Users.UserModel;
+using Certificate = Melsano.Signer.Site.Entities.Certificate;
 using Newtonsoft.Json;
 using RT.Comb;
 

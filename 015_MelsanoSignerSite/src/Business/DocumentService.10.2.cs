@@ -6,7 +6,7 @@ using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Api.Folders;
 using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
-using Melsano.Signer.Site.Classes.Constants;
+using static Melsano.Signer.Site.Classes.Constants;
 using Melsano.Signer.Site.Classes.Factories;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;

@@ -4,7 +4,7 @@ using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Api.FlowActions;
 using Melsano.Signer.Api.Users;
 using Melsano.Signer.Site.Classes;
-using Melsano.Signer.Site.Classes.Constants;
+using static Melsano.Signer.Site.Classes.Constants;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;

@@ -9,6 +9,7 @@ using Melsano.Signer.Site.Entities;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using FlowActionDto = Melsano.Signer.Site.Classes.Dto.FlowActionDto;
 
 #pragma warning disable IDE0090
 namespace Melsano.Signer.Site.Business

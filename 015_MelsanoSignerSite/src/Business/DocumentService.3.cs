@@ -26,7 +26,7 @@ using Melsano.Signer.Site.Business.Models;
 using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Business.Util;
 using Melsano.Signer.Site.Classes;
-using Melsano.Signer.Site.Classes.Constants;
+using static Melsano.Signer.Site.Classes.Constants;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;

@@ -26,6 +26,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Claims;
 using System.Threading.Tasks;
+using FlowActionDto = Melsano.Signer.Site.Classes.Dto.FlowActionDto;
 using static Melsano.Signer.Site.Classes.StringExtensions;
 
 

@@ -12,6 +12,7 @@ using Melsano.Signer.Site.Entities;
 using Melsano.Spa.Engine.Authorization;
 using Melsano.Spa.Engine.Configuration;
 using Microsoft.EntityFrameworkCore;
+using FlowActionDto = Melsano.Signer.Site.Classes.Dto.FlowActionDto;
 
 namespace Melsano.Signer.Site.Business
 {

@@ -38,6 +38,7 @@ using Melsano.Commons.EmailSender.Template;
 using Melsano.Signer.Site.Services.TenantImport;
 using Melsano.Signer.Site.Services.TenantImport.Retry;
 using Melsano.Signer.Api.Addon.Attachments;
+using FlowActionDto = Melsano.Signer.Site.Classes.Dto.FlowActionDto;
 
 namespace Melsano.Signer.Site.Business
 {

@@ -7,8 +7,6 @@ using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
-using Melsano.Signer.Site.Extensions;
-using Melsano.Signer.Site.Infrastructure;
 using Melsano.Signer.Site.Services;
 using Melsano.Signer.Site.Services.IdentifierHandlers;
 using Microsoft.Extensions.Options;

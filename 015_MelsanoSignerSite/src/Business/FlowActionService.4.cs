@@ -1,7 +1,6 @@
 using Melsano.Signer.Api;
 using Melsano.Pki.BrazilTrustServices;
 using Melsano.Signer.Api.Documents;
-using Melsano.Signer.Api.Equivalence;
 using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Classes.Dto.FlowActionDto;

@@ -1,13 +1,8 @@
 using Hangfire;
-using Melsano.Cloudhub.ClientCore.Dto;
-using Melsano.Cloudhub.ClientCore.Dto.Etcetera;
 using Melsano.Pki;
 using Melsano.Signer.Api;
-using Melsano.Signer.Site.Business.Generic;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Classes.Dto.FlowActionDto;
-using Melsano.Signer.Site.Classes.Exceptions;
-using Melsano.Signer.Site.Classes.Helpers;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
 using Microsoft.AspNetCore.Http;

@@ -1,6 +1,5 @@
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Billing;
-using Melsano.Signer.Api.Email;
 using Melsano.Signer.Api.Payments;
 using Melsano.Signer.Api.Subscriptions;
 using Melsano.Signer.Site.Business.Repositories;

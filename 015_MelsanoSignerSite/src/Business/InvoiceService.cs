@@ -9,7 +9,6 @@ using Melsano.Signer.Api.Billing;
 using Melsano.Signer.Api.Invoices;
 using Melsano.Signer.Api.Subscriptions;
 using Melsano.Signer.Api.Transactions;
-using Melsano.Signer.Api.Users.Requests;
 using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Classes.Dto;

@@ -1,7 +1,7 @@
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Billing;
 using Melsano.Signer.Site.Business.Repositories;
-using Melsano.Signer.Site.Classes.Constants;
+using static Melsano.Signer.Site.Classes.Constants;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Services.Payments;
 using Melsano.Signer.Site.Services.Payments.Settings;

@@ -4,7 +4,7 @@ using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Classes.Json;
-using Melsano.Signer.Site.Classes.Constants;
+using static Melsano.Signer.Site.Classes.Constants;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Services;

@@ -2,11 +2,12 @@ using Melsano.Signer.Api;
 using Melsano.Signer.Api.SignatureImage;
 using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
-using Melsano.Signer.Site.Classes.Constants;
+using static Melsano.Signer.Site.Classes.Constants;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Services;
 using Melsano.Spa.Engine.Services;
+using FlowActionDto = Melsano.Signer.Site.Classes.Dto.FlowActionDto;
 
 namespace Melsano.Signer.Site.Business
 {

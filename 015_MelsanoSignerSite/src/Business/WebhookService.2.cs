@@ -1,7 +1,7 @@
 using Hangfire;
 using Melsano.Signer.Api;
 using Melsano.Signer.Site.Classes;
-using Melsano.Signer.Site.Classes.Constants;
+using static Melsano.Signer.Site.Classes.Constants;
 using Melsano.Signer.Site.Classes.Json;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;

@@ -1,4 +1,4 @@
-using System.Globalization;
+﻿using System.Globalization;
 using System.Text.RegularExpressions;
 using Melsano.Spa.Engine;
 using PhoneNumbers;
@@ -72,4 +72,50 @@ public static class StringExtensions
 			return property == null ? m.Value : Convert.ToString(property.GetValue(properties), CultureInfo.InvariantCulture);
 		});
 	}
+
+	/// <summary>
+	/// Null for a null, empty or blank text; otherwise the text as it is.
+	/// </summary>
+	public static string NonEmptyOrNull(this string str)
+		=> string.IsNullOrWhiteSpace(str) ? null : str;
+
+	/// <summary>
+	/// The trimmed text, or null when nothing is left.
+	/// </summary>
+	public static string TrimToNull(this string str)
+		=> string.IsNullOrWhiteSpace(str) ? null : str.Trim();
+
+	/// <summary>
+	/// The last n digits of the text (e.g. of a card number), ignoring any other character.
+	/// </summary>
+	public static string LastNDigits(this string str, int n)
+	{
+		var digits = str?.RemoveNonDigits();
+		if (string.IsNullOrEmpty(digits)) return digits;
+		return digits.Length <= n ? digits : digits.Substring(digits.Length - n);
+	}
+
+	/// <summary>
+	/// Drops the spaces and dashes people type in phone numbers; null for an empty phone.
+	/// </summary>
+	public static string RemovePhoneFormatCharacters(this string phone)
+	{
+		if (string.IsNullOrEmpty(phone)) return null;
+		return phone.Replace(" ", string.Empty).Replace("-", string.Empty);
+	}
+
+	/// <summary>
+	/// Capitalizes the first letter; the rest keeps its case.
+	/// </summary>
+	public static string FirstLetterUppercase(this string str)
+	{
+		if (string.IsNullOrEmpty(str)) return str;
+		return char.ToUpper(str[0]) + str.Substring(1);
+	}
+
+	/// <summary>
+	/// The text HTML-encoded for a mail body.
+	/// </summary>
+	public static string ToSafeHtml(this string str)
+		=> str == null ? null : System.Net.WebUtility.HtmlEncode(str);
 }

@@ -10,7 +10,7 @@ using Melsano.Signer.Api.Organizations;
 using Melsano.Signer.Api.Payments;
 using Melsano.Signer.Api.SignatureImage;
 using Melsano.Signer.Site.Classes;
-using Melsano.Signer.Site.Classes.Constants;
+using static Melsano.Signer.Site.Classes.Constants;
 using Melsano.Signer.Site.Classes.Json;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;

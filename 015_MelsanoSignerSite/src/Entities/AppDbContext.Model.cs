@@ -12,6 +12,12 @@ public abstract partial class AppDbContext
     {
         base.OnModelCreating(modelBuilder);
 
+        // Signers and approvers share the FlowActions table: their operator and identifier columns are one column each.
+        modelBuilder.Entity<Signer>().Property(s => s.OperatorEmail).HasColumnName("OperatorEmail");
+        modelBuilder.Entity<Approver>().Property(a => a.OperatorEmail).HasColumnName("OperatorEmail");
+        modelBuilder.Entity<Signer>().Property(s => s.IdentifierNotInformed).HasColumnName("IdentifierNotInformed");
+        modelBuilder.Entity<Approver>().Property(a => a.IdentifierNotInformed).HasColumnName("IdentifierNotInformed");
+
         modelBuilder.Entity("Melsano.Signer.Site.Entities.Document").HasOne("Melsano.Signer.Site.Entities.Agent", "CreatedBy").WithMany("CreatedDocuments").HasForeignKey("CreatedById").OnDelete(DeleteBehavior.Restrict);
         modelBuilder.Entity("Melsano.Signer.Site.Entities.Document").HasOne("Melsano.Signer.Site.Entities.Folder", "Folder").WithMany("Documents").HasForeignKey("FolderId");
         modelBuilder.Entity("Melsano.Signer.Site.Entities.Document").HasOne("Melsano.Signer.Site.Entities.SignedDocument", "SignedDocument").WithOne("Document").HasForeignKey("Melsano.Signer.Site.Entities.Document", "SignedDocumentId").OnDelete(DeleteBehavior.Cascade);

@@ -21,6 +21,9 @@ public abstract partial class AppDbContext
     public DbSet<ApproverRuleUser> ApproverRuleUsers { get; set; }
     public DbSet<Attachment> Attachments { get; set; }
     public DbSet<BlockedRecipient> BlockedRecipients { get; set; }
+    public DbSet<BillingPlan> BillingPlans { get; set; }
+    public DbSet<TemplateFieldValue> TemplateFieldValues { get; set; }
+    public DbSet<AuthenticationProfile> AuthenticationProfiles { get; set; }
     public DbSet<Certificate> Certificates { get; set; }
     public DbSet<CertificateUser> CertificateUsers { get; set; }
     public DbSet<Charge> Charges { get; set; }

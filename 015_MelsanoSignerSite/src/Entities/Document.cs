@@ -75,6 +75,36 @@ namespace Melsano.Signer.Site.Entities
         public bool IsDeleted { get; set; }
 
         /// <summary>
+        /// Participants may act through an operator (OperatorEmail of the flow action).
+        /// </summary>
+        public bool AllowOperators { get; set; }
+
+        /// <summary>
+        /// Signatures were found in the uploaded file before the flow started.
+        /// </summary>
+        public bool HasDetectedPreExistingSignatures { get; set; }
+
+        /// <summary>
+        /// A paused document takes no flow actions until it is resumed.
+        /// </summary>
+        public bool IsPaused { get; set; }
+
+        /// <summary>
+        /// Document value of the signer positioning toggle; null falls back to the organization.
+        /// </summary>
+        public bool? SignerPositioningEnabled { get; set; }
+
+        [NotMapped]
+        public AutomaticSignaturePositioningModes? AutomaticSignaturePositioning { get; set; }
+
+        [MaxLength(4)]
+        public string AutomaticSignaturePositioningCode
+        {
+            get => AutomaticSignaturePositioning.HasValue ? EnumEncoding.GetCode(AutomaticSignaturePositioning.Value) : null;
+            set => AutomaticSignaturePositioning = value != null ? EnumEncoding.GetValue<AutomaticSignaturePositioningModes>(value) : null;
+        }
+
+        /// <summary>
         /// Tipo de documento (cartório/ARPEN/Outros)
         /// </summary>
         [NotMapped]

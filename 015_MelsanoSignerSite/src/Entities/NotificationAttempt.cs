@@ -70,4 +70,17 @@ public class NotificationAttempt
     /// </summary>
     [MaxLength(2000)]
     public string ErrorMessage { get; set; }
+
+    /// <summary>
+    /// Why a failed attempt failed (authentication with the provider or other); null on success.
+    /// </summary>
+    [NotMapped]
+    public NotificationFailureKind? FailureKind { get; set; }
+
+    [MaxLength(3)]
+    public string FailureKindCode
+    {
+        get => FailureKind.HasValue ? EnumEncoding.GetCode(FailureKind.Value) : null;
+        set => FailureKind = value != null ? EnumEncoding.GetValue<NotificationFailureKind>(value) : null;
+    }
 }

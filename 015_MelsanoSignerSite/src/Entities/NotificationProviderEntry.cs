@@ -49,4 +49,29 @@ public class NotificationProviderEntry
     /// If this notification provider entry is enabled.
     /// </summary>
     public bool IsEnabled { get; set; }
+
+    /// <summary>
+    /// Entries are deleted softly so their attempts keep pointing at them.
+    /// </summary>
+    public bool IsDeleted { get; set; }
+
+    /// <summary>
+    /// Created in the admin pages (not from the configuration file).
+    /// </summary>
+    public bool IsCreatedFromUi { get; set; }
+
+    /// <summary>
+    /// Provider type of the catalog the entry's settings are for; null keeps the configured one.
+    /// </summary>
+    [MaxLength(50)]
+    public string ProviderType { get; set; }
+
+    [NotMapped]
+    public DateTimeOffset? UpdatedDate { get; set; }
+
+    public DateTime? UpdatedDateUtc
+    {
+        get => UpdatedDate?.UtcDateTime;
+        set => UpdatedDate = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null;
+    }
 }

@@ -20,6 +20,14 @@ public class SignRuleUser : IHasContactOverride
     public string SignatureFieldName { get; set; }
 
     /// <summary>
+    /// E-mail of the operator acting for the user, if any.
+    /// </summary>
+    [MaxLength(200)]
+    public string? OperatorEmail { get; set; }
+
+    public bool IdentifierNotInformed { get; set; }
+
+    /// <summary>
     /// A signature counts as electronic exactly when an electronic type is set; clearing the type
     /// makes it a certificate signature.
     /// </summary>

@@ -19,6 +19,14 @@ namespace Melsano.Signer.Site.Entities {
         public string? SignatureFieldName { get; set; }
 
         /// <summary>
+        /// E-mail of the operator acting for the user, if any.
+        /// </summary>
+        [MaxLength(200)]
+        public string? OperatorEmail { get; set; }
+
+        public bool IdentifierNotInformed { get; set; }
+
+        /// <summary>
         /// A signer counts as electronic as soon as an electronic signature type is set, whichever
         /// type it is.
         /// </summary>

@@ -136,6 +136,31 @@ public class Subscription : EngineSubscription, ISubscription
 
     public bool? ElectronicSignatureEnabled { get; set; }
 
+    public bool? CustomAuthenticationEnabled { get; set; }
+
+    public bool? DatavalidEnabled { get; set; }
+
+    /// <summary>
+    /// Kept by the webhook repository whenever the organization's webhooks change, so the event
+    /// path can skip the webhook query.
+    /// </summary>
+    public bool HasActiveWebhooks { get; set; }
+
+    /// <summary>
+    /// Organization value of the signer positioning toggle; null falls back to the configuration.
+    /// </summary>
+    public bool? SignerPositioningEnabled { get; set; }
+
+    [NotMapped]
+    public AutomaticSignaturePositioningModes? AutomaticSignaturePositioning { get; set; }
+
+    [MaxLength(4)]
+    public string AutomaticSignaturePositioningCode
+    {
+        get => AutomaticSignaturePositioning.HasValue ? GetCode(AutomaticSignaturePositioning.Value) : null;
+        set => AutomaticSignaturePositioning = value != null ? GetValue<AutomaticSignaturePositioningModes>(value) : null;
+    }
+
     public bool? CloudSignatureSessionEnabled { get; set; }
 
     public int? CloudSignatureSessionDurationMinutes { get; set; }

@@ -1,7 +1,7 @@
 using Melsano.Signer.Api;
 using Melsano.Signer.Site.Business;
 using Melsano.Signer.Site.Business.Repositories;
-using Melsano.Signer.Site.Classes.Constants;
+using static Melsano.Signer.Site.Classes.Constants;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Spa.Engine;

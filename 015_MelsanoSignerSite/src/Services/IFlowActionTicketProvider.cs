@@ -1,6 +1,7 @@
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Entities;
+using FlowActionDto = Melsano.Signer.Site.Classes.Dto.FlowActionDto;
 
 namespace Melsano.Signer.Site.Services;
 

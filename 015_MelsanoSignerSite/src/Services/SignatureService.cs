@@ -19,7 +19,7 @@ using Melsano.Signer.Site.Services.Amplia.Extension;
 using System.Collections.Generic;
 using Melsano.Amplia.Api;
 using Melsano.Signer.Site.Classes;
-using Melsano.Signer.Site.Classes.Constants;
+using static Melsano.Signer.Site.Classes.Constants;
 using Melsano.Signer.Site.Business.Util;
 using Melsano.Signer.Site.Classes.Dto;
 using Microsoft.EntityFrameworkCore;

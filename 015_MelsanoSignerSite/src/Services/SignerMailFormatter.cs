@@ -4,7 +4,7 @@ using Melsano.Signer.Api.Organizations;
 using Melsano.Signer.Site.Business;
 using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
-using Melsano.Signer.Site.Classes.Constants;
+using static Melsano.Signer.Site.Classes.Constants;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Classes.Json;
 using Melsano.Signer.Site.Configuration;
@@ -13,6 +13,7 @@ using Melsano.Signer.Site.Services.IdentifierHandlers;
 using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine.Services;
 using Microsoft.Extensions.Options;
+using FlowActionDto = Melsano.Signer.Site.Classes.Dto.FlowActionDto;
 
 namespace Melsano.Signer.Site.Services;
 

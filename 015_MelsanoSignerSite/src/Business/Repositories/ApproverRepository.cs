@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using Microsoft.Extensions.Options;
 using Melsano.Signer.Site.Configuration;
 using System.Threading.Tasks;
-using Melsano.Signer.Site.Configuration.CustomValidationAttributes.Attributes;
 
 namespace Melsano.Signer.Site.Business.Repositories
 {

@@ -1,9 +1,7 @@
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Api;
-using Melsano.Signer.Site.Common;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Api.Attachments;
-using Melsano.Signer.Site.SigningQueue.SignatureProcessingRequests;
 using Microsoft.EntityFrameworkCore;
 using Melsano.Signer.Site.Services;
 using Microsoft.Extensions.Options;

@@ -2,7 +2,6 @@ using Melsano.Signer.Api;
 using Melsano.Signer.Api.Billing;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
-using Melsano.Signer.Site.Models;
 using Melsano.Signer.Site.Services;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine.Entities;

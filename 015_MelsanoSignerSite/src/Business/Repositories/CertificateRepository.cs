@@ -5,7 +5,6 @@ using Melsano.Signer.Api.Certificates;
 using Melsano.Signer.Site.Business.Util;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Entities;
-using Melsano.Signer.Site.Models;
 using Melsano.Signer.Site.Services;
 using Melsano.Signer.Site.Services.IdentifierHandlers;
 using Melsano.Spa.Api;

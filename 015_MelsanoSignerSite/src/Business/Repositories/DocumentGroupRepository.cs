@@ -7,6 +7,8 @@ using Melsano.Signer.Site.Entities;
 using Microsoft.EntityFrameworkCore;
 
 using Melsano.Spa.Engine;
+using FlowActionDto = Melsano.Signer.Site.Classes.Dto.FlowActionDto;
+using Melsano.Signer.Site.Classes.Dto.FlowActionDto;
 
 namespace Melsano.Signer.Site.Business.Repositories;
 

@@ -1,6 +1,5 @@
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.DocumentMark;
-using Melsano.Signer.Site.Api;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Microsoft.EntityFrameworkCore;

@@ -2,6 +2,7 @@ using Microsoft.EntityFrameworkCore;
 using Melsano.Signer.Site.Entities;
 using Microsoft.EntityFrameworkCore.Query;
 using Melsano.Signer.Api;
+using Melsano.Spa.Api;
 using Melsano.Signer.Site.Business.Util;
 using System.Security.Claims;
 using Melsano.Signer.Api.Documents;
@@ -682,7 +683,7 @@ public class DocumentRepository
     /// <param name="setters">Expression with property assignments (e.g., d => d.StatusId = value)</param>
     public async Task BatchUpdateAsync(
         System.Linq.Expressions.Expression<Func<Document, bool>> predicate,
-        System.Linq.Expressions.Expression<Func<SetPropertyCalls<Document>, SetPropertyCalls<Document>>> setters)
+        Action<UpdateSettersBuilder<Document>> setters)
     {
         int affected;
         do

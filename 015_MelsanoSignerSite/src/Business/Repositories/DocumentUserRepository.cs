@@ -1,6 +1,5 @@
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Documents;
-using Melsano.Signer.Site.Business.Services;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;

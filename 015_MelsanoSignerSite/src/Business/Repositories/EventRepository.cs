@@ -7,16 +7,15 @@ using Melsano.PdfService.Api;
 using Melsano.Signer.Api;
 using Melsano.Signer.Site.Business;
 using Melsano.Signer.Site.Entities;
-using Melsano.Signer.Site.Models;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine;
+using Melsano.Spa.Engine.Entities;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Options;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Classes;
 using System.Threading;
-using Melsano.Signer.Api.Webhooking;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Services;
 

@@ -3,8 +3,6 @@ using Melsano.Signer.Api.Folders;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Services;
-using Melsano.Signer.Site.Services.Application;
-using Melsano.Signer.Site.Services.Document;
 using Melsano.Spa.Api;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;

@@ -1,7 +1,6 @@
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Invoices;
 using Melsano.Signer.Site.Entities;
-using Melsano.Signer.Site.Exceptions;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Services;
 using Melsano.Spa.Api;

@@ -2,7 +2,7 @@ using RT.Comb;
 using Melsano.Signer.Api;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
-using Melsano.Signer.Site.Classes.Constants;
+using static Melsano.Signer.Site.Classes.Constants;
 using Melsano.Signer.Site.Classes.Implementation;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Classes.Dto;

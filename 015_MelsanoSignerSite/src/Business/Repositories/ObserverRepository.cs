@@ -1,7 +1,6 @@
 using Melsano.Signer.Api.Observers;
 using Melsano.Signer.Api;
 using Melsano.Signer.Site.Entities;
-using Melsano.Signer.Site.Repositories;
 using Microsoft.AspNetCore.Routing;
 using Microsoft.EntityFrameworkCore;
 using System.Threading.Tasks;

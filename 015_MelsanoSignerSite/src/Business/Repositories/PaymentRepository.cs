@@ -1,7 +1,6 @@
 using Melsano.Signer.Api;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Entities;
-using Melsano.Signer.Site.Repositories;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;

@@ -14,7 +14,6 @@ using Melsano.Spa.Api;
 using Melsano.Spa.Api.Authorization;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Authentication;
-using Melsano.Spa.Engine.Extensions;
 
 namespace Melsano.Signer.Site.Business.Repositories
 {

@@ -1,4 +1,3 @@
-using Melsano.Signer.Api.File;
 using Melsano.Signer.Api.TermsOfUse;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Services;

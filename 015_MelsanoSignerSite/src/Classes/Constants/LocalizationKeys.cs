@@ -1,5 +1,7 @@
-namespace Melsano.Signer.Site.Classes.Constants
+namespace Melsano.Signer.Site.Classes
 {
+    public static partial class Constants
+    {
     /// <summary>
     /// Keys of the localized texts (custom localizers Subject and Message); each key is its own name.
     /// </summary>
@@ -32,4 +34,5 @@ namespace Melsano.Signer.Site.Classes.Constants
             public const string PendingSignatureTextMobile = nameof(PendingSignatureTextMobile);
         }
     }
+}
 }

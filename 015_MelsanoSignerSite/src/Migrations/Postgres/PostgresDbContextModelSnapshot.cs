@@ -209,6 +209,52 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                     b.ToTable("Attachments");
                 });
 
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.AuthenticationProfile", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("uuid");
+
+                    b.Property<string>("CompanyIdentifier")
+                        .HasMaxLength(50)
+                        .HasColumnType("character varying(50)");
+
+                    b.Property<string>("CompanyName")
+                        .HasMaxLength(200)
+                        .HasColumnType("character varying(200)");
+
+                    b.Property<string>("Document")
+                        .HasMaxLength(100)
+                        .HasColumnType("character varying(100)");
+
+                    b.Property<DateTime?>("DocumentEmissionDate")
+                        .HasColumnType("timestamp with time zone");
+
+                    b.Property<string>("ImageStorageId")
+                        .HasMaxLength(100)
+                        .HasColumnType("character varying(100)");
+
+                    b.Property<string>("MimeType")
+                        .HasMaxLength(100)
+                        .HasColumnType("character varying(100)");
+
+                    b.Property<int>("Type")
+                        .HasColumnType("integer");
+
+                    b.Property<string>("Uf")
+                        .HasMaxLength(2)
+                        .HasColumnType("character varying(2)");
+
+                    b.Property<Guid>("UserId")
+                        .HasColumnType("uuid");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("UserId");
+
+                    b.ToTable("AuthenticationProfiles");
+                });
+
             modelBuilder.Entity("Melsano.Signer.Site.Entities.BillingPlan", b =>
                 {
                     b.Property<Guid>("Id")
@@ -260,7 +306,7 @@ namespace Melsano.Signer.Site.Migrations.Postgres
 
                     b.HasKey("Id");
 
-                    b.ToTable("BillingPlan");
+                    b.ToTable("BillingPlans");
                 });
 
             modelBuilder.Entity("Melsano.Signer.Site.Entities.BlockedRecipient", b =>
@@ -539,6 +585,13 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                         .HasMaxLength(4)
                         .HasColumnType("character varying(4)");
 
+                    b.Property<bool>("AllowOperators")
+                        .HasColumnType("boolean");
+
+                    b.Property<string>("AutomaticSignaturePositioningCode")
+                        .HasMaxLength(4)
+                        .HasColumnType("character varying(4)");
+
                     b.Property<string>("ChecksumMd5")
                         .IsRequired()
                         .HasMaxLength(40)
@@ -583,6 +636,9 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                     b.Property<bool>("ForceCadesSignature")
                         .HasColumnType("boolean");
 
+                    b.Property<bool>("HasDetectedPreExistingSignatures")
+                        .HasColumnType("boolean");
+
                     b.Property<bool>("HasExternalFlow")
                         .HasColumnType("boolean");
 
@@ -590,6 +646,9 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                         .HasColumnType("boolean");
 
                     b.Property<bool>("IsEnvelope")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("IsPaused")
                         .HasColumnType("boolean");
 
                     b.Property<bool>("IsScanned")
@@ -635,6 +694,9 @@ namespace Melsano.Signer.Site.Migrations.Postgres
 
                     b.Property<Guid>("SignedDocumentId")
                         .HasColumnType("uuid");
+
+                    b.Property<bool?>("SignerPositioningEnabled")
+                        .HasColumnType("boolean");
 
                     b.Property<string>("StatusCode")
                         .IsRequired()
@@ -1815,6 +1877,10 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                         .HasMaxLength(2000)
                         .HasColumnType("character varying(2000)");
 
+                    b.Property<string>("FailureKindCode")
+                        .HasMaxLength(3)
+                        .HasColumnType("character varying(3)");
+
                     b.Property<bool>("IsSuccess")
                         .HasColumnType("boolean");
 
@@ -1900,6 +1966,12 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                         .HasMaxLength(3)
                         .HasColumnType("character varying(3)");
 
+                    b.Property<bool>("IsCreatedFromUi")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("IsDeleted")
+                        .HasColumnType("boolean");
+
                     b.Property<bool>("IsEnabled")
                         .HasColumnType("boolean");
 
@@ -1910,6 +1982,13 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                         .IsRequired()
                         .HasMaxLength(30)
                         .HasColumnType("character varying(30)");
+
+                    b.Property<string>("ProviderType")
+                        .HasMaxLength(50)
+                        .HasColumnType("character varying(50)");
+
+                    b.Property<DateTime?>("UpdatedDateUtc")
+                        .HasColumnType("timestamp with time zone");
 
                     b.HasKey("Id");
 
@@ -2279,6 +2358,9 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                     b.Property<string>("EvidencesStorageId")
                         .HasColumnType("text");
 
+                    b.Property<bool>("IdentifierNotInformed")
+                        .HasColumnType("boolean");
+
                     b.Property<string>("IdentifierTypeCode")
                         .HasMaxLength(3)
                         .HasColumnType("character varying(3)");
@@ -2293,6 +2375,10 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                     b.Property<string>("NotarizationStatusCode")
                         .HasMaxLength(3)
                         .HasColumnType("character varying(3)");
+
+                    b.Property<string>("OperatorEmail")
+                        .HasMaxLength(200)
+                        .HasColumnType("character varying(200)");
 
                     b.Property<string>("Phone")
                         .HasMaxLength(25)
@@ -2509,6 +2595,10 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                         .HasMaxLength(300)
                         .HasColumnType("character varying(300)");
 
+                    b.Property<string>("AutomaticSignaturePositioningCode")
+                        .HasMaxLength(4)
+                        .HasColumnType("character varying(4)");
+
                     b.Property<string>("BillingBlockModeCode")
                         .HasMaxLength(8)
                         .HasColumnType("character varying(8)");
@@ -2543,7 +2633,16 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                     b.Property<DateTime>("CreationDateUtc")
                         .HasColumnType("timestamp with time zone");
 
+                    b.Property<bool?>("CustomAuthenticationEnabled")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool?>("DatavalidEnabled")
+                        .HasColumnType("boolean");
+
                     b.Property<bool?>("ElectronicSignatureEnabled")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool>("HasActiveWebhooks")
                         .HasColumnType("boolean");
 
                     b.Property<bool>("HasOwnPlan")
@@ -2580,6 +2679,9 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                         .HasColumnType("uuid");
 
                     b.Property<bool?>("RequireFolderOnDocumentCreation")
+                        .HasColumnType("boolean");
+
+                    b.Property<bool?>("SignerPositioningEnabled")
                         .HasColumnType("boolean");
 
                     b.Property<bool?>("TimestamperEnabled")
@@ -2849,7 +2951,7 @@ namespace Melsano.Signer.Site.Migrations.Postgres
 
                     b.HasIndex("TemplateFieldId");
 
-                    b.ToTable("TemplateFieldValue");
+                    b.ToTable("TemplateFieldValues");
                 });
 
             modelBuilder.Entity("Melsano.Signer.Site.Entities.TermsOfUseVersion", b =>
@@ -3482,11 +3584,15 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                         .HasColumnType("character varying(200)");
 
                     b.Property<bool>("IdentifierNotInformed")
-                        .HasColumnType("boolean");
+                        .ValueGeneratedOnUpdateSometimes()
+                        .HasColumnType("boolean")
+                        .HasColumnName("IdentifierNotInformed");
 
                     b.Property<string>("OperatorEmail")
+                        .ValueGeneratedOnUpdateSometimes()
                         .HasMaxLength(200)
-                        .HasColumnType("character varying(200)");
+                        .HasColumnType("character varying(200)")
+                        .HasColumnName("OperatorEmail");
 
                     b.Property<string>("Phone")
                         .HasMaxLength(25)
@@ -3591,6 +3697,11 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                     b.Property<bool>("ExternallySigned")
                         .HasColumnType("boolean");
 
+                    b.Property<bool>("IdentifierNotInformed")
+                        .ValueGeneratedOnUpdateSometimes()
+                        .HasColumnType("boolean")
+                        .HasColumnName("IdentifierNotInformed");
+
                     b.Property<DateTime?>("NotarizationDateUtc")
                         .HasColumnType("timestamp with time zone");
 
@@ -3601,6 +3712,12 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                     b.Property<string>("NotarizationStatusCode")
                         .HasMaxLength(3)
                         .HasColumnType("character varying(3)");
+
+                    b.Property<string>("OperatorEmail")
+                        .ValueGeneratedOnUpdateSometimes()
+                        .HasMaxLength(200)
+                        .HasColumnType("character varying(200)")
+                        .HasColumnName("OperatorEmail");
 
                     b.Property<string>("Phone")
                         .HasMaxLength(25)
@@ -3724,6 +3841,17 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                     b.Navigation("CreatedBy");
 
                     b.Navigation("Document");
+                });
+
+            modelBuilder.Entity("Melsano.Signer.Site.Entities.AuthenticationProfile", b =>
+                {
+                    b.HasOne("Melsano.Signer.Site.Entities.User", "User")
+                        .WithMany()
+                        .HasForeignKey("UserId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("User");
                 });
 
             modelBuilder.Entity("Melsano.Signer.Site.Entities.CertificateUser", b =>

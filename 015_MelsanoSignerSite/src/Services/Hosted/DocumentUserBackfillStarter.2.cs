@@ -1,5 +1,5 @@
 using Hangfire;
-using Melsano.Signer.Site.Classes.Constants;
+using static Melsano.Signer.Site.Classes.Constants;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
 using Microsoft.EntityFrameworkCore;

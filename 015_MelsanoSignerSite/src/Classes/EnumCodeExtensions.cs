@@ -1,0 +1,21 @@
+using Melsano.Spa.Engine;
+using Melsano.Spa.Engine.Configuration;
+
+namespace Melsano.Signer.Site.Classes;
+
+/// <summary>
+/// Short forms of the engine's helpers the queries and services call on values.
+/// </summary>
+public static class EnumCodeExtensions
+{
+    /// <summary>
+    /// The [Code] the entity stores for this enum value.
+    /// </summary>
+    public static string GetCode<T>(this T value) where T : struct, Enum => EnumEncoding.GetCode(value);
+
+    /// <summary>
+    /// The date in the instance's default time zone (GeneralConfig).
+    /// </summary>
+    public static DateTimeOffset ToDefaultTimeZone(this DateTimeOffset date, GeneralConfig generalConfig)
+        => TimeZoneInfo.ConvertTime(date, generalConfig.GetDefaultTimeZoneInfo());
+}

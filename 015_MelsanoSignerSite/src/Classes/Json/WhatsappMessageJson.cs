@@ -1,0 +1,15 @@
+namespace Melsano.Signer.Site.Classes.Json;
+
+/// <summary>
+/// A WhatsApp template message as the notification content stores it.
+/// </summary>
+public class WhatsappMessageJson
+{
+    public string TemplateName { get; set; }
+
+    public string LanguageCode { get; set; }
+
+    public List<string> BodyParameters { get; set; }
+
+    public string ButtonUrlParameter { get; set; }
+}

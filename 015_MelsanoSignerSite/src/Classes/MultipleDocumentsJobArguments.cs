@@ -1,0 +1,14 @@
+using System.Text;
+using Newtonsoft.Json;
+
+namespace Melsano.Signer.Site.Classes;
+
+/// <summary>
+/// Arguments of a background job over several documents, stored as JSON in blob storage.
+/// </summary>
+public class MultipleDocumentsJobArguments
+{
+    public List<Guid> DocumentIds { get; set; }
+
+    public byte[] Serialize() => Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(this));
+}
