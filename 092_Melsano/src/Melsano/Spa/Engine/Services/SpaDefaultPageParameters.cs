@@ -6,4 +6,22 @@ namespace Melsano.Spa.Engine.Services;
 public class SpaDefaultPageParameters
 {
     public Dictionary<string, string> Values { get; } = new();
+
+    /// <summary>Meta tags added to the page head (EXTRA_HEAD_TAGS).</summary>
+    public List<MetaTagDefinition> ExtraMetaTags { get; } = new();
+}
+
+/// <summary>
+/// A &lt;meta name="..." content="..."&gt; tag of the SPA default page.
+/// </summary>
+public class MetaTagDefinition
+{
+    public MetaTagDefinition(string name, string content)
+    {
+        Name = name;
+        Content = content;
+    }
+
+    public string Name { get; }
+    public string Content { get; }
 }

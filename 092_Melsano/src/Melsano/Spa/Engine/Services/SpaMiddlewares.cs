@@ -53,17 +53,30 @@ public class SpaMethodFilterMiddleware : ISpaMethodFilterMiddleware
 /// </summary>
 public class EngineSpaDefaultPageParametersProvider : ISpaDefaultPageParametersProvider
 {
-    private readonly IOptions<BindingsConfig> bindingsConfig;
+    private readonly IOptions<BindingsConfig>? bindingsConfig;
+    private readonly IOptions<GeneralConfig>? generalConfig;
 
     public EngineSpaDefaultPageParametersProvider(IOptions<BindingsConfig> bindingsConfig)
     {
         this.bindingsConfig = bindingsConfig;
     }
 
+    /// <summary>
+    /// The form a site's provider derives with (091's): the page title is the site name; no CDN URL.
+    /// </summary>
+    protected EngineSpaDefaultPageParametersProvider(IOptions<GeneralConfig> generalConfig)
+    {
+        this.generalConfig = generalConfig;
+    }
+
     public virtual ValueTask<SpaDefaultPageParameters> GetAsync()
     {
         var parameters = new SpaDefaultPageParameters();
-        parameters.Values[EngineConstants.SpaDefaultPageParameterNames.DeployUrl] = bindingsConfig.Value.GetCdnUri(UriKind.Absolute)?.AbsoluteUri ?? "";
+        parameters.Values[EngineConstants.SpaDefaultPageParameterNames.DeployUrl] = bindingsConfig?.Value.GetCdnUri(UriKind.Absolute)?.AbsoluteUri ?? "";
+        if (generalConfig?.Value.SiteName != null)
+        {
+            parameters.Values[EngineConstants.SpaDefaultPageParameterNames.Title] = generalConfig.Value.SiteName;
+        }
         return ValueTask.FromResult(parameters);
     }
 }
