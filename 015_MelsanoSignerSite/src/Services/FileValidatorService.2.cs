@@ -1,6 +1,5 @@
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Attachments;
-using Melsano.Signer.Api.Signatures;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Business;
 using Melsano.Spa.Engine.Services;

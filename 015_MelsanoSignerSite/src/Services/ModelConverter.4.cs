@@ -8,20 +8,13 @@ using Melsano.Signer.Api.Certificates;
 using Melsano.Signer.Api.Csc;
 using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Api.FlowActions;
-using Melsano.Signer.Api.Jobs;
-using Melsano.Signer.Api.KeyRecovery;
-using Melsano.Signer.Api.Logs;
 using Melsano.Signer.Api.SecurityContexts;
-using Melsano.Signer.Api.SignatureFromContent;
-using Melsano.Signer.Api.Summaries;
 using Melsano.Signer.Api.Templates;
 using Melsano.Signer.Api.Users;
 using Melsano.Signer.Api.Webhooks;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Classes.Json;
 using Melsano.Signer.Site.Entities;
-using Melsano.Signer.Site.Entities.TemplatesJsonFiles;
-using Melsano.Signer.Site.Events;
 using Melsano.Signer.Site.Services.IdentifierHandlers;
 using Melsano.Spa.Engine.Services;
 using Microsoft.AspNetCore.Http;
@@ -30,7 +23,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Claims;
 using System.Security.Cryptography.X509Certificates;
-using SubscriptionSettingsModel = Melsano.Signer.Site.Entities.SubscriptionSettingsModel;
 using TemplateListModel = Melsano.Signer.Api.Templates.TemplateListModel;
 
 namespace Melsano.Signer.Site.Services

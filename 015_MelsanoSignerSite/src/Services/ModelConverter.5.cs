@@ -9,6 +9,7 @@ using Melsano.Signer.Api.Organizations.Contacts;
 using Melsano.Signer.Api.Settings;
 using Melsano.Signer.Api.Users;
 using Melsano.Signer.Site.Classes;
+using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Classes.Json;
 using Melsano.Signer.Site.Classes.Notifications;
 using Melsano.Signer.Site.Configuration;

@@ -28,7 +28,7 @@ using AuthorizationData = Melsano.Signer.Api.Authorization.AuthorizationData;
 using SubscriptionAccessModel = Melsano.Signer.Api.Authorization.SubscriptionAccessModel;
 using SubscriptionAccessDetailedModel = Melsano.Signer.Api.Authorization.SubscriptionAccessDetailedModel;
 using Melsano.Spa.Engine.Configuration;
-using PkiConstants = Melsano.Pki.PkiConstants;
+using Theme = Melsano.Spa.Engine.Configuration.Theme;
 using System.Globalization;
 using Melsano.Signer.Site.Configuration.Authentication;
 using System.Net;

@@ -2,7 +2,6 @@ using Melsano.Spa.Api;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Entities;
 using Melsano.Signer.Api;
-using Melsano.Signer.Core;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
