@@ -61,6 +61,9 @@ public static partial class EngineUtil
     public static DateTimeOffset ConvertToDefaultTimeZone(DateTimeOffset date, GeneralConfig generalConfig)
         => TimeZoneInfo.ConvertTime(date, generalConfig.GetDefaultTimeZoneInfo());
 
+    public static DateTimeOffset ConvertToDefaultTimeZone(this DateTimeOffset date, Microsoft.Extensions.Options.IOptions<GeneralConfig> generalConfig)
+        => ConvertToDefaultTimeZone(date, generalConfig.Value);
+
     /// <summary>
     /// The given wall-clock date and time, read in the default time zone.
     /// </summary>
