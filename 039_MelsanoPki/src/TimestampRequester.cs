@@ -16,6 +16,9 @@ namespace Melsano.Pki {
 		private readonly string bearerToken;
 		private readonly PKCertificateWithKey clientCertificate;
 
+		/// <summary>The authority's address.</summary>
+		public Uri Uri => uri;
+
 		public TimestampRequester(Uri uri) {
 			this.uri = uri ?? throw new ArgumentNullException(nameof(uri));
 		}
