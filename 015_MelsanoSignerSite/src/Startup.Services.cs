@@ -89,6 +89,7 @@ namespace Melsano.Signer.Site
             services.Configure<PrinterFriendlyConfig>(Configuration.GetSection("PrinterFriendly"));
             services.Configure<PushNotificationConfig>(Configuration.GetSection("PushNotification"));
             services.Configure<ReminderConfig>(Configuration.GetSection("Reminder"));
+            services.Configure<SignatureTypesConfig>(Configuration.GetSection("SignatureTypes"));
             services.Configure<SocialNameConfig>(Configuration.GetSection("SocialName"));
             services.Configure<TelrivikConfig>(Configuration.GetSection("Telrivik"));
             services.Configure<TimestamperConfig>(Configuration.GetSection("Timestamper"));

@@ -11,6 +11,7 @@ using Melsano.Signer.Site.Jobs;
 using Melsano.Signer.Site.Services;
 using Melsano.Signer.Site.Services.IdentifierHandlers;
 using Melsano.Spa.Engine.Services;
+using Microsoft.Extensions.Options;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -21,6 +22,101 @@ namespace Melsano.Signer.Site.Business
 {
     public partial class FlowActionService
     {
+        private readonly BusinessService business;
+        private readonly ExceptionBuilder exception;
+        private readonly AppDbContext dbContext;
+        private readonly NotificationService notificationService;
+        private readonly IFlowActionTicketProvider flowActionTicketProvider;
+        private readonly MailFormatter mailFormatter;
+        private readonly IdentifierHandlerProvider identifierHandlerProvider;
+        private readonly UserService userService;
+        private readonly SubscriptionService subscriptionService;
+        private readonly ReminderService reminderService;
+        private readonly SettingService settingService;
+        private readonly SecurityContextService securityContextService;
+        private readonly DocumentUserService documentUserService;
+        private readonly ITimeService timeService;
+        private readonly IJobScheduler jobScheduler;
+        private readonly BlobStorage blobStorage;
+        private readonly DocumentRepository documentRepository;
+        private readonly FlowActionRepository flowActionRepository;
+        private readonly SignerRepository signerRepository;
+        private readonly SignRuleRepository signRuleRepository;
+        private readonly ApproverRepository approverRepository;
+        private readonly ApproverRuleRepository approverRulesRepository;
+        private readonly ObserverRepository observerRepository;
+        private readonly UserRepository userRepository;
+        private readonly IOptions<ElectronicSignatureConfig> electronicSignatureConfig;
+        private readonly IOptions<IdentifierScopeConfig> identifierScopeConfig;
+        private readonly IOptions<CentralizedLinkConfig> centralizedLinkConfig;
+        private readonly IOptions<SignatureTypesConfig> signatureTypesConfig;
+        private readonly IOptions<AppGeneralConfig> appGeneralConfig;
+        private readonly TelrivikConfig telrivikConfig;
+
+        public FlowActionService(
+            BusinessService business,
+            ExceptionBuilder exception,
+            AppDbContext dbContext,
+            NotificationService notificationService,
+            IFlowActionTicketProvider flowActionTicketProvider,
+            MailFormatter mailFormatter,
+            IdentifierHandlerProvider identifierHandlerProvider,
+            UserService userService,
+            SubscriptionService subscriptionService,
+            ReminderService reminderService,
+            SettingService settingService,
+            SecurityContextService securityContextService,
+            DocumentUserService documentUserService,
+            ITimeService timeService,
+            IJobScheduler jobScheduler,
+            BlobStorage blobStorage,
+            DocumentRepository documentRepository,
+            FlowActionRepository flowActionRepository,
+            SignerRepository signerRepository,
+            SignRuleRepository signRuleRepository,
+            ApproverRepository approverRepository,
+            ApproverRuleRepository approverRulesRepository,
+            ObserverRepository observerRepository,
+            UserRepository userRepository,
+            IOptions<ElectronicSignatureConfig> electronicSignatureConfig,
+            IOptions<IdentifierScopeConfig> identifierScopeConfig,
+            IOptions<CentralizedLinkConfig> centralizedLinkConfig,
+            IOptions<SignatureTypesConfig> signatureTypesConfig,
+            IOptions<AppGeneralConfig> appGeneralConfig,
+            IOptions<TelrivikConfig> telrivikConfig)
+        {
+            this.business = business;
+            this.exception = exception;
+            this.dbContext = dbContext;
+            this.notificationService = notificationService;
+            this.flowActionTicketProvider = flowActionTicketProvider;
+            this.mailFormatter = mailFormatter;
+            this.identifierHandlerProvider = identifierHandlerProvider;
+            this.userService = userService;
+            this.subscriptionService = subscriptionService;
+            this.reminderService = reminderService;
+            this.settingService = settingService;
+            this.securityContextService = securityContextService;
+            this.documentUserService = documentUserService;
+            this.timeService = timeService;
+            this.jobScheduler = jobScheduler;
+            this.blobStorage = blobStorage;
+            this.electronicSignatureConfig = electronicSignatureConfig;
+            this.identifierScopeConfig = identifierScopeConfig;
+            this.centralizedLinkConfig = centralizedLinkConfig;
+            this.signatureTypesConfig = signatureTypesConfig;
+            this.appGeneralConfig = appGeneralConfig;
+            this.telrivikConfig = telrivikConfig.Value;
+            this.documentRepository = documentRepository;
+            this.flowActionRepository = flowActionRepository;
+            this.signerRepository = signerRepository;
+            this.signRuleRepository = signRuleRepository;
+            this.approverRepository = approverRepository;
+            this.approverRulesRepository = approverRulesRepository;
+            this.observerRepository = observerRepository;
+            this.userRepository = userRepository;
+        }
+
         /// <summary>
         /// Applies each edit to its flow action in order and returns the participants whose user
         /// data the user service rectified. Notifications are added to the document and the

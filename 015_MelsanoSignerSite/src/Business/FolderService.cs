@@ -13,7 +13,6 @@ using Melsano.Spa.Api;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Authentication;
 using Melsano.Spa.Engine.Authorization;
-using Melsano.Spa.Engine.Data;
 using Melsano.Spa.Engine.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.EntityFrameworkCore;

@@ -3,7 +3,6 @@ using Melsano.Commons.TrustArbitrator.Pki;
 using Melsano.NFEio.Client;
 using Melsano.Pki;
 using Melsano.Signer.Api;
-using Melsano.Signer.Api.Controllers;
 using Melsano.Signer.Api.SecurityContexts;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Classes.Json;

@@ -1,9 +1,6 @@
 using Grant.Id.Api;
 using Grant.Id.Api.Applications;
-using Grant.Id.Api.Clients.Creation;
-using Grant.Id.Api.Externals;
 using Grant.Id.Api.Models;
-using Grant.Id.Api.Requests;
 using Grant.Id.Api.Users;
 using Grant.Id.Client;
 using Hangfire;
@@ -25,6 +22,7 @@ using Melsano.Signer.Site.Jobs;
 using Melsano.Signer.Site.Services;
 using Melsano.Signer.Site.Services.IdentifierHandlers;
 using Melsano.Signer.Site.Services.NotificationSenders.Email;
+using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine.Services;
 using Microsoft.AspNetCore.Http;

@@ -31,6 +31,11 @@ namespace Melsano.Signer.Site.Services
         }
 
         /// <summary>
+        /// The mail formatter's resource named by the given member (Greetings, GrantAccess...).
+        /// </summary>
+        public string GetOrDefault(CustomLocalizers resource) => GetOrDefault(CustomLocalizers.MailFormatter, resource.ToString());
+
+        /// <summary>
         /// Returns the configured custom text for the current UI language when one is non-empty,
         /// otherwise the built-in resource from the matching localizer.
         /// </summary>

@@ -561,14 +561,14 @@ namespace Melsano.Signer.Site.Services
                     return customizableAssetLoader.GetAssetAsync("Email-" + templateName);
                 }).GetAwaiter().GetResult();
 
-                if (templateContent.content != null)
+                if (templateContent.Content != null)
                 {
                     var theme = Theme.Value;
                     // Every occurrence of "0000ff" and "ff00ff" in the custom template, in any
                     // letter case, is swapped for the theme's primary and accent colors. This
                     // happens anywhere in the text, not only in style values.
                     return Encoding.UTF8
-                                .GetString(templateContent.content)
+                                .GetString(templateContent.Content)
                                 .Replace("0000ff", theme.Primary, StringComparison.OrdinalIgnoreCase)
                                 .Replace("ff00ff", theme.Accent, StringComparison.OrdinalIgnoreCase);
                 }
