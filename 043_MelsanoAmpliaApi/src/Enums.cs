@@ -113,12 +113,14 @@ namespace Melsano.Amplia.Api
         [Code("AT")]
         Attribute = 2,
         // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
-        [Code("ID")] Identity = 3,
-        [Code("BR")] PkiBrazil = 4,
-        [Code("SM")] SelfManaged = 5,
-        [Code("SS")] SelfSigned = 6,
+        // A public key certificate under the names of other versions (the site issues, starts the
+        // issue procedure for and defaults the stored kind to public key certificates by these names).
+        [Code("PK")] Identity = PublicKey,
+        [Code("PK")] PkiBrazil = PublicKey,
+        [Code("PK")] SelfManaged = PublicKey,
+        [Code("PK")] SelfSigned = PublicKey,
         [Code("SIG")] Signature = 7,
-        [Code("SID")] SubjectIdentity = 8,
+        [Code("PK")] SubjectIdentity = PublicKey,
         [Code("TS")] TimestampCertificate = 9,
         [Code("UNSPECIFIED")] Unspecified = 0,
         [Code("AT")] AttributeCertificate = Attribute,

@@ -160,7 +160,7 @@ namespace Melsano.Amplia.Site.Migrations.Postgres
                         .ValueGeneratedOnAdd()
                         .HasMaxLength(2)
                         .HasColumnType("character varying(2)")
-                        .HasDefaultValue("SS");
+                        .HasDefaultValue("PK");
 
                     b.Property<int?>("LatestCrlId")
                         .HasColumnType("integer");
@@ -300,7 +300,7 @@ namespace Melsano.Amplia.Site.Migrations.Postgres
                         .ValueGeneratedOnAdd()
                         .HasMaxLength(2)
                         .HasColumnType("character varying(2)")
-                        .HasDefaultValue("SS");
+                        .HasDefaultValue("PK");
 
                     b.Property<int?>("Number")
                         .HasColumnType("integer");
