@@ -10,6 +10,7 @@ using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using FlowActionTicketDto = Melsano.Signer.Site.Classes.Dto.FlowActionDto.FlowActionTicketDto;
 
 namespace Melsano.Signer.Site.Business
 {

@@ -1540,13 +1540,13 @@ namespace Melsano.Signer.Site.Business
                 case ParticipantNotificationType.Observer:
                     var observerNotifications = concludedDocuments
                         ? await notificationRepository.CreateDocumentConcludedNotificationsAsync(
-                            doc, user.EmailAddress, new(user.UserId), socialNameFormatter.GetDisplayName(user), userNotificationDto.ObserverId!.Value)
+                            doc, user.EmailAddress, user.UserId, socialNameFormatter.GetDisplayName(user), userNotificationDto.ObserverId!.Value)
                         : await notificationRepository.CreateAddedObserverNotificationsAsync(doc, user, userNotificationDto.ObserverId!.Value);
                     return observerNotifications;
                 case ParticipantNotificationType.DocumentCreator:
                     if (concludedDocuments)
                     {
-                        var creatorNotifications = await notificationRepository.CreateDocumentConcludedNotificationsAsync(doc, user.EmailAddress, new(user.UserId), socialNameFormatter.GetDisplayName(user));
+                        var creatorNotifications = await notificationRepository.CreateDocumentConcludedNotificationsAsync(doc, user.EmailAddress, user.UserId, socialNameFormatter.GetDisplayName(user));
                         return creatorNotifications;
                     }
                     break;

@@ -1,6 +1,7 @@
 using Hangfire;
 using Melsano.Commons.TrustArbitrator.Pki;
 using Melsano.NFEio.Client;
+using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
 using Melsano.Pki;
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.SecurityContexts;

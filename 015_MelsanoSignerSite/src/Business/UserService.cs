@@ -3,6 +3,7 @@ using Grant.Id.Api.Applications;
 using Grant.Id.Api.Models;
 using Grant.Id.Api.Users;
 using Grant.Id.Client;
+using UserModel = Grant.Id.Api.Models.UserModel;
 using Hangfire;
 using Melsano.Commons.EmailSender;
 using Melsano.RestClient;

@@ -18,4 +18,7 @@ public static class EnumCodeExtensions
     /// </summary>
     public static DateTimeOffset ToDefaultTimeZone(this DateTimeOffset date, GeneralConfig generalConfig)
         => TimeZoneInfo.ConvertTime(date, generalConfig.GetDefaultTimeZoneInfo());
+
+    public static DateTimeOffset ToDefaultTimeZone(this DateTimeOffset date, Microsoft.Extensions.Options.IOptions<GeneralConfig> generalConfig)
+        => date.ToDefaultTimeZone(generalConfig.Value);
 }

@@ -1,3 +1,4 @@
+using LinqKit;
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Site.Classes;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Melsano.Commons.EmailSender;
 using Melsano.PdfService.Api;
+using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
 using Melsano.Signer.Api;
 using Melsano.Signer.Site.Business;
 using Melsano.Signer.Site.Entities;

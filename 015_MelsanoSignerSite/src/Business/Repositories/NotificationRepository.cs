@@ -365,7 +365,7 @@ public class NotificationRepository
     /// observerId is null for participants, so the formatter has no observer ticket to issue for
     /// them.
     /// </summary>
-    public async Task<List<Notification>> CreateDocumentConcludedNotificationsAsync(Document document, string email, Guid? userId, string userName, Guid? observerId = null)
+    public async Task<List<Notification>> CreateDocumentConcludedNotificationsAsync(Document document, string email, Guid? userId = null, string userName = null, Guid? observerId = null)
     {
         var notifications = new List<Notification>();
         var formattedEmail = await signerMailFormatter.FormatSignatureConcludedDocumentAsync(document, observerId, observerTicketProvider, userName);

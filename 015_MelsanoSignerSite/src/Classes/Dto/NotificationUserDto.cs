@@ -46,6 +46,35 @@ public class NotificationUserDto
         Name = user.Name;
     }
 
+    /// <summary>
+    /// A participant's own e-mail and phone win over the user's account values; the language is
+    /// the participant's, else the user's.
+    /// </summary>
+    public NotificationUserDto(Entities.Signer signer) : this(signer.User.Id, signer.EmailAddress ?? signer.User.EmailAddress, signer.User.Name,
+        signer.User.MobileDeviceToken, signer.Phone ?? signer.User.Phone, signer.GetNotificationLanguage(), signer.User.SocialName)
+    {
+    }
+
+    public NotificationUserDto(Approver approver) : this(approver.User.Id, approver.EmailAddress ?? approver.User.EmailAddress, approver.User.Name,
+        approver.User.MobileDeviceToken, approver.Phone ?? approver.User.Phone, approver.GetNotificationLanguage(), approver.User.SocialName)
+    {
+    }
+
+    public NotificationUserDto(SignRuleUser signRuleUser) : this(signRuleUser.User.Id, signRuleUser.EmailAddress ?? signRuleUser.User.EmailAddress, signRuleUser.User.Name,
+        signRuleUser.User.MobileDeviceToken, signRuleUser.Phone ?? signRuleUser.User.Phone, signRuleUser.User.NotificationLanguage, signRuleUser.User.SocialName)
+    {
+    }
+
+    public NotificationUserDto(ApproverRuleUser approverRuleUser) : this(approverRuleUser.User.Id, approverRuleUser.EmailAddress ?? approverRuleUser.User.EmailAddress, approverRuleUser.User.Name,
+        approverRuleUser.User.MobileDeviceToken, approverRuleUser.Phone ?? approverRuleUser.User.Phone, approverRuleUser.User.NotificationLanguage, approverRuleUser.User.SocialName)
+    {
+    }
+
+    public NotificationUserDto(Observer observer) : this(observer.User.Id, observer.EmailAddress ?? observer.User.EmailAddress, observer.User.Name,
+        observer.User.MobileDeviceToken, observer.User.Phone, observer.GetNotificationLanguage(), observer.User.SocialName)
+    {
+    }
+
     public NotificationUserDto(Entities.User user):this(user.Id, user.EmailAddress, user.Name, user.MobileDeviceToken, user.Phone, user.NotificationLanguage, user.SocialName)
     {
     }
