@@ -97,7 +97,7 @@ public class AppInit : IApplicationInitializer
 
         if (safConfig.Value.Enabled)
         {
-            await safCache.InitAsync();
+            await safCache.InitAsync(default);
 
             if (generalConfig.Value.ProcessBackgroundJobs)
             {
@@ -107,10 +107,10 @@ public class AppInit : IApplicationInitializer
 
         if (alertConfig.Value.Enabled)
         {
-            await alertCache.InitAsync();
+            await alertCache.InitAsync(default);
         }
 
-        await rootConfigurationCache.InitAsync();
+        await rootConfigurationCache.InitAsync(default);
 
         if (pkiBrazilDailyReportConfig.Value.AutoGenerationCertificationAuthorityId != null)
         {

@@ -82,15 +82,15 @@ public class Program
                     {
                         if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                         {
-                            configBuilder.AddIniFileBeforeEnvironmentVariables(
+                            AppConfigurationExtensions.AddIniFileBeforeEnvironmentVariables(configBuilder,
                                 Path.Combine(
                                     Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
-                                    "Melsano Software", "Amplia Reg", "appsettings.ini"));
+                                    "Melsano Software", "Amplia Reg", "appsettings.ini"), optional: true, reloadOnChange: true);
                         }
 
                         if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
                         {
-                            configBuilder.AddIniFileBeforeEnvironmentVariables("/etc/ampliareg/appsettings.conf");
+                            AppConfigurationExtensions.AddIniFileBeforeEnvironmentVariables(configBuilder, "/etc/ampliareg/appsettings.conf", optional: true, reloadOnChange: true);
                         }
                     })
                     .UseMelsanoSpaWebHostBuilderConfiguration()

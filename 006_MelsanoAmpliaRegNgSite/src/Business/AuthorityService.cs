@@ -148,9 +148,11 @@ public class AuthorityService
 	{
 		// The checks short-circuit. Once one source matches, the remaining queries are skipped.
 		bool hasDuplicatedCnpj = await dbContext.Authorities.AnyAsync(l => cnpj.Equals(l.LegalRepresentant!.Identification));
+#if ADMIN_AUTHORITIES // another version's sources: AdminAuthorities, TemporaryRegistrationAuthorities and Validations are no entities of this site
 		hasDuplicatedCnpj = hasDuplicatedCnpj || await dbContext.AdminAuthorities.AnyAsync(l => l.LegalRepresentant!.Identification.Equals(cnpj));
 		hasDuplicatedCnpj = hasDuplicatedCnpj || await dbContext.TemporaryRegistrationAuthorities.AnyAsync(l => l.LegalRepresentant!.Identification.Equals(cnpj));
 		hasDuplicatedCnpj = hasDuplicatedCnpj || await dbContext.Validations.AnyAsync(l => l.BrCert!.CadastreIdentifier!.ValueAsString.Equals(cnpj));
+#endif
 		return hasDuplicatedCnpj;
 	}
 	public async Task<SubscriptionAccess> SelectCoordinatorAccessAsync(Entities.Authority authority)

@@ -297,6 +297,6 @@ public interface IOrderService
     void ValidateVideoIdentificationIssuerSession(Order order, bool requireAcceptedTerms = true);
     void ValidateVideoconferenceLiveness(Order order, bool livenessStepRequired = true);
     Task<PaginatedSearchResponse<SafOccurrenceSummary>> ValidationSafListPaginatedAsync(ValidationSafListPaginatedSearchParams searchParams, Order order);
-    Task VideoConfereceUploadedWebhookAsync(VideoConferenceUploadedRequest request);
+    Task OnVideoconferenceUploadedAsync(VideoConferenceUploadedRequest request);
     Task VideoConferenceAcceptAgreementAsync(VideoConference videoConference);
 }

@@ -177,7 +177,7 @@ public partial class OrderService : IOrderService
         await UpdateAndSaveOrderAsync(order);
 
         //after checking whole information and attachments, validation can start
-        await documentValidationService.DefineAndSaveOrderValidationsAsync(order, forceOrderImageValidation: true);
+        await documentValidationService.DefineAndSaveOrderValidationsAsync(order, hasBiometricChanges: true);
 
         return new SubmitPhotoResponse();
     }
@@ -448,6 +448,7 @@ public partial class OrderService : IOrderService
         await UpdateAndSaveOrderAsync(videoConference.Order);
     }
 
+#if APP_WEBHOOK_EVENTS // another version's handler (app webhook pending events this site lacks); the Jitsi upload webhook calls OnVideoconferenceUploadedAsync (OrderService.24)
     public async Task VideoConfereceUploadedWebhookAsync(VideoConferenceUploadedRequest request)
     {
         var appEventModel = new Api.Webhooks.AppEventModel
@@ -464,6 +465,7 @@ public partial class OrderService : IOrderService
 
         await dbContext.SaveChangesAsync();
     }
+#endif
 
     /// <summary>
     /// The query is returned unexecuted and without ordering, so callers decide which order counts

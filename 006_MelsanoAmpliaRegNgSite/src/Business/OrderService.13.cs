@@ -297,7 +297,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
             EnsureOrderDataIsEditable(order);
 
             // Only the response is returned; the second value is discarded here.
-            var (response, _) = await this.queryCnpjEnterpriseCoreAsync(order, user);
+            var (response, _) = await this.executeCnpjEnterpriseQueryAsync(order, user);
 
             return response;
         }

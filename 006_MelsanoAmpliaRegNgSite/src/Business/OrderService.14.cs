@@ -497,7 +497,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
             }
             else
             {
-                await updateRegularOrderBiometricTransactionStatusAsync(order, request);
+                await UpdateOrderBiometricTransactionStatusAsync(order, request);
             }
         }
 

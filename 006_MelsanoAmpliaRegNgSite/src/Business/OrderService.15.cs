@@ -252,7 +252,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
             var previousStatus = creation ? null : (OrderStatus?)order.Status;
             order.Status = newStatus;
 
-            await registerStatusTransitionAsync(order, previousStatus, newStatus, transitionDesc);
+            await UpdateOrderStatusAsync(previousStatus, newStatus, order, transitionDesc);
         }
 
         public async Task<StartAdssCertificateIssuingResponse> StartAdssCertificateIssuingAsync(Order order, StartAdssCertificateIssuingRequest request, IssuePreparationSession session)

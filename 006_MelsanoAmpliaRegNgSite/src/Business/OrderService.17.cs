@@ -244,7 +244,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
 			var notification = await addHolderPhotoEventsAndGetNotificationAsync(order, null, true);
 			await UpdateAndSaveOrderAsync(order);
 			notification?.Enqueue(jobScheduler);
-			await documentValidationService.DefineAndSaveOrderValidationsAsync(order, fromPreValidation: true);
+			await documentValidationService.DefineAndSaveOrderValidationsAsync(order, hasBiometricChanges: true);
 			await discardReplacedPhotoBlobsAsync(discardedPhotoId, photoFileRequest.StorageId);
 			return new SubmitPhotoResponse();
 		}
@@ -354,11 +354,11 @@ namespace Melsano.AmpliaRegNg.Site.Business
 			// when the document is captured.
 			if (order.CompletedValidationSteps.Contains(OrderValidationSteps.PreValidation))
 			{
-				await queryCnpjEnterpriseAfterPreValidationDocumentAsync(order);
+				await queryCnpjEnterpriseAfterPreValidationCaptureAsync(order);
 				await completeHolderDocumentsStepAfterPreValidationDocumentAsync(order);
 				// When digital CNH data validation is enabled, the validations are defined as for
 				// a regular order.
-				await documentValidationService.DefineAndSaveOrderValidationsAsync(order, fromPreValidation: !orderConfig.Value.PreValidationDigitalCnhDataValidEnabled);
+				await documentValidationService.DefineAndSaveOrderValidationsAsync(order, hasBiometricChanges: !orderConfig.Value.PreValidationDigitalCnhDataValidEnabled);
 				await documentValidationService.RunOrderValidationsAsync(order);
 			}
 		}
@@ -377,7 +377,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
 			}
 			var (front, back) = foundDoc.Value;
 			// HolderTypeId must be set here, because .Value throws when it is null.
-			var holderType = await entitiesRepository.GetHolderTypeAsync(LangsProvider.Default, order.HolderTypeId.Value);
+			var holderType = await holderTypeService.GetAsync(order.HolderTypeId.Value);
 			return (front, back, holderType.Name);
 		}
 
@@ -466,6 +466,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
 			await UpdateAndSaveOrderAsync(order);
 		}
 
+#if PRE_COLUMN_HOLDER_TYPES // another version's query on holder type tokens this site's holders lack; queryCnpjEnterpriseAfterPreValidationCaptureAsync (OrderService.26) is the one called
 		/// <summary>
 		/// Queries the enterprise data of the holder once the pre-validation document is concluded.
 		/// </summary>
@@ -482,5 +483,6 @@ namespace Melsano.AmpliaRegNg.Site.Business
 			}
 			return Task.CompletedTask;
 		}
+#endif
 	}
 }

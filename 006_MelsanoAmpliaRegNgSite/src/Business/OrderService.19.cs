@@ -113,15 +113,15 @@ public partial class OrderService : IOrderService
             {
                 throw new ApiException(ErrorCodes.HolderFilesIsRequired, "HolderFiles is required");
             }
-            validateBaseHolderFile(holderFiles.Select(hf => (hf.Type, hf.Subtype, hf.DocumentPart)), holderType);
+            validateBaseHolderFile(holderFiles.Select(hf => (hf.Type.ToString(), hf.Subtype, hf.DocumentPart)), holderType);
             // Except yields distinct types, so a required type is listed once however often it is
             // missing.
-            var missingHolderFiles = holderType.RequiredDocumentTypes.Except(holderFiles.Select(hf => hf.Type)).ToList();
+            var missingHolderFiles = holderType.RequiredDocumentTypes.Except(holderFiles.Select(hf => hf.Type.ToString())).ToList();
             if (certificateType.BiometricsStepEnabled)
             {
                 // Biometrics is demanded whenever the certificate type enables that step, even if
                 // the holder type does not list it.
-                if (holderFiles == null || holderFiles.Where(hf => hf.Type == HolderFileTypes.Biometrics.ToString()).Any() == false)
+                if (holderFiles == null || holderFiles.Where(hf => hf.Type == HolderFileTypes.Biometrics).Any() == false)
                 {
                     missingHolderFiles.Add(HolderFileTypes.Biometrics.ToString());
                 }
@@ -151,7 +151,7 @@ public partial class OrderService : IOrderService
         await this.fillContactsAsync(order, request.Contact, false);
 
         // this order is already approved, so set its status
-        await this.SetStatusAsync(order, OrderStatus.Approved, propagate: true);
+        await this.SetStatusAsync(order, OrderStatus.Approved);
 
         await this.fillCustomerAccountAsync(order, request.CustomerAccountId);
 
@@ -159,7 +159,7 @@ public partial class OrderService : IOrderService
         {
             // An invalid CSR throws here, before any holder file is copied or anything is added to
             // the context.
-            await this.decodeAndSaveCsrAsync(order, request.Csr, request.CsrFileName, $"order {order.Number} pre-approved creation", throwIfInvalid: true);
+            await this.decodeAndSaveCsrAsync(order, request.Csr, request.CsrFileName, $"order {order.Number} pre-approved creation");
         }
 
         (string issueKey1, string issueKey2) = fillAndGetOrdersIssueKeys(order);
@@ -175,7 +175,7 @@ public partial class OrderService : IOrderService
                 Holder = order.Holder,
                 FileName = hf.File.Name,
                 MimeType = hf.File.ContentType,
-                Type = hf.Type,
+                Type = hf.Type.ToString(),
                 Subtype = hf.Subtype,
                 DocumentPart = hf.DocumentPart,
                 CreationDate = timeProvider.Now,
@@ -237,7 +237,7 @@ public partial class OrderService : IOrderService
         await dbContext.Orders.AddAsync(order);
 
         // notify the order's subject about the order creation
-        JobDefinition[]? notificationJobs = null;
+        Notification? notificationJobs = null;
         if (request.NotifySubject)
         {
             notificationJobs = createOrderNotification(order, NotificationTypes.Automatic, EventTypes.OrderCreated);
@@ -258,7 +258,7 @@ public partial class OrderService : IOrderService
             IssueKey2 = issueKey2,
             IssueLink = urlProvider.GetIssueLink(order),
             IssueLinkWithKey1 = urlProvider.GetIssueLink(order, issueKey1: issueKey1),
-            IssueLinkWithKeys = urlProvider.GetIssueLink(order, issueKey1: issueKey1, key2: issueKey2),
+            IssueLinkWithKeys = urlProvider.GetIssueLink(order, issueKey1: issueKey1, issueKey2: issueKey2),
         };
     }
 }

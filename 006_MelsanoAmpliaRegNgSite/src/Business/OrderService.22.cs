@@ -50,7 +50,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
 			var net = await getLatestCnpjEnterpriseQueryResultAsync(order);
 			QueryCnpjEnterpriseFailures? fail;
 			// With no stored result, a fresh query is made instead of reporting a failure.
-			if (net == null) return await queryCnpjEnterpriseCoreAsync(order, null);
+			if (net == null) return await executeCnpjEnterpriseQueryAsync(order, null);
 			// A stored result that fails the check against this order is not returned; the caller
 			// gets only the failure and a null result, and no fresh query is made.
 			fail = checkCnpjEnterpriseQueryResult(net, brazilOrder);

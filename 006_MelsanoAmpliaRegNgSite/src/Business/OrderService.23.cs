@@ -50,7 +50,7 @@ public partial class OrderService : IOrderService {
 		}
 
 		// Querying for the Cnpj Enterprise in Serpro
-		var (cnpjEnterpriseResponse, cnpjEnterpriseResult) = await this.QueryCnpjEnterpriseForOnlineIssuanceAsync(order);
+		var (cnpjEnterpriseResponse, cnpjEnterpriseResult) = await this.QueryCnpjEnterpriseAsync(order);
 
 		// Only NoCnpjRegistered maps to CnpjRegisterNotFound; every other query failure becomes
 		// HolderQueryFailed.
@@ -94,10 +94,10 @@ public partial class OrderService : IOrderService {
 		}
 
 		// Decode the CSR and compute its public key hash.
-		var (csr, csrPublicKeyHash, _) = await this.decodeCsrAndComputePublicKeyHashAsync(order, request.Csr);
+		var (csr, csrPublicKeyHash, _) = await this.DetermineOrAlterCsrAsync(order, request.Csr, null);
 
 		// Generate the agreement was signed by the holder (engine mode) and sign it.
-		var agreement = await this.generateHolderOnlyAgreementAsync(order, csrPublicKeyHash);
+		var agreement = await this.generateHolderOnlyAgreementAsync(order, csrPublicKeyHash, null);
 		// Declared outside the using block so the digest and token outlive the agreement stream,
 		// which is disposed once signing has started.
 		DigestAlgorithmAndValue digestAndPdfHash;

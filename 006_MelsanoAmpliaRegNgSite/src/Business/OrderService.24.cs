@@ -142,7 +142,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
                 // If end is not after start, only the header is written.
                 for (DateTimeOffset cur = start; cur < end; cur = cur.Add(second))
                 {
-                    var curLocalTime = cur.ConvertToDefaultTimeZone(generalConfig);
+                    var curLocalTime = EngineUtil.ConvertToDefaultTimeZone(cur, generalConfig.Value);
                     var relativeOffset = cur - start;
                     // Each cue shows the wall-clock time in the default time zone. %z prints just
                     // the offset hours, with no leading zero.
@@ -217,6 +217,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
             return (csrObject, publicKeyDigest, null);
         }
 
+#if BRAZIL_CSR_REASONS // another version's reasons (Order.BrazilOrder, audit fields, agent IP lists, mailer): nothing calls it; ComputeConfirmationRequirementAsync (OrderService.25) is the one used
         /// <summary>
         /// Reasons are added in this order: minor, poor man, then Serpro CNPJ flags in the order
         /// returned. Unknown flags are ignored, and a repeated flag adds its reason twice.
@@ -309,5 +310,6 @@ namespace Melsano.AmpliaRegNg.Site.Business
 
             return reasons;
         }
+#endif
 	}
 }

@@ -112,7 +112,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
             await UpdateAndSaveOrderAsync(order);
 
             // Cleanup old files
-            oldFiles.ForEach(file => holderFileService.DeleteFile(file.Id));
+            oldFiles.ForEach(file => blobStorage.DeleteIfExistsAsync(BlobStorageFolders.HolderFiles, file.Id));
 
             return (new QueryCnpjEnterpriseResponse { EmptyCorporateStructure = hasEmptyCorporateStructure(serproResult.Result) }, serproResult.Result);
         }

@@ -415,7 +415,7 @@ public partial class OrderService : IOrderService
         }
 
         await fillCustomerAccountAsync(order, request.CustomerAccountId);
-        await fillContactsAsync(order, request.Contact, forceReplaceTokens: true);
+        await fillContactsAsync(order, request.Contact);
 
         // The holder is marked as edited, and the order is flagged as changed after the dossier
         // signature.
@@ -479,7 +479,7 @@ public partial class OrderService : IOrderService
         // as it was.
         certificateFormatServiceProvider.GetService(format).UpdateHolderParameters(order.Holder, request.Parameters);
 
-        await fillContactsAsync(order, request.Contact, forceReplaceTokens: true);
+        await fillContactsAsync(order, request.Contact);
         order.Holder.IsPristine = false;
 
         entitiesRepository.AddEvent(requestContext.Agent, EventTypes.IssuerUpdateOrderHolderSuccess, order);

@@ -78,7 +78,7 @@ public partial class OrderService : IOrderService
     {
         // File contents are not loaded. Only validator results are attached to each document.
         var holderDocs = await holderRepository.SelectDocumentsByOrderNumberAsync(order.Number);
-        var documentValidations = await documentValidationRepository.ListByOrderAsync(order, selectFile: false, selectValidatorResults: true);
+        var documentValidations = await documentValidationRepository.ListByOrderAsync(order);
         return holderDocs.ConvertAll(hf => mc.ToModel(hf, documentValidations));
     }
 

@@ -83,12 +83,12 @@ namespace Melsano.AmpliaRegNg.Site.Business
             // copied first.
             order.DossierStorageId = await generateDossierSignedWithSealCertificateIfConfiguredAsync(order, [holderCertificateFile]);
 
-            var certificate = await issueOnAmpliaAsync(order, session.Csr, newCertExpiration: false, timeProvider.Now);
+            var certificate = await issueOnAmpliaAsync(order, session.Csr, issuePendingApproval: false, timeProvider.Now);
 
             await copyAgreementToPermanentStorageAsync(order, session.SignedAgreementId);
             // The agreement signature is checked against the issued certificate, so this must run
             // after issueOnAmpliaAsync.
-            await verifyAgreementSignatureAndStoreAsync(order, certificate.Data, session.AgreementToSignHash, request.AgreementSignature);
+            await verifyAgreementSignatureAndStoreAsync(order, certificate.content, session.AgreementToSignHash, request.AgreementSignature);
 
             // The approval date is set before the status change to Approved.
             order.ApprovalDate = timeProvider.Now;

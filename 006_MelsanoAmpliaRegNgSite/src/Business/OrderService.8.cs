@@ -330,7 +330,7 @@ public partial class OrderService : IOrderService
         StartCertificateIssuingRequest request, string adssUserId = null, string adssKeyId = null)
     {
         // Decode CSR and compute the public key hash
-        var (csrObj, publicKeyHash, decodeError) = await decodeCsrAndComputePublicKeyHashAsync(order, request.Csr, request.CsrFileName);
+        var (csrObj, publicKeyHash, decodeError) = await DetermineOrAlterCsrAsync(order, request.Csr, request.CsrFileName);
         // A CSR decode failure is returned as a response instead of thrown, and no agreement or
         // session is created.
         if (decodeError is not null)

@@ -356,7 +356,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
 
             // Evaluation order is resources, then PSBio enrollment, then confirmation
             // requirements, and only then approval.
-            var confirmationRequirements = await getConfirmationRequirementReasonsAsync(order);
+            var confirmationRequirements = await ComputeConfirmationRequirementAsync(order) ?? new();
             if (confirmationRequirements.Any())
             {
                 await SetStatusAsync(order, OrderStatus.WaitingConfirmation, transitionDesc: transitionDescDto);

@@ -161,6 +161,12 @@ public static partial class Util {
 	public static string EncodePem(PemObjects pemObject, byte[] content) => PkiUtil.EncodePem(pemObject, content);
 
 	/// <summary>
+	/// PEM text of content under a label of its own (e.g. "RSA SIGNATURE"), base64 in 64-character lines.
+	/// </summary>
+	public static string EncodePem(byte[] content, string label) =>
+		$"-----BEGIN {label}-----\n{string.Join("\n", Convert.ToBase64String(content).Chunk(64).Select(c => new string(c)))}\n-----END {label}-----\n";
+
+	/// <summary>
 	/// The DER content of a PEM text (its base64 lines between the BEGIN and END lines).
 	/// </summary>
 	public static byte[] DecodePem(byte[] pem) {
@@ -256,7 +262,7 @@ public static partial class Util {
 	/// Splits a room's full name ("appId/Site-Name-123-456-789-1", possibly with "@domain") into the
 	/// app id, the site name, the order number ("123-456-789") and the conference index.
 	/// </summary>
-	public static (string appId, string siteName, string orderNumber, string index) GetDataFromVideoconferenceRoomName(string fqn) {
+	public static (string appId, string siteName, string orderNumber, int index) GetDataFromVideoconferenceRoomName(string fqn) {
 		var room = fqn ?? "";
 		string appId = null;
 		var at = room.IndexOf('@');
@@ -271,7 +277,7 @@ public static partial class Util {
 			throw new FormatException($"Unexpected video conference room name: {fqn}");
 		}
 		var n = parts.Length;
-		return (appId, string.Join("-", parts[..(n - 4)]), string.Join("-", parts[(n - 4)..(n - 1)]), parts[n - 1]);
+		return (appId, string.Join("-", parts[..(n - 4)]), string.Join("-", parts[(n - 4)..(n - 1)]), int.Parse(parts[n - 1]));
 	}
 
 }

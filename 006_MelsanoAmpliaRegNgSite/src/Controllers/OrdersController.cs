@@ -1249,7 +1249,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
         {
             // The video conference upload webhook needs only PE_Default. It identifies the
             // conference from the request body, not from a route order.
-            await orderService.VideoConfereceUploadedWebhookAsync(request);
+            await orderService.OnVideoconferenceUploadedAsync(request);
         }
 
         [AuthorizeByAccessTicket]

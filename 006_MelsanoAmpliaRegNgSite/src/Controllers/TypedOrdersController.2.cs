@@ -13,6 +13,7 @@ using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.AmpliaRegNg.Site.Services.Formats;
 using Melsano.Amplia.Api;
+using Melsano.Amplia.Api.CertificateFormatting;
 using Melsano.Spa.Engine.Authorization;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -24,6 +25,8 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
         : BusinessController
         where TOrderParameters : class
         where THolderParameters : class
+        where TOrderCreateParameters : CreateOrderParameters
+        where THolderUpdateParameters : UpdateHolderInformationParameters
         where TAmpliaCertificateParameters : CertificateParameters
     {
         private readonly OrderService orderService;

@@ -1347,7 +1347,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
             order.VideoIdentificationWaivedCriteriaAcceptance = videoIdentificationSessionStatus.IdCaptureStatus?.AcceptedWithWaivedCriteria ?? false;
             var videoIdentificationDataJson = new VideoIdentificationDataJson(videoIdentificationSessionStatus);
             order.VideoIdentificationResponseBlobId = Guid.NewGuid();
-            await blobStorage.PutStringAsync(BlobStorageFolders.VideoIdentificationResultFiles, order.VideoIdentificationResponseBlobId.Value,
+            await blobStorage.PutStringAsync(BlobStorageFolders.videoIdentificationResponses, order.VideoIdentificationResponseBlobId.Value,
                 videoIdentificationDataJson.Serialize());
 
             VideoIdentificationPlaybackModel playback = await restBioService.GetVideoIdentificationPlaybackAsync(order.VideoIdentificationSessionId.Value);

@@ -57,4 +57,28 @@ public class QuizService
             _ => identifier
         };
     }
+
+    /// <summary>
+    /// Picks up to count questions at random from the holder's own data, each with the answer the
+    /// agent expects to hear.
+    /// </summary>
+    public List<QuizItem> GetRandomQuiz(Entities.Holder holder, int count)
+    {
+        var identifier = formatHolderIdentifier(holder.Identifier);
+        var items = new List<QuizItem>
+        {
+            new QuizItem { Question = localizer["BirthDate"], Answer = holder.BirthDate.ToString("d") },
+            new QuizItem { Question = localizer["ZipCode"], Answer = holder.ZipCode },
+            new QuizItem { Question = localizer["City"], Answer = holder.City },
+            new QuizItem { Question = localizer["Street"], Answer = holder.Street },
+            new QuizItem { Question = localizer["Phone"], Answer = holder.Phone },
+            new QuizItem { Question = localizer["EmailAddress"], Answer = holder.EmailAddress },
+        };
+        if (!string.IsNullOrEmpty(identifier) && identifier.Length >= 3)
+        {
+            items.Add(new QuizItem { Question = localizer[HolderIdentifierKeyPrefix + FlavourQuizCodes.FirstCpfDigits], Answer = identifier.Substring(0, 3) });
+            items.Add(new QuizItem { Question = localizer[HolderIdentifierKeyPrefix + FlavourQuizCodes.LastCpfDigits], Answer = identifier.Substring(identifier.Length - 3) });
+        }
+        return items.Where(i => !string.IsNullOrEmpty(i.Answer)).OrderBy(_ => Random.Shared.Next()).Take(count).ToList();
+    }
 }

@@ -12,5 +12,7 @@ namespace Melsano.AmpliaRegNg.Api.NorletraPSBio
         public List<BodyPartData> BodyParts { get; set; }
 
         public string IcaoJustification { get; set; }
+
+        public string FingerprintAbsenceJustification { get; set; }
     }
 }

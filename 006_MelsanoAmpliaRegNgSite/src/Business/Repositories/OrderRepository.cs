@@ -300,6 +300,7 @@ public partial class OrderRepository
         return results;
     }
 
+#if OTHER_STATUS_MODEL // another version's queues (Constants.Status, validation expiration, service providers) on members this site's Order lacks
     public async Task<PaginatedSearchResponse<OrderSummary>> SelectInConfirmationByAgentAsync(Guid agentId, PaginatedSearchParams searchParams)
     {
         var query = GetSimpleOrders()
@@ -317,6 +318,7 @@ public partial class OrderRepository
 
         return new PaginatedSearchResponse<OrderSummary>(summaryInbox, count);
     }
+#endif
 
     public async Task<PaginatedSearchResponse<OrderSummary>> ListWaitingVideoValidationAsync(PaginatedSearchParams searchParams, Authority? authority = null)
     {
@@ -328,6 +330,7 @@ public partial class OrderRepository
         return results;
     }
 
+#if OTHER_STATUS_MODEL // another version's open validation queue (see above)
     public async Task<PaginatedSearchResponse<OrderSummary>> SelectOpenValidationOrdersByUserIdAsync(Guid userId, OpenOrderQueryType queryType, PaginatedSearchParams searchParams,
         RegistrationAuthority? registrationAuthority, bool videoIdentification)
     {
@@ -395,6 +398,7 @@ public partial class OrderRepository
 
         return new PaginatedSearchResponse<OrderSummary>(summaryOrders, count);
     }
+#endif
 
     public Task<bool> AnyOfType(Guid certificateTypeId)
     {
@@ -559,5 +563,55 @@ public partial class OrderRepository
         var results = await listPaginatedAsync(searchParams, query);
 
         return results;
+    }
+
+    /// <summary>
+    /// The order list's query: the authority's orders (or the agent's own), filtered by each given
+    /// parameter, newest first. The export loads the full orders.
+    /// </summary>
+    private IQueryable<Order> getListQuery(OrderListParameters searchParams, Authority? authority, bool isSelfOperation = false, bool isExport = false, string? orderBy = null)
+    {
+        var query = (isExport ? GetFullOrders(false) : GetSimpleOrders()).WithAuthority(authority);
+        if (isSelfOperation)
+            query = query.WithSelfOrderFilter(requestContext.Agent);
+        if (searchParams.Status.HasValue)
+            query = query.Where(o => o.Status == searchParams.Status.Value);
+        if (!string.IsNullOrEmpty(searchParams.Number))
+        {
+            var number = searchParams.Number.DbNormalizeNumber();
+            query = query.Where(o => o.NormalizedNumber == number);
+        }
+        if (!string.IsNullOrEmpty(searchParams.SaleNumber))
+        {
+            var saleNumber = searchParams.SaleNumber.DbNormalizeNumber();
+            query = query.Where(o => o.NormalizedSaleNumber == saleNumber);
+        }
+        if (!string.IsNullOrEmpty(searchParams.HolderEmail))
+        {
+            var email = searchParams.HolderEmail.DbNormalizeEmail();
+            query = query.Where(o => o.Holder.NormalizedEmailAddress == email);
+        }
+        if (!string.IsNullOrEmpty(searchParams.HolderIdentifier))
+            query = query.Where(o => ((BrazilHolder)o.Holder).Cpf == searchParams.HolderIdentifier || ((ParaguayHolder)o.Holder).Identification == searchParams.HolderIdentifier);
+        if (!string.IsNullOrEmpty(searchParams.OrganizationIdentifier))
+        {
+            var organizationIdentifier = searchParams.OrganizationIdentifier.DbNormalize();
+            query = query.Where(o => o.Holder.NormalizedOrganizationIdentifier == organizationIdentifier);
+        }
+        if (searchParams.IssuedOnly)
+            query = query.Where(o => o.IssueDateUtc != null);
+        if (searchParams.MinIssueDate.HasValue)
+            query = query.Where(o => o.IssueDateUtc >= searchParams.MinIssueDate.Value.UtcDateTime);
+        if (searchParams.MaxIssueDate.HasValue)
+            query = query.Where(o => o.IssueDateUtc <= searchParams.MaxIssueDate.Value.UtcDateTime);
+        if (searchParams.MinCreationDate.HasValue)
+            query = query.Where(o => o.CreationDateUtc >= searchParams.MinCreationDate.Value.UtcDateTime);
+        if (searchParams.MaxCreationDate.HasValue)
+            query = query.Where(o => o.CreationDateUtc <= searchParams.MaxCreationDate.Value.UtcDateTime);
+        if (searchParams.CertificateTypeId.HasValue)
+            query = query.Where(o => o.TypeId == searchParams.CertificateTypeId.Value);
+        if (searchParams.CustomerAccountId.HasValue)
+            query = query.Where(o => o.CustomerAccountId == searchParams.CustomerAccountId.Value);
+        return query.OrderByDescending(o => o.CreationDateUtc);
     }
 }
