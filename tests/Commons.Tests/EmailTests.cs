@@ -2,6 +2,7 @@ using System.Text.Json;
 using Melsano.Commons.EmailSender;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
 
 namespace Commons.Tests;
 
@@ -33,6 +34,11 @@ public class EmailTests
             ["Type"] = "Smtp", ["ServerHost"] = "127.0.0.1", ["ServerPort"] = smtp.Port.ToString(), ["EnableSsl"] = "false",
             ["SenderAddress"] = "noreply@example.com", ["SenderName"] = "Security", ["ReplyToAddress"] = "help@example.com",
         });
+        // As a host starts them: the SMTP pool monitor (pooled connections from here on).
+        foreach (var hosted in sp.GetServices<IHostedService>())
+        {
+            await hosted.StartAsync(default);
+        }
         using var scope = sp.CreateScope();
         await scope.ServiceProvider.GetRequiredService<IEmailSender>().SendAsync(new EmailMessage("alice@example.com", "Hello", "<p>Hi</p>", true)
         {

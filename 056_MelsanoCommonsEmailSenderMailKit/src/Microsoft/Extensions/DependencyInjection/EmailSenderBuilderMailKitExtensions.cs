@@ -23,6 +23,7 @@ public static class EmailSenderBuilderMailKitExtensions
         builder.Services.TryAddSingleton<IMimeMessageEncoder, MimeMessageEncoder>();
         // Pooling only switches on when the host starts this monitor; outside a host, every lease
         // disconnects its client on release.
+        builder.Services.TryAddSingleton<Melsano.Abstractions.IDelayProvider, SystemDelayProvider>();
         builder.Services.AddHostedService<SmtpClientProviderMonitor>();
         builder.Services.AddTransient<SmtpProtocolLogger>();
         builder.AddProviderFactory<MailKitEmailSenderOptions, MailKitEmailSenderProviderFactory>(
