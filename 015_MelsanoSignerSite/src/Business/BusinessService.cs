@@ -16,6 +16,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Localization;
 using Grant.Id.Client;
 using Grant.Id.Api.Models;
+using Grant.Id.Api.Users;
 using Grant.Id.Api.Applications;
 using Melsano.Spa.Engine.ChildIntegration;
 using System.Security.Cryptography.X509Certificates;

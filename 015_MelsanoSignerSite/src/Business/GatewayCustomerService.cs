@@ -156,7 +156,7 @@ namespace Melsano.Signer.Site.Business
         {
             var gatewayCustomer = await gatewayCustomerRepository.SelectBySubscriptionAndGatewayWithCreditcardsAsync(subscription.Id);
             //validate params
-            if (request.Type == PaymentMethodTypes.CreditCard && !gatewayCustomer.Creditcards.Any(c => c.Id == request.CreditcardId))
+            if (request.Type == PaymentMethodTypes.Creditcard && !gatewayCustomer.Creditcards.Any(c => c.Id == request.CreditcardId))
             {
                 throw exception.Api(ErrorCodes.PaymentGatewayCreditcardNotFound);
             }

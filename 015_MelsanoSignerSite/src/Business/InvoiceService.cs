@@ -461,7 +461,7 @@ namespace Melsano.Signer.Site.Business
             var path = paymentMethod switch
             {
                 PaymentMethodTypes.BankSlip => $"/api/invoices/{invoiceId}/payments/bankslip",
-                PaymentMethodTypes.PIX => $"/api/invoices/{invoiceId}/payments/pix/qr-code",
+                PaymentMethodTypes.Pix => $"/api/invoices/{invoiceId}/payments/pix/qr-code",
                 _ => throw exception.Api(ErrorCodes.PaymentMethoNotEnabled, new { paymentMethod }),
             };
             return accessTicketProvider.GetDownloadLink(path);
@@ -486,7 +486,7 @@ namespace Melsano.Signer.Site.Business
             BlobStorageFolders bucket;
             string mimeType;
 
-            if (type == PaymentMethodTypes.PIX)
+            if (type == PaymentMethodTypes.Pix)
             {
                 fileId = gatewayInvoice.PixQrStorageId;
                 fileName = "pixQrCode.png";

@@ -90,7 +90,7 @@ namespace Melsano.Signer.Site.Business
             // Recomputed on every save rather than taken from the request, so an empty arbitrator
             // always turns digital signatures off.
             securityContext.AllowDigitalSignature = trustArbitrator.TrustedRoots.Any() || trustArbitrator.StandardPkis.Any();
-            securityContext.AllowTelrivikSignature = trustArbitrator.StandardPkis.Contains(JsonStandardPkis.IdRegistroCivil);
+            securityContext.AllowTelrivikSignature = trustArbitrator.StandardPkis.Contains(JsonStandardPkis.RegistroCivil);
         }
 
         public async Task CreateAsync(SecurityContextData data)

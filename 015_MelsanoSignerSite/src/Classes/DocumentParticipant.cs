@@ -31,7 +31,7 @@ namespace Melsano.Signer.Site.Classes
         /// </summary>
         public FlowActionType Type => FlowAction switch
         {
-            Signer _ => FlowActionType.Signer,
+            Entities.Signer _ => FlowActionType.Signer,
             Approver _ => FlowActionType.Approver,
             SignRule _ => FlowActionType.SignRule,
             _ => FlowActionType.ApproverRule
@@ -99,7 +99,7 @@ namespace Melsano.Signer.Site.Classes
         /// <summary>true si la actividad permite firma electronica, false si no; null si la actividad no es de firma.</summary>
         private static bool? AllowsElectronicSignatureOf(FlowAction flowAction) => flowAction switch
         {
-            Signer signer => signer.AllowElectronicSignature,
+            Entities.Signer signer => signer.AllowElectronicSignature,
             SignRule rule => rule.AllowElectronicSignature,
             _ => null
         };
@@ -147,7 +147,7 @@ namespace Melsano.Signer.Site.Classes
             // participants.
             switch (flowAction)
             {
-                case Signer signer:
+                case Entities.Signer signer:
                     yield return new DocumentParticipant(
                         signer, RuleUserId: null, signer.User, signer.OperatorEmail, signer.Status
                     );

@@ -143,12 +143,12 @@ namespace Melsano.Signer.Site.Services
 			var model = taj.StandardPkis;
 			return new StandardPkisModel()
 			{
-				Brazil = model.Contains(JsonStandardPkis.ICP_Brasil),
-				Italy = model.Contains(JsonStandardPkis.Italian_PKI),
-				Peru = model.Contains(JsonStandardPkis.Peruvian_PKI),
-				Fendavan = model.Contains(JsonStandardPkis.Fendavan),
-				System = model.Contains(JsonStandardPkis.Official_Public_Key_Register),
-				RegistroCivil = model.Contains(JsonStandardPkis.Spanish_Civil_Registry)
+				Brazil = model.Contains(JsonStandardPkis.Brazil),
+				Italy = model.Contains(JsonStandardPkis.Italy),
+				Peru = model.Contains(JsonStandardPkis.Peru),
+				Fendavan = model.Contains(JsonStandardPkis.FendaVan),
+				System = model.Contains(JsonStandardPkis.System),
+				RegistroCivil = model.Contains(JsonStandardPkis.RegistroCivil)
 			};
 		}
 
@@ -236,7 +236,7 @@ namespace Melsano.Signer.Site.Services
 			model.UpdateDate = template.UpdateDate;
 			model.FileType = template.FileType;
 			// Every file type other than PDF is reported as a Word document.
-			model.ContentType = template.FileType == TemplateFileTypes.PDF ? "application/pdf" : "application/vnd.openxmlformats-officedocument.wordprocessingml.document";
+			model.ContentType = template.FileType == TemplateFileTypes.Pdf ? "application/pdf" : "application/vnd.openxmlformats-officedocument.wordprocessingml.document";
 			model.TotalCreated = template.TotalCreated;
 			// The preview link goes through the access ticket provider with preview=true, so the
 			// API returns a download link rather than the bare path.

@@ -51,17 +51,32 @@ public partial class ModelConverter :
     private readonly SocialNameFormatter socialNameFormatter;
     private readonly SignerDateFormatter dateFormatter;
     private readonly GeneralConfig generalConfig;
+    private readonly RoleAuthorizationService roleAuthorizationService;
+    private readonly ITimeService timeService;
+    private readonly OidcConfig oidcConfig;
+    private readonly IdentifierHandlers.IdentifierHandlerProvider identifierHandlerProvider;
+    private readonly IAccessTicketProvider accessTicketProvider;
 
     public ModelConverter(
         IChildMapperProvider<Api.SubscriptionModel, Api.Authorization.SubscriptionAccessModel, Api.Users.UserModel, Api.Roles, Api.RootRoles> childRoleMapperProvider,
         SocialNameFormatter socialNameFormatter,
         SignerDateFormatter dateFormatter,
-        IOptions<GeneralConfig> generalConfig)
+        IOptions<GeneralConfig> generalConfig,
+        RoleAuthorizationService roleAuthorizationService,
+        ITimeService timeService,
+        IOptions<OidcConfig> oidcConfig,
+        IdentifierHandlers.IdentifierHandlerProvider identifierHandlerProvider,
+        IAccessTicketProvider accessTicketProvider)
         : base(childRoleMapperProvider)
     {
         this.socialNameFormatter = socialNameFormatter;
         this.dateFormatter = dateFormatter;
         this.generalConfig = generalConfig.Value;
+        this.roleAuthorizationService = roleAuthorizationService;
+        this.timeService = timeService;
+        this.oidcConfig = oidcConfig.Value;
+        this.identifierHandlerProvider = identifierHandlerProvider;
+        this.accessTicketProvider = accessTicketProvider;
     }
 
     /// <summary>
@@ -179,6 +194,69 @@ public partial class ModelConverter :
             FlowActions = doc.FlowActions?.ConvertAll(fa => toInfoModel(fa, ticketAuthenticationType)),
 
             HideDownloadOptionForPendingDocuments = HideDownloadOptionForPendingDocuments
+        };
+    }
+
+    /// <summary>
+    /// The folder a document or item sits in, with its organization's name.
+    /// </summary>
+    public Api.Folders.FolderInfoModel ToModel(Folder folder)
+    {
+        return new Api.Folders.FolderInfoModel
+        {
+            Id = folder.Id,
+            Name = folder.Name,
+            ParentId = folder.ParentFolderId,
+            OrganizationName = folder.Subscription?.Name,
+        };
+    }
+
+    /// <summary>
+    /// The organization (a subscription with no owner) a document, folder or billing page shows.
+    /// </summary>
+    public Api.Organizations.OrganizationInfoModel ToOrganizationModel(Subscription subscription)
+    {
+        return new Api.Organizations.OrganizationInfoModel
+        {
+            Id = subscription.Id,
+            Name = subscription.Name,
+            Identifier = subscription.Identifier,
+            Owner = subscription.Owner == null ? null : new Api.Organizations.OrganizationOwnerInfoModel
+            {
+                Id = subscription.Owner.Id,
+                Name = subscription.Owner.Name,
+                SocialName = subscription.Owner.SocialName,
+            },
+        };
+    }
+
+    public Api.Observers.ObserverModel ToObserverModel(Observer observer)
+    {
+        return new Api.Observers.ObserverModel
+        {
+            Id = observer.Id,
+            User = ToParticipantUserModel(observer.User, observer.EmailAddress),
+            NotificationLanguage = observer.NotificationLanguage,
+        };
+    }
+
+    /// <summary>
+    /// The participant data of a user for a flow action, rule member or observer: the action's own
+    /// e-mail, phone and operator e-mail win over the user's account values.
+    /// </summary>
+    public ParticipantUserModel ToParticipantUserModel(User user, string? emailAddress = null, string? phone = null,
+        string? operatorEmail = null, IdentifierTypes? identifierType = null)
+    {
+        return new ParticipantUserModel
+        {
+            Id = user.Id,
+            Name = user.Name,
+            SocialName = user.SocialName,
+            Email = emailAddress ?? user.EmailAddress,
+            Phone = phone ?? user.Phone,
+            OperatorEmail = operatorEmail,
+            IdentifierType = identifierType,
+            Identifier = user.Identifier,
         };
     }
 

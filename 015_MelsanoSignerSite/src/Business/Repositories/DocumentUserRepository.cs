@@ -112,7 +112,7 @@ namespace Melsano.Signer.Site.Business.Repositories {
 					switch (advancedParameters.ParticipantSituation) {
 						case ParticipantSituation.ALREADY_DONE:
 							fuiIds.Add(new SqlParameter($"{parameterPrefix}completedStatus", EnumEncoding.GetCode(ActionStatus.SIGNED_COMPLETED)));
-							fuiIds.Add(new SqlParameter($"{parameterPrefix}refusedStatus", EnumEncoding.GetCode(ActionStatus.REFUSED)));
+							fuiIds.Add(new SqlParameter($"{parameterPrefix}refusedStatus", EnumEncoding.GetCode(ActionStatus.Refused)));
 							flowAuthConditions = $@"(
 							((fa.""Signer_UserId"" IN ({fuiIdsParam}) OR fa.""UserId"" IN ({fuiIdsParam})) AND fa.""StatusCode"" IN ({parameterPrefix}completedStatus, {parameterPrefix}refusedStatus)) OR
 							(sru.""UserId"" IN ({fuiIdsParam}) AND (sru.""SignatureDateUtc"" IS NOT NULL OR sru.""RefusalDateUtc"" IS NOT NULL)) OR
@@ -121,8 +121,8 @@ namespace Melsano.Signer.Site.Business.Repositories {
 						case ParticipantSituation.WAITING_ON:
 							fuiIds.Add(new SqlParameter($"{parameterPrefix}pendingDocumentStatus", EnumEncoding.GetCode(DocumentStatus.IN_PROGRESS)));
 							fuiIds.Add(new SqlParameter($"{parameterPrefix}pausedDocumentStatus", EnumEncoding.GetCode(DocumentStatus.PAUSED)));
-							fuiIds.Add(new SqlParameter($"{parameterPrefix}createdStatus", EnumEncoding.GetCode(ActionStatus.CREATED)));
-							fuiIds.Add(new SqlParameter($"{parameterPrefix}pendingStatus", EnumEncoding.GetCode(ActionStatus.PENDING)));
+							fuiIds.Add(new SqlParameter($"{parameterPrefix}createdStatus", EnumEncoding.GetCode(ActionStatus.Created)));
+							fuiIds.Add(new SqlParameter($"{parameterPrefix}pendingStatus", EnumEncoding.GetCode(ActionStatus.Pending)));
 							// With the backfill done, the document status is read from the
 							// DocumentUsers row, avoiding the lookup into Documents.
 							documentStatusClause = useDenormalizedColumns
@@ -273,13 +273,13 @@ namespace Melsano.Signer.Site.Business.Repositories {
 				IQueryable<User> queryable = dbContext.Users.AsQueryable();
 
 				switch (searchParams.ParticipantQueryType) {
-					case ParticipantQueryTypes.NAME:
+					case ParticipantQueryTypes.Name:
 						// AsExpandableEFCore lets LinqKit expand the composed predicate
 						// expressions before EF Core translates them.
 						queryable = queryable.AsExpandableEFCore()
 							.Where(UserPredicates.NameMatcher(searchParams.ParticipantQ, searchSocialName));
 						break;
-					case ParticipantQueryTypes.EMAIL:
+					case ParticipantQueryTypes.Email:
 						queryable = queryable.AsExpandableEFCore()
 							.Where(UserPredicates.EmailMatcher(searchParams.ParticipantQ));
 						break;

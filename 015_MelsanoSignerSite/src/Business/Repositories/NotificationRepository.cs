@@ -168,7 +168,7 @@ public class NotificationRepository
                     // branch passes the phone through unchanged.
                     notifications.Add(await createAsync(mailFormatter.FormatPendingSignatureSMS(doc.Name, ticket), type, RecipientType.Phone, phone.RemovePhoneFormatCharacters(), false, doc?.Id, user.UserId));
                     break;
-                case ParticipantRecipientType.WhatsApp:
+                case ParticipantRecipientType.Whatsapp:
                     ticket = await flowActionTicketProvider.IssueWhatsappTicketAsync(actionId, phone, signRuleUserId, date);
                     notifications.Add(await createAsync(whatsappMessageSerializer.SerializePendingSignature(type, socialNameFormatter.GetDisplayName(user), doc, ticket), type, RecipientType.WhatsappPhone, phone, false, doc?.Id, user.UserId));
                     break;

@@ -136,13 +136,11 @@ namespace Melsano.Signer.Site.Business.Repositories
             if (pkis.Peru)
                 standardPkis.Add(JsonStandardPkis.Peru);
             if (pkis.Fendavan)
-                standardPkis.Add(JsonStandardPkis.Fendavan);
+                standardPkis.Add(JsonStandardPkis.FendaVan);
             if (pkis.System)
                 standardPkis.Add(JsonStandardPkis.System);
-            // The RegistroCivil flag maps to the Colombian PKI value, not to a value of the same
-            // name.
             if (pkis.RegistroCivil)
-                standardPkis.Add(JsonStandardPkis.Colombian);
+                standardPkis.Add(JsonStandardPkis.RegistroCivil);
 
             return standardPkis;
         }

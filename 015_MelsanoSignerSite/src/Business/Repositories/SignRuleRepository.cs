@@ -152,7 +152,7 @@ namespace Melsano.Signer.Site.Business.Repositories
                                 signRuleUser.SignatureFieldName = ruleUserInfo.SignatureFieldName ??
                                     CustomSignatureFieldNameDto.CreateElectronicSelfSignedCertificate(signRuleToAdd.Id, signRuleUser.UserId).ToString();
                                 signRuleUser.SignatureHash = ruleUserInfo.SignatureHash;
-                                signRuleUser.ElectronicSignatureType = ruleUserInfo.IsElectronicTimestamp.Value ? ElectronicSignatureTypes.Timestamp : ElectronicSignatureTypes.SelfSignedCertificate;
+                                signRuleUser.ElectronicSignatureType = ruleUserInfo.IsElectronicTimestamp.Value ? ElectronicSignatureTypes.Timestamp : ElectronicSignatureTypes.SelfSigned;
                                 signRuleUser.EvidencesStorageId = ruleUserInfo.EvidencesStorageId;
                                 signRuleUser.EvidencesSha256 = ruleUserInfo.EvidencesSha256;
                             }

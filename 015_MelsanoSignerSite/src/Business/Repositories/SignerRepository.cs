@@ -126,7 +126,7 @@ public class SignerRepository
                 {
                     signer.SigningCertificateThumbprint = import.SigningCertificateThumbprint;
                     signer.SignatureHash = import.SignatureHash;
-                    signer.ElectronicSignatureType = import.IsElectronicTimestamp.Value ? ElectronicSignatureTypes.Timestamp : ElectronicSignatureTypes.SelfSignedCertificate;
+                    signer.ElectronicSignatureType = import.IsElectronicTimestamp.Value ? ElectronicSignatureTypes.Timestamp : ElectronicSignatureTypes.SelfSigned;
                     // Runs after the imported field name is copied, so a generated name is used
                     // only when none was imported.
                     signer.SignatureFieldName ??= CustomSignatureFieldNameDto.CreateElectronicSelfSignedCertificate(signer.Id, user.Id).ToString();

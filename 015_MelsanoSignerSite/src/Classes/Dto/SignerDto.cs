@@ -122,7 +122,7 @@ namespace Melsano.Signer.Site.Classes.Dto
             EmailAddress = signer.User.EmailAddress;
             // A null IdentifierNotInformed counts as false, so with no identifier type the user's
             // default identifier is used.
-            Identifier = resolveIdentifier(signer.User, signer.IdentifierType, signer.IdentifierNotInformed ?? false);
+            Identifier = resolveIdentifier(signer.User, signer.IdentifierType, signer.IdentifierNotInformed);
             IdentifierType = signer.IdentifierType;
             IsElectronic = isElectronic;
             SigningTime = signingTime;
@@ -166,7 +166,7 @@ namespace Melsano.Signer.Site.Classes.Dto
             SubjectName = signer.User.Name;
             SubjectSocialName = signer.User.SocialName;
             EmailAddress = signer.User.EmailAddress;
-            Identifier = resolveIdentifier(signer.User, signer.IdentifierType, signer.IdentifierNotInformed ?? false);
+            Identifier = resolveIdentifier(signer.User, signer.IdentifierType, signer.IdentifierNotInformed);
             IdentifierType = signer.IdentifierType;
             IsElectronic = isElectronic;
             SigningTime = signingTime;
