@@ -16,7 +16,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Localization;
 using Grant.Id.Client;
 using Grant.Id.Api.Models;
-using Grant.Id.Api.Users;
 using Grant.Id.Api.Applications;
 using Melsano.Spa.Engine.ChildIntegration;
 using System.Security.Cryptography.X509Certificates;
@@ -601,7 +600,7 @@ namespace Melsano.Signer.Site.Business
                 ? config.IsAtLeastOneIdentifierRequired() &&
                     string.IsNullOrEmpty(defaultIdentifier) &&
                     string.IsNullOrEmpty(data.Identifier)
-                : config.IsIdentifierValueRequired() && string.IsNullOrEmpty(defaultIdentifier);
+                : config.IsIdentifierValueRequired(null) && string.IsNullOrEmpty(defaultIdentifier);
 
             if (!shouldError)
                 return;
@@ -892,7 +891,7 @@ namespace Melsano.Signer.Site.Business
                     {
                         if (grantIdCpf == null)
                         {
-                            grantIdCpf = new UserClaimModel { Name = oidcConfig.CpfClaim };
+                            grantIdCpf = new ClaimModel { Name = oidcConfig.CpfClaim };
                             grantIdUser.Claims.Add(grantIdCpf);
                         }
 

@@ -50,6 +50,13 @@ public class FolderRepository
                 ?? throw exception.Api(!isParent ? ErrorCodes.FolderNotFoundById : ErrorCodes.ParentFolderNotFound, new { Id = id });
     }
 
+    /// <summary>
+    /// The folder by id, or null; audit entries resolve folders this way (folders carry no
+    /// deletion mark in this model, so every stored folder is found).
+    /// </summary>
+    public Task<Folder> SelectByIdOrDeletedAsync(Guid id)
+        => dbContext.Folders.IgnoreQueryFilters().FirstOrDefaultAsync(f => f.Id == id);
+
     public async Task<List<Folder>> SelectByParentIdAsync(Guid id)
     {
         return await dbContext.Folders
