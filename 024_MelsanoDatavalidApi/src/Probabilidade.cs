@@ -19,6 +19,10 @@ namespace Melsano.Datavalid.Api
         [EnumMember(Value = "Alta probabilidade")]
         Alta,
         [EnumMember(Value = "Altíssima probabilidade")]
-        Altissima
+        Altissima,
+        // Members the site reads that this version lacked (appended, so the values above keep
+        // their numbers; the site parses them by name).
+        Conclusiva,
+        Media
     }
 }

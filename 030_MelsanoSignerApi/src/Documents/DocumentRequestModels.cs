@@ -66,6 +66,15 @@ public class DocumentPendingFlowActionsRequest
 
 public class DocumentPendingFlowActionsResponse
 {
+    public DocumentPendingFlowActionsResponse()
+    {
+    }
+
+    public DocumentPendingFlowActionsResponse(List<FlowActionUserNamesModel> actions)
+    {
+        Actions = actions;
+    }
+
     public List<FlowActionUserNamesModel> Actions { get; set; }
 }
 
@@ -78,7 +87,10 @@ public class MeetingModel
 
 public class ZoomCreateMeetingResponse
 {
-    public Guid Id { get; set; }
+    /// <summary>
+    /// The meeting's id at Zoom (the site stores it as the external meeting id).
+    /// </summary>
+    public string Id { get; set; }
 }
 
 public class RemoveParticipantSignatureRequest : IActionInfo
@@ -116,7 +128,7 @@ public class CentralizedParticipantModel
     public string Identifier { get; set; }
     public string Name { get; set; }
     public bool RequiresElectronicSignature { get; set; }
-    public Guid RuleUserId { get; set; }
+    public Guid? RuleUserId { get; set; }
     public ActionStatus Status { get; set; }
     public int Step { get; set; }
     public FlowActionType Type { get; set; }
@@ -125,7 +137,7 @@ public class CentralizedParticipantModel
 public class CentralizedParticipantTicketRequest
 {
     public Guid FlowActionId { get; set; }
-    public Guid RuleUserId { get; set; }
+    public Guid? RuleUserId { get; set; }
     public string Ticket { get; set; }
 }
 
@@ -151,8 +163,26 @@ public class DocumentSignaturesInfoModel
     public List<SignerModel> Signers { get; set; }
 }
 
+/// <summary>
+/// Filters of the recent pending documents list: the pending documents of the user, or only those
+/// waiting on the user's own action.
+/// </summary>
 public class DocumentRecentPendingParameters
 {
+    public bool? PendingForMe { get; set; }
+
+    /// <summary>
+    /// The document list filters of the same query (not concluded, pending), as the pending counts use them.
+    /// </summary>
+    public DocumentListParameters ToDocumentListParam()
+    {
+        return new DocumentListParameters
+        {
+            IsConcluded = false,
+            Status = DocumentFilterStatus.Pending,
+            PendingForMe = PendingForMe,
+        };
+    }
 }
 
 public class DocumentRecentCountResponse

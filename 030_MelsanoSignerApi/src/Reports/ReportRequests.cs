@@ -43,9 +43,9 @@ public class OrganizationsInvoicesReportByDateRequest
 
 public class EventsReportRequest
 {
-    public DateTimeOffset EndDateUtc { get; set; }
+    public DateTime EndDateUtc { get; set; }
     public string SearchTerm { get; set; }
-    public DateTimeOffset StartDateUtc { get; set; }
+    public DateTime StartDateUtc { get; set; }
     public ReportFileTypes Type { get; set; }
 }
 

@@ -15,7 +15,7 @@ namespace Melsano.Signer.Api.SecurityContexts
         public string PortugueseName { get; set; }
         public bool AllowDigitalSignature { get; set; }
         public bool AllowTelrivikSignature { get; set; }
-        public List<AuthenticationTypes> AllowedElectronicTypes { get; set; }
+        public AuthenticationTypesModel AllowedElectronicTypes { get; set; }
         public bool RequireLivenessOnDatavalidAuthentication { get; set; }
         public bool RequireLivenessOnSelfieAuthentication { get; set; }
     }
