@@ -35,9 +35,10 @@ namespace Melsano.Amplia.Client
             get
             {
                 // The REST client is built lazily from the cached options, so the endpoint, key
-                // and timeout are fixed at first use.
+                // and timeout are fixed at first use. The API key goes in X-Api-Key, the header the
+                // site's engine authenticates API keys by (a bearer token goes to its OIDC scheme).
                 if (_restClient == null)
-                    _restClient = new HttpRestClient(new Uri(Options.Endpoint), this, authToken: Options.ApiKey, timeout: Options.GetTimeoutTimeSpan(), authTokenType: AuthTokenTypes.BearerToken, httpClient: HttpClient) { Culture = Options.GetCultureInfo() };
+                    _restClient = new HttpRestClient(new Uri(Options.Endpoint), this, authToken: Options.ApiKey, timeout: Options.GetTimeoutTimeSpan(), authTokenType: AuthTokenTypes.ApiKey, httpClient: HttpClient) { Culture = Options.GetCultureInfo() };
                 return _restClient;
             }
         }

@@ -26,12 +26,16 @@ public abstract class AmpliaHostTests : IAsyncLifetime
 
     protected virtual string[] Settings => [];
 
+    /// <summary>Whether the site is served whole (AmpliaSite.ServeAsync), for clients that call it over HTTP.</summary>
+    protected virtual bool Served => false;
+
     public async Task InitializeAsync()
     {
-        (host, _, _) = await AmpliaSite.StartAsync([
+        string[] settings = [
             "--General:EncryptionKey=000102030405060708090a0b0c0d0e0f101112131415161718191a1b1c1d1e1f",
             "--Amplia:DatabaseKeyStoreEnabled=true", "--Amplia:DefaultKeyStore=Database", "--General:SiteUrl=https://amplia.example.com/",
-            .. Settings]);
+            .. Settings];
+        host = Served ? await AmpliaSite.ServeAsync(settings) : (await AmpliaSite.StartAsync(settings)).host;
         subscription = await addAsync(new Subscription { Id = Guid.NewGuid(), Name = "Tests" });
         ana = await addAsync(new User { Id = Guid.NewGuid(), Name = "Ana", Subject = "sub-ana", EmailAddress = "ana@example.com" });
     }
@@ -40,6 +44,7 @@ public abstract class AmpliaHostTests : IAsyncLifetime
     {
         using (var scope = host.Services.CreateScope())
             await scope.ServiceProvider.GetRequiredService<AppDbContext>().Database.EnsureDeletedAsync();
+        if (Served) await host.StopAsync();
         host.Dispose();
     }
 

@@ -1,4 +1,8 @@
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Hosting;
 using Melsano.Spa.Engine;
 
@@ -14,6 +18,36 @@ public static class AmpliaSite
 
     public static async Task<(IHost host, string database, EngineStartupException stop)> StartAsync(params string[] settings)
     {
+        var (host, database) = build(settings);
+        var stop = await Assert.ThrowsAsync<EngineStartupException>(() => host.StartMelsanoSpaAsync());
+        return (host, database, stop);
+    }
+
+    /// <summary>
+    /// The site started whole, web server included (an in-process test server), on a PKI SDK licence
+    /// setting that decodes but is no licence: the start logs that the licence failed to load and goes on,
+    /// as the engine does; each use of the PKI SDK then refuses.
+    /// </summary>
+    public static async Task<IHost> ServeAsync(params string[] settings)
+    {
+        var (host, _) = build([.. settings, "--PkiSuite:SdkLicense=AAAA", "--General:ProcessBackgroundJobs=false"], s =>
+        {
+            s.AddSingleton<IServer, TestServer>();
+            // The mail sender's pool monitor takes a delay provider that nothing registers yet (asked of the engine's owner).
+            s.TryAddSingleton<Melsano.Abstractions.IDelayProvider, Delays>();
+        });
+        await host.StartMelsanoSpaAsync();
+        await host.StartAsync();
+        return host;
+    }
+
+    private class Delays : Melsano.Abstractions.IDelayProvider
+    {
+        public Task Delay(TimeSpan delay, CancellationToken cancellationToken = default) => Task.Delay(delay, cancellationToken);
+    }
+
+    private static (IHost, string) build(string[] settings, Action<IServiceCollection>? services = null)
+    {
         var database = $"amplia_{Guid.NewGuid():N}";
         var host = Melsano.Amplia.Site.Program.CreateHostBuilder(new[]
         {
@@ -21,8 +55,7 @@ public static class AmpliaSite
             $"--ConnectionStrings:DefaultConnection={Server};Database={database}",
             "--BlobStorage:Type=FileSystem", $"--BlobStorage:Path={Directory.CreateTempSubdirectory("amplia").FullName}",
             "--Logging:LogLevel:Default=Warning",
-        }.Concat(settings).ToArray()).Build();
-        var stop = await Assert.ThrowsAsync<EngineStartupException>(() => host.StartMelsanoSpaAsync());
-        return (host, database, stop);
+        }.Concat(settings).ToArray()).ConfigureServices(services ?? (_ => { })).Build();
+        return (host, database);
     }
 }
