@@ -47,6 +47,15 @@ namespace Melsano.PdfService.Client
 			return await httpResponseMessage.Content.CustomReadAsAsync<ConvertToPdfAResponse>(cancellationToken).ConfigureAwait(false);
 		}
 
+		public async Task<System.IO.Stream> ConvertPdfPageToBitmapAsync(
+			ConvertPdfPageToBitmapRequest request,
+			CancellationToken cancellationToken = default)
+		{
+			var httpResponseMessage = await postAsJsonAsync(ApiRoutes.Conversions + "/bitmap", request, cancellationToken).ConfigureAwait(false);
+
+			return await httpResponseMessage.Content.ReadAsStreamAsync().ConfigureAwait(false);
+		}
+
 		public async Task<ValidatePdfAResponse> ValidatePdfAAsync(
 			ValidatePdfARequest request,
 			CancellationToken cancellationToken = default)

@@ -13,6 +13,9 @@ namespace Melsano.PdfService.Client
 		/// <summary>Tests whether the input file is in the PDF-A format or not.</summary>
 		Task<ValidatePdfAResponse> ValidatePdfAAsync(ValidatePdfARequest request, CancellationToken cancellationToken = default(CancellationToken));
 
+		/// <summary>Converts a page of the input PDF to an image; the stream holds the image bytes.</summary>
+		Task<System.IO.Stream> ConvertPdfPageToBitmapAsync(ConvertPdfPageToBitmapRequest request, CancellationToken cancellationToken = default(CancellationToken));
+
 		/// <summary>Checks if the client is correctly configured.</summary>
 		bool IsConfigured();
 	}
