@@ -314,7 +314,7 @@ namespace Melsano.Signer.Site.Business
 
                     var gatewayInvoice = await gatewayInvoiceService.GetOrCreateAsync(invoice, null, true, planPriceModel, dueDate);
 
-                    var bankSlipTicket = invoiceService.GeneratePaymentMethodDownloadTicket(invoice.Id, PaymentMethodTypes.Bankslip);
+                    var bankSlipTicket = invoiceService.GeneratePaymentMethodDownloadTicket(invoice.Id, PaymentMethodTypes.BankSlip);
                     var pixTicket = invoiceService.GeneratePaymentMethodDownloadTicket(invoice.Id, PaymentMethodTypes.Pix);
 
                     response.Pix = mc.ToModel(gatewayInvoice, pixTicket);

@@ -53,7 +53,7 @@ namespace Melsano.Signer.Site.Business
 
             // This is a deferred query. Each consumer re-evaluates it against doc.FlowActions when
             // it enumerates, so it sees the collection as it is at that moment.
-            var approvedFlowActions = doc.FlowActions.Where(f => f.Status == ActionStatus.APPROVED);
+            var approvedFlowActions = doc.FlowActions.Where(f => f.Status == ActionStatus.Approved);
             var cadesSignatures = await signatureService.RemoveCadesSignaturesAsync(request, approvedFlowActions, signatures);
             await flowActionService.RemoveFlowActionsAndSignRuleUsersAsync(doc, request, approvedFlowActions);
 
@@ -88,7 +88,7 @@ namespace Melsano.Signer.Site.Business
         {
             if (doc.SignedDocument?.CMSStorageId == null && 
                 !doc.FlowActions.Any(fa => 
-                    fa.Status == ActionStatus.APPROVED ||
+                    fa.Status == ActionStatus.Approved ||
                     (fa is SignRule sr && sr.SignRuleUsers != null && sr.SignRuleUsers.Any(u => u.SignatureDate.HasValue)) ||
                     (fa is ApproverRule ar && ar.ApproverRuleUsers != null && ar.ApproverRuleUsers.Any(u => u.ApprovalDate.HasValue))))
             {

@@ -266,7 +266,7 @@ namespace Melsano.Signer.Site.Business
                             flowActionModel.EvidencesSha256 = sha256;
                             flowActionModel.EvidencesStorageId = storageId;
                         }
-                        else if (flowActionModel.Type == FlowActionType.SIGN_RULE && 
+                        else if (flowActionModel.Type == FlowActionType.SignRule && 
                             flowActionModel.SignRuleUsersInfo != null)
                         {
                             foreach (var su in flowActionModel.SignRuleUsersInfo)

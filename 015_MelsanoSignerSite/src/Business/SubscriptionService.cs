@@ -220,9 +220,9 @@ namespace Melsano.Signer.Site.Business
 
             // An address without a city code is cleared before it is returned, so callers never
             // see a partial address.
-            if (string.IsNullOrEmpty(result.Address.CityCode))
+            if (string.IsNullOrEmpty(result.CityCode))
             {
-                result.Address.ClearAddressInformation();
+                result.ClearAddressInformation();
             }
 
             return result;

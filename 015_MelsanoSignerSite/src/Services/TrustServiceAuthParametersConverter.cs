@@ -1,9 +1,9 @@
-using Api = Melsano.Signer.Api.TrustServiceProviders;
-using Cloudhub = Melsano.Cloudhub.Api;
-using Local = Melsano.Pki.BrazilTrustServices;
-
 namespace Melsano.Signer.Site.Services
 {
+	using Api = Melsano.Signer.Api.TrustServiceProviders;
+	using Cloudhub = Melsano.Cloudhub.Api;
+	using Local = Melsano.Pki.BrazilTrustServices;
+
 	/// <summary>
 	/// Maps both trust-service sources to one API model. The only difference is that the local
 	/// parameters nest the service name under Service.Name.

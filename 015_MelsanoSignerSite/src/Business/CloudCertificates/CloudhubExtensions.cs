@@ -10,10 +10,10 @@ public static class CloudhubExtensions {
     /// </summary>
     public static TrustServiceSessionTypes ToCloudhub(this Pki.BrazilTrustServices.TrustServiceSessionTypes type) {
         switch (type) {
-            case Pki.BrazilTrustServices.TrustServiceSessionTypes.Signature: return TrustServiceSessionTypes.Signature;
-            case Pki.BrazilTrustServices.TrustServiceSessionTypes.SignaturePf: return TrustServiceSessionTypes.SignaturePf;
-            case Pki.BrazilTrustServices.TrustServiceSessionTypes.SignaturePj: return TrustServiceSessionTypes.SignaturePj;
-            case Pki.BrazilTrustServices.TrustServiceSessionTypes.Authentication: return TrustServiceSessionTypes.Authentication;
+            case Pki.BrazilTrustServices.TrustServiceSessionTypes.SingleSignature: return TrustServiceSessionTypes.SingleSignature;
+            case Pki.BrazilTrustServices.TrustServiceSessionTypes.MultiSignature: return TrustServiceSessionTypes.MultiSignature;
+            case Pki.BrazilTrustServices.TrustServiceSessionTypes.SignatureSession: return TrustServiceSessionTypes.SignatureSession;
+            case Pki.BrazilTrustServices.TrustServiceSessionTypes.AuthenticationSession: return TrustServiceSessionTypes.AuthenticationSession;
             default: throw new NotSupportedException($"The trust service session type '{type}' has no Cloudhub equivalent.");
         }
     }
@@ -23,8 +23,8 @@ public static class CloudhubExtensions {
     /// filter the certificate provider list.
     /// </summary>
     public static Cloudhub.Api.IdentifierTypes ToCloudhubIdentifierType(bool identifierIsCompany) {
-        // There are only two outcomes: true gives Cnpj and false gives Cpf, with no value for an
+        // There are only two outcomes: true gives CNPJ and false gives CPF, with no value for an
         // unknown identifier kind.
-        return identifierIsCompany ? Cloudhub.Api.IdentifierTypes.Cnpj : Cloudhub.Api.IdentifierTypes.Cpf;
+        return identifierIsCompany ? Cloudhub.Api.IdentifierTypes.CNPJ : Cloudhub.Api.IdentifierTypes.CPF;
     }
 }

@@ -249,12 +249,12 @@ namespace Melsano.Signer.Site.Business.Repositories {
 
 		public async Task<DocumentRecentCountResponse> CountRecentPendingByUserAsync(Guid userId) {
 			var useDenormalized = await useDenormalizedColumnsAsync();
-			var query = selectDocumentUsers(userId, useDenormalized, new DocumentListParameters() { IsConcluded = false, Status = DocumentFilterStatus.PENDING });
+			var query = selectDocumentUsers(userId, useDenormalized, new DocumentListParameters() { IsConcluded = false, Status = DocumentFilterStatus.Pending });
 			var totalPending = await query.TresholdCountDocumentUserAsync(100, 100, 0, 100);
 
 			// A second, independent query. It has the same filters plus PendingForMe, so the two
 			// totals are counted separately.
-			query = selectDocumentUsers(userId, useDenormalized, new DocumentListParameters() { IsConcluded = false, Status = DocumentFilterStatus.PENDING, PendingForMe = true });
+			query = selectDocumentUsers(userId, useDenormalized, new DocumentListParameters() { IsConcluded = false, Status = DocumentFilterStatus.Pending, PendingForMe = true });
 			var totalPendingForMe = await query.TresholdCountDocumentUserAsync(100, 100, 0, 100);
 
 			return new() {
@@ -287,7 +287,7 @@ namespace Melsano.Signer.Site.Business.Repositories {
 						queryable = queryable.AsExpandableEFCore()
 							.Where(UserPredicates.IdentifierMatcher(searchParams.ParticipantQ, identifierScopeConfig));
 						break;
-					case ParticipantQueryTypes.PHONE:
+					case ParticipantQueryTypes.Phone:
 						queryable = queryable.AsExpandableEFCore()
 							.Where(UserPredicates.PhoneMatcher(searchParams.ParticipantQ));
 						break;
