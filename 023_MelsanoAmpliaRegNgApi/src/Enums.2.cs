@@ -427,6 +427,7 @@ namespace Melsano.AmpliaRegNg.Api
         PSBio = 5,
         Physical = 6,
         TelreToRest = 7,
+        [global::Melsano.DataAnnotations.Code("Norletra")] Norletra = NorletraPS,
     }
 
     public enum AppendStateNameTypes

@@ -77,6 +77,7 @@ public class UserService
     /// <param name="request">The request containing the details of the user to create, including identifier, name, birth date, contact
     /// information, subscription, and an optional predefined user. Cannot be null.</param>
     /// <returns>The newly created user entity.</returns>
+#if GRANTID_INVITATIONS // another version's creation (Grant.Id invitations, FindUserOrInvitationByUsernameAsync, SetSubjectToUserEmailAsync, GrantIdResult) the served client lacks
     public async Task<User> CreateUserAsync(CreateUserRequest request)
     {
         validateBaseUserRequest(request);
@@ -154,6 +155,7 @@ public class UserService
 
         return user;
     }
+#endif
 
     /// <summary>
     /// Associates the specified user with the request subscription, updating access information as needed.

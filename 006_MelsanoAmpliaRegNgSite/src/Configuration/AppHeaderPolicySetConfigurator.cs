@@ -1,5 +1,6 @@
 using System;
 using Melsano.Amplia.Api;
+using Melsano.AmpliaRegNg.Api;
 using Melsano.Commons.SecurityHeaders.Configuration;
 using Melsano.TelreTo.Client;
 using Microsoft.Extensions.Logging;

@@ -406,6 +406,8 @@ namespace Melsano.AmpliaRegNg.Site.Entities
         public DbSet<IdentifierEmailAddress> IdentifierEmailAddresses { get; set; } = null!;
         public DbSet<Pep> Peps { get; set; } = null!;
         public DbSet<PepImport> PepImports { get; set; } = null!;
+        public DbSet<Suspect> Suspects { get; set; } = null!;
+        public DbSet<OrderSuspect> OrderSuspects { get; set; } = null!;
 
         /// <summary>
         /// Stops tracking the entity, so its pending changes are not saved by the next save.

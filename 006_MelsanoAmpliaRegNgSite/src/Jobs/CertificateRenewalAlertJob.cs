@@ -44,5 +44,42 @@ namespace Melsano.AmpliaRegNg.Site.Jobs
 			// The job takes no arguments, so there is no batch id to trace a run under.
 			return base.RunAsync(batchId: null, jct, ct => runAsync(ct), traceCheckpoints: true);
 		}
+			/// <summary>
+		/// For each configured day count, the issued orders whose certificate expires within that many
+		/// days (and not longer ago than MaxExpiration) and that got no renewal alert within
+		/// MinNotificationPeriod get one, at most NotificationBatchSize per day count.
+		/// </summary>
+		private async Task runAsync(CancellationToken ct)
+		{
+			var config = certificateRenewalConfig.Value;
+			var now = timeProvider.Now;
+			var issuedCode = OrderStatus.Issued.GetCode();
+			var alertCode = NotificationTypes.CertificationRenewalAlert.GetCode();
+			var lastAlertLimit = (now - config.MinNotificationPeriod).UtcDateTime;
+			var oldestExpiration = (now - config.MaxExpiration).UtcDateTime;
+			foreach (var days in config.EmailScheduleDaysList.OrderByDescending(d => d))
+			{
+				var expirationLimit = now.AddDays(days).UtcDateTime;
+				var orders = await dbContext.Orders
+					.Where(o => o.StatusCode == issuedCode
+						&& o.CertificateValidityEndDateUtc != null
+						&& o.CertificateValidityEndDateUtc <= expirationLimit
+						&& o.CertificateValidityEndDateUtc >= oldestExpiration
+						&& !dbContext.Notifications.Any(n => n.OrderId == o.Id && n.TypeCode == alertCode && n.CreationDateUtc >= lastAlertLimit))
+					.OrderBy(o => o.CertificateValidityEndDateUtc)
+					.Take(config.NotificationBatchSize)
+					.ToListAsync(ct);
+				var notifications = orders.Select(o => new Notification
+				{
+					Id = Guid.NewGuid(),
+					CreationDate = now,
+					OrderId = o.Id,
+					Type = NotificationTypes.CertificationRenewalAlert,
+				}).ToList();
+				dbContext.Notifications.AddRange(notifications);
+				await dbContext.SaveChangesAsync(ct);
+				notifications.ForEach(n => n.Enqueue(jobScheduler));
+			}
+		}
 	}
 }

@@ -123,4 +123,18 @@ public partial class DataMigrationJob : BaseJob, IDataMigrationJob
 			n++;
 		}
 	}
+
+	/// <summary>
+	/// Scheme version 2 keeps the normalized copies of the holder's searchable fields: each is
+	/// recomputed by setting its source again.
+	/// </summary>
+	private Task updateOrderToVersion2Async(Order order, CancellationToken ct)
+	{
+		var holder = order.Holder;
+		holder.EmailAddress = holder.EmailAddress;
+		holder.OrganizationIdentifier = holder.OrganizationIdentifier;
+		order.Number = order.Number;
+		order.SchemeVersion = 2;
+		return Task.CompletedTask;
+	}
 }

@@ -85,7 +85,7 @@ public class ExpireStalledNorletraPSBioTcnJob : BaseJob, IExpireStalledNorletraP
 
 				entitiesRepository.AddEvent(null, EventTypes.NorletraPSBioOrderTcnReset, order);
 
-				await orderService.ResetNorletraPSBioStatusAsync(order, sendPsBioNotification: true, resetTcn: true);
+				await orderService.ResetNorletraPSBioStatusAsync(order, saveChanges: true, forceCancelTcn: true);
 			}
 		} while (batch.Count == 100 && !ct.IsCancellationRequested);
 	}

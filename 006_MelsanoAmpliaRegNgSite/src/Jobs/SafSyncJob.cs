@@ -162,7 +162,7 @@ public class SafSyncJob : BaseJob, ISafSyncJob
 
             // Matching is per entity type, so the same code can exist once under each
             // SafEntityTypes value.
-            var existingEntities = await dbContext.SafEntities.Where(sg => sg.EntityType == type && codes.Contains(sg.Code))
+            var existingEntities = await dbContext.SafEntities.Where(sg => sg.TypeCode == type.GetCode() && codes.Contains(sg.Code))
                 .ToListAsync(ct);
 
             var existingEntitiesCode = existingEntities.Select(eg => eg.Code);
@@ -176,7 +176,7 @@ public class SafSyncJob : BaseJob, ISafSyncJob
                 var entity = new SafEntity
                 {
                     Id = combProvider.Create(),
-                    EntityType = type,
+                    Type = type,
                     Code = newEntity.Code,
                     Name = newEntity.Name
                 };

@@ -33,6 +33,7 @@ public class AzureMapsClient : IRestExceptionBuilder
         httpClient.DefaultRequestHeaders.Add("x-ms-client-id", mapsConfig.Value.AzureClientId);
 
         Client = new HttpRestClient(
+            endpointUri: null,
             exceptionBuilder: this,
             httpClient: httpClient
         );

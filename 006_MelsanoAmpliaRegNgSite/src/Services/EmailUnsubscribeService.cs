@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Entities;
+using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.Abstractions;
 using Microsoft.EntityFrameworkCore;
 

@@ -392,6 +392,31 @@ namespace Melsano.AmpliaRegNg.Site.Services
             return model;
         }
 
+        public Api.Suspects.SuspectSummary ToSummary(Suspect suspect)
+        {
+            return new Api.Suspects.SuspectSummary
+            {
+                Id = suspect.Id,
+                CreationDate = suspect.CreationDate,
+                SkinColor = suspect.SkinColor,
+                Gender = suspect.Gender,
+                ApparentAgeRange = suspect.ApparentAgeRange,
+                HairType = suspect.HairType,
+                EyeColor = suspect.EyeColor,
+                HairColor = suspect.HairColor,
+                DisabilityType = suspect.DisabilityType,
+                BodySignal = suspect.BodySignal,
+                IsTop = suspect.IsTop,
+                FaceBiometrics = new FileModel
+                {
+                    ContentType = suspect.FaceBiometricsMimeType,
+                    Id = suspect.FaceBiometricsBlobId,
+                    Location = accessTicketProvider.GetDownloadLink($"/api/suspects/{suspect.Id}/face-biometrics"),
+                    Name = suspect.FaceBiometricsBlobId.ToString(),
+                },
+            };
+        }
+
         public Api.Orders.OrderSummary ToSummary(Order order)
         {
             return fillSummary(order, new Api.Orders.OrderSummary());

@@ -25,7 +25,7 @@ public class OrderOtpRepository : IOrderOtpRepository {
 		// ignored. The result is null when none exist.
 		return await dbContext.OrderOtps
 			.Where(o => o.OrderId == orderId && o.Purpose == purpose)
-			.OrderByDescending(o => o.CreationDate)
+			.OrderByDescending(o => o.DateCreatedUtc)
 			.FirstOrDefaultAsync();
 	}
 }

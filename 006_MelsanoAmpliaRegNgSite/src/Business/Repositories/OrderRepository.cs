@@ -575,7 +575,10 @@ public partial class OrderRepository
         if (isSelfOperation)
             query = query.WithSelfOrderFilter(requestContext.Agent);
         if (searchParams.Status.HasValue)
-            query = query.Where(o => o.Status == searchParams.Status.Value);
+        {
+            var statusCode = searchParams.Status.Value.GetCode();
+            query = query.Where(o => o.StatusCode == statusCode);
+        }
         if (!string.IsNullOrEmpty(searchParams.Number))
         {
             var number = searchParams.Number.DbNormalizeNumber();

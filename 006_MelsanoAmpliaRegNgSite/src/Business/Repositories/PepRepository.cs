@@ -56,6 +56,16 @@ public class PepRepository
 
 
     /// <summary>
+    /// Replaces the whole PEP list with the given rows (within the caller's transaction; the caller
+    /// saves).
+    /// </summary>
+    public async Task ReplaceAllAsync(IEnumerable<(string cpf, string name)> peps, CancellationToken ct)
+    {
+        await dbContext.Peps.ExecuteDeleteAsync(ct);
+        dbContext.Peps.AddRange(peps.Select(p => new Pep { Id = combProvider.Create(), Cpf = p.cpf, Name = p.name }));
+    }
+
+    /// <summary>
     /// Does the supplied name match one of the names stored for this CPF?
     /// CPFs are masked and may collide, so all names under the masked CPF are
     /// fetched and compared name to name.
