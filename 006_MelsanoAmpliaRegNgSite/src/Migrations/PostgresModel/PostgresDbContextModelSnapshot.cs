@@ -1480,6 +1480,21 @@ namespace Melsano.AmpliaRegNg.Site.Migrations.PostgresModel
                     b.ToTable("OrderStatusTransitions");
                 });
 
+            modelBuilder.Entity("Melsano.AmpliaRegNg.Site.Entities.OrderSuspect", b =>
+                {
+                    b.Property<Guid>("OrderId")
+                        .HasColumnType("uuid");
+
+                    b.Property<Guid>("SuspectId")
+                        .HasColumnType("uuid");
+
+                    b.HasKey("OrderId", "SuspectId");
+
+                    b.HasIndex("SuspectId");
+
+                    b.ToTable("OrderSuspects");
+                });
+
             modelBuilder.Entity("Melsano.AmpliaRegNg.Site.Entities.OrderTransaction", b =>
                 {
                     b.Property<Guid>("Id")
@@ -2296,6 +2311,62 @@ namespace Melsano.AmpliaRegNg.Site.Migrations.PostgresModel
                     b.HasIndex("SubscriptionAccessId");
 
                     b.ToTable("SubscriptionAccessItem");
+                });
+
+            modelBuilder.Entity("Melsano.AmpliaRegNg.Site.Entities.Suspect", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .HasColumnType("uuid");
+
+                    b.Property<string>("ApparentAgeRangeCode")
+                        .HasMaxLength(5)
+                        .HasColumnType("character varying(5)");
+
+                    b.Property<string>("BodySignalCode")
+                        .HasMaxLength(3)
+                        .HasColumnType("character varying(3)");
+
+                    b.Property<DateTime>("CreationDateUtc")
+                        .HasColumnType("timestamp with time zone");
+
+                    b.Property<string>("DisabilityTypeCode")
+                        .HasMaxLength(3)
+                        .HasColumnType("character varying(3)");
+
+                    b.Property<string>("EyeColorCode")
+                        .HasMaxLength(3)
+                        .HasColumnType("character varying(3)");
+
+                    b.Property<Guid>("FaceBiometricsBlobId")
+                        .HasColumnType("uuid");
+
+                    b.Property<string>("FaceBiometricsMimeType")
+                        .IsRequired()
+                        .HasMaxLength(255)
+                        .HasColumnType("character varying(255)");
+
+                    b.Property<string>("GenderCode")
+                        .HasMaxLength(1)
+                        .HasColumnType("character varying(1)");
+
+                    b.Property<string>("HairColorCode")
+                        .HasMaxLength(3)
+                        .HasColumnType("character varying(3)");
+
+                    b.Property<string>("HairTypeCode")
+                        .HasMaxLength(3)
+                        .HasColumnType("character varying(3)");
+
+                    b.Property<bool>("IsTop")
+                        .HasColumnType("boolean");
+
+                    b.Property<string>("SkinColorCode")
+                        .HasMaxLength(3)
+                        .HasColumnType("character varying(3)");
+
+                    b.HasKey("Id");
+
+                    b.ToTable("Suspects");
                 });
 
             modelBuilder.Entity("Melsano.AmpliaRegNg.Site.Entities.UsedNonce", b =>
@@ -3755,6 +3826,25 @@ namespace Melsano.AmpliaRegNg.Site.Migrations.PostgresModel
                     b.Navigation("OrderCreator");
 
                     b.Navigation("ValidationAgent");
+                });
+
+            modelBuilder.Entity("Melsano.AmpliaRegNg.Site.Entities.OrderSuspect", b =>
+                {
+                    b.HasOne("Melsano.AmpliaRegNg.Site.Entities.Order", "Order")
+                        .WithMany()
+                        .HasForeignKey("OrderId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.HasOne("Melsano.AmpliaRegNg.Site.Entities.Suspect", "Suspect")
+                        .WithMany()
+                        .HasForeignKey("SuspectId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Order");
+
+                    b.Navigation("Suspect");
                 });
 
             modelBuilder.Entity("Melsano.AmpliaRegNg.Site.Entities.OrderTransaction", b =>
