@@ -1,10 +1,16 @@
 using Hangfire;
 using Melsano.Commons.BlobStorage;
+using Melsano.Signer.Api;
+using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
+using Melsano.Signer.Site.Configuration;
+using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
 using Melsano.Signer.Site.Services;
+using Melsano.Signer.Site.Services.WorkingFiles;
 using Melsano.Spa.Engine.Services;
 using Microsoft.AspNetCore.DataProtection;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -40,6 +46,52 @@ public class SiteJobsTests
 
         Assert.False(await storage.ExistsAsync(BlobStorageFolders.Telrivik, "a"));
         Assert.False(await storage.ExistsAsync(BlobStorageFolders.Telrivik, "b"));
+    }
+
+    [Fact]
+    public async Task WebhookDeliveryCleanupDropsExpiredDeliveriesAndTheBlobsNoOneElseUses()
+    {
+        using var db = SiteDatabaseTests.NewContext("signer_webhook_cleanup");
+        db.Database.EnsureDeleted();
+        db.Database.Migrate();
+        var services = new ServiceCollection();
+        services.AddLogging();
+        services.AddSingleton<IExecutionLocator, ExecutionLocator>();
+        services.AddDataProtection().UseEphemeralDataProtectionProvider();
+        services.AddBlobStorage<BlobStorageFolders>().AddFileSystem().Configure(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+        {
+            ["BlobStorage:Type"] = "FileSystem",
+            ["BlobStorage:Path"] = Directory.CreateTempSubdirectory("signer-webhooks").FullName,
+        }).Build().GetSection("BlobStorage"));
+        services.AddScoped<AppDbContext>(_ => SiteDatabaseTests.NewContext("signer_webhook_cleanup"));
+        services.AddScoped<WorkingFileProvider>().AddScoped<BlobStorage>().AddScoped<WebhookDeliveryRepository>();
+        services.Configure<AppGeneralConfig>(c => c.WebhookDeliveryRetentionDays = 3);
+        using var sp = services.BuildServiceProvider();
+        using var scope = sp.CreateScope();
+        var repository = scope.ServiceProvider.GetRequiredService<WebhookDeliveryRepository>();
+        WebhookDelivery delivery(Guid eventId, int daysAgo, string payload, string response) => new()
+        {
+            Id = Guid.NewGuid(), EventId = eventId, Date = DateTimeOffset.UtcNow.AddDays(-daysAgo), EventDate = DateTimeOffset.UtcNow,
+            WebhookUrl = "http://127.0.0.1/hook", EventType = WebhookTypes.DocumentConcluded, Status = WebhookDeliveryStatus.Failed,
+            Origin = WebhookDeliveryOrigins.Event, PayloadBlobName = payload, ResponseBlobName = response,
+        };
+        var shared = Guid.NewGuid();
+        var old = delivery(shared, 10, "p", "r1");
+        var kept = delivery(shared, 1, "p", "r2");
+        var alone = delivery(Guid.NewGuid(), 10, "q", null);
+        foreach (var (d, blobs) in new[] { (old, new[] { "p", "r1" }), (kept, new[] { "r2" }), (alone, new[] { "q" }) })
+        {
+            await repository.AddAsync(d);
+            foreach (var blob in blobs) await repository.PutContentAsync(blob, "x");
+        }
+
+        await ActivatorUtilities.CreateInstance<WebhookDeliveryCleanupJob>(scope.ServiceProvider, repository).RunAsync(JobCancellationToken.Null);
+
+        Assert.Equal([kept.Id], db.WebhookDeliveries.Select(d => d.Id).ToList());
+        Assert.NotNull(await repository.GetContentAsync("p"));
+        Assert.NotNull(await repository.GetContentAsync("r2"));
+        Assert.Null(await repository.GetContentAsync("r1"));
+        Assert.Null(await repository.GetContentAsync("q"));
     }
 
     [Fact]

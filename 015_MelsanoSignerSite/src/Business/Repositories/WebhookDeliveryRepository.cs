@@ -128,6 +128,15 @@ public partial class WebhookDeliveryRepository
         => resendable(subscriptionId, searchParams, untilUtc).CountAsync();
 
     /// <summary>
+    /// The subscription's deliveries that match the log filters and were made up to
+    /// <paramref name="untilUtc"/>: what a bulk resend repeats (later ones, such as the resends
+    /// themselves, are left out).
+    /// </summary>
+    private IQueryable<WebhookDelivery> resendable(Guid subscriptionId, WebhookDeliveryListParameters searchParams, DateTime untilUtc)
+        => applyFilters(dbContext.WebhookDeliveries.AsNoTracking().Where(d => d.SubscriptionId == subscriptionId), searchParams)
+            .Where(d => d.DateUtc <= untilUtc);
+
+    /// <summary>
     /// Applies the log/resend filters (scope, webhook, status, event type, document, date
     /// range).
     /// </summary>
