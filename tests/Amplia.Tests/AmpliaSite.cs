@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Hosting;
 using Melsano.Spa.Engine;
 
@@ -30,20 +29,10 @@ public static class AmpliaSite
     /// </summary>
     public static async Task<IHost> ServeAsync(params string[] settings)
     {
-        var (host, _) = build([.. settings, "--PkiSuite:SdkLicense=AAAA", "--General:ProcessBackgroundJobs=false"], s =>
-        {
-            s.AddSingleton<IServer, TestServer>();
-            // The mail sender's pool monitor takes a delay provider that nothing registers yet (asked of the engine's owner).
-            s.TryAddSingleton<Melsano.Abstractions.IDelayProvider, Delays>();
-        });
+        var (host, _) = build([.. settings, "--PkiSuite:SdkLicense=AAAA", "--General:ProcessBackgroundJobs=false"], s => s.AddSingleton<IServer, TestServer>());
         await host.StartMelsanoSpaAsync();
         await host.StartAsync();
         return host;
-    }
-
-    private class Delays : Melsano.Abstractions.IDelayProvider
-    {
-        public Task Delay(TimeSpan delay, CancellationToken cancellationToken = default) => Task.Delay(delay, cancellationToken);
     }
 
     private static (IHost, string) build(string[] settings, Action<IServiceCollection>? services = null)

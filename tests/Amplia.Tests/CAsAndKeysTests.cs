@@ -24,6 +24,7 @@ public sealed class CAsAndKeysTests : AmpliaHostTests
 
         await Assert.ThrowsAsync<LicenseException>(() => keys.Post(new CreateKeyRequest { Name = "ca-key", Size = 2048 }));
         await Assert.ThrowsAsync<LicenseException>(() => keys.Post(new CreateKeyRequest { Name = "ec-key", KeyType = KeyTypes.EC, Curve = "1.2.840.10045.3.1.7" }));
+        await Assert.ThrowsAsync<LicenseException>(() => keys.CreateProtected(new CreateProtectedKeyRequest { Name = "pin-key", Size = 2048, Pin = "1234" }));
 
         Assert.Empty(await keys.List());
         var size = await Assert.ThrowsAsync<ApiException>(() => keys.Post(new CreateKeyRequest { Name = "odd", Size = 1000 }));
