@@ -71,7 +71,7 @@ public class UpdateAuthoritiesIdentifierCommand : ICommand
                 null,
                 EventTypes.CreateAuthority,
                 authority,
-                data: $"Identifier changed from {from} to {to} through command line");
+                details: $"Identifier changed from {from} to {to} through command line");
         }
 
         // All changes are saved at once; on failure the message is printed and the exception is

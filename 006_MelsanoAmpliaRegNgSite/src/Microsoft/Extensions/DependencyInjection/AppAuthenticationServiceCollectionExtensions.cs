@@ -13,12 +13,12 @@ namespace Microsoft.Extensions.DependencyInjection
         /// </summary>
         public static IServiceCollection AddAppAuthentication(this IServiceCollection services)
         {
-            services.AddScoped<AfterPostAuthenticationMiddleware>();
+            services.AddScoped<DeviceTokenAuthenticationMiddleware>();
 
             services.Configure<MelsanoSpaRequestPipelineOptions>(options =>
             {
                 // This is an assignment, so it replaces any hook set earlier on these options.
-                options.AfterUseEnginePostAuthentication = (appBuilder) => appBuilder.UseMiddleware<AfterPostAuthenticationMiddleware>();
+                options.AfterUseEnginePostAuthentication = (appBuilder) => appBuilder.UseMiddleware<DeviceTokenAuthenticationMiddleware>();
             });
 
             return services;
