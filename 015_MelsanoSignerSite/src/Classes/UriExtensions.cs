@@ -37,4 +37,11 @@ public static class UriExtensions
 		builder.Path = builder.Path.TrimEnd('/') + "/" + Uri.EscapeDataString(segment.TrimStart('/'));
 		return builder.Uri;
 	}
+
+	/// <summary>
+	/// The path joined to the URI's own path with one slash between them ("https://h/api" and
+	/// "/v1/x" give "https://h/api/v1/x"); the path may carry its own query.
+	/// </summary>
+	public static Uri CombinePath(this Uri uri, string path)
+		=> new(uri.GetLeftPart(UriPartial.Path).TrimEnd('/') + "/" + path.TrimStart('/'));
 }

@@ -7,6 +7,8 @@ using Melsano.Amplia.Api.Subscriptions;
 using Melsano.Signer.Api;
 using Melsano.Signer.Site.Business;
 using Melsano.Spa.Api;
+using SubscriptionModel = Melsano.Amplia.Api.Subscriptions.SubscriptionModel;
+using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
 
 namespace Melsano.Signer.Site.Services;
 

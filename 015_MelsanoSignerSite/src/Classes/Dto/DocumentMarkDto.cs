@@ -3,6 +3,8 @@ using System.Collections.Generic;
 
 namespace Melsano.Signer.Site.Classes.Dto
 {
+    using Api = Melsano.Signer.Api;
+
     /// <summary>
     /// Carries a signature mark between the entity, the API position model and callers. Every
     /// conversion copies fields one by one, so a new property must be added to each constructor and

@@ -2,6 +2,8 @@ using System;
 
 namespace Melsano.Signer.Site.Classes.Dto;
 
+using Api = Melsano.Signer.Api;
+
 /// <summary>
 /// Audit event row. EntityId, AgentId and SubscriptionId are nullable, so an event may lack any of
 /// them.

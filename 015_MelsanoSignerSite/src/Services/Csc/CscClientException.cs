@@ -17,7 +17,7 @@ public class CscClientException(ErrorResponse errorResponse, Exception? innerExc
             // A body counts as an error when it deserialises with a non-zero Error or a non-empty
             // description; a successful token response has neither and passes through.
             if (JsonConvert.DeserializeObject<ErrorResponse>(stringContent) is {} errorResponse &&
-                (errorResponse.Error != 0 || !errorResponse.ErrorDescription.IsNullOrEmpty()))
+                (errorResponse.Error != 0 || !string.IsNullOrEmpty(errorResponse.ErrorDescription)))
             {
                 throw new CscClientException(errorResponse);
             }

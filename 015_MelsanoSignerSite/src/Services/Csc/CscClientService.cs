@@ -86,7 +86,7 @@ namespace Melsano.Signer.Site.Services.Csc
         /// </summary>
         private async Task<T> sendAndCheckResponseAsync<T>(HttpMethod httpMethod, Uri baseAddress, string path, object jsonObj = null, HttpContent? httpContent = null, AuthenticationHeaderValue? authenticationHeader = null, CancellationToken cancellationToken = default)
         {
-            Uri url = UriUtil.CombinePath(baseAddress, path);
+            Uri url = baseAddress.CombinePath(path);
 
             string jsonContent = jsonObj != null ? JsonConvert.SerializeObject(jsonObj) : null;
             HttpRequestMessage httpRequest = new HttpRequestMessage(httpMethod, url)
@@ -201,7 +201,7 @@ namespace Melsano.Signer.Site.Services.Csc
         /// </summary>
         public Uri GetAuthorizationUrl(CscServiceConfig config, string unprotectedState)
         {
-            Uri baseAddress = UriUtil.CombinePath(config.Endpoint, "/csc/v1/oauth2/authorize");
+            Uri baseAddress = config.Endpoint.CombinePath("/csc/v1/oauth2/authorize");
             UriBuilder uriBuilder = new UriBuilder(baseAddress);
             var nameValueCollection = new Dictionary<string, string>
             {

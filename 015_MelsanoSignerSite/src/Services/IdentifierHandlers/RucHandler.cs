@@ -69,7 +69,7 @@ public class RucHandler : IIdentifierHandler
     /// The RUC comes from the certificate's Paraguay PKI fields and is null when the certificate
     /// has none; the name is the subject display name.
     /// </summary>
-    public (string identifier, string name) GetCompanyInfoFromPkCertificate(PKCertificate certificate)
+    public (string Code, string Name) GetCompanyInfoFromPkCertificate(PKCertificate certificate)
     {
         var identifier = certificate.PkiParaguay?.RUC;
         var fantasyName = certificate.SubjectDisplayName;

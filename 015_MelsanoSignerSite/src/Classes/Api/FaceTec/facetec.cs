@@ -3,6 +3,7 @@ using System.ComponentModel.DataAnnotations;
 using Melsano.FaceTec.Api.IdScan;
 using Melsano.FaceTec.Api.Liveness;
 using Melsano.FaceTec.Api.SessionToken;
+using FaceTecSessionTokenResponse = Melsano.FaceTec.Api.SessionToken.FaceTecSessionTokenResponse;
 
 namespace Melsano.Signer.Site.Classes.Api.FaceTec;
 
