@@ -34,7 +34,10 @@ namespace Melsano.Amplia.Site.Classes
 		public static List<string> NormalizeKeywords(IEnumerable<string> keywords)
 			=> keywords?.Select(k => k?.Trim()).Where(k => !string.IsNullOrEmpty(k)).Distinct().ToList() ?? new List<string>();
 
-		public static string ComputeContentDigest(byte[] content) => EngineUtil.ComputeContentDigest(content);
+		/// <summary>
+		/// The content's MD5 digest in hex: what the 32-character digest columns and the blob checksums hold.
+		/// </summary>
+		public static string ComputeContentDigest(byte[] content) => EngineUtil.ConvertToHexString(System.Security.Cryptography.MD5.HashData(content));
 
 		public static string ConvertToHexString(this byte[] content) => EngineUtil.ConvertToHexString(content);
 
