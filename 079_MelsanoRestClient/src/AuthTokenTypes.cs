@@ -10,7 +10,7 @@ namespace Melsano.RestClient
         /// </summary>
         BearerToken = 1,
         /// <summary>
-        /// Legacy. Pass the auth-token as the query string param: ?api-key={our-token}
+        /// Pass the auth-token in the "X-Api-Key" request header.
         /// </summary>
         ApiKey = 2,
         /// <summary>
