@@ -1,4 +1,7 @@
+using Melsano.Abstractions;
+using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Business.Repositories;
+using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Microsoft.EntityFrameworkCore;
 using Npgsql;
@@ -6,7 +9,7 @@ using Npgsql;
 namespace AmpliaRegNg.Tests;
 
 // The site's PostgreSQL schema (its own migrations of the site model) and the anti-fraud PEP list
-// import that replaces the stored list, on a fresh database per test.
+// import that replaces the stored list, the e-mail unsubscribe request, on a fresh database per test.
 public class SiteDatabaseTests
 {
     static async Task<PostgresDbContext> migratedAsync()
@@ -48,6 +51,27 @@ public class SiteDatabaseTests
             Assert.False(await repository.ExistsAsync("12345678901", "OLD NAME"));
             Assert.True(await repository.ExistsAsync("00111222333", "NEW PERSON"));
             Assert.False(await repository.ExistsAsync("00111222333", "OTHER PERSON"));
+        }
+        finally { await db.Database.EnsureDeletedAsync(); }
+    }
+
+    class Clock : ITimeProvider { public DateTimeOffset Now => DateTimeOffset.UtcNow; }
+
+    [Fact]
+    public async Task EmailUnsubscribe_StoresOneNormalizedRequestPerAddressAndType()
+    {
+        await using var db = await migratedAsync();
+        try
+        {
+            var service = new EmailUnsubscribeService(db, new Clock());
+
+            await service.UnsubscribeAsync("Holder.Name@Example.COM", NotificationTypes.CertificationRenewalAlert);
+            await service.UnsubscribeAsync("holder.name@example.com", NotificationTypes.CertificationRenewalAlert);
+            await service.UnsubscribeAsync("holder.name@example.com", NotificationTypes.EarlyIssueKey2Alert);
+
+            var requests = await db.EmailUnsubscribeRequests.AsNoTracking().ToListAsync();
+            Assert.Equal(2, requests.Count);
+            Assert.All(requests, r => Assert.Equal("HOLDER.NAME@EXAMPLE.COM", r.NormalizedEmailAddress));
         }
         finally { await db.Database.EnsureDeletedAsync(); }
     }
