@@ -1,6 +1,5 @@
 using Hangfire;
 using Melsano.Signer.Site.Business.Repositories;
-using Melsano.Signer.Site.Classes.Payments;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Services;
