@@ -102,4 +102,24 @@ public sealed class JobsTests : AmpliaHostTests
 
         Assert.Equal("new", (await dbAsync(db => db.Set<UsedOtp>().SingleAsync())).Value);
     }
+
+    [Fact]
+    public async Task KeyOfAManagedCertificateIssueThatNeverCompletedIsDeletedWhenItsSessionEnds()
+    {
+        var abandoned = await seedKeyAsync("abandoned");
+        var issued = await managedAsync(DateTimeOffset.Now.AddYears(1));
+        await dbAsync(async db =>
+        {
+            db.Attach(abandoned).Entity.ManagedCertificateToBeIssuedId = Guid.NewGuid();
+            (await db.Set<SigningKey>().FindAsync(issued.KeyId))!.ManagedCertificateToBeIssuedId = issued.Id;
+            return await db.SaveChangesAsync();
+        });
+
+        await runAsync<CleanupIssueSessionJob>(j => j.RunAsync(abandoned.Id, JobCancellationToken.Null));
+        await runAsync<CleanupIssueSessionJob>(j => j.RunAsync(issued.KeyId, JobCancellationToken.Null));
+
+        var keys = await dbAsync(db => db.Set<SigningKey>().ToDictionaryAsync(k => k.Id));
+        Assert.Equal(KeyDeletionReasons.IssueSessionExpiration, keys[abandoned.Id].DeletionReason);
+        Assert.Null(keys[issued.KeyId].DateDeleted);
+    }
 }
