@@ -9,6 +9,15 @@ namespace Melsano.AmpliaRegNg.Api
     /// </summary>
     public static class OrderTransactionTypes
     {
+        /// <summary>
+        /// The started or completed transaction of a liveness by its provider: FortFace has its own
+        /// subtypes, every FaceTec-based (and other) liveness counts as FaceTec.
+        /// </summary>
+        public static OrderTransactionSubtype GetLivenessSubtype(LivenessTypes livenessType, bool completed)
+            => livenessType == LivenessTypes.FortFace
+                ? (completed ? OrderTransactionSubtype.FortFaceLivenessCompleted : OrderTransactionSubtype.FortFaceLivenessStarted)
+                : (completed ? OrderTransactionSubtype.FaceTecLivenessCompleted : OrderTransactionSubtype.FaceTecLivenessStarted);
+
         public static readonly IReadOnlyDictionary<OrderTransactionSubtype, OrderTransactionType> SubtypeToType = new Dictionary<OrderTransactionSubtype, OrderTransactionType>
         {
             [OrderTransactionSubtype.CertificateIssueInstructionsEmail] = OrderTransactionType.Email,

@@ -39,6 +39,16 @@ public partial class OrderService
         await UpdateAndSaveOrderAsync(order);
     }
 
+    /// <summary>
+    /// The forms the command line calls: decline with a description, revoke with a description (the
+    /// revocation alert is enqueued through the site's job scheduler, not the given client).
+    /// </summary>
+    public Task DeclineOrderAsync(Order order, OrderDeclineReasons reason, string description)
+        => declineOrderAsync(order, reason, null, description);
+
+    public Task RevokeCertificateAsync(Order order, OrderRevocationReasons reason, string description, Hangfire.IBackgroundJobClient backgroundJobClient)
+        => revokeCertificateAsync(order, reason, null, description);
+
     private async Task revokeCertificateAsync(Order order, OrderRevocationReasons reason, string reasonDesc = null, string description = null, Agent agent = null, Guid? revocationDocumentStorageId = null)
     {
         if (order.AmpliaCertificateId == null)
