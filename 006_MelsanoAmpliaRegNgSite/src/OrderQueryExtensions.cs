@@ -51,12 +51,16 @@ public static partial class OrderQueryExtensions
     /// Orders waiting for confirmation, of the authority when one is given.
     /// </summary>
     public static IQueryable<Order> WithPendingConfirmation(this IQueryable<Order> query, ITimeProvider timeProvider, Authority authority = null)
-        => query.Where(o => o.Status == OrderStatus.PendingConfirmation).WithAuthority(authority);
+        => query.Where(o => o.StatusCode == pendingConfirmationCode).WithAuthority(authority);
 
     /// <summary>
     /// Orders whose video identification is complete and waits for an agent's validation (the completion
     /// sets PendingValidation and the queue entry date), of the authority when one is given.
     /// </summary>
     public static IQueryable<Order> WithPendingVideoIdentification(this IQueryable<Order> query, Authority authority = null)
-        => query.Where(o => o.Status == OrderStatus.PendingValidation && o.VideoIdentificationValidationQueueEnterDate != null).WithAuthority(authority);
+        => query.Where(o => o.StatusCode == pendingValidationCode && o.VideoIdentificationValidationQueueEnterDateUtc != null).WithAuthority(authority);
+
+    // Order.Status is not mapped: the queries compare the stored code.
+    static readonly string pendingConfirmationCode = OrderStatus.PendingConfirmation.GetCode();
+    static readonly string pendingValidationCode = OrderStatus.PendingValidation.GetCode();
 }
