@@ -4,6 +4,7 @@ using Melsano.Amplia.Site;
 using Melsano.Amplia.Site.Classes;
 using Melsano.Amplia.Site.Entities;
 using Melsano.Amplia.Site.Jobs;
+using Melsano.Amplia.Site.Services;
 using Melsano.Pki;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -121,5 +122,31 @@ public sealed class JobsTests : AmpliaHostTests
         var keys = await dbAsync(db => db.Set<SigningKey>().ToDictionaryAsync(k => k.Id));
         Assert.Equal(KeyDeletionReasons.IssueSessionExpiration, keys[abandoned.Id].DeletionReason);
         Assert.Null(keys[issued.KeyId].DateDeleted);
+    }
+
+    [Fact]
+    public async Task PartitionIsPurgedWithItsKeysOnlyOnceEachKeyIsDeletedAndApproved()
+    {
+        Guid partitionId;
+        using (var scope = host.Services.CreateScope())
+        {
+            var partition = await scope.ServiceProvider.GetRequiredService<KeyService>().CreateKeyStorePartitionAsync("Database", subscription.Id, "1234");
+            await scope.ServiceProvider.GetRequiredService<EntitiesRepository>().SaveChangesAsync();
+            partitionId = partition.Id;
+        }
+        var key = await seedKeyAsync("in-partition");
+        await dbAsync(async db => { (await db.Set<SigningKey>().FindAsync(key.Id))!.PartitionId = partitionId; return await db.SaveChangesAsync(); });
+
+        await Assert.ThrowsAnyAsync<Exception>(() => runAsync<PurgeKeyStorePartitionJob>(j => j.RunAsync(partitionId, JobCancellationToken.Null)));
+        await dbAsync(async db =>
+        {
+            var k = (await db.Set<SigningKey>().FindAsync(key.Id))!;
+            (k.DateDeleted, k.DeletionReason, k.PurgeApproverId) = (DateTimeOffset.Now, KeyDeletionReasons.Expired, ana.Id);
+            return await db.SaveChangesAsync();
+        });
+        await runAsync<PurgeKeyStorePartitionJob>(j => j.RunAsync(partitionId, JobCancellationToken.Null));
+
+        Assert.NotNull((await dbAsync(db => db.Set<KeyStorePartition>().FindAsync(partitionId).AsTask()))!.DatePurged);
+        Assert.NotNull((await dbAsync(db => db.Set<SigningKey>().FindAsync(key.Id).AsTask()))!.DatePurged);
     }
 }
