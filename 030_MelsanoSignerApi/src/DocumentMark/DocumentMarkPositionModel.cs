@@ -7,7 +7,7 @@ namespace Melsano.Signer.Api.DocumentMark
     /// </summary>
     public class DocumentMarkPositionModel
     {
-        public int PageNumber { get; set; }
+        public int? PageNumber { get; set; }
         public double TopLeftX { get; set; }
         public double TopLeftY { get; set; }
         public double Width { get; set; }
