@@ -68,12 +68,12 @@ public partial class SignerTelrivikSessionRepository
         Guid? excludingFlowActionId = null)
     {
         var res = await query()
-            .Where(s => s.Signer!.SubscriptionId == subscriptionId)
-            .Where(s => s.Signer!.DocumentId == documentId)
+            .Where(s => s.FlowAction.Document.SubscriptionId == subscriptionId)
+            .Where(s => s.FlowAction.DocumentId == documentId)
             .Where(s => excludingFlowActionId == null || s.FlowActionId != excludingFlowActionId.Value)
             .Where(i => i.StatusCode != EnumEncoding.GetCode(TelrivikSessionStatus.Completed))
-            .Where(i => i.Signer!.Status == ActionStatus.Approved)
-            .Where(i => i.CompletionDateUtc == null)
+            .Where(i => i.FlowAction.Status == ActionStatus.Approved)
+            .Where(i => i.CompletionDateUtcValue == null)
             .Where(i => i.FailureDateUtc == null)
             .Where(i => i.CancellationDateUtc == null)
             .OrderByDescending(i => i.CreationDateUtc)
@@ -84,16 +84,26 @@ public partial class SignerTelrivikSessionRepository
     public async Task<List<SignerTelrivikSession>> SelectActiveByFlowActionIdAsync(Guid subscriptionId, Guid flowActionId)
     {
         var res = await query()
-            .Where(s => s.Signer!.SubscriptionId == subscriptionId)
+            .Where(s => s.FlowAction.Document.SubscriptionId == subscriptionId)
             .Where(s => s.FlowActionId == flowActionId)
             .Where(i => i.StatusCode != EnumEncoding.GetCode(TelrivikSessionStatus.Completed))
-            .Where(i => i.Signer!.Status == ActionStatus.Approved)
-            .Where(i => i.CompletionDateUtc == null)
+            .Where(i => i.FlowAction.Status == ActionStatus.Approved)
+            .Where(i => i.CompletionDateUtcValue == null)
             .Where(i => i.FailureDateUtc == null)
             .Where(i => i.CancellationDateUtc == null)
             .OrderByDescending(i => i.CreationDateUtc)
             .ToListAsync();
         return res;
+    }
+
+    /// <summary>
+    /// The session while it is still active (pending): a session already completed, failed or
+    /// cancelled is not matched, so it is never marked twice.
+    /// </summary>
+    private IQueryable<SignerTelrivikSession> activeSessionById(Guid id)
+    {
+        var pending = EnumEncoding.GetCode(TelrivikSessionStatus.Pending);
+        return dbContext.SignerTelrivikSessions.Where(s => s.Id == id && s.StatusCode == pending);
     }
 
     /// <summary>
