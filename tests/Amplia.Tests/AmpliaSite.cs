@@ -44,6 +44,8 @@ public static class AmpliaSite
             $"--ConnectionStrings:DefaultConnection={Server};Database={database}",
             "--BlobStorage:Type=FileSystem", $"--BlobStorage:Path={Directory.CreateTempSubdirectory("amplia").FullName}",
             "--Logging:LogLevel:Default=Warning",
+            // One host per test: no settings-file watchers (each takes one of the user's few inotify instances).
+            "--hostBuilder:reloadConfigOnChange=false",
         }.Concat(settings).ToArray()).ConfigureServices(services ?? (_ => { })).Build();
         return (host, database);
     }
