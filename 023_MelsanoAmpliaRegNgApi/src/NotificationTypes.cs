@@ -107,6 +107,6 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("V2")] VideoIdentificationNotificationEmail = 36,
         [Code("VI")] VideoconferenceInvite = VideoConferenceInvite,
         [Code("EV")] holderEmailValidation = HolderEmailValidation,
-        [Code("CER_EXP")] CertificateExpiration = 37,
+        [Code("11")] CertificateExpiration = 37,
     }
 }

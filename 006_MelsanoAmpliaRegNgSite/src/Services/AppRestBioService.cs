@@ -20,6 +20,8 @@ using Melsano.TelreTo.Client;
 using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine.Services;
 using Microsoft.EntityFrameworkCore;
+using EventTypes = Melsano.AmpliaRegNg.Api.EventTypes;
+using Flavours = Melsano.AmpliaRegNg.Api.Flavours;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -302,7 +304,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
             return new RestBioStartResponse
             {
                 SessionUrl = response.SessionUrl,
-                State = clientResponse.ticket,
+                State = clientResponse.token,
             };
         }
 
@@ -417,7 +419,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
                 };
             }
 
-            await orderService.ResetPreValidationBiometricsAsync(order);
+            await orderService.ResetPreValidationBiometricsAsync(order, false);
 
             // Overriding is always requested, so each pre-validation restart replaces an earlier
             // enrollment under the same order number.
@@ -441,7 +443,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
             return new PreValidationStartResponse
             {
                 SessionUrl = sessionUrl,
-                State = clientResponse.ticket,
+                State = clientResponse.token,
             };
         }
 
@@ -502,9 +504,9 @@ namespace Melsano.AmpliaRegNg.Site.Services
             {
                 ImageBase64 = Convert.ToBase64String(captureImage),
                 MimeType = mimeType,
-                PhotoState = apiSessionProvider.CreatePreValidationLiveness3dSession(order.Id, sessionId).ticket,
+                PhotoState = apiSessionProvider.CreatePreValidationLiveness3dSession(order.Id, sessionId).token,
                 IcaoWarnings = icaoWarnings,
-                IcaoWarningsBlocking = (icaoWarnings?.Count > 0 && orderService.PreValidationIcaoWarningsAreBlocking()) == true,
+                IcaoWarningsBlocking = (icaoWarnings?.Count > 0 && orderService.PreValidationIcaoWarningsAreBlocking(true)) == true,
             };
         }
 
@@ -532,7 +534,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
 
             // Clears the previous document result before a new match, so a failed submission never
             // leaves an earlier success on the order.
-            orderService.ResetPreValidationDocument(order);
+            orderService.ResetPreValidationDocument(order, false);
 
             // A digital CNH goes to DataValid only when that service can validate it for this
             // order. Otherwise it falls through to the local face match like a document image.
@@ -644,7 +646,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
             {
                 Id = Guid.NewGuid(),
                 HolderId = order.HolderId,
-                FileName = localizer["DigitalCnh"] + Util.GetKnownExtensionFromMimeTypeOrEmpty(digitalCnh.ContentType),
+                FileName = localizer["DigitalCnh"] + Util.GetExtension(digitalCnh.ContentType),
                 MimeType = digitalCnh.ContentType,
                 Type = HolderFileTypes.IdentificationDocument.ToString(),
                 CreationDate = timeProvider.Now,
@@ -687,7 +689,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
                         "The digital CNH cannot be submitted along with the front and the back of a document");
                 }
 
-                if (appConfig.Value.Flavour != Flavours.Brazil)
+                if (appConfig.Value.Flavour != Api.Flavours.Brazil)
                 {
                     throw new ApiException(ErrorCodes.InvalidArguments,
                         "The digital CNH is only accepted on the Brazil flavour");
@@ -908,7 +910,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
                     FrontId = front.Id,
                     BackId = back?.Id,
                     SourceOrderNumber = sourceOrderNumber,
-                }).ticket;
+                }).token;
 
             var frontPhoto = toReusableDocumentImage(front);
 
@@ -979,7 +981,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
                 : files.SingleOrDefault(hf => hf.Id == session.BackId)
                   ?? throw new ApiException(ErrorCodes.NotFound, $"Reusable document back '{session.BackId}' not found");
 
-            orderService.ResetPreValidationDocument(order);
+            orderService.ResetPreValidationDocument(order, false);
 
             order.PreValidationDocumentMatchSessionId = session.MatchSessionId;
             order.PreValidationDocumentMatchLevel = session.MatchLevel;
@@ -1028,7 +1030,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
             {
                 Id = Guid.NewGuid(),
                 HolderId = order.HolderId,
-                FileName = name + Util.GetKnownExtensionFromMimeTypeOrEmpty(source.MimeType),
+                FileName = name + Util.GetExtension(source.MimeType),
                 MimeType = source.MimeType,
                 Type = source.Type,
                 CreationDate = timeProvider.Now,
@@ -1095,9 +1097,9 @@ namespace Melsano.AmpliaRegNg.Site.Services
         {
             var blobModels = new List<(string name, BlobModel blobModel, HolderFileTypes type, DocumentParts? documentPart)>
             {
-                (localizer["FrontImage"] + Util.GetKnownExtensionFromMimeTypeOrEmpty(front.ContentType), front,
+                (localizer["FrontImage"] + Util.GetExtension(front.ContentType), front,
                     HolderFileTypes.IdentificationDocument, DocumentParts.Front),
-                (localizer["BackImage"] + Util.GetKnownExtensionFromMimeTypeOrEmpty(back.ContentType), back,
+                (localizer["BackImage"] + Util.GetExtension(back.ContentType), back,
                     HolderFileTypes.IdentificationDocument, DocumentParts.Back),
             };
 
@@ -1105,14 +1107,14 @@ namespace Melsano.AmpliaRegNg.Site.Services
                 order,
                 blobModels,
                 true,
-                appConfig.Value.Flavour == Flavours.Brazil ? HolderFileSubtypes.CnhFront : null);
+                appConfig.Value.Flavour == Api.Flavours.Brazil ? HolderFileSubtypes.CnhFront : null);
         }
 
         private async Task savePreValidationDigitalCnhAsync(Order order, BlobModel digitalCnh)
         {
             var blobModels = new List<(string name, BlobModel blobModel, HolderFileTypes type, DocumentParts? documentPart)>
             {
-                (localizer["DigitalCnh"] + Util.GetKnownExtensionFromMimeTypeOrEmpty(digitalCnh.ContentType), digitalCnh,
+                (localizer["DigitalCnh"] + Util.GetExtension(digitalCnh.ContentType), digitalCnh,
                     HolderFileTypes.IdentificationDocument, DocumentParts.Complete),
             };
 
@@ -1298,7 +1300,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
             return new RestBioStartResponse()
             {
                 SessionUrl = response.SessionUrl,
-                State = clientResponse.ticket,
+                State = clientResponse.token,
             };
         }
 
@@ -1353,7 +1355,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
             VideoIdentificationPlaybackModel playback = await restBioService.GetVideoIdentificationPlaybackAsync(order.VideoIdentificationSessionId.Value);
 
             var client = httpClientFactory.CreateClient(this.GetType().FullName!);
-            using Stream videoPlaybackStream = await client.GetStreamAsync(playback.PlaybackUrl);
+            using Stream videoPlaybackStream = await client.GetStreamAsync(playback.Url);
 
             order.VideoIdentificationBlobId = Guid.NewGuid();
             using (Stream videoPlaybackStreamCopy = await blobStorage.OpenWriteAsync(BlobStorageFolders.VideoIdentificationVideos, order.VideoIdentificationBlobId.Value))
@@ -1375,7 +1377,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
 
             if (data.FaceData != null)
             {
-                blobModels.Add((localizer["FaceData"] + Util.GetKnownExtensionFromMimeTypeOrEmpty(data.FaceData.FaceImage!.ContentType), data.FaceData.FaceImage,
+                blobModels.Add((localizer["FaceData"] + Util.GetExtension(data.FaceData.FaceImage!.ContentType), data.FaceData.FaceImage,
                     HolderFileTypes.VideoIdentification, null));
             }
 
@@ -1383,25 +1385,25 @@ namespace Melsano.AmpliaRegNg.Site.Services
             // image and the face crop are always stored as VideoIdentification.
             HolderFileTypes documentImageType = appConfig.Value.Flavour switch
             {
-                Flavours.Brazil => HolderFileTypes.VideoIdentification,
-                Flavours.Croatia => HolderFileTypes.IdentityCard,
-                Flavours.Dominican => HolderFileTypes.SelfDeclaration,
+                Api.Flavours.Brazil => HolderFileTypes.VideoIdentification,
+                Api.Flavours.Croatia => HolderFileTypes.IdentityCard,
+                Api.Flavours.Dominican => HolderFileTypes.SelfDeclaration,
                 _ => HolderFileTypes.VideoIdentification,
             };
 
             if (data.DocumentData?.BackImage != null)
             {
-                blobModels.Add((localizer["BackImage"] + Util.GetKnownExtensionFromMimeTypeOrEmpty(data.DocumentData.BackImage.ContentType),
+                blobModels.Add((localizer["BackImage"] + Util.GetExtension(data.DocumentData.BackImage.ContentType),
                     data.DocumentData.BackImage, documentImageType, null));
             }
             if (data.DocumentData?.FrontImage != null)
             {
-                blobModels.Add((localizer["FrontImage"] + Util.GetKnownExtensionFromMimeTypeOrEmpty(data.DocumentData.FrontImage.ContentType),
+                blobModels.Add((localizer["FrontImage"] + Util.GetExtension(data.DocumentData.FrontImage.ContentType),
                     data.DocumentData.FrontImage, documentImageType, null));
             }
             if (data.DocumentData?.FaceCropImage != null)
             {
-                blobModels.Add((localizer["FaceCropImage"] + Util.GetKnownExtensionFromMimeTypeOrEmpty(data.DocumentData.FaceCropImage.ContentType),
+                blobModels.Add((localizer["FaceCropImage"] + Util.GetExtension(data.DocumentData.FaceCropImage.ContentType),
                     data.DocumentData.FaceCropImage, HolderFileTypes.VideoIdentification, null));
             }
 
