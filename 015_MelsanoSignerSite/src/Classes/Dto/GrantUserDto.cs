@@ -4,6 +4,8 @@ using Melsano.Signer.Api;
 
 namespace Melsano.Signer.Site.Classes.Dto;
 
+using Api = Melsano.Signer.Api;
+
 /// <summary>
 /// User record for Grant.Id. Subject holds the Grant.Id user's Id, not the document identifier.
 /// </summary>
