@@ -1,5 +1,6 @@
 using Melsano.Amplia.Api;
 using Melsano.Amplia.Site.Classes;
+using Melsano.Amplia.Site.Commands;
 using Melsano.Amplia.Site.Entities;
 using Melsano.Amplia.Site.Services;
 using Melsano.Spa.Engine.Commands;
@@ -53,5 +54,17 @@ public sealed class CommandsTests : AmpliaHostTests
         Assert.EndsWith("Passed,", Assert.Single(report, l => l.Contains(ca.Id.ToString())));
         Assert.Contains(",Error,", Assert.Single(report, l => l.Contains(missing.Id.ToString())));
         Assert.Equal(1, await runAsync("check-blobs", "--bad-option"));
+    }
+
+    [Fact]
+    // They sign with the CAs' keys through the PKI SDK, so they load its licence themselves first.
+    public async Task PropagationAndRepairCommandsRefuseWithoutTheLicence()
+    {
+        using var scope = host.Services.CreateScope();
+        foreach (var command in new ICommand[] { scope.ServiceProvider.GetRequiredService<PropagateCACertsCommand>(), scope.ServiceProvider.GetRequiredService<RepairBlobStorageCommand>() })
+        {
+            var refused = await Assert.ThrowsAsync<Exception>(() => command.RunAsync([]));
+            Assert.Contains("PkiSuite:SdkLicense", refused.Message);
+        }
     }
 }
