@@ -79,7 +79,7 @@ public class EventsController : ControllerBase
 	[HttpGet("/api/registration-authorities/{id}/events")]
 	public async Task<IEnumerable<EventModel<EventTypes, EntityTypes>>> GetRegistrationAuthorityEvents(Guid id)
 	{
-		var registrationAuthority = await registrationAuthorityRepository.RequiredSelectByIdAsync(id);
+		var registrationAuthority = await registrationAuthorityRepository.SelectRequiredByIdAsync(id);
 		await authService.RequirePermissionAsync(User, registrationAuthority, Permissions.ViewEvents);
 
 		var events = await entitiesRepository.GetEntityEventsAsync(registrationAuthority);
@@ -90,7 +90,7 @@ public class EventsController : ControllerBase
 	[HttpGet("/api/certification-authorities/{id}/events")]
 	public async Task<IEnumerable<EventModel<EventTypes, EntityTypes>>> GetCertificationAuthorityEvents(Guid id)
 	{
-		var certificationAuthority = await certificationAuthorityRepository.RequiredSelectByIdAsync(id);
+		var certificationAuthority = await certificationAuthorityRepository.SelectByIdAsync(id);
 		await authService.RequirePermissionAsync(User, certificationAuthority, Permissions.ViewEvents);
 
 		var events = await entitiesRepository.GetEntityEventsAsync(certificationAuthority);
@@ -101,7 +101,7 @@ public class EventsController : ControllerBase
 	[HttpGet("/api/service-places/{id}/events")]
 	public async Task<IEnumerable<EventModel<EventTypes, EntityTypes>>> GetServicePlaceEvents(Guid id)
 	{
-		var servicePlace = await servicePlaceRepository.RequiredSelectByIdAsync(id);
+		var servicePlace = await servicePlaceRepository.SelectByIdAsync(id) ?? throw new Classes.ApiException(ErrorCodes.ServicePlaceNotFound, $"Service place {id} not found");
 		await authService.RequirePermissionAsync(User, servicePlace, Permissions.ViewEvents);
 
 		var events = await entitiesRepository.GetEntityEventsAsync(servicePlace);
@@ -112,7 +112,7 @@ public class EventsController : ControllerBase
 	[HttpGet("/api/registration-agents/{id}/events")]
 	public async Task<IEnumerable<EventModel<EventTypes, EntityTypes>>> GetRegistrationAgentEvents(Guid id)
 	{
-		var registrationAgent = await registrationAgentRepository.RequiredSelectByIdAsync(id);
+		var registrationAgent = await registrationAgentRepository.SelectByIdAsync(id) ?? throw new Classes.ApiException(ErrorCodes.RegistrationAgentNotFound, $"Registration agent {id} not found");
 		await authService.RequirePermissionAsync(User, registrationAgent, Permissions.ViewEvents);
 
 		var events = await entitiesRepository.GetEntityEventsAsync(registrationAgent);
@@ -123,7 +123,7 @@ public class EventsController : ControllerBase
 	[HttpGet("/api/devices/{id}/events")]
 	public async Task<IEnumerable<EventModel<EventTypes, EntityTypes>>> GetDeviceEvents(Guid id)
 	{
-		var device = await deviceRepository.RequiredSelectByIdAsync(id);
+		var device = await deviceRepository.GetRequiredAsync(id);
 		await authService.RequirePermissionAsync(User, device, Permissions.ViewEvents);
 
 		var events = await entitiesRepository.GetEntityEventsAsync(device);
@@ -134,7 +134,7 @@ public class EventsController : ControllerBase
 	[HttpGet("/api/certificate-types/{id}/events")]
 	public async Task<IEnumerable<EventModel<EventTypes, EntityTypes>>> GetCertificateTypesEvents(Guid id)
 	{
-		var certificateType = await certificateTypeRepository.RequiredSelectByIdAsync(id);
+		var certificateType = await certificateTypeRepository.SelectSimpleByIdRequiredAsync(id);
 		await authService.RequirePermissionAsync(User, certificateType, Permissions.ViewEvents);
 
 		var events = await entitiesRepository.GetEntityEventsAsync(certificateType);
@@ -145,7 +145,7 @@ public class EventsController : ControllerBase
 	[HttpGet("/api/holder-types/{id}/events")]
 	public async Task<IEnumerable<EventModel<EventTypes, EntityTypes>>> GetHolderTypesEvents(Guid id)
 	{
-		var holderType = await holderTypeRepository.RequiredSelectByIdAsync(id);
+		var holderType = await holderTypeRepository.SelectSimpleByIdRequiredAsync(id);
 		await authService.RequirePermissionAsync(User, holderType, Permissions.ViewEvents);
 
 		var events = await entitiesRepository.GetEntityEventsAsync(holderType);
@@ -156,7 +156,7 @@ public class EventsController : ControllerBase
 	[HttpGet("/api/customer-accounts/{id}/events")]
 	public async Task<IEnumerable<EventModel<EventTypes, EntityTypes>>> GetCustomerAccountEvents(Guid id)
 	{
-		var customerAccount = await customerAccountRepository.RequiredSelectByIdAsync(id);
+		var customerAccount = await customerAccountRepository.SelectRequiredByIdAsync(id);
 		await authService.RequirePermissionAsync(User, customerAccount, Permissions.ViewEvents);
 
 		var events = await entitiesRepository.GetEntityEventsAsync(customerAccount);
