@@ -1,7 +1,6 @@
 using Hangfire;
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Documents;
-using Melsano.Signer.Api.Profiles;
 using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Configuration;
@@ -10,7 +9,6 @@ using Melsano.Signer.Site.Jobs;
 using Melsano.Signer.Site.Services;
 using Melsano.Signer.Site.Services.IdentifierHandlers;
 using Melsano.Spa.Engine.Services;
-using Melsano.Spa.Engine.Utils;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using System;
