@@ -38,6 +38,36 @@ namespace RT.Comb
     }
 
     /// <summary>
+    /// Timestamp in the last six bytes as SQL Server's datetime keeps it: two bytes of days since 1900-01-01, then
+    /// four bytes of 1/300-second ticks since midnight (so the timestamp is exact to 1/300 s).
+    /// </summary>
+    public class SqlDateTimeCombProvider : ICombProvider
+    {
+        private static readonly DateTime MinDate = new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+
+        public Guid Create() => Create(DateTime.UtcNow);
+
+        public Guid Create(DateTime timestamp)
+        {
+            var utc = timestamp.ToUniversalTime();
+            var bytes = RandomNumberGenerator.GetBytes(16);
+            var days = (ushort)(utc.Date - MinDate).TotalDays;
+            var ticks = (uint)(utc.TimeOfDay.Ticks * 300 / TimeSpan.TicksPerSecond);
+            BinaryPrimitives.WriteUInt16BigEndian(bytes.AsSpan(10), days);
+            BinaryPrimitives.WriteUInt32BigEndian(bytes.AsSpan(12), ticks);
+            return new Guid(bytes);
+        }
+
+        public DateTime GetTimestamp(Guid comb)
+        {
+            var bytes = comb.ToByteArray();
+            var days = BinaryPrimitives.ReadUInt16BigEndian(bytes.AsSpan(10));
+            var ticks = BinaryPrimitives.ReadUInt32BigEndian(bytes.AsSpan(12));
+            return MinDate.AddDays(days).AddTicks(ticks * TimeSpan.TicksPerSecond / 300);
+        }
+    }
+
+    /// <summary>
     /// Timestamp in the first six bytes (as written), which PostgreSQL compares first.
     /// </summary>
     public class PostgreSqlCombProvider : ICombProvider
@@ -70,6 +100,9 @@ namespace RT.Comb.AspNetCore
     {
         public static IServiceCollection AddSqlCombGuidWithUnixDateTime(this IServiceCollection services)
             => services.AddSingleton<ICombProvider, SqlCombProvider>();
+
+        public static IServiceCollection AddSqlCombGuidWithSqlDateTime(this IServiceCollection services)
+            => services.AddSingleton<ICombProvider, SqlDateTimeCombProvider>();
 
         public static IServiceCollection AddPostgreSqlCombGuidWithUnixDateTime(this IServiceCollection services)
             => services.AddSingleton<ICombProvider, PostgreSqlCombProvider>();
