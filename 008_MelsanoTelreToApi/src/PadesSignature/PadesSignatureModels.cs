@@ -45,7 +45,7 @@ namespace Melsano.TelreTo.Api.PadesSignature {
 
 	public class PadesVisualPositioningModel {
 		public int PageNumber { get; set; }
-		public PadesMeasurementUnits MeasurementUnits { get; set; }
+		public PadesMeasurementUnits? MeasurementUnits { get; set; }
 		public PadesPageOptimizationModel PageOptimization { get; set; }
 		public PadesVisualAutoPositioningModel Auto { get; set; }
 		public PadesVisualRectangleModel Manual { get; set; }

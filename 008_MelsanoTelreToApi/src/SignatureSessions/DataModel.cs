@@ -479,7 +479,7 @@ namespace Melsano.TelreTo.Api.Webhooks {
 		public bool Notified { get; set; }
 		public int Attempts { get; set; }
 		public DateTimeOffset? DateLastAttempt { get; set; }
-		public int LastResponseStatusCode { get; set; }
+		public int? LastResponseStatusCode { get; set; }
 		public int? LastResponseTime { get; set; }
 		public bool ErrorResponseAvailable { get; set; }
 	}

@@ -15,6 +15,7 @@ using Melsano.TelreTo.Api.Subscriptions;
 using Melsano.TelreTo.Api.Users;
 using Melsano.TelreTo.Api.Webhooks;
 using Melsano.TelreTo.Site.Classes;
+using Melsano.TelreTo.Site.ClientAppApi.Documents;
 using Melsano.TelreTo.Site.Configuration;
 using Melsano.TelreTo.Site.Entities;
 using Melsano.TelreTo.Site.ParentIntegration;
@@ -556,7 +557,7 @@ namespace Melsano.TelreTo.Site.Business {
 				throw new NotSupportedException();
 			}
 
-			var cert2nd = await _pkiContext.GetRequiredPKCertificateAsync(cert.Id, hasPrivateKey: true);
+			var cert2nd = await _pkiContext.GetRequiredPKCertificateAsync(cert.Id, true);
 
 			var options = new SignatureOptions(sigType) {
 				Pdf = signatureOptionsData.Pdf ?? new PdfSignatureOptions(),
@@ -717,7 +718,7 @@ namespace Melsano.TelreTo.Site.Business {
 
 			FileReferenceModel fileReturn = null;
 			if (extensionResult.Extended) {
-				fileReturn = await _fileReturner.GetFileReferenceAsync(extensionResult.ExtendedContent, subject.DocumentMimeType, forceDownload: true);
+				fileReturn = await _fileReturner.GetFileReferenceAsync(extensionResult.ExtendedContent, subject.DocumentMimeType, forceBlobResult: true);
 				_transactionService.RegisterArchivalSignatureExtension(type);
 			} else {
 				_transactionService.RegisterSignatureInspection(fileDigest);
@@ -808,7 +809,7 @@ namespace Melsano.TelreTo.Site.Business {
 		private async Task checkSignatureValueAsync(SignatureState stateObj, byte[] signatureValue) {
 			var toSignHash = Util.Parse(stateObj.ToSignHash);
 
-			var cert = await _pkiContext.GetRequiredPKCertificateAsync(stateObj.CertificateId, hasPrivateKey: true);
+			var cert = await _pkiContext.GetRequiredPKCertificateAsync(stateObj.CertificateId, true);
 			// The signature value must verify against the certificate's public key over exactly
 			// the hash that was prepared. Any value produced for other data or by another key is
 			// rejected.
@@ -887,9 +888,9 @@ namespace Melsano.TelreTo.Site.Business {
 				// A missing file name becomes the formatted document key followed by the first
 				// extension known for the content type, or just the key when no extension is
 				// known.
-				var exts = MimeMapping.MimeUtility.GetExtensions(contentType);
-				if (exts != null && exts.Any()) {
-					fileName += "." + exts[0];
+				var ext = HeyRed.Mime.MimeTypesMap.GetExtension(contentType);
+				if (!string.IsNullOrEmpty(ext)) {
+					fileName += "." + ext;
 				}
 			}
 
@@ -1088,7 +1089,7 @@ namespace Melsano.TelreTo.Site.Business {
 			var sub = await SubscriptionCache.GetAsync(state.SubscriptionId);
 			var documentKeyGenerator = _documentKeyGeneratorProvider.GetGenerator(sub);
 
-			var cert = await _pkiContext.GetRequiredPKCertificateAsync(state.CertificateId, hasPrivateKey: true);
+			var cert = await _pkiContext.GetRequiredPKCertificateAsync(state.CertificateId, true);
 			var trustArbitrator = await _trustArbitratorProvider.CreateFromSecurityContextAsync(state.SecurityContextId);
 
 			return new SignatureParameters {
@@ -1118,7 +1119,7 @@ namespace Melsano.TelreTo.Site.Business {
 			if (trustArbitrator != null) {
 				var options = new CertificateValidationOptions(trustArbitrator);
 				if (ignoreRevocationStatusUnknown) {
-					options.SetFailureLevel(ValidationItemTypes.Chain, ValidationFailureLevels.Warning);
+					options.SetFailureLevel(ValidationItemTypes.CertificateRevocationStatusUnknown, ValidationFailureLevels.Warning);
 				}
 				var validationResults = certObj.Validate(options);
 				if (!validationResults.IsValid) {
@@ -1298,7 +1299,7 @@ namespace Melsano.TelreTo.Site.Business {
 			// Ignoring an unknown revocation status downgrades every Chain validation failure to a
 			// warning, not just revocation failures.
 			if (session.SecurityContext.IgnoreRevocationStatusUnknown) {
-				options.SetFailureLevel(ValidationItemTypes.Chain, ValidationFailureLevels.Warning);
+				options.SetFailureLevel(ValidationItemTypes.CertificateRevocationStatusUnknown, ValidationFailureLevels.Warning);
 			}
 			var validationResults = certObj.Validate(options);
 			if (!validationResults.IsValid) {
@@ -1449,14 +1450,14 @@ namespace Melsano.TelreTo.Site.Business {
 			if (RequestSubscription.HasValue) {
 				query = query.Where(ss => ss.SubscriptionId == RequestSubscription.Value.NormalSubscriptionId);
 			}
-			if (searchParams.Statuses != null && searchParams.Statuses.Any()) {
-				query = query.Where(ss => searchParams.Statuses.Contains(ss.Status));
+			if (searchParams.Status != null) {
+				query = query.Where(ss => ss.Status == searchParams.Status);
 			}
-			if (searchParams.FromDate != null) {
-				query = query.Where(ss => searchParams.FromDate <= ss.DateCreatedUtc);
+			if (searchParams.StartDate != null) {
+				query = query.Where(ss => searchParams.StartDate.Value.UtcDateTime <= ss.DateCreatedUtc);
 			}
-			if (searchParams.ToDate != null) {
-				query = query.Where(ss => ss.DateCreatedUtc < searchParams.ToDate);
+			if (searchParams.EndDate != null) {
+				query = query.Where(ss => ss.DateCreatedUtc < searchParams.EndDate.Value.UtcDateTime);
 			}
 
 			var response = await query.ToDtoPaginatedSearchResponseByDateAsync(

@@ -52,6 +52,11 @@ namespace Melsano.TelreTo.Site.Classes
         /// Failure: The entry enrollment failed because of unknown errors.
         /// </summary>
         [Code("UNK")]
-        UnknownError = 9
+        UnknownError = 9,
+        /// <summary>
+        /// Failure: The entry kept failing with transient errors until its retries ran out.
+        /// </summary>
+        [Code("TRE")]
+        TransientErrorRetriesExhausted = 10
     }
 }

@@ -33,6 +33,21 @@ namespace Melsano.TelreTo.Site.Classes
         /// An abort reason can be provided to make it clear to callers why the batch has been aborted.
         /// </summary>
         [Code("ABR")]
-        Aborted = 4
+        Aborted = 4,
+        /// <summary>
+        /// State: batch run is queued and waits for a worker.
+        /// </summary>
+        [Code("ENQ")]
+        Enqueued = 5,
+        /// <summary>
+        /// State: batch file is being verified before its entries are loaded.
+        /// </summary>
+        [Code("VRF")]
+        Verifying = 6,
+        /// <summary>
+        /// State: batch run was paused and may be resumed.
+        /// </summary>
+        [Code("SUS")]
+        Suspended = 7
     }
 }

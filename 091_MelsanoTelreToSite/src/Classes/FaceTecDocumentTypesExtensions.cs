@@ -20,7 +20,7 @@ public static class FaceTecDocumentTypesExtensions
     /// Null for empty or whitespace input and for labels matching no document type; comparison
     /// trims input and ignores case, so " passport " gives Passport.
     /// </summary>
-    public static FaceTecDocumentTypes? FromFaceTecOcrDefinition(string ocrDefinition) {
+    public static FaceTecDocumentTypes? FromFaceTecOcrDefinition(this string ocrDefinition) {
         if (string.IsNullOrWhiteSpace(ocrDefinition)) return null;
         foreach (var documentType in Enum.GetValues<FaceTecDocumentTypes>()) {
             if (documentType.ToFaceTecOcrDefinition().Equals(ocrDefinition.Trim(), StringComparison.InvariantCultureIgnoreCase)) {

@@ -108,7 +108,7 @@ public static class Util
 
     #region misc. string manipulation
 
-    public static byte[] GenerateQRCode(string data, QRCoder.QRCodeGenerator.ECCLevel eccLevel = QRCoder.QRCodeGenerator.ECCLevel.L, bool drawQuietZones = true)
+    public static byte[] GenerateQRCode(this string data, QRCoder.QRCodeGenerator.ECCLevel eccLevel = QRCoder.QRCodeGenerator.ECCLevel.L, bool drawQuietZones = true)
     {
         using (var gen = new QRCoder.QRCodeGenerator())
         {
@@ -262,7 +262,7 @@ public static class Util
         return $"/{langCode}/sign?sub={sub.Id}&thm={sub.Theme ?? ""}&sav={sub.AssetsVersion}&tk={token}";
     }
 
-    public static bool IsValidCpfExact(string cpf, bool withPunctuation)
+    public static bool IsValidCpfExact(this string cpf, bool withPunctuation = false)
     {
         return withPunctuation ? isValidCpfWithPunctuation(cpf) : isValidCpfWithoutPunctuation(cpf);
     }
@@ -351,7 +351,7 @@ public static class Util
     }
     
     
-    public static bool IsValidCnpjExact(string cnpj, bool withPunctuation)
+    public static bool IsValidCnpjExact(string cnpj, bool withPunctuation = false)
     {
         return withPunctuation ? isValidCnpjWithPunctuation(cnpj) : isValidCnpjWithoutPunctuation(cnpj);
     }
@@ -942,7 +942,7 @@ public static class Util
         Console.Error.WriteLine(ex);
     }
 
-    public static void ValidateMarksPages(List<Api.PadesSignature.PdfMarkModel> marks, PdfContext context)
+    public static void ValidateMarksPages(this List<Api.PadesSignature.PdfMarkModel> marks, PdfContext context)
     {
         marks.ForEach(m =>
         {
@@ -954,7 +954,7 @@ public static class Util
         });
     }
     
-    public static void ValidatePageNumber(int pageNumber, int totalPages, string context = null)
+    public static void ValidatePageNumber(this int pageNumber, int totalPages, string context = null)
     {
         if (pageNumber > totalPages)
         {

@@ -16,6 +16,10 @@ public class AppGeneralConfig
     /// </summary>
     public bool IsCloud { get; set; }
     /// <summary>
+    /// Comma-separated names of the request headers written to the HTTP log.
+    /// </summary>
+    public string LogRequestHeaders { get; set; }
+    /// <summary>
     /// Flavour of TELRETO that this site represents (Full or Base)
     /// </summary>
     public Flavours Flavour { get; set; }

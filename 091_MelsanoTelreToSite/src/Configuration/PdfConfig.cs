@@ -12,14 +12,14 @@ public class PdfConfig
 {
 	public PdfMarkingPolicies MarkingPolicy { get; set; }
 	public string? WatermarkBackgroundColor { get; set; }
-	public double? WatermarkBackgroundOpacity { get; set; }
-	public double? WhiteOverlayOpacity { get; set; }
-	public double? QRCodeSize { get; set; }
+	public double WatermarkBackgroundOpacity { get; set; }
+	public double WhiteOverlayOpacity { get; set; }
+	public double QRCodeSize { get; set; }
 	public double? QRCodeMargin { get; set; }
-	public double? LeftMargin { get; set; }
-	public double? TopMargin { get; set; }
-	public double? RightMargin { get; set; }
-	public double? BottomMargin { get; set; }
+	public double LeftMargin { get; set; }
+	public double TopMargin { get; set; }
+	public double RightMargin { get; set; }
+	public double BottomMargin { get; set; }
 	public PdfAConfig PdfA { get; set; } = new();
 }
 

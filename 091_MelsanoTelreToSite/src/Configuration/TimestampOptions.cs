@@ -38,6 +38,10 @@ public class TimestampTierOptions : TimestampCommonOptions
 public class TimestampProviderOptions : TimestampCommonOptions
 {
 	public string Url { get; set; }
+	/// <summary>
+	/// Providers of a tier are tried by ascending priority.
+	/// </summary>
+	public uint Priority { get; set; }
 	public TimestampingProtocols Protocol { get; set; }
 	public string Method { get; set; } = "POST";
 	public TimestampAuthenticationMethods AuthenticationMethod { get; set; }

@@ -69,6 +69,12 @@ public class BioEnrollmentBatch
 	/// </summary>
 	public string? CsvReportJobId { get; set; }
 
+	public Guid? CsvReportBlobId { get; set; }
+
+	[NotMapped]
+	public DateTimeOffset CsvReportBlobDate { get; set; }
+	public DateTime CsvReportBlobDateUtc { get => CsvReportBlobDate.UtcDateTime; set => CsvReportBlobDate = new DateTimeOffset(value, TimeSpan.Zero); }
+
 	public List<BioEnrollmentBatchEntry>? Entries { get; set; }
 }
 

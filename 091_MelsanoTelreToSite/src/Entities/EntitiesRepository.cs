@@ -45,6 +45,11 @@ public class EntitiesRepository : EngineEntitiesRepository<AppDbContext,
 	public IQueryable<TimestampProviderCall> TimestampProviderCalls => DbContext.TimestampProviderCalls;
 	public IQueryable<SubCA> SubCAs => DbContext.SubCAs.Include(s => s.Certificate);
 	public IQueryable<EventNotification> EventNotifications => DbContext.EventNotifications;
+	public IQueryable<Document> Documents => DbContext.Documents;
+	public IQueryable<DocumentKey> DocumentKeys => DbContext.DocumentKeys;
+	public IQueryable<SignatureSession> SignatureSessions => DbContext.SignatureSessions;
+	public IQueryable<WebhookNotification> WebhookNotifications => DbContext.WebhookNotifications;
+	public IQueryable<FileValidationEvent> FileValidationLog => DbContext.FileValidationLog;
 	public IQueryable<SecurityContextItem> SecurityContextItems => DbContext.SecurityContextItems;
 
 	/// <summary>
@@ -114,6 +119,26 @@ public class EntitiesRepository : EngineEntitiesRepository<AppDbContext,
 		}
 		return query.ToListAsync();
 	}
+
+	public Task<List<Signature>> GetDocumentSignaturesAsync(Guid documentId)
+		=> DbContext.Signatures.Include(s => s.Certificate).Where(s => s.DocumentId == documentId).ToListAsync();
+
+	/// <summary>
+	/// Loads the session with the security context and certificate its callers read.
+	/// </summary>
+	public Task<SignatureSession> GetSignatureSessionAsync(Guid id)
+		=> DbContext.SignatureSessions.Include(s => s.SecurityContext).Include(s => s.Certificate).FirstOrDefaultAsync(s => s.Id == id);
+
+	public async Task<SignatureSession> GetRequiredSignatureSessionAsync(Guid id)
+		=> await GetSignatureSessionAsync(id) ?? throw new ApiException(ErrorCodesV2.SignatureSessionNotFound, $"Signature session not found: {id}");
+
+	/// <summary>
+	/// The session's first signature (ids are sequential COMB guids), with its document.
+	/// </summary>
+	public Task<Signature> GetSignatureSessionFirstSignatureAsync(Guid sessionId)
+		=> DbContext.Signatures.Include(s => s.Document).Where(s => s.SessionId == sessionId).OrderBy(s => s.Id).FirstOrDefaultAsync();
+
+	public Task<WebhookNotification> GetWebhookNotificationAsync(Guid id) => DbContext.WebhookNotifications.FirstOrDefaultAsync(n => n.Id == id);
 
 	public Task<Signature> GetSignatureAsync(Guid id) => DbContext.Signatures.Include(s => s.Document).FirstOrDefaultAsync(s => s.Id == id);
 

@@ -40,6 +40,18 @@ public class FaceTecAbisDatabase
 	/// </summary>
 	public DateTime? DateInitializedUtc { get; set; }
 
+	[NotMapped]
+	public DateTimeOffset? DateInitialized { get => DateInitializedUtc.HasValue ? new DateTimeOffset(DateInitializedUtc.Value, TimeSpan.Zero) : null; set => DateInitializedUtc = value?.UtcDateTime; }
+
+	[NotMapped]
+	public bool Initialized => DateInitializedUtc != null;
+
+	/// <summary>
+	/// The group searched on the ABIS server: one per database row.
+	/// </summary>
+	[NotMapped]
+	public string SearchGroupName => Id.ToString("N");
+
 	public List<FaceTecAbisRecord> Records { get; set; }
 }
 
@@ -65,6 +77,9 @@ public class FaceTecAbisRecord
 	/// </summary>
 	public DateTime? DateEnrolledUtc { get; set; }
 
+	[NotMapped]
+	public DateTimeOffset? DateEnrolled { get => DateEnrolledUtc.HasValue ? new DateTimeOffset(DateEnrolledUtc.Value, TimeSpan.Zero) : null; set => DateEnrolledUtc = value?.UtcDateTime; }
+
 	public List<FaceTecAbisMatch> Matches { get; set; }
 }
 
@@ -83,6 +98,9 @@ public class FaceTecAbisMatch
 	public FaceTecAbisRecord Record { get; set; }
 
 	public DateTime DateUtc { get; set; }
+
+	[NotMapped]
+	public DateTimeOffset Date { get => new DateTimeOffset(DateUtc, TimeSpan.Zero); set => DateUtc = value.UtcDateTime; }
 
 	public int MatchLevel { get; set; }
 }

@@ -1,5 +1,8 @@
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
+using Melsano.Spa.Engine;
+using Melsano.TelreTo.Site.Classes;
+using Melsano.TelreTo.Site.Classes.Bio;
 
 namespace Melsano.TelreTo.Site.Entities;
 
@@ -23,6 +26,32 @@ public class FaceTecAttempt
 	public byte[]? IdScanHash { get; set; }
 	public bool HasLegacyRawResponseBlob { get; set; }
 	public int JsonStorageBlobVersion { get; set; }
+
+	public bool IsChosenForIdScan { get; set; }
+
+	[NotMapped]
+	public FaceTecIdScanDocumentSides? IdScanDocumentSide { get; set; }
+
+	[MaxLength(3)]
+	public string? IdScanDocumentSideCode
+	{
+		get => IdScanDocumentSide.HasValue ? EnumEncoding.GetCode(IdScanDocumentSide.Value) : null;
+		set => IdScanDocumentSide = value == null ? null : EnumEncoding.GetValue<FaceTecIdScanDocumentSides>(value);
+	}
+
+	/// <summary>
+	/// The ID-scan verdict of this attempt, kept as JSON in IdScanDecisionJson.
+	/// </summary>
+	[NotMapped]
+	public FaceTecIdScanDecisionMetadata? IdScanDecision { get; set; }
+
+	public string? IdScanDecisionJson
+	{
+		get => IdScanDecision == null ? null : Newtonsoft.Json.JsonConvert.SerializeObject(IdScanDecision);
+		set => IdScanDecision = value == null ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<FaceTecIdScanDecisionMetadata>(value);
+	}
+
+	public int IdScanDecisionVersion { get; set; }
 
 	[NotMapped]
 	public DateTimeOffset Date { get; set; }

@@ -58,4 +58,7 @@ public class FaceTecReplayCheck
 	public string Sha256Hash { get; set; }
 
 	public DateTime DateCreatedUtc { get; set; }
+
+	[NotMapped]
+	public DateTimeOffset DateCreated { get => new DateTimeOffset(DateCreatedUtc, TimeSpan.Zero); set => DateCreatedUtc = value.UtcDateTime; }
 }

@@ -37,6 +37,8 @@ public class WebhookNotification
 	public DateTime? DateLastAttemptUtc { get => DateLastAttempt?.UtcDateTime; set => DateLastAttempt = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null; }
 	public int? LastResponseStatusCode { get; set; }
 	public int? LastResponseTimeMilliseconds { get; set; }
+	[NotMapped]
+	public TimeSpan? LastResponseTime { get => LastResponseTimeMilliseconds.HasValue ? TimeSpan.FromMilliseconds(LastResponseTimeMilliseconds.Value) : null; set => LastResponseTimeMilliseconds = value.HasValue ? (int)value.Value.TotalMilliseconds : null; }
 	public Guid? LastErrorResponseBlobId { get; set; }
 	[NotMapped]
 	public bool HasLastErrorResponse => LastErrorResponseBlobId.HasValue;

@@ -35,6 +35,7 @@ public class Transaction
 	[MaxLength(40)]
 	public string? FaceTecLiveness3dMonthlyUserLatestInstallationId { get; set; }
 	public Guid? FaceTecLiveness3dMonthlyUserSubjectId { get; set; }
+	public FaceTecSubject? FaceTecLiveness3dMonthlyUserSubject { get; set; }
 
 	public List<TransactionMetadata>? Metadata { get; set; }
 	public List<FaceTecSession>? FaceTecSessions { get; set; }

@@ -1,4 +1,5 @@
 using Melsano.Spa.Engine;
+using Melsano.TelreTo.Api;
 using Melsano.Spa.Engine.Classes;
 using Melsano.TelreTo.Site.Configuration;
 using Melsano.TelreTo.Site.Entities;

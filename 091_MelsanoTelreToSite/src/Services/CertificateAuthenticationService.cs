@@ -175,7 +175,7 @@ public class CertificateAuthenticationService
 		// With this flag set, an unknown revocation status no longer fails validation; other
 		// revocation failures are not changed by this line.
 		if (stateData.IgnoreRevocationStatusUnknown) {
-			valOpts.SetFailureLevel(ValidationItemTypes.CertificateRevocationStatusUnknown, ValidationFailureLevels.None);
+			valOpts.SetFailureLevel(ValidationItemTypes.CertificateRevocationStatusUnknown, ValidationFailureLevels.Ignore);
 		}
 		var vr = cert.Validate(valOpts);
 

@@ -89,7 +89,7 @@ namespace Melsano.TelreTo.Site.Services
 			{
 				if (string.IsNullOrEmpty(requirement.Argument))
 					throw new ApiException(ErrorCodesV2.CertificateRequirementsBadRequirementArgument, $"The {CertificateRequirementTypes.Cpf} certificate requirement requires an argument");
-				if (!Util.IsValidCpfIgnoringPunctuation(requirement.Argument, out var normalizedCpf, throwOnError: false))
+				if (!Util.IsValidCpfIgnoringPunctuation(requirement.Argument, out var normalizedCpf))
 					throw new ApiException(ErrorCodesV2.CertificateRequirementsBadRequirementArgument, $"Bad CPF: '{requirement.Argument}'");
 				// A new requirement carries the normalized CPF, so punctuated and plain input
 				// compare equal against the certificate later.

@@ -91,11 +91,11 @@ namespace Melsano.TelreTo.Site.Services
                 _ => throw new NotImplementedException()
             };
 
-            var livenessProviderLogoBytes = (await _customizableAssetLoader.GetAssetAsync(livenessProviderLogoFilename)).Bytes;
+            var livenessProviderLogoBytes = (await _customizableAssetLoader.GetAssetAsync(livenessProviderLogoFilename)).Content;
             var livenessProviderLogoImage = Image.GetInstance(livenessProviderLogoBytes);
             livenessProviderLogoImage.ScaleToFit(200, 100);
 
-            var telreToLogoBytes = (await _customizableAssetLoader.GetAssetAsync(TelreToLogo)).Bytes;
+            var telreToLogoBytes = (await _customizableAssetLoader.GetAssetAsync(TelreToLogo)).Content;
             var telreToLogoImage = Image.GetInstance(telreToLogoBytes);
             telreToLogoImage.ScaleToFit(200, 100);
 

@@ -391,7 +391,7 @@ public class ModelConverter(
     {
         var l = new GeneralNameModel()
         {
-            Choice = generalName.Choice
+            Choice = (GeneralNameChoices)generalName.Choice
         };
 
         // Only other-name, directory-name and URI choices carry a converted value. For any other
@@ -1379,16 +1379,8 @@ public class ModelConverter(
             InteractionMethod = session.InteractionMethod,
             SubjectIdentifier = session.SubjectIdentifier,
             SubscriptionId = session.SubscriptionId,
+            // Status is derived by the summary from Success and the dates copied here.
             Success = session.Success,
-            Status = session.Success
-                ? BioSessionStatus.Succeeded
-                : session.DateEnded != null 
-                    ? BioSessionStatus.Failed
-                    : session.DateExpired != null
-                        ? BioSessionStatus.Expired
-                        : session.DateStarted != null
-                            ? BioSessionStatus.InProgress
-                            : BioSessionStatus.Created
         };
         return model;
     }
@@ -1481,7 +1473,7 @@ public class ModelConverter(
     /// Deleted is derived from DateDeletedUtc being set, while ToModel copies DateDeleted
     /// separately.
     /// </summary>
-    public T ToSummary<T>(BioSubject bioSubject) where T : BioSubjectSummary, new()
+    public T ToSummary<T>(BioSubject bioSubject) where T : Melsano.TelreTo.Api.Bio.Subjects.BioSubjectSummary, new()
     {
         var model = new T
         {

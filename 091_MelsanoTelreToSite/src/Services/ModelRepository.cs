@@ -32,7 +32,7 @@ public class ModelRepository(BlobStorage blobStorage, SignatureServiceProvider s
         // Requires LastSignatureId to be set; a document with stored legacy signers but no signed
         // file fails here.
         using var signatureStream = await blobStorage.OpenReadAsync(BlobStorageFolders.SignedFiles, document.LastSignatureId!.Value);
-        var openSignatureResult = await signatureServiceProvider.GetService(document.SignatureType).OpenAsync(signatureStream);
+        var openSignatureResult = await signatureServiceProvider.GetService(document.SignatureType).OpenAsync(signatureStream, new SignatureValidationOptions(null));
 
         foreach (var signer in openSignatureResult.Signers)
         {

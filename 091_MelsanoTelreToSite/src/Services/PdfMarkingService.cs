@@ -111,7 +111,7 @@ public abstract class BasePdfMarkingService : IPdfMarkingService
         // The configured image takes precedence; the customizable "watermark" asset is loaded only
         // when none is set.
         var wmImg = options.WatermarkImageContent ??
-            (await this.CustomizableAssetLoader.GetRequiredAssetAsync("watermark")).bytes;
+            (await this.CustomizableAssetLoader.GetRequiredAssetAsync("watermark")).Content;
         var container = location switch
         {
             // using percentages here means the watermark will be stretched depending on the page's width or height

@@ -152,20 +152,8 @@ namespace Melsano.TelreTo.Site.Services
             // whatever its root. LTV is off, so no validation data is embedded.
             var policy = PadesPolicySpec.GetBasic(TrustAnyArbitrator.Instance);
             policy.StamperSpecs.EnableLtv = false;
-            // Delta CRLs, OCSP, CA certificates and timestamps found during timestamp validation
-            // are set to Ignore, so problems with them do not stop stamping.
-            policy.StamperSpecs.TimestampValidationSpec.SetFailureLevel(
-                ValidationItemTypes.CrlDelta,
-                ValidationFailureLevels.Ignore);
-            policy.StamperSpecs.TimestampValidationSpec.SetFailureLevel(
-                ValidationItemTypes.OcspDelta,
-                ValidationFailureLevels.Ignore);
-            policy.StamperSpecs.TimestampValidationSpec.SetFailureLevel(
-                ValidationItemTypes.CaCertsDelta,
-                ValidationFailureLevels.Ignore);
-            policy.StamperSpecs.TimestampValidationSpec.SetFailureLevel(
-                ValidationItemTypes.Timestamps,
-                ValidationFailureLevels.Ignore);
+            // The PKI library raises no delta CRL, OCSP, CA certificate or timestamp items in
+            // timestamp validation, so nothing there needs downgrading.
             return policy;
         }
 
@@ -284,7 +272,7 @@ namespace Melsano.TelreTo.Site.Services
                     PdfAProfile = validation.Profile,
                 };
             }
-            catch (PdfServiceException ex) when (ex.ErrorCode == ErrorCodes.InputValidationError)
+            catch (PdfServiceException ex) when (ex.ErrorCode == ErrorCodes.SignedPdfDetected)
             {
                 if (!_pdfConfig.Value.PdfA.AcceptNonPdfASignedFiles)
                     throw new PdfAPolicyException(PdfAPolicyFailures.NonCompliantFile, "Signed non PDF/A compliant file detected.", ex);
@@ -294,7 +282,7 @@ namespace Melsano.TelreTo.Site.Services
 
                 return null;
             }
-            catch (PdfServiceException ex) when (ex.ErrorCode == ErrorCodes.InvalidInput)
+            catch (PdfServiceException ex) when (ex.ErrorCode == ErrorCodes.InvalidPdfFile)
             {
                 throw new PdfAPolicyException(PdfAPolicyFailures.InvalidPdfFile, "Invalid PDF file detected.", ex);
             }

@@ -268,7 +268,7 @@ namespace Melsano.TelreTo.Site.Services
 		}
 
 		/// <summary>
-		/// Null stays null, so no paper size is set. A value without a case falls through to None.
+		/// Null stays null, so no paper size is set. A value without a case falls through to Custom.
 		/// </summary>
 		private Melsano.Pki.Pades.PaperSizes? toPki(Melsano.TelreTo.Api.PadesSignature.PaperSizes? model) {
 			if (model == null) {
@@ -276,47 +276,31 @@ namespace Melsano.TelreTo.Site.Services
 			}
 			switch (model) {
 
-				case Melsano.TelreTo.Api.PadesSignature.PaperSizes.None:
-					return Melsano.Pki.Pades.PaperSizes.None;
+				case Melsano.TelreTo.Api.PadesSignature.PaperSizes.Custom:
+					return Melsano.Pki.Pades.PaperSizes.Custom;
 
-				case Melsano.TelreTo.Api.PadesSignature.PaperSizes.USLetter:
-					return Melsano.Pki.Pades.PaperSizes.USLetter;
+				case Melsano.TelreTo.Api.PadesSignature.PaperSizes.Letter:
+					return Melsano.Pki.Pades.PaperSizes.Letter;
 
-				case Melsano.TelreTo.Api.PadesSignature.PaperSizes.USLetterSmall:
-					return Melsano.Pki.Pades.PaperSizes.USLetterSmall;
 
-				case Melsano.TelreTo.Api.PadesSignature.PaperSizes.USLetterLarge:
-					return Melsano.Pki.Pades.PaperSizes.USLetterLarge;
 
-				case Melsano.TelreTo.Api.PadesSignature.PaperSizes.USLegal:
-					return Melsano.Pki.Pades.PaperSizes.USLegal;
+				case Melsano.TelreTo.Api.PadesSignature.PaperSizes.Legal:
+					return Melsano.Pki.Pades.PaperSizes.Legal;
 
-				case Melsano.TelreTo.Api.PadesSignature.PaperSizes.USLegalSmall:
-					return Melsano.Pki.Pades.PaperSizes.USLegalSmall;
 
-				case Melsano.TelreTo.Api.PadesSignature.PaperSizes.USLegalLarge:
-					return Melsano.Pki.Pades.PaperSizes.USLegalLarge;
 
 				case Melsano.TelreTo.Api.PadesSignature.PaperSizes.A4:
 					return Melsano.Pki.Pades.PaperSizes.A4;
 
-				case Melsano.TelreTo.Api.PadesSignature.PaperSizes.A4Small:
-					return Melsano.Pki.Pades.PaperSizes.A4Small;
 
-				case Melsano.TelreTo.Api.PadesSignature.PaperSizes.A4Large:
-					return Melsano.Pki.Pades.PaperSizes.A4Large;
 
 				case Melsano.TelreTo.Api.PadesSignature.PaperSizes.A3:
 					return Melsano.Pki.Pades.PaperSizes.A3;
 
-				case Melsano.TelreTo.Api.PadesSignature.PaperSizes.A3Small:
-					return Melsano.Pki.Pades.PaperSizes.A3Small;
 
-				case Melsano.TelreTo.Api.PadesSignature.PaperSizes.A3Large:
-					return Melsano.Pki.Pades.PaperSizes.A3Large;
 			}
 			// to prevent compiler from apointing this method can end without a return
-			return Melsano.Pki.Pades.PaperSizes.None;
+			return Melsano.Pki.Pades.PaperSizes.Custom;
 		}
 
 		/// <summary>
@@ -346,15 +330,15 @@ namespace Melsano.TelreTo.Site.Services
 		}
 
 		/// <summary>
-		/// Unlike the paper size, a missing orientation becomes None rather than null.
+		/// Unlike the paper size, a missing orientation becomes Auto rather than null.
 		/// </summary>
 		private Melsano.Pki.Pades.PageOrientations toPki(Melsano.TelreTo.Api.PadesSignature.PageOrientations? model) {
 			if (model == null) {
-				return Melsano.Pki.Pades.PageOrientations.None;
+				return Melsano.Pki.Pades.PageOrientations.Auto;
 			}
 			switch (model) {
-				case Melsano.TelreTo.Api.PadesSignature.PageOrientations.None:
-					return Melsano.Pki.Pades.PageOrientations.None;
+				case Melsano.TelreTo.Api.PadesSignature.PageOrientations.Auto:
+					return Melsano.Pki.Pades.PageOrientations.Auto;
 
 				case Melsano.TelreTo.Api.PadesSignature.PageOrientations.Portrait:
 					return Melsano.Pki.Pades.PageOrientations.Portrait;
@@ -364,43 +348,43 @@ namespace Melsano.TelreTo.Site.Services
 
 			}
 			// to prevent compiler from warning this method can end without returning
-			return Melsano.Pki.Pades.PageOrientations.None;
+			return Melsano.Pki.Pades.PageOrientations.Auto;
 		}
 
 		/// <summary>
-		/// A missing vertical direction means ToBottom.
+		/// A missing vertical direction means TopDown.
 		/// </summary>
 		private Pki.Pades.AutoPositioningVerticalDirections toPki(Melsano.TelreTo.Api.PadesSignature.AutoPositioningVerticalDirections? model) {
 			if (model == null) {
-				return Melsano.Pki.Pades.AutoPositioningVerticalDirections.ToBottom;
+				return Melsano.Pki.Pades.AutoPositioningVerticalDirections.TopDown;
 			}
 			switch (model) {
-				case Melsano.TelreTo.Api.PadesSignature.AutoPositioningVerticalDirections.ToBottom:
-					return Melsano.Pki.Pades.AutoPositioningVerticalDirections.ToBottom;
+				case Melsano.TelreTo.Api.PadesSignature.AutoPositioningVerticalDirections.TopDown:
+					return Melsano.Pki.Pades.AutoPositioningVerticalDirections.TopDown;
 
-				case Melsano.TelreTo.Api.PadesSignature.AutoPositioningVerticalDirections.ToTop:
-					return Melsano.Pki.Pades.AutoPositioningVerticalDirections.ToTop;
+				case Melsano.TelreTo.Api.PadesSignature.AutoPositioningVerticalDirections.BottomUp:
+					return Melsano.Pki.Pades.AutoPositioningVerticalDirections.BottomUp;
 			}
 			// to prevent compiler from warning this method can end without returning
-			return Melsano.Pki.Pades.AutoPositioningVerticalDirections.ToBottom;
+			return Melsano.Pki.Pades.AutoPositioningVerticalDirections.TopDown;
 		}
 
 		/// <summary>
-		/// A missing horizontal direction means ToRight.
+		/// A missing horizontal direction means LeftToRight.
 		/// </summary>
 		private Pki.Pades.AutoPositioningHorizontalDirections toPki(Melsano.TelreTo.Api.PadesSignature.AutoPositioningHorizontalDirections? model) {
 			if (model == null) {
-				return Melsano.Pki.Pades.AutoPositioningHorizontalDirections.ToRight;
+				return Melsano.Pki.Pades.AutoPositioningHorizontalDirections.LeftToRight;
 			}
 			switch (model) {
-				case Melsano.TelreTo.Api.PadesSignature.AutoPositioningHorizontalDirections.ToLeft:
-					return Melsano.Pki.Pades.AutoPositioningHorizontalDirections.ToLeft;
+				case Melsano.TelreTo.Api.PadesSignature.AutoPositioningHorizontalDirections.RightToLeft:
+					return Melsano.Pki.Pades.AutoPositioningHorizontalDirections.RightToLeft;
 
-				case Melsano.TelreTo.Api.PadesSignature.AutoPositioningHorizontalDirections.ToRight:
-					return Melsano.Pki.Pades.AutoPositioningHorizontalDirections.ToRight;
+				case Melsano.TelreTo.Api.PadesSignature.AutoPositioningHorizontalDirections.LeftToRight:
+					return Melsano.Pki.Pades.AutoPositioningHorizontalDirections.LeftToRight;
 			}
 			// to prevent compiler from warning this method can end without returning
-			return Melsano.Pki.Pades.AutoPositioningHorizontalDirections.ToRight;
+			return Melsano.Pki.Pades.AutoPositioningHorizontalDirections.LeftToRight;
 		}
 
 		/// <summary>

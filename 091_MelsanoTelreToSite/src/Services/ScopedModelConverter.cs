@@ -12,6 +12,8 @@ using Melsano.TelreTo.Site.Entities;
 using Melsano.TelreTo.Site.Services.Bio;
 using Melsano.TelreTo.Site.Services.FaceTec;
 using Melsano.TelreTo.Site.Services.FortFace;
+using BioSessionModel = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.BioSessionModel;
+using FortFaceSessionModel = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.FortFaceSessionModel;
 
 namespace Melsano.TelreTo.Site.Services;
 

@@ -131,12 +131,12 @@ namespace Melsano.TelreTo.Site.Services
 			// XML request becomes a plain XmlDSig.
 			if(request is XmlElementSignaturePostRequest xmlElementRequest)
 			{
-				xmlOptions.Type = XmlSignatureTypes.ElementSignature;
+				xmlOptions.Type = Melsano.TelreTo.Api.XmlSignatureTypes.ElementSignature;
 				xmlOptions.ElementToSignId = xmlElementRequest.ElementToSignId;
 			}
 			else
 			{
-				xmlOptions.Type = XmlSignatureTypes.XmlDSig;
+				xmlOptions.Type = Melsano.TelreTo.Api.XmlSignatureTypes.XmlDSig;
 			}
 
 			var optionsData = new SignatureOptionsData
@@ -338,7 +338,7 @@ namespace Melsano.TelreTo.Site.Services
 		{
 			var parameters = await getSignatureParametersAsync(stateData, certificate);
 			var service = this.signatureServiceProvider.GetService(parameters.Options.Type);
-			var result = await service.PrepareAsync(parameters);
+			var result = await service.PrepareAsync(parameters, CancellationToken.None);
 
 			stateData.ServiceState = result.State;
 			stateEntity.ToSignHash = result.ToSign.Hash;

@@ -1,3 +1,4 @@
+using Melsano.Commons.BlobStorage;
 using System.Text.RegularExpressions;
 using Melsano.Pki.Exceptions;
 using Melsano.TelreTo.Api;
@@ -366,7 +367,7 @@ public class SubscriptionSettingsService
 
         try
         {
-            await _pdfMarkingService.AddValidationMarksAsync(input, options, "https://exemplo.com/validacao", output);
+            await _pdfMarkingService.AddValidationMarksAsync(input, options, "https://exemplo.com/validacao", output, CancellationToken.None);
             return true;
         }
         catch (SignedPdfToMarkException) when (policy != PdfMarkingPolicies.Always)

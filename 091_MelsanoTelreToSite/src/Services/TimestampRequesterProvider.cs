@@ -86,7 +86,7 @@ namespace Melsano.TelreTo.Site.Services {
             public CadesTimestamp GetTimestamp(DigestAlgorithmAndValue digest) {
                 // Task.Run moves the async work off the caller's synchronization context before
                 // blocking, which avoids a deadlock on a captured context.
-                var timestampTask = Task.Run(() => GetTimestampAsync(new TimestampParameters(digest)));
+                var timestampTask = Task.Run(() => GetTimestampAsync(new TimestampParameters(digest, null)));
                 var timestampResult = timestampTask.GetAwaiter().GetResult();
                 return timestampResult.Timestamp;
             }
@@ -349,7 +349,7 @@ namespace Melsano.TelreTo.Site.Services {
             var requestContent = Rfc3161Encoding.EncodeRequest(
                 digest: digest,
                 nonce: nonce,
-                policyId: !string.IsNullOrEmpty(tsaPolicyId) ? tsaPolicyId : providerOptions.DefaultPolicy);
+                tsaPolicyId: !string.IsNullOrEmpty(tsaPolicyId) ? tsaPolicyId : providerOptions.DefaultPolicy);
 
             // submit the request
             var httpRequest = new HttpRequestMessage(HttpMethod.Post, providerOptions.Url);
@@ -381,12 +381,12 @@ namespace Melsano.TelreTo.Site.Services {
             var tspRequest = Rfc3161Encoding.EncodeRequest(
                 digest: digest,
                 nonce: nonce ?? serproNonce,
-                policyId: !string.IsNullOrEmpty(tsaPolicyId) ? tsaPolicyId : providerOptions.DefaultPolicy);
+                tsaPolicyId: !string.IsNullOrEmpty(tsaPolicyId) ? tsaPolicyId : providerOptions.DefaultPolicy);
 
             // The request is sent as a CAdES signature made with a certificate from the local
             // store. The CurrentUser store is used when no store location is configured.
             var cert = TimestampManager.GetStoreCertificate(providerOptions.CertificateThumbprint, providerOptions.CertificateStore ?? StoreLocation.CurrentUser);
-            var client = new PKCertificateWithKey(PKCertificate.Decode(cert.RawData), PrivateKey.GetInstance(cert));
+            var client = new PKCertificateWithKey(PKCertificate.Decode(cert.RawData), PrivateKey.GetInstance((System.Security.Cryptography.AsymmetricAlgorithm)cert.GetRSAPrivateKey() ?? cert.GetECDsaPrivateKey()));
 
             var signer = new CadesSigner();
             signer.SetSigningCertificate(client);
@@ -487,7 +487,7 @@ namespace Melsano.TelreTo.Site.Services {
             // The signer's certificate chain goes into the signed data, but CRLs, signing time and
             // the signing-certificate attribute are left out, which keeps the message to the
             // CAdES-BES minimum plus the chain.
-            policy.AttributeGeneration.IncludeCertificatesInSignedData = InclusionLevel.SubjectWithChain;
+            policy.AttributeGeneration.IncludeCertificatesInSignedData = InclusionLevel.WholeChain;
             policy.AttributeGeneration.IncludeCrlsInSignedData = false;
             policy.AttributeGeneration.IncludeSigningTime = false;
             policy.AttributeGeneration.IncludeSigningCertificateAttribute = false;

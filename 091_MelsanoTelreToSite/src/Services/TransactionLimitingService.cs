@@ -144,7 +144,7 @@ public class TransactionLimitingService
         // when WarningRatio is 0.8 or lower.
         if ((usedTransactionMonth / (double?)transactionsLimit) >= _options.Value.WarningRatio)
         {
-            return TransactionLimitingStatus.Warning;
+            return TransactionLimitingStatus.Warn;
         }
 
         return TransactionLimitingStatus.Ok;

@@ -40,6 +40,21 @@ public class TransactionRepository
         return tr ?? throw new Exception($"Transaction not found: {id}");
     }
 
+    /// <summary>
+    /// The subscription's monthly-user entry of the period last seen with this installation, if any.
+    /// </summary>
+    public async Task<Transaction?> GetFaceTecLiveness3dMonthlyUserAsync(Guid subId, string installationId, InvoicePeriod period)
+    {
+        var typeCode = Melsano.Spa.Engine.EnumEncoding.GetCode(TransactionTypesV2.FaceTecLiveness3dMonthlyUser);
+        var startUtc = period.StartDate.UtcDateTime;
+        var endUtc = period.EndDate.UtcDateTime;
+        return await _entitiesRepository.Transactions
+            .Where(t => t.SubscriptionId == subId && t.TypeCode == typeCode && t.FaceTecLiveness3dMonthlyUserLatestInstallationId == installationId
+                && t.DateUtc >= startUtc && t.DateUtc < endUtc)
+            .OrderByDescending(t => t.DateUtc)
+            .FirstOrDefaultAsync();
+    }
+
     public async Task<Transaction> SelectRequiredByIdAsync(Guid id)
     {
         var tr = await SelectByIdAsync(id);

@@ -98,7 +98,7 @@ namespace Melsano.TelreTo.Api.Bio.IdentificationDocuments {
 
 	public class IdentificationDocumentCaptureSessionInfo {
 		public bool Success { get; set; }
-		public bool MatchedFace { get; set; }
+		public bool? MatchedFace { get; set; }
 		public int? MatchedFaceLevel { get; set; }
 		public bool AcceptedWithWaivedCriteria { get; set; }
 	}
@@ -149,6 +149,11 @@ namespace Melsano.TelreTo.Api.Bio.VideoIdentifications {
 	/// processed-frame report.
 	/// </summary>
 	public class VideoIdentificationRecordingInfo {
+		public string Sha256 { get; set; }
+		public TimeSpan? Duration { get; set; }
+		public int? FramesAnalyzedCount { get; set; }
+		public double? FramesAverageMatchLevel { get; set; }
+		public double? FramesAverageNormalizedMatchLevel { get; set; }
 	}
 
 	/// <summary>

@@ -6,6 +6,7 @@ using Melsano.TelreTo.Site.Classes.FortFace;
 using Melsano.TelreTo.Site.Entities;
 using Melsano.TelreTo.Site.Services.Bio;
 using Melsano.TelreTo.Site.Services.FaceTec;
+using BioSessionModel = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.BioSessionModel;
 // ReSharper disable ConditionalAccessQualifierIsNonNullableAccordingToAPIContract
 
 namespace Melsano.TelreTo.Site.Classes.Bio

@@ -71,6 +71,7 @@ public class BioEnrollmentBatchesRepository
         return baseQuery
             .OrderByDescending(batch => batch.DateCreatedUtc)
             .ToDtoPaginatedSearchResponseByDateAsync(
+                batch => batch.DateCreatedUtc,
                 batch => _modelConverter.ToSummary<BioEnrollmentBatchSummary>(batch),
                 summary => summary.DateCreated,
                 searchParams);

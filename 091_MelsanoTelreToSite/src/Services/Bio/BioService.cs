@@ -504,7 +504,7 @@ public class BioService
             status.VideoQualityCheckFailure = videoIdentificationSession.QualityCheckFailure;
             status.IdScanComplete = videoIdentificationSession.IdScanComplete;
 
-            var latestIdScanSession = await this.faceTecRepository.GetLastFaceTecIdScanSessionAsync(session, throwNotAvailable: false);
+            var latestIdScanSession = await this.faceTecRepository.GetLastFaceTecIdScanSessionAsync(session, onlySuccessfull: false);
             if (latestIdScanSession is not null)
             {
                 await this.faceTecRepository.LoadAllAttemptsAsync(latestIdScanSession);

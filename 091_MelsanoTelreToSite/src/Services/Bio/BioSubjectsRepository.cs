@@ -12,7 +12,7 @@ using Melsano.Spa.Api;
 using Melsano.Spa.Engine;
 using Microsoft.EntityFrameworkCore;
 using RT.Comb;
-using BioSubjectSummary = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.BioSubjectSummary;
+using BioSubjectSummary = Melsano.TelreTo.Api.Bio.Subjects.BioSubjectSummary;
 
 namespace Melsano.TelreTo.Site.Services.Bio;
 

@@ -151,7 +151,7 @@ public class BioSubjectsService
     {
       // The document becomes the subject's current one.
       await _bioIdentificationDocumentsService.AddIdentificationDocumentAsync(enrollment, subject, documentData,
-        createAsCurrent: true);
+        setAsCurrent: true);
     }
 
     return (subject, subjectFace);

@@ -247,8 +247,8 @@ public class FaceTecIdScanService
                 {
                     // asking to force retry, when not asked, overrides! Let's put this session under our control again
                     decision.PostProcessingResult = await requestProcessor.PostProcessIdScanRequestAsync(
-                        forceBehaviorOverrides: new[] { FaceTecBehaviorOverrides.FORCE_RETRY },
-                        skipNextSteps: Array.Empty<FaceTecV10PhotoIDScanNextStep>());
+                        extraOverrides: new[] { FaceTecBehaviorOverrides.FORCE_RETRY },
+                        expectedNextSteps: Array.Empty<FaceTecV10PhotoIDScanNextStep>());
                 }
             }
             else
@@ -304,7 +304,7 @@ public class FaceTecIdScanService
                 {
                     decision.ForcedAcceptance = true;
                     decision.PostProcessingResult = await requestProcessor.PostProcessIdScanRequestAsync(
-                        forceBehaviorOverrides: new[]
+                        extraOverrides: new[]
                         {
                             FaceTecBehaviorOverrides.IGNORE_UNEXPECTED_MEDIA,
                             FaceTecBehaviorOverrides.IGNORE_FACE_TAMPERING,
@@ -312,7 +312,7 @@ public class FaceTecIdScanService
                             FaceTecBehaviorOverrides.IGNORE_WATERMARK_DETECTION,
                             FaceTecBehaviorOverrides.IGNORE_OCR_VALIDATION
                         },
-                        skipNextSteps: new[]
+                        expectedNextSteps: new[]
                         {
                             FaceTecV10PhotoIDScanNextStep.BACK,
                             FaceTecV10PhotoIDScanNextStep.COMPLETE

@@ -8,6 +8,7 @@ using Melsano.TelreTo.Site.Entities;
 using Melsano.TelreTo.Site.Services.FaceTec;
 
 using System.IO;
+using BioSessionModel = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.BioSessionModel;
 
 namespace Melsano.TelreTo.Site.Services.Bio;
 

@@ -54,8 +54,8 @@ public class FaceTecAbisClient
 
             // if we set the endpoint we will create our very own http client with the base address
             return serviceProvider.GetRequiredService<FaceTecHttpClientFactory>()
-                .Create(nameof(FaceTecAbisClient), baseAddress: appSettingsFaceTecConfig.Endpoint,
-                    apiKey: appSettingsFaceTecConfig.ApiKey);
+                .Create(nameof(FaceTecAbisClient), new Melsano.FaceTec.Client.FaceTecOptions { Endpoint = appSettingsFaceTecConfig.Endpoint,
+                    ApiKey = appSettingsFaceTecConfig.ApiKey });
         });
     }
 

@@ -335,6 +335,16 @@ namespace Melsano.TelreTo.Site.Services.FaceTec
 			return attempt;
 		}
 
+		/// <summary>
+		/// A subscription holds one database per type; it is created on first use.
+		/// </summary>
+		public async Task<FaceTecAbisDatabase> GetOrCreateAbisDatabaseAsync (Guid subscriptionId, FaceTecAbisDatabaseTypes type)
+		{
+			var typeCode = Melsano.Spa.Engine.EnumEncoding.GetCode(type);
+			return await _dbContext.FaceTecAbisDatabases.FirstOrDefaultAsync(d => d.SubscriptionId == subscriptionId && d.TypeCode == typeCode)
+				?? await createAbisDatabaseAsync(subscriptionId, type);
+		}
+
 		async Task<FaceTecAbisDatabase> createAbisDatabaseAsync (Guid subscriptionId, FaceTecAbisDatabaseTypes type)
 		{
 			// The database row is written through a separate scope and context, so it is committed

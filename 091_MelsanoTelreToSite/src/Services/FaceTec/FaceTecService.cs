@@ -218,7 +218,7 @@ public class FaceTecService
             Image0 = faceImage.Content!,
             Image1 = faceImage.Content!,
             MinMatchLevel = minSelfMatchLevel
-        }, logFailures: false);
+        });
 
         if (!response.WasProcessed && throwNotProcessed)
         {
@@ -236,17 +236,17 @@ public class FaceTecService
             Image0 = faceImage.Content!,
             Image1 = documentFaceImage.Content!,
             MinMatchLevel = bioSession.MinMatchLevel
-        }, logFailures: false);
+        });
 
 
         // Failure is only ever set here, never cleared, so an earlier Failure stays when both
         // images are processable. A non-processable face image takes precedence over the document
         // image, and the match level is recorded in every case.
-        if (response.Image0ProcessingStatusEnumInt != FaceTecIdScanImageProcessingStatuses.Ok)
+        if (response.Image0ProcessingStatusEnumInt != ImageProcessingStatusEnumInt.FACE_FOUND_WITH_SUFFICIENT_QUALITY)
         {
             bioSession.Failure = DocumentFaceMatchingFailures.SubjectPortraitNonProcessable;
         }
-        else if (response.Image1ProcessingStatusEnumInt != FaceTecIdScanImageProcessingStatuses.Ok)
+        else if (response.Image1ProcessingStatusEnumInt != ImageProcessingStatusEnumInt.FACE_FOUND_WITH_SUFFICIENT_QUALITY)
         {
             bioSession.Failure = DocumentFaceMatchingFailures.DocumentPortraitNonProcessable;
         }
@@ -261,10 +261,10 @@ public class FaceTecService
             FaceMap = faceMapBytes,
             Image = documentFaceImage.Content!,
             MinMatchLevel = bioSession.MinMatchLevel
-        }, logFailures: false);
+        });
 
         // Only the document image has a processing status here; the face map side is not checked.
-        if (response.ImageProcessingStatusEnumInt != FaceTecIdScanImageProcessingStatuses.Ok)
+        if (response.ImageProcessingStatusEnumInt != ImageProcessingStatusEnumInt.FACE_FOUND_WITH_SUFFICIENT_QUALITY)
         {
             bioSession.Failure = DocumentFaceMatchingFailures.DocumentPortraitNonProcessable;
         }
@@ -834,7 +834,7 @@ public class FaceTecService
     {
         // The storage type depends on both the SDK major version and whether the session is a
         // Match3d2d id scan. Other SDK versions return null.
-        bool isMatch3d2dSession = attempt.Session.Type == FaceTecSessionTypes.Idscanv10v9Match3d2d;
+        bool isMatch3d2dSession = attempt.Session.Type == FaceTecSessionTypes.IdScanMatch3d2d;
         if (attempt.Session.SdkMajorVersion == 9)
         {
             return isMatch3d2dSession

@@ -117,6 +117,24 @@ public partial class FaceTecSessionRequestProcessor {
 		return await registerLaunchAsync(FaceTecV10SdkActions.Startup);
 	}
 
+	/// <summary>
+	/// Each SDK launch gets its own row; the SDK sends its id back with every request of the launch.
+	/// </summary>
+	private async Task<FaceTecV10NextSdkActionResponse> registerLaunchAsync(FaceTecV10SdkActions action) {
+		var launch = new FaceTecLaunchInfo {
+			Id = combProvider.Create(),
+			BioSessionId = BioSession.Id,
+			Action = action,
+		};
+		await dbContext.FaceTecLaunchInfos.AddAsync(launch);
+		await dbContext.SaveChangesAsync();
+
+		return new FaceTecV10NextSdkActionResponse {
+			NextAction = action,
+			LaunchInfoId = launch.Id,
+		};
+	}
+
 	private async Task<FaceTecV10NextSdkActionResponse> endSessionWithoutLaunchAsync(BioSessionAbortReasons abortReason) {
 		bioSessionsRepository.SetSessionFailed(BioSession, abortReason);
 		await dbContext.SaveChangesAsync();

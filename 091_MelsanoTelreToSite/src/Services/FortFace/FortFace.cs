@@ -14,6 +14,13 @@ public class FortFaceUnreachableException : Exception
     public HttpMethod RequestMethod => _requestMethod;
 
     public Uri RequestUri => _requestUri;
+
+    public FortFaceUnreachableException(HttpMethod requestMethod, Uri requestUri, Exception innerException)
+        : base($"Face-verification server unreachable on {requestMethod} {requestUri}", innerException)
+    {
+        _requestMethod = requestMethod;
+        _requestUri = requestUri;
+    }
 }
 
 /// <summary>
@@ -33,6 +40,15 @@ public class FortFaceHttpException : Exception
     public HttpStatusCode ResponseStatusCode => _responseStatusCode;
 
     public string ResponseBody => _responseBody;
+
+    public FortFaceHttpException(HttpMethod requestMethod, Uri requestUri, HttpStatusCode responseStatusCode, string responseBody)
+        : base($"Face-verification server answered {(int)responseStatusCode} on {requestMethod} {requestUri}: {responseBody}")
+    {
+        _requestMethod = requestMethod;
+        _requestUri = requestUri;
+        _responseStatusCode = responseStatusCode;
+        _responseBody = responseBody;
+    }
 }
 
 public class FortFaceDeserializationException : Exception
@@ -49,4 +65,21 @@ public class FortFaceDeserializationException : Exception
     public HttpStatusCode ResponseStatusCode => _responseStatusCode;
 
     public string ResponseBody => _responseBody;
+
+    public FortFaceDeserializationException(HttpMethod requestMethod, Uri requestUri, HttpStatusCode responseStatusCode, string responseBody, Exception innerException)
+        : base($"Face-verification server response to {requestMethod} {requestUri} could not be read: {responseBody}", innerException)
+    {
+        _requestMethod = requestMethod;
+        _requestUri = requestUri;
+        _responseStatusCode = responseStatusCode;
+        _responseBody = responseBody;
+    }
+}
+
+public static class FortFaceConstants
+{
+    /// <summary>
+    /// Request bodies are sent as UTF-8 JSON.
+    /// </summary>
+    public static readonly System.Text.Encoding ApiEncoding = System.Text.Encoding.UTF8;
 }

@@ -132,7 +132,7 @@ public class FortFaceService
         }
 
         bool hasOcclusion = sdkLivenessResponse?.Photo?.FaceOcclusion?.Occlusion.GetValueOrDefault() == true;
-        bool isLive = sdkLivenessResponse?.Photo?.Liveness?.Value.GetValueOrDefault() == true &&
+        bool isLive = sdkLivenessResponse?.Photo?.Liveness?.Value == true &&
                       !string.IsNullOrEmpty(sdkLivenessResponse.ImageData);
 
         //check if hash is correct (for logging purposes, we don't fail the transaction if the hash is incorrect)

@@ -50,7 +50,7 @@ namespace Melsano.TelreTo.Site.Services.Invoicing
                     t.SubscriptionId == invoice.SubscriptionId &&
                     t.InvoiceId == invoice.Id &&
                     t.Type == type)
-                .GroupBy(t => t.TransactionTypeDiscriminator)
+                .GroupBy(t => t.TypeDiscriminator)
                 .ToDictionaryAsync(
                     g => g.Key,
                     g => g.Count()

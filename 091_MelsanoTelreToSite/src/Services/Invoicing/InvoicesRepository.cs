@@ -1,3 +1,5 @@
+using Melsano.Spa.Engine;
+using Melsano.TelreTo.Site.Classes;
 using Melsano.Spa.Engine.Entities;
 using Melsano.TelreTo.Site.ClientAppApi.Invoices;
 using Melsano.TelreTo.Site.Classes.Invoicing;
@@ -88,11 +90,11 @@ public class InvoicesRepository
 
     public async Task<Invoice?> GetFirstPendingInvoiceAsync(Guid subscriptionId)
     {
-        // Any status other than OK counts as pending, so the earliest not-yet-finished invoice is
+        // Any state other than Complete counts as pending, so the earliest not-yet-finished invoice is
         // returned.
         var invoice = await _dbContext.Invoices
             .OrderBy(i => i.StartDateUtc)
-            .Where(i => i.SubscriptionId == subscriptionId && i.ProcessingStatus != Entities.InvoiceProcessingStatus.OK)
+            .Where(i => i.SubscriptionId == subscriptionId && i.ProcessingStateCode != EnumEncoding.GetCode(InvoiceProcessingStates.Complete))
             .FirstOrDefaultAsync();
         return invoice;
     }

@@ -7,6 +7,7 @@ using Melsano.Pki.Pdf;
 using Melsano.TelreTo.Api.PadesSignature;
 using Melsano.TelreTo.Api.Signature;
 using Melsano.TelreTo.Site.Classes;
+using Melsano.Commons.BlobStorage;
 using Melsano.TelreTo.Site.Configuration;
 using Melsano.TelreTo.Site.Services.RemoteSignature;
 using Microsoft.Extensions.Options;
@@ -83,7 +84,7 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
 				return new RemoteSignatureParametersAndState(toSign, state.Serialize());
 
 			} catch (Melsano.Pki.ValidationException validationEx) {
-				throw new Exception.CertificateValidationException(parameters.Certificate, validationEx.ValidationResults, validationEx);
+				throw new Site.CertificateValidationException(parameters.Certificate, validationEx.ValidationResults, validationEx);
 			} catch (Melsano.Pki.InvalidPdfException ipdfEx) {
 				throw new Classes.ApiException(ErrorCodesV2.InvalidPdf, "The supplied PDF file is invalid", ipdfEx);
 			} catch (Melsano.Pki.PasswordProtectedPdfException ppdfEx) {
@@ -111,7 +112,7 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
 					await outStream.WriteAsync(padesSigner.GetPadesSignature());
 				}
 			} catch (Melsano.Pki.ValidationException validationEx) {
-				throw new Exception.CertificateValidationException(parameters.Certificate, validationEx.ValidationResults, validationEx);
+				throw new Site.CertificateValidationException(parameters.Certificate, validationEx.ValidationResults, validationEx);
 			} catch (Melsano.Pki.InvalidPdfException ipdfEx) {
 				throw new Classes.ApiException(ErrorCodesV2.InvalidPdf, "The supplied PDF file is invalid", ipdfEx);
 			} catch (Melsano.Pki.PasswordProtectedPdfException ppdfEx) {
@@ -206,7 +207,7 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
             }
             result.IsDocumentTimestamp = padesSigner.IsTsp;
             result.SignatureFieldName = padesSigner.SignatureFieldName;
-            result.HasLtv = padesSigner.HasLtv;
+            result.HasLtv = padesSigner.HasVri;
             if (vr != null) {
                 // A default Date means no date was filled, so null is passed instead of the
                 // minimum value.
@@ -236,12 +237,12 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
 			if (policyId == null) {
 				// no explicit policy, use the default for this service
 				switch (this.appGeneralConfig.Value.DefaultSignaturePolicy) {
-					case Classes.SignaturePolicies.Basic:
+					case SignaturePolicies.Basic:
 						policyMapper = this.appGeneralConfig.Value.UseBrazilianPdfSigningPolicies
 							? PadesPoliciesForGeneration.GetPkiBrazilAdrBasica()
 							: PadesPoliciesForGeneration.GetPadesBasic();
 						break;
-					case Classes.SignaturePolicies.WithTime:
+					case SignaturePolicies.WithTime:
 						policyMapper = this.appGeneralConfig.Value.UseBrazilianPdfSigningPolicies
 							? PadesPoliciesForGeneration.GetPkiBrazilAdrTempo()
 							: PadesPoliciesForGeneration.GetPadesT();
@@ -250,7 +251,7 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
 						throw new NotSupportedException($"Signature policy not supported: {this.appGeneralConfig.Value.DefaultSignaturePolicy}");
 				}
 				// Only the WithTime default needs a timestamp. Basic signs without one.
-				timestampingRequired = this.appGeneralConfig.Value.DefaultSignaturePolicy == Classes.SignaturePolicies.WithTime;
+				timestampingRequired = this.appGeneralConfig.Value.DefaultSignaturePolicy == SignaturePolicies.WithTime;
 				isOverrideTrustArbitrator = false;
 			} else if (policyId == StandardPadesSignaturePolicies.Basic) {
 				// The spec is built lazily with no arbitrator; the real arbitrator is set by the
@@ -382,7 +383,7 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
                 specs.ForEach(s => {
                     // Revocation checks fail only for revoked or expired certificates, so an
                     // unknown revocation status does not fail validation.
-                    s.SetFailureLevel(ValidationItemTypes.RevocationStatus, ValidationFailureLevels.CertificateRevokedOrExpired);
+                    s.SetFailureLevel(ValidationItemTypes.CertificateRevocationStatusUnknown, ValidationFailureLevels.Warning);
                 });
             }
             return specs;

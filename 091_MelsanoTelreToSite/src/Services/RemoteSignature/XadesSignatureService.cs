@@ -225,7 +225,7 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
                 options.SignatureElementLocation.Namespaces?.ForEach(n => nsm.AddNamespace(n.Prefix, n.Uri));
                 // The API enum is converted to the library enum by member name. Both enums must
                 // keep identical member names, or Enum.Parse throws ArgumentException.
-                signer.SetSignatureElementLocation(options.SignatureElementLocation.XPath, nsm, (XmlInsertionOptions)Enum.Parse(typeof(XmlInsertionOptions), options.SignatureElementLocation.InsertionOption.ToString()));
+                signer.SetSignatureElementLocation(options.SignatureElementLocation.XPath, nsm, (Melsano.Pki.Xml.XmlInsertionOptions)Enum.Parse(typeof(Melsano.Pki.Xml.XmlInsertionOptions), options.SignatureElementLocation.InsertionOption.ToString()));
             }
             signer.SetSigningCertificate(parameters.Certificate);
             signer.SetXml(xmlBytes);
@@ -241,13 +241,13 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
 
         private XmlSigner createSigner(XmlSignatureOptions options) {
             switch (options.Type) {
-                case XmlSignatureTypes.XmlElementSignature:
+                case Melsano.TelreTo.Api.XmlSignatureTypes.XmlElementSignature:
                     var elementSigner = new XmlElementSigner();
                     // Only element signatures need a target id. Full-document signatures sign the
                     // whole XML.
                     elementSigner.SetToSignElementId(options.ElementToSignId);
                     return elementSigner;
-                case XmlSignatureTypes.FullXmlSignature:
+                case Melsano.TelreTo.Api.XmlSignatureTypes.FullXmlSignature:
                     return new FullXmlSigner();
                 default:
                     throw new NotSupportedException($"XML signature type not supported: {options.Type}");
@@ -262,7 +262,7 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
                 SigningTime = sig.SigningTime,
                 CertifiedDateReference = sig.TryGetDateReference(out var d, out var isSigningTimeOrBetter) && isSigningTimeOrBetter ? d : null,
                 ValidationResults = vr != null ? modelConverter.ToModel(vr) : null,
-                XmlSignedEntityType = sig.SignedEntityType,
+                XmlSignedEntityType = (Melsano.TelreTo.Api.XmlSignature.XmlSignedEntityTypes)sig.SignedEntityType,
                 XmlSignedElement = toModel(sig.SignedElement),
                 Timestamps = sig.SignatureTimestamps?.ConvertAll(t => modelConverter.ToModel(t.EncapsulatedTimestamp)) ?? new List<CadesTimestampModel>(),
                 ArchiveTimestamps = sig.ArchiveTimestamps?.ConvertAll(t => modelConverter.ToModel(t.EncapsulatedTimestamp)) ?? new List<CadesTimestampModel>(),
@@ -308,7 +308,7 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
                 // With no policy given, the configured default decides the policy. Only the "with
                 // time" default needs timestamping.
                 policyMapper = appGeneralConfig.Value.DefaultSignaturePolicy switch {
-                    SignaturePolicies.Basic => XmlPoliciesForGeneration.GetPkiBrazilAdrBasica(withGoogTime: true),
+                    SignaturePolicies.Basic => XmlPoliciesForGeneration.GetPkiBrazilAdrBasica(includeSigningTime: true),
                     SignaturePolicies.WithTime => XmlPoliciesForGeneration.GetPkiBrazilAdrTempo(),
                     _ => throw new NotSupportedException($"Signature policy not supported: {appGeneralConfig.Value.DefaultSignaturePolicy}")
                 };
@@ -337,7 +337,7 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
                 preferredDigestAlgorithm = DigestAlgorithm.SHA256;
                 requiresTrustArbitrator = false;
             } else if (policyId == StandardXmlSignaturePolicies.PkiBrazil.XadesAdrBasica) {
-                policyMapper = XmlPoliciesForGeneration.GetPkiBrazilAdrBasica(withGoogTime: true);
+                policyMapper = XmlPoliciesForGeneration.GetPkiBrazilAdrBasica(includeSigningTime: true);
                 requiresTrustArbitrator = false;
             } else if (policyId == StandardXmlSignaturePolicies.PkiBrazil.XadesAdrTempo) {
                 policyMapper = XmlPoliciesForGeneration.GetPkiBrazilAdrTempo();
@@ -445,7 +445,7 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
                 specs.ForEach(s => {
                     // An unknown revocation status becomes a warning instead of an error when the
                     // caller opts in.
-                    s.SetFailureLevel(ValidationItemTypes.RevocationStatusItemType, ValidationFailureLevels.ValidatedWithWarnings);
+                    s.SetFailureLevel(ValidationItemTypes.CertificateRevocationStatusUnknown, ValidationFailureLevels.Warning);
                 });
             }
             return specs;

@@ -10,4 +10,13 @@ public class FaceTecApiException : Exception
     /// </summary>
     protected internal FaceTecApiException(string message) : base(message) {}
     protected internal FaceTecApiException(string message, Exception innerException) : base(message, innerException) {}
+    protected internal FaceTecApiException(string message, Exception innerException, System.Net.HttpStatusCode statusCode) : base(message, innerException)
+    {
+        StatusCode = statusCode;
+    }
+
+    /// <summary>
+    /// The HTTP status of a response that did not indicate success; null for other failures.
+    /// </summary>
+    public System.Net.HttpStatusCode? StatusCode { get; }
 }

@@ -126,7 +126,7 @@ namespace Melsano.FaceTec.Client
             }
             catch (Exception ex)
             {
-                throw new FaceTecApiException("FaceTec Api response status code does not indicate success", ex);
+                throw new FaceTecApiException("FaceTec Api response status code does not indicate success", ex, message.StatusCode);
             }
 
             string json;

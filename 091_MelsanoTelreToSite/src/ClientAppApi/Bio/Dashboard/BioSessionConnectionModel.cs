@@ -19,5 +19,6 @@ namespace Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard
         /// </summary>
         public DateTimeOffset? LastHeartbeat { get; set; }
         public string IPAddress { get; set; }
+        public Melsano.TelreTo.Api.Geolocation.GeolocationCaptureModel GeolocationCapture { get; set; }
     }
 }

@@ -39,5 +39,6 @@ namespace Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard
         public string Platform { get; set; }
         public string DeviceModel { get; set; }
         public string UserAgent { get; set; }
+        public bool HasIdScan { get; set; }
     }
 }

@@ -11,4 +11,6 @@ public class BioEnrollmentBatchEntrySearchParams : PaginatedListByCursorParams<S
     public bool? Success { get; set; }
     public string? SubjectIdentifier { get; set; }
     public string? Path { get; set; }
+    public string? OrderBy { get; set; }
+    public int Offset { get; set; }
 }

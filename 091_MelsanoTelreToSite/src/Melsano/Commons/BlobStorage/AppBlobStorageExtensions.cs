@@ -39,4 +39,47 @@ public static class AppBlobStorageExtensions
 
 	public static Task<T?> GetJsonAsAsync<T>(this IBlobStorage<BlobStorageFolders> blobStorage, BlobStorageFolders folder, Guid blobId)
 		=> blobStorage.GetJsonAsAsync<T>(folder, blobId.ToString());
+
+	// The site names its blobs by entity id; these forward to the string-named members.
+	public static Task<Stream> OpenReadAsync(this IBlobStorage<BlobStorageFolders> blobStorage, BlobStorageFolders folder, Guid blobId)
+		=> blobStorage.OpenReadAsync(folder, blobId.ToString());
+
+	public static Task<Stream> OpenReadIfExistsAsync(this IBlobStorage<BlobStorageFolders> blobStorage, BlobStorageFolders folder, Guid blobId)
+		=> blobStorage.OpenReadIfExistsAsync(folder, blobId.ToString());
+
+	public static Task<Stream> OpenWriteAsync(this IBlobStorage<BlobStorageFolders> blobStorage, BlobStorageFolders folder, Guid blobId)
+		=> blobStorage.OpenWriteAsync(folder, blobId.ToString());
+
+	public static Task<BlobInfo> GetBlobInfoAsync(this IBlobStorage<BlobStorageFolders> blobStorage, BlobStorageFolders folder, Guid blobId)
+		=> blobStorage.GetBlobInfoAsync(folder, blobId.ToString());
+
+	public static Task<bool> ExistsAsync(this IBlobStorage<BlobStorageFolders> blobStorage, BlobStorageFolders folder, Guid blobId)
+		=> blobStorage.ExistsAsync(folder, blobId.ToString());
+
+	public static Task<byte[]> GetAsync(this IBlobStorage<BlobStorageFolders> blobStorage, BlobStorageFolders folder, Guid blobId)
+		=> blobStorage.GetAsync(folder, blobId.ToString());
+
+	public static Task<byte[]> GetAsync(this IBlobStorage<BlobStorageFolders> blobStorage, BlobStorageFolders folder, Guid? blobId)
+		=> blobStorage.GetAsync(folder, blobId.Value.ToString());
+
+	public static Task<byte[]> GetIfExistsAsync(this IBlobStorage<BlobStorageFolders> blobStorage, BlobStorageFolders folder, Guid blobId)
+		=> blobStorage.GetIfExistsAsync(folder, blobId.ToString());
+
+	public static Task PutAsync(this IBlobStorage<BlobStorageFolders> blobStorage, BlobStorageFolders folder, Guid blobId, Stream stream)
+		=> blobStorage.PutAsync(folder, blobId.ToString(), stream);
+
+	public static Task PutAsync(this IBlobStorage<BlobStorageFolders> blobStorage, BlobStorageFolders folder, Guid blobId, byte[] content)
+		=> blobStorage.PutAsync(folder, blobId.ToString(), content);
+
+	public static Task DeleteAsync(this IBlobStorage<BlobStorageFolders> blobStorage, BlobStorageFolders folder, Guid blobId)
+		=> blobStorage.DeleteAsync(folder, blobId.ToString());
+
+	public static Task DeleteIfExistsAsync(this IBlobStorage<BlobStorageFolders> blobStorage, BlobStorageFolders folder, Guid blobId)
+		=> blobStorage.DeleteIfExistsAsync(folder, blobId.ToString());
+
+	public static Task CopyAsync(this IBlobStorage<BlobStorageFolders> blobStorage, BlobStorageFolders sourceFolder, Guid sourceId, BlobStorageFolders destFolder, Guid destId)
+		=> blobStorage.CopyAsync(sourceFolder, sourceId.ToString(), destFolder, destId.ToString());
+
+	public static Task MoveAsync(this IBlobStorage<BlobStorageFolders> blobStorage, BlobStorageFolders sourceFolder, Guid sourceId, BlobStorageFolders destFolder, Guid destId)
+		=> blobStorage.MoveAsync(sourceFolder, sourceId.ToString(), destFolder, destId.ToString());
 }

@@ -1,5 +1,4 @@
 using Melsano.Pki;
-using Melsano.Pki.Xades;
 using System;
 using System.Linq;
 

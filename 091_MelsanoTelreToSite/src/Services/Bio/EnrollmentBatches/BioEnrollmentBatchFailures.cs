@@ -3,6 +3,7 @@ using System.Net;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Classes.FaceTec;
+using Melsano.FaceTec.Client;
 using Melsano.TelreTo.Site.Entities;
 using Microsoft.Data.SqlClient;
 using Microsoft.EntityFrameworkCore;

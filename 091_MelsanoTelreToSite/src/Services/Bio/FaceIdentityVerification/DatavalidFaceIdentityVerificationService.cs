@@ -73,7 +73,7 @@ public class DatavalidFaceIdentityVerificationService(ILogger<DatavalidFaceIdent
                     Base64 = preparedImage.Content,
                     Formato = DatavalidFormatFromMimeType(preparedImage.ContentType),
                 }
-            }, idOperacao: datavalidSession.Id.ToString());
+            }, requestTag: datavalidSession.Id.ToString());
             // Processed is set only after a response arrives. The finally block bills and grades
             // based on this flag.
             datavalidSession.Processed = true;

@@ -17,6 +17,7 @@ using Melsano.TelreTo.Site.Services.FortFace;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using RT.Comb;
+using BioAuthenticationSessionModel = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.BioAuthenticationSessionModel;
 
 namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices;
 
@@ -133,7 +134,7 @@ public class BioAuthenticationService : SpecializedBioSessionServiceBase<BioAuth
 		// provider, and only when the config allows it. A missing face is skipped.
 		if (authentication.FaceLivenessProvider?.GetFaceCaptureProvider() != null && bioConfig.Value.StoreResultDataForAuthenticationSessions)
 		{
-			LoadedFaceReference? face = await bioLivenessService.LoadLastCapturedFaceFromSessionAsync(authentication, autoResize: false);
+			LoadedFaceReference? face = await bioLivenessService.LoadLastCapturedFaceFromSessionAsync(authentication);
 			if (face != null)
 			{
 				await bioSessionsRepository.StoreSessionResultBlobAsync(authentication, face);
@@ -324,7 +325,7 @@ public class BioAuthenticationService : SpecializedBioSessionServiceBase<BioAuth
 			}
 			if (context.AuthenticationSubject == null)
 			{
-				await faceTecService.CreateFaceTecSubjectAsync(subject, faceTecSession, faceTecFaceMapBytes: capturedFace.FaceTecFaceMapBytes!, alreadyResizedImageBytes: capturedFace.Image.Content);
+				await faceTecService.CreateFaceTecSubjectAsync(subject, faceTecSession, faceMap: capturedFace.FaceTecFaceMapBytes!, auditTrailImage: capturedFace.Image.Content);
 			}
 			else
 			{

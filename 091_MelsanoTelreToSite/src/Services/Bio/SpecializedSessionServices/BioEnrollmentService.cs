@@ -19,6 +19,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using BioEnrollmentSessionModel = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.BioEnrollmentSessionModel;
 
 namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices
 {
@@ -81,7 +82,7 @@ namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices
                     qualityCheckResult =
                         await _faceTecService.CheckImageQualityAsync(result.CapturedFace.Image,
                             sub.Enrollment2dValidationFaceTecMinMatchLevel ?? _bioConfig.Value
-                                .Enrollment2dValidationFaceTecMinMatchLevel, storeCapturedImage: false);
+                                .Enrollment2dValidationFaceTecMinMatchLevel);
                     result.Session.FaceSelfMatchLevel = (int)qualityCheckResult.SelfMatchLevel;
                     result.Session.FaceSelfMatchSuccess = qualityCheckResult.Success;
                 }
@@ -236,7 +237,7 @@ namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices
             {
                 // The subscription's minimum match level wins; the configured value is used only
                 // when the subscription leaves it null.
-                var imgCheckResult = await _faceTecService.CheckImageQualityAsync(face.Image, sub.Enrollment2dValidationFaceTecMinMatchLevel ?? _bioConfig.Value.Enrollment2dValidationFaceTecMinMatchLevel, storeCapturedImage: false);
+                var imgCheckResult = await _faceTecService.CheckImageQualityAsync(face.Image, sub.Enrollment2dValidationFaceTecMinMatchLevel ?? _bioConfig.Value.Enrollment2dValidationFaceTecMinMatchLevel);
                 if (!imgCheckResult.Success)
                 {
                     enrollment.DateEnded = _timeProvider.Now;
@@ -471,7 +472,7 @@ namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices
             // Failure is null unless the session failed. When no failure was recorded, a
             // liveness-detection abort maps to LivenessNotProven and anything else maps to
             // Undefined.
-            var failure = !enrollment.Failed ? null : (enrollment.Failure ?? (enrollment.AbortReason == BioSessionAbortReasons.LivenessDetectionFailed ? BioEnrollmentFailures.LivenessNotProven : BioEnrollmentFailures.Undefined));
+            var failure = !enrollment.Failed ? (BioEnrollmentFailures?)null : (enrollment.Failure ?? (enrollment.AbortReason == BioSessionAbortReasons.LivenessDetectionFailed ? BioEnrollmentFailures.LivenessNotProven : BioEnrollmentFailures.Undefined));
             // A session that has not ended gets only a polling URL and interval, not a result.
             if (!enrollment.IsEnded)
             {

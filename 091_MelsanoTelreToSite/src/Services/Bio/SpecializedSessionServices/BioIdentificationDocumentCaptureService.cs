@@ -6,6 +6,8 @@ using Melsano.TelreTo.Site.Classes.Bio;
 using Melsano.TelreTo.Site.Classes.Bio.Storage;
 using Melsano.TelreTo.Site.Entities;
 using Melsano.TelreTo.Site.Services.FaceTec;
+using BioIdentificationDocumentCaptureSessionModel = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.BioIdentificationDocumentCaptureSessionModel;
+using IBioIdentificationDocumentCaptureSessionModel = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.IBioIdentificationDocumentCaptureSessionModel;
 
 namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices;
 

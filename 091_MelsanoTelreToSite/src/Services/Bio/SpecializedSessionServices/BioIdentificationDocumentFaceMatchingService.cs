@@ -9,6 +9,7 @@ using Melsano.TelreTo.Site.Configuration;
 using Melsano.TelreTo.Site.Entities;
 using Microsoft.Extensions.Options;
 using RT.Comb;
+using BioIdentificationDocumentFaceMatchingSessionModel = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.BioIdentificationDocumentFaceMatchingSessionModel;
 #pragma warning disable 618
 
 namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices;

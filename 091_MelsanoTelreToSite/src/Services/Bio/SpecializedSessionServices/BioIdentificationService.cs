@@ -18,6 +18,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using BioIdentificationSessionModel = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.BioIdentificationSessionModel;
 
 namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices
 {
@@ -176,7 +177,7 @@ namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices
             // session untouched here.
             if (context.AttemptStorageData.Success)
             {
-                var capturedFace = await bioLivenessService.LoadLastCapturedFaceFromSessionAsync(identification, returnCapturedPhoto: true);
+                var capturedFace = await bioLivenessService.LoadLastCapturedFaceFromSessionAsync(identification);
                 await identifyAsync(identification, capturedFace);
             }
         }
@@ -223,7 +224,7 @@ namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices
 
         private void setSessionFailed(BioIdentificationSession session, BioIdentificationFailures failure)
         {
-            bioSessionsRepository.SetSessionFailed(session, failure: failure);
+            bioSessionsRepository.SetSessionFailed(session, identificationFailure: failure);
         }
 
         protected async override Task<BioIdentificationSessionModel> ToModelAsync(BioIdentificationSession session) => await scopedModelConverter.ToModelAsync<BioIdentificationSessionModel>(session, async model =>

@@ -11,6 +11,8 @@ using Melsano.TelreTo.Site.Services.Bio;
 using Melsano.TelreTo.Site.Services.FaceTec;
 using Melsano.TelreTo.Site.Services.FortFace;
 using Microsoft.EntityFrameworkCore;
+using BioLivenessSessionModel = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.BioLivenessSessionModel;
+using IFaceLivenessSessionModel = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.IFaceLivenessSessionModel;
 
 namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices;
 
@@ -60,7 +62,7 @@ public class BioLivenessService : SpecializedBioSessionServiceBase<BioLivenessSe
     protected override async Task FinishSessionAsync(BioLivenessSession session, bool saveChanges = true)
     {
         LoadedFaceReference? face = await LoadLastCapturedFaceFromSessionAsync(session, true);
-        LoadedIdentificationDocumentReference? document = await _idcpService.LoadCapturedDocumentFromSessionAsync(session, download: true);
+        LoadedIdentificationDocumentReference? document = await _idcpService.LoadCapturedDocumentFromSessionAsync(session);
 
         if (face?.Image == null)
         {
@@ -114,12 +116,12 @@ public class BioLivenessService : SpecializedBioSessionServiceBase<BioLivenessSe
         // throws NotImplementedException.
         if (session.FaceLivenessProvider == FaceLivenessProviders.FaceTec)
         {
-            LoadedFaceReference? face = await _faceTecService.LoadLastCapturedFaceAsync(session, onlySuccessfull, download: true);
+            LoadedFaceReference? face = await _faceTecService.LoadLastCapturedFaceAsync(session, onlySuccessfull, loadData: true);
             return face;
         }
         else if (session.FaceLivenessProvider == FaceLivenessProviders.FortFace)
         {
-            LoadedFaceReference? face = await _fortFaceService.LoadLastCapturedFaceAsync(session, onlySuccessfull, download: true);
+            LoadedFaceReference? face = await _fortFaceService.LoadLastCapturedFaceAsync(session, onlySuccessfull, loadAttemptData: true);
             return face;
         }
         else
