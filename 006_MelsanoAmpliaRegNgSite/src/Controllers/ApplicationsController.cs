@@ -55,7 +55,7 @@ public class ApplicationsController(BusinessService businessService, ModelConver
         Application app = await BusinessService.GetApplicationAsync(id);
         await authService.RequirePermissionAsync(User, app, Api.Permissions.EditApplication);
         // Returns the settings as the service stored them, not an echo of the request.
-        Classes.WebhookSettings settings = await webhookService.UpdateSettingsAsync(app, request);
+        Entities.WebhookSettings settings = await webhookService.UpdateSettingsAsync(app, request);
 
         return mc.ToModel(settings);
     }

@@ -22,7 +22,7 @@ public class OtpConfigProvider
     /// Each child key under "Otp" is used as a named-options name, so the purposes listed follow
     /// the configuration, read again on each enumeration.
     /// </summary>
-    public IEnumerable<(string, OtpConfig)> GetAll()
+    public IEnumerable<(string Key, OtpConfig Value)> GetAll()
     {
         foreach (var purposeSection in otpSection.GetChildren())
         {
