@@ -37,7 +37,7 @@ public class SuspectsController : ControllerBase
     [RequirePermission(Permissions.ListSuspects)]
     public async Task<PaginatedSearchResponse<SuspectSummary>> ListTop([FromQuery] PaginatedSearchParams searchParams)
     {
-        var response = await this.suspectService.ListAsync(searchParams, onlyTop: true);
+        var response = await this.suspectService.ListAsync(searchParams, topOnly: true);
         return response;
     }
 
@@ -45,7 +45,7 @@ public class SuspectsController : ControllerBase
     [RequirePermission(Permissions.ListSuspects)]
     public async Task<PaginatedSearchResponse<SuspectSummary>> List([FromQuery] PaginatedSearchParams searchParams)
     {
-        var response = await this.suspectService.ListAsync(searchParams, onlyTop: false);
+        var response = await this.suspectService.ListAsync(searchParams, topOnly: false);
         return response;
     }
 
