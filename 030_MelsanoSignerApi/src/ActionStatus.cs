@@ -1,31 +1,52 @@
 namespace Melsano.Signer.Api
 {
 	/// <summary>
-	/// Status of a flow action (signer, approver...) within a document's workflow.
+	/// Status of a flow action (signer, approver...) within a document's workflow. The site stores
+	/// the code (at most 3 characters) of each member.
 	/// </summary>
 	public enum ActionStatus
 	{
+		[Melsano.DataAnnotations.Code("CRT")]
 		Created,
+		[Melsano.DataAnnotations.Code("PND")]
 		Pending,
+		[Melsano.DataAnnotations.Code("WTG")]
 		Waiting,
+		[Melsano.DataAnnotations.Code("CMP")]
 		Completed,
+		[Melsano.DataAnnotations.Code("RFS")]
 		Refused,
+		[Melsano.DataAnnotations.Code("SGN")]
 		Signed,
+		[Melsano.DataAnnotations.Code("APV")]
 		Approved,
+		[Melsano.DataAnnotations.Code("RJT")]
 		Rejected,
 		// Members the site uses that this version lacked (appended).
+		[Melsano.DataAnnotations.Code("ACT")]
 		Active,
+		[Melsano.DataAnnotations.Code("CNC")]
 		Canceled,
+		[Melsano.DataAnnotations.Code("CLS")]
 		Closed,
+		[Melsano.DataAnnotations.Code("CCL")]
 		Concluded,
+		[Melsano.DataAnnotations.Code("DNE")]
 		Done,
+		[Melsano.DataAnnotations.Code("EXC")]
 		ExternallyConcluded,
+		[Melsano.DataAnnotations.Code("INP")]
 		InProgress,
+		[Melsano.DataAnnotations.Code("NRD")]
 		NotReady,
+		[Melsano.DataAnnotations.Code("NRL")]
 		NotReleased,
+		[Melsano.DataAnnotations.Code("RUN")]
 		Running,
+		[Melsano.DataAnnotations.Code("SCP")]
 		SIGNED_COMPLETED,
 		// Members the site uses that this version lacked (appended).
+		[Melsano.DataAnnotations.Code("NSN")]
 		NotSeen
 	}
 }

@@ -31,9 +31,11 @@ namespace Melsano.Signer.Api
         [Code("FB_EXST")]
         FacialBiometricsExists = 3,
         // Members the site uses that this version lacked (appended).
+        [Melsano.DataAnnotations.Code("BNA")]
         BiometryNotAvailable,
         Checked,
         NotFound,
+        [Melsano.DataAnnotations.Code("SAV")]
         SubmissionAvailable,
         Unset
     }

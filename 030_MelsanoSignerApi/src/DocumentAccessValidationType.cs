@@ -40,7 +40,9 @@ namespace Melsano.Signer.Api
         [DataAnnotations.Code("SEVC")]
         SendEmailVerificationCode = 6,
         // Members the site uses that this version lacked (appended).
+        [Melsano.DataAnnotations.Code("IDE")]
         Identifier,
+        [Melsano.DataAnnotations.Code("PIS")]
         ParticipateInSubscription
     }
 }

@@ -5,8 +5,10 @@ namespace Melsano.Signer.Api
     /// </summary>
     public enum DocumentTypes
     {
+        [Melsano.DataAnnotations.Code("CLO")]
         CLOUDHUB,
         // Members the site uses that this version lacked (appended).
+        [Melsano.DataAnnotations.Code("IBT")]
         ICP_Brasil_Telrivik
     }
 }

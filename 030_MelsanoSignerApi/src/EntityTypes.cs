@@ -5,42 +5,79 @@ namespace Melsano.Signer.Api
     /// </summary>
     public enum EntityTypes
     {
+        [Melsano.DataAnnotations.Code("USE")]
         User,
+        [Melsano.DataAnnotations.Code("SUB")]
         Subscription,
+        [Melsano.DataAnnotations.Code("INV")]
         Invoice,
+        [Melsano.DataAnnotations.Code("SIG")]
         Signer,
+        [Melsano.DataAnnotations.Code("SRU")]
         SignRuleUser,
+        [Melsano.DataAnnotations.Code("APP")]
         Approver,
+        [Melsano.DataAnnotations.Code("ARU")]
         ApproverRuleUser,
+        [Melsano.DataAnnotations.Code("LPE")]
         LegalPerson,
+        [Melsano.DataAnnotations.Code("REC")]
         Receipt,
+        [Melsano.DataAnnotations.Code("APL")]
         Application,
+        [Melsano.DataAnnotations.Code("BPL")]
         BillingPlan,
+        [Melsano.DataAnnotations.Code("CON")]
         Contact,
+        [Melsano.DataAnnotations.Code("DOC")]
         Document,
+        [Melsano.DataAnnotations.Code("ATT")]
         Attachment,
+        [Melsano.DataAnnotations.Code("TOU")]
         TermsOfUseVersion,
+        [Melsano.DataAnnotations.Code("FOL")]
         Folder,
+        [Melsano.DataAnnotations.Code("DFL")]
         DocumentFlow,
+        [Melsano.DataAnnotations.Code("SIM")]
         SignatureImage,
+        [Melsano.DataAnnotations.Code("SII")]
         SignatureInitialsImage,
+        [Melsano.DataAnnotations.Code("CER")]
         Certificate,
+        [Melsano.DataAnnotations.Code("SCO")]
         SecurityContext,
+        [Melsano.DataAnnotations.Code("TEM")]
         Template,
+        [Melsano.DataAnnotations.Code("SBS")]
         SubscriptionContact,
+        [Melsano.DataAnnotations.Code("SDO")]
         SignedDocument,
+        [Melsano.DataAnnotations.Code("OBS")]
         Observer,
+        [Melsano.DataAnnotations.Code("NOT")]
         Notification,
+        [Melsano.DataAnnotations.Code("FAC")]
         FolderAccess,
+        [Melsano.DataAnnotations.Code("DUS")]
         DocumentUser,
+        [Melsano.DataAnnotations.Code("SGN")]
         SignRule,
+        [Melsano.DataAnnotations.Code("APR")]
         ApproverRule,
+        [Melsano.DataAnnotations.Code("SET")]
         Setting,
+        [Melsano.DataAnnotations.Code("MEE")]
         Meeting,
+        [Melsano.DataAnnotations.Code("BRE")]
         BlockedRecipient,
+        [Melsano.DataAnnotations.Code("NPE")]
         NotificationProviderEntry,
+        [Melsano.DataAnnotations.Code("INI")]
         Invitation,
+        [Melsano.DataAnnotations.Code("ORG")]
         Organization,
+        [Melsano.DataAnnotations.Code("STO")]
         SignedTermsOfUse
     }
 }

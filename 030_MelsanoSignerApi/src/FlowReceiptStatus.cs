@@ -34,6 +34,7 @@ public enum FlowReceiptStatus
     [Code("PROCESSING")]
     Processing,
     // Members the site uses that this version lacked (appended).
+    [Melsano.DataAnnotations.Code("AAF")]
     AwaitingAuthorizationFromSefin,
     Failed,
     Unknown

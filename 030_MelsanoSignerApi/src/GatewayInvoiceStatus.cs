@@ -54,13 +54,16 @@ public enum GatewayInvoiceStatus
 	[Code("CHARGEBACK")]
     Chargeback,
     // Members the site uses that this version lacked (appended).
+    [Melsano.DataAnnotations.Code("CDE")]
     ChargebackDemanded,
+    [Melsano.DataAnnotations.Code("CDI")]
     ChargebackDispute,
     Created,
     DECLINED,
     Deleted,
     PendingRefund,
     Received,
+    [Melsano.DataAnnotations.Code("RRE")]
     RefundRequested,
     Waiting
 }

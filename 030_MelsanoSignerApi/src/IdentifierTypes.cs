@@ -67,7 +67,9 @@ public enum IdentifierTypes {
 	[Code("EML")]
 	Email,
 	// Members the site uses that this version lacked (appended).
+	[Melsano.DataAnnotations.Code("EID")]
 	EcuadorId,
+	[Melsano.DataAnnotations.Code("PID")]
 	ParaguayId,
 	Ruc
 }

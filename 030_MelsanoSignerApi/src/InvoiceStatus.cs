@@ -25,8 +25,11 @@ public enum InvoiceStatus {
 	Paid,
 	// Members the site uses that this version lacked (appended).
 	Draft,
+	[Melsano.DataAnnotations.Code("FIN")]
 	Finished,
 	Opened,
+	[Melsano.DataAnnotations.Code("OVE")]
 	Overdue,
+	[Melsano.DataAnnotations.Code("PEN")]
 	Pending
 }

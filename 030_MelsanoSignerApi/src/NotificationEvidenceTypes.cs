@@ -23,6 +23,8 @@ public enum NotificationEvidenceTypes {
     [Code("LNK")]
     Link,
     // Members the site uses that this version lacked (appended).
+    [Melsano.DataAnnotations.Code("ERP")]
     EmailReadPixel,
+    [Melsano.DataAnnotations.Code("LVI")]
     LinkVisit
 }

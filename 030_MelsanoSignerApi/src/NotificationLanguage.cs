@@ -24,7 +24,10 @@ public enum NotificationLanguage
 	[Code("EN")]
 	En,
 	// Members the site uses that this version lacked (appended).
+	[Melsano.DataAnnotations.Code("ENG")]
 	English,
+	[Melsano.DataAnnotations.Code("POR")]
 	Portuguese,
+	[Melsano.DataAnnotations.Code("SPA")]
 	Spanish
 }

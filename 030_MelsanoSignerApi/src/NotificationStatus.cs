@@ -34,11 +34,17 @@ public enum NotificationStatus
 	[Code("FAI")]
 	Failed,
 	// Members the site uses that this version lacked (appended).
+	[Melsano.DataAnnotations.Code("ETT")]
 	ErrorTryingToSend,
+	[Melsano.DataAnnotations.Code("NSB")]
 	NotSent_Blocked,
+	[Melsano.DataAnnotations.Code("NSN")]
 	NotSent_NotificationsDisabled,
+	[Melsano.DataAnnotations.Code("SER")]
 	SendError,
+	[Melsano.DataAnnotations.Code("STP")]
 	SentToProvider,
+	[Melsano.DataAnnotations.Code("WAI")]
 	Waiting,
 	/// <summary>
 	/// Not sent yet (the name the site's entity uses for Pending).

@@ -45,9 +45,14 @@ public enum PaymentGatewayOperationTypes
 	[Code("STNG")]
 	SettingsChange,
 	// Members the site uses that this version lacked (appended).
+	[Melsano.DataAnnotations.Code("CIN")]
 	CancelInvoice,
+	[Melsano.DataAnnotations.Code("CHA")]
 	Charge,
+	[Melsano.DataAnnotations.Code("CHR")]
 	ChargeInvoice,
+	[Melsano.DataAnnotations.Code("CRT")]
 	CreateInvoice,
+	[Melsano.DataAnnotations.Code("FIN")]
 	FetchInvoice
 }

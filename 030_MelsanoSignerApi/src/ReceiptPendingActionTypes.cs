@@ -18,5 +18,6 @@ public enum ReceiptPendingActionTypes {
     [Code("CANCEL")]
     Cancel = 1,
     // Members the site uses that this version lacked (appended).
+    [Melsano.DataAnnotations.Code("WST")]
     WaitingStatus
 }

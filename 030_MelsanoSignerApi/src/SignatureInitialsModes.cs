@@ -20,10 +20,15 @@ namespace Melsano.Signer.Api
         [Code("REQ")]
         Required,
         // Members the site uses that this version lacked (appended).
+        [Melsano.DataAnnotations.Code("DIS")]
         Disabled,
+        [Melsano.DataAnnotations.Code("NIN")]
         NoInitials,
+        [Melsano.DataAnnotations.Code("NOR")]
         Normal,
+        [Melsano.DataAnnotations.Code("UGE")]
         UsedGeneral,
+        [Melsano.DataAnnotations.Code("VAP")]
         ViaApi
     }
 }

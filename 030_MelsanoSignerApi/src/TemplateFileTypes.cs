@@ -17,6 +17,7 @@ namespace Melsano.Signer.Api
         Pdf,
         // Members the site uses that this version lacked (appended).
         Form,
+        [Melsano.DataAnnotations.Code("TFP")]
         TEMPLATE_FILE_PDF
     }
 }

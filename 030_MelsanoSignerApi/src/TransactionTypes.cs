@@ -53,11 +53,17 @@ namespace Melsano.Signer.Api
         [Code("IDSLF")]
         IdScanSelfie = 14,
         // Members the site uses that this version lacked (appended).
+        [Melsano.DataAnnotations.Code("DCR")]
         DocumentCreation,
+        [Melsano.DataAnnotations.Code("ESI")]
         EletronicSignature,
+        [Melsano.DataAnnotations.Code("ISI")]
         ICPSignature,
+        [Melsano.DataAnnotations.Code("IDC")]
         IpesDocumentCreation,
+        [Melsano.DataAnnotations.Code("SAC")]
         SmsAuthenticationCode,
+        [Melsano.DataAnnotations.Code("WAC")]
         WhatsappAuthenticationCode
     }
 }

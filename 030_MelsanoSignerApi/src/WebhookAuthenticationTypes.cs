@@ -25,7 +25,9 @@ namespace Melsano.Signer.Api
         [Code("HMA")]
         HmacSignature,
         // Members the site uses that this version lacked (appended).
+        [Melsano.DataAnnotations.Code("HHE")]
         HmacHeader,
+        [Melsano.DataAnnotations.Code("NON")]
         None
     }
 }

@@ -20,7 +20,9 @@ namespace Melsano.Signer.Api
         [Code("TST")]
         Test = 3,
         // Members the site uses that this version lacked (appended).
+        [Melsano.DataAnnotations.Code("BUL")]
         Bulk,
+        [Melsano.DataAnnotations.Code("NOR")]
         Normal
     }
 }

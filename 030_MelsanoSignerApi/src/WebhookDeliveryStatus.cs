@@ -23,7 +23,9 @@ namespace Melsano.Signer.Api
         [Code("SUS")]
         Suspended = 4,
         // Members the site uses that this version lacked (appended).
+        [Melsano.DataAnnotations.Code("NSE")]
         NotSent,
+        [Melsano.DataAnnotations.Code("SAC")]
         SuspensionActive
     }
 }

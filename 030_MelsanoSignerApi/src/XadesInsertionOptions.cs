@@ -21,10 +21,14 @@ namespace Melsano.Signer.Api
         [Code("PRE_SIBL")]
         PrependSibling = 4,
         // Members the site uses that this version lacked (appended).
+        [Melsano.DataAnnotations.Code("ATR")]
         AppendToRoot,
+        [Melsano.DataAnnotations.Code("ATS")]
         AppendToSignatureElement,
         Child,
+        [Melsano.DataAnnotations.Code("EST")]
         EnvelopedSignatureTransformOnRoot,
+        [Melsano.DataAnnotations.Code("ENV")]
         EnvelopedSignatureTransformOnSignatureElement,
         Sibling
     }

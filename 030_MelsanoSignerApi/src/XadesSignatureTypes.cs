@@ -18,10 +18,15 @@ namespace Melsano.Signer.Api
         [Code("F_RC")]
         FullXmlAdRc = 3,
         // Members the site uses that this version lacked (appended).
+        [Melsano.DataAnnotations.Code("DET")]
         Detached,
+        [Melsano.DataAnnotations.Code("ENV")]
         Enveloped,
+        [Melsano.DataAnnotations.Code("ENE")]
         Enveloping,
+        [Melsano.DataAnnotations.Code("ENL")]
         Envelopping,
+        [Melsano.DataAnnotations.Code("INT")]
         Internally
     }
 }
