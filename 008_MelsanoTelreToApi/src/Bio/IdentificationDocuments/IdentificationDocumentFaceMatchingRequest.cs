@@ -7,5 +7,6 @@ namespace Melsano.TelreTo.Api.Bio.IdentificationDocuments
     {
         public FaceImageReference Face { get; set; }
         public IdentificationDocumentReference Document { get; set; }
+        public int? MinMatchLevel { get; set; }
     }
 }
