@@ -15,5 +15,7 @@ namespace Melsano.AmpliaRegNg.Api
         public List<StateModel> States { get; set; }
 
         public HolderTypeModel HolderType { get; set; }
+
+        public bool UsingApiIntegration { get; set; }
     }
 }

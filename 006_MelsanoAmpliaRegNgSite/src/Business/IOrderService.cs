@@ -148,7 +148,7 @@ public interface IOrderService
     Task<PaginatedSearchResponse<OrderSummary>> ConfirmationListByTypeAsync(OrderConfirmationListParams searchParams, Authority? authority = null);
     Task<OrderCreateResponse> CreateAsync<TParams>(RegistrationAuthority ra, CertificateFormats format, OrderCreateRequest<TParams> request) where TParams : CreateOrderParameters;
     Task<OrderCreateFailableResponse> CreateFailableAsync<TParams>(RegistrationAuthority ra, Amplia.Api.CertificateFormats format, OrderCreateRequest<TParams> request) where TParams : CreateOrderParameters;
-    Task<CreatePreApprovedOrderResponse> CreatePreApprovedOrderAsync<TParams>(CreatePreApprovedOrderRequest<TParams> request) where TParams : CreatePreApprovedOrderParameters;
+    Task<CreatePreApprovedOrderResponse> CreatePreApprovedOrderAsync<TParams>(CreatePreApprovedOrderRequest2<TParams> request) where TParams : CreatePreApprovedOrderParameters;
     Task DeleteCsrAsync(Order order);
     Task EditCustomerAccountAsync(Order order, EditCustomerAccountRequest request);
     void EnsureOrderDataIsEditable(Order order);

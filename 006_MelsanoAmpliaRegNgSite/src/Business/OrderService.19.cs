@@ -18,7 +18,7 @@ public partial class OrderService : IOrderService
     /// certificate is configured, a signed validation agreement. Returns the issue keys and the
     /// three issue links built from them.
     /// </summary>
-    public async Task<CreatePreApprovedOrderResponse> CreatePreApprovedOrderAsync<TParams>(CreatePreApprovedOrderRequest<TParams> request)
+    public async Task<CreatePreApprovedOrderResponse> CreatePreApprovedOrderAsync<TParams>(CreatePreApprovedOrderRequest2<TParams> request)
         where TParams : CreatePreApprovedOrderParameters
     {
         // A null list is treated as empty, so later loops and checks need no null test.
@@ -113,15 +113,15 @@ public partial class OrderService : IOrderService
             {
                 throw new ApiException(ErrorCodes.HolderFilesIsRequired, "HolderFiles is required");
             }
-            validateBaseHolderFile(holderFiles.Select(hf => (hf.Type.ToString(), hf.Subtype, hf.DocumentPart)), holderType);
+            validateBaseHolderFile(holderFiles.Select(hf => (hf.Type, hf.Subtype, hf.DocumentPart)), holderType);
             // Except yields distinct types, so a required type is listed once however often it is
             // missing.
-            var missingHolderFiles = holderType.RequiredDocumentTypes.Except(holderFiles.Select(hf => hf.Type.ToString())).ToList();
+            var missingHolderFiles = holderType.RequiredDocumentTypes.Except(holderFiles.Select(hf => hf.Type)).ToList();
             if (certificateType.BiometricsStepEnabled)
             {
                 // Biometrics is demanded whenever the certificate type enables that step, even if
                 // the holder type does not list it.
-                if (holderFiles == null || holderFiles.Where(hf => hf.Type == HolderFileTypes.Biometrics).Any() == false)
+                if (holderFiles == null || holderFiles.Where(hf => hf.Type == HolderFileTypes.Biometrics.ToString()).Any() == false)
                 {
                     missingHolderFiles.Add(HolderFileTypes.Biometrics.ToString());
                 }
@@ -175,7 +175,7 @@ public partial class OrderService : IOrderService
                 Holder = order.Holder,
                 FileName = hf.File.Name,
                 MimeType = hf.File.ContentType,
-                Type = hf.Type.ToString(),
+                Type = hf.Type,
                 Subtype = hf.Subtype,
                 DocumentPart = hf.DocumentPart,
                 CreationDate = timeProvider.Now,

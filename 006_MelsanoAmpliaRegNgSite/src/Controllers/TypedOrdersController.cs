@@ -261,7 +261,7 @@ public abstract class TypedOrdersController<
 
         // Reads pass false for disallowFinishedOrders, while the self-update endpoints pass true.
         // That flag is the only difference between their session checks.
-        orderService.ValidateVideoIdentificationIssuerSession(order, disallowFinishedOrders: false);
+        orderService.ValidateVideoIdentificationIssuerSession(order, requireAcceptedTerms: false);
 
         response.Order = await scopedModelConverter.ToModelAsync<TOrderParameters, THolderParameters>(order, User);
         response.States = certificateFormatServiceProvider
