@@ -1,6 +1,7 @@
 using Melsano.Signer.Api;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
+using Melsano.Signer.Site.Services.IdentifierHandlers;
 using Melsano.Spa.Engine.Configuration;
 using Microsoft.Extensions.Options;
 using Xunit;
@@ -67,5 +68,19 @@ public class SiteThrottlingTests
         var refused = Assert.ThrowsAny<Exception>(() => throttling.ProtectDocumentKeyQuery("10.0.0.1"));
         Assert.Equal("TooManyRequestsException", refused.GetType().Name);
         throttling.ProtectDocumentKeyQuery("10.0.0.2"); // another address counts apart
+    }
+
+    [Fact]
+    public void CpfHandlerChecksTheVerifierDigitsOfCpfAndCnpj()
+    {
+        var handler = new CpfHandler(Options.Create(new AppGeneralConfig()), Options.Create(new GeneralConfig()));
+
+        Assert.True(handler.IsValid("123.456.789-09"));
+        Assert.True(handler.IsValid("12345678909"));
+        Assert.False(handler.IsValid("123.456.789-10"));
+        Assert.False(handler.IsValid("111.111.111-11"));
+        Assert.True(handler.IsValidCompanyIdentifier("11.222.333/0001-81"));
+        Assert.False(handler.IsValidCompanyIdentifier("11.222.333/0001-82"));
+        Assert.Equal("12345678909", handler.NormalizeIdentifier("123.456.789-09"));
     }
 }
