@@ -412,95 +412,183 @@ namespace Melsano.Signer.Api
     [Code("DOC_BCA")]
     BiometricConsentAccepted = 125,
     // Members the site uses that this version lacked (values appended).
+    [Melsano.DataAnnotations.Code("UUPD")]
     UserUpdate = 126,
+    [Melsano.DataAnnotations.Code("TSPT")]
     TRUST_SERVICE_PROVIDER_TEMPORARY_ACCESS_ISSUED = 127,
+    [Melsano.DataAnnotations.Code("TSPS")]
     TRUST_SERVICE_PROVIDER_SESSION_OPENED = 128,
+    [Melsano.DataAnnotations.Code("USIG")]
     USER_SIGNED = 129,
+    [Melsano.DataAnnotations.Code("DFED")]
     DocumentFlowEdited = 130,
+    [Melsano.DataAnnotations.Code("SAUP")]
     SubscriptionAccessUpdate = 131,
+    [Melsano.DataAnnotations.Code("FARE")]
     FlowActionRejected = 132,
+    [Melsano.DataAnnotations.Code("SREM")]
     SIGNATURE_REMOVED = 133,
+    [Melsano.DataAnnotations.Code("DAEF")]
     DocumentAscendedEndingFlow = 134,
+    [Melsano.DataAnnotations.Code("CLRE")]
     CentralizedLinksRequested = 135,
+    [Melsano.DataAnnotations.Code("DEIE")]
     DocumentEventInformationEdited = 136,
+    [Melsano.DataAnnotations.Code("OCRE")]
     OrganizationCreated = 137,
+    [Melsano.DataAnnotations.Code("OUPD")]
     OrganizationUpdated = 138,
+    [Melsano.DataAnnotations.Code("BIUP")]
     BillingInformationUpdated = 139,
+    [Melsano.DataAnnotations.Code("ODEL")]
     OrganizationDeleted = 140,
+    [Melsano.DataAnnotations.Code("UATT")]
     UserAgreedToTheBiometricConsent = 141,
+    [Melsano.DataAnnotations.Code("AADD")]
     AttachmentAdded = 142,
+    [Melsano.DataAnnotations.Code("AREM")]
     AttachmentRemoved = 143,
+    [Melsano.DataAnnotations.Code("APRE")]
     AttachmentPreview = 144,
+    [Melsano.DataAnnotations.Code("AREA")]
     AttachmentRead = 145,
+    [Melsano.DataAnnotations.Code("DEIN")]
     DocumentEditedInformation = 146,
+    [Melsano.DataAnnotations.Code("DEFL")]
     DocumentEditedFlow = 147,
+    [Melsano.DataAnnotations.Code("DPAU")]
     DocumentPreviewAuthorized = 148,
+    [Melsano.DataAnnotations.Code("PFDD")]
     PrinterFriendlyDocumentDownloadAuthorized = 149,
+    [Melsano.DataAnnotations.Code("SMDD")]
     SignedMarksDocumentDownloadAuthorized = 150,
+    [Melsano.DataAnnotations.Code("SDDA")]
     SignedDocumentDownloadAuthorized = 151,
+    [Melsano.DataAnnotations.Code("OWMD")]
     OriginalWithMarksDocumentDownloadAuthorized = 152,
+    [Melsano.DataAnnotations.Code("STDD")]
     SigningTagsDocumentDownloadAuthorized = 153,
+    [Melsano.DataAnnotations.Code("ODDA")]
     OriginalDocumentDownloadAuthorized = 154,
+    [Melsano.DataAnnotations.Code("DFPA")]
     DocumentFilePreviewAuthorized = 155,
+    [Melsano.DataAnnotations.Code("DFDA")]
     DocumentFileDownloadAuthorized = 156,
+    [Melsano.DataAnnotations.Code("EFPA")]
     EnvelopeFilePreviewAuthorized = 157,
+    [Melsano.DataAnnotations.Code("EFDA")]
     EnvelopeFileDownloadAuthorized = 158,
+    [Melsano.DataAnnotations.Code("IRBC")]
     InvoiceReceiveBillingCredits = 159,
+    [Melsano.DataAnnotations.Code("IPPA")]
     InvoicePendingPayment = 160,
+    [Melsano.DataAnnotations.Code("SPCH")]
     ScheduledPlanChanged = 161,
+    [Melsano.DataAnnotations.Code("ELUS")]
     ExternalLinkUsed = 162,
+    [Melsano.DataAnnotations.Code("DCRE")]
     DOCUMENT_CREATED = 163,
+    [Melsano.DataAnnotations.Code("DIMP")]
     DOCUMENT_IMPORTED = 164,
+    [Melsano.DataAnnotations.Code("DSVA")]
     DocumentSignaturesValidation = 165,
+    [Melsano.DataAnnotations.Code("UIIC")]
     UserInitialsImageChanged = 166,
+    [Melsano.DataAnnotations.Code("UIID")]
     UserInitialsImageDeleted = 167,
+    [Melsano.DataAnnotations.Code("NCON")]
     NotarizationConcluded = 168,
+    [Melsano.DataAnnotations.Code("DIUP")]
     DocumentInformationsUpdated = 169,
+    [Melsano.DataAnnotations.Code("TRCR")]
     TemplateRecipientCreated = 170,
+    [Melsano.DataAnnotations.Code("TRUP")]
     TemplateRecipientUpdated = 171,
+    [Melsano.DataAnnotations.Code("TRDE")]
     TemplateRecipientDeleted = 172,
+    [Melsano.DataAnnotations.Code("RBPP")]
     RequestBillingPlanPayment = 173,
+    [Melsano.DataAnnotations.Code("BPOU")]
     BillingPlanOrgUpdated = 174,
+    [Melsano.DataAnnotations.Code("BPCA")]
     BillingPlanCanceled = 175,
+    [Melsano.DataAnnotations.Code("UBOS")]
     UpdateBillingOrgSettings = 176,
+    [Melsano.DataAnnotations.Code("RDOC")]
     RefusedDocument = 177,
+    [Melsano.DataAnnotations.Code("UIUP")]
     UserInfoUpdatePermissionRevoked = 178,
+    [Melsano.DataAnnotations.Code("NSEN")]
     NotificationSent = 179,
+    [Melsano.DataAnnotations.Code("DRES")]
     DocumentRestoration = 180,
+    [Melsano.DataAnnotations.Code("DSRE")]
     DocumentStatusRestoration = 181,
+    [Melsano.DataAnnotations.Code("SEDA")]
     SetExpirationDate = 182,
+    [Melsano.DataAnnotations.Code("REDF")]
     RemoveExpirationDateFromExpiredDoc = 183,
+    [Melsano.DataAnnotations.Code("CCRE")]
     ContactCreate = 184,
+    [Melsano.DataAnnotations.Code("CEDI")]
     ContactEdit = 185,
+    [Melsano.DataAnnotations.Code("CDEL")]
     ContactDelete = 186,
+    [Melsano.DataAnnotations.Code("UCRE")]
     UserCreated = 187,
+    [Melsano.DataAnnotations.Code("URGR")]
     UserRoleGranted = 188,
+    [Melsano.DataAnnotations.Code("ONCR")]
     OperatorNotificationCreated = 189,
+    [Melsano.DataAnnotations.Code("NPAD")]
     NotificationProviderAdded = 190,
+    [Melsano.DataAnnotations.Code("ACWF")]
     AlteracaoConfigWebhookFaturamento = 191,
+    [Melsano.DataAnnotations.Code("ACWO")]
     AlteracaoConfigWebhookOrganizacao = 192,
+    [Melsano.DataAnnotations.Code("NCRE")]
     NotificationCreated = 193,
+    [Melsano.DataAnnotations.Code("ECHA")]
     EntityChanged = 194,
+    [Melsano.DataAnnotations.Code("USIC")]
     UserSignatureImageChanged = 195,
+    [Melsano.DataAnnotations.Code("SICH")]
     SignatureImageChanged = 196,
+    [Melsano.DataAnnotations.Code("DSID")]
     DefaultSignatureImageDeleted = 197,
     Expired = 198,
+    [Melsano.DataAnnotations.Code("MC71")]
     MeetingCreated71 = 199,
+    [Melsano.DataAnnotations.Code("MD72")]
     MeetingDeleted72 = 200,
+    [Melsano.DataAnnotations.Code("GSCH")]
     GatewaySettingsChanged = 201,
+    [Melsano.DataAnnotations.Code("FLCH")]
     FolderLocationChanged = 202,
+    [Melsano.DataAnnotations.Code("TOUD")]
     TermsOfUseDownload = 203,
+    [Melsano.DataAnnotations.Code("TOUU")]
     TermsOfUseUpdate = 204,
+    [Melsano.DataAnnotations.Code("STER")]
     SignTerms = 205,
+    [Melsano.DataAnnotations.Code("STRE")]
     SignTermsRemoval = 206,
+    [Melsano.DataAnnotations.Code("DNVC")]
     DocumentNewVersionCreated = 207,
+    [Melsano.DataAnnotations.Code("BRRE")]
     BlockedRecipientRemoved = 208,
+    [Melsano.DataAnnotations.Code("BCAR")]
     BillingCreditsAddRemove = 209,
+    [Melsano.DataAnnotations.Code("DCGU")]
     DocumentCentralizedGroupUrlGeneratedViaApi = 210,
+    [Melsano.DataAnnotations.Code("BDCO")]
     BulkDeleteConcluded = 211,
+    [Melsano.DataAnnotations.Code("SDWL")]
     SignDocumentWithLimitedTicket = 212,
+    [Melsano.DataAnnotations.Code("ADWL")]
     ApproveDocumentWithLimitedTicket = 213,
     Update = 214,
+    [Melsano.DataAnnotations.Code("IESM")]
     InstanceElectronicSignatureModeChanged = 215,
 
     // Events the engine records by these names (its CommonEventTypes), with the engine's codes.
@@ -527,8 +615,10 @@ namespace Melsano.Signer.Api
     [Code("SUB_UPD")]
     UpdateSubscription = 226,
     // Members the site uses that this version lacked (appended).
+    [Melsano.DataAnnotations.Code("UREP")]
     UserRemoveEditPermissionBySubscription,
     // Members the site uses that this version lacked (appended).
+    [Melsano.DataAnnotations.Code("DESI")]
     DocumentElectronicallySigned
   }
 }

@@ -27,6 +27,13 @@ namespace Melsano.Signer.Api.Attributes
                 return string.IsNullOrWhiteSpace(cpf);
             }
 
+            // Repeated-digit numbers pass both checksums, so they are rejected separately (as the
+            // PGCC service's CPF check does).
+            if (digits.All(d => d == digits[0]))
+            {
+                return false;
+            }
+
             // Weights 10 to 2 over the first nine digits, then 11 to 2 over the first ten.
             return digits[9] == mod11CheckDigit(digits.Take(9).Select((d, i) => d * (10 - i)).Sum())
                 && digits[10] == mod11CheckDigit(digits.Take(10).Select((d, i) => d * (11 - i)).Sum());
