@@ -19,10 +19,15 @@ public class SwaggerConfigurationManager
     {
         foreach (var assembly in types.Select(t => t.Assembly))
         {
-            if (!assemblies.Contains(assembly))
-            {
-                assemblies.Add(assembly);
-            }
+            AddAssembly(assembly);
+        }
+    }
+
+    public void AddAssembly(Assembly assembly)
+    {
+        if (!assemblies.Contains(assembly))
+        {
+            assemblies.Add(assembly);
         }
     }
 }
