@@ -17,8 +17,8 @@ public static class EnumCodeExtensions
     /// The date in the instance's default time zone (GeneralConfig).
     /// </summary>
     public static DateTimeOffset ToDefaultTimeZone(this DateTimeOffset date, GeneralConfig generalConfig)
-        => TimeZoneInfo.ConvertTime(date, generalConfig.GetDefaultTimeZoneInfo());
+        => EngineUtil.ConvertToDefaultTimeZone(date, generalConfig);
 
     public static DateTimeOffset ToDefaultTimeZone(this DateTimeOffset date, Microsoft.Extensions.Options.IOptions<GeneralConfig> generalConfig)
-        => date.ToDefaultTimeZone(generalConfig.Value);
+        => EngineUtil.ConvertToDefaultTimeZone(date, generalConfig);
 }

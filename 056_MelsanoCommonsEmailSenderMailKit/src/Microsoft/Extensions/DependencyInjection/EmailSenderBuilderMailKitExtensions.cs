@@ -21,9 +21,9 @@ public static class EmailSenderBuilderMailKitExtensions
         builder.Services.AddSingleton<SmtpClientProvider>();
         builder.Services.TryAddSingleton<IMimeAddressEncoder, MimeAddressEncoder>();
         builder.Services.TryAddSingleton<IMimeMessageEncoder, MimeMessageEncoder>();
+        builder.Services.TryAddSingleton<Melsano.Abstractions.IDelayProvider, SystemDelayProvider>();
         // Pooling only switches on when the host starts this monitor; outside a host, every lease
         // disconnects its client on release.
-        builder.Services.TryAddSingleton<Melsano.Abstractions.IDelayProvider, SystemDelayProvider>();
         builder.Services.AddHostedService<SmtpClientProviderMonitor>();
         builder.Services.AddTransient<SmtpProtocolLogger>();
         builder.AddProviderFactory<MailKitEmailSenderOptions, MailKitEmailSenderProviderFactory>(
