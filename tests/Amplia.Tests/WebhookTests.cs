@@ -26,9 +26,16 @@ public sealed class WebhookTests : AmpliaHostTests
     public async Task IssuedOrderIsNotifiedToTheSubscriptionsWebhookAndAFailedAttemptIsLogged()
     {
         int port;
-        using (var probe = new TcpListener(IPAddress.Loopback, 0)) { probe.Start(); port = ((IPEndPoint)probe.LocalEndpoint).Port; probe.Stop(); }
-        using var receiver = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
-        receiver.Start();
+        HttpListener receiver;
+        // Another process can take the probed port before the listener binds it: then another port is probed
+        // (a listener that failed to start is disposed).
+        while (true)
+        {
+            using (var probe = new TcpListener(IPAddress.Loopback, 0)) { probe.Start(); port = ((IPEndPoint)probe.LocalEndpoint).Port; probe.Stop(); }
+            receiver = new HttpListener { Prefixes = { $"http://127.0.0.1:{port}/" } };
+            try { receiver.Start(); break; } catch (HttpListenerException) { }
+        }
+        using var disposeReceiver = receiver;
         var received = new List<(string apiKey, JObject body)>();
         _ = Task.Run(async () =>
         {

@@ -156,17 +156,16 @@ public class AzureBlobStorageTests
     [Fact]
     public async Task Azure_provider_serves_the_blob_operations_against_azurite_and_encrypts_on_request()
     {
-        var port = LocalServers.FreeTcpPort();
         var dir = BlobStorageSetup.TempDir();
-        var arguments = $"--blobHost 127.0.0.1 --blobPort {port} --location {dir} --skipApiVersionCheck --silent";
+        var arguments = $"--blobHost 127.0.0.1 --blobPort 0 --location {dir} --skipApiVersionCheck --silent --disableTelemetry";
         var azuriteBlob = LocalServers.FindCommand("azurite-blob");
         // Without a global install (npm install -g azurite), npx fetches the package from the npm registry.
-        using var azurite = File.Exists(azuriteBlob)
-            ? LocalServers.Start(azuriteBlob, arguments)
-            : LocalServers.Start("npx", "--yes --package=azurite@3.37.0 azurite-blob " + arguments);
+        var (azurite, port) = File.Exists(azuriteBlob)
+            ? await LocalServers.StartOnFreePortAsync(azuriteBlob, arguments)
+            : await LocalServers.StartOnFreePortAsync("npx", "--yes --package=azurite@3.37.0 azurite-blob " + arguments);
+        using var _ = azurite;
         try
         {
-            await LocalServers.WaitForPortAsync(port, azurite);
             var connectionString = $"DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;AccountKey={AccountKey};BlobEndpoint=http://127.0.0.1:{port}/devstoreaccount1;";
             using var sp = BlobStorageSetup.Build(new()
             {

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Commons.Tests;
 
@@ -19,24 +20,29 @@ static class LocalServers
         return port;
     }
 
-    public static async Task WaitForPortAsync(int port, Process process)
+    /// <summary>
+    /// Starts a server told to listen on port 0 (so no other process can take its port between a probe and its bind)
+    /// and waits for the port it names in its output ("... http://127.0.0.1:PORT").
+    /// </summary>
+    public static async Task<(Process Process, int Port)> StartOnFreePortAsync(string fileName, string arguments, params (string Name, string Value)[] environment)
     {
-        for (var i = 0; i < 300; i++)
+        var listening = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var process = Start(fileName, arguments, line =>
         {
-            if (process.HasExited)
-                throw new InvalidOperationException($"{process.StartInfo.FileName} exited with code {process.ExitCode}");
-            try
-            {
-                using var client = new TcpClient();
-                await client.ConnectAsync(IPAddress.Loopback, port);
-                return;
-            }
-            catch (SocketException)
-            {
-                await Task.Delay(200);
-            }
+            if (line == null)
+                listening.TrySetException(new InvalidOperationException($"{fileName} closed its output before it listened"));
+            else if (Regex.Match(line, @"http://127\.0\.0\.1:(\d+)") is { Success: true } match)
+                listening.TrySetResult(int.Parse(match.Groups[1].Value));
+        }, environment);
+        try
+        {
+            return (process, await listening.Task.WaitAsync(TimeSpan.FromMinutes(3)));
         }
-        throw new TimeoutException($"Nothing listens on port {port}");
+        catch
+        {
+            process.Kill(true);
+            throw;
+        }
     }
 
     public static string RepoRoot { get; } = Path.GetFullPath(Path.Combine(thisFileDir(), "..", ".."));
@@ -52,14 +58,14 @@ static class LocalServers
         return onPath ?? fallbacks.FirstOrDefault(File.Exists) ?? name;
     }
 
-    public static Process Start(string fileName, string arguments, params (string Name, string Value)[] environment)
+    public static Process Start(string fileName, string arguments, Action<string?> output, params (string Name, string Value)[] environment)
     {
         var psi = new ProcessStartInfo(fileName, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
         foreach (var (name, value) in environment)
             psi.Environment[name] = value;
         var process = Process.Start(psi)!;
-        process.OutputDataReceived += (_, _) => { };
-        process.ErrorDataReceived += (_, _) => { };
+        process.OutputDataReceived += (_, e) => output(e.Data);
+        process.ErrorDataReceived += (_, e) => output(e.Data);
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
         return process;
@@ -76,15 +82,13 @@ public sealed class MotoFixture : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        var port = LocalServers.FreeTcpPort();
         // flask-cors is not on the machine: stubs/flask_cors stands in for it.
         var motoServer = LocalServers.FindCommand("moto_server", Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? "/root", ".pyenv", "shims", "moto_server"));
-        process = LocalServers.Start(motoServer, $"-H 127.0.0.1 -p {port}", ("PYTHONPATH", Path.Combine(LocalServers.RepoRoot, "stubs", "flask_cors")));
+        (process, var port) = await LocalServers.StartOnFreePortAsync(motoServer, "-H 127.0.0.1 -p 0", ("PYTHONPATH", Path.Combine(LocalServers.RepoRoot, "stubs", "flask_cors")));
         Endpoint = $"http://127.0.0.1:{port}";
         // The SES and SNS clients find moto like the AWS SDK finds a custom endpoint.
         Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_SESV2", Endpoint);
         Environment.SetEnvironmentVariable("AWS_ENDPOINT_URL_SNS", Endpoint);
-        await LocalServers.WaitForPortAsync(port, process);
     }
 
     public Task DisposeAsync()
@@ -119,15 +123,20 @@ public class MotoCollection : ICollectionFixture<MotoFixture> { }
 /// </summary>
 sealed class HttpStandIn : IDisposable
 {
-    private readonly HttpListener listener = new();
+    private readonly HttpListener listener;
     public string Url { get; }
     public List<(string Method, string Path, string Body, WebHeaderCollection Headers)> Requests { get; } = new();
 
     public HttpStandIn(Func<string, (int Status, string Body)> respond)
     {
-        Url = $"http://127.0.0.1:{LocalServers.FreeTcpPort()}/";
-        listener.Prefixes.Add(Url);
-        listener.Start();
+        // Another process can take the probed port before the listener binds it: then another port is probed
+        // (a listener that failed to start is disposed).
+        while (true)
+        {
+            Url = $"http://127.0.0.1:{LocalServers.FreeTcpPort()}/";
+            listener = new HttpListener { Prefixes = { Url } };
+            try { listener.Start(); break; } catch (HttpListenerException) { }
+        }
         _ = Task.Run(async () =>
         {
             while (listener.IsListening)
