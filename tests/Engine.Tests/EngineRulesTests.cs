@@ -57,6 +57,21 @@ public class EngineRulesTests
     }
 
     [Fact]
+    public void Upload_MediaTypesAndExtensionsTheSettingsAddAreAccepted()
+    {
+        var mimeTypes = new MimeTypeService(Microsoft.Extensions.Options.Options.Create(new Melsano.Spa.Engine.Configuration.UploadConfig
+        {
+            AdditionalAllowedMimeTypes = "application/x-x509-cert", AdditionalExtensionMimeTypeMappings = "cer=application/x-x509-cert,pem=text/plain",
+        }));
+
+        Assert.True(mimeTypes.IsAllowed("application/x-x509-cert"));
+        Assert.False(mimeTypes.IsAllowed("application/x-unknown"));
+        Assert.True(mimeTypes.IsFilenameExtensionValid("application/x-x509-cert", "root.CER"));
+        Assert.True(mimeTypes.IsFilenameExtensionValid("text/plain", "root.pem"));
+        Assert.False(mimeTypes.IsFilenameExtensionValid("text/plain", "root.cer"));
+    }
+
+    [Fact]
     public async Task Spa_OnlyGetAndHeadReachIt()
     {
         var filter = new SpaMethodFilterMiddleware();

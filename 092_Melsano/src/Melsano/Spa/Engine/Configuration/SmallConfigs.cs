@@ -79,6 +79,10 @@ public class UploadConfig
 {
     public bool EnableFileContentJudgement { get; set; }
     public bool RefuseUnrecognizedFileTypes { get; set; }
+    /// <summary>Comma-separated media types allowed beside those the server knows an extension for.</summary>
+    public string? AdditionalAllowedMimeTypes { get; set; }
+    /// <summary>Comma-separated ext=type pairs that fit beside the server's own; an extension may repeat.</summary>
+    public string? AdditionalExtensionMimeTypeMappings { get; set; }
 }
 
 /// <summary>"Telemetry" section.</summary>
