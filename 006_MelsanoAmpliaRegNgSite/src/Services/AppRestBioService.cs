@@ -105,8 +105,8 @@ namespace Melsano.AmpliaRegNg.Site.Services
         }
 
         /// <summary>
-        /// Only Passive starts the capture with the identification document. Unlisted liveness
-        /// types throw.
+        /// Only FaceTecWithDocument starts the capture with the identification document. Unlisted liveness
+        /// types throw (008 has the FaceTec 3D and FortFace SDK face capture providers).
         /// </summary>
         private (FaceCaptureProviders, bool) getFaceCaptureSettings(LivenessTypes livenessType)
         {
@@ -115,16 +115,16 @@ namespace Melsano.AmpliaRegNg.Site.Services
 
             switch (livenessType)
             {
-                case LivenessTypes.Passive3d:
-                    faceCaptureProvider = FaceCaptureProviders.Microblink;
+                case LivenessTypes.FortFace:
+                    faceCaptureProvider = FaceCaptureProviders.FortFaceSdkLiveness;
                     startCaptureWithIdentificationDocument = false;
                     break;
-                case LivenessTypes.MoveForward:
-                    faceCaptureProvider = FaceCaptureProviders.LaserfichePassive;
+                case LivenessTypes.FaceTec:
+                    faceCaptureProvider = FaceCaptureProviders.FaceTecLiveness3d;
                     startCaptureWithIdentificationDocument = false;
                     break;
-                case LivenessTypes.Passive:
-                    faceCaptureProvider = FaceCaptureProviders.LaserfichePassive;
+                case LivenessTypes.FaceTecWithDocument:
+                    faceCaptureProvider = FaceCaptureProviders.FaceTecLiveness3d;
                     startCaptureWithIdentificationDocument = true;
                     break;
                 default:
@@ -242,14 +242,13 @@ namespace Melsano.AmpliaRegNg.Site.Services
         }
 
         /// <summary>
-        /// Any enrollment failure other than the two listed is reported as LivenessFailed.
+        /// Any enrollment failure other than the one listed is reported as LivenessFailed.
         /// </summary>
         private RestBioCompleteFailures getEnrollmentFailure(BioEnrollmentFailures value)
         {
             return value switch
             {
                 BioEnrollmentFailures.AlreadyEnrolled => RestBioCompleteFailures.UnableToFinishLivenessSession,
-                BioEnrollmentFailures.SubjectIdentifierInUse => RestBioCompleteFailures.RefusedOutdatedVersion,
                 _ => RestBioCompleteFailures.LivenessFailed,
             };
         }
@@ -1086,8 +1085,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
         {
             return matching?.Failure switch
             {
-                DocumentFaceMatchingFailures.DocumentNotValidated => PreValidationDocumentFailures.DocumentNotValidated,
-                DocumentFaceMatchingFailures.FaceNotFoundInDocument => PreValidationDocumentFailures.FaceNotFoundInDocument,
+                DocumentFaceMatchingFailures.DocumentPortraitNonProcessable => PreValidationDocumentFailures.FaceNotFoundInDocument,
                 DocumentFaceMatchingFailures.FaceMatchingFailed => PreValidationDocumentFailures.FaceImageQualityInsufficient,
                 _ => PreValidationDocumentFailures.FacesDoNotMatch,
             };
@@ -1240,13 +1238,9 @@ namespace Melsano.AmpliaRegNg.Site.Services
         {
             return value switch
             {
-                BioAuthenticationFailures.SubjectNotFound => VideoConferenceFaceAuthenticationFailures.SubjectNotFound,
-                BioAuthenticationFailures.FaceLivenessFailed => VideoConferenceFaceAuthenticationFailures.FaceLivenessFailed,
-                BioAuthenticationFailures.FaceMatchFailed => VideoConferenceFaceAuthenticationFailures.FacesAreFromDifferentSubjects,
-                BioAuthenticationFailures.FaceCaptureTimeout => VideoConferenceFaceAuthenticationFailures.FaceCaptureTimeout,
-                BioAuthenticationFailures.FaceCaptureAborted => VideoConferenceFaceAuthenticationFailures.FaceCaptureAborted,
-                BioAuthenticationFailures.InvalidOperationOrder => VideoConferenceFaceAuthenticationFailures.InvalidOperationOrder,
-                BioAuthenticationFailures.MultipleFacesDetected => VideoConferenceFaceAuthenticationFailures.MultipleFacesDetected,
+                BioAuthenticationFailures.LivenessFailed => VideoConferenceFaceAuthenticationFailures.FaceLivenessFailed,
+                BioAuthenticationFailures.NoMatch => VideoConferenceFaceAuthenticationFailures.FacesAreFromDifferentSubjects,
+                BioAuthenticationFailures.TimedOut => VideoConferenceFaceAuthenticationFailures.FaceCaptureTimeout,
                 _ => VideoConferenceFaceAuthenticationFailures.FacesAreFromDifferentSubjects,
             };
         }
@@ -1437,22 +1431,14 @@ namespace Melsano.AmpliaRegNg.Site.Services
         }
 
         /// <summary>
-        /// Several document failures are grouped into DocumentNotAccepted or
+        /// The document capture failure is reported as
         /// InsufficientImageQuality. Anything unmapped becomes UnableToFinishSession.
         /// </summary>
         private RestBioCompleteVideoIdentificationFailures getFailure(VideoIdentificationFailures value)
         {
             return value switch
             {
-                VideoIdentificationFailures.DocumentImageQualityInsufficient => RestBioCompleteVideoIdentificationFailures.InsufficientImageQuality,
-                VideoIdentificationFailures.MrzValidationFailed => RestBioCompleteVideoIdentificationFailures.InsufficientImageQuality,
-                VideoIdentificationFailures.DocumentDataParsingFailed => RestBioCompleteVideoIdentificationFailures.DocumentInvalidFormat,
-                VideoIdentificationFailures.DocumentTypeNotAccepted => RestBioCompleteVideoIdentificationFailures.DocumentNotAccepted,
-                VideoIdentificationFailures.DocumentIssuingCountryNotAccepted => RestBioCompleteVideoIdentificationFailures.DocumentNotAccepted,
-                VideoIdentificationFailures.DocumentExpired => RestBioCompleteVideoIdentificationFailures.DocumentNotAccepted,
-                VideoIdentificationFailures.DocumentNotAccepted => RestBioCompleteVideoIdentificationFailures.DocumentNotAccepted,
-                VideoIdentificationFailures.IdentityNotVerified => RestBioCompleteVideoIdentificationFailures.IdentityNotVerified,
-                VideoIdentificationFailures.TimedOut => RestBioCompleteVideoIdentificationFailures.Timeout,
+                VideoIdentificationFailures.DocumentCaptureFailed => RestBioCompleteVideoIdentificationFailures.InsufficientImageQuality,
                 _ => RestBioCompleteVideoIdentificationFailures.UnableToFinishSession,
             };
         }

@@ -42,7 +42,9 @@ namespace Melsano.AmpliaRegNg.Site.Services
                 .AddCommand<Commands.TestCertificateRenewalAlertCommand>()
                 .AddCommand<Commands.MigrateDataCommand>()
                 .AddCommand<Commands.MigrateVideoconferencesToExternalStorageCommand>()
+#if SAF_EVENT_AUDIT_REPORTS // another version's command (Event.RunAudited/EventAudit/GeneratedEventTypes, Order.Product, ISafService.SearchAsync), out: SafService stores the SAF report blobs itself
                 .AddCommand<Commands.GenerateSafReportsCommand>()
+#endif
                 .AddCommand<Commands.FillServicePlacesIgbeCodeCommand>()
                 .AddCommand<Commands.FillRegistrationAgentsCertificateFieldsCommand>()
                 .AddCommand<Commands.FillVideoIdentificationResponseCommand>()
@@ -52,7 +54,9 @@ namespace Melsano.AmpliaRegNg.Site.Services
                 .AddCommand<Commands.FillOrdersApprovalDateCommand>()
                 .AddCommand<Commands.FillOrderTransactionsCommand>()
                 .AddCommand<Commands.FillOrderVideoIdentificationTransactionsCommand>()
+#if ORDER_EMAIL_NOTIFICATIONS_MISSED // the command is found nowhere and nothing tells which notifications it fills (the site has ~30 order notification types)
                 .AddCommand<Commands.FillOrderEmailNotificationsMissedCommand>()
+#endif
                 .AddCommand<Commands.ProcessNorletraPSBioCpfExistsDataCommand>()
                 .AddCommand<Commands.CheckOrdersVideoconferencePSBioEnrollWithoutDatavalid>()
                 .AddCommand<Commands.InternalAuditDeclineOrRevokeOrders>()
