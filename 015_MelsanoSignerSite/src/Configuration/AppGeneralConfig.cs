@@ -373,6 +373,16 @@ public class AppGeneralConfig
     public string FromAppDiscriminator { get; set; }
 
     /// <summary>
+    /// Thumbprint of the certificate that encrypts the data protection keys; takes precedence over EncryptionKey.
+    /// </summary>
+    public string EncryptionCertThumb { get; set; }
+
+    /// <summary>
+    /// Key (hex or base64) that encrypts the data protection keys when no certificate thumbprint is set.
+    /// </summary>
+    public string EncryptionKey { get; set; }
+
+    /// <summary>
     /// The Url of the privacy policy.
     /// </summary>
     public string PrivacyPolicyUrl { get; set; }

@@ -12,6 +12,7 @@ using Melsano.Signer.Site.Business;
 using Melsano.Spa.Engine.Jobs;
 using Melsano.Spa.Engine.Services;
 using Microsoft.Extensions.Logging;
+using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
 
 namespace Melsano.Signer.Site.Jobs;
 
