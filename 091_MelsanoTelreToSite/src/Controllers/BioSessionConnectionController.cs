@@ -2,7 +2,6 @@ using Melsano.TelreTo.Site.Classes.Bio;
 using Melsano.TelreTo.Site.ClientAppApi.Bio.Connections;
 using Melsano.TelreTo.Site.ClientAppApi.Geolocation;
 using Melsano.TelreTo.Site.Entities;
-using Melsano.TelreTo.Site.Extensions;
 using Melsano.TelreTo.Site.Filters;
 using Melsano.TelreTo.Site.Services;
 using Melsano.TelreTo.Site.Services.Bio;

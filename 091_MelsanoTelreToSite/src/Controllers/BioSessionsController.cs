@@ -120,7 +120,7 @@ namespace Melsano.TelreTo.Site.Controllers
                 {
                     throw new ApiException(
                         ErrorCodesV2.FaceTecLiveness2dShouldNotStartSession,
-                        requestMessage: "In order to use FaceTecLiveness2d provider, call subject authentication/enrollment 2D routes."
+                        errorMessage: "In order to use FaceTecLiveness2d provider, call subject authentication/enrollment 2D routes."
                     );
                 }
                 // If both providers are null, providerAux stays null and CreateSessionAsync
@@ -128,7 +128,7 @@ namespace Melsano.TelreTo.Site.Controllers
                 providerAux = request.FaceLivenessProvider?.GetFaceCaptureProvider();
             }
             // The document provider is FrostIdns only when document capture is requested;
-            // otherwise null is passed, together with captureIdentificationDocument false.
+            // otherwise null is passed, together with matchFaceToDocument false.
             var session = await this.bioService.CreateSessionAsync<BioLivenessSession>(
                 request,
                 request.SubjectIdentifier,
@@ -136,7 +136,7 @@ namespace Melsano.TelreTo.Site.Controllers
                 identificationDocumentProvider: request.CaptureIdentificationDocument
                     ? IdentificationDocumentProviders.FrostIdns
                     : null,
-                captureIdentificationDocument: request.CaptureIdentificationDocument
+                matchFaceToDocument: request.CaptureIdentificationDocument
             );
 
             return await this.bioService.GenerateStartResponseAsync(session);
@@ -493,7 +493,7 @@ namespace Melsano.TelreTo.Site.Controllers
             {
                 throw new ApiException(
                     ErrorCodesV2.BioVideoIdentificationSessionNotFound,
-                    requestMessage: $"Video identification session not found: {sessionId}"
+                    errorMessage: $"Video identification session not found: {sessionId}"
                 );
             }
             return await this.bioVideoIdentificationService.ToClientAppModelAsync(
@@ -601,7 +601,7 @@ namespace Melsano.TelreTo.Site.Controllers
         {
             var dataBlob = await this.bioSessionsRepository.GetDataBlobByIdAsync(
                 dataBlobId,
-                includeSession: true
+                includeBioSession: true
             );
             // Existence is checked before authorization, because the permission check needs the
             // blob instance. A missing id yields BioSessionDataBlobNotFound. The FaceTec attempt
@@ -610,7 +610,7 @@ namespace Melsano.TelreTo.Site.Controllers
             {
                 throw new ApiException(
                     ErrorCodesV2.BioSessionDataBlobNotFound,
-                    requestMessage: $"Data blob not found: {dataBlobId}"
+                    errorMessage: $"Data blob not found: {dataBlobId}"
                 );
             }
             await this.authorizationService.RequirePermissionAsync(
@@ -635,7 +635,7 @@ namespace Melsano.TelreTo.Site.Controllers
             {
                 throw new ApiException(
                     ErrorCodesV2.BioFaceTecAttemptNotFound,
-                    requestMessage: $"FaceTecAttempt not found: {faceTecAttemptId}"
+                    errorMessage: $"FaceTecAttempt not found: {faceTecAttemptId}"
                 );
             }
             await this.authorizationService.RequirePermissionAsync(
@@ -659,7 +659,7 @@ namespace Melsano.TelreTo.Site.Controllers
             {
                 throw new ApiException(
                     ErrorCodesV2.BioFortFaceSessionNotFound,
-                    requestMessage: $"FortFace session not found: {fortFaceSessionId}"
+                    errorMessage: $"FortFace session not found: {fortFaceSessionId}"
                 );
             }
             await this.authorizationService.RequirePermissionAsync(
@@ -718,7 +718,7 @@ namespace Melsano.TelreTo.Site.Controllers
                 AvailableFaceCaptureProviders = availableProviders.FaceCaptureProviders,
                 EffectiveFaceCaptureProvider = this.bioService.ResolveFaceCaptureProvider(
                     subscription,
-                    faceCaptureProvider: null
+                    requested: null
                 ),
                 EffectiveFaceIdentityVerificationProvider =
                     BioService.ResolveFaceIdentityVerificationProvider(
@@ -727,7 +727,7 @@ namespace Melsano.TelreTo.Site.Controllers
                     ),
                 EffectivePlatformPreference = this.bioService.ResolvePlatformPreference(
                     subscription,
-                    platformPreference: null
+                    requested: null
                 ),
                 DefaultVerifyFaceIdentityExternally =
                     this.bioIdentityVerificationService.IsExternalIdentityVerificationEnabledFor(

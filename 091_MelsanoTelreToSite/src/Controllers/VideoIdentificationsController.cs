@@ -1,7 +1,6 @@
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.Bio.VideoIdentifications;
 using Melsano.TelreTo.Site.Authorization;
-using Melsano.TelreTo.Site.Business.Dtos;
 using Melsano.TelreTo.Site.Entities;
 using Melsano.TelreTo.Site.Filters;
 using Melsano.TelreTo.Site.Services;

@@ -3,6 +3,8 @@ using FFMpegCore;
 using FFMpegCore.Arguments;
 using FFMpegCore.Enums;
 using Melsano.TelreTo.Api;
+using Melsano.TelreTo.Site.Services;
+using Melsano.TelreTo.Site.Services.Bio;
 
 namespace Melsano.TelreTo.Site.Classes.Bio
 {
@@ -25,8 +27,8 @@ namespace Melsano.TelreTo.Site.Classes.Bio
                     .WithVideoCodec("libx264")
                     .WithAudioCodec("aac")
                     .WithConstantRateFactor(23) // primarily affects bitrate
-                    .WithSpeedPreset(Speed.VeryFast) // Speed is relative to compression ratio
-                    .WithFramerate(24)
+                    .WithSpeedPreset(EncoderPreset.VeryFast) // Speed is relative to compression ratio
+                    .WithFrameRate(24)
                     .WithCustomArgument("-movflags +faststart") // Moves metadata to the beginning so browser can play it while downloading
                     .ForceFormat("mp4"))
                 .ProcessAsynchronously();
@@ -45,9 +47,9 @@ namespace Melsano.TelreTo.Site.Classes.Bio
             await FFMpegArguments
                 .FromFileInput(video.Path)
                 .OutputToPipe(sink, options => options
-                    .Seek(frameTime)
+                    .WithStartTime(frameTime)
                     .WithVideoCodec("mjpeg")
-                    .WithFrameOutputCount(1)
+                    .WithFrameCount(1)
                     .ForceFormat("image2"))
                 .CancellableThrough(cancellationToken)
                 .ProcessAsynchronously();

@@ -40,4 +40,6 @@ public class MjpegPipeSink : IPipeSink
     }
 
     public string GetFormat() => "mjpeg";
+
+    public string GetStreamArguments() => $"-f {GetFormat()}";
 }
