@@ -102,6 +102,69 @@ public partial class OrderService
         return query.OrderByDescending(o => o.CreationDateUtc);
     }
 
+    /// <summary>
+    /// The forms the orders controller calls: decline from the agent's request; unlock of the holder's
+    /// authentication lock with the reason kept in the event data; a video identification declined by
+    /// the validating agent; the certificate issue instructions sent again to the holder (once the
+    /// cooldown has passed, only while the order waits for issue) or by the agent.
+    /// </summary>
+    public Task DeclineOrderAsync(Order order, Api.Orders.OrderDeclinationRequest request)
+        => declineOrderAsync(order, request.Reason, request.ReasonDesc, request.Description);
+
+    public async Task UnlockOrderAsync(Order order, User user, Api.Orders.OrderUnlockRequest request)
+    {
+        order.SubjectLock.Unlock();
+        entitiesRepository.AddEvent(user, EventTypes.OrderUnlocked, order, request.Description,
+            new EventData { OrderUnlockReason = request.Reason });
+        await UpdateAndSaveOrderAsync(order);
+    }
+
+    public async Task DeclineVideoIdentificationAsync(Order order, Api.Orders.DeclineVideoIdentificationRequest request)
+    {
+        if (order.IssueType != IssueTypes.VideoIdentification)
+        {
+            throw new ApiException(ErrorCodes.OperationNotAllowed, $"Order {order.Id} is no video identification order");
+        }
+        await SetStatusAsync(order, OrderStatus.Declined, false, new OrderStatusTransitionDescDto
+        {
+            DeclineReason = OrderDeclineReasons.Other,
+            Description = request.Description,
+        });
+        entitiesRepository.AddEvent(requestContext.Agent, EventTypes.OrderVideoIdentificationDeclined, order, request.Description);
+        await UpdateAndSaveOrderAsync(order);
+    }
+
+    public async Task<Api.Orders.SendCertificateIssueInstructionsResponse> SendCertificateIssueInstructionsAsync(Order order, Agent agent)
+    {
+        if (order.Status != OrderStatus.WaitingIssue)
+        {
+            return new() { Failure = SendCertificateIssueInstructionsFailures.NotWaitingIssue };
+        }
+        var now = timeProvider.Now;
+        var canResendOn = order.LastResendIssueNotificationDate + orderConfig.Value.ResendIssueNotificationCooldown;
+        if (canResendOn > now)
+        {
+            return new()
+            {
+                Failure = SendCertificateIssueInstructionsFailures.CoolingDown,
+                CanResendIn = (int)Math.Ceiling((canResendOn.Value - now).TotalSeconds),
+            };
+        }
+        var notification = notificationRepository.CreateOrderNotification(order, NotificationTypes.IssueCertificate, null);
+        entitiesRepository.AddEvent(agent, EventTypes.CertificateIssueInstructionsNotificationScheduled, order);
+        order.LastResendIssueNotificationDate = now;
+        await UpdateAndSaveOrderAsync(order);
+        notification.Enqueue(jobScheduler);
+        return new();
+    }
+
+    public async Task SendAgentCertificateIssueInstructionsAsync(Order order)
+    {
+        var notification = createOrderNotification(order, NotificationTypes.AgentCertificateIssuanceAlert, EventTypes.AgentCertificateIssueInstructionsNotificationScheduled);
+        await UpdateAndSaveOrderAsync(order);
+        notification.Enqueue(jobScheduler);
+    }
+
     private void validateConfirmationOrderAction(Order order, User user)
     {
         if (order.Status != OrderStatus.InConfirmation)

@@ -404,6 +404,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
             // by the raw number.
             return await orderService.GetHolderPhotoByOrderNumberAsync(number);
         }
+#if OTHER_STATUS_MODEL // another version's queue (OrderRepository.SelectInConfirmationByAgentAsync, fenced there)
 
         [HttpGet("my-in-confirmation")]
         [RequirePermission(Api.Permissions.PE_Confirmacao, false)]
@@ -415,6 +416,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
 
             return await orderRepository.SelectInConfirmationByAgentAsync(requestContext.Agent.Id, searchParams);
         }
+#endif
 
         [AuthorizeByAccessTicket]
         [HttpGet("{number}/video-identification/file")]
@@ -563,6 +565,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
 
             return File(fileBytes, contentType, fileName);
         }
+#if AGREEMENT_PREVIEW // OrderService.GenerateAgreementPreviewAsync is held by no piece (the preview file is read back by GetPreviewAgreementFileAsync)
 
         [HttpPost("{number}/agreement/preview")]
         public async Task<AgreementPreviewResponse> GenerateAgreementPreview(string number)
@@ -572,6 +575,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
             // The HttpContext is handed to the service as well as the order.
             return await orderService.GenerateAgreementPreviewAsync(order, HttpContext);
         }
+#endif
 
         [HttpPost("{number}/agreement/pre-prepare")]
         public async Task<AgentPrePrepareCertificateIssuingResponse> PrePrepareCertificateIssuingByAgent(string number)
@@ -911,6 +915,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
 
             await this.orderService.UnlockOrderAsync(order, requestContext.GetUserAgent(), request);
         }
+#if OTHER_STATUS_MODEL // another version's open validation queue (OrderRepository.SelectOpenValidationOrdersByUserIdAsync, fenced there)
 
         [HttpGet("open")]
         [RequirePermission(Api.Permissions.PE_Consultar_Pedidos_Proprios, false)]
@@ -922,6 +927,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
             // by the video identification flag within the request's registration authority.
             return await this.orderRepository.SelectOpenValidationOrdersByUserIdAsync(user.Id, queryType, searchParams, await requestContext.GetRegistrationAuthorityFromRequestAsync(), videoIdentification);
         }
+#endif
 
         [HttpPost("{number}/unlink-confirmation")]
         public async Task UnlinkConfirmation(string number, UnlinkAgentRequest request)
@@ -1059,6 +1065,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
 
             return await orderService.PrepareCertificateIssuingBySubjectAsync(request);
         }
+#if AGENT_REVOCATION // the agent-signed revocation (OrderService.Start/CompleteAgentRevokeCertificateAsync) is held by no piece; revocation without the signed document is OrderService.RevokeCertificateAsync
 
         [HttpPost("{number}/revocation")]
         public async Task<StartAgentRevocationResponse> StartAgentRevocationOrder(string number, StartAgentRevocationRequest request)
@@ -1085,6 +1092,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
 
             await this.orderService.CompleteAgentRevokeCertificateAsync(user, order, session, request);
         }
+#endif
 
         [HttpGet("{number}/latest-similar")]
         public async Task<GetLatestSimilarOrderResponse> GetLatestSimilarOrder(string number)
@@ -2105,6 +2113,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
 
             return result;
         }
+#if PUBLIC_REVOCATION // the holder's revocation request letter flow (OrderService.Start/CompletePublicRevocationAsync) is held by no piece
 
         [AllowAnonymous]
         [HttpPost("public/revocation")]
@@ -2122,6 +2131,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
         {
             await orderService.CompletePublicRevocationAsync(request);
         }
+#endif
 
         [AllowAnonymous]
         [HttpGet("public/certificate-search/brazil")]
