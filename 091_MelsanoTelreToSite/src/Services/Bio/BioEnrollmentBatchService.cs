@@ -67,6 +67,7 @@ public partial class BioEnrollmentBatchService(
 			CreatedById = requestContext.Agent!.Id,
 			DateCreated = timeProvider.Now,
 			SubscriptionId = requestContext.RequestSubscriptionDbId!.Value,
+			State = BioEnrollmentBatchStates.Enqueued,
 			FileLength = request.File.Length,
 			FileName = request.File.Name,
 			OverrideIfAlreadyEnrolled = request.DangerousOverrideIfAlreadyEnrolled,
@@ -83,7 +84,7 @@ public partial class BioEnrollmentBatchService(
 		{
 			(batch.FileDigest, batch.FileLength) = await encryptedStreamService.CopyToEncryptedStreamAsync(
 				fileStream,
-				destinationStream: toStream
+				dest: toStream
 			);
 		}
 
@@ -113,7 +114,7 @@ public partial class BioEnrollmentBatchService(
 
 		// A batch already in a final state, or with DateEnded set, is never reprocessed.
 		if (batch.State.IsFinal() || batch.DateEnded != null)
-			return new BioEnrollmentBatchProcessingResult(isFinalState: true);
+			return new BioEnrollmentBatchProcessingResult(Ended: true);
 
 		// Later services act as the batch's subscription and creator, because a background job has
 		// no request caller.
@@ -155,7 +156,7 @@ public partial class BioEnrollmentBatchService(
 			logger.LogInformation(ex, "Processing of BioEnrollmentBatch {BatchId} was cancelled.", batch.Id);
 		}
 
-		return new BioEnrollmentBatchProcessingResult(isFinalState: batch.State.IsFinal());
+		return new BioEnrollmentBatchProcessingResult(Ended: batch.State.IsFinal());
 	}
 
 	private async Task<TempFileReference> loadAsTempFileAsync(
@@ -434,6 +435,57 @@ public partial class BioEnrollmentBatchService(
 		}
 
 		await dbContext.SaveChangesAsync();
+	}
+
+	/// <summary>
+	/// Enrolls the entries not processed yet, one page at a time, reading each one's file from the
+	/// archive; an entry whose enrollment throws is concluded with a failure from the exception.
+	/// The batch is completed when no entry is left.
+	/// </summary>
+	private async Task processEntriesAsync(BioEnrollmentBatch batch, ZipArchive archive, CancellationToken ct)
+	{
+		// Paths longer than the column are cropped, so the archive entries are found by path digest.
+		var zipEntries = archive.Entries
+			.Where(z => !string.IsNullOrEmpty(z.Name))
+			.GroupBy(z => Util.ComputeSha256Digest(Encoding.UTF8.GetBytes(z.FullName)))
+			.ToDictionary(g => g.Key, g => g.First());
+		var pageSize = Math.Max(1, bioConfig.Value.EnrollmentBatch.EntriesInsertBulkSize);
+		while (true)
+		{
+			ct.ThrowIfCancellationRequested();
+			dbContext.ChangeTracker.Clear();
+			var page = await dbContext.BioEnrollmentBatchEntries
+				.Where(e => e.BatchId == batch.Id && e.DateProcessedUtc == default)
+				.OrderBy(e => e.Id)
+				.Take(pageSize)
+				.ToListAsync(ct);
+			if (page.Count == 0)
+			{
+				break;
+			}
+			foreach (var entry in page)
+			{
+				ct.ThrowIfCancellationRequested();
+				try
+				{
+					if (!zipEntries.TryGetValue(entry.PathDigest, out var zipEntry))
+					{
+						throw new InvalidOperationException($"Entry not found in the batch file: {entry.Path}");
+					}
+					await processEntryAsync(batch, entry, await readZipEntryBytesAsync(zipEntry));
+				}
+				catch (Exception ex) when (ex is not OperationCanceledException)
+				{
+					logger.LogWarning(ex, "Entry {EntryId} of batch {BioEnrollmentBatchId} failed", entry.Id, batch.Id);
+					entry.Failure = createEntryFailure(entry.Id, fromException: ex);
+					entry.DateProcessed = timeProvider.Now;
+					await dbContext.SaveChangesAsync();
+				}
+			}
+			await waitToAliviateDatabasePressure(ct);
+		}
+		batch.DateEnded = timeProvider.Now;
+		await updateBatchStateAsync(batch, BioEnrollmentBatchStates.Completed);
 	}
 
 	// Helper method to read bytes
