@@ -73,7 +73,7 @@ namespace Melsano.Signer.Site.Business
 
             foreach (var participant in operators)
             {
-                exception.Assert(participant.OperatorEmail.IsValidEmail(), ErrorCodes.InvalidParticipantOperatorEmail, () => participant.OperatorEmail);
+                exception.Assert(Validations.IsValidEmail(participant.OperatorEmail), ErrorCodes.InvalidParticipantOperatorEmail, () => participant.OperatorEmail);
             }
 
             // Only the filtered operators are checked against the digital-signature requirement.

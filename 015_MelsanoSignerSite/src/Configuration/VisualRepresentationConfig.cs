@@ -43,6 +43,10 @@ public class VisualRepresentationConfig
     public double AuthenticationSignatureHeightPageRatio => AuthenticationSignatureHeightCentimetersOnA4 / 29.7;
     public SignatureInitialsModes SignatureInitialsSignerDefaultMode { get; set; }
     public bool DisableAutomaticSignaturePositioning { get; set; }
+    // Instance defaults, used when neither the document nor the organization sets a value.
+    public bool SignerPositioningEnabled { get; set; } = true;
+    public AutomaticSignaturePositioningModes AutomaticSignaturePositioning { get; set; } = AutomaticSignaturePositioningModes.Disabled;
+    public bool AnchoredMarksEnabled { get; set; }
     public double TextVerticalMarginMultiplier { get; set; } = 1.0;
     public double TextHorizontalMarginMultiplier { get; set; } = 1.0;
     public bool EnableSignaturePositionConfirmation { get; set; }

@@ -1,7 +1,7 @@
 namespace Melsano.Signer.Site.Error;
 
 /// <summary>
-/// Has only an empty constructor and no members.
+/// Resource type of the error localizer; its members name the keys callers look up.
 /// </summary>
 public class ErrorModelResource
 {
@@ -9,4 +9,8 @@ public class ErrorModelResource
     {
 
     }
+
+    public static string PrinterFriendlyType => nameof(PrinterFriendlyType);
+
+    public static string ValidationStampType => nameof(ValidationStampType);
 }
