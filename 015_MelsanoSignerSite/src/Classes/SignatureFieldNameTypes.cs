@@ -12,4 +12,6 @@ public enum SignatureFieldNameTypes
     ElectronicTimestamp,
     [Code("ElecSsg")]
     ElectronicSelfSignedCertificate,
+    // A field name of no known type (the field-name parser lets it through).
+    None,
 }

@@ -9,7 +9,7 @@ public class Charge
 {
     public Guid Id { get; set; }
 
-    public Guid InvoiceId { get; set; }
+    public int InvoiceId { get; set; }
     public Invoice Invoice { get; set; }
 
     public ChargeTypes Type { get; set; }

@@ -172,9 +172,9 @@ namespace Melsano.Signer.Site.Entities
 
         /// <summary>
         /// Persisted form of NotaryType. A null NotaryType is stored as null, and codes must fit in
-        /// 3 characters.
+        /// 10 characters.
         /// </summary>
-        [MaxLength(3)]
+        [MaxLength(10)]
         public string? NotaryTypeCode
         {
             get => NotaryType.HasValue ? EnumEncoding.GetCode(NotaryType.Value) : null;
@@ -378,6 +378,11 @@ namespace Melsano.Signer.Site.Entities
         /// Tags do documento
         /// </summary>
         public List<DocumentTag> DocumentTags { get; set; }
+
+        /// <summary>
+        /// The groups the document is in (the document's side of DocumentGroupDocument).
+        /// </summary>
+        public List<DocumentGroupDocument> DocumentGroups { get; set; }
 
         /// <summary>
         /// Indica se documento foi atualizado recentemente

@@ -20,6 +20,13 @@ public class GatewayCustomer
     [MaxLength(64)]
     public string GatewayCustomerKey { get; set; }
 
+    /// <summary>
+    /// The gateway account the customer was created in; null for customers created before
+    /// accounts were recorded.
+    /// </summary>
+    [MaxLength(64)]
+    public string GatewayAccountKey { get; set; }
+
     [NotMapped]
     public PaymentGatewayTypes PaymentGateway { get; set; }
 

@@ -28,7 +28,7 @@ public class Identifier
     [NotMapped]
     public IdentifierTypes Type { get; set; }
 
-    [Required, MaxLength(3)]
+    [Required, MaxLength(10)]
     public string TypeCode {
         get => EnumEncoding.GetCode(Type);
         set => Type = EnumEncoding.GetValue<IdentifierTypes>(value);

@@ -36,6 +36,11 @@ namespace Melsano.Signer.Site.Services
         public string GetOrDefault(CustomLocalizers resource) => GetOrDefault(CustomLocalizers.MailFormatter, resource.ToString());
 
         /// <summary>
+        /// The mail formatter's resource whose key is built by name ("WebhookUnavailableSubject"...).
+        /// </summary>
+        public string GetOrDefault(string resource) => GetOrDefault(CustomLocalizers.MailFormatter, resource);
+
+        /// <summary>
         /// Returns the configured custom text for the current UI language when one is non-empty,
         /// otherwise the built-in resource from the matching localizer.
         /// </summary>

@@ -251,7 +251,7 @@ namespace Melsano.Signer.Site.Services
                 arbitrator.TrustedRoots.ToList()
             );
 
-            await blobStorage.PutAsync(BlobStorageFolders.TrustArbitrators, storageId, System.Text.Encoding.UTF8.GetBytes(template));
+            await blobStorage.PutAsync(BlobStorageFolders.TrustArbitrators, storageId.ToString(), System.Text.Encoding.UTF8.GetBytes(template));
         }
 
         /// <summary>

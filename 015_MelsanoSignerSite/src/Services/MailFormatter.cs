@@ -657,7 +657,7 @@ namespace Melsano.Signer.Site.Services
 
         public string BuildUnsubscribeHtml(string url, string text)
         {
-            var values = new Dictionary<string, string> {
+            var values = new Dictionary<string, HtmlValue> {
                 ["url"] = url,
                 ["text"] = text
             };

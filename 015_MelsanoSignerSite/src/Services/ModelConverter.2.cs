@@ -268,8 +268,8 @@ namespace Melsano.Signer.Site.Services
             // organization the caller may belong to.
             var permissions = roleAuthorizationService.GetPermissions(claims, org);
             var canPayInvoice = permissions.Contains(Permissions.PayInvoices);
-            var canViewPaymentInformation = permissions.Contains(Permissions.ViewPaymentInformation);
-            var canViewReceipts = permissions.Contains(Permissions.ViewReceipts);
+            var canViewPaymentInformation = permissions.Contains(Permissions.ViewPaymentsInformation);
+            var canViewReceipts = permissions.Contains(Permissions.ViewInvoiceReceipts);
             AutoChargeModel autoCharge = null;
 
             // Auto-charge is shown only to users who may see payment information, and only when a
@@ -327,48 +327,6 @@ namespace Melsano.Signer.Site.Services
                 Success = payment.IsValid,
                 Value = payment.Value
             };
-        }
-
-        public Api.Billing.BillingDetailsModel ToModel(Api.Billing.BillingInformationModel information,
-            Api.Billing.BillingOrganizationSettingsModel settings,
-            Entities.Subscription sub,
-            ClaimsPrincipal claims)
-        {
-            // The flags below reflect the caller's permissions on this subscription only.
-            var permissions = roleAuthorizationService.GetPermissions(claims, sub);
-
-            return new Api.Billing.BillingDetailsModel
-            {
-                Organization = ToOrganizationModel(sub),
-                CanManage = permissions.Contains(Permissions.ManageOrganizationBilling),
-                CanViewPaymentInfo = permissions.Contains(Permissions.ViewPaymentInformation),
-                CanPayInvoices = permissions.Contains(Permissions.PayInvoices),
-                NotifiedEmails = settings.NotifiedEmails,
-                Information = information,
-                IsBlocked = settings.IsBlocked,
-                CustomPlan = settings.CustomPlan,
-                BillingPlan = ToModel(settings.BillingPlan),
-                PendingBillingPlan = settings.PendingBillingPlan,
-                BillingCredits = sub.BillingCredits,
-                TrialUntilDate = sub.TrialUntilDate <= timeService.GetDateNow() ? null : sub.TrialUntilDate
-            };
-        }
-
-        /// <summary>
-        /// The existence of stored settings is what marks webhooks as enabled. For null settings
-        /// the request is returned with Enabled and the other fields left at their defaults.
-        /// </summary>
-        public WebhookSettingsRequest ToModel(WebhookSettingsJson settings)
-        {
-            var ret = new WebhookSettingsRequest();
-            if (settings != null)
-            {
-                ret.Enabled = true;
-                ret.Url = settings.Url;
-                ret.Token = settings.Token;
-                ret.AuthType = settings.AuthType;
-            }
-            return ret;
         }
 
         public WebhookSettingsModel ToModel(WebhookJson webhook)
@@ -452,108 +410,5 @@ namespace Melsano.Signer.Site.Services
             model.EventId = delivery.EventId;
         }
 
-        public CAOrderSummary ToModel(Amplia.Api.Orders.OrderSummary order)
-        {
-            return new Api.Certificates.CAOrderSummary
-            {
-                Id = order.Id
-            };
-        }
-
-        public CAOrderModel ToModel(Amplia.Client.Order order)
-        {
-            // The parameters may come back null, and each personal field then stays null instead
-            // of throwing.
-            var parameters = order.GetParametersAs<Amplia.Api.CertificateFormatting.PkiBrazilCertificateParameters>();
-            return new Api.Certificates.CAOrderModel
-            {
-                Id = order.Id,
-                Name = order.Alias,
-                EmailAddress = order.EmailAddress,
-                Cpf = parameters?.Cpf,
-                BirthDate = parameters?.BirthDate,
-                PhoneNumber = parameters?.PhoneNumber,
-            };
-        }
-
-        public DocumentGenerationModel ToModel(DocumentGeneration generation)
-        {
-            var ret = new DocumentGenerationModel
-            {
-                FolderId = generation.FolderId,
-                SubscriptionId = generation.SubscriptionId
-            };
-
-            // Batch-type fields are set first, then the shared batch fields are filled and the
-            // same instance is returned.
-            return fillDocumentBatch(generation, ret);
-        }
-
-        public ElectronicSignatureBatchModel ToModel(Site.Entities.ElectronicSignatureBatch batch)
-        {
-            var ret = new ElectronicSignatureBatchModel
-            {
-                RequireSms = batch.RequireSms,
-                RequireWhatsapp = batch.RequireWhatsapp,
-                RequireAuthenticatorApp = batch.RequireAuthenticatorApp,
-                RequireSelfie = batch.RequireSelfie,
-                RequireDatavalid = batch.RequireDatavalid,
-                RequirePix = batch.RequirePix,
-                RequireLiveness = batch.RequireLiveness,
-                RequireIdScan = batch.RequireIdScan
-            };
-
-            return fillDocumentBatch(batch, ret);
-        }
-
-        public DocumentBatchModel ToModel(DocumentBatch batch)
-        {
-            return fillDocumentBatch(batch, new DocumentBatchModel());
-        }
-
-        /// <summary>
-        /// Stamp dimension names differ between config and model: HeightCentimeters becomes
-        /// SummaryHeightCentimeters, ShowOnRight becomes ShowSummaryRight, and so on.
-        /// </summary>
-        public ValidationStampConfigModel ToModel(ValidationStampConfig validationStampConfig)
-        {
-            return new ValidationStampConfigModel
-            {
-                Enabled = validationStampConfig.Enabled,
-                AllowCustomization = validationStampConfig.AllowCustomization,
-                AddSimplifiedManifest = validationStampConfig.AddSimplifiedManifest,
-                EnableEditFlow = validationStampConfig.EnableEditFlow,
-                DisplayOriginalFileWhileDocumentNotConcluded = validationStampConfig.DisplayOriginalFileWhileDocumentNotConcluded,
-                LogoHeightCentimeters = validationStampConfig.LogoHeightCentimeters,
-                LogoMarginBottomCentimeters = validationStampConfig.LogoMarginBottomCentimeters,
-                LogoMarginRightCentimeters = validationStampConfig.LogoMarginRightCentimeters,
-                LogoWidthCentimeters = validationStampConfig.LogoWidthCentimeters,
-                SummaryHeightCentimeters = validationStampConfig.HeightCentimeters,
-                SummaryLeadingCentimeters = validationStampConfig.LeadingCentimeters,
-                SummaryMarginToPageCentimeters = validationStampConfig.MarginToPageCentimeters,
-                SummaryTrailingCentimeters = validationStampConfig.TrailingCentimeters,
-                ShowSummaryRight = validationStampConfig.ShowOnRight,
-                ShowLogo = validationStampConfig.ShowLogo
-            };
-        }
-
-        /// <summary>
-        /// Personal data export: image bytes are passed through as given, and either image argument
-        /// may be null.
-        /// </summary>
-        public DsrResultsModel ToModel(Entities.User user, Api.Billing.BillingInformationModel billingInformation, byte[] signatureInitialsImage, List<byte[]> signatureImages)
-        {
-            return new DsrResultsModel
-            {
-                Id = user.Id,
-                Name = user.Name,
-                EmailAddress = user.EmailAddress,
-                Identifier = user.Identifier,
-                Phone = user.Phone,
-                BillingInformation = billingInformation,
-                SignatureInitialsImage = signatureInitialsImage,
-                SignatureImages = signatureImages
-            };
-        }
     }
 }

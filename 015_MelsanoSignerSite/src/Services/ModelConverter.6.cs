@@ -86,21 +86,6 @@ namespace Melsano.Signer.Site.Services
 			return webhook;
 		}
 
-		public WebhookSettingsModel ToModel(WebhookJson webhook)
-		{
-			var model = new WebhookSettingsModel();
-
-			// A null webhook yields a model with default values instead of null.
-			if (webhook != null)
-			{
-				model.Id = webhook.Id;
-				model.Url = webhook.Url;
-				model.Token = webhook.Token;
-				model.AuthType = webhook.AuthType;
-			}
-
-			return model;
-		}
 
 		public CAOrderSummary ToModel(Amplia.Api.Orders.OrderSummary order)
 		{

@@ -56,6 +56,7 @@ public partial class ModelConverter :
     private readonly OidcConfig oidcConfig;
     private readonly IdentifierHandlers.IdentifierHandlerProvider identifierHandlerProvider;
     private readonly IAccessTicketProvider accessTicketProvider;
+    private readonly Site.Configuration.VisualRepresentationConfig visualRepresentationConfig;
 
     public ModelConverter(
         IChildMapperProvider<Api.SubscriptionModel, Api.Authorization.SubscriptionAccessModel, Api.Users.UserModel, Api.Roles, Api.RootRoles> childRoleMapperProvider,
@@ -66,7 +67,8 @@ public partial class ModelConverter :
         ITimeService timeService,
         IOptions<OidcConfig> oidcConfig,
         IdentifierHandlers.IdentifierHandlerProvider identifierHandlerProvider,
-        IAccessTicketProvider accessTicketProvider)
+        IAccessTicketProvider accessTicketProvider,
+        IOptions<Site.Configuration.VisualRepresentationConfig> visualRepresentationConfig)
         : base(childRoleMapperProvider)
     {
         this.socialNameFormatter = socialNameFormatter;
@@ -77,6 +79,7 @@ public partial class ModelConverter :
         this.oidcConfig = oidcConfig.Value;
         this.identifierHandlerProvider = identifierHandlerProvider;
         this.accessTicketProvider = accessTicketProvider;
+        this.visualRepresentationConfig = visualRepresentationConfig.Value;
     }
 
     /// <summary>

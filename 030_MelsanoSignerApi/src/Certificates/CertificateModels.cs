@@ -16,7 +16,21 @@ namespace Melsano.Signer.Api.Certificates;
 
 public class CertificateModel
 {
-
+    public Guid Id { get; set; }
+    public string HolderName { get; set; }
+    public string HolderIdentifier { get; set; }
+    public IdentifierTypes? IdentifierType { get; set; }
+    public string CompanyName { get; set; }
+    public string CompanyIdentifier { get; set; }
+    public string CertificateAuthority { get; set; }
+    public string Thumbprint { get; set; }
+    public string SerialNumber { get; set; }
+    public DateTimeOffset ValidityStartDate { get; set; }
+    public DateTimeOffset ValidityEndDate { get; set; }
+    public bool IsHsm { get; set; }
+    public int TotalUses { get; set; }
+    public DateTimeOffset? LastUsedDate { get; set; }
+    public Guid? SignatureImageId { get; set; }
 }
 
 public class CreateCertificateRequest
@@ -56,7 +70,8 @@ public class ImportHsmCertificateResult
 
 public class AttributeCertificateModel
 {
-
+    public Guid Id { get; set; }
+    public string Alias { get; set; }
 }
 
 public class IssueCACertificateRequest

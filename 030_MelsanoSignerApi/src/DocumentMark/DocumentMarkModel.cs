@@ -17,8 +17,9 @@ namespace Melsano.Signer.Api.DocumentMark
         public double TopLeftY { get; set; }
         public double Height { get; set; }
         public double Width { get; set; }
-        public int PageNumber { get; set; }
+        public int? PageNumber { get; set; }
         public double? FontSize { get; set; }
+        public TicketModel ImageTicket { get; set; }
         public Guid? SignRuleUserId { get; set; }
         public Guid? FlowActionId { get; set; }
     }

@@ -96,7 +96,7 @@ public class CertificateRepository
     {
         var result = await this.selectCertificateUsers()
                                .Where(cu => cu.UserId == user.Id)
-                               .OrderByDescending(cu => cu.Certificate.ValidityStartDateUtc)
+                               .OrderByDescending(cu => cu.Certificate.ValidityStartDate)
                                .ToListAsync();
 
         return result;
@@ -109,8 +109,8 @@ public class CertificateRepository
         var result = await this.selectCertificateUsers()
                                .Where(cu => cu.UserId == user.Id
                                             && cu.Certificate.HsmKeyId != null
-                                            && cu.Certificate.ValidityEndDateUtc > now)
-                               .OrderByDescending(cu => cu.Certificate.ValidityStartDateUtc)
+                                            && cu.Certificate.ValidityEndDate > now)
+                               .OrderByDescending(cu => cu.Certificate.ValidityStartDate)
                                .ToListAsync();
 
         return result;
@@ -122,7 +122,7 @@ public class CertificateRepository
     {
         var query = buildFilteredCertificateQuery(searchParams.Q, filter);
         // Sorting happens before paging so Skip/Take give stable pages across requests.
-        query = query.OrderBy(c => c.LastUsedDateUtc, searchParams.Order);
+        query = query.OrderBy(c => c.LastUsedDate, searchParams.Order);
 
         // Total is counted after search and filter but before paging.
         var totalItems = await query.CountAsync();
@@ -183,13 +183,13 @@ public class CertificateRepository
         // expired ones; NextWeek also includes those in NextDay.
         return filter switch
         {
-            CertificateFilter.Overdue => query.Where(c => c.ValidityEndDateUtc < DateTime.UtcNow),
+            CertificateFilter.Overdue => query.Where(c => c.ValidityEndDate < DateTime.UtcNow),
             CertificateFilter.NextDay => query.Where(c =>
-                c.ValidityEndDateUtc > DateTime.UtcNow &&
-                c.ValidityEndDateUtc < DateTime.UtcNow.AddDays(1)),
+                c.ValidityEndDate > DateTime.UtcNow &&
+                c.ValidityEndDate < DateTime.UtcNow.AddDays(1)),
             CertificateFilter.NextWeek => query.Where(c =>
-                c.ValidityEndDateUtc > DateTime.UtcNow &&
-                c.ValidityEndDateUtc < DateTime.UtcNow.AddDays(7)),
+                c.ValidityEndDate > DateTime.UtcNow &&
+                c.ValidityEndDate < DateTime.UtcNow.AddDays(7)),
             _ => query
         };
     }

@@ -444,10 +444,7 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                     b.Property<int?>("EntityType")
                         .HasColumnType("integer");
 
-                    b.Property<Guid>("InvoiceId")
-                        .HasColumnType("uuid");
-
-                    b.Property<int?>("InvoiceId1")
+                    b.Property<int>("InvoiceId")
                         .HasColumnType("integer");
 
                     b.Property<int>("Type")
@@ -458,7 +455,7 @@ namespace Melsano.Signer.Site.Migrations.Postgres
 
                     b.HasKey("Id");
 
-                    b.HasIndex("InvoiceId1");
+                    b.HasIndex("InvoiceId");
 
                     b.ToTable("Charges");
                 });
@@ -670,8 +667,8 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                         .HasColumnType("character varying(200)");
 
                     b.Property<string>("NotaryTypeCode")
-                        .HasMaxLength(3)
-                        .HasColumnType("character varying(3)");
+                        .HasMaxLength(10)
+                        .HasColumnType("character varying(10)");
 
                     b.Property<string>("NotifiedEmailsJsonStorageId")
                         .HasMaxLength(200)
@@ -1475,6 +1472,10 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                         .HasMaxLength(200)
                         .HasColumnType("character varying(200)");
 
+                    b.Property<string>("GatewayAccountKey")
+                        .HasMaxLength(64)
+                        .HasColumnType("character varying(64)");
+
                     b.Property<string>("GatewayCustomerKey")
                         .HasMaxLength(64)
                         .HasColumnType("character varying(64)");
@@ -1610,8 +1611,8 @@ namespace Melsano.Signer.Site.Migrations.Postgres
 
                     b.Property<string>("TypeCode")
                         .IsRequired()
-                        .HasMaxLength(3)
-                        .HasColumnType("character varying(3)");
+                        .HasMaxLength(10)
+                        .HasColumnType("character varying(10)");
 
                     b.Property<DateTime>("UpdateDateUtc")
                         .HasColumnType("timestamp with time zone");
@@ -3883,7 +3884,9 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                 {
                     b.HasOne("Melsano.Signer.Site.Entities.Invoice", "Invoice")
                         .WithMany()
-                        .HasForeignKey("InvoiceId1");
+                        .HasForeignKey("InvoiceId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
 
                     b.Navigation("Invoice");
                 });
@@ -4038,7 +4041,7 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                         .IsRequired();
 
                     b.HasOne("Melsano.Signer.Site.Entities.Document", "Document")
-                        .WithMany()
+                        .WithMany("DocumentGroups")
                         .HasForeignKey("DocumentId")
                         .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
@@ -4805,6 +4808,8 @@ namespace Melsano.Signer.Site.Migrations.Postgres
             modelBuilder.Entity("Melsano.Signer.Site.Entities.Document", b =>
                 {
                     b.Navigation("Attachments");
+
+                    b.Navigation("DocumentGroups");
 
                     b.Navigation("DocumentMarks");
 
