@@ -78,13 +78,13 @@ namespace Melsano.TelreTo.Site.Classes
             {
                 logger.LogWarning(SpaEventIds.ApiExceptionCaught, ex, "An API exception was caught");
                 
-                // Details is copied as given, so whatever object the thrower attached is
-                // serialized into the response.
+                // Details is copied when the thrower attached a string dictionary (the model's
+                // details type); any other object is left out of the response.
                 var errorModel = fillDetail(context, new ErrorModelV2
                 {
                     Code = ex.ErrorCode,
                     Message = ex.ErrorMessage,
-                    Details = ex.Details
+                    Details = ex.Details as Dictionary<string, string>
                 });
                 // Every handled case returns 422, whatever the error code.
                 context.Result = new ObjectResult(errorModel) { StatusCode = StatusCodes.Status422UnprocessableEntity };

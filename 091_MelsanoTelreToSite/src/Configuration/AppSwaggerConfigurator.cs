@@ -3,7 +3,7 @@ using Melsano.TelreTo.Api.Webhooks;
 using Melsano.Spa.Engine.Classes;
 using Microsoft.AspNetCore.Mvc.ApiExplorer;
 using Microsoft.Extensions.Options;
-using Microsoft.OpenApi.Models;
+using Microsoft.OpenApi;
 using Swashbuckle.AspNetCore.SwaggerGen;
 using System.Collections.Generic;
 using System.Reflection;
@@ -24,9 +24,9 @@ public class AppSwaggerConfigurator :
         });
         // Every operation requires the ApiKey scheme. The reference Id must match the name given
         // to AddSecurityDefinition.
-        options.AddSecurityRequirement(new OpenApiSecurityRequirement
+        options.AddSecurityRequirement(document => new OpenApiSecurityRequirement
         {
-            { new OpenApiSecurityScheme{ Reference = new OpenApiReference { Type=ReferenceType.SecurityScheme, Id="ApiKey" }}, new List<string>() },
+            { new OpenApiSecuritySchemeReference("ApiKey", document), new List<string>() },
         });
         // Adds these schemas to the document even when no documented endpoint refers to them.
         options.DocumentFilter<AdditionaModelsFilter>();

@@ -12,9 +12,9 @@ public class AppThemesConfigurator :
     /// </summary>
     public void Configure(ThemesConfig options)
     {
-        ((options.Themes ??= new ()).AddRange(
+        (options.Themes ??= new ()).AddRange(
         [
             new Theme("pgp", "2a4070", "0aa14e"),
-        ]));
+        ]);
     }
 }

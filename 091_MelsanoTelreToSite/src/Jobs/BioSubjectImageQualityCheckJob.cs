@@ -123,7 +123,7 @@ public class BioSubjectImageQualityCheckJob : BaseJob
 
         // A failed quality check falls back to matching the image against itself in low-quality
         // mode, and the result goes into a separate field.
-        var imgqRes = await this.faceTecService.CheckImageQualityAsync(image, selfMatchLevel: 1, ignoreWarnings: true);
+        var imgqRes = await this.faceTecService.CheckImageQualityAsync(image, minSelfMatchLevel: 1);
         if (imgqRes.Success)
         {
             bsfi.SelfMatchLevel = imgqRes.SelfMatchLevel;

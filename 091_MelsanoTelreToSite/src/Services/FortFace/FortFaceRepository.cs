@@ -77,5 +77,17 @@ namespace Melsano.TelreTo.Site.Services.FortFace
             var blob = await bioDataStorage.GetAsJsonAsync<T>(BlobStorageFolders.FortFaceSessions, session.Id);
             return blob;
         }
+
+        /// <summary>
+        /// The oldest face image of the subscription's subjects that has neither self match level
+        /// yet (the quality check job sets one of them).
+        /// </summary>
+        public Task<BioSubjectFaceImage?> GetNextPendingFaceQualityCheckAsync(Guid subscriptionId)
+        {
+            return dbContext.BioSubjectFaceImages
+                .Where(fi => fi.Subject.SubscriptionId == subscriptionId && fi.SelfMatchLevel == null && fi.LowQualitySelfMatchLevel == null)
+                .OrderBy(fi => fi.DateCreatedUtc)
+                .FirstOrDefaultAsync();
+        }
     }
 }

@@ -14,6 +14,10 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Http;
 using Microsoft.Extensions.Options;
 using Swashbuckle.AspNetCore.SwaggerGen;
+using Melsano.FaceTec.Client;
+using HttpLoggingConfig = Melsano.TelreTo.Site.Configuration.HttpLoggingConfig;
+using LoggingOptions = Melsano.TelreTo.Site.Configuration.LoggingOptions;
+using LoggingOptionsConfigurator = Melsano.TelreTo.Site.Configuration.LoggingOptionsConfigurator;
 
 namespace Microsoft.Extensions.DependencyInjection;
 
