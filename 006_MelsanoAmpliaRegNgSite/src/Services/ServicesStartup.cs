@@ -158,6 +158,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
             services.AddScoped<EmailUnsubscribeService>();
 
             services.AddScoped<ISafService, SafService>();
+            services.AddScoped<ISuspectService, SuspectService>();
             services.AddScoped<AdssService>();
 
             // Both checks use the same interface. Resolving IEnumerable<IHealthCheck> yields both
