@@ -292,10 +292,11 @@ public class BioVideoIdentificationService(
 
     private async Task<(string Digest, long Length)> storeEncryptedAsync(Guid blobId, Stream source)
     {
-        using var encrypted = new MemoryStream();
+        // The encrypting copy closes its destination, so the stored bytes are taken from the
+        // closed memory stream.
+        var encrypted = new MemoryStream();
         var result = await encryptedStreamService.CopyToEncryptedStreamAsync(source, encrypted);
-        encrypted.Seek(0, SeekOrigin.Begin);
-        await blobStorage.PutAsync(BlobStorageFolders.VideoIdentifications, blobId, encrypted);
+        await blobStorage.PutAsync(BlobStorageFolders.VideoIdentifications, blobId, encrypted.ToArray());
         return result;
     }
 
