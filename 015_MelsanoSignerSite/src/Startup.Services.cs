@@ -44,6 +44,7 @@ namespace Melsano.Signer.Site
 
             services.AddRateLimiter(configureRateLimiter);
             services.AddCustomDataProtection(Configuration);
+            services.AddSingleton<ISymmetricEncryptor, SymmetricEncryptor>();
 
             services.Configure<AccessControlConfig>(Configuration.GetSection("AccessControl"));
             services.Configure<AdvancedSearchConfig>(Configuration.GetSection("AdvancedSearch"));

@@ -807,7 +807,7 @@ namespace Melsano.Signer.Site.Business
             // Parent info replaces local filtering when integration is on. Otherwise personal
             // subscriptions are dropped from the list.
             if (ParentIntegrationHelper.IsIntegrationEnabled())
-                await user.AddParentInfoAsync(ParentIntegrationHelper, subSpecifier);
+                await ParentIntegrationHelper.AddParentInfoAsync(user, subSpecifier);
             else
                 user.AppSubscriptions.RemoveAll(s => s.Subscription.OwnerId != null);
 

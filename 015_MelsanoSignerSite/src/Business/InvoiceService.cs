@@ -451,6 +451,17 @@ namespace Melsano.Signer.Site.Business
         }
 
         /// <summary>
+        /// Counts the transactions of each type: one total per type present, its Total the count.
+        /// </summary>
+        private static async Task<Dictionary<TransactionTypes, InvoiceTotal>> getTotalsDictionaryAsync(IQueryable<Transaction> transactions)
+        {
+            var counts = await transactions.GroupBy(t => t.TypeCode).Select(g => new { TypeCode = g.Key, Count = g.Count() }).ToListAsync();
+            return counts.ToDictionary(
+                c => Melsano.Spa.Engine.EnumEncoding.GetValue<TransactionTypes>(c.TypeCode),
+                c => new InvoiceTotal { TransactionType = Melsano.Spa.Engine.EnumEncoding.GetValue<TransactionTypes>(c.TypeCode), Total = c.Count });
+        }
+
+        /// <summary>
         /// Generates a download ticket for the invoice payment method file
         /// </summary>
         /// <param name="invoiceId">Id of the invoice</param>

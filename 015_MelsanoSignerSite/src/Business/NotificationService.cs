@@ -1997,7 +1997,7 @@ namespace Melsano.Signer.Site.Business
         public Task<List<Notification>> CreateDocumentConcludedNotificationsAsync(Document document, NotificationUserDto notificationUser)
         {
             using (getNotificationLanguage(notificationUser.NotificationLanguage))
-                return notificationRepository.CreateDocumentConcludedNotificationsAsync(document, notificationUser.EmailAddress, new(notificationUser.UserId), socialNameFormatter.GetDisplayName(notificationUser));
+                return notificationRepository.CreateDocumentConcludedNotificationsAsync(document, notificationUser.EmailAddress, notificationUser.UserId, socialNameFormatter.GetDisplayName(notificationUser));
         }
 
         /// <summary>
@@ -2022,7 +2022,7 @@ namespace Melsano.Signer.Site.Business
         /// the recipient's culture.
         /// </summary>
         private IDisposable getNotificationLanguage(NotificationLanguage? preferredLanguage)
-            => generalConfig.Value.GetCultureInfo(preferredLanguage).CreateContext(null);
+            => generalConfig.Value.GetCultureInfo(preferredLanguage?.ToString().ToLowerInvariant()).CreateContext(null);
 
         private async Task createNotificationDocumentsAsync(List<Notification> notifications, Document doc)
         {

@@ -343,7 +343,7 @@ namespace Melsano.Signer.Site.Business
             }
         }
 
-        public async Task UpdateBillingInformationAsync(Subscription subscription, BillingInformationModel request, bool validateRequest = true)
+        public async Task UpdateBillingInformationAsync(Subscription subscription, BillingInformationModel request, bool validateRequest = true, bool saveChanges = true)
         {
             if (validateRequest)
             {
@@ -388,7 +388,9 @@ namespace Melsano.Signer.Site.Business
                     $"Billing info updated by {agent.Name} (Id = {agent.Id})");
             }
 
-            await dbContext.SaveChangesAsync();
+            // Without saveChanges the caller's later SaveChangesAsync persists it.
+            if (saveChanges)
+                await dbContext.SaveChangesAsync();
         }
 
         public async Task DeleteAsync(Subscription sub, OrganizationDeleteRequest request, ClaimsPrincipal claims, bool ignoreValidationUnpaidDebt = false)

@@ -337,6 +337,72 @@ namespace Melsano.Signer.Site.Business
             return await findOrCreateGrantUserByAllClaimsAsync(participant, subscription, createIfNotFound);
         }
         
+        private async Task<(GrantUserDto, bool)> findOrCreateGrantUserByAlternativeClaimsOnlyAsync(Subscription subscription,
+            bool createIfNotFound,
+            ParticipantUserModel tempParticipant,
+            IdentifierTypes identifierType,
+            bool fallBackToEmailSearch)
+        {
+            UserModel grantUser = null;
+            string grantIdentifier = null;
+
+            // Only the default identifier type is stored in Grant Id when multiple identifiers are
+            // enabled, so other types cannot be searched there.
+            var isGrantIdentifierType =
+                identifierType == identifierScopeConfig.GetDefaultIdentifierType() ||
+                !identifierScopeConfig.EnableMultipleIdentifiersPerUser;
+            var identifierMode = identifierScopeConfig.GetModeForType(identifierType);
+            var shouldFindByIdentifier =
+                isGrantIdentifierType &&
+                !string.IsNullOrEmpty(tempParticipant.Identifier) &&
+                identifierMode.IsUnique();
+            // This setting overrides the earlier rule: it requires the exact Unique mode and no
+            // longer checks that the identifier is non-empty.
+            if (appGeneralConfig.SearchByIdentifierOnlyForUniqueIdentifierMode)
+            {
+                shouldFindByIdentifier =
+                    isGrantIdentifierType &&
+                    identifierMode == CountryIdentifierModes.Unique;
+            }
+
+            if (shouldFindByIdentifier)
+            {
+                var usersByClaimCpf = await grantIdUserService.GetUsersByClaimAsync(oidcConfig.CpfClaim, tempParticipant.Identifier);
+
+                // If several users share the claim value, the first one returned is taken.
+                grantUser = usersByClaimCpf.FirstOrDefault();
+
+                grantIdentifier = tempParticipant.Identifier;
+            }
+
+            // The e-mail search runs when no identifier search was made, or when fallback is
+            // requested and the identifier search found nothing.
+            if (grantUser == null && (!shouldFindByIdentifier || fallBackToEmailSearch))
+            {
+                var users = await grantIdUserService.GetUsersAsync(true, 10, null, "email", tempParticipant.Email, new List<string> { oidcConfig.CpfClaim });
+
+                grantUser = users.FirstOrDefault(u => u.Email.Equals(tempParticipant.Email, StringComparison.InvariantCultureIgnoreCase));
+                // The identifier is taken from the Grant Id claim, not from the participant, so it
+                // may be null or differ from what was requested.
+                grantIdentifier = grantUser?.Claims?.FirstOrDefault(c => c.Name == oidcConfig.CpfClaim)?.Value;
+            }
+
+            GrantUserDto data = null;
+            bool declaredUser = false;
+            if (grantUser != null)
+            {
+                data = new GrantUserDto(grantUser, grantIdentifier, identifierType, subscription?.Id);
+            }
+
+            if (data == null && createIfNotFound)
+            {
+                data = await createGrantUserAsync(tempParticipant, subscription?.Id);
+                declaredUser = true;
+            }
+
+            return (data, declaredUser);
+        }
+
         private async Task<(GrantUserDto GrantUser, bool Created)> findOrCreateGrantUserByEmailOnlyAsync(
             Subscription subscription, bool createIfNotFound, ParticipantUserModel tempParticipant)
         {
@@ -1033,7 +1099,7 @@ namespace Melsano.Signer.Site.Business
                     // The leading slash replaces any path in SiteUrl: a site URL whose path is
                     // /app still yields /private.
                     string returnUrl = new Uri(new Uri(generalConfig.Value.SiteUrl), "/private").ToString();
-                    GetSetPasswordUrlResponse passwordModel = await grantIdUserService.GenerateSetPasswordUrlAsync(user.Subject, returnUrl, appGeneralConfig.SetPasswordEmailExpiration);
+                    var passwordModel = await grantIdUserService.GenerateSetPasswordUrlAsync(user.Subject, returnUrl, appGeneralConfig.SetPasswordEmailExpiration);
                     setPasswordUrl = passwordModel.Url;
                 }
 
@@ -1051,7 +1117,7 @@ namespace Melsano.Signer.Site.Business
                             Subject = formattedMailMessage.Subject,
                             Body = formattedMailMessage.Content,
                             IsBodyHtml = true
-                        }, ct: ct);
+                        }, isResend: false, ct: ct);
                     }
                 }
             }

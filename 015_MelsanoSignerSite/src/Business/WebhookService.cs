@@ -11,6 +11,7 @@ using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
 using Melsano.Signer.Site.Services;
+using Melsano.Spa.Engine.Configuration;
 
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -388,7 +389,7 @@ public class WebhookService
         {
             fileToDelete = storageId;
             // Saved together with the entity event in the single SaveChangesAsync below.
-            await settingService.SetSettingAsync(webhookSetting, null, autoCommit: false);
+            await settingService.SetSettingAsync(webhookSetting, null);
         }
         else
         {
@@ -397,7 +398,7 @@ public class WebhookService
 
             await saveWebhookJsonAsync(storageId, new WebhookSettingsJson(request.Webhook));
 
-            await settingService.SetSettingAsync(webhookSetting, storageId, autoCommit: false);
+            await settingService.SetSettingAsync(webhookSetting, storageId);
         }
 
         businessService.AddEntityEvent(EventTypes.AlteracaoConfigWebhookFaturamento, EntityTypes.Organization, Spa.Engine.SubscriptionSpecifier.Root.Specifier, Spa.Engine.SubscriptionSpecifier.Root);
@@ -737,7 +738,7 @@ public class WebhookService
                 var codes = statuses.Select(s => Spa.Engine.EnumEncoding.GetCode(s)).ToList();
 
                 // A webhook with no deliveries finds an empty group in the lookup, which gives 0.
-                return countsByWebhook[model.Id].Where(c => codes.Contains(c.Status)).Sum(c => c.Count);
+                return countsByWebhook[model.Id].Where(c => codes.Contains(c.StatusCode)).Sum(c => c.Count);
             }
         }
 
