@@ -1,5 +1,6 @@
 using Melsano.Pki;
 using Melsano.Signer.Api;
+using Melsano.Spa.Engine;
 using System;
 
 namespace Melsano.Signer.Site.Business.Util;
@@ -20,18 +21,9 @@ public static class CertificateUtilities
     }
 
     /// <summary>
-    /// Decodes a certificate received from outside (request or remote store); content that is no
-    /// certificate becomes an API error instead of a PKI exception.
+    /// Decodes a certificate received from outside (request or remote store) through the engine's
+    /// external decode: content that is no certificate becomes the API's bad-certificate error.
     /// </summary>
     public static PKCertificate DecodePKCertificateExternal(byte[] content, ExceptionBuilder exception)
-    {
-        try
-        {
-            return PKCertificate.Decode(content);
-        }
-        catch (Exception ex)
-        {
-            throw exception.Api(ex, ErrorCodes.InvalidUploadedFile);
-        }
-    }
+        => content.DecodeExternalCertificate<ErrorCodes>();
 }

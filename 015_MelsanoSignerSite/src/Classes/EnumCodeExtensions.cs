@@ -14,6 +14,12 @@ public static class EnumCodeExtensions
     public static string GetCode<T>(this T value) where T : struct, Enum => EnumEncoding.GetCode(value);
 
     /// <summary>
+    /// The enum value of a stored [Code]; null when nothing is stored.
+    /// </summary>
+    public static T? ToNullableEnum<T>(this string code) where T : struct, Enum
+        => code is null ? null : EnumEncoding.GetValue<T>(code);
+
+    /// <summary>
     /// The date in the instance's default time zone (GeneralConfig).
     /// </summary>
     public static DateTimeOffset ToDefaultTimeZone(this DateTimeOffset date, GeneralConfig generalConfig)

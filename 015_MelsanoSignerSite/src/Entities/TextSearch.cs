@@ -27,6 +27,19 @@ namespace Melsano.Signer.Site.Entities
                  e.Identifiers.Any(i => i.Value.Contains(normalized)));
         }
 
+        /// <summary>
+        /// The user term search of the predicates (the default identifier where it is searchable,
+        /// the social name where enabled).
+        /// </summary>
+        public static IQueryable<User> WithSearchTerm(this IQueryable<User> q, string s, bool useDefaultIdentifier, bool useSocialName)
+            => q.withSearchTerm(s, UserPredicates.TermMatcher(s ?? string.Empty, useDefaultIdentifier, useSocialName));
+
+        public static IQueryable<SubscriptionContact> WithSearchTerm(this IQueryable<SubscriptionContact> q, string s, bool useDefaultIdentifier)
+        {
+            if (string.IsNullOrEmpty(s)) return q;
+            return q.Where(SubscriptionContactPredicates.TermMatcher(s, searchDefaultIdentifier: useDefaultIdentifier));
+        }
+
         public static IQueryable<Certificate> WithSearchTerm(this IQueryable<Certificate> q, string s)
         {
             return q.withSearchTerm(s, e => e.HolderName.Contains(s)

@@ -62,7 +62,7 @@ namespace Melsano.Signer.Site.Services
 				Information = information,
 				IsBlocked = settings.IsBlocked,
 				CustomPlan = settings.CustomPlan,
-				BillingPlan = ToModel(settings.BillingPlan),
+				BillingPlan = settings.BillingPlan,
 				PendingBillingPlan = settings.PendingBillingPlan,
 				BillingCredits = sub.BillingCredits,
 				TrialUntilDate = trialUntilDate

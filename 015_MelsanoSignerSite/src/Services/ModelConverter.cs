@@ -372,7 +372,7 @@ public partial class ModelConverter :
             AccessValidationType = doc.AccessValidationType,
             SignerPositioningEnabled = signerPositioningEnabled,
             AutomaticSignaturePositioning = automaticSignaturePositioning,
-            SignatureSheetFirstPage = SignatureSheetService.FirstSheetPage(doc),
+            // SignatureSheetFirstPage stays null: the site's model keeps no signature sheet.
             ShowSignerIdentifier = showSignerIdentifier,
         };
     }
@@ -458,7 +458,7 @@ public partial class ModelConverter :
         model.TimestampEnabled = doc.TimestampEnabled;
         model.SignerPositioningEnabled = signerPositioningEnabled;
         model.AutomaticSignaturePositioning = automaticSignaturePositioning;
-        model.SignatureSheetFirstPage = SignatureSheetService.FirstSheetPage(doc);
+        // SignatureSheetFirstPage stays null: the site's model keeps no signature sheet.
         return model;
     }
 

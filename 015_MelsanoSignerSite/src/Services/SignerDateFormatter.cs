@@ -40,9 +40,12 @@ namespace Melsano.Signer.Site.Services
             return new DateTimeOffset(defaultDate);
         }
 
-        public string FormatDate(DateTimeOffset date, string format = null, bool displayTimeZoneOffset = false)
+        /// <summary>
+        /// Without the specific time zone, the date is formatted in the configured default zone.
+        /// </summary>
+        public string FormatDate(DateTimeOffset date, string format = null, bool displayTimeZoneOffset = false, bool useSpecificTimeZone = true)
         {
-            var timeZoneId = GetTimeZoneId();
+            var timeZoneId = useSpecificTimeZone ? GetTimeZoneId() : generalConfig.Value.DefaultTimeZone;
             return Formatter.FormatTime(date, timeZoneId, format, displayTimeZoneOffset);
         }
         

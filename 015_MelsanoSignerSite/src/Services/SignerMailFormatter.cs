@@ -528,9 +528,8 @@ public class SignerMailFormatter
             // the table.
             List<FlowActionDto.TicketAction> allActions = notificationCollection.AllFlowActions.ConvertAll(action =>
                                                                      new FlowActionDto.TicketAction(action.Doc.Id, action.FlowActionId!.Value, action.RuleUserId));
-            // onlyValid: true is passed through to the provider. Calling this issues a ticket, so
-            // formatting the mail has that side effect.
-            string allActionsTicket = await flowActionTicketProvider.IssueBatchActionInEmailTicketAsync(allActions, recipientEmail, userId, onlyValid: true);
+            // Calling this issues a ticket, so formatting the mail has that side effect.
+            string allActionsTicket = await flowActionTicketProvider.IssueBatchActionInEmailTicketAsync(allActions, recipientEmail, userId);
 
             // The ticket is set as a query parameter, and any existing "ticket" value on the batch
             // URI is overwritten.

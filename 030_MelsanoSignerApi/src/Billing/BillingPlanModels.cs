@@ -25,12 +25,32 @@ public class BillingPlanPriceModel
 
 public class BillingPlanModel
 {
-
+    public Guid Id { get; set; }
+    public string Name { get; set; }
+    public string Description { get; set; }
+    public bool IsAvailable { get; set; }
+    public bool IsPrepaid { get; set; }
+    public bool IsDefaultPlan { get; set; }
+    public decimal? Price { get; set; }
+    public decimal? BillingLimit { get; set; }
+    public int DisplayOrder { get; set; }
+    public BillingBlockModes BlockMode { get; set; }
+    public List<TransactionPriceModel> PriceTable { get; set; }
+    public List<string> NotifiedEmails { get; set; }
 }
 
 public class BillingPlanDisplayModel
 {
-
+    public Guid Id { get; set; }
+    public string Name { get; set; }
+    public string Description { get; set; }
+    public bool IsAvailable { get; set; }
+    public bool IsPrepaid { get; set; }
+    public bool IsDefaultPlan { get; set; }
+    public decimal? Price { get; set; }
+    public int DisplayOrder { get; set; }
+    public bool IsCurrentPlan { get; set; }
+    public List<TransactionPriceModel> PriceTable { get; set; }
 }
 
 public class BillingOrganizationSettingsModel

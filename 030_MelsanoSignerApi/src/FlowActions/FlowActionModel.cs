@@ -21,5 +21,23 @@ namespace Melsano.Signer.Api.FlowActions
         public bool CanSignElectronically { get; set; }
         public bool RequireBiometricConsent { get; set; }
         public bool RequireDatavalidAuthenticationToSignElectronically { get; set; }
+        public ActionStatus Status { get; set; }
+        public string Title { get; set; }
+        public List<FlowActionRuleUserModel> SignRuleUsers { get; set; }
+        public List<FlowActionRuleUserModel> RuleUsers { get; set; }
+    }
+
+    /// <summary>
+    /// A member of a sign rule (SignatureDate once signed) or of an approver rule
+    /// (CompleteActionDate once approved or refused).
+    /// </summary>
+    public class FlowActionRuleUserModel
+    {
+        public Guid Id { get; set; }
+        public string Name { get; set; }
+        public string SocialName { get; set; }
+        public string Email { get; set; }
+        public DateTimeOffset? SignatureDate { get; set; }
+        public DateTimeOffset? CompleteActionDate { get; set; }
     }
 }

@@ -61,9 +61,9 @@ public partial class EventRepository
 	{
 		// Details is lowercased but Term is not, so a Term containing capitals never matches.
 		var events = dbContext.Events
-			.IgnoreUserAccess()
+			.IgnoreQueryFilters()
 			.AsNoTracking()
-			.Where( e => e.SubscriptionId == subscriptionId && e.Details.ToLower().Contains( parameters.Term ) );
+			.Where( e => e.SubscriptionId == subscriptionId && e.Details.ToLower().Contains( parameters.Q ) );
 
 		if ( operation.HasValue )
 		{
@@ -80,8 +80,8 @@ public partial class EventRepository
 				: string.Format( businessServiceLocalizer[ "PersonalAccount" ], e.Agent.Subscription.Owner.Name )
 		} ).ToListAsync();
 
-		return new PaginatedSearchResponse<EventModel>( parameters,
-			agentInfo.Select( i => modelConverter.ToModelEvent( i.Event, i.UserAgent ) ) );
+		return new PaginatedSearchResponse<EventModel>(
+			agentInfo.Select( i => modelConverter.ToModelEvent( i.Event, i.UserAgent ) ), agentInfo.Count );
 	}
 
 	public async Task<List<ConcludedDocumentEventDto>> SelectByConclusionDateAsync( DateTime startDateUtc,
@@ -213,29 +213,16 @@ public partial class EventRepository
 
 	public async Task<List<DocumentEventDto>> SelectByDocumentAsync( Guid documentId, int? eventId = null )
 	{
-		return await dbContext.Events
-			.IgnoreUserAccess()
+		// The document's events with their agents; the event's user agent is the agent's name, or
+		// the personal account of the organization's owner.
+		var events = await GetQueryByDocument( documentId, eventId )
+			.ThenInclude( a => a.Subscription ).ThenInclude( s => s.Owner )
+			.IgnoreQueryFilters()
 			.AsNoTracking()
-			.Where( ev => ( eventId == null || ev.Id == eventId ) && ev.EntityId == documentId )
-			.Select( ev => new DocumentEventDto
-			{
-				Id = ev.Id,
-				AgentId = ev.AgentId,
-				AgentName = ev.Agent.Name,
-				AgentSocialName = ( ( User ) ev.Agent ).SocialName,
-				EntityId = ev.EntityId,
-				EntityType = ev.EntityType,
-				SubscriptionId = ev.SubscriptionId,
-				SubscriptionName =
-					!string.IsNullOrEmpty( ev.Subscription.Alias ) ? ev.Subscription.Alias :
-					string.IsNullOrEmpty( ev.Subscription.Name )
-						? string.Format( businessServiceLocalizer[ "PersonalAccount" ],
-							ev.Subscription.Owner.Name )
-						: ev.Subscription.Name,
-				Details = ev.Details,
-				Date = ev.Date,
-				Type = ev.Type
-			} ).ToListAsync();
+			.ToListAsync();
+		return events.ConvertAll( ev => new DocumentEventDto( ev,
+			!string.IsNullOrEmpty( ev.Agent?.Name ) ? ev.Agent.Name
+				: string.Format( businessServiceLocalizer[ "PersonalAccount" ], ev.Agent?.Subscription?.Owner?.Name ) ) );
 	}
 
 	public async Task<List<EventDto>> SelectByEntityAsync( EntityTypes entityType, Guid entityId,

@@ -98,7 +98,7 @@ var rows = await dbContext.NotificationProviderEntries
 .Select(e => new { e.Id, e.UpdatedDateUtc })
 .ToListAsync(ct);
 
-return NotificationProviderVersionStamp.From(rows.Select(r => (r.Id, r.UpdatedDateUtc)));
+return NotificationProviderVersionStamp.From(rows.Select(r => (r.Id, r.UpdatedDateUtc ?? DateTime.MinValue)));
 }
 
 public void Add(NotificationProviderEntry entry)

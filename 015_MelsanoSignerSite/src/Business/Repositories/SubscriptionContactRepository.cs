@@ -328,7 +328,7 @@ public class SubscriptionContactRepository
 				u =>
 					!u.IsLocked &&
 					(
-						u.AppSubscriptions.Any(sa => sa.SubscriptionId == subscriptionId && sa.RoleFlags != Roles.None) ||
+						u.AppSubscriptions.Any(sa => sa.SubscriptionId == subscriptionId && sa.RoleFlags != 0) ||
 						dbContext.Subscriptions.Any(s => s.Id == subscriptionId && s.OwnerId.HasValue && s.OwnerId!.Value == u.Id)
 					)
 			)

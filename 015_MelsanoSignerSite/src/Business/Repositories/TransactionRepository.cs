@@ -54,9 +54,7 @@ public class TransactionRepository
 
         var transactions = selectedTransactions.Select(t => mc.ToListModel(t)).ToList();
         return new PaginatedSearchResponse<TransactionListItemModel>(
-            totalCount,
-            searchParams.PageIndex,
-            searchParams.PageSize,
-            transactions);
+            transactions,
+            totalCount);
     }
 }

@@ -228,6 +228,17 @@ namespace Melsano.Signer.Site.Classes.Dto
             Title = title;
         }
 
+        /// <summary>
+        /// A signer of a flow action being created (the flow action's user and signing rules, as
+        /// the sign rule's constructor reads them).
+        /// </summary>
+        public SignerDto(Melsano.Signer.Api.FlowActions.FlowActionCreateModel flowAction) : this(flowAction.User, flowAction.AllowElectronicSignature, flowAction.Title,
+            flowAction.RequiredCertificateTypeToSign,
+            flowAction.RequiredCertificateHolderTypeToSign ?? (flowAction.RequireCompanyCertificate.GetValueOrDefault() ? CertificateHolderTypes.Company : null),
+            flowAction.RequiredCompanyIdentifier, flowAction.AllowTelrivikSignature)
+        {
+        }
+
         public SignerDto(User user, bool allowElectronicSignature, bool allowTelrivikSignature, IdentifierTypes identifierType)
         {
             SubjectName = user.Name;

@@ -5,7 +5,7 @@ namespace Melsano.Signer.Site.Classes.Json;
 /// </summary>
 public class SignatureImageSettingsJson
 {
-    public bool VisualRepresentationEnabled { get; set; }
+    public bool? VisualRepresentationEnabled { get; set; }
 
     public bool AlignTextOnMiddle { get; set; }
 

@@ -98,6 +98,38 @@ namespace Melsano.Signer.Site.Services.IdentifierHandlers
             return identifierScopeConfig.GetDefaultIdentifierType();
         }
 
+        /// <summary>
+        /// Users whose searchable identifiers contain the term as each identifier type normalizes
+        /// it (the default identifier only where the scope makes it searchable).
+        /// </summary>
+        public System.Linq.Expressions.Expression<Func<User, bool>> SearchableIdentifierMatcher(string term)
+        {
+            var values = normalizedValues(term);
+            var defaultValue = GetHandler().NormalizeIdentifier(term) ?? term;
+            return Entities.Predicates.UserPredicates.SearchableIdentifierMatcher(defaultValue, identifierScopeConfig.IsDefaultIdentifierSearchable(), values);
+        }
+
+        /// <summary>
+        /// The participant with the given e-mail whose default or non-searchable identifier is the
+        /// given one, in any type's normalized form.
+        /// </summary>
+        public System.Linq.Expressions.Expression<Func<User, bool>> ParticipantIdentifierMatcher(string identifier, string emailAddress)
+            => Entities.Predicates.UserPredicates.ExactNonSearchableIdentifierMatcher(emailAddress, true, normalizedValues(identifier));
+
+        /// <summary>
+        /// Whether the error code is the "identifier already being used" code of some identifier type.
+        /// </summary>
+        public bool IsIdentifierAlreadyBeingUsedCode(ErrorCodes code)
+            => serviceProvider.GetServices<IIdentifierHandler>().Any(h => h.IdentifierAlreadyBeingUsedCode == code);
+
+        private List<string> normalizedValues(string term)
+            => serviceProvider.GetServices<IIdentifierHandler>()
+                .Select(h => h.NormalizeIdentifier(term))
+                .Append(term)
+                .Where(v => !string.IsNullOrEmpty(v))
+                .Distinct()
+                .ToList();
+
         public IIdentifierHandler GetHandlerFromDefaultIdentifier(User user)
         {
             return GetHandlerOfType(user.GetRequiredDefaultIdentifier().Type);
