@@ -3,6 +3,7 @@ using Melsano.Commons.BlobStorage;
 using Melsano.Signer.Api;
 using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
+using Melsano.Signer.Site.Commands;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
@@ -10,6 +11,8 @@ using Melsano.Signer.Site.Services;
 using Melsano.Signer.Site.Services.WorkingFiles;
 using Melsano.Spa.Engine.Services;
 using Microsoft.AspNetCore.DataProtection;
+using Microsoft.AspNetCore.DataProtection.EntityFrameworkCore;
+using System.Xml.Linq;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -103,5 +106,44 @@ public class SiteJobsTests
 
         Assert.Equal("t=1700000000,v1=" + expected, WebhookSignature.Compute("whsec_k", "{\"a\":1}", at));
         Assert.StartsWith(WebhookSignature.SecretPrefix, WebhookSignature.GenerateSecret());
+    }
+
+    [Fact]
+    public async Task EncryptDataProtectionKeysCommandEncryptsStoredMasterKeysWithTheGeneralKey()
+    {
+        using var db = SiteDatabaseTests.NewContext("signer_dpkeys");
+        db.Database.EnsureDeleted();
+        db.Database.Migrate();
+        var config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+        {
+            ["General:EncryptionKey"] = Convert.ToHexString(System.Security.Cryptography.RandomNumberGenerator.GetBytes(32)),
+        }).Build();
+        var services = new ServiceCollection();
+        services.AddLogging();
+        services.AddScoped<AppDbContext>(_ => SiteDatabaseTests.NewContext("signer_dpkeys"));
+        // As the site starts: the engine's key encryption from General (AddMelsanoSpa), then the site's own.
+        services.AddSingleton<Melsano.Spa.Engine.Services.ISymmetricEncryptor, Melsano.Spa.Engine.Services.SymmetricEncryptor>();
+        Melsano.Spa.Engine.DataProtection.CustomDataProtectionBuilderExtensions.ProtectKeysWithEncryptionKey(services.AddDataProtection(), config["General:EncryptionKey"]);
+        services.AddCustomDataProtection(config);
+        services.AddSingleton<Melsano.Signer.Site.Services.ISymmetricEncryptor, Melsano.Signer.Site.Services.SymmetricEncryptor>();
+        services.Configure<Melsano.Spa.Engine.Configuration.GeneralConfig>(config.GetSection("General"));
+        using var sp = services.BuildServiceProvider();
+        db.DataProtectionKeys.Add(new DataProtectionKey { FriendlyName = "plain", Xml = "<key><descriptor><masterKey><value>c2VjcmV0</value></masterKey></descriptor></key>" });
+        await db.SaveChangesAsync();
+        Console.SetIn(new StringReader("y\n"));
+
+        using (var scope = sp.CreateScope())
+            await ActivatorUtilities.CreateInstance<EncryptDataProtectionKeysCommand>(scope.ServiceProvider).RunAsync([]);
+
+        using var check = SiteDatabaseTests.NewContext("signer_dpkeys");
+        var stored = XDocument.Parse(check.DataProtectionKeys.Single(k => k.FriendlyName == "plain").Xml);
+        Assert.Empty(stored.Descendants("masterKey"));
+        var secret = stored.Descendants().Single(e => e.Name.LocalName == "encryptedSecret");
+        Assert.Equal("c2VjcmV0", new Melsano.Spa.Engine.DataProtection.XmlEncryptor(sp).Decrypt(secret.Elements().Single()).Value);
+        // Keys the site's data protection makes itself are stored encrypted the same way, and read back.
+        var protector = sp.GetRequiredService<IDataProtectionProvider>().CreateProtector("test");
+        Assert.Equal("x", protector.Unprotect(protector.Protect("x")));
+        Assert.Contains("encryptedSecret", check.DataProtectionKeys.AsNoTracking().Single(k => k.FriendlyName != "plain").Xml);
+        Assert.NotNull(sp.GetService<EncryptedDataProtection>());
     }
 }
