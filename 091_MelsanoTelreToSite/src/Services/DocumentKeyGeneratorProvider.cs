@@ -35,19 +35,21 @@ public class DocumentKeyGeneratorProvider(IOptions<AppGeneralConfig> appConfig)
 }
 
 /// <summary>
-/// The key is the document id itself, so the document is known from its key.
+/// The key is the document id itself, so the document is known from its key: stored as its 32 hex
+/// digits in upper case, as Util.ParseDocumentKey leaves a given key (the key column's length), shown
+/// with dashes.
 /// </summary>
 public class GuidDocumentKeyGenerator : IDocumentKeyGenerator
 {
-	public int Length => 36;
+	public int Length => 32;
 	public string? Mask => null;
-	public string Generate(Guid? documentId = default) => (documentId ?? Guid.NewGuid()).ToString();
+	public string Generate(Guid? documentId = default) => (documentId ?? Guid.NewGuid()).ToString("N").ToUpperInvariant();
 	public Guid? GetDocumentId(string key) => Guid.TryParse(key, out var id) ? id : null;
-	public string Format(string key) => TryParse(key, out var k) ? k : key;
+	public string Format(string key) => Guid.TryParse(key?.Trim(), out var id) ? id.ToString() : key;
 
 	public bool TryParse(string s, out string key)
 	{
-		key = Guid.TryParse(s?.Trim(), out var id) ? id.ToString() : null;
+		key = Guid.TryParse(s?.Trim(), out var id) ? id.ToString("N").ToUpperInvariant() : null;
 		return key != null;
 	}
 }

@@ -1,0 +1,26 @@
+using Melsano.TelreTo.Api.DocumentKeys;
+using Melsano.TelreTo.Site.Controllers;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace TelreTo.Tests;
+
+/// <summary>Document keys: allocated with provisional metadata, then found by key (formatted or not).</summary>
+public class DocumentKeysJobTests : TelreToHostTests
+{
+    [Fact]
+    public async Task Allocated_key_is_found_with_its_provisional_metadata()
+    {
+        using var scope = host.Services.CreateScope();
+        var keys = controller<DocumentKeysController>(scope);
+        var metadata = new Dictionary<string, List<string>> { ["contract"] = ["42"] };
+
+        var key = await keys.AllocateKey(new AllocateDocumentKeyRequest { ProvisionalMetadata = metadata });
+        var found = await keys.Find(key.Key);
+
+        Assert.True(found.Found);
+        Assert.False(found.HasDocument);
+        Assert.Equal(["42"], found.ProvisionalMetadata["contract"]);
+        Assert.False((await keys.Find("ZZZZZZZZZZZZZZ")).Found);
+    }
+}

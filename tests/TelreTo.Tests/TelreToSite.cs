@@ -1,0 +1,64 @@
+using Melsano.Spa.Engine;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Xunit;
+
+namespace TelreTo.Tests;
+
+/// <summary>
+/// The site as its Program builds it on a new PostgreSQL database (Hangfire on the same database),
+/// started up to the PKI SDK licence (the database is migrated by then); its services are used
+/// behind that stop.
+/// </summary>
+public static class TelreToSite
+{
+    public const string Server = "Host=127.0.0.1;Port=5432;Username=postgres";
+
+    public static async Task<(IHost host, string database, EngineStartupException stop)> StartAsync(params string[] settings)
+    {
+        var (host, database) = build(settings);
+        var stop = await Assert.ThrowsAsync<EngineStartupException>(() => host.StartMelsanoSpaAsync());
+        return (host, database, stop);
+    }
+
+    /// <summary>
+    /// The site served whole (an in-process test server) on a PKI SDK licence setting that decodes
+    /// but is no licence: the engine logs that the licence failed to load and goes on; each use of
+    /// the PKI SDK then refuses.
+    /// </summary>
+    public static async Task<(IHost host, string database)> ServeAsync(params string[] settings)
+    {
+        var (host, database) = build([.. settings, "--PkiSuite:SdkLicense=AAAA", "--General:ProcessBackgroundJobs=false"], s => s.AddSingleton<IServer, TestServer>());
+        await host.StartMelsanoSpaAsync();
+        await host.StartAsync();
+        return (host, database);
+    }
+
+    public static async Task DropAsync(string database)
+    {
+        Npgsql.NpgsqlConnection.ClearAllPools();
+        await using var connection = new Npgsql.NpgsqlConnection(Server);
+        await connection.OpenAsync();
+        await using var drop = new Npgsql.NpgsqlCommand($"drop database if exists \"{database}\" with (force)", connection);
+        await drop.ExecuteNonQueryAsync();
+    }
+
+    private static (IHost, string) build(string[] settings, Action<IServiceCollection>? services = null)
+    {
+        var database = $"telreto_{Guid.NewGuid():N}";
+        var host = Melsano.TelreTo.Site.Program.CreateHostBuilder(new[]
+        {
+            "--General:DatabaseProvider=Postgres", "--General:AutoUpdateDatabase=true", "--Oidc:Enabled=false",
+            $"--ConnectionStrings:DefaultConnection={Server};Database={database}",
+            "--General:SiteUrl=https://telreto.example.com/",
+            "--BlobStorage:Type=FileSystem", $"--BlobStorage:Path={Directory.CreateTempSubdirectory("telreto").FullName}",
+            "--Logging:LogLevel:Default=Warning",
+            // One host per test: no settings-file watchers (each takes one of the user's few inotify instances).
+            "--hostBuilder:reloadConfigOnChange=false",
+        }.Concat(settings).ToArray()).ConfigureServices(services ?? (_ => { })).Build();
+        return (host, database);
+    }
+}
