@@ -12,7 +12,6 @@ using Melsano.TelreTo.Site.Services;
 using Melsano.TelreTo.Site.Services.Bio;
 using Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices;
 using Melsano.TelreTo.Site.Filters;
-using Melsano.TelreTo.Site.Options;
 using Microsoft.Extensions.Options;
 using Melsano.Spa.Engine.Authorization;
 

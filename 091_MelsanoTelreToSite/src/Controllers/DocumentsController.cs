@@ -1,8 +1,5 @@
 using Melsano.TelreTo.Api.DocumentKeys;
 using Melsano.Commons.BlobStorage;
-using Melsano.PdfService.Api.Pades;
-using Melsano.PdfService.Api.PadesValidation;
-using Melsano.PdfService.Api.Stamps;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.Documents;
 using Melsano.TelreTo.Api.PadesSignature;
@@ -125,7 +122,7 @@ public class DocumentsController : BusinessController
 		// supplies the content type and file name for the download.
 		Document doc = await base.BusinessService.GetDocumentAsync(id);
 		// The original blob is stored under the document id.
-		Stream stream = await blobStorage.OpenReadAsync<BlobStorageFolders>(BlobStorageFolders.OriginalFiles, id);
+		Stream stream = await blobStorage.OpenReadAsync(BlobStorageFolders.OriginalFiles, id);
 		return File(stream, doc.ContentType, doc.FileName);
 	}
 
@@ -136,7 +133,7 @@ public class DocumentsController : BusinessController
 		Document doc = await base.BusinessService.GetDocumentAsync(id);
 		// Throws before opening storage when the document has no marked file.
 		doc.EnsureHasMarkedFile();
-		Stream stream = await blobStorage.OpenReadAsync<BlobStorageFolders>(BlobStorageFolders.MarkedFiles, id);
+		Stream stream = await blobStorage.OpenReadAsync(BlobStorageFolders.MarkedFiles, id);
 		return File(stream, doc.ContentType, doc.FileName);
 	}
 
@@ -148,7 +145,7 @@ public class DocumentsController : BusinessController
 		doc.EnsureSigned();
 		// The signed blob is keyed by the last signature id, not the document id, so each
 		// signature has its own file. EnsureSigned guarantees LastSignatureId has a value.
-		Stream stream = await blobStorage.OpenReadAsync<BlobStorageFolders>(BlobStorageFolders.SignedFiles, doc.LastSignatureId.Value);
+		Stream stream = await blobStorage.OpenReadAsync(BlobStorageFolders.SignedFiles, doc.LastSignatureId.Value);
 		// Uses the signed file's own content type and name, which may differ from the original's.
 		return File(stream, doc.SignedFileContentType, doc.SignedFileName);
 	}

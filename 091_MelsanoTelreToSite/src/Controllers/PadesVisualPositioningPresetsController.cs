@@ -8,6 +8,9 @@ using Melsano.TelreTo.Site.Configuration;
 using Melsano.TelreTo.Site.Services;
 using Microsoft.AspNetCore.Mvc;
 using Melsano.TelreTo.Api.PadesSignature;
+using PadesMeasurementUnits = Melsano.Pki.Pades.PadesMeasurementUnits;
+using AutoPositioningHorizontalDirections = Melsano.Pki.Pades.AutoPositioningHorizontalDirections;
+using AutoPositioningVerticalDirections = Melsano.Pki.Pades.AutoPositioningVerticalDirections;
 
 namespace Melsano.TelreTo.Site.Controllers;
 

@@ -19,7 +19,7 @@ public class PdfController : ControllerBase
 {
     private readonly FileReturner fileReturner;
     private readonly TempFileProvider tempFileProvider;
-    private readonly PdfService pdfService;
+    private readonly Services.PdfService pdfService;
 
     /// <summary>
     /// Create a controller instance
@@ -27,7 +27,7 @@ public class PdfController : ControllerBase
     public PdfController(
         FileReturner fileReturner,
         TempFileProvider tempFileProvider,
-        PdfService pdfService)
+        Services.PdfService pdfService)
     {
         this.fileReturner = fileReturner;
         this.tempFileProvider = tempFileProvider;

@@ -9,7 +9,6 @@ using Melsano.TelreTo.Site.Business;
 using Melsano.TelreTo.Site.ClientAppApi.SignatureSessions;
 using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Entities;
-using Melsano.TelreTo.Site.Extensions;
 using Melsano.TelreTo.Site.Services;
 using Melsano.TelreTo.Site.Services.RemoteSignature;
 using Melsano.Commons.BlobStorage;

@@ -1,8 +1,6 @@
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.Timestamp;
 using Melsano.TelreTo.Site.Authorization;
-using Melsano.TelreTo.Site.Business.Dtos;
-using Melsano.TelreTo.Site.Dtos;
 using Melsano.TelreTo.Site.Entities;
 using Melsano.TelreTo.Site.Filters;
 using Melsano.TelreTo.Site.Services;

@@ -50,9 +50,9 @@ public class TimestampController : ControllerBase
         await Request.Body.CopyToAsync(ms);
         var request = ms.ToArray();
 
-        // With throwIfFail false, a refused request still yields a reply for the client to read
+        // With throwExceptions false, a refused request still yields a reply for the client to read
         // instead of an exception.
-        var result = await this.timestampService.IssueTimestampAsync(identifier, new TimestampParameters(null, request), throwIfFail: false);
+        var result = await this.timestampService.IssueTimestampAsync(identifier, new TimestampParameters(null, request), throwExceptions: false);
         return this.File(result.Response, "application/timestamp-reply");
     }
 
@@ -88,9 +88,9 @@ public class TimestampController : ControllerBase
     {
         var pkiReq = this.pkiconv.ToPki(request);
 
-        // With throwIfFail true a failure surfaces as an exception, so a successful result is
+        // With throwExceptions true a failure surfaces as an exception, so a successful result is
         // expected to carry a timestamp, as the next line assumes.
-        var result = await this.timestampService.IssueTimestampAsync(identifier, new TimestampParameters(pkiReq, null), throwIfFail: true);
+        var result = await this.timestampService.IssueTimestampAsync(identifier, new TimestampParameters(pkiReq, null), throwExceptions: true);
 
         return new TimestampIssueResponse
         {

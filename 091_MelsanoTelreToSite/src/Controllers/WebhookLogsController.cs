@@ -1,7 +1,6 @@
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Site.Authorization;
 using Melsano.TelreTo.Site.Business;
-using Melsano.TelreTo.Site.Business.Dtos;
 using Melsano.TelreTo.Site.Entities;
 using Melsano.TelreTo.Site.Services;
 using Melsano.Spa.Api;

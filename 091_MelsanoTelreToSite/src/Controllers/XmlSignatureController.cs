@@ -168,8 +168,7 @@ namespace Melsano.TelreTo.Site.Controllers
         /// </summary>
         private async Task<List<XmlSignatureModel>> openSignatureAsync(OpenXmlSignatureRequestModel request) {
             var model = await signatureCompatibilityService.OpenSignatureAsync(request,
-                mimeType: "application/xml",
-                allowCompat: false);
+                mimeType: "application/xml");
             // Each signer is converted to the legacy XML model; an XML with no signatures gives an
             // empty list.
             return model.Signers.ConvertAll((sm) => mc.ToLegacyXml(sm));
