@@ -133,6 +133,18 @@ namespace Melsano.Signer.Site.Business
             return chosen;
         }
 
+        /// <summary>
+        /// Digital (certificate) signature is allowed unless the document's security context turns
+        /// it off; a document without a security context allows it.
+        /// </summary>
+        public async Task<bool> IsDigitalSignatureAllowedAsync(Document doc)
+        {
+            if (doc.SecurityContextId == null)
+                return true;
+            var securityContext = doc.SecurityContext ?? await dbContext.SecurityContexts.FindAsync(doc.SecurityContextId.Value);
+            return securityContext?.AllowDigitalSignature != false;
+        }
+
         private async Task validateDigitalSignatureOnlyAsync(Document doc, List<DocumentParticipant> participants)
         {
             // Read per subscription of the document, so the requirement can differ between
@@ -166,7 +178,7 @@ namespace Melsano.Signer.Site.Business
             var tickets = chosenParticipants
                           .Select
                           (
-                              p => new FlowActionDto.CentralizedTicketParticipant
+                              p => new Classes.Dto.FlowActionDto.CentralizedTicketParticipant
                               {
                                   FlowActionId = p.FlowAction.Id,
                                   RuleUserId = p.RuleUserId

@@ -288,7 +288,7 @@ namespace Melsano.Signer.Site.Business
                         }
                         else if (flowAction is SignRule signRule)
                         {
-                            var hasMissingIdentifierInRule = signRule.SignRuleUsers.Any(sru => !sru.User.TryGetIdentifierForFlowAction(sru, defaultIdentifierType, out _));
+                            var hasMissingIdentifierInRule = signRule.SignRuleUsers.Any(sru => !sru.User.TryGetIdentifierForFlowAction(signRule, defaultIdentifierType, out _));
                             validateIdentifierRequirementForAuth(editAction, hasMissingIdentifierInRule, "All rule users must have an Identifier", modelName, i);
                         }
                     }

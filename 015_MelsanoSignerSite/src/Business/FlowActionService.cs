@@ -46,12 +46,29 @@ namespace Melsano.Signer.Site.Business
         private readonly ApproverRuleRepository approverRulesRepository;
         private readonly ObserverRepository observerRepository;
         private readonly UserRepository userRepository;
+        private readonly DocumentMarkRepository documentMarkRepository;
         private readonly IOptions<ElectronicSignatureConfig> electronicSignatureConfig;
         private readonly IOptions<IdentifierScopeConfig> identifierScopeConfig;
         private readonly IOptions<CentralizedLinkConfig> centralizedLinkConfig;
         private readonly IOptions<SignatureTypesConfig> signatureTypesConfig;
         private readonly IOptions<AppGeneralConfig> appGeneralConfig;
         private readonly TelrivikConfig telrivikConfig;
+
+        /// <summary>
+        /// Replaces the flow action's pre-positioned marks with the given ones (a null list leaves
+        /// them as they are); marks already placed by other means stay.
+        /// </summary>
+        public void UpdateFlowActionDocumentMarks(Document doc, FlowAction action, List<Api.DocumentMark.PrePositionedDocumentMarkModel>? prePositionedMarks)
+        {
+            if (prePositionedMarks == null)
+                return;
+
+            action.DocumentMarks ??= new();
+            var previous = action.DocumentMarks.Where(m => m.IsPrePositioned).ToList();
+            dbContext.DocumentMarks.RemoveRange(previous);
+            action.DocumentMarks.RemoveAll(m => m.IsPrePositioned);
+            action.DocumentMarks.AddRange(documentMarkRepository.CreatePrePositioned(doc.Id, prePositionedMarks));
+        }
 
         public FlowActionService(
             BusinessService business,
@@ -78,6 +95,7 @@ namespace Melsano.Signer.Site.Business
             ApproverRuleRepository approverRulesRepository,
             ObserverRepository observerRepository,
             UserRepository userRepository,
+            DocumentMarkRepository documentMarkRepository,
             IOptions<ElectronicSignatureConfig> electronicSignatureConfig,
             IOptions<IdentifierScopeConfig> identifierScopeConfig,
             IOptions<CentralizedLinkConfig> centralizedLinkConfig,
@@ -115,6 +133,7 @@ namespace Melsano.Signer.Site.Business
             this.approverRulesRepository = approverRulesRepository;
             this.observerRepository = observerRepository;
             this.userRepository = userRepository;
+            this.documentMarkRepository = documentMarkRepository;
         }
 
         /// <summary>
@@ -318,6 +337,10 @@ namespace Melsano.Signer.Site.Business
                                 signRuleRepository.AddUser(signRule, addedUser, newRuleUser);
                             }
 
+                            // A member edit names its member by user id.
+                            SignRuleUser resolveRuleUser(SignRuleUserEditModel ruleUserEdit, Func<SignRuleUserEditModel, SignRuleUser> notFound)
+                                => signRule.SignRuleUsers.FirstOrDefault(sru => sru.UserId == ruleUserEdit.UserId) ?? notFound(ruleUserEdit);
+
                             foreach (var signRuleUserEdit in signRuleUserEdits)
                             {
                                 // An edit that matches no member throws UserNotFound.
@@ -413,6 +436,9 @@ namespace Melsano.Signer.Site.Business
                                     ErrorCodes.Duplicated, new { flowActionId = addedUser.Id });
                                 approverRulesRepository.AddUser(approverRule, addedUser, newRuleUser);
                             }
+
+                            ApproverRuleUser resolveRuleUser(SignRuleUserEditModel ruleUserEdit, Func<SignRuleUserEditModel, ApproverRuleUser> notFound)
+                                => approverRule.ApproverRuleUsers.FirstOrDefault(aru => aru.UserId == ruleUserEdit.UserId) ?? notFound(ruleUserEdit);
 
                             foreach (var signRuleUserEdit in approverRuleUserEdits)
                             {
