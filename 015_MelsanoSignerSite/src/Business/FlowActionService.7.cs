@@ -286,11 +286,12 @@ public partial class FlowActionService
         // Only actions that derive from BaseFlowActionData take part in the authentication and
         // signature type checks.
         var baseFlowActions = flowActions.OfType<BaseFlowActionData>().ToList();
-        await validateElectronicSignatureAuthenticationAsync(baseFlowActions, nameof(flowActions), disableElectronicSignatureAuthChecks, subscriptionId: subscriptionId);
+        var securityContext = securityContextId.HasValue ? await securityContextRepository.SelectSummaryByIdAsync(securityContextId.Value) : null;
+        await validateElectronicSignatureAuthenticationAsync(baseFlowActions, signatureType, securityContext, nameof(flowActions), disableElectronicSignatureAuthChecks, subscriptionId: subscriptionId);
         
         // NotDefined means no document-wide signature type restriction, so the check is skipped.
         if (signatureType != SignatureTypes.NotDefined)
-            await validateSignatureTypeAsync(signatureType, securityContextId, baseFlowActions, modelNamePrefix, subscriptionId);
+            await validateSignatureTypeAsync(signatureType, securityContext, baseFlowActions, modelNamePrefix, subscriptionId);
 
         // Observers are never asked for a phone number.
         for (int i = 0; i < observers.Count; i++)
@@ -306,12 +307,13 @@ public partial class FlowActionService
     public async Task ValidateEditFlowActionsAsync(List<FlowActionEditModel> flowActionEdit, List<FlowAction> flowActions, string? modelNamePrefix = null, SignatureTypes signatureType = SignatureTypes.NotDefined, Guid? securityContextId = null, Guid? subscriptionId = null)
     {
         var baseFlowActions = flowActionEdit.OfType<BaseFlowActionData>().ToList();
-        await validateElectronicSignatureAuthenticationAsync(baseFlowActions, nameof(flowActionEdit), false, flowActions, subscriptionId);
+        var securityContext = securityContextId.HasValue ? await securityContextRepository.SelectSummaryByIdAsync(securityContextId.Value) : null;
+        await validateElectronicSignatureAuthenticationAsync(baseFlowActions, signatureType, securityContext, nameof(flowActionEdit), false, flowActions, subscriptionId);
         validateNoDuplicateRuleUsers(flowActions);
         validateTelrivikNotUsedWithSignRule(flowActionEdit, flowActions);
 
         if (signatureType != SignatureTypes.NotDefined)
-            await validateSignatureTypeAsync(signatureType, securityContextId, baseFlowActions, modelNamePrefix, subscriptionId);
+            await validateSignatureTypeAsync(signatureType, securityContext, baseFlowActions, modelNamePrefix, subscriptionId);
     }
 
     /// <summary>

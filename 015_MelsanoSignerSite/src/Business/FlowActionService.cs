@@ -47,6 +47,7 @@ namespace Melsano.Signer.Site.Business
         private readonly ObserverRepository observerRepository;
         private readonly UserRepository userRepository;
         private readonly DocumentMarkRepository documentMarkRepository;
+        private readonly SecurityContextRepository securityContextRepository;
         private readonly IOptions<ElectronicSignatureConfig> electronicSignatureConfig;
         private readonly IOptions<IdentifierScopeConfig> identifierScopeConfig;
         private readonly IOptions<CentralizedLinkConfig> centralizedLinkConfig;
@@ -96,6 +97,7 @@ namespace Melsano.Signer.Site.Business
             ObserverRepository observerRepository,
             UserRepository userRepository,
             DocumentMarkRepository documentMarkRepository,
+            SecurityContextRepository securityContextRepository,
             IOptions<ElectronicSignatureConfig> electronicSignatureConfig,
             IOptions<IdentifierScopeConfig> identifierScopeConfig,
             IOptions<CentralizedLinkConfig> centralizedLinkConfig,
@@ -134,6 +136,7 @@ namespace Melsano.Signer.Site.Business
             this.observerRepository = observerRepository;
             this.userRepository = userRepository;
             this.documentMarkRepository = documentMarkRepository;
+            this.securityContextRepository = securityContextRepository;
         }
 
         /// <summary>
