@@ -20,6 +20,20 @@ namespace Melsano.AmpliaRegNg.Site.Services
         private readonly Lazy<TimeZoneInfo> requestTimeZone;
         private readonly Lazy<TimeZoneInfo> defaultTimeZone;
 
+        /// <summary>
+        /// The request's time zone is read from its X-Time-Zone header once, when first asked; the
+        /// default is the site's (General:DefaultTimeZone).
+        /// </summary>
+        public RequestContext(IHttpContextAccessor httpContextAccessor, SubscriptionCache subscriptionCache, EntitiesRepository entitiesRepository,
+            Microsoft.Extensions.Options.IOptions<Melsano.Spa.Engine.Configuration.GeneralConfig> generalConfig)
+        {
+            this.httpContextAccessor = httpContextAccessor;
+            this.subscriptionCache = subscriptionCache;
+            this.entitiesRepository = entitiesRepository;
+            this.requestTimeZone = new Lazy<TimeZoneInfo>(getRequestTimeZone);
+            this.defaultTimeZone = new Lazy<TimeZoneInfo>(() => generalConfig.Value.GetDefaultTimeZoneInfo());
+        }
+
         public Agent Agent => this.httpContextAccessor.HttpContext?.GetAgent<Agent>();
         public SubscriptionSpecifier? RequestSubscription => this.httpContextAccessor.HttpContext.GetRequestSubscription();
 

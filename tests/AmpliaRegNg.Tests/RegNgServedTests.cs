@@ -1,0 +1,76 @@
+using System.Net;
+using Melsano.AmpliaRegNg.Api;
+using Melsano.AmpliaRegNg.Api.Orders;
+using Melsano.AmpliaRegNg.Client;
+using Melsano.AmpliaRegNg.Site;
+using Melsano.AmpliaRegNg.Site.Classes;
+using Melsano.AmpliaRegNg.Site.Entities;
+using Microsoft.AspNetCore.DataProtection;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+
+namespace AmpliaRegNg.Tests;
+
+/// <summary>
+/// Jobs over HTTP against the site served in-process (its own Startup on PostgreSQL, a PKI SDK licence
+/// setting that is no licence).
+/// </summary>
+public class RegNgServedTests : IAsyncLifetime
+{
+    IHost host = null!;
+    HttpClient http = null!;
+
+    public async Task InitializeAsync()
+    {
+        host = await RegNgSite.ServeAsync();
+        http = host.GetTestClient();
+    }
+
+    public async Task DisposeAsync()
+    {
+        using (var scope = host.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<AppDbContext>().Database.EnsureDeletedAsync();
+        await host.StopAsync();
+        host.Dispose();
+    }
+
+    [Fact]
+    public async Task EmailUnsubscribe_TheMailsTokenStoresTheRequest_ATamperedOneIsRefused()
+    {
+        // The token as the renewal alert e-mail makes it (MailFormatter.FormatCertificationRenewalAlert).
+        var session = new EmailUnsubscribeSession
+        {
+            EmailAddress = "Holder@Example.com", HolderFirstName = "Holder", NotificationType = NotificationTypes.CertificateExpiration,
+            ExpiresOn = DateTimeOffset.UtcNow + EmailUnsubscribeSession.Validity,
+        };
+        var token = host.Services.GetRequiredService<IDataProtectionProvider>()
+            .CreateProtector(DataProtectionPurposes.EmailUnsubscribeTokenProtection).Protect(session.Serialize());
+
+        var ok = await http.PostAsync("api/email-unsubscribe-requests?token=" + Uri.EscapeDataString(token), null);
+        var bad = await http.PostAsync("api/email-unsubscribe-requests?token=" + Uri.EscapeDataString(token[..^4] + "AAAA"), null);
+
+        Assert.Equal(HttpStatusCode.OK, ok.StatusCode);
+        Assert.False(bad.IsSuccessStatusCode);
+        using var scope = host.Services.CreateScope();
+        var stored = await scope.ServiceProvider.GetRequiredService<AppDbContext>().EmailUnsubscribeRequests.SingleAsync();
+        Assert.Equal("HOLDER@EXAMPLE.COM", stored.NormalizedEmailAddress);
+    }
+
+    [Fact]
+    public async Task Client046_AgainstTheSite_GetsTheSitesErrors()
+    {
+        var services = new ServiceCollection();
+        services.AddLogging();
+        services.AddAmpliaReg(o => { o.Endpoint = http.BaseAddress!.ToString(); o.ApiKey = "unknown-key"; });
+        services.AddHttpClient(nameof(IAmpliaRegService)).ConfigurePrimaryHttpMessageHandler(() => host.GetTestServer().CreateHandler());
+        var client = services.BuildServiceProvider().GetRequiredService<IAmpliaRegService>();
+
+        var list = await Assert.ThrowsAsync<AmpliaRegException>(() => client.ListCertificateTypesAsync());
+        var order = await Assert.ThrowsAsync<AmpliaRegException>(() => client.GetPreApprovedOrderAsync("000-000-000"));
+
+        Assert.Equal(ErrorCodes.PolicyPrevents, list.Code);
+        Assert.Equal(ErrorCodes.MISSING_ORDER, order.Code);
+    }
+}
