@@ -11,4 +11,9 @@ public class MultipleDocumentsJobArguments
     public List<Guid> DocumentIds { get; set; }
 
     public byte[] Serialize() => Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(this));
+
+    /// <summary>
+    /// Reads back arguments written by Serialize.
+    /// </summary>
+    public static MultipleDocumentsJobArguments Deserialize(byte[] content) => JsonConvert.DeserializeObject<MultipleDocumentsJobArguments>(Encoding.UTF8.GetString(content));
 }

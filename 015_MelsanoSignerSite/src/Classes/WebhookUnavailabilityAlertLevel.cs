@@ -5,7 +5,7 @@ namespace Melsano.Signer.Site.Classes;
 public enum WebhookUnavailabilityAlertLevel
 {
     /// <summary>
-    /// Values rise with outage length, from None 0 to PausedAfterTwoDays 3; reordering changes that
+    /// Values rise with outage length, from None 0 to PausedAfterTwoDays 4; reordering changes that
     /// ordering.
     /// </summary>
     [Code("NON")]
@@ -14,6 +14,9 @@ public enum WebhookUnavailabilityAlertLevel
     EightHours,
     [Code("24H")]
     OneDay,
+    // Two days unavailable, but fewer failed events than the minimum that pauses the webhook.
+    [Code("48N")]
+    TwoDaysWithoutPausing,
     [Code("48H")]
     PausedAfterTwoDays
 }

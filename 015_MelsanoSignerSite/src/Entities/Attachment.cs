@@ -37,4 +37,9 @@ public class Attachment
     public DateTimeOffset CreationDate { get; set; }
 
     public DateTimeOffset? UpdateDate { get; set; }
+
+    /// <summary>
+    /// Version of the attachment's file; a new attachment is version 1.
+    /// </summary>
+    public int Version { get; set; }
 }

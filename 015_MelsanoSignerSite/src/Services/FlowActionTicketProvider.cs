@@ -418,7 +418,7 @@ public class FlowActionTicketProvider : BaseTicketProvider, IFlowActionTicketPro
     /// Decodes a centralized document ticket into its payload (see <see cref="DecodeBatchAsync(string, bool)"/>
     /// for the batch counterpart).
     /// </summary>
-    public async Task<CentralizedFlowActionTicketDto> DecodeCentralizedAsync(string ticket, bool ensureValidity = true)
+    public async Task<CentralizedFlowActionTicketDto> DecodeCentralizedAsync(string ticket, bool validateTimestamp = true)
     {
         if (!IsCentralizedTicket(ticket) || ticket.Trim().Length == CentralizedTicketPrefix.Length)
             throw exceptionBuilder.Api(ErrorCodes.FlowActionTicketIsNotValid);
@@ -427,7 +427,7 @@ public class FlowActionTicketProvider : BaseTicketProvider, IFlowActionTicketPro
 
         CentralizedFlowActionTicketDto data = await DecodeAsync<CentralizedFlowActionTicketDto>(encoded, BlobStorageFolders.MultiTickets);
 
-        if (ensureValidity && data.IsExpired)
+        if (validateTimestamp && data.IsExpired)
             throw exceptionBuilder.Api(ErrorCodes.FlowActionTicketHasExpired);
 
         return data;

@@ -45,7 +45,7 @@ public interface IFlowActionTicketProvider
     /// </summary>
     Task<string> IssueCentralizedParticipantTicketAsync(DocumentParticipant participant, FlowActionDto.CentralizedFlowActionTicketDto centralized, bool digitalSignatureOnly);
     bool IsCentralizedTicket(string ticket);
-    Task<FlowActionDto.CentralizedFlowActionTicketDto> DecodeCentralizedAsync(string ticket, bool ensureValidity = true);
+    Task<FlowActionDto.CentralizedFlowActionTicketDto> DecodeCentralizedAsync(string ticket, bool validateTimestamp = true);
 
     Task<FlowActionDto.FlowActionTicketDto> DecodeAsync(string ticket, bool ensureValidity = true);
     Task<FlowActionDto.BatchFlowActionTicketDto> DecodeBatchAsync(string ticket, bool ensureValidity = true);

@@ -16,7 +16,14 @@ namespace Melsano.Signer.Api.AuthenticationProfile;
 
 public class AuthenticationProfileModel
 {
-
+    public Guid Id { get; set; }
+    public AuthenticatorType Type { get; set; }
+    public string Document { get; set; }
+    public DateTime? DocumentEmissionDate { get; set; }
+    public string Uf { get; set; }
+    public string CompanyName { get; set; }
+    public string CompanyIdentifier { get; set; }
+    public bool HasCompanyImage { get; set; }
 }
 
 public class AuthenticationProfileData

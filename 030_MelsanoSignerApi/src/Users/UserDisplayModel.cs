@@ -25,5 +25,9 @@ namespace Melsano.Signer.Api.Users
         public NotificationLanguage? NotificationLanguage { get; set; }
 
         public List<UserIdentifierModel> Identifiers { get; set; }
+        /// <summary>
+        /// Whether the user has access to the organization the autocomplete was asked for (null when not asked).
+        /// </summary>
+        public bool? HasAccessInOrganization { get; set; }
     }
 }

@@ -26,23 +26,23 @@ public class BillingPlanRepository
 
     #region Public SELECT methods
 
-    public async Task<BillingPlan> SelectByIdAsync(Guid id, bool ignoreFilters = false)
+    public async Task<BillingPlan> SelectByIdAsync(Guid id, bool includeDeleted = false)
     {
         var query = dbContext.BillingPlans.AsQueryable();
-        if (ignoreFilters) query = query.IgnoreQueryFilters();
+        if (includeDeleted) query = query.IgnoreQueryFilters();
 
-        // Throws instead of returning null, so callers always get a plan; passing ignoreFilters
+        // Throws instead of returning null, so callers always get a plan; passing includeDeleted
         // also finds rows hidden by global query filters.
         return await query
                    .FirstOrDefaultAsync(bp => bp.Id == id)
                ?? throw exception.Api(ErrorCodes.BILLING_PLAN_NOT_FOUND, new { Id = id });
     }
 
-    public async Task<List<BillingPlan>> SelectByIdsAsync(IEnumerable<Guid> ids, bool ignoreFilters = false)
+    public async Task<List<BillingPlan>> SelectByIdsAsync(IEnumerable<Guid> ids, bool includeDeleted = false)
     {
         var query = dbContext.BillingPlans.AsQueryable();
 
-        if (ignoreFilters) query = query.IgnoreQueryFilters();
+        if (includeDeleted) query = query.IgnoreQueryFilters();
 
         // An empty ids gives an empty list; ids with no matching row are left out silently rather
         // than raising an error.

@@ -77,7 +77,7 @@ public partial class EventRepository
 			Event = e,
 			UserAgent = !string.IsNullOrEmpty( e.Agent.Name )
 				? e.Agent.Name
-				: string.Format( businessServiceLocalizer[ "PersonalAccount" ], e.Agent.Subscription.Owner.Name )
+				: string.Format( businessServiceLocalizer[ "PersonalAccount" ], e.Subscription.Owner.Name )
 		} ).ToListAsync();
 
 		return new PaginatedSearchResponse<EventModel>(
@@ -216,13 +216,13 @@ public partial class EventRepository
 		// The document's events with their agents; the event's user agent is the agent's name, or
 		// the personal account of the organization's owner.
 		var events = await GetQueryByDocument( documentId, eventId )
-			.ThenInclude( a => a.Subscription ).ThenInclude( s => s.Owner )
+			.Include( e => e.Subscription ).ThenInclude( s => s.Owner )
 			.IgnoreQueryFilters()
 			.AsNoTracking()
 			.ToListAsync();
 		return events.ConvertAll( ev => new DocumentEventDto( ev,
 			!string.IsNullOrEmpty( ev.Agent?.Name ) ? ev.Agent.Name
-				: string.Format( businessServiceLocalizer[ "PersonalAccount" ], ev.Agent?.Subscription?.Owner?.Name ) ) );
+				: string.Format( businessServiceLocalizer[ "PersonalAccount" ], ev.Subscription?.Owner?.Name ) ) );
 	}
 
 	public async Task<List<EventDto>> SelectByEntityAsync( EntityTypes entityType, Guid entityId,

@@ -39,6 +39,18 @@ public class WebhookJson
 /// </summary>
 public class WebhookSettingsJson
 {
+    public WebhookSettingsJson() { }
+
+    /// <summary>
+    /// The single webhook of the settings requested (the billing webhook's URL and authentication).
+    /// </summary>
+    public WebhookSettingsJson(WebhookSettingsData settings)
+    {
+        Url = settings.Url;
+        AuthType = settings.AuthType;
+        Token = settings.Token;
+    }
+
     public string Version { get; set; } = "2";
     public string Url { get; set; }
     public WebhookAuthenticationTypes AuthType { get; set; }

@@ -63,6 +63,13 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                 nullable: false,
                 defaultValue: 0);
 
+            migrationBuilder.AddColumn<int>(
+                name: "Version",
+                table: "Attachments",
+                type: "integer",
+                nullable: false,
+                defaultValue: 0);
+
             migrationBuilder.CreateIndex(
                 name: "IX_Charges_InvoiceId",
                 table: "Charges",
@@ -91,6 +98,10 @@ namespace Melsano.Signer.Site.Migrations.Postgres
             migrationBuilder.DropColumn(
                 name: "GatewayAccountKey",
                 table: "GatewayCustomers");
+
+            migrationBuilder.DropColumn(
+                name: "Version",
+                table: "Attachments");
 
             migrationBuilder.AlterColumn<string>(
                 name: "TypeCode",

@@ -12,7 +12,7 @@ using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 namespace Melsano.Signer.Site.Migrations.Postgres
 {
     [DbContext(typeof(PostgresDbContext))]
-    [Migration("20261213214945_CycleModelUpdate")]
+    [Migration("20261213221617_CycleModelUpdate")]
     partial class CycleModelUpdate
     {
         /// <inheritdoc />
@@ -202,6 +202,9 @@ namespace Melsano.Signer.Site.Migrations.Postgres
 
                     b.Property<DateTimeOffset?>("UpdateDate")
                         .HasColumnType("timestamp with time zone");
+
+                    b.Property<int>("Version")
+                        .HasColumnType("integer");
 
                     b.HasKey("Id");
 
