@@ -7,12 +7,10 @@ using Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard;
 using Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.SensitiveData;
 using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Configuration;
-using Melsano.TelreTo.Site.ControlPanelApi.Bio;
 using Melsano.TelreTo.Site.Entities;
 using Melsano.TelreTo.Site.Filters;
 using Melsano.TelreTo.Site.Services;
 using Melsano.TelreTo.Site.Services.Bio;
-using Melsano.TelreTo.Site.Services.Bio.Vidsign;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine.Authorization;
 using Melsano.Spa.Engine.Classes;
@@ -26,7 +24,7 @@ using System.Collections.Generic;
 using System.Net.Mime;
 using System.Threading.Tasks;
 using BioSessionSummary = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.BioSessionSummary;
-using BioSubjectSummary = Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard.BioSubjectSummary;
+using BioSubjectSummary = Melsano.TelreTo.Api.Bio.Subjects.BioSubjectSummary;
 
 namespace Melsano.TelreTo.Site.Controllers
 {
