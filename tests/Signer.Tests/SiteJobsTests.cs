@@ -146,4 +146,40 @@ public class SiteJobsTests
         Assert.Contains("encryptedSecret", check.DataProtectionKeys.AsNoTracking().Single(k => k.FriendlyName != "plain").Xml);
         Assert.NotNull(sp.GetService<EncryptedDataProtection>());
     }
+
+    [Fact]
+    public async Task CloudSignatureSessionCleanupDropsExpiredSessionsAndTheirBlobs()
+    {
+        using var db = SiteDatabaseTests.NewContext("signer_cloud_sessions");
+        db.Database.EnsureDeleted();
+        db.Database.Migrate();
+        var services = new ServiceCollection();
+        services.AddLogging();
+        services.AddSingleton<IExecutionLocator, ExecutionLocator>();
+        services.AddDataProtection().UseEphemeralDataProtectionProvider();
+        services.AddBlobStorage<BlobStorageFolders>().AddFileSystem().Configure(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+        {
+            ["BlobStorage:Type"] = "FileSystem",
+            ["BlobStorage:Path"] = Directory.CreateTempSubdirectory("signer-cloud-sessions").FullName,
+        }).Build().GetSection("BlobStorage"));
+        services.AddScoped<AppDbContext>(_ => SiteDatabaseTests.NewContext("signer_cloud_sessions"));
+        services.AddScoped<CloudSignatureSessionBlobRepository>();
+        using var sp = services.BuildServiceProvider();
+        using var scope = sp.CreateScope();
+        var storage = sp.GetRequiredService<IBlobStorage<BlobStorageFolders>>();
+        var sub = new Subscription { Name = "Org" };
+        db.Add(sub);
+        CloudSignatureSessionBlob session(int minutes) => new() { Id = Guid.NewGuid(), SubscriptionId = sub.Id, ExpiresAt = DateTimeOffset.UtcNow.AddMinutes(minutes) };
+        var expired = session(-1);
+        var live = session(30);
+        db.AddRange(expired, live);
+        db.SaveChanges();
+        foreach (var s in new[] { expired, live }) await storage.PutAsync(BlobStorageFolders.CloudSignatureSessions, s.Id.ToString(), [1]);
+
+        await ActivatorUtilities.CreateInstance<CloudSignatureSessionCleanupJob>(scope.ServiceProvider).RunAsync(JobCancellationToken.Null);
+
+        Assert.Equal([live.Id], db.CloudSignatureSessionBlobs.AsNoTracking().Select(b => b.Id).ToList());
+        Assert.False(await storage.ExistsAsync(BlobStorageFolders.CloudSignatureSessions, expired.Id.ToString()));
+        Assert.True(await storage.ExistsAsync(BlobStorageFolders.CloudSignatureSessions, live.Id.ToString()));
+    }
 }
