@@ -1225,7 +1225,9 @@ public class WebhookService
             // the global setting.
             var billingStorageId = await settingService.GetValueAsync(Constants.Settings.BillingWebhookSettingsJsonStorageId);
 
-            return await GetWebhookSettingsAsync(billingStorageId);
+            // The billing webhook is kept as the settings' own Url/AuthType/Token.
+            var billing = await GetWebhookSettingsAsync(billingStorageId);
+            return billing == null ? null : new WebhookJson { Url = billing.Url, AuthType = billing.AuthType, Token = billing.Token };
         }
 
         var webhook = await GetWebhookAsync(delivery.Subscription, delivery.WebhookId);
