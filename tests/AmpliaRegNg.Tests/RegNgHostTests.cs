@@ -37,4 +37,27 @@ public class RegNgHostTests : IAsyncLifetime
             catch (InvalidOperationException e) { unresolved.Add(e.Message); }
         Assert.True(unresolved.Count == 0, string.Join("\n", unresolved));
     }
+
+    [Fact]
+    public async Task RegisteredCommandsAndJobsResolve_AndTheNonceCleanupJobDeletesOnlyExpiredNonces()
+    {
+        var commands = host.Services.GetRequiredService<Melsano.Spa.Engine.Commands.CommandManager>().Commands.ToList();
+        Assert.Contains(commands, c => c.Name == "send-pre-validation-email-to-pending-orders");
+        using (var scope = host.Services.CreateScope())
+            foreach (var command in commands)
+                Assert.NotNull(ActivatorUtilities.CreateInstance(scope.ServiceProvider, command.Type));
+
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            db.UsedNonces.Add(new UsedNonce { Value = "old", KeepUntil = DateTimeOffset.UtcNow.AddMinutes(-1) });
+            db.UsedNonces.Add(new UsedNonce { Value = "kept", KeepUntil = DateTimeOffset.UtcNow.AddHours(1) });
+            await db.SaveChangesAsync();
+        }
+        using (var scope = host.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Jobs.CleanupUsedNoncesJob>().RunAsync(Hangfire.JobCancellationToken.Null);
+
+        using (var scope = host.Services.CreateScope())
+            Assert.Equal("kept", Assert.Single(await scope.ServiceProvider.GetRequiredService<AppDbContext>().UsedNonces.ToListAsync()).Value);
+    }
 }

@@ -1,5 +1,5 @@
 using Melsano.AmpliaRegNg.Api.Orders;
-using Melsano.AmpliaRegNg.Site.Services.Rfb;
+using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Commands;
 

@@ -3,7 +3,7 @@ using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.Orders;
 using Melsano.AmpliaRegNg.Site.Authorization;
 using Melsano.AmpliaRegNg.Site.Classes;
-using Melsano.AmpliaRegNg.Site.Services.Rfb;
+using Melsano.AmpliaRegNg.Site.Services;
 using Melsano.Spa.Engine.Classes;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
