@@ -555,7 +555,7 @@ public class DocumentRepository
             
             // Documents with no tags get a null tag list.
             return new PaginatedSearchResponse<DocumentListModel>(docs.Select(d => mc.ToListModel(d, 
-                tagsDictionary.ContainsKey(d.Id) ? tagsDictionary[d.Id] : null!)), filteredCount, totalCount);
+                tagsDictionary.ContainsKey(d.Id) ? tagsDictionary[d.Id] : null!)), filteredCount);
         }
     }
 
@@ -583,7 +583,7 @@ public class DocumentRepository
         if (!String.IsNullOrWhiteSpace(searchParams.Search))
         {
             // Besides the document fields, the search also matches active identifiers of signers
-            // and approvers in flow actions that are not deleted. The Id is compared
+            // and approvers in the flow actions. The Id is compared
             // case-insensitively.
             queryAfterSearch = queryAfterSearch.Where(d
                 => d.Name.Contains(searchParams.Search)
@@ -591,12 +591,12 @@ public class DocumentRepository
                     || d.Key.Contains(searchParams.Search)
                     || (d.CreatedBy != null && d.CreatedBy.Name!.Contains(searchParams.Search))
                     || d.CreationDateUtc.ToString().Contains(searchParams.Search)
-                    || d.FlowActions.Any(fa => fa is Approver && fa.DeleteDateUtc == null &&
+                    || d.FlowActions.Any(fa => fa is Approver &&
                         ((Approver)fa).User != null && ((Approver)fa).User!.Identifiers
-                        .Any(i => i.DeleteDateUtc == null && i.Content.Contains(searchParams.Search)))
-                    || d.FlowActions.Any(fa => fa is Entities.Signer && fa.DeleteDateUtc == null &&
+                        .Any(i => i.DeleteDateUtc == null && i.Value.Contains(searchParams.Search)))
+                    || d.FlowActions.Any(fa => fa is Entities.Signer &&
                         ((Entities.Signer)fa).User != null && ((Entities.Signer)fa).User!.Identifiers
-                        .Any(i => i.DeleteDateUtc == null && i.Content.Contains(searchParams.Search)))
+                        .Any(i => i.DeleteDateUtc == null && i.Value.Contains(searchParams.Search)))
                     || d.Subscription.Name.Contains(searchParams.Search));
 
             filteredCount = await queryAfterSearch.CountAsync();
@@ -612,7 +612,7 @@ public class DocumentRepository
 
         searchParams.Start = searchParams.Start < filteredCount ? searchParams.Start : Math.Max(0, filteredCount - searchParams.Length);
         var docs = await queryAfterSort.Skip(searchParams.Start).Take(searchParams.Length).ToListAsync();
-        return new PaginatedSearchResponse<OrganizationDocumentListModel>(docs.Select(d => mc.ToOrganizationListModel(d)), filteredCount, totalCount);
+        return new PaginatedSearchResponse<OrganizationDocumentListModel>(docs.Select(d => mc.ToOrganizationListModel(d)), filteredCount);
     }
     
     /// <summary>
@@ -659,10 +659,10 @@ public class DocumentRepository
             .Include(fa => ((SignRule)fa).SignRuleUsers)
                 .ThenInclude(sru => sru.User)
             .Where(fa => documentIds.Contains(fa.DocumentId))
-            .OrderBy(fa => fa.Order)
+            .OrderBy(fa => fa.Step)
             .ToListAsync();
             
-        var response = new DocumentPendingFlowActionsResponse(mc.ToPendingFlowActionsListModelWithDocumentIdOnly(flowActions));
+        var response = new DocumentPendingFlowActionsResponse(flowActions.ConvertAll(mc.ToFlowActionUserNamesModel));
 
         return response;
     }
