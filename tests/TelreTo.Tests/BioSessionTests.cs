@@ -1,0 +1,55 @@
+using System.Security.Cryptography;
+using Melsano.TelreTo.Api;
+using Melsano.TelreTo.Api.Bio.Sessions;
+using Melsano.TelreTo.Site.Controllers;
+using Melsano.TelreTo.Site.Entities;
+using Melsano.TelreTo.Site.Services.Bio;
+using Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace TelreTo.Tests;
+
+/// <summary>
+/// Bio sessions: a liveness session is started through BioSessionsController (FaceTec 3D liveness,
+/// the FaceTec server named by the settings is not called at start) and its status read back by the
+/// liveness service.
+/// </summary>
+public class BioSessionTests : TelreToHostTests
+{
+    protected override string[] Settings =>
+    [
+        "--FaceTec:Endpoint=http://127.0.0.1:9/",
+        "--FaceTec:DeviceKeyIdentifier=device-key",
+        $"--FaceTec:PublicFaceScanEncryptionKey={RSA.Create(2048).ExportSubjectPublicKeyInfoPem().Replace("\n", "\\n")}",
+    ];
+
+    [Fact]
+    public async Task Liveness_session_is_started_with_its_connection_url_and_reads_as_not_ended()
+    {
+        using var scope = host.Services.CreateScope();
+        var sessions = controller<BioSessionsController>(scope);
+
+        var start = await sessions.StartLivenessSession(new StartLivenessSessionRequest
+        {
+            SubjectIdentifier = "52998224725",
+            FaceCaptureProvider = FaceCaptureProviders.FaceTecLiveness3d,
+        });
+        Assert.Equal(BioSessionTypes.Liveness, start.SessionType);
+        Assert.False(string.IsNullOrEmpty(start.SessionUrl));
+
+        var session = await scope.ServiceProvider.GetRequiredService<BioService>().GetRequiredBioSessionAsync<BioLivenessSession>(start.SessionId);
+        var status = await scope.ServiceProvider.GetRequiredService<BioLivenessService>().GetLivenessSessionStatusAsync(session);
+        Assert.Null(status.Success);
+        Assert.Equal(0, status.FaceLivenessStatus.AttemptCount);
+
+        // a return URL and a trusted origin together are refused
+        await Assert.ThrowsAnyAsync<Exception>(() => sessions.StartLivenessSession(new StartLivenessSessionRequest
+        {
+            SubjectIdentifier = "52998224725",
+            FaceCaptureProvider = FaceCaptureProviders.FaceTecLiveness3d,
+            ReturnUrl = "https://app.example.com/back",
+            TrustedOrigin = "https://app.example.com",
+        }));
+    }
+}
