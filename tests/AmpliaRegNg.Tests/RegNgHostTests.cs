@@ -60,4 +60,21 @@ public class RegNgHostTests : IAsyncLifetime
         using (var scope = host.Services.CreateScope())
             Assert.Equal("kept", Assert.Single(await scope.ServiceProvider.GetRequiredService<AppDbContext>().UsedNonces.ToListAsync()).Value);
     }
+
+    [Fact]
+    public async Task IssueInstructions_OnlyForOrdersWaitingIssue_AndNotAgainWithinTheCooldown()
+    {
+        using var scope = host.Services.CreateScope();
+        var orders = scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Business.OrderService>();
+
+        var pending = await orders.SendCertificateIssueInstructionsAsync(new BrazilOrder { Status = Melsano.AmpliaRegNg.Api.OrderStatus.Pending }, null!);
+        var justSent = await orders.SendCertificateIssueInstructionsAsync(new BrazilOrder
+        {
+            Status = Melsano.AmpliaRegNg.Api.OrderStatus.WaitingIssue, LastResendIssueNotificationDate = DateTimeOffset.UtcNow,
+        }, null!);
+
+        Assert.Equal(Melsano.AmpliaRegNg.Api.SendCertificateIssueInstructionsFailures.NotWaitingIssue, pending.Failure);
+        Assert.Equal(Melsano.AmpliaRegNg.Api.SendCertificateIssueInstructionsFailures.CoolingDown, justSent.Failure);
+        Assert.InRange(justSent.CanResendIn!.Value, 1, 60);
+    }
 }
