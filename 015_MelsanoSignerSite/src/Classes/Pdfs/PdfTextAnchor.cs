@@ -10,6 +10,19 @@ namespace Melsano.Signer.Site.Classes.Pdfs
 
         public static string RemoveWhitespace(string text)
             => text == null ? null : string.Concat(text.Where(c => !char.IsWhiteSpace(c)));
+
+        /// <summary>
+        /// Two anchors overlap when one's text is found inside the other's, as the anchor finder
+        /// looks for it (whitespace removed; ignoring case unless both anchors are case-sensitive),
+        /// so an occurrence of one is also an occurrence of the other.
+        /// </summary>
+        public bool Overlaps(PdfTextAnchor other)
+        {
+            if (string.IsNullOrEmpty(NormalizedText) || string.IsNullOrEmpty(other?.NormalizedText))
+                return false;
+            var comparison = CaseSensitive && other.CaseSensitive ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
+            return NormalizedText.Contains(other.NormalizedText, comparison) || other.NormalizedText.Contains(NormalizedText, comparison);
+        }
     }
 
     /// <summary>
