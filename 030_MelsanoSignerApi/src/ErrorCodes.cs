@@ -515,6 +515,9 @@ namespace Melsano.Signer.Api
         DocumentMarkInitialsPositionsMissing,
         DocumentMarkSignaturePositionsMissing,
         HsmIsDisabled,
-        NoFlowActionForDocument
+        NoFlowActionForDocument,
+        // Datavalid validation errors the site's Datavalid service raises (appended).
+        DATAVALID_VALIDATION_32,
+        DATAVALID_PGCC_HASH_ERROR
     }
 }

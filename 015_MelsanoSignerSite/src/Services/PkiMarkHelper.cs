@@ -4,14 +4,11 @@ using Melsano.Pki.Pades;
 using Melsano.Pki.Pdf;
 using Melsano.Signer.Api;
 using Melsano.Signer.Site.Classes;
-using Melsano.Signer.Site.Classes.Configs;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Classes.Pdfs;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
-using Melsano.Signer.Site.Entities.Base;
 using Melsano.Signer.Site.Error;
-using Melsano.Signer.Site.Models;
 using Melsano.Signer.Site.Services.IdentifierHandlers;
 using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine.Services;
@@ -290,7 +287,7 @@ public class PkiMarkHelper
 
         // Falls back to the stamp asset when the mark has no stored image, that is, when the
         // storage id is empty or the folder is null.
-        var pdfContent = bytes ?? (await customizableAssetLoader.GetRequiredAssetAsync("pdf-stamp.png")).Data;
+        var pdfContent = bytes ?? (await customizableAssetLoader.GetRequiredAssetAsync("pdf-stamp.png")).Content;
         var ratioImageRatio = mark.Width / mark.Height;
 
         (int width, int height) = ImageUtil.GetDimensions(pdfContent);
@@ -347,7 +344,7 @@ public class PkiMarkHelper
 
     public async Task<PdfMark> GetAuthenticationStampPdfMarkAsync(DocumentMarkDto mark)
     {
-        var pdfContent = (await customizableAssetLoader.GetRequiredAssetAsync("authentication-stamp.png")).Data;
+        var pdfContent = (await customizableAssetLoader.GetRequiredAssetAsync("authentication-stamp.png")).Content;
         // There is no container, so the stamp's position is measured in millimeters from the page,
         // and the stamp repeats on every page.
         return new PdfMark

@@ -5,6 +5,7 @@ using Melsano.Signer.Api.Scan;
 using Microsoft.Extensions.Localization;
 using Melsano.Scanner.Client;
 using Melsano.Signer.Api.Users;
+using Melsano.Signer.Site.Business;
 using Melsano.Signer.Site.Error;
 using Melsano.Signer.Site.Services.IdentifierHandlers;
 using Melsano.Signer.Site.Classes;

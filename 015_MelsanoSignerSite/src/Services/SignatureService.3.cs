@@ -34,6 +34,7 @@ using Melsano.Signer.Site.Services.CloudSignatureSession;
 
 namespace Melsano.Signer.Site.Services
 {
+    using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
     public partial class SignatureService
     {
 

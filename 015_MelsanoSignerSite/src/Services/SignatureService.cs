@@ -44,6 +44,7 @@ using Melsano.Signer.Site.Services.XadesOptions;
 
 namespace Melsano.Signer.Site.Services
 {
+    using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
     public partial class SignatureService
     {
         private readonly ElectronicSignatureModeService electronicSignatureModeService;
