@@ -66,6 +66,15 @@ namespace Melsano.AmpliaRegNg.Site.Entities
                 .HasColumnType(timestampColumnType);
             #endregion
 
+            // PostgreSQL makes no row version: the columns start empty, as the old migration chain added them
+            // (EF leaves them out of its inserts and compares them on each update).
+            modelBuilder.Entity<Order>()
+                .Property(o => o.RowVersion)
+                .HasDefaultValue(new byte[0]);
+            modelBuilder.Entity<OrderOtp>()
+                .Property(o => o.RowVersion)
+                .HasDefaultValue(new byte[0]);
+
             // Unlike SqlServerDbContext, deleting the front or back document also removes each
             // DocumentValidation that points to it.
             modelBuilder.Entity<DocumentValidation>()

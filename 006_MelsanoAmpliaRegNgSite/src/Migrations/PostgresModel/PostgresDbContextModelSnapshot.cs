@@ -1192,7 +1192,8 @@ namespace Melsano.AmpliaRegNg.Site.Migrations.PostgresModel
                         .IsConcurrencyToken()
                         .IsRequired()
                         .ValueGeneratedOnAddOrUpdate()
-                        .HasColumnType("bytea");
+                        .HasColumnType("bytea")
+                        .HasDefaultValue(new byte[0]);
 
                     b.Property<Guid?>("SafSearchByOrderDataStorageId")
                         .HasColumnType("uuid");
@@ -1399,7 +1400,8 @@ namespace Melsano.AmpliaRegNg.Site.Migrations.PostgresModel
                         .IsConcurrencyToken()
                         .IsRequired()
                         .ValueGeneratedOnAddOrUpdate()
-                        .HasColumnType("bytea");
+                        .HasColumnType("bytea")
+                        .HasDefaultValue(new byte[0]);
 
                     b.Property<string>("SenderName")
                         .IsRequired()

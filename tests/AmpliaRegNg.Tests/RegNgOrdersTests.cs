@@ -1,0 +1,85 @@
+using Melsano.AmpliaRegNg.Api;
+using Melsano.AmpliaRegNg.Api.Orders;
+using Melsano.AmpliaRegNg.Site.Business;
+using Melsano.AmpliaRegNg.Site.Business.Repositories;
+using Melsano.AmpliaRegNg.Site.Entities;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+
+namespace AmpliaRegNg.Tests;
+
+/// <summary>
+/// Order jobs through the site's OrderService and repositories from the host's container (the controllers'
+/// permission checks refuse every agent until the site's subscription role table is found), on a
+/// certification and registration authority and a certificate type recorded as the init-data command
+/// records them.
+/// </summary>
+public class RegNgOrdersTests : IAsyncLifetime
+{
+    IHost host = null!;
+    Guid raId;
+    Guid typeId;
+    User ana = null!;
+
+    public async Task InitializeAsync()
+    {
+        (host, _) = await RegNgSite.StartAsync();
+        using var scope = host.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+        var now = DateTimeOffset.UtcNow;
+        var representant = new LegalRepresentant { Id = Guid.NewGuid(), Name = "ANA", Identifier = "11111111111", BirthDate = now.Date, Phone = "+5561955555555", EmailAddress = "ana@example.com", Responsability = "R", Identification = "1", IdentificationExpediter = "EX", IdentificationFederativeUnit = "DF" };
+        var responsible = new Responsible { Id = Guid.NewGuid(), Name = "ANA", Identifier = "11111111111", BirthDate = now.Date, Phone = "+5561955555555", EmailAddress = "ana@example.com" };
+        var ca = new CertificationAuthority { Id = Guid.NewGuid(), Name = "[CA] Test", CorporateName = "Test", Cnpj = "11222333000181", LegalRepresentant = representant, Responsible = responsible, EmailAddress = "ca@example.com", Phone = "+5561955555555", Country = "Brazil", ZipCode = "70000000", Street = "S", AddressNumber = "1", District = "D", City = "Brasilia", StateCode = "DF", ProcessNumber = "1", Status = SubscriptionStatus.Approved, CreationDate = now, UpdateDate = now, AmpliaCaId = Guid.NewGuid() };
+        var ra = new RegistrationAuthority { Id = raId = Guid.NewGuid(), Name = "[RA] Test", CorporateName = "Test", Cnpj = "11222333000181", LegalRepresentant = representant, Responsible = responsible, EmailAddress = "ra@example.com", Phone = "+5561955555555", Country = "Brazil", ZipCode = "70000000", Street = "S", AddressNumber = "1", District = "D", City = "Brasilia", StateCode = "DF", ProcessNumber = "1", Status = SubscriptionStatus.Approved, CreationDate = now, UpdateDate = now, CertificationAuthority = ca };
+        var type = new BrazilCertificateType { Id = typeId = Guid.NewGuid(), Name = "e-CPF A1", CertificationAuthority = ca, KeyMediaType = KeyMediaTypes.A1, BrazilType = PkiBrazilCertificateTypes.Personal, CreationDate = now, UpdateDate = now, DocumentsStepEnabled = true, ValidityOptions = [new(1, 0, 0)], Policies = [new() { Oid = "2.16.76.1.2.1.62", StatementUrl = "https://ca.example/pc.pdf" }] };
+        ana = new User { Id = Guid.NewGuid(), Name = "Ana", Subject = "sub-ana", EmailAddress = "ana@example.com" };
+        db.AddRange(ca, ra, type, ana);
+        await db.SaveChangesAsync();
+    }
+
+    public async Task DisposeAsync()
+    {
+        using (var scope = scopeOfAna())
+            await scope.ServiceProvider.GetRequiredService<AppDbContext>().Database.EnsureDeletedAsync();
+        host.Dispose();
+    }
+
+    /// <summary>A scope whose request is Ana's, as the engine's authentication leaves it.</summary>
+    IServiceScope scopeOfAna()
+    {
+        var scope = host.Services.CreateScope();
+        var context = new Microsoft.AspNetCore.Http.DefaultHttpContext { RequestServices = scope.ServiceProvider };
+        Melsano.Spa.Engine.EngineHttpContextExtensions.SetAgent(context, scope.ServiceProvider.GetRequiredService<AppDbContext>().Users.Find(ana.Id)!);
+        scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Http.IHttpContextAccessor>().HttpContext = context;
+        return scope;
+    }
+
+    [Fact]
+    public async Task BrazilOrder_IsCreatedListedAndDeclined()
+    {
+        string number;
+        using (var scope = scopeOfAna())
+        {
+            var ra = await scope.ServiceProvider.GetRequiredService<RegistrationAuthorityRepository>().SelectRequiredByIdAsync(raId);
+            var created = await scope.ServiceProvider.GetRequiredService<OrderService>().CreateAsync(ra, Melsano.Amplia.Api.CertificateFormats.BrazilStandardV2, new OrderCreateRequest<BrazilOrderCreateParameters>
+            {
+                CertificateType = new CertificateTypeReference { Id = typeId }, IssueType = IssueTypes.Presential, Validity = new PeriodModel { Years = 1 },
+                Parameters = new BrazilOrderCreateParameters { Cpf = "12345678909", Name = "FULANO DE TAL", BirthDate = "1980-01-02" },
+            });
+            number = created.Number;
+        }
+        using (var scope = scopeOfAna())
+        {
+            var list = await scope.ServiceProvider.GetRequiredService<OrderRepository>().ListAsync(new OrderListParameters());
+            Assert.Equal(number, Assert.Single(list.Items).Number);
+            var order = await scope.ServiceProvider.GetRequiredService<OrderRepository>().RequiredSelectByNumberAsync(number);
+            await scope.ServiceProvider.GetRequiredService<OrderService>().DeclineOrderAsync(order, new OrderDeclinationRequest { Reason = OrderDeclineReasons.ExpiredDocuments, Description = "expired" });
+        }
+        using (var scope = scopeOfAna())
+        {
+            var order = await scope.ServiceProvider.GetRequiredService<OrderRepository>().RequiredSelectByNumberAsync(number);
+            Assert.Equal(OrderStatus.Declined, order.Status);
+        }
+    }
+}
