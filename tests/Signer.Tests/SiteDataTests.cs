@@ -2,7 +2,9 @@ using Melsano.Signer.Api;
 using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Entities;
+using Melsano.Signer.Site.Configuration;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Options;
 using Xunit;
 
 namespace Signer.Tests;
@@ -49,5 +51,43 @@ public class SiteDataTests
         await repository.MarkAvailableAsync(healthy.Id);
         db.ChangeTracker.Clear();
         Assert.Equal(WebhookUnavailabilityAlertLevel.None, (await db.Webhooks.SingleAsync(w => w.Id == healthy.Id)).UnavailabilityAlertLevel);
+    }
+
+    [Fact]
+    public async Task RemindersDueBeforeTomorrowAreTakenEarliestFirstExceptOnPausedDocuments()
+    {
+        using var db = SiteDatabaseTests.NewContext("signer_reminders");
+        db.Database.EnsureDeleted();
+        db.Database.Migrate();
+        var user = new User { Name = "Ana", EmailAddress = "ana@example.com" };
+        var sub = new Subscription { Name = "Org" };
+        Reminder reminder(DocumentStatus status, DateTimeOffset next)
+        {
+            var doc = new Document
+            {
+                Id = Guid.NewGuid(), Name = "contract", Key = Guid.NewGuid().ToString("N")[..10], Filename = "contract.pdf", FileSize = 1, MimeType = "application/pdf",
+                ChecksumMd5 = "0", FileStorageId = Guid.NewGuid().ToString(), Status = status, SignedDocument = new SignedDocument { Id = Guid.NewGuid() },
+                CreatedBy = user, Subscription = sub,
+            };
+            var signer = new Melsano.Signer.Site.Entities.Signer { Id = Guid.NewGuid(), Step = 1, Status = ActionStatus.Pending, User = user, Document = doc };
+            var r = new Reminder { Id = Guid.NewGuid(), FlowAction = signer, RemainingNotifications = 3, NextNotificationDate = next, CreationDate = DateTimeOffset.UtcNow };
+            db.Add(r);
+            return r;
+        }
+        var now = DateTimeOffset.UtcNow;
+        var late = reminder(DocumentStatus.Opened, now.AddHours(20));
+        var overdue = reminder(DocumentStatus.Opened, now.AddDays(-2));
+        reminder(DocumentStatus.Paused, now.AddHours(1));
+        reminder(DocumentStatus.Opened, now.AddDays(3));
+        reminder(DocumentStatus.Opened, now.AddHours(2));
+        await db.SaveChangesAsync();
+
+        var repository = new ReminderRepository(db, Options.Create(new ReminderConfig { MaxNumberOfRemindersPerScheduleJobRound = 2 }));
+        var due = await repository.SelectUntilTomorrowAsync();
+
+        // Capped per round: the earliest two; the one due in 20 hours waits for a later round.
+        Assert.Equal([overdue.Id, due[1].Id], due.Select(r => r.Id).ToArray());
+        Assert.Equal(now.AddHours(2).ToUnixTimeSeconds(), due[1].NextNotificationDate.ToUnixTimeSeconds());
+        Assert.DoesNotContain(due, r => r.Id == late.Id);
     }
 }
