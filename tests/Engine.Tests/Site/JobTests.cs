@@ -45,6 +45,8 @@ public class JobTests
         Assert.NotEmpty(profile.EnumerateArray());
 
         Assert.Equal(HttpStatusCode.Unauthorized, (await site.Client.GetAsync("api/subscriptions")).StatusCode);
+        Assert.Equal("note", await root.GetStringAsync("api/site-note"));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await site.Client.GetAsync("api/site-note")).StatusCode);
     }
 
     [Fact]

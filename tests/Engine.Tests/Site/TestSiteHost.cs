@@ -40,7 +40,15 @@ public class TestStartup
             .AddInitializer<SchemaInitializer>();
     }
 
-    public void Configure(IApplicationBuilder app) => app.UseMelsanoSpa(endpoints => endpoints.MapControllers().RequireAuthorization());
+    public void Configure(IApplicationBuilder app) => app.UseMelsanoSpa();
+}
+
+/// <summary>A site controller that names no authorization of its own, as the sites' own controllers often do.</summary>
+[Microsoft.AspNetCore.Mvc.Route("api/site-note")]
+public class SiteNoteController : Microsoft.AspNetCore.Mvc.ControllerBase
+{
+    [Microsoft.AspNetCore.Mvc.HttpGet]
+    public string Get() => "note";
 }
 
 /// <summary>The test site's e-mail provider: keeps what it is given to send (the engine's providers are AWS SES and SendGrid).</summary>

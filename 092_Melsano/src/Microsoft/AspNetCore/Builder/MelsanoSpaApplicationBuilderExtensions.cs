@@ -82,7 +82,9 @@ public static class MelsanoSpaApplicationBuilderExtensions
         step(app, options.BeforeUseIpRateLimiting, options.AfterUseIpRateLimiting, a => a.UseIpRateLimiting());
         step(app, options.BeforeUseEndpoints, options.AfterUseEndpoints, a => a.UseEndpoints(endpoints =>
         {
-            endpoints.MapControllers();
+            // Every controller requires an authenticated user unless it allows anonymous access (the sites that map their own
+            // routes map the controllers the same way).
+            endpoints.MapControllers().RequireAuthorization();
             options.ConfigureEndpointRoutes?.Invoke(endpoints);
             configureEndpoints?.Invoke(endpoints);
         }));
