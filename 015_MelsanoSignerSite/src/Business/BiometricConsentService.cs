@@ -200,8 +200,8 @@ public class BiometricConsentService
                 AnuenteCnpj = consent.AnuenteCnpj,
                 ConsentId = consent.ConsentId
             }, ct);
-            // Any status other than ActiveConsent counts as not active.
-            return status.Status == ConsentStatus.ActiveConsent;
+            // Any status other than Active counts as not active.
+            return status.Status == ConsentStatus.Active;
         }
         catch (PgccServiceGetConsentStatusException ex)
         {
