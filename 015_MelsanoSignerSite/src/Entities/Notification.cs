@@ -184,6 +184,17 @@ public class Notification
     public List<NotificationEvidence> Evidences { get; set; }
 
     /// <summary>
+    /// When the recipient read the notification: the earliest read evidence (tracking pixel or
+    /// followed link) among the loaded evidences; null when none is loaded.
+    /// </summary>
+    [NotMapped]
+    public DateTimeOffset? ReadDateDerived => Evidences?
+        .Where(e => e.Type is NotificationEvidenceTypes.Pixel or NotificationEvidenceTypes.EmailReadPixel
+            or NotificationEvidenceTypes.Link or NotificationEvidenceTypes.LinkVisit)
+        .Select(e => (DateTimeOffset?)e.CreationDate)
+        .Min();
+
+    /// <summary>
     /// If the notification should be blocked. Notifications are blocked when they are more than an hour old and that previously had <see cref="NotificationStatus.PlannedToSend"/>.
     /// </summary>
     [NotMapped]
