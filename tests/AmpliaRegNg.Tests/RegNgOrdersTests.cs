@@ -24,7 +24,7 @@ public class RegNgOrdersTests : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        (host, _) = await RegNgSite.StartAsync();
+        (host, _) = await RegNgSite.StartAsync("--Otp:VideoIdentification:DeliveryMethods=Email");
         using var scope = host.Services.CreateScope();
         var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
         var now = DateTimeOffset.UtcNow;
@@ -55,20 +55,39 @@ public class RegNgOrdersTests : IAsyncLifetime
         return scope;
     }
 
+    async Task<string> createOrderAsync()
+    {
+        using var scope = scopeOfAna();
+        var ra = await scope.ServiceProvider.GetRequiredService<RegistrationAuthorityRepository>().SelectRequiredByIdAsync(raId);
+        var created = await scope.ServiceProvider.GetRequiredService<OrderService>().CreateAsync(ra, Melsano.Amplia.Api.CertificateFormats.BrazilStandardV2, new OrderCreateRequest<BrazilOrderCreateParameters>
+        {
+            CertificateType = new CertificateTypeReference { Id = typeId }, IssueType = IssueTypes.Presential, Validity = new PeriodModel { Years = 1 },
+            Parameters = new BrazilOrderCreateParameters { Cpf = "12345678909", Name = "FULANO DE TAL", BirthDate = "1980-01-02" },
+            Contact = new Melsano.AmpliaRegNg.Api.Contact.ContactData { EmailAddress = "fulano@example.com", Phone = "+5561955555555" },
+        });
+        return created.Number;
+    }
+
+    [Fact]
+    public async Task OrderOtp_TheIssuedCodeValidates_AWrongOneFails()
+    {
+        var number = await createOrderAsync();
+        using var scope = scopeOfAna();
+        var order = await scope.ServiceProvider.GetRequiredService<OrderRepository>().RequiredSelectByNumberAsync(number);
+        var otps = scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Services.IOrderOtpService>();
+
+        var issued = await otps.CreateForEmailAsync(order, OtpPurposes.VideoIdentification);
+        var wrong = await otps.ValidateAsync(order, OtpPurposes.VideoIdentification, issued!.Code == 1 ? 2 : 1);
+        var right = await otps.ValidateAsync(order, OtpPurposes.VideoIdentification, issued.Code);
+
+        Assert.NotNull(wrong.Failure);
+        Assert.Null(right.Failure);
+    }
+
     [Fact]
     public async Task BrazilOrder_IsCreatedListedAndDeclined()
     {
-        string number;
-        using (var scope = scopeOfAna())
-        {
-            var ra = await scope.ServiceProvider.GetRequiredService<RegistrationAuthorityRepository>().SelectRequiredByIdAsync(raId);
-            var created = await scope.ServiceProvider.GetRequiredService<OrderService>().CreateAsync(ra, Melsano.Amplia.Api.CertificateFormats.BrazilStandardV2, new OrderCreateRequest<BrazilOrderCreateParameters>
-            {
-                CertificateType = new CertificateTypeReference { Id = typeId }, IssueType = IssueTypes.Presential, Validity = new PeriodModel { Years = 1 },
-                Parameters = new BrazilOrderCreateParameters { Cpf = "12345678909", Name = "FULANO DE TAL", BirthDate = "1980-01-02" },
-            });
-            number = created.Number;
-        }
+        var number = await createOrderAsync();
         using (var scope = scopeOfAna())
         {
             var list = await scope.ServiceProvider.GetRequiredService<OrderRepository>().ListAsync(new OrderListParameters());
