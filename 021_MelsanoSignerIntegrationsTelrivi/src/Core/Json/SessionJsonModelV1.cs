@@ -27,6 +27,11 @@ namespace Melsano.Signer.Integrations.Telrivik.LocalProxy.Core.Json
         public string RedirectOnFailureUrl { get; private set; }
         [Newtonsoft.Json.JsonProperty("documents")]
         public List<SessionDocumentModelV1> Documents { get; private set; }
+        /// <summary>
+        /// A cancelled session stays cancelled when stored and read back (absent in older data: not cancelled).
+        /// </summary>
+        [Newtonsoft.Json.JsonProperty("isCancelled")]
+        public bool IsCancelled { get; private set; }
 
         public class SessionDocumentModelV1
         {
@@ -93,6 +98,7 @@ namespace Melsano.Signer.Integrations.Telrivik.LocalProxy.Core.Json
                 Name = sessionData.Name,
                 RedirectOnSuccessUrl = sessionData.RedirectOnSuccessUrl,
                 RedirectOnFailureUrl = sessionData.RedirectOnErrorUrl,
+                IsCancelled = sessionData.IsCancelled,
                 Documents = [.. sessionData.Documents.Select(d => new SessionDocumentModelV1
                 {
                     Id = d.Id,
@@ -126,6 +132,7 @@ namespace Melsano.Signer.Integrations.Telrivik.LocalProxy.Core.Json
                 Name = Name,
                 RedirectOnSuccessUrl = RedirectOnSuccessUrl,
                 RedirectOnErrorUrl = RedirectOnFailureUrl,
+                IsCancelled = IsCancelled,
                 Documents = [.. Documents.Select(d => new TelrivikDocumentData
                 {
                     Id = d.Id,
