@@ -31,7 +31,7 @@ public static class TelreToSite
     /// </summary>
     public static async Task<(IHost host, string database)> ServeAsync(params string[] settings)
     {
-        var (host, database) = build([.. settings, "--PkiSuite:SdkLicense=AAAA", "--General:ProcessBackgroundJobs=false"], s => s.AddSingleton<IServer, TestServer>());
+        var (host, database) = build(["--PkiSuite:SdkLicense=AAAA", "--General:ProcessBackgroundJobs=false", .. settings], s => s.AddSingleton<IServer, TestServer>());
         await host.StartMelsanoSpaAsync();
         await host.StartAsync();
         return (host, database);

@@ -148,7 +148,10 @@ public class EntitiesRepository : EngineEntitiesRepository<AppDbContext,
 	public async Task<SignaturePendency> GetRequiredSignaturePendencyAsync(int id)
 		=> await DbContext.SignaturePendencies.FirstOrDefaultAsync(p => p.Id == id) ?? throw new ApiException(ErrorCodesV2.EntityNotFound, $"Signature pendency not found: {id}");
 
-	public Task<Document> GetDocumentAsync(Guid id) => DbContext.Documents.FirstOrDefaultAsync(d => d.Id == id);
+	/// <summary>
+	/// The document with its key (the document models show the key).
+	/// </summary>
+	public Task<Document> GetDocumentAsync(Guid id) => DbContext.Documents.Include(d => d.Key).FirstOrDefaultAsync(d => d.Id == id);
 
 	public async Task<Document> GetRequiredDocumentAsync(Guid id)
 		=> await GetDocumentAsync(id) ?? throw new ApiException(ErrorCodesV2.DocumentNotFound, $"Document not found: {id}");

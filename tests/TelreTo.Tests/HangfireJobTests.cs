@@ -1,0 +1,39 @@
+using Hangfire;
+using Hangfire.Storage;
+using Melsano.TelreTo.Site.Entities;
+using Melsano.TelreTo.Site.Jobs;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace TelreTo.Tests;
+
+/// <summary>
+/// The Hangfire jobs the site schedules: an instance that processes background jobs schedules the
+/// cleanup jobs at start (Hangfire on the site's PostgreSQL database); the nonce cleanup removes
+/// only the nonces kept until a past date.
+/// </summary>
+public class HangfireJobTests : TelreToHostTests
+{
+    protected override string[] Settings => ["--General:ProcessBackgroundJobs=true"];
+
+    [Fact]
+    public async Task Start_schedules_the_cleanup_jobs_and_the_nonce_cleanup_removes_expired_nonces()
+    {
+        using (var connection = host.Services.GetRequiredService<JobStorage>().GetConnection())
+        {
+            var ids = connection.GetRecurringJobs().Select(j => j.Id).ToList();
+            Assert.Contains(RecurringJobIds.CleanupUsedNonces, ids);
+            Assert.Contains(RecurringJobIds.CleanupEventNotifications, ids);
+            Assert.Contains(RecurringJobIds.CleanupRemoteSignatureStates, ids);
+            Assert.DoesNotContain(RecurringJobIds.BioSubjectImageQualityCheckJob, ids);
+        }
+
+        await addAsync(new UsedNonce { Value = "KEEP", KeepUntil = DateTimeOffset.UtcNow.AddHours(1) });
+        await addAsync(new UsedNonce { Value = "GONE", KeepUntil = DateTimeOffset.UtcNow.AddHours(-1) });
+        using (var scope = host.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<CleanupUsedNoncesJob>().RunAsync(JobCancellationToken.Null);
+
+        Assert.Equal(["KEEP"], await dbAsync(db => db.UsedNonces.Select(n => n.Value).ToListAsync()));
+    }
+}
