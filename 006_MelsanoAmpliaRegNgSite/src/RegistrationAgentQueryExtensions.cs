@@ -24,8 +24,11 @@ public static class RegistrationAgentQueryExtensions
     }
 
     /// <summary>
-    /// Agents neither removed nor canceled (RegistrationAgent.IsActive as a query).
+    /// Agents neither removed nor canceled (RegistrationAgent.IsActive as a query, on the stored status code).
     /// </summary>
     public static IQueryable<RegistrationAgent> WhereIsActive(this IQueryable<RegistrationAgent> query)
-        => query.Where(r => r.Status != Melsano.AmpliaRegNg.Api.RegistrationAgentStatus.Removed && r.Status != Melsano.AmpliaRegNg.Api.RegistrationAgentStatus.Canceled);
+        => query.Where(r => r.StatusCode != removedCode && r.StatusCode != canceledCode);
+
+    private static readonly string removedCode = Melsano.Spa.Engine.EnumEncoding.GetCode(Melsano.AmpliaRegNg.Api.RegistrationAgentStatus.Removed);
+    private static readonly string canceledCode = Melsano.Spa.Engine.EnumEncoding.GetCode(Melsano.AmpliaRegNg.Api.RegistrationAgentStatus.Canceled);
 }

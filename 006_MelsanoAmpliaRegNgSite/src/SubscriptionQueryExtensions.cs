@@ -35,7 +35,8 @@ public static class SubscriptionQueryExtensions
         }
         if (searchParams.Status.HasValue)
         {
-            query = query.Where(s => s.Status == searchParams.Status.Value);
+            var statusCode = EnumEncoding.GetCode(searchParams.Status.Value);
+            query = query.Where(s => s.StatusCode == statusCode);
         }
         if (searchParams.CreationDate.HasValue)
         {

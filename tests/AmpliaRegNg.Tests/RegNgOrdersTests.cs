@@ -46,10 +46,11 @@ public class RegNgOrdersTests : IAsyncLifetime
     }
 
     /// <summary>A scope whose request is Ana's, as the engine's authentication leaves it.</summary>
-    IServiceScope scopeOfAna()
+    IServiceScope scopeOfAna(Guid? subscription = null)
     {
         var scope = host.Services.CreateScope();
         var context = new Microsoft.AspNetCore.Http.DefaultHttpContext { RequestServices = scope.ServiceProvider };
+        if (subscription != null) Melsano.Spa.Engine.EngineHttpContextExtensions.SetRequestSubscription(context, new Melsano.Spa.Engine.SubscriptionSpecifier(subscription.Value));
         Melsano.Spa.Engine.EngineHttpContextExtensions.SetAgent(context, scope.ServiceProvider.GetRequiredService<AppDbContext>().Users.Find(ana.Id)!);
         scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Http.IHttpContextAccessor>().HttpContext = context;
         return scope;
@@ -100,5 +101,18 @@ public class RegNgOrdersTests : IAsyncLifetime
             var order = await scope.ServiceProvider.GetRequiredService<OrderRepository>().RequiredSelectByNumberAsync(number);
             Assert.Equal(OrderStatus.Declined, order.Status);
         }
+    }
+
+    [Fact]
+    public async Task CertificateTypes_OfTheRequestsAuthority_FilteredByKeyMedia()
+    {
+        using var scope = scopeOfAna(raId);
+        var service = scope.ServiceProvider.GetRequiredService<CertificateTypeService>();
+
+        var a1 = await service.ListFromRequestAsync(new Melsano.AmpliaRegNg.Api.CertificateTypes.CertificateTypeListParameters { KeyMediaType = KeyMediaTypes.A1 });
+        var a3 = await service.ListFromRequestAsync(new Melsano.AmpliaRegNg.Api.CertificateTypes.CertificateTypeListParameters { KeyMediaType = KeyMediaTypes.A3 });
+
+        Assert.Equal(typeId, Assert.Single(a1).Id);
+        Assert.Empty(a3);
     }
 }

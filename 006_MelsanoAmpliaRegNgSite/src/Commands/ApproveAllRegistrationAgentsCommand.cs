@@ -21,7 +21,9 @@ public class ApproveAllRegistrationAgentsCommand : BatchCommand<RegistrationAgen
     /// <summary>
     /// Every registration agent not yet approved.
     /// </summary>
-    protected override IQueryable<RegistrationAgent> GetQuery() => DbContext.RegistrationAgents.Where(ra => ra.Status != RegistrationAgentStatus.Approved);
+    protected override IQueryable<RegistrationAgent> GetQuery() => DbContext.RegistrationAgents.Where(ra => ra.StatusCode != approvedCode);
+
+    private static readonly string approvedCode = Melsano.Spa.Engine.EnumEncoding.GetCode(RegistrationAgentStatus.Approved);
 
     /// <summary>
     /// Every entry gets an Approve action with the same fixed reason. No state check is made here

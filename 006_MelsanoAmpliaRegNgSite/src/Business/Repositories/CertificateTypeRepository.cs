@@ -98,7 +98,10 @@ public class CertificateTypeRepository
             q = q.Where(t => t.NormalizedName.Contains(name));
         }
         if (searchParams.KeyMediaType.HasValue)
-            q = q.Where(t => t.KeyMediaType == searchParams.KeyMediaType.Value);
+        {
+            var keyMediaTypeCode = EnumEncoding.GetCode(searchParams.KeyMediaType.Value);
+            q = q.Where(t => t.KeyMediaTypeCode == keyMediaTypeCode);
+        }
         if (!string.IsNullOrEmpty(searchParams.Code))
             q = q.Where(t => t.Code == searchParams.Code);
         return q.OrderBy(t => t.NormalizedName).ToListAsync();

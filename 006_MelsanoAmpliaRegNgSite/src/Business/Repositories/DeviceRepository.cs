@@ -46,7 +46,10 @@ public partial class DeviceRepository
             query = query.Where(d => d.NormalizedAlias.Contains(alias));
         }
         if (searchParams.Status.HasValue)
-            query = query.Where(d => d.Status == searchParams.Status.Value);
+        {
+            var statusCode = EnumEncoding.GetCode(searchParams.Status.Value);
+            query = query.Where(d => d.StatusCode == statusCode);
+        }
         return query;
     }
 
