@@ -31,6 +31,7 @@ public abstract partial class AppDbContext
     public DbSet<CloudSignatureSessionBlob> CloudSignatureSessionBlobs { get; set; }
     public DbSet<Creditcard> Creditcards { get; set; }
     public DbSet<DatavalidIdentifier> DatavalidIdentifiers { get; set; }
+    public DbSet<BiometricConsent> BiometricConsents { get; set; }
     public DbSet<DocumentBatch> DocumentBatches { get; set; }
     public DbSet<ElectronicSignatureBatch> ElectronicSignatureBatches { get; set; }
     public DbSet<SignatureBatch> SignatureBatches { get; set; }

@@ -70,6 +70,31 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                 nullable: false,
                 defaultValue: 0);
 
+            migrationBuilder.CreateTable(
+                name: "BiometricConsents",
+                columns: table => new
+                {
+                    Id = table.Column<Guid>(type: "uuid", nullable: false),
+                    Cpf = table.Column<string>(type: "character varying(11)", maxLength: 11, nullable: false),
+                    UseCaseId = table.Column<string>(type: "character varying(100)", maxLength: 100, nullable: false),
+                    AnuenteCnpj = table.Column<string>(type: "character varying(14)", maxLength: 14, nullable: true),
+                    ConsentId = table.Column<string>(type: "character varying(100)", maxLength: 100, nullable: true),
+                    TextHash = table.Column<string>(type: "character varying(64)", maxLength: 64, nullable: false),
+                    SourceTypeCode = table.Column<string>(type: "character varying(3)", maxLength: 3, nullable: false),
+                    SourceId = table.Column<Guid>(type: "uuid", nullable: false),
+                    IpAddress = table.Column<string>(type: "character varying(45)", maxLength: 45, nullable: true),
+                    UserAgent = table.Column<string>(type: "character varying(512)", maxLength: 512, nullable: true),
+                    AgentId = table.Column<Guid>(type: "uuid", nullable: true),
+                    IsDeleted = table.Column<bool>(type: "boolean", nullable: false),
+                    RequestedAtUtc = table.Column<DateTime>(type: "timestamp with time zone", nullable: false),
+                    AnsweredAtUtc = table.Column<DateTime>(type: "timestamp with time zone", nullable: false),
+                    ExpiresAtUtc = table.Column<DateTime>(type: "timestamp with time zone", nullable: false)
+                },
+                constraints: table =>
+                {
+                    table.PrimaryKey("PK_BiometricConsents", x => x.Id);
+                });
+
             migrationBuilder.CreateIndex(
                 name: "IX_Charges_InvoiceId",
                 table: "Charges",
@@ -90,6 +115,9 @@ namespace Melsano.Signer.Site.Migrations.Postgres
             migrationBuilder.DropForeignKey(
                 name: "FK_Charges_Invoices_InvoiceId",
                 table: "Charges");
+
+            migrationBuilder.DropTable(
+                name: "BiometricConsents");
 
             migrationBuilder.DropIndex(
                 name: "IX_Charges_InvoiceId",
