@@ -25,6 +25,8 @@ using Microsoft.Extensions.Options;
 using RT.Comb;
 using System.Globalization;
 using System.Security.Claims;
+using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
+using Document = Melsano.Signer.Site.Entities.Document;
 
 namespace Melsano.Signer.Site.Business;
 
