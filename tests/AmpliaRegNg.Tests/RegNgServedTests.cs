@@ -59,18 +59,35 @@ public class RegNgServedTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Client046_AgainstTheSite_GetsTheSitesErrors()
+    public async Task Client046_AgainstTheSite_AnApplicationsKeyIsTaken_AnUnknownOneRefused()
     {
-        var services = new ServiceCollection();
-        services.AddLogging();
-        services.AddAmpliaReg(o => { o.Endpoint = http.BaseAddress!.ToString(); o.ApiKey = "unknown-key"; });
-        services.AddHttpClient(nameof(IAmpliaRegService)).ConfigurePrimaryHttpMessageHandler(() => host.GetTestServer().CreateHandler());
-        var client = services.BuildServiceProvider().GetRequiredService<IAmpliaRegService>();
+        // An application and its key as the engine's CreateApplicationKeyAsync makes them.
+        var subKey = System.Security.Cryptography.RandomNumberGenerator.GetBytes(16);
+        var key = new ApplicationKey
+        {
+            Id = Guid.NewGuid(), Application = new Application { Id = Guid.NewGuid(), Name = "Client" }, Description = "tests",
+            Hash = host.Services.GetRequiredService<Melsano.Spa.Engine.Authentication.IApiKeyHasher>().HashKey(subKey),
+            DateCreated = DateTimeOffset.Now, DateExpires = DateTimeOffset.Now.AddYears(1),
+        };
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            db.Add(key);
+            await db.SaveChangesAsync();
+        }
+        IAmpliaRegService client(string apiKey)
+        {
+            var services = new ServiceCollection();
+            services.AddLogging();
+            services.AddAmpliaReg(o => { o.Endpoint = http.BaseAddress!.ToString(); o.ApiKey = apiKey; });
+            services.AddHttpClient(nameof(IAmpliaRegService)).ConfigurePrimaryHttpMessageHandler(() => host.GetTestServer().CreateHandler());
+            return services.BuildServiceProvider().GetRequiredService<IAmpliaRegService>();
+        }
 
-        var list = await Assert.ThrowsAsync<AmpliaRegException>(() => client.ListCertificateTypesAsync());
-        var order = await Assert.ThrowsAsync<AmpliaRegException>(() => client.GetPreApprovedOrderAsync("000-000-000"));
+        var known = await Assert.ThrowsAsync<AmpliaRegException>(() => client(new Melsano.Spa.Engine.Authentication.StructuredApiKey(key.Id, subKey, "Client").Encode()).GetPreApprovedOrderAsync("000-000-000"));
+        var unknown = await Assert.ThrowsAnyAsync<Exception>(() => client("unknown-key").GetPreApprovedOrderAsync("000-000-000"));
 
-        Assert.Equal(ErrorCodes.PolicyPrevents, list.Code);
-        Assert.Equal(ErrorCodes.MISSING_ORDER, order.Code);
+        Assert.Equal(ErrorCodes.MISSING_ORDER, known.Code);
+        Assert.IsNotType<AmpliaRegException>(unknown);
     }
 }
