@@ -22,6 +22,7 @@ using Melsano.Spa.Engine.Services;
 using Microsoft.EntityFrameworkCore;
 using QRCoder;
 
+using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
 namespace Melsano.Signer.Site.Business
 {
     public partial class DocumentService

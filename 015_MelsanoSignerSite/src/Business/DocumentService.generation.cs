@@ -34,6 +34,8 @@ using System.Security.Claims;
 using System.Text;
 
 
+using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
+using UploadModel = Melsano.Signer.Api.UploadModel;
 namespace Melsano.Signer.Site.Business;
 
 public partial class DocumentService
