@@ -3,6 +3,10 @@ using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Configuration;
+using Melsano.Signer.Site.Services;
+using Melsano.Spa.Engine.Configuration;
+using Microsoft.AspNetCore.DataProtection;
+using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using Xunit;
@@ -89,5 +93,33 @@ public class SiteDataTests
         Assert.Equal([overdue.Id, due[1].Id], due.Select(r => r.Id).ToArray());
         Assert.Equal(now.AddHours(2).ToUnixTimeSeconds(), due[1].NextNotificationDate.ToUnixTimeSeconds());
         Assert.DoesNotContain(due, r => r.Id == late.Id);
+    }
+
+    [Fact]
+    public async Task EmailTrackingRecordsTheFirstReadOnceAndEachFollowedLinkWithItsText()
+    {
+        using var db = SiteDatabaseTests.NewContext("signer_email_tracking");
+        db.Database.EnsureDeleted();
+        db.Database.Migrate();
+        var notification = new Notification { Id = Guid.NewGuid(), Recipient = "ana@example.com", Subject = "s", Content = "c", CreationDate = DateTimeOffset.UtcNow };
+        db.Notifications.Add(notification);
+        await db.SaveChangesAsync();
+        var tracking = new EmailTrackingService(Options.Create(new GeneralConfig { SiteUrl = "https://signer.test/" }), new EphemeralDataProtectionProvider(),
+            db, NullLogger<EmailTrackingService>.Instance, Options.Create(new OidcConfig()));
+
+        var html = tracking.TrackEmail("<html><body><a class=\"button-link\" href=\"https://signer.test/sign\">Sign</a></body></html>", notification.Id);
+
+        var doc = new HtmlAgilityPack.HtmlDocument();
+        doc.LoadHtml(html);
+        var pixel = System.Web.HttpUtility.ParseQueryString(new Uri(doc.DocumentNode.SelectSingleNode("//img").GetAttributeValue("src", "")).Query);
+        var link = System.Web.HttpUtility.ParseQueryString(new Uri(System.Net.WebUtility.HtmlDecode(doc.DocumentNode.SelectSingleNode("//a").GetAttributeValue("href", ""))).Query);
+        Assert.Equal("https://signer.test/sign", link["l"]);
+        await tracking.SavePixelAsync(Guid.Parse(pixel["t"]!), pixel["n"]!, "10.0.0.1");
+        await tracking.SavePixelAsync(Guid.NewGuid(), pixel["n"]!, "10.0.0.1");
+        await tracking.SaveLinkAsync(link["n"]!, link["t"]!, "10.0.0.1");
+
+        var evidences = await db.NotificationEvidences.Where(e => e.NotificationId == notification.Id).ToListAsync();
+        Assert.Single(evidences, e => e.Type == NotificationEvidenceTypes.EmailReadPixel);
+        Assert.Equal("Sign", Assert.Single(evidences, e => e.Type == NotificationEvidenceTypes.LinkVisit).Text);
     }
 }

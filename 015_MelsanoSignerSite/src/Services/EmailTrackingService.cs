@@ -159,8 +159,9 @@ namespace Melsano.Signer.Site.Services
             // evidence row already exists.
             if (notification.ReadDateDerived == null)
             {
+                var pixelCode = Melsano.Spa.Engine.EnumEncoding.GetCode(NotificationEvidenceTypes.EmailReadPixel);
                 var evPix = await dbContext.NotificationEvidences.FirstOrDefaultAsync(n => n.NotificationId == notification.Id &&
-                    n.Type == NotificationEvidenceTypes.EmailReadPixel);
+                    n.TypeCode == pixelCode);
                 if (evPix == null)
                 {
                     saveEvidence(id, NotificationEvidenceTypes.EmailReadPixel, ip, notification.Id);
