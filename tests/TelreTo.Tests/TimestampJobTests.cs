@@ -1,0 +1,44 @@
+using System.Security.Cryptography;
+using Melsano.TelreTo.Site.Controllers;
+using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.DependencyInjection;
+using Org.BouncyCastle.Math;
+using Org.BouncyCastle.Tsp;
+using Xunit;
+
+namespace TelreTo.Tests;
+
+/// <summary>
+/// Timestamping: an RFC 3161 request posted to the site's /tsp endpoint always gets an RFC 3161
+/// reply. The default tier is served by one provider that does not answer here (no upstream
+/// authority on these machines): the reply is a rejection saying no timestamp was had; a tier the
+/// site does not know is refused.
+/// </summary>
+public class TimestampJobTests : TelreToHostTests
+{
+    protected override string[] Settings => ["--Timestamp:Tiers:0:Name=Default", "--Timestamp:Providers:0:Name=Local", "--Timestamp:Providers:0:Url=http://127.0.0.1:9/tsp", "--Timestamp:MaxTryCount=1"];
+
+    [Fact]
+    public async Task Rfc3161_request_gets_a_rejection_reply_when_no_timestamp_can_be_had()
+    {
+        var noProvider = await issueAsync(null);
+        var unknownTier = await issueAsync("Nowhere");
+
+        Assert.Equal(2, noProvider.Status); // rejection
+        Assert.Null(noProvider.TimeStampToken);
+        Assert.Equal("Could not get timestamp", noProvider.GetStatusString());
+        Assert.Equal(2, unknownTier.Status);
+        Assert.StartsWith("TimestampTierNotFound", unknownTier.GetStatusString());
+    }
+
+    private async Task<TimeStampResponse> issueAsync(string? tier)
+    {
+        var request = new TimeStampRequestGenerator().Generate(TspAlgorithms.Sha256, SHA256.HashData("document"u8), BigInteger.ValueOf(42));
+        using var scope = host.Services.CreateScope();
+        var tsp = controller<TimestampController>(scope);
+        tsp.ControllerContext.HttpContext.Request.Body = new MemoryStream(request.GetEncoded());
+        var reply = Assert.IsType<FileContentResult>(await tsp.IssueTsp(tier));
+        Assert.Equal("application/timestamp-reply", reply.ContentType);
+        return new TimeStampResponse(reply.FileContents);
+    }
+}
