@@ -1,0 +1,54 @@
+using System.Collections.Specialized;
+using System.Security.Cryptography;
+using Melsano.Spa.Engine.Authentication;
+using Melsano.TelreTo.Api;
+using Melsano.TelreTo.Client;
+using Melsano.TelreTo.Site.Entities;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Http;
+using Xunit;
+
+namespace TelreTo.Tests;
+
+/// <summary>
+/// 010's client against the site served whole in process: an application of the subscription, an
+/// admin there, calls it with its API key.
+/// </summary>
+public class ClientJobTests : TelreToHostTests
+{
+    /// <summary>The application and its key as the engine makes them; the client's HTTP handler is the in-process server's.</summary>
+    private async Task<ITelreToService> clientAsync()
+    {
+        var app = new Application { Id = Guid.NewGuid(), Name = "Client", SubscriptionId = subscription.Id };
+        app.AppSubscriptions.Add(new SubscriptionAccess { SubscriptionId = subscription.Id, Roles = [Roles.Admin] });
+        var subKey = RandomNumberGenerator.GetBytes(16);
+        var hash = host.Services.GetRequiredService<IApiKeyHasher>().HashKey(subKey);
+        var key = await addAsync(new ApplicationKey { Id = Guid.NewGuid(), Application = app, Hash = hash, Description = "tests", DateCreated = DateTimeOffset.Now, DateExpires = DateTimeOffset.Now.AddYears(1) });
+        var server = host.GetTestServer();
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["TelreTo:Endpoint"] = server.BaseAddress.AbsoluteUri,
+            ["TelreTo:ApiKey"] = new StructuredApiKey(key.Id, subKey, "Client").Encode(),
+        }).Build();
+        var services = new ServiceCollection();
+        services.AddTelreTo().Configure(configuration.GetSection("TelreTo"));
+        services.ConfigureAll<HttpClientFactoryOptions>(o => o.HttpMessageHandlerBuilderActions.Add(b => b.PrimaryHandler = server.CreateHandler()));
+        return services.BuildServiceProvider().GetRequiredService<ITelreToService>();
+    }
+
+    [Fact]
+    public async Task Client_allocates_a_document_key_and_finds_it()
+    {
+        var telreTo = await clientAsync();
+
+        var key = await telreTo.AllocateDocumentKeyAsync(new NameValueCollection { ["order"] = "42" });
+        var found = await telreTo.FindDocumentKeyAsync(key.FormattedKey.ToLowerInvariant());
+
+        Assert.True(found.Found);
+        Assert.False(found.HasDocument);
+        Assert.Equal("42", found.ProvisionalMetadata["order"]);
+        Assert.False((await telreTo.FindDocumentKeyAsync(Guid.NewGuid().ToString())).Found);
+    }
+}
