@@ -115,4 +115,39 @@ public class RegNgOrdersTests : IAsyncLifetime
         Assert.Equal(typeId, Assert.Single(a1).Id);
         Assert.Empty(a3);
     }
+
+    [Fact]
+    public async Task OrderList_ExportsACsvWithTheOrder_ReadBackByItsTicket()
+    {
+        var number = await createOrderAsync();
+        using var scope = scopeOfAna(raId);
+        var ra = await scope.ServiceProvider.GetRequiredService<RegistrationAuthorityRepository>().SelectRequiredByIdAsync(raId);
+
+        var url = await scope.ServiceProvider.GetRequiredService<OrderService>().ExportListAsync(new OrderListParameters(), ra);
+        var (stream, contentType, fileName) = await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Services.FileExportService>()
+            .GetFileStreamAsync(Uri.UnescapeDataString(url.Split("ticket=")[1]));
+
+        Assert.Equal("text/csv", contentType);
+        Assert.EndsWith(".csv", fileName);
+        Assert.Contains(number, await new StreamReader(stream).ReadToEndAsync());
+    }
+
+    [Fact]
+    public async Task LockedOrder_IsUnlocked_WithTheReasonInItsEvent()
+    {
+        var number = await createOrderAsync();
+        using (var scope = scopeOfAna())
+        {
+            var order = await scope.ServiceProvider.GetRequiredService<OrderRepository>().RequiredSelectByNumberAsync(number);
+            order.SubjectLock.LockedUntil = DateTimeOffset.UtcNow.AddHours(1);
+            await scope.ServiceProvider.GetRequiredService<OrderService>().UnlockOrderAsync(order, ana, new OrderUnlockRequest { Reason = Enum.GetValues<OrderUnlockReasons>()[0], Description = "called the holder" });
+        }
+        using (var scope = scopeOfAna())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var order = await scope.ServiceProvider.GetRequiredService<OrderRepository>().RequiredSelectByNumberAsync(number);
+            Assert.True(order.SubjectLock.LockedUntil < DateTimeOffset.UtcNow);
+            Assert.Equal(Enum.GetValues<OrderUnlockReasons>()[0], (await db.Set<EventData>().SingleAsync(d => d.OrderUnlockReasonCode != null)).OrderUnlockReason);
+        }
+    }
 }
