@@ -114,5 +114,7 @@ public class SiteSigningTests
         using var check = SiteDatabaseTests.NewContext("signer_telrivik_cancel");
         Assert.True(check.SignerTelrivikSessions.Single(s => s.Id == cancelled.Id).IsCancelled);
         Assert.True(check.SignerTelrivikSessions.Single(s => s.Id == kept.Id).IsActive);
+        Assert.True((await client.GetSessionDataAsync(cancelled.Code)).IsCancelled);
+        Assert.False((await client.GetSessionDataAsync(kept.Code)).IsCancelled);
     }
 }
