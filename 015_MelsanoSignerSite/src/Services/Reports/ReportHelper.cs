@@ -1,5 +1,4 @@
 using Melsano.Signer.Api;
-using Melsano.Signer.Api.IdentityImport;
 using Melsano.Signer.Site.Business;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Configuration;
