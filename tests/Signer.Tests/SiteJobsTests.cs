@@ -182,4 +182,37 @@ public class SiteJobsTests
         Assert.False(await storage.ExistsAsync(BlobStorageFolders.CloudSignatureSessions, expired.Id.ToString()));
         Assert.True(await storage.ExistsAsync(BlobStorageFolders.CloudSignatureSessions, live.Id.ToString()));
     }
+
+    [Fact]
+    public async Task PaymentGatewayOperationCleanupDeletesOperationsPastTheRetention()
+    {
+        using var db = SiteDatabaseTests.NewContext("signer_gateway_operations");
+        db.Database.EnsureDeleted();
+        db.Database.Migrate();
+        PaymentGatewayOperation operation(int daysAgo) => new()
+        {
+            Id = Guid.NewGuid(), Date = DateTimeOffset.UtcNow.AddDays(-daysAgo), Gateway = PaymentGatewayTypes.Iugu,
+            Type = PaymentGatewayOperationTypes.InvoiceCreation, Status = PaymentGatewayOperationStatus.Succeeded,
+        };
+        var old = operation(40);
+        var recent = operation(5);
+        db.AddRange(old, recent);
+        db.SaveChanges();
+        var services = new ServiceCollection();
+        services.AddLogging();
+        services.AddLocalization();
+        services.AddSingleton<IExecutionLocator, ExecutionLocator>();
+        services.AddScoped<AppDbContext>(_ => SiteDatabaseTests.NewContext("signer_gateway_operations"));
+        services.AddScoped<Melsano.Signer.Site.Business.ExceptionBuilder>().AddScoped<PaymentGatewayOperationRepository>();
+        services.Configure<PaymentGatewayConfig>(c => c.OperationHistoryRetentionDays = 30);
+        services.AddSingleton(new Melsano.Signer.Site.Services.Payments.Settings.PaymentGatewaySettingsDescriptors([]));
+        services.AddSingleton<Melsano.Signer.Site.Services.Payments.Settings.IPaymentGatewaySettingsProvider, Melsano.Signer.Site.Services.Payments.Settings.PaymentGatewaySettingsProvider>();
+        services.AddSingleton<Melsano.Signer.Site.Services.ITimeService, Melsano.Signer.Site.Services.TimeService>();
+        using var sp = services.BuildServiceProvider();
+        using var scope = sp.CreateScope();
+
+        await ActivatorUtilities.CreateInstance<PaymentGatewayOperationCleanupJob>(scope.ServiceProvider).RunAsync(JobCancellationToken.Null);
+
+        Assert.Equal([recent.Id], db.PaymentGatewayOperations.AsNoTracking().Select(o => o.Id).ToList());
+    }
 }
