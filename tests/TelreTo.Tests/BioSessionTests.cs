@@ -2,9 +2,6 @@ using System.Security.Cryptography;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.Bio.Sessions;
 using Melsano.TelreTo.Site.Controllers;
-using Melsano.TelreTo.Site.Entities;
-using Melsano.TelreTo.Site.Services.Bio;
-using Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -12,8 +9,7 @@ namespace TelreTo.Tests;
 
 /// <summary>
 /// Bio sessions: a liveness session is started through BioSessionsController (FaceTec 3D liveness,
-/// the FaceTec server named by the settings is not called at start) and its status read back by the
-/// liveness service.
+/// the FaceTec server named by the settings is not called at start) and its status read back.
 /// </summary>
 public class BioSessionTests : TelreToHostTests
 {
@@ -38,8 +34,7 @@ public class BioSessionTests : TelreToHostTests
         Assert.Equal(BioSessionTypes.Liveness, start.SessionType);
         Assert.False(string.IsNullOrEmpty(start.SessionUrl));
 
-        var session = await scope.ServiceProvider.GetRequiredService<BioService>().GetRequiredBioSessionAsync<BioLivenessSession>(start.SessionId);
-        var status = await scope.ServiceProvider.GetRequiredService<BioLivenessService>().GetLivenessSessionStatusAsync(session);
+        var status = await sessions.GetLivenessStatus(start.SessionId);
         Assert.Null(status.Success);
         Assert.Equal(0, status.FaceLivenessStatus.AttemptCount);
 
