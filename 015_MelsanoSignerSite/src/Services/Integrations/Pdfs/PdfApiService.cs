@@ -8,6 +8,7 @@ using Microsoft.Extensions.Logging;
 using Melsano.Signer.Site.Business;
 using Melsano.Signer.Api;
 using Melsano.Signer.Site.Services.Integrations.Pdfs.Models;
+using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
 
 
 namespace Melsano.Signer.Site.Services.Integrations.Pdfs;
