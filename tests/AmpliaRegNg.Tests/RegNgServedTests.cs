@@ -45,6 +45,7 @@ public class RegNgServedTests : IAsyncLifetime
             EmailAddress = "Holder@Example.com", HolderFirstName = "Holder", NotificationType = NotificationTypes.CertificateExpiration,
             ExpiresOn = DateTimeOffset.UtcNow + EmailUnsubscribeSession.Validity,
         };
+        await http.GetAsync("api/email-unsubscribe-requests/info?token=x"); // the site's key ring is made by then
         var token = host.Services.GetRequiredService<IDataProtectionProvider>()
             .CreateProtector(DataProtectionPurposes.EmailUnsubscribeTokenProtection).Protect(session.Serialize());
 
