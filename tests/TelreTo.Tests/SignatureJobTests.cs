@@ -1,0 +1,32 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using Melsano.TelreTo.Api;
+using Melsano.TelreTo.Api.CadesSignature;
+using Melsano.TelreTo.Site.Services;
+using Melsano.TelreTo.Site.Controllers;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace TelreTo.Tests;
+
+/// <summary>
+/// Signatures: a CAdES signature started through the site's signature service goes up to the PKI
+/// SDK, which refuses without its licence.
+/// </summary>
+public class SignatureJobTests : TelreToHostTests
+{
+    [Fact]
+    public async Task Cades_start_stops_at_the_pki_sdk_licence()
+    {
+        using var rsa = RSA.Create(2048);
+        var certificate = new CertificateRequest("CN=Ana", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
+        using var scope = host.Services.CreateScope();
+        controller<SignatureController>(scope); // the request (subscription, agent) as the signature controllers have it
+        var signatures = scope.ServiceProvider.GetRequiredService<SignatureCompatibilityService>();
+
+        var refusal = await Assert.ThrowsAsync<Melsano.Pki.LicenseException>(() => signatures.StartCmsSignatureAsync(new FileReferenceModel { Content = "document"u8.ToArray() }, null,
+            new CadesSignaturePostRequestV1 { Certificate = certificate.RawData, SignaturePolicyId = StandardCadesSignaturePolicies.CadesBes }, null));
+
+        Assert.Contains("license", refusal.Message, StringComparison.OrdinalIgnoreCase);
+    }
+}
