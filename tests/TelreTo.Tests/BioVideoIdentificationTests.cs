@@ -85,10 +85,7 @@ public class BioVideoIdentificationTests
 /// </summary>
 public class BioVideoIdentificationJobTests : TelreToHostTests
 {
-    [Fact]
-    public async Task Recording_is_processed_by_the_job_and_played_back_as_mp4()
-    {
-        var session = await addAsync(new VideoIdentificationSession
+    private Task<VideoIdentificationSession> addSessionAsync() => addAsync(new VideoIdentificationSession
         {
             Id = Guid.NewGuid(),
             SubscriptionId = subscription.Id,
@@ -103,6 +100,30 @@ public class BioVideoIdentificationJobTests : TelreToHostTests
             FramesAverageLivenessThreshold = 0.7,
             FramesAverageNormalizedMatchLevelThreshold = 0.8,
         });
+
+    [Fact]
+    public async Task Quality_check_video_is_refused_without_audio_or_without_a_face_to_match()
+    {
+        var session = await addSessionAsync();
+        foreach (var (withAudio, failure) in new[] { (false, VideoIdentificationQualityCheckFailures.MissingAudioTrack), (true, VideoIdentificationQualityCheckFailures.FaceMatch2dFailed) })
+        {
+            var uploadId = Guid.NewGuid();
+            using var video = await BioVideoIdentificationTests.recordAsync("mp4", withAudio);
+            using var scope = host.Services.CreateScope();
+            await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Uploads, uploadId.ToString(), await File.ReadAllBytesAsync(video.Path));
+            var tracked = await scope.ServiceProvider.GetRequiredService<BioService>().GetRequiredBioSessionAsync<VideoIdentificationSession>(session.Id);
+            await scope.ServiceProvider.GetRequiredService<BioVideoIdentificationService>().HandleVideoFileAsync(tracked, new FileModel { Id = uploadId, ContentType = "video/mp4" }, isQualityCheck: true);
+            Assert.Equal(failure, tracked.QualityCheckFailure);
+            Assert.Null(tracked.QualityCheckVideoId);
+            // a quality check leaves the final recording still to be sent
+            Assert.False(tracked.RecordedVideo);
+        }
+    }
+
+    [Fact]
+    public async Task Recording_is_processed_by_the_job_and_played_back_as_mp4()
+    {
+        var session = await addSessionAsync();
         var uploadId = Guid.NewGuid();
         using (var webm = await BioVideoIdentificationTests.recordAsync("webm", withAudio: true))
         using (var scope = host.Services.CreateScope())
