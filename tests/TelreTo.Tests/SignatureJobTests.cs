@@ -2,6 +2,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.CadesSignature;
+using Melsano.TelreTo.Api.PadesSignature;
 using Melsano.TelreTo.Site.Services;
 using Melsano.TelreTo.Site.Controllers;
 using Microsoft.Extensions.DependencyInjection;
@@ -10,8 +11,8 @@ using Xunit;
 namespace TelreTo.Tests;
 
 /// <summary>
-/// Signatures: a CAdES signature started through the site's signature service goes up to the PKI
-/// SDK, which refuses without its licence.
+/// Signatures: PAdES (through its controller) and CAdES (through the site's signature service)
+/// signatures started on the site go up to the PKI SDK, which refuses without its licence.
 /// </summary>
 public class SignatureJobTests : TelreToHostTests
 {
@@ -26,6 +27,19 @@ public class SignatureJobTests : TelreToHostTests
 
         var refusal = await Assert.ThrowsAsync<Melsano.Pki.LicenseException>(() => signatures.StartCmsSignatureAsync(new FileReferenceModel { Content = "document"u8.ToArray() }, null,
             new CadesSignaturePostRequestV1 { Certificate = certificate.RawData, SignaturePolicyId = StandardCadesSignaturePolicies.CadesBes }, null));
+
+        Assert.Contains("license", refusal.Message, StringComparison.OrdinalIgnoreCase);
+    }
+
+    [Fact]
+    public async Task Pades_start_stops_at_the_pki_sdk_licence()
+    {
+        using var rsa = RSA.Create(2048);
+        var certificate = new CertificateRequest("CN=Ana", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
+        using var scope = host.Services.CreateScope();
+        var pades = controller<PadesSignatureController>(scope);
+
+        var refusal = await Assert.ThrowsAsync<Melsano.Pki.LicenseException>(() => pades.Start(new PadesSignaturePostRequestV1 { PdfToSign = "%PDF-1.4"u8.ToArray(), Certificate = certificate.RawData, SignaturePolicyId = StandardPadesSignaturePolicies.Basic }));
 
         Assert.Contains("license", refusal.Message, StringComparison.OrdinalIgnoreCase);
     }

@@ -263,7 +263,7 @@ namespace Melsano.TelreTo.Site.Services
             {
                 SignatureTypes.RawSignature => TransactionTypesV2.SignaturesRaw,
                 SignatureTypes.Cades => TransactionTypesV2.SignaturesCades,
-                SignatureTypes.PadesOrXades => TransactionTypesV2.SignaturesPadesOrXades,
+                SignatureTypes.PadesOrXades or SignatureTypes.Pades or SignatureTypes.Xades => TransactionTypesV2.SignaturesPadesOrXades,
                 _ => throw new NotImplementedException($"Unsupported signature type: {type}")
             };
         }
