@@ -441,8 +441,8 @@ public class TemplateService
         else if (!string.IsNullOrEmpty(request.Id))
         {
             var formAndTemplate = await this.templateRepository.GetFormAndTemplateAsync(request.Id);
-            form = formAndTemplate.Form;
-            template = formAndTemplate.Template;
+            form = formAndTemplate.form;
+            template = formAndTemplate.template;
 
         }
         else
@@ -615,7 +615,7 @@ public class TemplateService
 
     private void fillIdentifiers(RecipientUserModel userModel, List<Identifier> identifiers)
     {
-        userModel.Identifiers = identifiers.Select(this.mc.ToModel).ToList();
+        userModel.Identifiers = identifiers.Select(i => this.mc.ToModel(i)).ToList();
 
         // Without a main identifier and type there is nothing to merge, so the list is left as
         // loaded.
