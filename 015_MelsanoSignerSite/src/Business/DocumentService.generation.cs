@@ -36,6 +36,7 @@ using System.Text;
 
 using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
 using UploadModel = Melsano.Signer.Api.UploadModel;
+using ErrorModel = Melsano.Signer.Api.ErrorModel;
 namespace Melsano.Signer.Site.Business;
 
 public partial class DocumentService
