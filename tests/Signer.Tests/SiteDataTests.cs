@@ -122,4 +122,25 @@ public class SiteDataTests
         Assert.Single(evidences, e => e.Type == NotificationEvidenceTypes.EmailReadPixel);
         Assert.Equal("Sign", Assert.Single(evidences, e => e.Type == NotificationEvidenceTypes.LinkVisit).Text);
     }
+
+    [Fact]
+    public async Task TheReceiptGatewaysWebhookFindsItsReceiptByTheGatewaysKey()
+    {
+        using var db = SiteDatabaseTests.NewContext("signer_receipt_key");
+        db.Database.EnsureDeleted();
+        db.Database.Migrate();
+        var invoice = new Invoice { Month = 12, Year = 2026, Status = InvoiceStatus.Paid, Subscription = new Subscription { Name = "Org" } };
+        Receipt receipt(string key) => new()
+        {
+            Id = Guid.NewGuid(), Invoice = invoice, ReceiptGateway = ReceiptGatewayTypes.NFEio, GatewayReceiptKey = key, GatewayCompanyKey = "company",
+            CityServiceCode = "0107", CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow,
+        };
+        var wanted = receipt("nfe-2");
+        db.AddRange(receipt("nfe-1"), wanted);
+        await db.SaveChangesAsync();
+        var repository = new ReceiptRepository(db, new Melsano.Signer.Site.Business.ExceptionBuilder(null!), Options.Create(new TotalsConfig()));
+
+        Assert.Equal(wanted.Id, (await repository.SelectByGatewayKeyAsync(ReceiptGatewayTypes.NFEio, "nfe-2"))?.Id);
+        Assert.Null(await repository.SelectByGatewayKeyAsync(ReceiptGatewayTypes.NFEio, "nfe-3"));
+    }
 }

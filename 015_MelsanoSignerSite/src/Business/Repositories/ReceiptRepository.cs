@@ -89,8 +89,9 @@ namespace Melsano.Signer.Site.Business.Repositories
         /// </summary>
         public async Task<Receipt?> SelectByGatewayKeyAsync(ReceiptGatewayTypes gateway, string gatewayId)
         {
+            var gatewayCode = EnumEncoding.GetCode(gateway);
             var entities = await dbContext.Receipts
-                .FirstOrDefaultAsync(r => r.GatewayReceiptKey == gatewayId && r.ReceiptGateway == gateway);
+                .FirstOrDefaultAsync(r => r.GatewayReceiptKey == gatewayId && r.ReceiptGatewayCode == gatewayCode);
 
             return entities;
         }
