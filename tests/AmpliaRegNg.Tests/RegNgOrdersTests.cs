@@ -10,7 +10,7 @@ using Microsoft.Extensions.Hosting;
 namespace AmpliaRegNg.Tests;
 
 /// <summary>
-/// Order jobs through the site's OrderService and repositories from the host's container (the controllers'
+/// Order and anti-fraud jobs through the site's OrderService and repositories from the host's container (the controllers'
 /// permission checks refuse every agent until the site's subscription role table is found), on a
 /// certification and registration authority and a certificate type recorded as the init-data command
 /// records them.
@@ -149,5 +149,33 @@ public class RegNgOrdersTests : IAsyncLifetime
             Assert.True(order.SubjectLock.LockedUntil < DateTimeOffset.UtcNow);
             Assert.Equal(Enum.GetValues<OrderUnlockReasons>()[0], (await db.Set<EventData>().SingleAsync(d => d.OrderUnlockReasonCode != null)).OrderUnlockReason);
         }
+    }
+
+    [Fact]
+    public async Task Suspects_RegisteredFromAnUpload_TopListHoldsOnlyTopOnes()
+    {
+        using var scope = scopeOfAna();
+        var blobs = scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Services.BlobStorage>();
+        var suspects = scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Business.ISuspectService>();
+        async Task<Suspect> registerAsync(bool top)
+        {
+            var upload = Guid.NewGuid();
+            await blobs.PutAsync(Melsano.AmpliaRegNg.Site.Classes.BlobStorageFolders.Uploads, upload.ToString(), new byte[] { 0xFF, 0xD8, 1, 2 });
+            return await suspects.CreateAsync(new Melsano.AmpliaRegNg.Api.Suspects.SuspectRegisterRequest
+            {
+                IsTop = top, FaceBiometrics = new Melsano.Spa.Api.UploadModel { Id = upload, ContentType = "image/jpeg" },
+            });
+        }
+
+        var topOne = await registerAsync(true);
+        await registerAsync(false);
+
+        Assert.Equal(2, (await suspects.ListAsync(new Melsano.Spa.Api.PaginatedSearchParams { Limit = 10 })).TotalCount);
+        Assert.Equal(topOne.Id, Assert.Single((await suspects.ListAsync(new Melsano.Spa.Api.PaginatedSearchParams { Limit = 10 }, topOnly: true)).Items).Id);
+        var (face, _, mimeType) = await suspects.GetFaceBiometrics(topOne);
+        Assert.Equal("image/jpeg", mimeType);
+        using var stored = new MemoryStream();
+        await face.CopyToAsync(stored);
+        Assert.Equal(new byte[] { 0xFF, 0xD8, 1, 2 }, stored.ToArray());
     }
 }
