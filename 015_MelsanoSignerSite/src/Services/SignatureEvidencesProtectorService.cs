@@ -59,7 +59,7 @@ namespace Melsano.Signer.Site.Services
                 {
 					logger.LogInformation($"Received expired signature evidences ticket: {ticket}");
 					expired = true;
-					throw exceptionBuilder.Api(Api.ErrorCodes.EXPIRED_SIGNATURE_EVIDENCES);
+					throw exceptionBuilder.Api(Melsano.Signer.Api.ErrorCodes.EXPIRED_SIGNATURE_EVIDENCES);
 				}
 
 				return data;
