@@ -1,6 +1,6 @@
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Site.Authorization;
-using Melsano.TelreTo.Site.ClientAppApi.SettingsManagement;
+using Melsano.TelreTo.Site.ClientAppApi.Settings;
 using Melsano.TelreTo.Site.Entities;
 using Melsano.TelreTo.Site.Services;
 using Microsoft.AspNetCore.Mvc;
