@@ -1,11 +1,16 @@
+using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.DocumentKeys;
+using Microsoft.EntityFrameworkCore;
 using Melsano.TelreTo.Site.Controllers;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace TelreTo.Tests;
 
-/// <summary>Document keys: allocated with provisional metadata, then found by key (formatted or not).</summary>
+/// <summary>
+/// Document keys: allocated with provisional metadata, then found by key; each lookup of a key
+/// still awaiting its document is registered as a transaction of the key's subscription.
+/// </summary>
 public class DocumentKeysJobTests : TelreToHostTests
 {
     [Fact]
@@ -22,5 +27,7 @@ public class DocumentKeysJobTests : TelreToHostTests
         Assert.False(found.HasDocument);
         Assert.Equal(["42"], found.ProvisionalMetadata["contract"]);
         Assert.False((await keys.Find("ZZZZZZZZZZZZZZ")).Found);
+        var transactions = await dbAsync(db => db.Transactions.Where(t => t.SubscriptionId == subscription.Id).ToListAsync());
+        Assert.Equal(TransactionTypesV2.PendingDocumentLookup, Assert.Single(transactions).Type);
     }
 }
