@@ -9,6 +9,7 @@ namespace AmpliaRegNg.Tests;
 /// <summary>
 /// The site's jobs behind the licence check, through the site's own Startup registrations on PostgreSQL.
 /// </summary>
+[Collection(RegNgSite.Collection)]
 public class RegNgHostTests : IAsyncLifetime
 {
     IHost host = null!;

@@ -15,6 +15,7 @@ namespace AmpliaRegNg.Tests;
 /// certification and registration authority and a certificate type recorded as the init-data command
 /// records them.
 /// </summary>
+[Collection(RegNgSite.Collection)]
 public class RegNgOrdersTests : IAsyncLifetime
 {
     IHost host = null!;

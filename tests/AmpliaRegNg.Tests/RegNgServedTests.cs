@@ -17,6 +17,7 @@ namespace AmpliaRegNg.Tests;
 /// Jobs over HTTP against the site served in-process (its own Startup on PostgreSQL, a PKI SDK licence
 /// setting that is no licence).
 /// </summary>
+[Collection(RegNgSite.Collection)]
 public class RegNgServedTests : IAsyncLifetime
 {
     IHost host = null!;
@@ -45,7 +46,6 @@ public class RegNgServedTests : IAsyncLifetime
             EmailAddress = "Holder@Example.com", HolderFirstName = "Holder", NotificationType = NotificationTypes.CertificateExpiration,
             ExpiresOn = DateTimeOffset.UtcNow + EmailUnsubscribeSession.Validity,
         };
-        await http.GetAsync("api/email-unsubscribe-requests/info?token=x"); // the site's key ring is made by then
         var token = host.Services.GetRequiredService<IDataProtectionProvider>()
             .CreateProtector(DataProtectionPurposes.EmailUnsubscribeTokenProtection).Protect(session.Serialize());
 

@@ -16,6 +16,9 @@ public static class RegNgSite
 {
     public const string Server = "Host=127.0.0.1;Port=5432;Username=postgres";
 
+    /// <summary>The site's hosts run one at a time: Hangfire keeps its storage in a process-wide static.</summary>
+    public const string Collection = "regng site";
+
     public static async Task<(IHost host, EngineStartupException stop)> StartAsync(params string[] settings)
     {
         var host = build(settings);
