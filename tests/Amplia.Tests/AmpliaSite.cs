@@ -5,6 +5,11 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Melsano.Spa.Engine;
 
+// One site host at a time: Hangfire keeps its storage process-wide (JobStorage.Current, read by the static
+// BackgroundJob/RecurringJob calls and BaseJob's lock), so a host started in parallel would point it at another
+// test's database.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Amplia.Tests;
 
 /// <summary>
