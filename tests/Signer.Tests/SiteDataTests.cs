@@ -143,4 +143,27 @@ public class SiteDataTests
         Assert.Equal(wanted.Id, (await repository.SelectByGatewayKeyAsync(ReceiptGatewayTypes.NFEio, "nfe-2"))?.Id);
         Assert.Null(await repository.SelectByGatewayKeyAsync(ReceiptGatewayTypes.NFEio, "nfe-3"));
     }
+
+    [Fact]
+    public async Task APrepaidPlanInvoiceTotalsItsLatestPlanChargeAndEveryOtherCharge()
+    {
+        using var db = SiteDatabaseTests.NewContext("signer_charges");
+        db.Database.EnsureDeleted();
+        db.Database.Migrate();
+        var invoice = new Invoice { Month = 12, Year = 2026, Status = InvoiceStatus.Pending, Subscription = new Subscription { Name = "Org" } };
+        db.Invoices.Add(invoice);
+        await db.SaveChangesAsync();
+        var charges = new Melsano.Signer.Site.Business.ChargeRepository(db, new TimeService(NullLogger<TimeService>.Instance));
+
+        await charges.CreatePlanAsync(invoice, Guid.NewGuid(), 100m);
+        await db.SaveChangesAsync();
+        await Task.Delay(20);
+        await charges.CreatePlanAsync(invoice, Guid.NewGuid(), 120m);
+        await charges.CreateInvoiceAdditionalAsync(invoice, Guid.NewGuid(), 15m);
+        await charges.CreateInvoiceAdditionalAsync(invoice, Guid.NewGuid(), -10m);
+        await db.SaveChangesAsync();
+
+        Assert.Equal(125m, await charges.CalculatePrepaidPlanInvoiceValueAsync(invoice.Id));
+        Assert.Equal(205m, await charges.CalculatePrepaidPlanInvoiceValueAsync(invoice.Id, 200m));
+    }
 }
