@@ -6,6 +6,10 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 
+// One site host at a time: Hangfire keeps its storage process-wide (JobStorage.Current, which each host's
+// job storage is taken from), so a host started in parallel would point it at another test's database.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Psc.Tests;
 
 /// <summary>
