@@ -25,19 +25,25 @@ namespace Signer.Tests;
 /// </summary>
 public class SiteJobsTests
 {
-    [Fact]
-    public async Task DeleteBlobJobRemovesTheBlobs()
+    /// <summary>The services a blob job takes, on file-system blob storage in a new temporary folder.</summary>
+    private static ServiceCollection fileBlobServices(string folder)
     {
-        var section = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-        {
-            ["BlobStorage:Type"] = "FileSystem",
-            ["BlobStorage:Path"] = Directory.CreateTempSubdirectory("signer-blobs").FullName,
-        }).Build().GetSection("BlobStorage");
         var services = new ServiceCollection();
         services.AddLogging();
         services.AddSingleton<IExecutionLocator, ExecutionLocator>();
         services.AddDataProtection().UseEphemeralDataProtectionProvider();
-        services.AddBlobStorage<BlobStorageFolders>().AddFileSystem().Configure(section);
+        services.AddBlobStorage<BlobStorageFolders>().AddFileSystem().Configure(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
+        {
+            ["BlobStorage:Type"] = "FileSystem",
+            ["BlobStorage:Path"] = Directory.CreateTempSubdirectory(folder).FullName,
+        }).Build().GetSection("BlobStorage"));
+        return services;
+    }
+
+    [Fact]
+    public async Task DeleteBlobJobRemovesTheBlobs()
+    {
+        var services = fileBlobServices("signer-blobs");
         using var sp = services.BuildServiceProvider();
         var storage = sp.GetRequiredService<IBlobStorage<BlobStorageFolders>>();
         await storage.PutAsync(BlobStorageFolders.Telrivik, "a", [1]);
@@ -57,15 +63,7 @@ public class SiteJobsTests
         using var db = SiteDatabaseTests.NewContext("signer_webhook_cleanup");
         db.Database.EnsureDeleted();
         db.Database.Migrate();
-        var services = new ServiceCollection();
-        services.AddLogging();
-        services.AddSingleton<IExecutionLocator, ExecutionLocator>();
-        services.AddDataProtection().UseEphemeralDataProtectionProvider();
-        services.AddBlobStorage<BlobStorageFolders>().AddFileSystem().Configure(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-        {
-            ["BlobStorage:Type"] = "FileSystem",
-            ["BlobStorage:Path"] = Directory.CreateTempSubdirectory("signer-webhooks").FullName,
-        }).Build().GetSection("BlobStorage"));
+        var services = fileBlobServices("signer-webhooks");
         services.AddScoped<AppDbContext>(_ => SiteDatabaseTests.NewContext("signer_webhook_cleanup"));
         services.AddScoped<WorkingFileProvider>().AddScoped<BlobStorage>().AddScoped<WebhookDeliveryRepository>();
         services.Configure<AppGeneralConfig>(c => c.WebhookDeliveryRetentionDays = 3);
@@ -153,15 +151,7 @@ public class SiteJobsTests
         using var db = SiteDatabaseTests.NewContext("signer_cloud_sessions");
         db.Database.EnsureDeleted();
         db.Database.Migrate();
-        var services = new ServiceCollection();
-        services.AddLogging();
-        services.AddSingleton<IExecutionLocator, ExecutionLocator>();
-        services.AddDataProtection().UseEphemeralDataProtectionProvider();
-        services.AddBlobStorage<BlobStorageFolders>().AddFileSystem().Configure(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string>
-        {
-            ["BlobStorage:Type"] = "FileSystem",
-            ["BlobStorage:Path"] = Directory.CreateTempSubdirectory("signer-cloud-sessions").FullName,
-        }).Build().GetSection("BlobStorage"));
+        var services = fileBlobServices("signer-cloud-sessions");
         services.AddScoped<AppDbContext>(_ => SiteDatabaseTests.NewContext("signer_cloud_sessions"));
         services.AddScoped<CloudSignatureSessionBlobRepository>();
         using var sp = services.BuildServiceProvider();
