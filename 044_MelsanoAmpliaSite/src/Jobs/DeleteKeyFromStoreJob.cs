@@ -47,13 +47,13 @@ public class DeleteKeyFromStoreJob : BaseJob
     private async Task runAsync(Guid keyId, CancellationToken ct)
     {
         // Throws if the key record is gone, failing the job before the store is touched.
-        var key = await entitiesRepository.GetRequiredKeyAsync(keyId);
+        var key = await entitiesRepository.GetRequiredKeyAsync(keyId, includeDeleted: true);
 
         try
         {
             // A key already missing from the store counts as success: the warning is logged and
             // the job completes, so a retry or repeated run does not fail.
-            await keyService.DeleteKeyFromStoreAsync(key);
+            await keyService.PurgeKeyAsync(key);
         }
         catch (KeyStoreKeyNotFoundException ex)
         {
