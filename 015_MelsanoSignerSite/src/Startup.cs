@@ -36,7 +36,9 @@ namespace Melsano.Signer.Site
             // Middleware runs in registration order. A request that these three end without
             // calling the next one never reaches UseRateLimiter and is not counted.
             app.UseMiddleware<RedirectsMiddleware>();
+#if SWAGGER_INJECT_JAVASCRIPT // SwaggerInjectJavascriptMiddleware is written nowhere, and the code does not tell the script it puts into the API documentation page
             app.UseMiddleware<SwaggerInjectJavascriptMiddleware>();
+#endif
             app.UseMiddleware<NoIndexMiddleware>();
             app.UseRateLimiter();
 

@@ -449,6 +449,7 @@ public class GatewayInvoiceService
 
     public async Task UpdateSubscriptionBlockStatusAsync(SubscriptionBillingSettingsDto billingSettings, Invoice invoice)
     {
+#if SUBSCRIPTION_BLOCK_REASONS // another version's billing recurrency and blocking by reason: BillingService.GetPaidSubscriptionCountInDateRangeAsync/CreateSubscriptionRecurrencyAsync, Invoice.MonthDateTimeOffset/BillingSettingsFrozen, Subscription.BlockReason, BlockReasonType, SubscriptionService.TryToUnblockSubscriptionAsync are written nowhere; the site's model blocks only by the admin's IsBlocked, so nothing here has a record to read or write
         // Create recurrency if first paid invoice in the month
         var paidDocumentsInMonth = await billingService.GetPaidSubscriptionCountInDateRangeAsync(
             invoice.SubscriptionId,
@@ -494,6 +495,9 @@ public class GatewayInvoiceService
                 );
             }
         }
+#else
+        await Task.CompletedTask;
+#endif
     }
 
     public async Task CancelAsync(GatewayInvoice gatewayInvoice)

@@ -1,5 +1,6 @@
 using Hangfire;
 using Melsano.Signer.Site.Classes;
+using DisableConcurrentExecutionAttribute = Melsano.Signer.Site.Jobs.Filters.DisableConcurrentExecutionAttribute;
 
 namespace Melsano.Signer.Site.Jobs;
 

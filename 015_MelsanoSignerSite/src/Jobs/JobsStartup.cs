@@ -16,33 +16,71 @@ public static class JobsStartup
         // Each job is registered as scoped, so a job and the services it depends on get one
         // instance per scope rather than one shared for the whole process.
         services.AddScoped<IDeleteBlobJob, DeleteBlobJob>();
+#if NOTIFY_JOB // NotifyJob lacks the contract's Extensions namespace, DocumentService and the WhatsApp sender
         services.AddScoped<INotifyJob, NotifyJob>();
+#endif
+#if UPDATE_USERS_ACCESS_JOB // UpdateUsersAccessJob lacks UpdateUserAccessService (out)
         services.AddScoped<IUpdateUsersAccessJob, UpdateUsersAccessJob>();
+#endif
+#if NOTARIZE_JOB // NotarizeJob lacks DocumentService's notarization members
         services.AddScoped<INotarizeJob, NotarizeJob>();
+#endif
         services.AddScoped<IDeleteSignatureProcessJob, DeleteSignatureProcessJob>();
+#if WEBHOOK_JOB // WebhookJob is written nowhere yet
         services.AddScoped<IWebhookJob, WebhookJob>();
+#endif
         services.AddScoped<ICloseInvoiceJob, CloseInvoiceJob>();
         services.AddScoped<IGenerateGatewayInvoiceJob, GenerateGatewayInvoiceJob>();
+#if GENERATE_DOCUMENTS_JOB // GenerateDocumentsJob lacks DocumentService.GenerateDocumentsAsync
         services.AddScoped<IGenerateDocumentsJob, GenerateDocumentsJob>();
+#endif
+#if BATCH_SIGNATURE_JOB // BatchSignatureJob lacks DocumentService's signature members and the batch arguments
         services.AddScoped<IBatchSignatureJob, BatchSignatureJob>();
+#endif
+#if BATCH_ELECTRONIC_SIGNATURE_JOB // BatchElectronicSignatureJob lacks DocumentService.BatchElectronicSignatureAsync and the batch arguments
         services.AddScoped<IBatchElectronicSignatureJob, BatchElectronicSignatureJob>();
+#endif
         services.AddScoped<ICreateContactJob, CreateContactJob>();
+#if RESTORE_DOCUMENTS_JOB // RestoreDocumentsJob lacks DocumentRestoreService (out)
         services.AddScoped<IRestoreDocumentsJob, RestoreDocumentsJob>();
+#endif
         services.AddScoped<IDocumentUserDenormalizationJob, DocumentUserDenormalizationJob>();
+#if MEETING_JOB // MeetingJob lacks MeetingService (Zoom)
         services.AddScoped<IMeetingJob, MeetingJob>();
+#endif
+#if EXPIRE_DOCUMENT_JOB // ExpireDocumentJob lacks DocumentService.ExpireDocumentAsync
         services.AddScoped<IExpireDocumentJob, ExpireDocumentJob>();
+#endif
         services.AddScoped<IReprocessFailedDocumentExpirationsJob, ReprocessFailedDocumentExpirationsJob>();
         services.AddScoped<IRefundPixPaymentJob, RefundPixPaymentJob>();
         services.AddScoped<ICancelTelrivikSessionsJob, CancelTelrivikSessionsJob>();
+#if FOLDER_REPORT_JOB // FolderReportJob is written nowhere
         services.AddScoped<IFolderReportJob, FolderReportJob>();
+#endif
+#if TERMS_OF_USE_REPORT_JOB // TermsOfUseReportJob lacks EdgeReportService
         services.AddScoped<ITermsOfUseReportJob, TermsOfUseReportJob>();
+#endif
+#if USER_DOCUMENTS_REPORT_JOB // UserDocumentsReportJob lacks BaseDocumentsReportJob and ReportService
         services.AddScoped<IUserDocumentsReportJob, UserDocumentsReportJob>();
+#endif
+#if ORGANIZATION_DOCUMENTS_REPORT_JOB // OrganizationDocumentsReportJob is written nowhere
         services.AddScoped<IOrganizationDocumentsReportJob, OrganizationDocumentsReportJob>();
+#endif
+#if SYNCHRONIZE_IDENTIFIERS_JOB // SynchronizeIdentifiersJob lacks the identifier synchronization members
         services.AddScoped<ISynchronizeIdentifiersJob, SynchronizeIdentifiersJob>();
+#endif
+#if PAYMENT_GATEWAY_JOB // PaymentGatewayJob lacks PaymentService (out)
         services.AddScoped<IPaymentGatewayJob, PaymentGatewayJob>();
+#endif
+#if CHECK_INVOICES_TO_CLOSE_JOB // CheckInvoicesToCloseJob lacks Invoice.Owner, BillingMethod and the scheduler's ScheduleManyIfNotHasJobsInQueueAsync
         services.AddScoped<ICheckInvoicesToCloseJob, CheckInvoicesToCloseJob>();
+#endif
+#if RECEIPT_GATEWAY_JOB // ReceiptGatewayJob lacks ReceiptService (out)
         services.AddScoped<IReceiptGatewayJob, ReceiptGatewayJob>();
+#endif
+#if REMINDER_JOB // ReminderJob lacks ReminderService.PostponeAsync and NotificationService.StopReminderAfterChargeRefusalAsync
         services.AddScoped<IReminderJob, ReminderJob>();
+#endif
         services.AddScoped<INotificationCleanupJob, NotificationCleanupJob>();
         services.AddScoped<ICleanupFailedHangfireJobsJob, CleanupFailedHangfireJobsJob>();
         services.AddScoped<ICloudSignatureSessionCleanupJob, CloudSignatureSessionCleanupJob>();
