@@ -17,7 +17,9 @@ namespace Amplia.Tests;
 /// </summary>
 public sealed class JobsTests : AmpliaHostTests
 {
-    protected override string[] Settings => ["--CertificateManagement:KeyStore=Database"];
+    private readonly string published = Directory.CreateTempSubdirectory("amplia-published").FullName;
+
+    protected override string[] Settings => ["--CertificateManagement:KeyStore=Database", "--BlobStorage:Published:Type=FileSystem", $"--BlobStorage:Published:Path={published}"];
 
     private async Task runAsync<TJob>(Func<TJob, Task> run) where TJob : notnull
     {
@@ -148,5 +150,21 @@ public sealed class JobsTests : AmpliaHostTests
 
         Assert.NotNull((await dbAsync(db => db.Set<KeyStorePartition>().FindAsync(partitionId).AsTask()))!.DatePurged);
         Assert.NotNull((await dbAsync(db => db.Set<SigningKey>().FindAsync(key.Id).AsTask()))!.DatePurged);
+    }
+
+    [Fact]
+    public async Task CACertificateAndLatestCrlArePublishedToANamedStorageUnderTheRepositoryName()
+    {
+        var ca = await seedCAAsync("Issuing");
+        var blobs = host.Services.GetRequiredService<Melsano.Amplia.Site.Services.BlobStorage>();
+        await blobs.PutAsync(BlobStorageFolders.CACertificates, ca.Id, new byte[] { 0x30, 0x00 });
+        await blobs.PutAsync(BlobStorageFolders.LatestCrls, ca.RepositoryName, new byte[] { 0x30, 0x01, 0x01 });
+
+        await runAsync<PropagateCACertificateJob>(j => j.RunAsync(ca.Id, "Published", JobCancellationToken.Null));
+        await runAsync<PropagateCrlJob>(j => j.RunAsync(ca.RepositoryName, "Published", JobCancellationToken.Null));
+
+        Assert.Equal(new byte[] { 0x30, 0x00 }, File.ReadAllBytes(Path.Combine(published, ca.RepositoryName + ".cer")));
+        Assert.Equal(new byte[] { 0x30, 0x01, 0x01 }, File.ReadAllBytes(Path.Combine(published, ca.RepositoryName + ".crl")));
+        await Assert.ThrowsAnyAsync<Exception>(() => runAsync<PropagateCrlJob>(j => j.RunAsync("Other", "Published", JobCancellationToken.Null)));
     }
 }
