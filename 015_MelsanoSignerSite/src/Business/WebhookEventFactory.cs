@@ -55,7 +55,7 @@ public class WebhookEventFactory
                 // A single-document event without a document id, or whose document no longer
                 // exists, produces no payload.
                 if (args.DocumentId == null) return null;
-                var document = await documentRepository.SelectByIdAsync(args.DocumentId.Value, includeTags: true);
+                var document = await documentRepository.SelectByIdAsync(args.DocumentId.Value);
                 return document == null ? null : await buildDocumentDataAsync(args, document);
         }
     }

@@ -214,6 +214,11 @@ public class AppGeneralConfig
     public bool SendPublicAttachmentFilesWithDocumentConcludedEmail { get; set; }
 
     /// <summary>
+    /// A configured root folder: only holders of the root-folder role list its direct children (null: none).
+    /// </summary>
+    public Guid? RootFolderId { get; set; }
+
+    /// <summary>
     /// Email address that receives the request for access.
     /// </summary>
     public string AccessRequestEmailAddress { get; set; }

@@ -32,9 +32,9 @@ public class RestoreDocumentsJob(ILoggerFactory loggerFactory, IExecutionLocator
 
         foreach (var id in documentIds)
         {
-            // forceDeleted: true is needed to load soft-deleted documents; ids that are no longer
+            // includeDeleted: true is needed to load soft-deleted documents; ids that are no longer
             // deleted are skipped.
-            var doc = await documentRepository.SelectByIdAsync(id, forceDeleted: true);
+            var doc = await documentRepository.SelectByIdAsync(id, includeDeleted: true);
             if (doc.IsDeleted)
             {
                 await documentRestoreService.RestoreDeletedDocumentAsync(doc, agent, subscriptionAccessesCache);
@@ -54,7 +54,7 @@ public class RestoreDocumentsJob(ILoggerFactory loggerFactory, IExecutionLocator
         {
             // Deleted documents are not loaded here; only canceled or expired ones are restored,
             // all others are skipped.
-            var doc = await documentRepository.SelectByIdAsync(id, forceDeleted: false);
+            var doc = await documentRepository.SelectByIdAsync(id, includeDeleted: false);
             if (doc.IsCanceled || doc.IsExpired)
             {
                 await documentRestoreService.RestoreCanceledOrExpiredStatusAsync(doc, agent, removeExpirationDateForExpiredDocs);
