@@ -94,7 +94,7 @@ namespace Melsano.Signer.Site.Business
         /// </summary>
         public async Task<DocumentModel> GetDocumentModelByIdAsync(Guid id, ClaimsPrincipal claims)
         {
-            EntityDocument document = await documentRepository.SelectByIdAsync(id, getFiles: true, getPdfInfo: true);
+            EntityDocument document = await documentRepository.SelectByIdAsync(id);
 
             // Deleted documents remain visible only to holders of IgnoreDocumentAuthorization.
             if (document.IsDeleted && !roleAuthorizationService.HasPermission(claims, Melsano.Signer.Api.Permissions.IgnoreDocumentAuthorization, document))
@@ -121,7 +121,7 @@ namespace Melsano.Signer.Site.Business
         {
             var parsedTicket = await observerTicketProvider.DecodeAsync(ticket);
 
-            var document = await documentRepository.SelectByIdAsync(parsedTicket.DocumentId, getFiles: false, getPdfInfo: false);
+            var document = await documentRepository.SelectByIdAsync(parsedTicket.DocumentId);
 
             // The observer must belong to the ticket's document; otherwise the caller is treated
             // as not registered.
@@ -241,7 +241,7 @@ namespace Melsano.Signer.Site.Business
         /// </summary>
         public async Task PublicRefuseAsync(string key, PublicRefusalRequest request, string ipAddress)
         {
-            var doc = await documentRepository.SelectByKeyAsync(key, ipAddress, getFiles: true, getVisualization: false, getPdfInfo: false, getLink: false);
+            var doc = await documentRepository.SelectByKeyAsync(key, ipAddress);
 
             var (flowActionId, ruleUserId) = await flowActionTicketProvider.DecodeFlowActionIdsFromTicketAsync(request.Ticket, request.FlowActionId);
             FlowAction flowAction = flowActionRepository.GetDocumentFlowActionById(doc, flowActionId);
@@ -253,7 +253,7 @@ namespace Melsano.Signer.Site.Business
 
             await assertRefusalAllowedThroughLinkAsync(doc, request.Ticket);
 
-            await refuseAsync(doc, user, request.Reason, flowAction, ruleUserId: ruleUserId);
+            await RefuseDocumentAsync(ruleUserId, flowAction, doc, user, request.Reason, false);
         }
 
         private static void clearOperators(EntityDocument doc)
@@ -287,7 +287,7 @@ namespace Melsano.Signer.Site.Business
             // setting. Any other batch or single ticket returns without a check.
             if (flowActionTicketProvider.IsBatchActionTicket(ticket))
             {
-                var batchTicket = await flowActionTicketProvider.DecodeBatchAsync(ticket, requireSameOrigin: true);
+                var batchTicket = await flowActionTicketProvider.DecodeBatchAsync(ticket);
                 if (batchTicket.CentralizedOrigin is null)
                 {
                     return;
@@ -295,7 +295,7 @@ namespace Melsano.Signer.Site.Business
             }
             else
             {
-                var soloTicket = await flowActionTicketProvider.DecodeAsync(ticket, requireSameOrigin: true);
+                var soloTicket = await flowActionTicketProvider.DecodeAsync(ticket);
                 if (soloTicket.CentralizedOrigin is null)
                 {
                     return;

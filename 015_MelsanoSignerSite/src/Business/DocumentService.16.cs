@@ -7,6 +7,7 @@ using Melsano.Signer.Api.DocumentMark;
 using Melsano.Signer.Api.QRCode;
 using Melsano.Signer.Api.Signature;
 using Melsano.Signer.Site.Classes;
+using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Entities.Extensions;
@@ -272,7 +273,7 @@ namespace Melsano.Signer.Site.Business
             if (agent is User agentUser && user?.Id == agentUser.Id)
                 return user;
 
-            await business.InitializeAsync(agent);
+            await business.InitializeAsync(agent, null);
 
             return business.UserAgent();
         }
@@ -298,7 +299,7 @@ namespace Melsano.Signer.Site.Business
         }
         
         /// <summary>
-        /// A null profile stays null, and unmapped values also become null.
+        /// A null profile stays null, and unmapped values (plain PDF, JPEG) also become null.
         /// </summary>
         private static PdfAProfiles? mapPdfAProfile(PdfAProfile? profile)
         {
@@ -307,17 +308,15 @@ namespace Melsano.Signer.Site.Business
             
             return profile switch
             {
-                PdfAProfile.A1A => PdfAProfiles.PDF_A_1A,
-                PdfAProfile.Pdf => PdfAProfiles.PDF,
-                PdfAProfile.Jpeg => PdfAProfiles.JPEG,
-                PdfAProfile.A1B => PdfAProfiles.PDF_A_1B,
-                PdfAProfile.A2A => PdfAProfiles.PDF_A_2A,
-                PdfAProfile.A2B => PdfAProfiles.PDF_A_2B,
-                PdfAProfile.A2U => PdfAProfiles.PDF_A_2U,
-                PdfAProfile.A3A => PdfAProfiles.PDF_A_3A,
-                PdfAProfile.A3B => PdfAProfiles.PDF_A_3B,
-                PdfAProfile.A3U => PdfAProfiles.PDF_A_3U,
-                PdfAProfile.A4 => PdfAProfiles.PDF_A_4,
+                PdfAProfile.A1A => PdfAProfiles.PdfA1a,
+                PdfAProfile.A1B => PdfAProfiles.PdfA1b,
+                PdfAProfile.A2A => PdfAProfiles.PdfA2a,
+                PdfAProfile.A2B => PdfAProfiles.PdfA2b,
+                PdfAProfile.A2U => PdfAProfiles.PdfA2u,
+                PdfAProfile.A3A => PdfAProfiles.PdfA3a,
+                PdfAProfile.A3B => PdfAProfiles.PdfA3b,
+                PdfAProfile.A3U => PdfAProfiles.PdfA3u,
+                PdfAProfile.A4 => PdfAProfiles.PdfA4,
                 
                 _ => null
             };
@@ -337,8 +336,6 @@ namespace Melsano.Signer.Site.Business
                     BlobStorageFolders.Uploads,
                     file.Id.ToString(),
                     BlobStorageFolders.Uploads,
-                    performVerification: false,
-                    regenerateOutput: false,
                     profile: profile
                 );
 

@@ -7,80 +7,31 @@ using System.Security.Claims;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Error;
 using Melsano.Signer.Api;
-using Melsano.Signer.Site.Api.Filters;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Services;
 using Melsano.Signer.Site.Services.Integrations.Pdfs;
 using Microsoft.Extensions.Localization;
 using Microsoft.AspNetCore.Http;
-using Melsano.Pki.AdobeSign.Signature;
-using Melsano.Signer.Site.Api.Resources;
-using Melsano.Signer.Site.Api.Filters.Rules;
-using Melsano.Signer.Api.Webhooks.Approvers;
 using Melsano.Signer.Site.Services.DocumentAccessValidationHandlers;
-using Melsano.Signer.Site.Services.FlowActionHandlers;
-using Melsano.Signer.Site.Services.SignatureValidationHandlers.InvalidateSignatureActions;
-using Melsano.Signer.Api.Webhooks.Documents;
-using Melsano.Signer.Site.Services.Dashboard.Querying;
 using Melsano.Spa.Engine.Entities;
-using Melsano.Spa.Engine.Exceptions;
-using Melsano.Spa.Engine.Services.AccessTokenHandlers;
 using Microsoft.Extensions.Logging;
-using Melsano.Signer.Site.Services.V2;
 using Microsoft.AspNetCore.Authorization;
 using Melsano.Pki.Pades;
-using Melsano.Signer.Site.Api.Filters.Rules.FilterResources;
-using Melsano.Signer.Site.Services.Authenticator.Sign;
-using Melsano.Signer.Site.Services.Authenticator.Visualization;
 using Melsano.Signer.Site.Services.IdentifierHandlers;
-using Melsano.Signer.Site.Services.Integrations.Brasilapi;
 using Melsano.Signer.Site.Services.Integrations.Pdfs.Models;
-using Melsano.Signer.Site.Services.SignatureValidationHandlers;
 using Microsoft.AspNetCore.DataProtection.Repositories;
 using Microsoft.AspNetCore.Http.Features;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Localization.Internal;
 using System.Collections.Concurrent;
 using Hangfire;
 using Melsano.Commons.BlobStorage.Azure;
-using Melsano.Commons.BlobStorage.Local;
-using Melsano.Signer.Api.Auths;
 using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Integrations.Telrivik.LocalProxy;
-using Melsano.Signer.Integrations.Telrivik.LocalProxy.Services;
-using Melsano.Signer.Site.Api.Rules;
 using Melsano.Signer.Site.Business.Repositories;
-using Melsano.Signer.Site.Hangfire.Service.V2;
 using Melsano.Signer.Site.Services.CloudSignatureSession;
-using Melsano.Signer.Site.Services.CloudSignatureSession.Authenticator;
-using Melsano.Signer.Site.Services.CloudSignatureSession.Authenticator.SignatureQualifiers;
-using Melsano.Signer.Site.Services.DocumentMarkHandlers;
-using Melsano.Signer.Site.Services.FlowActionHandlers.Approval;
-using Melsano.Signer.Site.Services.FlowActionHandlers.Cosign;
-using Melsano.Signer.Site.Services.FlowActionHandlers.Form;
-using Melsano.Signer.Site.Services.FlowActionHandlers.ReminderActions;
-using Melsano.Signer.Site.Services.Telrivik.Models;
-using Melsano.Signer.Site.Services.JwtHandlers;
-using Melsano.Signer.Site.Services.JwtHandlers.Models.V2;
-using Melsano.Signer.Site.Services.JwtHandlers.V2;
-using Melsano.Signer.Site.Services.RestrictionActions;
-using Melsano.Signer.Site.Services.SignedDocumentServices;
-using Melsano.Signer.Site.Services.SignerFormHandlers;
-using Melsano.Signer.Site.Services.TemplateDataForms;
 using System.Net.Http;
-using Melsano.Signer.Api.Envelopes;
-using Melsano.Signer.Api.Integrations;
-using Melsano.Signer.Api.Runtimes;
-using Melsano.Signer.Api.Signatures;
-using Melsano.Signer.Api.Webhooks.Flow;
-using Melsano.Signer.Site.Api.Filters.Rules.DbContextRules;
-using Melsano.Signer.Site.Api.Responses.Signature;
-using Melsano.Signer.Site.Business.Repositories.Identifiers;
-using Melsano.Signer.Site.Hangfire.Service;
-using Melsano.Signer.Site.Integrations.AppProvisioning.Senders.v1;
 using Melsano.Signer.Site.Services.Authenticator;
-using Melsano.Signer.Site.Services.V2.Legacy;
 using Melsano.Spa.Engine.Jobs;
 using Microsoft.AspNetCore.Authorization.Infrastructure;
 using Microsoft.AspNetCore.Http.Timeouts;
@@ -95,20 +46,11 @@ using Melsano.Commons.BlobStorage;
 using Melsano.Spa.Api.Users;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Http;
-using Melsano.Signer.Site.Business.Repositories.ForbiddenRepositories;
 using Task = System.Threading.Tasks.Task;
 using Hangfire.Client;
 using Hangfire.States;
-using Melsano.Signer.Site.Services.Identifiers;
-using Melsano.Signer.Site.Services.Integrations.Signals;
 using Microsoft.Extensions.Caching.Distributed;
 using Melsano.Pki.BrazilTrustServices;
-using Melsano.Signer.Integrations.Telrivik.Abstractions.Models;
-using Melsano.Signer.Integrations.Telrivik.Abstractions.Strategies.Authentication;
-using Melsano.Signer.Integrations.Telrivik.Abstractions.Strategies.Strategies;
-using Melsano.Signer.Site.Controllers.Mvc.MyDocuments;
-using Melsano.Signer.Site.Models.MyDocuments;
-using Melsano.Signer.Site.Services.Integrations.Searchables.Queryables;
 
 namespace Melsano.Signer.Site.Business;
 
@@ -392,10 +334,10 @@ public partial class DocumentService
     {
         // Events are ordered newest first by their UTC date; a document with no events yields an
         // empty list rather than null.
-        var events = await eventRepository
-            .GetQueryByDocument(documentId)
-            .OrderByDescending(e => e.DateUtc)
-            .ToListAsync();
+        var events = (await eventRepository
+            .SelectByDocumentAsync(documentId))
+            .OrderByDescending(e => e.Event.DateUtc)
+            .ToList();
 
         return events.ConvertAll(e =>
         {
@@ -436,7 +378,7 @@ public partial class DocumentService
         EventTypes eventType;
         switch (file.Type)
         {
-            case DocumentFileTypes.Content:
+            case DocumentFileTypes.Result:
             {
                 // A null preview counts as a download through GetValueOrDefault, matching
                 // buildPreviewParameter, which also adds no suffix for null.

@@ -5,17 +5,13 @@ using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Api.DocumentMark;
 using Melsano.Signer.Api.FlowActions;
 using Melsano.Signer.Api.Notifications;
-using Melsano.Signer.Api.WebhookEvents;
-using Melsano.Signer.Site.Business.Agents;
 using Melsano.Signer.Site.Business.Repositories;
-using Melsano.Signer.Site.Business.Security;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Classes.Dto.FlowActionDto;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Entities.Extensions;
-using Melsano.Signer.Site.Helpers;
 using Melsano.Signer.Site.Services;
 using System;
 using System.Collections.Generic;
@@ -192,7 +188,7 @@ namespace Melsano.Signer.Site.Business
                     // refused) ends refused, with an empty reason, rather than concluded.
                     if (appGeneralConfig.AllowFlowActionRefusalToNotRefuseDocument && !doc.FlowActions.Any(fa => fa.Status == ActionStatus.Completed))
                     {
-                        await refuseAsync(doc, agent, string.Empty, null, disableNotifications);
+                        await RefuseDocumentAsync(null, null, doc, agent, string.Empty, disableNotifications);
                     }
                     else
                     {

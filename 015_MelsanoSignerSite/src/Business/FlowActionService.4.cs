@@ -209,29 +209,29 @@ public partial class FlowActionService
             case Signer signer:
                 if (user.Id != signer.UserId)
                     throw exception.Api(ErrorCodes.UserNotAllowedToSignThisDocument, new { user.Id });
-                if (signer.Status != ActionStatus.Waiting)
+                if (signer.Status != ActionStatus.Pending)
                     throw exception.Api(ErrorCodes.FlowActionIsNotPending);
                 break;
-            // The rule as a whole being Waiting is not enough; this member must also not have
+            // The rule as a whole being Pending is not enough; this member must also not have
             // signed or refused already.
             case SignRule signRule:
                 var signRuleUser = signRule.SignRuleUsers.FirstOrDefault(sru => sru.UserId == user.Id);
                 if (signRuleUser == null)
                     throw exception.Api(ErrorCodes.UserNotAllowedToSignThisDocument, new { user.Id });
-                if (signRule.Status != ActionStatus.Waiting || signRuleUser.SignatureDate.HasValue || signRuleUser.RefusalDate.HasValue)
+                if (signRule.Status != ActionStatus.Pending || signRuleUser.SignatureDate.HasValue || signRuleUser.RefusalDate.HasValue)
                     throw exception.Api(ErrorCodes.FlowActionIsNotPending);
                 break;
             case Approver approver:
                 if (user.Id != approver.UserId)
                     throw exception.Api(ErrorCodes.UserNotAllowedToSignThisDocument, new { user.Id });
-                if (approver.Status != ActionStatus.Waiting)
+                if (approver.Status != ActionStatus.Pending)
                     throw exception.Api(ErrorCodes.FlowActionIsNotPendingApproval);
                 break;
             case ApproverRule approverRule:
                 // An unknown user gets the signing error code here too, while a non-pending state
                 // uses the approval-specific code.
                 var ruleUser = approverRule.ApproverRuleUsers.FirstOrDefault(ruleUser => ruleUser.UserId == user.Id) ?? throw exception.Api(ErrorCodes.UserNotAllowedToSignThisDocument, new { user.Id });
-                if (approverRule.Status != ActionStatus.Waiting || ruleUser.IsApproved || ruleUser.IsRefused)
+                if (approverRule.Status != ActionStatus.Pending || ruleUser.IsApproved || ruleUser.IsRefused)
                     throw exception.Api(ErrorCodes.FlowActionIsNotPendingApproval);
                 break;
             default:
@@ -318,12 +318,12 @@ public partial class FlowActionService
         ValidateNormalizeActionInfo(request);
         var application = business.ApplicationAgent();
 
-        // Only waiting steps can yield a link; a FlowActionId narrows this to one step.
-        var activeFlowActions = doc.FlowActions.Where(fa => fa.Status == ActionStatus.Waiting);
+        // Only pending steps can yield a link; a FlowActionId narrows this to one step.
+        var activeFlowActions = doc.FlowActions.Where(fa => fa.Status == ActionStatus.Pending);
         if (request.FlowActionId != null)
             activeFlowActions = activeFlowActions.Where(fa => fa.Id == request.FlowActionId.Value);
 
-        // The first waiting step whose person matches the request wins; later matches are not
+        // The first pending step whose person matches the request wins; later matches are not
         // considered.
         foreach (var action in activeFlowActions)
         {

@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Entities;
+using Microsoft.EntityFrameworkCore;
 
 
 namespace Melsano.Signer.Site.Business;
@@ -16,14 +18,14 @@ using Signer = Melsano.Signer.Site.Entities.Signer;
 public partial class FlowActionService
 {
     /// <summary>
-    /// Puts every participant of the document back to pending, clears recorded signatures and
+    /// Puts every participant of the document back to waiting, clears recorded signatures and
     /// refusals, then reopens the first step.
     /// </summary>
     public List<ParticipantNotificationConfigDto> RestartDocumentFlowActions(Document doc, bool disablePendingActionNotifications)
     {
         foreach (var fa in doc.FlowActions)
         {
-            fa.Status = ActionStatus.Pending;
+            fa.Status = ActionStatus.Waiting;
             fa.RefusalReason = null;
             // Every action gets the same restart time, which later sets the newest-first order
             // used when removing signatures.
@@ -255,5 +257,201 @@ public partial class FlowActionService
         }
 
         return requiredAuthentication;
+    }
+}
+
+/// <summary>
+/// Step changes of a document's flow actions: opening a step, completing, refusing and removing
+/// actions.
+/// </summary>
+public partial class FlowActionService
+{
+    /// <summary>
+    /// Opens every unfinished action of the given step and returns one notification config per
+    /// participant who now has to act (none when notifications are disabled).
+    /// </summary>
+    public List<ParticipantNotificationConfigDto> SetStepPending(Document doc, int step, bool disableNotifications = false)
+    {
+        var now = timeService.GetDateNow();
+        var configs = new List<ParticipantNotificationConfigDto>();
+
+        foreach (var fa in doc.FlowActions.Where(fa => fa.Step == step && fa.Status != ActionStatus.Completed && fa.Status != ActionStatus.Refused))
+        {
+            fa.Status = ActionStatus.Pending;
+            fa.PendingDate = now;
+
+            if (disableNotifications)
+            {
+                continue;
+            }
+
+            switch (fa)
+            {
+                case Signer signer:
+                    configs.Add(new ParticipantNotificationConfigDto
+                    {
+                        User = new NotificationUserDto(signer),
+                        Type = ParticipantNotificationType.FlowActionSigner,
+                        FlowActionId = signer.Id,
+                        RecipientType = notificationService.GetRecipientType(signer),
+                    });
+                    break;
+
+                case Approver approver:
+                    configs.Add(new ParticipantNotificationConfigDto
+                    {
+                        User = new NotificationUserDto(approver),
+                        Type = ParticipantNotificationType.FlowActionApprover,
+                        FlowActionId = approver.Id,
+                        RecipientType = ParticipantRecipientType.None,
+                    });
+                    break;
+
+                case SignRule signRule:
+                    // Only members who have neither signed nor refused are notified.
+                    foreach (var sru in signRule.SignRuleUsers.Where(sru => !sru.SignatureDate.HasValue && !sru.RefusalDate.HasValue))
+                    {
+                        configs.Add(new ParticipantNotificationConfigDto
+                        {
+                            User = new NotificationUserDto(sru),
+                            Type = ParticipantNotificationType.FlowActionSigner,
+                            FlowActionId = signRule.Id,
+                            RuleUserId = sru.Id,
+                            RecipientType = notificationService.GetRecipientType(signRule),
+                        });
+                    }
+                    break;
+
+                case ApproverRule approverRule:
+                    foreach (var aru in approverRule.ApproverRuleUsers.Where(aru => !aru.IsApproved && !aru.IsRefused))
+                    {
+                        configs.Add(new ParticipantNotificationConfigDto
+                        {
+                            User = new NotificationUserDto(aru),
+                            Type = ParticipantNotificationType.FlowActionApprover,
+                            FlowActionId = approverRule.Id,
+                            RuleUserId = aru.Id,
+                            RecipientType = ParticipantRecipientType.None,
+                        });
+                    }
+                    break;
+
+                default:
+                    throw new NotSupportedException($"Unsupported type: {fa.GetType()}");
+            }
+        }
+
+        return configs;
+    }
+
+    /// <summary>
+    /// Records the user's signature or approval on the action. A signer or approver completes the
+    /// action; a rule completes once it holds the number of signatures or approvals it requires.
+    /// Observers are told of the completed action unless notifications are disabled.
+    /// </summary>
+    public async Task CompleteAsync(Document doc, FlowAction flowAction, User user, bool disableNotifications = false)
+    {
+        var now = timeService.GetDateNow();
+        bool completed;
+
+        switch (flowAction)
+        {
+            case Signer:
+            case Approver:
+                completed = true;
+                break;
+
+            case SignRule signRule:
+                signRule.SignRuleUsers.First(sru => sru.UserId == user.Id).SignatureDate = now;
+                completed = signRule.SignRuleUsers.Count(sru => sru.SignatureDate.HasValue) >= signRule.NumberRequiredSignatures;
+                break;
+
+            case ApproverRule approverRule:
+                approverRule.ApproverRuleUsers.First(aru => aru.UserId == user.Id).ApprovalDate = now;
+                completed = approverRule.ApproverRuleUsers.Count(aru => aru.IsApproved) >= approverRule.NumberRequiredApprovers;
+                break;
+
+            default:
+                throw new NotSupportedException($"Unsupported type: {flowAction.GetType()}");
+        }
+
+        if (completed)
+        {
+            flowAction.Status = ActionStatus.Completed;
+            await reminderService.RemoveRangeAsync([flowAction.Id]);
+        }
+        flowAction.UpdateDate = now;
+        doc.UpdateDate = now;
+
+        documentUserService.ResetPending(doc);
+
+        if (!disableNotifications)
+        {
+            await notificationService.NotifyObserversCompletedActionAsync(doc, flowAction, user);
+        }
+    }
+
+    /// <summary>
+    /// Marks the action refused with the given reason.
+    /// </summary>
+    public void Refuse(FlowAction flowAction, string reason)
+    {
+        flowAction.Status = ActionStatus.Refused;
+        flowAction.RefusalReason = reason;
+        flowAction.UpdateDate = timeService.GetDateNow();
+    }
+
+    /// <summary>
+    /// The document no longer waits on anyone (canceled, expired or refused): its open actions go
+    /// back to waiting and their reminders are removed.
+    /// </summary>
+    public async Task ResetPendingActionsAsync(Document doc, CancellationToken ct = default)
+    {
+        var pendingActions = doc.FlowActions.FindAll(fa => fa.Status == ActionStatus.Pending);
+        foreach (var fa in pendingActions)
+        {
+            fa.Status = ActionStatus.Waiting;
+            fa.PendingDate = null;
+        }
+
+        await reminderService.RemoveRangeAsync(pendingActions.ConvertAll(fa => fa.Id), ct);
+    }
+
+    /// <summary>
+    /// Removes the given actions of the document with what hangs on them. Ids that are not the
+    /// document's actions are ignored; an empty or null list removes nothing.
+    /// </summary>
+    public async Task RemoveDocumentActionsAsync(Document doc, List<Guid> flowActionIds)
+    {
+        if (flowActionIds is null || flowActionIds.Count == 0)
+        {
+            return;
+        }
+
+        var flowActions = doc.FlowActions.FindAll(fa => flowActionIds.Contains(fa.Id));
+        if (flowActions.Count == 0)
+        {
+            return;
+        }
+
+        await removeFlowActionDependentsAsync(doc, flowActions.ConvertAll(fa => fa.Id));
+        doc.FlowActions.RemoveAll(fa => flowActions.Contains(fa));
+        dbContext.FlowActions.RemoveRange(flowActions);
+    }
+
+    /// <summary>
+    /// Removes the marks, reminders and XAdES options of the given actions (only marked for
+    /// deletion: the caller saves).
+    /// </summary>
+    private async Task removeFlowActionDependentsAsync(Document doc, List<Guid> flowActionIds)
+    {
+        var marks = await dbContext.DocumentMarks.Where(m => m.FlowActionId != null && flowActionIds.Contains(m.FlowActionId.Value)).ToListAsync();
+        doc.DocumentMarks?.RemoveAll(m => m.FlowActionId != null && flowActionIds.Contains(m.FlowActionId.Value));
+        dbContext.DocumentMarks.RemoveRange(marks);
+
+        await reminderService.RemoveRangeAsync(flowActionIds);
+
+        var xadesOptions = await dbContext.XadesOptions.Where(x => flowActionIds.Contains(x.FlowActionId)).ToListAsync();
+        dbContext.XadesOptions.RemoveRange(xadesOptions);
     }
 }

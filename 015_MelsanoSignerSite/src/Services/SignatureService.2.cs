@@ -26,7 +26,6 @@ using Melsano.Commons.TrustArbitrator;
 using Melsano.Commons.TrustArbitrator.Pki;
 using Melsano.Pki.Xml;
 using Melsano.Commons.BlobStorage;
-using Melsano.Signer.Api.Common;
 using Melsano.Signer.Site.Configuration;
 using Hangfire.States;
 using System.Security.Cryptography.X509Certificates;

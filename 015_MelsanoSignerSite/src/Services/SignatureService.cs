@@ -14,8 +14,6 @@ using Melsano.Commons.TrustArbitrator;
 using Melsano.Signer.Api;
 using Microsoft.AspNetCore.Http.Extensions;
 using Melsano.Amplia.Client;
-using Melsano.Amplia.Api.Extension;
-using Melsano.Signer.Site.Services.Amplia.Extension;
 using System.Collections.Generic;
 using Melsano.Amplia.Api;
 using Melsano.Signer.Site.Classes;
@@ -24,23 +22,15 @@ using Melsano.Signer.Site.Business.Util;
 using Melsano.Signer.Site.Classes.Dto;
 using Microsoft.EntityFrameworkCore;
 using Melsano.Signer.Site.Services.IdentifierHandlers;
-using Melsano.Pki.CertificateSelectionCriterias;
-using Melsano.Signer.Site.Classes.Dto.Pades;
-using Melsano.Signer.Site.Classes.Dto.Xades;
-using Melsano.Signer.Api.Authentication;
-using Melsano.Signer.Api.Extension;
 using System.Linq;
 using Melsano.Signer.Site.Business;
 using Melsano.Signer.Site.Business.Repositories;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Localization;
 using Microsoft.Extensions.Logging;
-using Melsano.Signer.Site.Classes.Authentication;
 using Melsano.Cloudhub.ClientCore;
 using Melsano.Signer.Site.Business.CloudCertificates;
 using Melsano.Signer.Site.Services.CloudSignatureSession;
-using Melsano.Signer.Site.Classes.IdentifierAttributeValidation;
-using Melsano.Signer.Site.Services.XadesOptions;
 
 namespace Melsano.Signer.Site.Services
 {
@@ -409,6 +399,26 @@ namespace Melsano.Signer.Site.Services
             // This overload always loads the callback argument from the token.
             var callbackArgument = await getSignatureProcessDataAsync(token);
             return await CompleteSignatureAsync(callbackArgument, signature, mimeType, forceCadesSignature, subscription, signatureType, securityContextId, timestampEnabled, signedFile);
+        }
+
+        /// <summary>
+        /// Keeps the split CAdES signatures that do not belong to the participant of the request.
+        /// Newest signature first: without RemoveAll only the latest matching signature is dropped.
+        /// </summary>
+        public Task<List<CadesSignature>> RemoveCadesSignaturesAsync(Melsano.Signer.Api.Documents.RemoveParticipantSignatureRequest request, IEnumerable<FlowAction> flowActions, Dictionary<CadesSignerInfo, byte[]> signatures)
+        {
+            var kept = new List<CadesSignature>();
+            var removed = false;
+            foreach (var (signerInfo, content) in signatures.OrderByDescending(s => s.Key.SigningTime))
+            {
+                if ((request.RemoveAll || !removed) && flowActionService.MatchUserByInfo(signerInfo.SigningCertificate, request))
+                {
+                    removed = true;
+                    continue;
+                }
+                kept.Add(CadesSignature.Open(content));
+            }
+            return Task.FromResult(kept);
         }
     }
 }

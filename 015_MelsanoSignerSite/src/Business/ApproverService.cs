@@ -1,0 +1,5 @@
+namespace Melsano.Signer.Site.Business;
+
+public class ApproverService
+{
+}

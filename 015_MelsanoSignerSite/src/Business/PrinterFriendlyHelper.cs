@@ -1,0 +1,7 @@
+using Melsano.Signer.Site.Services;
+
+namespace Melsano.Signer.Site.Business;
+
+public class PrinterFriendlyHelper
+{
+}

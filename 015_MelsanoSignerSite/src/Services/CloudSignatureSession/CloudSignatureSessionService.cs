@@ -1,0 +1,5 @@
+namespace Melsano.Signer.Site.Services.CloudSignatureSession;
+
+public class CloudSignatureSessionService
+{
+}
