@@ -62,8 +62,8 @@ public class BioManualValidationsController : ControllerBase
     {
         // The status is validated before the caller is resolved. A request for any other status
         // fails even for a valid analyst.
-        if (request.Status != BioManualValidationAnalystStatuses.Active
-            && request.Status != BioManualValidationAnalystStatuses.Break)
+        if (request.Status != BioManualValidationAnalystStatuses.Online
+            && request.Status != BioManualValidationAnalystStatuses.Paused)
         {
             throw new Classes.ApiException(ErrorCodesV2.InvalidBioManualValidationValue,
                 $"'{request.Status}' is not a status an analyst can set directly.");

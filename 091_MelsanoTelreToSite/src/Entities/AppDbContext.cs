@@ -218,6 +218,14 @@ public abstract class AppDbContext
             .HasForeignKey(bs => bs.SubjectId)
             .OnDelete(DeleteBehavior.Restrict);
 
+        // An authentication has at most one manual validation.
+        modelBuilder
+            .Entity<BioManualValidation>()
+            .HasOne(v => v.Session)
+            .WithOne(bs => bs.ManualValidation)
+            .HasForeignKey<BioManualValidation>(v => v.BioSessionId)
+            .OnDelete(DeleteBehavior.Restrict);
+
         modelBuilder
             .Entity<BioEnrollmentSession>()
             .HasOne(bs => bs.EnrolledSubject)
@@ -458,6 +466,14 @@ public abstract class AppDbContext
     public DbSet<BioEnrollmentBatchEntry> BioEnrollmentBatchEntries { get; set; }
 
     public DbSet<BioEnrollmentBatchEntryFailure> BioEnrollmentBatchEntriesFailures { get; set; }
+
+    public DbSet<BioManualValidation> BioManualValidations { get; set; }
+
+    public DbSet<BioManualValidationAnalysis> BioManualValidationAnalyses { get; set; }
+
+    public DbSet<BioManualValidationAnalyst> BioManualValidationAnalysts { get; set; }
+
+    public DbSet<BioManualValidationAnalystStatusChange> BioManualValidationAnalystStatusChanges { get; set; }
 
     public DbSet<FaceTecAbisDatabase> FaceTecAbisDatabases { get; set; }
 

@@ -20,6 +20,17 @@ public class BioAuthenticationSession : BioSession, IFaceLivenessSession, IFaceI
 	public Guid SubjectId { get; set; }
 	public BioSubject Subject { get; set; }
 
+	/// <summary>
+	/// The match level of the face authentication, read with FaceAuthenticationProvider.
+	/// </summary>
+	[Column("AuthenticationMatchLevel")]
+	public int? MatchLevel { get; set; }
+
+	/// <summary>
+	/// The manual validation a no-match sent the session to, if any.
+	/// </summary>
+	public BioManualValidation ManualValidation { get; set; }
+
 	[NotMapped]
 	public FaceAuthenticationProviders? FaceAuthenticationProvider { get; set; }
 

@@ -440,6 +440,154 @@ namespace Melsano.TelreTo.Site.Migrations.PostgresModel
                     b.ToTable("BioIdentificationDocuments");
                 });
 
+            modelBuilder.Entity("Melsano.TelreTo.Site.Entities.BioManualValidation", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("uuid");
+
+                    b.Property<Guid>("BioSessionId")
+                        .HasColumnType("uuid");
+
+                    b.Property<DateTime?>("DateConflictedUtc")
+                        .HasColumnType("timestamp with time zone");
+
+                    b.Property<DateTime>("DateEnqueuedUtc")
+                        .HasColumnType("timestamp with time zone");
+
+                    b.Property<DateTime?>("DateResolvedUtc")
+                        .HasColumnType("timestamp with time zone");
+
+                    b.Property<string>("StatusCode")
+                        .IsConcurrencyToken()
+                        .IsRequired()
+                        .HasMaxLength(8)
+                        .HasColumnType("character varying(8)");
+
+                    b.Property<Guid>("SubscriptionId")
+                        .HasColumnType("uuid");
+
+                    b.Property<int>("VerdictsCount")
+                        .IsConcurrencyToken()
+                        .HasColumnType("integer");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("BioSessionId")
+                        .IsUnique();
+
+                    b.HasIndex("SubscriptionId");
+
+                    b.ToTable("BioManualValidations");
+                });
+
+            modelBuilder.Entity("Melsano.TelreTo.Site.Entities.BioManualValidationAnalysis", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("uuid");
+
+                    b.Property<Guid>("AnalystId")
+                        .HasColumnType("uuid");
+
+                    b.Property<DateTime>("DateEndedUtc")
+                        .HasColumnType("timestamp with time zone");
+
+                    b.Property<DateTime>("DateStartedUtc")
+                        .HasColumnType("timestamp with time zone");
+
+                    b.Property<string>("OutcomeCode")
+                        .IsConcurrencyToken()
+                        .HasMaxLength(8)
+                        .HasColumnType("character varying(8)");
+
+                    b.Property<Guid?>("ReferenceFaceImageId")
+                        .HasColumnType("uuid");
+
+                    b.Property<string>("RoleCode")
+                        .IsRequired()
+                        .HasMaxLength(8)
+                        .HasColumnType("character varying(8)");
+
+                    b.Property<int?>("Slot")
+                        .HasColumnType("integer");
+
+                    b.Property<Guid>("ValidationId")
+                        .HasColumnType("uuid");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("AnalystId");
+
+                    b.HasIndex("ValidationId");
+
+                    b.ToTable("BioManualValidationAnalyses");
+                });
+
+            modelBuilder.Entity("Melsano.TelreTo.Site.Entities.BioManualValidationAnalyst", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("uuid");
+
+                    b.Property<DateTime>("DateLastPollUtc")
+                        .HasColumnType("timestamp with time zone");
+
+                    b.Property<DateTime>("DateStatusChangedUtc")
+                        .HasColumnType("timestamp with time zone");
+
+                    b.Property<string>("StatusCode")
+                        .IsConcurrencyToken()
+                        .IsRequired()
+                        .HasMaxLength(8)
+                        .HasColumnType("character varying(8)");
+
+                    b.Property<Guid>("UserId")
+                        .HasColumnType("uuid");
+
+                    b.Property<Guid?>("WindowId")
+                        .HasColumnType("uuid");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("UserId");
+
+                    b.ToTable("BioManualValidationAnalysts");
+                });
+
+            modelBuilder.Entity("Melsano.TelreTo.Site.Entities.BioManualValidationAnalystStatusChange", b =>
+                {
+                    b.Property<Guid>("Id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("uuid");
+
+                    b.Property<Guid>("AnalystId")
+                        .HasColumnType("uuid");
+
+                    b.Property<DateTime>("DateUtc")
+                        .HasColumnType("timestamp with time zone");
+
+                    b.Property<string>("FromStatusCode")
+                        .HasMaxLength(8)
+                        .HasColumnType("character varying(8)");
+
+                    b.Property<string>("ReasonCode")
+                        .IsRequired()
+                        .HasMaxLength(8)
+                        .HasColumnType("character varying(8)");
+
+                    b.Property<string>("ToStatusCode")
+                        .IsRequired()
+                        .HasMaxLength(8)
+                        .HasColumnType("character varying(8)");
+
+                    b.HasKey("Id");
+
+                    b.HasIndex("AnalystId");
+
+                    b.ToTable("BioManualValidationAnalystStatusChanges");
+                });
+
             modelBuilder.Entity("Melsano.TelreTo.Site.Entities.BioSession", b =>
                 {
                     b.Property<Guid>("Id")
@@ -2587,6 +2735,10 @@ namespace Melsano.TelreTo.Site.Migrations.PostgresModel
                         .HasColumnName("AuthenticationFailureCode")
                         .IsFixedLength();
 
+                    b.Property<int?>("MatchLevel")
+                        .HasColumnType("integer")
+                        .HasColumnName("AuthenticationMatchLevel");
+
                     b.Property<Guid>("SubjectId")
                         .HasColumnType("uuid")
                         .HasColumnName("AuthenticationSubjectId");
@@ -2962,6 +3114,66 @@ namespace Melsano.TelreTo.Site.Migrations.PostgresModel
                     b.Navigation("Enrollment");
 
                     b.Navigation("Subject");
+                });
+
+            modelBuilder.Entity("Melsano.TelreTo.Site.Entities.BioManualValidation", b =>
+                {
+                    b.HasOne("Melsano.TelreTo.Site.Entities.BioAuthenticationSession", "Session")
+                        .WithOne("ManualValidation")
+                        .HasForeignKey("Melsano.TelreTo.Site.Entities.BioManualValidation", "BioSessionId")
+                        .OnDelete(DeleteBehavior.Restrict)
+                        .IsRequired();
+
+                    b.HasOne("Melsano.TelreTo.Site.Entities.Subscription", "Subscription")
+                        .WithMany()
+                        .HasForeignKey("SubscriptionId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Session");
+
+                    b.Navigation("Subscription");
+                });
+
+            modelBuilder.Entity("Melsano.TelreTo.Site.Entities.BioManualValidationAnalysis", b =>
+                {
+                    b.HasOne("Melsano.TelreTo.Site.Entities.BioManualValidationAnalyst", "Analyst")
+                        .WithMany("Analyses")
+                        .HasForeignKey("AnalystId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.HasOne("Melsano.TelreTo.Site.Entities.BioManualValidation", "Validation")
+                        .WithMany("Analyses")
+                        .HasForeignKey("ValidationId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Analyst");
+
+                    b.Navigation("Validation");
+                });
+
+            modelBuilder.Entity("Melsano.TelreTo.Site.Entities.BioManualValidationAnalyst", b =>
+                {
+                    b.HasOne("Melsano.TelreTo.Site.Entities.User", "User")
+                        .WithMany()
+                        .HasForeignKey("UserId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("User");
+                });
+
+            modelBuilder.Entity("Melsano.TelreTo.Site.Entities.BioManualValidationAnalystStatusChange", b =>
+                {
+                    b.HasOne("Melsano.TelreTo.Site.Entities.BioManualValidationAnalyst", "Analyst")
+                        .WithMany()
+                        .HasForeignKey("AnalystId")
+                        .OnDelete(DeleteBehavior.Cascade)
+                        .IsRequired();
+
+                    b.Navigation("Analyst");
                 });
 
             modelBuilder.Entity("Melsano.TelreTo.Site.Entities.BioSession", b =>
@@ -3669,6 +3881,16 @@ namespace Melsano.TelreTo.Site.Migrations.PostgresModel
                     b.Navigation("FaceMatchingSessions");
                 });
 
+            modelBuilder.Entity("Melsano.TelreTo.Site.Entities.BioManualValidation", b =>
+                {
+                    b.Navigation("Analyses");
+                });
+
+            modelBuilder.Entity("Melsano.TelreTo.Site.Entities.BioManualValidationAnalyst", b =>
+                {
+                    b.Navigation("Analyses");
+                });
+
             modelBuilder.Entity("Melsano.TelreTo.Site.Entities.BioSession", b =>
                 {
                     b.Navigation("Connections");
@@ -3808,6 +4030,11 @@ namespace Melsano.TelreTo.Site.Migrations.PostgresModel
                     b.Navigation("FaceTecSessions");
 
                     b.Navigation("Metadata");
+                });
+
+            modelBuilder.Entity("Melsano.TelreTo.Site.Entities.BioAuthenticationSession", b =>
+                {
+                    b.Navigation("ManualValidation");
                 });
 #pragma warning restore 612, 618
         }
