@@ -137,6 +137,12 @@ public class JobTests
         Assert.NotEmpty(events.GetProperty("items").EnumerateArray());
         var lookup = await json(await root.SendAsync(inSubscription(HttpMethod.Put, "api/entities/bulk-lookup", subId, new[] { new { type = "Application", id = appId } })));
         Assert.Contains("Audited", lookup.ToString());
+
+        // A member application may not read its own activity: the permission check refuses it with 403.
+        var key = await json(await root.SendAsync(inSubscription(HttpMethod.Post, $"api/applications/{appId}/api-keys", subId, new { description = "k" })));
+        var member = site.Host.GetTestClient();
+        member.DefaultRequestHeaders.Add("X-Api-Key", key.GetProperty("key").GetString());
+        Assert.Equal(HttpStatusCode.Forbidden, (await member.SendAsync(inSubscription(HttpMethod.Get, $"api/applications/{appId}/events", subId))).StatusCode);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using Melsano.Spa.Api;
+using Melsano.Spa.Engine.Authorization;
 using Melsano.Spa.Engine.Classes;
 using Microsoft.AspNetCore.Diagnostics;
 using Microsoft.AspNetCore.Http;
@@ -45,6 +46,11 @@ namespace Melsano.Spa.Engine.Services
                     Message = apiException.ErrorMessage
                 };
                 await writeResponseAsync(context, HttpStatusCode.UnprocessableEntity, error);
+            }
+            else if (exception is ForbiddenException forbiddenException)
+            {
+                logger.LogWarning(EventIds.ForbiddenExceptionCaught, forbiddenException, "A forbidden exception was caught");
+                context.Response.StatusCode = (int)HttpStatusCode.Forbidden;
             }
             else
             {
