@@ -58,9 +58,38 @@ namespace Melsano.Signer.Site.Entities
             return q;
         }
 
+        /// <summary>
+        /// The participant-row form of WithFilter: the document search of the list (a participant
+        /// search is made by the caller, on the users it matched) and the status, read from the row's
+        /// own copy of the document status once the denormalization backfill is complete. With
+        /// neither a concluded flag nor a status, no status filter applies.
+        /// </summary>
+        public static IQueryable<DocumentUser> WithFilter(this IQueryable<DocumentUser> q, AppDbContext dbContext, bool? isConcluded, DocumentFilterStatus? status, AdvancedSearchParameters advancedParameters, bool useDenormalizedColumns, bool searchSocialName = false)
+        {
+            if (advancedParameters != null && (!string.IsNullOrEmpty(advancedParameters.Q) || advancedParameters.QueryType == DocumentQueryTypes.Tag))
+            {
+                var documentSearch = new AdvancedSearchParameters { Q = advancedParameters.Q, QueryType = advancedParameters.QueryType, Tags = advancedParameters.Tags };
+                var documents = dbContext.Documents.WithSearchFilter(dbContext, documentSearch, null, searchSocialName);
+                q = q.Where(du => documents.Any(d => d.Id == du.DocumentId));
+            }
+
+            if (isConcluded == null && status == null)
+                return q;
+            var codes = statusCodes(status ?? (isConcluded.GetValueOrDefault() ? DocumentFilterStatus.Concluded : DocumentFilterStatus.Pending));
+            return useDenormalizedColumns
+                ? q.Where(du => codes.Contains(du.DocumentStatusCode))
+                : q.Where(du => codes.Contains(du.Document.StatusCode));
+        }
+
         private static IQueryable<Document> WithStatus(this IQueryable<Document> q, DocumentFilterStatus status)
         {
-            string[] codes = status switch
+            var codes = statusCodes(status);
+            return q.Where(d => codes.Contains(d.StatusCode));
+        }
+
+        private static string[] statusCodes(DocumentFilterStatus status)
+        {
+            return status switch
             {
                 DocumentFilterStatus.Pending => PendingStatusCodes,
                 DocumentFilterStatus.PendingExcludingPaused => PendingExcludingPausedStatusCodes,
@@ -73,7 +102,6 @@ namespace Melsano.Signer.Site.Entities
                 DocumentFilterStatus.Paused => [EnumEncoding.GetCode(DocumentStatus.Paused)],
                 _ => PendingStatusCodes,
             };
-            return q.Where(d => codes.Contains(d.StatusCode));
         }
     }
 }

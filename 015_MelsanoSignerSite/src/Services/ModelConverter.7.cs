@@ -31,6 +31,9 @@ using SignatureImage = Melsano.Signer.Site.Entities.SignatureImage;
 using DatavalidIdentifier = Melsano.Signer.Site.Entities.DatavalidIdentifier;
 using AuthenticationProfile = Melsano.Signer.Site.Entities.AuthenticationProfile;
 using FlowAction = Melsano.Signer.Site.Entities.FlowAction;
+using DocumentTag = Melsano.Signer.Site.Entities.DocumentTag;
+using DocumentUser = Melsano.Signer.Site.Entities.DocumentUser;
+using Folder = Melsano.Signer.Site.Entities.Folder;
 using FlowActionTicketAuthenticationType = Melsano.Signer.Site.Classes.Dto.FlowActionDto.FlowActionTicketAuthenticationType;
 
 namespace Melsano.Signer.Site.Services
@@ -225,6 +228,73 @@ namespace Melsano.Signer.Site.Services
 			UpdateDate = doc.UpdateDate,
 			Folder = doc.Folder != null ? ToModel(doc.Folder) : null,
 			Type = doc.Type,
+			Status = doc.Status,
+		};
+		#endregion
+
+		#region Document lists
+		/// <summary>
+		/// A document of an application's list; the tags are the document's (null when it has none).
+		/// </summary>
+		public DocumentListModel ToListModel(Document doc, List<DocumentTag> tags) => new DocumentListModel
+		{
+			Id = doc.Id,
+			Name = doc.Name,
+			CreationDate = doc.CreationDate,
+			UpdateDate = doc.UpdateDate,
+			Folder = doc.Folder != null ? ToModel(doc.Folder) : null,
+			Organization = doc.Subscription != null && doc.Subscription.OwnerId == null ? ToOrganizationModel(doc.Subscription) : null,
+			Type = doc.Type,
+			IsOwner = true,
+			Tags = ToModel(tags),
+		};
+
+		/// <summary>
+		/// A document of a participant's list: the participant's row tells whether the document waits
+		/// on them and which of their actions is pending.
+		/// </summary>
+		public DocumentListModel ToListModel(DocumentUser documentUser, Guid userId, List<DocumentTag> tags = null, ClaimsPrincipal claims = null)
+		{
+			var model = ToListModel(documentUser.Document, tags);
+			model.IsOwner = documentUser.Document.CreatedById == userId;
+			model.PendingForUser = documentUser.IsPending;
+			model.Actions = new FlowActionPendingModel
+			{
+				SignerId = documentUser.SignerId,
+				ApproverId = documentUser.ApproverId,
+				SignRuleId = documentUser.SignRuleId,
+				ApproverRuleId = documentUser.ApproverRuleId,
+			};
+			return model;
+		}
+
+		public Api.Webhooks.DocumentsDeletedModel ToDocumentDeletedModel(List<Document> docs, Api.Webhooks.DocumentsDeletedAction action) => new Api.Webhooks.DocumentsDeletedModel
+		{
+			Action = action,
+			Documents = docs.ConvertAll(d => ToDocumentInformationModel(d)),
+		};
+		#endregion
+
+		#region Folders
+		/// <summary>
+		/// A folder with its document count (folders without documents are absent from the counts).
+		/// </summary>
+		public FolderCountModel ToModel(Folder folder, Dictionary<Guid, int> documentsByFolder) => new FolderCountModel
+		{
+			Id = folder.Id,
+			Name = folder.Name,
+			ParentId = folder.ParentFolderId,
+			OrganizationName = folder.Subscription?.Name,
+			TotalDocuments = documentsByFolder.GetValueOrDefault(folder.Id),
+		};
+
+		public FolderContentItem ToContentItem(Document doc) => new FolderContentItem
+		{
+			Id = doc.Id,
+			Name = doc.Name,
+			IsConcluded = doc.IsConcluded,
+			CreationDate = doc.CreationDate,
+			UpdateDate = doc.UpdateDate,
 			Status = doc.Status,
 		};
 		#endregion

@@ -3,6 +3,7 @@ using Melsano.Signer.Site.Entities;
 using Microsoft.EntityFrameworkCore.Query;
 using Melsano.Signer.Api;
 using Melsano.Spa.Api;
+using Melsano.Spa.Engine.Authentication;
 using Melsano.Signer.Site.Business.Util;
 using System.Security.Claims;
 using Melsano.Signer.Api.Documents;
@@ -158,9 +159,12 @@ public class DocumentRepository
         return doc ?? throw exception.Api(ErrorCodes.DOCUMENT_NOT_FOUND, new { DocumentId = id });
     }
 
-    public async Task<Document> SelectSimpleByIdAsync(Guid id)
+    public async Task<Document> SelectSimpleByIdAsync(Guid id, bool includeDeleted = false)
     {
         var query = selectDocumentsSimple().Where(d => d.Id == id);
+        // A deleted document is found too when asked for (its events stay readable to restorers).
+        if (includeDeleted)
+            query = query.IgnoreQueryFilters();
 
         Document? doc = await query.FirstOrDefaultAsync();
 
@@ -465,48 +469,25 @@ public class DocumentRepository
         ClaimsPrincipal claimsPrincipal, 
         DocumentListParameters searchParams)
     {
-        // Users holding a role that may see every document of the application get the
-        // organization-wide listing instead.
-        var claimsRoles = claimsPrincipal.Claims
-            .Where(c => c.Type == ClaimTypes.Role).Select(c => c.Value).ToArray(); 
+        // The application's roles on its organization (the engine's per-subscription role claims).
+        var claimsRoles = application.SubscriptionId.HasValue
+            ? claimsPrincipal.GetRoles<Roles>(application.SubscriptionId.Value) : new List<Roles>();
         
-        // If showing all documents of the app (either for User Management viewer or SSV Manager)
-        if(RoleAuthorizer.ApplicationRolesCanAccessAllDocs.Intersect(claimsRoles).Any())
+        // Roles that manage the organization's documents show every document of the application's
+        // organization.
+        bool userCanAccessAll = roleAuthorizationService.GetPermissionsFromRoles(claimsRoles)
+            .Contains(Permissions.ManageOrganizationDocuments);
         {
-            return await SelectPaginatedByOrganizationAsync(
-                application.SubscriptionId, 
-                new OrganizationDocumentListParameters
-                {
-                    Start = searchParams.Start,
-                    Length = searchParams.Length,
-                    Search = searchParams.Search,
-                    OrderColumn = searchParams.OrderColumn,
-                    OrderDirection = searchParams.OrderDirection
-                });
-        }
-        else
-        {
-            // In user management mode, callers with a user management role are checked against
-            // those roles. Everyone else is checked against the dashboard roles.
-            var roles = appGeneralConfig.UserManagementMode && 
-                RoleAuthorizer.UserManagementRoles.Intersect(claimsRoles).Any()
-                ? RoleAuthorizer.UserManagementRoles.ToArray()
-                : RoleAuthorizer.ApplicationAndOrganizationDashboardRoles;
-        
-            var userRoles = roleAuthorizationService
-                .GetUserRoles(claimsPrincipal, application!, roles);
-
-            bool userCanAccessAll = userRoles.Contains(User.DASHBOARD_ROLE) || 
-                RoleAuthorizer.ApplicationRolesCanAccessAllDocs.Intersect(userRoles).Any(); 
-                
             // With a nonzero DashboardMode the user id becomes Guid.Empty, so creator and
             // DocumentUsers matches stop applying and visibility rests on userCanAccessAll.
-            var userId = searchParams.DashboardMode == 0 ? claimsPrincipal.GetId() : Guid.Empty;  
+            var userId = searchParams.DashboardMode == 0 ? claimsPrincipal.GetAgentId() ?? Guid.Empty : Guid.Empty;  
             
             //depending on the role, we need to filter the output of the query
             var query = dbContext.Documents
                 .Where(d => 
-                    d.ApplicationId == application.Id && (
+                    // The application's documents are those it created (the model keeps no other
+                    // link to an application).
+                    (d.CreatedById == application.Id || userCanAccessAll && d.SubscriptionId == application.SubscriptionId) && (
                         d.CreatedById == userId || 
                         d.DocumentUsers.Any(du => du.UserId == userId) || 
                         userCanAccessAll)
@@ -551,7 +532,7 @@ public class DocumentRepository
             var docs = await queryAfterSort.Skip(searchParams.Start).Take(searchParams.Length).ToListAsync();
 
             var tagsDictionary = await documentTagRepository
-                .SelectTagsForDocumentsAsync(docs.Select(d => d.Id).ToList());
+                .SelectByDocumentIdsAsync(docs.Select(d => d.Id).ToList());
             
             // Documents with no tags get a null tag list.
             return new PaginatedSearchResponse<DocumentListModel>(docs.Select(d => mc.ToListModel(d, 

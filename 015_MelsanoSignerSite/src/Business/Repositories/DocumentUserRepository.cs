@@ -171,6 +171,27 @@ namespace Melsano.Signer.Site.Business.Repositories {
 			return query;
 		}
 
+		/// <summary>
+		/// The user's rows under a list's parameters: its concluded flag, status and search, then the
+		/// list's own narrowing (pending for the user, organization, folder, submitter, type).
+		/// </summary>
+		private IQueryable<DocumentUser> selectDocumentUsers(Guid userId, bool useDenormalizedColumns, DocumentListParameters searchParams, List<Guid>? filteredUserIds = null) {
+			var query = selectDocumentUsers(userId, useDenormalizedColumns, searchParams.IsConcluded, searchParams.Status, searchParams, filteredUserIds);
+			if (searchParams.PendingForMe == true)
+				query = query.Where(du => du.IsPending);
+			if (searchParams.OrganizationId.HasValue)
+				query = query.Where(du => du.Document.SubscriptionId == searchParams.OrganizationId.Value);
+			if (searchParams.FolderId.HasValue)
+				query = query.Where(du => du.Document.FolderId == searchParams.FolderId.Value);
+			if (searchParams.SubmittedById.HasValue)
+				query = query.Where(du => du.Document.CreatedById == searchParams.SubmittedById.Value);
+			if (searchParams.FilterByDocumentType) {
+				var typeCode = searchParams.DocumentType.HasValue ? EnumEncoding.GetCode(searchParams.DocumentType.Value) : null;
+				query = query.Where(du => du.Document.TypeCode == typeCode);
+			}
+			return query;
+		}
+
 		private async Task<List<DocumentUser>> selectPaginatedByDocumentListParamsAsync(Guid userId, DocumentListParameters searchParams) {
 
 			var filteredUserIds = await filterUserIdsAsync(searchParams);

@@ -4,6 +4,7 @@ using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Services;
 using Melsano.Spa.Api;
+using Melsano.Spa.Engine.Authentication;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using System;
@@ -193,47 +194,32 @@ public class FolderRepository
         Guid? parentId,
         bool filterByParent)
     {
-        var currentUser = user.Identity as UserIdentity;
-        var agentType = currentUser.SubscriptionId == subscriptionId ? AgentTypes.User : AgentTypes.Application;
-        var currentAgentId = currentUser.Id;
-        var personalSubscriptionId = await dbContext.Users
-            .Where(u => u.Id == currentUser.Id)
-            .Select(u => u.Subscription.Id)
+        var currentAgentId = user.GetAgentId() ?? Guid.Empty;
+        var personalSubscriptionId = await dbContext.Subscriptions
+            .Where(s => s.OwnerId == currentAgentId)
+            .Select(s => s.Id)
             .FirstOrDefaultAsync();
-        // Works out once whether the caller holds the RootFolder role; that result decides below
-        // whether the listing is limited to folders the caller can reach.
-        var userRootWrapper = await roleAuthorizationService.CheckRoles(
-                        new AgentContextWrapper(currentAgentId, agentType),
-                        personalSubscriptionId, 
-                        subscriptionId, 
-                        null, 
-                        new List<Roles>() { Roles.RootFolder });
-        bool showRoot = userRootWrapper.Check;
+        // Works out once whether the caller holds the RootFolder role (its own personal
+        // subscription counts as holding it); that result decides below whether the listing is
+        // limited to folders the caller can reach.
+        bool showRoot = subscriptionId == personalSubscriptionId || user.GetRoles<Roles>(subscriptionId).Contains(Roles.RootFolder);
 
         // Folders whose parent is the configured root folder are left out unless the caller holds
         // the RootFolder role; folders with no parent always stay in.
+        var rootFolderId = appGeneralConfig.Value.RootFolderId;
         var query = dbContext.Folders
             .Where(f => f.SubscriptionId == subscriptionId)
-            .Where(f => !f.ParentFolderId.HasValue || f.ParentFolderId.Value != appGeneralConfig.Value.RootFolderId
-                        || roleAuthorizationService.CheckRoles(new AgentContextWrapper(currentAgentId, agentType), personalSubscriptionId, subscriptionId, null, new List<Roles> { Roles.RootFolder }).GetAwaiter().GetResult().Check);
+            .Where(f => !f.ParentFolderId.HasValue || f.ParentFolderId.Value != rootFolderId
+                        || showRoot);
 
-        // OnlyTrash takes precedence, and otherwise the trashed flag has to match TrashedSearch
-        // exactly, so a listing never mixes trashed and live folders.
-        if(searchParams.OnlyTrash)
-        {
-            query = query.Where(f => f.Trashed);
-        }
-        else
-        {
-            query = query.Where(f => f.Trashed == searchParams.TrashedSearch);
-        }
+        // Folders have no trash in this model (no trashed flag), so no trash filter applies.
 
         // A caller without the root role who lists without a parent sees only folders they have an
         // access row for, or folders in a subscription they belong to, and never top-level folders
         // or folders right under the root.
         if(parentId == null && !showRoot)
         {          
-                query = query.Where(f => (f.FolderAccesses.Any(fa => fa.AgentId == currentAgentId) || f.Subscription.Users.Any(s => s.User.Id == currentAgentId)) && f.ParentFolderId.HasValue && f.ParentFolderId.Value != appGeneralConfig.Value.RootFolderId);
+                query = query.Where(f => (f.FolderAccesses.Any(fa => fa.AgentId == currentAgentId) || dbContext.SubscriptionAccess.Any(sa => sa.SubscriptionId == f.SubscriptionId && sa.AgentId == currentAgentId)) && f.ParentFolderId.HasValue && f.ParentFolderId.Value != rootFolderId);
         }
         else
         {

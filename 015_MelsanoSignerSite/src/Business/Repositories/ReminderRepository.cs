@@ -18,10 +18,14 @@ namespace Melsano.Signer.Site.Business.Repositories
             this.reminderConfig = reminderConfig.Value;
         }
 
-        public Task<Reminder?> SelectByIdAsync(Guid id, CancellationToken ct = default)
+        public Task<Reminder?> SelectByIdAsync(Guid id, CancellationToken ct = default, bool includeFlowActionDocument = false)
         {
-            return dbContext.Reminders
-                .Include(r => r.FlowAction)
+            IQueryable<Reminder> query = dbContext.Reminders
+                .Include(r => r.FlowAction);
+            // The reminders job stops a reminder through its flow action's document.
+            if (includeFlowActionDocument)
+                query = query.Include(r => r.FlowAction.Document);
+            return query
                 .FirstOrDefaultAsync(r => r.Id == id, ct);
         }
 
