@@ -36,6 +36,7 @@ using Document = Melsano.Signer.Site.Entities.Document;
 using DocumentMark = Melsano.Signer.Site.Entities.DocumentMark;
 using File = System.IO.File;
 using ValidationContext = Melsano.Pki.CAdES.ValidationContext;
+using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
 
 namespace Melsano.Signer.Site.Business
 {

@@ -16,6 +16,9 @@ using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Entities.Contracts;
 using Melsano.Signer.Site.Services;
 using Melsano.Scanner.Client;
+using Document = Melsano.Signer.Site.Entities.Document;
+using FlowActionTicketDto = Melsano.Signer.Site.Classes.Dto.FlowActionDto.FlowActionTicketDto;
+using FlowActionTicketAuthenticationType = Melsano.Signer.Site.Classes.Dto.FlowActionDto.FlowActionTicketAuthenticationType;
 
 namespace Melsano.Signer.Site.Business;
 

@@ -14,6 +14,7 @@ using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine.Authorization;
+using UploadModel = Melsano.Signer.Api.UploadModel;
 
 namespace Melsano.Signer.Site.Business;
 

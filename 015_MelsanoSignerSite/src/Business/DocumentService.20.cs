@@ -14,16 +14,12 @@ using Melsano.Signer.Api;
 using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Api.Webhooks;
 using Melsano.Signer.Site.Classes;
-using Melsano.Signer.Site.Classes.Configuration;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Classes.Dto.FlowActionDto;
-using Melsano.Signer.Site.Classes.Extensions;
 using Melsano.Signer.Site.Classes.Json;
 using Melsano.Signer.Site.Configuration;
-using Melsano.Signer.Site.Data;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
-using Melsano.Signer.Site.Repository;
 using Melsano.Spa.Engine.Services;
 using CorrelationActions = Melsano.Signer.Site.Entities.CorrelationActions;
 

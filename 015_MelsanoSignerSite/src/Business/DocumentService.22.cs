@@ -1,16 +1,11 @@
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Notifications;
 using Melsano.Signer.Site.Classes;
-using Melsano.Signer.Site.Classes.CertificateValidation;
 using Melsano.Signer.Site.Classes.Dto.FlowActionDto;
-using Melsano.Signer.Site.Classes.Emails;
 using Melsano.Signer.Site.Classes.Json;
-using Melsano.Signer.Site.Data.Repositories.Interfaces;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Error;
-using Melsano.Signer.Site.Exceptions;
 using Melsano.Signer.Site.Services;
-using Melsano.Signer.Site.Services.NotificationService;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Hosting;

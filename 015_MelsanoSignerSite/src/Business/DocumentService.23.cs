@@ -11,7 +11,6 @@ using Melsano.Pki.Pades;
 using Melsano.PdfService.Api;
 using Melsano.Pki.BrazilTrustServices;
 using Melsano.Pki.Errors;
-using Melsano.Pki.Xades;
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Clickwrap;
 using Melsano.Signer.Api.FlowActions;
@@ -19,10 +18,8 @@ using Melsano.Signer.Api.QRCode;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Classes.Json;
-using Melsano.Signer.Site.Classes.Model;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
-using Melsano.Signer.Site.Repository;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Caching.Memory;
 using Microsoft.Extensions.Localization;
@@ -30,6 +27,7 @@ using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
 using QRCoder;
 using FlowActionDto = Melsano.Signer.Site.Classes.Dto.FlowActionDto;
+using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
 
 namespace Melsano.Signer.Site.Business;
 

@@ -1,8 +1,6 @@
 using Hangfire;
 using Melsano.Commons.BlobStorage;
-using Melsano.RestClient.Exceptions;
 using Melsano.Signer.Api;
-using Melsano.Signer.Api.ESignature;
 using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Api.FlowActions;
 using Melsano.Signer.Api.Observers;
@@ -13,7 +11,6 @@ using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
-using Melsano.Signer.Site.Models;
 using Melsano.Signer.Site.Services;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Services;

@@ -17,6 +17,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using FlowActionTicketDto = Melsano.Signer.Site.Classes.Dto.FlowActionDto.FlowActionTicketDto;
 
 namespace Melsano.Signer.Site.Business
 {

@@ -113,7 +113,7 @@ public partial class ElectronicSignatureAuthenticationService
         // Signed-in path: the user must be one of the flow action's allowed users.
         var flowAction = await getFlowActionAndValidateAllowedUsersAsync(request.FlowActionId.GetValueOrDefault(), user, true);
 
-        var origin = new BiometricConsentRequestOrigin(IpAddress: ipAddress, AgentUserId: user.Id, Public: false);
+        var origin = new BiometricConsentRequestOrigin(IpAddress: ipAddress, LoggedUserId: user.Id, ByTicket: false);
         await registerBiometricConsentAsync(flowAction, user, request, origin);
     }
 
@@ -127,7 +127,7 @@ public partial class ElectronicSignatureAuthenticationService
         var flowAction = await flowActionRepository.SelectByIdAsync(ticketData.FlowActionId, true);
         var user = flowActionService.GetActionUser(flowAction, ticketData.RuleUserId);
 
-        var origin = new BiometricConsentRequestOrigin(IpAddress: ipAddress, AgentUserId: loggedUserId, Public: true);
+        var origin = new BiometricConsentRequestOrigin(IpAddress: ipAddress, LoggedUserId: loggedUserId, ByTicket: true);
         await registerBiometricConsentAsync(flowAction, user, request, origin);
     }
 
@@ -136,11 +136,11 @@ public partial class ElectronicSignatureAuthenticationService
         var requiredAuths = await flowActionService.ValidateBasicElectronicSignatureDataAsync(flowAction, user, flowAction.Document);
 
         await biometricConsentService.RegisterAsync(user,
-            withDatavalid: requiredAuths.RequireDatavalid,
+            signatureRequiresDatavalid: requiredAuths.RequireDatavalid,
             request: request,
             BiometricConsentSourceTypes.FlowAction,
             sourceId: flowAction.Id,
-            fileToken: flowAction.Document,
+            documents: [flowAction.Document],
             origin);
     }
 
@@ -159,7 +159,7 @@ public partial class ElectronicSignatureAuthenticationService
     {
         // The ticket must still be active. The user comes from the ticket, and there is no
         // allowed-user check.
-        var ticketData = await flowActionTicketProvider.DecodeAsync(ticket, validateActiveness: true);
+        var ticketData = await flowActionTicketProvider.DecodeAsync(ticket, ensureValidity: true);
 
         var flowAction = await flowActionRepository.SelectByIdAsync(ticketData.FlowActionId, true);
         var user = flowActionService.GetActionUser(flowAction, ticketData.RuleUserId);
@@ -954,7 +954,7 @@ public partial class ElectronicSignatureAuthenticationService
         {
             return userAgent;
         }
-        await business.InitializeAsync(batch.Agent);
+        await business.InitializeAsync(batch.Agent, null);
         return business.UserAgent();
     }
 }

@@ -31,6 +31,7 @@ using Hangfire.States;
 using System.Security.Cryptography.X509Certificates;
 using JsonSerializer = System.Text.Json.JsonSerializer;
 using JsonNamingPolicy = System.Text.Json.JsonNamingPolicy;
+using BadPasswordException = iTextSharp.text.pdf.BadPasswordException;
 
 namespace Melsano.Signer.Site.Services
 {
