@@ -54,8 +54,8 @@ namespace Melsano.Signer.Site.Business
 			var signerCertAndInfo = await signatureService.GetTspCertificateAsync(
 				code, state, encodedSession, subscription?.Id, user?.Id, provider,
 				sessionEnabled, keepSessionActive, sessionDurationMinutes, clientSessionId, clientSessionKey, viaCloudhub);
-			var certificateWithKey = signerCertAndInfo.SignerCertificate;
-			var openedHandle = signerCertAndInfo.ClientSessionHandle;
+			var certificateWithKey = signerCertAndInfo.certificate;
+			var openedHandle = signerCertAndInfo.openedSession;
 
 			var (f, docKey) = await processUploadedFileAsync(file, subscriptionId: subscription?.Id);
 			var (w, signatureMark, _) = await setSignaturesAndAuthenticationMarksAsync(f, user, file);
