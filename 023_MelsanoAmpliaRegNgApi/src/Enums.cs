@@ -152,9 +152,10 @@ namespace Melsano.AmpliaRegNg.Api
         AccreditationCanceled,
         [Code("ACC")]
         Accreditation,
-        // Members the site (006) uses.
+        // Members the site (006) uses. An authority enabled or approved (init data, accreditation
+        // approval) is the active one its users' accesses require: one status under four names.
         [Code("ENE")] Active = Enabled,
-        [Code("APP")] Approved = 6,
+        [Code("ENE")] Approved = Enabled,
         [Code("BLO")] Blocked = 7,
         [Code("CAN")] Cancelled = 8,
         [Code("ACA")] CancelledAccreditation = AccreditationCanceled,
@@ -162,7 +163,7 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("DIS")] Inactive = Disabled,
         [Code("LOC")] Locked = 9,
         [Code("LFF")] LockedForFix = 10,
-        [Code("REL")] Released = 11,
+        [Code("ENE")] Released = Enabled,
         [Code("STA")] Starting = 12,
         [Code("WA")] WaitingApproval = 13,
     }

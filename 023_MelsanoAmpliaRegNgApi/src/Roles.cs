@@ -49,10 +49,12 @@ namespace Melsano.AmpliaRegNg.Api
         /// For Pending/Disabled/Suspended/Canceled Registration Agents
         /// </summary>
         PendingRegistrationAgent = 11,
-        // Members the site (006) uses.
-        AgentLegalRepresentative = 12,
+        // Members the site (006) uses. A registration agent's confirmation and validation flags give
+        // AgentLegalRepresentative and AgentValidator, and its confirmation/validation checks read
+        // ConfirmationAgent and ValidationAgent: the same roles under two names.
+        AgentLegalRepresentative = ConfirmationAgent,
         AgentPendingRegulatoryApproval = 13,
-        AgentValidator = 14,
+        AgentValidator = ValidationAgent,
         RAAgent = 15,
         ToFlags = 16,
         Administrator = 17,

@@ -10,10 +10,10 @@ using Microsoft.Extensions.Hosting;
 namespace AmpliaRegNg.Tests;
 
 /// <summary>
-/// Order and anti-fraud jobs through the site's OrderService and repositories from the host's container (the controllers'
-/// permission checks refuse every agent until the site's subscription role table is found), on a
-/// certification and registration authority and a certificate type recorded as the init-data command
-/// records them.
+/// Order and anti-fraud jobs through the site's OrderService and repositories from the host's container, as
+/// its controllers call them, on a certification and registration authority and a certificate type recorded
+/// as the init-data command records them (order creation and declination through the controllers:
+/// RegNgAgentJobsTests).
 /// </summary>
 [Collection(RegNgSite.Collection)]
 public class RegNgOrdersTests : IAsyncLifetime
@@ -27,15 +27,10 @@ public class RegNgOrdersTests : IAsyncLifetime
     {
         (host, _) = await RegNgSite.StartAsync("--Otp:VideoIdentification:DeliveryMethods=Email");
         using var scope = host.Services.CreateScope();
-        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
-        var now = DateTimeOffset.UtcNow;
-        var representant = new LegalRepresentant { Id = Guid.NewGuid(), Name = "ANA", Identifier = "11111111111", BirthDate = now.Date, Phone = "+5561955555555", EmailAddress = "ana@example.com", Responsability = "R", Identification = "1", IdentificationExpediter = "EX", IdentificationFederativeUnit = "DF" };
-        var responsible = new Responsible { Id = Guid.NewGuid(), Name = "ANA", Identifier = "11111111111", BirthDate = now.Date, Phone = "+5561955555555", EmailAddress = "ana@example.com" };
-        var ca = new CertificationAuthority { Id = Guid.NewGuid(), Name = "[CA] Test", CorporateName = "Test", Cnpj = "11222333000181", LegalRepresentant = representant, Responsible = responsible, EmailAddress = "ca@example.com", Phone = "+5561955555555", Country = "Brazil", ZipCode = "70000000", Street = "S", AddressNumber = "1", District = "D", City = "Brasilia", StateCode = "DF", ProcessNumber = "1", Status = SubscriptionStatus.Approved, CreationDate = now, UpdateDate = now, AmpliaCaId = Guid.NewGuid() };
-        var ra = new RegistrationAuthority { Id = raId = Guid.NewGuid(), Name = "[RA] Test", CorporateName = "Test", Cnpj = "11222333000181", LegalRepresentant = representant, Responsible = responsible, EmailAddress = "ra@example.com", Phone = "+5561955555555", Country = "Brazil", ZipCode = "70000000", Street = "S", AddressNumber = "1", District = "D", City = "Brasilia", StateCode = "DF", ProcessNumber = "1", Status = SubscriptionStatus.Approved, CreationDate = now, UpdateDate = now, CertificationAuthority = ca };
-        var type = new BrazilCertificateType { Id = typeId = Guid.NewGuid(), Name = "e-CPF A1", CertificationAuthority = ca, KeyMediaType = KeyMediaTypes.A1, BrazilType = PkiBrazilCertificateTypes.Personal, CreationDate = now, UpdateDate = now, DocumentsStepEnabled = true, ValidityOptions = [new(1, 0, 0)], Policies = [new() { Oid = "2.16.76.1.2.1.62", StatementUrl = "https://ca.example/pc.pdf" }] };
+        (raId, typeId) = await RegNgSite.SeedBrazilAuthoritiesAsync(scope.ServiceProvider);
         ana = new User { Id = Guid.NewGuid(), Name = "Ana", Subject = "sub-ana", EmailAddress = "ana@example.com" };
-        db.AddRange(ca, ra, type, ana);
+        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+        db.Add(ana);
         await db.SaveChangesAsync();
     }
 
@@ -84,24 +79,6 @@ public class RegNgOrdersTests : IAsyncLifetime
 
         Assert.NotNull(wrong.Failure);
         Assert.Null(right.Failure);
-    }
-
-    [Fact]
-    public async Task BrazilOrder_IsCreatedListedAndDeclined()
-    {
-        var number = await createOrderAsync();
-        using (var scope = scopeOfAna())
-        {
-            var list = await scope.ServiceProvider.GetRequiredService<OrderRepository>().ListAsync(new OrderListParameters());
-            Assert.Equal(number, Assert.Single(list.Items).Number);
-            var order = await scope.ServiceProvider.GetRequiredService<OrderRepository>().RequiredSelectByNumberAsync(number);
-            await scope.ServiceProvider.GetRequiredService<OrderService>().DeclineOrderAsync(order, new OrderDeclinationRequest { Reason = OrderDeclineReasons.ExpiredDocuments, Description = "expired" });
-        }
-        using (var scope = scopeOfAna())
-        {
-            var order = await scope.ServiceProvider.GetRequiredService<OrderRepository>().RequiredSelectByNumberAsync(number);
-            Assert.Equal(OrderStatus.Declined, order.Status);
-        }
     }
 
     [Fact]

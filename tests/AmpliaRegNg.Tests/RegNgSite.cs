@@ -1,3 +1,5 @@
+using Melsano.AmpliaRegNg.Api;
+using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.Spa.Engine;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.TestHost;
@@ -37,6 +39,23 @@ public static class RegNgSite
         await host.StartMelsanoSpaAsync();
         await host.StartAsync();
         return host;
+    }
+
+    /// <summary>A certification and registration authority and a Brazil e-CPF A1 type, recorded as the init-data command records them.</summary>
+    public static async Task<(Guid raId, Guid typeId)> SeedBrazilAuthoritiesAsync(IServiceProvider services)
+    {
+        var db = services.GetRequiredService<Melsano.AmpliaRegNg.Site.Entities.AppDbContext>();
+        var now = DateTimeOffset.UtcNow;
+        var representant = new LegalRepresentant { Id = Guid.NewGuid(), Name = "ANA", Identifier = "11111111111", BirthDate = now.Date, Phone = "+5561955555555", EmailAddress = "ana@example.com", Responsability = "R", Identification = "1", IdentificationExpediter = "EX", IdentificationFederativeUnit = "DF" };
+        var responsible = new Responsible { Id = Guid.NewGuid(), Name = "ANA", Identifier = "11111111111", BirthDate = now.Date, Phone = "+5561955555555", EmailAddress = "ana@example.com" };
+        var ca = new CertificationAuthority { Id = Guid.NewGuid(), Name = "[CA] Test", CorporateName = "Test", Cnpj = "11222333000181", LegalRepresentant = representant, Responsible = responsible, EmailAddress = "ca@example.com", Phone = "+5561955555555", Country = "Brazil", ZipCode = "70000000", Street = "S", AddressNumber = "1", District = "D", City = "Brasilia", StateCode = "DF", ProcessNumber = "1", Status = SubscriptionStatus.Active, CreationDate = now, UpdateDate = now, AmpliaCaId = Guid.NewGuid() };
+        var ra = new RegistrationAuthority { Id = Guid.NewGuid(), Name = "[RA] Test", CorporateName = "Test", Cnpj = "11222333000181", LegalRepresentant = representant, Responsible = responsible, EmailAddress = "ra@example.com", Phone = "+5561955555555", Country = "Brazil", ZipCode = "70000000", Street = "S", AddressNumber = "1", District = "D", City = "Brasilia", StateCode = "DF", ProcessNumber = "1", Status = SubscriptionStatus.Active, CreationDate = now, UpdateDate = now, CertificationAuthority = ca };
+        var type = new BrazilCertificateType { Id = Guid.NewGuid(), Name = "e-CPF A1", CertificationAuthority = ca, KeyMediaType = KeyMediaTypes.A1, BrazilType = PkiBrazilCertificateTypes.Personal, CreationDate = now, UpdateDate = now, DocumentsStepEnabled = true, ValidityOptions = [new(1, 0, 0)], Policies = [new() { Oid = "2.16.76.1.2.1.62", StatementUrl = "https://ca.example/pc.pdf" }] };
+        db.AddRange(ca, ra, type);
+        await db.SaveChangesAsync();
+        // Recorded past the site's services, so its subscription cache (loaded at start) is refreshed.
+        await services.GetRequiredService<Melsano.AmpliaRegNg.Site.Services.SubscriptionCache>().RefreshAsync();
+        return (ra.Id, type.Id);
     }
 
     static IHost build(string[] settings, Action<IServiceCollection>? services = null)

@@ -304,14 +304,141 @@ namespace Melsano.AmpliaRegNg.Site.Services
             return permissions.Distinct();
         }
 
+        // Permission groups of the subscription roles, named after the actions that check them.
+        private static readonly Permissions[] orderView =
+        [
+            Permissions.PE_Default, Permissions.PE_Consultar_Pedidos, Permissions.PE_Consultar_Pedidos_Proprios,
+            Permissions.PE_Consulta_Status_Pedidos, Permissions.PE_Consultar_TodosAlertas, Permissions.ReadOrder,
+            Permissions.VisualizarSolicitacao, Permissions.Orders_ReadAttributes, Permissions.ViewEvents,
+        ];
+
+        private static readonly Permissions[] orderValidation =
+        [
+            Permissions.CreateOrder, Permissions.Orders_Create, Permissions.Orders_Validate, Permissions.OrderSelect,
+            Permissions.OrderValidating, Permissions.PE_Validacao, Permissions.PE_Validacao_AceiteTermo,
+            Permissions.PE_Validacao_IniciarEmissao, Permissions.PE_Validacao_Desvincular, Permissions.PE_Validacao_Reparo,
+            Permissions.PE_Validacao_SuspeitoManual, Permissions.PE_Renovacao, Permissions.PE_Realizar_Pagamentos,
+            Permissions.PE_Permitir_Consulta_CNPJ, Permissions.PE_Atualiza_Biometria, Permissions.PE_Visualizar_Chave1_Emissao_Operador,
+            Permissions.RE_Notificacao_Pedidos, Permissions.GerirCertificado, Permissions.EmitirCertificado,
+            Permissions.PerformHolderVerification, Permissions.UseVideoIdentification_External_OnRa,
+        ];
+
+        private static readonly Permissions[] orderConfirmation =
+        [
+            Permissions.PE_Confirmacao, Permissions.PE_Confirmacao_Desvincular, Permissions.PE_Revogar_Certificado,
+            Permissions.PE_Edicao_Emissao_Certificados, Permissions.PE_Visualizar_Chave1_Emissao_Operador,
+        ];
+
+        private static readonly Permissions[] orderSupervision =
+        [
+            Permissions.PE_Validacao_Desvincular_Forcar, Permissions.PE_Confirmacao_Desvincular_Forcar,
+            Permissions.PE_Pedidos_Desbloquear, Permissions.PE_Pedidos_Cancelar, Permissions.PE_AlterarContaCliente,
+            Permissions.PE_Validacao_Bypass_Autenticacao_Facial, Permissions.PE_Validacao_Remover_Flag_Suspeito_Automatico,
+            Permissions.PE_Validacao_Remover_Flag_Atencao, Permissions.PE_Visualizar_Chave1_Emissao_Todos, Permissions.ObterSaf,
+        ];
+
+        // What an agent does for itself: device onboarding and authentication, own selfie, certificate sign-in.
+        private static readonly Permissions[] agentSelf =
+        [
+            Permissions.RequestOnboarding, Permissions.RequestAuthentication, Permissions.EnrollOwnSelfie,
+            Permissions.CERTIFICATE_AUTHENTICATE,
+        ];
+
+        private static readonly Permissions[] reports =
+        [
+            Permissions.ObterRelatorioEmissao, Permissions.ObterRelatorioCar, Permissions.ObterRelatorioPedidos,
+            Permissions.ObterRelatorioTransacoes,
+        ];
+
+        // Registration authority administration: its agents, service places, devices, applications.
+        private static readonly Permissions[] raAdministration =
+        [
+            Permissions.ListRA, Permissions.ListRAGA, Permissions.AddRAGA, Permissions.EnrollRAGA, Permissions.ApproveRAGACert,
+            Permissions.GetCertificateRAGA, Permissions.AP10_ListarLocaisDeAtendimento, Permissions.AP11_CriarLocalDeAtendimento,
+            Permissions.ListDevices, Permissions.ListDevicesAudit, Permissions.CreateDevicesCheckpoint,
+            Permissions.ManageBiometricsClnServer, Permissions.EditApplication, Permissions.ViewApplicationConfiguration,
+            Permissions.AP15_ViewWebhooks,
+        ];
+
+        // Certification authority administration: the authority, its registration authorities, certificate
+        // types, customer accounts, holder types and daily reports.
+        private static readonly Permissions[] caAdministration =
+        [
+            Permissions.AddRA, Permissions.AUTHORITY_VIEW_DETAILS, Permissions.AUTHORITY_ADMINISTER,
+            Permissions.CERTIFICATE_TYPE_ADMINISTER, Permissions.CUSTOMER_ACCOUNT_VIEW_DETAILS, Permissions.CUSTOMER_ACCOUNT_ADMINISTER,
+            Permissions.ManageHolderTypes, Permissions.GeneratePkiBrazilReport, Permissions.GetPkiBrazilReport,
+        ];
+
+        private static readonly Permissions[] audit =
+        [
+            .. orderView, .. reports, Permissions.ListRA, Permissions.ListRAGA, Permissions.AP10_ListarLocaisDeAtendimento,
+            Permissions.ListDevices, Permissions.ListDevicesAudit, Permissions.ObterSaf,
+        ];
+
         /// <summary>
-        /// The permissions a subscription role grants on a subscription of the given type. The site's table of
-        /// subscription roles is not in this tree; until it is, a subscription role grants nothing (the stricter
-        /// answer), and only root roles and the explicit grants above give permissions.
+        /// The permissions a subscription role grants on a subscription of the given type. The administration
+        /// roles of a certification authority also administer the authority itself (its registration authorities,
+        /// certificate types, customer accounts, holder types, daily reports); on a registration authority (or a
+        /// service place) they administer its agents, service places and devices. Agents act on orders.
         /// </summary>
         private List<Permissions> getPermissionsForRole(Roles role, SubscriptionTypes subscriptionType)
         {
-            return [];
+            var onCertificationAuthority = subscriptionType == SubscriptionTypes.CertificationAuthority;
+            Permissions[] administration = onCertificationAuthority ? [.. caAdministration, .. raAdministration] : raAdministration;
+
+            switch (role)
+            {
+                case Roles.GeneralManager:
+                    return [.. administration, .. orderView, .. orderValidation, .. orderConfirmation, .. orderSupervision, .. reports];
+
+                case Roles.Coordinator:
+                case Roles.Administrator:
+                    return [.. administration, .. orderView, .. orderSupervision, .. reports];
+
+                case Roles.Supervisor:
+                    return [.. orderView, .. orderSupervision, .. reports];
+
+                case Roles.Auditor:
+                    return onCertificationAuthority ? [.. audit, Permissions.AUTHORITY_VIEW_DETAILS, Permissions.CUSTOMER_ACCOUNT_VIEW_DETAILS, Permissions.GetPkiBrazilReport] : [.. audit];
+
+                case Roles.Support:
+                    return [.. orderView, Permissions.PE_Pedidos_Desbloquear];
+
+                case Roles.ValidationAgent:
+                    return [.. agentSelf, .. orderView, .. orderValidation];
+
+                case Roles.ConfirmationAgent:
+                    return [.. agentSelf, .. orderView, .. orderConfirmation];
+
+                // The registration authority agent's defaults: validation and confirmation both.
+                case Roles.RAAgent:
+                    return [.. agentSelf, .. orderView, .. orderValidation, .. orderConfirmation];
+
+                // Until approved (or regulated), an agent can only complete its own initial authentication.
+                case Roles.PendingRegistrationAgent:
+                case Roles.AgentPendingRegulatoryApproval:
+                    return [.. agentSelf];
+
+                // Applications that open orders for their holders (electronic registration authority, sales).
+                case Roles.ElectronicRegistrationAuthority:
+                    return [Permissions.CreateOrder, Permissions.Orders_Create, Permissions.Orders_CreateAndApprove, Permissions.Orders_ReadAttributes,
+                        Permissions.PE_Consultar_Pedidos, Permissions.PE_Consulta_Status_Pedidos, Permissions.PE_Realizar_Pagamentos,
+                        Permissions.PE_Renovacao, Permissions.UseVideoIdentification_External_OnRa];
+
+                case Roles.SaleApp:
+                    return [Permissions.CreateOrder, Permissions.Orders_Create, Permissions.Orders_ReadAttributes,
+                        Permissions.PE_Consulta_Status_Pedidos, Permissions.PE_Realizar_Pagamentos, Permissions.PE_Renovacao];
+
+                case Roles.PreVideoIdentificationApp:
+                    return [Permissions.PE_Consultar_Pedidos, Permissions.Orders_ReadAttributes, Permissions.UseVideoIdentification_External_OnRa,
+                        Permissions.FillPreVideoIdentificationInformation];
+
+                case Roles.PkiBrazilDailyReportSender:
+                    return onCertificationAuthority ? [Permissions.GeneratePkiBrazilReport, Permissions.GetPkiBrazilReport] : [];
+
+                default:
+                    return [];
+            }
         }
 
         /// <summary>

@@ -1,0 +1,130 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Security.Claims;
+using Melsano.AmpliaRegNg.Api;
+using Melsano.AmpliaRegNg.Api.Orders;
+using Melsano.AmpliaRegNg.Site;
+using Melsano.AmpliaRegNg.Site.Entities;
+using Melsano.AmpliaRegNg.Site.Services;
+using Melsano.Spa.Engine;
+using Melsano.Spa.Engine.Authentication;
+using Melsano.AmpliaRegNg.Api.Authorities;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+
+namespace AmpliaRegNg.Tests;
+
+/// <summary>
+/// Order jobs through the site's controllers over HTTP, as applications holding subscription roles on a
+/// registration authority (their keys made as the engine makes them), and the role rules they rest on.
+/// </summary>
+[Collection(RegNgSite.Collection)]
+public class RegNgAgentJobsTests : IAsyncLifetime
+{
+    IHost host = null!;
+    HttpClient http = null!;
+    Guid raId, typeId;
+
+    public async Task InitializeAsync()
+    {
+        host = await RegNgSite.ServeAsync();
+        http = host.GetTestClient();
+        using var scope = host.Services.CreateScope();
+        (raId, typeId) = await RegNgSite.SeedBrazilAuthoritiesAsync(scope.ServiceProvider);
+    }
+
+    public async Task DisposeAsync()
+    {
+        using (var scope = host.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<AppDbContext>().Database.EnsureDeletedAsync();
+        await host.StopAsync();
+        host.Dispose();
+    }
+
+    /// <summary>An application holding the role on the registration authority; returns its API key.</summary>
+    async Task<string> applicationKeyAsync(Roles role)
+    {
+        var subKey = System.Security.Cryptography.RandomNumberGenerator.GetBytes(16);
+        var application = new Application { Id = Guid.NewGuid(), Name = role.ToString() };
+        var key = new ApplicationKey
+        {
+            Id = Guid.NewGuid(), Application = application, Description = "tests",
+            Hash = host.Services.GetRequiredService<Melsano.Spa.Engine.Authentication.IApiKeyHasher>().HashKey(subKey),
+            DateCreated = DateTimeOffset.Now, DateExpires = DateTimeOffset.Now.AddYears(1),
+        };
+        using var scope = host.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+        db.AddRange(key, new SubscriptionAccess { Agent = application, AgentId = application.Id, SubscriptionId = raId, Roles = [role] });
+        await db.SaveChangesAsync();
+        return new Melsano.Spa.Engine.Authentication.StructuredApiKey(key.Id, subKey, application.Name).Encode();
+    }
+
+    async Task<HttpResponseMessage> sendAsync(string apiKey, HttpMethod method, string path, object? body = null)
+    {
+        var request = new HttpRequestMessage(method, path) { Content = body == null ? null : JsonContent.Create(body) };
+        request.Headers.Add("X-Api-Key", apiKey);
+        request.Headers.Add("X-Subscription", raId.ToString());
+        return await http.SendAsync(request);
+    }
+
+    object brazilOrder() => new OrderCreateRequest<BrazilOrderCreateParameters>
+    {
+        RegistrationAuthority = new AuthorityReference { Id = raId },
+        CertificateType = new CertificateTypeReference { Id = typeId }, IssueType = IssueTypes.Presential, Validity = new PeriodModel { Years = 1 },
+        Parameters = new BrazilOrderCreateParameters { Cpf = "12345678909", Name = "FULANO DE TAL", BirthDate = "1980-01-02" },
+        Contact = new Melsano.AmpliaRegNg.Api.Contact.ContactData { EmailAddress = "fulano@example.com", Phone = "+5561955555555" },
+    };
+
+    [Fact]
+    public async Task Orders_ASalesApplicationCreates_TheManagerListsAndDeclines_AnAuditorCannotCreate()
+    {
+        var sales = await applicationKeyAsync(Roles.ElectronicRegistrationAuthority);
+        var manager = await applicationKeyAsync(Roles.GeneralManager);
+        var auditor = await applicationKeyAsync(Roles.Auditor);
+
+        var created = await sendAsync(sales, HttpMethod.Post, "api/brazil/orders", brazilOrder());
+        Assert.Equal(HttpStatusCode.OK, created.StatusCode);
+        var number = (await created.Content.ReadFromJsonAsync<OrderCreateResponse>())!.Number;
+        var listed = await sendAsync(manager, HttpMethod.Get, "api/orders");
+        var declined = await sendAsync(manager, HttpMethod.Post, $"api/orders/{number}/declination", new OrderDeclinationRequest { Reason = OrderDeclineReasons.ExpiredDocuments, Description = "expired" });
+        var refused = await sendAsync(auditor, HttpMethod.Post, "api/brazil/orders", brazilOrder());
+
+        Assert.Contains(number, await listed.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.OK, declined.StatusCode);
+        Assert.False(refused.IsSuccessStatusCode);
+        using var scope = host.Services.CreateScope();
+        Assert.Equal(OrderStatus.Declined, (await scope.ServiceProvider.GetRequiredService<AppDbContext>().Orders.SingleAsync()).Status);
+    }
+
+    [Fact]
+    public async Task Roles_AnAgentValidatesOnlyOnItsAuthorizedDevice_AuthorityAdministrationOnlyOnTheCertificationAuthority()
+    {
+        using var scope = host.Services.CreateScope();
+        var roles = scope.ServiceProvider.GetRequiredService<RoleAuthorizationService>();
+        var caId = (await scope.ServiceProvider.GetRequiredService<AppDbContext>().RegistrationAuthorities.SingleAsync()).CertificationAuthorityId;
+        ClaimsPrincipal holding(Roles role, Guid subscription)
+        {
+            var user = new ClaimsPrincipal(new ClaimsIdentity("tests"));
+            user.SetRole(subscription, role);
+            return user;
+        }
+
+        var agent = holding(Roles.ValidationAgent, raId);
+        var before = roles.GetSubscriptionPermissions(agent, new SubscriptionSpecifier(raId)).ToList();
+        agent.SetAuthorizedDevice(Guid.NewGuid(), raId);
+        agent.SetAuthorizedBiometricsClaim(Guid.NewGuid());
+        agent.SetAuthorizedCertificateClaim(Guid.NewGuid());
+        var onDevice = roles.GetSubscriptionPermissions(agent, new SubscriptionSpecifier(raId)).ToList();
+
+        Assert.DoesNotContain(Permissions.PE_Validacao, before);
+        Assert.Contains(Permissions.OrderSelfValidate, before);
+        Assert.Contains(Permissions.PE_Validacao, onDevice);
+        Assert.DoesNotContain(Permissions.PE_Confirmacao, onDevice);
+        Assert.Contains(Permissions.CERTIFICATE_TYPE_ADMINISTER, roles.GetSubscriptionPermissions(holding(Roles.Coordinator, caId), new SubscriptionSpecifier(caId)));
+        Assert.DoesNotContain(Permissions.CERTIFICATE_TYPE_ADMINISTER, roles.GetSubscriptionPermissions(holding(Roles.Coordinator, raId), new SubscriptionSpecifier(raId)));
+        // The certification authority's coordinator administers its registration authorities' agents too.
+        Assert.Contains(Permissions.AddRAGA, roles.GetSubscriptionPermissions(holding(Roles.Coordinator, caId), new SubscriptionSpecifier(raId)));
+    }
+}
