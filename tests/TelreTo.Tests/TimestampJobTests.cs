@@ -31,6 +31,25 @@ public class TimestampJobTests : TelreToHostTests
         Assert.StartsWith("TimestampTierNotFound", unknownTier.GetStatusString());
     }
 
+    [Fact]
+    public async Task A_failed_request_is_listed_for_its_subscription_with_its_provider_call()
+    {
+        await issueAsync(null);
+        using var scope = host.Services.CreateScope();
+        var requests = controller<TimestampRequestsController>(scope);
+
+        var listed = Assert.Single((await requests.List(new() { Limit = 10 })).Items);
+        var request = await requests.Get(listed.Id);
+
+        Assert.False(request.Success);
+        Assert.Equal(subscription.Id, request.SubscriptionId);
+        Assert.Equal("Default", request.Tier.Name);
+        var call = Assert.Single(request.ProviderCalls);
+        Assert.False(call.Success);
+        Assert.Equal("Local", call.Provider.Name);
+        Assert.Null(request.TimestampDownloadLink); // no timestamp to download
+    }
+
     private async Task<TimeStampResponse> issueAsync(string? tier)
     {
         var request = new TimeStampRequestGenerator().Generate(TspAlgorithms.Sha256, SHA256.HashData("document"u8), BigInteger.ValueOf(42));

@@ -1513,7 +1513,7 @@ public class ModelConverter(
         return model;
     }
 
-    public TimestampRequestModel ToModel(TimestampRequest request, bool hideProviderCalls = false)
+    public TimestampRequestModel ToModel(TimestampRequest request, bool hideProviderCalls = false, bool setDownloadTickets = true)
     {
         var model = this.fillSummary(request, new TimestampRequestModel()
         {
@@ -1522,8 +1522,8 @@ public class ModelConverter(
         });
 
         // The four download links exist only for successful requests. A failed request has no
-        // timestamp artifacts to serve, so those links stay null.
-        if (request.Success)
+        // timestamp artifacts to serve, so those links stay null; callers may also leave them out.
+        if (request.Success && setDownloadTickets)
         {
             model.TimestampRequestDownloadLink =
                 accessTicketProvider.GetDownloadLink($"api/timestamp-tiers/requests/{request.Id}/timestamp-request");
