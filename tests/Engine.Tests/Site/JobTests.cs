@@ -158,6 +158,17 @@ public class JobTests
         var file = await json(await root.PostAsync("api/uploads", form));
         var download = await site.Client.GetAsync(file.GetProperty("location").GetString());
         Assert.Equal("hello engine", await download.Content.ReadAsStringAsync());
+
+        // A name whose extension does not fit the declared type is refused with the field's error.
+        var png = new MultipartFormDataContent
+        {
+            { new StringContent("note.png"), "name" },
+            { new StringContent("text/plain"), "contentType" },
+            { new ByteArrayContent("hello engine"u8.ToArray()), "file", "note.png" },
+        };
+        var refused = await root.PostAsync("api/uploads", png);
+        Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+        Assert.Contains("'.png' is not valid", await refused.Content.ReadAsStringAsync());
     }
 
     [Fact]

@@ -36,6 +36,7 @@ namespace Melsano.Spa.Engine.Classes
 		HealthCheckError,
 		HealthCheckCompleted,
 		HealthCheckFailed,
+		ModelValidationExceptionCaught,
 	}
 
 	/// <summary>

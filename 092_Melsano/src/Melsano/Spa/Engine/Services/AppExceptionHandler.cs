@@ -52,6 +52,11 @@ namespace Melsano.Spa.Engine.Services
                 logger.LogWarning(EventIds.ForbiddenExceptionCaught, forbiddenException, "A forbidden exception was caught");
                 context.Response.StatusCode = (int)HttpStatusCode.Forbidden;
             }
+            else if (exception is ModelValidationException modelValidationException)
+            {
+                logger.LogWarning(EventIds.ModelValidationExceptionCaught, modelValidationException, "A model validation exception was caught");
+                await writeResponseAsync(context, HttpStatusCode.BadRequest, modelValidationException.Errors);
+            }
             else
             {
                 var randomNumber = new byte[3];
