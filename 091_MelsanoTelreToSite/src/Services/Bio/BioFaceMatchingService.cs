@@ -84,6 +84,35 @@ public class BioFaceMatchingService
 	}
 
 	/// <summary>
+	/// The similarity a provider's match level stands for: the FaceTec 3D scales for the 3D
+	/// matches (FaceTec 3D-3D and 3D-2D, and the FortFace liveness-and-match), the 2D-2D scale for
+	/// FaceTec 2D-2D.
+	/// </summary>
+	public static float ToSimilarity(FaceAuthenticationProviders provider, int matchLevel)
+	{
+		return provider switch
+		{
+			FaceAuthenticationProviders.FaceTecMatch3d3d or FaceAuthenticationProviders.FaceTecMatch3d2d or FaceAuthenticationProviders.FortFace or FaceAuthenticationProviders.Both
+				=> faceTecMatch3d2dLevelToSimilarity(matchLevel),
+			FaceAuthenticationProviders.FaceTecMatch2d2d => faceTecMatch2d2dLevelToSimilarity(matchLevel),
+			_ => throw new NotSupportedException($"No similarity scale for face authentication provider {provider}"),
+		};
+	}
+
+	/// <summary>
+	/// Bands of similarity shown to reviewers: 0 is None, then Low, Medium (0.6), High (0.9) and
+	/// VeryHigh (0.99).
+	/// </summary>
+	public static SimilarityLevels ToSimilarityLevel(float similarity)
+	{
+		if (similarity >= 0.99f) return SimilarityLevels.VeryHigh;
+		if (similarity >= 0.9f) return SimilarityLevels.High;
+		if (similarity >= 0.6f) return SimilarityLevels.Medium;
+		if (similarity > 0f) return SimilarityLevels.Low;
+		return SimilarityLevels.None;
+	}
+
+	/// <summary>
 	/// A side counts as 3D when it carries face map bytes. One 3D side and one 2D side give
 	/// Match3d2d whichever side holds the map.
 	/// </summary>

@@ -84,10 +84,13 @@ namespace Melsano.TelreTo.Site.Services.Bio
         }
 
         public string GetUrlFromBioSubjectFaceImage(BioSubjectFaceImage faceImage)
+            => GetUrlFromBioSubjectFaceImageId(faceImage.Id);
+
+        public string GetUrlFromBioSubjectFaceImageId(Guid faceImageId)
         {
             return GetUrlFromTicket(new BioSensitiveDataTicket
             {
-                SourceId = faceImage.Id,
+                SourceId = faceImageId,
                 SourceType = BioSensitiveDataSources.BioSubjectFaceImage,
                 Type = BioSensitiveDataTypes.BioSubjectFaceImage,
             });

@@ -220,6 +220,14 @@ public class BioSessionsRepository
         }
     }
 
+    public async Task LoadManualValidationAsync(BioAuthenticationSession authenticationSession)
+    {
+        if (authenticationSession.ManualValidation == null)
+        {
+            await _dbContext.Entry(authenticationSession).Reference(bas => bas.ManualValidation).LoadAsync();
+        }
+    }
+
     public async Task LoadAuthenticationSubjectAsync(BioAuthenticationSession authenticationSession)
     {
         if (authenticationSession.Subject == null)

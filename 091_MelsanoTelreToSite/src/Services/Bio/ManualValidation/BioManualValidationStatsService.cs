@@ -21,8 +21,8 @@ public partial class BioManualValidationStatsService
 
 
     /// <summary>
-    /// Not read anywhere in the code shown; the lists of analyses filter on their own outcome
-    /// codes, not on these validation statuses.
+    /// The final statuses the process stats count; the lists of analyses filter on their own
+    /// outcome codes instead.
     /// </summary>
     private static readonly string[] ResolvedStatusCodes = new[]
     {
@@ -50,7 +50,7 @@ public partial class BioManualValidationStatsService
 
 
     /// <summary>
-    /// Not used by any method in this class.
+    /// Flat projection of one resolved validation, for the process stats.
     /// </summary>
     private class ValidationRow
     {
@@ -261,6 +261,38 @@ public partial class BioManualValidationStatsService
             .ThenBy(s => s.UserId)
             .ToList();
         return grouped;
+    }
+
+    /// <summary>
+    /// Validations resolved in the period, by final status; conflicted ones are those that went to a
+    /// manager, whatever their end. The time in queue runs from enqueueing to resolution.
+    /// </summary>
+    private async Task<BioManualValidationProcessStatsModel> getProcessStatsAsync(BioManualValidationStatsSearchParams searchParams)
+    {
+        var s = searchParams.StartDate!.Value.UtcDateTime;
+        var e = searchParams.EndDate!.Value.UtcDateTime;
+        var rows = await dbContext.BioManualValidations
+            .AsNoTracking()
+            .Where(v => ResolvedStatusCodes.Contains(v.StatusCode))
+            .Where(v => v.DateResolvedUtc >= s && v.DateResolvedUtc < e)
+            .Select(v => new ValidationRow
+            {
+                StatusCode = v.StatusCode,
+                DateEnqueuedUtc = v.DateEnqueuedUtc,
+                DateResolvedUtc = v.DateResolvedUtc!.Value,
+                Conflicted = v.DateConflictedUtc != null,
+            })
+            .ToListAsync();
+        int count(BioManualValidationStatuses status) => rows.Count(r => r.StatusCode.Trim() == EnumEncoding.GetCode(status));
+        return new BioManualValidationProcessStatsModel
+        {
+            Approved = count(BioManualValidationStatuses.Approved),
+            Rejected = count(BioManualValidationStatuses.Rejected),
+            Expired = count(BioManualValidationStatuses.Expired),
+            Abandoned = count(BioManualValidationStatuses.Abandoned),
+            Conflicted = rows.Count(r => r.Conflicted),
+            AverageTimeInQueueMs = rows.Count == 0 ? null : Math.Round(rows.Average(r => (r.DateResolvedUtc - r.DateEnqueuedUtc).TotalMilliseconds)),
+        };
     }
 
     private static int countOutcome(IEnumerable<AnalysisRow> rows, BioManualValidationAnalysisOutcomes outcome)

@@ -149,6 +149,40 @@ public partial class BioManualValidationWaitEstimateService {
 	}
 
 	/// <summary>
+	/// Counts the validation's own steps already done: the verdicts given on it, at most
+	/// <see cref="OwnSteps"/>.
+	/// </summary>
+	/// <param name="validation">The non-terminal validation.</param>
+	public async Task<int> CountOwnCompletedStepsAsync(BioManualValidation validation) {
+		Guid validationId = validation.Id;
+		int count = await dbContext.BioManualValidationAnalyses
+			.Where(a => a.ValidationId == validationId && BioManualValidationService.RealVerdictOutcomeCodes.Contains(a.OutcomeCode))
+			.CountAsync();
+		return Math.Min(count, OwnSteps);
+	}
+
+	/// <summary>
+	/// The average time of the verdicts given in the estimate window (see <see cref="GetAverageWindow"/>),
+	/// kept for the window's minute; the analyst response timeout when none was given.
+	/// </summary>
+	public async Task<TimeSpan> GetAverageAnalysisTimeAsync() {
+		BioManualValidationSettings settings = bioConfig.Value.ManualValidation;
+		var (startUtc, endUtc) = GetAverageWindow(timeProvider.Now, settings.WaitScreenEstimateWindow);
+		return await memoryCache.GetOrCreateAsync((nameof(BioManualValidationWaitEstimateService), endUtc, settings.WaitScreenEstimateWindow), async entry => {
+			entry.AbsoluteExpiration = endUtc.AddMinutes(1);
+			DateTime start = startUtc.UtcDateTime, end = endUtc.UtcDateTime;
+			var durations = await dbContext.BioManualValidationAnalyses
+				.Where(a => BioManualValidationService.RealVerdictOutcomeCodes.Contains(a.OutcomeCode))
+				.Where(a => a.DateEndedUtc >= start && a.DateEndedUtc < end)
+				.Select(a => new { a.DateStartedUtc, a.DateEndedUtc })
+				.ToListAsync();
+			return durations.Count == 0
+				? settings.AnalystResponseTimeout
+				: TimeSpan.FromMilliseconds(durations.Average(d => (d.DateEndedUtc - d.DateStartedUtc).TotalMilliseconds));
+		});
+	}
+
+	/// <summary>
 	/// Returns the maximal time window, ending at the start of `now`'s minute,
 	/// whose length does not exceed the given one.
 	/// </summary>

@@ -161,6 +161,12 @@ public class BioLivenessService : SpecializedBioSessionServiceBase<BioLivenessSe
     /// <summary>
     /// Return the captured face data from any liveness method.
     /// </summary>
+    /// <summary>
+    /// The sensitive-data URL of the face last captured in the session, or null when none was.
+    /// </summary>
+    public async Task<string?> GetCapturedFaceImageUrlAsync<T>(T session) where T : BioSession, IFaceLivenessSession
+        => (await GetLastCapturedFaceSensitiveDataFromLivenessSessionAsync(session))?.ImageUrl;
+
     public async Task<BioSensitiveFaceDataModel?> GetLastCapturedFaceSensitiveDataFromLivenessSessionAsync<T>(T session)
         where T : BioSession, IFaceLivenessSession
     {
