@@ -792,6 +792,8 @@ namespace Melsano.Pki.BrazilTrustServices {
 					return "signature_session";
 				case TrustServiceSessionTypes.AuthenticationSession:
 					return "authentication_session";
+				case TrustServiceSessionTypes.AdvancedElectronicSignature:
+					return Constants.Scopes.AdvancedElectronicSignature;
 				default:
 					// An enum value not listed here fails before any request is sent.
 					throw new NotSupportedException();

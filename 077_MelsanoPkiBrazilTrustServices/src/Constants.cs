@@ -12,6 +12,7 @@ namespace Melsano.Pki.BrazilTrustServices
             public const string MultiSignature = "multi_signature";
             public const string SignatureSession = "signature_session";
             public const string AuthenticationSession = "authentication_session";
+            public const string AdvancedElectronicSignature = "advanced_electronic_signature";
         }
 
         internal static class Routes

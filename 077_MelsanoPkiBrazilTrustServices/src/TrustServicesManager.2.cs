@@ -191,5 +191,10 @@ namespace Melsano.Pki.BrazilTrustServices
         /// </remarks>
         [Obsolete("Most services do not support this session type, therefore it is not recommended. To perform user authentication, use SingleSignature instead.")]
         AuthenticationSession = 4,
+
+        /// <summary>
+        /// A session to generate advanced electronic signatures (as "gov.br" issues them).
+        /// </summary>
+        AdvancedElectronicSignature = 5,
     }
 }

@@ -41,7 +41,8 @@ public class BrazilTrustServicesTests
     [Fact]
     public void GovBrGetsTheStateInTheRedirectUrl()
     {
-        var auth = manager.StartAuth(TrustServiceName.GovBR, "https://app.test/callback?x=1", TrustServiceSessionTypes.SingleSignature, null, null, null);
+        // An advanced electronic signature session (091's gov.br signature sessions) asks gov.br for a signature.
+        var auth = manager.StartAuth(TrustServiceName.GovBR, "https://app.test/callback?x=1", TrustServiceSessionTypes.AdvancedElectronicSignature, null, null, null);
 
         var query = HttpUtility.ParseQueryString(new Uri(auth.AuthUrl).Query);
         Assert.Equal("sign", query["scope"]);
