@@ -970,4 +970,151 @@ public partial class BioManualValidationService : IBioManualValidationService {
 	private static TimeSpan clampToZero(TimeSpan value) => (value < TimeSpan.Zero) ? TimeSpan.Zero : value;
 
 	private static TimeSpan minTimeSpan(TimeSpan a, TimeSpan b) => (a < b) ? a : b;
+
+
+	/// <summary>
+	/// Stored codes of the statuses of a validation still waiting for a verdict.
+	/// </summary>
+	private static readonly string[] openStatusCodes = new[] {
+		EnumEncoding.GetCode(BioManualValidationStatuses.Pending),
+		EnumEncoding.GetCode(BioManualValidationStatuses.InAnalysis),
+		EnumEncoding.GetCode(BioManualValidationStatuses.Conflicted),
+	};
+
+	/// <inheritdoc />
+	public async Task<BioManualValidationItemModel?> TakeNextAsync(ClaimsPrincipal user, BioManualValidationAnalyst analyst, bool canResolveConflicts) {
+		await requireCallerPermissionAsync(user, analyst);
+		// one item at a time: an analyst still holding one gets it back
+		var held = await findOpenAnalysisWithValidationAsync(analyst);
+		if (held != null) {
+			return await getHeldItemModelAsync(user, held, analyst, false);
+		}
+		// only an Online analyst is handed items (Away after a response timeout, Paused by choice)
+		if (analyst.Status != BioManualValidationAnalystStatuses.Online) {
+			return null;
+		}
+
+		var settings = bioConfig.Value.ManualValidation;
+		var now = timeProvider.Now;
+		var pendingCode = EnumEncoding.GetCode(BioManualValidationStatuses.Pending);
+		var inAnalysisCode = EnumEncoding.GetCode(BioManualValidationStatuses.InAnalysis);
+		var conflictedCode = EnumEncoding.GetCode(BioManualValidationStatuses.Conflicted);
+		var managerTakesConflicts = canResolveConflicts && settings.ManagerConflictResolution.Enabled;
+
+		var candidates = await whereServableInQueue(dbContext.BioManualValidations, settings, now)
+			// an item the analyst has already judged is not handed to them again
+			.Where(v => !v.Analyses!.Any(a => a.AnalystId == analyst.Id && RealVerdictOutcomeCodes.Contains(a.OutcomeCode)))
+			.Where(v => ((v.StatusCode == pendingCode || v.StatusCode == inAnalysisCode) && v.Analyses!.Count(a => a.Slot != null) < AnalystSlots)
+				|| (managerTakesConflicts && v.StatusCode == conflictedCode))
+			// conflicts first for the managers, then the oldest
+			.OrderBy(v => managerTakesConflicts && v.StatusCode == conflictedCode ? 0 : 1)
+			.ThenBy(v => v.DateEnqueuedUtc)
+			.Take(MaxCandidates)
+			.Include(v => v.Analyses)
+			.Include(v => v.Session!.Subject)
+			.AsSplitQuery()
+			.ToListAsync();
+
+		foreach (var validation in candidates) {
+			if (!await mayWorkItemAsync(user, validation)) {
+				continue;
+			}
+			var isManagerItem = validation.Status == BioManualValidationStatuses.Conflicted;
+			var takenSlots = validation.Analyses!.Where(a => a.Slot != null).Select(a => a.Slot!.Value).ToList();
+			var slot = isManagerItem ? ManagerSlot : Enumerable.Range(1, AnalystSlots).First(s => !takenSlots.Contains(s));
+			// the reviewer judges against the subject's face as it is when the item is taken
+			Guid? referenceFaceImageId = null;
+			if (validation.Session!.Subject!.SubscriptionId == validation.SubscriptionId) {
+				await bioSubjectsRepository.LoadCurrentFaceAsync(validation.Session.Subject);
+				referenceFaceImageId = validation.Session.Subject.CurrentFace?.Id;
+			}
+			var analysis = new BioManualValidationAnalysis {
+				Id = combProvider.Create(),
+				ValidationId = validation.Id,
+				Validation = validation,
+				AnalystId = analyst.Id,
+				Role = isManagerItem ? BioManualValidationRoles.Manager : BioManualValidationRoles.Analyst,
+				Slot = slot,
+				DateStarted = now,
+				ReferenceFaceImageId = referenceFaceImageId,
+			};
+			validation.Analyses!.Add(analysis);
+			validation.Status = BioManualValidationStatuses.InAnalysis;
+			dbContext.BioManualValidationAnalyses.Add(analysis);
+			try {
+				await dbContext.SaveChangesAsync();
+			} catch (DbUpdateException) {
+				// another analyst took the slot or moved the item first: the next candidate is tried
+				dbContext.Entry(analysis).State = EntityState.Detached;
+				validation.Analyses!.Remove(analysis);
+				await reloadValidationGraphAsync(validation);
+				continue;
+			}
+			return await buildItemModelAsync(validation, analysis, analyst, logMissingPhotos: true);
+		}
+		return null;
+	}
+
+	/// <inheritdoc />
+	public async Task ExpireOverdueAsync() {
+		var settings = bioConfig.Value.ManualValidation;
+		var now = timeProvider.Now;
+
+		// validations past their SLA (grace included) are closed as Expired
+		var validationCutoffUtc = (now - settings.ValidationTimeout - settings.TimeoutGracePeriod).UtcDateTime;
+		var overdueValidations = await dbContext.BioManualValidations
+			.Where(v => openStatusCodes.Contains(v.StatusCode) && v.DateEnqueuedUtc < validationCutoffUtc)
+			.OrderBy(v => v.DateEnqueuedUtc)
+			.Take(MaxSweepItems)
+			.Include(v => v.Analyses)
+			.ToListAsync();
+		foreach (var validation in overdueValidations) {
+			var openAnalyses = validation.Analyses!.Where(a => a.IsOpen).ToList();
+			await closeValidationTerminallyAsync(validation, BioManualValidationStatuses.Expired);
+			try {
+				await dbContext.SaveChangesAsync();
+			} catch (DbUpdateConcurrencyException) {
+				await reloadAfterConcurrencyLossAsync(validation, openAnalyses);
+			}
+		}
+
+		// analyses past the response timeout (grace included) are released, their analysts set Away
+		var responseCutoffUtc = (now - settings.AnalystResponseTimeout - settings.TimeoutGracePeriod).UtcDateTime;
+		var overdueAnalyses = await dbContext.BioManualValidationAnalyses
+			.Where(a => a.OutcomeCode == null && a.DateStartedUtc < responseCutoffUtc)
+			.OrderBy(a => a.DateStartedUtc)
+			.Take(MaxSweepItems)
+			.Include(a => a.Analyst)
+			.Include(a => a.Validation!.Analyses)
+			.AsSplitQuery()
+			.ToListAsync();
+		foreach (var analysis in overdueAnalyses.Where(a => a.IsOpen)) {
+			await closeAndReleaseHeldItemAsync(analysis, analysis.Validation!, analysis.Analyst!, now, BioManualValidationAnalysisOutcomes.NoResponse, BioManualValidationAnalystStatuses.Away, BioManualValidationAnalystStatusChangeReasons.ResponseTimeout);
+			try {
+				await dbContext.SaveChangesAsync();
+			} catch (DbUpdateConcurrencyException) {
+				await reloadAfterConcurrencyLossAsync(analysis.Validation!, [analysis], analysis.Analyst);
+			}
+		}
+	}
+
+	/// <summary>
+	/// The verdicts already given on the item, shown to the manager who resolves its conflict; their
+	/// authors only when the settings show them.
+	/// </summary>
+	private async Task<List<BioManualValidationPreviousAnalysisModel>> buildPreviousAnalysesAsync(BioManualValidation validation, BioManualValidationAnalyst analyst, BioManualValidationManagerConflictResolutionSettings settings) {
+		var previous = await dbContext.BioManualValidationAnalyses.AsNoTracking()
+			.Where(a => a.ValidationId == validation.Id && a.AnalystId != analyst.Id && RealVerdictOutcomeCodes.Contains(a.OutcomeCode))
+			.Include(a => a.Analyst!.User)
+			.OrderBy(a => a.DateEndedUtc)
+			.ToListAsync();
+		return previous.Select(a => new BioManualValidationPreviousAnalysisModel {
+			Role = a.Role,
+			Slot = a.Slot,
+			Outcome = a.Outcome,
+			DateEnded = a.DateEnded,
+			AnalystUserId = settings.ShowVerdictAuthorsToManagers ? a.Analyst!.UserId : null,
+			AnalystName = settings.ShowVerdictAuthorsToManagers ? a.Analyst!.User?.Name : null,
+		}).ToList();
+	}
 }
