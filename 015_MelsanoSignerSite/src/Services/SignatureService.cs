@@ -276,7 +276,7 @@ namespace Melsano.Signer.Site.Services
                         // whatever title the caller passed.
                         title = flowAction != null ? flowAction.Title : title;
                         visualRepresentation = await GetSignatureVisualRepresentationAsync(
-                            file, signatureMark, certName, identifier, pkCert.IssuerDisplayName, signatureImage, userTimeZoneOffset, user, numberOfExtraPagesToNotarize, isElectronic: false, isAuthentication, title, authProfile, documentKey: callbackArgument.FastSignatureDocumentKey, companyName: auxCompanyName, companyIdentifier: auxCompanyIdentifier, subscriptionId: subscription?.Id, signatureImageUpload, sheetFirstPage, reservedMarks);
+                            file, signatureMark, certName, identifier, pkCert.IssuerDisplayName, signatureImage, userTimeZoneOffset, user, numberOfExtraPagesToNotarize, isElectronic: false, isAuthentication, title, authProfile, documentKey: callbackArgument.FastSignatureDocumentKey, companyName: auxCompanyName, companyIdentifier: auxCompanyIdentifier, subscriptionId: subscription?.Id, signatureImageUpload);
                     }
 
                     // visualRepresentation is null when no mark is wanted or notaryTypes is set.
@@ -337,13 +337,13 @@ namespace Melsano.Signer.Site.Services
         /// <summary>
         /// Picks the image in this order: the upload, then the organization image, then the given
         /// signatureImage, then the user's default. The upload is only used when the organization
-        /// has no image or hasSignatureImage is set.
+        /// has no image or lets signers customize it.
         /// </summary>
         public async Task<(SignatureImage signatureImage, byte[] signatureImageBytes, string signatureImageMimeType)> GetSignatureImageContentAsync(SignatureImage signatureImage, Guid? subscriptionId, SignatureImageUploadModel signatureImageUpload, User user)
         {
             var orgImage = await subscriptionService.GetOrganizationSignatureImageAsync(subscriptionId);
 
-            var replaceImage = signatureImageUpload is not null && (orgImage.image == null || orgImage.hasSignatureImage);
+            var replaceImage = signatureImageUpload is not null && (orgImage.signatureImage == null || orgImage.allowCustomization);
             if (replaceImage)
             {
                 signatureImage = new SignatureImage
@@ -358,9 +358,9 @@ namespace Melsano.Signer.Site.Services
                 // becomes ImageStorageId above.
                 await blobStorage.CopyAsync(BlobStorageFolders.Uploads, signatureImageUpload.Id, BlobStorageFolders.SignatureImages, signatureImageUpload.Id);
             }
-            else if (orgImage.image is not null)
+            else if (orgImage.signatureImage is not null)
             {
-                signatureImage = orgImage.image;
+                signatureImage = orgImage.signatureImage;
             }
 
             // Reached only when there is no upload to use, no organization image, and the caller
@@ -399,6 +399,16 @@ namespace Melsano.Signer.Site.Services
             // This overload always loads the callback argument from the token.
             var callbackArgument = await getSignatureProcessDataAsync(token);
             return await CompleteSignatureAsync(callbackArgument, signature, mimeType, forceCadesSignature, subscription, signatureType, securityContextId, timestampEnabled, signedFile);
+        }
+
+        /// <summary>
+        /// The argument a two-step signature was started with, stored as JSON under its token
+        /// (a token that was never issued or whose process was deleted fails in the blob store).
+        /// </summary>
+        private async Task<SignatureCallbackArgument> getSignatureProcessDataAsync(string token)
+        {
+            var content = await blobStorage.GetAsync(BlobStorageFolders.SignatureProcessTokens, token);
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<SignatureCallbackArgument>(System.Text.Encoding.UTF8.GetString(content));
         }
 
         /// <summary>
