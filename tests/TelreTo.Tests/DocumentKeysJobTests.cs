@@ -9,7 +9,8 @@ namespace TelreTo.Tests;
 
 /// <summary>
 /// Document keys: allocated with provisional metadata, then found by key; each lookup of a key
-/// still awaiting its document is registered as a transaction of the key's subscription.
+/// still awaiting its document is registered as a transaction of the key's subscription, listed
+/// by the transactions API.
 /// </summary>
 public class DocumentKeysJobTests : TelreToHostTests
 {
@@ -27,7 +28,10 @@ public class DocumentKeysJobTests : TelreToHostTests
         Assert.False(found.HasDocument);
         Assert.Equal(["42"], found.ProvisionalMetadata["contract"]);
         Assert.False((await keys.Find("ZZZZZZZZZZZZZZ")).Found);
-        var transactions = await dbAsync(db => db.Transactions.Where(t => t.SubscriptionId == subscription.Id).ToListAsync());
-        Assert.Equal(TransactionTypesV2.PendingDocumentLookup, Assert.Single(transactions).Type);
+        var transactions = controller<Melsano.TelreTo.Site.TransactionController>(scope);
+        var listed = Assert.Single((await transactions.List(new() { Limit = 10 })).Items);
+        Assert.Equal(TransactionTypesV2.PendingDocumentLookup, listed.Type);
+        Assert.Equal(subscription.Id, listed.SubscriptionId);
+        Assert.Empty((await transactions.List(new() { Limit = 10, Type = TransactionTypesV2.EmitServerSignature })).Items);
     }
 }

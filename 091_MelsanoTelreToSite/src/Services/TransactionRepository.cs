@@ -55,6 +55,44 @@ public class TransactionRepository
             .FirstOrDefaultAsync();
     }
 
+    /// <summary>
+    /// The transactions of the request's subscription (all, with none selected), newest first,
+    /// filtered by type, agent and invoice, paged by date as the other SPA lists.
+    /// </summary>
+    public async Task<PaginatedSearchResponse<TransactionSummary>> SelectPaginatedAsync(TransactionSearchParams searchParams)
+    {
+        var query = _entitiesRepository.Transactions.AsQueryable();
+        if (_requestContext.RequestSubscription.HasValue)
+        {
+            var subId = _requestContext.RequestSubscription.Value.DbSubscriptionId;
+            query = query.Where(t => t.SubscriptionId == subId);
+        }
+        if (searchParams.Type.HasValue)
+        {
+            var typeCode = Melsano.Spa.Engine.EnumEncoding.GetCode(searchParams.Type.Value);
+            query = query.Where(t => t.TypeCode == typeCode);
+        }
+        if (searchParams.AgentId.HasValue)
+        {
+            query = query.Where(t => t.AgentId == searchParams.AgentId);
+        }
+        if (searchParams.InvoiceId.HasValue)
+        {
+            query = query.Where(t => t.InvoiceId == searchParams.InvoiceId);
+        }
+        var byDate = new ClientAppApi.SearchParams.PaginatedSearchByDateParams
+        {
+            Cursor = searchParams.Cursor,
+            StartDate = searchParams.StartDate,
+            EndDate = searchParams.EndDate,
+            Limit = searchParams.Limit,
+            Offset = searchParams.Offset,
+            Order = searchParams.Order,
+            Q = searchParams.Q
+        };
+        return await query.ToDtoPaginatedSearchResponseByDateAsync(t => t.DateUtc, t => _mc.ToSummary(t), t => t.Date, byDate);
+    }
+
     public async Task<Transaction> SelectRequiredByIdAsync(Guid id)
     {
         var tr = await SelectByIdAsync(id);

@@ -6,6 +6,7 @@ using Melsano.TelreTo.Api.Signature;
 using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Entities;
 using Melsano.TelreTo.Site.Services;
+using Melsano.Spa.Engine.Authorization;
 using Melsano.Spa.Engine.Classes;
 using Melsano.Spa.Engine.Configuration;
 using Microsoft.AspNetCore.Authorization;
