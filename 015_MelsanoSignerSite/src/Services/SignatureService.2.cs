@@ -118,6 +118,61 @@ namespace Melsano.Signer.Site.Services
 
             return (new CompleteSignatureResponse { Success = true }, completeSignatureDto);
         }
+
+        /// <summary>
+        /// Second step of a PAdES signature: the signer's signature goes into the PDF prepared at
+        /// the start (kept in its transfer data).
+        /// </summary>
+        private async Task<CompleteSignatureResponseDto> completePadesSignatureAsync(byte[] signature, SignatureCallbackArgument data, Subscription subscription, ITrustArbitrator trustArbitrator, bool? timestampEnabled)
+        {
+            var transferData = await blobStorage.GetAsync(BlobStorageFolders.TransferDatas, data.TransferDataStorageId);
+
+            var signer = new PadesSigner();
+            signer.SetPolicy(PadesPolicySpec.GetBasic(trustArbitrator));
+            if (timestampEnabled ?? timestamperConfig.Enabled)
+            {
+                signer.SetTimestampRequester(timestampRequesterFactory.Create());
+            }
+            signer.SetPreComputedSignature(signature, transferData);
+            signer.ComputeSignature();
+
+            return new CompleteSignatureResponseDto { CallbackArgument = data, Content = new MemoryStream(signer.GetPadesSignature()) };
+        }
+
+        /// <summary>
+        /// Second step of a CAdES signature, on the file kept at the start.
+        /// </summary>
+        private async Task<CompleteSignatureResponseDto> completeCadesSignatureAsync(byte[] signature, SignatureCallbackArgument data, Subscription subscription, ITrustArbitrator trustArbitrator, bool? timestampEnabled)
+        {
+            var transferData = ContentTransferData.Decode(await blobStorage.GetAsync(BlobStorageFolders.TransferDatas, data.TransferDataStorageId));
+
+            var signer = createCadesSigner(transferData.Content, data.IsFirstSignature, PKCertificate.Decode(transferData.Certificate), trustArbitrator, timestampEnabled);
+            signer.SetPrecomputedSignature(signature, transferData.ToSignBytes);
+            signer.ComputeSignature();
+
+            return new CompleteSignatureResponseDto { CallbackArgument = data, Content = new MemoryStream(signer.GetSignature()) };
+        }
+
+        /// <summary>
+        /// Second step of a XAdES signature, on the XML kept at the start.
+        /// </summary>
+        private async Task<CompleteSignatureResponseDto> completeXadesSignatureAsync(byte[] signature, SignatureCallbackArgument data, Subscription subscription, ITrustArbitrator trustArbitrator, bool? timestampEnabled)
+        {
+            var transferData = ContentTransferData.Decode(await blobStorage.GetAsync(BlobStorageFolders.TransferDatas, data.TransferDataStorageId));
+
+            var signer = createXmlSigner(transferData.Content, transferData.ElementIdentifierType, transferData.ElementIdentifier, trustArbitrator, timestampEnabled);
+            signer.SetPrecomputedSignature(signature, transferData.SignerTransferData);
+            signer.ComputeSignature();
+
+            return new CompleteSignatureResponseDto { CallbackArgument = data, Content = new MemoryStream(signer.GetSignedXml()) };
+        }
+
+        /// <summary>
+        /// A PDF signed elsewhere (e.g. by a remote signer) is taken as it is.
+        /// </summary>
+        private static Task<CompleteSignatureResponseDto> completePadesSignatureFromFileAsync(MemoryStream signedFile, SignatureCallbackArgument data)
+            => Task.FromResult(new CompleteSignatureResponseDto { CallbackArgument = data, Content = signedFile });
+
         public async Task<MemoryStream> EditFileBeforeFirstSignatureAsync(Document doc, MemoryStream file, List<DocumentMarkDto> marksToBeStamped, Melsano.Pki.PKCertificate certificate)
         {
             // The health note is added before the marks are stamped, so the marks land on the

@@ -402,6 +402,172 @@ namespace Melsano.Signer.Site.Services
         }
 
         /// <summary>
+        /// First step of a PAdES signature: prepares the PDF (visual representation, certification
+        /// level) and returns the hash the signer's key must sign; the signer's transfer data and
+        /// the callback argument are kept under the returned token for the second step.
+        /// </summary>
+        private async Task<StartSignatureResponseDto> startPadesSignatureAsync(MemoryStream file, PKCertificate pkCert, PadesVisualRepresentation2 visualRepresentation,
+            SignatureCallbackArgument callbackArgument, Guid? attributeCertificateId, string title, bool noChangesAfterSignature, bool isElectronic,
+            Subscription subscription, ITrustArbitrator trustArbitrator, bool? timestampEnabled)
+        {
+            var signer = new PadesSigner();
+            signer.SetPdfToSign(file);
+            signer.SetSigningCertificate(pkCert);
+            signer.SetPolicy(isElectronic ? electronicPadesPolicySpec : PadesPolicySpec.GetBasic(trustArbitrator));
+            if (visualRepresentation != null)
+            {
+                signer.SetVisualRepresentation(visualRepresentation);
+            }
+            if (!string.IsNullOrEmpty(title))
+            {
+                signer.SetReason(title);
+            }
+            if (noChangesAfterSignature)
+            {
+                signer.SetCertificationLevel(PadesCertificationLevel.CertifiedNoChangesAllowed);
+            }
+            if (timestampEnabled ?? timestamperConfig.Enabled)
+            {
+                signer.SetTimestampRequester(timestampRequesterFactory.Create());
+            }
+
+            var toSignBytes = signer.GetToSignBytes(out var signatureAlgorithm, out var transferData);
+            return await saveSignatureProcessAsync(callbackArgument, transferData, toSignBytes, signatureAlgorithm);
+        }
+
+        /// <summary>
+        /// First step of a CAdES signature: a first signature signs the file's content, a later
+        /// one co-signs the CMS passed in. The file, the bytes to sign and the certificate are kept
+        /// as the transfer data, since the second step needs all three.
+        /// </summary>
+        private async Task<StartSignatureResponseDto> startCadesSignatureAsync(MemoryStream file, PKCertificate pkCert, SignatureCallbackArgument callbackArgument,
+            Subscription subscription, ITrustArbitrator trustArbitrator, bool? timestampEnabled)
+        {
+            var content = file.ToArray();
+            var signer = createCadesSigner(content, callbackArgument.IsFirstSignature, pkCert, trustArbitrator, timestampEnabled);
+            var toSignBytes = signer.GenerateToSignBytes(out var signatureAlgorithm);
+
+            var transferData = new ContentTransferData { Content = content, ToSignBytes = toSignBytes, Certificate = pkCert.EncodedValue };
+            return await saveSignatureProcessAsync(callbackArgument, transferData.Encode(), toSignBytes, signatureAlgorithm);
+        }
+
+        /// <summary>
+        /// First step of a XAdES signature: the whole XML, or the element the flow action's XAdES
+        /// options name, is signed. The XML is kept with the signer's transfer data.
+        /// </summary>
+        private async Task<StartSignatureResponseDto> startXadesSignatureAsync(MemoryStream file, PKCertificate pkCert, SignatureCallbackArgument callbackArgument,
+            XadesOptions xadesOptions, Subscription subscription, ITrustArbitrator trustArbitrator, bool? timestampEnabled)
+        {
+            var content = file.ToArray();
+            var signer = createXmlSigner(content, xadesOptions?.SignatureType == XadesSignatureTypes.XmlElement ? xadesOptions : null, trustArbitrator, timestampEnabled);
+            signer.SetSigningCertificate(pkCert);
+            var toSignHash = signer.GenerateToSignHash(out var signatureAlgorithm, out var signerTransferData);
+
+            var transferData = new ContentTransferData
+            {
+                Content = content,
+                SignerTransferData = signerTransferData,
+                ElementIdentifierType = xadesOptions?.SignatureType == XadesSignatureTypes.XmlElement ? xadesOptions.ElementToSignIdentifierType : null,
+                ElementIdentifier = xadesOptions?.SignatureType == XadesSignatureTypes.XmlElement ? xadesOptions.ElementToSignIdentifier : null,
+            };
+            var response = await saveSignatureProcessAsync(callbackArgument, transferData.Encode(), toSignHash, signatureAlgorithm);
+            // The XML signer gives the hash itself.
+            response.ToSignHash = toSignHash;
+            return response;
+        }
+
+        private CadesSigner createCadesSigner(byte[] content, bool isFirstSignature, PKCertificate pkCert, ITrustArbitrator trustArbitrator, bool? timestampEnabled)
+        {
+            var signer = new CadesSigner();
+            if (isFirstSignature)
+            {
+                signer.SetDataToSign(content);
+            }
+            else
+            {
+                signer.SetSignatureToCoSign(content);
+            }
+            signer.SetSigningCertificate(pkCert);
+            signer.SetPolicy(CadesPolicySpec.GetCadesBes(trustArbitrator));
+            if (timestampEnabled ?? timestamperConfig.Enabled)
+            {
+                signer.SetTimestampRequester(timestampRequesterFactory.Create());
+            }
+            return signer;
+        }
+
+        private Melsano.Pki.Xml.XmlSigner createXmlSigner(byte[] content, XadesOptions elementOptions, ITrustArbitrator trustArbitrator, bool? timestampEnabled)
+            => createXmlSigner(content, elementOptions?.ElementToSignIdentifierType, elementOptions?.ElementToSignIdentifier, trustArbitrator, timestampEnabled);
+
+        private Melsano.Pki.Xml.XmlSigner createXmlSigner(byte[] content, XadesElementIdentifierTypes? identifierType, string identifier, ITrustArbitrator trustArbitrator, bool? timestampEnabled)
+        {
+            Melsano.Pki.Xml.XmlSigner signer;
+            if (identifierType is null)
+            {
+                signer = new Melsano.Pki.Xml.FullXmlSigner();
+            }
+            else
+            {
+                var elementSigner = new Melsano.Pki.Xml.XmlElementSigner();
+                if (identifierType == XadesElementIdentifierTypes.Id)
+                {
+                    elementSigner.SetToSignElementId(identifier);
+                }
+                else
+                {
+                    elementSigner.SetToSignElementXPath(identifier, null);
+                }
+                signer = elementSigner;
+            }
+            signer.SetXml(content);
+            signer.SetPolicy(Melsano.Pki.Xml.XmlPolicySpec.GetXadesBasic(trustArbitrator, true));
+            if (timestampEnabled ?? timestamperConfig.Enabled)
+            {
+                signer.SetTimestampRequester(timestampRequesterFactory.Create());
+            }
+            return signer;
+        }
+
+        /// <summary>
+        /// Transfer data of the CAdES and XAdES signatures, whose second step needs the file again.
+        /// </summary>
+        private class ContentTransferData
+        {
+            public byte[] Content { get; set; }
+            public byte[] ToSignBytes { get; set; }
+            public byte[] Certificate { get; set; }
+            public byte[] SignerTransferData { get; set; }
+            public XadesElementIdentifierTypes? ElementIdentifierType { get; set; }
+            public string ElementIdentifier { get; set; }
+
+            public byte[] Encode() => System.Text.Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(this));
+
+            public static ContentTransferData Decode(byte[] bytes) => Newtonsoft.Json.JsonConvert.DeserializeObject<ContentTransferData>(System.Text.Encoding.UTF8.GetString(bytes));
+        }
+
+        /// <summary>
+        /// Keeps the transfer data (BlobStorageFolders.TransferDatas) and the callback argument
+        /// under a new token (BlobStorageFolders.SignatureProcessTokens); both are deleted by
+        /// DeleteSignatureProcessJob once the signature is completed.
+        /// </summary>
+        private async Task<StartSignatureResponseDto> saveSignatureProcessAsync(SignatureCallbackArgument callbackArgument, byte[] transferData, byte[] toSignBytes, SignatureAlgorithm signatureAlgorithm)
+        {
+            callbackArgument.TransferDataStorageId = Guid.NewGuid().ToString();
+            await blobStorage.PutAsync(BlobStorageFolders.TransferDatas, callbackArgument.TransferDataStorageId, transferData);
+
+            var token = Guid.NewGuid().ToString();
+            await blobStorage.PutAsync(BlobStorageFolders.SignatureProcessTokens, token,
+                System.Text.Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(callbackArgument)));
+
+            return new StartSignatureResponseDto
+            {
+                Token = token,
+                ToSignHash = signatureAlgorithm.DigestAlgorithm.ComputeHash(toSignBytes),
+                DigestAlgorithm = signatureAlgorithm.DigestAlgorithm,
+            };
+        }
+
+        /// <summary>
         /// The argument a two-step signature was started with, stored as JSON under its token
         /// (a token that was never issued or whose process was deleted fails in the blob store).
         /// </summary>
