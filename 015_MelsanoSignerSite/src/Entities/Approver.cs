@@ -23,6 +23,8 @@ public class Approver : FlowAction, IUserNotifiable, IHasContactOverride
 
     public bool IdentifierNotInformed { get; set; }
 
+    public override bool IsIdentifierNotInformedForUser(User user) => IdentifierNotInformed && UserId == user.Id;
+
     public Guid UserId { get; set; }
 
     public User User { get; set; } = null!;

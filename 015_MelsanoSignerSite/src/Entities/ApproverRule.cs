@@ -17,6 +17,12 @@ public class ApproverRule : FlowAction, IUserNotifiable
     public List<ApproverRuleUser> ApproverRuleUsers { get; set; }
 
     /// <summary>
+    /// The flag of the user's own rule user (false when the user is none of the rule's users).
+    /// </summary>
+    public override bool IsIdentifierNotInformedForUser(User user)
+        => ApproverRuleUsers?.FirstOrDefault(u => u.UserId == user.Id)?.IdentifierNotInformed ?? false;
+
+    /// <summary>
     /// The language set on the rule wins; otherwise that of the rule user with the given id.
     /// </summary>
     public NotificationLanguage? GetNotificationLanguage(Guid? ruleUserId = null)

@@ -8,7 +8,7 @@ namespace Melsano.Signer.Site.Entities;
 /// <summary>
 /// One user of an approver rule, with their approval or refusal.
 /// </summary>
-public class ApproverRuleUser : IHasContactOverride
+public class ApproverRuleUser : IHasContactOverride, IActionUserNameSnapshot
 {
     public Guid Id { get; set; }
 
@@ -32,6 +32,13 @@ public class ApproverRuleUser : IHasContactOverride
     public IdentifierTypes? IdentifierType { get; set; }
 
     public bool IdentifierNotInformed { get; set; }
+
+    /// <summary>
+    /// The social name the user had when they approved or refused (kept though the user's name
+    /// changes later).
+    /// </summary>
+    [MaxLength(200)]
+    public string ActionUserSocialName { get; set; }
 
     public DateTimeOffset? ApprovalDate { get; set; }
 

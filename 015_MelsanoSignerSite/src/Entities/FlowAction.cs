@@ -112,5 +112,11 @@ public abstract class FlowAction
     /// By default every user gets the action-wide type; subclasses may pick a type per user.
     /// </summary>
     public virtual IdentifierTypes? GetIdentifierTypeForUser(User user) => IdentifierType;
+
+    /// <summary>
+    /// Whether the user takes part in this action without an identifier having been informed for
+    /// them; actions that hold no such flag answer false.
+    /// </summary>
+    public virtual bool IsIdentifierNotInformedForUser(User user) => false;
 }
 #nullable restore

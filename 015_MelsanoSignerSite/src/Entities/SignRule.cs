@@ -103,6 +103,12 @@ public class SignRule : FlowAction, IUserNotifiable
         return SignRuleUsers.FirstOrDefault(u => u.UserId == user.Id);
     }
 
+    /// <summary>
+    /// The flag of the user's own rule user (false when the user is none of the rule's users).
+    /// </summary>
+    public override bool IsIdentifierNotInformedForUser(User user)
+        => SignRuleUsers?.FirstOrDefault(u => u.UserId == user.Id)?.IdentifierNotInformed ?? false;
+
     public override IdentifierTypes? GetIdentifierTypeForUser(User user)
     {
         return GetRuleUser(user)?.IdentifierType;

@@ -26,6 +26,8 @@ namespace Melsano.Signer.Site.Entities {
 
         public bool IdentifierNotInformed { get; set; }
 
+        public override bool IsIdentifierNotInformedForUser(User user) => IdentifierNotInformed && UserId == user.Id;
+
         /// <summary>
         /// A signer counts as electronic as soon as an electronic signature type is set, whichever
         /// type it is.

@@ -636,7 +636,7 @@ public class FlowActionTicketProvider : BaseTicketProvider, IFlowActionTicketPro
     /// <param name="flowActionId">Optional id of the flow action to select</param>
     /// <param name="flowActions"></param>
     /// <returns></returns>
-    public async Task<(FlowActionTicketDto flowAction, FlowAction flowActionEntity)> DecodeBatchForSignerAsync(string ticket, IEnumerable<FlowAction> flowActions, Guid? flowActionId = null)
+    public async Task<(FlowActionTicketDto ticket, FlowAction flowAction)> DecodeBatchForSignerAsync(string ticket, IEnumerable<FlowAction> flowActions, Guid? flowActionId = null)
     {
         BatchFlowActionTicketDto batchFlowAction = await DecodeBatchAsync(ticket);
 

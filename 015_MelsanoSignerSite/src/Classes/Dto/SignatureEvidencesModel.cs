@@ -27,6 +27,17 @@ public class SignatureEvidencesModel
     public string UserName { get; set; }
     public string UserSocialName { get; set; }
 
+    /// <summary>
+    /// Whether the evidences hold anything at all (an evidences file of an empty object holds
+    /// nothing to show).
+    /// </summary>
+    public bool HasAny() =>
+        !string.IsNullOrEmpty(Version) || Timestamp.HasValue || !string.IsNullOrEmpty(IpAddress) || !string.IsNullOrEmpty(UserAgent)
+        || Geolocation != null || AuthenticationTypes?.Count > 0 || !string.IsNullOrEmpty(AuthenticatedEmail)
+        || !string.IsNullOrEmpty(AuthenticatedPhoneNumber) || !string.IsNullOrEmpty(AuthenticatedCpf) || !string.IsNullOrEmpty(AuthenticatedAccessCode)
+        || !string.IsNullOrEmpty(AccountVerifiedEmail) || !string.IsNullOrEmpty(UserIdentifier) || IdentifierType.HasValue
+        || !string.IsNullOrEmpty(UserName) || !string.IsNullOrEmpty(UserSocialName);
+
     public byte[] Serialize() => Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(this));
 
     public static SignatureEvidencesModel Deserialize(byte[] bytes)

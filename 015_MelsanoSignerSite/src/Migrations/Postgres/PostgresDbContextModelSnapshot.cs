@@ -101,6 +101,10 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                         .ValueGeneratedOnAdd()
                         .HasColumnType("uuid");
 
+                    b.Property<string>("ActionUserSocialName")
+                        .HasMaxLength(200)
+                        .HasColumnType("character varying(200)");
+
                     b.Property<DateTimeOffset?>("ApprovalDate")
                         .HasColumnType("timestamp with time zone");
 
