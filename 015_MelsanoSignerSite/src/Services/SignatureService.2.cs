@@ -99,7 +99,7 @@ namespace Melsano.Signer.Site.Services
                                       ex.IsAppendModeRequiresRecoveredPdfException())
             {
                 logger.LogWarning(ex, "Invalid PDF while completing a signature");
-                throw exception.Api(ErrorCodes.InvalidPDF);
+                throw exception.Api(ErrorCodes.InvalidPdf);
             }
             catch (Exception ex) when (ex is PasswordProtectedPdfException || ex is BadPasswordException)
             {
@@ -189,7 +189,7 @@ namespace Melsano.Signer.Site.Services
         }
         private void tryThrowCustomValidationException(ValidationException ex, JsonStandardPkis? pki = null)
         {
-            if (ex.ValidationResults.Errors.Any(e => e.Type == ValidationItemTypes.KeyUsagesMismatch))
+            if (ex.ValidationResults.Errors.Any(e => e.Type == ValidationItemTypes.InvalidKeyUsage))
             {
                 if (pki == JsonStandardPkis.ICPBrasil)
                     throw exception.Api(ErrorCodes.CertificateWithoutApproriateUsageICPBrasil);

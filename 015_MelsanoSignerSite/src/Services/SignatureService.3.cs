@@ -223,10 +223,10 @@ namespace Melsano.Signer.Site.Services
 
         private static List<ValidationItemTypes> electronicSignatureIgnoredValidationTypes = new List<ValidationItemTypes>()
         {
-            ValidationItemTypes.NotYetValidCert,
+            ValidationItemTypes.CertificateNotYetValid,
             ValidationItemTypes.RubricVerified,
             ValidationItemTypes.PkiItiCertificateVerified,
-            ValidationItemTypes.SignaturePolicy,
+            ValidationItemTypes.SignaturePolicyMismatch,
             ValidationItemTypes.TimestampPoliceVerification
         };
 

@@ -59,7 +59,7 @@ namespace Melsano.Signer.Site.Services
                 electronicSignatureIgnoredValidationTypes.ForEach(t => electronicPolicy.StamperSpecs.TimestampValidationSpec.SetFailureLevel(t, ValidationFailureLevels.Ignore));
 
                 // accept untrusted root cert
-                electronicPolicy.SetFailureLevel(ValidationItemTypes.CertificateChainRootTrusted, ValidationFailureLevels.Ok);
+                electronicPolicy.SetFailureLevel(ValidationItemTypes.CertificateChainRootNotTrusted, ValidationFailureLevels.Ignore);
 
                 return electronicPolicy;
             }
