@@ -299,7 +299,7 @@ namespace Melsano.Signer.Site.Business
         public async Task<PublicActionInfoModel> GetPublicInfoAsync(string key, string ticket, bool getPendingSignatureTickets,
             string ipAddress)
         {
-            Document doc = await documentRepository.SelectByKeyAsync(key, ipAddress, loadFlowActions: true, loadAttachments: true);
+            Document doc = await documentRepository.SelectByKeyAsync(key, ipAddress);
             FlowActionTicketDto ticketData = await flowActionTicketProvider.DecodeAsync(ticket);
 
             // An expired ticket yields a model carrying only the expiry flag, before the flow
@@ -321,7 +321,7 @@ namespace Melsano.Signer.Site.Business
         public async Task<CentralizedParticipantTicketResponse> GetCentralizedParticipantTicketAsync(
             string key, CentralizedParticipantTicketRequest request, string ipAddress)
         {
-            Document doc = await documentRepository.SelectByKeyAsync(key, ipAddress, loadFlowActions: true, loadAttachments: true);
+            Document doc = await documentRepository.SelectByKeyAsync(key, ipAddress);
             CentralizedFlowActionTicketDto centralized = await flowActionTicketProvider.DecodeCentralizedAsync(request.Ticket, true);
             // The centralized ticket must belong to the document addressed by the key.
             exception.Assert(centralized.DocumentId == doc.Id, ErrorCodes.CentralizedTicketDoesNotMatchDocument);
@@ -340,7 +340,7 @@ namespace Melsano.Signer.Site.Business
             }
 
             string participantTicket = await flowActionTicketProvider.IssueCentralizedParticipantTicketAsync(
-                participant, centralized, ignoreSignaturePositions: digitalSignatureOnly && !participant.IsApproval);
+                participant, centralized, digitalSignatureOnly: digitalSignatureOnly && !participant.IsApproval);
 
             string audience = centralized.IsSingleLink ? "single link" : $"operator: {centralized.RecipientEmail}";
             business.AddEvent(EventTypes.CentralizedLinksRequested, doc,
@@ -371,7 +371,7 @@ namespace Melsano.Signer.Site.Business
 
         public async Task<CentralizedSigningInfoModel> GetCentralizedInfoAsync(string key, string ticket, string ipAddress)
         {
-            Document doc = await documentRepository.SelectByKeyAsync(key, ipAddress, loadFlowActions: true, loadAttachments: true);
+            Document doc = await documentRepository.SelectByKeyAsync(key, ipAddress);
             CentralizedFlowActionTicketDto centralized = await flowActionTicketProvider.DecodeCentralizedAsync(ticket);
 
             if (centralized.IsExpired)
