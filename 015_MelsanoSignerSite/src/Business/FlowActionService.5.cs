@@ -392,6 +392,13 @@ public partial class FlowActionService
     }
 
     /// <summary>
+    /// Keeps the rule user's social name as it is when they act, so a later change of the user's
+    /// name does not rewrite what they did.
+    /// </summary>
+    public void TakeNameSnapshot(ApproverRuleUser approverRuleUser)
+        => socialNameFormatter.TakeSnapshot(approverRuleUser, approverRuleUser.User);
+
+    /// <summary>
     /// Marks the action refused with the given reason.
     /// </summary>
     public void Refuse(FlowAction flowAction, string reason)

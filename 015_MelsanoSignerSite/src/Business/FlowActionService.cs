@@ -54,6 +54,7 @@ namespace Melsano.Signer.Site.Business
         private readonly IOptions<SignatureTypesConfig> signatureTypesConfig;
         private readonly IOptions<AppGeneralConfig> appGeneralConfig;
         private readonly TelrivikConfig telrivikConfig;
+        private readonly SocialNameFormatter socialNameFormatter;
 
         /// <summary>
         /// Replaces the flow action's pre-positioned marks with the given ones (a null list leaves
@@ -103,7 +104,8 @@ namespace Melsano.Signer.Site.Business
             IOptions<CentralizedLinkConfig> centralizedLinkConfig,
             IOptions<SignatureTypesConfig> signatureTypesConfig,
             IOptions<AppGeneralConfig> appGeneralConfig,
-            IOptions<TelrivikConfig> telrivikConfig)
+            IOptions<TelrivikConfig> telrivikConfig,
+            SocialNameFormatter socialNameFormatter)
         {
             this.business = business;
             this.exception = exception;
@@ -127,6 +129,7 @@ namespace Melsano.Signer.Site.Business
             this.signatureTypesConfig = signatureTypesConfig;
             this.appGeneralConfig = appGeneralConfig;
             this.telrivikConfig = telrivikConfig.Value;
+            this.socialNameFormatter = socialNameFormatter;
             this.documentRepository = documentRepository;
             this.flowActionRepository = flowActionRepository;
             this.signerRepository = signerRepository;
