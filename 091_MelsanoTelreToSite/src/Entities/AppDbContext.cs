@@ -225,6 +225,10 @@ public abstract class AppDbContext
             .WithOne(bs => bs.ManualValidation)
             .HasForeignKey<BioManualValidation>(v => v.BioSessionId)
             .OnDelete(DeleteBehavior.Restrict);
+        // One analyst record per user (a concurrent first visit loses on this index), and an
+        // analyst slot of a validation held by one open analysis at a time (released ones clear it).
+        modelBuilder.Entity<BioManualValidationAnalyst>().HasIndex(a => a.UserId).IsUnique();
+        modelBuilder.Entity<BioManualValidationAnalysis>().HasIndex(a => new { a.ValidationId, a.Slot }).IsUnique();
 
         modelBuilder
             .Entity<BioEnrollmentSession>()

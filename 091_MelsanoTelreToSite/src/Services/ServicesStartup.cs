@@ -154,6 +154,10 @@ public static class ServicesStartup
         services.AddScoped<SubscriptionSettingsService>();
         services.AddScoped<EventService>();
         services.AddScoped<BioSessionTransactionService>();
+        services.AddScoped<Bio.ManualValidation.IBioManualValidationService, Bio.ManualValidation.BioManualValidationService>();
+        services.AddScoped<Bio.ManualValidation.BioManualValidationStatsService>();
+        services.AddScoped<Bio.ManualValidation.BioManualValidationWaitEstimateService>();
+        services.AddScoped<Bio.ManualValidation.BioManualValidationAnalystDetailsService>();
 
         services.AddTransient<DefaultMetadataHandler>();
         services.AddTransient<DefaultServiceResolver>();

@@ -519,7 +519,8 @@ namespace Melsano.TelreTo.Site.Migrations.PostgresModel
 
                     b.HasIndex("AnalystId");
 
-                    b.HasIndex("ValidationId");
+                    b.HasIndex("ValidationId", "Slot")
+                        .IsUnique();
 
                     b.ToTable("BioManualValidationAnalyses");
                 });
@@ -550,7 +551,8 @@ namespace Melsano.TelreTo.Site.Migrations.PostgresModel
 
                     b.HasKey("Id");
 
-                    b.HasIndex("UserId");
+                    b.HasIndex("UserId")
+                        .IsUnique();
 
                     b.ToTable("BioManualValidationAnalysts");
                 });

@@ -128,14 +128,16 @@ namespace Melsano.TelreTo.Site.Migrations.PostgresModel
                 column: "AnalystId");
 
             migrationBuilder.CreateIndex(
-                name: "IX_BioManualValidationAnalyses_ValidationId",
+                name: "IX_BioManualValidationAnalyses_ValidationId_Slot",
                 table: "BioManualValidationAnalyses",
-                column: "ValidationId");
+                columns: new[] { "ValidationId", "Slot" },
+                unique: true);
 
             migrationBuilder.CreateIndex(
                 name: "IX_BioManualValidationAnalysts_UserId",
                 table: "BioManualValidationAnalysts",
-                column: "UserId");
+                column: "UserId",
+                unique: true);
 
             migrationBuilder.CreateIndex(
                 name: "IX_BioManualValidationAnalystStatusChanges_AnalystId",

@@ -12,7 +12,7 @@ using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 namespace Melsano.TelreTo.Site.Migrations.PostgresModel
 {
     [DbContext(typeof(PostgresDbContext))]
-    [Migration("20261214001050_AddBioManualValidation")]
+    [Migration("20261214003637_AddBioManualValidation")]
     partial class AddBioManualValidation
     {
         /// <inheritdoc />
@@ -522,7 +522,8 @@ namespace Melsano.TelreTo.Site.Migrations.PostgresModel
 
                     b.HasIndex("AnalystId");
 
-                    b.HasIndex("ValidationId");
+                    b.HasIndex("ValidationId", "Slot")
+                        .IsUnique();
 
                     b.ToTable("BioManualValidationAnalyses");
                 });
@@ -553,7 +554,8 @@ namespace Melsano.TelreTo.Site.Migrations.PostgresModel
 
                     b.HasKey("Id");
 
-                    b.HasIndex("UserId");
+                    b.HasIndex("UserId")
+                        .IsUnique();
 
                     b.ToTable("BioManualValidationAnalysts");
                 });
