@@ -17,8 +17,8 @@ using Microsoft.Extensions.Hosting;
 namespace AmpliaRegNg.Tests;
 
 /// <summary>
-/// Order jobs through the site's controllers over HTTP, as applications holding subscription roles on a
-/// registration authority (their keys made as the engine makes them), and the role rules they rest on.
+/// Jobs through the site's controllers over HTTP (orders, reports, the Acertpix inbound webhook), as applications
+/// holding subscription or root roles (their keys made as the engine makes them), and the role rules they rest on.
 /// </summary>
 [Collection(RegNgSite.Collection)]
 public class RegNgAgentJobsTests : IAsyncLifetime
@@ -44,10 +44,10 @@ public class RegNgAgentJobsTests : IAsyncLifetime
     }
 
     /// <summary>An application holding the role on the registration authority; returns its API key.</summary>
-    async Task<string> applicationKeyAsync(Roles role)
+    async Task<string> applicationKeyAsync(Roles role, RootRoles? rootRole = null)
     {
         var subKey = System.Security.Cryptography.RandomNumberGenerator.GetBytes(16);
-        var application = new Application { Id = Guid.NewGuid(), Name = role.ToString() };
+        var application = new Application { Id = Guid.NewGuid(), Name = role.ToString(), RootRoles = rootRole == null ? [] : [rootRole.Value] };
         var key = new ApplicationKey
         {
             Id = Guid.NewGuid(), Application = application, Description = "tests",
@@ -93,9 +93,49 @@ public class RegNgAgentJobsTests : IAsyncLifetime
 
         Assert.Contains(number, await listed.Content.ReadAsStringAsync());
         Assert.Equal(HttpStatusCode.OK, declined.StatusCode);
-        Assert.False(refused.IsSuccessStatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, refused.StatusCode);
         using var scope = host.Services.CreateScope();
         Assert.Equal(OrderStatus.Declined, (await scope.ServiceProvider.GetRequiredService<AppDbContext>().Orders.SingleAsync()).Status);
+    }
+
+    async Task<string> createOrderAsync()
+    {
+        var created = await sendAsync(await applicationKeyAsync(Roles.ElectronicRegistrationAuthority), HttpMethod.Post, "api/brazil/orders", brazilOrder());
+        return (await created.Content.ReadFromJsonAsync<OrderCreateResponse>())!.Number;
+    }
+
+    [Fact]
+    public async Task OrdersReport_TheManagersHoldsTheAuthoritysOrder()
+    {
+        var number = await createOrderAsync();
+
+        var report = await sendAsync(await applicationKeyAsync(Roles.GeneralManager), HttpMethod.Get, "api/reports/orders?limit=10");
+
+        Assert.Equal(HttpStatusCode.OK, report.StatusCode);
+        Assert.Contains(number, await report.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task AcertpixWebhook_TheDocumentValidationServiceReportsAScore_TheValidationTakesItsStatus()
+    {
+        var number = await createOrderAsync();
+        var validation = new DocumentValidation { Id = Guid.NewGuid(), Type = DocumentValidationTypes.AcertpixDocumentoscopia, Status = DocumentValidationStatus.Processing };
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            validation.OrderId = (await db.Orders.SingleAsync(o => o.Number == number)).Id;
+            db.Add(validation);
+            await db.SaveChangesAsync();
+        }
+        var payload = new { Analise = new { Id = 7, Chave = validation.Id.ToString(), Status = 15 }, Produto = "Documentoscopia Score" };
+
+        var refused = await sendAsync(await applicationKeyAsync(Roles.GeneralManager), HttpMethod.Post, "api/acertpix-webhook", payload);
+        var taken = await sendAsync(await applicationKeyAsync(Roles.Auditor, RootRoles.DocumentValidationService), HttpMethod.Post, "api/acertpix-webhook", payload);
+
+        Assert.Equal(HttpStatusCode.Forbidden, refused.StatusCode);
+        Assert.Equal(HttpStatusCode.OK, taken.StatusCode);
+        using var check = host.Services.CreateScope();
+        Assert.Equal(DocumentValidationStatus.Approved, (await check.ServiceProvider.GetRequiredService<AppDbContext>().Set<DocumentValidation>().SingleAsync()).Status);
     }
 
     [Fact]

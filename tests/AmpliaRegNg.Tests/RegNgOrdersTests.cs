@@ -42,10 +42,11 @@ public class RegNgOrdersTests : IAsyncLifetime
     }
 
     /// <summary>A scope whose request is Ana's, as the engine's authentication leaves it.</summary>
-    IServiceScope scopeOfAna(Guid? subscription = null)
+    IServiceScope scopeOfAna(Guid? subscription = null, Roles? role = null)
     {
         var scope = host.Services.CreateScope();
-        var context = new Microsoft.AspNetCore.Http.DefaultHttpContext { RequestServices = scope.ServiceProvider };
+        var context = new Microsoft.AspNetCore.Http.DefaultHttpContext { RequestServices = scope.ServiceProvider, User = new System.Security.Claims.ClaimsPrincipal(new System.Security.Claims.ClaimsIdentity("tests")) };
+        if (role != null) Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.SetRole(context.User, subscription!.Value, role.Value);
         if (subscription != null) Melsano.Spa.Engine.EngineHttpContextExtensions.SetRequestSubscription(context, new Melsano.Spa.Engine.SubscriptionSpecifier(subscription.Value));
         Melsano.Spa.Engine.EngineHttpContextExtensions.SetAgent(context, scope.ServiceProvider.GetRequiredService<AppDbContext>().Users.Find(ana.Id)!);
         scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Http.IHttpContextAccessor>().HttpContext = context;
@@ -79,6 +80,34 @@ public class RegNgOrdersTests : IAsyncLifetime
 
         Assert.NotNull(wrong.Failure);
         Assert.Null(right.Failure);
+    }
+
+    /// <summary>The controller as MVC makes it for Ana's request in the scope.</summary>
+    static T controller<T>(IServiceScope scope) where T : Microsoft.AspNetCore.Mvc.ControllerBase
+    {
+        var controller = ActivatorUtilities.CreateInstance<T>(scope.ServiceProvider);
+        controller.ControllerContext = new Microsoft.AspNetCore.Mvc.ControllerContext { HttpContext = scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Http.IHttpContextAccessor>().HttpContext! };
+        return controller;
+    }
+
+    [Fact]
+    public async Task CustomerAccounts_TheCertificationAuthoritysCoordinatorCreatesAndRenames_ARegistrationAuthoritysIsRefused()
+    {
+        Guid caId, id;
+        using (var scope = scopeOfAna())
+            caId = (await scope.ServiceProvider.GetRequiredService<RegistrationAuthorityRepository>().SelectRequiredByIdAsync(raId)).CertificationAuthorityId;
+        using (var scope = scopeOfAna(caId, Roles.Coordinator))
+        {
+            var accounts = controller<Melsano.AmpliaRegNg.Site.Controllers.CustomerAccountsController>(scope);
+            id = (await accounts.Create(new Melsano.AmpliaRegNg.Api.CustomerAccounts.CustomerAccountBaseRequest { Name = "Acme" })).Id;
+            await accounts.Update(id, new Melsano.AmpliaRegNg.Api.CustomerAccounts.CustomerAccountBaseRequest { Name = "Acme Brasil" });
+        }
+        using (var scope = scopeOfAna(raId, Roles.Coordinator))
+            await Assert.ThrowsAsync<Melsano.Spa.Engine.Authorization.ForbiddenException>(() => controller<Melsano.AmpliaRegNg.Site.Controllers.CustomerAccountsController>(scope)
+                .Update(id, new Melsano.AmpliaRegNg.Api.CustomerAccounts.CustomerAccountBaseRequest { Name = "Other" }));
+
+        using var check = scopeOfAna();
+        Assert.Equal("Acme Brasil", (await check.ServiceProvider.GetRequiredService<AppDbContext>().Set<CustomerAccount>().SingleAsync()).Name);
     }
 
     [Fact]

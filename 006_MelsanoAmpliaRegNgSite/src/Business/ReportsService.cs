@@ -415,7 +415,8 @@ public class ReportsService
         // Build session query filtered by request sub
         requestContext.EnsureNormalSubscriptionSpecified();
         var sub = await business.GetSubscriptionAsync(requestContext.RequestSubscription!.Value.DbSubscriptionId!.Value);
-        var query = dbContext.Orders
+        // The summaries read the order's type and holder; the full export also its agents.
+        var query = (fullOrder ? orderRepository.GetFullOrders(includeDocumentValidations: false) : orderRepository.GetSimpleOrders())
                              .Where(o => sub is Entities.CertificationAuthority && o.RegistrationAuthority.CertificationAuthorityId == sub.Id || o.RegistrationAuthorityId == sub.Id);
 
         // The dates form a half-open range [MinDate, MaxDate) on creation time. Either bound may

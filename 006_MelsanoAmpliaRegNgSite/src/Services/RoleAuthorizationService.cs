@@ -375,6 +375,13 @@ namespace Melsano.AmpliaRegNg.Site.Services
             Permissions.ListDevices, Permissions.ListDevicesAudit, Permissions.ObterSaf,
         ];
 
+        // What the root lists and root configuration let a reader see.
+        private static readonly Permissions[] rootReading =
+        [
+            Permissions.ObterSaf, Permissions.ListSuspects, Permissions.Pep_SeeMaskedList, Permissions.ConsultarConfiguracoesRaiz,
+            Permissions.AUTHORITY_VIEW_DETAILS, Permissions.CUSTOMER_ACCOUNT_VIEW_DETAILS, Permissions.GetPkiBrazilReport,
+        ];
+
         /// <summary>
         /// The permissions a subscription role grants on a subscription of the given type. The administration
         /// roles of a certification authority also administer the authority itself (its registration authorities,
@@ -634,6 +641,30 @@ namespace Melsano.AmpliaRegNg.Site.Services
 
                 case RootRoles.User:
                     return new List<Permissions> { Permissions.AgentEncryptionCertificateLog };
+
+                // The site's own root roles: the owner holds every permission, the contributor all but the root
+                // configuration's edit and the PEP purge, the reader (audit) what the audit role reads plus the
+                // root lists; the service roles what their callbacks check.
+                case RootRoles.Owner:
+                    return [.. Enum.GetValues<Permissions>()];
+
+                case RootRoles.Contributor:
+                    return [.. Enum.GetValues<Permissions>().Except([Permissions.EditarConfiguracoesRaiz, Permissions.Purge])];
+
+                case RootRoles.Reader:
+                    return [.. audit, .. rootReading];
+
+                case RootRoles.TrustedCertificateIssuingApp:
+                    return [Permissions.PE_Consultar_Pedidos, Permissions.PE_Validacao_IniciarEmissao];
+
+                case RootRoles.VideoConferenceService:
+                    return [Permissions.PE_Default];
+
+                case RootRoles.PSBio:
+                    return [Permissions.PE_Webhook_Hablitar_Biometria];
+
+                case RootRoles.DocumentValidationService:
+                    return [Permissions.Activity];
 
                 default:
                     return new List<Permissions>();
