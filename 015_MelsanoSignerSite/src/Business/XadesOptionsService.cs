@@ -15,10 +15,10 @@ public class XadesOptionsService
     {
         return option switch
         {
-            XadesInsertionOptions.AppendToRoot => XmlInsertionOptions.AppendToRoot,
-            XadesInsertionOptions.AppendToSignatureElement => XmlInsertionOptions.AppendToSignatureElement,
-            XadesInsertionOptions.EnvelopedSignatureTransformOnRoot => XmlInsertionOptions.EnvelopedSignatureTransformOnRoot,
-            XadesInsertionOptions.EnvelopedSignatureTransformOnSignatureElement => XmlInsertionOptions.EnvelopedSignatureTransformOnSignatureElement,
+            XadesInsertionOptions.AppendChild => XmlInsertionOptions.AppendChild,
+            XadesInsertionOptions.PrependChild => XmlInsertionOptions.PrependChild,
+            XadesInsertionOptions.AppendSibling => XmlInsertionOptions.AppendSibling,
+            XadesInsertionOptions.PrependSibling => XmlInsertionOptions.PrependSibling,
             _ => throw new NotSupportedException($"Unsupported type: {option}")
         };
     }
