@@ -15,12 +15,12 @@ namespace Melsano.TelreTo.Api
         Auxiliary = 3,
 
         // Names another version of the site gives (aliases keep the code of the value they name; new
-        // values continue the numbering).
+        // values continue the numbering, with three-letter codes as the connection's type column holds).
         [CodeAttribute("WID")]
         IFrame = Widget,
-        [CodeAttribute("MAIN_RST")]
+        [CodeAttribute("MRS")]
         MainRest = 4,
-        [CodeAttribute("MAIN_SGR")]
+        [CodeAttribute("MSR")]
         MainSignalR = 5,
     }
 }
