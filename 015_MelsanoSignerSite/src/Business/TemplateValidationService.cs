@@ -7,8 +7,6 @@ using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
-using Melsano.Signer.Site.Exceptions;
-using Melsano.Signer.Site.Models;
 using Melsano.Signer.Site.Services;
 using Melsano.Signer.Site.Services.IdentifierHandlers;
 using Melsano.Spa.Engine.Configuration;
