@@ -9,7 +9,6 @@ using System;
 using Melsano.Spa.Engine;
 using Melsano.Signer.Api;
 using Microsoft.AspNetCore.Authorization;
-using Melsano.Signer.Site.Authorization.UserAuthorization;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Options;
 using MsOptions = Microsoft.Extensions.Options;
@@ -81,7 +80,7 @@ namespace Melsano.Signer.Site.Business
 			var validator = identifierHandlerProvider.GetHandlerOfType(identifierModel.Type);
 
 			if (!validator.IsValid(identifierModel.Value))
-				throw this.exception.Api(ErrorCodes.InvalidIdentifier, new { example = validator.Format(identifierModel.Value, onlyDigits: false) });
+				throw this.exception.Api(ErrorCodes.InvalidIdentifier, new { example = validator.Format(identifierModel.Value) });
 
 			// first we need to load the subscription of the user.
 			SubscriptionSpecifier subSpec = user.CreatedBySubscriptionId.HasValue ? new SubscriptionSpecifier(user.CreatedBySubscriptionId.Value) : SubscriptionSpecifier.Root;
@@ -92,7 +91,7 @@ namespace Melsano.Signer.Site.Business
 			// A user may hold at most one identifier per type, so a second one of the same type is
 			// rejected instead of being added beside the first.
 			if (identifierExists)
-				throw this.exception.Api(ErrorCodes.IdentifierExistsAlready, new { example = validator.Format(identifierModel.Value, onlyDigits: false) });
+				throw this.exception.Api(ErrorCodes.IdentifierExistsAlready, new { example = validator.Format(identifierModel.Value) });
 
 			// we should normalize before saving
 			var normalizedIdentifier = validator.NormalizeIdentifier(identifierModel.Value);
@@ -145,7 +144,7 @@ namespace Melsano.Signer.Site.Business
 			var validator = identifierHandlerProvider.GetHandlerOfType(identifier.Type);
 
 			if (!validator.IsValid(identifierModel.Value))
-				throw this.exception.Api(ErrorCodes.InvalidIdentifier, new { example = validator.Format(identifierModel.Value, onlyDigits: false) });
+				throw this.exception.Api(ErrorCodes.InvalidIdentifier, new { example = validator.Format(identifierModel.Value) });
 
 			// we should normalize before saving
 			identifier.Value = validator.NormalizeIdentifier(identifierModel.Value);
