@@ -17,7 +17,7 @@ using Microsoft.Extensions.Hosting;
 namespace AmpliaRegNg.Tests;
 
 /// <summary>
-/// Jobs through the site's controllers over HTTP (orders, reports, the Acertpix inbound webhook), as applications
+/// Jobs through the site's controllers over HTTP (orders, reports, SAF occurrences, the Acertpix inbound webhook), as applications
 /// holding subscription or root roles (their keys made as the engine makes them), and the role rules they rest on.
 /// </summary>
 [Collection(RegNgSite.Collection)]
@@ -136,6 +136,26 @@ public class RegNgAgentJobsTests : IAsyncLifetime
         Assert.Equal(HttpStatusCode.OK, taken.StatusCode);
         using var check = host.Services.CreateScope();
         Assert.Equal(DocumentValidationStatus.Approved, (await check.ServiceProvider.GetRequiredService<AppDbContext>().Set<DocumentValidation>().SingleAsync()).Status);
+    }
+
+    [Fact]
+    public async Task SafOccurrences_TheOwnerSearchesByNumber_PhotolessOnesLeftOut()
+    {
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            db.AddRange(new SafOccurrence { Id = Guid.NewGuid(), Number = "1001", PhotoCount = 1 }, new SafOccurrence { Id = Guid.NewGuid(), Number = "1002", PhotoCount = 0 },
+                new SafOccurrence { Id = Guid.NewGuid(), Number = "2001", PhotoCount = 1 });
+            await db.SaveChangesAsync();
+        }
+
+        var found = await sendAsync(await applicationKeyAsync(Roles.Auditor, RootRoles.Owner), HttpMethod.Get, "api/saf-occurrences?type=GenericSearchByFeature&number=10&limit=10");
+
+        var body = await found.Content.ReadAsStringAsync();
+        Assert.Equal(HttpStatusCode.OK, found.StatusCode);
+        Assert.Contains("1001", body);
+        Assert.DoesNotContain("1002", body);
+        Assert.DoesNotContain("2001", body);
     }
 
     [Fact]
