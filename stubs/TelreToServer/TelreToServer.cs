@@ -1,7 +1,8 @@
 // Stand-in for a TelreTo server (the 091 site does not start here yet): serves, for one API key, the calls
 // the 010 client makes for document keys (allocate, query) and bio liveness sessions (start, the user's
 // session page, status, details, completion). It has no face capture: a session page visit ends the session as
-// failed liveness and sends the user back to the return URL with the completion ticket.
+// failed liveness and sends the user back to the return URL with the completion ticket, or, for a session of a
+// trusted origin (a page that embeds the session), answers the ticket itself.
 using System.Net;
 using System.Security.Cryptography;
 using Newtonsoft.Json.Linq;
@@ -16,6 +17,7 @@ public sealed class TelreToServer : StandInServer
     {
         public Guid Id;
         public string ReturnUrl;
+        public string TrustedOrigin;
         public bool Ended;
         public string Ticket;
     }
@@ -35,6 +37,8 @@ public sealed class TelreToServer : StandInServer
         {
             visited.Ended = true;
             visited.Ticket = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+            if (visited.TrustedOrigin != null)
+                return new(200, "text/plain", System.Text.Encoding.UTF8.GetBytes(visited.Ticket));
             return new(302, "text/plain", Array.Empty<byte>(), $"{visited.ReturnUrl}?ticket={visited.Ticket}");
         }
         if (request.Headers["X-Api-Key"] != apiKey)
@@ -53,9 +57,12 @@ public sealed class TelreToServer : StandInServer
                 return Json(200, new JObject { ["found"] = true, ["formattedKey"] = format(normalized), ["hasDocument"] = false, ["provisionalMetadata"] = entry["metadata"] });
             case ("POST", ["api", "bio", "sessions", "liveness"]):
                 var returnUrl = (string)field(body, "returnUrl");
-                if (string.IsNullOrEmpty(returnUrl))
-                    return Json(400, new JObject { ["message"] = "A return URL is required" });
-                var session = new BioSession { Id = Guid.NewGuid(), ReturnUrl = returnUrl };
+                var trustedOrigin = (string)field(body, "trustedOrigin");
+                if (!string.IsNullOrEmpty(returnUrl) && !string.IsNullOrEmpty(trustedOrigin))
+                    return error("BioSessionInvalidInteractionMethodConfiguration", "You must only provide ReturnUrl or TrustedOrigin, not both.");
+                if (string.IsNullOrEmpty(returnUrl) && string.IsNullOrEmpty(trustedOrigin))
+                    return Json(400, new JObject { ["message"] = "A return URL or a trusted origin is required" });
+                var session = new BioSession { Id = Guid.NewGuid(), ReturnUrl = returnUrl, TrustedOrigin = string.IsNullOrEmpty(trustedOrigin) ? null : trustedOrigin };
                 sessions[session.Id] = session;
                 return Json(200, new JObject { ["sessionType"] = "Liveness", ["sessionId"] = session.Id, ["sessionUrl"] = $"{Url}bio/sessions/{session.Id}" });
             case ("GET", ["api", "bio", "sessions", "liveness", var statusId, "status"]):
