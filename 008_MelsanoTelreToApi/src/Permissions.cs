@@ -50,7 +50,8 @@ namespace Melsano.TelreTo.Api
 		DeleteBioSubjects = 39,
 		// Permissions the site's controllers and role service ask for; numbered after the ones above.
 		// The bio session names the controllers check are the ones the role service grants (same values);
-		// the subject names are the older list's, and an analyst picks and runs manual validations.
+		// the subject names are the older list's, and an analyst picks and runs manual validations;
+		// TELRETO_CREATE_SIGNATURE_SESSIONS is the older list's CreateSignatureSessions.
 		ApiAccess = 40,
 		AuthenticationRequestStarting = 41,
 		BioEnrollmentsCreate = UseBioSessions,
@@ -122,7 +123,7 @@ namespace Melsano.TelreTo.Api
 		SubscriptionInvoices_View = 108,
 		SubscriptionSettings = 109,
 		SystemAdmin = 110,
-		TELRETO_CREATE_SIGNATURE_SESSIONS = 111,
+		TELRETO_CREATE_SIGNATURE_SESSIONS = CreateSignatureSessions,
 		TELRETO_CREATE_SIGNATURE_SESSIONS_FOR_OTHERS = 112,
 		UpdateApplicationKeys = 113,
 		UpdateApplications = 114,
