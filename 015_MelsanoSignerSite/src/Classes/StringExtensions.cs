@@ -113,6 +113,22 @@ public static class StringExtensions
 		return char.ToUpper(str[0]) + str.Substring(1);
 	}
 
+	private static readonly Regex templateVariable = new(@"{([^}{]+?)}");
+
+	/// <summary>
+	/// The names inside the {variable} placeholders of a template text, in order ("{a}-{b}" gives
+	/// a and b).
+	/// </summary>
+	public static List<string> GetTemplateVariables(this string template)
+		=> templateVariable.Matches(template).Select(m => m.Groups[1].Value).ToList();
+
+	/// <summary>
+	/// The value without braces, so a value put into a template cannot open placeholders of its
+	/// own; null stays null.
+	/// </summary>
+	public static string RemoveBrackets(this string str)
+		=> str?.Replace("{", string.Empty).Replace("}", string.Empty);
+
 	/// <summary>
 	/// The text HTML-encoded for a mail body.
 	/// </summary>
