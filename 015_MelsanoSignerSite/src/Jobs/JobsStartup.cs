@@ -26,9 +26,7 @@ public static class JobsStartup
         services.AddScoped<INotarizeJob, NotarizeJob>();
 #endif
         services.AddScoped<IDeleteSignatureProcessJob, DeleteSignatureProcessJob>();
-#if WEBHOOK_JOB // WebhookJob is written nowhere yet
         services.AddScoped<IWebhookJob, WebhookJob>();
-#endif
         services.AddScoped<ICloseInvoiceJob, CloseInvoiceJob>();
         services.AddScoped<IGenerateGatewayInvoiceJob, GenerateGatewayInvoiceJob>();
 #if GENERATE_DOCUMENTS_JOB // GenerateDocumentsJob lacks DocumentService.GenerateDocumentsAsync
@@ -84,6 +82,24 @@ public static class JobsStartup
         services.AddScoped<INotificationCleanupJob, NotificationCleanupJob>();
         services.AddScoped<ICleanupFailedHangfireJobsJob, CleanupFailedHangfireJobsJob>();
         services.AddScoped<ICloudSignatureSessionCleanupJob, CloudSignatureSessionCleanupJob>();
+        // Jobs that AppInitializer schedules or the services enqueue by their interface, which
+        // Hangfire resolves from the container.
+        services.AddScoped<IWebhookBulkResendJob, WebhookBulkResendJob>();
+        services.AddScoped<IWebhookDeliveryCleanupJob, WebhookDeliveryCleanupJob>();
+        services.AddScoped<IWebhookSettingsImportJob, WebhookSettingsImportJob>();
+        services.AddScoped<IWebhookUnavailabilityAlertJob, WebhookUnavailabilityAlertJob>();
+        services.AddScoped<IPaymentGatewayOperationCleanupJob, PaymentGatewayOperationCleanupJob>();
+        services.AddScoped<ICreateDocumentsReportIndexJob, CreateDocumentsReportIndexJob>();
+        services.AddScoped<ICreateNotificationFailuresIndexJob, CreateNotificationFailuresIndexJob>();
+#if CHECK_INSTANCE_SIGNATURE_CERTIFICATE_EXPIRATION_JOB // CheckInstanceSignatureCertificateExpirationJob lacks InstanceSignatureCertificateService/Notifier and DateTimeExtensions
+        services.AddScoped<ICheckInstanceSignatureCertificateExpirationJob, CheckInstanceSignatureCertificateExpirationJob>();
+#endif
+#if NOTIFY_COMPLETED_ACTIONS_JOB // NotifyCompletedActionsJob is another version's (Document.Owner/CustomFields, MailHelper)
+        services.AddScoped<INotifyCompletedActionsJob, NotifyCompletedActionsJob>();
+#endif
+#if RESTORATION_BATCH_JOB // RestorationBatchJob lacks DocumentBatchService and DocumentRestoreService
+        services.AddScoped<IRestorationBatchJob, RestorationBatchJob>();
+#endif
 
         // Returning the same collection lets this call be chained with other service registrations
         // at startup.
