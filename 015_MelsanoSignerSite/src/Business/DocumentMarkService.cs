@@ -1,5 +1,7 @@
 using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Business.Util;
+using Melsano.Signer.Site.Classes;
+using iTextSharp.text.pdf;
 
 namespace Melsano.Signer.Site.Business;
 
@@ -10,6 +12,20 @@ public class DocumentMarkService
     public DocumentMarkService(DocumentMarkRepository documentMarkRepository)
     {
         this.documentMarkRepository = documentMarkRepository;
+    }
+
+    /// <summary>
+    /// The PDF's page count; the stream is left open and rewound for its next reader.
+    /// </summary>
+    public int GetPdfNumberOfPages(Stream file)
+    {
+        int pages;
+        using (var reader = new PdfReader(new IndisposableStream<Stream>(file.SeekBegin()), forceRead: false))
+        {
+            pages = reader.NumberOfPages;
+        }
+        file.SeekBegin();
+        return pages;
     }
 
     /// <summary>
