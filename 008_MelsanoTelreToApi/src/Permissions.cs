@@ -51,7 +51,7 @@ namespace Melsano.TelreTo.Api
 		// Permissions the site's controllers and role service ask for; numbered after the ones above.
 		// The bio session names the controllers check are the ones the role service grants (same values);
 		// the subject names are the older list's, and an analyst picks and runs manual validations;
-		// TELRETO_CREATE_SIGNATURE_SESSIONS is the older list's CreateSignatureSessions.
+		// both TELRETO_CREATE_SIGNATURE_SESSIONS names are the older list's CreateSignatureSessions.
 		ApiAccess = 40,
 		AuthenticationRequestStarting = 41,
 		BioEnrollmentsCreate = UseBioSessions,
@@ -124,7 +124,7 @@ namespace Melsano.TelreTo.Api
 		SubscriptionSettings = 109,
 		SystemAdmin = 110,
 		TELRETO_CREATE_SIGNATURE_SESSIONS = CreateSignatureSessions,
-		TELRETO_CREATE_SIGNATURE_SESSIONS_FOR_OTHERS = 112,
+		TELRETO_CREATE_SIGNATURE_SESSIONS_FOR_OTHERS = CreateSignatureSessions,
 		UpdateApplicationKeys = 113,
 		UpdateApplications = 114,
 		UpdateSubscriptionFortFaceSettings = 115,

@@ -51,4 +51,17 @@ public class ClientJobTests : TelreToHostTests
         Assert.Equal("42", found.ProvisionalMetadata["order"]);
         Assert.False((await telreTo.FindDocumentKeyAsync(Guid.NewGuid().ToString())).Found);
     }
+
+    [Fact]
+    public async Task Client_creates_a_signature_session_and_reads_it_back()
+    {
+        var telreTo = await clientAsync();
+
+        var created = await telreTo.CreateSignatureSessionAsync(new() { ReturnUrl = "https://app.example.com/done" });
+        var session = await telreTo.GetSignatureSessionAsync(created.SessionId);
+
+        Assert.Equal(created.SessionId, session.Id);
+        Assert.Equal(SignatureSessionStatus.Pending, session.Status);
+        Assert.StartsWith("https://telreto.example.com/", created.RedirectUrl);
+    }
 }
