@@ -68,7 +68,7 @@ namespace Melsano.Signer.Site.Business
 
             // Computed once, so every document created by this call shares the same expiration.
             DateTimeOffset? documentsExpirationDate = details.ExpirationDate != null
-                ? getExpirationDate(details.ExpirationDate.Value)
+                ? getExpirationDate(details.ExpirationDate.Value.DateTime)
                 : null;
 
             if (importedModel == null)

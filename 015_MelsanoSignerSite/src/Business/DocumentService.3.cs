@@ -340,7 +340,7 @@ public partial class DocumentService
             if (request.ExpirationDate != null)
             {
                 // Expiry is scheduled only for documents that were actually created.
-                DateTimeOffset expirationDate = getExpirationDate(request.ExpirationDate.Value);
+                DateTimeOffset expirationDate = getExpirationDate(request.ExpirationDate.Value.DateTime);
 
                 await scheduleExpireDocumentsJobAsync(docIds, expirationDate);
             }

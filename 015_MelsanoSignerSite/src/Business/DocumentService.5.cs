@@ -205,7 +205,7 @@ public partial class DocumentService
             enqueueUsersAccessJob(document, folder, documentIds);
 
             if (document.ExpirationDate != null)
-                await scheduleExpireDocumentsJobAsync(documentIds, getExpirationDate(document.ExpirationDate.Value));
+                await scheduleExpireDocumentsJobAsync(documentIds, getExpirationDate(document.ExpirationDate.Value.DateTime));
 
             addFlowParticipantsAsContacts(document.FlowActions, document.Observers);
         }

@@ -142,7 +142,7 @@ namespace Melsano.Signer.Site.Business
         {
             // Both ids are required. Missing either one is reported as signer not found.
             this.exception.Assert(userId != null && flowActionId != null, Melsano.Signer.Api.ErrorCodes.DOCUMENT_SIGNER_NOT_FOUND);
-            var group = await this.flowActionTicketProvider.DecodeCentralizedGroupAsync(ticket, useAmbientTransaction: true);
+            var group = await this.flowActionTicketProvider.DecodeCentralizedGroupAsync(ticket);
             var links = await selectGroupLinkParticipantsAsync(group);
             // If nothing matches, FirstOrDefault yields a tuple of two nulls, so the participant
             // check below also covers "not found".
@@ -182,7 +182,7 @@ namespace Melsano.Signer.Site.Business
                 return ticket;
 
             this.exception.Assert(userId != null, Melsano.Signer.Api.ErrorCodes.DOCUMENT_SIGNER_NOT_FOUND);
-            var group = await this.flowActionTicketProvider.DecodeCentralizedGroupAsync(ticket, useAmbientTransaction: true);
+            var group = await this.flowActionTicketProvider.DecodeCentralizedGroupAsync(ticket);
             var links = await selectGroupLinkParticipantsAsync(group);
             var participants = links.FindAll(p => p.participant.User.Id == userId);
             this.exception.Assert(participants.Count > 0, Melsano.Signer.Api.ErrorCodes.DOCUMENT_SIGNER_NOT_FOUND);
@@ -245,7 +245,7 @@ namespace Melsano.Signer.Site.Business
 
         public async Task<DocumentGroupCentralizedSigningInfoModel> GetGroupCentralizedInfoAsync(string ticket)
         {
-            var group = await this.flowActionTicketProvider.DecodeCentralizedGroupAsync(ticket, useAmbientTransaction: false);
+            var group = await this.flowActionTicketProvider.DecodeCentralizedGroupAsync(ticket);
             // An expired ticket returns only the expiry flag, with no group data.
             if (group.IsExpired)
                 return new DocumentGroupCentralizedSigningInfoModel { IsTicketExpired = true };

@@ -371,8 +371,8 @@ public partial class DocumentService
                 foreach (var ru in fa.RuleUsers)
                 {
                     // usersDict must hold every referenced user id, or the lookup throws
-                    // KeyNotFoundException. skipSave leaves saving to the caller.
-                    var rectifiedParticipantModel = await userService.RectifyParticipantAsync(usersDict[ru.Id.Value], ru, skipSave: true);
+                    // KeyNotFoundException. Rectifying does not save; the caller saves.
+                    var rectifiedParticipantModel = await userService.RectifyParticipantAsync(usersDict[ru.Id.Value], ru);
                     if (rectifiedParticipantModel != null)
                     {
                         rectifiedParticipants.Add(rectifiedParticipantModel);
@@ -381,7 +381,7 @@ public partial class DocumentService
                 continue;
             }
 
-            var rectifiedParticipantModelInsideFlow = await userService.RectifyParticipantAsync(usersDict[fa.User.Id.Value], fa.User, skipSave: true);
+            var rectifiedParticipantModelInsideFlow = await userService.RectifyParticipantAsync(usersDict[fa.User.Id.Value], fa.User);
             if (rectifiedParticipantModelInsideFlow != null)
             {
                 rectifiedParticipants.Add(rectifiedParticipantModelInsideFlow);
@@ -391,7 +391,7 @@ public partial class DocumentService
         // For observers
         foreach (var o in observers ?? Enumerable.Empty<ObserverCreateModel>())
         {
-            var rectifiedParticipantModel = await userService.RectifyParticipantAsync(usersDict[o.User.Id.Value], o.User, skipSave: true);
+            var rectifiedParticipantModel = await userService.RectifyParticipantAsync(usersDict[o.User.Id.Value], o.User);
             if (rectifiedParticipantModel != null)
             {
                 rectifiedParticipants.Add(rectifiedParticipantModel);

@@ -402,7 +402,7 @@ namespace Melsano.Signer.Site.Business
             FlowAction? flowAction;
             if (flowActionTicketProvider.IsBatchActionTicket(ticket))
             {
-                var batchTicket = await flowActionTicketProvider.DecodeBatchAsync(ticket, throwIsExpired: true);
+                var batchTicket = await flowActionTicketProvider.DecodeBatchAsync(ticket, ensureValidity: true);
                 // A batch ticket must list the requested action, otherwise TicketDocumentMissing
                 // is thrown before any document is loaded.
                 var matchingEntry = batchTicket.FlowActions.FirstOrDefault(e => e.FlowActionId == flowActionId)
@@ -414,7 +414,7 @@ namespace Melsano.Signer.Site.Business
             }
             else
             {
-                var ticketData = await flowActionTicketProvider.DecodeAsync(ticket, throwIsExpired: true);
+                var ticketData = await flowActionTicketProvider.DecodeAsync(ticket, ensureValidity: true);
                 doc = await documentRepository.SelectByKeyAsync(key, ipAddress, true, false, false, true);
                 flowAction = doc.FlowActions.FirstOrDefault(fa => fa.Id == ticketData.FlowActionId);
                 var actionUser = flowActionService.GetActionUser(flowAction!, ticketData.RuleUserId);
