@@ -43,23 +43,7 @@ public class RegNgAgentJobsTests : IAsyncLifetime
         host.Dispose();
     }
 
-    /// <summary>An application holding the role on the registration authority; returns its API key.</summary>
-    async Task<string> applicationKeyAsync(Roles role, RootRoles? rootRole = null)
-    {
-        var subKey = System.Security.Cryptography.RandomNumberGenerator.GetBytes(16);
-        var application = new Application { Id = Guid.NewGuid(), Name = role.ToString(), RootRoles = rootRole == null ? [] : [rootRole.Value] };
-        var key = new ApplicationKey
-        {
-            Id = Guid.NewGuid(), Application = application, Description = "tests",
-            Hash = host.Services.GetRequiredService<Melsano.Spa.Engine.Authentication.IApiKeyHasher>().HashKey(subKey),
-            DateCreated = DateTimeOffset.Now, DateExpires = DateTimeOffset.Now.AddYears(1),
-        };
-        using var scope = host.Services.CreateScope();
-        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
-        db.AddRange(key, new SubscriptionAccess { Agent = application, AgentId = application.Id, SubscriptionId = raId, Roles = [role] });
-        await db.SaveChangesAsync();
-        return new Melsano.Spa.Engine.Authentication.StructuredApiKey(key.Id, subKey, application.Name).Encode();
-    }
+    Task<string> applicationKeyAsync(Roles role, RootRoles? rootRole = null) => RegNgSite.ApplicationKeyAsync(host, raId, role, rootRole);
 
     async Task<HttpResponseMessage> sendAsync(string apiKey, HttpMethod method, string path, object? body = null)
     {

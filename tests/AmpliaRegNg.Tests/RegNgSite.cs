@@ -58,6 +58,24 @@ public static class RegNgSite
         return (ra.Id, type.Id);
     }
 
+    /// <summary>An application holding the role on the subscription (and the root role), its key made as the engine makes it; returns the API key.</summary>
+    public static async Task<string> ApplicationKeyAsync(IHost host, Guid subscriptionId, Roles role, RootRoles? rootRole = null)
+    {
+        var subKey = System.Security.Cryptography.RandomNumberGenerator.GetBytes(16);
+        var application = new Application { Id = Guid.NewGuid(), Name = role.ToString(), RootRoles = rootRole == null ? [] : [rootRole.Value] };
+        var key = new ApplicationKey
+        {
+            Id = Guid.NewGuid(), Application = application, Description = "tests",
+            Hash = host.Services.GetRequiredService<Melsano.Spa.Engine.Authentication.IApiKeyHasher>().HashKey(subKey),
+            DateCreated = DateTimeOffset.Now, DateExpires = DateTimeOffset.Now.AddYears(1),
+        };
+        using var scope = host.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Entities.AppDbContext>();
+        db.AddRange(key, new SubscriptionAccess { Agent = application, AgentId = application.Id, SubscriptionId = subscriptionId, Roles = [role] });
+        await db.SaveChangesAsync();
+        return new Melsano.Spa.Engine.Authentication.StructuredApiKey(key.Id, subKey, application.Name).Encode();
+    }
+
     static IHost build(string[] settings, Action<IServiceCollection>? services = null)
     {
         return Melsano.AmpliaRegNg.Site.Program.CreateHostBuilder(new[]
