@@ -4,6 +4,7 @@ using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Api.Refusal;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Classes.Dto.FlowActionDto;
+using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Entities;
 using Melsano.Spa.Engine.Authorization;
 using System;
@@ -136,7 +137,7 @@ namespace Melsano.Signer.Site.Business
                 await authService.RequirePermissionAsync(claims, document, Permissions.RefuseDocument);
             }
 
-            await refuseAsync(document, currentAgent, request.Reason, flowAction, false, ruleUserId);
+            await RefuseDocumentAsync(ruleUserId, flowAction, document, currentAgent, request.Reason, false);
         }
     }
 }
