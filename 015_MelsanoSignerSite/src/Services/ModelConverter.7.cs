@@ -32,6 +32,7 @@ using DatavalidIdentifier = Melsano.Signer.Site.Entities.DatavalidIdentifier;
 using AuthenticationProfile = Melsano.Signer.Site.Entities.AuthenticationProfile;
 using FlowAction = Melsano.Signer.Site.Entities.FlowAction;
 using DocumentTag = Melsano.Signer.Site.Entities.DocumentTag;
+using Identifier = Melsano.Signer.Site.Entities.Identifier;
 using DocumentUser = Melsano.Signer.Site.Entities.DocumentUser;
 using Folder = Melsano.Signer.Site.Entities.Folder;
 using FlowActionTicketAuthenticationType = Melsano.Signer.Site.Classes.Dto.FlowActionDto.FlowActionTicketAuthenticationType;
@@ -272,6 +273,37 @@ namespace Melsano.Signer.Site.Services
 		{
 			Action = action,
 			Documents = docs.ConvertAll(d => ToDocumentInformationModel(d)),
+		};
+		#endregion
+
+		#region Identifiers
+		public Api.Users.UserIdentifierModel ToModel(Identifier identifier) => new Api.Users.UserIdentifierModel
+		{
+			Id = identifier.Id,
+			Type = identifier.Type,
+			Value = identifier.Value,
+		};
+		#endregion
+
+		#region Validation results
+		/// <summary>
+		/// A PKI validation's results; the PKI library reports no indeterminate items, so that list
+		/// is empty.
+		/// </summary>
+		public ValidationResultsModel ToModel(Melsano.Pki.ValidationResults results) => results == null ? null : new ValidationResultsModel
+		{
+			PassedChecks = results.PassedChecks.ConvertAll(ToModel),
+			Errors = results.Errors.ConvertAll(ToModel),
+			Warnings = results.Warnings.ConvertAll(ToModel),
+			IndeterminateItens = new List<ValidationItemModel>(),
+		};
+
+		public ValidationItemModel ToModel(Melsano.Pki.ValidationItem item) => new ValidationItemModel
+		{
+			Type = item.Type.ToString(),
+			Message = item.Message,
+			Detail = item.Detail,
+			InnerValidationResults = item.InnerValidationResults != null ? ToModel(item.InnerValidationResults) : null,
 		};
 		#endregion
 

@@ -4,6 +4,7 @@ using Microsoft.EntityFrameworkCore.Query;
 using Melsano.Signer.Api;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine.Authentication;
+using Melsano.Spa.Engine;
 using Melsano.Signer.Site.Business.Util;
 using System.Security.Claims;
 using Melsano.Signer.Api.Documents;
@@ -157,6 +158,19 @@ public class DocumentRepository
         Document? doc = await queryWithIncludes.FirstOrDefaultAsync();
 
         return doc ?? throw exception.Api(ErrorCodes.DOCUMENT_NOT_FOUND, new { DocumentId = id });
+    }
+
+    /// <summary>
+    /// The document's own automatic signature positioning (null: the instance default) and its
+    /// signature sheet pages; documents carry no signature sheet in this model, so those stay null.
+    /// </summary>
+    public async Task<(AutomaticSignaturePositioningModes? mode, int? sheetFirstPage, int? sheetPageCount)> SelectAutomaticSignaturePositioningAsync(Guid documentId)
+    {
+        var code = await dbContext.Documents
+            .Where(d => d.Id == documentId)
+            .Select(d => d.AutomaticSignaturePositioningCode)
+            .FirstOrDefaultAsync();
+        return (code != null ? EnumEncoding.GetValue<AutomaticSignaturePositioningModes>(code) : null, null, null);
     }
 
     public async Task<Document> SelectSimpleByIdAsync(Guid id, bool includeDeleted = false)

@@ -42,6 +42,11 @@ namespace Melsano.Signer.Site.Business.Repositories
             this.roleAuthorizationService = roleAuthorizationService;
         }
 
+        /// <summary>
+        /// The documents (of every subscription) for callers that count or filter them further.
+        /// </summary>
+        public IQueryable<Document> Documents() => dbContext.Documents;
+
         public async Task<Subscription> SelectByIdAsync(Guid id, bool includeDeleted = false, bool includeInvoices = false)
         {
             IQueryable<Subscription> query = dbContext.Subscriptions

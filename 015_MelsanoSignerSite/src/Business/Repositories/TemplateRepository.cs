@@ -65,6 +65,17 @@ public class TemplateRepository
     /// Callers that don't need recipients can skip them, since they come from a separate JSON store
     /// rather than the database.
     /// </summary>
+    /// <summary>
+    /// Applies the change to the stored template and saves it.
+    /// </summary>
+    public async Task UpdateByIdAsync(Guid id, Action<Template> update)
+    {
+        var template = await appDbContext.Templates.FirstOrDefaultAsync(t => t.Id == id)
+            ?? throw exception.Api(ErrorCodes.TemplateNotFound, new { templateId = id });
+        update(template);
+        await appDbContext.SaveChangesAsync();
+    }
+
     public async Task<Template> SelectByIdAsync(Guid id, bool includeDeleted = false, bool loadRecipients = true)
     {
         var q = appDbContext.Templates

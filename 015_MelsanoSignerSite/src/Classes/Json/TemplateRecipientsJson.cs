@@ -8,4 +8,6 @@ namespace Melsano.Signer.Site.Classes.Json;
 public class TemplateRecipientsJson
 {
     public List<TemplateRecipientModel> Recipients { get; set; }
+
+    public static TemplateRecipientsJson Create(List<TemplateRecipientModel> recipients) => new() { Recipients = recipients };
 }
