@@ -120,6 +120,32 @@ namespace Melsano.Signer.Site.Business
             }
         }
 
+        /// <summary>
+        /// Moves a reminder whose notification could not be created to its next period (its own or
+        /// the organization's), without counting a send; a disabled period removes it.
+        /// </summary>
+        public async Task PostponeAsync(Guid reminderId, CancellationToken ct = default)
+        {
+            var reminder = await _reminderRepository.SelectByIdAsync(reminderId, ct, includeFlowActionDocument: true);
+
+            if (reminder is null)
+            {
+                return;
+            }
+
+            var currentPeriod = reminder.NotificationPeriodInDays ?? await getNotificationPeriodInDaysAsync(reminder.FlowAction.Document.SubscriptionId);
+
+            if (currentPeriod < 1)
+            {
+                _dbContext.Reminders.Remove(reminder);
+            }
+            else
+            {
+                reminder.NextNotificationDate = _timeService.GetDateNow().AddDays(currentPeriod);
+            }
+            await _dbContext.SaveChangesAsync(ct);
+        }
+
         public async Task ResetReminderAsync(Guid flowActionId, Guid subscriptionId)
         {
             var reminder = await _reminderRepository.SelectByFlowActionIdAsync(flowActionId);

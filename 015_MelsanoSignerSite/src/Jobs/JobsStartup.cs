@@ -76,9 +76,7 @@ public static class JobsStartup
 #if RECEIPT_GATEWAY_JOB // ReceiptGatewayJob lacks ReceiptService (out)
         services.AddScoped<IReceiptGatewayJob, ReceiptGatewayJob>();
 #endif
-#if REMINDER_JOB // ReminderJob lacks ReminderService.PostponeAsync and NotificationService.StopReminderAfterChargeRefusalAsync
         services.AddScoped<IReminderJob, ReminderJob>();
-#endif
         services.AddScoped<INotificationCleanupJob, NotificationCleanupJob>();
         services.AddScoped<ICleanupFailedHangfireJobsJob, CleanupFailedHangfireJobsJob>();
         services.AddScoped<ICloudSignatureSessionCleanupJob, CloudSignatureSessionCleanupJob>();

@@ -127,7 +127,7 @@ public class ReminderJob : BaseJob, IReminderJob
             if (reminder != null)
             {
                 var notificationService = scope.ServiceProvider.GetRequiredService<NotificationService>();
-                await notificationService.StopReminderAfterChargeRefusalAsync(reminder, refusal, ct);
+                await notificationService.CreateRefusedFlowActionReminderAsync(reminder, refusal, ct);
             }
         }
         catch (Exception ex) when (!ct.IsCancellationRequested)
