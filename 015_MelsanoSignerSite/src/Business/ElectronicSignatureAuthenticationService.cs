@@ -187,11 +187,9 @@ public partial class ElectronicSignatureAuthenticationService
 
     private async Task<ElectronicSignatureStartBioSessionResponse> generateElectronicSignatureBioSessionAsync(FlowAction flowAction, User user, Document doc, ElectronicSignatureBatch batch, string sessionTypeStr, bool requiresLiveness, bool requiresIdScan)
     {
-        var sessionType = EnumUtils.GetEnumByEnumPropertyValue<BioSessionTypes, string>(x => x.StringValue, sessionTypeStr)
+        var sessionType = (Enum.TryParse<BioSessionTypes>(sessionTypeStr, true, out var parsedSessionType) ? parsedSessionType : (BioSessionTypes?)null)
                           ?? throw exception.Api(ErrorCodes.BIO_SESSION_TYPE_NOT_DEFINED, null);
 
-        // The display name holds the user id and either the flow action id or the batch id.
-        var startSessionRequest = new StartBioSessionRequest { SessionDisplayName = $"Biometria do usuario {user.Id} na {(flowAction != null ? "etapa" : "senlote")} {flowAction?.Id ?? batch?.Id}" };
 
         // The requested session type must be one that this signature requires. Asking for a selfie
         // when only an ID scan is required, or the other way round, fails just like an unknown
@@ -200,20 +198,23 @@ public partial class ElectronicSignatureAuthenticationService
         {
             throw exception.Api(ErrorCodes.BIO_SESSION_TYPE_NOT_DEFINED, null);
         }
-        var response = await restBioService.StartSessionAsync(sessionType.Value, startSessionRequest);
+        // Each session type has its own start in the bio client.
+        var response = sessionType == BioSessionTypes.Liveness
+            ? await restBioService.StartLivenessSessionAsync(new StartLivenessSessionRequest())
+            : await restBioService.StartIdentificationDocumentCaptureSessionAsync(new StartIdentificationDocumentCaptureSessionRequest());
 
         var session = new ElectronicSignatureBioSession
         {
             Id = combProvider.Create(),
-            DateUtc = DateTimeOffset.Now,
+            DateCreated = DateTimeOffset.Now,
             UserId = user.Id,
             FlowActionId = flowAction?.Id,
             ElectronicSignatureBatchId = batch?.Id,
             DocumentId = doc.Id,
-            SessionId = response.ResultData.Id,
-            Success = null,
+            SessionId = response.SessionId,
+            Success = false,
             DateCompleted = null,
-            Type = sessionType.Value,
+            Type = sessionType,
         };
 
         await dbContext.ElectronicSignatureBioSessions.AddAsync(session);
@@ -222,7 +223,7 @@ public partial class ElectronicSignatureAuthenticationService
         return new ElectronicSignatureStartBioSessionResponse
         {
             AuthenticationId = session.Id,
-            BioSessionToken = response.ResultData.Token,
+            SessionUrl = response.SessionUrl,
             BioSessionPurpose = (session.Type == BioSessionTypes.Liveness) ? BioSessionPurposeType.SELFIE.ToDescriptionString() : BioSessionPurposeType.DOCUMENT.ToDescriptionString(),
             BioSessionDeviceRestrictionType = requiresIdScan ? BioSessionDeviceRestrictionType.CELLPHONE.ToDescriptionString() : null,
         };
@@ -349,7 +350,7 @@ public partial class ElectronicSignatureAuthenticationService
 
         // Only a session that was completed successfully is accepted. Incomplete or failed
         // sessions are reported as missing.
-        if (session == null || !session.Success!.Value)
+        if (session == null || !session.Success)
             throw exception.Api(ErrorCodes.BIO_SESSION_MISSING, null);
 
         var selfieResultData = await restBioService.GetSessionResultDataAsync(session.SessionId);
