@@ -53,15 +53,17 @@ public class ClientJobTests : TelreToHostTests
     }
 
     [Fact]
-    public async Task Client_creates_a_signature_session_and_reads_it_back()
+    public async Task Client_creates_a_signature_session_with_an_uploaded_document_and_reads_it_back()
     {
         var telreTo = await clientAsync();
+        var document = new SignatureSessionDocumentToSign { File = FileReference.FromBytes("contract"u8.ToArray(), "contract.txt", "text/plain"), SignatureType = SignatureTypes.Cades };
 
-        var created = await telreTo.CreateSignatureSessionAsync(new() { ReturnUrl = "https://app.example.com/done" });
+        var created = await telreTo.CreateSignatureSessionAsync(new() { ReturnUrl = "https://app.example.com/done" }, documents: [document]);
         var session = await telreTo.GetSignatureSessionAsync(created.SessionId);
 
         Assert.Equal(created.SessionId, session.Id);
         Assert.Equal(SignatureSessionStatus.Pending, session.Status);
         Assert.StartsWith("https://telreto.example.com/", created.RedirectUrl);
+        Assert.Single(session.Documents);
     }
 }

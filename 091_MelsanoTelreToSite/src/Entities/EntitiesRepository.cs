@@ -112,7 +112,7 @@ public class EntitiesRepository : EngineEntitiesRepository<AppDbContext,
 
 	public Task<List<Signature>> GetSignatureSessionSignaturesAsync(Guid sessionId, DocumentStatus? status = null)
 	{
-		var query = DbContext.Signatures.Include(s => s.Document).Where(s => s.SessionId == sessionId);
+		var query = DbContext.Signatures.Include(s => s.Document).ThenInclude(d => d.Key).Where(s => s.SessionId == sessionId);
 		if (status != null)
 		{
 			query = query.Where(s => s.Status == status.Value);
