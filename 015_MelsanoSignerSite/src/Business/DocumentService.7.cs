@@ -14,6 +14,7 @@ using Melsano.Signer.Site.Jobs;
 using Melsano.Signer.Site.Services;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Services;
+using Melsano.Spa.Engine.Authorization;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.AspNetCore.Authorization;
 using System.Linq.Expressions;
@@ -329,7 +330,7 @@ public partial class DocumentService
 
     private async Task<ParticipantUserModel> getParticipantFromScannedFileAsync(FileUploadModel file)
     {
-        var signers = await signatureService.GetSignersAsync(BlobStorageFolders.Uploads, file.Id, file.ContentType);
+        var signers = await signatureService.GetSignersAsync(BlobStorageFolders.Uploads, file.Id, file.ContentType, validateSignatures: true);
         // Only signatures that passed validation count. If none remain, the file cannot identify a
         // participant.
         signers = signers.Where(s => s.ValidationResults.IsValid).ToList();
