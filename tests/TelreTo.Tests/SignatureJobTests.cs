@@ -12,7 +12,8 @@ namespace TelreTo.Tests;
 
 /// <summary>
 /// Signatures: PAdES (through its controller) and CAdES (through the site's signature service)
-/// signatures started on the site go up to the PKI SDK, which refuses without its licence.
+/// signatures started on the site go up to the PKI SDK, which refuses without its licence; the
+/// visual-representation presets are served without it.
 /// </summary>
 public class SignatureJobTests : TelreToHostTests
 {
@@ -42,5 +43,22 @@ public class SignatureJobTests : TelreToHostTests
         var refusal = await Assert.ThrowsAsync<Melsano.Pki.LicenseException>(() => pades.Start(new PadesSignaturePostRequestV1 { PdfToSign = "%PDF-1.4"u8.ToArray(), Certificate = certificate.RawData, SignaturePolicyId = StandardPadesSignaturePolicies.Basic }));
 
         Assert.Contains("license", refusal.Message, StringComparison.OrdinalIgnoreCase);
+    }
+
+    [Fact]
+    public void Visual_positioning_presets_give_the_footnote_and_its_bottom_up_form()
+    {
+        using var scope = host.Services.CreateScope();
+        var presets = controller<PadesVisualPositioningPresetsController>(scope);
+
+        var footnote = presets.GetFootnote(rows: 2);
+        var bottomUp = presets.GetFootnoteBottomUp(pageNumber: 2);
+
+        Assert.Equal(-1, footnote.PageNumber); // the last page
+        Assert.NotNull(footnote.Auto.SignatureRectangleSize);
+        Assert.Equal(2, bottomUp.PageNumber);
+        Assert.Equal(PadesMeasurementUnits.Centimeters, bottomUp.MeasurementUnits);
+        Assert.Equal(AutoPositioningVerticalDirections.BottomUp, bottomUp.Auto.VerticalDirection);
+        Assert.Equal((4.2, 1.8), (bottomUp.Auto.SignatureRectangleSize.Width, bottomUp.Auto.SignatureRectangleSize.Height));
     }
 }
