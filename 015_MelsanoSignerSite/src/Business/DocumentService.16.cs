@@ -278,6 +278,20 @@ namespace Melsano.Signer.Site.Business
             return business.UserAgent();
         }
 
+        /// <summary>
+        /// Positions sent by a signer are refused when the document (or else its organization, or
+        /// else the instance) does not let signers position their marks.
+        /// </summary>
+        public async Task RejectSignerPositionsIfBlockedAsync(Document doc, List<DocumentMarkPositionModel> signaturePositions, List<DocumentMarkPositionModel> signatureInitialsPositions)
+        {
+            if (signaturePositions?.Any() != true && signatureInitialsPositions?.Any() != true)
+                return;
+
+            var subscription = doc.Subscription ?? await subscriptionRepository.SelectByIdAsync(doc.SubscriptionId);
+            if (!subscriptionService.CheckSignerPositioningEnabled(subscription, doc.SignerPositioningEnabled))
+                throw exception.Api(ErrorCodes.InvalidDocumentMarkPosition);
+        }
+
         public static string GetPublicSignatureQRCodeImageBase64(string documentKey, string ticket, Uri siteUrl)
         {
             var qrCodeContent = SignerQRCode.CreatePublicSignatureQRCodeV2(siteUrl, documentKey, ticket);

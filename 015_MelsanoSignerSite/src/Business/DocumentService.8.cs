@@ -251,7 +251,7 @@ namespace Melsano.Signer.Site.Business
 
             // Position and mark checks run before the certificate is loaded, so a request rejected
             // here never touches the HSM key.
-            await rejectSignerPositionsIfBlockedAsync(request, doc);
+            await RejectSignerPositionsIfBlockedAsync(doc, request.SignaturePositions, request.SignatureInitialsPositions);
 
             await checkIfMarksHaveBeenPositionedAsync(request, doc, flowAction, false);
 
