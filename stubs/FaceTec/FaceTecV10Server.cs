@@ -7,8 +7,8 @@
 // It has no liveness engine: a face scan counts as live when it comes with its audit trail image and its
 // blob was not sent before (a resent blob fails the replay check unless the request is flagged a replay).
 // FaceMaps it issues hold the face template; matches compare the templates byte by byte (level 0-10,
-// matched at 6 or more). Images it saw with a face scan are remembered, so 2D routes match them through
-// their template; an image it never saw has no face it can find.
+// matched at 6 or more). Images it saw with a live face scan are remembered, so 2D routes match them
+// through their template and 2D liveness passes only for them; an image it never saw has no face it can find.
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -40,7 +40,7 @@ public sealed class FaceTecV10Server : StandInServer
                 return processRequest(json);
             case "liveness-2d":
                 var known = templateOfImage(json["image"]) != null;
-                return Json(200, new JObject { ["success"] = true, ["wasProcessed"] = true, ["isLikelyRealPerson"] = known, ["liveness2DStatusEnumInt"] = known ? 0 : 1 });
+                return Json(200, new JObject { ["success"] = known, ["wasProcessed"] = true, ["isLikelyRealPerson"] = known, ["liveness2DStatusEnumInt"] = known ? 0 : 1 });
             case "match-2d-2d":
             case "match-2d-2d-low-quality":
                 return match(templateOfImage(json["image0"]), templateOfImage(json["image1"]), (int?)json["minMatchLevel"] ?? 0, "image0ProcessingStatusEnumInt", "image1ProcessingStatusEnumInt");

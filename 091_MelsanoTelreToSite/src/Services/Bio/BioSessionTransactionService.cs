@@ -1,3 +1,4 @@
+using Melsano.Spa.Engine;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Classes.Bio;
@@ -157,6 +158,17 @@ public class BioSessionTransactionService
 				return TransactionTypesV2.CaptureLiveness2DInitiated;
 			case FaceAuthenticationProviders.Nexus3d:
 				return TransactionTypesV2.FaceAuthenticationLiveness3D;
+			// The FaceTec matches carry the code of their transaction type.
+			case FaceAuthenticationProviders.FaceTecMatch3d3d:
+			case FaceAuthenticationProviders.FaceTecMatch3d2d:
+			case FaceAuthenticationProviders.FaceTecMatch2d2d:
+				return EnumEncoding.GetValue<TransactionTypesV2>(EnumEncoding.GetCode(provider));
+			// FortFace: 3D liveness with the 3D-3D match against the subject's FaceMap; Both: the
+			// capture matched in 2D against the subject's stored face image.
+			case FaceAuthenticationProviders.FortFace:
+				return TransactionTypesV2.FaceTecMatch3d3d;
+			case FaceAuthenticationProviders.Both:
+				return TransactionTypesV2.FaceTecMatch2d2d;
 			default:
 				throw new NotImplementedException($"Unsupported face authentication provider: {provider}");
 		}

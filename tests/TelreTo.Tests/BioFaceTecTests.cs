@@ -1,0 +1,111 @@
+using System.Net.Http.Json;
+using System.Security.Cryptography;
+using System.Text;
+using System.Web;
+using Melsano.TelreTo.Api;
+using Melsano.TelreTo.Api.Bio;
+using Melsano.TelreTo.Api.Bio.Sessions;
+using Melsano.TelreTo.Site.Controllers;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using StandIns;
+using Xunit;
+
+namespace TelreTo.Tests;
+
+/// <summary>
+/// FaceTec 3D sessions as the device SDK drives them: the bio session's connection ticket is
+/// exchanged for the session state, and the SDK's launches and request blobs go through the site's
+/// /api/bio/facetec routes to the FaceTec server (stubs/FaceTec).
+/// </summary>
+public class BioFaceTecTests : TelreToHostTests
+{
+    private readonly FaceTecV10Server faceTec = new();
+
+    protected override string[] Settings =>
+    [
+        "--General:BioSessionsEnabled=true", "--Bio:BioSessionUrlExpiration=00:10:00", "--Bio:BioApiSessionExpiration=00:10:00", "--Bio:DefaultPlatformPreference=NoPreference", "--Bio:DefaultAllowedSubjectIdentifierFormats:0=Cpf",
+        $"--FaceTec:Endpoint={faceTec.Url}",
+        "--FaceTec:DeviceKeyIdentifier=device-key",
+        $"--FaceTec:PublicFaceScanEncryptionKey={RSA.Create(2048).ExportSubjectPublicKeyInfoPem().Replace("\n", "\\n")}",
+    ];
+
+    private static readonly byte[] anaFace = RandomNumberGenerator.GetBytes(256);
+
+    [Fact]
+    public async Task Liveness_check_proves_a_scan_with_its_audit_trail_and_not_one_without()
+    {
+        var start = await sessionsAsync(c => c.StartLivenessSession(new StartLivenessSessionRequest { SubjectIdentifier = "52998224725", FaceCaptureProvider = FaceCaptureProviders.FaceTecLiveness3d }));
+        var sdk = await connectAsync(start.SessionUrl);
+
+        var refused = await scanAsync(sdk, anaFace, auditTrail: false);
+        Assert.False((bool)refused["livenessComplete"]);
+        var proven = await scanAsync(sdk, anaFace);
+        Assert.True((bool)proven["livenessComplete"]);
+
+        var status = await sessionsAsync(c => c.GetLivenessStatus(start.SessionId));
+        Assert.True(status.FaceLivenessStatus.Success);
+        Assert.Equal(2, status.FaceLivenessStatus.AttemptCount);
+    }
+
+    [Fact]
+    public async Task Enrolled_subject_is_authenticated_by_a_3d_match_of_the_same_face_and_not_of_another()
+    {
+        var enrollment = await sessionsAsync(c => c.StartEnrollmentSession(new StartBioEnrollmentSessionRequest { SubjectIdentifier = "52998224725", FaceCaptureProvider = FaceCaptureProviders.FaceTecLiveness3d }));
+        var sdk = await connectAsync(enrollment.SessionUrl);
+        Assert.True((bool)(await scanAsync(sdk, anaFace))["livenessComplete"]);
+        await readAsync(await sdk.PostAsJsonAsync("api/bio/sessions/connection/ending", new { }));
+        var enrolled = await sessionsAsync(c => c.GetEnrollmentStatus(enrollment.SessionId));
+        Assert.True(enrolled.Success, enrolled.Failure?.ToString());
+
+        // the same face matches the enrolled FaceMap; another face does not
+        foreach (var (face, matched) in new[] { (anaFace, true), (RandomNumberGenerator.GetBytes(256), false) })
+        {
+            var authentication = await sessionsAsync(c => c.StartAuthenticationSession(new StartBioAuthenticationSessionRequest { Subject = new BioSubjectReference { Identifier = "52998224725" }, FaceCaptureProvider = FaceCaptureProviders.FaceTecLiveness3d }));
+            var device = await connectAsync(authentication.SessionUrl);
+            Assert.True((bool)(await scanAsync(device, face))["sessionEnded"]);
+            await readAsync(await device.PostAsJsonAsync("api/bio/sessions/connection/ending", new { }));
+            var status = await sessionsAsync(c => c.GetAuthenticationStatus(authentication.SessionId));
+            Assert.Equal(matched, status.Success);
+            if (!matched)
+                Assert.Equal(BioAuthenticationFailures.FaceNotMatching, status.Failure);
+        }
+    }
+
+    private async Task<T> sessionsAsync<T>(Func<BioSessionsController, Task<T>> call)
+    {
+        using var scope = host.Services.CreateScope();
+        return await call(controller<BioSessionsController>(scope));
+    }
+
+    private async Task<HttpClient> connectAsync(string sessionUrl)
+    {
+        var client = ((TestServer)host.Services.GetRequiredService<IServer>()).CreateClient();
+        var ticket = HttpUtility.ParseQueryString(new Uri(sessionUrl).Query)["t"];
+        var connection = await readAsync(await client.PostAsJsonAsync("api/bio/sessions/connection/initialization", new { ticket, platform = BioSessionPlatforms.Web }));
+        client.DefaultRequestHeaders.Add("X-Bio-Api-Session-State", (string)connection["sessionState"]);
+        return client;
+    }
+
+    /// <summary>One launch of the SDK's 3D liveness action and the face scan it sends.</summary>
+    private static async Task<JObject> scanAsync(HttpClient sdk, byte[] face, bool auditTrail = true)
+    {
+        var launch = await readAsync(await sdk.GetAsync("api/bio/facetec/next-liveness3d-action"));
+        var blob = new JObject
+        {
+            ["faceScan"] = face,
+            ["auditTrailImage"] = auditTrail ? RandomNumberGenerator.GetBytes(64) : null,
+            ["sessionMetadata"] = new JObject { ["installationID"] = "install-1", ["appID"] = "app", ["platformType"] = "web", ["deviceSDKVersion"] = "10" },
+        };
+        return await readAsync(await sdk.PostAsJsonAsync("api/bio/facetec", new { requestBlob = Encoding.UTF8.GetBytes(blob.ToString()), launchInfoId = (Guid)launch["launchInfoId"] }));
+    }
+
+    private static async Task<JObject> readAsync(HttpResponseMessage response)
+    {
+        var body = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, body);
+        return JObject.Parse(body);
+    }
+}
