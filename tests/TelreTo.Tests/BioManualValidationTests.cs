@@ -1,0 +1,89 @@
+using Melsano.TelreTo.Api;
+using Melsano.TelreTo.Site.Classes;
+using Melsano.TelreTo.Site.Classes.Bio.Settings;
+using Melsano.TelreTo.Site.Entities;
+using Melsano.TelreTo.Site.Services.Bio;
+using Melsano.TelreTo.Site.Services.Bio.ManualValidation;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace TelreTo.Tests;
+
+/// <summary>
+/// The manual-validation queue: authentications enqueued for review by BioManualValidationService,
+/// the sweep that closes what is overdue, and how verdicts resolve an item.
+/// </summary>
+public class BioManualValidationTests : TelreToHostTests
+{
+    protected override string[] Settings =>
+    [
+        "--Bio:ManualValidation:Enabled=true", "--Bio:ManualValidation:DefaultEnabledOnSubscriptions=true",
+        "--Bio:BioApiSessionExpiration=00:30:00", "--Bio:DefaultPlatformPreference=NoPreference",
+    ];
+
+    [Fact]
+    public async Task Sweep_releases_an_unanswered_analysis_and_expires_a_validation_past_its_sla()
+    {
+        var id = await enqueueAsync();
+        // an analyst holding the item for five minutes without a verdict
+        var user = await addAsync(new User { Id = Guid.NewGuid(), Name = "Bia", Subject = "sub-bia", EmailAddress = "bia@example.com" });
+        var analyst = await addAsync(new BioManualValidationAnalyst { Id = Guid.NewGuid(), UserId = user.Id, Status = BioManualValidationAnalystStatuses.Online, DateStatusChanged = DateTimeOffset.UtcNow, DateLastPoll = DateTimeOffset.UtcNow });
+        var held = await addAsync(new BioManualValidationAnalysis { Id = Guid.NewGuid(), ValidationId = id, AnalystId = analyst.Id, Role = BioManualValidationRoles.Analyst, Slot = 1, DateStarted = DateTimeOffset.UtcNow.AddMinutes(-5) });
+        await dbAsync(db => db.BioManualValidations.Where(v => v.Id == id).ExecuteUpdateAsync(s => s.SetProperty(v => v.StatusCode, "ANLYS")));
+
+        await sweepAsync();
+        var analysis = await dbAsync(db => db.BioManualValidationAnalyses.Include(a => a.Analyst).SingleAsync(a => a.Id == held.Id));
+        Assert.Equal(BioManualValidationAnalysisOutcomes.NoResponse, analysis.Outcome);
+        Assert.Null(analysis.Slot);
+        Assert.Equal(BioManualValidationAnalystStatuses.Away, analysis.Analyst.Status);
+        Assert.Equal(BioManualValidationStatuses.Pending, (await validationAsync(id)).Status);
+
+        await dbAsync(db => db.BioManualValidations.Where(v => v.Id == id)
+            .ExecuteUpdateAsync(s => s.SetProperty(v => v.DateEnqueuedUtc, DateTime.UtcNow.AddHours(-1))));
+        await sweepAsync();
+        var expired = await validationAsync(id);
+        Assert.Equal(BioManualValidationStatuses.Expired, expired.Status);
+        Assert.NotNull(expired.DateResolved);
+    }
+
+    private async Task<Guid> enqueueAsync()
+    {
+        var subject = await addAsync(new BioSubject { Id = Guid.NewGuid(), SubscriptionId = subscription.Id, Identifier = Guid.NewGuid().ToString("N"), DateCreated = DateTimeOffset.UtcNow });
+        var session = await addAsync(new BioAuthenticationSession { Id = Guid.NewGuid(), SubscriptionId = subscription.Id, SubjectId = subject.Id, SubjectIdentifier = subject.Identifier, DateCreated = DateTimeOffset.UtcNow, DateStarted = DateTimeOffset.UtcNow });
+        using var scope = host.Services.CreateScope();
+        var tracked = await scope.ServiceProvider.GetRequiredService<BioService>().GetRequiredBioSessionAsync<BioAuthenticationSession>(session.Id);
+        var validation = await scope.ServiceProvider.GetRequiredService<IBioManualValidationService>().EnqueueAsync(tracked);
+        await scope.ServiceProvider.GetRequiredService<AppDbContext>().SaveChangesAsync();
+        return validation.Id;
+    }
+
+    private async Task sweepAsync()
+    {
+        using var scope = host.Services.CreateScope();
+        await scope.ServiceProvider.GetRequiredService<IBioManualValidationService>().ExpireOverdueAsync();
+    }
+
+    private Task<BioManualValidation> validationAsync(Guid id) => dbAsync(db => db.BioManualValidations.AsNoTracking().SingleAsync(v => v.Id == id));
+}
+
+/// <summary>How the verdicts given on an item resolve it (BioManualValidationResolver).</summary>
+public class BioManualValidationResolverTests
+{
+    [Fact]
+    public void Verdicts_resolve_to_approval_rejection_or_a_manager_conflict()
+    {
+        var managers = new BioManualValidationManagerConflictResolutionSettings { Enabled = true };
+        var (approved, rejected, notSure) = (BioManualValidationAnalysisOutcomes.Approved, BioManualValidationAnalysisOutcomes.Rejected, BioManualValidationAnalysisOutcomes.NotSure);
+        Assert.Equal(BioManualValidationResolutionOutcomes.BackToPending, BioManualValidationResolver.Resolve(managers, BioManualValidationRoles.Analyst, [approved]));
+        Assert.Equal(BioManualValidationResolutionOutcomes.Approved, BioManualValidationResolver.Resolve(managers, BioManualValidationRoles.Analyst, [approved, approved]));
+        Assert.Equal(BioManualValidationResolutionOutcomes.Conflicted, BioManualValidationResolver.Resolve(managers, BioManualValidationRoles.Analyst, [approved, rejected]));
+        // the manager's verdict alone decides; anything but an approval rejects
+        Assert.Equal(BioManualValidationResolutionOutcomes.Rejected, BioManualValidationResolver.Resolve(managers, BioManualValidationRoles.Manager, [approved, rejected, notSure]));
+        // without managers any rejection rejects at once
+        Assert.Equal(BioManualValidationResolutionOutcomes.Rejected, BioManualValidationResolver.Resolve(new() { Enabled = false }, BioManualValidationRoles.Analyst, [rejected]));
+        // a conflict is refused while another analysis of the item is open; a late verdict on an ended session abandons it
+        Assert.Throws<ApiException>(() => BioManualValidationResolver.MapResolutionToValidationStatus(BioManualValidationResolutionOutcomes.Conflicted, hasOpenSiblingAnalysis: true, isSessionEnded: false));
+        Assert.Equal(BioManualValidationStatuses.Abandoned, BioManualValidationResolver.MapResolutionToValidationStatus(BioManualValidationResolutionOutcomes.Approved, false, isSessionEnded: true));
+    }
+}
