@@ -50,6 +50,7 @@ namespace Melsano.Signer.Site.Classes
             public static readonly SettingKey<bool> DocumentUserDenormalizationCompleted = new(nameof(DocumentUserDenormalizationCompleted), false);
 
             public static readonly SettingKey<string> DefaultSignatureImageId = new(nameof(DefaultSignatureImageId));
+            public static readonly SettingKey<string> ElectronicSignatureMode = new(nameof(ElectronicSignatureMode));
             public static readonly SettingKey<string> InstanceSignatureCertificateEntryId = new(nameof(InstanceSignatureCertificateEntryId));
             public static readonly SettingKey<string> InstanceSignatureCertificateNotifiedExpirationMilestone = new(nameof(InstanceSignatureCertificateNotifiedExpirationMilestone));
             public static readonly SettingKey<string> InstanceSignatureCertificateNotificationRecipients = new(nameof(InstanceSignatureCertificateNotificationRecipients));

@@ -10,6 +10,7 @@ using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
 using Microsoft.EntityFrameworkCore;
+using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine.Services;
 using Melsano.Pki;

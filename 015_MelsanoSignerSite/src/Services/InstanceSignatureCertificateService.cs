@@ -334,7 +334,7 @@ public class InstanceSignatureCertificateService
         businessService.AddEntityEvent(EventTypes.InstanceSignatureCertificateReplaced,
                                        EntityTypes.Setting,
                                        getEntryIdSettingRowId() ?? Guid.Empty,
-                                           subscriptionSpecifier: SubscriptionSpecifier.Root,
+                                           subscription: SubscriptionSpecifier.Root,
                                            InstanceSignatureCertificateAuditFormatter.FormatReplacement(
                                                InstanceSignatureCertificateAuditInfo.From(certificate),
                                                entryBlobName,
@@ -393,7 +393,7 @@ public class InstanceSignatureCertificateService
                 EventTypes.InstanceSignatureCertificateReplacementRejected,
                 EntityTypes.Setting,
                 settingRowId ?? Guid.Empty,
-                    subscriptionSpecifier: SubscriptionSpecifier.Root,
+                    subscription: SubscriptionSpecifier.Root,
                     InstanceSignatureCertificateAuditFormatter.FormatRejection(
                         errorCode.ToString(),
                         pfxContent?.Length ?? 0,
@@ -636,7 +636,7 @@ public class InstanceSignatureCertificateService
             EventTypes.InstanceSignatureCertificateReactivated,
             EntityTypes.Setting,
             await getEntryIdSettingRowIdFromStoreAsync() ?? Guid.Empty,
-            subscriptionSpecifier: SubscriptionSpecifier.Root,
+            subscription: SubscriptionSpecifier.Root,
             InstanceSignatureCertificateAuditFormatter.FormatReplacement(
                 InstanceSignatureCertificateAuditInfo.From(certificate),
                 entryId,
@@ -673,7 +673,7 @@ public class InstanceSignatureCertificateService
             EventTypes.InstanceSignatureCertificateRemoved,
             EntityTypes.Setting,
             await getEntryIdSettingRowIdFromStoreAsync() ?? Guid.Empty,
-            subscriptionSpecifier: SubscriptionSpecifier.Root,
+            subscription: SubscriptionSpecifier.Root,
             InstanceSignatureCertificateAuditFormatter.FormatRemoval(
                 removedCertificate == null ? null : InstanceSignatureCertificateAuditInfo.From(removedCertificate),
                 activeEntryId,
@@ -759,7 +759,7 @@ public class InstanceSignatureCertificateService
         if (pfxContent.Length > MaxPfxSizeInBytes)
         {
             // The limit is passed both in bytes and in KiB, here 262144 and 256.
-            throw exception.Api(ErrorCodes.InstanceSignatureCertificateTooLarge, MaxPfxSizeInBytes, MaxPfxSizeInBytes / 1024);
+            throw exception.Api(ErrorCodes.InstanceSignatureCertificateTooLarge, new { maxSizeInBytes = MaxPfxSizeInBytes, maxSizeInKiB = MaxPfxSizeInBytes / 1024 });
         }
 
         var store = loadStore(pfxContent, password);
@@ -777,7 +777,7 @@ public class InstanceSignatureCertificateService
         // counts as expired, which matches IsExpired in the details.
         if (certificate.ValidityStart > now || certificate.ValidityEnd <= now)
         {
-            throw exception.Api(ErrorCodes.InstanceSignatureCertificateExpired, certificate.ValidityStart, certificate.ValidityEnd);
+            throw exception.Api(ErrorCodes.InstanceSignatureCertificateExpired, new { validityStart = certificate.ValidityStart, validityEnd = certificate.ValidityEnd });
         }
 
         assertKeyIsAllowed(certificate);
@@ -817,7 +817,7 @@ public class InstanceSignatureCertificateService
         // The minimum size is 2048 bits, so a 1024-bit key is rejected, with both sizes reported.
         if (rsaPublicKey.KeySize < MinRsaKeySizeInBits)
         {
-            throw exception.Api(ErrorCodes.InstanceSignatureCertificateKeyTooSmall, rsaPublicKey.KeySize, MinRsaKeySizeInBits);
+            throw exception.Api(ErrorCodes.InstanceSignatureCertificateKeyTooSmall, new { keySize = rsaPublicKey.KeySize, minKeySize = MinRsaKeySizeInBits });
         }
     }
 
