@@ -341,6 +341,9 @@ public partial class FlowActionService
             }
         }
 
+        // The participants of the opened step now have a pending action on the document.
+        documentUserService.ResetPending(doc);
+
         return configs;
     }
 
