@@ -51,7 +51,8 @@ namespace Melsano.TelreTo.Api
 		// Permissions the site's controllers and role service ask for; numbered after the ones above.
 		// The bio session names the controllers check are the ones the role service grants (same values);
 		// the subject names are the older list's, and an analyst picks and runs manual validations;
-		// both TELRETO_CREATE_SIGNATURE_SESSIONS names are the older list's CreateSignatureSessions.
+		// both TELRETO_CREATE_SIGNATURE_SESSIONS names are the older list's CreateSignatureSessions, and
+		// the transaction and invoice reads the older list's ViewTransactions and ViewInvoices.
 		ApiAccess = 40,
 		AuthenticationRequestStarting = 41,
 		BioEnrollmentsCreate = UseBioSessions,
@@ -106,7 +107,7 @@ namespace Melsano.TelreTo.Api
 		ReadSubscriptionBalance = 91,
 		ReadSubscriptionBilling = 92,
 		ReadSubscriptionFortFaceSettings = 93,
-		ReadSubscriptionInvoices = 94,
+		ReadSubscriptionInvoices = ViewInvoices,
 		ReadSubscriptionMembers = 95,
 		ReadSubscriptionPayments = 96,
 		ReadSubscriptionPrices = 97,
@@ -114,13 +115,13 @@ namespace Melsano.TelreTo.Api
 		ReadSubscriptionScore = 99,
 		ReadSubscriptionScoreSettings = 100,
 		ReadSubscriptionUsage = 101,
-		ReadTransactions = 102,
+		ReadTransactions = ViewTransactions,
 		ReadVideoIdentifications = 103,
 		RemoteAccess = 104,
 		RequestApplicationKeys = 105,
 		RunBioManualValidation = BioManualValidationAnalyst,
 		SignatureComplete = 107,
-		SubscriptionInvoices_View = 108,
+		SubscriptionInvoices_View = ViewInvoices,
 		SubscriptionSettings = 109,
 		SystemAdmin = 110,
 		TELRETO_CREATE_SIGNATURE_SESSIONS = CreateSignatureSessions,

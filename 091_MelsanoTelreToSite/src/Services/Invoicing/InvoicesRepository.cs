@@ -28,15 +28,15 @@ public class InvoicesRepository
     }
 
     /// <summary>
-    /// Base query for transactions still unassigned, marked by an empty invoice id, oldest first
-    /// and untracked, so callers get read-only copies.
+    /// Base query for transactions still unassigned, marked by an empty invoice id (or none: new
+    /// transactions are stored without one), oldest first and untracked, so callers get read-only copies.
     /// </summary>
     private IQueryable<InvoiceTransactionDto> unbilledTransactions
     {
         get
         { 
             return _dbContext.Transactions
-                .Where(t => t.InvoiceId == Guid.Empty)
+                .Where(t => t.InvoiceId == Guid.Empty || t.InvoiceId == null)
                 .Select(t => new InvoiceTransactionDto
                 {
                     Id = t.Id,
