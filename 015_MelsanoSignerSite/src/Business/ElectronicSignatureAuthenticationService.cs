@@ -371,6 +371,20 @@ public partial class ElectronicSignatureAuthenticationService
         return selfieModel;
     }
 
+    /// <summary>
+    /// The selfie a bio session captured becomes the signature's selfie evidence: its image inline,
+    /// as the selfie image service stores it, and the liveness authentication it proves.
+    /// </summary>
+    private static void writeSelfieEvidences(SignatureEvidencesModel evidences, SelfieModel selfieModel)
+    {
+        selfieModel.ContentB64 = Convert.ToBase64String(selfieModel.FaceImageData);
+        selfieModel.MimeType = selfieModel.FaceImageContentType;
+        if (!evidences.AuthenticationTypes.Contains(AuthenticationTypes.Liveness))
+        {
+            evidences.AuthenticationTypes.Add(AuthenticationTypes.Liveness);
+        }
+    }
+
     public async Task<ElectronicSignaturePixAuthenticationResponse> GenerateFlowActionPixAuthenticationAsync(Guid flowActionId)
     {
         var user = business.UserAgent();

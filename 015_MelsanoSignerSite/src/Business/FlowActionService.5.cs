@@ -9,6 +9,7 @@ using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Entities;
 using Microsoft.EntityFrameworkCore;
+using Melsano.Spa.Engine;
 
 
 namespace Melsano.Signer.Site.Business;
@@ -400,6 +401,37 @@ public partial class FlowActionService
     /// </summary>
     public void TakeNameSnapshot(ApproverRuleUser approverRuleUser)
         => socialNameFormatter.TakeSnapshot(approverRuleUser, approverRuleUser.User);
+
+    /// <summary>
+    /// Checks an identification document read by a bio session against the signer: the document
+    /// must still be valid and carry the signer's CPF (or, when no CPF was read, the signer's
+    /// name). Returns why it does not match, or null when it does.
+    /// </summary>
+    public string? TestIdOfDocScanResult(Melsano.TelreTo.Api.Bio.IdentificationDocuments.IdentificationDocumentData docScanResult, User user, Document doc, FlowAction? flowAction, ElectronicSignatureBatchDocument? elSigBatchDoc)
+    {
+        var fields = docScanResult.Fields;
+        if (fields == null)
+        {
+            return "no fields were read from the identification document";
+        }
+
+        if (fields.DateOfExpiration.HasValue && fields.DateOfExpiration.Value < timeService.GetDateNow())
+        {
+            return "the identification document is expired";
+        }
+
+        if (!string.IsNullOrEmpty(fields.Cpf))
+        {
+            var userCpf = user.TryGetIdentifierOfType(IdentifierTypes.Cpf, out var cpf) ? cpf.Value : null;
+            return userCpf != null && userCpf.RemovePunctuation() == fields.Cpf.RemovePunctuation()
+                ? null
+                : "the CPF of the identification document is not the signer's";
+        }
+
+        return !string.IsNullOrEmpty(fields.FullName) && string.Equals(fields.FullName.Trim(), user.Name?.Trim(), StringComparison.OrdinalIgnoreCase)
+            ? null
+            : "the name of the identification document is not the signer's";
+    }
 
     /// <summary>
     /// Marks the action refused with the given reason.
