@@ -74,6 +74,32 @@ public class BioFaceTecTests : TelreToHostTests
         }
     }
 
+    [Fact]
+    public async Task Enrollment_id_scan_after_liveness_completes_when_the_document_face_matches_the_captured_one()
+    {
+        var start = await sessionsAsync(c => c.StartEnrollmentSession(new StartBioEnrollmentSessionRequest { SubjectIdentifier = "52998224725", FaceCaptureProvider = FaceCaptureProviders.FaceTecLiveness3d, CaptureIdentificationDocument = true }));
+        var sdk = await connectAsync(start.SessionUrl);
+        Assert.True((bool)(await scanAsync(sdk, anaFace))["livenessComplete"]);
+
+        Assert.False((bool)(await idScanAsync(sdk, RandomNumberGenerator.GetBytes(256)))["idScanComplete"]);
+        Assert.True((bool)(await idScanAsync(sdk, anaFace))["idScanComplete"]);
+        var status = await sessionsAsync(c => c.GetEnrollmentStatus(start.SessionId));
+        Assert.True(status.IdCaptureStatus.Success);
+        Assert.True(status.IdCaptureStatus.MatchedFace);
+    }
+
+    /// <summary>One launch of the SDK's ID scan action: the document's front, with the face printed on it.</summary>
+    private static async Task<JObject> idScanAsync(HttpClient sdk, byte[] documentFace)
+    {
+        var launch = await readAsync(await sdk.GetAsync("api/bio/facetec/next-id-scan-action"));
+        var blob = new JObject
+        {
+            ["idScan"] = new JObject { ["frontImage"] = RandomNumberGenerator.GetBytes(64), ["documentFace"] = documentFace, ["documentData"] = "{}", ["ocrTemplateMatched"] = true },
+            ["sessionMetadata"] = new JObject { ["installationID"] = "install-1", ["appID"] = "app", ["platformType"] = "web", ["deviceSDKVersion"] = "10" },
+        };
+        return await readAsync(await sdk.PostAsJsonAsync("api/bio/facetec", new { requestBlob = Encoding.UTF8.GetBytes(blob.ToString()), launchInfoId = (Guid)launch["launchInfoId"] }));
+    }
+
     private async Task<T> sessionsAsync<T>(Func<BioSessionsController, Task<T>> call)
     {
         using var scope = host.Services.CreateScope();
