@@ -447,6 +447,10 @@ public enum ValidationItemTypes {
     SignatureTimestampRequiredAttributeAbsent = 61,
     SignatureTimestampForbiddenAttributePresent = 62,
     UnknownAttributeInSignatureTimestamp = 63,
+    // ICP-Brasil items other versions report (the signer site ignores them for electronic signatures).
+    RubricVerified = 64,
+    PkiItiCertificateVerified = 65,
+    TimestampPoliceVerification = 66,
 }
 
 internal enum ValidationMessageKeys {
