@@ -443,7 +443,7 @@ namespace Melsano.Signer.Site.Services
             // Ignore the maximum seconds param when querying for specific start.
             do
             {
-                var sublist = await parseAndValidateSignersAsync(signedFile, policy, parsedFlowActions, docFlowActions, validationContext, offset, signaturesPerRound);
+                var sublist = await getSignersFromPadesSignatureAsync(signedFile, offset, signaturesPerRound, policy, validationContext, parsedFlowActions, docFlowActions);
                 signers.AddRange(sublist);
                 countN = sublist.Count;
                 offset += countN;
