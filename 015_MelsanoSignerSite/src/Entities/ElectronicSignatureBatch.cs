@@ -9,6 +9,21 @@ namespace Melsano.Signer.Site.Entities
         public string ArgumentsStorageId { get; set; }
 
         /// <summary>
+        /// The batch's documents with the flow action signed in each, stored as JSON.
+        /// </summary>
+        public string DocumentsJson { get; set; }
+
+        /// <summary>
+        /// A new list on every read (changes are kept by setting it again).
+        /// </summary>
+        [System.ComponentModel.DataAnnotations.Schema.NotMapped]
+        public List<Classes.ElectronicSignatureBatchDocument> Documents
+        {
+            get => DocumentsJson == null ? new() : Newtonsoft.Json.JsonConvert.DeserializeObject<List<Classes.ElectronicSignatureBatchDocument>>(DocumentsJson);
+            set => DocumentsJson = value == null ? null : Newtonsoft.Json.JsonConvert.SerializeObject(value);
+        }
+
+        /// <summary>
         /// The internal setter means only code in this assembly can record the result.
         /// </summary>
         [MaxLength(200)]

@@ -74,4 +74,15 @@ public class ElectronicSignatureBioSession
     }
 
     public bool Success { get; set; }
+
+    /// <summary>
+    /// The document the session was started for.
+    /// </summary>
+    public Guid? DocumentId { get; set; }
+
+    /// <summary>
+    /// Datavalid's reference of the session's face check, kept with the selfie evidences.
+    /// </summary>
+    [MaxLength(100)]
+    public string DatavalidReferenceId { get; set; }
 }

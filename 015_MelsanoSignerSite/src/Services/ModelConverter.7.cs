@@ -276,6 +276,13 @@ namespace Melsano.Signer.Site.Services
 		};
 		#endregion
 
+		#region Electronic signature
+		public Api.Signature.ElectronicSignaturePixAuthenticationResponse ToModel(Entities.ElectronicSignaturePixAuthentication pixAuthentication) => new Api.Signature.ElectronicSignaturePixAuthenticationResponse
+		{
+			QrCodeText = pixAuthentication.QrCodeText,
+		};
+		#endregion
+
 		#region Identifiers
 		public Api.Users.UserIdentifierModel ToModel(Identifier identifier) => new Api.Users.UserIdentifierModel
 		{

@@ -26,6 +26,7 @@ public class SignatureEvidencesModel
     public IdentifierTypes? IdentifierType { get; set; }
     public string UserName { get; set; }
     public string UserSocialName { get; set; }
+    public SelfieModel SelfieModel { get; set; }
 
     /// <summary>
     /// Whether the evidences hold anything at all (an evidences file of an empty object holds
@@ -36,7 +37,7 @@ public class SignatureEvidencesModel
         || Geolocation != null || AuthenticationTypes?.Count > 0 || !string.IsNullOrEmpty(AuthenticatedEmail)
         || !string.IsNullOrEmpty(AuthenticatedPhoneNumber) || !string.IsNullOrEmpty(AuthenticatedCpf) || !string.IsNullOrEmpty(AuthenticatedAccessCode)
         || !string.IsNullOrEmpty(AccountVerifiedEmail) || !string.IsNullOrEmpty(UserIdentifier) || IdentifierType.HasValue
-        || !string.IsNullOrEmpty(UserName) || !string.IsNullOrEmpty(UserSocialName);
+        || !string.IsNullOrEmpty(UserName) || !string.IsNullOrEmpty(UserSocialName) || SelfieModel != null;
 
     public byte[] Serialize() => Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(this));
 

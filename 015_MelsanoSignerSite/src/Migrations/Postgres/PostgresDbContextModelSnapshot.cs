@@ -1284,6 +1284,10 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                         .ValueGeneratedOnAdd()
                         .HasColumnType("uuid");
 
+                    b.Property<string>("DatavalidReferenceId")
+                        .HasMaxLength(100)
+                        .HasColumnType("character varying(100)");
+
                     b.Property<DateTime>("DateCompletedUtc")
                         .HasColumnType("timestamp with time zone");
 
@@ -1292,6 +1296,9 @@ namespace Melsano.Signer.Site.Migrations.Postgres
 
                     b.Property<DateTime>("DateValidatedUtc")
                         .HasColumnType("timestamp with time zone");
+
+                    b.Property<Guid?>("DocumentId")
+                        .HasColumnType("uuid");
 
                     b.Property<Guid?>("ElectronicSignatureBatchId")
                         .HasColumnType("uuid");
@@ -3567,6 +3574,9 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                     b.Property<string>("ArgumentsStorageId")
                         .HasMaxLength(200)
                         .HasColumnType("character varying(200)");
+
+                    b.Property<string>("DocumentsJson")
+                        .HasColumnType("text");
 
                     b.Property<bool>("RequireAuthenticatorApp")
                         .HasColumnType("boolean");

@@ -12,7 +12,7 @@ using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 namespace Melsano.Signer.Site.Migrations.Postgres
 {
     [DbContext(typeof(PostgresDbContext))]
-    [Migration("20261214003210_SessionModelUpdate")]
+    [Migration("20261214012108_SessionModelUpdate")]
     partial class SessionModelUpdate
     {
         /// <inheritdoc />
@@ -1287,6 +1287,10 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                         .ValueGeneratedOnAdd()
                         .HasColumnType("uuid");
 
+                    b.Property<string>("DatavalidReferenceId")
+                        .HasMaxLength(100)
+                        .HasColumnType("character varying(100)");
+
                     b.Property<DateTime>("DateCompletedUtc")
                         .HasColumnType("timestamp with time zone");
 
@@ -1295,6 +1299,9 @@ namespace Melsano.Signer.Site.Migrations.Postgres
 
                     b.Property<DateTime>("DateValidatedUtc")
                         .HasColumnType("timestamp with time zone");
+
+                    b.Property<Guid?>("DocumentId")
+                        .HasColumnType("uuid");
 
                     b.Property<Guid?>("ElectronicSignatureBatchId")
                         .HasColumnType("uuid");
@@ -3570,6 +3577,9 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                     b.Property<string>("ArgumentsStorageId")
                         .HasMaxLength(200)
                         .HasColumnType("character varying(200)");
+
+                    b.Property<string>("DocumentsJson")
+                        .HasColumnType("text");
 
                     b.Property<bool>("RequireAuthenticatorApp")
                         .HasColumnType("boolean");
