@@ -326,7 +326,7 @@ namespace Melsano.TelreTo.Site.Business {
 		/// with a null subscription.
 		/// </summary>
 		public async Task<Spa.Api.PaginatedSearchResponse<DocumentSummary>> ListPaginatedDocumentsAsync(ClientAppApi.Documents.DocumentSearchParams searchParams) {
-			IQueryable<Document> query = EntitiesRepository.Documents.TagWithFuncName();
+			IQueryable<Document> query = EntitiesRepository.Documents.Include(doc => doc.Key).TagWithFuncName();
 			Subscription sub = null;
 			if (RequestSubscription.HasValue) {
 				query = query.Where(doc => doc.SubscriptionId == RequestSubscription.Value.NormalSubscriptionId);
