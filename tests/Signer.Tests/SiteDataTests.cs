@@ -166,4 +166,46 @@ public class SiteDataTests
         Assert.Equal(125m, await charges.CalculatePrepaidPlanInvoiceValueAsync(invoice.Id));
         Assert.Equal(205m, await charges.CalculatePrepaidPlanInvoiceValueAsync(invoice.Id, 200m));
     }
+
+    [Fact]
+    public async Task AParticipantListsTheDocumentsWaitingOnThemApartFromTheConcludedOnes()
+    {
+        using var db = SiteDatabaseTests.NewContext("signer_participant_list");
+        db.Database.EnsureDeleted();
+        db.Database.Migrate();
+        var user = new User { Name = "Ana", EmailAddress = "ana@example.com" };
+        var other = new User { Name = "Bia", EmailAddress = "bia@example.com" };
+        var sub = new Subscription { Name = "Org" };
+        Document doc(string name, DocumentStatus status, User participant, bool pending)
+        {
+            var d = new Document
+            {
+                Id = Guid.NewGuid(), Name = name, Key = Guid.NewGuid().ToString("N")[..10], Filename = name + ".pdf", FileSize = 1, MimeType = "application/pdf",
+                ChecksumMd5 = "0", FileStorageId = Guid.NewGuid().ToString(), Status = status, SignedDocument = new SignedDocument { Id = Guid.NewGuid() },
+                CreatedBy = other, Subscription = sub,
+            };
+            db.Add(new DocumentUser { Id = Guid.NewGuid(), Document = d, User = participant, IsPending = pending, UserHasFlowAction = true });
+            return d;
+        }
+        var waiting = doc("waiting", DocumentStatus.NotStarted, user, pending: true);
+        var otherStep = doc("other-step", DocumentStatus.Opened, user, pending: false);
+        var concluded = doc("concluded", DocumentStatus.Completed, user, pending: false);
+        doc("not-mine", DocumentStatus.NotStarted, other, pending: true);
+        await db.SaveChangesAsync();
+        var mc = new ModelConverter(null!, new SocialNameFormatter(Options.Create(new SocialNameConfig())), null!, Options.Create(new Melsano.Spa.Engine.Configuration.GeneralConfig()),
+            null!, null!, Options.Create(new OidcConfig()), null!, null!, Options.Create(new VisualRepresentationConfig()));
+        var repository = new DocumentUserRepository(db, mc, new Melsano.Signer.Site.Business.ExceptionBuilder(null!), Options.Create(new BatchesConfig()),
+            new DocumentTagRepository(db), Options.Create(new TotalsConfig()), Options.Create(new IdentifierScopeConfig()),
+            new DocumentUserDenormalizationState(Options.Create(new AppGeneralConfig())), Options.Create(new SocialNameConfig()));
+        async Task<string[]> list(Melsano.Signer.Api.Documents.DocumentListParameters p)
+            => (await repository.SelectPaginatedByUserAsync(p, user.Id, new System.Security.Claims.ClaimsPrincipal())).Items.Select(m => m.Name).Order().ToArray();
+
+        Assert.Equal(["other-step", "waiting"], await list(new() { Status = DocumentFilterStatus.Pending }));
+        Assert.Equal(["concluded"], await list(new() { IsConcluded = true }));
+        Assert.Equal(["waiting"], await list(new() { Status = DocumentFilterStatus.Pending, PendingForMe = true }));
+        // A list row tells the participant it waits on them.
+        var row = (await repository.SelectPaginatedByUserAsync(new() { PendingForMe = true }, user.Id, new System.Security.Claims.ClaimsPrincipal())).Items.Single();
+        Assert.True(row.PendingForUser);
+        Assert.False(row.IsOwner);
+    }
 }
