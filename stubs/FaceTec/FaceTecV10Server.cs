@@ -1,13 +1,16 @@
 // Stand-in for the FaceTec Server (a licensed 3D liveness / face-matching server, not here) as the
 // TelreTo site (091) calls it: the V10 session route "process-request", which reads the SDK's request
-// blob, its FaceMap public key (export-facemap-public-key), and the 2D routes (liveness-2d, match-2d-2d, match-3d-2d-face-portrait, their low-quality forms).
+// blob, its FaceMap public key (export-facemap-public-key), the 2D routes (liveness-2d, match-2d-2d,
+// match-3d-2d-face-portrait, their low-quality forms) and the face databases the site's identifications
+// use (3d-db, 3d-2d-face-portrait-db, 2d-2d-face-portrait-db: enroll, search, get, delete by identifier
+// within a group).
 // There is no device SDK here either, so the request blob is this stand-in's own form: UTF-8 JSON
 // {"faceScan": base64 face template, "auditTrailImage": base64 image, "sessionMetadata": {...},
 //  "idScan": {"frontImage": base64, "documentFace": base64 template, "documentData": "...", "ocrTemplateMatched": bool}}.
 // It has no liveness engine: a face scan counts as live when it comes with its audit trail image and its
 // blob was not sent before (a resent blob fails the replay check unless the request is flagged a replay).
-// FaceMaps it issues hold the face template; matches compare the templates byte by byte (level 0-10,
-// matched at 6 or more). Images it saw with a live face scan are remembered, so 2D routes match them
+// FaceMaps it issues hold the face template; matches compare the templates byte by byte: the share of
+// equal bytes, on the level scale of the comparison (3D-3D 0-15, 3D-2D 0-10, 2D-2D 0-6), matched from 90%. Images it saw with a live face scan are remembered, so 2D routes match them
 // through their template and 2D liveness passes only for them; an image it never saw has no face it can find.
 using System.Net;
 using System.Security.Cryptography;
@@ -19,12 +22,13 @@ namespace StandIns;
 public sealed class FaceTecV10Server : StandInServer
 {
     private static readonly byte[] faceMapMagic = Encoding.ASCII.GetBytes("SIFM");
-    public const int MatchedLevel = 6;
 
     private readonly HashSet<string> seenBlobs = new();
     private readonly Dictionary<string, byte[]> imageTemplates = new();
     private readonly Dictionary<Guid, int> launchAttempts = new();
     private readonly RSA faceMapKey = RSA.Create(2048);
+    /// <summary>Face databases: route, then group name, then identifier to the enrolled face template.</summary>
+    private readonly Dictionary<string, Dictionary<string, Dictionary<string, byte[]>>> databases = new();
 
     protected override Answer Respond(HttpListenerRequest request, byte[] body)
     {
@@ -43,13 +47,50 @@ public sealed class FaceTecV10Server : StandInServer
                 return Json(200, new JObject { ["success"] = known, ["wasProcessed"] = true, ["isLikelyRealPerson"] = known, ["liveness2DStatusEnumInt"] = known ? 0 : 1 });
             case "match-2d-2d":
             case "match-2d-2d-low-quality":
-                return match(templateOfImage(json["image0"]), templateOfImage(json["image1"]), (int?)json["minMatchLevel"] ?? 0, "image0ProcessingStatusEnumInt", "image1ProcessingStatusEnumInt");
+                return match(templateOfImage(json["image0"]), templateOfImage(json["image1"]), 6, (int?)json["minMatchLevel"] ?? 0, "image0ProcessingStatusEnumInt", "image1ProcessingStatusEnumInt");
             case "match-3d-2d-face-portrait":
             case "match-3d-2d-face-portrait-low-quality":
                 var faceMap = templateOfFaceMap(bytes(json["faceMap"]));
                 if (faceMap == null)
                     return error(400, "faceMap is not a FaceMap of this server");
-                return match(faceMap, templateOfImage(json["image"]), (int?)json["minMatchLevel"] ?? 0, null, "imageProcessingStatusEnumInt");
+                return match(faceMap, templateOfImage(json["image"]), 10, (int?)json["minMatchLevel"] ?? 0, null, "imageProcessingStatusEnumInt");
+            default:
+                var slash = path.LastIndexOf('/');
+                var database = slash > 0 ? path[..slash] : null;
+                if (database is "3d-db" or "3d-2d-face-portrait-db" or "2d-2d-face-portrait-db")
+                    return faceDatabase(database, path[(slash + 1)..], json);
+                return error(404, "Unknown endpoint");
+        }
+    }
+
+    /// <summary>A face database: the face is a FaceMap (3D) or an image seen with a live scan (2D).</summary>
+    private Answer faceDatabase(string database, string action, JObject request)
+    {
+        var groups = databases.TryGetValue(database, out var g) ? g : databases[database] = new();
+        var groupName = (string)request["groupName"] ?? "";
+        var group = groups.TryGetValue(groupName, out var e) ? e : groups[groupName] = new();
+        var identifier = (string)request["identifier"];
+        var face = request["faceMap"] != null ? templateOfFaceMap(bytes(request["faceMap"])) : templateOfImage(request["image"]);
+        switch (action)
+        {
+            case "enroll":
+                if (string.IsNullOrEmpty(identifier) || face == null)
+                    return Json(200, new JObject { ["success"] = false, ["wasProcessed"] = true });
+                group[identifier] = face;
+                return Json(200, new JObject { ["success"] = true, ["wasProcessed"] = true });
+            case "search":
+                if (face == null)
+                    return Json(200, new JObject { ["success"] = false, ["wasProcessed"] = true });
+                var minMatchLevel = (int?)request["minMatchLevel"] ?? 0;
+                var scale = database switch { "3d-db" => 15, "3d-2d-face-portrait-db" => 10, _ => 6 };
+                var results = new JArray(group.Select(r => new { r.Key, Level = levelOf(r.Value, face, scale) })
+                    .Where(r => r.Level >= minMatchLevel).OrderByDescending(r => r.Level)
+                    .Select(r => new JObject { ["identifier"] = r.Key, ["matchLevel"] = r.Level }));
+                return Json(200, new JObject { ["success"] = true, ["wasProcessed"] = true, ["results"] = results });
+            case "get":
+                return Json(200, new JObject { ["success"] = identifier != null && group.ContainsKey(identifier), ["wasProcessed"] = true });
+            case "delete":
+                return Json(200, new JObject { ["success"] = identifier != null && group.Remove(identifier), ["wasProcessed"] = true });
             default:
                 return error(404, "Unknown endpoint");
         }
@@ -101,9 +142,8 @@ public sealed class FaceTecV10Server : StandInServer
             var scanned = !replayFailed && idScan["frontImage"] != null && documentFace is { Length: > 0 };
             if (enrolled != null)
             {
-                var level = levelOf(enrolled, documentFace);
-                result["matchLevel"] = level;
-                scanned &= level >= MatchedLevel;
+                result["matchLevel"] = levelOf(enrolled, documentFace, 10);
+                scanned &= matches(enrolled, documentFace);
             }
             result["success"] = scanned;
             result["photoIDNextStep"] = scanned ? "COMPLETE" : "FRONT_RETRY";
@@ -128,9 +168,8 @@ public sealed class FaceTecV10Server : StandInServer
             }
             if (enrolled != null)
             {
-                var level = live ? levelOf(enrolled, faceScan) : 0;
-                result["matchLevel"] = level;
-                result["success"] = live && level >= MatchedLevel;
+                result["matchLevel"] = live ? levelOf(enrolled, faceScan, 15) : 0;
+                result["success"] = live && matches(enrolled, faceScan);
                 response["liveness3dMatch3d3dResult"] = result;
             }
             else
@@ -143,9 +182,9 @@ public sealed class FaceTecV10Server : StandInServer
         return Json(200, response);
     }
 
-    private static Answer match(byte[] a, byte[] b, int minMatchLevel, string statusA, string statusB)
+    private static Answer match(byte[] a, byte[] b, int scale, int minMatchLevel, string statusA, string statusB)
     {
-        var level = a != null && b != null ? levelOf(a, b) : 0;
+        var level = a != null && b != null ? levelOf(a, b, scale) : 0;
         var response = new JObject { ["success"] = a != null && b != null && level >= minMatchLevel, ["wasProcessed"] = true, ["matchLevel"] = level };
         if (statusA != null)
             response[statusA] = a != null ? 0 : 2;
@@ -153,14 +192,17 @@ public sealed class FaceTecV10Server : StandInServer
         return Json(200, response);
     }
 
-    /// <summary>Share of equal bytes, position by position, over the longer template, as a level 0-10.</summary>
-    private static int levelOf(byte[] a, byte[] b)
+    /// <summary>Share of equal bytes, position by position, over the longer template.</summary>
+    private static double shareOf(byte[] a, byte[] b)
     {
         if (a == null || b == null || a.Length == 0 || b.Length == 0)
             return 0;
-        var equal = a.Zip(b).Count(p => p.First == p.Second);
-        return (int)Math.Floor(10.0 * equal / Math.Max(a.Length, b.Length));
+        return (double)a.Zip(b).Count(p => p.First == p.Second) / Math.Max(a.Length, b.Length);
     }
+
+    private static int levelOf(byte[] a, byte[] b, int scale) => (int)Math.Floor(scale * shareOf(a, b));
+
+    private static bool matches(byte[] a, byte[] b) => shareOf(a, b) >= 0.9;
 
     private static byte[] templateOfFaceMap(byte[] faceMap) =>
         faceMap != null && faceMap.Length > faceMapMagic.Length && faceMap.Take(faceMapMagic.Length).SequenceEqual(faceMapMagic)

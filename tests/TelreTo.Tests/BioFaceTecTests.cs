@@ -6,6 +6,9 @@ using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.Bio;
 using Melsano.TelreTo.Api.Bio.Sessions;
 using Melsano.TelreTo.Site.Controllers;
+using Melsano.TelreTo.Site.Entities;
+using Melsano.TelreTo.Site.Services.Bio;
+using Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
@@ -28,7 +31,7 @@ public class BioFaceTecTests : TelreToHostTests
     [
         "--General:BioSessionsEnabled=true", "--Bio:BioSessionUrlExpiration=00:10:00", "--Bio:BioApiSessionExpiration=00:10:00", "--Bio:DefaultPlatformPreference=NoPreference", "--Bio:DefaultAllowedSubjectIdentifierFormats:0=Cpf",
         $"--FaceTec:Endpoint={faceTec.Url}",
-        "--FaceTec:DeviceKeyIdentifier=device-key",
+        "--FaceTec:DeviceKeyIdentifier=device-key", "--Bio:Identification:Enabled=true", "--Bio:Identification:DefaultEnabledOnSubscriptions=true",
         $"--FaceTec:PublicFaceScanEncryptionKey={RSA.Create(2048).ExportSubjectPublicKeyInfoPem().Replace("\n", "\\n")}",
     ];
 
@@ -72,6 +75,26 @@ public class BioFaceTecTests : TelreToHostTests
             if (!matched)
                 Assert.Equal(BioAuthenticationFailures.FaceNotMatching, status.Failure);
         }
+    }
+
+    [Fact]
+    public async Task Identification_finds_the_enrolled_subject_by_face()
+    {
+        var enrollment = await sessionsAsync(c => c.StartEnrollmentSession(new StartBioEnrollmentSessionRequest { SubjectIdentifier = "52998224725", FaceCaptureProvider = FaceCaptureProviders.FaceTecLiveness3d }));
+        var sdk = await connectAsync(enrollment.SessionUrl);
+        await scanAsync(sdk, anaFace);
+        await readAsync(await sdk.PostAsJsonAsync("api/bio/sessions/connection/ending", new { }));
+
+        var identification = await sessionsAsync(c => c.StartIdentificationSession(new StartBioIdentificationSessionRequest { FaceCaptureProvider = FaceCaptureProviders.FaceTecLiveness3d }));
+        var device = await connectAsync(identification.SessionUrl);
+        await scanAsync(device, anaFace);
+        await readAsync(await device.PostAsJsonAsync("api/bio/sessions/connection/ending", new { }));
+        using var scope = host.Services.CreateScope();
+        // as BioIdentificationsController's status route gives it (that route's permission, BioManageSessions, is granted to no role)
+        var session = await scope.ServiceProvider.GetRequiredService<BioService>().GetRequiredBioSessionAsync<BioIdentificationSession>(identification.SessionId);
+        var status = scope.ServiceProvider.GetRequiredService<BioIdentificationService>().GetIdentificationStatus(session);
+        Assert.True(status.Completed);
+        Assert.Equal("52998224725", status.Response.Result?.IdentifiedSubjectIdentifier);
     }
 
     [Fact]
