@@ -6,7 +6,8 @@
 // within a group).
 // There is no device SDK here either, so the request blob is this stand-in's own form: UTF-8 JSON
 // {"faceScan": base64 face template, "auditTrailImage": base64 image, "sessionMetadata": {...},
-//  "idScan": {"frontImage": base64, "documentFace": base64 template, "documentData": "...", "ocrTemplateMatched": bool}}.
+//  "idScan": {"frontImage": base64, "documentFace": base64 template, "documentData": "...", "ocrTemplateMatched": bool}};
+// a blob with neither scan is the SDK's startup round trip and gets no result.
 // It has no liveness engine: a face scan counts as live when it comes with its audit trail image and its
 // blob was not sent before (a resent blob fails the replay check unless the request is flagged a replay).
 // FaceMaps it issues hold the face template; matches compare the templates byte by byte: the share of
@@ -125,6 +126,12 @@ public sealed class FaceTecV10Server : StandInServer
             ["serverInfo"] = new JObject { ["coreServerSDKVersion"] = "stand-in", ["customOrStandardServerSDKVersion"] = "stand-in", ["mode"] = "stand-in" },
         };
 
+        if (sdk["idScan"] == null && sdk["faceScan"] == null)
+        {
+            // a blob with no scan (the SDK's startup round trip) gets an answer with no result
+            response["responseBlob"] = Encoding.UTF8.GetBytes(new JObject { ["ready"] = true }.ToString());
+            return Json(200, response);
+        }
         if (sdk["idScan"] is JObject idScan)
         {
             var documentFace = bytes(idScan["documentFace"]);

@@ -42,6 +42,9 @@ public class BioFaceTecTests : TelreToHostTests
     {
         var start = await sessionsAsync(c => c.StartLivenessSession(new StartLivenessSessionRequest { SubjectIdentifier = "52998224725", FaceCaptureProvider = FaceCaptureProviders.FaceTecLiveness3d }));
         var sdk = await connectAsync(start.SessionUrl);
+        // the SDK's startup round trip registers no attempt
+        var startup = await readAsync(await sdk.GetAsync("api/bio/facetec/startup-action"));
+        await readAsync(await sdk.PostAsJsonAsync("api/bio/facetec", new { requestBlob = Encoding.UTF8.GetBytes("{}"), launchInfoId = (Guid)startup["launchInfoId"] }));
 
         var refused = await scanAsync(sdk, anaFace, auditTrail: false);
         Assert.False((bool)refused["livenessComplete"]);
