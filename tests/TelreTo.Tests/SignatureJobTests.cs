@@ -13,7 +13,8 @@ namespace TelreTo.Tests;
 /// <summary>
 /// Signatures: PAdES (through its controller) and CAdES (through the site's signature service)
 /// signatures started on the site go up to the PKI SDK, which refuses without its licence; the
-/// visual-representation presets are served without it.
+/// visual-representation presets are served without it, and a certificate login gets its challenge
+/// but its completion is refused.
 /// </summary>
 public class SignatureJobTests : TelreToHostTests
 {
@@ -60,5 +61,20 @@ public class SignatureJobTests : TelreToHostTests
         Assert.Equal(PadesMeasurementUnits.Centimeters, bottomUp.MeasurementUnits);
         Assert.Equal(AutoPositioningVerticalDirections.BottomUp, bottomUp.Auto.VerticalDirection);
         Assert.Equal((4.2, 1.8), (bottomUp.Auto.SignatureRectangleSize.Width, bottomUp.Auto.SignatureRectangleSize.Height));
+    }
+
+    [Fact]
+    public async Task Certificate_login_issues_a_challenge_and_its_completion_stops_at_the_pki_sdk_licence()
+    {
+        using var rsa = RSA.Create(2048);
+        var certificate = new CertificateRequest("CN=Ana", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
+        using var scope = host.Services.CreateScope();
+        var login = controller<AuthenticationController>(scope);
+
+        var challenge = await login.Prepare(new Melsano.TelreTo.Api.Authentication.PrepareAuthenticationRequest());
+        var signature = rsa.SignHash(challenge.ToSignHash.Value, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+
+        Assert.False(string.IsNullOrEmpty(challenge.State));
+        await Assert.ThrowsAsync<Melsano.Pki.LicenseException>(() => login.Complete(new() { State = challenge.State, Certificate = certificate.RawData, Signature = signature }));
     }
 }
