@@ -45,6 +45,12 @@ public class BioManualValidationTests : TelreToHostTests
         var expired = await validationAsync(id);
         Assert.Equal(BioManualValidationStatuses.Expired, expired.Status);
         Assert.NotNull(expired.DateResolved);
+
+        // the period's stats count the expiry and the unanswered analysis
+        using var scope = host.Services.CreateScope();
+        var stats = await scope.ServiceProvider.GetRequiredService<BioManualValidationStatsService>().GetAsync(new() { StartDate = DateTimeOffset.UtcNow.AddHours(-1), EndDate = DateTimeOffset.UtcNow.AddMinutes(1) });
+        Assert.Equal((0, 1), (stats.Process.Approved, stats.Process.Expired));
+        Assert.Equal(1, Assert.Single(stats.Analysts).NoResponse);
     }
 
     private async Task<Guid> enqueueAsync()
