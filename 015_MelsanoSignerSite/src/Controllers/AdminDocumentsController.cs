@@ -4,7 +4,6 @@ using Melsano.Signer.Api.Signature;
 using Melsano.Signer.Site.Authorization;
 using Melsano.Signer.Site.Business;
 using Melsano.Signer.Site.Configuration;
-using Melsano.Signer.Site.Exceptions;
 using Melsano.Signer.Site.Jobs;
 using Melsano.Spa.Engine.Services;
 using Microsoft.AspNetCore.Mvc;

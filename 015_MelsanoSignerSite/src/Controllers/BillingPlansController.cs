@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Billing;
-using Melsano.Signer.Api.Flows;
 using Melsano.Signer.Api.Payments;
 using Melsano.Signer.Api.Subscriptions;
 using Melsano.Signer.Api.Users;

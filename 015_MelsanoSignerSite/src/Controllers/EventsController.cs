@@ -1,12 +1,12 @@
 using Melsano.Signer.Api;
 using Melsano.Signer.Site.Business;
-using Melsano.Signer.Api.Events;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Melsano.Signer.Site.Business.Repositories;
 using System.Security.Claims;
 using Melsano.Spa.Api;
 using Melsano.Spa.Api.Events;
+using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Authorization;
 
 namespace Melsano.Signer.Site.Controllers

@@ -10,7 +10,6 @@ using Melsano.Signer.Site.Authorization;
 using Melsano.Signer.Site.Business;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Entities;
-using Melsano.Signer.Site.Security;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine.Authorization;
 
