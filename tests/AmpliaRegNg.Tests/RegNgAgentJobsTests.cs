@@ -123,6 +123,31 @@ public class RegNgAgentJobsTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task AgreementPreview_TheManagerGetsTheAgreementAsAPdfByItsLink()
+    {
+        var number = await createOrderAsync();
+        var manager = await applicationKeyAsync(Roles.GeneralManager);
+        // The PDF background is a customizable asset the installation puts in the blob storage (a white pixel here);
+        // the issue key 1 the agreement shows is the one validation gives the order.
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            (await db.Orders.SingleAsync()).SetIssueKey1(scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.DataProtection.IDataProtectionProvider>(), "KEY1-2345");
+            await db.SaveChangesAsync();
+            await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Services.BlobStorage>().PutAsync(Melsano.AmpliaRegNg.Site.Classes.BlobStorageFolders.Assets, "pdf-background.png",
+                Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4//8/AAX+Av4N70a4AAAAAElFTkSuQmCC"));
+        }
+
+        var preview = await sendAsync(manager, HttpMethod.Post, $"api/orders/{number}/agreement/preview");
+        Assert.Equal(HttpStatusCode.OK, preview.StatusCode);
+        var link = (await preview.Content.ReadFromJsonAsync<AgreementPreviewResponse>())!.Url;
+        var file = await http.GetAsync(link.TrimStart('/'));
+
+        Assert.Equal(HttpStatusCode.OK, file.StatusCode);
+        Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString((await file.Content.ReadAsByteArrayAsync())[..4]));
+    }
+
+    [Fact]
     public async Task SafOccurrences_TheOwnerSearchesByNumber_PhotolessOnesLeftOut()
     {
         using (var scope = host.Services.CreateScope())

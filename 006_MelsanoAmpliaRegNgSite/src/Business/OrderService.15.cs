@@ -63,6 +63,25 @@ namespace Melsano.AmpliaRegNg.Site.Business
             return await blobStorage.OpenReadAsync(BlobStorageFolders.Temp, id);
         }
 
+        /// <summary>
+        /// The agreement as it will read, generated to a temporary file in the request's culture and handed out
+        /// by a download link the pending-agreement endpoint serves.
+        /// </summary>
+        public async Task<AgreementPreviewResponse> GenerateAgreementPreviewAsync(Order order, Microsoft.AspNetCore.Http.HttpContext httpContext)
+        {
+            var blobId = Guid.NewGuid();
+
+            using (var stream = await blobStorage.OpenWriteAsync(BlobStorageFolders.Temp, blobId))
+            {
+                await documentGenerator.GenerateAgreementPreviewAsync(order, stream);
+            }
+
+            return new AgreementPreviewResponse
+            {
+                Url = accessTicketProvider.GetDownloadLink($"/api/pending-agreements/{blobId}"),
+            };
+        }
+
         public async Task<GenerateAuditTrailResponse> GenerateAuditTrailFileAsync(Order order)
         {
             // gera a trilha 

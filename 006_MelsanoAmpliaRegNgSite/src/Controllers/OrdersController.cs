@@ -565,7 +565,6 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
 
             return File(fileBytes, contentType, fileName);
         }
-#if AGREEMENT_PREVIEW // OrderService.GenerateAgreementPreviewAsync is held by no piece (the preview file is read back by GetPreviewAgreementFileAsync)
 
         [HttpPost("{number}/agreement/preview")]
         public async Task<AgreementPreviewResponse> GenerateAgreementPreview(string number)
@@ -575,7 +574,6 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
             // The HttpContext is handed to the service as well as the order.
             return await orderService.GenerateAgreementPreviewAsync(order, HttpContext);
         }
-#endif
 
         [HttpPost("{number}/agreement/pre-prepare")]
         public async Task<AgentPrePrepareCertificateIssuingResponse> PrePrepareCertificateIssuingByAgent(string number)
