@@ -140,15 +140,17 @@ public class RegNgOrdersTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task LockedOrder_IsUnlocked_WithTheReasonInItsEvent()
+    public async Task LockedOrder_IsUnlockedByTheCoordinator_WithTheReasonInItsEvent()
     {
         var number = await createOrderAsync();
         using (var scope = scopeOfAna())
         {
             var order = await scope.ServiceProvider.GetRequiredService<OrderRepository>().RequiredSelectByNumberAsync(number);
             order.SubjectLock.LockedUntil = DateTimeOffset.UtcNow.AddHours(1);
-            await scope.ServiceProvider.GetRequiredService<OrderService>().UnlockOrderAsync(order, ana, new OrderUnlockRequest { Reason = Enum.GetValues<OrderUnlockReasons>()[0], Description = "called the holder" });
+            await scope.ServiceProvider.GetRequiredService<AppDbContext>().SaveChangesAsync();
         }
+        using (var scope = scopeOfAna(raId, Roles.Coordinator))
+            await controller<Melsano.AmpliaRegNg.Site.Controllers.OrdersController>(scope).Unlock(number, new OrderUnlockRequest { Reason = Enum.GetValues<OrderUnlockReasons>()[0], Description = "called the holder" });
         using (var scope = scopeOfAna())
         {
             var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
