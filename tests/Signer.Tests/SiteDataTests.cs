@@ -208,4 +208,33 @@ public class SiteDataTests
         Assert.True(row.PendingForUser);
         Assert.False(row.IsOwner);
     }
+
+    [Fact]
+    public async Task AUserListsTheFoldersTheyReachUnlessTheirRootFolderRoleShowsAll()
+    {
+        using var db = SiteDatabaseTests.NewContext("signer_folder_list");
+        db.Database.EnsureDeleted();
+        db.Database.Migrate();
+        var user = new User { Name = "Ana", EmailAddress = "ana@example.com" };
+        var sub = new Subscription { Name = "Org" };
+        Folder folder(string name, Folder parent) { var f = new Folder { Id = Guid.NewGuid(), Name = name, Subscription = sub, ParentFolder = parent }; db.Add(f); return f; }
+        var top = folder("top", null);
+        var shared = folder("shared", top);
+        folder("hidden", top);
+        db.Add(new FolderAccess { Id = Guid.NewGuid(), Folder = shared, Agent = user, FolderRoles = [Roles.Basic] });
+        db.Add(new FolderAccess { Id = Guid.NewGuid(), Folder = top, Agent = user, FolderRoles = [Roles.Basic] });
+        await db.SaveChangesAsync();
+        var mc = new ModelConverter(null!, new SocialNameFormatter(Options.Create(new SocialNameConfig())), null!, Options.Create(new Melsano.Spa.Engine.Configuration.GeneralConfig()),
+            null!, null!, Options.Create(new OidcConfig()), null!, null!, Options.Create(new VisualRepresentationConfig()));
+        var repository = new FolderRepository(mc, db, new Melsano.Signer.Site.Business.ExceptionBuilder(null!), null!, Options.Create(new AppGeneralConfig()));
+        var principal = new System.Security.Claims.ClaimsPrincipal(new System.Security.Claims.ClaimsIdentity());
+        Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.SetAgentId(principal, user.Id);
+        async Task<string[]> list() => (await repository.SelectPaginatedAsync(new Melsano.Spa.Api.PaginatedSearchParams(), principal, sub.Id, null, false))
+            .Items.Select(f => f.Name).Order().ToArray();
+
+        // Without the root folder role only the reachable folders below the top level are listed.
+        Assert.Equal(["shared"], await list());
+        Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.SetRole(principal, sub.Id, Roles.RootFolder);
+        Assert.Equal(["hidden", "shared", "top"], await list());
+    }
 }
