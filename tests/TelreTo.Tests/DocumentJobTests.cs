@@ -3,6 +3,7 @@ using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.SignatureSessions;
 using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Controllers;
+using Melsano.TelreTo.Site.Services;
 using Melsano.TelreTo.Site.Entities;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -11,7 +12,8 @@ namespace TelreTo.Tests;
 
 /// <summary>
 /// Documents: a signed document of the subscription is listed, read with its formatted key and
-/// original file link, found by that key (in any case) and has its stored signers listed.
+/// original file link, found by that key (in any case) and has its stored signers listed; a stored
+/// blob is downloaded with the token issued for it.
 /// </summary>
 public class DocumentJobTests : TelreToHostTests
 {
@@ -38,5 +40,21 @@ public class DocumentJobTests : TelreToHostTests
         Assert.Equal(document.Id, found.Document.Id);
         Assert.False((await documents.FindByKey("ZZZZZZZZZZZZZZ")).Found);
         Assert.Equal(signingTime, Assert.Single(await documents.GetSigners(document.Id)).SigningTime);
+    }
+
+    [Fact]
+    public async Task Blob_is_downloaded_with_its_token_and_a_forged_token_is_refused()
+    {
+        using var scope = host.Services.CreateScope();
+        await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.SignerModels, "report", "report"u8.ToArray());
+        var token = scope.ServiceProvider.GetRequiredService<BlobTokenProvider>().Issue(BlobStorageFolders.SignerModels, "report", "text/plain", 6);
+        var blobs = controller<BlobDownloadController>(scope);
+
+        var file = Assert.IsType<Microsoft.AspNetCore.Mvc.FileStreamResult>(await blobs.Get(token));
+
+        Assert.Equal("text/plain", file.ContentType);
+        Assert.Equal("report", await new StreamReader(file.FileStream).ReadToEndAsync());
+        var refusal = await Assert.ThrowsAsync<Melsano.TelreTo.Site.Classes.ApiException>(() => blobs.Get(token[..^4] + "AAAA"));
+        Assert.Equal(ErrorCodesV2.BadBlobToken, refusal.ErrorCode);
     }
 }
