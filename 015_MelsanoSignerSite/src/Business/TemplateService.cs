@@ -383,7 +383,7 @@ public class TemplateService
         var total = await this.subscriptionRepository.Documents()
             .Where(d => d.TemplateId == id)
             .CountAsync();
-        await this.templateRepository.UpdateByIdAsync(id, t => t.TotalCreatedDocuments = total);
+        await this.templateRepository.UpdateByIdAsync(id, t => t.TotalCreated = total);
     }
 
     #region Form

@@ -260,7 +260,7 @@ namespace Melsano.Signer.Site.Business
                     }
                     break;
                 case TemplateFieldTypes.Phone:
-                    if (!ValidationsUtil.IsValidPhone(inputValue))
+                    if (!PhoneNumberParser.IsValid(inputValue))
                     {
                         business.AddModelError(model, "Invalid cell number");
                         return false;
