@@ -22,7 +22,8 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("BL")] Blank = 7,
         [Code("CL")] CompanyLegalRepThroughParent = 8,
         [Code("PR")] FaceToFace = Presential,
-        [Code("FD")] FacialDocument = 9,
+        // The liveness rules name the presential and videoconference issuances FacialDocument and Video.
+        [Code("PR")] FacialDocument = Presential,
         [Code("PR")] InPerson = Presential,
         [Code("IW")] IssueWithoutReview = 10,
         [Code("LE")] Legal = 11,
@@ -35,7 +36,7 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("TO")] Token = 18,
         [Code("UN")] Unroutable = 19,
         [Code("VC")] ViaVideoConference = VideoConference,
-        [Code("V2")] Video = 20,
+        [Code("VC")] Video = VideoConference,
         [Code("VC")] Videoconference = VideoConference,
         [Code("IS")] iccSignIcpBrasilA3 = 21,
         [Code("SS")] singleSignIcpBrasilA3 = 22,
