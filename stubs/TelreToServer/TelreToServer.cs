@@ -96,6 +96,7 @@ public sealed class TelreToServer : StandInServer
         ["success"] = session.Ended ? false : JValue.CreateNull(),
         ["resultDataAvailable"] = false,
         ["failure"] = session.Ended ? "FaceLivenessFailed" : JValue.CreateNull(),
+        ["faceLivenessStatus"] = session.Ended ? new JObject { ["success"] = false, ["attemptCount"] = 1 } : JValue.CreateNull(),
     };
 
     /// <summary>A member of the JSON body, whatever the case of its name.</summary>
