@@ -37,10 +37,7 @@ public class RegNgAgentJobsTests : IAsyncLifetime
 
     public async Task DisposeAsync()
     {
-        using (var scope = host.Services.CreateScope())
-            await scope.ServiceProvider.GetRequiredService<AppDbContext>().Database.EnsureDeletedAsync();
-        await host.StopAsync();
-        host.Dispose();
+        await RegNgSite.StopAsync(host);
     }
 
     Task<string> applicationKeyAsync(Roles role, RootRoles? rootRole = null) => RegNgSite.ApplicationKeyAsync(host, raId, role, rootRole);

@@ -23,10 +23,7 @@ public class RegNgCpfQueryTests : IAsyncLifetime
 
     public async Task DisposeAsync()
     {
-        using (var scope = host.Services.CreateScope())
-            await scope.ServiceProvider.GetRequiredService<AppDbContext>().Database.EnsureDeletedAsync();
-        await host.StopAsync();
-        host.Dispose();
+        await RegNgSite.StopAsync(host);
         registry.Dispose();
     }
 

@@ -22,10 +22,7 @@ public class RegNgRestBioTests : IAsyncLifetime
 
     public async Task DisposeAsync()
     {
-        using (var scope = host.Services.CreateScope())
-            await scope.ServiceProvider.GetRequiredService<AppDbContext>().Database.EnsureDeletedAsync();
-        await host.StopAsync();
-        host.Dispose();
+        await RegNgSite.StopAsync(host);
         telreTo.Dispose();
     }
 

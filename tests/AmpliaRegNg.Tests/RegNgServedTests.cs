@@ -31,10 +31,7 @@ public class RegNgServedTests : IAsyncLifetime
 
     public async Task DisposeAsync()
     {
-        using (var scope = host.Services.CreateScope())
-            await scope.ServiceProvider.GetRequiredService<AppDbContext>().Database.EnsureDeletedAsync();
-        await host.StopAsync();
-        host.Dispose();
+        await RegNgSite.StopAsync(host);
     }
 
     [Fact]

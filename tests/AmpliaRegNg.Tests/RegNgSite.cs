@@ -42,6 +42,15 @@ public static class RegNgSite
     }
 
     /// <summary>A certification and registration authority and a Brazil e-CPF A1 type, recorded as the init-data command records them.</summary>
+    /// <summary>Drops the host's database, then stops it.</summary>
+    public static async Task StopAsync(IHost host)
+    {
+        using (var scope = host.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<AppDbContext>().Database.EnsureDeletedAsync();
+        await host.StopAsync();
+        host.Dispose();
+    }
+
     public static async Task<(Guid raId, Guid typeId)> SeedBrazilAuthoritiesAsync(IServiceProvider services)
     {
         var db = services.GetRequiredService<Melsano.AmpliaRegNg.Site.Entities.AppDbContext>();
