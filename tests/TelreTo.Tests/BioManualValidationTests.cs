@@ -1,7 +1,10 @@
+using Hangfire;
+using Hangfire.Storage;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Classes.Bio.Settings;
 using Melsano.TelreTo.Site.Entities;
+using Melsano.TelreTo.Site.Jobs;
 using Melsano.TelreTo.Site.Services.Bio;
 using Melsano.TelreTo.Site.Services.Bio.ManualValidation;
 using Microsoft.EntityFrameworkCore;
@@ -12,7 +15,8 @@ namespace TelreTo.Tests;
 
 /// <summary>
 /// The manual-validation queue: authentications enqueued for review by BioManualValidationService,
-/// the sweep that closes what is overdue, and how verdicts resolve an item.
+/// the sweep that closes what is overdue (the recurring job the start schedules where the queue is
+/// enabled), and how verdicts resolve an item.
 /// </summary>
 public class BioManualValidationTests : TelreToHostTests
 {
@@ -20,6 +24,7 @@ public class BioManualValidationTests : TelreToHostTests
     [
         "--Bio:ManualValidation:Enabled=true", "--Bio:ManualValidation:DefaultEnabledOnSubscriptions=true",
         "--Bio:BioApiSessionExpiration=00:30:00", "--Bio:DefaultPlatformPreference=NoPreference",
+        "--General:ProcessBackgroundJobs=true",
     ];
 
     [Fact]
@@ -64,10 +69,13 @@ public class BioManualValidationTests : TelreToHostTests
         return validation.Id;
     }
 
+    /// <summary>Runs the sweep as the recurring job stored in Hangfire names it.</summary>
     private async Task sweepAsync()
     {
+        using var connection = host.Services.GetRequiredService<JobStorage>().GetConnection();
+        var job = connection.GetRecurringJobs().Single(j => j.Id == RecurringJobIds.ExpireOverdueBioManualValidations).Job;
         using var scope = host.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<IBioManualValidationService>().ExpireOverdueAsync();
+        await (Task)job.Method.Invoke(scope.ServiceProvider.GetRequiredService(job.Type), job.Args.ToArray())!;
     }
 
     private Task<BioManualValidation> validationAsync(Guid id) => dbAsync(db => db.BioManualValidations.AsNoTracking().SingleAsync(v => v.Id == id));

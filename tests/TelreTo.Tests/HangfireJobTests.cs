@@ -27,6 +27,7 @@ public class HangfireJobTests : TelreToHostTests
             Assert.Contains(RecurringJobIds.CleanupEventNotifications, ids);
             Assert.Contains(RecurringJobIds.CleanupRemoteSignatureStates, ids);
             Assert.DoesNotContain(RecurringJobIds.BioSubjectImageQualityCheckJob, ids);
+            Assert.DoesNotContain(RecurringJobIds.ExpireOverdueBioManualValidations, ids);
         }
 
         await addAsync(new UsedNonce { Value = "KEEP", KeepUntil = DateTimeOffset.UtcNow.AddHours(1) });

@@ -11,4 +11,5 @@ public class JobScheduleConfig
 	public string CleanupBioSessionsJob { get; set; } = "0 * * * *";
 	public string ContinuousMigrationJobs { get; set; } = "*/5 * * * *";
 	public string CleanupTimestampRequests { get; set; } = "0 3 * * *";
+	public string ExpireOverdueBioManualValidations { get; set; } = "* * * * *";
 }

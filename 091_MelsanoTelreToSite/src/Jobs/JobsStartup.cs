@@ -1,5 +1,6 @@
 using Hangfire;
 using Melsano.TelreTo.Site.Configuration;
+using Melsano.TelreTo.Site.Services.Bio.ManualValidation;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Melsano.TelreTo.Site.Jobs;
@@ -75,6 +76,20 @@ public static class JobsStartup
 		else
 		{
 			RecurringJob.RemoveIfExists("BioSubjectImageQualityCheckJob");
+		}
+
+		// The manual validation queue's global sweeper runs only where the queue is enabled.
+		if(bioConfig.ManualValidation.Enabled)
+		{
+			RecurringJob.AddOrUpdate<IBioManualValidationService>(
+				"ExpireOverdueBioManualValidations",
+				s => s.ExpireOverdueAsync(),
+				jobSchedules.ExpireOverdueBioManualValidations
+			);
+		}
+		else
+		{
+			RecurringJob.RemoveIfExists("ExpireOverdueBioManualValidations");
 		}
 
 		// The recurring entry follows the setting. When cleanup is disabled the entry is removed,

@@ -12,6 +12,7 @@ namespace Melsano.TelreTo.Site.Jobs
         public const string CleanupTimestampRequests = "CleanupTimestampRequests";
         public const string BioSubjectImageQualityCheckJob = "BioSubjectImageQualityCheckJob";
         public const string CleanupBioSessionsJob = "CleanupBioSessionsJob";
+        public const string ExpireOverdueBioManualValidations = "ExpireOverdueBioManualValidations";
 
         /// <summary>
         /// Earlier job ids kept so the old Hangfire registrations can still be found by id and
