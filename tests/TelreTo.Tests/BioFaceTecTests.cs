@@ -6,9 +6,6 @@ using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.Bio;
 using Melsano.TelreTo.Api.Bio.Sessions;
 using Melsano.TelreTo.Site.Controllers;
-using Melsano.TelreTo.Site.Entities;
-using Melsano.TelreTo.Site.Services.Bio;
-using Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
@@ -92,12 +89,9 @@ public class BioFaceTecTests : TelreToHostTests
         var device = await connectAsync(identification.SessionUrl);
         await scanAsync(device, anaFace);
         await readAsync(await device.PostAsJsonAsync("api/bio/sessions/connection/ending", new { }));
-        using var scope = host.Services.CreateScope();
-        // as BioIdentificationsController's status route gives it (that route's permission, BioManageSessions, is granted to no role)
-        var session = await scope.ServiceProvider.GetRequiredService<BioService>().GetRequiredBioSessionAsync<BioIdentificationSession>(identification.SessionId);
-        var status = scope.ServiceProvider.GetRequiredService<BioIdentificationService>().GetIdentificationStatus(session);
-        Assert.True(status.Completed);
-        Assert.Equal("52998224725", status.Response.Result?.IdentifiedSubjectIdentifier);
+        var status = await sessionsAsync(c => c.GetIdentificationStatus(identification.SessionId));
+        Assert.True(status.Success, status.Failure?.ToString());
+        Assert.Equal("52998224725", status.IdentifiedSubjectIdentifier);
     }
 
     [Fact]

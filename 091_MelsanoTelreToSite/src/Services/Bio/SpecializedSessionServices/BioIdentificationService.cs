@@ -306,11 +306,11 @@ namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices
 
         public BioIdentificationSessionStatusModel GetIdentificationSessionStatus(BioIdentificationSession session)
         {
-            // This status is for document-capture identification sessions, unlike
-            // GetIdentificationStatus.
-            if (session.Type != BioSessionTypes.IdentificationDocumentCapture)
+            // The session route's status of an identification, unlike GetIdentificationStatus (the
+            // identifications API's).
+            if (session.Type != BioSessionTypes.Identification)
             {
-                throw new ApiException(ErrorCodesV2.Unsupported, $"Identification document capture session expected", null, null);
+                throw new ApiException(ErrorCodesV2.Unsupported, $"Identification session expected", null, null);
             }
 
             var result = new BioIdentificationSessionStatusModel
