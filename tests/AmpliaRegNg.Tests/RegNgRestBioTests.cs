@@ -27,7 +27,7 @@ public class RegNgRestBioTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Liveness_TheManagerStartsATelreToSessionForTheOrder()
+    public async Task Liveness_TheManagerStartsATelreToSession_TheHoldersTicketCompletesItOnTheOrder()
     {
         using var scope = host.Services.CreateScope();
         var (raId, typeId) = await RegNgSite.SeedBrazilAuthoritiesAsync(scope.ServiceProvider);
@@ -62,6 +62,19 @@ public class RegNgRestBioTests : IAsyncLifetime
         Assert.StartsWith(telreTo.Url, start.SessionUrl);
         Assert.EndsWith(order.LivenessSessionId.ToString()!, start.SessionUrl);
         Assert.Equal(1, order.LivenessSessionCount);
+
+        // The holder's page (embedded: the session's origin is the site) ends the capture, failed, and hands its ticket;
+        // the anonymous completion takes it with the start's state.
+        using var browser = new HttpClient();
+        var ticket = await browser.GetStringAsync(start.SessionUrl);
+        var completed = await http.PostAsync("api/rest-bio/complete", JsonContent.Create(new RestBioCompleteRequest { State = start.State, Ticket = ticket }));
+        Assert.Equal(HttpStatusCode.OK, completed.StatusCode);
+        Assert.NotNull((await completed.Content.ReadFromJsonAsync<RestBioCompleteResponse>(new System.Text.Json.JsonSerializerOptions(System.Text.Json.JsonSerializerDefaults.Web) { Converters = { new System.Text.Json.Serialization.JsonStringEnumConverter() } }))!.Failure);
+        order = await db.Orders.AsNoTracking().SingleAsync();
         Assert.False(order.LivenessSucceeded);
+        Assert.Equal(1, order.LivenessCount);
+        var recorded = await db.Set<EventData>().Include(d => d.Event).SingleAsync(d => d.LivenessSuccess != null);
+        Assert.False(recorded.LivenessSuccess);
+        Assert.Equal($"Session: {order.LivenessSessionId}, Attempts: 1", recorded.Event.Details);
     }
 }
