@@ -1,0 +1,47 @@
+using Dinamo.Hsm;
+using Melsano.Amplia.Site.Entities;
+using Melsano.Amplia.Site.Services;
+using Melsano.Spa.Engine.Commands;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Amplia.Tests;
+
+/// <summary>
+/// 044's check-key-store-partitions-lock command on a Dinamo key store (stubs/Dinamo stands in for
+/// the HSM): partitions made through the site's KeyService, one of them given a wrong PIN at the
+/// HSM outside the site.
+/// </summary>
+public sealed class KeyStoreLockCheckTests : AmpliaHostTests
+{
+    private readonly string address = "dinamo-" + Guid.NewGuid().ToString("N");
+
+    public KeyStoreLockCheckTests() => DinamoClient.CreateModule(address, "master", "master-secret");
+
+    protected override string[] Settings =>
+    [
+        "--KeyStores:Hsm:Type=Dinamo", $"--KeyStores:Hsm:Address={address}", "--KeyStores:Hsm:User=master", "--KeyStores:Hsm:Password=master-secret",
+        "--CertificateManagement:PukPolicy:MinLength=8", "--CertificateManagement:PinAuth:MaxFailedAttempts=3", "--CertificateManagement:PukAuth:MaxFailedAttempts=5",
+    ];
+
+    [Fact]
+    public async Task ScanReportsOnlyThePartitionWhoseHsmCountsFailuresTheSiteDidNot()
+    {
+        KeyStorePartition failed, normal;
+        using (var scope = host.Services.CreateScope())
+        {
+            var keys = scope.ServiceProvider.GetRequiredService<KeyService>();
+            failed = await keys.CreateKeyStorePartitionAsync("Hsm", subscription.Id, "12345678", "87654321");
+            normal = await keys.CreateKeyStorePartitionAsync("Hsm", subscription.Id, "12345678", "87654321");
+            await scope.ServiceProvider.GetRequiredService<EntitiesRepository>().SaveChangesAsync();
+        }
+        Assert.Equal(5002, Assert.Throws<DinamoException>(() => new DinamoClient().Connect(address, failed.Name, "wrong")).ErrorCode);
+        var csv = Path.Combine(Directory.CreateTempSubdirectory("amplia-lock").FullName, "locks.csv");
+
+        var commands = host.Services.GetRequiredService<CommandManager>();
+        Assert.Equal(0, await commands.RunAsync(host.Services, ["check-key-store-partitions-lock", "--scan", "--output-path", csv]));
+
+        var row = Assert.Single(File.ReadAllLines(csv).Skip(1));
+        Assert.StartsWith($"{failed.Id},{failed.Name},False,1,", row);
+        Assert.Equal(1, await commands.RunAsync(host.Services, ["check-key-store-partitions-lock", "--scan", "--partition", normal.Name]));
+    }
+}
