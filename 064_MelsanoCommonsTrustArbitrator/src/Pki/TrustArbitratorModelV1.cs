@@ -15,7 +15,7 @@ namespace Melsano.Commons.TrustArbitrator.Pki
     }
 
     /// <summary>
-    /// Values start at 1, so a default zero is not a valid member.
+    /// Values start at 1, so a default zero is not a valid member. Ccee: the energy-market (CCEE) PKI.
     /// </summary>
-    public enum JsonStandardPkis { Brazil = 1, Italy, Peru, System, FendaVan, RegistroCivil }
+    public enum JsonStandardPkis { Brazil = 1, Italy, Peru, System, FendaVan, RegistroCivil, Ccee }
 }
