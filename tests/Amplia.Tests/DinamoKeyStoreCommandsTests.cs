@@ -7,15 +7,14 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Amplia.Tests;
 
 /// <summary>
-/// 044's check-key-store-partitions-lock command on a Dinamo key store (stubs/Dinamo stands in for
-/// the HSM): partitions made through the site's KeyService, one of them given a wrong PIN at the
-/// HSM outside the site.
+/// 044's key store commands on a Dinamo key store (stubs/Dinamo stands in for the HSM), run as
+/// Program runs them (CommandManager).
 /// </summary>
-public sealed class KeyStoreLockCheckTests : AmpliaHostTests
+public sealed class DinamoKeyStoreCommandsTests : AmpliaHostTests
 {
     private readonly string address = "dinamo-" + Guid.NewGuid().ToString("N");
 
-    public KeyStoreLockCheckTests() => DinamoClient.CreateModule(address, "master", "master-secret");
+    public DinamoKeyStoreCommandsTests() => DinamoClient.CreateModule(address, "master", "master-secret");
 
     protected override string[] Settings =>
     [
@@ -23,8 +22,11 @@ public sealed class KeyStoreLockCheckTests : AmpliaHostTests
         "--CertificateManagement:PukPolicy:MinLength=8", "--CertificateManagement:PinAuth:MaxFailedAttempts=3", "--CertificateManagement:PukAuth:MaxFailedAttempts=5",
     ];
 
+    private Task<int> runAsync(params string[] args) => host.Services.GetRequiredService<CommandManager>().RunAsync(host.Services, args);
+
     [Fact]
-    public async Task ScanReportsOnlyThePartitionWhoseHsmCountsFailuresTheSiteDidNot()
+    // Partitions made through the site's KeyService, one of them given a wrong PIN at the HSM outside the site.
+    public async Task LockCheckScanReportsOnlyThePartitionWhoseHsmCountsFailuresTheSiteDidNot()
     {
         KeyStorePartition failed, normal;
         using (var scope = host.Services.CreateScope())
@@ -37,11 +39,28 @@ public sealed class KeyStoreLockCheckTests : AmpliaHostTests
         Assert.Equal(5002, Assert.Throws<DinamoException>(() => new DinamoClient().Connect(address, failed.Name, "wrong")).ErrorCode);
         var csv = Path.Combine(Directory.CreateTempSubdirectory("amplia-lock").FullName, "locks.csv");
 
-        var commands = host.Services.GetRequiredService<CommandManager>();
-        Assert.Equal(0, await commands.RunAsync(host.Services, ["check-key-store-partitions-lock", "--scan", "--output-path", csv]));
+        Assert.Equal(0, await runAsync("check-key-store-partitions-lock", "--scan", "--output-path", csv));
 
         var row = Assert.Single(File.ReadAllLines(csv).Skip(1));
         Assert.StartsWith($"{failed.Id},{failed.Name},False,1,", row);
-        Assert.Equal(1, await commands.RunAsync(host.Services, ["check-key-store-partitions-lock", "--scan", "--partition", normal.Name]));
+        Assert.Equal(1, await runAsync("check-key-store-partitions-lock", "--scan", "--partition", normal.Name));
+    }
+
+    [Fact]
+    public async Task BenchmarkSignsWithAThrowawayHsmKeyAndDeletesIt()
+    {
+        var output = new StringWriter();
+        var previous = Console.Out;
+        Console.SetOut(output);
+        try
+        {
+            Assert.Equal(0, await runAsync("key-store-benchmark", "Hsm", "3"));
+        }
+        finally
+        {
+            Console.SetOut(previous);
+        }
+        Assert.Contains("Time to sign 3 hashes", output.ToString());
+        Assert.DoesNotContain("Please manually delete key", output.ToString());
     }
 }
