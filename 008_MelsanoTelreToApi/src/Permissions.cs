@@ -50,7 +50,9 @@ namespace Melsano.TelreTo.Api
 		DeleteBioSubjects = 39,
 		// Permissions the site's controllers and role service ask for; numbered after the ones above.
 		// The bio session names the controllers check are the ones the role service grants (same values);
-		// the subject names are the older list's, and an analyst picks and runs manual validations;
+		// a subject is read as bio session data (every session completion and face match by subject
+		// checks it for the session's caller), its deletion is the older list's, and an analyst picks
+		// and runs manual validations;
 		// both TELRETO_CREATE_SIGNATURE_SESSIONS names are the older list's CreateSignatureSessions, and
 		// the transaction and invoice reads the older list's ViewTransactions and ViewInvoices.
 		ApiAccess = 40,
@@ -64,9 +66,9 @@ namespace Melsano.TelreTo.Api
 		BioManualValidationAnalyst = 48,
 		BioManualValidationAnalystResolution = 49,
 		BioManualValidationStats = 50,
-		BioSubject = ViewBioSubjects,
+		BioSubject = ReadBioSessions,
 		BioSubjectDelete = DeleteBioSubjects,
-		BioSubjectList = ViewBioSubjects,
+		BioSubjectList = ReadBioSessions,
 		BioSubjectReadIdentificationDocument = 54,
 		BioVideoIdentificationSessionsRead = ReadVideoIdentifications,
 		BioViewSessions = ReadBioSessions,
@@ -95,7 +97,7 @@ namespace Melsano.TelreTo.Api
 		PurchaseVideoIdentifications = 79,
 		ReadApplicationCsrs = 80,
 		ReadBioSessions = 81,
-		ReadBioSubject = ViewBioSubjects,
+		ReadBioSubject = ReadBioSessions,
 		ReadDocuments = 83,
 		ReadOwnDocument = 84,
 		ReadScoreworkActivities = 85,

@@ -26,7 +26,7 @@ public class BioFaceTecTests : TelreToHostTests
 
     protected override string[] Settings =>
     [
-        "--General:BioSessionsEnabled=true", "--Bio:BioSessionUrlExpiration=00:10:00", "--Bio:BioApiSessionExpiration=00:10:00", "--Bio:DefaultPlatformPreference=NoPreference", "--Bio:DefaultAllowedSubjectIdentifierFormats:0=Cpf",
+        "--General:BioSessionsEnabled=true", "--Bio:BioSessionUrlExpiration=00:10:00", "--Bio:BioApiSessionExpiration=00:10:00", "--Bio:BioResultApiSessionExpiration=00:10:00", "--Bio:DefaultPlatformPreference=NoPreference", "--Bio:DefaultAllowedSubjectIdentifierFormats:0=Cpf",
         $"--FaceTec:Endpoint={faceTec.Url}",
         "--FaceTec:DeviceKeyIdentifier=device-key", "--Bio:Identification:Enabled=true", "--Bio:Identification:DefaultEnabledOnSubscriptions=true",
         $"--FaceTec:PublicFaceScanEncryptionKey={RSA.Create(2048).ExportSubjectPublicKeyInfoPem().Replace("\n", "\\n")}",
@@ -88,10 +88,13 @@ public class BioFaceTecTests : TelreToHostTests
         var identification = await sessionsAsync(c => c.StartIdentificationSession(new StartBioIdentificationSessionRequest { FaceCaptureProvider = FaceCaptureProviders.FaceTecLiveness3d }));
         var device = await connectAsync(identification.SessionUrl);
         await scanAsync(device, anaFace);
-        await readAsync(await device.PostAsJsonAsync("api/bio/sessions/connection/ending", new { }));
+        var ended = await readAsync(await device.PostAsJsonAsync("api/bio/sessions/connection/ending", new { }));
         var status = await sessionsAsync(c => c.GetIdentificationStatus(identification.SessionId));
         Assert.True(status.Success, status.Failure?.ToString());
         Assert.Equal("52998224725", status.IdentifiedSubjectIdentifier);
+        // the caller completes it with the ticket the ended connection hands over (a subject read, which bio session roles hold)
+        var completed = await sessionsAsync(c => c.CompleteIdentification(new CompleteBioSessionRequest { Ticket = (string)ended["completeTicket"] }));
+        Assert.Equal(status.IdentifiedSubjectId, completed.IdentifiedSubjectId);
     }
 
     [Fact]

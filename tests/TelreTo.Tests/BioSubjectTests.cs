@@ -1,3 +1,5 @@
+using Melsano.Spa.Engine.Authorization;
+using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.Bio.Subjects;
 using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard;
@@ -28,6 +30,7 @@ public class BioSubjectTests : TelreToHostTests
         var subjects = controller<BioSubjectsController>(scope);
         Assert.Equal(kept.Id, (await subjects.GetByIdentifier("52998224725")).Id);
         Assert.Null(await subjects.GetByIdentifier("00000000000", nullExpected: true));
+        Assert.Equal("52998224725", (await subjects.Get(kept.Id)).Identifier);
 
         await scope.ServiceProvider.GetRequiredService<BioSubjectsService>().DeleteSubjectAsync(await scope.ServiceProvider.GetRequiredService<BioSubjectsService>().GetRequiredBioSubjectAsync(gone.Id));
 
@@ -37,5 +40,9 @@ public class BioSubjectTests : TelreToHostTests
         Assert.Contains(listed.Items, s => s.Id == gone.Id && s.Deleted);
         // a page over the configured maximum is refused, not clamped
         await Assert.ThrowsAsync<ApiException>(() => subjects.List(new ListBioSubjectsPaginatedRequest { Limit = 101 }));
+
+        // a subject is read by the roles that read bio sessions, not by a viewer
+        using var viewerScope = host.Services.CreateScope();
+        await Assert.ThrowsAsync<ForbiddenException>(() => controller<BioSubjectsController>(viewerScope, Roles.Viewer).Get(kept.Id));
     }
 }
