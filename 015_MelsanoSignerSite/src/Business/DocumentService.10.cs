@@ -21,7 +21,6 @@ using System;
 using System.Buffers.Text;
 using System.Collections.Generic;
 using System.Data;
-using static Melsano.Signer.Site.Business.Util.SignedFileHelper;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -30,18 +29,17 @@ using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
-using static Melsano.Signer.Site.Classes.ActionStatus;
 using Melsano.Commons.TrustArbitrator.Pki;
 using Document = Melsano.Signer.Site.Entities.Document;
 using DocumentMark = Melsano.Signer.Site.Entities.DocumentMark;
 using File = System.IO.File;
-using ValidationContext = Melsano.Pki.CAdES.ValidationContext;
 using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
 
 namespace Melsano.Signer.Site.Business
 {
 	public partial class DocumentService
 	{
+#if FAST_SIGNATURE // fast signatures (a signed upload made a document): CreateDocFromFastSignatureAsync and setSignaturesAndAuthenticationMarksAsync are written nowhere, the validation stamp/simplified manifest writers (DocumentMarkService.AddValidationStampAsync, DocumentManifestService.WriteSimplifiedManifestAsync) neither
 		private async Task<(MemoryStream SignedFile, DocumentMarkDto SignatureMark, string DocKey, CloudSignatureSessionHandle OpenedHandle)> 
 			tspSignFileAsync(SignatureFileModel file, int? userTimeZoneOffset, string code, string state, string encodedSession, string title = null, Subscription subscription = null, 
 							 string provider = null, bool keepSessionActive = false, string clientSessionId = null, string clientSessionKey = null, bool viaCloudhub = false)
@@ -216,6 +214,7 @@ namespace Melsano.Signer.Site.Business
 				};
 			}
 		}
+#endif
 
 		private async Task completeDocumentSignatureAsync(Document doc, FlowAction flowAction, CompletedDocumentSignatureDto completedSignature, Entities.User user,
 														 string certThumbprint, SignatureEvidencesModel evidences = null, bool disableNotifications = false,
@@ -308,12 +307,14 @@ namespace Melsano.Signer.Site.Business
 			{
 				await signedDocumentService.UpdateAsync(doc.SignedDocument, completedSignature.SignedFile);
 
+#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
 				// The signature sheet is frozen only on the first signature. Later signatures keep
 				// the sheet produced then.
 				if (oldCMSStorageId == null)
 				{
 					await signatureSheetService.FreezeAsync(doc, completedSignature.SignedFile);
 				}
+#endif
 			}
 
 			try

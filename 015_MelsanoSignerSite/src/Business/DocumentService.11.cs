@@ -97,14 +97,14 @@ public partial class DocumentService
 
             // This lookup cannot miss, because the loop above filled in every subscription found
             // among the loaded documents.
-            var info = await getPublicInfoInternalAsync(
-                doc,
+            var info = await GetPublicActionInfoModel(
                 flowAction,
+                doc,
                 actionTicketData,
                 null,
                 false,
-                generalSettingsBySubscription[doc.SubscriptionId],
-                true
+                true,
+                generalSettingsBySubscription[doc.SubscriptionId]
             );
             infoList.Add(info);
         }

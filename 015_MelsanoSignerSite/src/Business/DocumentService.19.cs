@@ -49,8 +49,8 @@ namespace Melsano.Signer.Site.Business
             CreateDocumentsDataModel details,
             string? envelopeName,
             List<FileUploadModel> files,
-            List<FileUploadModel>? attachments,
-            FileUploadModel? participantsDataFile,
+            List<Melsano.Signer.Api.Attachments.AttachmentUploadModel>? attachments,
+            UploadModel? participantsDataFile,
             Template? template,
             Folder? folder,
             List<XmlNamespaceModel>? xmlNamespaces,
@@ -98,6 +98,7 @@ namespace Melsano.Signer.Site.Business
                 files = await convertFilesToPdfAAsync(files, mapPdfAProfile(details.PdfAProfile));
             }
 
+#if ENVELOPES_AND_CSV_PARTICIPANTS // written nowhere: the envelope merge (combinePdfInBlobAsync, mapEnvelopePartMarksToEnvelopePages) and the per-file participants of a CSV (validateAndBuildCsvFileFlowData; getFlowDataFromCsvAsync has no fillMissingCellPhoneWithCc)
             if (isEnvelope)
             {
                 var (envelopeFileDtos, envelopeFile) = await combinePdfInBlobAsync(files, envelopeName!);
@@ -128,6 +129,7 @@ namespace Melsano.Signer.Site.Business
                     observers = csvFileFlowData.AllObservers;
                 }
             }
+#endif
 
             var userDict = await flowActionService.FindOrCreateParticipantsUserAsync(
                 flowActions,
@@ -156,6 +158,7 @@ namespace Melsano.Signer.Site.Business
                 : null;
             var notificationsDict = existingNotificationDict ?? new Dictionary<NotificationUserDto, ParticipantNotificationCollectionDto>();
             var externalSignatureSigners = new Dictionary<string, Entities.Signer>();
+#if SCANNED_FILES // the external signature signer of a scanned file (buildExternalSignatureSignerAsync) is written nowhere
             if (areFilesScanned)
             {
                 var participantDict = await buildSignerParticipantsDictionaryAsync(files);
@@ -167,6 +170,7 @@ namespace Melsano.Signer.Site.Business
                     externalSignatureSigners[file.Key!] = await buildExternalSignatureSignerAsync(participantDict[file.Key!]);
                 }
             }
+#endif
 
             foreach (var createDocumentData in files)
             {
@@ -212,7 +216,7 @@ namespace Melsano.Signer.Site.Business
                     Description = details.Description.TrimAndCheckEmpty(),
                     ForceCadesSignature = details.ForceCadesSignature,
                     AllowOperators = importedModel == null && details.AllowOperators,
-                    HasDetectedPreExistingSignatures = hasPreExistingSignatures,
+                    HasDetectedPreExistingSignatures = hasPreExistingSignatures == true,
                     IsScanned = areFilesScanned,
                     Version = 1,
                     IsEnvelope = isEnvelope,
@@ -382,6 +386,7 @@ namespace Melsano.Signer.Site.Business
                 // never becomes the pending one.
                 removeEmptySteps(document);
 
+#if SCANNED_FILES // the external signature signer of a scanned file (buildExternalSignatureSignerAsync) is written nowhere
                 if (areFilesScanned)
                 {
                     // The external signer is appended after removeEmptySteps, so it is never
@@ -396,6 +401,7 @@ namespace Melsano.Signer.Site.Business
                         await setSignedDocumentAndConcludedStatusAsync(document, createDocumentData.Id!);
                     }
                 }
+#endif
 
                 if (!document.IsConcluded)
                 {
@@ -472,6 +478,7 @@ namespace Melsano.Signer.Site.Business
                 }
             }
 
+#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
             // The signature sheet steps run in a second pass, only after every document has been
             // fully built. The pre-positioned page check is skipped for imports.
             foreach (var document in documentList)
@@ -484,6 +491,7 @@ namespace Melsano.Signer.Site.Business
                 await signatureSheetService.ApplyAsync(document, subscription);
                 await signatureSheetService.ValidateMarksTheFootnoteCannotCarryAsync(document, subscription);
             }
+#endif
 
             // Nothing is persisted until SaveChangesAsync below, so any exception before then
             // leaves no documents stored.
@@ -494,13 +502,13 @@ namespace Melsano.Signer.Site.Business
             // this call.
             var notifications = existingNotificationDict != null
                 ? new List<Notification>()
-                : await notificationService.CreateNotificationsAsync(notificationsDict, createTransaction: false);
+                : await notificationService.CreateNotificationsAsync(notificationsDict);
 
             // Despite the name, these are the ids of PENDING flow actions, not document ids. The
             // query is lazy and runs when CreateAsync enumerates it.
             IEnumerable<Guid> documentsIdsToSchedulePendingReminder = documentList
                 .SelectMany(d => d.FlowActions)
-                .Where(f => f.Status == ActionStatus.PENDING)
+                .Where(f => f.Status == ActionStatus.Pending)
                 .Select(f => f.Id);
 
             await reminderService.CreateAsync(documentsIdsToSchedulePendingReminder, subscription);

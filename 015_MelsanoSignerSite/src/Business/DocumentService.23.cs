@@ -47,7 +47,7 @@ public partial class DocumentService
 
         Guid? userId = null;
         string? userIdentifier = null;
-        IEnumerable<Guid> userIds = null;
+        List<Identifier> userIds = null;
         string? signatureQRCode = null;
         string? emailAddress = null;
         string? userName = null;
@@ -56,6 +56,16 @@ public partial class DocumentService
         ActionStatus? actionStatus = null;
         User user = null;
         User identifiedUser = null;
+
+        // What the page shows of the participant the link opens (written from its callers).
+        void FillUserDataWithCaName(User actionUser)
+        {
+            identifiedUser = actionUser;
+            userName = actionUser.Name;
+            userSocialName = actionUser.SocialName;
+            userIdentifier = actionUser.Identifier;
+            userIds = actionUser.Identifiers;
+        }
 
         switch (flowAction)
         {

@@ -239,7 +239,9 @@ namespace Melsano.Signer.Site.Business
                 var blobInfo = await blobStorage.PutAndComputeDigestAsync(BlobStorageFolders.Documents, newFileId, contentStream);
                 if (inspection != null)
                 {
+#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
                     signatureSheetService.RememberPageCount(newFileId, inspection.PageCount);
+#endif
                     anchoredMarkService.RememberOccurrences(newFileId, inspection.AnchorOccurrences);
                 }
 

@@ -32,6 +32,7 @@ namespace Melsano.Signer.Site.Business
 {
     public partial class DocumentService
     {
+#if OTHER_EVIDENCES // evidences of another version (external payment tickets: ExternalPaymentTicket, evidence Latitude/Longitude/Ip/PhoneNumber/Email where the site's model keeps IpAddress/Geolocation), called by nothing; HSM signature (DocumentsController, out): CertificateService has no HSM key members, ValidateStartSignature, generateDigitalSignatureEvidencesAsync and checkIfMarksHaveBeenPositionedAsync are written nowhere
         private async Task<SignatureEvidencesModel> validateElectronicSignatureAndGenerateEvidencesAsync(FlowAction flowAction, User user, BaseElectronicSignatureRequest request, string ipAddress, FlowActionDto.FlowActionTicketDto ticket, Document doc)
         {
             // The selfie MIME type is validated only when one was sent.
@@ -291,6 +292,7 @@ namespace Melsano.Signer.Site.Business
                 return new HsmSignatureResponse() { ValidationResults = mc.ToModel(ex.ValidationResults), Success = false };
             }
         }
+#endif
 
         /// <summary>
         /// Signs a document with a certificate.
@@ -309,7 +311,7 @@ namespace Melsano.Signer.Site.Business
             List<DocumentMarkDto> marksToBeStamped = new List<DocumentMarkDto>();
             if (flowActionId.HasValue)
             {
-                flowAction = await flowActionRepository.SelectByIdAsync(flowActionId.Value, includeItems: false, includeSigners: false);
+                flowAction = await flowActionRepository.SelectByIdAsync(flowActionId.Value);
                 marksToBeStamped = await updateMarksToBeStampedAsync(doc, flowAction, user, signaturePositions, signatureInitialsPositions, null, initialsImage, signatureImageUpload);
                 var visualRepresentationEnabled = await subscriptionService.GetVisualRepresentationEnabledAsync(doc.SubscriptionId);
                 // Notary documents never get a visual signature mark, even when the subscription
@@ -324,17 +326,23 @@ namespace Melsano.Signer.Site.Business
                 // unchanged, so that earlier signatures stay valid.
                 if (isFirstSignature && !doc.ForceCadesSignature && doc.MimeType == "application/pdf")
                 {
+#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
                     file = signatureSheetService.AppendTo(file, doc);
+#endif
                     file = await signatureService.EditFileBeforeFirstSignatureAsync(doc, file, marksToBeStamped, certificate.Certificate); // Second step, use alias only after the first signatures
                 }
 
+#if NO_CHANGES_AFTER_SIGNATURE // the rule telling a certifying (no changes allowed) signature is written nowhere and no model member holds it: the signature stays uncertified as without a flow action
                 noChangesAfterSignature = this.noChangesAfterSignature(doc, flowAction);
+#endif
             }
             else if (isFirstSignature && !doc.ForceCadesSignature && doc.MimeType == "application/pdf")
             {
                 // Second step, first signature, signer is document sender and flowAction is null (marks will use aliases)
                 marksToBeStamped = doc.DocumentMarks.FindAll(m => !m.IsStampedOnCMS).ConvertAll(dm => new DocumentMarkDto(dm));
+#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
                 file = signatureSheetService.AppendTo(file, doc);
+#endif
                 file = await documentMarkService.StampAllMarksAsync(file, marksToBeStamped, doc.Id, doc.FlowActions, doc.SubscriptionId);
             }
             // Sign
@@ -403,6 +411,7 @@ namespace Melsano.Signer.Site.Business
             return marksToBeStamped;
         }
 
+#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
         private void checkNoPositionOnSignatureSheet(Document doc, IEnumerable<DocumentMarkPositionModel> positions)
         {
             // Null positions are ignored. Only the first position found on the sheet is reported.
@@ -414,6 +423,7 @@ namespace Melsano.Signer.Site.Business
                     new { AttemptedPage = offSignatureSheetPosition.PageNumber, LastPreSheetPage = firstSheetPage.HasValue ? firstSheetPage.Value - 1 : (int?)null });
             }
         }
+#endif
 
         private static List<DocumentMarkDto> oneMarkOfEachTypePerSignRuleMember(Document doc, List<DocumentMarkDto> marks)
         {
@@ -460,7 +470,11 @@ namespace Melsano.Signer.Site.Business
                 // On a first signature the signature sheet has not been appended yet, but it will
                 // be before signing. The page count is therefore taken including the sheet, so a
                 // page-0 mark resolves onto the true last page.
+#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
                 int pagesToBeSigned = isFirstSignature ? SignatureSheetService.PagesIncludingSheet(doc, numberOfPages) : numberOfPages;
+#else
+                int pagesToBeSigned = numberOfPages;
+#endif
                 marks.ForEach(m => m.PageNumber = Melsano.Signer.Site.Classes.Pdfs.PdfStructureUtils.ResolvePageNumber(m.PageNumber, pagesToBeSigned));
             }
         }

@@ -60,9 +60,11 @@ namespace Melsano.Signer.Site.Business
             {
                 // All manually sent positions, including the authentication stamp, are checked
                 // before any mark is collected or saved, so a throw here leaves nothing changed.
+#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
                 checkNoPositionOnSignatureSheet(doc, (signaturePositions ?? new List<DocumentMarkPositionModel>())
                                                         .Concat(signatureInitialsPositions ?? new List<DocumentMarkPositionModel>())
                                                         .Append(authenticationStampPosition));
+#endif
 
                 // Gets all the pre marks associated with this action from the doc received
                 actionPrePositionedMarks = doc.DocumentMarks
@@ -210,6 +212,7 @@ namespace Melsano.Signer.Site.Business
             }
         }
 
+#if FAST_SIGNATURE // HSM fast signature (CreateDocFromFastSignatureAsync and setSignaturesAndAuthenticationMarksAsync written nowhere; CertificateService has no HSM key members) and TSP signing through DocumentService.25 (out: another version's error/event codes, ValidateStartSignature and generateDigitalSignatureEvidencesAsync written nowhere)
         public async Task<HsmFastSignatureResponse> HsmFastSignatureAsync(HsmFastSignatureRequest request, ClaimsPrincipal? claims)
         {
             // The permission check sits outside the try, so its failure propagates instead of
@@ -389,6 +392,7 @@ namespace Melsano.Signer.Site.Business
                     state: null,
                     encodedSession: null,
                     ipAddress: ipAddress);
+#endif
 
         /// <summary>
         /// Resolves the document, action and acting user from a ticket; expired tickets throw in

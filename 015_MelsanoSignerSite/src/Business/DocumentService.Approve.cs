@@ -225,13 +225,14 @@ namespace Melsano.Signer.Site.Business
             {
                 PKCertificateWithKey certificateWithKey = await electronicSignatureCertificateService.GetCertificateAsync();
                 CompletedDocumentSignatureDto completedSignature = await SignDocWithCertificateAsync(doc,
-                    signatureCertificate: certificateWithKey,
-                    disableEphemeralChecking: true);
+                    null, null, null, certificateWithKey, null, null);
 
                 await signedDocumentService.UpdateAsync(doc.SignedDocument, completedSignature.SignedFile);
+#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
                 // The signature sheet is frozen against the newly signed file, so this must follow
                 // signing.
                 await signatureSheetService.FreezeAsync(doc, completedSignature.SignedFile);
+#endif
                 doc.SignatureHash = completedSignature.SignatureHash;
             }
 
@@ -315,7 +316,7 @@ namespace Melsano.Signer.Site.Business
 
             // Pending signature tickets are returned only for tickets that did not come from a
             // centralized link.
-            return await getPublicInfoInternalAsync(doc, flowAction, ticketData, ticket, getPendingSignatureTickets && ticketData.CentralizedOrigin == null);
+            return await GetPublicActionInfoModel(flowAction, doc, ticketData, ticket, getPendingSignatureTickets && ticketData.CentralizedOrigin == null);
         }
 
         public async Task<CentralizedParticipantTicketResponse> GetCentralizedParticipantTicketAsync(
