@@ -18,5 +18,9 @@ namespace Melsano.Spa.Api
         Certified = 4,
 
         Uncertified = 5,
+
+        // The signer site's manager agent: only it may override the tag/folder requirements of a
+        // new document.
+        Manager = 6,
     }
 }
