@@ -30,6 +30,7 @@ public class BiometricConsentService
     private readonly BusinessService _business;
     private readonly AppDbContext _dbContext;
     private readonly Microsoft.AspNetCore.Http.IHttpContextAccessor _httpContextAccessor;
+    private readonly Melsano.TelreTo.Client.IRestBioService _restBioService;
 
     public BiometricConsentService(
         BiometricConsentRepository biometricConsentRepository,
@@ -41,7 +42,8 @@ public class BiometricConsentService
         RT.Comb.ICombProvider combProvider,
         BusinessService business,
         AppDbContext dbContext,
-        Microsoft.AspNetCore.Http.IHttpContextAccessor httpContextAccessor)
+        Microsoft.AspNetCore.Http.IHttpContextAccessor httpContextAccessor,
+        Melsano.TelreTo.Client.IRestBioService restBioService)
     {
         _biometricConsentRepository = biometricConsentRepository;
         _pgccService = pgccService;
@@ -53,6 +55,7 @@ public class BiometricConsentService
         _business = business;
         _dbContext = dbContext;
         _httpContextAccessor = httpContextAccessor;
+        _restBioService = restBioService;
     }
 
     /// <summary>
@@ -127,6 +130,51 @@ public class BiometricConsentService
         consent.ConsentId = await registerAtTheConsentManagerAsync(consent, ct);
         await addAcceptanceEventsAsync(user, documents, origin);
         await _biometricConsentRepository.CreateAsync(consent);
+    }
+
+    /// <summary>
+    /// The identification document a signer scanned in their ID-capture bio session (request.AuthenticationId), once their
+    /// biometric consent holds. With a selfie session, its face image comes back too, for the selfie evidences.
+    /// </summary>
+    public async Task<IdDocumentScanResult> EnsureIdDocumentConsentAsync(User user, Api.Signature.BiometricConsentRegistrationRequest request, Guid? selfieSessionId, Document doc)
+    {
+        // The scan carries the signer's face: without a consent still valid, where the configuration requires one, it is refused.
+        if (await IsRequiredForAsync(user))
+            throw _exception.Api(ErrorCodes.BiometricConsentNotAccepted);
+
+        var idScanSession = await selectCompletedBioSessionAsync(Melsano.TelreTo.Api.BioSessionTypes.IdentificationDocumentCapture, bs => bs.Id == request.AuthenticationId, user, request.FlowActionId);
+        var docScanResult = (await _restBioService.GetSessionResultDataAsync(idScanSession.SessionId)).DocumentData;
+
+        if (selfieSessionId == null)
+            return new IdDocumentScanResult(CachedResultSource.IdDocumentScan, null, docScanResult);
+
+        var selfieSession = await selectCompletedBioSessionAsync(Melsano.TelreTo.Api.BioSessionTypes.Liveness, bs => bs.SessionId == selfieSessionId, user, request.FlowActionId);
+        var selfieResultData = await _restBioService.GetSessionResultDataAsync(selfieSession.SessionId);
+        if (selfieResultData.FaceData?.FaceImage?.Content == null)
+            throw _exception.Api(ErrorCodes.SELFIE_REQUIRED, null);
+
+        _logger.LogInformation("Identification document scan of User {UserId} for Document {DocumentId} taken with selfie session {SelfieSessionId}", user.Id, doc.Id, selfieSessionId);
+        var selfieModel = new Api.Signature.SelfieModel
+        {
+            FaceImageData = selfieResultData.FaceData.FaceImage.Content,
+            FaceImageContentType = selfieResultData.FaceData.FaceImage.ContentType,
+            DatavalidReferenceId = selfieSession.DatavalidReferenceId
+        };
+        return new IdDocumentScanResult(CachedResultSource.Selfie, selfieModel, docScanResult);
+    }
+
+    /// <summary>
+    /// A bio session of the user for the flow action (none: a batch's), completed with success; else BIO_SESSION_MISSING.
+    /// </summary>
+    private async Task<ElectronicSignatureBioSession> selectCompletedBioSessionAsync(Melsano.TelreTo.Api.BioSessionTypes type, System.Linq.Expressions.Expression<Func<ElectronicSignatureBioSession, bool>> which, User user, Guid? flowActionId)
+    {
+        var typeCode = Melsano.Spa.Engine.EnumEncoding.GetCode(type);
+        var session = await _dbContext.ElectronicSignatureBioSessions.Where(which)
+            .Where(bs => bs.TypeCode == typeCode && bs.UserId == user.Id && bs.FlowActionId == flowActionId && (flowActionId != null || bs.ElectronicSignatureBatchId != null))
+            .FirstOrDefaultAsync();
+        if (session == null || !session.Success)
+            throw _exception.Api(ErrorCodes.BIO_SESSION_MISSING, null);
+        return session;
     }
 
     private async Task addAcceptanceEventsAsync(User user, IReadOnlyCollection<Document> documents, BiometricConsentRequestOrigin origin)
@@ -213,3 +261,8 @@ public class BiometricConsentService
         }
     }
 }
+
+/// <summary>
+/// What EnsureIdDocumentConsentAsync found: the scanned document, and where a selfie session was given, its selfie.
+/// </summary>
+public record IdDocumentScanResult(CachedResultSource ResultSource, Api.Signature.SelfieModel? SelfieModel, Melsano.TelreTo.Api.Bio.IdentificationDocuments.IdentificationDocumentData DocScanResult);

@@ -333,18 +333,20 @@ public partial class ElectronicSignatureAuthenticationService
     public async Task<SelfieModel> ValidateLivenessAuthenticationAsync(BaseElectronicSignatureRequest request, SignatureEvidencesModel evidences, Document doc, User user, FlowAction flowAction, ElectronicSignatureBatch batch)
     {
         ElectronicSignatureBioSession? session;
+        // The type is stored as its code (Type itself is not mapped).
+        var livenessTypeCode = Melsano.Spa.Engine.EnumEncoding.GetCode(BioSessionTypes.Liveness);
         if (flowAction != null)
         {
             // The session must belong to this user and this flow action, with no batch. A selfie
             // taken for one flow action or batch cannot be reused for another.
             session = await dbContext.ElectronicSignatureBioSessions
-                                                 .Where(bs => bs.Type == BioSessionTypes.Liveness && bs.SessionId == request.SelfieSessionId && bs.UserId == user.Id && bs.FlowActionId == flowAction.Id && bs.ElectronicSignatureBatchId == null)
+                                                 .Where(bs => bs.TypeCode == livenessTypeCode && bs.SessionId == request.SelfieSessionId && bs.UserId == user.Id && bs.FlowActionId == flowAction.Id && bs.ElectronicSignatureBatchId == null)
                                                  .FirstOrDefaultAsync();
         }
         else
         {
             session = await dbContext.ElectronicSignatureBioSessions
-                                                 .Where(bs => bs.Type == BioSessionTypes.Liveness && bs.SessionId == request.SelfieSessionId && bs.UserId == user.Id && bs.FlowActionId == null && bs.ElectronicSignatureBatchId == batch.Id)
+                                                 .Where(bs => bs.TypeCode == livenessTypeCode && bs.SessionId == request.SelfieSessionId && bs.UserId == user.Id && bs.FlowActionId == null && bs.ElectronicSignatureBatchId == batch.Id)
                                                  .FirstOrDefaultAsync();
         }
 

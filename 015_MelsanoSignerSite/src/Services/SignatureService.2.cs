@@ -191,7 +191,7 @@ namespace Melsano.Signer.Site.Services
         {
             if (ex.ValidationResults.Errors.Any(e => e.Type == ValidationItemTypes.InvalidKeyUsage))
             {
-                if (pki == JsonStandardPkis.ICPBrasil)
+                if (pki == JsonStandardPkis.Brazil)
                     throw exception.Api(ErrorCodes.CertificateWithoutApproriateUsageICPBrasil);
                 else if (pki == JsonStandardPkis.Ccee)
                     throw exception.Api(ErrorCodes.CertificateWithoutApproriateUsageCCEE);
@@ -443,7 +443,7 @@ namespace Melsano.Signer.Site.Services
             // Ignore the maximum seconds param when querying for specific start.
             do
             {
-                var sublist = await getSignersFromPadesSignatureAsync(signedFile, offset, signaturesPerRound, policy, validationContext, parsedFlowActions, docFlowActions);
+                var sublist = await parseAndValidateSignersAsync(signedFile, policy, parsedFlowActions, docFlowActions, validationContext, offset, signaturesPerRound);
                 signers.AddRange(sublist);
                 countN = sublist.Count;
                 offset += countN;

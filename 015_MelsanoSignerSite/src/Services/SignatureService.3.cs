@@ -301,6 +301,7 @@ namespace Melsano.Signer.Site.Services
 
         #region flowaction notification methods
 
+#if PADES_STAMP_MODEL // another version's stamp model: VisualRepresentationSettings.GetPadesStampConfig/AddExpressionValue/GenerateVisualRepresentationStampOnOptions, GetVisualRepresentationAsync, PadesStampTypes, IdentifierHelper... written nowhere; called by nothing
         /// <summary>
         /// Gets the pades visual representation
         /// </summary>
@@ -445,6 +446,7 @@ namespace Melsano.Signer.Site.Services
 
             return visualRepresentationSettings.GenerateVisualRepresentationStampOnOptions();
         }
+#endif
 
 
 
