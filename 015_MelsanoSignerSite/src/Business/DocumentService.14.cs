@@ -128,7 +128,7 @@ public partial class DocumentService
 
         var rectifiedParticipants =
             await flowActionService.UpdateActionsAsync(doc, pendingStep, request.EditedFlowActions);
-        documentUserService.UpdateDocumentUsersWithFlowAction(doc);
+        documentUserService.UpdateDocumentUsersWithFlowAction(doc, doc.CreatedBy);
 
         rectifiedParticipants.AddRange(await observerService.UpdateObserversAsync(doc, request.EditedObservers));
 
@@ -136,7 +136,7 @@ public partial class DocumentService
         var validateOnline = !doc.ForceCadesSignature &&
                              Constants.MimeTypes.Xml.Contains(doc.MimeType);
         await flowActionService.ValidateFlowActionsAsync(request.AddedFlowActions, request.AddedObservers,
-            validateOnline, doc.Type, pendingStep, signatureTypes: doc.SignatureType,
+            validateOnline, doc.Type, pendingStep, signatureType: doc.SignatureType,
             securityContextId: doc.SecurityContextId, subscriptionId: doc.SubscriptionId);
         await flowActionService.ValidateEditFlowActionsAsync(request.EditedFlowActions, doc.FlowActions,
             signatureType: doc.SignatureType, securityContextId: doc.SecurityContextId, subscriptionId: doc.SubscriptionId,
@@ -158,7 +158,7 @@ public partial class DocumentService
         // anchors.
         var missingAnchors = doc.IsScanned
             ? new List<string>()
-            : await anchoredMarkService.AddAnchoredMarksAsync(doc, request.AddedFlowActions);
+            : await anchoredMarkService.AddAnchoredMarksAsync(doc, request.AddedFlowActions, null);
 
         // Taken before AddActions so that newly added actions can be told apart from existing ones
         // below.
@@ -179,7 +179,9 @@ public partial class DocumentService
         // Runs before the pending step and reminders are worked out, so those use the renumbered
         // steps.
         removeEmptySteps(doc);
+#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
         await refreshSignatureSheetAfterFlowEditAsync(doc, acceptFootnoteVisualRepresentation);
+#endif
 
         var hasPendingActions = doc.FlowActions.FirstOrDefault(fa => fa.Status == ActionStatus.Pending) != null;
 
@@ -269,7 +271,7 @@ public partial class DocumentService
 
         jobScheduler.Enqueue<IUpdateUsersAccessJob>(j => j.RunUpdateDocumentUsers(new List<Guid> { doc.Id }, JobCancellationToken.Null));
         addFlowParticipantsAsContacts(request.AddedFlowActions, request.AddedObservers);
-        await enqueueUpdateActionJobsAsync(doc);
+        await enqueueUpdateActionJobsAsync(doc, null, null);
         // Empty lists are returned as null.
         response.RectifiedParticipants = rectifiedParticipants.Count > 0 ? rectifiedParticipants : null;
         response.MissingAnchors = missingAnchors.Count > 0 ? missingAnchors : null;

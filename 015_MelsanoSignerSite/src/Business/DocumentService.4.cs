@@ -118,7 +118,7 @@ namespace Melsano.Signer.Site.Business
             {
                 // The check compares against the current moment, so a date of today passes until
                 // its cutoff time has gone by.
-                if (getExpirationDate((DateTime)request.ExpirationDate) < DateTimeOffset.Now)
+                if (getExpirationDate(request.ExpirationDate.Value.DateTime) < DateTimeOffset.Now)
                 {
                     business.AddModelError(nameof(request.ExpirationDate), "Expiration date cannot be before today.");
                 }
@@ -224,8 +224,10 @@ namespace Melsano.Signer.Site.Business
                 if (homologationWatermarkConfig.Value.Enabled)
                     workingFile = await workingFile.TransformAsync((input, output) => homologationWatermarkService.WriteOnUpload(input, output, file.Name));
 
+#if VALIDATION_STAMP // the validation stamp and simplified manifest writers (DocumentMarkService.AddValidationStampAsync, DocumentManifestService.WriteSimplifiedManifestAsync) are written nowhere; the stamped upload of DocumentService.10's addValidationStampAsync is fenced with them
                 if (canAddValidationStamp)
                     workingFile = await workingFile.TransformAsync((input, output) => addValidationStampAsync(input, output, file, key, signers, rules, tags, notaryType, validationStamp, subscriptionId));
+#endif
 
                 // Inspection runs after every transform, so the page count and anchor occurrences
                 // describe the bytes that are stored, not the upload.

@@ -304,11 +304,11 @@ public partial class FlowActionService
     /// Unlike creation, this checks the stored flow actions, so duplicate and TelriVik rules are
     /// enforced against the persisted state.
     /// </summary>
-    public async Task ValidateEditFlowActionsAsync(List<FlowActionEditModel> flowActionEdit, List<FlowAction> flowActions, string? modelNamePrefix = null, SignatureTypes signatureType = SignatureTypes.NotDefined, Guid? securityContextId = null, Guid? subscriptionId = null)
+    public async Task ValidateEditFlowActionsAsync(List<FlowActionEditModel> flowActionEdit, List<FlowAction> flowActions, string? modelNamePrefix = null, SignatureTypes signatureType = SignatureTypes.NotDefined, Guid? securityContextId = null, Guid? subscriptionId = null, ISet<Guid>? flowActionIdsRequiringDatavalid = null)
     {
         var baseFlowActions = flowActionEdit.OfType<BaseFlowActionData>().ToList();
         var securityContext = securityContextId.HasValue ? await securityContextRepository.SelectSummaryByIdAsync(securityContextId.Value) : null;
-        await validateElectronicSignatureAuthenticationAsync(baseFlowActions, signatureType, securityContext, nameof(flowActionEdit), false, flowActions, subscriptionId);
+        await validateElectronicSignatureAuthenticationAsync(baseFlowActions, signatureType, securityContext, nameof(flowActionEdit), false, flowActions, subscriptionId, flowActionIdsRequiringDatavalid);
         validateNoDuplicateRuleUsers(flowActions);
         validateTelrivikNotUsedWithSignRule(flowActionEdit, flowActions);
 
