@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Engine.Tests.Site;
@@ -197,6 +198,23 @@ public class JobTests
         Assert.True(i18n.IsSuccessStatusCode);
         var config = await json(await site.Client.GetAsync("api/configuration"));
         Assert.False(config.GetProperty("oidc").GetProperty("enabled").GetBoolean());
+    }
+
+    [Fact]
+    public async Task ThemeAssets_FromTheBlobStorage_ByNameWithoutExtension_RevalidatedByETag_MissingOneNotStored()
+    {
+        var name = "logo-" + Guid.NewGuid().ToString("N")[..8];
+        using (var scope = site.Host.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<Melsano.Commons.BlobStorage.IBlobStorage<BlobStorageFolders>>()
+                .PutAsync(BlobStorageFolders.Assets, name + ".png", new byte[] { 0x89, 0x50, 0x4e, 0x47 });
+
+        var asset = await site.Client.GetAsync($"theme-assets/{name}");
+        Assert.Equal("image/png", asset.Content.Headers.ContentType?.MediaType);
+        var again = new HttpRequestMessage(HttpMethod.Get, $"theme-assets/{name}");
+        again.Headers.IfNoneMatch.Add(asset.Headers.ETag!);
+        Assert.Equal(HttpStatusCode.NotModified, (await site.Client.SendAsync(again)).StatusCode);
+        var missing = await site.Client.GetAsync($"theme-assets/{name}-none");
+        Assert.Equal((HttpStatusCode.NotFound, "no-store"), (missing.StatusCode, missing.Headers.CacheControl?.ToString()));
     }
 
     [Fact]
