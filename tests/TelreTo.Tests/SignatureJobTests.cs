@@ -13,8 +13,8 @@ namespace TelreTo.Tests;
 /// <summary>
 /// Signatures: PAdES (through its controller) and CAdES (through the site's signature service)
 /// signatures started on the site go up to the PKI SDK, which refuses without its licence; the
-/// visual-representation presets are served without it, and a certificate login gets its challenge
-/// but its completion is refused.
+/// visual-representation presets are served without it, a certificate login gets its challenge
+/// but its completion is refused, and a signature inspection is refused at its trust anchors.
 /// </summary>
 public class SignatureJobTests : TelreToHostTests
 {
@@ -44,6 +44,19 @@ public class SignatureJobTests : TelreToHostTests
         var refusal = await Assert.ThrowsAsync<Melsano.Pki.LicenseException>(() => pades.Start(new PadesSignaturePostRequestV1 { PdfToSign = "%PDF-1.4"u8.ToArray(), Certificate = certificate.RawData, SignaturePolicyId = StandardPadesSignaturePolicies.Basic }));
 
         Assert.Contains("license", refusal.Message, StringComparison.OrdinalIgnoreCase);
+    }
+
+    [Fact]
+    public async Task Inspection_stops_at_the_pki_sdk_licence()
+    {
+        using var scope = host.Services.CreateScope();
+        var inspection = controller<SignatureInspectionController>(scope);
+
+        // the default security context's trust anchors are the PKI SDK's core store, whose type
+        // initializer is refused without the licence (the same refusal for the rest of the process)
+        var refusal = await Assert.ThrowsAsync<TypeInitializationException>(() => inspection.InspectSignature(new() { File = new FileReferenceModel { Content = "%PDF-1.4"u8.ToArray() } }));
+
+        Assert.IsType<Melsano.Pki.LicenseException>(refusal.InnerException);
     }
 
     [Fact]
