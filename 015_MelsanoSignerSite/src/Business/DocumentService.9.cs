@@ -30,8 +30,8 @@ namespace Melsano.Signer.Site.Business
         {
             var fileStorageId = doc.SignedDocument.CMSStorageId ?? doc.FileStorageId;
             var currentFolder = doc.SignedDocument.CMSStorageId == null ?
-                BlobStorageFolders.DocumentsOriginalFile :
-                BlobStorageFolders.DocumentsLastSignedFile; // If the document wasn't signed yet, the doc.CMSStorageId is null and we'll fetch the FileStorageId
+                BlobStorageFolders.Documents :
+                BlobStorageFolders.CMS; // If the document wasn't signed yet, the doc.CMSStorageId is null and we'll fetch the FileStorageId
             bool isFirstSignature = doc.SignedDocument.CMSStorageId == null;
 
             var fileStream = await blobStorage.GetStreamAsync(
