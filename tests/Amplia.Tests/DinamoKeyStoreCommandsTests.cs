@@ -1,4 +1,6 @@
 using Dinamo.Hsm;
+using Melsano.Amplia.Api;
+using Melsano.Amplia.Site.Controllers;
 using Melsano.Amplia.Site.Entities;
 using Melsano.Amplia.Site.Services;
 using Melsano.Spa.Engine.Commands;
@@ -7,8 +9,8 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Amplia.Tests;
 
 /// <summary>
-/// 044's key store commands on a Dinamo key store (stubs/Dinamo stands in for the HSM), run as
-/// Program runs them (CommandManager).
+/// 044 with a Dinamo key store configured beside its Database one (stubs/Dinamo stands in for the
+/// HSM): the admin listing and the key store commands, run as Program runs them (CommandManager).
 /// </summary>
 public sealed class DinamoKeyStoreCommandsTests : AmpliaHostTests
 {
@@ -44,6 +46,14 @@ public sealed class DinamoKeyStoreCommandsTests : AmpliaHostTests
         var row = Assert.Single(File.ReadAllLines(csv).Skip(1));
         Assert.StartsWith($"{failed.Id},{failed.Name},False,1,", row);
         Assert.Equal(1, await runAsync("check-key-store-partitions-lock", "--scan", "--partition", normal.Name));
+    }
+
+    [Fact]
+    public void AdminListsTheConfiguredKeyStoresWithTheDefaultMarked()
+    {
+        using var scope = host.Services.CreateScope();
+        var stores = controller<AdminController>(scope).GetKeyStores().Select(k => (k.Name, k.Type, k.IsDefault));
+        Assert.Equal([("Hsm", KeyStoreTypes.Dinamo, false), ("Database", KeyStoreTypes.Database, true)], stores);
     }
 
     [Fact]
