@@ -66,7 +66,7 @@ namespace Melsano.Signer.Site.Services
                     return false;
                 }
 
-                return Classes.Pdfs.HomologationWatermark.Write(reader, output, config.Title, config.Subtitle, pageNumber: 1);
+                return Classes.Pdfs.HomologationWatermark.Write(reader, output, config.Title, config.Subtitle, firstPage: 1);
             }
             finally
             {

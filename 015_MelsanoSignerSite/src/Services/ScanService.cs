@@ -14,6 +14,7 @@ using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine.Services;
 using Melsano.Scanner.Api;
 using Melsano.Scanner.Api.ScanSession;
+using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
 
 namespace Melsano.Signer.Site.Services;
 
@@ -102,9 +103,9 @@ public class ScanService
             Success = false
         };
 
-        // Any result other than Ok returns an unsuccessful response with empty file and signer
+        // Any result other than Success returns an unsuccessful response with empty file and signer
         // lists.
-        if (scanSession.Result is ScanSessionResults.Ok)
+        if (scanSession.Result is ScanSessionResults.Success)
         {
             response.Success = true;
             foreach (var doc in scanSession.Documents)
