@@ -32,7 +32,6 @@ namespace Melsano.Signer.Site.Business
 {
     public partial class DocumentService
     {
-#if OTHER_EVIDENCES // evidences of another version (external payment tickets: ExternalPaymentTicket, evidence Latitude/Longitude/Ip/PhoneNumber/Email where the site's model keeps IpAddress/Geolocation), called by nothing; HSM signature (DocumentsController, out): CertificateService has no HSM key members, ValidateStartSignature, generateDigitalSignatureEvidencesAsync and checkIfMarksHaveBeenPositionedAsync are written nowhere
         private async Task<SignatureEvidencesModel> validateElectronicSignatureAndGenerateEvidencesAsync(FlowAction flowAction, User user, BaseElectronicSignatureRequest request, string ipAddress, FlowActionDto.FlowActionTicketDto ticket, Document doc)
         {
             // The selfie MIME type is validated only when one was sent.
@@ -160,6 +159,7 @@ namespace Melsano.Signer.Site.Business
             return evidences;
         }
 
+#if OTHER_EVIDENCES // evidences of another version (external payment tickets: ExternalPaymentTicket, evidence Latitude/Longitude/Ip/PhoneNumber/Email where the site's model keeps IpAddress/Geolocation); GenerateEvidencesAsync in the site's model is in DocumentService.ElectronicSignature.cs
         public async Task<SignatureEvidencesModel> GenerateEvidencesAsync(SignatureEvidencesFromClientModel clientEvidences, string ipAddress, FlowActionDto.FlowActionTicket ticket = null, User user = null, FlowAction flowAction = null)
         {
             var evidencesModel = new SignatureEvidencesModel(clientEvidences);
@@ -201,6 +201,7 @@ namespace Melsano.Signer.Site.Business
 
             return evidencesModel;
         }
+#endif
 
         private async Task setSignerIdentificationAsync(SignatureEvidencesModel evidences, User user, FlowAction flowAction)
         {
@@ -241,6 +242,7 @@ namespace Melsano.Signer.Site.Business
             }
         }
 
+#if HSM_SIGNATURE // HSM signature (DocumentsController, out): CertificateService has no HSM key members; generateDigitalSignatureEvidencesAsync and checkIfMarksHaveBeenPositionedAsync are written nowhere
         public async Task<HsmSignatureResponse> HsmSignatureAsync(Document doc, HsmSignatureRequest request, string ipAddress)
         {
             if (!hsmConfig.Enabled)
