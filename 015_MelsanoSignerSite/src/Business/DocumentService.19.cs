@@ -158,7 +158,6 @@ namespace Melsano.Signer.Site.Business
                 : null;
             var notificationsDict = existingNotificationDict ?? new Dictionary<NotificationUserDto, ParticipantNotificationCollectionDto>();
             var externalSignatureSigners = new Dictionary<string, Entities.Signer>();
-#if SCANNED_FILES // the external signature signer of a scanned file (buildExternalSignatureSignerAsync) is written nowhere
             if (areFilesScanned)
             {
                 var participantDict = await buildSignerParticipantsDictionaryAsync(files);
@@ -170,7 +169,6 @@ namespace Melsano.Signer.Site.Business
                     externalSignatureSigners[file.Key!] = await buildExternalSignatureSignerAsync(participantDict[file.Key!]);
                 }
             }
-#endif
 
             foreach (var createDocumentData in files)
             {
@@ -386,7 +384,6 @@ namespace Melsano.Signer.Site.Business
                 // never becomes the pending one.
                 removeEmptySteps(document);
 
-#if SCANNED_FILES // the external signature signer of a scanned file (buildExternalSignatureSignerAsync) is written nowhere
                 if (areFilesScanned)
                 {
                     // The external signer is appended after removeEmptySteps, so it is never
@@ -401,7 +398,6 @@ namespace Melsano.Signer.Site.Business
                         await setSignedDocumentAndConcludedStatusAsync(document, createDocumentData.Id!);
                     }
                 }
-#endif
 
                 if (!document.IsConcluded)
                 {
