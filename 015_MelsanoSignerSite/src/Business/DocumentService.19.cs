@@ -98,7 +98,6 @@ namespace Melsano.Signer.Site.Business
                 files = await convertFilesToPdfAAsync(files, mapPdfAProfile(details.PdfAProfile));
             }
 
-#if ENVELOPES_AND_CSV_PARTICIPANTS // written nowhere: the envelope merge (combinePdfInBlobAsync, mapEnvelopePartMarksToEnvelopePages) and the per-file participants of a CSV (validateAndBuildCsvFileFlowData; getFlowDataFromCsvAsync has no fillMissingCellPhoneWithCc)
             if (isEnvelope)
             {
                 var (envelopeFileDtos, envelopeFile) = await combinePdfInBlobAsync(files, envelopeName!);
@@ -114,6 +113,7 @@ namespace Melsano.Signer.Site.Business
                     files = await convertFilesToPdfAAsync(files, mapPdfAProfile(details.PdfAProfile));
                 }
             }
+#if CSV_PARTICIPANTS // the per-file participants of a CSV: validateAndBuildCsvFileFlowData is written nowhere and getFlowDataFromCsvAsync (DocumentService.generation, out) has no fillMissingCellPhoneWithCc
             else if (participantsDataFile != null)
             {
                 var (shouldApply, csvFlows) = await getFlowDataFromCsvAsync(participantsDataFile, details, fillMissingCellPhoneWithCc: false);
