@@ -21,7 +21,7 @@ public class SigningTests
         db.Database.EnsureDeleted();
         db.Database.Migrate();
         var config = new ClickwrapConsentConfig { EnabledForCertificateSignature = true };
-        var service = new ClickwrapConsentService(Options.Create(config), new TermsOfUseRepository(db, null));
+        var service = new ClickwrapConsentService(Options.Create(config), new TermsOfUseRepository(db, null), null, null);
         var electronic = new Document { SignatureType = SignatureTypes.ElectronicSignature };
 
         Assert.Null(await service.ResolveTermAsync(electronic, null, true));
