@@ -518,6 +518,11 @@ namespace Melsano.Signer.Api
         NoFlowActionForDocument,
         // Datavalid validation errors the site's Datavalid service raises (appended).
         DATAVALID_VALIDATION_32,
-        DATAVALID_PGCC_HASH_ERROR
+        DATAVALID_PGCC_HASH_ERROR,
+        DATAVALID_IDENTIFIER_REQUIRED,
+        DATAVALID_VALIDATION_21,
+        DATAVALID_VALIDATION_22,
+        DATAVALID_VALIDATION_31,
+        DATAVALID_VALIDATION_130
     }
 }

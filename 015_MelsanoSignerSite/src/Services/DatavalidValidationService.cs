@@ -116,7 +116,7 @@ namespace Melsano.Signer.Site.Services
                 Cpf = identifier,
                 UseCaseId = options.UseCaseId,
                 AnuenteCnpj = anuenteCnpj,
-                UserType = anuenteCnpj is null ? UserTypes.Direct : UserTypes.DocumentsOwner,
+                UserType = anuenteCnpj is null ? UserTypes.Direct : UserTypes.Indirect,
                 ConsentId = consent?.ConsentId,
                 ExternalReferenceId = externalReferenceId
             }, ct);
@@ -475,8 +475,8 @@ namespace Melsano.Signer.Site.Services
         internal static FaceAnswerFormats ToFaceAnswerFormat(string mimeType)
         {
             // Only the exact text "image/png" maps to PNG; every other accepted type is sent as
-            // JPEG.
-            return mimeType == "image/png" ? FaceAnswerFormats.PNG : FaceAnswerFormats.JPEG;
+            // JPG.
+            return mimeType == "image/png" ? FaceAnswerFormats.PNG : FaceAnswerFormats.JPG;
         }
 
         private static Melsano.Signer.Api.Probability? convertToProbability(Probabilidade? probabilidade)
