@@ -11,6 +11,7 @@ using System;
 using System.Linq;
 using System.Security.Claims;
 using System.Threading.Tasks;
+using TicketPhoneAuthenticationType = Melsano.Signer.Site.Classes.Dto.FlowActionDto.TicketPhoneAuthenticationType;
 
 namespace Melsano.Signer.Site.Business
 {
@@ -73,13 +74,13 @@ namespace Melsano.Signer.Site.Business
         public async Task<(byte[] document, string contentType, string fileName)> GetSignatureDocumentEvidencesModelAsync(
             Guid evidencesStorageId)
         {
-            var evidencesModelJsonBytes = await blobStorage.GetIfExistsAsync(BlobStorageFolders.SignatureEvidences, evidencesStorageId);
+            var evidencesModelJsonBytes = await blobStorage.GetIfExistsAsync(BlobStorageFolders.SignatureEvidences, evidencesStorageId.ToString());
             if (evidencesModelJsonBytes is null) throw exception.Api(ErrorCodes.SignReportEvidencesNotFound, new { evidencesStorageId });
 
             var evidencesModel = SignatureEvidencesModel.Deserialize(evidencesModelJsonBytes);
             // The stored bytes are returned unchanged; they are parsed only to name the file by
             // its UTC timestamp, to the minute.
-            return (evidencesModelJsonBytes, "application/json", $"evidence_{evidencesModel.Timestamp.UtcDateTime:yyyy-MM-dd-HH-mm}.json");
+            return (evidencesModelJsonBytes, "application/json", $"evidence_{evidencesModel.Timestamp?.UtcDateTime:yyyy-MM-dd-HH-mm}.json");
         }
 
         public async Task<DocumentEventDetailsModel> GetDocumentEventDetailsAsync(Guid documentId,

@@ -51,7 +51,7 @@ namespace Melsano.Signer.Site.Business
             // its effect is part of the generated evidences.
             business.ApplyElectronicSignatureGeolocationPolicy(request.Evidences);
 
-            var evidences = await GenerateEvidencesAsync(request.Evidences, ipAddress, ticket, user, flowAction);
+            var evidences = await GetSignatureEvidencesModelAsync(request.Evidences, ipAddress, ticket, user, flowAction);
 
             var signatureData = await flowActionService.ValidateBasicElectronicSignatureDataAsync(flowAction, user, doc);
 
@@ -159,7 +159,7 @@ namespace Melsano.Signer.Site.Business
             return evidences;
         }
 
-#if OTHER_EVIDENCES // evidences of another version (external payment tickets: ExternalPaymentTicket, evidence Latitude/Longitude/Ip/PhoneNumber/Email where the site's model keeps IpAddress/Geolocation); GenerateEvidencesAsync in the site's model is in DocumentService.ElectronicSignature.cs
+#if OTHER_EVIDENCES // evidences of another version (external payment tickets: ExternalPaymentTicket, evidence Latitude/Longitude/Ip/PhoneNumber/Email where the site's model keeps IpAddress/Geolocation); the site builds its evidences with GetSignatureEvidencesModelAsync (DocumentService.21), which the electronic signature calls
         public async Task<SignatureEvidencesModel> GenerateEvidencesAsync(SignatureEvidencesFromClientModel clientEvidences, string ipAddress, FlowActionDto.FlowActionTicket ticket = null, User user = null, FlowAction flowAction = null)
         {
             var evidencesModel = new SignatureEvidencesModel(clientEvidences);
