@@ -84,10 +84,17 @@ public class Device : IEntity, IHasId
 
     /// <summary>
     /// Renew and Revoke are both allowed only in ReadyForRenewal, and Delete only in
-    /// AuthorizedForCertificate. Any action not listed throws NotImplementedException.
+    /// AuthorizedForCertificate. The actions DeviceService performs: approve or reject a pending device, suspend
+    /// an active one, disable an active or suspended one, reactivate a suspended one (enable and cancel it
+    /// does not perform). Any action not listed throws NotImplementedException.
     /// </summary>
     public bool CanPerformAction(DeviceActionTypes action) => action switch
     {
+        DeviceActionTypes.Approve or DeviceActionTypes.Reject => this.Status == DeviceStatus.Pending,
+        DeviceActionTypes.Suspend => this.Status == DeviceStatus.Active,
+        DeviceActionTypes.Disable => this.Status == DeviceStatus.Active || this.Status == DeviceStatus.Suspended,
+        DeviceActionTypes.Reactivate => this.Status == DeviceStatus.Suspended,
+        DeviceActionTypes.Enable or DeviceActionTypes.Cancel => false,
         DeviceActionTypes.Delete => this.Status == DeviceStatus.AuthorizedForCertificate,
         DeviceActionTypes.UpdateWithoutCertificateChange => this.Status == DeviceStatus.AuthorizedForCertificate || this.Status == DeviceStatus.WithValidCertificate,
         DeviceActionTypes.UpdateWithRenewCertificate => this.Status == DeviceStatus.WithValidCertificate,

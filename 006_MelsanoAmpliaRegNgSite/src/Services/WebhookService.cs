@@ -104,6 +104,9 @@ namespace Melsano.AmpliaRegNg.Site.Services
             WebhookEventTypes.ConfirmOrder => EntityTypes.Order,
             WebhookEventTypes.RejectOrder => EntityTypes.Order,
             WebhookEventTypes.ExpireOrder => EntityTypes.Order,
+            WebhookEventTypes.OrderStatusChanged => EntityTypes.OrderStatusTransition,
+            WebhookEventTypes.OrderVideoIdentificationCompleted or WebhookEventTypes.OrderPreValidationCompleted
+                or WebhookEventTypes.OrderVideoConferenceAllowed or WebhookEventTypes.OrderPendingSafCheck => EntityTypes.Order,
 
             _ => throw new NotSupportedException($"Unsupported webhook event type: {type}"),
         };

@@ -1,0 +1,248 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using Melsano.AmpliaRegNg.Api;
+using Melsano.AmpliaRegNg.Api.Authorities;
+using Melsano.AmpliaRegNg.Api.Orders;
+using Melsano.AmpliaRegNg.Site.Classes;
+using Melsano.AmpliaRegNg.Site.Entities;
+using Melsano.AmpliaRegNg.Site.Services;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using StandIns;
+
+namespace AmpliaRegNg.Tests;
+
+/// <summary>
+/// The site's jobs through its controllers over HTTP and the Hangfire jobs they enqueue, run from the host's
+/// container (the served host processes no background jobs): PEP import, outgoing webhooks, Paraguay orders,
+/// alerts, devices.
+/// </summary>
+[Collection(RegNgSite.Collection)]
+public class RegNgSiteJobsTests : IAsyncLifetime
+{
+    IHost host = null!;
+    HttpClient http = null!;
+    Guid raId, typeId;
+
+    public async Task InitializeAsync()
+    {
+        host = await RegNgSite.ServeAsync("--General:EnablePep=true", "--Alert:Enabled=true");
+        http = host.GetTestClient();
+        using var scope = host.Services.CreateScope();
+        (raId, typeId) = await RegNgSite.SeedBrazilAuthoritiesAsync(scope.ServiceProvider);
+    }
+
+    public Task DisposeAsync() => RegNgSite.StopAsync(host);
+
+    async Task<HttpResponseMessage> sendAsync(string apiKey, HttpMethod method, string path, object? body = null)
+    {
+        var request = new HttpRequestMessage(method, path) { Content = body == null ? null : JsonContent.Create(body) };
+        request.Headers.Add("X-Api-Key", apiKey);
+        request.Headers.Add("X-Subscription", raId.ToString());
+        return await http.SendAsync(request);
+    }
+
+    async Task<string> createBrazilOrderAsync(string key)
+    {
+        var created = await sendAsync(key, HttpMethod.Post, "api/brazil/orders", new OrderCreateRequest<BrazilOrderCreateParameters>
+        {
+            RegistrationAuthority = new AuthorityReference { Id = raId },
+            CertificateType = new CertificateTypeReference { Id = typeId }, IssueType = IssueTypes.Presential, Validity = new PeriodModel { Years = 1 },
+            Parameters = new BrazilOrderCreateParameters { Cpf = "12345678909", Name = "FULANO DE TAL", BirthDate = "1980-01-02" },
+            Contact = new Melsano.AmpliaRegNg.Api.Contact.ContactData { EmailAddress = "fulano@example.com", Phone = "+5561955555555" },
+        });
+        Assert.Equal(HttpStatusCode.OK, created.StatusCode);
+        return (await created.Content.ReadFromJsonAsync<OrderCreateResponse>())!.Number;
+    }
+
+    [Fact]
+    public async Task PepImport_TheOwnerUploadsTheList_TheJobReplacesItAndTheCpfQueryFindsTheNames()
+    {
+        var owner = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.Auditor, RootRoles.Owner);
+        var upload = Guid.NewGuid();
+        using (var scope = host.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Uploads, upload.ToString(),
+                System.Text.Encoding.Latin1.GetBytes("CPF;Nome_PEP\n123.456.789-09;Fulano de Tal\n;sem cpf\n987.654.321-00;Beltrano\n"));
+
+        var imported = await sendAsync(owner, HttpMethod.Post, "api/peps/import", new Melsano.AmpliaRegNg.Api.Pep.PepImportRequest { FileId = upload });
+        Assert.Equal(HttpStatusCode.OK, imported.StatusCode);
+        using (var scope = host.Services.CreateScope())
+        {
+            var import = await scope.ServiceProvider.GetRequiredService<AppDbContext>().Set<PepImport>().SingleAsync();
+            await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Jobs.IPepImportJob>().RunAsync(import.Id, Hangfire.JobCancellationToken.Null);
+        }
+        var names = await sendAsync(owner, HttpMethod.Post, "api/peps/list-names-by-cpf", new Melsano.AmpliaRegNg.Api.Pep.ListPepNamesByCpfRequest { Cpf = "12345678909" });
+
+        Assert.Equal(HttpStatusCode.OK, names.StatusCode);
+        Assert.Equal(["FULANO DE TAL"], (await names.Content.ReadFromJsonAsync<Melsano.AmpliaRegNg.Api.Pep.ListPepNamesByCpfResponse>())!.Names);
+        using var check = host.Services.CreateScope();
+        Assert.Equal(PepImportStatus.Completed, (await check.ServiceProvider.GetRequiredService<AppDbContext>().Set<PepImport>().SingleAsync()).Status);
+    }
+
+    /// <summary>Answers each webhook call 200 and keeps its body.</summary>
+    sealed class WebhookReceiver : StandInServer
+    {
+        public List<string> Bodies { get; } = new();
+        protected override Answer Respond(HttpListenerRequest request, byte[] body)
+        {
+            Bodies.Add(Text(body));
+            return Json(200, new Newtonsoft.Json.Linq.JObject());
+        }
+    }
+
+    [Fact]
+    public async Task Webhooks_TheSalesApplicationIsNotifiedOfItsOrdersDeclination()
+    {
+        using var receiver = new WebhookReceiver();
+        var sales = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority);
+        var owner = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.GeneralManager, RootRoles.Owner);
+        Guid salesId;
+        using (var scope = host.Services.CreateScope())
+            salesId = (await scope.ServiceProvider.GetRequiredService<AppDbContext>().Set<Application>().SingleAsync(a => a.Name == nameof(Roles.ElectronicRegistrationAuthority))).Id;
+        var settings = await sendAsync(owner, HttpMethod.Put, $"api/applications/{salesId}/webhook-settings", new Melsano.AmpliaRegNg.Api.Webhooks.WebhookSettingsRequest { Enabled = true, Url = receiver.Url, Secret = "webhook-secret" });
+        Assert.Equal(HttpStatusCode.OK, settings.StatusCode);
+
+        var number = await createBrazilOrderAsync(sales);
+        var declined = await sendAsync(owner, HttpMethod.Post, $"api/orders/{number}/declination", new OrderDeclinationRequest { Reason = OrderDeclineReasons.ExpiredDocuments, Description = "expired" });
+        Assert.Equal(HttpStatusCode.OK, declined.StatusCode);
+
+        using (var scope = host.Services.CreateScope())
+            foreach (var notification in await scope.ServiceProvider.GetRequiredService<AppDbContext>().WebhookNotifications.ToListAsync())
+                await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Jobs.SendWebhookNotificationJob>().RunAsync(notification.Id, Hangfire.JobCancellationToken.Null);
+
+        Assert.Contains(receiver.Bodies, b => b.Contains(number) && b.Contains(nameof(OrderStatus.Declined)));
+        using var check = host.Services.CreateScope();
+        Assert.All(await check.ServiceProvider.GetRequiredService<AppDbContext>().WebhookNotifications.ToListAsync(), n => Assert.True(n.Notified));
+    }
+
+    [Fact]
+    public async Task ParaguayOrder_TheSalesApplicationCreatesItWithTheHoldersDocument()
+    {
+        Guid paraguayTypeId;
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var ca = await db.Set<CertificationAuthority>().SingleAsync();
+            var type = new ParaguayCertificateType { Id = Guid.NewGuid(), Name = "Firma Fisica A3", CertificationAuthority = ca, KeyMediaType = KeyMediaTypes.A3, ParaguayType = Melsano.Amplia.Api.CertificateFormatting.PkiParaguayCertificateTypes.FirmaFisica, CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow, ValidityOptions = [new(1, 0, 0)] };
+            db.Add(type);
+            await db.SaveChangesAsync();
+            paraguayTypeId = type.Id;
+        }
+
+        var created = await sendAsync(await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority), HttpMethod.Post, "api/paraguay/orders", new OrderCreateRequest<ParaguayOrderCreateParameters>
+        {
+            RegistrationAuthority = new AuthorityReference { Id = raId },
+            CertificateType = new CertificateTypeReference { Id = paraguayTypeId }, IssueType = IssueTypes.Presential, Validity = new PeriodModel { Years = 1 },
+            Parameters = new ParaguayOrderCreateParameters { HolderIdentification = "4567890", HolderIdentificationType = ParaguayDocumentTypes.Cedula },
+            Contact = new Melsano.AmpliaRegNg.Api.Contact.ContactData { EmailAddress = "juan@example.com", Phone = "+595981555555" },
+        });
+
+        Assert.Equal(HttpStatusCode.OK, created.StatusCode);
+        using var check = host.Services.CreateScope();
+        var order = await check.ServiceProvider.GetRequiredService<AppDbContext>().Set<ParaguayOrder>().Include(o => o.Holder).SingleAsync();
+        Assert.Equal((await created.Content.ReadFromJsonAsync<OrderCreateResponse>())!.Number, order.Number);
+        Assert.Equal("4567890", ((ParaguayHolder)order.Holder).Identification);
+    }
+
+    [Fact]
+    public async Task Alerts_CountFlaggedOrders_UntilTheManagerUnflagsOne()
+    {
+        var manager = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.GeneralManager);
+        var number = await createBrazilOrderAsync(await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority));
+        var cache = host.Services.GetRequiredService<AlertCache>();
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            (await db.Orders.SingleAsync()).Alert = true;
+            await db.SaveChangesAsync();
+        }
+        async Task<int> countAsync()
+        {
+            await cache.RefreshAsync(default);
+            return (await (await sendAsync(manager, HttpMethod.Get, "api/alerts")).Content.ReadFromJsonAsync<Melsano.AmpliaRegNg.Api.Alerts.AlertModel>())!.OrderCount;
+        }
+
+        var flagged = await countAsync();
+        var unflagged = await sendAsync(manager, HttpMethod.Post, $"api/orders/{number}/unflag-alert", new UnflagAlertRequest { Description = "checked" });
+
+        Assert.Equal(1, flagged);
+        Assert.Equal(HttpStatusCode.OK, unflagged.StatusCode);
+        Assert.Equal(0, await countAsync());
+    }
+
+    [Fact]
+    public async Task Devices_EnrollmentStopsAtTheCsrReader_TheCoordinatorRejectsAPendingOne_AuthenticationStopsAtTheSdkLicence()
+    {
+        var agentUser = new User { Id = Guid.NewGuid(), Name = "Ana", Subject = "sub-ana", EmailAddress = "ana@example.com" };
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var ra = await db.RegistrationAuthorities.Include(r => r.Responsible).SingleAsync();
+            var place = new ServicePlace { Id = Guid.NewGuid(), Name = "[SP] Test", CorporateName = "Test", Responsible = ra.Responsible, EmailAddress = "sp@example.com", Phone = ra.Phone, Country = "Brazil", ZipCode = "70000000", Street = "S", AddressNumber = "1", District = "D", City = "Brasilia", StateCode = "DF", RegistrationAuthority = ra, Type = Enum.GetValues<ServicePlaceTypes>()[0], AmbientType = Enum.GetValues<ServicePlaceAmbientTypes>()[0], Status = SubscriptionStatus.Active, CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow };
+            db.AddRange(agentUser, place, new RegistrationAgent { Id = Guid.NewGuid(), User = agentUser, RegistrationAuthority = ra, ServicePlace = place, Status = RegistrationAgentStatus.Enabled, EmailAddress = "ana@example.com", Phone = "+5561955555555", CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow });
+            await db.SaveChangesAsync();
+        }
+        IServiceScope scopeOf(Agent agent)
+        {
+            var scope = host.Services.CreateScope();
+            var context = new Microsoft.AspNetCore.Http.DefaultHttpContext { RequestServices = scope.ServiceProvider, User = new System.Security.Claims.ClaimsPrincipal(new System.Security.Claims.ClaimsIdentity("tests")) };
+            context.Connection.RemoteIpAddress = IPAddress.Loopback;
+            context.Request.Headers.UserAgent = "tests-device/1.0";
+            Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.SetRole(context.User, raId, Roles.Coordinator);
+            Melsano.Spa.Engine.EngineHttpContextExtensions.SetRequestSubscription(context, new Melsano.Spa.Engine.SubscriptionSpecifier(raId));
+            Melsano.Spa.Engine.EngineHttpContextExtensions.SetAgent(context, agent);
+            scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Http.IHttpContextAccessor>().HttpContext = context;
+            return scope;
+        }
+        Melsano.AmpliaRegNg.Site.Controllers.DevicesController devices(IServiceScope scope)
+        {
+            var controller = ActivatorUtilities.CreateInstance<Melsano.AmpliaRegNg.Site.Controllers.DevicesController>(scope.ServiceProvider);
+            controller.ControllerContext = new Microsoft.AspNetCore.Mvc.ControllerContext { HttpContext = scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Http.IHttpContextAccessor>().HttpContext! };
+            return controller;
+        }
+        using var key = RSA.Create(2048);
+        var csr = new CertificateRequest("CN=tablet", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSigningRequest();
+
+        // Enrollment reads the CSR with the PKI SDK, whose PEM and Base64 markers are hidden strings: it stops there.
+        using (var scope = scopeOf(agentUser))
+            await Assert.ThrowsAsync<Melsano.Pki.InvalidCsrException>(() => devices(scope).Enroll(new Melsano.AmpliaRegNg.Api.Devices.DeviceEnrollRequest { Alias = "tablet", Csr = Convert.ToBase64String(csr) }));
+        // The device as enrollment records it.
+        var thumbprint = Convert.ToHexString(SHA256.HashData(csr));
+        var deviceId = Guid.NewGuid();
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var agent = await db.RegistrationAgents.SingleAsync();
+            db.Devices.Add(new Device { Id = deviceId, RegistrationAgentId = agent.Id, RegistrationAuthorityId = raId, ServicePlaceId = agent.ServicePlaceId, Alias = "tablet", CsrThumbprint = thumbprint, IpAddress = "127.0.0.1", UserAgent = "tests-device/1.0", Status = DeviceStatus.Pending, CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow });
+            await db.SaveChangesAsync();
+        }
+        using (var scope = scopeOf(agentUser))
+            Assert.Equal(Melsano.AmpliaRegNg.Api.Devices.DeviceCompleteEnrollmentFailures.DeviceIsNotApproved, (await devices(scope).CompleteEnrollment(new Melsano.AmpliaRegNg.Api.Devices.DeviceCompleteEnrollmentRequest { CsrThumbprint = thumbprint })).Failure);
+        var coordinator = new User { Id = Guid.NewGuid(), Name = "Coordinator", Subject = "sub-coord", EmailAddress = "coord@example.com" };
+        using (var scope = host.Services.CreateScope())
+        {
+            scope.ServiceProvider.GetRequiredService<AppDbContext>().Add(coordinator);
+            await scope.ServiceProvider.GetRequiredService<AppDbContext>().SaveChangesAsync();
+        }
+        using (var scope = scopeOf(coordinator))
+        {
+            await Assert.ThrowsAsync<ApiException>(() => devices(scope).CreateAction(deviceId, new Melsano.AmpliaRegNg.Api.Devices.DeviceActionRequest { Type = DeviceActionTypes.Reject }));
+            await devices(scope).CreateAction(deviceId, new Melsano.AmpliaRegNg.Api.Devices.DeviceActionRequest { Type = DeviceActionTypes.Reject, Reason = "unknown tablet" });
+        }
+        using (var scope = scopeOf(agentUser))
+        {
+            var rejected = await devices(scope).CompleteEnrollment(new Melsano.AmpliaRegNg.Api.Devices.DeviceCompleteEnrollmentRequest { CsrThumbprint = thumbprint });
+            Assert.Equal(Melsano.AmpliaRegNg.Api.Devices.DeviceCompleteEnrollmentFailures.DeviceIsRejected, rejected.Failure);
+
+            // Authentication: the device signs the nonce with its certificate's key; reading the certificate needs the PKI SDK.
+            var start = devices(scope).StartAuthentication();
+            var certificate = new CertificateRequest("CN=tablet", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddDays(1));
+            var refused = await Assert.ThrowsAnyAsync<Exception>(() => devices(scope).CompleteAuthentication(new Melsano.AmpliaRegNg.Api.Devices.DeviceCompleteAuthenticationRequest { State = start.State, Certificate = certificate.RawData, Signature = key.SignData(start.ToSignHash.Value, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1) }));
+            Assert.IsType<Melsano.Pki.LicenseException>(refused.InnerException);
+        }
+    }
+}
