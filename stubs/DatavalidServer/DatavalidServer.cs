@@ -1,6 +1,7 @@
 // Stand-in for SERPRO Datavalid (a government web service, not reachable here): issues client-credential
 // tokens and checks the answers of a validation against the people it was given, as the validation routes
-// of the 071 client call it. It holds no face or fingerprint base: biometrics always come back unavailable.
+// of the 071 client call it (V2/V3 key/answer bodies, V5 cpf/validacao bodies). It holds no face or
+// fingerprint base: biometrics always come back unavailable.
 using System.Net;
 using System.Text;
 using Newtonsoft.Json.Linq;
@@ -39,6 +40,8 @@ public sealed class DatavalidServer : StandInServer
             return Json(404, new JObject { ["message"] = "No resource" });
 
         var payload = JObject.Parse(Text(body));
+        if (path.Contains("/v5/validate/"))
+            return respondV5(payload);
         var cpf = (string)payload["key"]?["cpf"] ?? "";
         if (!isValidCpf(cpf))
             return Json(422, new JArray(new JObject { ["code"] = "DV010", ["property"] = "key.cpf", ["message"] = "CPF inválido" }));
@@ -57,6 +60,31 @@ public sealed class DatavalidServer : StandInServer
         }
         if (answer["biometria_face"] != null)
             result["biometria_face"] = new JObject { ["disponivel"] = false };
+        return Json(200, result);
+    }
+
+    /// <summary>
+    /// The V5 body names the CPF (with or without punctuation) and the fields to compare under "validacao";
+    /// the RFB answers sit under "rfb".
+    /// </summary>
+    private Answer respondV5(JObject payload)
+    {
+        var cpf = new string(((string)payload["cpf"] ?? "").Where(char.IsDigit).ToArray());
+        if (!isValidCpf(cpf))
+            return Json(422, new JArray(new JObject { ["code"] = "DV010", ["property"] = "cpf", ["message"] = "CPF inválido" }));
+        var validation = (JObject)payload["validacao"] ?? new JObject();
+        var result = new JObject { ["rfb_existe"] = people.TryGetValue(cpf, out var person) };
+        if (person != null)
+        {
+            var rfb = new JObject();
+            if (validation["nome"] != null)
+                rfb["nome_similaridade"] = similarity(((string)validation["nome"]).Trim().ToUpperInvariant(), person.Name.ToUpperInvariant());
+            if (validation["data_nascimento"] != null)
+                rfb["data_nascimento"] = (string)validation["data_nascimento"] == person.BirthDate.ToString("yyyy-MM-dd");
+            result["rfb"] = rfb;
+        }
+        if (validation["biometria_facial"] != null)
+            result["biometria_facial"] = new JObject { ["disponivel"] = false };
         return Json(200, result);
     }
 

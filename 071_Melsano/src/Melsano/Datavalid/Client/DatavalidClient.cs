@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Melsano.Datavalid.Api;
 using Melsano.Datavalid.Api.Authorization;
 using Melsano.Datavalid.Api.Validation;
+using Melsano.Datavalid.Api.Validation.V5;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
@@ -87,6 +88,16 @@ namespace Melsano.Datavalid.Client
         
         public Task<ValidationResponseV3> ValidateFaceV3Async(string cpf, FaceValidationRequestV3 request, string requestTag = null, string traceId = null) =>
             sendV3ValidationRequestAsync("pf-facial", cpf, request, requestTag, traceId);
+
+        public async Task<ValidationResponseV5> ValidateV5Async(ValidationRequestV5 request, string requestTag = null, string traceId = null)
+        {
+            var httpRequestMessage =
+                await createHttpRequestAsync(HttpMethod.Post, "v5/validate/pf-facial", request, requestTag, traceId);
+
+            var message = await HttpClient.SendAsync(httpRequestMessage);
+
+            return await deserializeResponseAsync<ValidationResponseV5>(message);
+        }
 
         
         private async Task<string> getTokenAsync()
