@@ -86,6 +86,15 @@ public static class StringExtensions
 		=> string.IsNullOrWhiteSpace(str) ? null : str.Trim();
 
 	/// <summary>
+	/// The file name without its last extension ("a.tar.gz" gives "a.tar").
+	/// </summary>
+	public static string RemoveFileExtension(this string str)
+	{
+		var dot = str?.LastIndexOf('.') ?? -1;
+		return dot < 0 ? str : str[..dot];
+	}
+
+	/// <summary>
 	/// The last n digits of the text (e.g. of a card number), ignoring any other character.
 	/// </summary>
 	public static string LastNDigits(this string str, int n)

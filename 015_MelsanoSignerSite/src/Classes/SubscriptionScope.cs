@@ -22,6 +22,8 @@ public class SubscriptionScope
     public static SubscriptionScope Of(IEnumerable<Guid> subscriptionIds) =>
         new(all: false, subscriptionIds: subscriptionIds.Distinct().ToList());
 
+    public static SubscriptionScope Of(params Guid[] subscriptionIds) => Of((IEnumerable<Guid>)subscriptionIds);
+
     public bool Contains(Guid subscriptionId) =>
         All || SubscriptionIds.Contains(subscriptionId);
 

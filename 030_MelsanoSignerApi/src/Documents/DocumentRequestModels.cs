@@ -15,7 +15,7 @@ namespace Melsano.Signer.Api.Documents;
 
 public class GenerateDocumentsRequest : CreateDocumentDetails
 {
-    public List<FileUploadModel> Attachments { get; set; }
+    public List<Attachments.AttachmentUploadModel> Attachments { get; set; }
     public UploadModel DataFile { get; set; }
     public UploadModel TemplateFile { get; set; }
 }

@@ -30,5 +30,8 @@ namespace Melsano.Signer.Api.Documents
         public List<string> PendingSignatureTickets { get; set; }
         public List<FlowActionInfoModel> FlowActions { get; set; }
         public bool HideDownloadOptionForPendingDocuments { get; set; }
+        public string SocialName { get; set; }
+        public bool IsDocumentPaused { get; set; }
+        public Clickwrap.ClickwrapTermModel Term { get; set; }
     }
 }

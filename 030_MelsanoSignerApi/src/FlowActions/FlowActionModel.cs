@@ -21,6 +21,7 @@ namespace Melsano.Signer.Api.FlowActions
         public bool CanSignElectronically { get; set; }
         public bool RequireBiometricConsent { get; set; }
         public bool RequireDatavalidAuthenticationToSignElectronically { get; set; }
+        public bool DisableRefusal { get; set; }
         public ActionStatus Status { get; set; }
         public string Title { get; set; }
         public List<FlowActionRuleUserModel> SignRuleUsers { get; set; }

@@ -18,4 +18,23 @@ public class CompletedDocumentSignatureDto
     public ElectronicSignatureTypes? ElectronicSignatureType { get; set; }
 
     public PKCertificate Certificate { get; set; }
+
+    /// <summary>
+    /// The marks the signing stamped or updated, for the caller to persist.
+    /// </summary>
+    public List<DocumentMarkDto> ChangedMarks { get; set; }
+
+    public CompletedDocumentSignatureDto() { }
+
+    /// <summary>
+    /// A file signed by the server, as the document's signature.
+    /// </summary>
+    public CompletedDocumentSignatureDto(CompletedFileSignatureDto signature)
+    {
+        SignedFile = signature.SignedFile;
+        SignatureHash = signature.SignatureHash;
+        SignatureFieldName = signature.SignatureFieldName;
+        ElectronicSignatureType = signature.ElectronicSignatureType;
+        Certificate = signature.Certificate;
+    }
 }

@@ -1,5 +1,6 @@
 using System.Text;
 using Melsano.Signer.Api;
+using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Api.Signature;
 using Newtonsoft.Json;
 
@@ -27,6 +28,10 @@ public class SignatureEvidencesModel
     public string UserName { get; set; }
     public string UserSocialName { get; set; }
     public SelfieModel SelfieModel { get; set; }
+    public EvidenceFileModel SignatureImage { get; set; }
+    public SignatureConsentModel Consent { get; set; }
+    public EvidenceSelfieModel AuthenticatedSelfie { get; set; }
+    public EvidencePixModel AuthenticatedPix { get; set; }
 
     /// <summary>
     /// Whether the evidences hold anything at all (an evidences file of an empty object holds
@@ -37,7 +42,8 @@ public class SignatureEvidencesModel
         || Geolocation != null || AuthenticationTypes?.Count > 0 || !string.IsNullOrEmpty(AuthenticatedEmail)
         || !string.IsNullOrEmpty(AuthenticatedPhoneNumber) || !string.IsNullOrEmpty(AuthenticatedCpf) || !string.IsNullOrEmpty(AuthenticatedAccessCode)
         || !string.IsNullOrEmpty(AccountVerifiedEmail) || !string.IsNullOrEmpty(UserIdentifier) || IdentifierType.HasValue
-        || !string.IsNullOrEmpty(UserName) || !string.IsNullOrEmpty(UserSocialName) || SelfieModel != null;
+        || !string.IsNullOrEmpty(UserName) || !string.IsNullOrEmpty(UserSocialName) || SelfieModel != null
+        || SignatureImage != null || Consent != null || AuthenticatedSelfie != null || AuthenticatedPix != null;
 
     public byte[] Serialize() => Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(this));
 
