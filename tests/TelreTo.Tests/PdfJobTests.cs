@@ -10,10 +10,13 @@ namespace TelreTo.Tests;
 
 /// <summary>
 /// PDF marks: a text mark added through PdfController is written into the page of the returned PDF
-/// (the PDF marker runs without the PKI SDK licence).
+/// (the PDF marker runs without the PKI SDK licence); a timestamp stamp on the default tier goes up to
+/// the PKI SDK, which refuses.
 /// </summary>
 public class PdfJobTests : TelreToHostTests
 {
+    protected override string[] Settings => ["--Timestamp:Tiers:0:Name=Default", "--Timestamp:Providers:0:Name=Local", "--Timestamp:Providers:0:Url=http://127.0.0.1:9/tsp", "--Timestamp:MaxTryCount=1"];
+
     [Fact]
     public async Task Text_mark_is_written_into_the_returned_pdf()
     {
@@ -38,6 +41,16 @@ public class PdfJobTests : TelreToHostTests
         var xobjects = reader.GetPageN(1).GetAsDict(iTextSharp.text.pdf.PdfName.Resources).GetAsDict(iTextSharp.text.pdf.PdfName.Xobject);
         var form = (iTextSharp.text.pdf.PrStream)iTextSharp.text.pdf.PdfReader.GetPdfObject(xobjects.Get(new iTextSharp.text.pdf.PdfName("Xi0")));
         Assert.Contains("(MARKED-COPY)Tj", System.Text.Encoding.Latin1.GetString(iTextSharp.text.pdf.PdfReader.GetStreamBytes(form)));
+    }
+
+    [Fact]
+    public async Task Stamp_stops_at_the_pki_sdk_licence()
+    {
+        using var scope = host.Services.CreateScope();
+        var pdf = controller<PdfController>(scope);
+
+        // the default tier's requester is set up; opening the PDF for the stamp is refused
+        await Assert.ThrowsAsync<Melsano.Pki.LicenseException>(() => pdf.AddStamp(new StampPdfRequest { File = new FileReferenceModel { Content = onePagePdf() } }));
     }
 
     private static byte[] onePagePdf()
