@@ -5,7 +5,9 @@ using System.Security.Cryptography.X509Certificates;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.Authorities;
 using Melsano.AmpliaRegNg.Api.Orders;
+using Melsano.AmpliaRegNg.Site;
 using Melsano.AmpliaRegNg.Site.Classes;
+using Microsoft.AspNetCore.DataProtection;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Services;
 using Microsoft.AspNetCore.TestHost;
@@ -174,36 +176,89 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         Assert.Equal(0, await countAsync());
     }
 
+    /// <summary>An enabled registration agent of the authority at a service place, as a user.</summary>
+    async Task<User> seedAgentAsync()
+    {
+        var agentUser = new User { Id = Guid.NewGuid(), Name = "Ana", Subject = "sub-ana", EmailAddress = "ana@example.com" };
+        using var scope = host.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+        var ra = await db.RegistrationAuthorities.Include(r => r.Responsible).SingleAsync();
+        var place = new ServicePlace { Id = Guid.NewGuid(), Name = "[SP] Test", CorporateName = "Test", Responsible = ra.Responsible, EmailAddress = "sp@example.com", Phone = ra.Phone, Country = "Brazil", ZipCode = "70000000", Street = "S", AddressNumber = "1", District = "D", City = "Brasilia", StateCode = "DF", RegistrationAuthority = ra, Type = Enum.GetValues<ServicePlaceTypes>()[0], AmbientType = Enum.GetValues<ServicePlaceAmbientTypes>()[0], Status = SubscriptionStatus.Active, CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow };
+        db.AddRange(agentUser, place, new RegistrationAgent { Id = Guid.NewGuid(), User = agentUser, RegistrationAuthority = ra, ServicePlace = place, Status = RegistrationAgentStatus.Enabled, EmailAddress = "ana@example.com", Phone = "+5561955555555", CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow });
+        await db.SaveChangesAsync();
+        return agentUser;
+    }
+
+    /// <summary>A scope whose request is the agent's on the registration authority, as the engine's authentication leaves it.</summary>
+    IServiceScope scopeOf(Agent agent, Action<Microsoft.AspNetCore.Http.HttpContext>? more = null)
+    {
+        var scope = host.Services.CreateScope();
+        var context = new Microsoft.AspNetCore.Http.DefaultHttpContext { RequestServices = scope.ServiceProvider, User = new System.Security.Claims.ClaimsPrincipal(new System.Security.Claims.ClaimsIdentity("tests")) };
+        context.Connection.RemoteIpAddress = IPAddress.Loopback;
+        context.Request.Headers.UserAgent = "tests-device/1.0";
+        Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.SetRole(context.User, raId, Roles.Coordinator);
+        Melsano.Spa.Engine.EngineHttpContextExtensions.SetRequestSubscription(context, new Melsano.Spa.Engine.SubscriptionSpecifier(raId));
+        Melsano.Spa.Engine.EngineHttpContextExtensions.SetAgent(context, agent);
+        more?.Invoke(context);
+        scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Http.IHttpContextAccessor>().HttpContext = context;
+        return scope;
+    }
+
+    /// <summary>The controller as MVC makes it for the scope's request.</summary>
+    static T controller<T>(IServiceScope scope) where T : Microsoft.AspNetCore.Mvc.ControllerBase
+    {
+        var controller = ActivatorUtilities.CreateInstance<T>(scope.ServiceProvider);
+        controller.ControllerContext = new Microsoft.AspNetCore.Mvc.ControllerContext { HttpContext = scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Http.IHttpContextAccessor>().HttpContext! };
+        return controller;
+    }
+
+    [Fact]
+    public async Task CertificateAuthentication_TheAgentOnItsDeviceStartsWithItsCertificate_CompletionStopsAtTheSdkLicence()
+    {
+        var agentUser = await seedAgentAsync();
+        using var key = RSA.Create(2048);
+        var certificate = new CertificateRequest("CN=ANA", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddDays(1));
+        var thumbprint = Convert.ToHexString(SHA256.HashData(certificate.RawData));
+        string deviceToken;
+        using (var scope = host.Services.CreateScope())
+        {
+            // The agent's approved certificate and its active device, with the token device authentication hands out.
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var agent = await db.RegistrationAgents.SingleAsync();
+            agent.CertificateBlobId = Guid.NewGuid();
+            agent.CertificateThumbprint = thumbprint;
+            agent.CertificateApproved = true;
+            await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.RegistrationAgentsCertificates, agent.CertificateBlobId.Value.ToString(), certificate.RawData);
+            var device = new Device { Id = Guid.NewGuid(), RegistrationAgentId = agent.Id, RegistrationAuthorityId = raId, ServicePlaceId = agent.ServicePlaceId, Alias = "tablet", CsrThumbprint = "csr", IpAddress = "127.0.0.1", UserAgent = "tests-device/1.0", Status = DeviceStatus.Active, CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow };
+            db.Devices.Add(device);
+            await db.SaveChangesAsync();
+            deviceToken = scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.DataProtection.IDataProtectionProvider>().CreateProtector(DataProtectionPurposes.DeviceAuthenticationTokenProtection)
+                .Protect(new Melsano.AmpliaRegNg.Api.Devices.DeviceToken { DeviceId = device.Id, ExpiresOn = DateTimeOffset.UtcNow.AddHours(1) }.Serialize());
+        }
+        IServiceScope signedInWith(string certificateThumbprint) => scopeOf(agentUser, c =>
+        {
+            ((System.Security.Claims.ClaimsIdentity)c.User.Identity!).AddClaim(new(Melsano.AmpliaRegNg.Site.AppClaimsPrincipalExtensions.CertThumbClaim, certificateThumbprint));
+            c.Request.Headers["Device-Token"] = deviceToken;
+        });
+        var authentication = controller<Melsano.AmpliaRegNg.Site.Controllers.CertificateAuthenticationController>;
+
+        Melsano.AmpliaRegNg.Api.RegistrationAgents.StartRegistrationAgentCertificateAuthenticationResponse other, start;
+        using (var scope = signedInWith(new string('0', 64)))
+            other = await authentication(scope).Start();
+        using (var scope = signedInWith(thumbprint))
+            start = await authentication(scope).Start();
+        Assert.Equal(Melsano.AmpliaRegNg.Api.RegistrationAgents.StartRegistrationAgentCertificateAuthenticationFailures.AgentCertificateNotMatch, other.Failure);
+        Assert.Null(start.Failure);
+
+        using (var scope = signedInWith(thumbprint))
+            await Assert.ThrowsAsync<Melsano.Pki.LicenseException>(() => authentication(scope).Complete(new() { State = start.State, ChallengeSignature = new byte[256] }));
+    }
+
     [Fact]
     public async Task Devices_EnrollmentStopsAtTheCsrReader_TheCoordinatorRejectsAPendingOne_AuthenticationStopsAtTheSdkLicence()
     {
-        var agentUser = new User { Id = Guid.NewGuid(), Name = "Ana", Subject = "sub-ana", EmailAddress = "ana@example.com" };
-        using (var scope = host.Services.CreateScope())
-        {
-            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
-            var ra = await db.RegistrationAuthorities.Include(r => r.Responsible).SingleAsync();
-            var place = new ServicePlace { Id = Guid.NewGuid(), Name = "[SP] Test", CorporateName = "Test", Responsible = ra.Responsible, EmailAddress = "sp@example.com", Phone = ra.Phone, Country = "Brazil", ZipCode = "70000000", Street = "S", AddressNumber = "1", District = "D", City = "Brasilia", StateCode = "DF", RegistrationAuthority = ra, Type = Enum.GetValues<ServicePlaceTypes>()[0], AmbientType = Enum.GetValues<ServicePlaceAmbientTypes>()[0], Status = SubscriptionStatus.Active, CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow };
-            db.AddRange(agentUser, place, new RegistrationAgent { Id = Guid.NewGuid(), User = agentUser, RegistrationAuthority = ra, ServicePlace = place, Status = RegistrationAgentStatus.Enabled, EmailAddress = "ana@example.com", Phone = "+5561955555555", CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow });
-            await db.SaveChangesAsync();
-        }
-        IServiceScope scopeOf(Agent agent)
-        {
-            var scope = host.Services.CreateScope();
-            var context = new Microsoft.AspNetCore.Http.DefaultHttpContext { RequestServices = scope.ServiceProvider, User = new System.Security.Claims.ClaimsPrincipal(new System.Security.Claims.ClaimsIdentity("tests")) };
-            context.Connection.RemoteIpAddress = IPAddress.Loopback;
-            context.Request.Headers.UserAgent = "tests-device/1.0";
-            Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.SetRole(context.User, raId, Roles.Coordinator);
-            Melsano.Spa.Engine.EngineHttpContextExtensions.SetRequestSubscription(context, new Melsano.Spa.Engine.SubscriptionSpecifier(raId));
-            Melsano.Spa.Engine.EngineHttpContextExtensions.SetAgent(context, agent);
-            scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Http.IHttpContextAccessor>().HttpContext = context;
-            return scope;
-        }
-        Melsano.AmpliaRegNg.Site.Controllers.DevicesController devices(IServiceScope scope)
-        {
-            var controller = ActivatorUtilities.CreateInstance<Melsano.AmpliaRegNg.Site.Controllers.DevicesController>(scope.ServiceProvider);
-            controller.ControllerContext = new Microsoft.AspNetCore.Mvc.ControllerContext { HttpContext = scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.Http.IHttpContextAccessor>().HttpContext! };
-            return controller;
-        }
+        var agentUser = await seedAgentAsync();
+        var devices = controller<Melsano.AmpliaRegNg.Site.Controllers.DevicesController>;
         using var key = RSA.Create(2048);
         var csr = new CertificateRequest("CN=tablet", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSigningRequest();
 
