@@ -14,7 +14,7 @@ namespace Melsano.Signer.Site.Entities
     /// </summary>
     public static partial class DocumentFilter
     {
-        private static IQueryable<Document> WithSearchFilter(this IQueryable<Document> q, AppDbContext dbContext, AdvancedSearchParameters advancedParameters, IdentifierScopeConfig identifierScopeConfig, bool searchSocialName)
+        internal static IQueryable<Document> WithSearchFilter(this IQueryable<Document> q, AppDbContext dbContext, AdvancedSearchParameters advancedParameters, IdentifierScopeConfig identifierScopeConfig, bool searchSocialName)
         {
             if (advancedParameters == null)
                 return q;
@@ -28,6 +28,7 @@ namespace Melsano.Signer.Site.Entities
                         q = q.Where(d => d.Key == text);
                         break;
                     case DocumentQueryTypes.Id:
+                    case DocumentQueryTypes.ImmutableId:
                         Guid.TryParse(text, out var id);
                         q = q.Where(d => d.Id == id);
                         break;
@@ -81,7 +82,7 @@ namespace Melsano.Signer.Site.Entities
                 : q.Where(du => codes.Contains(du.Document.StatusCode));
         }
 
-        private static IQueryable<Document> WithStatus(this IQueryable<Document> q, DocumentFilterStatus status)
+        internal static IQueryable<Document> WithStatus(this IQueryable<Document> q, DocumentFilterStatus status)
         {
             var codes = statusCodes(status);
             return q.Where(d => codes.Contains(d.StatusCode));

@@ -488,5 +488,76 @@ namespace Melsano.Signer.Site.Services
 			};
 		}
 		#endregion
+
+		#region Signatures info and evidences (DocumentService.11, .Approve)
+		public DocumentSignaturesInfoModel ToSignaturesInfoModel(Document doc, List<SignerModel> signers) => new()
+		{
+			Id = doc.Id,
+			Name = doc.Name,
+			Type = doc.Type,
+			IsConcluded = doc.IsConcluded,
+			Signers = signers,
+		};
+
+		/// <summary>
+		/// A file of an envelope: its own id and name, its document's type and state.
+		/// </summary>
+		public DocumentSignaturesInfoModel ToSignaturesInfoModel(Entities.DocumentFile file, List<SignerModel> signers) => new()
+		{
+			Id = file.Id,
+			Name = file.Name,
+			Type = file.Document.Type,
+			IsConcluded = file.Document.IsConcluded,
+			Signers = signers,
+		};
+
+		/// <summary>
+		/// The evidences of a signature as the API shows them. The phone number in full, the selfie and the
+		/// evidences file (content and download link) only with the permission to view complete evidences.
+		/// </summary>
+		public Melsano.Signer.Api.Signature.EvidencesModel ToModel(Classes.Dto.SignatureEvidencesModel evidences, string sha256, byte[] bytes,
+			bool hasPermissionToViewCompleteEvidences, string downloadLink) => new()
+		{
+			IpAddress = evidences.IpAddress,
+			UserAgent = evidences.UserAgent,
+			AuthenticationTypes = evidences.AuthenticationTypes,
+			AccountVerifiedEmail = evidences.AccountVerifiedEmail,
+			AuthenticatedEmail = evidences.AuthenticatedEmail,
+			AuthenticatedPhoneNumberLastDigits = Classes.StringExtensions.LastNDigits(evidences.AuthenticatedPhoneNumber, 4),
+			AuthenticatedPhoneNumber = hasPermissionToViewCompleteEvidences ? evidences.AuthenticatedPhoneNumber : null,
+			AuthenticatedSelfie = hasPermissionToViewCompleteEvidences && evidences.AuthenticatedSelfie != null
+				? new Melsano.Signer.Api.Signature.SelfieModel
+				{
+					Id = evidences.AuthenticatedSelfie.Id,
+					ContentB64 = evidences.AuthenticatedSelfie.ContentB64,
+					MimeType = evidences.AuthenticatedSelfie.MimeType,
+					ValidationResponse = evidences.AuthenticatedSelfie.ValidationResponse,
+				}
+				: null,
+			AuthenticatedPix = evidences.AuthenticatedPix == null ? null : new Melsano.Signer.Api.Signature.PixAuthenticationModel
+			{
+				EndToEndId = evidences.AuthenticatedPix.EndToEndId,
+				PixKey = evidences.AuthenticatedPix.PixKey,
+				PaymentDate = evidences.AuthenticatedPix.PaymentDate,
+			},
+			Geolocation = evidences.Geolocation,
+			Timestamp = evidences.Timestamp ?? default,
+			EvidencesSha256 = sha256,
+			Consent = evidences.Consent == null ? null : new Melsano.Signer.Api.Signature.EvidenceConsentModel
+			{
+				Version = evidences.Consent.Version,
+				AcceptedAt = evidences.Consent.AcceptedAt,
+				TermsSha256 = evidences.Consent.TermsSha256,
+			},
+			File = hasPermissionToViewCompleteEvidences ? bytes : null,
+			FileTicket = hasPermissionToViewCompleteEvidences ? downloadLink : null,
+		};
+
+		/// <summary>
+		/// The document of a centralized signing link: no QR code, positioning or signer identifiers shown.
+		/// </summary>
+		public DocumentInfoModel ToInfoModel(Document doc, string? ipAddress)
+			=> ToInfoModel(doc, null, false, AutomaticSignaturePositioningModes.Disabled, false);
+		#endregion
 	}
 }

@@ -114,7 +114,7 @@ public class CentralizedSigningInfoModel
 {
     public int CompletedCount { get; set; }
     public bool DigitalSignatureOnly { get; set; }
-    public string Document { get; set; }
+    public DocumentInfoModel Document { get; set; }
     public DocumentStatus DocumentStatus { get; set; }
     public bool IsDocumentPaused { get; set; }
     public bool IsTicketExpired { get; set; }

@@ -11,6 +11,7 @@ using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Site.Configuration;
 using Microsoft.Extensions.Options;
 using Melsano.Signer.Api.Organizations;
+using Melsano.Signer.Site.Classes;
 
 namespace Melsano.Signer.Site.Business.Repositories;
 
@@ -553,6 +554,46 @@ public class DocumentRepository
                 tagsDictionary.ContainsKey(d.Id) ? tagsDictionary[d.Id] : null!)), filteredCount);
         }
     }
+
+    /// <summary>
+    /// The documents the agent may restore, newest first: the deleted ones (isDeleted) or else the canceled or
+    /// expired ones, of the organizations in the scope or deleted/canceled by the agent itself; with the list's
+    /// document search.
+    /// </summary>
+    public async Task<PaginatedSearchResponse<DocumentListModel>> SelectRecoverablePaginatedAsync(
+        SubscriptionScope scope,
+        DocumentListParameters searchParams,
+        bool isDeleted,
+        Guid agentId)
+    {
+        var all = scope.All;
+        var subscriptionIds = scope.SubscriptionIds.ToList();
+        var query = dbContext.Documents.IgnoreQueryFilters()
+            .Where(d => all || subscriptionIds.Contains(d.SubscriptionId) || d.StatusUpdatedById == agentId)
+            .WithSearchFilter(dbContext, searchParams, identifierScopeConfig, false);
+        query = isDeleted
+            ? query.Where(d => d.IsDeleted)
+            : query.Where(d => !d.IsDeleted).WithStatus(DocumentFilterStatus.CanceledOrExpired);
+
+        var count = await query.CountAsync();
+        var docs = await addIncludes(query, includeStatusUpdatedBy: true)
+            .OrderByDescending(d => d.CreationDateUtc)
+            .Skip(searchParams.Start).Take(searchParams.Length)
+            .ToListAsync();
+        var tagsDictionary = await documentTagRepository.SelectByDocumentIdsAsync(docs.Select(d => d.Id).ToList());
+        return new PaginatedSearchResponse<DocumentListModel>(docs.Select(d => mc.ToListModel(d,
+            tagsDictionary.ContainsKey(d.Id) ? tagsDictionary[d.Id] : null!)), count);
+    }
+
+    /// <summary>
+    /// The organizations the documents belong to (each once), deleted documents included.
+    /// </summary>
+    public Task<List<Guid>> SelectSubscriptionIdsAsync(List<Guid> documentIds)
+        => dbContext.Documents.IgnoreQueryFilters()
+            .Where(d => documentIds.Contains(d.Id))
+            .Select(d => d.SubscriptionId)
+            .Distinct()
+            .ToListAsync();
 
     public async Task<PaginatedSearchResponse<OrganizationDocumentListModel>> SelectPaginatedByOrganizationAsync(
         Guid subId,
