@@ -242,7 +242,7 @@ namespace Melsano.Signer.Site.Business
             }
         }
 
-#if HSM_SIGNATURE // HSM signature (DocumentsController, out): CertificateService has no HSM key members; generateDigitalSignatureEvidencesAsync and checkIfMarksHaveBeenPositionedAsync are written nowhere
+#if HSM_SIGNATURE // HSM signature (DocumentsController, out): CertificateService has no HSM key members (GetHsmCertificateContentAsync, GetHsmPrivateKey, IncrementCertificateUseAsync)
         public async Task<HsmSignatureResponse> HsmSignatureAsync(Document doc, HsmSignatureRequest request, string ipAddress)
         {
             if (!hsmConfig.Enabled)
@@ -272,7 +272,7 @@ namespace Melsano.Signer.Site.Business
 
             // Evidences are built before signing with no ticket. Location and IP therefore come
             // only from the request and ipAddress.
-            var evidences = await generateDigitalSignatureEvidencesAsync(request.Evidences, ipAddress, (FlowActionDto.FlowActionTicket)null, user, flowAction);
+            var evidences = await GetSignatureEvidencesModelAsync(request.Evidences, ipAddress, (FlowActionDto.FlowActionTicket)null, user, flowAction);
 
             // Create the certificate with key for the signature and use it
             var signerCert = new PKCertificateWithKey(pkCert, certificateService.GetHsmPrivateKey(certificate, request.HsmPin));
