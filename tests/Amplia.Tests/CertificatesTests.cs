@@ -96,4 +96,24 @@ public sealed class CertificatesTests : AmpliaHostTests
         var events = await controller<EventsController>(scope).GetCertificateEvents(cert.Id);
         Assert.Equal(new[] { EventTypes.CertificateApproved, EventTypes.CertificateRevoked }.Order(), events.Select(e => e.Type).Order());
     }
+
+    [Fact]
+    // Reading a certificate through its format's route decodes it with the PKI SDK, which checks its licence first.
+    public async Task IssuedCertificateReadThroughItsFormatsRouteStopsAtTheLicence()
+    {
+        var ca = await seedCAAsync("Issuing");
+        using var rsa = System.Security.Cryptography.RSA.Create(2048);
+        var content = new System.Security.Cryptography.X509Certificates.CertificateRequest("CN=amplia.example.com", rsa,
+                System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1)).RawData;
+        var cert = await addAsync(new Certificate
+        {
+            Id = Guid.NewGuid(), CAId = ca.Id, Kind = CertificateKinds.PublicKey, Format = CertificateFormats.SSL, SubjectName = "amplia.example.com", SerialNumber = "2",
+            ContentDigest = "", Keywords = [], DateIssued = DateTimeOffset.Now, DateEffective = DateTimeOffset.Now, DateExpires = DateTimeOffset.Now.AddYears(1),
+        });
+        using var scope = host.Services.CreateScope();
+        await scope.ServiceProvider.GetRequiredService<Melsano.Amplia.Site.Services.BlobStorage>().PutAsync(BlobStorageFolders.Certificates, cert.Id, content);
+
+        await Assert.ThrowsAsync<LicenseException>(() => controller<SslCertificatesController>(scope).Get(cert.Id));
+    }
 }
