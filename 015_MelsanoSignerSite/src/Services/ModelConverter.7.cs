@@ -540,6 +540,7 @@ namespace Melsano.Signer.Site.Services
 				PixKey = evidences.AuthenticatedPix.PixKey,
 				PaymentDate = evidences.AuthenticatedPix.PaymentDate,
 			},
+			AuthenticatedApplication = evidences.AuthenticatedApplication,
 			Geolocation = evidences.Geolocation,
 			Timestamp = evidences.Timestamp ?? default,
 			EvidencesSha256 = sha256,

@@ -32,6 +32,7 @@ public class SignatureEvidencesModel
     public SignatureConsentModel Consent { get; set; }
     public EvidenceSelfieModel AuthenticatedSelfie { get; set; }
     public EvidencePixModel AuthenticatedPix { get; set; }
+    public AuthenticatedApplicationModel AuthenticatedApplication { get; set; }
 
     /// <summary>
     /// Whether the evidences hold anything at all (an evidences file of an empty object holds
@@ -43,7 +44,7 @@ public class SignatureEvidencesModel
         || !string.IsNullOrEmpty(AuthenticatedPhoneNumber) || !string.IsNullOrEmpty(AuthenticatedCpf) || !string.IsNullOrEmpty(AuthenticatedAccessCode)
         || !string.IsNullOrEmpty(AccountVerifiedEmail) || !string.IsNullOrEmpty(UserIdentifier) || IdentifierType.HasValue
         || !string.IsNullOrEmpty(UserName) || !string.IsNullOrEmpty(UserSocialName) || SelfieModel != null
-        || SignatureImage != null || Consent != null || AuthenticatedSelfie != null || AuthenticatedPix != null;
+        || SignatureImage != null || Consent != null || AuthenticatedSelfie != null || AuthenticatedPix != null || AuthenticatedApplication != null;
 
     public byte[] Serialize() => Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(this));
 
