@@ -211,7 +211,7 @@ namespace Melsano.Signer.Site.Business
                     SubscriptionId = subscription.Id,
                     Type = details.Type,
                     AccessValidationType = details.AccessValidationType,
-                    Description = details.Description.TrimAndCheckEmpty(),
+                    Description = details.Description.TrimToNull(),
                     ForceCadesSignature = details.ForceCadesSignature,
                     AllowOperators = importedModel == null && details.AllowOperators,
                     HasDetectedPreExistingSignatures = hasPreExistingSignatures == true,

@@ -258,7 +258,7 @@ public partial class DocumentService
         // does nothing when there is no pending action.
         if (ticketData.DigitalSignatureOnly == true)
         {
-            positioningInfo.PendingFlowAction?.AllowElectronicSignature = false;
+            positioningInfo.PendingFlowAction?.CanSignElectronically = false;
         }
         
         // Biometric consent is checked only when Datavalid authentication is required to sign

@@ -99,7 +99,7 @@ public partial class DocumentService
 
         await validateCreateDocumentGroupAsync(request, sub, claims);
 
-        var group = documentGroupRepository.Create(sub.Id, request.Name.TrimAndCheckEmpty(), request.Description.TrimAndCheckEmpty());
+        var group = documentGroupRepository.Create(sub.Id, request.Name.TrimToNull(), request.Description.TrimToNull());
 
         var notificationDict = new Dictionary<NotificationUserDto, ParticipantNotificationCollectionDto>();
 
