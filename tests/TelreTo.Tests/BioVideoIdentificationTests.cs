@@ -53,12 +53,13 @@ public class BioVideoIdentificationTests
         await VideoProcessor.ConvertToMp4Async(webm, mp4);
         Assert.Equal(RecordedVideoFormats.Mp4, (await VideoProcessor.GetVideoInfoAsync(mp4)).Format);
 
-        // the job samples duration / count seconds apart, at most count frames
+        // the job samples duration / count seconds apart, at most count frames; a consumer slower
+        // than ffmpeg (the job's liveness and match calls) still gets every frame
         var frames = new List<BlobModel>();
-        await VideoProcessor.ExtractFramesFromVideoAsync(mp4, info.Duration.TotalSeconds / 4, (frame, _) =>
+        await VideoProcessor.ExtractFramesFromVideoAsync(mp4, info.Duration.TotalSeconds / 4, async (frame, _) =>
         {
+            await Task.Delay(200);
             frames.Add(frame);
-            return Task.CompletedTask;
         }, maxFramesCount: 4);
         Assert.Equal(4, frames.Count);
         Assert.All(frames, f => Assert.Equal(new byte[] { 0xFF, 0xD8 }, f.Content[..2]));

@@ -39,23 +39,28 @@ namespace Melsano.TelreTo.Site.Classes.Bio
             TimeSpan frameTime, 
             CancellationToken cancellationToken = default /* defaults to CancellationToken.None */)
         {
-            // Prepare an in-memory stream
-            using var outputStream = new MemoryStream();
-            
-            var sink = new FFMpegCore.Pipes.StreamPipeSink(outputStream);
-            
-            await FFMpegArguments
-                .FromFileInput(video.Path)
-                .OutputToPipe(sink, options => options
-                    .WithStartTime(frameTime)
-                    .WithVideoCodec("mjpeg")
-                    .WithFrameCount(1)
-                    .ForceFormat("image2"))
-                .CancellableThrough(cancellationToken)
-                .ProcessAsynchronously();
-                    
-            // Check if the stream has data
-            var content = outputStream.ToArray();
+            // The frame goes to a file read after ffmpeg exits: FFMpegCore stops reading an output
+            // pipe as soon as the process exits, dropping what the pipe still holds.
+            var framePath = Path.GetTempFileName();
+            byte[] content;
+            try
+            {
+                await FFMpegArguments
+                    .FromFileInput(video.Path)
+                    .OutputToFile(framePath, overwrite: true, options => options
+                        .WithStartTime(frameTime)
+                        .WithVideoCodec("mjpeg")
+                        .WithFrameCount(1)
+                        .ForceFormat("image2"))
+                    .CancellableThrough(cancellationToken)
+                    .ProcessAsynchronously();
+
+                content = await File.ReadAllBytesAsync(framePath, cancellationToken);
+            }
+            finally
+            {
+                File.Delete(framePath);
+            }
             // A seek past the end of the video can produce no frame without an error, so empty
             // output is treated as a failure.
             if (content.IsNullOrEmpty())
@@ -75,10 +80,15 @@ namespace Melsano.TelreTo.Site.Classes.Bio
             CancellationToken cancellationToken = default /* defaults to CancellationToken.None */)
         {
             // ffmpeg -i video.mp4 -vf fps=1/0.3 -vcodec mjpeg -f image2pipe for example
-            // The fps filter samples frames at a rate, so this extracts one frame every 0.3 seconds
+            // The fps filter samples frames at a rate, so this extracts one frame every 0.3 seconds.
+            // The frames go to a file split after ffmpeg exits: FFMpegCore stops reading an output
+            // pipe as soon as the process exits, so a consumer slower than ffmpeg lost the last frames.
+            var framesPath = Path.GetTempFileName();
+            try
+            {
             await FFMpegArguments
                 .FromFileInput(video.Path)
-                .OutputToPipe(new MjpegPipeSink(frameConsumer), options => 
+                .OutputToFile(framesPath, overwrite: true, options => 
                 {
                     options.WithVideoCodec("mjpeg")
                            .ForceFormat("image2pipe")
@@ -93,6 +103,14 @@ namespace Melsano.TelreTo.Site.Classes.Bio
                 })
                 .CancellableThrough(cancellationToken)
                 .ProcessAsynchronously();
+
+            await using var frames = File.OpenRead(framesPath);
+            await new MjpegPipeSink(frameConsumer).ReadAsync(frames, cancellationToken);
+            }
+            finally
+            {
+                File.Delete(framesPath);
+            }
         }
 
         public static async Task<VideoInfo> GetVideoInfoAsync(
