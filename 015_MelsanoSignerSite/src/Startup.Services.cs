@@ -15,7 +15,20 @@ using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
 using Melsano.Signer.Site.ParentIntegration;
 using Melsano.Signer.Site.Services;
+using Melsano.Commons.TrustArbitrator;
+using Melsano.Commons.TrustArbitrator.All;
+using Melsano.Cloudhub.ClientCore;
+using Melsano.GerenciaNet.Client;
+using Melsano.Pki.Stores;
+using Melsano.Signer.Site.Services.Payments;
+using Microsoft.Extensions.Options;
 using Melsano.Signer.Site.Services.DocumentAccessValidationHandlers;
+using Melsano.Signer.Site.Services.Graph;
+using Melsano.Signer.Site.Services.Localization;
+using Microsoft.Extensions.Localization;
+using Melsano.Signer.Site.Services.Payments.Settings;
+using Microsoft.Graph;
+using Microsoft.Kiota.Abstractions.Authentication;
 using Melsano.Signer.Site.Services.Integrations.Telrivik;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.DataStorage;
@@ -104,6 +117,27 @@ namespace Melsano.Signer.Site
 
             services.AddTelrivikLocalProxy<TelrivikDataProtector, TelrivikDataStorage>(Configuration.GetSection("Telrivik"));
             services.AddPgccService().Configure(Configuration.GetSection("Pgcc")).AddStandardProviders();
+            services.AddTelreTo().Configure(Configuration.GetSection("TelreTo"));
+            services.AddPdfService().Configure(Configuration.GetSection("PdfService"));
+            services.AddGerenciaNet().Configure(Configuration.GetSection("GerenciaNet"));
+            services.AddTrustArbitrator().AddAll().Configure(Configuration.GetSection("TrustArbitrator"));
+            services.AddBrazilTrustServices().Configure(Configuration.GetSection("TrustServices"));
+            services.AddCloudhub().Configure(Configuration.GetSection("Cloudhub"));
+            services.AddScoped<IAmpliaService>(sp => new AmpliaService(sp.GetRequiredService<IOptions<AmpliaConfig>>().Value.EndpointUrl, sp.GetRequiredService<IOptions<AmpliaConfig>>().Value.ApiKey));
+            services.AddScoped<INonceStore, NonceStore>();
+            services.AddScoped<IPaymentGatewayOperationRecorder, PaymentGatewayOperationRecorder>();
+            services.AddScoped<GraphServiceAuthenticator>();
+            services.AddScoped(sp => new GraphServiceClient(new BaseBearerTokenAuthenticationProvider(sp.GetRequiredService<GraphServiceAuthenticator>())));
+            foreach (var descriptor in typeof(Startup).Assembly.GetTypes().Where(t => !t.IsAbstract && typeof(IPaymentGatewaySettingsDescriptor).IsAssignableFrom(t)))
+            {
+                services.AddSingleton(typeof(IPaymentGatewaySettingsDescriptor), descriptor);
+            }
+            services.AddSingleton<PaymentGatewaySettingsDescriptors>();
+            // Customized texts (CustomResources) over the embedded ones: localizers and SPA translation files.
+            services.AddSingleton<ResourceManagerStringLocalizerFactory>();
+            services.AddSingleton<IStringLocalizerFactory, CustomizableStringLocalizerFactory>();
+            services.AddSingleton<Melsano.Spa.Engine.Services.TranslationFileProvider>();
+            services.AddSingleton<Melsano.Spa.Engine.Services.ITranslationFileProvider, CustomTranslationFileProvider>();
             services.AddDocumentAccessValidationHandlers();
             services.AddHttpClient();
             addSiteServices(services);
@@ -125,7 +159,7 @@ namespace Melsano.Signer.Site
         }
 
         private static readonly string[] serviceSuffixes =
-            ["Service", "Repository", "Provider", "Helper", "Formatter", "Converter", "Cache", "Mapper", "Factory", "Store", "Protector", "Storage", "Manager"];
+            ["Service", "Repository", "Provider", "Helper", "Formatter", "Converter", "Cache", "Mapper", "Factory", "Store", "Protector", "Storage", "Manager", "Builder", "Strategy", "State", "Serializer", "Sender", "Authenticator"];
 
         /// <summary>
         /// The site's services, repositories and helpers (one per request), each also under the
@@ -137,7 +171,7 @@ namespace Melsano.Signer.Site
                 .Where(t => t.IsClass && !t.IsAbstract && !t.IsGenericTypeDefinition && !t.IsNested
                     && t.Namespace?.StartsWith("Melsano.Signer.Site.") == true
                     && serviceSuffixes.Any(s => t.Name.EndsWith(s))
-                    && t.GetConstructors().Length > 0
+                    && t.GetConstructors().Any(c => c.GetParameters().All(p => p.ParameterType != typeof(string)))
                     && !services.Any(d => d.ServiceType == t));
             foreach (var type in types)
             {
