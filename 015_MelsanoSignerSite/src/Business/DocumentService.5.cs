@@ -176,7 +176,7 @@ public partial class DocumentService
 
                 var existingDocumentIds = results.Where(r => r.IsExisting).Select(r => r.DocumentId).ToHashSet();
 
-                var groupDocumentIds = results.ConvertAll(r => r.DocumentId);
+                var groupDocumentIds = results.ConvertAll(r => r.DocumentId.Value);
 
                 var groupDocuments = await documentRepository.SelectByIdsAsync(groupDocumentIds);
                 // SelectByIdsAsync does not promise an order, so the documents are re-sorted into
@@ -263,7 +263,7 @@ public partial class DocumentService
                 IsEnvelope = d.IsEnvelope,
                 Status = d.Status,
                 CreationDate = d.CreationDate,
-                FlowActions = visibleGroupFlowActions(d, context, claims).ConvertAll(fa => mc.ToModel(fa))
+                FlowActions = visibleGroupFlowActions(d, context, claims).ConvertAll(fa => mc.ToModel(fa, null))
             })
         };
 

@@ -162,7 +162,7 @@ namespace Melsano.Signer.Site.Business
 
             var participantTicket = await this.flowActionTicketProvider
                 .IssueCentralizedGroupParticipantTicketAsync(participant, document.Id, group,
-                    requiresDigitalSignature: requireDigitalSignature && !participant.IsApproval);
+                    digitalSignatureOnly: requireDigitalSignature && !participant.IsApproval);
             // When recordUse is false, no event is added and nothing is saved.
             if (recordUse)
             {
