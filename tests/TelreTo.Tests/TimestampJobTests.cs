@@ -1,4 +1,5 @@
 using System.Security.Cryptography;
+using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Site.Controllers;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
@@ -12,7 +13,8 @@ namespace TelreTo.Tests;
 /// Timestamping: an RFC 3161 request posted to the site's /tsp endpoint always gets an RFC 3161
 /// reply. The default tier is served by one provider that does not answer here (no upstream
 /// authority on these machines): the reply is a rejection saying no timestamp was had; a tier the
-/// site does not know is refused.
+/// site does not know is refused. The configured tier and provider are listed, and a provider test is
+/// logged as a failed call.
 /// </summary>
 public class TimestampJobTests : TelreToHostTests
 {
@@ -48,6 +50,22 @@ public class TimestampJobTests : TelreToHostTests
         Assert.False(call.Success);
         Assert.Equal("Local", call.Provider.Name);
         Assert.Null(request.TimestampDownloadLink); // no timestamp to download
+    }
+
+    [Fact]
+    public async Task Configured_tier_and_provider_are_listed_and_a_provider_test_is_logged_as_its_call()
+    {
+        using var scope = host.Services.CreateScope();
+        var tiers = controller<TimestampTierController>(scope);
+        var providers = controller<TimestampProviderController>(scope, rootRole: RootRoles.Admin);
+
+        Assert.Equal("Default", Assert.Single(await tiers.ListEnabledTiers()).Name);
+        var provider = Assert.Single(providers.List());
+        Assert.Equal("Local", provider.Name);
+        // the test request goes to the provider, which does not answer here; the call is logged
+        await Assert.ThrowsAsync<Melsano.Pki.TimestampException>(() => providers.Test(provider.Id));
+        var call = Assert.Single((await providers.ListCalls(provider.Id, new() { Limit = 10 })).Items);
+        Assert.False(call.Success);
     }
 
     private async Task<TimeStampResponse> issueAsync(string? tier)
