@@ -56,6 +56,22 @@ public sealed class PscUsersTests : PscHostTests
     private Task<User> maria() => addAsync(new User { Id = Guid.NewGuid(), Name = "Maria", Subject = "sub-maria", EmailAddress = "maria@example.com" });
 
     [Fact]
+    public async Task AdminListsTheAccountsTheSearchMatchesAndReadsOneByItsId()
+    {
+        var m = await maria();
+        await addAsync(new User { Id = Guid.NewGuid(), Name = "Joao", Subject = "sub-joao", EmailAddress = "joao@example.com" });
+        using var scope = host.Services.CreateScope();
+        var accounts = controller<AccountsController>(scope);
+
+        var found = await accounts.ListAccounts(new Melsano.Spa.Api.PaginatedSearchParams { Q = "Mar" });
+
+        Assert.Equal((1, m.Id), (found.TotalCount, Assert.Single(found.Items).Id));
+        var one = await accounts.Get(m.Id);
+        Assert.Equal(("maria@example.com", 0), (one.EmailAddress, one.PairedCertificates.Count));
+        Assert.Equal(ErrorCodes.AccountNotFound, (await Assert.ThrowsAsync<ApiException>(() => accounts.Get(Guid.NewGuid()))).ErrorCode);
+    }
+
+    [Fact]
     public async Task RegistrationCreatesTheGrantIdAccountTheLocalUserAndItsDevice()
     {
         using (var scope = host.Services.CreateScope())
