@@ -242,7 +242,6 @@ namespace Melsano.Signer.Site.Business
             }
         }
 
-#if HSM_SIGNATURE // HSM signature (DocumentsController, out): CertificateService has no HSM key members (GetHsmCertificateContentAsync, GetHsmPrivateKey, IncrementCertificateUseAsync)
         public async Task<HsmSignatureResponse> HsmSignatureAsync(Document doc, HsmSignatureRequest request, string ipAddress)
         {
             if (!hsmConfig.Enabled)
@@ -285,7 +284,7 @@ namespace Melsano.Signer.Site.Business
 
                 business.AddEvent(EventTypes.DocumentSigned, doc, $"Document signed using certificate in HSM (ActionId: {flowAction.Id})");
 
-                await completeDocumentSignatureAsync(doc, flowAction, completedSignature, user, evidences: evidences, disableNotifications: request.DisableNotifications);
+                await completeDocumentSignatureAsync(doc, flowAction, completedSignature, user, Convert.ToBase64String(pkCert.ThumbprintSHA256), evidences: evidences, disableNotifications: request.DisableNotifications);
 
                 return new HsmSignatureResponse() { ValidationResults = null, Success = true };
             }
@@ -294,7 +293,6 @@ namespace Melsano.Signer.Site.Business
                 return new HsmSignatureResponse() { ValidationResults = mc.ToModel(ex.ValidationResults), Success = false };
             }
         }
-#endif
 
         /// <summary>
         /// Signs a document with a certificate.
