@@ -4,6 +4,7 @@ using System.Text;
 using System.Web;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.Bio;
+using Melsano.TelreTo.Api.Bio.Faces;
 using Melsano.TelreTo.Api.Bio.Sessions;
 using Melsano.TelreTo.Site.Controllers;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -95,6 +96,30 @@ public class BioFaceTecTests : TelreToHostTests
         // the caller completes it with the ticket the ended connection hands over (a subject read, which bio session roles hold)
         var completed = await sessionsAsync(c => c.CompleteIdentification(new CompleteBioSessionRequest { Ticket = (string)ended["completeTicket"] }));
         Assert.Equal(status.IdentifiedSubjectId, completed.IdentifiedSubjectId);
+    }
+
+    [Fact]
+    public async Task Face_matching_matches_the_enrolled_face_and_fails_an_image_without_a_known_face()
+    {
+        var enrollment = await sessionsAsync(c => c.StartEnrollmentSession(new StartBioEnrollmentSessionRequest { SubjectIdentifier = "52998224725", FaceCaptureProvider = FaceCaptureProviders.FaceTecLiveness3d }));
+        var sdk = await connectAsync(enrollment.SessionUrl);
+        await scanAsync(sdk, anaFace);
+        await readAsync(await sdk.PostAsJsonAsync("api/bio/sessions/connection/ending", new { }));
+        var ana = new FaceImageReference { Subject = new BioSubjectReference { Identifier = "52998224725" } };
+
+        var same = await facesAsync(new FaceMatchingRequest { Face1 = ana, Face2 = ana });
+        var unknown = await facesAsync(new FaceMatchingRequest { Face1 = ana, Face2 = new() { File = new() { Content = RandomNumberGenerator.GetBytes(64), ContentType = "image/jpeg" } } });
+
+        Assert.Null(same.Failure);
+        Assert.True(same.Result.Similarity > 0.9);
+        Assert.NotNull(unknown.Failure);
+    }
+
+    private async Task<FaceMatchingResponse> facesAsync(FaceMatchingRequest request)
+    {
+        using var scope = host.Services.CreateScope();
+        controller<BioSessionsController>(scope); // the request's subscription and agent (the faces controller is no ControllerBase)
+        return await ActivatorUtilities.CreateInstance<BioFacesController>(scope.ServiceProvider).ProcessFaceMatchingRequest(request);
     }
 
     [Fact]
