@@ -24,6 +24,7 @@ using Melsano.Signer.Site.Services.Payments;
 using Microsoft.Extensions.Options;
 using Melsano.Signer.Site.Services.DocumentAccessValidationHandlers;
 using Melsano.Signer.Site.Services.Graph;
+using Melsano.Signer.Site.Services.Hsm;
 using Melsano.Signer.Site.Services.Localization;
 using Microsoft.Extensions.Localization;
 using Melsano.Signer.Site.Services.Payments.Settings;
@@ -125,6 +126,19 @@ namespace Melsano.Signer.Site
             services.AddCloudhub().Configure(Configuration.GetSection("Cloudhub"));
             services.AddScoped<IAmpliaService>(sp => new AmpliaService(sp.GetRequiredService<IOptions<AmpliaConfig>>().Value.EndpointUrl, sp.GetRequiredService<IOptions<AmpliaConfig>>().Value.ApiKey));
             services.AddScoped<INonceStore, NonceStore>();
+            services.AddScoped<IHsmService>(sp =>
+            {
+                var hsm = sp.GetRequiredService<IOptions<HsmConfig>>().Value;
+                if (hsm.Enabled && hsm.Type == HsmServiceTypes.Amplia)
+                    return ActivatorUtilities.CreateInstance<AmpliaHsmService>(sp);
+#if DINAMO_POCKET // DinamoPocketService and MasterDinamoPocketService lack DinamoUtil (out)
+                if (hsm.Enabled && hsm.Type == HsmServiceTypes.DinamoPocket)
+                    return ActivatorUtilities.CreateInstance<DinamoPocketService>(sp);
+                if (hsm.Enabled && hsm.Type == HsmServiceTypes.MasterDinamoPocket)
+                    return ActivatorUtilities.CreateInstance<MasterDinamoPocketService>(sp);
+#endif
+                return new HsmDisabled();
+            });
             services.AddScoped<IPaymentGatewayOperationRecorder, PaymentGatewayOperationRecorder>();
             services.AddScoped<GraphServiceAuthenticator>();
             services.AddScoped(sp => new GraphServiceClient(new BaseBearerTokenAuthenticationProvider(sp.GetRequiredService<GraphServiceAuthenticator>())));
