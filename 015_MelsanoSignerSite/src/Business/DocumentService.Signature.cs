@@ -126,6 +126,17 @@ public partial class DocumentService
         }
     }
 
+    /// <summary>
+    /// The file the next signature signs (the Telrivik session's start calls it): the original for
+    /// a first signature, else the last signed file; the flag tells a first signature, on which the
+    /// caller prepares the PDF as DocumentService.8 does.
+    /// </summary>
+    public async Task<(bool IsFirstSignature, MemoryStream File)> GetNextFileToSignAsync(Document doc)
+    {
+        var (file, isFirstSignature) = await getDocumentFileStreamAsync(doc);
+        return (isFirstSignature, file);
+    }
+
     public Task<CompleteSignatureResponse> CompleteDocumentSignatureAsync(Document doc, CompleteSignatureRequest request, string ipAddress, bool isPublic = false)
     {
         var dto = new CompleteSignatureDto
