@@ -66,6 +66,14 @@ public class NotificationProviderEntry
     [MaxLength(50)]
     public string ProviderType { get; set; }
 
+    /// <summary>
+    /// The provider's non-secret settings made in the UI (JSON of key and value), and its secrets protected by the site's
+    /// data protection; none for a provider configured in the settings file.
+    /// </summary>
+    public string SettingsJson { get; set; }
+
+    public string ProtectedSecrets { get; set; }
+
     [NotMapped]
     public DateTimeOffset? UpdatedDate { get; set; }
 

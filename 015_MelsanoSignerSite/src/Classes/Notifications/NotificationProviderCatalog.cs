@@ -2,10 +2,8 @@ using System.Collections.ObjectModel;
 using System.Text.RegularExpressions;
 using Melsano.Commons.EmailSender;
 using Melsano.Commons.EmailSender.AwsSes;
-using Melsano.Commons.EmailSender.Legacy;
 using Melsano.Commons.EmailSender.MailKit;
 using Melsano.Commons.EmailSender.SendGrid;
-using Melsano.Commons.EmailSender.SendGridLite;
 using Melsano.Commons.SmsSender;
 using Melsano.Commons.SmsSender.Pontaltech;
 using Melsano.Commons.SmsSender.SmsEmpresa;
@@ -149,18 +147,17 @@ public static partial class NotificationProviderCatalog
 
     /// <summary>
     /// Each entry drops the cached instances of one options type, so the next options read is
-    /// rebuilt from current configuration. The list also covers SendGridLite, which has no catalog
-    /// type.
+    /// rebuilt from current configuration.
     /// </summary>
     public static IReadOnlyList<Action<IServiceProvider>> OptionsCacheClearers { get; } =
         new ReadOnlyCollection<Action<IServiceProvider>>(
         [
             services => clear<EmailSenderServicesOptions>(services),
             services => clear<EmailSenderOptions>(services),
-            services => clear<LegacyEmailSenderOptions>(services),
+            // Legacy and SendGridLite: providers of another version of the e-mail library (the suite's has MailKit,
+            // SendGrid and AwsSes), whose options caches are never registered here.
             services => clear<MailKitEmailSenderOptions>(services),
             services => clear<SendGridEmailSenderOptions>(services),
-            services => clear<SendGridLiteEmailSenderOptions>(services),
             services => clear<AwsSesEmailSenderOptions>(services),
             services => clear<SmsSenderServicesOptions>(services),
             services => clear<SmsSenderOptions>(services),

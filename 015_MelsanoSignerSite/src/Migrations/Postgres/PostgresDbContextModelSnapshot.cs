@@ -2058,6 +2058,9 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                     b.Property<int>("Order")
                         .HasColumnType("integer");
 
+                    b.Property<string>("ProtectedSecrets")
+                        .HasColumnType("text");
+
                     b.Property<string>("ProviderName")
                         .IsRequired()
                         .HasMaxLength(30)
@@ -2066,6 +2069,9 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                     b.Property<string>("ProviderType")
                         .HasMaxLength(50)
                         .HasColumnType("character varying(50)");
+
+                    b.Property<string>("SettingsJson")
+                        .HasColumnType("text");
 
                     b.Property<DateTime?>("UpdatedDateUtc")
                         .HasColumnType("timestamp with time zone");

@@ -5,7 +5,9 @@ using Melsano.Commons.EmailSender;
 using Melsano.Signer.Api.Notifications.Providers;
 using Melsano.Signer.Site.Classes.Notifications;
 using Melsano.Signer.Site.Configuration;
+using Melsano.Signer.Site.Business;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
 
 namespace Melsano.Signer.Site.Services.NotificationSenders.Email
 {
@@ -15,6 +17,21 @@ namespace Melsano.Signer.Site.Services.NotificationSenders.Email
     public class EmailNotificationSender : BaseNotificationSender<IEmailSender>, IEmailNotificationSender
     {
         private readonly IEmailSenderFactory factory;
+
+        /// <summary>
+        /// Providers are taken in the order of the channel's enabled entries (NotificationProviderEntryService), each attempt
+        /// bounded by the configured send attempt timeout.
+        /// </summary>
+        public EmailNotificationSender(
+            NotificationProviderEntryService notificationProviderEntryService,
+            IEmailSenderFactory factory,
+            ILogger<EmailNotificationSender> logger,
+            ITimeService timeService,
+            IOptions<NotificationProvidersConfig> notificationProvidersConfig)
+            : base(notificationProviderEntryService.GetEnabledProviderNamesAsync, logger, timeService, notificationProvidersConfig.Value.SendAttemptTimeout)
+        {
+            this.factory = factory;
+        }
 
         protected override NotificationChannel Channel => NotificationChannel.Email;
 

@@ -5,7 +5,9 @@ using Melsano.Commons.SmsSender;
 using Melsano.Signer.Api.Notifications.Providers;
 using Melsano.Signer.Site.Classes.Notifications;
 using Melsano.Signer.Site.Configuration;
+using Melsano.Signer.Site.Business;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
 
 namespace Melsano.Signer.Site.Services.NotificationSenders.Sms
 {
@@ -16,6 +18,21 @@ namespace Melsano.Signer.Site.Services.NotificationSenders.Sms
     public class SmsNotificationSender : BaseNotificationSender<ISmsSender>, ISmsNotificationSender
     {
         private readonly ISmsSenderFactory factory;
+
+        /// <summary>
+        /// Providers are taken in the order of the channel's enabled entries (NotificationProviderEntryService), each attempt
+        /// bounded by the configured send attempt timeout.
+        /// </summary>
+        public SmsNotificationSender(
+            NotificationProviderEntryService notificationProviderEntryService,
+            ISmsSenderFactory factory,
+            ILogger<SmsNotificationSender> logger,
+            ITimeService timeService,
+            IOptions<NotificationProvidersConfig> notificationProvidersConfig)
+            : base(notificationProviderEntryService.GetEnabledProviderNamesAsync, logger, timeService, notificationProvidersConfig.Value.SendAttemptTimeout)
+        {
+            this.factory = factory;
+        }
 
         protected override NotificationChannel Channel => NotificationChannel.Sms;
 
