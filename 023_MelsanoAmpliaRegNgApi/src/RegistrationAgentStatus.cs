@@ -20,7 +20,8 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("REGPEN")]
         RegulationPending = 5,
         // Members the site (006) uses.
-        [Code("APPROV")] Approved = 6,
+        // An approved agent is an enabled one: approval sets Enabled (or PendingRegulatoryApproval).
+        [Code("ENE")] Approved = Enabled,
         [Code("PRA")] PendingRegulatoryApproval = 7,
         [Code("PV")] PendingValidation = 8,
         [Code("REMOVE")] Removed = 9,

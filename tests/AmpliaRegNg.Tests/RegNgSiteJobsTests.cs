@@ -32,7 +32,7 @@ public class RegNgSiteJobsTests : IAsyncLifetime
 
     public async Task InitializeAsync()
     {
-        host = await RegNgSite.ServeAsync("--General:EnablePep=true", "--Alert:Enabled=true");
+        host = await RegNgSite.ServeAsync("--General:EnablePep=true", "--Alert:Enabled=true", "--VideoIdentification:Enabled=true", "--TelreTo:Endpoint=http://127.0.0.1:1/");
         http = host.GetTestClient();
         using var scope = host.Services.CreateScope();
         (raId, typeId) = await RegNgSite.SeedBrazilAuthoritiesAsync(scope.ServiceProvider);
@@ -48,12 +48,12 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         return await http.SendAsync(request);
     }
 
-    async Task<string> createBrazilOrderAsync(string key)
+    async Task<string> createBrazilOrderAsync(string key, IssueTypes issueType = IssueTypes.Presential, Guid? holderTypeId = null)
     {
         var created = await sendAsync(key, HttpMethod.Post, "api/brazil/orders", new OrderCreateRequest<BrazilOrderCreateParameters>
         {
             RegistrationAuthority = new AuthorityReference { Id = raId },
-            CertificateType = new CertificateTypeReference { Id = typeId }, IssueType = IssueTypes.Presential, Validity = new PeriodModel { Years = 1 },
+            CertificateType = new CertificateTypeReference { Id = typeId }, IssueType = issueType, Validity = new PeriodModel { Years = 1 }, HolderType = holderTypeId == null ? null : new HolderTypeReference { Id = holderTypeId },
             Parameters = new BrazilOrderCreateParameters { Cpf = "12345678909", Name = "FULANO DE TAL", BirthDate = "1980-01-02" },
             Contact = new Melsano.AmpliaRegNg.Api.Contact.ContactData { EmailAddress = "fulano@example.com", Phone = "+5561955555555" },
         });
@@ -252,6 +252,88 @@ public class RegNgSiteJobsTests : IAsyncLifetime
 
         using (var scope = signedInWith(thumbprint))
             await Assert.ThrowsAsync<Melsano.Pki.LicenseException>(() => authentication(scope).Complete(new() { State = start.State, ChallengeSignature = new byte[256] }));
+    }
+
+    [Fact]
+    public async Task ApproveAllAgentsCommand_ApprovesTheOneBeingValidated_GrantingItsRoles()
+    {
+        var agentUser = await seedAgentAsync();
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var agent = await db.RegistrationAgents.SingleAsync();
+            agent.Status = RegistrationAgentStatus.Validating;
+            agent.Roles = [Roles.ValidationAgent];
+            var coordinator = new User { Id = Guid.NewGuid(), Name = "Coordinator", Subject = "sub-coord", EmailAddress = "coord@example.com" };
+            db.AddRange(coordinator, new SubscriptionAccess { Agent = coordinator, SubscriptionId = raId, Roles = [Roles.Coordinator] },
+                new SubscriptionAccess { AgentId = agentUser.Id, SubscriptionId = raId, Roles = [Roles.Auditor] });
+            await db.SaveChangesAsync();
+        }
+
+        // The command asks for confirmation on the console; the operator answers yes.
+        var console = Console.In;
+        Console.SetIn(new StringReader("Y\n"));
+        var exit = await host.Services.GetRequiredService<Melsano.Spa.Engine.Commands.CommandManager>().RunAsync(host.Services, ["approve-all-registration-agents"]);
+        Console.SetIn(console);
+
+        Assert.Equal(0, exit);
+        using var check = host.Services.CreateScope();
+        var db2 = check.ServiceProvider.GetRequiredService<AppDbContext>();
+        Assert.Equal(RegistrationAgentStatus.Enabled, (await db2.RegistrationAgents.SingleAsync()).Status);
+        Assert.Contains(Roles.ValidationAgent, (await db2.Set<SubscriptionAccess>().SingleAsync(a => a.AgentId == agentUser.Id)).Roles);
+    }
+
+    [Fact]
+    public async Task CertificateRenewalAlertJob_AlertsTheHolderOfACertificateNearItsEnd_OncePerPeriod()
+    {
+        var number = await createBrazilOrderAsync(await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority));
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var order = await db.Orders.SingleAsync();
+            order.Status = OrderStatus.Issued;
+            order.CertificateValidityEndDate = DateTimeOffset.UtcNow.AddDays(10);
+            await db.SaveChangesAsync();
+        }
+        async Task<int> runAsync()
+        {
+            using var scope = host.Services.CreateScope();
+            await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Jobs.CertificateRenewalAlertJob>().RunAsync(Hangfire.JobCancellationToken.Null);
+            return await scope.ServiceProvider.GetRequiredService<AppDbContext>().Notifications.CountAsync(n => n.Order.Number == number);
+        }
+
+        Assert.Equal(1, await runAsync());
+        Assert.Equal(1, await runAsync());
+    }
+
+    [Fact]
+    public async Task VideoIdentification_AnOrderForItIsDeclinedByTheManager_APresentialOneIsNot()
+    {
+        var sales = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority);
+        var manager = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.GeneralManager);
+        // A holder type the certificate type allows, and the type allowing video identification.
+        var holderType = new HolderType { Id = Guid.NewGuid(), Name = "Pessoa Fisica", Code = "PF", CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow, RequiredDocumentTypes = [], OptionalDocumentTypes = [] };
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var type = await db.Set<CertificateType>().SingleAsync(t => t.Id == typeId);
+            holderType.CertificationAuthorityId = type.CertificationAuthorityId;
+            type.AllowVideoIdentification = true;
+            db.Add(new AllowedHolderType { Id = Guid.NewGuid(), HolderType = holderType, CertificateTypeId = typeId });
+            await db.SaveChangesAsync();
+        }
+        var video = await createBrazilOrderAsync(sales, IssueTypes.VideoIdentification, holderType.Id);
+        var presential = await createBrazilOrderAsync(sales);
+
+        var declined = await sendAsync(manager, HttpMethod.Post, $"api/orders/{video}/video-identification/decline", new DeclineVideoIdentificationRequest { Description = "not the holder" });
+        var refused = await sendAsync(manager, HttpMethod.Post, $"api/orders/{presential}/video-identification/decline", new DeclineVideoIdentificationRequest { Description = "not the holder" });
+
+        Assert.Equal(HttpStatusCode.OK, declined.StatusCode);
+        Assert.NotEqual(HttpStatusCode.OK, refused.StatusCode);
+        using var check = host.Services.CreateScope();
+        var orders = check.ServiceProvider.GetRequiredService<AppDbContext>().Orders;
+        Assert.Equal(OrderStatus.Declined, (await orders.SingleAsync(o => o.Number == video)).Status);
+        Assert.NotEqual(OrderStatus.Declined, (await orders.SingleAsync(o => o.Number == presential)).Status);
     }
 
     [Fact]

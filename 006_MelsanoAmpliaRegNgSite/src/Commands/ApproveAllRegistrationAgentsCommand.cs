@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.RegistrationAgents;
 using Melsano.AmpliaRegNg.Site.Business;
@@ -19,9 +20,9 @@ public class ApproveAllRegistrationAgentsCommand : BatchCommand<RegistrationAgen
     }
 
     /// <summary>
-    /// Every registration agent not yet approved.
+    /// Every registration agent not yet approved, with the user and authority its approval updates.
     /// </summary>
-    protected override IQueryable<RegistrationAgent> GetQuery() => DbContext.RegistrationAgents.Where(ra => ra.StatusCode != approvedCode);
+    protected override IQueryable<RegistrationAgent> GetQuery() => DbContext.RegistrationAgents.Include(ra => ra.User).Include(ra => ra.RegistrationAuthority).Where(ra => ra.StatusCode != approvedCode);
 
     private static readonly string approvedCode = Melsano.Spa.Engine.EnumEncoding.GetCode(RegistrationAgentStatus.Approved);
 
