@@ -1,17 +1,282 @@
 using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Business.Util;
 using Melsano.Signer.Site.Classes;
+using Melsano.Signer.Site.Classes.Dto;
+using Melsano.Signer.Site.Configuration;
+using Melsano.Signer.Site.Services;
+using Melsano.Pki.Pades;
+using Melsano.Pki.Pdf;
 using iTextSharp.text.pdf;
+using Melsano.Signer.Api;
+using Melsano.Signer.Api.DocumentMark;
+using Melsano.Signer.Api.Documents;
+using Melsano.Signer.Site.Entities;
+using Melsano.Signer.Site.Services.WorkingFiles;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Logging;
+using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
+using Microsoft.Extensions.Options;
+using QRCoder;
 
 namespace Melsano.Signer.Site.Business;
 
 public class DocumentMarkService
 {
     private readonly DocumentMarkRepository documentMarkRepository;
+    private readonly PkiMarkHelper pkiMarkHelper;
+    private readonly IOptions<HealthDocumentConfig> healthDocumentConfig;
+    private readonly ILogger<DocumentMarkService> logger;
+    private readonly BlobStorage blobStorage;
+    private readonly AppDbContext dbContext;
+    private readonly SettingService settingService;
+    private readonly FlowActionService flowActionService;
+    private readonly ExceptionBuilder exception;
+    private readonly JsonService jsonService;
+    private readonly IOptions<ValidationStampConfig> validationStampConfig;
+    private readonly ModelConverter mc;
 
-    public DocumentMarkService(DocumentMarkRepository documentMarkRepository)
+    public DocumentMarkService(DocumentMarkRepository documentMarkRepository, PkiMarkHelper pkiMarkHelper, IOptions<HealthDocumentConfig> healthDocumentConfig, ILogger<DocumentMarkService> logger,
+        BlobStorage blobStorage, AppDbContext dbContext, SettingService settingService, FlowActionService flowActionService, ExceptionBuilder exception,
+        JsonService jsonService, IOptions<ValidationStampConfig> validationStampConfig, ModelConverter mc)
     {
+        this.mc = mc;
+        this.jsonService = jsonService;
+        this.validationStampConfig = validationStampConfig;
+        this.blobStorage = blobStorage;
+        this.dbContext = dbContext;
+        this.settingService = settingService;
+        this.flowActionService = flowActionService;
+        this.exception = exception;
         this.documentMarkRepository = documentMarkRepository;
+        this.pkiMarkHelper = pkiMarkHelper;
+        this.healthDocumentConfig = healthDocumentConfig;
+        this.logger = logger;
+    }
+
+    /// <summary>
+    /// Stamps the marks on the document's PDF (initials, authentication stamps; visual representations are the
+    /// signature's). With no mark to stamp the same stream comes back.
+    /// </summary>
+    public async Task<MemoryStream> StampMarksAsync(MemoryStream file, List<DocumentMarkDto> marks, Guid documentId)
+    {
+        if (!marks.Any())
+            return file;
+
+        logger.LogInformation("Stamping {MarkCount} marks on document {DocumentId}", marks.Count, documentId);
+        return await pkiMarkHelper.WriteMarksAsync(file, marks, GetPdfNumberOfPages(file));
+    }
+
+    /// <summary>
+    /// Every mark of the document.
+    /// </summary>
+    public async Task<List<DocumentMarkModel>> GetDocumentMarksAsync(Guid documentId)
+        => (await documentMarkRepository.SelectDocumentMarksAsync(documentId)).ConvertAll(mc.ToModel);
+
+    /// <summary>
+    /// The marks of the flow action a participant's ticket names (a rule's member: the rule's marks not placed for
+    /// another member).
+    /// </summary>
+    public List<DocumentMarkModel> GetMarksForActionTicket(Document document, Classes.Dto.FlowActionDto.FlowActionTicketDto actionTicket, User user)
+        => (document.DocumentMarks ?? new List<DocumentMark>())
+            .Where(m => m.FlowActionId == actionTicket.FlowActionId && (m.SignRuleUserId == null || actionTicket.RuleUserId == null || m.SignRuleUserId == actionTicket.RuleUserId))
+            .Select(mc.ToModel)
+            .ToList();
+
+    /// <summary>
+    /// A mark's image (initials, signature image) and its MIME type.
+    /// </summary>
+    public async Task<(Stream stream, string mimeType)> GetImageAsync(Guid markId)
+    {
+        var mark = await documentMarkRepository.SelectByIdAsync(markId);
+        if (mark.ImageBlobStorageFolder == null || string.IsNullOrEmpty(mark.ImageStorageId))
+            throw exception.Api(ErrorCodes.documentMarkNotFound, new { documentMarkId = markId });
+
+        return (await blobStorage.OpenReadAsync(mark.ImageBlobStorageFolder.Value, mark.ImageStorageId), mark.ImageMimeType);
+    }
+
+    /// <summary>
+    /// The organization's own validation stamp, where the site lets organizations customize it and this one did; else
+    /// null (the site's stamp settings apply).
+    /// </summary>
+    public async Task<ValidationStampDto> GetValidationStampConfigAsync(Guid? subscriptionId)
+    {
+        if (subscriptionId == null || !validationStampConfig.Value.AllowCustomization)
+            return null;
+
+        var storageId = await settingService.GetValueAsync(Constants.Settings.ValidationStampSettingsJsonStorageId, null, subscriptionId);
+        if (string.IsNullOrEmpty(storageId))
+            return null;
+
+        var settings = await jsonService.GetValidationStampSettingsAsync(storageId);
+        if (settings == null)
+            return null;
+
+        // The logo is kept under the settings' storage id.
+        var logo = settings.ShowLogo ? await blobStorage.GetIfExistsAsync(BlobStorageFolders.ValidationStampLogo, storageId) : null;
+        return new ValidationStampDto { Settings = settings, Logo = logo, LogoMimeType = logo == null ? null : settings.LogoMimeType };
+    }
+
+    /// <summary>
+    /// Stamps every mark, the signatures' visual representations too (drawn for the document's signers, under the
+    /// organization's visual representation settings).
+    /// </summary>
+    public async Task<MemoryStream> StampAllMarksAsync(MemoryStream file, List<DocumentMarkDto> marks, Guid documentId, List<FlowAction> flowActions, Guid subscriptionId)
+    {
+        if (!marks.Any())
+            return file;
+
+        var visualRepresentationSettings = await settingService.GetVisualRepresentationSettingsAsync(subscriptionId);
+        var signers = await flowActionService.ConvertSignersAsync(flowActions);
+        var pdfMarks = await pkiMarkHelper.ConvertToPdfMarkAsync(marks, GetPdfNumberOfPages(file), convertVisualRepresentation: true, visualRepresentationSettings, signers);
+
+        logger.LogInformation("Stamping {MarkCount} marks (visual representations included) on document {DocumentId}", pdfMarks.Count, documentId);
+        return pkiMarkHelper.WriteMarks(file, pdfMarks);
+    }
+
+    /// <summary>
+    /// The action's pre-positioned marks, completed for its signature: initials take the image the signer uploaded now
+    /// (else their saved initials image) and every mark becomes ready to be stamped.
+    /// </summary>
+    public async Task FillPrePositionedMarksInfoAsync(List<DocumentMarkDto> marks, User user, ImageUploadModel initialsImage)
+    {
+        var initialsMarks = marks.FindAll(m => m.Type == DocumentMarkType.SignatureInitials);
+        if (initialsMarks.Any())
+        {
+            var (folder, storageId, mimeType) = await getInitialsImageAsync(user, initialsImage);
+            // Without an initials image the marks keep none, and stamping skips them.
+            initialsMarks.ForEach(m =>
+            {
+                m.ImageBlobStorageFolder = folder;
+                m.ImageStorageId = storageId;
+                m.ImageMimeType = mimeType;
+            });
+        }
+        marks.ForEach(m => m.IsReadyToBeStamped = true);
+    }
+
+    /// <summary>
+    /// The marks the signer placed now (signature, initials and authentication stamp positions) for the flow action
+    /// (a rule's member: their rule user), ready to be stamped. A position where a pre-positioned mark of the same type
+    /// already is adds nothing.
+    /// </summary>
+    public async Task<List<DocumentMarkDto>> CreateActionMarksAsync(FlowAction flowAction, User user, Guid? signRuleUserId, List<DocumentMarkDto> actionPrePositionedMarks,
+        List<DocumentMarkPositionModel> signaturePositions, List<DocumentMarkPositionModel> signatureInitialsPositions, DocumentMarkPositionModel authenticationStampPosition, ImageUploadModel initialsImage)
+    {
+        bool isPrePositioned(DocumentMarkType type, DocumentMarkPositionModel p) => actionPrePositionedMarks.Any(m => m.Type == type && m.PageNumber == p.PageNumber && m.TopLeftX == p.TopLeftX && m.TopLeftY == p.TopLeftY);
+
+        var newMarks = new List<DocumentMarkDto>();
+        foreach (var position in (signaturePositions ?? new()).Where(p => !isPrePositioned(DocumentMarkType.Signature, p)))
+            newMarks.Add(new DocumentMarkDto(DocumentMarkType.Signature, position, flowAction.Id, isReadyToBeStamped: true, signRuleUserId: signRuleUserId));
+
+        var initialsPositions = (signatureInitialsPositions ?? new()).Where(p => !isPrePositioned(DocumentMarkType.SignatureInitials, p)).ToList();
+        if (initialsPositions.Any())
+        {
+            var (folder, storageId, mimeType) = await getInitialsImageAsync(user, initialsImage);
+            foreach (var position in initialsPositions)
+                newMarks.Add(new DocumentMarkDto(DocumentMarkType.SignatureInitials, position, flowAction.Id, isReadyToBeStamped: true, imageFolder: folder, imageStorageId: storageId, imageMimeType: mimeType, signRuleUserId: signRuleUserId));
+        }
+
+        if (authenticationStampPosition != null && !isPrePositioned(DocumentMarkType.AuthenticationStamp, authenticationStampPosition))
+            newMarks.Add(new DocumentMarkDto(DocumentMarkType.AuthenticationStamp, authenticationStampPosition, flowAction.Id, isReadyToBeStamped: true, signRuleUserId: signRuleUserId));
+
+        return newMarks;
+    }
+
+    /// <summary>
+    /// Where the signer's initials image is: one uploaded now is copied out of the uploads (kept under a new storage id,
+    /// as the marks will name it); else the user's saved initials image; else none.
+    /// </summary>
+    private async Task<(BlobStorageFolders? folder, string storageId, string mimeType)> getInitialsImageAsync(User user, ImageUploadModel initialsImage)
+    {
+        if (initialsImage != null)
+        {
+            var storageId = Guid.NewGuid().ToString();
+            await blobStorage.CopyAsync(BlobStorageFolders.Uploads, initialsImage.Id, BlobStorageFolders.SignatureInitialsImages, storageId);
+            return (BlobStorageFolders.SignatureInitialsImages, storageId, initialsImage.ContentType);
+        }
+
+        var saved = user.SignatureInitialsImage ?? (user.SignatureInitialsImageId == null ? null
+            : await dbContext.SignatureInitialsImages.FirstOrDefaultAsync(i => i.Id == user.SignatureInitialsImageId));
+        return saved == null ? (null, null, null) : (BlobStorageFolders.SignatureInitialsImages, saved.ImageStorageId, saved.MimeType);
+    }
+
+    /// <summary>
+    /// Rewrites the uploaded PDF through the PDF library, which rebuilds its structure (cross-reference table,
+    /// objects); a file it cannot read is refused as an invalid PDF.
+    /// </summary>
+    public void NormalizePdf(WorkingFile input, Stream output, string fileName)
+    {
+        try
+        {
+            using var inputStream = input.OpenRead();
+            var reader = new PdfReader(inputStream);
+            var stamper = new PdfStamper(reader, output);
+            stamper.Writer.CloseStream = false;
+            stamper.Close();
+            reader.Close();
+        }
+        catch (Exception ex) when (ex is iTextSharp.text.exceptions.InvalidPdfException || ex is IOException)
+        {
+            logger.LogWarning(ex, "Could not normalize the PDF {FileName}", fileName);
+            throw exception.Api(ErrorCodes.InvalidPdf);
+        }
+    }
+
+    /// <summary>
+    /// The document's additional information written into its PDF: its form fields filled from Fields (by field
+    /// name), its document information extended with Metadata.
+    /// </summary>
+    public void FillFieldsAndMetadata(Stream input, Stream output, DocumentTypes? documentType, DocumentAdditionalInfoData additionalInfo)
+    {
+        using (input)
+        {
+            var reader = new PdfReader(input);
+            var stamper = new PdfStamper(reader, output);
+            stamper.Writer.CloseStream = false;
+            foreach (var field in additionalInfo.Fields ?? new Dictionary<string, string>())
+                stamper.AcroFields.SetField(field.Key, field.Value);
+            if (additionalInfo.Metadata?.Count > 0)
+            {
+                var info = reader.Info;
+                foreach (var entry in additionalInfo.Metadata)
+                    info[entry.Key] = entry.Value;
+                stamper.MoreInfo = info;
+            }
+            stamper.Close();
+            reader.Close();
+        }
+    }
+
+    /// <summary>
+    /// The health document note, on every page's bottom strip (sizes of HealthDocumentConfig): the document's code
+    /// as a QR code and, beside it, the code with the certificate holder's name. The marks to be stamped keep their places.
+    /// </summary>
+    public MemoryStream AddHealthDocumentNote(MemoryStream file, string documentKey, Melsano.Pki.PKCertificate certificate, List<DocumentMarkDto> marksToBeStamped)
+    {
+        var config = healthDocumentConfig.Value;
+        byte[] qrCode;
+        using (var qrCodeGenerator = new QRCodeGenerator())
+        using (var qrCodeData = qrCodeGenerator.CreateQrCode(documentKey, QRCodeGenerator.ECCLevel.M))
+        using (var qrCodeGen = new PngByteQRCode(qrCodeData))
+        {
+            qrCode = qrCodeGen.GetGraphic(10);
+        }
+
+        var note = new PdfMark { PageOption = PdfMarkPageOptions.AllPages, MeasurementUnits = PadesMeasurementUnits.Centimeters };
+        note.Elements.Add(new PdfMarkImage
+        {
+            ImageContent = qrCode,
+            RelativeContainer = new PadesVisualRectangle { Left = config.QrCodeLeadingCentimeters, Bottom = config.MarginBottomCentimeters, Width = config.QrCodeWidthCentimeters, Height = config.QrCodeHeightCentimeters }
+        });
+        var text = new PdfMarkText
+        {
+            RelativeContainer = new PadesVisualRectangle { Left = config.MessageLeadingCentimeters, Right = config.MessageTrailingCentimeters, Bottom = config.MarginBottomCentimeters + config.MessageVerticalOffsetCentimeters, Height = config.MessageHeightCentimeters }
+        };
+        text.AddSection(new PdfTextSection { Text = documentKey + (certificate == null ? "" : " - " + certificate.SubjectDisplayName), FontSize = config.FontSize });
+        note.Elements.Add(text);
+        note.Container = new PadesVisualRectangle { Left = 0, Right = 0, Bottom = 0, Height = config.HeightReductionCentimeters + config.MarginBottomCentimeters };
+
+        return pkiMarkHelper.WriteMarks(file, new List<PdfMark> { note });
     }
 
     /// <summary>
