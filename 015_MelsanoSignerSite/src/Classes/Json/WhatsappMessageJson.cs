@@ -9,6 +9,11 @@ public class WhatsappMessageJson
 
     public string LanguageCode { get; set; }
 
+    /// <summary>
+    /// Values of the template's header variables, if it has any.
+    /// </summary>
+    public List<string> HeaderParameters { get; set; }
+
     public List<string> BodyParameters { get; set; }
 
     public string ButtonUrlParameter { get; set; }
