@@ -212,6 +212,57 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         return controller;
     }
 
+    /// <summary>An active device of the (single) agent and the token device authentication hands out for it.</summary>
+    async Task<string> activeDeviceTokenAsync()
+    {
+        using var scope = host.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+        var agent = await db.RegistrationAgents.SingleAsync();
+        var device = new Device { Id = Guid.NewGuid(), RegistrationAgentId = agent.Id, RegistrationAuthorityId = raId, ServicePlaceId = agent.ServicePlaceId, Alias = "tablet", CsrThumbprint = "csr", IpAddress = "127.0.0.1", UserAgent = "tests-device/1.0", Status = DeviceStatus.Active, CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow };
+        db.Devices.Add(device);
+        await db.SaveChangesAsync();
+        return scope.ServiceProvider.GetRequiredService<IDataProtectionProvider>().CreateProtector(DataProtectionPurposes.DeviceAuthenticationTokenProtection)
+            .Protect(new Melsano.AmpliaRegNg.Api.Devices.DeviceToken { DeviceId = device.Id, ExpiresOn = DateTimeOffset.UtcNow.AddHours(1) }.Serialize());
+    }
+
+    [Fact]
+    public async Task Biometrics_TheAgentOnItsDeviceEnrollsFingers_VerifiesTheAskedOne_AnotherCaptureDoesNotMatch()
+    {
+        using var norletra = new NorletraBioServer();
+        var agentUser = await seedAgentAsync();
+        var deviceToken = await activeDeviceTokenAsync();
+        // The service's endpoint as the setting gives it.
+        host.Services.GetRequiredService<Microsoft.Extensions.Options.IOptions<Melsano.AmpliaRegNg.Site.Configuration.NorletraBioServiceConfig>>().Value.AgentBiometricsEndpoint = norletra.Url;
+        IServiceScope onDevice() => scopeOf(agentUser, c => c.Request.Headers["Device-Token"] = deviceToken);
+        var biometrics = controller<Melsano.AmpliaRegNg.Site.Controllers.BiometricsAuthenticationController>;
+        Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartData finger(Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartTypes part, byte template, Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartStatus status = Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartStatus.Success) => new() { BodyPart = part, Status = status, Data = [template, 1, 2] };
+        var thumb = Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartTypes.RightHandThumb;
+        var index = Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartTypes.RightHandIndex;
+
+        using (var scope = onDevice())
+            await biometrics(scope).Enroll(new() { Biometrics = [finger(thumb, 7, Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartStatus.Enrolled), finger(index, 8, Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartStatus.Enrolled)] });
+        using (var scope = host.Services.CreateScope())
+        {
+            // The coordinator approves the enrollment.
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            (await db.RegistrationAgents.SingleAsync()).EnrollmentApproved = true;
+            await db.SaveChangesAsync();
+        }
+        async Task<Melsano.AmpliaRegNg.Api.NorletraBioServices.NorletraBioServiceCompleteVerifyResponse> verifyAsync(Func<Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartTypes, Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartData> capture)
+        {
+            using var scope = onDevice();
+            var start = await biometrics(scope).StartVerify();
+            return await biometrics(scope).CompleteVerify(new() { State = start.State, Biometric = capture(start.BodyPart) });
+        }
+
+        var matched = await verifyAsync(part => finger(part, part == thumb ? (byte)7 : (byte)8));
+        var other = await verifyAsync(part => finger(part, 9));
+
+        Assert.NotNull(matched.Token);
+        Assert.Null(matched.Failure);
+        Assert.Equal(Melsano.AmpliaRegNg.Api.NorletraBioServices.NorletraBioServiceCompleteVerifyFailures.BiometricMismatch, other.Failure);
+    }
+
     [Fact]
     public async Task CertificateAuthentication_TheAgentOnItsDeviceStartsWithItsCertificate_CompletionStopsAtTheSdkLicence()
     {
@@ -219,22 +270,18 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         using var key = RSA.Create(2048);
         var certificate = new CertificateRequest("CN=ANA", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddDays(1));
         var thumbprint = Convert.ToHexString(SHA256.HashData(certificate.RawData));
-        string deviceToken;
         using (var scope = host.Services.CreateScope())
         {
-            // The agent's approved certificate and its active device, with the token device authentication hands out.
+            // The agent's approved certificate.
             var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
             var agent = await db.RegistrationAgents.SingleAsync();
             agent.CertificateBlobId = Guid.NewGuid();
             agent.CertificateThumbprint = thumbprint;
             agent.CertificateApproved = true;
             await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.RegistrationAgentsCertificates, agent.CertificateBlobId.Value.ToString(), certificate.RawData);
-            var device = new Device { Id = Guid.NewGuid(), RegistrationAgentId = agent.Id, RegistrationAuthorityId = raId, ServicePlaceId = agent.ServicePlaceId, Alias = "tablet", CsrThumbprint = "csr", IpAddress = "127.0.0.1", UserAgent = "tests-device/1.0", Status = DeviceStatus.Active, CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow };
-            db.Devices.Add(device);
             await db.SaveChangesAsync();
-            deviceToken = scope.ServiceProvider.GetRequiredService<Microsoft.AspNetCore.DataProtection.IDataProtectionProvider>().CreateProtector(DataProtectionPurposes.DeviceAuthenticationTokenProtection)
-                .Protect(new Melsano.AmpliaRegNg.Api.Devices.DeviceToken { DeviceId = device.Id, ExpiresOn = DateTimeOffset.UtcNow.AddHours(1) }.Serialize());
         }
+        var deviceToken = await activeDeviceTokenAsync();
         IServiceScope signedInWith(string certificateThumbprint) => scopeOf(agentUser, c =>
         {
             ((System.Security.Claims.ClaimsIdentity)c.User.Identity!).AddClaim(new(Melsano.AmpliaRegNg.Site.AppClaimsPrincipalExtensions.CertThumbClaim, certificateThumbprint));
