@@ -18,8 +18,17 @@ namespace TelreTo.Tests;
 /// </summary>
 public class ClientJobTests : TelreToHostTests
 {
+    protected override string[] Settings =>
+    [
+        "--General:BioSessionsEnabled=true", "--Bio:DefaultCanPerformBioSessions=true", "--Bio:BioSessionUrlExpiration=00:10:00", "--Bio:DefaultPlatformPreference=NoPreference",
+        "--FaceTec:Endpoint=http://127.0.0.1:9/", "--FaceTec:DeviceKeyIdentifier=device-key",
+        $"--FaceTec:PublicFaceScanEncryptionKey={RSA.Create(2048).ExportSubjectPublicKeyInfoPem().Replace("\n", "\\n")}",
+    ];
+
     /// <summary>The application and its key as the engine makes them; the client's HTTP handler is the in-process server's.</summary>
-    private async Task<ITelreToService> clientAsync()
+    private Task<ITelreToService> clientAsync() => clientAsync<ITelreToService>();
+
+    private async Task<T> clientAsync<T>() where T : notnull
     {
         var app = new Application { Id = Guid.NewGuid(), Name = "Client", SubscriptionId = subscription.Id };
         app.AppSubscriptions.Add(new SubscriptionAccess { SubscriptionId = subscription.Id, Roles = [Roles.Admin] });
@@ -35,7 +44,7 @@ public class ClientJobTests : TelreToHostTests
         var services = new ServiceCollection();
         services.AddTelreTo().Configure(configuration.GetSection("TelreTo"));
         services.ConfigureAll<HttpClientFactoryOptions>(o => o.HttpMessageHandlerBuilderActions.Add(b => b.PrimaryHandler = server.CreateHandler()));
-        return services.BuildServiceProvider().GetRequiredService<ITelreToService>();
+        return services.BuildServiceProvider().GetRequiredService<T>();
     }
 
     [Fact]
@@ -65,5 +74,17 @@ public class ClientJobTests : TelreToHostTests
         Assert.Equal(SignatureSessionStatus.Pending, session.Status);
         Assert.StartsWith("https://telreto.example.com/", created.RedirectUrl);
         Assert.Single(session.Documents);
+    }
+
+    [Fact]
+    public async Task Bio_client_starts_a_liveness_session_and_reads_its_status()
+    {
+        var bio = await clientAsync<IRestBioService>();
+
+        var start = await bio.StartLivenessSessionAsync(new() { SubjectIdentifier = "52998224725", FaceCaptureProvider = FaceCaptureProviders.FaceTecLiveness3d, ReturnUrl = "https://app.example.com/back" });
+        var status = await bio.GetLivenessSessionStatusAsync(start.SessionId);
+
+        Assert.Equal(BioSessionTypes.Liveness, start.SessionType);
+        Assert.Null(status.Success);
     }
 }
