@@ -384,6 +384,31 @@ public class RegNgSiteJobsTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task ConfirmationQueue_ListsTheOrdersWaitingTheCallersConfirmationOnly()
+    {
+        var manager = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.GeneralManager);
+        var sales = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority);
+        var mine = await createBrazilOrderAsync(sales);
+        var pending = await createBrazilOrderAsync(sales);
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var managerId = (await db.Set<Application>().SingleAsync(a => a.Name == nameof(Roles.GeneralManager))).Id;
+            foreach (var order in await db.Orders.ToListAsync())
+            {
+                order.Status = order.Number == mine ? OrderStatus.WaitingConfirmation : OrderStatus.Pending;
+                order.ConfirmationAgentId = managerId;
+            }
+            await db.SaveChangesAsync();
+        }
+
+        var queue = await (await sendAsync(manager, HttpMethod.Get, "api/orders/my-in-confirmation?limit=10")).Content.ReadAsStringAsync();
+
+        Assert.Contains(mine, queue);
+        Assert.DoesNotContain(pending, queue);
+    }
+
+    [Fact]
     public async Task Devices_EnrollmentStopsAtTheCsrReader_TheCoordinatorRejectsAPendingOne_AuthenticationStopsAtTheSdkLicence()
     {
         var agentUser = await seedAgentAsync();

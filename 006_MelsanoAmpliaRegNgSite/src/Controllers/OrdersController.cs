@@ -404,7 +404,6 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
             // by the raw number.
             return await orderService.GetHolderPhotoByOrderNumberAsync(number);
         }
-#if OTHER_STATUS_MODEL // another version's queue (OrderRepository.SelectInConfirmationByAgentAsync, fenced there)
 
         [HttpGet("my-in-confirmation")]
         [RequirePermission(Api.Permissions.PE_Confirmacao, false)]
@@ -416,7 +415,6 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
 
             return await orderRepository.SelectInConfirmationByAgentAsync(requestContext.Agent.Id, searchParams);
         }
-#endif
 
         [AuthorizeByAccessTicket]
         [HttpGet("{number}/video-identification/file")]

@@ -300,11 +300,12 @@ public partial class OrderRepository
         return results;
     }
 
-#if OTHER_STATUS_MODEL // another version's queues (Constants.Status, validation expiration, service providers) on members this site's Order lacks
     public async Task<PaginatedSearchResponse<OrderSummary>> SelectInConfirmationByAgentAsync(Guid agentId, PaginatedSearchParams searchParams)
     {
+        // Status is not mapped: the stored code is compared.
+        var waitingConfirmationCode = OrderStatus.WaitingConfirmation.GetCode();
         var query = GetSimpleOrders()
-            .Where(o => o.Status == Constants.Status.WaitingConfirmation && o.ConfirmationAgentId == agentId)
+            .Where(o => o.StatusCode == waitingConfirmationCode && o.ConfirmationAgentId == agentId)
             .OrderBy(o => o.MaxConfirmationDateUtc);
 
         var count = await query.CountAsync();
@@ -318,7 +319,6 @@ public partial class OrderRepository
 
         return new PaginatedSearchResponse<OrderSummary>(summaryInbox, count);
     }
-#endif
 
     public async Task<PaginatedSearchResponse<OrderSummary>> ListWaitingVideoValidationAsync(PaginatedSearchParams searchParams, Authority? authority = null)
     {
@@ -330,7 +330,7 @@ public partial class OrderRepository
         return results;
     }
 
-#if OTHER_STATUS_MODEL // another version's open validation queue (see above)
+#if OTHER_STATUS_MODEL // another version's open validation queue (Constants.Status, Order.ValidationExpirationDateUtc/VideoIdentificationStatus, RegistrationAuthority.ServiceProviderId: members this site's Order lacks)
     public async Task<PaginatedSearchResponse<OrderSummary>> SelectOpenValidationOrdersByUserIdAsync(Guid userId, OpenOrderQueryType queryType, PaginatedSearchParams searchParams,
         RegistrationAuthority? registrationAuthority, bool videoIdentification)
     {
