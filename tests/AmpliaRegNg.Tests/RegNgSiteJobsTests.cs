@@ -409,6 +409,39 @@ public class RegNgSiteJobsTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task OrderRules_NoUpdateInAnotherAgentsValidationOrConfirmationOrOnceClosed_CancelOnlyWhileOpen()
+    {
+        var manager = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.GeneralManager);
+        var sales = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority);
+        var statuses = new[] { OrderStatus.InValidation, OrderStatus.InConfirmation, OrderStatus.Declined, OrderStatus.Pending };
+        var numbers = new List<string>();
+        foreach (var _ in statuses)
+            numbers.Add(await createBrazilOrderAsync(sales));
+        using (var scope = host.Services.CreateScope())
+        {
+            // Validation and confirmation taken by another agent (the sales application).
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var otherId = (await db.Set<Application>().SingleAsync(a => a.Name == nameof(Roles.ElectronicRegistrationAuthority))).Id;
+            foreach (var order in await db.Orders.ToListAsync())
+            {
+                order.Status = statuses[numbers.IndexOf(order.Number)];
+                order.ValidationAgentId = order.ConfirmationAgentId = otherId;
+            }
+            await db.SaveChangesAsync();
+        }
+        async Task<string> declineAsync(string number) => await (await sendAsync(manager, HttpMethod.Post, $"api/orders/{number}/declination", new OrderDeclinationRequest { Reason = OrderDeclineReasons.ExpiredDocuments, Description = "expired" })).Content.ReadAsStringAsync();
+        async Task<HttpStatusCode> cancelAsync(string number) => (await sendAsync(manager, HttpMethod.Post, $"api/orders/{number}/cancellation", new OrderCancelRequest { Description = "holder gave up" })).StatusCode;
+
+        Assert.Contains(nameof(ErrorCodes.OrderInValidationByAnotherAgent), await declineAsync(numbers[0]));
+        Assert.Contains(nameof(ErrorCodes.OrderInConfirmationByAnotherAgent), await declineAsync(numbers[1]));
+        Assert.Contains(nameof(ErrorCodes.OrderCannotBeEdited), await declineAsync(numbers[2]));
+        Assert.NotEqual(HttpStatusCode.OK, await cancelAsync(numbers[2]));
+        Assert.Equal(HttpStatusCode.OK, await cancelAsync(numbers[3]));
+        using var check = host.Services.CreateScope();
+        Assert.Equal(OrderStatus.Canceled, (await check.ServiceProvider.GetRequiredService<AppDbContext>().Orders.SingleAsync(o => o.Number == numbers[3])).Status);
+    }
+
+    [Fact]
     public async Task Devices_EnrollmentStopsAtTheCsrReader_TheCoordinatorRejectsAPendingOne_AuthenticationStopsAtTheSdkLicence()
     {
         var agentUser = await seedAgentAsync();
