@@ -17,6 +17,7 @@ using Melsano.Signer.Site.ParentIntegration;
 using Melsano.Signer.Site.Services;
 using Melsano.Commons.TrustArbitrator;
 using Melsano.Commons.TrustArbitrator.All;
+using Melsano.Commons.SmsSender;
 using Melsano.Cloudhub.ClientCore;
 using Melsano.GerenciaNet.Client;
 using Melsano.Pki.Stores;
@@ -124,6 +125,9 @@ namespace Melsano.Signer.Site
             services.AddTrustArbitrator().AddAll().Configure(Configuration.GetSection("TrustArbitrator"));
             services.AddBrazilTrustServices().Configure(Configuration.GetSection("TrustServices"));
             services.AddCloudhub().Configure(Configuration.GetSection("Cloudhub"));
+            services.AddSmsSender(options => { }).AddAllProviders().Configure(Configuration.GetSection("SMS"));
+            services.AddScanner().Configure(Configuration.GetSection("Scanner"));
+            services.AddDatavalid().Configure(Configuration.GetSection("Datavalid"));
             services.AddScoped<IAmpliaService>(sp => new AmpliaService(sp.GetRequiredService<IOptions<AmpliaConfig>>().Value.EndpointUrl, sp.GetRequiredService<IOptions<AmpliaConfig>>().Value.ApiKey));
             services.AddScoped<INonceStore, NonceStore>();
             services.AddScoped<IHsmService>(sp =>
@@ -173,7 +177,7 @@ namespace Melsano.Signer.Site
         }
 
         private static readonly string[] serviceSuffixes =
-            ["Service", "Repository", "Provider", "Helper", "Formatter", "Converter", "Cache", "Mapper", "Factory", "Store", "Protector", "Storage", "Manager", "Builder", "Strategy", "State", "Serializer", "Sender", "Authenticator"];
+            ["Service", "Repository", "Provider", "Helper", "Formatter", "Converter", "Cache", "Mapper", "Factory", "Store", "Protector", "Storage", "Manager", "Builder", "Strategy", "State", "Serializer", "Sender", "Authenticator", "Notifier", "Loader"];
 
         /// <summary>
         /// The site's services, repositories and helpers (one per request), each also under the

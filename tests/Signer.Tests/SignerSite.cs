@@ -1,0 +1,53 @@
+using Melsano.Spa.Engine;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Xunit;
+
+namespace Signer.Tests;
+
+/// <summary>
+/// The site as its Program builds it (the site's own Startup) on a new PostgreSQL database, started up to
+/// the PKI SDK licence (the database is migrated by then); its services are used behind that stop.
+/// </summary>
+public static class SignerSite
+{
+    public const string Server = "Host=127.0.0.1;Port=5432;Username=postgres";
+
+    /// <summary>Host tests run one at a time: Hangfire keeps its storage process-wide (JobStorage.Current).</summary>
+    public const string Collection = "Signer site host";
+
+    /// <summary>
+    /// Starts the site on a PKI SDK licence setting that decodes but is no licence: the engine logs that it
+    /// failed to load and goes on; the site's initializer then refuses to start.
+    /// </summary>
+    public static async Task<(IHost host, string database, Exception stop)> StartAsync(params string[] settings)
+    {
+        var database = $"signer_host_{Guid.NewGuid():N}";
+        var host = Melsano.Signer.Site.Program.CreateHostBuilder(new[]
+        {
+            "--General:DatabaseProvider=Postgres", "--General:AutoUpdateDatabase=true", "--Oidc:Enabled=false",
+            $"--ConnectionStrings:DefaultConnection={Server};Database={database}",
+            "--BlobStorage:Type=FileSystem", $"--BlobStorage:Path={Directory.CreateTempSubdirectory("signer-host").FullName}",
+            "--General:SiteUrl=https://signer.example.com/", "--PkiSuite:SdkLicense=AAAA",
+            "--Logging:LogLevel:Default=Warning",
+            // One host per test class: no settings-file watchers (each takes one of the user's few inotify instances).
+            "--hostBuilder:reloadConfigOnChange=false",
+        }.Concat(settings).ToArray()).Build();
+        var stop = await Assert.ThrowsAnyAsync<Exception>(() => host.StartMelsanoSpaAsync());
+        return (host, database, stop);
+    }
+
+    /// <summary>Drops the host's database, then disposes of the host.</summary>
+    public static async Task StopAsync(IHost host)
+    {
+        using (var scope = host.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<Melsano.Signer.Site.Entities.AppDbContext>().Database.EnsureDeletedAsync();
+        host.Dispose();
+    }
+}
+
+[CollectionDefinition(SignerSite.Collection, DisableParallelization = true)]
+public class SignerSiteCollection
+{
+}
