@@ -1,7 +1,11 @@
 using System.Security.Cryptography;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.Bio.Sessions;
+using Hangfire;
 using Melsano.TelreTo.Site.Controllers;
+using Melsano.TelreTo.Site.Entities;
+using Melsano.TelreTo.Site.Jobs;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -9,13 +13,14 @@ namespace TelreTo.Tests;
 
 /// <summary>
 /// Bio sessions: a liveness session is started through BioSessionsController (FaceTec 3D liveness,
-/// the FaceTec server named by the settings is not called at start) and its status read back.
+/// the FaceTec server named by the settings is not called at start) and its status read back; the
+/// cleanup job expires the sessions past their lifetime plus grace.
 /// </summary>
 public class BioSessionTests : TelreToHostTests
 {
     protected override string[] Settings =>
     [
-        "--FaceTec:Endpoint=http://127.0.0.1:9/",
+        "--FaceTec:Endpoint=http://127.0.0.1:9/", "--Bio:BioApiSessionExpiration=00:30:00", "--Bio:BioSessionUrlExpiration=00:10:00", "--Bio:CleanupExpirationGracePeriod=00:10:00",
         "--FaceTec:DeviceKeyIdentifier=device-key",
         $"--FaceTec:PublicFaceScanEncryptionKey={RSA.Create(2048).ExportSubjectPublicKeyInfoPem().Replace("\n", "\\n")}",
     ];
@@ -46,5 +51,20 @@ public class BioSessionTests : TelreToHostTests
             ReturnUrl = "https://app.example.com/back",
             TrustedOrigin = "https://app.example.com",
         }));
+    }
+
+    [Fact]
+    public async Task Cleanup_job_expires_sessions_past_their_lifetime_and_grace_only()
+    {
+        var now = DateTimeOffset.UtcNow;
+        var stale = await addAsync(new BioLivenessSession { Id = Guid.NewGuid(), SubscriptionId = subscription.Id, DateCreated = now.AddHours(-1), DateStarted = now.AddMinutes(-41) });
+        var running = await addAsync(new BioLivenessSession { Id = Guid.NewGuid(), SubscriptionId = subscription.Id, DateCreated = now.AddHours(-1), DateStarted = now.AddMinutes(-39) });
+        var unopened = await addAsync(new BioLivenessSession { Id = Guid.NewGuid(), SubscriptionId = subscription.Id, DateCreated = now.AddMinutes(-21) });
+
+        using (var scope = host.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<CleanupBioSessionsJob>().RunAsync(JobCancellationToken.Null);
+
+        var expired = await dbAsync(db => db.BioSessions.Where(s => s.DateExpiredUtc != default).Select(s => s.Id).ToListAsync());
+        Assert.Equal(new[] { stale.Id, unopened.Id }.Order(), expired.Order());
     }
 }

@@ -48,7 +48,9 @@ public class BioConfig
 	public TimeSpan BioSessionQrCodeExpiration { get; set; }
 	public TimeSpan CleanupExpirationGracePeriod { get; set; }
 	public TimeSpan CleanupExpirationBatchDelay { get; set; }
-	public int CleanupExpirationBatchSize { get; set; }
+	// The bio session cleanup reruns while a batch comes back full: unset (0), every run expired nothing and
+	// rescheduled itself at once. The batch of the other cleanups (1000 rows).
+	public int CleanupExpirationBatchSize { get; set; } = 1000;
 
 	public LogLevel? BioSessionProcessorLogLevel { get; set; }
 	public TimeSpan ProcessorPollCycle { get; set; }
