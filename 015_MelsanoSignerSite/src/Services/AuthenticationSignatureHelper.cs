@@ -1,11 +1,10 @@
-using Melsano.Pki.Signature;
 using Melsano.Signer.Api;
 using Melsano.Signer.Site.Business.Util;
 using Microsoft.Extensions.Options;
 using QRCoder;
 using SixLabors.Fonts;
 using SixLabors.ImageSharp;
-using SixLabors.ImageSharp.Drawing.Processing;
+using SkiaSharp;
 using SixLabors.ImageSharp.Formats.Png;
 using SixLabors.ImageSharp.PixelFormats;
 using SixLabors.ImageSharp.Processing;
@@ -104,7 +103,9 @@ public class AuthenticationSignatureHelper : IAuthenticationSignatureHelper
                     // Draw QR Code
                     context.DrawImage(qrCodeImage, new SixLabors.ImageSharp.Point(940, 20), 1);
 
-                    context.Paint(canvas => { drawLines(canvas); drawTexts(canvas, name, identifier, authProfile, hasLogo); });
+                    // Lines and texts are drawn with SkiaSharp on a transparent layer laid over the background.
+                    using var layer = paint(background.Width, background.Height, canvas => { drawLines(canvas); drawTexts(canvas, name, identifier, authProfile, hasLogo); });
+                    context.DrawImage(layer, new SixLabors.ImageSharp.Point(0, 0), 1);
 
                     // Saving is the last step so the PNG includes everything drawn above.
                     background.Save(stream, PngFormat.Instance);
@@ -163,25 +164,18 @@ public class AuthenticationSignatureHelper : IAuthenticationSignatureHelper
         _ => null
     };
 
-    private void drawTexts(DrawingCanvas canvas, string name, string identifier, AuthenticationProfile authProfile, bool hasLogo)
+    private void drawTexts(SKCanvas canvas, string name, string identifier, AuthenticationProfile authProfile, bool hasLogo)
     {
         var text                 = "DECLARAÇÃO DE AUTENTICIDADE";
-        var fontBrush            = Brushes.Solid(SixLabors.ImageSharp.Color.Black);
         var font                 = SystemFonts.CreateFont(DefaultFontName, DefaultFontSize);
         var now                  = timeService.GetDateNow();
         // 185 is the 15 px logo inset plus the 160 px logo width plus a 10 px gap. Without a logo
         // the text starts at 25 and its wrap grows by the same 160.
         var horizontalOrigin     = 185 - (hasLogo ? 0 : LogoSize);
         var extraLineWidthLength = hasLogo ? 0 : LogoSize;
-        var alignment            = VerticalAlignment.Center;
         var wrappingLengthValue  = LineWidth + extraLineWidthLength;
 
-        canvas.DrawText(new RichTextOptions(font)
-        {
-            VerticalAlignment = alignment,
-            WrappingLength = wrappingLengthValue,
-            Origin = new DrawPoint(horizontalOrigin, hasLogo ? 40 : 25)
-        }, text.AsSpan(), fontBrush, null);
+        drawText(canvas, text, font, wrappingLengthValue, new DrawPoint(horizontalOrigin, hasLogo ? 40 : 25));
 
         var authInitials = authenticatorTypeInitials(authProfile.Type);
         var authProfession = authenticatorTypeProfession(authProfile.Type);
@@ -214,12 +208,7 @@ public class AuthenticationSignatureHelper : IAuthenticationSignatureHelper
         }
         // The declaration must fill exactly three lines, and the date line must fill one.
         var (newFont, lineHeight) = getExpectedFontSize(contentText, ContentLines, hasLogo);
-        canvas.DrawText(new RichTextOptions(newFont)
-        {
-            VerticalAlignment = alignment,
-            WrappingLength = wrappingLengthValue,
-            Origin = new DrawPoint(horizontalOrigin, 90)
-        }, contentText.AsSpan(), fontBrush, null);
+        drawText(canvas, contentText, newFont, wrappingLengthValue, new DrawPoint(horizontalOrigin, 90));
 
         // The company prefix appears only when a company name is set. A company identifier without
         // a name is left out.
@@ -229,22 +218,65 @@ public class AuthenticationSignatureHelper : IAuthenticationSignatureHelper
         documentData = $"{documentData}Em {now}";
 
         var (contentSmallFont, _) = getExpectedFontSize(documentData, BottomLines, hasLogo);
-        canvas.DrawText(new RichTextOptions(contentSmallFont)
-        {
-            VerticalAlignment = alignment,
-            WrappingLength = wrappingLengthValue,
-            Origin = new DrawPoint(horizontalOrigin, 90 + lineHeight)
-        }, documentData.AsSpan(), fontBrush, null);
+        drawText(canvas, documentData, contentSmallFont, wrappingLengthValue, new DrawPoint(horizontalOrigin, 90 + lineHeight));
     }
 
-    private void drawLines(DrawingCanvas canvas)
+    private void drawLines(SKCanvas canvas)
     {
-        var blackPen = Pens.Solid(SixLabors.ImageSharp.Color.Black, 1);
+        using var blackPen = new SKPaint { Color = SKColors.Black, StrokeWidth = 1, Style = SKPaintStyle.Stroke };
         // The border is inset 5 px on each side of the 1110 × 190 canvas.
-        canvas.DrawLine(blackPen, new DrawPoint(5, 5), (DrawPoint)new Point(1105, 5));
-        canvas.DrawLine(blackPen, new DrawPoint(1105, 5), (DrawPoint)new Point(1105, 185));
-        canvas.DrawLine(blackPen, new DrawPoint(5, 185), (DrawPoint)new Point(1105, 185));
-        canvas.DrawLine(blackPen, new DrawPoint(5, 5), new DrawPoint(5, 185));
+        canvas.DrawLine(5, 5, 1105, 5, blackPen);
+        canvas.DrawLine(1105, 5, 1105, 185, blackPen);
+        canvas.DrawLine(5, 185, 1105, 185, blackPen);
+        canvas.DrawLine(5, 5, 5, 185, blackPen);
+    }
+
+    /// <summary>
+    /// Draws on a transparent layer of the given size (SkiaSharp) and returns it as an image to lay over another.
+    /// </summary>
+    private static Image paint(int width, int height, Action<SKCanvas> draw)
+    {
+        using var bitmap = new SKBitmap(width, height, SKColorType.Rgba8888, SKAlphaType.Unpremul);
+        using (var canvas = new SKCanvas(bitmap))
+        {
+            canvas.Clear(SKColors.Transparent);
+            draw(canvas);
+        }
+        using var png = bitmap.Encode(SKEncodedImageFormat.Png, 100);
+        return Image.Load(png.ToArray());
+    }
+
+    /// <summary>
+    /// Black text in the font's family and size, wrapped at the given length (words kept whole), its lines
+    /// vertically centred on the origin.
+    /// </summary>
+    private static void drawText(SKCanvas canvas, string text, Font font, float wrappingLength, DrawPoint origin)
+    {
+        using var typeface = SKTypeface.FromFamilyName(font.Family.Name);
+        using var skFont = new SKFont(typeface, font.Size);
+        using var brush = new SKPaint { Color = SKColors.Black, IsAntialias = true };
+        var lines = new List<string>();
+        var line = "";
+        foreach (var word in text.Split(' '))
+        {
+            var candidate = line.Length == 0 ? word : line + " " + word;
+            if (line.Length > 0 && skFont.MeasureText(candidate) > wrappingLength)
+            {
+                lines.Add(line);
+                line = word;
+            }
+            else
+            {
+                line = candidate;
+            }
+        }
+        lines.Add(line);
+        var lineHeight = skFont.Spacing;
+        var top = origin.Y - lineHeight * lines.Count / 2;
+        for (var i = 0; i < lines.Count; i++)
+        {
+            canvas.DrawText(lines[i], origin.X, top + lineHeight * i - skFont.Metrics.Ascent, SKTextAlign.Left, skFont, brush);
+        }
     }
 
     private (Font expectedFont, float lineHeight) getExpectedFontSize(string content, float expectedLines, bool hasLogo)
