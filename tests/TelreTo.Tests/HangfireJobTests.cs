@@ -10,8 +10,8 @@ namespace TelreTo.Tests;
 
 /// <summary>
 /// The Hangfire jobs the site schedules: an instance that processes background jobs schedules the
-/// cleanup jobs at start (Hangfire on the site's PostgreSQL database); the nonce cleanup removes
-/// only the nonces kept until a past date.
+/// cleanup jobs at start (Hangfire on the site's PostgreSQL database); the nonce and remote signature
+/// state cleanups remove only what was kept until a past date.
 /// </summary>
 public class HangfireJobTests : TelreToHostTests
 {
@@ -36,5 +36,17 @@ public class HangfireJobTests : TelreToHostTests
             await scope.ServiceProvider.GetRequiredService<CleanupUsedNoncesJob>().RunAsync(JobCancellationToken.Null);
 
         Assert.Equal(["KEEP"], await dbAsync(db => db.UsedNonces.Select(n => n.Value).ToListAsync()));
+    }
+
+    [Fact]
+    public async Task Remote_signature_state_cleanup_removes_only_states_kept_until_a_past_date()
+    {
+        var kept = await addAsync(new RemoteSignatureState { Id = Guid.NewGuid(), SubscriptionId = subscription.Id, KeepUntil = DateTimeOffset.UtcNow.AddHours(1) });
+        await addAsync(new RemoteSignatureState { Id = Guid.NewGuid(), SubscriptionId = subscription.Id, KeepUntil = DateTimeOffset.UtcNow.AddHours(-1) });
+
+        using (var scope = host.Services.CreateScope())
+            await ActivatorUtilities.CreateInstance<CleanupRemoteSignatureStatesJob>(scope.ServiceProvider).RunAsync(JobCancellationToken.Null);
+
+        Assert.Equal([kept.Id], await dbAsync(db => db.RemoteSignatureStates.Select(r => r.Id).ToListAsync()));
     }
 }
