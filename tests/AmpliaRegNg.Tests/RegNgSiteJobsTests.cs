@@ -472,7 +472,11 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         }
         using (var scope = scopeOf(coordinator))
         {
-            await Assert.ThrowsAsync<ApiException>(() => devices(scope).CreateAction(deviceId, new Melsano.AmpliaRegNg.Api.Devices.DeviceActionRequest { Type = DeviceActionTypes.Reject }));
+            // A pending device is approved or rejected, not suspended; rejecting takes a reason.
+            var suspend = await Assert.ThrowsAsync<ApiException>(() => devices(scope).CreateAction(deviceId, new Melsano.AmpliaRegNg.Api.Devices.DeviceActionRequest { Type = DeviceActionTypes.Suspend, Reason = "lost" }));
+            var noReason = await Assert.ThrowsAsync<ApiException>(() => devices(scope).CreateAction(deviceId, new Melsano.AmpliaRegNg.Api.Devices.DeviceActionRequest { Type = DeviceActionTypes.Reject }));
+            Assert.Equal(ErrorCodes.InvalidDeviceStatusTransition, suspend.ErrorCode);
+            Assert.Equal(ErrorCodes.ReasonIsRequired, noReason.ErrorCode);
             await devices(scope).CreateAction(deviceId, new Melsano.AmpliaRegNg.Api.Devices.DeviceActionRequest { Type = DeviceActionTypes.Reject, Reason = "unknown tablet" });
         }
         using (var scope = scopeOf(agentUser))
