@@ -1,6 +1,9 @@
 using System.Security.Cryptography;
 using Melsano.TelreTo.Api;
+using Hangfire;
 using Melsano.TelreTo.Site.Controllers;
+using Melsano.TelreTo.Site.Jobs;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 using Org.BouncyCastle.Math;
@@ -14,11 +17,11 @@ namespace TelreTo.Tests;
 /// reply. The default tier is served by one provider that does not answer here (no upstream
 /// authority on these machines): the reply is a rejection saying no timestamp was had; a tier the
 /// site does not know is refused. The configured tier and provider are listed, and a provider test is
-/// logged as a failed call.
+/// logged as a failed call. The history cleanup job removes requests past the retention period.
 /// </summary>
 public class TimestampJobTests : TelreToHostTests
 {
-    protected override string[] Settings => ["--Timestamp:Tiers:0:Name=Default", "--Timestamp:Providers:0:Name=Local", "--Timestamp:Providers:0:Url=http://127.0.0.1:9/tsp", "--Timestamp:MaxTryCount=1"];
+    protected override string[] Settings => ["--Timestamp:Tiers:0:Name=Default", "--Timestamp:Providers:0:Name=Local", "--Timestamp:Providers:0:Url=http://127.0.0.1:9/tsp", "--Timestamp:MaxTryCount=1", "--Timestamp:HistoryCleanupEnabled=true"];
 
     [Fact]
     public async Task Rfc3161_request_gets_a_rejection_reply_when_no_timestamp_can_be_had()
@@ -66,6 +69,21 @@ public class TimestampJobTests : TelreToHostTests
         await Assert.ThrowsAsync<Melsano.Pki.TimestampException>(() => providers.Test(provider.Id));
         var call = Assert.Single((await providers.ListCalls(provider.Id, new() { Limit = 10 })).Items);
         Assert.False(call.Success);
+    }
+
+    [Fact]
+    public async Task History_cleanup_removes_requests_older_than_the_retention_period()
+    {
+        await issueAsync(null);
+        await issueAsync(null);
+        var old = await dbAsync(db => db.TimestampRequests.Select(r => r.Id).FirstAsync());
+        await dbAsync(db => db.TimestampRequests.Where(r => r.Id == old).ExecuteUpdateAsync(s => s.SetProperty(r => r.DateUtc, DateTime.UtcNow.AddDays(-91))));
+
+        using (var scope = host.Services.CreateScope())
+            await ActivatorUtilities.CreateInstance<CleanupTimestampRequestsJob>(scope.ServiceProvider).RunAsync(JobCancellationToken.Null);
+
+        Assert.DoesNotContain(old, await dbAsync(db => db.TimestampRequests.Select(r => r.Id).ToListAsync()));
+        Assert.Equal(1, await dbAsync(db => db.TimestampRequests.CountAsync()));
     }
 
     private async Task<TimeStampResponse> issueAsync(string? tier)
