@@ -237,4 +237,37 @@ public class SiteDataTests
         Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.SetRole(principal, sub.Id, Roles.RootFolder);
         Assert.Equal(["hidden", "shared", "top"], await list());
     }
+
+    [Fact]
+    public async Task RecoverableDocumentsAreThoseOfTheRestoreScopeOrUndoneByTheAgent()
+    {
+        using var db = SiteDatabaseTests.NewContext("signer_recoverable");
+        db.Database.EnsureDeleted();
+        db.Database.Migrate();
+        var agent = new User { Name = "Ana", EmailAddress = "ana@example.com" };
+        var other = new User { Name = "Bia", EmailAddress = "bia@example.com" };
+        var inScope = new Subscription { Name = "A" };
+        var outOfScope = new Subscription { Name = "B" };
+        void doc(string name, Subscription sub, DocumentStatus status, bool deleted = false, User undoneBy = null) => db.Add(new Document
+        {
+            Id = Guid.NewGuid(), Name = name, Key = Guid.NewGuid().ToString("N")[..10], Filename = name + ".pdf", FileSize = 1, MimeType = "application/pdf",
+            ChecksumMd5 = "0", FileStorageId = Guid.NewGuid().ToString(), Status = status, SignedDocument = new SignedDocument { Id = Guid.NewGuid() },
+            CreatedBy = other, Subscription = sub, IsDeleted = deleted, StatusUpdatedBy = undoneBy,
+        });
+        doc("deleted-a", inScope, DocumentStatus.NotStarted, deleted: true);
+        doc("canceled-a", inScope, DocumentStatus.Canceled);
+        doc("pending-a", inScope, DocumentStatus.NotStarted);
+        doc("deleted-b-by-agent", outOfScope, DocumentStatus.NotStarted, deleted: true, undoneBy: agent);
+        doc("deleted-b", outOfScope, DocumentStatus.NotStarted, deleted: true, undoneBy: other);
+        await db.SaveChangesAsync();
+        var mc = new ModelConverter(null!, new SocialNameFormatter(Options.Create(new SocialNameConfig())), null!, Options.Create(new Melsano.Spa.Engine.Configuration.GeneralConfig()),
+            null!, null!, Options.Create(new OidcConfig()), null!, null!, Options.Create(new VisualRepresentationConfig()));
+        var repository = new DocumentRepository(db, new Melsano.Signer.Site.Business.ExceptionBuilder(null!), mc, null!, new DocumentTagRepository(db),
+            Options.Create(new AppGeneralConfig()), Options.Create(new TotalsConfig()), null!, Options.Create(new IdentifierScopeConfig()));
+        async Task<string[]> list(bool deleted) => (await repository.SelectRecoverablePaginatedAsync(SubscriptionScope.Of(inScope.Id),
+            new Melsano.Signer.Api.Documents.DocumentListParameters { IsDeleted = deleted, Length = 10 }, deleted, agent.Id)).Items.Select(m => m.Name).Order().ToArray();
+
+        Assert.Equal(["deleted-a", "deleted-b-by-agent"], await list(true));
+        Assert.Equal(["canceled-a"], await list(false));
+    }
 }
