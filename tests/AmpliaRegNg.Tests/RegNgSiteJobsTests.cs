@@ -442,6 +442,41 @@ public class RegNgSiteJobsTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task ServicePlaces_TheCoordinatorCreatesOneForItsAuthority_AnAuditorOrAnApplicationCannot()
+    {
+        var contact = new Melsano.AmpliaRegNg.Api.Contact.ContactData { EmailAddress = "sp@example.com", Phone = "+5561955555555" };
+        var request = new Melsano.AmpliaRegNg.Api.ServicePlaces.ServicePlaceCreateRequest
+        {
+            RegistrationAuthorityId = raId, Type = ServicePlaceTypes.TechnicalInstallation, AmbientType = ServicePlaceAmbientTypes.Shared,
+            Name = "Posto Asa Sul", CorporateName = "Posto Asa Sul Ltda", Contact = contact,
+            Address = new Melsano.AmpliaRegNg.Api.Addresses.AddressRequest { Country = "Brazil", ZipCode = "70000000", Street = "SQS 102", District = "Asa Sul", StateCode = "DF", City = "Brasilia", Number = "1" },
+            Responsible = new Melsano.AmpliaRegNg.Api.People.PersonRequest { Name = "ANA", Identifier = "52998224725", BirthDate = new DateTime(1980, 1, 2), Contact = contact },
+        };
+
+        var refused = await sendAsync(await RegNgSite.ApplicationKeyAsync(host, raId, Roles.Auditor), HttpMethod.Post, "api/service-places", request);
+        // Only users create service places: an application holding the role is told so.
+        var byApplication = await sendAsync(await RegNgSite.ApplicationKeyAsync(host, raId, Roles.Coordinator), HttpMethod.Post, "api/service-places", request);
+        var coordinator = new User { Id = Guid.NewGuid(), Name = "Coordinator", Subject = "sub-coord", EmailAddress = "coord@example.com" };
+        using (var scope = host.Services.CreateScope())
+        {
+            scope.ServiceProvider.GetRequiredService<AppDbContext>().Add(coordinator);
+            await scope.ServiceProvider.GetRequiredService<AppDbContext>().SaveChangesAsync();
+        }
+        using (var scope = scopeOf(coordinator))
+        {
+            // As the engine's middleware does for the request.
+            await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Business.BusinessService>().InitializeAsync(coordinator, new Melsano.Spa.Engine.SubscriptionSpecifier(raId));
+            await controller<Melsano.AmpliaRegNg.Site.Controllers.ServicePlacesController>(scope).Create(request);
+        }
+
+        Assert.Equal(HttpStatusCode.Forbidden, refused.StatusCode);
+        Assert.Equal(HttpStatusCode.UnprocessableEntity, byApplication.StatusCode);
+        using var check = host.Services.CreateScope();
+        var place = await check.ServiceProvider.GetRequiredService<AppDbContext>().Set<ServicePlace>().SingleAsync();
+        Assert.Equal((raId, "Posto Asa Sul"), (place.RegistrationAuthorityId, place.Name));
+    }
+
+    [Fact]
     public async Task Devices_EnrollmentStopsAtTheCsrReader_TheCoordinatorRejectsAPendingOne_AuthenticationStopsAtTheSdkLicence()
     {
         var agentUser = await seedAgentAsync();

@@ -52,12 +52,12 @@ public class ServicePlaceService(
         servicePlace.ServiceNote = request.ServiceNote;
         servicePlace.AllowApiVisualization = request.AllowApiVisualization;
         servicePlace.ConfirmationAlwaysRequired = request.ConfirmationAlwaysRequired;
-        servicePlace.RegulationOfficeNumber = request.Regulation.OfficeNumber;
-        servicePlace.RegulationDate = request.Regulation.Date;
-        servicePlace.RegulationSenderEntity = request.Regulation.SenderEntity;
-        servicePlace.RegulationProcessNumber = request.Regulation.ProcessNumber;
-        servicePlace.IsRegulationDeferred = request.Regulation.IsDeferred;
-        servicePlace.RegulationNote = request.Regulation.Note;
+        servicePlace.RegulationOfficeNumber = request.Regulation?.OfficeNumber;
+        servicePlace.RegulationDate = request.Regulation?.Date;
+        servicePlace.RegulationSenderEntity = request.Regulation?.SenderEntity;
+        servicePlace.RegulationProcessNumber = request.Regulation?.ProcessNumber;
+        servicePlace.IsRegulationDeferred = request.Regulation?.IsDeferred;
+        servicePlace.RegulationNote = request.Regulation?.Note;
 
         // Reverse geolocation runs only when this flag is on. Otherwise IbgeCode is left as it
         // was, so an update keeps the stored code even if the coordinates change.
