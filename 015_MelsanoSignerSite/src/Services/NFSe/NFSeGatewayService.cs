@@ -11,6 +11,7 @@ using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Services.NFSe.NFEio;
 using Microsoft.Extensions.Options;
+using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
 
 namespace Melsano.Signer.Site.Services.NFSe;
 

@@ -57,10 +57,12 @@ public class NFEioConverter {
     public FlowReceiptStatus Parse(FlowStatus flowStatus) {
         // Any flow status not listed here, including ones the gateway adds later, maps to Unknown.
         return flowStatus switch {
-            FlowStatus.CanceledSuccess => FlowReceiptStatus.Cancelled, 
-            FlowStatus.IssuedSuccess => FlowReceiptStatus.Issued, 
+            FlowStatus.Cancelled => FlowReceiptStatus.Cancelled, 
+            FlowStatus.Issued => FlowReceiptStatus.Issued, 
             FlowStatus.IssueFailed => FlowReceiptStatus.Failed, 
-            FlowStatus.Started => FlowReceiptStatus.Processing, 
+            // The client's flow has no single started state: an invoice on its way to being issued is processing.
+            FlowStatus.PullFromCityHall or FlowStatus.WaitingCalculateTaxes or FlowStatus.WaitingDefineRpsNumber or FlowStatus.WaitingSend
+                or FlowStatus.WaitingReturn or FlowStatus.WaitingDownload => FlowReceiptStatus.Processing, 
             _ => FlowReceiptStatus.Unknown, 
         };
     }

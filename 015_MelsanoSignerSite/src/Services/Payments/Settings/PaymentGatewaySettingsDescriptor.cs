@@ -43,7 +43,7 @@ public abstract class PaymentGatewaySettingsDescriptor<TConfig>(IOptions<TConfig
     /// <summary>The gateway's account key field. It has no overlay; its stored value is kept as it is.</summary>
     protected void StoredAccountKey(SettingKey<string> key)
     {
-        StoredAccountKeyField = new GatewaySettingField(key.Key, GatewaySettingKinds.Text, IsStoredAccountKey: true);
+        StoredAccountKeyField = new GatewaySettingField(key.Key, GatewaySettingKinds.Text, isStoredAccountKey: true);
         fields.Add(StoredAccountKeyField);
     }
 
