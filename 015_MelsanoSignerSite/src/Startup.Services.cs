@@ -27,6 +27,7 @@ using Melsano.Signer.Site.Services.DocumentAccessValidationHandlers;
 using Melsano.Signer.Site.Services.Graph;
 using Melsano.Signer.Site.Services.Hsm;
 using Melsano.Signer.Site.Services.Localization;
+using Melsano.Signer.Site.Services.NotificationProviders;
 using Microsoft.Extensions.Localization;
 using Melsano.Signer.Site.Services.Payments.Settings;
 using Microsoft.Graph;
@@ -158,6 +159,10 @@ namespace Melsano.Signer.Site
             services.AddSingleton<Melsano.Spa.Engine.Services.ITranslationFileProvider, CustomTranslationFileProvider>();
             services.AddDocumentAccessValidationHandlers();
             services.AddHttpClient();
+            // Notification provider settings kept in the database: loaded (one loader for the process) at start and polled.
+            services.AddSingleton<NotificationProviderConfigurationLoader>();
+            services.AddHostedService<Services.Hosted.NotificationProviderStartupService>();
+            services.AddHostedService<Services.Hosted.NotificationProviderConfigurationPollingService>();
             addSiteServices(services);
             services.AddJobs();
 

@@ -29,9 +29,7 @@ public static class JobsStartup
         services.AddScoped<IWebhookJob, WebhookJob>();
         services.AddScoped<ICloseInvoiceJob, CloseInvoiceJob>();
         services.AddScoped<IGenerateGatewayInvoiceJob, GenerateGatewayInvoiceJob>();
-#if GENERATE_DOCUMENTS_JOB // GenerateDocumentsJob lacks DocumentService.GenerateDocumentsAsync
         services.AddScoped<IGenerateDocumentsJob, GenerateDocumentsJob>();
-#endif
 #if BATCH_SIGNATURE_JOB // BatchSignatureJob lacks DocumentService's signature members and the batch arguments
         services.AddScoped<IBatchSignatureJob, BatchSignatureJob>();
 #endif
