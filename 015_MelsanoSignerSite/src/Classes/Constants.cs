@@ -18,6 +18,11 @@ namespace Melsano.Signer.Site.Classes
         /// </summary>
         public static readonly char[] CsvDelimiters = [';', ','];
 
+        /// <summary>
+        /// The theme the site shows when none is configured (the engine's fallback: no name, its primary and accent colours).
+        /// </summary>
+        public static readonly Melsano.Spa.Engine.Configuration.Theme DefaultTheme = new(string.Empty, "203458", "e94e24");
+
         public static class MimeTypes
         {
             public static readonly string[] Xml = ["application/xml", "text/xml"];
