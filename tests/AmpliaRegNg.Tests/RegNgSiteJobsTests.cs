@@ -477,6 +477,37 @@ public class RegNgSiteJobsTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task HolderTypes_TheCertificationAuthoritysCoordinatorCreatesAndRenamesOne_FoundByItsCode()
+    {
+        var coordinator = new User { Id = Guid.NewGuid(), Name = "Coordinator", Subject = "sub-coord", EmailAddress = "coord@example.com" };
+        Guid caId;
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            caId = (await db.RegistrationAuthorities.SingleAsync()).CertificationAuthorityId;
+            db.Add(coordinator);
+            await db.SaveChangesAsync();
+        }
+        IServiceScope onTheCertificationAuthority() => scopeOf(coordinator, c =>
+        {
+            Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.SetRole(c.User, caId, Roles.Coordinator);
+            Melsano.Spa.Engine.EngineHttpContextExtensions.SetRequestSubscription(c, new Melsano.Spa.Engine.SubscriptionSpecifier(caId));
+        });
+        var holderTypes = controller<Melsano.AmpliaRegNg.Site.Controllers.HolderTypesController>;
+
+        Guid id;
+        using (var scope = onTheCertificationAuthority())
+            id = (await holderTypes(scope).Create(new() { Name = "Pessoa Fisica", Code = "PF", RequiredDocumentsTypes = [nameof(HolderFileTypes.IdentityCard)], OptionalDocumentsTypes = [] })).Id!.Value;
+        using (var scope = onTheCertificationAuthority())
+            await holderTypes(scope).Update(id, new() { Name = "Pessoa Física", Code = "PF", RequiredDocumentsTypes = [nameof(HolderFileTypes.IdentityCard)], OptionalDocumentsTypes = [] });
+        using (var scope = onTheCertificationAuthority())
+        {
+            var found = await holderTypes(scope).GetByCode("PF");
+            Assert.Equal((id, "Pessoa Física"), (found.Id, found.Name));
+        }
+    }
+
+    [Fact]
     public async Task Devices_EnrollmentStopsAtTheCsrReader_TheCoordinatorRejectsAPendingOne_AuthenticationStopsAtTheSdkLicence()
     {
         var agentUser = await seedAgentAsync();
