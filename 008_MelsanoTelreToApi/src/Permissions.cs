@@ -54,8 +54,12 @@ namespace Melsano.TelreTo.Api
 		// checks it for the session's caller), its deletion is the older list's, and an analyst picks
 		// and runs manual validations;
 		// both TELRETO_CREATE_SIGNATURE_SESSIONS names are the older list's CreateSignatureSessions, and
-		// the transaction and invoice reads the older list's ViewTransactions and ViewInvoices.
-		ApiAccess = 40,
+		// the transaction and invoice reads the older list's ViewTransactions and ViewInvoices;
+		// the signature API (PAdES/XML/CAdES start and completion, api/signature, PDF marks) is the
+		// signature work the role lists grant as CreateSignatureSessions, a document, its key or its
+		// signatures are read as ReadDocuments, a video identification's playback as its read, and a
+		// timestamp issued on the TSP route or stamped on a PDF as PurchaseTimestamps.
+		ApiAccess = PurchaseTimestamps,
 		AuthenticationRequestStarting = 41,
 		BioEnrollmentsCreate = UseBioSessions,
 		BioEnrollmentsSearch = ReadBioSessions,
@@ -72,7 +76,7 @@ namespace Melsano.TelreTo.Api
 		BioSubjectReadIdentificationDocument = 54,
 		BioVideoIdentificationSessionsRead = ReadVideoIdentifications,
 		BioViewSessions = ReadBioSessions,
-		CreateSignatures = 57,
+		CreateSignatures = CreateSignatureSessions,
 		DetailsManagement = 58,
 		Diagnostics = 59,
 		FaceTecAccess = 60,
@@ -80,13 +84,13 @@ namespace Melsano.TelreTo.Api
 		Manage = 62,
 		ManageBioManualValidation = 63,
 		ManageBioManualValidationManagers = 64,
-		PadesSignatures_Start = 65,
-		PdfAddMarks_AddMarks = 66,
-		PdfStamp_Stamp = 67,
+		PadesSignatures_Start = CreateSignatureSessions,
+		PdfAddMarks_AddMarks = CreateSignatureSessions,
+		PdfStamp_Stamp = PurchaseTimestamps,
 		PerformScoreworkSessions = 68,
 		PerformScoreworkSessionsSelf = 69,
-		Permission_Bio_DownloadFiles = 70,
-		Permission_Sign_Sign = 71,
+		Permission_Bio_DownloadFiles = ReadVideoIdentifications,
+		Permission_Sign_Sign = CreateSignatureSessions,
 		Permission_Timestamps_ListAll = 72,
 		Permission_Timestamps_ListTiers = 73,
 		Permission_Timestamps_TestTimestamps = 74,
@@ -99,7 +103,7 @@ namespace Melsano.TelreTo.Api
 		ReadBioSessions = 81,
 		ReadBioSubject = ReadBioSessions,
 		ReadDocuments = 83,
-		ReadOwnDocument = 84,
+		ReadOwnDocument = ReadDocuments,
 		ReadScoreworkActivities = 85,
 		ReadSignatureSessions = 86,
 		ReadSubscriptionApplicationCredentials = 87,
@@ -122,7 +126,7 @@ namespace Melsano.TelreTo.Api
 		RemoteAccess = 104,
 		RequestApplicationKeys = 105,
 		RunBioManualValidation = BioManualValidationAnalyst,
-		SignatureComplete = 107,
+		SignatureComplete = CreateSignatureSessions,
 		SubscriptionInvoices_View = ViewInvoices,
 		SubscriptionSettings = 109,
 		SystemAdmin = 110,
@@ -136,7 +140,7 @@ namespace Melsano.TelreTo.Api
 		UpdateSubscriptionScoreSettings = 118,
 		UseBioSessions = 119,
 		User = 120,
-		ValidateSignatures = 121,
+		ValidateSignatures = ReadDocuments,
 		AccessSubCA = 122,
 	}
 }

@@ -1,0 +1,39 @@
+using System.Net;
+using System.Security.Cryptography;
+using Melsano.Spa.Engine.Authentication;
+using Melsano.TelreTo.Api;
+using Melsano.TelreTo.Site.Entities;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace TelreTo.Tests;
+
+/// <summary>
+/// Over HTTP, through the site's own authentication and permission policies: a route whose checked
+/// name is joined to a granted one (the documents list's ReadOwnDocument is ReadDocuments) answers
+/// an application in a role that reads documents and refuses a viewer.
+/// </summary>
+public class PermissionJoinTests : TelreToHostTests
+{
+    private async Task<HttpClient> callerAsync(Roles role)
+    {
+        var app = new Application { Id = Guid.NewGuid(), Name = $"{role}", SubscriptionId = subscription.Id };
+        app.AppSubscriptions.Add(new SubscriptionAccess { SubscriptionId = subscription.Id, Roles = [role] });
+        var subKey = RandomNumberGenerator.GetBytes(16);
+        var key = await addAsync(new ApplicationKey { Id = Guid.NewGuid(), Application = app, Hash = host.Services.GetRequiredService<IApiKeyHasher>().HashKey(subKey), Description = "tests", DateCreated = DateTimeOffset.Now, DateExpires = DateTimeOffset.Now.AddYears(1) });
+        var client = host.GetTestServer().CreateClient();
+        client.DefaultRequestHeaders.Add("X-Api-Key", new StructuredApiKey(key.Id, subKey, "tests").Encode());
+        return client;
+    }
+
+    [Fact]
+    public async Task Joined_route_answers_a_role_that_holds_the_granted_name_and_refuses_a_viewer()
+    {
+        var requester = await callerAsync(Roles.CredentialRequester);
+        var viewer = await callerAsync(Roles.Viewer);
+
+        Assert.Equal(HttpStatusCode.OK, (await requester.GetAsync("api/documents")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await viewer.GetAsync("api/documents")).StatusCode);
+    }
+}
