@@ -57,6 +57,34 @@ public class PdfMarkerTests
     }
 
     [Fact]
+    public void TextIsMeasuredInLinesAtItsWidthOnTheMarksNewPageOfACustomSize()
+    {
+        var marker = new PdfMarker { NewPagesTemplate = new PdfPageTemplate { CustomPageSize = new PadesSize(200, 300) } };
+        var mark = new PdfMark
+        {
+            PageOption = PdfMarkPageOptions.NewPage, MeasurementUnits = PadesMeasurementUnits.PdfPoints,
+            Container = new PadesVisualRectangle { Left = 10, Right = 10, Top = 10, Bottom = 10 },
+        };
+        PdfMarkText text(double right) => new PdfMarkText
+        {
+            RelativeContainer = new PadesVisualRectangle { Left = 0, Right = right, Top = 0 },
+            Texts = { new PdfTextSection { Text = "one two three four five six seven eight nine ten", FontSize = 10 } },
+        };
+        using (var context = marker.CreateContext(new MemoryStream(PadesTests.NewPdf(1))))
+        {
+            Assert.Equal((2, 5), (marker.ComputeRequiredArea(context, mark, text(0)).Lines, marker.ComputeRequiredArea(context, mark, text(120)).Lines));
+        }
+
+        // As the caller does: the text's height from its lines.
+        var measured = text(0);
+        measured.RelativeContainer.Height = 2 * 12;
+        mark.Elements.Add(measured);
+        marker.AddMark(mark);
+        var added = new PdfReader(marker.WriteMarksToStream(new MemoryStream(PadesTests.NewPdf(1))).ToArray()).GetPageSizeWithRotation(2);
+        Assert.Equal((200f, 300f), (added.Width, added.Height));
+    }
+
+    [Fact]
     public void PageDimensionsInMillimetersAndPercentages()
     {
         using var context = new PdfMarker().CreateContext(new MemoryStream(PadesTests.NewPdf(1)));

@@ -122,7 +122,6 @@ namespace Melsano.Pki.Pdf
         private static IEnumerable<int> getPages(PdfMark mark, PdfStamper stamper, PdfPageTemplate newPagesTemplate)
         {
             var count = stamper.Reader.NumberOfPages;
-            int page;
             switch (mark.PageOption)
             {
                 case PdfMarkPageOptions.AllPages:
@@ -130,19 +129,67 @@ namespace Melsano.Pki.Pdf
                 case PdfMarkPageOptions.NewPage:
                     stamper.InsertPage(count + 1, newPagesTemplate?.GetPageSize() ?? stamper.Reader.GetPageSizeWithRotation(count));
                     return new[] { count + 1 };
-                case PdfMarkPageOptions.SinglePageFromEnd:
-                    // 0 is the last page, as for the page number of a visual representation
-                    page = count - mark.PageOptionNumber;
-                    break;
                 default:
-                    page = mark.PageOptionNumber;
-                    break;
+                    return new[] { singlePage(mark, count) };
             }
+        }
+
+        private static int singlePage(PdfMark mark, int count)
+        {
+            // 0 is the last page, as for the page number of a visual representation
+            var page = mark.PageOption == PdfMarkPageOptions.SinglePageFromEnd ? count - mark.PageOptionNumber : mark.PageOptionNumber;
             if (page < 1 || page > count)
             {
                 throw new InvalidParameterException($"The mark's page ({mark.PageOption} {mark.PageOptionNumber}) is not in the document, which has {count} pages");
             }
-            return new[] { page };
+            return page;
+        }
+
+        /// <summary>
+        /// Lays the text out where the mark would write it (in the mark's container, on the page the
+        /// mark goes to: a new page as <see cref="NewPagesTemplate"/> makes it) without writing it,
+        /// and tells how many lines it takes there. The text's own container gives only its width:
+        /// its height is left open, for the caller to size by the lines.
+        /// </summary>
+        public PdfTextArea ComputeRequiredArea(Context context, PdfMark mark, PdfMarkText text)
+        {
+            var reader = context.Reader;
+            var count = reader.NumberOfPages;
+            var pageRect = mark.PageOption == PdfMarkPageOptions.NewPage ? NewPagesTemplate?.GetPageSize() ?? reader.GetPageSizeWithRotation(count)
+                : reader.GetPageSizeWithRotation(mark.PageOption == PdfMarkPageOptions.AllPages ? 1 : singlePage(mark, count));
+            var factor = pointsPerUnit(mark.MeasurementUnits, pageRect, mark.PageOptimization);
+            var container = mark.Container == null ? pageRect : relativeRectangle(mark.Container, mark.MeasurementUnits, factor, pageRect);
+            var width = container.Width;
+            if (text.RelativeContainer != null)
+            {
+                var r = text.RelativeContainer;
+                width = relativeRectangle(new PadesVisualRectangle { Left = r.Left, Right = r.Right, Width = r.Width, Top = 0, Bottom = 0 }, mark.MeasurementUnits, factor, container).Width;
+            }
+
+            // As the text is written (a table cell without side padding), with its line spacing.
+            var column = new ColumnText(null);
+            column.SetSimpleColumn(createPhrase(text), 0, 0, width, 100000, 0, PdfVisualHandler.GetT8HorizontalAlign(text.Align));
+            column.SetLeading(0, (float)(text.LineSpacing ?? PkiConfig.DefaultPadesVisualLineSpacing));
+            column.Go(true);
+            return new PdfTextArea { Lines = column.LinesWritten };
+        }
+
+        private static Phrase createPhrase(PdfMarkText text)
+        {
+            var phrase = new Phrase();
+            foreach (var section in text.Texts ?? new List<PdfTextSection>())
+            {
+                var isLink = section.Style.HasFlag(PdfTextStyle.Link);
+                var style = isLink ? (section.Style & ~PdfTextStyle.Link) | PdfTextStyle.Underline : section.Style;
+                var font = new Font(Font.HELVETICA, (float)(section.FontSize ?? 12), (int)style, new BaseColor(section.Color));
+                var chunk = new Chunk(section.Text ?? string.Empty, font);
+                if (isLink && !string.IsNullOrEmpty(section.Text))
+                {
+                    chunk.SetAnchor(section.Text);
+                }
+                phrase.Add(chunk);
+            }
+            return phrase;
         }
 
         private static void writeMark(PdfMark mark, PdfContentByte canvas, Rectangle pageRect)
@@ -218,21 +265,8 @@ namespace Melsano.Pki.Pdf
 
             if (element is PdfMarkText text)
             {
-                var phrase = new Phrase();
-                foreach (var section in text.Texts ?? new List<PdfTextSection>())
-                {
-                    var isLink = section.Style.HasFlag(PdfTextStyle.Link);
-                    var style = isLink ? (section.Style & ~PdfTextStyle.Link) | PdfTextStyle.Underline : section.Style;
-                    var font = new Font(Font.HELVETICA, (float)(section.FontSize ?? 12), (int)style, new BaseColor(section.Color));
-                    var chunk = new Chunk(section.Text ?? string.Empty, font);
-                    if (isLink && !string.IsNullOrEmpty(section.Text))
-                    {
-                        chunk.SetAnchor(section.Text);
-                    }
-                    phrase.Add(chunk);
-                }
                 var column = new ColumnText(template);
-                column.AddElement(PdfVisualHandler.CreateTextTable(phrase, new Rectangle(width, height), text.Align, text.VerticalAlign,
+                column.AddElement(PdfVisualHandler.CreateTextTable(createPhrase(text), new Rectangle(width, height), text.Align, text.VerticalAlign,
                     text.LineSpacing ?? PkiConfig.DefaultPadesVisualLineSpacing));
                 column.SetSimpleColumn(0, 0, width, height);
                 column.Go();

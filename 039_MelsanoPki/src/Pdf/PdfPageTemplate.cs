@@ -12,9 +12,19 @@ namespace Melsano.Pki.Pdf {
 		public PageOrientations PageOrientation { get; set; } = PageOrientations.Portrait;
 
 		/// <summary>
-		/// The page rectangle in PDF points, or null for a custom size (which has no dimensions here).
+		/// A page size of its own, in PDF points (width, height): when set, the pages take it instead
+		/// of <see cref="PageSize"/> and <see cref="PageOrientation"/>.
+		/// </summary>
+		public PadesSize CustomPageSize { get; set; }
+
+		/// <summary>
+		/// The page rectangle in PDF points, or null for a custom paper size without a
+		/// <see cref="CustomPageSize"/>.
 		/// </summary>
 		internal Rectangle GetPageSize() {
+			if (CustomPageSize != null) {
+				return new Rectangle((float)CustomPageSize.Width, (float)CustomPageSize.Height);
+			}
 			Rectangle size;
 			switch (PageSize) {
 				case PaperSizes.A0: size = iTextSharp.text.PageSize.A0; break;
