@@ -26,6 +26,7 @@ using Microsoft.Extensions.Options;
 using Melsano.Signer.Site.Services.DocumentAccessValidationHandlers;
 using Melsano.Signer.Site.Services.Graph;
 using Melsano.Signer.Site.Services.Hsm;
+using Melsano.Signer.Site.Services.IdentifierHandlers;
 using Melsano.Signer.Site.Services.Localization;
 using Melsano.Signer.Site.Services.NotificationProviders;
 using Microsoft.Extensions.Localization;
@@ -152,6 +153,19 @@ namespace Melsano.Signer.Site
                 services.AddSingleton(typeof(IPaymentGatewaySettingsDescriptor), descriptor);
             }
             services.AddSingleton<PaymentGatewaySettingsDescriptors>();
+            foreach (var handler in typeof(Startup).Assembly.GetTypes().Where(t => !t.IsAbstract && typeof(IIdentifierHandler).IsAssignableFrom(t)))
+            {
+                services.AddScoped(typeof(IIdentifierHandler), handler);
+            }
+            // The site's option configurators (identifier scope, download, JSON, header policies); the
+            // reprotect command's data protection configurator is for its own host only.
+            foreach (var configurator in typeof(Startup).Assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract && !t.IsNested && t != typeof(FromAppDiscriminatorDataProtectionConfigurator)))
+            {
+                foreach (var options in configurator.GetInterfaces().Where(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IConfigureOptions<>)))
+                {
+                    services.AddSingleton(options, configurator);
+                }
+            }
             // Customized texts (CustomResources) over the embedded ones: localizers and SPA translation files.
             services.AddSingleton<ResourceManagerStringLocalizerFactory>();
             services.AddSingleton<IStringLocalizerFactory, CustomizableStringLocalizerFactory>();

@@ -24,9 +24,11 @@ public abstract class SignerHostTests : IAsyncLifetime
     protected Subscription org = null!;
     protected User ana = null!;
 
+    protected virtual string[] Settings => [];
+
     public async Task InitializeAsync()
     {
-        host = (await SignerSite.StartAsync("--General:ProcessBackgroundJobs=false")).host;
+        host = (await SignerSite.StartAsync(["--General:ProcessBackgroundJobs=false", .. Settings])).host;
         org = await addAsync(new Subscription { Id = Guid.NewGuid(), Name = "Org", CreationDate = DateTimeOffset.Now, UpdateDate = DateTimeOffset.Now });
         ana = await addAsync(new User { Id = Guid.NewGuid(), Name = "Ana", Subject = "sub-ana", EmailAddress = "ana@example.com" });
     }
