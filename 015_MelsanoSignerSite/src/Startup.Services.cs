@@ -58,6 +58,8 @@ namespace Melsano.Signer.Site
                 Roles, RootRoles, Permissions, BlobStorageFolders>(
                     Configuration, configureSpaOptions, dataStorageSetupAction: configureDataStorage)
                 .AddInitializer<AppInitializer>();
+            // The site's themes over the engine's provider.
+            services.AddSingleton<Melsano.Spa.Engine.Services.IThemeProvider, ThemeProvider>();
 
             services.AddRateLimiter(configureRateLimiter);
             services.AddCustomDataProtection(Configuration);
@@ -108,6 +110,7 @@ namespace Melsano.Signer.Site
             services.Configure<PushNotificationConfig>(Configuration.GetSection("PushNotification"));
             services.Configure<ReminderConfig>(Configuration.GetSection("Reminder"));
             services.Configure<SignatureTypesConfig>(Configuration.GetSection("SignatureTypes"));
+            services.Configure<SigningTagsConfig>(Configuration.GetSection("SigningTags"));
             services.Configure<SocialNameConfig>(Configuration.GetSection("SocialName"));
             services.Configure<TelrivikConfig>(Configuration.GetSection("Telrivik"));
             services.Configure<TimestamperConfig>(Configuration.GetSection("Timestamper"));
