@@ -36,7 +36,7 @@ namespace Melsano.Signer.Site.Business
 			{
 				user = business.UserAgent();
 				document = await documentRepository.SelectByIdAsync(request.DocumentId ?? Guid.Empty, false, true);
-				flowAction = document.FlowActions.FirstOrDefault(x => x.Key == request.Key);
+				flowAction = document.FlowActions.FirstOrDefault(x => x.Id == request.FlowActionId);
 			}
 
 			// These checks run before consent, evidence and the provider call, so a cancelled,
@@ -53,7 +53,7 @@ namespace Melsano.Signer.Site.Business
 				signingPath: ClickwrapSigningPath.Certificate, request: request.Consent);
 
 			var evidencesModel = withConsent(
-				await generateDigitalSignatureEvidencesAsync(request.Evidences, ipAddress, ticket, user, flowAction),
+				await GetSignatureEvidencesModelAsync(request.Evidences, ipAddress, ticket, user, flowAction),
 				consentModel);
 
 			var subscription = document.Subscription
@@ -120,8 +120,7 @@ namespace Melsano.Signer.Site.Business
 					user,
 					request.UserTimeZoneOffset,
 					initialsImage: request.InitialsImage,
-				    forceUnderlineInitials: true,
-					signatureImage: request.SignatureImage);
+					signatureImageUpload: request.SignatureImage);
 
 				var certificate = (Melsano.Pki.Certificate)certificateWithKey.Certificate;
 				// A SHA-256 thumbprint is 32 bytes, so this string is always 44 Base64 characters.

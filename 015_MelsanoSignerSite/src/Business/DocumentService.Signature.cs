@@ -137,6 +137,16 @@ public partial class DocumentService
         return (isFirstSignature, file);
     }
 
+    /// <summary>
+    /// The evidences with the consent the signer gave (written from its caller, the trust service
+    /// provider signature).
+    /// </summary>
+    private static SignatureEvidencesModel withConsent(SignatureEvidencesModel evidences, SignatureConsentModel consent)
+    {
+        evidences.Consent = consent;
+        return evidences;
+    }
+
     public Task<CompleteSignatureResponse> CompleteDocumentSignatureAsync(Document doc, CompleteSignatureRequest request, string ipAddress, bool isPublic = false)
     {
         var dto = new CompleteSignatureDto
