@@ -71,9 +71,7 @@ public static class JobsStartup
 #if CHECK_INVOICES_TO_CLOSE_JOB // CheckInvoicesToCloseJob lacks Invoice.Owner, BillingMethod and the scheduler's ScheduleManyIfNotHasJobsInQueueAsync
         services.AddScoped<ICheckInvoicesToCloseJob, CheckInvoicesToCloseJob>();
 #endif
-#if RECEIPT_GATEWAY_JOB // ReceiptGatewayJob lacks ReceiptService (out)
         services.AddScoped<IReceiptGatewayJob, ReceiptGatewayJob>();
-#endif
         services.AddScoped<IReminderJob, ReminderJob>();
         services.AddScoped<INotificationCleanupJob, NotificationCleanupJob>();
         services.AddScoped<ICleanupFailedHangfireJobsJob, CleanupFailedHangfireJobsJob>();
