@@ -5,6 +5,20 @@ using Melsano.Spa.Engine;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
+using System.Security.Claims;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using iTextSharp.text.pdf;
+using Melsano.Pki;
+using Melsano.Signer.Api.Documents;
+using Melsano.Signer.Api.FlowActions;
+using Melsano.Signer.Api.Signature;
+using Melsano.Signer.Api.Users;
+using Melsano.Signer.Site.Business.Repositories;
+using Melsano.Signer.Site.Classes;
+using Melsano.Spa.Engine.Authentication;
+using Microsoft.AspNetCore.Http;
+using BlobStorage = Melsano.Signer.Site.Services.BlobStorage;
 
 namespace Signer.Tests;
 
@@ -81,5 +95,95 @@ public class FlowActionRulesTests : SignerHostTests
 
         Assert.Equal(ActionStatus.Completed, rule.Status);
         Assert.False(rule.ApproverRuleUsers.Single(u => u.UserId == bia.Id).IsApproved);
+    }
+}
+
+/// <summary>
+/// A document's flow through the site's DocumentService as its Startup registers it: approval step by step
+/// to conclusion, and refusal.
+/// </summary>
+public class FlowTests : SignerHostTests
+{
+    /// <summary>Ana acts (as the engine's authentication does for a request) with her role in the organization.</summary>
+    private ClaimsPrincipal actAsAna(IServiceScope scope, params RootRoles[] rootRoles)
+    {
+        var user = new ClaimsPrincipal(new ClaimsIdentity("test"));
+        user.SetAgentId(ana.Id);
+        user.SetRole(org.Id, Roles.Administrator);
+        foreach (var role in rootRoles) user.SetRootRole(role);
+        var specifier = new SubscriptionSpecifier(org.Id);
+        var context = new DefaultHttpContext { RequestServices = scope.ServiceProvider, User = user };
+        context.SetRequestSubscription(specifier);
+        var agent = scope.ServiceProvider.GetRequiredService<AppDbContext>().Find<Agent>(ana.Id)!;
+        scope.ServiceProvider.GetRequiredService<BusinessService>().InitializeAsync(agent, specifier).Wait();
+        context.SetAgent(agent);
+        scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = context;
+        return user;
+    }
+
+    /// <summary>A document of Ana's organization whose flow has one participant per step, the first step pending.</summary>
+    private async Task<(Guid id, User[] participants)> documentAsync(params Func<User, FlowAction>[] steps)
+    {
+        var participants = steps.Select((_, i) => new User { Id = Guid.NewGuid(), Name = $"P{i + 1}", EmailAddress = $"p{i + 1}@example.com" }).ToArray();
+        var doc = new Document
+        {
+            Id = Guid.NewGuid(), Name = "contract", Key = Guid.NewGuid().ToString("N")[..10], Filename = "contract.pdf", FileSize = 1,
+            MimeType = "application/pdf", ChecksumMd5 = "0", FileStorageId = Guid.NewGuid().ToString(), Status = DocumentStatus.InProgress,
+            SignedDocument = new SignedDocument { Id = Guid.NewGuid() }, CreatedById = ana.Id, SubscriptionId = org.Id,
+            SignatureType = SignatureTypes.Simple, CreationDate = DateTimeOffset.Now, UpdateDate = DateTimeOffset.Now,
+        };
+        for (int i = 0; i < steps.Length; i++)
+        {
+            var fa = steps[i](participants[i]);
+            fa.Id = Guid.NewGuid();
+            fa.Step = i + 1;
+            fa.Status = i == 0 ? ActionStatus.Pending : ActionStatus.Waiting;
+            doc.FlowActions.Add(fa);
+        }
+        await addAsync(doc);
+        return (doc.Id, participants);
+    }
+
+    private static Task<Document> loadAsync(IServiceScope scope, Guid id)
+        => scope.ServiceProvider.GetRequiredService<DocumentRepository>().SelectByIdAsync(id);
+
+    [Fact]
+    public async Task ApprovingEachStepOpensTheNextThenConcludesTheDocument()
+    {
+        var (id, users) = await documentAsync(u => new Approver { UserId = u.Id, User = u }, u => new Approver { UserId = u.Id, User = u });
+        using var scope = host.Services.CreateScope();
+        actAsAna(scope);
+        var documents = scope.ServiceProvider.GetRequiredService<DocumentService>();
+
+        var doc = await loadAsync(scope, id);
+        await documents.ApproveAsync(doc, doc.FlowActions.Single(fa => fa.Step == 1), users[0], disableNotifications: true);
+        Assert.Equal(ActionStatus.Completed, doc.FlowActions.Single(fa => fa.Step == 1).Status);
+        Assert.Equal(ActionStatus.Pending, doc.FlowActions.Single(fa => fa.Step == 2).Status);
+        Assert.False(doc.IsConcluded);
+
+        await documents.ApproveAsync(doc, doc.FlowActions.Single(fa => fa.Step == 2), users[1], disableNotifications: true);
+        using var reader = host.Services.CreateScope();
+        Assert.Equal(DocumentStatus.Concluded, (await loadAsync(reader, id)).Status);
+    }
+
+    [Fact]
+    public async Task RefusalRefusesTheDocumentOnceAndStopsItsFlow()
+    {
+        var (id, users) = await documentAsync(u => new Approver { UserId = u.Id, User = u }, u => new Approver { UserId = u.Id, User = u });
+        using var scope = host.Services.CreateScope();
+        actAsAna(scope);
+        var documents = scope.ServiceProvider.GetRequiredService<DocumentService>();
+
+        var doc = await loadAsync(scope, id);
+        var first = doc.FlowActions.Single(fa => fa.Step == 1);
+        await documents.RefuseDocumentAsync(null, first, doc, users[0], "wrong amount", true);
+
+        using var reader = host.Services.CreateScope();
+        var refused = await loadAsync(reader, id);
+        Assert.Equal(DocumentStatus.Refused, refused.Status);
+        Assert.Equal(ActionStatus.Refused, refused.FlowActions.Single(fa => fa.Step == 1).Status);
+        Assert.NotEqual(ActionStatus.Pending, refused.FlowActions.Single(fa => fa.Step == 2).Status);
+        var again = await Assert.ThrowsAnyAsync<ApiException<ErrorCodes>>(() => documents.RefuseDocumentAsync(null, first, doc, users[0], "again", true));
+        Assert.Equal(ErrorCodes.DocumentAlreadyRefused, again.ErrorCode);
     }
 }
