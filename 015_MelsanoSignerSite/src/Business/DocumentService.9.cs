@@ -212,7 +212,7 @@ namespace Melsano.Signer.Site.Business
             }
         }
 
-#if FAST_SIGNATURE // HSM fast signature (CreateDocFromFastSignatureAsync and setSignaturesAndAuthenticationMarksAsync written nowhere; CertificateService has no HSM key members) and TSP signing through DocumentService.25 (out: another version's error/event codes, ValidateStartSignature and generateDigitalSignatureEvidencesAsync written nowhere)
+#if FAST_SIGNATURE // HSM fast signature: a signed upload made a document (CreateDocFromFastSignatureAsync and setSignaturesAndAuthenticationMarksAsync written nowhere, nor the upload's validation stamp writers)
         public async Task<HsmFastSignatureResponse> HsmFastSignatureAsync(HsmFastSignatureRequest request, ClaimsPrincipal? claims)
         {
             // The permission check sits outside the try, so its failure propagates instead of
@@ -359,20 +359,23 @@ namespace Melsano.Signer.Site.Business
             return (completedSignature.SignedFile, signatureMark, docKey);
         }
 
+#endif
         public async Task<CompleteSignatureResponse> SignWithTspAsync(TrustServiceProviderSignRequest request,
             string? ipAddress) =>
-                await signWithTspAsync(
+                await SignWithTspAsync(
                     request: request,
                     code: request.Code,
                     state: request.State,
-                    ipAddress: ipAddress);
+                    encodedSession: null,
+                    ipAddress: ipAddress,
+                    viaCloudhub: false);
         /// <summary>
         /// Differs from the code/state variant by identifying the provider session with an encoded
         /// session. It is the only entry point that forwards ViaCloudhub.
         /// </summary>
         public async Task<CompleteSignatureResponse> SignWithTspSessionAsync(TrustServiceProviderSessionSignRequest request,
             string? ipAddress) =>
-                await signWithTspAsync(
+                await SignWithTspAsync(
                     request: request,
                     code: null,
                     state: null,
@@ -386,13 +389,13 @@ namespace Melsano.Signer.Site.Business
         /// </summary>
         public async Task<CompleteSignatureResponse> SignWithTspActiveSessionAsync(TrustServiceProviderActiveSessionSignRequest request,
             string? ipAddress) =>
-                await signWithTspAsync(
+                await SignWithTspAsync(
                     request: request,
                     code: null,
                     state: null,
                     encodedSession: null,
-                    ipAddress: ipAddress);
-#endif
+                    ipAddress: ipAddress,
+                    viaCloudhub: false);
 
         /// <summary>
         /// Resolves the document, action and acting user from a ticket; expired tickets throw in
