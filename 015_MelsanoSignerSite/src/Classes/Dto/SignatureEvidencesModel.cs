@@ -17,7 +17,7 @@ public class SignatureEvidencesModel
     public string IpAddress { get; set; }
     public string UserAgent { get; set; }
     public GeolocationModel Geolocation { get; set; }
-    public List<AuthenticationTypes> AuthenticationTypes { get; set; }
+    public List<AuthenticationTypes> AuthenticationTypes { get; set; } = new();
     public string AuthenticatedEmail { get; set; }
     public string AuthenticatedPhoneNumber { get; set; }
     public string AuthenticatedCpf { get; set; }
