@@ -15,19 +15,22 @@ namespace Melsano.Signer.Site.Services
         private readonly IStringLocalizer<MailFormatter> mailFormatterLocalizer;
         private readonly IStringLocalizer<NotificationRepository> notificationRepositoryLocalizer;
         private readonly IStringLocalizer<NotificationService> notificationServiceLocalizer;
+        private readonly IStringLocalizerFactory localizerFactory;
 
 
         public CustomLocalizerService(
             IOptions<CustomResourcesConfig> customResourcesConfig,
             IStringLocalizer<MailFormatter> mailFormatterLocalizer,
             IStringLocalizer<NotificationRepository> notificationRepositoryLocalizer,
-            IStringLocalizer<NotificationService> notificationServiceLocalizer
+            IStringLocalizer<NotificationService> notificationServiceLocalizer,
+            IStringLocalizerFactory localizerFactory
             )
         {
             this.customResourcesConfig = customResourcesConfig;
             this.mailFormatterLocalizer = mailFormatterLocalizer;
             this.notificationRepositoryLocalizer = notificationRepositoryLocalizer;
             this.notificationServiceLocalizer = notificationServiceLocalizer;
+            this.localizerFactory = localizerFactory;
         }
 
         /// <summary>
@@ -59,8 +62,9 @@ namespace Melsano.Signer.Site.Services
                     localizer = notificationServiceLocalizer;
                     break;
                 default:
-                    // Every CustomLocalizers value must have a case here, or lookups for it throw.
-                    throw new Exception("Invalid custom localizer");
+                    // The other localizers (Emails, Subject, Validation...) are the site's resources of that name.
+                    localizer = localizerFactory.Create(localizerName.ToString(), typeof(CustomLocalizerService).Assembly.GetName().Name!);
+                    break;
             }
 
             string customResource = "";
