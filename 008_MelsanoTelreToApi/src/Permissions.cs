@@ -58,7 +58,9 @@ namespace Melsano.TelreTo.Api
 		// the signature API (PAdES/XML/CAdES start and completion, api/signature, PDF marks) is the
 		// signature work the role lists grant as CreateSignatureSessions, a document, its key or its
 		// signatures are read as ReadDocuments, a video identification's playback as its read, and a
-		// timestamp issued on the TSP route or stamped on a PDF as PurchaseTimestamps.
+		// timestamp issued on the TSP route or stamped on a PDF as PurchaseTimestamps;
+		// a subscription's settings (the bio settings pick its face capture provider, FortFace among them) are
+		// changed by those who update its FortFace settings, who also read the log of the webhooks set there.
 		ApiAccess = PurchaseTimestamps,
 		AuthenticationRequestStarting = 41,
 		BioEnrollmentsCreate = UseBioSessions,
@@ -94,7 +96,7 @@ namespace Melsano.TelreTo.Api
 		Permission_Timestamps_ListAll = 72,
 		Permission_Timestamps_ListTiers = 73,
 		Permission_Timestamps_TestTimestamps = 74,
-		Permission_Webhooks_ListNotifications = 75,
+		Permission_Webhooks_ListNotifications = UpdateSubscriptionFortFaceSettings,
 		PickBioManualValidation = BioManualValidationAnalyst,
 		PurchaseBioSessions = 77,
 		PurchaseTimestamps = 78,
@@ -128,7 +130,7 @@ namespace Melsano.TelreTo.Api
 		RunBioManualValidation = BioManualValidationAnalyst,
 		SignatureComplete = CreateSignatureSessions,
 		SubscriptionInvoices_View = ViewInvoices,
-		SubscriptionSettings = 109,
+		SubscriptionSettings = UpdateSubscriptionFortFaceSettings,
 		SystemAdmin = 110,
 		TELRETO_CREATE_SIGNATURE_SESSIONS = CreateSignatureSessions,
 		TELRETO_CREATE_SIGNATURE_SESSIONS_FOR_OTHERS = CreateSignatureSessions,

@@ -16,9 +16,9 @@ namespace TelreTo.Tests;
 /// </summary>
 public class PermissionJoinTests : TelreToHostTests
 {
-    private async Task<HttpClient> callerAsync(Roles role)
+    private async Task<HttpClient> callerAsync(Roles role, RootRoles[]? rootRoles = null)
     {
-        var app = new Application { Id = Guid.NewGuid(), Name = $"{role}", SubscriptionId = subscription.Id };
+        var app = new Application { Id = Guid.NewGuid(), Name = $"{role}{rootRoles?.Length}", SubscriptionId = subscription.Id, RootRoles = rootRoles ?? [] };
         app.AppSubscriptions.Add(new SubscriptionAccess { SubscriptionId = subscription.Id, Roles = [role] });
         var subKey = RandomNumberGenerator.GetBytes(16);
         var key = await addAsync(new ApplicationKey { Id = Guid.NewGuid(), Application = app, Hash = host.Services.GetRequiredService<IApiKeyHasher>().HashKey(subKey), Description = "tests", DateCreated = DateTimeOffset.Now, DateExpires = DateTimeOffset.Now.AddYears(1) });
@@ -35,5 +35,22 @@ public class PermissionJoinTests : TelreToHostTests
 
         Assert.Equal(HttpStatusCode.OK, (await requester.GetAsync("api/documents")).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await viewer.GetAsync("api/documents")).StatusCode);
+    }
+
+    /// <summary>
+    /// The subscription's settings are changed by the roles that update its FortFace settings; the
+    /// system routes (here the timestamp tiers) answer the root Admin only.
+    /// </summary>
+    [Fact]
+    public async Task Settings_answer_a_subscription_manager_and_system_routes_the_root_admin()
+    {
+        var manager = await callerAsync(Roles.CredentialManager);
+        var viewer = await callerAsync(Roles.Viewer);
+        var rootAdmin = await callerAsync(Roles.Viewer, [RootRoles.Admin]);
+
+        Assert.Equal(HttpStatusCode.OK, (await manager.GetAsync("api/settings/webhook-settings")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await viewer.GetAsync("api/settings/webhook-settings")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await manager.GetAsync("api/timestamp-tiers")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await rootAdmin.GetAsync("api/timestamp-tiers")).StatusCode);
     }
 }

@@ -193,7 +193,9 @@ public class RoleAuthorizationService(
     }
 
     /// <summary>
-    /// Only root roles grant UpdateSubscriptionRestriction and UpdateSubscriptionScoreSettings.
+    /// Only root roles grant UpdateSubscriptionRestriction and UpdateSubscriptionScoreSettings; only root
+    /// Admin, the installation's administrator, the system routes (settings of any subscription, security
+    /// contexts, diagnostics, timestamp tiers, requests and providers, sub-CAs, the SystemAdmin routes).
     /// Cashier gets billing and purchase permissions but no key, session or document access.
     /// Unknown root roles grant nothing.
     /// </summary>
@@ -223,6 +225,9 @@ public class RoleAuthorizationService(
                     Permissions.ReadSubscriptionUsage, Permissions.ReadSubscriptionPrices,
                     Permissions.ReadSubscriptionPayments, Permissions.PerformScoreworkSessions,
                     Permissions.ReadSubscriptionScoreSettings,
+                    // The installation's administration (the older layer's IsAdmin routes): the system routes.
+                    Permissions.SystemAdmin, Permissions.ManageSettings, Permissions.ManageSecurityContexts, Permissions.Diagnostics, Permissions.RemoteAccess,
+                    Permissions.Permission_Timestamps_ListAll, Permissions.Permission_Timestamps_ListTiers, Permissions.Permission_Timestamps_TestTimestamps, Permissions.AccessSubCA,
                 ];
             case RootRoles.Manager:
                 return
