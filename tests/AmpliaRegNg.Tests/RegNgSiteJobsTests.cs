@@ -557,4 +557,63 @@ public class RegNgSiteJobsTests : IAsyncLifetime
             Assert.IsType<Melsano.Pki.LicenseException>(refused.InnerException);
         }
     }
+
+    /// <summary>A service place of the authority, as its coordinator creates it.</summary>
+    async Task<ServicePlace> seedServicePlaceAsync(AppDbContext db)
+    {
+        var ra = await db.RegistrationAuthorities.Include(r => r.Responsible).SingleAsync(r => r.Id == raId);
+        var place = new ServicePlace { Id = Guid.NewGuid(), Name = "[SP] Test", CorporateName = "Test", Responsible = ra.Responsible, EmailAddress = "sp@example.com", Phone = ra.Phone, Country = "Brazil", ZipCode = "70000000", Street = "S", AddressNumber = "1", District = "D", City = "Brasilia", StateCode = "DF", RegistrationAuthority = ra, Type = Enum.GetValues<ServicePlaceTypes>()[0], AmbientType = Enum.GetValues<ServicePlaceAmbientTypes>()[0], Status = SubscriptionStatus.Active, CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow };
+        db.Add(place);
+        return place;
+    }
+
+    [Fact]
+    public async Task RegistrationAgents_TheCoordinatorCreatesAnAgentWithItsBrazilData_AnIncompleteRequestIsRefused()
+    {
+        var coordinator = new User { Id = Guid.NewGuid(), Name = "Coordinator", Subject = "sub-coord", EmailAddress = "coord@example.com" };
+        var agentUser = new User { Id = Guid.NewGuid(), Name = "Bia", Subject = "sub-bia", EmailAddress = "bia@example.com" };
+        ServicePlace place;
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            place = await seedServicePlaceAsync(db);
+            db.AddRange(coordinator, agentUser);
+            await db.SaveChangesAsync();
+        }
+        var brazil = new Melsano.AmpliaRegNg.Api.RegistrationAgents.BrazilRegistrationAgentParams
+        {
+            Address = new Melsano.AmpliaRegNg.Api.Addresses.AddressRequest { Country = "Brazil", ZipCode = "70000000", Street = "SQS 102", District = "Asa Sul", StateCode = "DF", City = "Brasilia", Number = "1" },
+            Identification = "1234567", IdentificationExpediter = "SSP", IdentificationFederativeUnit = "DF", MotherName = "MARIA", GraphoscopyEntityName = "Escola G",
+            GraphoscopyConclusionDate = new DateTime(2020, 1, 2), TrainingEntityName = "Escola T", TrainingConclusionDate = new DateTime(2020, 2, 3), TrainingType = TrainingType.Presential,
+            EducationLevel = EducationLevels.Superior, EducationalInstitution = "UnB", EducationConclusionYear = 2005, WorkCardNumber = "123", WorkCardSeries = "45",
+        };
+        Melsano.AmpliaRegNg.Api.RegistrationAgents.CreateRegistrationAgentRequest request(Melsano.AmpliaRegNg.Api.RegistrationAgents.BrazilRegistrationAgentParams? p) => new()
+        {
+            ServicePlaceId = place.Id, IsValidationAgent = true, AllowPresentialIssue = true, BrazilParams = p!,
+            UserContact = new() { UserId = agentUser.Id, Contact = new() { EmailAddress = "bia@example.com", Phone = "+5561955555555" } },
+        };
+
+        // Over HTTP, a Brazil agent's required fields are checked before the action (no mother's name here).
+        var incomplete = await sendAsync(await RegNgSite.ApplicationKeyAsync(host, raId, Roles.Coordinator), HttpMethod.Post, $"api/registration-authorities/{raId}/registration-agents",
+            request(new() { Address = brazil.Address, Identification = "1", IdentificationExpediter = "SSP", IdentificationFederativeUnit = "DF", GraphoscopyEntityName = "G", TrainingEntityName = "T", EducationalInstitution = "U", EducationConclusionYear = 2005, WorkCardNumber = "1", WorkCardSeries = "2" }));
+        Assert.Equal(HttpStatusCode.BadRequest, incomplete.StatusCode);
+        Assert.Contains("MotherName", await incomplete.Content.ReadAsStringAsync(), StringComparison.OrdinalIgnoreCase);
+        Melsano.AmpliaRegNg.Api.RegistrationAgents.CreateRegistrationAgentResponse created;
+        async Task<Melsano.AmpliaRegNg.Api.RegistrationAgents.CreateRegistrationAgentResponse> createAsync(Melsano.AmpliaRegNg.Api.RegistrationAgents.BrazilRegistrationAgentParams? p)
+        {
+            using var scope = scopeOf(coordinator);
+            return await controller<Melsano.AmpliaRegNg.Site.Controllers.RegistrationAuthoritiesController>(scope).CreateRegistrationAgent(raId, request(p));
+        }
+        // Without its Brazil data, or with a state that is no federative unit, the agent is refused.
+        await Assert.ThrowsAsync<Melsano.Spa.Engine.ModelValidationException>(() => createAsync(null));
+        await Assert.ThrowsAsync<Melsano.Spa.Engine.ModelValidationException>(() => createAsync(new() { Address = new() { Country = "Brazil", StateCode = "XX", Street = "S", City = "C", Number = "1" } }));
+        created = await createAsync(brazil);
+
+        Assert.True(created.Success);
+        using var check = host.Services.CreateScope();
+        var agent = await check.ServiceProvider.GetRequiredService<AppDbContext>().RegistrationAgents.SingleAsync();
+        Assert.Equal((created.Id, RegistrationAgentStatus.PendingValidation, agentUser.Id, place.Id), (agent.Id, agent.Status, agent.UserId, agent.ServicePlaceId));
+        Assert.Equal(("MARIA", "DF", "70000000", "123", 2005), (agent.MotherName, agent.StateCode, agent.ZipCode, agent.WorkCardNumber, agent.EducationConclusionYear));
+        Assert.Equal([Roles.AgentValidator], agent.Roles);
+    }
 }

@@ -350,10 +350,10 @@ namespace Melsano.AmpliaRegNg.Site.Services
             Permissions.ObterRelatorioTransacoes,
         ];
 
-        // Registration authority administration: its agents, service places, devices, applications.
+        // Registration authority administration: its users, agents, service places, devices, applications.
         private static readonly Permissions[] raAdministration =
         [
-            Permissions.ListRA, Permissions.ListRAGA, Permissions.AddRAGA, Permissions.EnrollRAGA, Permissions.ApproveRAGACert,
+            Permissions.ViewUsers, Permissions.EditUsers, Permissions.ListRA, Permissions.ListRAGA, Permissions.AddRAGA, Permissions.EnrollRAGA, Permissions.ApproveRAGACert,
             Permissions.GetCertificateRAGA, Permissions.AP10_ListarLocaisDeAtendimento, Permissions.AP11_CriarLocalDeAtendimento,
             Permissions.ListDevices, Permissions.ListDevicesAudit, Permissions.CreateDevicesCheckpoint,
             Permissions.ManageBiometricsClnServer, Permissions.EditApplication, Permissions.ViewApplicationConfiguration,

@@ -4,6 +4,7 @@ using Melsano.AmpliaRegNg.Api.Configuration;
 using Melsano.AmpliaRegNg.Api.Contact;
 using Melsano.AmpliaRegNg.Api.RegistrationAgents;
 using Melsano.AmpliaRegNg.Site.Business;
+using Melsano.AmpliaRegNg.Site.Classes;
 using Melsano.AmpliaRegNg.Site.Entities;
 using Melsano.AmpliaRegNg.Site.Validators;
 using Melsano.Amplia.Api;
@@ -69,16 +70,61 @@ namespace Melsano.AmpliaRegNg.Site.Services.Flavours.Brazil
             ["TO"] = "Tocantins",
         }.ToDictionary(kv => kv.Key, kv => new StateModel(kv.Key, kv.Value));
 
+        /// <summary>
+        /// The agent's address and Brazil data (documents, training, education, voter title, work card) from its request.
+        /// </summary>
         public void FillBaseRegistrationAgent(RegistrationAgent agent, BaseRegistrationAgentRequest request)
         {
+            var p = request.BrazilParams;
+            agent.FillAddress(p.Address);
+            agent.Identification = p.Identification;
+            agent.IdentificationExpediter = p.IdentificationExpediter;
+            agent.IdentificationFederativeUnit = p.IdentificationFederativeUnit;
+            agent.MotherName = p.MotherName;
+            agent.SocialName = p.SocialName;
+            agent.GraphoscopyEntityName = p.GraphoscopyEntityName;
+            agent.GraphoscopyConclusionDate = p.GraphoscopyConclusionDate;
+            agent.TrainingEntityName = p.TrainingEntityName;
+            agent.TrainingConclusionDate = p.TrainingConclusionDate;
+            agent.TrainingType = p.TrainingType;
+            agent.EducationLevel = p.EducationLevel;
+            agent.EducationalInstitution = p.EducationalInstitution;
+            agent.EducationConclusionYear = p.EducationConclusionYear;
+            agent.VoterTitleType = p.VoterTitleType;
+            agent.VoterTitleNumber = p.VoterTitleNumber;
+            agent.VoterTitleCity = p.VoterTitleCity;
+            agent.VoterTitleState = p.VoterTitleState;
+            agent.VoterTitleZone = p.VoterTitleZone;
+            agent.VoterTitleSection = p.VoterTitleSection;
+            agent.WorkCardNumber = p.WorkCardNumber;
+            agent.WorkCardSeries = p.WorkCardSeries;
         }
 
+        /// <summary>
+        /// The state is one of the federative units.
+        /// </summary>
         public void ValidateAddressRequest(string pathToAddressRequest, AddressRequest request, BusinessService business)
         {
+            if (request.StateCode == null || !States.ContainsKey(request.StateCode))
+            {
+                business.AddModelError($"{pathToAddressRequest}.stateCode", "Invalid state");
+            }
         }
 
+        /// <summary>
+        /// Agents in Brazil carry their Brazil data (its fields are checked by their annotations).
+        /// </summary>
         public void ValidateBaseRegistrationAgentRequest(BaseRegistrationAgentRequest request, BusinessService business)
         {
+            if (request.BrazilParams == null)
+            {
+                business.AddModelError("brazilParams", "The Brazil agent data is required");
+                return;
+            }
+            if (request.BrazilParams.Address != null)
+            {
+                ValidateAddressRequest("brazilParams.address", request.BrazilParams.Address, business);
+            }
         }
 
         /// <summary>
