@@ -15,14 +15,14 @@ namespace Melsano.Spa.Api
 
         /// <summary>
         /// Lists every member of T whose bit is set in flags, in the order Enum.GetValues returns
-        /// them.
+        /// them, an aliased value once.
         /// </summary>
         public static IEnumerable<T> ToList<T>(this int flags)
         {
             var output = new List<T>();
             var enums = Enum.GetValues(typeof(T));
 
-            foreach (T item in enums)
+            foreach (T item in enums.Cast<T>().Distinct())
             {
                 if (flags.HasFlag(item.ToFlag<T>()))
                 {
