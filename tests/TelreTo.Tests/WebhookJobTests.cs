@@ -66,5 +66,9 @@ public class WebhookJobTests : TelreToHostTests
         await job;
         var sent = await dbAsync(db => db.WebhookNotifications.SingleAsync(n => n.Id == notificationId));
         Assert.Equal(1, sent.Attempts);
+        // the webhook log lists the notification as delivered
+        using var logScope = host.Services.CreateScope();
+        var logged = Assert.Single((await controller<WebhookLogsController>(logScope).ListWebhookNotifications(new Melsano.Spa.Api.PaginatedSearchParams())).Items);
+        Assert.Equal((notificationId, true, 200), (logged.Id, logged.Notified, logged.LastResponseStatusCode));
     }
 }
