@@ -616,4 +616,88 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         Assert.Equal(("MARIA", "DF", "70000000", "123", 2005), (agent.MotherName, agent.StateCode, agent.ZipCode, agent.WorkCardNumber, agent.EducationConclusionYear));
         Assert.Equal([Roles.AgentValidator], agent.Roles);
     }
+
+    [Fact]
+    public async Task HolderDocuments_TheManagerAddsTheRequiredOne_ListsAndDownloadsIt_AnOrderWithoutItIsRefused()
+    {
+        var manager = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.GeneralManager);
+        var holderType = new HolderType { Id = Guid.NewGuid(), Name = "Pessoa Fisica", Code = "PF", CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow, RequiredDocumentTypes = [nameof(HolderFileTypes.Identification)], OptionalDocumentTypes = [] };
+        var upload = Guid.NewGuid();
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            holderType.CertificationAuthorityId = (await db.Set<CertificateType>().SingleAsync(t => t.Id == typeId)).CertificationAuthorityId;
+            db.Add(new AllowedHolderType { Id = Guid.NewGuid(), HolderType = holderType, CertificateTypeId = typeId });
+            await db.SaveChangesAsync();
+            await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Uploads, upload.ToString(), "RG frente"u8.ToArray());
+        }
+        var number = await createBrazilOrderAsync(await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority));
+        UpdateHolderDocumentsRequest update(params Melsano.AmpliaRegNg.Api.Holders.UploadHolderFileRequest[] added) => new() { HolderTypeId = holderType.Id, AddedDocuments = [.. added], DeletedDocuments = [] };
+
+        var missing = await sendAsync(manager, HttpMethod.Post, $"api/orders/{number}/holder/documents", update());
+        var added = await sendAsync(manager, HttpMethod.Post, $"api/orders/{number}/holder/documents",
+            update(new Melsano.AmpliaRegNg.Api.Holders.UploadHolderFileRequest { StorageId = upload, FileName = "rg.jpg", MimeType = "image/jpeg", Type = nameof(HolderFileTypes.Identification) }));
+        var listed = await (await sendAsync(manager, HttpMethod.Get, $"api/orders/{number}/holder/documents")).Content.ReadFromJsonAsync<List<Melsano.AmpliaRegNg.Api.Holders.HolderFileModel>>();
+
+        Assert.Equal(HttpStatusCode.UnprocessableEntity, missing.StatusCode);
+        Assert.Contains(nameof(ErrorCodes.DossierHolderDocsNotInformed), await missing.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.OK, added.StatusCode);
+        var document = Assert.Single(listed!);
+        Assert.Equal(("rg.jpg", nameof(HolderFileTypes.Identification)), (document.Name, document.Type));
+        var file = await http.GetAsync(document.Location.TrimStart('/'));
+        Assert.Equal(HttpStatusCode.OK, file.StatusCode);
+        Assert.Equal("RG frente", await file.Content.ReadAsStringAsync());
+        using var check = host.Services.CreateScope();
+        Assert.Equal(holderType.Id, (await check.ServiceProvider.GetRequiredService<AppDbContext>().Orders.SingleAsync()).HolderTypeId);
+    }
+
+    [Fact]
+    public async Task ValidationCheckup_OwnOrderIsFound_AnUnknownOneIsNot_AnotherAuthoritysOnlyWhereAllowed()
+    {
+        var manager = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.GeneralManager);
+        var sales = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority);
+        var own = await createBrazilOrderAsync(sales);
+        var other = await createBrazilOrderAsync(sales);
+        // The second order moved to another registration authority of the same certification authority.
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var ra = await db.RegistrationAuthorities.Include(r => r.Responsible).Include(r => r.LegalRepresentant).SingleAsync();
+            var otherRa = new RegistrationAuthority { Id = Guid.NewGuid(), Name = "[RA] Other", CorporateName = "Other", Cnpj = "11444777000161", LegalRepresentant = ra.LegalRepresentant, Responsible = ra.Responsible, EmailAddress = "other@example.com", Phone = ra.Phone, Country = "Brazil", ZipCode = "70000000", Street = "S", AddressNumber = "1", District = "D", City = "Brasilia", StateCode = "DF", ProcessNumber = "2", Status = SubscriptionStatus.Active, CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow, CertificationAuthorityId = ra.CertificationAuthorityId };
+            db.Add(otherRa);
+            (await db.Orders.SingleAsync(o => o.Number == other)).RegistrationAuthorityId = otherRa.Id;
+            await db.SaveChangesAsync();
+        }
+        async Task<ValidationCheckupResponse> checkupAsync(string number) => (await (await sendAsync(manager, HttpMethod.Get, $"api/orders/{number}/validation/checkup")).Content.ReadFromJsonAsync<ValidationCheckupResponse>(new System.Text.Json.JsonSerializerOptions(System.Text.Json.JsonSerializerDefaults.Web) { Converters = { new System.Text.Json.Serialization.JsonStringEnumConverter() } }))!;
+
+        var found = await checkupAsync(own);
+        var unknown = await checkupAsync("999999");
+        var elsewhere = await checkupAsync(other);
+
+        Assert.Equal((own, (StartValidationFailures?)null, false), (found.OrderNumber, found.Failure, found.BelongsToOtherRegistrationAuthority));
+        Assert.Equal(StartValidationFailures.OrderNotFound, unknown.Failure);
+        // Validation across registration authorities is off unless Order:AllowValidationAcrossRegistrationAuthorities.
+        Assert.Equal((StartValidationFailures?)StartValidationFailures.DenyValidationAcrossRegistrationAuthorities, elsewhere.Failure);
+        Assert.True(elsewhere.BelongsToOtherRegistrationAuthority);
+        Assert.Null(elsewhere.RegistrationAuthorityName);
+    }
+
+    [Fact]
+    public async Task Users_TheCoordinatorFindsAUserByCpf_AnAuditorCannot()
+    {
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            db.Add(new User { Id = Guid.NewGuid(), Name = "Bia", Subject = "sub-bia", EmailAddress = "bia@example.com", Identifier = "52998224725" });
+            await db.SaveChangesAsync();
+        }
+
+        var found = await sendAsync(await RegNgSite.ApplicationKeyAsync(host, raId, Roles.Coordinator), HttpMethod.Get, "api/v2/users?identifier=52998224725");
+        var refused = await sendAsync(await RegNgSite.ApplicationKeyAsync(host, raId, Roles.Auditor), HttpMethod.Get, "api/v2/users?identifier=52998224725");
+
+        Assert.Equal(HttpStatusCode.OK, found.StatusCode);
+        var user = (await found.Content.ReadFromJsonAsync<Melsano.AmpliaRegNg.Api.Users.UserModel>())!;
+        Assert.Equal(("Bia", "52998224725"), (user.Name, user.Identifier));
+        Assert.Equal(HttpStatusCode.Forbidden, refused.StatusCode);
+    }
 }
