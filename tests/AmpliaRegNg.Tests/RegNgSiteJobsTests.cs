@@ -700,4 +700,39 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         Assert.Equal(("Bia", "52998224725"), (user.Name, user.Identifier));
         Assert.Equal(HttpStatusCode.Forbidden, refused.StatusCode);
     }
+
+    [Fact]
+    public async Task Approval_ADecidedOrdersValidationSignaturesStopAtTheSdkLicence_AnUndecidedOneIsRefused()
+    {
+        var sales = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority);
+        var decided = await createBrazilOrderAsync(sales);
+        var open = await createBrazilOrderAsync(sales);
+        var manager = new User { Id = Guid.NewGuid(), Name = "Manager", Subject = "sub-manager", EmailAddress = "manager@example.com", Identifier = "52998224725" };
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            db.Add(manager);
+            // As the validation leaves it: decided, its agreement signed.
+            var order = await db.Orders.SingleAsync(o => o.Number == decided);
+            order.Status = OrderStatus.Decided;
+            order.SetCompletedValidationStep(OrderValidationSteps.AgreementSignature);
+            await db.SaveChangesAsync();
+            await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Assets, "pdf-background.png",
+                Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4//8/AAX+Av4N70a4AAAAAElFTkSuQmCC"));
+        }
+        using var key = RSA.Create(2048);
+        var certificate = new CertificateRequest("CN=Manager", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddDays(1)).RawData;
+        Task<Melsano.AmpliaRegNg.Api.Orders.StartValidationSignaturesResponse> signAsync(string number)
+        {
+            var scope = scopeOf(manager, c => Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.SetRole(c.User, raId, Roles.GeneralManager));
+            return controller<Melsano.AmpliaRegNg.Site.Controllers.OrdersController>(scope).StartValidationSignatures(number, new() { AgentCertificate = certificate });
+        }
+
+        var refused = await Assert.ThrowsAsync<ApiException>(() => signAsync(open));
+        // The dossier is generated, then its signature starts by decoding the agent's certificate with the PKI SDK.
+        var stopped = await Assert.ThrowsAnyAsync<Exception>(() => signAsync(decided));
+
+        Assert.Equal(ErrorCodes.OrderIsInWrongValidationStatus, refused.ErrorCode);
+        Assert.True(stopped is Melsano.Pki.LicenseException || stopped.InnerException is Melsano.Pki.LicenseException, stopped.ToString());
+    }
 }
