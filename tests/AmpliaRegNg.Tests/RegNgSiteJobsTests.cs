@@ -735,4 +735,50 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         Assert.Equal(ErrorCodes.OrderIsInWrongValidationStatus, refused.ErrorCode);
         Assert.True(stopped is Melsano.Pki.LicenseException || stopped.InnerException is Melsano.Pki.LicenseException, stopped.ToString());
     }
+
+    [Fact]
+    public async Task RegistrationAuthorities_TheCertificationAuthoritysCoordinatorCreatesOneWithItsCoordinator_ARegistrationAuthoritysCannot()
+    {
+        var coordinator = new User { Id = Guid.NewGuid(), Name = "Coordinator", Subject = "sub-coord", EmailAddress = "coord@example.com" };
+        var bia = new User { Id = Guid.NewGuid(), Name = "Bia", Subject = "sub-bia", EmailAddress = "bia@example.com", Identifier = "52998224725" };
+        Guid caId;
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            caId = (await db.RegistrationAuthorities.SingleAsync()).CertificationAuthorityId;
+            db.AddRange(coordinator, bia);
+            await db.SaveChangesAsync();
+        }
+        var contact = new Melsano.AmpliaRegNg.Api.Contact.ContactData { EmailAddress = "ar@example.com", Phone = "+5561955555555" };
+        var request = new Melsano.AmpliaRegNg.Api.Authorities.RegistrationAuthorities.RegistrationAuthorityCreateRequest
+        {
+            CertificationAuthorityId = caId, Cnpj = "11444777000161", Name = "[RA] Asa Sul", CorporateName = "Asa Sul Ltda", ProcessNumber = "42", Contact = contact,
+            Address = new Melsano.AmpliaRegNg.Api.Addresses.AddressRequest { Country = "Brazil", ZipCode = "70000000", Street = "SQS 102", District = "Asa Sul", StateCode = "DF", City = "Brasilia", Number = "1" },
+            Responsible = new Melsano.AmpliaRegNg.Api.People.PersonRequest { Name = "ANA", Identifier = "52998224725", BirthDate = new DateTime(1980, 1, 2), Contact = contact },
+            LegalRepresentant = new() { Name = "ANA", Identifier = "52998224725", BirthDate = new DateTime(1980, 1, 2), Contact = contact, Responsability = "Socia", Identification = "1234567", IdentificationExpediter = "SSP", IdentificationFederativeUnit = "DF" },
+            Coordinator = new() { UserId = bia.Id, Contact = contact },
+        };
+        IServiceScope on(Guid subscription) => scopeOf(coordinator, c =>
+        {
+            Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.SetRole(c.User, subscription, Roles.Coordinator);
+            Melsano.Spa.Engine.EngineHttpContextExtensions.SetRequestSubscription(c, new Melsano.Spa.Engine.SubscriptionSpecifier(subscription));
+        });
+        var authorities = controller<Melsano.AmpliaRegNg.Site.Controllers.RegistrationAuthoritiesController>;
+
+        using (var scope = scopeOf(coordinator))
+            await Assert.ThrowsAsync<Melsano.Spa.Engine.Authorization.ForbiddenException>(() => authorities(scope).Create(request));
+        Melsano.AmpliaRegNg.Api.Authorities.AuthorityBaseResponse created;
+        using (var scope = on(caId))
+        {
+            await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Business.BusinessService>().InitializeAsync(coordinator, new Melsano.Spa.Engine.SubscriptionSpecifier(caId));
+            created = await authorities(scope).Create(request);
+        }
+
+        Assert.True(created.Success, created.CommonFailure?.ToString());
+        using var check = host.Services.CreateScope();
+        var db2 = check.ServiceProvider.GetRequiredService<AppDbContext>();
+        var ra = await db2.RegistrationAuthorities.SingleAsync(r => r.Id == created.Id);
+        Assert.Equal(("[RA] Asa Sul", caId, SubscriptionStatus.Starting), (ra.Name, ra.CertificationAuthorityId, ra.Status));
+        Assert.Contains(Roles.Coordinator, (await db2.SubscriptionAccess.SingleAsync(a => a.SubscriptionId == ra.Id && a.AgentId == bia.Id)).Roles);
+    }
 }
