@@ -781,4 +781,37 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         Assert.Equal(("[RA] Asa Sul", caId, SubscriptionStatus.Starting), (ra.Name, ra.CertificationAuthorityId, ra.Status));
         Assert.Contains(Roles.Coordinator, (await db2.SubscriptionAccess.SingleAsync(a => a.SubscriptionId == ra.Id && a.AgentId == bia.Id)).Roles);
     }
+
+    [Fact]
+    public async Task CsvReports_TheOrdersReportOnTheRegistrationAuthority_TheAgentsReportOnTheCertificationAuthority()
+    {
+        var number = await createBrazilOrderAsync(await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority));
+        await seedAgentAsync();
+        Guid caId;
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            caId = (await db.RegistrationAuthorities.SingleAsync()).CertificationAuthorityId;
+            var agent = await db.RegistrationAgents.SingleAsync();
+            agent.MotherName = "MARIA DA SILVA";
+            await db.SaveChangesAsync();
+            // The agents report lists the agents with a report transaction in its period (an update, here).
+            scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Business.RegistrationAgentService>().CreateReportTransaction(agent, RegistrationAgentReportEventTypes.RegistrationAgentUpdated);
+            await db.SaveChangesAsync();
+        }
+        async Task<string> exportAsync(Guid subscription, string path)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Get, path);
+            request.Headers.Add("X-Api-Key", await RegNgSite.ApplicationKeyAsync(host, subscription, Roles.Coordinator));
+            request.Headers.Add("X-Subscription", subscription.ToString());
+            var located = await http.SendAsync(request);
+            Assert.True(located.IsSuccessStatusCode, await located.Content.ReadAsStringAsync());
+            var file = await http.GetAsync((await located.Content.ReadFromJsonAsync<string>())!.TrimStart('/'));
+            Assert.Equal("text/csv", file.Content.Headers.ContentType?.MediaType);
+            return await file.Content.ReadAsStringAsync();
+        }
+
+        Assert.Contains(number, await exportAsync(raId, "api/reports/orders/csv-location"));
+        Assert.Contains("MARIA DA SILVA", await exportAsync(caId, $"api/reports/car/csv-location?startDate={DateTimeOffset.UtcNow.AddDays(-1):yyyy-MM-dd}&endDate={DateTimeOffset.UtcNow.AddDays(1):yyyy-MM-dd}"));
+    }
 }
