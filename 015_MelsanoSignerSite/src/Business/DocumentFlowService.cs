@@ -66,8 +66,9 @@ public class DocumentFlowService
         if (info.FlowActions.Count < 1)
             throw exception.Api(Api.ErrorCodes.DocumentFlowActionCountNotMet);
 
+        // A flow names no file yet: XAdES options are checked against the files of the document it is applied to.
         await flowActionService.ValidateFlowActionsAsync(
-            info.FlowActions, info.Observers, subscriptionId: subscriptionId);
+            info.FlowActions, info.Observers, hasXadesSignature: true, subscriptionId: subscriptionId);
 
         // Runs after the flow-action checks, so any model errors they recorded are raised here
         // together.

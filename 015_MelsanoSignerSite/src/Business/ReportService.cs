@@ -1,7 +1,6 @@
 using System.Text;
 using CsvHelper;
 using Melsano.Signer.Api;
-using Melsano.Signer.Api.Exceptions;
 using Melsano.Signer.Api.Reports;
 using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;

@@ -115,7 +115,7 @@ public class SubscriptionAccessService
         await validateUserAsync(request, subscription);
 
         var user = await userService.FindOrCreateParticipantAsync(request, subscription,
-            returnNonConfirmedUser: false, updateUser: true, linkLastRequestedSignature: true);
+            disablePendingActionNotifications: false, addedToOrganization: true, createIfNotFoundOnGrant: true);
 
         // When the request carries the name shown for this user, it is replaced with the stored
         // Name before the request feeds the user update below.

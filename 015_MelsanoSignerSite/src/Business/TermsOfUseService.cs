@@ -1,6 +1,5 @@
 using Melsano.Pki;
 using Melsano.Signer.Api;
-using Melsano.Signer.Api.Documentation;
 using Melsano.Signer.Api.Signature;
 using Melsano.Signer.Api.TermsOfUse;
 using Melsano.Signer.Site.Business.Repositories;

@@ -11,6 +11,7 @@ using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Services;
+using Melsano.Spa.Api;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
@@ -298,10 +299,10 @@ public class UpdateUserAccessService
             if (doc.FolderId is not null)
             {
                 // When folderAccesses is null, each document's own Folder.FolderAccesses must be
-                // loaded, so callers that pass nothing must include them. API keys never become
+                // loaded, so callers that pass nothing must include them. API keys (applications) never become
                 // document users through folder access.
                 var usersWithFolderAccess = (folderAccesses ?? doc.Folder.FolderAccesses)
-                    .Where(fa => fa.Agent?.Type != AgentTypes.Apikey)
+                    .Where(fa => fa.Agent?.Type != AgentTypes.Application)
                     .Select(fa => fa.AgentId)
                     .ToList();
 
