@@ -149,8 +149,8 @@ public class CheckInstanceSignatureCertificateExpirationJob : BaseJob, ICheckIns
         }
 
         var milestone = CertificateExpirationMilestoneCalculator.Compute(
-            DateTimeExtensions.ToDefaultTimeZone(certificate.ValidityEnd, generalConfig),
-            DateTimeExtensions.ToDefaultTimeZone(timeService.GetDateNow(), generalConfig));
+            certificate.ValidityEnd.ToDefaultTimeZone(generalConfig),
+            timeService.GetDateNow().ToDefaultTimeZone(generalConfig));
 
         if (milestone.Type == CertificateExpirationMilestoneTypes.None)
         {
@@ -206,7 +206,7 @@ public class CheckInstanceSignatureCertificateExpirationJob : BaseJob, ICheckIns
     {
         // Converted to the default time zone so the token changes at local midnight, not UTC
         // midnight.
-        var today = DateTimeExtensions.ToDefaultTimeZone(timeService.GetDateNow(), generalConfig);
+        var today = timeService.GetDateNow().ToDefaultTimeZone(generalConfig);
         var token = $"{UnusableTokenPrefix}{today:yyyyMMdd}";
 
         var notifiedCount = await notifyOnceAsync(token,
@@ -250,8 +250,7 @@ public class CheckInstanceSignatureCertificateExpirationJob : BaseJob, ICheckIns
         // The token and the created notices are saved in one SaveChangesAsync. Delivery is
         // enqueued only after that commit.
         await settingService.SetSettingAsync(
-            Constants.Settings.InstanceSignatureCertificateNotifiedExpirationMilestone, token,
-            forceDecriptOnGet: false);
+            Constants.Settings.InstanceSignatureCertificateNotifiedExpirationMilestone, token);
 
         await dbContext.SaveChangesAsync(ct);
 
@@ -271,7 +270,7 @@ public class CheckInstanceSignatureCertificateExpirationJob : BaseJob, ICheckIns
         var now = new DateTimeOffset(timeService.GetUtcNow(), TimeSpan.Zero);
 
         var stale = await notificationRepository.SelectPendingInstanceSignatureCertificateNotificationsAsync(
-            notCreatedBefore: now - StalePendingNotificationWindow,
+            createdAfter: now - StalePendingNotificationWindow,
             createdBefore: now - StalePendingNotificationAge);
 
         if (stale.Count == 0)
@@ -296,8 +295,7 @@ public class CheckInstanceSignatureCertificateExpirationJob : BaseJob, ICheckIns
         }
 
         await settingService.SetSettingAsync<string>(
-            Constants.Settings.InstanceSignatureCertificateNotifiedExpirationMilestone, null,
-            forceDecriptOnGet: false);
+            Constants.Settings.InstanceSignatureCertificateNotifiedExpirationMilestone, null);
 
         await dbContext.SaveChangesAsync(ct);
     }

@@ -39,9 +39,9 @@ namespace Melsano.Signer.Site.Jobs
 		{
 			var invoice = await invoiceRepository.SelectInvoiceByIdWithOwnerAsync(invoiceId);
 
-			// Only Opened invoices are closed. Any other status is logged and skipped, so running
+			// Only Open invoices are closed. Any other status is logged and skipped, so running
 			// again for the same id changes nothing.
-			if (invoice.Status != InvoiceStatus.Opened)
+			if (invoice.Status != InvoiceStatus.Open)
 			{
 				logger.LogInformation($"Invoice with id {invoice.Id} is already closed");
 				return;

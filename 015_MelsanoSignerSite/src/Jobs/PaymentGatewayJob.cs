@@ -113,7 +113,7 @@ namespace Melsano.Signer.Site.Jobs
             // Changes made by the fetch are tracked by the shared context and only saved by the
             // SaveChanges call after it.
             var gatewayInvoice = await gatewayInvoiceRepository.SelectByIdAsync(gatewayInvoiceId);
-            await paymentGatewayService.FetchInvoiceAsync(gatewayInvoice);
+            await paymentGatewayService.FetchInvoiceAndPaymentAsync(gatewayInvoice);
             await dbContext.SaveChangesAsync();
         }
 
@@ -167,9 +167,9 @@ namespace Melsano.Signer.Site.Jobs
 
             // Invoices in these states are not fetched again and are not charged.
             var finalStates = new List<GatewayInvoiceStatus> {
-                GatewayInvoiceStatus.AUTHORIZED,
+                GatewayInvoiceStatus.Authorized,
                 GatewayInvoiceStatus.DECLINED,
-                GatewayInvoiceStatus.CANCELED
+                GatewayInvoiceStatus.Canceled
             };
             var finalStateCodes = finalStates.ConvertAll(t => t.GetCode());
 

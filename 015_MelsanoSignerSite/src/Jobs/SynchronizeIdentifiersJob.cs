@@ -170,4 +170,29 @@ public partial class SynchronizeIdentifiersJob(
             logger.LogInformation("SynchronizeIdentifiersJob finished with no corrections needed");
         }
     }
+
+    // The user sets the synchronization works on (written from the job's use of them): a user is
+    // migrated by adding its scalar identifier as a row of the default type; users whose scalar
+    // already stands as a row of another type are left out and only counted.
+
+    /// <summary>
+    /// Users with a scalar identifier and no (undeleted) identifier row of the default type, except
+    /// those whose scalar is already a row of another type.
+    /// </summary>
+    private IQueryable<User> usersNeedingMigration(string identifierTypeCode)
+        => usersWithoutDefaultTypeRow(identifierTypeCode)
+            .Where(u => !u.Identifiers.Any(i => i.DeleteDateUtc == null && i.TypeCode != identifierTypeCode && i.Value == u.Identifier));
+
+    /// <summary>
+    /// Users with a scalar identifier and no identifier row of the default type whose scalar is
+    /// already a row of another type: they need manual cleanup.
+    /// </summary>
+    private IQueryable<User> usersWithLegacyCorruptedScalar(string identifierTypeCode)
+        => usersWithoutDefaultTypeRow(identifierTypeCode)
+            .Where(u => u.Identifiers.Any(i => i.DeleteDateUtc == null && i.TypeCode != identifierTypeCode && i.Value == u.Identifier));
+
+    private IQueryable<User> usersWithoutDefaultTypeRow(string identifierTypeCode)
+        => dbContext.Users
+            .Where(u => u.Identifier != null && u.Identifier != "")
+            .Where(u => !u.Identifiers.Any(i => i.DeleteDateUtc == null && i.TypeCode == identifierTypeCode));
 }
