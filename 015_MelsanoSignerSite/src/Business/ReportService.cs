@@ -56,6 +56,7 @@ namespace Melsano.Signer.Site.Business
         private readonly ReportHelper reportHelper;
         private readonly IdentifierScopeConfig identifierScopeConfig;
         private readonly DocumentRepository documentRepository;
+        private readonly SocialNameFormatter socialNameFormatter;
 
         #endregion
 
@@ -67,7 +68,7 @@ namespace Melsano.Signer.Site.Business
             IdentifierHandlerProvider identifierHandlerProvider, IOptions<BillingConfig> billingConfig,
             AppDbContext dbContext, IJobScheduler jobScheduler, ReportConverter reportConverter,
             ReportHelper reportHelper, IOptions<IdentifierScopeConfig> identifierScopeConfig,
-            DocumentRepository documentRepository)
+            DocumentRepository documentRepository, SocialNameFormatter socialNameFormatter)
         {
             this.blobStorage = blobStorage;
             this.reportServiceLocalizer = reportServiceLocalizer;
@@ -83,6 +84,7 @@ namespace Melsano.Signer.Site.Business
             this.reportHelper = reportHelper;
             this.identifierScopeConfig = identifierScopeConfig.Value;
             this.documentRepository = documentRepository;
+            this.socialNameFormatter = socialNameFormatter;
         }
 
         #endregion
@@ -126,7 +128,7 @@ namespace Melsano.Signer.Site.Business
                 throw exception.Api(ErrorCodes.NoDocumentsFoundInTheSelectedPeriod);
             }
 
-            jobScheduler.Enqueue<FolderReportJob>(
+            jobScheduler.Enqueue<IFolderReportJob>(
                 job => job.RunAsync(userId, subscriptionId, request.StartDateUtc, request.EndDateUtc, request.Type, null)
             );
         }
@@ -154,7 +156,7 @@ namespace Melsano.Signer.Site.Business
                     .OrderBy(st => st.CreationDateUtc)
                     .ToListAsync();
                 var identifierHandler = identifierHandlerProvider.GetHandler();
-                var reportModels = signedTermsOfUse.Select(st => SignedTermsOfUseReportQueries.ToReportRow(st, identifierHandler, reportServiceLocalizer));
+                var reportModels = signedTermsOfUse.Select(st => SignedTermsOfUseReportQueries.ToReportRow(st, identifierHandler, reportServiceLocalizer, socialNameFormatter));
                 var ticket = await generateReportAsync(reportModels, fileType, "TermsOfUseHeader");
 
                 return ticket;
@@ -191,7 +193,7 @@ namespace Melsano.Signer.Site.Business
                 throw exception.Api(ErrorCodes.NoDocumentsFoundInTheSelectedPeriod);
             }
 
-            jobScheduler.Enqueue<SubscriptionsInvoicesReportJob>(
+            jobScheduler.Enqueue<ISubscriptionsInvoicesReportJob>(
                 job => job.RunAsync(userId, request.Month, request.Year, request.ReportType, request.FileType, null)
             );
         }
@@ -227,7 +229,7 @@ namespace Melsano.Signer.Site.Business
                          && d.CreationDateUtc < request.EndDateUtc
                 );
             return generateOrEnqueueDocumentsReportAsync(request, documentsQuery, 
-                () => documentRepository.SelectByCreationDateAsync(request.StartDateUtc, request.EndDateUtc, subscriptionId: organizationId, ignoreGlobalFilters: true), 
+                () => documentRepository.SelectByCreationDateAsync(request.StartDateUtc, request.EndDateUtc, organizationId: organizationId, includeDeleted: true), 
                 GenerateOrganizationDocumentsReportAsync,
                 () => jobScheduler.Enqueue<IOrganizationDocumentsReportJob>(
                     job => job.RunAsync(userId, organizationId, request.StartDateUtc, request.EndDateUtc, request.Type, null)
@@ -600,11 +602,11 @@ namespace Melsano.Signer.Site.Business
                 // A document field the template does not define is dropped. A template field the
                 // document lacks becomes an empty cell, so every row has distinctFields.Count
                 // values.
-                var docDictFields = doc.Fields.ToSafeDictionary(f => f.Key, f => f.Value);
+                var docDictFields = doc.Fields.ToSafeDictionary(f => f.Key);
                 doc.Values = new List<string>();
                 foreach (var field in distinctFields)
                 {
-                    doc.Values.Add(docDictFields.ContainsKey(field.Key) ? docDictFields[field.Key] : string.Empty);
+                    doc.Values.Add(docDictFields.ContainsKey(field.Key) ? docDictFields[field.Key].Value : string.Empty);
                 }
 
                 // Fields is cleared after being copied into Values, so only Values is read from
