@@ -1,5 +1,6 @@
 using Hangfire;
 using Melsano.Signer.Site.Business.Repositories;
+using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Services;
@@ -73,25 +74,16 @@ namespace Melsano.Signer.Site.Jobs
 		private async Task runAsync(CancellationToken ct)
 		{
 			// All matching invoices are loaded at once, with no limit. Only their Ids go on to the
-			// scheduler.
+			// scheduler. An invoice is closed once its month is over in the default time zone.
+			var now = timeService.GetDateNow().ToDefaultTimeZone(generalConfig);
+			var openCode = Api.InvoiceStatus.Open.GetCode();
 			var invoices = await dbContext.Invoices
-				.Include(x => x.Owner).ThenInclude(x => x.PaymentMethods)
-				.Include(x => x.Plan.Payment)
-				.Where(x => x.Plan.BillingMethod == Api.BillingMethod.Contracted)
-				.Where(x => x.Status == Api.InvoiceStatus.Finished)
-				.Where(x => x.ResultOperation == Api.InvoiceResultOperation.None &&  x.DeferredCompletionResult == null)
+				.Where(x => x.StatusCode == openCode)
+				.Where(x => x.Year < now.Year || (x.Year == now.Year && x.Month < now.Month))
 				.ToListAsync(ct);
 
 			// Check if the current time is on business hours
-			var initialTime = businessHoursConfig.GetTimeSpan(businessHoursConfig.InitialTime);
-			var finalTime = businessHoursConfig.GetTimeSpan(businessHoursConfig.FinalTime);
-			var time = timeService.UtcNow.TimeOfDay;
-
-			// Both bounds are inclusive and compared with the UTC time of day, so the configured
-			// times are read as UTC. For example, with 09:00–18:00, 18:00:00 still counts as
-			// business hours and gives 20 jobs. If InitialTime is later than FinalTime, as in a
-			// window that crosses midnight, the condition is never true and 100 always applies.
-			var numberOfJobs = time >= initialTime && time <= finalTime ? numberOfJobsOnBusinessHours : numberOfJobsNotOnBusinessHours;
+			var numberOfJobs = businessHoursConfig.IsNowBusinessHour() ? numberOfJobsOnBusinessHours : numberOfJobsNotOnBusinessHours;
 
 			// Each selected invoice Id is scheduled as a CloseInvoiceJob.
 			var jobTypes = new List<Type>
@@ -100,8 +92,8 @@ namespace Melsano.Signer.Site.Jobs
 			};
 
 			logger.LogInformation($"Found {invoices.Count} invoices to close");
-			// JobsSleepSecs becomes the delay handed to the scheduler alongside the batch.
-			var delay = TimeSpan.FromSeconds(appGeneralConfig.JobsSleepSecs);
+			// The gateway's close-invoice delay becomes the delay handed to the scheduler alongside the batch.
+			var delay = TimeSpan.FromSeconds(paymentGatewayService.CloseInvoiceJobDelayInSeconds);
 
 			await jobScheduler.ScheduleManyIfNotHasJobsInQueueAsync(invoices.Select(x => x.Id), jobTypes, numberOfJobs, delay);
 		}
