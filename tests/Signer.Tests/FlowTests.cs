@@ -99,8 +99,9 @@ public class FlowActionRulesTests : SignerHostTests
 }
 
 /// <summary>
-/// A document's flow through the site's DocumentService as its Startup registers it: approval step by step
-/// to conclusion, and refusal.
+/// A document's flow through the site's DocumentService as its Startup registers it: creation with a flow,
+/// approval step by step to conclusion, refusal, and a participant's certificate signature up to the PKI SDK
+/// licence.
 /// </summary>
 public class FlowTests : SignerHostTests
 {
@@ -119,6 +120,17 @@ public class FlowTests : SignerHostTests
         context.SetAgent(agent);
         scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = context;
         return user;
+    }
+
+    private static byte[] pdf()
+    {
+        var output = new MemoryStream();
+        var document = new iTextSharp.text.Document();
+        PdfWriter.GetInstance(document, output);
+        document.Open();
+        document.Add(new iTextSharp.text.Paragraph("Contract"));
+        document.Close();
+        return output.ToArray();
     }
 
     /// <summary>A document of Ana's organization whose flow has one participant per step, the first step pending.</summary>
@@ -146,6 +158,35 @@ public class FlowTests : SignerHostTests
 
     private static Task<Document> loadAsync(IServiceScope scope, Guid id)
         => scope.ServiceProvider.GetRequiredService<DocumentRepository>().SelectByIdAsync(id);
+
+    [Fact]
+    public async Task CreatingADocumentWithAFlowOpensItsFirstStepOnly()
+    {
+        using var scope = host.Services.CreateScope();
+        var claims = actAsAna(scope, RootRoles.DocumentCreator);
+        scope.ServiceProvider.GetRequiredService<Microsoft.Extensions.Options.IOptions<Melsano.Signer.Site.Configuration.SignatureTypesConfig>>().Value.Enabled = true;
+        var uploadId = Guid.NewGuid().ToString();
+        await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Uploads, uploadId, pdf());
+        var bia = await addAsync(new User { Id = Guid.NewGuid(), Name = "Bia", EmailAddress = "bia@example.com" });
+        var caio = await addAsync(new User { Id = Guid.NewGuid(), Name = "Caio", EmailAddress = "caio@example.com" });
+        FlowActionCreateModel approver(int step, User user) => new()
+        {
+            Type = FlowActionType.Approver, Step = step, User = new ParticipantUserModel { Id = user.Id, Name = user.Name, Email = user.EmailAddress },
+        };
+
+        var response = await scope.ServiceProvider.GetRequiredService<DocumentService>().CreateAsync(new CreateDocumentRequest
+        {
+            OrganizationId = org.Id,
+            Files = [new FileUploadModel { Id = uploadId, Name = "contract.pdf", DisplayName = "Contract", ContentType = "application/pdf" }],
+            FlowActions = [approver(1, bia), approver(2, caio)],
+            Observers = [], DisablePendingActionNotifications = true,
+        }, claims);
+
+        var doc = await loadAsync(scope, Assert.Single(response.Results).DocumentId);
+        Assert.Equal("Contract", doc.Name);
+        Assert.Equal(ActionStatus.Pending, doc.FlowActions.Single(fa => fa.Step == 1).Status);
+        Assert.NotEqual(ActionStatus.Pending, doc.FlowActions.Single(fa => fa.Step == 2).Status);
+    }
 
     [Fact]
     public async Task ApprovingEachStepOpensTheNextThenConcludesTheDocument()
@@ -185,5 +226,24 @@ public class FlowTests : SignerHostTests
         Assert.NotEqual(ActionStatus.Pending, refused.FlowActions.Single(fa => fa.Step == 2).Status);
         var again = await Assert.ThrowsAnyAsync<ApiException<ErrorCodes>>(() => documents.RefuseDocumentAsync(null, first, doc, users[0], "again", true));
         Assert.Equal(ErrorCodes.DocumentAlreadyRefused, again.ErrorCode);
+    }
+
+    [Fact]
+    public async Task ACertificateSignatureStartStopsAtThePkiSdkLicence()
+    {
+        var (id, users) = await documentAsync(u => new Melsano.Signer.Site.Entities.Signer { UserId = u.Id, User = u });
+        using var scope = host.Services.CreateScope();
+        actAsAna(scope);
+        var doc = await loadAsync(scope, id);
+        await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Documents, doc.FileStorageId, pdf());
+        using var key = RSA.Create(2048);
+        var certificate = new CertificateRequest("CN=P1", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+            .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+        var request = new StartSignatureRequest { Certificate = certificate.RawData, FlowActionId = doc.FlowActions[0].Id };
+        var documents = scope.ServiceProvider.GetRequiredService<DocumentService>();
+
+        var refused = await Assert.ThrowsAnyAsync<ApiException<ErrorCodes>>(() => documents.StartDocumentSignatureAsync(doc, request, users[0]));
+        Assert.Equal(ErrorCodes.BadCertificate, refused.ErrorCode);
+        Assert.IsType<LicenseException>(refused.InnerException);
     }
 }

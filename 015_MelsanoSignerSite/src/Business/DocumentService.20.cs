@@ -21,7 +21,7 @@ using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
 using Melsano.Spa.Engine.Services;
-using CorrelationActions = Melsano.Signer.Site.Entities.CorrelationActions;
+using Melsano.Spa.Engine.Authorization;
 
 namespace Melsano.Signer.Site.Business
 {
@@ -98,7 +98,7 @@ namespace Melsano.Signer.Site.Business
 				jobScheduler.Enqueue<ICancelTelrivikSessionsJob>(j => j.RunForDocumentAsync(doc.SubscriptionId, doc.Id, null, Hangfire.JobCancellationToken.Null));
 		}
 
-		public async Task ExpireDocumentAsync(Document doc, CancellationToken ct)
+		public async Task ExpireDocumentAsync(Document doc, CancellationToken ct = default)
 		{
 			// Documents that are already final or have no deadline are left alone, so repeated
 			// runs do nothing.
