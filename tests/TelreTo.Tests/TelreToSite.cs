@@ -47,6 +47,9 @@ public static class TelreToSite
         await connection.OpenAsync();
         await using var drop = new Npgsql.NpgsqlCommand($"drop database if exists \"{database}\" with (force)", connection);
         await drop.ExecuteNonQueryAsync();
+        // the host's blob folder goes with its database
+        var blobs = Path.Combine(Path.GetTempPath(), database);
+        if (Directory.Exists(blobs)) Directory.Delete(blobs, true);
     }
 
     private static (IHost, string) build(string[] settings, Action<IServiceCollection>? services = null)
@@ -57,7 +60,7 @@ public static class TelreToSite
             "--General:DatabaseProvider=Postgres", "--General:AutoUpdateDatabase=true", "--Oidc:Enabled=false",
             $"--ConnectionStrings:DefaultConnection={Server};Database={database}",
             "--General:SiteUrl=https://telreto.example.com/",
-            "--BlobStorage:Type=FileSystem", $"--BlobStorage:Path={Directory.CreateTempSubdirectory("telreto").FullName}",
+            "--BlobStorage:Type=FileSystem", $"--BlobStorage:Path={Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), database)).FullName}",
             "--Logging:LogLevel:Default=Warning",
             // One host per test: no settings-file watchers (each takes one of the user's few inotify instances).
             "--hostBuilder:reloadConfigOnChange=false",
