@@ -7,9 +7,14 @@ using Melsano.TelreTo.Api.Bio;
 using Melsano.TelreTo.Api.Bio.Faces;
 using Melsano.TelreTo.Api.Bio.Sessions;
 using Melsano.TelreTo.Site.Controllers;
+using Hangfire;
+using Melsano.TelreTo.Site.Configuration;
+using Melsano.TelreTo.Site.Jobs;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.TestHost;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using Newtonsoft.Json.Linq;
 using StandIns;
 using Xunit;
@@ -113,6 +118,22 @@ public class BioFaceTecTests : TelreToHostTests
         Assert.Null(same.Failure);
         Assert.True(same.Result.Similarity > 0.9);
         Assert.NotNull(unknown.Failure);
+    }
+
+    [Fact]
+    public async Task Quality_check_job_records_the_self_match_level_of_an_enrolled_face()
+    {
+        var enrollment = await sessionsAsync(c => c.StartEnrollmentSession(new StartBioEnrollmentSessionRequest { SubjectIdentifier = "52998224725", FaceCaptureProvider = FaceCaptureProviders.FaceTecLiveness3d }));
+        var sdk = await connectAsync(enrollment.SessionUrl);
+        await scanAsync(sdk, anaFace);
+        await readAsync(await sdk.PostAsJsonAsync("api/bio/sessions/connection/ending", new { }));
+        Assert.Null((await dbAsync(db => db.BioSubjectFaceImages.SingleAsync())).SelfMatchLevel);
+
+        using var scope = host.Services.CreateScope();
+        scope.ServiceProvider.GetRequiredService<IOptions<BioConfig>>().Value.BioSubjectImageQualityCheckJobSubscriptions = subscription.Id.ToString();
+        await ActivatorUtilities.CreateInstance<BioSubjectImageQualityCheckJob>(scope.ServiceProvider).RunAsync(JobCancellationToken.Null);
+
+        Assert.True((await dbAsync(db => db.BioSubjectFaceImages.SingleAsync())).SelfMatchLevel > 0);
     }
 
     private async Task<FaceMatchingResponse> facesAsync(FaceMatchingRequest request)
