@@ -7,7 +7,6 @@ using Melsano.Commons.EmailSender;
 using Melsano.Commons.SmsSender;
 using Melsano.Commons.Whatsapp;
 using Melsano.Signer.Api;
-using Melsano.Signer.Api.Extensions;
 using Melsano.Signer.Api.Invoices;
 using Melsano.Signer.Api.Users;
 using Melsano.Signer.Site.Business;
@@ -29,6 +28,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Document = Melsano.Signer.Site.Entities.Document;
+using IWhatsappSender = Melsano.Signer.Site.Services.IWhatsappSender;
 
 namespace Melsano.Signer.Site.Jobs;
 
@@ -364,7 +364,7 @@ public class NotifyJob : BaseJob, INotifyJob
         // The notification is dropped when the document or action is no longer pending, the
         // document is deleted, or this rule user has already signed or refused; a missing flow
         // action or document also counts as not pending.
-        if (flowAction?.Document?.Status != Status.Pending ||
+        if (flowAction?.Document?.Status != DocumentStatus.Pending ||
             flowAction.Status != ActionStatus.Pending ||
             ((ruleUser?.SignatureDate != null) || (ruleUser?.RefusalDate != null) || flowAction.Document?.IsDeleted == true))
         {
