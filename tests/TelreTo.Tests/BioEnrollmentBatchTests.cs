@@ -5,6 +5,7 @@ using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.ClientAppApi.Bio.Enrollments;
 using Melsano.TelreTo.Site.Controllers;
 using Melsano.TelreTo.Site.Jobs;
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -62,5 +63,19 @@ public class BioEnrollmentBatchTests : TelreToHostTests
         Assert.Equal(["11144477735", "52998224725"], images.Select(e => e.SubjectIdentifier));
         // no FaceTec server here: each image reaches the enrollment step, which ends with a failure
         Assert.All(images, e => Assert.NotNull(e.Failure));
+
+        // the CSV report: asked for through the controller, written by its job, downloaded with a row per entry
+        using (var scope = host.Services.CreateScope())
+        {
+            await controller<BioEnrollmentBatchesController>(scope).GenerateCsv(batchId);
+            await ActivatorUtilities.CreateInstance<BioEnrollmentBatchCsvJob>(scope.ServiceProvider).RunAsync(batchId, JobCancellationToken.Null);
+        }
+        using (var scope = host.Services.CreateScope())
+        {
+            var file = Assert.IsType<FileStreamResult>(await controller<BioEnrollmentBatchesController>(scope).GetCsv(batchId));
+            var rows = (await new StreamReader(file.FileStream).ReadToEndAsync()).Split('\n', StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(5, rows.Length);
+            Assert.Single(rows, r => r.StartsWith("faces/52998224725.jpg") && r.Contains("52998224725"));
+        }
     }
 }
