@@ -205,7 +205,7 @@ public class RegistrationAgent : IAddress, IContact, IEntity
 	public int RoleFlags
 	{
 		get => Roles.ToFlags();
-		set => Roles = EnumFlags.ToList<Roles>(value).Distinct().ToList(); // the roles under two names (Roles) come back once
+		set => Roles = EnumFlags.ToList<Roles>(value);
 	}
 
 	[NotMapped]

@@ -156,7 +156,7 @@ public class EntitiesRepository : EngineEntitiesRepository<AppDbContext,
         // names instead of the raw number.
         if(property.Name == "RoleFlags" && value is int){
             var flags = (int)value;
-            return String.Join(", ", EnumFlags.ToList<Roles>(flags).Distinct());
+            return String.Join(", ", EnumFlags.ToList<Roles>(flags));
         } else {
             return value.ToString();
         }

@@ -1,0 +1,134 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Net.Sockets;
+using System.Text;
+using System.Text.RegularExpressions;
+using Melsano.AmpliaRegNg.Api;
+using Melsano.AmpliaRegNg.Api.Otps;
+using Melsano.AmpliaRegNg.Api.Orders;
+using Melsano.AmpliaRegNg.Api.Authorities;
+using Melsano.AmpliaRegNg.Site.Entities;
+using Melsano.AmpliaRegNg.Site.Services;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+
+namespace AmpliaRegNg.Tests;
+
+/// <summary>
+/// The holder's order OTP over HTTP (anonymous, by the state of its OTP session): sent by e-mail through the
+/// site's MailKit sender to a local SMTP receiver, validated with the code the mail carries.
+/// </summary>
+[Collection(RegNgSite.Collection)]
+public class RegNgOtpTests : IAsyncLifetime
+{
+    readonly SmtpReceiver smtp = new();
+    IHost host = null!;
+    HttpClient http = null!;
+    Guid raId, typeId;
+    static readonly System.Text.Json.JsonSerializerOptions json = new(System.Text.Json.JsonSerializerDefaults.Web) { Converters = { new System.Text.Json.Serialization.JsonStringEnumConverter() } };
+
+    public async Task InitializeAsync()
+    {
+        host = await RegNgSite.ServeAsync("--Email:ServerHost=127.0.0.1", $"--Email:ServerPort={smtp.Port}", "--Email:EnableSsl=false", "--Email:SenderAddress=noreply@example.com",
+            "--Otp:VideoIdentification:DeliveryMethods=Email");
+        http = host.GetTestClient();
+        using var scope = host.Services.CreateScope();
+        (raId, typeId) = await RegNgSite.SeedBrazilAuthoritiesAsync(scope.ServiceProvider);
+    }
+
+    public async Task DisposeAsync()
+    {
+        await RegNgSite.StopAsync(host);
+        smtp.Dispose();
+    }
+
+    [Fact]
+    public async Task OrderOtp_SentByEmailToTheHolder_ItsCodeValidates_AnotherSendWaitsForTheResendTime()
+    {
+        var request = new HttpRequestMessage(HttpMethod.Post, "api/brazil/orders")
+        {
+            Content = JsonContent.Create(new OrderCreateRequest<BrazilOrderCreateParameters>
+            {
+                RegistrationAuthority = new AuthorityReference { Id = raId }, CertificateType = new CertificateTypeReference { Id = typeId }, IssueType = IssueTypes.Presential, Validity = new PeriodModel { Years = 1 },
+                Parameters = new BrazilOrderCreateParameters { Cpf = "12345678909", Name = "FULANO DE TAL", BirthDate = "1980-01-02" },
+                Contact = new Melsano.AmpliaRegNg.Api.Contact.ContactData { EmailAddress = "fulano@example.com", Phone = "+5561955555555" },
+            }),
+        };
+        request.Headers.Add("X-Api-Key", await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority));
+        request.Headers.Add("X-Subscription", raId.ToString());
+        var number = (await (await http.SendAsync(request)).Content.ReadFromJsonAsync<OrderCreateResponse>())!.Number;
+        string state;
+        using (var scope = host.Services.CreateScope())
+            state = scope.ServiceProvider.GetRequiredService<ApiSessionProvider>().CreateOtpSession(await scope.ServiceProvider.GetRequiredService<AppDbContext>().Orders.Include(o => o.Holder).SingleAsync(), OtpPurposes.VideoIdentification).token;
+
+        var sent = await http.PostAsJsonAsync("api/order-otps/send", new SendOtpRequest { State = state, DeliveryMethod = OtpDeliveryMethods.Email });
+        var again = await http.PostAsJsonAsync("api/order-otps/send", new SendOtpRequest { State = state, DeliveryMethod = OtpDeliveryMethods.Email });
+        Assert.True(sent.IsSuccessStatusCode, await sent.Content.ReadAsStringAsync() + await again.Content.ReadAsStringAsync());
+        var mail = Assert.Single(smtp.Messages);
+        // The code is the six-digit number that is neither the order's nor a colour.
+        var code = int.Parse(Regex.Matches(MimeKit.MimeMessage.Load(new MemoryStream(Encoding.UTF8.GetBytes(mail.Data))).HtmlBody, @"(?<!#)\b\d{6}\b").Select(m => m.Value).First(v => v != number));
+        var wrong = await http.PostAsJsonAsync("api/order-otps/validate", new ValidateOtpRequest { State = state, OtpCode = code == 100000 ? 100001 : code - 1 });
+        var right = await http.PostAsJsonAsync("api/order-otps/validate", new ValidateOtpRequest { State = state, OtpCode = code });
+
+        Assert.Equal(HttpStatusCode.OK, sent.StatusCode);
+        Assert.Equal(["fulano@example.com"], mail.Recipients);
+        Assert.NotNull((await again.Content.ReadFromJsonAsync<SendOtpResponse>(json))!.Failure);
+        Assert.NotNull((await wrong.Content.ReadFromJsonAsync<ValidateOtpResponse>(json))!.Failure);
+        Assert.Null((await right.Content.ReadFromJsonAsync<ValidateOtpResponse>(json))!.Failure);
+    }
+}
+
+/// <summary>A local SMTP receiver keeping the messages it is sent.</summary>
+sealed class SmtpReceiver : IDisposable
+{
+    readonly TcpListener listener = new(IPAddress.Loopback, 0);
+    public int Port { get; }
+    public List<(List<string> Recipients, string Data)> Messages { get; } = [];
+
+    public SmtpReceiver()
+    {
+        listener.Start();
+        Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        _ = Task.Run(async () =>
+        {
+            while (true)
+            {
+                TcpClient client;
+                try { client = await listener.AcceptTcpClientAsync(); } catch { return; }
+                _ = Task.Run(() => serveAsync(client));
+            }
+        });
+    }
+
+    async Task serveAsync(TcpClient client)
+    {
+        using var _ = client;
+        using var stream = client.GetStream();
+        var reader = new StreamReader(stream, Encoding.ASCII);
+        var writer = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
+        await writer.WriteLineAsync("220 localhost ready");
+        var recipients = new List<string>();
+        string? line;
+        while ((line = await reader.ReadLineAsync()) != null)
+        {
+            var command = line.ToUpperInvariant();
+            if (command.StartsWith("EHLO") || command.StartsWith("HELO")) await writer.WriteLineAsync("250 localhost");
+            else if (command.StartsWith("RCPT TO:")) { recipients.Add(line[8..].Trim(' ', '<', '>')); await writer.WriteLineAsync("250 OK"); }
+            else if (command.StartsWith("DATA"))
+            {
+                await writer.WriteLineAsync("354 End data with <CR><LF>.<CR><LF>");
+                var data = new StringBuilder();
+                while ((line = await reader.ReadLineAsync()) != null && line != ".") data.Append(line.StartsWith("..") ? line[1..] : line).Append("\r\n");
+                lock (Messages) Messages.Add((recipients, data.ToString()));
+                recipients = [];
+                await writer.WriteLineAsync("250 OK queued");
+            }
+            else if (command.StartsWith("QUIT")) { await writer.WriteLineAsync("221 Bye"); return; }
+            else await writer.WriteLineAsync("250 OK");
+        }
+    }
+
+    public void Dispose() => listener.Stop();
+}
