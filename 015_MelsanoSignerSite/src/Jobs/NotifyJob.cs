@@ -261,9 +261,9 @@ public class NotifyJob : BaseJob, INotifyJob
         bool isResend = false
     )
     {
-        // Anything not Waiting has already been sent, failed, blocked or disabled, so a re-run job
+        // Anything not Pending (planned to send) has already been sent, failed, blocked or disabled, so a re-run job
         // does nothing and reports no attempts.
-        if (notification.Status != NotificationStatus.Waiting)
+        if (notification.Status != NotificationStatus.Pending)
             return [];
 
         var sendResult = new SendResult(false, []);
@@ -828,7 +828,7 @@ public class NotifyJob : BaseJob, INotifyJob
 
                         using (resolveNotificationLanguage(doc, notification))
                         {
-                            var (stream, role, filename) = await documentService.GetDocumentFileAsync(doc.Id, fileType);
+                            var (stream, role, filename) = await documentService.GetDocumentFileAsync(doc.Id, fileType, false);
 
                             attachments.Add(
                                 notificationService.CreateAttachment(stream, role, filename)
@@ -855,7 +855,7 @@ public class NotifyJob : BaseJob, INotifyJob
 
                             using (resolveNotificationLanguage(originalDoc, notification))
                             {
-                                var (stream, role, filename) = await documentService.GetDocumentFileAsync(originalDoc.Id, DocumentDownloadTypes.Original);
+                                var (stream, role, filename) = await documentService.GetDocumentFileAsync(originalDoc.Id, DocumentDownloadTypes.Original, false);
 
                                 attachments.Add(
                                     notificationService.CreateAttachment(stream, role, filename)
