@@ -814,4 +814,41 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         Assert.Contains(number, await exportAsync(raId, "api/reports/orders/csv-location"));
         Assert.Contains("MARIA DA SILVA", await exportAsync(caId, $"api/reports/car/csv-location?startDate={DateTimeOffset.UtcNow.AddDays(-1):yyyy-MM-dd}&endDate={DateTimeOffset.UtcNow.AddDays(1):yyyy-MM-dd}"));
     }
+
+    [Fact]
+    public async Task CertificationAuthorities_ItsCoordinatorRenamesIt_ItsAmpliaCaStaysFixed()
+    {
+        var coordinator = new User { Id = Guid.NewGuid(), Name = "Coordinator", Subject = "sub-coord", EmailAddress = "coord@example.com", Identifier = "52998224725" };
+        CertificationAuthority ca;
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            ca = await db.CertificationAuthorities.SingleAsync();
+            db.AddRange(coordinator, new SubscriptionAccess { Agent = coordinator, AgentId = coordinator.Id, SubscriptionId = ca.Id, Roles = [Roles.Coordinator] });
+            await db.SaveChangesAsync();
+        }
+        var contact = new Melsano.AmpliaRegNg.Api.Contact.ContactData { EmailAddress = "ca@example.com", Phone = "+5561955555555" };
+        Melsano.AmpliaRegNg.Api.Authorities.CertificationAuthorities.CertificationAuthorityBaseRequest request(Guid? ampliaCaId) => new()
+        {
+            AmpliaCaId = ampliaCaId, Name = "[CA] Renamed", CorporateName = "Test", ProcessNumber = "1", Contact = contact,
+            Address = new Melsano.AmpliaRegNg.Api.Addresses.AddressRequest { Country = "Brazil", ZipCode = "70000000", Street = "S", District = "D", StateCode = "DF", City = "Brasilia", Number = "1" },
+            Responsible = new Melsano.AmpliaRegNg.Api.People.PersonRequest { Name = "ANA", Identifier = "11111111111", BirthDate = new DateTime(1980, 1, 2), Contact = contact },
+            LegalRepresentant = new() { Name = "ANA", Identifier = "11111111111", BirthDate = new DateTime(1980, 1, 2), Contact = contact, Responsability = "R", Identification = "1", IdentificationExpediter = "EX", IdentificationFederativeUnit = "DF" },
+            Coordinator = new() { UserId = coordinator.Id, Contact = contact },
+        };
+        async Task<Melsano.AmpliaRegNg.Api.Authorities.AuthorityBaseResponse> updateAsync(Guid? ampliaCaId)
+        {
+            using var scope = scopeOf(coordinator, c => Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.SetRole(c.User, ca.Id, Roles.Coordinator));
+            await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Business.BusinessService>().InitializeAsync(coordinator, new Melsano.Spa.Engine.SubscriptionSpecifier(ca.Id));
+            return await controller<Melsano.AmpliaRegNg.Site.Controllers.CertificationAuthoritiesController>(scope).Update(ca.Id, request(ampliaCaId));
+        }
+
+        var moved = await Assert.ThrowsAsync<ApiException>(() => updateAsync(Guid.NewGuid()));
+        var renamed = await updateAsync(ca.AmpliaCaId);
+
+        Assert.Equal(ErrorCodes.EntityNotFound, moved.ErrorCode);
+        Assert.True(renamed.Success, renamed.CommonFailure?.ToString());
+        using var check = host.Services.CreateScope();
+        Assert.Equal("[CA] Renamed", (await check.ServiceProvider.GetRequiredService<AppDbContext>().CertificationAuthorities.SingleAsync()).Name);
+    }
 }
