@@ -111,6 +111,7 @@ namespace Melsano.Signer.Site
             services.Configure<ReminderConfig>(Configuration.GetSection("Reminder"));
             services.Configure<SignatureTypesConfig>(Configuration.GetSection("SignatureTypes"));
             services.Configure<SigningTagsConfig>(Configuration.GetSection("SigningTags"));
+            services.Configure<SupportChatConfig>(Configuration.GetSection("SupportChat"));
             services.Configure<SocialNameConfig>(Configuration.GetSection("SocialName"));
             services.Configure<TelrivikConfig>(Configuration.GetSection("Telrivik"));
             services.Configure<TimestamperConfig>(Configuration.GetSection("Timestamper"));

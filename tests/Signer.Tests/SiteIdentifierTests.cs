@@ -30,3 +30,20 @@ public class SiteIdentifierTests : SignerHostTests
         }
     }
 }
+
+/// <summary>
+/// An instance whose sign-in CPF claim was never configured takes the CPF as the username (the sign-in user is
+/// looked up by it), so it cannot hold several identifiers per user: its identifier scope is refused.
+/// </summary>
+public class SiteIdentifierScopeTests : SignerHostTests
+{
+    protected override string[] Settings => ["--IdentifierScope:EnableMultipleIdentifiersPerUser=true"];
+
+    [Fact]
+    public void WithNoCpfClaimTheCpfIsTheUsernameSoSeveralIdentifiersPerUserAreRefused()
+    {
+        using var scope = host.Services.CreateScope();
+        var refused = Assert.Throws<InvalidOperationException>(() => scope.ServiceProvider.GetRequiredService<Microsoft.Extensions.Options.IOptions<Melsano.Signer.Site.Configuration.IdentifierScopeConfig>>().Value);
+        Assert.Contains("CPF as username", refused.Message);
+    }
+}

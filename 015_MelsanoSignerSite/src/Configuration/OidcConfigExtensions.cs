@@ -6,10 +6,10 @@ namespace Melsano.Signer.Site.Configuration;
 public static class OidcConfigExtensions
 {
 	/// <summary>
-	/// The comparison ignores case. A null CpfClaim throws here instead of returning false.
+	/// The comparison ignores case. A CpfClaim never configured means the CPF is the username.
 	/// </summary>
 	public static bool IsUsernameCpf(this OidcConfig oidcConfig)
-		=> oidcConfig.CpfClaim.Equals("preferred_username", StringComparison.InvariantCultureIgnoreCase);
+		=> string.IsNullOrEmpty(oidcConfig.CpfClaim) || oidcConfig.CpfClaim.Equals("preferred_username", StringComparison.InvariantCultureIgnoreCase);
 
 	/// <summary>
 	/// The identifier is required unless the mode configured for the default type is nullable.

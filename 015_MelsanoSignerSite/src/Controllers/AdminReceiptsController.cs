@@ -5,6 +5,7 @@ using Melsano.Signer.Site.Business;
 using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Services;
+using Melsano.Spa.Api;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Options;
 
@@ -17,7 +18,7 @@ namespace Melsano.Signer.Site.Controllers
     /// </summary>
     [ApiController]
     [Route("api/admin/receipts")]
-    [RequirePermission(Permissions.AdminReceipts, retry: true)]
+    [RequirePermission(Permissions.AdminReceipts, onRoot: true)]
     public class AdminReceiptsController : BusinessController
     {
         private readonly ReceiptRepository receiptRepository;

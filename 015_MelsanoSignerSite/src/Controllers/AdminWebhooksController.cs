@@ -5,6 +5,7 @@ using Melsano.Signer.Site.Business;
 using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Services;
+using Melsano.Spa.Api;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Options;
 
@@ -16,7 +17,7 @@ namespace Melsano.Signer.Site.Controllers
     /// </summary>
     [ApiController]
     [Route("api/admin/webhooks")]
-    [RequirePermission(Permissions.EditWebhooks, retry: true)]
+    [RequirePermission(Permissions.EditWebhooks, onRoot: true)]
     public class AdminWebhooksController : BusinessController
     {
         private readonly WebhookDeliveryRepository webhookDeliveryRepository;

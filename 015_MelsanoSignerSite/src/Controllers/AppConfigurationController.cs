@@ -12,6 +12,7 @@ using Melsano.Spa.Engine.Services;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Options;
+using PaymentGatewayTypes = Melsano.Signer.Api.PaymentGatewayTypes;
 
 namespace Melsano.Signer.Site.Controllers
 {

@@ -30,6 +30,8 @@ using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.AspNetCore.RateLimiting;
 using Microsoft.EntityFrameworkCore;
 using Swashbuckle.AspNetCore.Filters;
+using DocumentedApiAttribute = Melsano.Signer.Site.Classes.DocumentedApiAttribute;
+using UploadModel = Melsano.Signer.Api.UploadModel;
 
 namespace Melsano.Signer.Site.Controllers;
 
@@ -371,7 +373,7 @@ public class DocumentsController : BusinessController
 	[HttpPost("batch/delete")]
 	public async Task<List<BatchItemResultModel>> DeleteBatch(List<Guid> ids)
 	{
-		var models = await documentService.DeleteDocumentBatchAsync(ids, User);
+		var models = await documentService.DeleteDocumentsAsync(ids, User);
 		return models;
 	}
 
@@ -473,7 +475,7 @@ public class DocumentsController : BusinessController
 	{
 		var user = BusinessService.UserAgent();
 		var doc = await documentRepository.SelectByIdAsync(id);
-		var role = approverService.ValidateApprovalRequest(doc, request.FlowActionId, user);
+		var role = approverService.ValidateApprovalRequest(doc, request.FlowActionId.GetValueOrDefault(), user);
 		await documentService.ApproveAsync(doc, role, user, request.SignatureInitialsPositions, request.InitialsImage);
 	}
 
@@ -953,7 +955,7 @@ public class DocumentsController : BusinessController
 	[HttpGet("evidences/{id}")]
 	public async Task<IActionResult> GetSignatureEvidence(Guid id)
 	{
-		var (content, filename, contentType) = await documentService.GetSignatureEvidencesFileAsync(id);
+		var (content, contentType, filename) = await documentService.GetSignatureDocumentEvidencesModelAsync(id);
 		return File(content, contentType, filename);
 	}
 
@@ -1250,7 +1252,7 @@ public class DocumentsController : BusinessController
 	public async Task Refuse(Guid id, [FromBody] RefusalRequest request)
 	{
 		var doc = await documentRepository.SelectByIdAsync(id);
-		await documentService.RefuseAsync(doc, User, request);
+		await documentService.RefuseAsync(request, doc, User);
 	}
 
 	[AllowAnonymous]
@@ -1275,7 +1277,7 @@ public class DocumentsController : BusinessController
 			throw exception.Api(ErrorCodes.DocumentIsEnvelope);
 		}
 
-		await documentService.AddVersionAsync(doc, request);
+		await documentService.ReplaceDocumentVersionAsync(doc, request);
 	}
 
 	[HttpPost("{id}/flow-restart")]
