@@ -567,6 +567,21 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         return place;
     }
 
+    static Melsano.AmpliaRegNg.Api.RegistrationAgents.BrazilRegistrationAgentParams brazilAgentData() => new()
+    {
+        Address = new Melsano.AmpliaRegNg.Api.Addresses.AddressRequest { Country = "Brazil", ZipCode = "70000000", Street = "SQS 102", District = "Asa Sul", StateCode = "DF", City = "Brasilia", Number = "1" },
+        Identification = "1234567", IdentificationExpediter = "SSP", IdentificationFederativeUnit = "DF", MotherName = "MARIA", GraphoscopyEntityName = "Escola G",
+        GraphoscopyConclusionDate = new DateTime(2020, 1, 2), TrainingEntityName = "Escola T", TrainingConclusionDate = new DateTime(2020, 2, 3), TrainingType = TrainingType.Presential,
+        EducationLevel = EducationLevels.Superior, EducationalInstitution = "UnB", EducationConclusionYear = 2005, WorkCardNumber = "123", WorkCardSeries = "45",
+    };
+
+    /// <summary>A validation agent's request for the user at the service place.</summary>
+    static Melsano.AmpliaRegNg.Api.RegistrationAgents.CreateRegistrationAgentRequest agentRequest(Guid placeId, Guid userId, Melsano.AmpliaRegNg.Api.RegistrationAgents.BrazilRegistrationAgentParams? brazil) => new()
+    {
+        ServicePlaceId = placeId, IsValidationAgent = true, AllowPresentialIssue = true, BrazilParams = brazil!,
+        UserContact = new() { UserId = userId, Contact = new() { EmailAddress = "bia@example.com", Phone = "+5561955555555" } },
+    };
+
     [Fact]
     public async Task RegistrationAgents_TheCoordinatorCreatesAnAgentWithItsBrazilData_AnIncompleteRequestIsRefused()
     {
@@ -580,18 +595,8 @@ public class RegNgSiteJobsTests : IAsyncLifetime
             db.AddRange(coordinator, agentUser);
             await db.SaveChangesAsync();
         }
-        var brazil = new Melsano.AmpliaRegNg.Api.RegistrationAgents.BrazilRegistrationAgentParams
-        {
-            Address = new Melsano.AmpliaRegNg.Api.Addresses.AddressRequest { Country = "Brazil", ZipCode = "70000000", Street = "SQS 102", District = "Asa Sul", StateCode = "DF", City = "Brasilia", Number = "1" },
-            Identification = "1234567", IdentificationExpediter = "SSP", IdentificationFederativeUnit = "DF", MotherName = "MARIA", GraphoscopyEntityName = "Escola G",
-            GraphoscopyConclusionDate = new DateTime(2020, 1, 2), TrainingEntityName = "Escola T", TrainingConclusionDate = new DateTime(2020, 2, 3), TrainingType = TrainingType.Presential,
-            EducationLevel = EducationLevels.Superior, EducationalInstitution = "UnB", EducationConclusionYear = 2005, WorkCardNumber = "123", WorkCardSeries = "45",
-        };
-        Melsano.AmpliaRegNg.Api.RegistrationAgents.CreateRegistrationAgentRequest request(Melsano.AmpliaRegNg.Api.RegistrationAgents.BrazilRegistrationAgentParams? p) => new()
-        {
-            ServicePlaceId = place.Id, IsValidationAgent = true, AllowPresentialIssue = true, BrazilParams = p!,
-            UserContact = new() { UserId = agentUser.Id, Contact = new() { EmailAddress = "bia@example.com", Phone = "+5561955555555" } },
-        };
+        var brazil = brazilAgentData();
+        Melsano.AmpliaRegNg.Api.RegistrationAgents.CreateRegistrationAgentRequest request(Melsano.AmpliaRegNg.Api.RegistrationAgents.BrazilRegistrationAgentParams? p) => agentRequest(place.Id, agentUser.Id, p);
 
         // Over HTTP, a Brazil agent's required fields are checked before the action (no mother's name here).
         var incomplete = await sendAsync(await RegNgSite.ApplicationKeyAsync(host, raId, Roles.Coordinator), HttpMethod.Post, $"api/registration-authorities/{raId}/registration-agents",
@@ -850,5 +855,54 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         Assert.True(renamed.Success, renamed.CommonFailure?.ToString());
         using var check = host.Services.CreateScope();
         Assert.Equal("[CA] Renamed", (await check.ServiceProvider.GetRequiredService<AppDbContext>().CertificationAuthorities.SingleAsync()).Name);
+    }
+
+    [Fact]
+    public async Task RegistrationAgentRules_OneActiveAgentPerUser_APlaceOfTheAuthority_ARole_CertificationAuthorityConfirmationOnlyForConfirmationAgents()
+    {
+        var coordinator = new User { Id = Guid.NewGuid(), Name = "Coordinator", Subject = "sub-coord", EmailAddress = "coord@example.com" };
+        var bia = new User { Id = Guid.NewGuid(), Name = "Bia", Subject = "sub-bia", EmailAddress = "bia@example.com" };
+        var caio = new User { Id = Guid.NewGuid(), Name = "Caio", Subject = "sub-caio", EmailAddress = "caio@example.com" };
+        Guid caId, otherPlaceId;
+        ServicePlace place;
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            place = await seedServicePlaceAsync(db);
+            var ra = await db.RegistrationAuthorities.Include(r => r.Responsible).Include(r => r.LegalRepresentant).SingleAsync();
+            caId = ra.CertificationAuthorityId;
+            var otherRa = new RegistrationAuthority { Id = Guid.NewGuid(), Name = "[RA] Other", CorporateName = "Other", Cnpj = "11444777000161", LegalRepresentant = ra.LegalRepresentant, Responsible = ra.Responsible, EmailAddress = "other@example.com", Phone = ra.Phone, Country = "Brazil", ZipCode = "70000000", Street = "S", AddressNumber = "1", District = "D", City = "Brasilia", StateCode = "DF", ProcessNumber = "2", Status = SubscriptionStatus.Active, CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow, CertificationAuthorityId = caId };
+            var otherPlace = new ServicePlace { Id = Guid.NewGuid(), Name = "[SP] Other", CorporateName = "Other", Responsible = ra.Responsible, EmailAddress = "sp2@example.com", Phone = ra.Phone, Country = "Brazil", ZipCode = "70000000", Street = "S", AddressNumber = "1", District = "D", City = "Brasilia", StateCode = "DF", RegistrationAuthority = otherRa, Type = place.Type, AmbientType = place.AmbientType, Status = SubscriptionStatus.Active, CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow };
+            otherPlaceId = otherPlace.Id;
+            db.AddRange(coordinator, bia, caio, otherRa, otherPlace);
+            await db.SaveChangesAsync();
+        }
+        async Task<Melsano.AmpliaRegNg.Api.RegistrationAgents.CreateRegistrationAgentResponse> createAsync(Melsano.AmpliaRegNg.Api.RegistrationAgents.CreateRegistrationAgentRequest request)
+        {
+            // The coordinator of the authority and of its certification authority (CA confirmation asks both).
+            using var scope = scopeOf(coordinator, c => Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.SetRole(c.User, caId, Roles.Coordinator));
+            return await controller<Melsano.AmpliaRegNg.Site.Controllers.RegistrationAuthoritiesController>(scope).CreateRegistrationAgent(raId, request);
+        }
+
+        var withCaConfirmation = agentRequest(place.Id, bia.Id, brazilAgentData());
+        withCaConfirmation.AllowCertificationAuthorityConfirmation = withCaConfirmation.FraudPrevention = true;
+        Assert.True((await createAsync(withCaConfirmation)).Success);
+        Assert.Equal(CreateRegistrationAgentFailures.AlreadyExists, (await createAsync(agentRequest(place.Id, bia.Id, brazilAgentData()))).Failure);
+        var elsewhere = await Assert.ThrowsAsync<ApiException>(() => createAsync(agentRequest(otherPlaceId, caio.Id, brazilAgentData())));
+        var roleless = agentRequest(place.Id, caio.Id, brazilAgentData());
+        roleless.IsValidationAgent = false;
+        var noRole = await Assert.ThrowsAsync<ApiException>(() => createAsync(roleless));
+        var confirmation = agentRequest(place.Id, caio.Id, brazilAgentData());
+        confirmation.IsConfirmationAgent = confirmation.AllowCertificationAuthorityConfirmation = confirmation.FraudPrevention = true;
+        Assert.True((await createAsync(confirmation)).Success);
+
+        Assert.Equal(ErrorCodes.ServicePlaceRaNotMatch, elsewhere.ErrorCode);
+        Assert.Equal(ErrorCodes.RegistrationAgentWithoutRoles, noRole.ErrorCode);
+        using var check = host.Services.CreateScope();
+        var agents = await check.ServiceProvider.GetRequiredService<AppDbContext>().RegistrationAgents.ToListAsync();
+        // A validation agent keeps neither CA confirmation nor fraud prevention; a confirmation agent keeps both.
+        Assert.Equal((false, false), agents.Where(a => a.UserId == bia.Id).Select(a => (a.AllowCertificationAuthorityConfirmation, a.FraudPrevention)).Single());
+        Assert.Equal((true, true), agents.Where(a => a.UserId == caio.Id).Select(a => (a.AllowCertificationAuthorityConfirmation, a.FraudPrevention)).Single());
+        Assert.Equal([Roles.ValidationAgent, Roles.ConfirmationAgent], agents.Single(a => a.UserId == caio.Id).Roles.Order());
     }
 }
