@@ -905,4 +905,45 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         Assert.Equal((true, true), agents.Where(a => a.UserId == caio.Id).Select(a => (a.AllowCertificationAuthorityConfirmation, a.FraudPrevention)).Single());
         Assert.Equal([Roles.ValidationAgent, Roles.ConfirmationAgent], agents.Single(a => a.UserId == caio.Id).Roles.Order());
     }
+
+    [Fact]
+    public async Task HolderDocumentRules_TypesTheHolderTypeTakes_ASubtypeWithItsPart_ADeletedOneIsReplaced()
+    {
+        var manager = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.GeneralManager);
+        var holderType = new HolderType { Id = Guid.NewGuid(), Name = "Pessoa Fisica", Code = "PF", CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow, RequiredDocumentTypes = [nameof(HolderFileTypes.Identification)], OptionalDocumentTypes = [] };
+        var (first, second) = (Guid.NewGuid(), Guid.NewGuid());
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            holderType.CertificationAuthorityId = (await db.Set<CertificateType>().SingleAsync(t => t.Id == typeId)).CertificationAuthorityId;
+            db.Add(new AllowedHolderType { Id = Guid.NewGuid(), HolderType = holderType, CertificateTypeId = typeId });
+            await db.SaveChangesAsync();
+            foreach (var upload in new[] { first, second })
+                await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Uploads, upload.ToString(), upload.ToByteArray());
+        }
+        var number = await createBrazilOrderAsync(await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority));
+        var json = new System.Text.Json.JsonSerializerOptions(System.Text.Json.JsonSerializerDefaults.Web) { Converters = { new System.Text.Json.Serialization.JsonStringEnumConverter() } };
+        Melsano.AmpliaRegNg.Api.Holders.UploadHolderFileRequest file(Guid upload, HolderFileTypes type, HolderFileSubtypes? subtype = null, DocumentParts? part = null)
+            => new() { StorageId = upload, FileName = "doc.jpg", MimeType = "image/jpeg", Type = type.ToString(), Subtype = subtype, DocumentPart = part };
+        async Task<string> updateAsync(List<Guid> deleted, params Melsano.AmpliaRegNg.Api.Holders.UploadHolderFileRequest[] added)
+        {
+            var response = await sendAsync(manager, HttpMethod.Post, $"api/orders/{number}/holder/documents", new UpdateHolderDocumentsRequest { HolderTypeId = holderType.Id, AddedDocuments = [.. added], DeletedDocuments = deleted });
+            return response.IsSuccessStatusCode ? "OK" : await response.Content.ReadAsStringAsync();
+        }
+
+        Assert.Contains(nameof(ErrorCodes.CannotAddHolderFileDueToHolderTypeMismatch), await updateAsync([], file(first, HolderFileTypes.Identification), file(second, HolderFileTypes.AddressProof)));
+        Assert.Contains(nameof(ErrorCodes.RequiredDocumentParts), await updateAsync([], file(first, HolderFileTypes.Identification, HolderFileSubtypes.Cnh)));
+        Assert.Contains(nameof(ErrorCodes.CannotAddHolderFileDueToFlavourMismatch), await updateAsync([], file(first, HolderFileTypes.Identification, HolderFileSubtypes.Dni, DocumentParts.Front)));
+        Assert.Equal("OK", await updateAsync([], file(first, HolderFileTypes.Identification, HolderFileSubtypes.Cnh, DocumentParts.Front)));
+        var firstId = (await (await sendAsync(manager, HttpMethod.Get, $"api/orders/{number}/holder/documents")).Content.ReadFromJsonAsync<List<Melsano.AmpliaRegNg.Api.Holders.HolderFileModel>>(json))!.Single().Id;
+        // Deleting the only required document leaves none, unless another takes its place.
+        Assert.Contains(nameof(ErrorCodes.DossierHolderDocsNotInformed), await updateAsync([firstId]));
+        Assert.Equal("OK", await updateAsync([firstId], file(second, HolderFileTypes.Identification)));
+
+        var listed = await (await sendAsync(manager, HttpMethod.Get, $"api/orders/{number}/holder/documents")).Content.ReadFromJsonAsync<List<Melsano.AmpliaRegNg.Api.Holders.HolderFileModel>>(json);
+        Assert.NotEqual(firstId, Assert.Single(listed!).Id);
+        Assert.Equal(second.ToByteArray(), await http.GetByteArrayAsync(listed!.Single().Location.TrimStart('/')));
+        using var check = host.Services.CreateScope();
+        Assert.False((await check.ServiceProvider.GetRequiredService<AppDbContext>().Set<BrazilOrder>().SingleAsync()).CnhUploaded);
+    }
 }
