@@ -44,7 +44,7 @@ public enum EventIds : int
     CheckInvoiceJobFailed = 7,
 
     /// <summary>
-    /// The ids run from 1 through 9 without gaps, so a new event takes 10.
+    /// The ids run without gaps, so a new event takes the next number.
     /// </summary>
     CheckReceiptJobFailed = 8,
 
@@ -52,5 +52,9 @@ public enum EventIds : int
     /// Configuration.CloudSignatureProcesses.RejectUnauthenticServerCertificates === true and the RemoteCertificateValidationCallback encountered an error or
     /// base validation returned false. Such cases are unable to continue so must fail and notify.
     /// </summary>
-    CscClientServerCertificateRejected = 9
+    CscClientServerCertificateRejected = 9,
+    /// <summary>
+    /// The payment gateway job failed to charge an enqueued invoice with the customer's card token.
+    /// </summary>
+    PaymentGatewayJobRunChargeEnqueuedTokenJobFailed = 10
 }

@@ -48,5 +48,7 @@ public class BillingPlan
     [MaxLength(200)]
     public string BillingPriceTableJsonStorageId { get; set; }
 
+    public DateTimeOffset CreationDate { get; set; }
+
     public DateTimeOffset UpdateDate { get; set; }
 }

@@ -7,7 +7,7 @@ namespace Melsano.Signer.Site.Entities;
 /// </summary>
 public class BlockedRecipient
 {
-    public Guid Id { get; set; }
+    public int Id { get; set; }
 
     [MaxLength(200)]
     public string Recipient { get; set; }

@@ -260,6 +260,11 @@ namespace Melsano.Signer.Site.Entities
         public Folder Folder { get; set; }
 
         /// <summary>
+        /// The folder a deleted document was in (a restore puts it back there).
+        /// </summary>
+        public Guid? DeletedFromFolderId { get; set; }
+
+        /// <summary>
         /// Usuário que criou esse documento
         /// </summary>
         public Guid CreatedById { get; set; }

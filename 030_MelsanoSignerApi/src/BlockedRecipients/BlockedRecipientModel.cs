@@ -17,7 +17,7 @@ namespace Melsano.Signer.Api.BlockedRecipients;
 public class BlockedRecipientModel
 {
     public DateTimeOffset Date { get; set; }
-    public Guid Id { get; set; }
+    public int Id { get; set; }
     public string Ip { get; set; }
     public string Recipient { get; set; }
 }

@@ -192,9 +192,11 @@ public class DocumentRepository
         return doc;
     }
 
-    public async Task<Document> SelectSimpleSubscriptionByIdAsync(Guid id)
+    public async Task<Document> SelectSimpleSubscriptionByIdAsync(Guid id, bool includeDeleted = false)
     {
         var query = selectDocumentsSimple().Where(d => d.Id == id);
+        if (includeDeleted)
+            query = query.IgnoreQueryFilters();
 
         Document? doc = await query.FirstOrDefaultAsync();
 

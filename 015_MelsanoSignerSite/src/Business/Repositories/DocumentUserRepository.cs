@@ -228,7 +228,7 @@ namespace Melsano.Signer.Site.Business.Repositories {
 			return documentUsers;
 		}
 
-		public async Task<(List<DocumentUser>, int)> SelectRecentPendingByUserAsync(Guid userId, DocumentRecentPendingParameters searchParams, int n = 10) {
+		public async Task<(List<DocumentUser> documents, int total)> SelectRecentPendingByUserAsync(Guid userId, DocumentRecentPendingParameters searchParams, int n = 10) {
 			// Caps the page at 100 rows whatever the caller asks for.
 			n = Math.Min(n, 100);
 

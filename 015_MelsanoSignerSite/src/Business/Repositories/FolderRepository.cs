@@ -160,6 +160,24 @@ public class FolderRepository
         return folder;
     }
 
+    /// <summary>
+    /// As SelectByIdToUpdateAccessAsync, for a folder that may be gone: the subscription's folder, or null.
+    /// </summary>
+    public async Task<Folder?> SelectToUpdateAccessIfExistsAsync(Guid id, Guid subscriptionId)
+    {
+        var query = dbContext.Folders
+            .Where(f => f.Id == id && f.SubscriptionId == subscriptionId);
+        var folder = await query.FirstOrDefaultAsync();
+        if (folder != null)
+        {
+            await query
+                .Include(f => f.FolderAccesses)
+                .ThenInclude(fa => fa.Agent)
+                .LoadAsync();
+        }
+        return folder;
+    }
+
     public async Task<List<Folder>> SelectBySubscriptionToUpdateAccessAsync(
         Guid subscriptionId,
         int offset,

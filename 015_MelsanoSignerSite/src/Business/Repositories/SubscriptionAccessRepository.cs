@@ -214,6 +214,22 @@ public class SubscriptionAccessRepository
     }
 
     /// <summary>
+    /// The subscription's accesses that hold a role, as models (agent, subscription, roles).
+    /// </summary>
+    public async Task<List<SubscriptionAccessModel>> SelectBySubscriptionIdAsync(Guid subscriptionId)
+    {
+        var accesses = await dbContext.SubscriptionAccess
+            .Where(sa => sa.SubscriptionId == subscriptionId && sa.RoleFlags != 0)
+            .ToListAsync();
+        return accesses.Select(sa => new SubscriptionAccessModel
+        {
+            AgentId = sa.AgentId,
+            SubscriptionId = sa.SubscriptionId,
+            Roles = sa.Roles.ToList()
+        }).ToList();
+    }
+
+    /// <summary>
     /// This returns the access row even when RoleFlags is 0, unlike
     /// SelectUserBySubscriptionAndUserIdAsync.
     /// </summary>

@@ -279,6 +279,9 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                         .HasMaxLength(8)
                         .HasColumnType("character varying(8)");
 
+                    b.Property<DateTimeOffset>("CreationDate")
+                        .HasColumnType("timestamp with time zone");
+
                     b.Property<string>("Description")
                         .HasColumnType("text");
 
@@ -383,9 +386,11 @@ namespace Melsano.Signer.Site.Migrations.Postgres
 
             modelBuilder.Entity("Melsano.Signer.Site.Entities.BlockedRecipient", b =>
                 {
-                    b.Property<Guid>("Id")
+                    b.Property<int>("Id")
                         .ValueGeneratedOnAdd()
-                        .HasColumnType("uuid");
+                        .HasColumnType("integer");
+
+                    NpgsqlPropertyBuilderExtensions.UseIdentityByDefaultColumn(b.Property<int>("Id"));
 
                     b.Property<DateTimeOffset>("CreationDate")
                         .HasColumnType("timestamp with time zone");
@@ -671,6 +676,9 @@ namespace Melsano.Signer.Site.Migrations.Postgres
 
                     b.Property<DateTime>("CreationDateUtc")
                         .HasColumnType("timestamp with time zone");
+
+                    b.Property<Guid?>("DeletedFromFolderId")
+                        .HasColumnType("uuid");
 
                     b.Property<string>("Description")
                         .HasMaxLength(600)
