@@ -5,5 +5,9 @@ namespace Melsano.Signer.Api
 	/// </summary>
 	public enum BillingBlockModes
 	{
+		/// <summary>
+		/// Nothing is blocked (the default; no caller blocks by mode).
+		/// </summary>
+		None
 	}
 }

@@ -40,7 +40,11 @@ public class BatchStepResult<T>
 
 public class BatchDocumentsModel
 {
+    /// <summary>The ongoing batch.</summary>
+    public Guid BatchId { get; set; }
 
+    /// <summary>The requested documents the batch holds.</summary>
+    public List<Guid> DocumentIds { get; set; }
 }
 
 public class BatchOnGoingDocumentsRequest
