@@ -246,4 +246,25 @@ public class FlowTests : SignerHostTests
         Assert.Equal(ErrorCodes.BadCertificate, refused.ErrorCode);
         Assert.IsType<LicenseException>(refused.InnerException);
     }
+
+    [Fact]
+    public async Task ARestorationBatchKeepsItsDocumentsAndOptionsForItsJob()
+    {
+        var (first, _) = await documentAsync(u => new Approver { UserId = u.Id, User = u });
+        var (second, _) = await documentAsync(u => new Approver { UserId = u.Id, User = u });
+        using var scope = host.Services.CreateScope();
+        actAsAna(scope);
+        var batches = scope.ServiceProvider.GetRequiredService<DocumentBatchService>();
+
+        var batch = await batches.CreateRestorationBatchAsync([first, second, first], DocumentRestorationTypes.CanceledOrExpired, true);
+
+        using var reader = host.Services.CreateScope();
+        var stored = await reader.ServiceProvider.GetRequiredService<AppDbContext>().RestorationBatches.FindAsync(batch.Id);
+        Assert.Equal((ana.Id, 2, DocumentBatchStatus.Processing), (stored!.AgentId, stored.TotalDocumentsCount, stored.Status));
+        var arguments = await reader.ServiceProvider.GetRequiredService<DocumentBatchService>().GetRestorationBatchArgumentsAsync(stored);
+        Assert.Equal([first, second], arguments.GetDocumentIds());
+        Assert.True(arguments.RemoveExpirationDate);
+        Assert.Equal(DocumentRestorationTypes.CanceledOrExpired, arguments.Type);
+        Assert.Empty((await reader.ServiceProvider.GetRequiredService<DocumentBatchService>().GetRestorationBatchResultsAsync(stored)).Results);
+    }
 }

@@ -1,0 +1,82 @@
+using Hangfire;
+using Melsano.Signer.Api;
+using Melsano.Signer.Api.Documents;
+using Melsano.Signer.Site.Business.Repositories;
+using Melsano.Signer.Site.Classes;
+using Melsano.Signer.Site.Entities;
+using Melsano.Signer.Site.Jobs;
+using Melsano.Signer.Site.Services;
+using Melsano.Spa.Engine.Services;
+using Microsoft.EntityFrameworkCore;
+
+namespace Melsano.Signer.Site.Business;
+
+/// <summary>
+/// Document batches: restoration batches (deleted documents, or canceled/expired ones back to their flow) run by
+/// the restoration batch job over the documents kept in the batch's arguments; the arguments and stored results
+/// the electronic signature batch job reads.
+/// </summary>
+public class DocumentBatchService(
+    AppDbContext dbContext,
+    BusinessService business,
+    DocumentBatchRepository documentBatchRepository,
+    JsonService jsonService,
+    BlobStorage blobStorage,
+    ITimeService timeService,
+    IJobScheduler jobScheduler)
+{
+    /// <summary>
+    /// Creates the restoration batch of the current agent over the given documents and enqueues its job.
+    /// </summary>
+    public async Task<RestorationBatch> CreateRestorationBatchAsync(List<Guid> documentIds, DocumentRestorationTypes type, bool removeExpirationDate)
+    {
+        var ids = documentIds.Distinct().ToList();
+        var arguments = new RestorationBatchArguments { Type = type, DocumentIds = ids, RemoveExpirationDate = removeExpirationDate };
+        var batch = new RestorationBatch
+        {
+            Id = Guid.NewGuid(),
+            AgentId = business.CurrentAgent.Id,
+            TotalDocumentsCount = ids.Count,
+            DateStarted = timeService.GetDateNow(),
+            // The status the restoration batch job starts its work from.
+            Status = DocumentBatchStatus.Processing,
+            ArgumentsStorageId = await jsonService.UpdateAsync(BlobStorageFolders.JobArgumentsJson, null, arguments),
+        };
+        dbContext.RestorationBatches.Add(batch);
+        await dbContext.SaveChangesAsync();
+
+        jobScheduler.Enqueue<IRestorationBatchJob>(j => j.RunAsync(batch.Id, JobCancellationToken.Null));
+        return batch;
+    }
+
+    public Task<RestorationBatchArguments> GetRestorationBatchArgumentsAsync(RestorationBatch batch)
+        => jsonService.GetAsync<RestorationBatchArguments>(BlobStorageFolders.JobArgumentsJson, batch.ArgumentsStorageId);
+
+    /// <summary>
+    /// The results stored by the batch's earlier runs (none before its first finish).
+    /// </summary>
+    public async Task<BatchStepResult<DocumentRestorationResultModel>> GetRestorationBatchResultsAsync(RestorationBatch batch)
+    {
+        if (string.IsNullOrEmpty(batch.ResultStorageId))
+            return new BatchStepResult<DocumentRestorationResultModel>();
+        using var stream = await blobStorage.OpenReadAsync(BlobStorageFolders.RestorationBatchResults, batch.ResultStorageId);
+        return batch.Deserialize<BatchStepResult<DocumentRestorationResultModel>>(stream);
+    }
+
+    /// <summary>
+    /// The arguments an electronic signature batch was started with (documents, evidences, notification choice).
+    /// </summary>
+    public Task<ElectronicSignatureBatchArguments> GetElectronicSignatureBatchArgumentsAsync(ElectronicSignatureBatch batch)
+        => jsonService.GetAsync<ElectronicSignatureBatchArguments>(BlobStorageFolders.JobArgumentsJson, batch.ArgumentsStorageId);
+
+    /// <summary>
+    /// The results stored by the batch's earlier rounds (none before its first round ends).
+    /// </summary>
+    public async Task<BatchStepResult<BatchItemResultModel>> GetElectronicSignatureBatchResultsAsync(ElectronicSignatureBatch batch)
+    {
+        if (string.IsNullOrEmpty(batch.ResultStorageId))
+            return new BatchStepResult<BatchItemResultModel>();
+        using var stream = await blobStorage.OpenReadAsync(BlobStorageFolders.ElectronicSignatureBatchResults, batch.ResultStorageId);
+        return batch.Deserialize<BatchStepResult<BatchItemResultModel>>(stream);
+    }
+}
