@@ -946,4 +946,28 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         using var check = host.Services.CreateScope();
         Assert.False((await check.ServiceProvider.GetRequiredService<AppDbContext>().Set<BrazilOrder>().SingleAsync()).CnhUploaded);
     }
+
+    [Fact]
+    public async Task FillOrderTransactionsCommand_AFacematchValidationOfAnOrderWithoutTransactionsBecomesOne()
+    {
+        var number = await createBrazilOrderAsync(await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority));
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var order = await db.Orders.SingleAsync();
+            db.RemoveRange(db.Set<OrderTransaction>());
+            scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Business.Repositories.EntitiesRepository>().AddEvent(null!, EventTypes.OrderDocumentValidationCompleted, order, "AcertpixFacematch: Facematch approved");
+            await db.SaveChangesAsync();
+        }
+
+        var console = Console.In;
+        Console.SetIn(new StringReader("Y\n"));
+        var exit = await host.Services.GetRequiredService<Melsano.Spa.Engine.Commands.CommandManager>().RunAsync(host.Services, ["fill-order-transactions"]);
+        Console.SetIn(console);
+
+        Assert.Equal(0, exit);
+        using var check = host.Services.CreateScope();
+        var transaction = await check.ServiceProvider.GetRequiredService<AppDbContext>().Set<OrderTransaction>().SingleAsync();
+        Assert.Equal((OrderTransactionSubtype.AcertpixFacematch, OrderTransactionType.DocumentValidation, 1), (transaction.Subtype, transaction.Type, transaction.Quantity));
+    }
 }
