@@ -114,6 +114,7 @@ namespace Melsano.Signer.Site
             services.Configure<SupportChatConfig>(Configuration.GetSection("SupportChat"));
             services.Configure<SocialNameConfig>(Configuration.GetSection("SocialName"));
             services.Configure<TelrivikConfig>(Configuration.GetSection("Telrivik"));
+            services.Configure<TermsOfUseConfig>(Configuration.GetSection("TermsOfUse"));
             services.Configure<TimestamperConfig>(Configuration.GetSection("Timestamper"));
             services.Configure<TotalsConfig>(Configuration.GetSection("Totals"));
             services.Configure<TrustServicesConfig>(Configuration.GetSection("TrustServices"));

@@ -35,7 +35,7 @@ namespace Melsano.Signer.Site.Controllers
         public async Task<DsrResponseModel> ProcessDsrRequest(DsrRequestModel model)
         {
             // Any value other than None is rejected with an API error that carries the value sent.
-            if(model.SubjectRequestType != DsrSubjectRequestType.None)
+            if(model.SubjectRequestType != Api.DsrSubjectRequestType.None)
             {
                 throw exception.Api(Api.ErrorCodes.RIDIrequestfieldIsInvalid, model.SubjectRequestType);
             }

@@ -342,28 +342,28 @@ public class InvoicesController : BusinessController
     [HttpGet("{invoiceId}/receipts/pdf")]
     public async Task<IActionResult> DownloadReceiptPdfFile(int invoiceId, bool preview = false)
     {
-        return await getReceiptFileAsync(invoiceId, ReceiptMimeTypes.PDF, preview);
+        return await getReceiptFileAsync(invoiceId, ReceiptMimeTypes.Pdf, preview);
     }
     
     [AuthorizeByAccessTicket]
     [HttpGet("{invoiceId}/receipts/xml")]
     public async Task<IActionResult> DownloadReceiptXmlFile(int invoiceId)
     {
-        return await getReceiptFileAsync(invoiceId, ReceiptMimeTypes.XML, false);
+        return await getReceiptFileAsync(invoiceId, ReceiptMimeTypes.Xml, false);
     }
 
     [AuthorizeByAccessTicket]
     [HttpGet("{invoiceId}/receipts/{receiptId}/pdf")]
     public async Task<IActionResult> DownloadReceiptPdfFile(int invoiceId, Guid receiptId, bool preview = false)
     {
-        return await getReceiptFileAsync(invoiceId, ReceiptMimeTypes.PDF, preview, receiptId);
+        return await getReceiptFileAsync(invoiceId, ReceiptMimeTypes.Pdf, preview, receiptId);
     }
     
     [AuthorizeByAccessTicket]
     [HttpGet("{invoiceId}/receipts/{receiptId}/xml")]
     public async Task<IActionResult> DownloadReceiptXmlFile(int invoiceId, Guid receiptId)
     {
-        return await getReceiptFileAsync(invoiceId, ReceiptMimeTypes.XML, false, receiptId);
+        return await getReceiptFileAsync(invoiceId, ReceiptMimeTypes.Xml, false, receiptId);
     }
 
     [HttpPost("gateway-invoices")]

@@ -19,9 +19,7 @@ public static class JobsStartup
 #if NOTIFY_JOB // NotifyJob lacks the contract's Extensions namespace, DocumentService and the WhatsApp sender
         services.AddScoped<INotifyJob, NotifyJob>();
 #endif
-#if UPDATE_USERS_ACCESS_JOB // UpdateUsersAccessJob lacks UpdateUserAccessService (out)
         services.AddScoped<IUpdateUsersAccessJob, UpdateUsersAccessJob>();
-#endif
 #if NOTARIZE_JOB // NotarizeJob lacks DocumentService's notarization members
         services.AddScoped<INotarizeJob, NotarizeJob>();
 #endif
@@ -41,9 +39,7 @@ public static class JobsStartup
         services.AddScoped<IRestoreDocumentsJob, RestoreDocumentsJob>();
 #endif
         services.AddScoped<IDocumentUserDenormalizationJob, DocumentUserDenormalizationJob>();
-#if MEETING_JOB // MeetingJob lacks MeetingService (Zoom)
         services.AddScoped<IMeetingJob, MeetingJob>();
-#endif
 #if EXPIRE_DOCUMENT_JOB // ExpireDocumentJob lacks DocumentService.ExpireDocumentAsync
         services.AddScoped<IExpireDocumentJob, ExpireDocumentJob>();
 #endif
@@ -62,15 +58,11 @@ public static class JobsStartup
 #if ORGANIZATION_DOCUMENTS_REPORT_JOB // OrganizationDocumentsReportJob is written nowhere
         services.AddScoped<IOrganizationDocumentsReportJob, OrganizationDocumentsReportJob>();
 #endif
-#if SYNCHRONIZE_IDENTIFIERS_JOB // SynchronizeIdentifiersJob lacks the identifier synchronization members
         services.AddScoped<ISynchronizeIdentifiersJob, SynchronizeIdentifiersJob>();
-#endif
 #if PAYMENT_GATEWAY_JOB // PaymentGatewayJob lacks PaymentService (out)
         services.AddScoped<IPaymentGatewayJob, PaymentGatewayJob>();
 #endif
-#if CHECK_INVOICES_TO_CLOSE_JOB // CheckInvoicesToCloseJob lacks Invoice.Owner, BillingMethod and the scheduler's ScheduleManyIfNotHasJobsInQueueAsync
         services.AddScoped<ICheckInvoicesToCloseJob, CheckInvoicesToCloseJob>();
-#endif
         services.AddScoped<IReceiptGatewayJob, ReceiptGatewayJob>();
         services.AddScoped<IReminderJob, ReminderJob>();
         services.AddScoped<INotificationCleanupJob, NotificationCleanupJob>();
@@ -85,9 +77,7 @@ public static class JobsStartup
         services.AddScoped<IPaymentGatewayOperationCleanupJob, PaymentGatewayOperationCleanupJob>();
         services.AddScoped<ICreateDocumentsReportIndexJob, CreateDocumentsReportIndexJob>();
         services.AddScoped<ICreateNotificationFailuresIndexJob, CreateNotificationFailuresIndexJob>();
-#if CHECK_INSTANCE_SIGNATURE_CERTIFICATE_EXPIRATION_JOB // CheckInstanceSignatureCertificateExpirationJob lacks InstanceSignatureCertificateService/Notifier and DateTimeExtensions
         services.AddScoped<ICheckInstanceSignatureCertificateExpirationJob, CheckInstanceSignatureCertificateExpirationJob>();
-#endif
 #if NOTIFY_COMPLETED_ACTIONS_JOB // NotifyCompletedActionsJob is another version's (Document.Owner/CustomFields, MailHelper)
         services.AddScoped<INotifyCompletedActionsJob, NotifyCompletedActionsJob>();
 #endif
