@@ -16,6 +16,7 @@ using Melsano.Signer.Api.Signature;
 using Melsano.Signer.Api.Users;
 using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
+using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Spa.Engine.Authentication;
 using Microsoft.AspNetCore.Http;
 using BlobStorage = Melsano.Signer.Site.Services.BlobStorage;
@@ -105,6 +106,8 @@ public class FlowActionRulesTests : SignerHostTests
 /// </summary>
 public class FlowTests : SignerHostTests
 {
+    protected override string[] Settings => ["--ElectronicSignature:Enabled=true"];
+
     /// <summary>Ana acts (as the engine's authentication does for a request) with her role in the organization.</summary>
     private ClaimsPrincipal actAsAna(IServiceScope scope, params RootRoles[] rootRoles)
     {
@@ -266,5 +269,26 @@ public class FlowTests : SignerHostTests
         Assert.True(arguments.RemoveExpirationDate);
         Assert.Equal(DocumentRestorationTypes.CanceledOrExpired, arguments.Type);
         Assert.Empty((await reader.ServiceProvider.GetRequiredService<DocumentBatchService>().GetRestorationBatchResultsAsync(stored)).Results);
+    }
+
+    [Fact]
+    public async Task ABatchElectronicSignatureTakesOnlyTheActionsPhoneAndSealsUpToThePkiSdkLicence()
+    {
+        var (id, users) = await documentAsync(u => new Melsano.Signer.Site.Entities.Signer
+        {
+            UserId = u.Id, User = u, Phone = "+55 11 99999-0000", RequiredAuthenticationToSignElectronically = [AuthenticationTypes.SmsToken],
+        });
+        using var scope = host.Services.CreateScope();
+        actAsAna(scope);
+        var doc = await loadAsync(scope, id);
+        doc.SignatureType = SignatureTypes.ElectronicSignature;
+        await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Documents, doc.FileStorageId, pdf());
+        var documents = scope.ServiceProvider.GetRequiredService<DocumentService>();
+        Task sign(string phone) => documents.BatchElectronicSignatureAsync(doc, users[0], doc.FlowActions[0], null,
+            new SignatureEvidencesModel { AuthenticatedPhoneNumber = phone }, true, true, false, true);
+
+        var otherPhone = await Assert.ThrowsAnyAsync<ApiException<ErrorCodes>>(() => sign("+5511988880000"));
+        Assert.Equal(ErrorCodes.BatchSignatureInvalidPhoneNumber, otherPhone.ErrorCode);
+        await Assert.ThrowsAsync<LicenseException>(() => sign("+5511999990000"));
     }
 }

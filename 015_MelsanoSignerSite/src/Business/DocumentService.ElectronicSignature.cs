@@ -57,30 +57,40 @@ public partial class DocumentService
 
         var evidences = await validateElectronicSignatureAndGenerateEvidencesAsync(flowAction, user, request, ipAddress, ticket, doc);
 
+        await sealElectronicallyAsync(doc, flowAction, user, request.SignaturePositions, request.SignatureInitialsPositions,
+            request.InitialsImage, request.SignatureImage, null, evidences, disableNotifications, null);
+    }
+
+    /// <summary>
+    /// The signature itself once the signer is authenticated: simple signatures only stamp their marks, the others
+    /// seal the file with the site's electronic signature certificate; then the action completes with the evidences.
+    /// </summary>
+    private async Task sealElectronicallyAsync(Document doc, FlowAction flowAction, User user, List<DocumentMarkPositionModel> signaturePositions,
+        List<DocumentMarkPositionModel> signatureInitialsPositions, ImageUploadModel initialsImage, SignatureImageUploadModel signatureImage,
+        int? userTimeZoneOffset, SignatureEvidencesModel evidences, bool disableNotifications, bool? disablePendingActionNotifications)
+    {
         CompletedDocumentSignatureDto completedSignature = null;
         string certThumbprint = null;
         List<DocumentMarkDto> marksToBeStamped = null;
 
-        // Simple signatures only stamp their marks; the others seal the file with the site's
-        // electronic signature certificate.
         if (doc.SignatureType != SignatureTypes.Simple)
         {
             var certificate = await electronicSignatureCertificateService.GetCertificateAsync();
-            completedSignature = await SignDocWithCertificateAsync(doc, flowAction.Id, request.SignaturePositions,
-                request.SignatureInitialsPositions, certificate, user, null, true, null, request.InitialsImage,
-                false, request.SignatureImage);
+            completedSignature = await SignDocWithCertificateAsync(doc, flowAction.Id, signaturePositions,
+                signatureInitialsPositions, certificate, user, userTimeZoneOffset, true, null, initialsImage,
+                false, signatureImage);
             certThumbprint = Convert.ToBase64String(certificate.Certificate.ThumbprintSHA256);
         }
         else
         {
-            marksToBeStamped = await createSimpleSignatureMarksAsync(doc, flowAction, request.SignaturePositions,
-                request.SignatureInitialsPositions, user, request.InitialsImage, request.SignatureImage);
+            marksToBeStamped = await createSimpleSignatureMarksAsync(doc, flowAction, signaturePositions,
+                signatureInitialsPositions, user, initialsImage, signatureImage);
         }
 
         await business.AddEventAsync(EventTypes.DocumentElectronicallySigned, doc, user,
             $"Document electronically signed by {user.Name} (UserId: {user.Id}, ActionId: {flowAction.Id})");
 
         await completeDocumentSignatureAsync(doc, flowAction, completedSignature, user, certThumbprint, evidences,
-            disableNotifications, null, marksToBeStamped);
+            disableNotifications, disablePendingActionNotifications, marksToBeStamped);
     }
 }
