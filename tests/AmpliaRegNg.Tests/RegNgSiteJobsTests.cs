@@ -717,7 +717,7 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         {
             var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
             db.Add(manager);
-            // As the validation leaves it: decided, its agreement signed.
+            // Decided, its agreement signed: the statuses the signatures check (no code of this site sets Decided yet).
             var order = await db.Orders.SingleAsync(o => o.Number == decided);
             order.Status = OrderStatus.Decided;
             order.SetCompletedValidationStep(OrderValidationSteps.AgreementSignature);
