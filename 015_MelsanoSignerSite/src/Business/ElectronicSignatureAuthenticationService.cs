@@ -759,6 +759,8 @@ public partial class ElectronicSignatureAuthenticationService
         {
             firstSignRuleUserIdIfPossible = signRule.SignRuleUsers.FirstOrDefault(ru => ru.UserId == user.Id)?.Id;
         }
+        // The signed-in path names no address: an e-mail code goes to the action's (the rule member's) address, as in a batch.
+        email ??= recipientType == RecipientType.Email ? flowActionService.GetActionEmailAddress(flowAction, firstSignRuleUserIdIfPossible) : null;
 
         var sendResponse = await sendAuthenticationCodeAsync(authenticationCode, allowedUserIds, user, phoneNumber, email, resend, doc, flowAction, firstSignRuleUserIdIfPossible);
 
