@@ -84,28 +84,37 @@ public partial class EventRepository
 			agentInfo.Select( i => modelConverter.ToModelEvent( i.Event, i.UserAgent ) ), agentInfo.Count );
 	}
 
+	/// <summary>
+	/// The documents concluded in the period (their DocumentConcluded events), with the conclusion date.
+	/// </summary>
 	public async Task<List<ConcludedDocumentEventDto>> SelectByConclusionDateAsync( DateTime startDateUtc,
 		DateTime endDateUtc )
 	{
-		return await dbContext.Events
+		var concludedCode = EnumEncoding.GetCode( EventTypes.DocumentConcluded );
+
+		var rows = await dbContext.Events
 			.IgnoreQueryFilters()
 			.AsNoTracking()
-			.Where( ev => ev.DateUtc >= startDateUtc && ev.DateUtc < endDateUtc )
-			.Select( ev => new ConcludedDocumentEventDto
+			.Where( ev => ev.DateUtc >= startDateUtc && ev.DateUtc < endDateUtc && ev.TypeCode == concludedCode )
+			.Join( dbContext.Documents.IgnoreQueryFilters(), ev => ev.EntityId, d => d.Id, ( ev, d ) => new { ev.DateUtc, Doc = new ConcludedDocumentEventDto
 			{
-				Id = ev.Id,
-				AgentId = ev.AgentId,
-				AgentName = ev.Agent.Name,
-				AgentSocialName = ( ( User ) ev.Agent ).SocialName,
-				EntityId = ev.EntityId,
-				EntityType = ev.EntityType,
-				SubscriptionId = ev.SubscriptionId,
-				SubscriptionName = ev.Subscription.Alias,
-				Details = ev.Details,
-				Date = ev.Date,
-				Type = ev.Type
-			} )
+				Id = d.Id,
+				Name = d.Name,
+				StatusCode = d.StatusCode,
+				CreationDateUtc = d.CreationDateUtc,
+				UpdateDateUtc = d.UpdateDateUtc,
+				CreatedById = d.CreatedById,
+				CreatedByName = d.CreatedBy.Name,
+				CreatedByUser = d.CreatedBy as User,
+				Organization = d.Subscription,
+				MimeType = d.MimeType,
+				IsDeleted = d.IsDeleted,
+				IsEnvelope = d.IsEnvelope,
+			} } )
 			.ToListAsync();
+
+		rows.ForEach( r => r.Doc.ConclusionDate = new DateTimeOffset( r.DateUtc, TimeSpan.Zero ) );
+		return rows.Select( r => r.Doc ).ToList();
 	}
 
 	public async Task<IEnumerable<EventDto>> SelectEventsWithFiltersAsync( DateTime startDateUtc, DateTime endDateUtc,

@@ -1,21 +1,25 @@
 using Melsano.Signer.Api;
+using Melsano.Signer.Site.Entities;
 
 namespace Melsano.Signer.Site.Classes.Dto;
 
 /// <summary>
-/// An event of a concluded document with its agent and organization names (report).
+/// A document concluded in a period and when (the instance concluded documents report).
 /// </summary>
 public class ConcludedDocumentEventDto
 {
-    public int Id { get; set; }
-    public Guid? AgentId { get; set; }
-    public string AgentName { get; set; }
-    public string AgentSocialName { get; set; }
-    public Guid EntityId { get; set; }
-    public EntityTypes EntityType { get; set; }
-    public Guid? SubscriptionId { get; set; }
-    public string SubscriptionName { get; set; }
-    public string Details { get; set; }
-    public DateTimeOffset Date { get; set; }
-    public EventTypes Type { get; set; }
+    public Guid Id { get; set; }
+    public string Name { get; set; }
+    public string StatusCode { get; set; }
+    public DateTime CreationDateUtc { get; set; }
+    public DateTime UpdateDateUtc { get; set; }
+    public Guid CreatedById { get; set; }
+    public string CreatedByName { get; set; }
+    /// <summary>Null when an application created the document.</summary>
+    public User CreatedByUser { get; set; }
+    public Subscription Organization { get; set; }
+    public string MimeType { get; set; }
+    public bool IsDeleted { get; set; }
+    public bool IsEnvelope { get; set; }
+    public DateTimeOffset ConclusionDate { get; set; }
 }
