@@ -64,6 +64,30 @@ public class DocumentBatchService(
     }
 
     /// <summary>
+    /// The ongoing restoration batches holding any of the given documents, each with those of its documents that
+    /// are in the given list and in the caller's scope.
+    /// </summary>
+    public async Task<List<BatchDocumentsModel>> GetOngoingRestorationsAsync(SubscriptionScope scope, List<Guid> documentIds)
+    {
+        var requested = documentIds ?? [];
+        var inScope = await dbContext.Documents.IgnoreQueryFilters()
+            .Where(d => requested.Contains(d.Id))
+            .Select(d => new { d.Id, d.SubscriptionId })
+            .ToListAsync();
+        var visible = inScope.Where(d => scope.Contains(d.SubscriptionId)).Select(d => d.Id).ToHashSet();
+
+        var models = new List<BatchDocumentsModel>();
+        foreach (RestorationBatch batch in await documentBatchRepository.GetOngoingRestorationBatchesAsync())
+        {
+            var arguments = await GetRestorationBatchArgumentsAsync(batch);
+            var ids = arguments.GetDocumentIds().Where(visible.Contains).ToList();
+            if (ids.Count > 0)
+                models.Add(new BatchDocumentsModel { BatchId = batch.Id, DocumentIds = ids });
+        }
+        return models;
+    }
+
+    /// <summary>
     /// The arguments an electronic signature batch was started with (documents, evidences, notification choice).
     /// </summary>
     public Task<ElectronicSignatureBatchArguments> GetElectronicSignatureBatchArgumentsAsync(ElectronicSignatureBatch batch)
