@@ -35,7 +35,7 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("W_ONIS")]
         WaitingOnlineIssue = 13,
         // Members the site (006) uses.
-        [Code("APP")] APPROVED = 14,
+        [Code("APPR")] APPROVED = Approved, // the same status under its other name: validation sets Approved, the pre-validation gates check APPROVED
         [Code("APPR")] Approved = 15,
         [Code("ARC")] Archived = 16,
         [Code("BLO")] Blocked = 17,
