@@ -200,12 +200,12 @@ public class FlowTests : SignerHostTests
         var documents = scope.ServiceProvider.GetRequiredService<DocumentService>();
 
         var doc = await loadAsync(scope, id);
-        await documents.ApproveAsync(doc, doc.FlowActions.Single(fa => fa.Step == 1), users[0], disableNotifications: true);
+        await documents.ApproveAsync(doc, doc.FlowActions.Single(fa => fa.Step == 1), users[0]);
         Assert.Equal(ActionStatus.Completed, doc.FlowActions.Single(fa => fa.Step == 1).Status);
         Assert.Equal(ActionStatus.Pending, doc.FlowActions.Single(fa => fa.Step == 2).Status);
         Assert.False(doc.IsConcluded);
 
-        await documents.ApproveAsync(doc, doc.FlowActions.Single(fa => fa.Step == 2), users[1], disableNotifications: true);
+        await documents.ApproveAsync(doc, doc.FlowActions.Single(fa => fa.Step == 2), users[1]);
         using var reader = host.Services.CreateScope();
         Assert.Equal(DocumentStatus.Concluded, (await loadAsync(reader, id)).Status);
     }
