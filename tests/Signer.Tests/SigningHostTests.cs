@@ -1,10 +1,14 @@
+using iTextSharp.text.pdf;
 using Melsano.Pki;
+using Melsano.Signer.Api;
 using Melsano.Signer.Api.Signature;
 using Melsano.Signer.Site.Business;
+using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Services;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
 using Xunit;
@@ -17,6 +21,8 @@ namespace Signer.Tests;
 /// </summary>
 public class SigningHostTests : SignerHostTests
 {
+    protected override string[] Settings => ["--ElectronicSignature:Enabled=true"];
+
     [Fact]
     public async Task ElectronicSignatureSealIsTheSitesOwnCertificateGeneratedOnceAndStopsAtThePkiLicence()
     {
@@ -49,5 +55,50 @@ public class SigningHostTests : SignerHostTests
 
         Assert.Equal(ErrorCodes.BiometricConsentNotAccepted, noConsent.ErrorCode);
         Assert.Equal(ErrorCodes.BIO_SESSION_MISSING, noSession.ErrorCode);
+    }
+
+    [Fact]
+    public async Task ElectronicSignatureWithAnEmailCodeRefusesAWrongCodeAndWithTheSentOneSealsUpToThePkiLicence()
+    {
+        var signer = new Melsano.Signer.Site.Entities.Signer
+        {
+            Id = Guid.NewGuid(), Step = 1, Status = ActionStatus.Pending, UserId = ana.Id, EmailAddress = ana.EmailAddress,
+            RequiredAuthenticationToSignElectronically = [AuthenticationTypes.EmailToken],
+        };
+        var doc = new Document
+        {
+            Id = Guid.NewGuid(), Name = "contract", Key = Guid.NewGuid().ToString("N")[..10], Filename = "contract.pdf", FileSize = 1,
+            MimeType = "application/pdf", ChecksumMd5 = "0", FileStorageId = Guid.NewGuid().ToString(), Status = DocumentStatus.InProgress,
+            SignedDocument = new SignedDocument { Id = Guid.NewGuid() }, CreatedById = ana.Id, SubscriptionId = org.Id,
+            SignatureType = SignatureTypes.ElectronicSignature, CreationDate = DateTimeOffset.Now, UpdateDate = DateTimeOffset.Now,
+            FlowActions = [signer],
+        };
+        await addAsync(doc);
+        using var scope = host.Services.CreateScope();
+        // Ana signed in to the organization, as the controllers' requests are.
+        var claims = controller<Melsano.Signer.Site.Controllers.FlowsController>(scope).User;
+        await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Documents, doc.FileStorageId, pdf());
+        var documents = scope.ServiceProvider.GetRequiredService<DocumentService>();
+
+        await scope.ServiceProvider.GetRequiredService<ElectronicSignatureAuthenticationService>().SendFlowActionAuthenticationCodeAsync(signer.Id, false, RecipientType.Email, claims);
+        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+        var code = (await db.Set<ElectronicSignatureAuthenticationCode>().SingleAsync(c => c.FlowActionId == signer.Id)).Code;
+        var mail = await db.Notifications.SingleAsync(n => n.Recipient == ana.EmailAddress);
+        Assert.Contains(code, await scope.ServiceProvider.GetRequiredService<NotificationRepository>().GetContentAsync(mail));
+        var wrong = await Assert.ThrowsAnyAsync<Melsano.Spa.Engine.ApiException<ErrorCodes>>(() => documents.ElectronicSignatureAsync(doc.Id, new ElectronicSignatureRequest { FlowActionId = signer.Id, EmailCode = code == "000000" ? "000001" : "000000" }, "127.0.0.1"));
+
+        Assert.Equal(ErrorCodes.VALIDATION_CODE_NOT_FOUND, wrong.ErrorCode);
+        await Assert.ThrowsAsync<LicenseException>(() => documents.ElectronicSignatureAsync(doc.Id, new ElectronicSignatureRequest { FlowActionId = signer.Id, EmailCode = code }, "127.0.0.1"));
+    }
+
+    private static byte[] pdf()
+    {
+        var output = new MemoryStream();
+        var document = new iTextSharp.text.Document();
+        PdfWriter.GetInstance(document, output);
+        document.Open();
+        document.Add(new iTextSharp.text.Paragraph("Contract"));
+        document.Close();
+        return output.ToArray();
     }
 }

@@ -1,0 +1,109 @@
+using System.Net;
+using System.Text;
+using Melsano.Signer.Api;
+using Melsano.Signer.Api.DocumentFlows;
+using Melsano.Signer.Api.FlowActions;
+using Melsano.Signer.Api.Users;
+using Melsano.Signer.Site.Business;
+using Melsano.Signer.Site.Classes;
+using Melsano.Signer.Site.Controllers;
+using Melsano.Signer.Site.Entities;
+using Melsano.Signer.Site.Services;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Signer.Tests;
+
+/// <summary>
+/// The site's business services as Startup registers them: meetings against a local listener standing in
+/// for Zoom, document flows.
+/// </summary>
+public class SiteBusinessTests : SignerHostTests
+{
+    private static readonly int zoomPort = freePort();
+
+    protected override string[] Settings => [$"--Zoom:Url=http://127.0.0.1:{zoomPort}"];
+
+    [Fact]
+    public async Task MeetingRecordingIsStoredFromZoomsPreferredVideoAndAnExpiredMeetingWithoutOneIsRemoved()
+    {
+        using var zoom = new HttpListener();
+        zoom.Prefixes.Add($"http://127.0.0.1:{zoomPort}/");
+        zoom.Start();
+        _ = Task.Run(async () =>
+        {
+            while (zoom.IsListening)
+            {
+                var context = await zoom.GetContextAsync();
+                var path = context.Request.Url!.AbsolutePath;
+                var (status, body) = path switch
+                {
+                    "/oauth/token" => (200, """{"access_token":"t"}"""),
+                    "/v2/meetings/recorded/recordings" => (200, "{\"start_time\":\"2026-12-01T10:00:00Z\",\"recording_files\":["
+                        + file("MP4", "active_speaker", "speaker") + "," + file("M4A", "audio_only", "audio") + "," + file("MP4", "shared_screen_with_speaker_view", "screen") + "]}"),
+                    "/files/screen" when context.Request.Headers["Authorization"] == "Bearer t" => (200, "screen video"),
+                    _ => (404, "{}"),
+                };
+                context.Response.StatusCode = status;
+                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(body));
+                context.Response.Close();
+            }
+        });
+        var doc = await addAsync(document());
+        var recorded = await addAsync(new Meeting { Id = Guid.NewGuid(), DocumentId = doc.Id, ExternalMeetingId = "recorded", Date = DateTimeOffset.Now });
+        var gone = await addAsync(new Meeting { Id = Guid.NewGuid(), DocumentId = doc.Id, ExternalMeetingId = "gone", Date = DateTimeOffset.Now.AddDays(-2) });
+        using var scope = host.Services.CreateScope();
+        var meetings = scope.ServiceProvider.GetRequiredService<MeetingService>();
+
+        await meetings.UpdateStatusAsync(recorded.Id, 1);
+        await meetings.UpdateStatusAsync(gone.Id, 1);
+
+        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+        var stored = await db.Meetings.AsNoTracking().SingleAsync(m => m.DocumentId == doc.Id);
+        Assert.Equal(recorded.Id, stored.Id);
+        Assert.True(stored.HasRecording);
+        Assert.Equal("screen video", Encoding.UTF8.GetString(await scope.ServiceProvider.GetRequiredService<BlobStorage>().GetIfExistsAsync(BlobStorageFolders.VideoConferences, stored.RecordingStorageId)));
+    }
+
+    [Fact]
+    public async Task DocumentFlowIsCreatedWithItsStepsOnlyWithAnActionAndReadBack()
+    {
+        using var scope = host.Services.CreateScope();
+        var flows = controller<FlowsController>(scope, Roles.Manager);
+        var request = new DocumentFlowCreateRequest { Name = "two steps", OrganizationId = org.Id, FlowActions = [], Observers = [] };
+
+        var empty = await Assert.ThrowsAnyAsync<Melsano.Spa.Engine.ApiException<ErrorCodes>>(() => flows.Create(request));
+        request.FlowActions =
+        [
+            new FlowActionCreateModel { Type = FlowActionType.Approver, Step = 1, User = new ParticipantUserModel { Name = "Bia", Email = "bia@example.com", Identifier = "11144477735" } },
+            new FlowActionCreateModel { Type = FlowActionType.Signer, Step = 2, User = new ParticipantUserModel { Name = "Ana", Email = ana.EmailAddress, Identifier = "52998224725" } },
+        ];
+        var flow = await flows.Create(request);
+        var details = await flows.Get(flow.Id);
+
+        Assert.Equal(ErrorCodes.DocumentFlowActionCountNotMet, empty.ErrorCode);
+        Assert.Equal("two steps", details.Name);
+        Assert.Equal(["bia@example.com", ana.EmailAddress], details.FlowActions.Select(a => a.User!.Email));
+    }
+
+    private static string file(string type, string recordingType, string name)
+        => $"{{\"file_type\":\"{type}\",\"recording_type\":\"{recordingType}\",\"status\":\"completed\",\"download_url\":\"http://127.0.0.1:{zoomPort}/files/{name}\"}}";
+
+    private Document document() => new()
+    {
+        Id = Guid.NewGuid(), Name = "contract", Key = Guid.NewGuid().ToString("N")[..10], Filename = "contract.pdf", FileSize = 1,
+        MimeType = "application/pdf", ChecksumMd5 = "0", FileStorageId = Guid.NewGuid().ToString(), Status = DocumentStatus.InProgress,
+        SignedDocument = new SignedDocument { Id = Guid.NewGuid() }, CreatedById = ana.Id, SubscriptionId = org.Id,
+        CreationDate = DateTimeOffset.Now, UpdateDate = DateTimeOffset.Now,
+    };
+
+    private static int freePort()
+    {
+        var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        return port;
+    }
+}
