@@ -15,8 +15,6 @@ namespace Melsano.Signer.Api
         Refused,
         [Melsano.DataAnnotations.Code("CRT")]
         Created,
-        [Melsano.DataAnnotations.Code("CMP")]
-        Completed,
         [Melsano.DataAnnotations.Code("CNC")]
         Canceled,
         [Melsano.DataAnnotations.Code("SRG")]
@@ -52,6 +50,11 @@ namespace Melsano.Signer.Api
         [Melsano.DataAnnotations.Code("IPU")]
         IN_PROGRESS,
         [Melsano.DataAnnotations.Code("PSU")]
-        PAUSED
+        PAUSED,
+        /// <summary>
+        /// Another name of Concluded (the flow concludes documents as Concluded; IsConcluded and the readers name it Completed).
+        /// </summary>
+        [Melsano.DataAnnotations.Code("CCL")]
+        Completed = Concluded
     }
 }

@@ -19,7 +19,7 @@ namespace Melsano.Signer.Api
         Administrator = Admin,
         SignerUser = 5,
         CanManageFolderAccesses = 6,
-        SubscriptionAdministrator = 7,
+        SubscriptionAdministrator = Admin,
         SubscriptionAgent = 8,
         SubscriptionAdmin = 9,
         SubscriptionOwner = 10,

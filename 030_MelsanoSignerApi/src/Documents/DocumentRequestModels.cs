@@ -65,7 +65,7 @@ public class UpdateDocumentInformationsRequest : BaseDocumentExpirationDateReque
 
 public class DocumentPendingFlowActionsRequest
 {
-
+    public List<Guid> DocumentIds { get; set; }
 }
 
 public class DocumentPendingFlowActionsResponse
