@@ -77,7 +77,7 @@ namespace Melsano.Signer.Site.Services
             var user = flowActionService.GetActionUser(flowAction, userId);
             // Runs the usual checks on the signer and document before any face-service call, so a
             // token is never issued for an action that could not be signed.
-            var signatureData = flowActionService.ValidateBasicElectronicSignatureData(flowAction, user, flowAction.Document);
+            var signatureData = await flowActionService.ValidateBasicElectronicSignatureDataAsync(flowAction, user, flowAction.Document);
 
             // Tokens are issued only when this signature requires liveness; otherwise the request
             // is rejected.
