@@ -1,0 +1,94 @@
+using Hangfire;
+using Melsano.Signer.Api;
+using Melsano.Signer.Site.Business;
+using Melsano.Signer.Site.Classes;
+using Melsano.Signer.Site.Configuration;
+using Melsano.Signer.Site.Entities;
+using Melsano.Signer.Site.Jobs;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
+using Xunit;
+
+namespace Signer.Tests;
+
+/// <summary>
+/// The Hangfire jobs the site schedules, as JobsStartup registers them on the started site (their
+/// interfaces resolved from a scope, as Hangfire activates them), then the rules they rest on.
+/// </summary>
+public class JobsTests : SignerHostTests
+{
+    private async Task runAsync<TJob>(Func<TJob, Task> run)
+    {
+        using var scope = host.Services.CreateScope();
+        await run(scope.ServiceProvider.GetRequiredService<TJob>());
+    }
+
+    private async Task<T> readAsync<T>(Func<AppDbContext, Task<T>> read)
+    {
+        using var scope = host.Services.CreateScope();
+        return await read(scope.ServiceProvider.GetRequiredService<AppDbContext>());
+    }
+
+    private async Task setAsync<T>(SettingKey<T> key, T value)
+    {
+        using var scope = host.Services.CreateScope();
+        await scope.ServiceProvider.GetRequiredService<SettingService>().SetSettingAsync(key, value);
+        await scope.ServiceProvider.GetRequiredService<AppDbContext>().SaveChangesAsync();
+    }
+
+    [Fact]
+    public async Task SynchronizeIdentifiersCopiesScalarIdentifiersAndSkipsThoseStoredUnderAnotherType()
+    {
+        var type = host.Services.GetRequiredService<IOptions<IdentifierScopeConfig>>().Value.GetDefaultIdentifierType();
+        var other = type == IdentifierTypes.Passport ? IdentifierTypes.Cpf : IdentifierTypes.Passport;
+        var bia = await addAsync(new User { Id = Guid.NewGuid(), Name = "Bia", Subject = "sub-bia", Identifier = "52998224725" });
+        var caio = await addAsync(new User { Id = Guid.NewGuid(), Name = "Caio", Subject = "sub-caio", Identifier = "AB123456" });
+        await addAsync(new Identifier { Id = Guid.NewGuid(), UserId = caio.Id, Value = "AB123456", Type = other, CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow });
+
+        // Off until the setting turns it on.
+        await runAsync<ISynchronizeIdentifiersJob>(j => j.RunAsync(JobCancellationToken.Null));
+        Assert.False(await readAsync(db => db.Identifiers.AnyAsync(i => i.UserId == bia.Id)));
+
+        await setAsync(Constants.Settings.SynchronizeIdentifiersEnabled, true);
+        await runAsync<ISynchronizeIdentifiersJob>(j => j.RunAsync(JobCancellationToken.Null));
+
+        var rows = await readAsync(db => db.Identifiers.Where(i => i.UserId == bia.Id || i.UserId == caio.Id).ToListAsync());
+        var copied = Assert.Single(rows, i => i.UserId == bia.Id);
+        Assert.Equal(("52998224725", type), (copied.Value, copied.Type));
+        Assert.Equal(other, Assert.Single(rows, i => i.UserId == caio.Id).Type);
+    }
+
+    [Fact]
+    public async Task CertificateExpirationCheckForgetsTheNotifiedMilestoneWhenNoCertificateIsInUse()
+    {
+        await setAsync(Constants.Settings.InstanceSignatureCertificateNotifiedExpirationMilestone, "D30-20261214");
+
+        await runAsync<ICheckInstanceSignatureCertificateExpirationJob>(j => j.RunAsync(JobCancellationToken.Null));
+
+        Assert.Null(await readAsync(db => db.Settings
+            .Where(s => s.Key == Constants.Settings.InstanceSignatureCertificateNotifiedExpirationMilestone.Key)
+            .Select(s => s.Value).SingleAsync()));
+    }
+
+    [Fact]
+    public async Task InvoicesOfEndedMonthsAreScheduledToCloseAndCloseUnpaid()
+    {
+        var plan = await addAsync(new BillingPlan { Id = Guid.NewGuid(), Name = "Postpaid", IsDefaultPlan = true, IsAvailable = true, UpdateDate = DateTimeOffset.UtcNow });
+        var ended = DateTime.UtcNow.AddMonths(-2);
+        var invoice = await addAsync(new Invoice { SubscriptionId = org.Id, Year = ended.Year, Month = ended.Month, Status = InvoiceStatus.Open });
+        var current = await addAsync(new Invoice { SubscriptionId = org.Id, Year = DateTime.UtcNow.AddMonths(1).Year, Month = DateTime.UtcNow.AddMonths(1).Month, Status = InvoiceStatus.Open });
+
+        await runAsync<ICheckInvoicesToCloseJob>(j => j.RunAsync(JobCancellationToken.Null));
+
+        var scheduled = JobStorage.Current.GetMonitoringApi().ScheduledJobs(0, 100).Select(j => j.Value.Job)
+            .Where(j => j.Type == typeof(CloseInvoiceJob)).Select(j => (int)j.Args[0]).ToList();
+        Assert.Equal([invoice.Id], scheduled);
+
+        await runAsync<ICloseInvoiceJob>(j => j.RunAsync(invoice.Id, JobCancellationToken.Null));
+
+        var statuses = await readAsync(db => db.Invoices.Where(i => i.SubscriptionId == org.Id).ToDictionaryAsync(i => i.Id, i => i.Status));
+        Assert.Equal(InvoiceStatus.Pending, statuses[invoice.Id]);
+        Assert.Equal(InvoiceStatus.Open, statuses[current.Id]);
+    }
+}
