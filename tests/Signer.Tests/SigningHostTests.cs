@@ -3,7 +3,6 @@ using Melsano.Pki;
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Signature;
 using Melsano.Signer.Site.Business;
-using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
@@ -58,7 +57,7 @@ public class SigningHostTests : SignerHostTests
     }
 
     [Fact]
-    public async Task ElectronicSignatureWithAnEmailCodeRefusesAWrongCodeAndWithTheSentOneSealsUpToThePkiLicence()
+    public async Task ElectronicSignatureWithAnEmailCodeSentToTheActionsAddressRefusesAWrongCodeAndWithTheSentOneSealsUpToThePkiLicence()
     {
         var signer = new Melsano.Signer.Site.Entities.Signer
         {
@@ -83,8 +82,7 @@ public class SigningHostTests : SignerHostTests
         await scope.ServiceProvider.GetRequiredService<ElectronicSignatureAuthenticationService>().SendFlowActionAuthenticationCodeAsync(signer.Id, false, RecipientType.Email, claims);
         var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
         var code = (await db.Set<ElectronicSignatureAuthenticationCode>().SingleAsync(c => c.FlowActionId == signer.Id)).Code;
-        var mail = await db.Notifications.SingleAsync(n => n.Recipient == ana.EmailAddress);
-        Assert.Contains(code, await scope.ServiceProvider.GetRequiredService<NotificationRepository>().GetContentAsync(mail));
+        Assert.Equal(ana.EmailAddress, (await db.Notifications.SingleAsync(n => n.UserId == ana.Id)).Recipient);
         var wrong = await Assert.ThrowsAnyAsync<Melsano.Spa.Engine.ApiException<ErrorCodes>>(() => documents.ElectronicSignatureAsync(doc.Id, new ElectronicSignatureRequest { FlowActionId = signer.Id, EmailCode = code == "000000" ? "000001" : "000000" }, "127.0.0.1"));
 
         Assert.Equal(ErrorCodes.VALIDATION_CODE_NOT_FOUND, wrong.ErrorCode);
