@@ -291,4 +291,27 @@ public class FlowTests : SignerHostTests
         Assert.Equal(ErrorCodes.BatchSignatureInvalidPhoneNumber, otherPhone.ErrorCode);
         await Assert.ThrowsAsync<LicenseException>(() => sign("+5511999990000"));
     }
+
+    [Fact]
+    public async Task AnElectronicSignatureBatchTakesOnlyTheUsersPendingActionsAndRequiresWhatTheyRequire()
+    {
+        var (mine, _) = await documentAsync(_ => new Melsano.Signer.Site.Entities.Signer
+        {
+            UserId = ana.Id, RequiredAuthenticationToSignElectronically = [AuthenticationTypes.SmsToken],
+        });
+        var (theirs, _) = await documentAsync(u => new Melsano.Signer.Site.Entities.Signer { UserId = u.Id, User = u });
+        using var scope = host.Services.CreateScope();
+        actAsAna(scope);
+        var batches = scope.ServiceProvider.GetRequiredService<DocumentBatchService>();
+        async Task<DocumentFlowActionModel> action(Guid id) => new() { DocumentId = id, FlowActionId = (await loadAsync(scope, id)).FlowActions[0].Id };
+
+        var both = new CreateElectronicSignatureBatchRequest { Documents = [await action(mine), await action(theirs)] };
+        var notMine = await Assert.ThrowsAnyAsync<ApiException<ErrorCodes>>(() => batches.CreateElectronicSignatureBatchAsync(both, false));
+        var batch = await batches.CreateElectronicSignatureBatchAsync(new CreateElectronicSignatureBatchRequest { Documents = [await action(mine)] }, false);
+
+        Assert.Equal(ErrorCodes.UserNotAllowedToSignThisDocument, notMine.ErrorCode);
+        Assert.True(batch.RequireSms);
+        Assert.False(batch.RequireWhatsapp);
+        Assert.Equal([mine], (await batches.GetElectronicSignatureBatchArgumentsAsync(batch)).GetDocumentIds());
+    }
 }

@@ -14,7 +14,7 @@ namespace Melsano.Signer.Site.Business;
 /// <summary>
 /// Document batches: restoration batches (deleted documents, or canceled/expired ones back to their flow) run by
 /// the restoration batch job over the documents kept in the batch's arguments; the arguments and stored results
-/// the electronic signature batch job reads.
+/// the electronic signature batch job reads; electronic signature batches created over a user's pending actions.
 /// </summary>
 public class DocumentBatchService(
     AppDbContext dbContext,
@@ -23,7 +23,11 @@ public class DocumentBatchService(
     JsonService jsonService,
     BlobStorage blobStorage,
     ITimeService timeService,
-    IJobScheduler jobScheduler)
+    IJobScheduler jobScheduler,
+    DocumentRepository documentRepository,
+    FlowActionService flowActionService,
+    ModelConverter mc,
+    ExceptionBuilder exception)
 {
     /// <summary>
     /// Creates the restoration batch of the current agent over the given documents and enqueues its job.
@@ -86,6 +90,56 @@ public class DocumentBatchService(
         }
         return models;
     }
+
+    /// <summary>
+    /// An electronic signature batch of the signed-in user over the given pending actions (each document once). Each
+    /// action must be the user's and signable electronically; the batch requires every authentication one of its
+    /// actions requires, done once for the whole batch. Its documents are kept as the batch's arguments, which the
+    /// authentication steps read before it starts.
+    /// </summary>
+    public async Task<ElectronicSignatureBatch> CreateElectronicSignatureBatchAsync(CreateElectronicSignatureBatchRequest request, bool isPublic)
+    {
+        var user = business.UserAgent();
+        var batch = new ElectronicSignatureBatch
+        {
+            Id = Guid.NewGuid(),
+            AgentId = user.Id,
+            DateStarted = timeService.GetDateNow(),
+            Status = DocumentBatchStatus.Created,
+        };
+        var documents = new List<ElectronicSignatureBatchDocument>();
+        foreach (var item in (request.Documents ?? []).DistinctBy(d => d.DocumentId))
+        {
+            var doc = await documentRepository.SelectByIdAsync(item.DocumentId);
+            var flowAction = doc.FlowActions.FirstOrDefault(fa => fa.Id == item.FlowActionId)
+                ?? throw exception.Api(ErrorCodes.FlowActionNotFound);
+            flowActionService.ValidateIsPendingForUser(flowAction, user);
+            var required = await flowActionService.ValidateBasicElectronicSignatureDataAsync(flowAction, user, doc);
+            batch.RequireSms |= required.RequireSms;
+            batch.RequireWhatsapp |= required.RequireWhatsapp;
+            batch.RequireAuthenticatorApp |= required.RequireAuthenticatorApp;
+            batch.RequireSelfie |= required.RequireSelfie;
+            batch.RequireDatavalid |= required.RequireDatavalid;
+            batch.RequirePix |= required.RequirePix;
+            batch.RequireLiveness |= required.RequireLiveness;
+            batch.RequireIdScan |= required.RequireIdScan;
+            documents.Add(new ElectronicSignatureBatchDocument { DocumentId = doc.Id, FlowActionId = flowAction.Id });
+        }
+
+        batch.Documents = documents;
+        batch.TotalDocumentsCount = documents.Count;
+        batch.ArgumentsStorageId = await jsonService.UpdateAsync(BlobStorageFolders.JobArgumentsJson, null,
+            new ElectronicSignatureBatchArguments { Documents = documents, IsPublic = isPublic });
+        dbContext.ElectronicSignatureBatches.Add(batch);
+        await dbContext.SaveChangesAsync();
+        return batch;
+    }
+
+    /// <summary>
+    /// The batch with the authentications its signer must complete before starting it.
+    /// </summary>
+    public Task<DocumentBatchModel> GetElectronicSignatureBatchModelAsync(ElectronicSignatureBatch batch, string ticket)
+        => Task.FromResult<DocumentBatchModel>(mc.ToModel(batch));
 
     /// <summary>
     /// The arguments an electronic signature batch was started with (documents, evidences, notification choice).
