@@ -11,6 +11,8 @@ using Melsano.Signer.Site.Services;
 using Melsano.Spa.Api;
 using Melsano.Spa.Engine.Entities;
 using Microsoft.EntityFrameworkCore;
+using LinqKit;
+using Melsano.Signer.Site.Entities.Predicates;
 using Microsoft.Extensions.Options;
 
 namespace Melsano.Signer.Site.Business.Repositories;
@@ -316,6 +318,25 @@ public class SubscriptionContactRepository
 		}
 
 		return deletedIds;
+	}
+
+	/// <summary>
+	/// The participants a search offers: the subscription's users, its contacts and any other user (as asked),
+	/// one row per e-mail (else identifier), from the best origin (organization user, then outside user, then contact).
+	/// </summary>
+	public IQueryable<ParticipantSearchItem> QueryDeduplicatedParticipants(Guid subscriptionId, string? q, bool includeContacts, bool includeExternalUsers)
+	{
+		var participants = querySubscriptionUserParticipants(subscriptionId, q);
+		if (includeContacts)
+			participants = participants.Concat(queryContactParticipants(subscriptionId, q));
+		if (includeExternalUsers)
+			participants = participants.Concat(queryExternalParticipants(q));
+
+		var rank = SubscriptionContactPredicates.OriginPriorityRankExpr;
+		return participants
+			.AsExpandable()
+			.GroupBy(SubscriptionContactPredicates.DeduplicationKeyExpr)
+			.Select(g => g.OrderBy(p => rank.Invoke(p)).First());
 	}
 
 	// Active (non-locked) users that hold a role in the subscription or own it.

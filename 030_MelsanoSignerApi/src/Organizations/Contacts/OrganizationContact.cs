@@ -10,11 +10,11 @@ namespace Melsano.Signer.Api.Organizations.Contacts
 		Contact,
 		OrganizationUser,
 		ExternalOrganizationUser,
-		// Members the site uses that this version lacked (appended).
-		ExternalUser,
-		Global,
-		Subscription,
-		User
+		// Other names the site uses for the same origins.
+		ExternalUser = ExternalOrganizationUser,
+		Global = ExternalOrganizationUser,
+		Subscription = OrganizationUser,
+		User = OrganizationUser
 	}
 
 	public enum BatchCreateContactsType
