@@ -142,6 +142,28 @@ public partial class ModelConverter :
     }
 
     /// <summary>
+    /// A document of a participant's recent pending list, from what that list reads of it (name, status,
+    /// dates, organization and folder; no flow, signature or creator).
+    /// </summary>
+    public DocumentModel ToModel(DocumentUser du, Guid userId)
+    {
+        var doc = du.Document;
+        return new DocumentModel
+        {
+            Id = doc.Id,
+            Name = doc.Name,
+            IsDeleted = doc.IsDeleted,
+            Status = doc.Status,
+            IsConcluded = doc.IsConcluded,
+            Folder = doc.FolderId != null ? ToModel(doc.Folder) : null,
+            Organization = doc.Subscription.OwnerId == null ? ToOrganizationModel(doc.Subscription) : null,
+            IsOwner = doc.Subscription.OwnerId != null && doc.Subscription.OwnerId == userId,
+            CreationDate = doc.CreationDate,
+            UpdateDate = doc.UpdateDate,
+        };
+    }
+
+    /// <summary>
     /// Builds the model for a public action page. The document part reuses the given QR code
     /// instead of building one here.
     /// </summary>
