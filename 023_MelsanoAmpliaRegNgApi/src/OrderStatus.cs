@@ -72,7 +72,7 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("CRE")] Created = 35,
         [Code("SUB")] Submitted = 36,
         [Code("ANA")] Analysing = 37,
-        [Code("DEC")] Decided = 38,
+        [Code("I_VAL")] Decided = InValidation, // the same status under its other name: the validation signatures read Decided, the video identification validation sets InValidation (OnValidation), and the agreement acceptance the signatures need takes only InValidation
         [Code("S39")] DecidedPendingAgreement = 39,
         [Code("IN_PRO")] InProcess = 40,
         [Code("INF")] Info = 41,

@@ -50,7 +50,7 @@ namespace Melsano.AmpliaRegNg.Api
         CreateDossier = 13,
         Document = 14,
         DocumentProperties = 15,
-        DocumentUpload = 16,
+        DocumentUpload = AgreementSignature, // the same step under its other name: the agreement acceptance (SubjectAgreementSigned) sets DocumentUpload, the validation signatures check AgreementSignature
         DocumentValidation = 17,
         DocumentValidations = 18,
         Documentoscopy = 19,
@@ -58,7 +58,7 @@ namespace Melsano.AmpliaRegNg.Api
         DossierSignature = 20,
         FaceAuthentication = 21,
         FraudDetection = 22,
-        HolderContact = 23,
+        HolderContact = HolderEmailValidation, // the same step under its other name: RequiredValidationSteps lists HolderContact when holder e-mail validation is enabled, the holder e-mail validation checks HolderEmailValidation
         HolderData = 24,
         HolderEmailValidation = 25,
         HolderEmailValidationSendingConfirmed = 26,

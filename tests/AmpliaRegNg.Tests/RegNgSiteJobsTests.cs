@@ -353,23 +353,26 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         Assert.Equal(1, await runAsync());
     }
 
+    /// <summary>A holder type the certificate type allows, and the type allowing video identification.</summary>
+    async Task<Guid> videoIdentificationHolderTypeAsync()
+    {
+        var holderType = new HolderType { Id = Guid.NewGuid(), Name = "Pessoa Fisica", Code = "PF", CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow, RequiredDocumentTypes = [], OptionalDocumentTypes = [] };
+        using var scope = host.Services.CreateScope();
+        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+        var type = await db.Set<CertificateType>().SingleAsync(t => t.Id == typeId);
+        holderType.CertificationAuthorityId = type.CertificationAuthorityId;
+        type.AllowVideoIdentification = true;
+        db.Add(new AllowedHolderType { Id = Guid.NewGuid(), HolderType = holderType, CertificateTypeId = typeId });
+        await db.SaveChangesAsync();
+        return holderType.Id;
+    }
+
     [Fact]
     public async Task VideoIdentification_AnOrderForItIsDeclinedByTheManager_APresentialOneIsNot()
     {
         var sales = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority);
         var manager = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.GeneralManager);
-        // A holder type the certificate type allows, and the type allowing video identification.
-        var holderType = new HolderType { Id = Guid.NewGuid(), Name = "Pessoa Fisica", Code = "PF", CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow, RequiredDocumentTypes = [], OptionalDocumentTypes = [] };
-        using (var scope = host.Services.CreateScope())
-        {
-            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
-            var type = await db.Set<CertificateType>().SingleAsync(t => t.Id == typeId);
-            holderType.CertificationAuthorityId = type.CertificationAuthorityId;
-            type.AllowVideoIdentification = true;
-            db.Add(new AllowedHolderType { Id = Guid.NewGuid(), HolderType = holderType, CertificateTypeId = typeId });
-            await db.SaveChangesAsync();
-        }
-        var video = await createBrazilOrderAsync(sales, IssueTypes.VideoIdentification, holderType.Id);
+        var video = await createBrazilOrderAsync(sales, IssueTypes.VideoIdentification, await videoIdentificationHolderTypeAsync());
         var presential = await createBrazilOrderAsync(sales);
 
         var declined = await sendAsync(manager, HttpMethod.Post, $"api/orders/{video}/video-identification/decline", new DeclineVideoIdentificationRequest { Description = "not the holder" });
@@ -707,35 +710,45 @@ public class RegNgSiteJobsTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Approval_ADecidedOrdersValidationSignaturesStopAtTheSdkLicence_AnUndecidedOneIsRefused()
+    public async Task Approval_TheAgentTakesAVideoIdentifiedOrderAndAcceptsItsAgreement_ItsValidationSignaturesStopAtTheSdkLicence()
     {
         var sales = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority);
-        var decided = await createBrazilOrderAsync(sales);
+        var video = await createBrazilOrderAsync(sales, IssueTypes.VideoIdentification, await videoIdentificationHolderTypeAsync());
         var open = await createBrazilOrderAsync(sales);
         var manager = new User { Id = Guid.NewGuid(), Name = "Manager", Subject = "sub-manager", EmailAddress = "manager@example.com", Identifier = "52998224725" };
         using (var scope = host.Services.CreateScope())
         {
             var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
             db.Add(manager);
-            // Decided, its agreement signed: the statuses the signatures check (no code of this site sets Decided yet).
-            var order = await db.Orders.SingleAsync(o => o.Number == decided);
-            order.Status = OrderStatus.Decided;
-            order.SetCompletedValidationStep(OrderValidationSteps.AgreementSignature);
+            // Video identified, with the issue key its completion gives, waiting its agent: Pending is what the agent's start
+            // takes (the completion sets PendingValidation, and no code of this site sets Pending on such an order).
+            var order = await db.Orders.SingleAsync(o => o.Number == video);
+            order.Status = OrderStatus.Pending;
+            order.SetIssueKey1(scope.ServiceProvider.GetRequiredService<IDataProtectionProvider>(), "1234");
             await db.SaveChangesAsync();
             await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Assets, "pdf-background.png",
                 Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4//8/AAX+Av4N70a4AAAAAElFTkSuQmCC"));
         }
         using var key = RSA.Create(2048);
         var certificate = new CertificateRequest("CN=Manager", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddDays(1)).RawData;
-        Task<Melsano.AmpliaRegNg.Api.Orders.StartValidationSignaturesResponse> signAsync(string number)
+        Melsano.AmpliaRegNg.Site.Controllers.OrdersController orders(IServiceScope scope) => controller<Melsano.AmpliaRegNg.Site.Controllers.OrdersController>(scope);
+        IServiceScope agent() => scopeOf(manager, c => Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.SetRole(c.User, raId, Roles.GeneralManager));
+        async Task<Melsano.AmpliaRegNg.Api.Orders.StartValidationSignaturesResponse> signAsync(string number)
         {
-            var scope = scopeOf(manager, c => Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.SetRole(c.User, raId, Roles.GeneralManager));
-            return controller<Melsano.AmpliaRegNg.Site.Controllers.OrdersController>(scope).StartValidationSignatures(number, new() { AgentCertificate = certificate });
+            using var scope = agent();
+            return await orders(scope).StartValidationSignatures(number, new() { AgentCertificate = certificate });
         }
 
+        using (var scope = agent())
+        {
+            await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Business.BusinessService>().InitializeAsync(manager, new Melsano.Spa.Engine.SubscriptionSpecifier(raId));
+            Assert.Null((await orders(scope).StartVideoIdentificationValidation(video)).Failure);
+        }
+        using (var scope = agent())
+            await orders(scope).AcceptAgreement(video);
         var refused = await Assert.ThrowsAsync<ApiException>(() => signAsync(open));
         // The dossier is generated, then its signature starts by decoding the agent's certificate with the PKI SDK.
-        var stopped = await Assert.ThrowsAnyAsync<Exception>(() => signAsync(decided));
+        var stopped = await Assert.ThrowsAnyAsync<Exception>(() => signAsync(video));
 
         Assert.Equal(ErrorCodes.OrderIsInWrongValidationStatus, refused.ErrorCode);
         Assert.True(stopped is Melsano.Pki.LicenseException || stopped.InnerException is Melsano.Pki.LicenseException, stopped.ToString());
