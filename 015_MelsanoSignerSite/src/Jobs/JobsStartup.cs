@@ -16,9 +16,7 @@ public static class JobsStartup
         // Each job is registered as scoped, so a job and the services it depends on get one
         // instance per scope rather than one shared for the whole process.
         services.AddScoped<IDeleteBlobJob, DeleteBlobJob>();
-#if NOTIFY_JOB // NotifyJob lacks the contract's Extensions namespace, DocumentService and the WhatsApp sender
         services.AddScoped<INotifyJob, NotifyJob>();
-#endif
         services.AddScoped<IUpdateUsersAccessJob, UpdateUsersAccessJob>();
 #if NOTARIZE_JOB // NotarizeJob lacks DocumentService's notarization members
         services.AddScoped<INotarizeJob, NotarizeJob>();
@@ -35,14 +33,10 @@ public static class JobsStartup
         services.AddScoped<IBatchElectronicSignatureJob, BatchElectronicSignatureJob>();
 #endif
         services.AddScoped<ICreateContactJob, CreateContactJob>();
-#if RESTORE_DOCUMENTS_JOB // RestoreDocumentsJob lacks DocumentRestoreService (out)
         services.AddScoped<IRestoreDocumentsJob, RestoreDocumentsJob>();
-#endif
         services.AddScoped<IDocumentUserDenormalizationJob, DocumentUserDenormalizationJob>();
         services.AddScoped<IMeetingJob, MeetingJob>();
-#if EXPIRE_DOCUMENT_JOB // ExpireDocumentJob lacks DocumentService.ExpireDocumentAsync
         services.AddScoped<IExpireDocumentJob, ExpireDocumentJob>();
-#endif
         services.AddScoped<IReprocessFailedDocumentExpirationsJob, ReprocessFailedDocumentExpirationsJob>();
         services.AddScoped<IRefundPixPaymentJob, RefundPixPaymentJob>();
         services.AddScoped<ICancelTelrivikSessionsJob, CancelTelrivikSessionsJob>();
