@@ -1,6 +1,9 @@
 using System.Net;
 using System.Text;
 using Melsano.Signer.Api;
+using Melsano.Signer.Api.Billing;
+using Melsano.Signer.Api.Transactions;
+using Melsano.Spa.Api;
 using Melsano.Signer.Api.DocumentFlows;
 using Melsano.Signer.Api.FlowActions;
 using Melsano.Signer.Api.Users;
@@ -85,6 +88,43 @@ public class SiteBusinessTests : SignerHostTests
         Assert.Equal(ErrorCodes.DocumentFlowActionCountNotMet, empty.ErrorCode);
         Assert.Equal("two steps", details.Name);
         Assert.Equal(["bia@example.com", ana.EmailAddress], details.FlowActions.Select(a => a.User!.Email));
+    }
+
+    [Fact]
+    public async Task BillingPlanIsKeptWithItsPriceTableAndAPrepaidOneIsRefusedWhilePaymentsAreDisabled()
+    {
+        using var scope = host.Services.CreateScope();
+        controller<FlowsController>(scope);
+        var plans = scope.ServiceProvider.GetRequiredService<BillingPlanService>();
+        List<TransactionPriceModel> prices = [new() { TransactionType = TransactionTypes.Document, PricingType = TransactionPricingTypes.FixedPrice, Price = 2.5m }];
+
+        var prepaid = await Assert.ThrowsAnyAsync<Melsano.Spa.Engine.ApiException<ErrorCodes>>(() => plans.CreateAsync(new BillingPlanData { Name = "pre", IsPrepaid = true, Price = 10, PriceTable = prices }));
+        var plan = await plans.CreateAsync(new BillingPlanData { Name = "post", PriceTable = prices, NotifiedEmails = ["billing@example.com"] });
+
+        Assert.Equal(ErrorCodes.CannotEditPrepaidPlansWhenPaymentsAreDisabled, prepaid.ErrorCode);
+        var stored = await scope.ServiceProvider.GetRequiredService<AppDbContext>().BillingPlans.AsNoTracking().SingleAsync();
+        Assert.Equal((plan.Id, "post"), (stored.Id, stored.Name));
+        Assert.True(stored.CreationDate > DateTimeOffset.Now.AddMinutes(-5));
+        Assert.Equal(2.5m, Assert.Single(plan.PriceTable).Price);
+    }
+
+    [Fact]
+    public async Task BlockedRecipientIsBlockedOnceAndUnblockedByItsNumber()
+    {
+        using var scope = host.Services.CreateScope();
+        controller<FlowsController>(scope);
+        var blocked = scope.ServiceProvider.GetRequiredService<BlockedRecipientService>();
+
+        await blocked.CreateAsync("bia@example.com", "127.0.0.1");
+        await blocked.CreateAsync("bia@example.com", "127.0.0.2");
+        var listed = await blocked.ListPaginatedAsync(new PaginatedSearchParams { Limit = 10 });
+        var entry = Assert.Single(listed.Items);
+        await blocked.DeleteAsync(entry.Id + 1);
+        Assert.True(await blocked.CheckBlockedAsync("bia@example.com"));
+        await blocked.DeleteAsync(entry.Id);
+
+        Assert.Equal(("bia@example.com", "127.0.0.1"), (entry.Recipient, entry.Ip));
+        Assert.False(await blocked.CheckBlockedAsync("bia@example.com"));
     }
 
     private static string file(string type, string recordingType, string name)
