@@ -20,7 +20,7 @@ namespace Signer.Tests;
 /// </summary>
 public class SigningHostTests : SignerHostTests
 {
-    protected override string[] Settings => ["--ElectronicSignature:Enabled=true"];
+    protected override string[] Settings => ["--ElectronicSignature:Enabled=true", "--ElectronicSignatureAuthenticationCode:MaxEmails=2"];
 
     [Fact]
     public async Task ElectronicSignatureSealIsTheSitesOwnCertificateGeneratedOnceAndStopsAtThePkiLicence()
@@ -59,20 +59,7 @@ public class SigningHostTests : SignerHostTests
     [Fact]
     public async Task ElectronicSignatureWithAnEmailCodeSentToTheActionsAddressRefusesAWrongCodeAndWithTheSentOneSealsUpToThePkiLicence()
     {
-        var signer = new Melsano.Signer.Site.Entities.Signer
-        {
-            Id = Guid.NewGuid(), Step = 1, Status = ActionStatus.Pending, UserId = ana.Id, EmailAddress = ana.EmailAddress,
-            RequiredAuthenticationToSignElectronically = [AuthenticationTypes.EmailToken],
-        };
-        var doc = new Document
-        {
-            Id = Guid.NewGuid(), Name = "contract", Key = Guid.NewGuid().ToString("N")[..10], Filename = "contract.pdf", FileSize = 1,
-            MimeType = "application/pdf", ChecksumMd5 = "0", FileStorageId = Guid.NewGuid().ToString(), Status = DocumentStatus.InProgress,
-            SignedDocument = new SignedDocument { Id = Guid.NewGuid() }, CreatedById = ana.Id, SubscriptionId = org.Id,
-            SignatureType = SignatureTypes.ElectronicSignature, CreationDate = DateTimeOffset.Now, UpdateDate = DateTimeOffset.Now,
-            FlowActions = [signer],
-        };
-        await addAsync(doc);
+        var (doc, signer) = await electronicSignatureDocumentAsync();
         using var scope = host.Services.CreateScope();
         // Ana signed in to the organization, as the controllers' requests are.
         var claims = controller<Melsano.Signer.Site.Controllers.FlowsController>(scope).User;
@@ -87,6 +74,43 @@ public class SigningHostTests : SignerHostTests
 
         Assert.Equal(ErrorCodes.VALIDATION_CODE_NOT_FOUND, wrong.ErrorCode);
         await Assert.ThrowsAsync<LicenseException>(() => documents.ElectronicSignatureAsync(doc.Id, new ElectronicSignatureRequest { FlowActionId = signer.Id, EmailCode = code }, "127.0.0.1"));
+    }
+
+    [Fact]
+    public async Task AuthenticationCodeBySmsNeedsAPhoneAndIsSentNoMoreTimesThanTheChannelsLimit()
+    {
+        var (_, signer) = await electronicSignatureDocumentAsync();
+        using var scope = host.Services.CreateScope();
+        var claims = controller<Melsano.Signer.Site.Controllers.FlowsController>(scope).User;
+        var codes = scope.ServiceProvider.GetRequiredService<ElectronicSignatureAuthenticationService>();
+
+        var noPhone = await Assert.ThrowsAnyAsync<Melsano.Spa.Engine.ApiException<ErrorCodes>>(() => codes.SendFlowActionAuthenticationCodeAsync(signer.Id, false, RecipientType.Sms, claims));
+        await codes.SendFlowActionAuthenticationCodeAsync(signer.Id, false, RecipientType.Email, claims);
+        await codes.SendFlowActionAuthenticationCodeAsync(signer.Id, true, RecipientType.Email, claims);
+        var third = await Assert.ThrowsAnyAsync<Melsano.Spa.Engine.ApiException<ErrorCodes>>(() => codes.SendFlowActionAuthenticationCodeAsync(signer.Id, true, RecipientType.Email, claims));
+
+        Assert.Equal(ErrorCodes.USER_HAS_NO_PHONE, noPhone.ErrorCode);
+        Assert.Equal(ErrorCodes.MAX_SMS_EXCEEDED, third.ErrorCode);
+    }
+
+    /// <summary>An electronic-signature document in progress whose one signer, Ana, must give an e-mail code.</summary>
+    private async Task<(Document, Melsano.Signer.Site.Entities.Signer)> electronicSignatureDocumentAsync()
+    {
+        var signer = new Melsano.Signer.Site.Entities.Signer
+        {
+            Id = Guid.NewGuid(), Step = 1, Status = ActionStatus.Pending, UserId = ana.Id, EmailAddress = ana.EmailAddress,
+            RequiredAuthenticationToSignElectronically = [AuthenticationTypes.EmailToken],
+        };
+        var doc = new Document
+        {
+            Id = Guid.NewGuid(), Name = "contract", Key = Guid.NewGuid().ToString("N")[..10], Filename = "contract.pdf", FileSize = 1,
+            MimeType = "application/pdf", ChecksumMd5 = "0", FileStorageId = Guid.NewGuid().ToString(), Status = DocumentStatus.InProgress,
+            SignedDocument = new SignedDocument { Id = Guid.NewGuid() }, CreatedById = ana.Id, SubscriptionId = org.Id,
+            SignatureType = SignatureTypes.ElectronicSignature, CreationDate = DateTimeOffset.Now, UpdateDate = DateTimeOffset.Now,
+            FlowActions = [signer],
+        };
+        await addAsync(doc);
+        return (doc, signer);
     }
 
     private static byte[] pdf()
