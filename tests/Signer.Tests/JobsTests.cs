@@ -1,10 +1,12 @@
 using Hangfire;
 using Melsano.Signer.Api;
 using Melsano.Signer.Site.Business;
+using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
+using Melsano.Signer.Site.Services;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
@@ -18,6 +20,9 @@ namespace Signer.Tests;
 /// </summary>
 public class JobsTests : SignerHostTests
 {
+    // SMS through the SMS library's own simulator provider (it logs the message and answers an id).
+    protected override string[] Settings => ["--SMS:Type=Simulator"];
+
     private async Task runAsync<TJob>(Func<TJob, Task> run)
     {
         using var scope = host.Services.CreateScope();
@@ -90,5 +95,70 @@ public class JobsTests : SignerHostTests
         var statuses = await readAsync(db => db.Invoices.Where(i => i.SubscriptionId == org.Id).ToDictionaryAsync(i => i.Id, i => i.Status));
         Assert.Equal(InvoiceStatus.Pending, statuses[invoice.Id]);
         Assert.Equal(InvoiceStatus.Open, statuses[current.Id]);
+    }
+
+    [Fact]
+    public async Task NotifySendsAPlannedSmsThroughTheConfiguredProviderOnce()
+    {
+        var id = Guid.NewGuid();
+        using (var scope = host.Services.CreateScope())
+        {
+            await scope.ServiceProvider.GetRequiredService<NotificationRepository>().SaveContentAsync(id, "Your document is waiting");
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            db.Add(new Notification { Id = id, Content = "", Type = NotificationType.DocumentPending, RecipientType = RecipientType.Sms, Recipient = "+5561999998888" });
+            await db.SaveChangesAsync();
+        }
+
+        await runAsync<INotifyJob>(j => j.RunAsync(id, JobCancellationToken.Null));
+        // A second run finds it sent and sends nothing.
+        await runAsync<INotifyJob>(j => j.RunAsync(id, JobCancellationToken.Null));
+
+        var sent = await readAsync(db => db.Notifications.SingleAsync(n => n.Id == id));
+        Assert.Equal((NotificationStatus.SentToProvider, "Default", 1), (sent.Status, sent.ProviderName, sent.RetryCount));
+        Assert.Equal(1, await readAsync(db => db.NotificationAttempts.CountAsync(a => a.NotificationId == id)));
+    }
+
+    [Fact]
+    public async Task ExpireDocumentsExpiresThoseWhoseDeadlinePassedAndDropsItsArguments()
+    {
+        Document document(DateTimeOffset expiration) => new()
+        {
+            Id = Guid.NewGuid(), Name = "contract", Key = Guid.NewGuid().ToString("N")[..10], Filename = "contract.pdf", FileSize = 1, MimeType = "application/pdf",
+            ChecksumMd5 = "0", FileStorageId = Guid.NewGuid().ToString(), Status = DocumentStatus.Pending, SignedDocument = new SignedDocument { Id = Guid.NewGuid() },
+            CreatedById = ana.Id, SubscriptionId = org.Id, ExpirationDate = expiration,
+        };
+        var late = await addAsync(document(DateTimeOffset.UtcNow.AddHours(-1)));
+        var early = await addAsync(document(DateTimeOffset.UtcNow.AddDays(1)));
+        var args = Guid.NewGuid().ToString();
+        var blobs = host.Services.GetRequiredService<BlobStorage>();
+        await blobs.PutAsync(BlobStorageFolders.ExpireDocumentsJson, args, new MultipleDocumentsJobArguments { DocumentIds = [late.Id, early.Id] }.Serialize());
+
+        await runAsync<IExpireDocumentJob>(j => j.RunExpireDocumentAsync(args, JobCancellationToken.Null));
+
+        var statuses = await readAsync(db => db.Documents.Where(d => d.Id == late.Id || d.Id == early.Id).ToDictionaryAsync(d => d.Id, d => d.Status));
+        Assert.Equal((DocumentStatus.Expired, DocumentStatus.Pending), (statuses[late.Id], statuses[early.Id]));
+        Assert.Null(await blobs.GetIfExistsAsync(BlobStorageFolders.ExpireDocumentsJson, args));
+    }
+
+    [Fact]
+    public async Task RestoringAnExpiredDocumentsStatusDropsItsDeadlineOnlyWhenAsked()
+    {
+        Document expired() => new()
+        {
+            Id = Guid.NewGuid(), Name = "contract", Key = Guid.NewGuid().ToString("N")[..10], Filename = "contract.pdf", FileSize = 1, MimeType = "application/pdf",
+            ChecksumMd5 = "0", FileStorageId = Guid.NewGuid().ToString(), Status = DocumentStatus.Expired, SignedDocument = new SignedDocument { Id = Guid.NewGuid() },
+            CreatedById = ana.Id, SubscriptionId = org.Id, ExpirationDate = DateTimeOffset.UtcNow.AddDays(-1),
+        };
+        var reopened = await addAsync(expired());
+        var kept = await addAsync(expired());
+
+        await runAsync<IRestoreDocumentsJob>(j => j.RunRestoreStatusAsync(ana.Id, [reopened.Id], true, JobCancellationToken.Null));
+        await runAsync<IRestoreDocumentsJob>(j => j.RunRestoreStatusAsync(ana.Id, [kept.Id], false, JobCancellationToken.Null));
+
+        var docs = await readAsync(db => db.Documents.Where(d => d.Id == reopened.Id || d.Id == kept.Id).ToDictionaryAsync(d => d.Id));
+        Assert.Null(docs[reopened.Id].ExpirationDate);
+        Assert.NotEqual(DocumentStatus.Expired, docs[reopened.Id].Status);
+        Assert.Equal(DocumentStatus.Expired, docs[kept.Id].Status);
+        Assert.NotNull(docs[kept.Id].ExpirationDate);
     }
 }
