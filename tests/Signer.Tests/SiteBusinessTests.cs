@@ -2,6 +2,7 @@ using System.Net;
 using System.Text;
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Billing;
+using Melsano.Signer.Api.Reports;
 using Melsano.Signer.Api.Transactions;
 using Melsano.Spa.Api;
 using Melsano.Signer.Api.DocumentFlows;
@@ -125,6 +126,26 @@ public class SiteBusinessTests : SignerHostTests
 
         Assert.Equal(("bia@example.com", "127.0.0.1"), (entry.Recipient, entry.Ip));
         Assert.False(await blocked.CheckBlockedAsync("bia@example.com"));
+    }
+
+    [Fact]
+    public async Task OrganizationDocumentsReportIsWrittenAsCsvForThePeriodAndRefusedForAnEmptyOne()
+    {
+        var doc = await addAsync(document());
+        using var scope = host.Services.CreateScope();
+        var reports = controller<ReportsController>(scope);
+        var now = DateTime.UtcNow;
+
+        var empty = await Assert.ThrowsAnyAsync<Melsano.Spa.Engine.ApiException<ErrorCodes>>(() => reports.GenerateOrganizationDocumentsReportAsync(org.Id,
+            new DocumentsReportByDateRequest { StartDateUtc = now.AddDays(-3), EndDateUtc = now.AddDays(-2), Type = ReportFileTypes.Csv }));
+        var ticket = await reports.GenerateOrganizationDocumentsReportAsync(org.Id,
+            new DocumentsReportByDateRequest { StartDateUtc = now.AddDays(-1), EndDateUtc = now.AddDays(1), Type = ReportFileTypes.Csv });
+        var id = System.Text.RegularExpressions.Regex.Match(ticket.Location, "reports/([0-9a-f-]{36})").Groups[1].Value;
+        var csv = Encoding.UTF8.GetString(await scope.ServiceProvider.GetRequiredService<BlobStorage>().GetIfExistsAsync(BlobStorageFolders.Temp, id));
+
+        Assert.Equal(ErrorCodes.NoDocumentsFoundInTheSelectedPeriod, empty.ErrorCode);
+        Assert.Contains(doc.Id.ToString(), csv);
+        Assert.Contains("contract", csv);
     }
 
     private static string file(string type, string recordingType, string name)
