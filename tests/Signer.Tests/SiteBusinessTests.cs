@@ -148,6 +148,31 @@ public class SiteBusinessTests : SignerHostTests
         Assert.Contains("contract", csv);
     }
 
+    [Fact]
+    public async Task DeletedDocumentIsRestoredIntoTheFolderItWasDeletedFromAndALiveOneIsRefused()
+    {
+        var folder = await addAsync(new Folder { Id = Guid.NewGuid(), Name = "contracts", SubscriptionId = org.Id, CreationDate = DateTimeOffset.Now, UpdateDate = DateTimeOffset.Now });
+        var deleted = document();
+        (deleted.IsDeleted, deleted.DeletedFromFolderId) = (true, folder.Id);
+        await addAsync(deleted);
+        var live = await addAsync(document());
+        using var scope = host.Services.CreateScope();
+        controller<FlowsController>(scope);
+        var documents = scope.ServiceProvider.GetRequiredService<Melsano.Signer.Site.Business.Repositories.DocumentRepository>();
+        var restore = scope.ServiceProvider.GetRequiredService<DocumentRestoreService>();
+        var agent = scope.ServiceProvider.GetRequiredService<BusinessService>().CurrentAgent;
+
+        var liveDoc = await documents.SelectByIdAsync(live.Id, includeDeleted: true);
+        var refused = await Assert.ThrowsAnyAsync<Melsano.Spa.Engine.ApiException<ErrorCodes>>(() => restore.RestoreDeletedDocumentAsync(liveDoc, agent, []));
+        var result = await restore.RestoreDeletedDocumentAsync(await documents.SelectByIdAsync(deleted.Id, includeDeleted: true), agent, []);
+        await scope.ServiceProvider.GetRequiredService<AppDbContext>().SaveChangesAsync();
+
+        Assert.Equal(ErrorCodes.DOCUMENT_NOT_DELETED, refused.ErrorCode);
+        Assert.Equal(("contracts", false), (result.FolderName, result.OriginalFolderNotFound));
+        var restored = await scope.ServiceProvider.GetRequiredService<AppDbContext>().Documents.AsNoTracking().SingleAsync(d => d.Id == deleted.Id);
+        Assert.Equal((false, folder.Id, (Guid?)null), (restored.IsDeleted, restored.FolderId, restored.DeletedFromFolderId));
+    }
+
     private static string file(string type, string recordingType, string name)
         => $"{{\"file_type\":\"{type}\",\"recording_type\":\"{recordingType}\",\"status\":\"completed\",\"download_url\":\"http://127.0.0.1:{zoomPort}/files/{name}\"}}";
 
