@@ -314,4 +314,32 @@ public class FlowTests : SignerHostTests
         Assert.False(batch.RequireWhatsapp);
         Assert.Equal([mine], (await batches.GetElectronicSignatureBatchArgumentsAsync(batch)).GetDocumentIds());
     }
+
+    [Fact]
+    public async Task AnElectronicSignatureBatchStartsOnlyOnceItsSignerIsAuthenticatedAsItRequires()
+    {
+        var (coded, _) = await documentAsync(_ => new Melsano.Signer.Site.Entities.Signer
+        {
+            UserId = ana.Id, RequiredAuthenticationToSignElectronically = [AuthenticationTypes.SmsToken],
+        });
+        var (plain, _) = await documentAsync(_ => new Melsano.Signer.Site.Entities.Signer { UserId = ana.Id, RequiredAuthenticationToSignElectronically = [AuthenticationTypes.EmailToken] });
+        using var scope = host.Services.CreateScope();
+        actAsAna(scope);
+        var batches = scope.ServiceProvider.GetRequiredService<DocumentBatchService>();
+        async Task<ElectronicSignatureBatch> batchAsync(Guid id) => await batches.CreateElectronicSignatureBatchAsync(new CreateElectronicSignatureBatchRequest
+        {
+            Documents = [new() { DocumentId = id, FlowActionId = (await loadAsync(scope, id)).FlowActions[0].Id }],
+        }, false);
+        var withCode = await batchAsync(coded);
+        var withoutCode = await batchAsync(plain);
+
+        var noCode = await Assert.ThrowsAnyAsync<ApiException<ErrorCodes>>(() => batches.StartElectronicSignatureBatchAsync(withCode.Id, "127.0.0.1", new BatchElectronicSignatureRequest { SmsCode = "000000" }));
+        var started = await batches.StartElectronicSignatureBatchAsync(withoutCode.Id, "127.0.0.1", new BatchElectronicSignatureRequest { SendNotifications = true });
+
+        Assert.Equal(ErrorCodes.VALIDATION_CODE_NOT_FOUND, noCode.ErrorCode);
+        Assert.Equal(DocumentBatchStatus.Running, started.Status);
+        var arguments = await batches.GetElectronicSignatureBatchArgumentsAsync(started);
+        Assert.True(arguments.SendNotifications);
+        Assert.Equal("127.0.0.1", arguments.Evidences.IpAddress);
+    }
 }

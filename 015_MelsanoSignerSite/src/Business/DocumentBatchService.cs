@@ -1,6 +1,7 @@
 using Hangfire;
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Documents;
+using Melsano.Signer.Api.Signature;
 using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Entities;
@@ -14,7 +15,8 @@ namespace Melsano.Signer.Site.Business;
 /// <summary>
 /// Document batches: restoration batches (deleted documents, or canceled/expired ones back to their flow) run by
 /// the restoration batch job over the documents kept in the batch's arguments; the arguments and stored results
-/// the electronic signature batch job reads; electronic signature batches created over a user's pending actions.
+/// the electronic signature batch job reads; electronic signature batches created over a user's pending actions, their
+/// signer's authentication steps and their start.
 /// </summary>
 public class DocumentBatchService(
     AppDbContext dbContext,
@@ -27,7 +29,9 @@ public class DocumentBatchService(
     DocumentRepository documentRepository,
     FlowActionService flowActionService,
     ModelConverter mc,
-    ExceptionBuilder exception)
+    ExceptionBuilder exception,
+    DocumentService documentService,
+    ElectronicSignatureAuthenticationService electronicSignatureAuthenticationService)
 {
     /// <summary>
     /// Creates the restoration batch of the current agent over the given documents and enqueues its job.
@@ -140,6 +144,53 @@ public class DocumentBatchService(
     /// </summary>
     public Task<DocumentBatchModel> GetElectronicSignatureBatchModelAsync(ElectronicSignatureBatch batch, string ticket)
         => Task.FromResult<DocumentBatchModel>(mc.ToModel(batch));
+
+    /// <summary>
+    /// Starts an electronic signature batch: its signer authenticates once for the whole batch (as the batch
+    /// requires), the evidences and the signer's choices join the batch's arguments and the batch job signs each
+    /// document.
+    /// </summary>
+    public async Task<ElectronicSignatureBatch> StartElectronicSignatureBatchAsync(Guid id, string ipAddress, BatchElectronicSignatureRequest request)
+    {
+        var batch = await documentBatchRepository.GetElectronicSignatureBatchAsync(id);
+        var user = await electronicSignatureAuthenticationService.GetOrInitializeUserAsync(batch);
+        var arguments = await GetElectronicSignatureBatchArgumentsAsync(batch);
+        var first = arguments.Documents[0];
+        var doc = await documentRepository.SelectByIdAsync(first.DocumentId);
+        var flowAction = doc.FlowActions.First(fa => fa.Id == first.FlowActionId);
+
+        var evidences = await documentService.ValidateElectronicSignatureBatchAndGenerateEvidencesAsync(batch, user, doc, flowAction, request, ipAddress, arguments.IsPublic);
+        arguments.Evidences = evidences;
+        arguments.Consent = evidences.Consent != null;
+        arguments.SendNotifications = request.SendNotifications;
+        arguments.UserTimeZoneOffset = request.UserTimeZoneOffset;
+        await jsonService.UpdateAsync(BlobStorageFolders.JobArgumentsJson, batch.ArgumentsStorageId, arguments);
+
+        // The status the batch job signs from.
+        batch.Status = DocumentBatchStatus.Running;
+        batch.DateStarted = timeService.GetDateNow();
+        await dbContext.SaveChangesAsync();
+        jobScheduler.Enqueue<IBatchElectronicSignatureJob>(j => j.RunAsync(batch.Id, JobCancellationToken.Null));
+        return batch;
+    }
+
+    public async Task<SendAuthenticationCodeResponse> SendElectronicSignatureBatchAuthenticationCodeAsync(Guid id, bool resend, RecipientType recipientType)
+    {
+        var batch = await documentBatchRepository.GetElectronicSignatureBatchAsync(id);
+        return await electronicSignatureAuthenticationService.SendElectronicSignatureBatchAuthenticationCodeAsync(batch, resend, recipientType, await GetElectronicSignatureBatchArgumentsAsync(batch));
+    }
+
+    public async Task<ElectronicSignaturePixAuthenticationResponse> GenerateElectronicSignatureBatchPixAuthenticationAsync(Guid id)
+    {
+        var batch = await documentBatchRepository.GetElectronicSignatureBatchAsync(id);
+        return await electronicSignatureAuthenticationService.GenerateElectronicSignatureBatchPixAuthenticationAsync(batch, await GetElectronicSignatureBatchArgumentsAsync(batch));
+    }
+
+    public async Task<ElectronicSignatureStartBioSessionResponse> GenerateElectronicSignatureBatchBioSessionAsync(Guid id, BatchElectronicSignatureStartBioSessionRequest request)
+    {
+        var batch = await documentBatchRepository.GetElectronicSignatureBatchAsync(id);
+        return await electronicSignatureAuthenticationService.GenerateElectronicSignatureBatchBioSessionAsync(batch, await GetElectronicSignatureBatchArgumentsAsync(batch), request.SessionType);
+    }
 
     /// <summary>
     /// The arguments an electronic signature batch was started with (documents, evidences, notification choice).
