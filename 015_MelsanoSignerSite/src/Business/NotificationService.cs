@@ -1857,12 +1857,12 @@ namespace Melsano.Signer.Site.Business
         }
 
         /// <summary>
-        /// Charges are created per channel, e-mail first and then WhatsApp. Notifications of any
+        /// Charges are created per channel, SMS first and then WhatsApp. Notifications of any
         /// other recipient type are not charged, and an empty channel creates nothing.
         /// </summary>
         public async Task CreateNotificationTransactionsAsync(TransactionService transactionService, Subscription subscription, List<Notification> notifications, Agent agent)
         {
-            await createNotificationTransactionsForRecipientTypeAsync(transactionService, subscription, notifications, agent, RecipientType.Email);
+            await createNotificationTransactionsForRecipientTypeAsync(transactionService, subscription, notifications, agent, RecipientType.Sms);
             await createNotificationTransactionsForRecipientTypeAsync(transactionService, subscription, notifications, agent, RecipientType.Whatsapp);
         }
 
