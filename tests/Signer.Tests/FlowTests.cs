@@ -342,4 +342,61 @@ public class FlowTests : SignerHostTests
         Assert.True(arguments.SendNotifications);
         Assert.Equal("127.0.0.1", arguments.Evidences.IpAddress);
     }
+
+    [Fact]
+    public async Task ABatchApprovalApprovesTheUsersDocumentsAndReportsTheOthers()
+    {
+        var (mine, _) = await documentAsync(_ => new Approver { UserId = ana.Id });
+        var (theirs, _) = await documentAsync(u => new Approver { UserId = u.Id, User = u });
+        using var scope = host.Services.CreateScope();
+        actAsAna(scope);
+
+        var results = await scope.ServiceProvider.GetRequiredService<DocumentService>().ApproveBatchAsync(
+            new Melsano.Signer.Api.Approval.BatchApprovalRequest { DocumentIds = [mine, theirs], DisableNotifications = true });
+
+        Assert.True(results.Single(r => r.Id == mine).Success);
+        Assert.False(results.Single(r => r.Id == theirs).Success);
+        using var reader = host.Services.CreateScope();
+        Assert.Equal(DocumentStatus.Concluded, (await loadAsync(reader, mine)).Status);
+        Assert.Equal(DocumentStatus.InProgress, (await loadAsync(reader, theirs)).Status);
+    }
+
+    [Fact]
+    public async Task ADocumentPastItsExpirationDateExpiresAndOneNotYetDueStaysInItsFlow()
+    {
+        var (due, _) = await documentAsync(u => new Approver { UserId = u.Id, User = u });
+        var (notYet, _) = await documentAsync(u => new Approver { UserId = u.Id, User = u });
+        using var scope = host.Services.CreateScope();
+        actAsAna(scope);
+        var documents = scope.ServiceProvider.GetRequiredService<DocumentService>();
+
+        var doc = await loadAsync(scope, due);
+        doc.ExpirationDate = DateTimeOffset.Now.AddMinutes(-1);
+        await documents.ExpireDocumentAsync(doc);
+        var later = await loadAsync(scope, notYet);
+        later.ExpirationDate = DateTimeOffset.Now.AddDays(1);
+        await documents.ExpireDocumentAsync(later);
+
+        using var reader = host.Services.CreateScope();
+        Assert.Equal(DocumentStatus.Expired, (await loadAsync(reader, due)).Status);
+        Assert.Equal(DocumentStatus.InProgress, (await loadAsync(reader, notYet)).Status);
+    }
+
+    [Fact]
+    public async Task OnlyADocumentInItsFlowIsPausedAndOnlyAPausedOneResumed()
+    {
+        var (id, users) = await documentAsync(u => new Approver { UserId = u.Id, User = u });
+        using var scope = host.Services.CreateScope();
+        actAsAna(scope);
+        var documents = scope.ServiceProvider.GetRequiredService<DocumentService>();
+        var doc = await loadAsync(scope, id);
+        var config = scope.ServiceProvider.GetRequiredService<Microsoft.Extensions.Options.IOptions<Melsano.Signer.Site.Configuration.AppGeneralConfig>>().Value;
+
+        config.EnableDocumentPause = false;
+        Assert.Equal(ErrorCodes.DOCUMENT_PAUSE_DISABLED, (await Assert.ThrowsAnyAsync<ApiException<ErrorCodes>>(() => documents.PauseAsync(doc, "wait"))).ErrorCode);
+        config.EnableDocumentPause = true;
+        Assert.Equal(ErrorCodes.DOCUMENT_NOT_PAUSED, (await Assert.ThrowsAnyAsync<ApiException<ErrorCodes>>(() => documents.ResumeAsync(doc))).ErrorCode);
+        doc.Status = DocumentStatus.Canceled;
+        Assert.Equal(ErrorCodes.DOCUMENT_CANCELED, (await Assert.ThrowsAnyAsync<ApiException<ErrorCodes>>(() => documents.PauseAsync(doc, "wait"))).ErrorCode);
+    }
 }
