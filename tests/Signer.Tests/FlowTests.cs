@@ -19,6 +19,7 @@ using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Spa.Engine.Authentication;
 using Microsoft.AspNetCore.Http;
+using Microsoft.EntityFrameworkCore;
 using BlobStorage = Melsano.Signer.Site.Services.BlobStorage;
 
 namespace Signer.Tests;
@@ -398,5 +399,20 @@ public class FlowTests : SignerHostTests
         Assert.Equal(ErrorCodes.DOCUMENT_NOT_PAUSED, (await Assert.ThrowsAnyAsync<ApiException<ErrorCodes>>(() => documents.ResumeAsync(doc))).ErrorCode);
         doc.Status = DocumentStatus.Canceled;
         Assert.Equal(ErrorCodes.DOCUMENT_CANCELED, (await Assert.ThrowsAnyAsync<ApiException<ErrorCodes>>(() => documents.PauseAsync(doc, "wait"))).ErrorCode);
+    }
+
+    [Fact]
+    public async Task DeletingDocumentsInABatchDeletesEachFoundOneAndSkipsUnknownIds()
+    {
+        var (id, _) = await documentAsync(u => new Approver { UserId = u.Id, User = u });
+        using var scope = host.Services.CreateScope();
+        var claims = actAsAna(scope);
+
+        var results = await scope.ServiceProvider.GetRequiredService<DocumentService>().DeleteDocumentsAsync([id, Guid.NewGuid()], claims);
+
+        Assert.True(Assert.Single(results).Success);
+        using var reader = host.Services.CreateScope();
+        var db = reader.ServiceProvider.GetRequiredService<AppDbContext>();
+        Assert.True((await db.Documents.IgnoreQueryFilters().SingleAsync(d => d.Id == id)).IsDeleted);
     }
 }
