@@ -53,9 +53,7 @@ public static class JobsStartup
         services.AddScoped<IOrganizationDocumentsReportJob, OrganizationDocumentsReportJob>();
 #endif
         services.AddScoped<ISynchronizeIdentifiersJob, SynchronizeIdentifiersJob>();
-#if PAYMENT_GATEWAY_JOB // PaymentGatewayJob lacks PaymentService (out)
         services.AddScoped<IPaymentGatewayJob, PaymentGatewayJob>();
-#endif
         services.AddScoped<ICheckInvoicesToCloseJob, CheckInvoicesToCloseJob>();
         services.AddScoped<IReceiptGatewayJob, ReceiptGatewayJob>();
         services.AddScoped<IReminderJob, ReminderJob>();
