@@ -415,4 +415,21 @@ public class FlowTests : SignerHostTests
         var db = reader.ServiceProvider.GetRequiredService<AppDbContext>();
         Assert.True((await db.Documents.IgnoreQueryFilters().SingleAsync(d => d.Id == id)).IsDeleted);
     }
+
+    [Fact]
+    public async Task ThePendingFlowActionsApiNamesEachDocumentsParticipantsUnlessSwitchedOff()
+    {
+        var (id, users) = await documentAsync(u => new Approver { UserId = u.Id, User = u }, u => new Approver { UserId = u.Id, User = u });
+        using var scope = host.Services.CreateScope();
+        actAsAna(scope);
+        var documents = scope.ServiceProvider.GetRequiredService<DocumentService>();
+        var request = new DocumentPendingFlowActionsRequest { DocumentIds = [id] };
+
+        var response = await documents.SelectDocumentPendingFlowActionsAsync(request);
+        scope.ServiceProvider.GetRequiredService<Microsoft.Extensions.Options.IOptions<Melsano.Signer.Site.Configuration.AppGeneralConfig>>().Value.DisablePendingFlowActionsApi = true;
+        var off = await Assert.ThrowsAnyAsync<ApiException<ErrorCodes>>(() => documents.SelectDocumentPendingFlowActionsAsync(request));
+
+        Assert.Equal(["P1", "P2"], response.Actions.SelectMany(a => a.Names));
+        Assert.Equal(ErrorCodes.FeatureDisabled, off.ErrorCode);
+    }
 }
