@@ -161,4 +161,13 @@ public class JobsTests : SignerHostTests
         Assert.Equal(DocumentStatus.Expired, docs[kept.Id].Status);
         Assert.NotNull(docs[kept.Id].ExpirationDate);
     }
+
+    [Fact]
+    public async Task GatewayInvoiceCheckWithBillingOffFallsBackToADailyRun()
+    {
+        await runAsync<IPaymentGatewayJob>(j => j.RunCheckGatewayInvoice(JobCancellationToken.Null));
+
+        using var connection = JobStorage.Current.GetConnection();
+        Assert.Equal("0 1 * * *", Hangfire.Storage.StorageConnectionExtensions.GetRecurringJobs(connection).Single(r => r.Id == RecurringJobs.FetchInvoices.ToString()).Cron);
+    }
 }
