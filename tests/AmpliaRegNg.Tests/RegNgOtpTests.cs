@@ -3,6 +3,7 @@ using System.Net.Http.Json;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
+using Commons.Tests;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Api.Otps;
 using Melsano.AmpliaRegNg.Api.Orders;
@@ -78,57 +79,4 @@ public class RegNgOtpTests : IAsyncLifetime
         Assert.NotNull((await wrong.Content.ReadFromJsonAsync<ValidateOtpResponse>(json))!.Failure);
         Assert.Null((await right.Content.ReadFromJsonAsync<ValidateOtpResponse>(json))!.Failure);
     }
-}
-
-/// <summary>A local SMTP receiver keeping the messages it is sent.</summary>
-sealed class SmtpReceiver : IDisposable
-{
-    readonly TcpListener listener = new(IPAddress.Loopback, 0);
-    public int Port { get; }
-    public List<(List<string> Recipients, string Data)> Messages { get; } = [];
-
-    public SmtpReceiver()
-    {
-        listener.Start();
-        Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        _ = Task.Run(async () =>
-        {
-            while (true)
-            {
-                TcpClient client;
-                try { client = await listener.AcceptTcpClientAsync(); } catch { return; }
-                _ = Task.Run(() => serveAsync(client));
-            }
-        });
-    }
-
-    async Task serveAsync(TcpClient client)
-    {
-        using var _ = client;
-        using var stream = client.GetStream();
-        var reader = new StreamReader(stream, Encoding.ASCII);
-        var writer = new StreamWriter(stream, Encoding.ASCII) { NewLine = "\r\n", AutoFlush = true };
-        await writer.WriteLineAsync("220 localhost ready");
-        var recipients = new List<string>();
-        string? line;
-        while ((line = await reader.ReadLineAsync()) != null)
-        {
-            var command = line.ToUpperInvariant();
-            if (command.StartsWith("EHLO") || command.StartsWith("HELO")) await writer.WriteLineAsync("250 localhost");
-            else if (command.StartsWith("RCPT TO:")) { recipients.Add(line[8..].Trim(' ', '<', '>')); await writer.WriteLineAsync("250 OK"); }
-            else if (command.StartsWith("DATA"))
-            {
-                await writer.WriteLineAsync("354 End data with <CR><LF>.<CR><LF>");
-                var data = new StringBuilder();
-                while ((line = await reader.ReadLineAsync()) != null && line != ".") data.Append(line.StartsWith("..") ? line[1..] : line).Append("\r\n");
-                lock (Messages) Messages.Add((recipients, data.ToString()));
-                recipients = [];
-                await writer.WriteLineAsync("250 OK queued");
-            }
-            else if (command.StartsWith("QUIT")) { await writer.WriteLineAsync("221 Bye"); return; }
-            else await writer.WriteLineAsync("250 OK");
-        }
-    }
-
-    public void Dispose() => listener.Stop();
 }
