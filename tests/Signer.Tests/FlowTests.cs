@@ -8,7 +8,6 @@ using ErrorCodes = Melsano.Signer.Api.ErrorCodes;
 using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using iTextSharp.text.pdf;
 using Melsano.Pki;
 using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Api.FlowActions;
@@ -124,17 +123,6 @@ public class FlowTests : SignerHostTests
         context.SetAgent(agent);
         scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>().HttpContext = context;
         return user;
-    }
-
-    private static byte[] pdf()
-    {
-        var output = new MemoryStream();
-        var document = new iTextSharp.text.Document();
-        PdfWriter.GetInstance(document, output);
-        document.Open();
-        document.Add(new iTextSharp.text.Paragraph("Contract"));
-        document.Close();
-        return output.ToArray();
     }
 
     /// <summary>A document of Ana's organization whose flow has one participant per step, the first step pending.</summary>

@@ -1,4 +1,5 @@
 using System.Security.Claims;
+using iTextSharp.text.pdf;
 using Melsano.Signer.Api;
 using Melsano.Signer.Site.Business;
 using Melsano.Signer.Site.Entities;
@@ -64,5 +65,17 @@ public abstract class SignerHostTests : IAsyncLifetime
         var c = ActivatorUtilities.CreateInstance<T>(scope.ServiceProvider);
         c.ControllerContext = new ControllerContext { HttpContext = context };
         return c;
+    }
+
+    /// <summary>A one-page PDF to upload as a document.</summary>
+    protected static byte[] pdf()
+    {
+        var output = new MemoryStream();
+        var document = new iTextSharp.text.Document();
+        PdfWriter.GetInstance(document, output);
+        document.Open();
+        document.Add(new iTextSharp.text.Paragraph("Contract"));
+        document.Close();
+        return output.ToArray();
     }
 }

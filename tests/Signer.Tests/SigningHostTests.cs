@@ -1,4 +1,3 @@
-using iTextSharp.text.pdf;
 using Melsano.Pki;
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Signature;
@@ -111,16 +110,5 @@ public class SigningHostTests : SignerHostTests
         };
         await addAsync(doc);
         return (doc, signer);
-    }
-
-    private static byte[] pdf()
-    {
-        var output = new MemoryStream();
-        var document = new iTextSharp.text.Document();
-        PdfWriter.GetInstance(document, output);
-        document.Open();
-        document.Add(new iTextSharp.text.Paragraph("Contract"));
-        document.Close();
-        return output.ToArray();
     }
 }
