@@ -41,49 +41,49 @@ namespace Melsano.AmpliaRegNg.Api
         /// Require a pre-validation to be performed by holder
         /// </summary>
         PreValidation = 8,
-        // Members the site (006) uses.
+        // Members the site (006) uses. The completed steps are bits of an int (Order.CompletedValidationStepsFlags): values stay 0..30.
         AgreementApprovalAndPaymentProof = 9,
         AgreementSignature = 10,
         BioFacial = 11,
         [global::Melsano.DataAnnotations.Code("HolderBiometrics")] Biometrics = HolderBiometrics,
-        Biometry = 12,
-        CreateDossier = 13,
+        Biometry = HolderBiometrics, // video conference completion sets it when the type's biometrics step is on, under which RequiredValidationSteps lists Biometrics
+        CreateDossier = Dossier, // removed when the order's dossier is cleared
         Document = 14,
         DocumentProperties = 15,
         DocumentUpload = AgreementSignature, // the same step under its other name: the agreement acceptance (SubjectAgreementSigned) sets DocumentUpload, the validation signatures check AgreementSignature
-        DocumentValidation = 17,
-        DocumentValidations = 18,
+        DocumentValidation = Documentoscopy, // removed with the discarded pre-validation document, whose validations Documentoscopy completes
+        DocumentValidations = Documentoscopy, // removed when the document validations are defined again; Documentoscopy is set once they all complete
         Documentoscopy = 19,
         [global::Melsano.DataAnnotations.Code("HolderDocuments")] Documents = HolderDocuments,
         DossierSignature = 20,
         FaceAuthentication = 21,
-        FraudDetection = 22,
+        FraudDetection = Saf, // RequiredValidationSteps lists it when SAF is enabled; the SAF step sets SafStep
         HolderContact = HolderEmailValidation, // the same step under its other name: RequiredValidationSteps lists HolderContact when holder e-mail validation is enabled, the holder e-mail validation checks HolderEmailValidation
         HolderData = 24,
         HolderEmailValidation = 25,
         HolderEmailValidationSendingConfirmed = 26,
-        HolderPhoto = 27,
-        HolderValidated = 28,
+        HolderPhoto = BioFacial, // the holder photo update sets BioFacial; the pre-validation reset drops the photo and removes HolderPhoto
+        HolderValidated = HolderDocuments, // set by the agent's holder documents update (HolderDocuments: holder document validation step, agent)
         Instruction = 29,
-        JitsiMeet = 30,
-        Liveness = 31,
-        LivenessDone = 32,
-        NorletraDocumentAnalysis = 33,
-        NorletraPSBio = 34,
-        OnAir = 35,
-        PBS = 36,
-        PreValidationDocumentScan = 37,
-        PreValidationPhoto = 38,
-        PreValidationPhotoIsValid = 39,
+        JitsiMeet = VideoConference, // the video call step, removed on an issue type change
+        Liveness = 30,
+        LivenessDone = Liveness, // neither is set; both mean the holder's liveness
+        NorletraDocumentAnalysis = NorletraPSBio, // removed on a contact edit just before the PS-Bio reset, which removes NorletraPSBio
+        NorletraPSBio = 12,
+        OnAir = VideoConference, // the video call step, removed on an issue type change
+        PBS = NorletraPSBio, // the PS-Bio step: the PS-Bio enrollment check and the recurrence PS-Bio wait read PBS
+        PreValidationDocumentScan = 13,
+        PreValidationPhoto = 16,
+        PreValidationPhotoIsValid = PreValidationPhoto, // neither is set; both are the pre-validation photo
         [global::Melsano.DataAnnotations.Code("Saf")] SafStep = Saf,
-        SelfieValidation = 40,
-        Sensitive = 41,
-        Subject = 42,
-        SuspectedValidation = 43,
-        TemporaryCertificateActivation = 44,
-        TemporaryCertificateIssuance = 45,
-        VerifyDocument = 46,
-        VideoconferenceEvaluation = 47,
-        DuplicateCertificate = 48,
+        SelfieValidation = Saf, // the SAF step reads it (isSafPendingBeforeVideoConference) before setting SafStep
+        Sensitive = 17,
+        Subject = 18,
+        SuspectedValidation = Saf, // the suspect mark is set with the SAF step, and a fraud pendency clears both
+        TemporaryCertificateActivation = 22,
+        TemporaryCertificateIssuance = 23,
+        VerifyDocument = 27,
+        VideoconferenceEvaluation = 28,
+        DuplicateCertificate = NorletraPSBio, // removed with NorletraPSBio when a duplicate's PS-Bio transaction is saved; nothing sets it
     }
 }
