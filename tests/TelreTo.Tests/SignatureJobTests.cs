@@ -11,7 +11,7 @@ using Xunit;
 namespace TelreTo.Tests;
 
 /// <summary>
-/// Signatures: PAdES (through its controller) and CAdES (through the site's signature service)
+/// Signatures: PAdES and XML (through their controllers) and CAdES (through the site's signature service)
 /// signatures started on the site go up to the PKI SDK, which refuses without its licence; the
 /// visual-representation presets are served without it, a certificate login gets its challenge
 /// but its completion is refused, and a signature inspection is refused at its trust anchors.
@@ -42,6 +42,19 @@ public class SignatureJobTests : TelreToHostTests
         var pades = controller<PadesSignatureController>(scope);
 
         var refusal = await Assert.ThrowsAsync<Melsano.Pki.LicenseException>(() => pades.Start(new PadesSignaturePostRequestV1 { PdfToSign = "%PDF-1.4"u8.ToArray(), Certificate = certificate.RawData, SignaturePolicyId = StandardPadesSignaturePolicies.Basic }));
+
+        Assert.Contains("license", refusal.Message, StringComparison.OrdinalIgnoreCase);
+    }
+
+    [Fact]
+    public async Task Xml_start_stops_at_the_pki_sdk_licence()
+    {
+        using var rsa = RSA.Create(2048);
+        var certificate = new CertificateRequest("CN=Ana", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
+        using var scope = host.Services.CreateScope();
+        var xml = controller<XmlSignatureController>(scope);
+
+        var refusal = await Assert.ThrowsAsync<Melsano.Pki.LicenseException>(() => xml.Start(new Melsano.TelreTo.Api.XmlSignature.FullXmlSignaturePostRequest { Xml = "<order id=\"1\"/>"u8.ToArray(), Certificate = certificate.RawData, SignaturePolicyId = StandardXmlSignaturePolicies.XmlDSigBasic }));
 
         Assert.Contains("license", refusal.Message, StringComparison.OrdinalIgnoreCase);
     }

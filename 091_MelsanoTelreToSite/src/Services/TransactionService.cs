@@ -272,9 +272,9 @@ namespace Melsano.TelreTo.Site.Services
         {
             return type switch
             {
-                SignatureTypes.RawSignature => TransactionTypesV2.CAdESAExtension,
-                SignatureTypes.PadesOrXades => TransactionTypesV2.XAdESAExtension,
-                SignatureTypes.Cades => TransactionTypesV2.PAdESLTExtension,
+                SignatureTypes.Cades => TransactionTypesV2.CAdESAExtension,
+                SignatureTypes.Xades => TransactionTypesV2.XAdESAExtension,
+                SignatureTypes.Pades => TransactionTypesV2.PAdESLTExtension,
                 _ => throw new NotImplementedException($"Unsupported signature type: {type}")
             };
         }
