@@ -11,7 +11,8 @@ namespace TelreTo.Tests;
 /// <summary>
 /// The Hangfire jobs the site schedules: an instance that processes background jobs schedules the
 /// cleanup jobs at start (Hangfire on the site's PostgreSQL database); the nonce and remote signature
-/// state cleanups remove only what was kept until a past date.
+/// state cleanups remove only what was kept until a past date, the event notification cleanup only
+/// what is older than its retention.
 /// </summary>
 public class HangfireJobTests : TelreToHostTests
 {
@@ -48,5 +49,18 @@ public class HangfireJobTests : TelreToHostTests
             await ActivatorUtilities.CreateInstance<CleanupRemoteSignatureStatesJob>(scope.ServiceProvider).RunAsync(JobCancellationToken.Null);
 
         Assert.Equal([kept.Id], await dbAsync(db => db.RemoteSignatureStates.Select(r => r.Id).ToListAsync()));
+    }
+
+    [Fact]
+    public async Task Event_notification_cleanup_removes_only_notifications_older_than_ten_monitoring_intervals()
+    {
+        // the default interval is 5 seconds: kept for 50
+        var recent = await addAsync(new EventNotification { Name = "recent", Date = DateTimeOffset.Now.AddSeconds(-20) });
+        await addAsync(new EventNotification { Name = "old", Date = DateTimeOffset.Now.AddMinutes(-5) });
+
+        using (var scope = host.Services.CreateScope())
+            await ActivatorUtilities.CreateInstance<CleanupEventNotificationsJob>(scope.ServiceProvider).RunAsync(JobCancellationToken.Null);
+
+        Assert.Equal([recent.Id], await dbAsync(db => db.EventNotifications.Select(n => n.Id).ToListAsync()));
     }
 }
