@@ -53,6 +53,7 @@ public class BatchesController : BusinessController
 	/// signature information.</param>
 	/// <returns>A task that represents the asynchronous operation. The task result contains a model describing the created signature
 	/// batch.</returns>
+#if CERTIFICATE_BATCH // certificate signature batches: DocumentBatchService's writers of them are written nowhere, and 030's CompleteBatchSignaturesRequest/SignatureBatchArgumentsModel hold nothing to write them from
 	[HttpPost("signatures")]
 	public async Task<DocumentBatchModel> CreateSignatureBatch([FromBody] CreateSignatureBatchRequest request)
 	{
@@ -62,6 +63,7 @@ public class BatchesController : BusinessController
 		var model = this.modelConverter.ToModel((DocumentBatch)batch);
 		return model;
 	}
+#endif
 
 	/// <summary>
 	/// Creates a new electronic signature batch based on the specified request.
@@ -131,6 +133,7 @@ public class BatchesController : BusinessController
 		return model;
 	}
 
+#if BATCH_BIOMETRIC_CONSENT // DocumentBatchService.RegisterElectronicSignatureBatchBiometricConsentAsync is written nowhere (asked of its owner)
 	[AllowAnonymous]
 	[HttpPost("electronic-signatures/{id}/biometric-consent")]
 	[Microsoft.AspNetCore.RateLimiting.EnableRateLimiting("FixedRequestsWindowPerIP")]
@@ -139,6 +142,7 @@ public class BatchesController : BusinessController
 		// The caller's remote IP is handed to the service together with the consent data.
 		await this.batchService.RegisterElectronicSignatureBatchBiometricConsentAsync(id, request, base.RemoteIpAddress);
 	}
+#endif
 
 	[AllowAnonymous]
 	[HttpGet("electronic-signatures/{id}/results")]
@@ -169,6 +173,7 @@ public class BatchesController : BusinessController
 		return response;
 	}
 
+#if CERTIFICATE_BATCH // certificate signature batches: DocumentBatchService's writers of them are written nowhere, and 030's CompleteBatchSignaturesRequest/SignatureBatchArgumentsModel hold nothing to write them from
 	[HttpGet("signatures/{id}/arguments")]
 	public async Task<SignatureBatchArgumentsModel> GetSignatureBatchArgumentsAsync([FromRoute] Guid id)
 	{
@@ -176,7 +181,9 @@ public class BatchesController : BusinessController
 		var model = await this.batchService.GetArgumentsModelAsync(batch);
 		return model;
 	}
+#endif
 
+#if BATCH_ARGUMENTS_MODEL // DocumentBatchService.GetArgumentsModelAsync is written nowhere and 030's ElectronicSignatureBatchArgumentsModel holds nothing to write it from
 	[HttpGet("electronic-signatures/{id}/arguments")]
 	public async Task<ElectronicSignatureBatchArgumentsModel> GetElectronicSignatureBatchArgumentsAsync([FromRoute] Guid id)
 	{
@@ -184,6 +191,7 @@ public class BatchesController : BusinessController
 		var model = await this.batchService.GetArgumentsModelAsync(batch);
 		return model;
 	}
+#endif
 
 	[HttpGet("ongoing")]
 	public async Task<List<DocumentBatchModel>> GetBatchesInProgress()
@@ -194,6 +202,7 @@ public class BatchesController : BusinessController
 		return models;
 	}
 
+#if ONGOING_BATCH_DOCUMENTS // DocumentBatchService.GetSignatureBatchesDocumentsAsync is written nowhere (asked of its owner)
 	/// <summary>
 	/// POST, so the list of document ids travels in the request body.
 	/// </summary>
@@ -205,6 +214,7 @@ public class BatchesController : BusinessController
 		var models = await this.batchService.GetSignatureBatchesDocumentsAsync(ongoingBatches, request.DocumentIds);
 		return models;
 	}
+#endif
 
 	[AllowAnonymous]
 	[HttpGet("{id}")]
@@ -217,6 +227,7 @@ public class BatchesController : BusinessController
 		return model;
 	}
 
+#if CERTIFICATE_BATCH // certificate signature batches: DocumentBatchService's writers of them are written nowhere, and 030's CompleteBatchSignaturesRequest/SignatureBatchArgumentsModel hold nothing to write them from
 	/// <summary>
 	/// Completes a batch of signatures based on the specified identifier and request data.
 	/// </summary>
@@ -240,7 +251,9 @@ public class BatchesController : BusinessController
 		await this.batchService.StartSignatureCompletionAsync(batch, request, this.RemoteIpAddress);
 		return this.modelConverter.ToModel((DocumentBatch)batch);
 	}
+#endif
 
+#if CANCEL_BATCH // DocumentBatchService.CancelBatchAsync is written nowhere (asked of its owner)
 	/// <summary>
 	/// Cancels the specified signature batch and returns its updated model.
 	/// </summary>
@@ -258,7 +271,9 @@ public class BatchesController : BusinessController
 		await this.batchService.CancelBatchAsync(batch);
 		return this.modelConverter.ToModel(batch);
 	}
+#endif
 
+#if CERTIFICATE_BATCH // certificate signature batches: DocumentBatchService's writers of them are written nowhere, and 030's CompleteBatchSignaturesRequest/SignatureBatchArgumentsModel hold nothing to write them from
 	[AllowAnonymous]
 	[HttpGet("signatures/{id}/prepared-documents")]
 	[Microsoft.AspNetCore.RateLimiting.EnableRateLimiting("FixedRequestsWindowPerIP")]
@@ -268,7 +283,9 @@ public class BatchesController : BusinessController
 		var model = await this.batchService.GetBatchToSignHashesAsync(batch);
 		return model;
 	}
+#endif
 
+#if CERTIFICATE_BATCH // certificate signature batches: DocumentBatchService's writers of them are written nowhere, and 030's CompleteBatchSignaturesRequest/SignatureBatchArgumentsModel hold nothing to write them from
 	[AllowAnonymous]
 	[HttpGet("signatures/{id}/completed-documents")]
 	[Microsoft.AspNetCore.RateLimiting.EnableRateLimiting("FixedRequestsWindowPerIP")]
@@ -278,14 +295,18 @@ public class BatchesController : BusinessController
 		var toSignModel = await this.batchService.GetBatchCompletedDocumentsAsync(batch, true);
 		return toSignModel;
 	}
+#endif
 
+#if BATCH_DOCUMENT_LIST // DocumentBatchService.GetBatchDocumentsByParamsAsync is written nowhere and 030's BatchDocumentList holds nothing to write it from
 	[HttpGet("documents")]
 	public async Task<List<BatchDocumentList>> GetDocumentListFromParams([FromQuery] DocumentListParameters listParameters)
 	{
 		var docs = await this.batchService.GetBatchDocumentsByParamsAsync(listParameters);
 		return docs;
 	}
+#endif
 
+#if CERTIFICATE_BATCH // certificate signature batches: DocumentBatchService's writers of them are written nowhere, and 030's CompleteBatchSignaturesRequest/SignatureBatchArgumentsModel hold nothing to write them from
 	[AllowAnonymous]
 	[HttpPost("public/signatures")]
 	[Microsoft.AspNetCore.RateLimiting.EnableRateLimiting("FixedRequestsWindowPerIP")]
@@ -299,7 +320,9 @@ public class BatchesController : BusinessController
 		var model = this.modelConverter.ToModel((DocumentBatch)batch);
 		return model;
 	}
+#endif
 
+#if PUBLIC_BATCH // DocumentBatchService.CreatePublicElectronicSignatureBatchAsync is written nowhere (asked of its owner)
 	[AllowAnonymous]
 	[HttpPost("public/electronic-signatures")]
 	[Microsoft.AspNetCore.RateLimiting.EnableRateLimiting("FixedRequestsWindowPerIP")]
@@ -313,4 +336,5 @@ public class BatchesController : BusinessController
 		var model = await this.batchService.GetElectronicSignatureBatchModelAsync(batch, request.Ticket);
 		return model;
 	}
+#endif
 }
