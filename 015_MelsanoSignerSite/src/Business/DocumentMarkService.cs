@@ -10,6 +10,7 @@ using iTextSharp.text.pdf;
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.DocumentMark;
 using Melsano.Signer.Api.Documents;
+using Melsano.Signer.Api.HealthDocuments;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Services.WorkingFiles;
 using Microsoft.EntityFrameworkCore;
@@ -224,7 +225,8 @@ public class DocumentMarkService
 
     /// <summary>
     /// The document's additional information written into its PDF: its form fields filled from Fields (by field
-    /// name), its document information extended with Metadata.
+    /// name), its document information extended with Metadata and with the health document data (as JSON under
+    /// HealthDocumentDataKey, read back by ReadHealthDocumentData).
     /// </summary>
     public void FillFieldsAndMetadata(Stream input, Stream output, DocumentTypes? documentType, DocumentAdditionalInfoData additionalInfo)
     {
@@ -235,11 +237,13 @@ public class DocumentMarkService
             stamper.Writer.CloseStream = false;
             foreach (var field in additionalInfo.Fields ?? new Dictionary<string, string>())
                 stamper.AcroFields.SetField(field.Key, field.Value);
-            if (additionalInfo.Metadata?.Count > 0)
+            if (additionalInfo.Metadata?.Count > 0 || additionalInfo.HealthData != null)
             {
                 var info = reader.Info;
-                foreach (var entry in additionalInfo.Metadata)
+                foreach (var entry in additionalInfo.Metadata ?? new Dictionary<string, string>())
                     info[entry.Key] = entry.Value;
+                if (additionalInfo.HealthData != null)
+                    info[HealthDocumentDataKey] = Newtonsoft.Json.JsonConvert.SerializeObject(additionalInfo.HealthData);
                 stamper.MoreInfo = info;
             }
             stamper.Close();
@@ -277,6 +281,28 @@ public class DocumentMarkService
         note.Container = new PadesVisualRectangle { Left = 0, Right = 0, Bottom = 0, Height = config.HeightReductionCentimeters + config.MarginBottomCentimeters };
 
         return pkiMarkHelper.WriteMarks(file, new List<PdfMark> { note });
+    }
+
+    /// <summary>
+    /// The document information entry that holds a health document's data (professional and items).
+    /// </summary>
+    public const string HealthDocumentDataKey = "HealthDocumentData";
+
+    /// <summary>
+    /// The health document data FillFieldsAndMetadata wrote into the PDF's document information (signatures
+    /// appended later keep it); a PDF without it is refused as no health document.
+    /// </summary>
+    public HealthDocumentData ReadHealthDocumentData(Stream file)
+    {
+        string json = null;
+        using (var reader = new PdfReader(new IndisposableStream<Stream>(file.SeekBegin()), forceRead: false))
+        {
+            reader.Info.TryGetValue(HealthDocumentDataKey, out json);
+        }
+        file.SeekBegin();
+        if (string.IsNullOrEmpty(json))
+            throw exception.Api(ErrorCodes.InvalidPDFFile, new { HealthDocumentDataKey });
+        return Newtonsoft.Json.JsonConvert.DeserializeObject<HealthDocumentData>(json);
     }
 
     /// <summary>
