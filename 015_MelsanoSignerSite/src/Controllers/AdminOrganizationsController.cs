@@ -57,17 +57,17 @@ namespace Melsano.Signer.Site.Controllers
         }
 
         [HttpPost]
-        [RequireParentIntegrationDisabled(checkRohConfig: true)]
+        [RequireParentIntegrationDisabled]
         [RequirePermission(Permissions.ManageOrganizations)]
         public async Task<OrganizationInfoModel> Post(OrganizationPostRequest request)
         {
-            var organization = await this.subscriptionService.CreateAsync(request);
+            var organization = await this.subscriptionService.CreateAsync(request, null);
 
             return this.mc.ToOrganizationModel(organization);
         }
 
         [HttpPost("{id}/users")]
-        [RequireParentIntegrationDisabled(checkRohConfig: true)]
+        [RequireParentIntegrationDisabled]
         [RequirePermission(Permissions.ManageOrganizations)]
         public async Task<OrganizationUserModel> AdminPostUser(System.Guid id,
             [FromBody] OrganizationUserPostRequest request)
@@ -82,7 +82,7 @@ namespace Melsano.Signer.Site.Controllers
         }
 
         [HttpDelete("{id}/users/{userId}")]
-        [RequireParentIntegrationDisabled(checkRohConfig: true)]
+        [RequireParentIntegrationDisabled]
         [RequirePermission(Permissions.ManageOrganizations)]
         public async Task DeleteUser(System.Guid id, System.Guid userId)
         {
@@ -108,7 +108,7 @@ namespace Melsano.Signer.Site.Controllers
         public async Task<List<BatchDocumentsModel>> ListOngoingRestorations(System.Guid id,
             BatchOnGoingDocumentsRequest request)
         {
-            var retval = await this.documentBatchService.GetOngoingRestorationsAsync(id, request.DocumentIds);
+            var retval = await this.documentBatchService.GetOngoingRestorationsAsync(Classes.SubscriptionScope.Of(id), request.DocumentIds);
 
             return retval;
         }
