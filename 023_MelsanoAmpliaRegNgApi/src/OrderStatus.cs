@@ -48,7 +48,7 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("PD")] PendingData = 23,
         [Code("PS")] PendingSubject = 24,
         [Code("W_VAL")] PendingValidation = WaitingValidation,
-        [Code("READING")] Reading = 25,
+        [Code("I_CON")] Reading = InConfirmation, // the same status under its other name: the confirmation queue sets Reading, the confirmation signatures and pendency check InConfirmation; nothing reads Reading
         [Code("RETURNED")] Returned = 26,
         [Code("WD")] WAITING_DOCUMENTOSCOPY = 27,
         [Code("WER")] WAITING_EXPERT_REVIEW = 28,

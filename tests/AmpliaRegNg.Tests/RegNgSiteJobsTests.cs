@@ -755,6 +755,41 @@ public class RegNgSiteJobsTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task Confirmation_TheAgentTakesTheNextOrderFromTheQueue_ItsConfirmationSignaturesStopAtTheSdkLicence()
+    {
+        var waiting = await createBrazilOrderAsync(await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority));
+        var confirmer = new User { Id = Guid.NewGuid(), Name = "Confirmer", Subject = "sub-confirmer", EmailAddress = "confirmer@example.com", Identifier = "11144477735" };
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            db.Add(confirmer);
+            // Validated, waiting in the confirmation queue, changed since its dossier was signed (so the dossier is generated again).
+            var order = await db.Orders.SingleAsync(o => o.Number == waiting);
+            (order.Status, order.HasChangesAfterDossierSignature) = (OrderStatus.WaitingConfirmation, true);
+            await db.SaveChangesAsync();
+            await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Assets, "pdf-background.png",
+                Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4//8/AAX+Av4N70a4AAAAAElFTkSuQmCC"));
+        }
+        using var key = RSA.Create(2048);
+        var certificate = new CertificateRequest("CN=Confirmer", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.UtcNow, DateTimeOffset.UtcNow.AddDays(1)).RawData;
+        IServiceScope agent() => scopeOf(confirmer, c => Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.SetRole(c.User, raId, Roles.GeneralManager));
+        Melsano.AmpliaRegNg.Site.Controllers.OrdersController orders(IServiceScope scope) => controller<Melsano.AmpliaRegNg.Site.Controllers.OrdersController>(scope);
+
+        using (var scope = agent())
+        {
+            await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Business.BusinessService>().InitializeAsync(confirmer, new Melsano.Spa.Engine.SubscriptionSpecifier(raId));
+            Assert.Equal(waiting, (await orders(scope).StartConfirmationFromQueue()).OrderNumber);
+        }
+        var stopped = await Assert.ThrowsAnyAsync<Exception>(async () =>
+        {
+            using var scope = agent();
+            await orders(scope).StartConfirmationSignatures(waiting, new() { AgentCertificate = certificate });
+        });
+
+        Assert.True(stopped is Melsano.Pki.LicenseException || stopped.InnerException is Melsano.Pki.LicenseException, stopped.ToString());
+    }
+
+    [Fact]
     public async Task RegistrationAuthorities_TheCertificationAuthoritysCoordinatorCreatesOneWithItsCoordinator_ARegistrationAuthoritysCannot()
     {
         var coordinator = new User { Id = Guid.NewGuid(), Name = "Coordinator", Subject = "sub-coord", EmailAddress = "coord@example.com" };
