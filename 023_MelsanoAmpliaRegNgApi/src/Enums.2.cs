@@ -383,7 +383,7 @@ namespace Melsano.AmpliaRegNg.Api
         // Members the site (006) uses.
         AdherenceOk = 10,
         Approved = 11,
-        Cancelled = 12,
+        Cancelled = Canceled, // the same status under its other name: the PS-Bio status model gives Canceled, the confirmation reasons and the PS-Bio update check Cancelled
         Checked = 13,
         Checking = 14,
         Collected = 15,
@@ -422,9 +422,9 @@ namespace Melsano.AmpliaRegNg.Api
         NorletraPSBio = 2,
         // Members the site (006) uses.
         DAT = 3,
-        NorletraPS = 4,
+        NorletraPS = NorletraPSBio, // one setting (Order:BiometricCollectionType) read under three names: NorletraPS, PSBio, NorletraPSBio
         [global::Melsano.DataAnnotations.Code("NorletraPSBio")] NorletraPsBio = NorletraPSBio,
-        PSBio = 5,
+        PSBio = NorletraPSBio, // see NorletraPS
         Physical = 6,
         TelreToRest = 7,
         [global::Melsano.DataAnnotations.Code("Norletra")] Norletra = NorletraPS,
@@ -460,7 +460,7 @@ namespace Melsano.AmpliaRegNg.Api
         DuplicatedCnpj,
         InterestConflict,
         // Members the site (006) uses.
-        CnpjAlreadyRegistered = 2,
+        CnpjAlreadyRegistered = DuplicatedCnpj, // the certification authority sets it, the registration authority DuplicatedCnpj: one failure
         MissingCoordinator = 3,
     }
 
@@ -498,8 +498,8 @@ namespace Melsano.AmpliaRegNg.Api
         HasRoleConflict = 0,
         UserIsAlreadyRegistrationAgent = 1,
         // Members the site (006) uses.
-        AlreadyExists = 2,
-        RoleConflict = 3,
+        AlreadyExists = UserIsAlreadyRegistrationAgent, // the contract's failures under the names the site sets
+        RoleConflict = HasRoleConflict,
     }
 
     public enum BrazilOrganizationalUnitFieldTypes

@@ -256,7 +256,7 @@ namespace Melsano.AmpliaRegNg.Api
         DocumentValidation,
         // Members the site (006) uses.
         BiometricsAnalysis = 3,
-        PSBioEnrollmentValidation = 4,
+        PSBioEnrollmentValidation = PSBio, // the PS-Bio wait, set under this name
         ToFlags = 5,
         [global::Melsano.DataAnnotations.Code("Videoconference")] VideoConference = Videoconference,
     }
@@ -272,10 +272,10 @@ namespace Melsano.AmpliaRegNg.Api
         ApiKey,
         CustomAuthorizationHeader,
         // Members the site (006) uses.
-        ApiKeyBearerToken = 5,
-        ApiKeyHeader = 6,
-        BasicAuth = 7,
-        StaticHeader = 8,
+        ApiKeyBearerToken = Bearer, // the contract's types (WebhookSettingsRequest.AuthType) under the names the webhook sender switches on
+        ApiKeyHeader = ApiKey,
+        BasicAuth = Basic,
+        StaticHeader = CustomAuthorizationHeader,
     }
 
     public enum WebhookEventTypes

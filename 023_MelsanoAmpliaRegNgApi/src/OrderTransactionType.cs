@@ -78,7 +78,7 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("DFM")]
         DocumentFaceMatching = 15,
         // Members the site (006) uses.
-        [Code("FAC_REC")] FaceRecognition = 16,
-        [Code("PS_BIO")] PsBio = 17,
+        [Code("LV_CP")] FaceRecognition = LivenessCompleted, // the same type under its other name: the liveness completions are LivenessCompleted transactions, the transactions report counts FaceRecognition
+        [Code("PSB_T")] PsBio = PSBioTransaction, // the same type under its other name: PS-Bio enroll/verify are PSBioTransaction transactions, the transactions report counts PsBio
     }
 }

@@ -19,7 +19,7 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("PAS")]
         Pasaporte = 2,
         // Members the site (006) uses.
-        [Code("CED")] Cedula = 3,
-        [Code("PA")] Passport = 4,
+        [Code("CI")] Cedula = CedulaDeIdentidad, // the same types under their other names: the holder type is read as Pasaporte (subject label) and cast to the PKI types by value, and as Cedula/Passport (RestBio)
+        [Code("PAS")] Passport = Pasaporte,
     }
 }
