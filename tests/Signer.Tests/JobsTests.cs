@@ -7,9 +7,11 @@ using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
 using Melsano.Signer.Site.Services;
+using Melsano.Signer.Site.Jobs.Reports;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Options;
+using OfficeOpenXml;
 using Xunit;
 
 namespace Signer.Tests;
@@ -169,5 +171,105 @@ public class JobsTests : SignerHostTests
 
         using var connection = JobStorage.Current.GetConnection();
         Assert.Equal("0 1 * * *", Hangfire.Storage.StorageConnectionExtensions.GetRecurringJobs(connection).Single(r => r.Id == RecurringJobs.FetchInvoices.ToString()).Cron);
+    }
+
+    private Document reportDocument(string name, DateTime created, Guid? subscriptionId = null, Folder folder = null) => new()
+    {
+        Id = Guid.NewGuid(), Name = name, Key = Guid.NewGuid().ToString("N")[..10], Filename = "contract.pdf", FileSize = 1, MimeType = "application/pdf",
+        ChecksumMd5 = "0", FileStorageId = Guid.NewGuid().ToString(), Status = DocumentStatus.Pending, SignedDocument = new SignedDocument { Id = Guid.NewGuid() },
+        CreatedById = ana.Id, SubscriptionId = subscriptionId ?? org.Id, CreationDateUtc = created, Folder = folder,
+    };
+
+    private static readonly DateTime reportStart = new(2026, 11, 1, 0, 0, 0, DateTimeKind.Utc), reportEnd = new(2026, 12, 1, 0, 0, 0, DateTimeKind.Utc);
+
+    /// <summary>The report Ana was told of: the ReportAvailable mail links /api/reports/{id}, the file in the temp folder.</summary>
+    private async Task<byte[]> reportAsync()
+    {
+        using var scope = host.Services.CreateScope();
+        var notification = await scope.ServiceProvider.GetRequiredService<AppDbContext>().Notifications.SingleAsync(n => n.UserId == ana.Id && n.Type == NotificationType.ReportAvailable);
+        var content = await scope.ServiceProvider.GetRequiredService<NotificationRepository>().GetContentAsync(notification);
+        var id = System.Text.RegularExpressions.Regex.Match(content!, "api/reports/([0-9a-f-]{36})").Groups[1].Value;
+        return await scope.ServiceProvider.GetRequiredService<BlobStorage>().GetAsync(BlobStorageFolders.Temp, id);
+    }
+
+    private async Task<string> csvReportAsync() => System.Text.Encoding.Latin1.GetString(await reportAsync());
+
+    [Fact]
+    public async Task UserDocumentsReportListsTheDocumentsAnaTakesPartInAndAFailedOneIsNotifiedAsAnError()
+    {
+        var hers = await addAsync(reportDocument("hers", reportStart.AddDays(1)));
+        await addAsync(reportDocument("others", reportStart.AddDays(1)));
+        await addAsync(new DocumentUser { Id = Guid.NewGuid(), DocumentId = hers.Id, UserId = ana.Id });
+
+        await runAsync<IUserDocumentsReportJob>(j => j.RunAsync(ana.Id, reportStart, reportEnd, ReportFileTypes.Csv, JobCancellationToken.Null));
+        var csv = await csvReportAsync();
+        Assert.Contains(hers.Id.ToString(), csv);
+        Assert.DoesNotContain("others", csv);
+
+        // PDF is built only in the request: the job tells Ana it failed.
+        await runAsync<IUserDocumentsReportJob>(j => j.RunAsync(ana.Id, reportStart, reportEnd, ReportFileTypes.Pdf, JobCancellationToken.Null));
+        Assert.True(await readAsync(db => db.Notifications.AnyAsync(n => n.UserId == ana.Id && n.Type == NotificationType.ReportError)));
+    }
+
+    [Fact]
+    public async Task OrganizationDocumentsReportHoldsDeletedDocumentsAndStopsBeforeTheEndDate()
+    {
+        var deleted = reportDocument("deleted", reportStart.AddDays(1));
+        deleted.IsDeleted = true;
+        await addAsync(deleted);
+        await addAsync(reportDocument("atTheEnd", reportEnd));
+
+        await runAsync<IOrganizationDocumentsReportJob>(j => j.RunAsync(ana.Id, org.Id, reportStart, reportEnd, ReportFileTypes.Csv, JobCancellationToken.Null));
+
+        var csv = await csvReportAsync();
+        Assert.Contains(deleted.Id.ToString(), csv);
+        Assert.DoesNotContain("atTheEnd", csv);
+    }
+
+    [Fact]
+    public async Task FolderReportNamesTheFolderOfTheOrganizationsDocumentsUpToTheEndDate()
+    {
+        var other = await addAsync(new Subscription { Id = Guid.NewGuid(), Name = "Other", CreationDate = DateTimeOffset.Now, UpdateDate = DateTimeOffset.Now });
+        var filed = await addAsync(reportDocument("filed", reportEnd, folder: new Folder { Id = Guid.NewGuid(), Name = "Leases", SubscriptionId = org.Id }));
+        await addAsync(reportDocument("elsewhere", reportStart.AddDays(1), other.Id));
+
+        await runAsync<IFolderReportJob>(j => j.RunAsync(ana.Id, org.Id, reportStart, reportEnd, ReportFileTypes.Csv, JobCancellationToken.Null));
+
+        var row = Assert.Single((await csvReportAsync()).Split("\r\n"), l => l.Contains(filed.Id.ToString()));
+        Assert.EndsWith(";Leases", row);
+        Assert.DoesNotContain("elsewhere", await csvReportAsync());
+    }
+
+    [Fact]
+    public async Task SubscriptionsInvoicesReportListsTheMonthsInvoicesOfOrganizationsOnlyWhenAsked()
+    {
+        var company = await addAsync(new Subscription { Id = Guid.NewGuid(), Name = "Company", Identifier = "11222333000181", CreationDate = DateTimeOffset.Now, UpdateDate = DateTimeOffset.Now });
+        var personal = await addAsync(new Subscription { Id = Guid.NewGuid(), Name = "Ana's", OwnerId = ana.Id, CreationDate = DateTimeOffset.Now, UpdateDate = DateTimeOffset.Now });
+        await addAsync(new Invoice { SubscriptionId = company.Id, Year = 2026, Month = 11, Status = InvoiceStatus.Pending, Value = 12.5m });
+        await addAsync(new Invoice { SubscriptionId = personal.Id, Year = 2026, Month = 11, Status = InvoiceStatus.Pending });
+        await addAsync(new Invoice { SubscriptionId = company.Id, Year = 2026, Month = 10, Status = InvoiceStatus.Pending });
+
+        await runAsync<ISubscriptionsInvoicesReportJob>(j => j.RunAsync(ana.Id, 11, 2026, OrganizationsInvoicesReportTypes.OrganizationOnly, ReportFileTypes.Excel, JobCancellationToken.Null));
+
+        using var excel = new ExcelPackage(new MemoryStream(await reportAsync()));
+        var sheet = excel.Workbook.Worksheets.First();
+        Assert.Equal(2, sheet.Dimension.Rows);
+        Assert.Equal(("Company", "11/2026", 12.5), (sheet.Cells[2, 1].Text, sheet.Cells[2, 3].Text, sheet.Cells[2, 5].GetValue<double>()));
+    }
+
+    [Fact]
+    public async Task TermsOfUseReportListsTheAcceptancesOfTheVersionAsked()
+    {
+        var bia = await addAsync(new User { Id = Guid.NewGuid(), Name = "Bia", Subject = "sub-bia" });
+        var first = await addAsync(new TermsOfUseVersion { StorageId = "v1", CreationDate = DateTimeOffset.UtcNow });
+        var second = await addAsync(new TermsOfUseVersion { StorageId = "v2", CreationDate = DateTimeOffset.UtcNow });
+        await addAsync(new SignedTermsOfUse { Id = Guid.NewGuid(), StorageId = "a", UserId = ana.Id, TermsOfUseVersionId = first.Id, CreationDate = DateTimeOffset.UtcNow });
+        await addAsync(new SignedTermsOfUse { Id = Guid.NewGuid(), StorageId = "b", UserId = bia.Id, TermsOfUseVersionId = second.Id, CreationDate = DateTimeOffset.UtcNow });
+
+        await runAsync<ITermsOfUseReportJob>(j => j.RunAsync(ana.Id, ReportFileTypes.Csv, first.Id, JobCancellationToken.Null));
+
+        var csv = await csvReportAsync();
+        Assert.Contains("ana@example.com", csv);
+        Assert.DoesNotContain("Bia", csv);
     }
 }

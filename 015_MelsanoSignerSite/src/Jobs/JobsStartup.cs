@@ -40,18 +40,15 @@ public static class JobsStartup
         services.AddScoped<IReprocessFailedDocumentExpirationsJob, ReprocessFailedDocumentExpirationsJob>();
         services.AddScoped<IRefundPixPaymentJob, RefundPixPaymentJob>();
         services.AddScoped<ICancelTelrivikSessionsJob, CancelTelrivikSessionsJob>();
-#if FOLDER_REPORT_JOB // FolderReportJob is written nowhere
         services.AddScoped<IFolderReportJob, FolderReportJob>();
-#endif
-#if TERMS_OF_USE_REPORT_JOB // TermsOfUseReportJob lacks EdgeReportService
+#if TERMS_OF_USE_REPORT_JOB // TermsOfUseReportJob compiles now; in as the csproj's remove line goes
         services.AddScoped<ITermsOfUseReportJob, TermsOfUseReportJob>();
 #endif
-#if USER_DOCUMENTS_REPORT_JOB // UserDocumentsReportJob lacks BaseDocumentsReportJob and ReportService
+#if USER_DOCUMENTS_REPORT_JOB // UserDocumentsReportJob compiles now; in as the csproj's remove line goes
         services.AddScoped<IUserDocumentsReportJob, UserDocumentsReportJob>();
 #endif
-#if ORGANIZATION_DOCUMENTS_REPORT_JOB // OrganizationDocumentsReportJob is written nowhere
         services.AddScoped<IOrganizationDocumentsReportJob, OrganizationDocumentsReportJob>();
-#endif
+        services.AddScoped<ISubscriptionsInvoicesReportJob, SubscriptionsInvoicesReportJob>();
         services.AddScoped<ISynchronizeIdentifiersJob, SynchronizeIdentifiersJob>();
         services.AddScoped<IPaymentGatewayJob, PaymentGatewayJob>();
         services.AddScoped<ICheckInvoicesToCloseJob, CheckInvoicesToCloseJob>();
