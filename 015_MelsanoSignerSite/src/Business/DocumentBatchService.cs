@@ -63,13 +63,8 @@ public class DocumentBatchService(
     /// <summary>
     /// The results stored by the batch's earlier runs (none before its first finish).
     /// </summary>
-    public async Task<BatchStepResult<DocumentRestorationResultModel>> GetRestorationBatchResultsAsync(RestorationBatch batch)
-    {
-        if (string.IsNullOrEmpty(batch.ResultStorageId))
-            return new BatchStepResult<DocumentRestorationResultModel>();
-        using var stream = await blobStorage.OpenReadAsync(BlobStorageFolders.RestorationBatchResults, batch.ResultStorageId);
-        return batch.Deserialize<BatchStepResult<DocumentRestorationResultModel>>(stream);
-    }
+    public Task<BatchStepResult<DocumentRestorationResultModel>> GetRestorationBatchResultsAsync(RestorationBatch batch)
+        => readResultsAsync<DocumentRestorationResultModel>(batch, BlobStorageFolders.RestorationBatchResults, batch.ResultStorageId);
 
     /// <summary>
     /// The ongoing restoration batches holding any of the given documents, each with those of its documents that
@@ -201,11 +196,30 @@ public class DocumentBatchService(
     /// <summary>
     /// The results stored by the batch's earlier rounds (none before its first round ends).
     /// </summary>
-    public async Task<BatchStepResult<BatchItemResultModel>> GetElectronicSignatureBatchResultsAsync(ElectronicSignatureBatch batch)
+    public Task<BatchStepResult<BatchItemResultModel>> GetElectronicSignatureBatchResultsAsync(ElectronicSignatureBatch batch)
+        => readResultsAsync<BatchItemResultModel>(batch, BlobStorageFolders.ElectronicSignatureBatchResults, batch.ResultStorageId);
+
+    /// <summary>
+    /// The arguments a certificate signature batch was created with (and, once its signatures came back, completed with).
+    /// </summary>
+    public Task<SignatureBatchArguments> GetBatchArgumentsAsync(SignatureBatch batch)
+        => jsonService.GetAsync<SignatureBatchArguments>(BlobStorageFolders.JobArgumentsJson, batch.ArgumentsStorageId);
+
+    /// <summary>
+    /// The completion responses the batch's earlier runs stored. Each response is kept whole in the one blob, so
+    /// the job's merge (fetchAllContent false) and the completed documents' page (true) read the same.
+    /// </summary>
+    public Task<BatchStepResult<CompleteSignatureResponse>> GetBatchCompletedDocumentsAsync(SignatureBatch batch, bool fetchAllContent)
+        => readResultsAsync<CompleteSignatureResponse>(batch, BlobStorageFolders.CompleteSignatureResponses, batch.CompletedSignaturesStorageId);
+
+    /// <summary>
+    /// A batch's step results kept in the folder under the id (none while no id is kept yet).
+    /// </summary>
+    private async Task<BatchStepResult<T>> readResultsAsync<T>(DocumentBatch batch, BlobStorageFolders folder, string storageId)
     {
-        if (string.IsNullOrEmpty(batch.ResultStorageId))
-            return new BatchStepResult<BatchItemResultModel>();
-        using var stream = await blobStorage.OpenReadAsync(BlobStorageFolders.ElectronicSignatureBatchResults, batch.ResultStorageId);
-        return batch.Deserialize<BatchStepResult<BatchItemResultModel>>(stream);
+        if (string.IsNullOrEmpty(storageId))
+            return new BatchStepResult<T>();
+        using var stream = await blobStorage.OpenReadAsync(folder, storageId);
+        return batch.Deserialize<BatchStepResult<T>>(stream);
     }
 }
