@@ -121,6 +121,41 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         Assert.All(await check.ServiceProvider.GetRequiredService<AppDbContext>().WebhookNotifications.ToListAsync(), n => Assert.True(n.Notified));
     }
 
+    /// <summary>The PS-Bio service's token and transaction cancellation, each answered 200.</summary>
+    sealed class PsBioReceiver : StandInServer
+    {
+        protected override Answer Respond(HttpListenerRequest request, byte[] body) =>
+            Json(200, request.Url!.AbsolutePath.EndsWith("client-authentication") ? new Newtonsoft.Json.Linq.JObject { ["access_token"] = "psbio-token" } : new Newtonsoft.Json.Linq.JObject());
+    }
+
+    [Fact]
+    public async Task ExpireStalledPsBioTcn_TheJobCancelsAStalledTransactionAtThePsBioServiceAndResetsTheOrder()
+    {
+        using var psBio = new PsBioReceiver();
+        await RegNgSite.StopAsync(host);
+        host = await RegNgSite.ServeAsync("--Order:BiometricCollectionType=NorletraPSBio", $"--NorletraPSBio:Endpoint={psBio.Url}", "--NorletraPSBio:Username=ar", "--NorletraPSBio:Password=secret");
+        http = host.GetTestClient();
+        using (var scope = host.Services.CreateScope())
+            (raId, typeId) = await RegNgSite.SeedBrazilAuthoritiesAsync(scope.ServiceProvider);
+        var sales = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority);
+        var (stalled, recent) = (await createBrazilOrderAsync(sales), await createBrazilOrderAsync(sales));
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            foreach (var order in await db.BrazilOrders.ToListAsync())
+                (order.NorletraPSBioTcn, order.NorletraPSBioDate) = order.Number == stalled ? ("TCN-OLD", DateTimeOffset.UtcNow.AddDays(-31)) : ("TCN-NEW", DateTimeOffset.UtcNow.AddDays(-1));
+            await db.SaveChangesAsync();
+        }
+
+        using (var scope = host.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Jobs.IExpireStalledNorletraPSBioTcnJob>().RunAsync(Hangfire.JobCancellationToken.Null);
+
+        Assert.Equal(["DELETE /api/biometric-transactions/TCN-OLD/cancel-transaction"], psBio.Calls.Where(c => c.StartsWith("DELETE")));
+        using var check = host.Services.CreateScope();
+        var orders = await check.ServiceProvider.GetRequiredService<AppDbContext>().BrazilOrders.ToDictionaryAsync(o => o.Number, o => o.NorletraPSBioTcn);
+        Assert.Equal((null, "TCN-NEW"), (orders[stalled], orders[recent]));
+    }
+
     [Fact]
     public async Task ParaguayOrder_TheSalesApplicationCreatesItWithTheHoldersDocument()
     {
