@@ -167,5 +167,28 @@ namespace Melsano.TelreTo.Api
 		BatchSuspended = 38,
 		[Code("BIO_EB_S")]
 		BioEnrollmentBatchSuspended = BatchSuspended,
+		// Names the engine's application, key, subscription, user and invite routes give the events above.
+		[Code("APP_C")]
+		CreateApplication = ApplicationCreated,
+		[Code("APP_D")]
+		AppDeleted = ApplicationDeleted,
+		[Code("APK_C")]
+		AppSecretCreated = ApplicationKeyCreated,
+		[Code("APK_D")]
+		AppSecretDeleted = ApplicationKeyDeleted,
+		[Code("SUB_C")]
+		CreateSubscription = SubscriptionCreated,
+		[Code("SUB_U")]
+		UpdateSubscription = SubscriptionUpdated,
+		[Code("USR_R")]
+		CreateUser = UserRegistered,
+		[Code("INV_U")]
+		InviteModified = InviteUpdated,
+		[Code("SUA_U")]
+		GrantRootAccess = SubscriptionAccessUpdated,
+		[Code("SUA_U")]
+		RootGrantGranted = SubscriptionAccessUpdated,
+		[Code("SUA_U")]
+		SubGrantGranted = SubscriptionAccessUpdated,
 	}
 }

@@ -144,5 +144,7 @@ namespace Melsano.TelreTo.Api
 		User = 120,
 		ValidateSignatures = ReadDocuments,
 		AccessSubCA = 122,
+		ViewMembers = 123,
+		ManageMembers = 124,
 	}
 }

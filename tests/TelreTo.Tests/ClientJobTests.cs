@@ -28,23 +28,29 @@ public class ClientJobTests : TelreToHostTests
     /// <summary>The application and its key as the engine makes them; the client's HTTP handler is the in-process server's.</summary>
     private Task<ITelreToService> clientAsync() => clientAsync<ITelreToService>();
 
-    private async Task<T> clientAsync<T>() where T : notnull
+    private async Task<T> clientAsync<T>(string? apiKey = null) where T : notnull
+    {
+        apiKey ??= await newAdminKeyAsync();
+        var server = host.GetTestServer();
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["TelreTo:Endpoint"] = server.BaseAddress.AbsoluteUri,
+            ["TelreTo:ApiKey"] = apiKey,
+        }).Build();
+        var services = new ServiceCollection();
+        services.AddTelreTo().Configure(configuration.GetSection("TelreTo"));
+        services.ConfigureAll<HttpClientFactoryOptions>(o => o.HttpMessageHandlerBuilderActions.Add(b => b.PrimaryHandler = server.CreateHandler()));
+        return services.BuildServiceProvider().GetRequiredService<T>();
+    }
+
+    private async Task<string> newAdminKeyAsync()
     {
         var app = new Application { Id = Guid.NewGuid(), Name = "Client", SubscriptionId = subscription.Id };
         app.AppSubscriptions.Add(new SubscriptionAccess { SubscriptionId = subscription.Id, Roles = [Roles.Admin] });
         var subKey = RandomNumberGenerator.GetBytes(16);
         var hash = host.Services.GetRequiredService<IApiKeyHasher>().HashKey(subKey);
         var key = await addAsync(new ApplicationKey { Id = Guid.NewGuid(), Application = app, Hash = hash, Description = "tests", DateCreated = DateTimeOffset.Now, DateExpires = DateTimeOffset.Now.AddYears(1) });
-        var server = host.GetTestServer();
-        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["TelreTo:Endpoint"] = server.BaseAddress.AbsoluteUri,
-            ["TelreTo:ApiKey"] = new StructuredApiKey(key.Id, subKey, "Client").Encode(),
-        }).Build();
-        var services = new ServiceCollection();
-        services.AddTelreTo().Configure(configuration.GetSection("TelreTo"));
-        services.ConfigureAll<HttpClientFactoryOptions>(o => o.HttpMessageHandlerBuilderActions.Add(b => b.PrimaryHandler = server.CreateHandler()));
-        return services.BuildServiceProvider().GetRequiredService<T>();
+        return new StructuredApiKey(key.Id, subKey, "Client").Encode();
     }
 
     [Fact]
@@ -86,5 +92,17 @@ public class ClientJobTests : TelreToHostTests
 
         Assert.Equal(BioSessionTypes.Liveness, start.SessionType);
         Assert.Null(status.Success);
+    }
+    [Fact]
+    public async Task Client_creates_an_application_with_default_metadata_and_a_key_that_calls_the_site()
+    {
+        var telreTo = await clientAsync();
+
+        var (app, key) = await telreTo.CreateApplicationAndKeyAsync("Backend", [Roles.CredentialRequester], new NameValueCollection { ["dept"] = "sales" });
+        var metadata = await telreTo.GetApplicationDefaultDocumentMetadataAsync(app.Id);
+        var allocated = await (await clientAsync<ITelreToService>(key)).AllocateDocumentKeyAsync();
+
+        Assert.Equal("sales", metadata["dept"]);
+        Assert.Equal("sales", (await telreTo.FindDocumentKeyAsync(allocated.FormattedKey)).ProvisionalMetadata["dept"]);
     }
 }

@@ -111,6 +111,12 @@ public class RoleAuthorizationService(
             }
         }
 
+        // The engine's application and agent routes check its own names (by name, so they have
+        // values of their own): the lists' application and member reads and their member update.
+        if (all.Contains(Permissions.ReadSubscriptionApplications)) all.Add(Permissions.ViewApplications);
+        if (all.Contains(Permissions.ReadSubscriptionMembers)) all.Add(Permissions.ViewMembers);
+        if (all.Contains(Permissions.UpdateSubscriptionMembers)) all.Add(Permissions.ManageMembers);
+
         return all.Distinct();
     }
 
