@@ -31,14 +31,24 @@ public class DocumentBatchService(
     ModelConverter mc,
     ExceptionBuilder exception,
     DocumentService documentService,
-    ElectronicSignatureAuthenticationService electronicSignatureAuthenticationService)
+    ElectronicSignatureAuthenticationService electronicSignatureAuthenticationService,
+    FlowActionTicketProvider flowActionTicketProvider,
+    UserRepository userRepository,
+    BiometricConsentService biometricConsentService)
 {
     /// <summary>
-    /// Creates the restoration batch of the current agent over the given documents and enqueues its job.
+    /// Creates the restoration batch of the current agent over the given documents (those of the organization, when
+    /// one is given) and enqueues its job.
     /// </summary>
-    public async Task<RestorationBatch> CreateRestorationBatchAsync(List<Guid> documentIds, DocumentRestorationTypes type, bool removeExpirationDate)
+    public async Task<RestorationBatch> CreateRestorationBatchAsync(List<Guid> documentIds, DocumentRestorationTypes type, bool removeExpirationDate, Guid? subscriptionId = null)
     {
         var ids = documentIds.Distinct().ToList();
+        if (subscriptionId != null)
+        {
+            var ofOrganization = (await dbContext.Documents.IgnoreQueryFilters()
+                .Where(d => ids.Contains(d.Id) && d.SubscriptionId == subscriptionId).Select(d => d.Id).ToListAsync()).ToHashSet();
+            ids = ids.FindAll(ofOrganization.Contains);
+        }
         var arguments = new RestorationBatchArguments { Type = type, DocumentIds = ids, RemoveExpirationDate = removeExpirationDate };
         var batch = new RestorationBatch
         {
@@ -96,9 +106,22 @@ public class DocumentBatchService(
     /// actions requires, done once for the whole batch. Its documents are kept as the batch's arguments, which the
     /// authentication steps read before it starts.
     /// </summary>
-    public async Task<ElectronicSignatureBatch> CreateElectronicSignatureBatchAsync(CreateElectronicSignatureBatchRequest request, bool isPublic)
+    public Task<ElectronicSignatureBatch> CreateElectronicSignatureBatchAsync(CreateElectronicSignatureBatchRequest request, bool isPublic)
+        => createElectronicSignatureBatchAsync(business.UserAgent(), request.Documents ?? [], isPublic);
+
+    /// <summary>
+    /// The public form: the batch of the batch ticket's user over the ticket's actions.
+    /// </summary>
+    public async Task<ElectronicSignatureBatch> CreatePublicElectronicSignatureBatchAsync(CreatePublicElectronicSignatureBatchRequest request)
     {
-        var user = business.UserAgent();
+        var data = await flowActionTicketProvider.DecodeBatchAsync(request.Ticket, true);
+        var user = await userRepository.SelectByIdAsync(data.UserId);
+        var actions = (data.FlowActions ?? []).ConvertAll(a => new DocumentFlowActionModel { DocumentId = a.DocumentId, FlowActionId = a.FlowActionId });
+        return await createElectronicSignatureBatchAsync(user, actions, true);
+    }
+
+    private async Task<ElectronicSignatureBatch> createElectronicSignatureBatchAsync(User user, List<DocumentFlowActionModel> actions, bool isPublic)
+    {
         var batch = new ElectronicSignatureBatch
         {
             Id = Guid.NewGuid(),
@@ -107,7 +130,7 @@ public class DocumentBatchService(
             Status = DocumentBatchStatus.Created,
         };
         var documents = new List<ElectronicSignatureBatchDocument>();
-        foreach (var item in (request.Documents ?? []).DistinctBy(d => d.DocumentId))
+        foreach (var item in actions.DistinctBy(d => d.DocumentId))
         {
             var doc = await documentRepository.SelectByIdAsync(item.DocumentId);
             var flowAction = doc.FlowActions.FirstOrDefault(fa => fa.Id == item.FlowActionId)
@@ -167,6 +190,56 @@ public class DocumentBatchService(
         await dbContext.SaveChangesAsync();
         jobScheduler.Enqueue<IBatchElectronicSignatureJob>(j => j.RunAsync(batch.Id, JobCancellationToken.Null));
         return batch;
+    }
+
+    /// <summary>
+    /// The batch signer's consent to the biometric checks the batch requires (Datavalid), once for all its documents.
+    /// </summary>
+    public async Task RegisterElectronicSignatureBatchBiometricConsentAsync(Guid id, BiometricConsentRegistrationRequest request, string ipAddress)
+    {
+        var batch = await documentBatchRepository.GetElectronicSignatureBatchAsync(id);
+        var user = await electronicSignatureAuthenticationService.GetOrInitializeUserAsync(batch);
+        var documents = new List<Document>();
+        foreach (var documentId in batch.Documents.ConvertAll(d => d.DocumentId))
+            documents.Add(await documentRepository.SelectByIdAsync(documentId));
+        var arguments = await GetElectronicSignatureBatchArgumentsAsync(batch);
+        var origin = new BiometricConsentRequestOrigin(IpAddress: ipAddress, LoggedUserId: business.AgentUserIdIfAny(), ByTicket: arguments.IsPublic);
+        await biometricConsentService.RegisterAsync(user, batch.RequireDatavalid, request, BiometricConsentSourceTypes.DocumentBatch, batch.Id, documents, origin);
+    }
+
+    /// <summary>
+    /// Cancels a batch: one not started yet is canceled at once; one its job is working on gets a cancel request,
+    /// which its job settles as Canceled; a finished one stays as it is.
+    /// </summary>
+    public async Task CancelBatchAsync(DocumentBatch batch)
+    {
+        if (batch.Status is DocumentBatchStatus.Completed or DocumentBatchStatus.FinishedSuccessfully or DocumentBatchStatus.Canceled or DocumentBatchStatus.Failed)
+            return;
+        batch.Status = batch.Status == DocumentBatchStatus.Created ? DocumentBatchStatus.Canceled : DocumentBatchStatus.CancelRequested;
+        await dbContext.SaveChangesAsync();
+    }
+
+    /// <summary>
+    /// The ongoing batches holding any of the given documents, each with those of its documents that are in the list.
+    /// </summary>
+    public async Task<List<BatchDocumentsModel>> GetSignatureBatchesDocumentsAsync(List<DocumentBatch> ongoingBatches, List<Guid> documentIds)
+    {
+        var requested = (documentIds ?? []).ToHashSet();
+        var models = new List<BatchDocumentsModel>();
+        foreach (var batch in ongoingBatches)
+        {
+            var batchDocumentIds = batch switch
+            {
+                ElectronicSignatureBatch e => e.Documents.ConvertAll(d => d.DocumentId),
+                SignatureBatch s when !string.IsNullOrEmpty(s.ArgumentsStorageId) => (await GetBatchArgumentsAsync(s)).GetDocumentIds(),
+                RestorationBatch r when !string.IsNullOrEmpty(r.ArgumentsStorageId) => (await GetRestorationBatchArgumentsAsync(r)).GetDocumentIds(),
+                _ => [],
+            };
+            var ids = batchDocumentIds.FindAll(requested.Contains);
+            if (ids.Count > 0)
+                models.Add(new BatchDocumentsModel { BatchId = batch.Id, DocumentIds = ids });
+        }
+        return models;
     }
 
     public async Task<SendAuthenticationCodeResponse> SendElectronicSignatureBatchAuthenticationCodeAsync(Guid id, bool resend, RecipientType recipientType)
