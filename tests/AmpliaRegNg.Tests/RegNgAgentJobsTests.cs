@@ -165,6 +165,36 @@ public class RegNgAgentJobsTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task SafOccurrencesProcess_TheJobReadsTheSyncedReply_ItsPhotosIdentificationCpfAndPhone()
+    {
+        var blobId = Guid.NewGuid();
+        var reply = new Melsano.SafClient.TRespostaSincronizaOcorrencia
+        {
+            ocorrencia = new()
+            {
+                dataDaOcorrencia = new DateTime(2026, 1, 2), anexos = [new() { tipo = 7 }, new() { tipo = 1 }], documentos = [new() { tipo = 1, primeiroNumero = "12.345.678-9" }],
+                pessoa = new() { cpf = "123.456.789-09", telefone = "(61) 99555-5555" },
+            },
+        };
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            // The document types as the SAF sync stores them, and an occurrence whose reply the occurrences sync stored.
+            db.AddRange(new SafEntity { Id = Guid.NewGuid(), Type = SafEntityTypes.IdentityDocType, Code = 7, Name = "Foto" },
+                new SafEntity { Id = Guid.NewGuid(), Type = SafEntityTypes.IdentityDocType, Code = 1, Name = "Documento de identidade" },
+                new SafOccurrence { Id = Guid.NewGuid(), Number = "3001", BlobId = blobId, PendingProcess = true });
+            await db.SaveChangesAsync();
+            await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutStringAsync(Melsano.AmpliaRegNg.Site.Classes.BlobStorageFolders.SafOccurence, blobId, Newtonsoft.Json.JsonConvert.SerializeObject(reply));
+            await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Services.SafCache>().RefreshAsync(CancellationToken.None);
+            await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Jobs.ISafOccurrencesProcessJob>().RunAsync(Hangfire.JobCancellationToken.Null);
+        }
+
+        using var check = host.Services.CreateScope();
+        var occurrence = await check.ServiceProvider.GetRequiredService<AppDbContext>().SafOccurrences.SingleAsync();
+        Assert.Equal((false, 1, "12345678909", "123456789", "+5561995555555"), (occurrence.PendingProcess, occurrence.PhotoCount, occurrence.Cpf, occurrence.Identification, occurrence.Phone));
+    }
+
+    [Fact]
     public async Task Roles_AnAgentValidatesOnlyOnItsAuthorizedDevice_AuthorityAdministrationOnlyOnTheCertificationAuthority()
     {
         using var scope = host.Services.CreateScope();
