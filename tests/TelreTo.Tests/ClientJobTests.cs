@@ -105,4 +105,16 @@ public class ClientJobTests : TelreToHostTests
         Assert.Equal("sales", metadata["dept"]);
         Assert.Equal("sales", (await telreTo.FindDocumentKeyAsync(allocated.FormattedKey)).ProvisionalMetadata["dept"]);
     }
+    [Fact]
+    public async Task Client_signature_preparation_goes_up_to_the_pki_sdk_which_refuses()
+    {
+        var telreTo = await clientAsync();
+        using var rsa = RSA.Create(2048);
+        var certificate = new System.Security.Cryptography.X509Certificates.CertificateRequest("CN=Ana", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
+
+        // the route's answer to the PKI SDK's refusal (its trust anchors) is the site's unexpected-error reply
+        var refusal = await Assert.ThrowsAsync<Melsano.RestClient.RestErrorException>(() => telreTo.PrepareSignatureAsync(FileReference.FromBytes("contract"u8.ToArray(), "contract.txt", "text/plain"), CertificateReference.FromBytes(certificate.RawData)));
+
+        Assert.Equal(System.Net.HttpStatusCode.InternalServerError, refusal.StatusCode);
+    }
 }

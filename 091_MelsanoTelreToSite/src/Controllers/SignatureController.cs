@@ -5,6 +5,7 @@ using Melsano.TelreTo.Api.Documents;
 using Melsano.TelreTo.Api.Signature;
 using Melsano.TelreTo.Site.Authorization;
 using Melsano.TelreTo.Site.Business;
+using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Services;
 using Melsano.Spa.Engine.Classes;
 using Microsoft.AspNetCore.DataProtection;
@@ -39,6 +40,40 @@ public class SignatureController : BusinessController
         this.mc = mc;
         this.scopedModelConverter = scopedModelConverter;
         this.fileResolver = fileResolver;
+    }
+
+    /// <summary>
+    /// Prepares a signature of the file with the given certificate (as 010's client calls it): what to
+    /// sign and the protected state the completion below takes; a certificate that fails validation is
+    /// answered with its results instead.
+    /// </summary>
+    [HttpPost]
+    public async Task<PrepareSignatureResponse> PrepareSignature(PrepareSignatureRequest request)
+    {
+        var subject = SignatureSubject.FromFile(await fileResolver.NormalizeAsync(request.File));
+        var optionsData = new SignatureOptionsData { Type = request.SignatureType, Cms = request.CmsSignatureOptions, Pdf = request.PdfSignatureOptions, Xml = request.XmlSignatureOptions };
+        if (optionsData.Pdf?.VisualRepresentation != null)
+            optionsData.PdfVisualRepImageThumbprint = await BusinessService.SplitPadesVisualRepresentationAsync(optionsData.Pdf.VisualRepresentation);
+        try
+        {
+            var (toSignAndState, certificate) = await BusinessService.PrepareSignatureAsync(subject, request.Certificate, request.SecurityContextId, request.DocumentKey, optionsData, validateCertificate: true);
+            return new PrepareSignatureResponse
+            {
+                Success = true,
+                Certificate = mc.ToModel(certificate),
+                ToSign = mc.ToModel(toSignAndState.ToSign),
+                State = dataProtectionProvider.CreateSignatureStateProtector().Protect(toSignAndState.State),
+            };
+        }
+        catch (CertificateValidationException ex)
+        {
+            return new PrepareSignatureResponse
+            {
+                Failure = PrepareSignatureFailures.CertificateValidationFailed,
+                Certificate = mc.ToModel(ex.Certificate),
+                ValidationResults = mc.ToModel(ex.ValidationResults),
+            };
+        }
     }
 
     /// <summary>
