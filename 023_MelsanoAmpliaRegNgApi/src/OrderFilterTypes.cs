@@ -24,7 +24,7 @@ namespace Melsano.AmpliaRegNg.Api
         /// </summary>
         VideoIdentificationQueue = 3,
         // Members the site (006) uses.
-        DeadlineExpired = 4,
-        ImminentDeadline = 5,
+        DeadlineExpired = ConfirmationQueueDeadlineExpired, // the contract's filters under the names the confirmation list switches on
+        ImminentDeadline = ConfirmationQueueImminentDeadline,
     }
 }
