@@ -261,6 +261,31 @@ public class FlowTests : SignerHostTests
     }
 
     [Fact]
+    public async Task CancellingABatchCancelsOneNotStartedAndAsksTheJobToStopARunningOne()
+    {
+        var (restored, _) = await documentAsync(u => new Approver { UserId = u.Id, User = u });
+        var (signed, _) = await documentAsync(_ => new Melsano.Signer.Site.Entities.Signer { UserId = ana.Id, RequiredAuthenticationToSignElectronically = [AuthenticationTypes.EmailToken] });
+        using var scope = host.Services.CreateScope();
+        actAsAna(scope);
+        var batches = scope.ServiceProvider.GetRequiredService<DocumentBatchService>();
+        var restoration = await batches.CreateRestorationBatchAsync([restored], DocumentRestorationTypes.CanceledOrExpired, false);
+        var signature = await batches.CreateElectronicSignatureBatchAsync(new CreateElectronicSignatureBatchRequest
+        {
+            Documents = [new() { DocumentId = signed, FlowActionId = (await loadAsync(scope, signed)).FlowActions[0].Id }],
+        }, false);
+
+        var ongoing = await batches.GetSignatureBatchesDocumentsAsync([restoration, signature], [signed, Guid.NewGuid()]);
+        await batches.CancelBatchAsync(restoration);
+        await batches.CancelBatchAsync(signature);
+
+        Assert.Equal((signature.Id, signed), (Assert.Single(ongoing).BatchId, Assert.Single(ongoing[0].DocumentIds)));
+        using var reader = host.Services.CreateScope();
+        var db = reader.ServiceProvider.GetRequiredService<AppDbContext>();
+        Assert.Equal(DocumentBatchStatus.CancelRequested, (await db.RestorationBatches.FindAsync(restoration.Id))!.Status);
+        Assert.Equal(DocumentBatchStatus.Canceled, (await db.ElectronicSignatureBatches.FindAsync(signature.Id))!.Status);
+    }
+
+    [Fact]
     public async Task ABatchElectronicSignatureTakesOnlyTheActionsPhoneAndSealsUpToThePkiSdkLicence()
     {
         var (id, users) = await documentAsync(u => new Melsano.Signer.Site.Entities.Signer
