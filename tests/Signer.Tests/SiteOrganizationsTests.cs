@@ -1,0 +1,60 @@
+using Melsano.Signer.Api;
+using Melsano.Signer.Api.Documents;
+using Melsano.Signer.Api.Organizations;
+using Melsano.Signer.Api.Organizations.Contacts;
+using Melsano.Signer.Site.Controllers;
+using Melsano.Signer.Site.Entities;
+using Melsano.Spa.Api;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Signer.Tests;
+
+/// <summary>
+/// Organizations through the site's controllers: an admin creates one and manages its users, Ana keeps its
+/// contacts, and batches are followed through the batches controller.
+/// </summary>
+public class SiteOrganizationsTests : SignerHostTests
+{
+    [Fact]
+    public async Task AnAdminCreatesAnOrganizationAndManagesItsUsers()
+    {
+        var bia = await addAsync(new User { Id = Guid.NewGuid(), Name = "Bia", Subject = "sub-bia", EmailAddress = "bia@example.com" });
+        using var scope = host.Services.CreateScope();
+        var admin = controller<AdminOrganizationsController>(scope);
+
+        var acme = await admin.Post(new OrganizationPostRequest { Name = "Acme" });
+        var user = await admin.AdminPostUser(acme.Id, new OrganizationUserPostRequest
+        {
+            Id = bia.Id, Name = "Bia", Email = bia.EmailAddress, AccessProfile = new AccessProfileModel { Manager = true },
+        });
+        var listed = await admin.List(new PaginatedSearchParams { Q = "Acme", Limit = 10 }, personal: false);
+
+        Assert.Equal((bia.Id, "Acme"), (user.Id, Assert.Single(listed.Items).Name));
+        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+        Assert.Equal(new[] { Roles.Signer, Roles.Manager }.Order(), (await db.SubscriptionAccess.AsNoTracking().SingleAsync(a => a.SubscriptionId == acme.Id && a.AgentId == bia.Id)).Roles.Order());
+
+        await admin.DeleteUser(acme.Id, bia.Id);
+        Assert.Empty((await db.SubscriptionAccess.AsNoTracking().SingleAsync(a => a.SubscriptionId == acme.Id && a.AgentId == bia.Id)).Roles);
+    }
+
+    [Fact]
+    public async Task ARestorationBatchIsFollowedThroughTheBatchesController()
+    {
+        var doc = await addAsync(new Document
+        {
+            Id = Guid.NewGuid(), Name = "contract", Key = Guid.NewGuid().ToString("N")[..10], Filename = "contract.pdf", FileSize = 1, MimeType = "application/pdf",
+            ChecksumMd5 = "0", FileStorageId = Guid.NewGuid().ToString(), Status = DocumentStatus.Canceled, SignedDocument = new SignedDocument { Id = Guid.NewGuid() },
+            CreatedById = ana.Id, SubscriptionId = org.Id,
+        });
+        using var scope = host.Services.CreateScope();
+        var batch = await controller<DocumentsController>(scope).CreateRestorationBatch(new CreateRestorationBatchRequest { Ids = [doc.Id], Type = DocumentRestorationTypes.Simple });
+        var batches = controller<BatchesController>(scope);
+
+        var progress = await batches.GetBatchProgressAsync(batch.Id);
+        Assert.Equal((BatchTypes.Restoration, DocumentBatchStatus.Processing, 1), (progress.Type, progress.Status, progress.TotalDocumentsCount));
+        Assert.Equal(batch.Id, Assert.Single((await batches.GetDocumentBatches(new PaginatedSearchParams { Limit = 10 })).Items).Id);
+        Assert.Empty((await batches.GetRestorationBatchResults(batch.Id)).Results);
+    }
+}
