@@ -133,7 +133,6 @@ public class BatchesController : BusinessController
 		return model;
 	}
 
-#if BATCH_BIOMETRIC_CONSENT // DocumentBatchService.RegisterElectronicSignatureBatchBiometricConsentAsync is written nowhere (asked of its owner)
 	[AllowAnonymous]
 	[HttpPost("electronic-signatures/{id}/biometric-consent")]
 	[Microsoft.AspNetCore.RateLimiting.EnableRateLimiting("FixedRequestsWindowPerIP")]
@@ -142,7 +141,6 @@ public class BatchesController : BusinessController
 		// The caller's remote IP is handed to the service together with the consent data.
 		await this.batchService.RegisterElectronicSignatureBatchBiometricConsentAsync(id, request, base.RemoteIpAddress);
 	}
-#endif
 
 	[AllowAnonymous]
 	[HttpGet("electronic-signatures/{id}/results")]
@@ -202,7 +200,6 @@ public class BatchesController : BusinessController
 		return models;
 	}
 
-#if ONGOING_BATCH_DOCUMENTS // DocumentBatchService.GetSignatureBatchesDocumentsAsync is written nowhere (asked of its owner)
 	/// <summary>
 	/// POST, so the list of document ids travels in the request body.
 	/// </summary>
@@ -214,7 +211,6 @@ public class BatchesController : BusinessController
 		var models = await this.batchService.GetSignatureBatchesDocumentsAsync(ongoingBatches, request.DocumentIds);
 		return models;
 	}
-#endif
 
 	[AllowAnonymous]
 	[HttpGet("{id}")]
@@ -253,7 +249,6 @@ public class BatchesController : BusinessController
 	}
 #endif
 
-#if CANCEL_BATCH // DocumentBatchService.CancelBatchAsync is written nowhere (asked of its owner)
 	/// <summary>
 	/// Cancels the specified signature batch and returns its updated model.
 	/// </summary>
@@ -271,7 +266,6 @@ public class BatchesController : BusinessController
 		await this.batchService.CancelBatchAsync(batch);
 		return this.modelConverter.ToModel(batch);
 	}
-#endif
 
 #if CERTIFICATE_BATCH // certificate signature batches: DocumentBatchService's writers of them are written nowhere, and 030's CompleteBatchSignaturesRequest/SignatureBatchArgumentsModel hold nothing to write them from
 	[AllowAnonymous]
@@ -285,7 +279,6 @@ public class BatchesController : BusinessController
 	}
 #endif
 
-#if CERTIFICATE_BATCH // certificate signature batches: DocumentBatchService's writers of them are written nowhere, and 030's CompleteBatchSignaturesRequest/SignatureBatchArgumentsModel hold nothing to write them from
 	[AllowAnonymous]
 	[HttpGet("signatures/{id}/completed-documents")]
 	[Microsoft.AspNetCore.RateLimiting.EnableRateLimiting("FixedRequestsWindowPerIP")]
@@ -295,7 +288,6 @@ public class BatchesController : BusinessController
 		var toSignModel = await this.batchService.GetBatchCompletedDocumentsAsync(batch, true);
 		return toSignModel;
 	}
-#endif
 
 #if BATCH_DOCUMENT_LIST // DocumentBatchService.GetBatchDocumentsByParamsAsync is written nowhere and 030's BatchDocumentList holds nothing to write it from
 	[HttpGet("documents")]
@@ -322,13 +314,12 @@ public class BatchesController : BusinessController
 	}
 #endif
 
-#if PUBLIC_BATCH // DocumentBatchService.CreatePublicElectronicSignatureBatchAsync is written nowhere (asked of its owner)
 	[AllowAnonymous]
 	[HttpPost("public/electronic-signatures")]
 	[Microsoft.AspNetCore.RateLimiting.EnableRateLimiting("FixedRequestsWindowPerIP")]
 	public async Task<DocumentBatchModel> CreatePublicElectronicSignatureBatchAsync(CreatePublicElectronicSignatureBatchRequest request)
 	{
-		request.Ticket = await this.documentService.ResolveGroupLinkBatchTicketAsync(request.Ticket, request.UserId, forceGenerate: true);
+		request.Ticket = await this.documentService.ResolveGroupLinkBatchTicketAsync(request.Ticket, request.UserId);
 		var batch = await this.batchService.CreatePublicElectronicSignatureBatchAsync(request);
 
 		// Unlike the authenticated creation, the resolved ticket is passed along when building the
@@ -336,5 +327,4 @@ public class BatchesController : BusinessController
 		var model = await this.batchService.GetElectronicSignatureBatchModelAsync(batch, request.Ticket);
 		return model;
 	}
-#endif
 }
