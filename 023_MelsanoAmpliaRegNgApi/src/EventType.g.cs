@@ -1884,8 +1884,8 @@ namespace Melsano.AmpliaRegNg.Api
         [DataAnnotations.Code("E282")] IssuanceAlertTransportServicesSmsSent = 282,
         [DataAnnotations.Code("E283")] IssueCommentSet = 283,
         [DataAnnotations.Code("E284")] IssuedAlertSent = 284,
-        [DataAnnotations.Code("E285")] LivenessSessionCompleted = 285,
-        [DataAnnotations.Code("E286")] LivenessSessionStarted = 286,
+        [DataAnnotations.Code("E446")] LivenessSessionCompleted = OrderLivenessSessionCompleted, // the same events under their other names: RestBio records OrderLivenessSession*, the fill-order-transactions command reads LivenessSession*
+        [DataAnnotations.Code("E445")] LivenessSessionStarted = OrderLivenessSessionCreated,
         [DataAnnotations.Code("E287")] MarkedAsSuspect = 287,
         [DataAnnotations.Code("E288")] NorletraPSBioCpfExists = 288,
         [DataAnnotations.Code("E289")] NorletraPSBioOrderTcnReset = 289,
@@ -1922,7 +1922,7 @@ namespace Melsano.AmpliaRegNg.Api
         [DataAnnotations.Code("E320")] OrderValidateNotMatched = 320,
         [DataAnnotations.Code("E321")] OrderValidateRegistered = 321,
         [DataAnnotations.Code("E322")] OrderValidationStarted = 322,
-        [DataAnnotations.Code("E323")] OrderVideoIdentificationSessionCompleted = 323,
+        [DataAnnotations.Code("OR_VICO")] OrderVideoIdentificationSessionCompleted = OrderVideoIdentificationCompleted, // the same event under its other name: the video identification completion records it, the fill-video-identification-transactions command looks for OrderVideoIdentificationCompleted
         [DataAnnotations.Code("E324")] OtpEmailSent = 324,
         [DataAnnotations.Code("OTP_FAI")] OtpFailure = 325,
         [DataAnnotations.Code("E326")] OtpSmsSent = 326,
