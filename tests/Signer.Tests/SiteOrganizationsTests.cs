@@ -40,6 +40,15 @@ public class SiteOrganizationsTests : SignerHostTests
     }
 
     [Fact]
+    public async Task APersonalOrganizationsUsersCannotBeChanged()
+    {
+        var personal = await addAsync(new Subscription { Id = Guid.NewGuid(), Name = "Ana", OwnerId = ana.Id, CreationDate = DateTimeOffset.Now, UpdateDate = DateTimeOffset.Now });
+        using var scope = host.Services.CreateScope();
+        var refused = await Assert.ThrowsAnyAsync<Exception>(() => controller<AdminOrganizationsController>(scope).AdminPostUser(personal.Id, new OrganizationUserPostRequest { Id = ana.Id, Name = "Ana" }));
+        Assert.Contains(nameof(ErrorCodes.ProhibitedUserModification), refused.ToString());
+    }
+
+    [Fact]
     public async Task ARestorationBatchIsFollowedThroughTheBatchesController()
     {
         var doc = await addAsync(new Document
