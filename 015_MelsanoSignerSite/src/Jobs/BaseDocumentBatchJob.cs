@@ -43,6 +43,11 @@ public abstract class BaseDocumentBatchJob<TBatch, TBatchArguments> : BaseJob
     protected abstract Task<TBatchArguments> GetBatchArgumentsAsync(TBatch batch);
 
     /// <summary>
+    /// The blob (JobArgumentsJson) the batch's arguments are kept in.
+    /// </summary>
+    protected abstract string GetArgumentsStorageId(TBatch batch);
+
+    /// <summary>
     /// Returns the number of rows the update touched, so a caller can tell whether it took effect.
     /// </summary>
     protected abstract Task<int> TryUpdateBatchStatus(TBatch batch, DocumentBatchStatus nextStatus);
@@ -77,11 +82,15 @@ public abstract class BaseDocumentBatchJob<TBatch, TBatchArguments> : BaseJob
             if (ct.IsCancellationRequested)
                 break;
 
-            // Pending documents are fetched again each round, so the loop ends once none are left.
-            var documents = await documentRepository.GetUnsignedDocumentsAsync();
+            // Each round takes the next of the batch's documents past the arguments' offset, so the loop
+            // ends once none are left.
+            var documentIds = arguments.GetDocumentIdsToProcess(BatchesConfig.Value.NumberDocumentsPerSignatureRound);
 
-            if (documents.Count == 0)
+            if (documentIds.Count == 0)
                 break;
+
+            var documents = await documentRepository.SelectByIdsAsync(documentIds);
+            arguments.OffsetDocuments(documentIds.Count);
 
             BatchStepResult<T> results = new();
 
@@ -116,7 +125,7 @@ public abstract class BaseDocumentBatchJob<TBatch, TBatchArguments> : BaseJob
 
             // Every tracked entity except batches is reloaded so the next round sees current data,
             // while the batch keeps its in-memory counters.
-            var expiredCompletedEntities = dbContext.ChangeTracker.Entries().Where(e => e.Entity is not DocumentBatch);
+            var expiredCompletedEntities = dbContext.ChangeTracker.Entries().Where(e => e.Entity is not DocumentBatch).ToList();
             foreach (var expiredEntity in expiredCompletedEntities)
                 await expiredEntity.ReloadAsync();
 
@@ -133,8 +142,13 @@ public abstract class BaseDocumentBatchJob<TBatch, TBatchArguments> : BaseJob
 
             // With a rewind configured, each run handles one round, checkpoints and re-queues
             // itself. The return skips the final status and SaveChanges.
-            if (rewindStatusIfExistsPendingDocuments != null && rewindFunc != null)
+            if (rewindStatusIfExistsPendingDocuments != null && rewindFunc != null
+                && arguments.GetDocumentIdsToProcess(1).Count > 0)
             {
+                // The next run reads the arguments again (as JsonService keeps them): they keep how far
+                // this one got.
+                await blobStorage.PutAsync(BlobStorageFolders.JobArgumentsJson, GetArgumentsStorageId(batch),
+                    System.Text.Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(arguments)));
                 await TryUpdateBatchStatus(batch, rewindStatusIfExistsPendingDocuments.Value);
                 batch.StatusCode = rewindStatusIfExistsPendingDocuments.Value.GetCode();
                 rewindFunc(batch);

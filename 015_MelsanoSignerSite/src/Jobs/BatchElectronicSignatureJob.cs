@@ -80,6 +80,8 @@ public class BatchElectronicSignatureJob : BaseDocumentBatchJob<ElectronicSignat
         return arguments;
     }
 
+    protected override string GetArgumentsStorageId(ElectronicSignatureBatch batch) => batch.ArgumentsStorageId;
+
     protected override async Task<ElectronicSignatureBatch> GetBatchAsync(Guid id)
     {
         var batch = await documentBatchRepository.GetElectronicSignatureBatchAsync(id);

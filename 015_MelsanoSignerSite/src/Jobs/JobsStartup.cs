@@ -41,12 +41,8 @@ public static class JobsStartup
         services.AddScoped<IRefundPixPaymentJob, RefundPixPaymentJob>();
         services.AddScoped<ICancelTelrivikSessionsJob, CancelTelrivikSessionsJob>();
         services.AddScoped<IFolderReportJob, FolderReportJob>();
-#if TERMS_OF_USE_REPORT_JOB // TermsOfUseReportJob compiles now; in as the csproj's remove line goes
         services.AddScoped<ITermsOfUseReportJob, TermsOfUseReportJob>();
-#endif
-#if USER_DOCUMENTS_REPORT_JOB // UserDocumentsReportJob compiles now; in as the csproj's remove line goes
         services.AddScoped<IUserDocumentsReportJob, UserDocumentsReportJob>();
-#endif
         services.AddScoped<IOrganizationDocumentsReportJob, OrganizationDocumentsReportJob>();
         services.AddScoped<ISubscriptionsInvoicesReportJob, SubscriptionsInvoicesReportJob>();
         services.AddScoped<ISynchronizeIdentifiersJob, SynchronizeIdentifiersJob>();

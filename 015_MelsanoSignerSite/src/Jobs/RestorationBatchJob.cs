@@ -50,19 +50,18 @@ public class RestorationBatchJob(
                 return;
             }
 
+            // One round per run: the batch goes back to Processing and the job is scheduled again, so a
+            // cancel requested meanwhile is found by the next run before it restores more.
             await ProcessSignatureBatchAsync<DocumentRestorationResultModel>(batchId,
-                expectedStatus: DocumentBatchStatus.Processing,
-                statusWhilePolling: DocumentBatchStatus.Processing,
-                statusOnSuccess: DocumentBatchStatus.FinishedSuccessfully,
-                signDocumentAsync: restoreDocumentAsync,
-                incrementCount: b => b.CompletedCount++,
-                finishBatchAsync: finishRestorationBatchAsync,
-                cancellationToken: ct,
-                addPendingExpiration: false,
-                pollingCancelStatus: DocumentBatchStatus.Processing,
-                // If cancel happened after job completed, we schedule the job again
-                // to look for cancellation requests
-                onCancelAfterWork: rewindRestorationBatch);
+                DocumentBatchStatus.Processing,
+                DocumentBatchStatus.Processing,
+                DocumentBatchStatus.FinishedSuccessfully,
+                restoreDocumentAsync,
+                b => b.CompletedCount++,
+                finishRestorationBatchAsync,
+                ct,
+                rewindStatusIfExistsPendingDocuments: DocumentBatchStatus.Processing,
+                rewindFunc: rewindRestorationBatch);
         }
     }
 
@@ -70,6 +69,8 @@ public class RestorationBatchJob(
     {
         return await batchService.GetRestorationBatchArgumentsAsync(batch);
     }
+
+    protected override string GetArgumentsStorageId(RestorationBatch batch) => batch.ArgumentsStorageId;
 
     protected override async Task<RestorationBatch?> GetBatchAsync(Guid id)
     {
