@@ -5,10 +5,8 @@ namespace Melsano.Signer.Api
     /// </summary>
     public enum DocumentStatus
     {
-        [Melsano.DataAnnotations.Code("NST")]
-        NotStarted,
-        [Melsano.DataAnnotations.Code("OPN")]
-        Opened,
+        [Melsano.DataAnnotations.Code("INP")]
+        InProgress,
         [Melsano.DataAnnotations.Code("PSD")]
         Paused,
         [Melsano.DataAnnotations.Code("RFS")]
@@ -29,32 +27,40 @@ namespace Melsano.Signer.Api
         EndingFlow,
         [Melsano.DataAnnotations.Code("CCL")]
         Concluded,
-        [Melsano.DataAnnotations.Code("INP")]
-        InProgress,
         [Melsano.DataAnnotations.Code("WSG")]
         WaitingSigners,
-        [Melsano.DataAnnotations.Code("DRF")]
-        Draft,
-        [Melsano.DataAnnotations.Code("PND")]
-        Pending,
-        [Melsano.DataAnnotations.Code("DRU")]
-        DRAFT,
         [Melsano.DataAnnotations.Code("WAI")]
         Waiting,
-        [Melsano.DataAnnotations.Code("RUN")]
-        Running,
-        [Melsano.DataAnnotations.Code("WST")]
-        WaitingSignatures,
         [Melsano.DataAnnotations.Code("DFP")]
         DefinitionPending,
-        [Melsano.DataAnnotations.Code("IPU")]
-        IN_PROGRESS,
-        [Melsano.DataAnnotations.Code("PSU")]
-        PAUSED,
         /// <summary>
         /// Another name of Concluded (the flow concludes documents as Concluded; IsConcluded and the readers name it Completed).
         /// </summary>
         [Melsano.DataAnnotations.Code("CCL")]
-        Completed = Concluded
+        Completed = Concluded,
+        /// <summary>
+        /// Other names of InProgress, a document in its flow (set under DRAFT, Draft and InProgress, read under the others).
+        /// </summary>
+        [Melsano.DataAnnotations.Code("INP")]
+        NotStarted = InProgress,
+        [Melsano.DataAnnotations.Code("INP")]
+        Opened = InProgress,
+        [Melsano.DataAnnotations.Code("INP")]
+        Draft = InProgress,
+        [Melsano.DataAnnotations.Code("INP")]
+        Pending = InProgress,
+        [Melsano.DataAnnotations.Code("INP")]
+        DRAFT = InProgress,
+        [Melsano.DataAnnotations.Code("INP")]
+        Running = InProgress,
+        [Melsano.DataAnnotations.Code("INP")]
+        WaitingSignatures = InProgress,
+        [Melsano.DataAnnotations.Code("INP")]
+        IN_PROGRESS = InProgress,
+        /// <summary>
+        /// Another name of Paused.
+        /// </summary>
+        [Melsano.DataAnnotations.Code("PSD")]
+        PAUSED = Paused
     }
 }

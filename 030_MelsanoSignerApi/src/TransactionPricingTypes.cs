@@ -13,11 +13,11 @@ namespace Melsano.Signer.Api
         NoCharge,
         Simple,
         Range,
-        // Members the site uses that this version lacked (appended).
-        Fixed,
-        FixedPrice,
-        Free,
-        PerRangePrice,
-        Variable
+        // Other names the site uses for these members.
+        Fixed = Simple,
+        FixedPrice = Simple,
+        Free = NoCharge,
+        PerRangePrice = Range,
+        Variable = Range
     }
 }

@@ -85,9 +85,10 @@ namespace Melsano.Signer.Site.Entities
         public bool HasDetectedPreExistingSignatures { get; set; }
 
         /// <summary>
-        /// A paused document takes no flow actions until it is resumed.
+        /// A paused document takes no flow actions until it is resumed (PauseAsync sets its status to Paused).
         /// </summary>
-        public bool IsPaused { get; set; }
+        [NotMapped]
+        public bool IsPaused => Status == DocumentStatus.Paused;
 
         /// <summary>
         /// Document value of the signer positioning toggle; null falls back to the organization.

@@ -597,6 +597,59 @@ public class InstanceSignatureCertificateService
         };
     }
 
+    /// <summary>
+    /// The uploads and reactivations of managed entries, newest first, from the audit events of the active entry
+    /// setting; each names its entry, the new certificate's thumbprint and whether that entry is the active one.
+    /// </summary>
+    public async Task<List<InstanceSignatureCertificateHistoryItemModel>> ListHistoryAsync()
+    {
+        var settingRowId = await getEntryIdSettingRowIdFromStoreAsync();
+        if (settingRowId == null)
+        {
+            return [];
+        }
+
+        var events = await eventRepository.SelectByEntityAsync(EntityTypes.Setting, settingRowId.Value,
+            [EventTypes.InstanceSignatureCertificateReplaced, EventTypes.InstanceSignatureCertificateReactivated]);
+        var activeEntryId = await settingService.GetValueAsync<string>(Constants.Settings.InstanceSignatureCertificateEntryId);
+
+        var items = new List<InstanceSignatureCertificateHistoryItemModel>();
+        foreach (var ev in events.OrderByDescending(e => e.Date).ThenByDescending(e => e.Id))
+        {
+            var entryId = InstanceSignatureCertificateAuditFormatter.ParseEntryId(ev.Details);
+            if (entryId == null)
+            {
+                continue;
+            }
+
+            DateTimeOffset? replacedAt = null;
+            try
+            {
+                replacedAt = (await getEntryAsync(entryId)).ReplacedAt;
+            }
+            catch (Exception ex)
+            {
+                // An entry whose file is gone or unreadable is listed without its upload time.
+                logger.LogInformation(ex, "Could not read the signature certificate entry {EntryId}", entryId);
+            }
+
+            items.Add(new InstanceSignatureCertificateHistoryItemModel
+            {
+                Id = ev.Id,
+                EntryId = getEntryGuid(entryId),
+                Action = ev.Type == EventTypes.InstanceSignatureCertificateReactivated
+                    ? InstanceSignatureCertificateHistoryActions.Reactivated
+                    : InstanceSignatureCertificateHistoryActions.Uploaded,
+                Date = ev.Date,
+                AgentName = ev.AgentName,
+                ThumbprintSha256 = InstanceSignatureCertificateAuditFormatter.ParseNewThumbprint(ev.Details),
+                IsActive = entryId == activeEntryId,
+                ReplacedAt = replacedAt,
+            });
+        }
+        return items;
+    }
+
     private (string HolderIdentifier, string CompanyIdentifier, string CompanyName) getHolderData(PKCertificate certificate)
     {
         try

@@ -68,8 +68,8 @@ public class DocumentBatchRepository
     }
 
     /// <summary>
-    /// Unlike GetOngoingBatchesAsync, only Completing and Canceling count here, and only batches
-    /// started inside the configured age window.
+    /// Unlike GetOngoingBatchesAsync, only the statuses a restoration runs and is canceled under (Processing and
+    /// CancelRequested) count here, and only batches started inside the configured age window.
     /// </summary>
     public async Task<List<DocumentBatch>> GetOngoingRestorationBatchesAsync()
     {
@@ -77,8 +77,8 @@ public class DocumentBatchRepository
         // 100, both give day 70 as the earliest start.
         var fromDate = timeService.GetUtcNow().AddDays(Math.Abs(batchesConfig.Value.MaxAgeForOnGoingDocumentBatchesInDays) * -1);
 
-        var completing = EnumEncoding.GetCode(DocumentBatchStatus.Completing);
-        var canceling = EnumEncoding.GetCode(DocumentBatchStatus.Canceling);
+        var completing = EnumEncoding.GetCode(DocumentBatchStatus.Processing);
+        var canceling = EnumEncoding.GetCode(DocumentBatchStatus.CancelRequested);
 
         var list = await dbContext.RestorationBatches
                                       .Where(b => b.TotalDocumentsCount > 0 && b.DateStartedUtc >= fromDate && (b.StatusCode == completing || b.StatusCode == canceling))

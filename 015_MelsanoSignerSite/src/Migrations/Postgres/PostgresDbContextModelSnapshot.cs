@@ -725,9 +725,6 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                     b.Property<bool>("IsEnvelope")
                         .HasColumnType("boolean");
 
-                    b.Property<bool>("IsPaused")
-                        .HasColumnType("boolean");
-
                     b.Property<bool>("IsScanned")
                         .HasColumnType("boolean");
 
