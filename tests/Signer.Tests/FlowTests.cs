@@ -181,6 +181,31 @@ public class FlowTests : SignerHostTests
     }
 
     [Fact]
+    public async Task ADocumentJustCreatedIsInItsCreatorsListRecentAndPendingButNotPendingForHer()
+    {
+        var bia = await addAsync(new User { Id = Guid.NewGuid(), Name = "Bia", EmailAddress = "bia@example.com" });
+        using var scope = host.Services.CreateScope();
+        var documents = controller<Melsano.Signer.Site.Controllers.DocumentsController>(scope);
+        documents.User.SetRootRole(RootRoles.DocumentCreator);
+        scope.ServiceProvider.GetRequiredService<Microsoft.Extensions.Options.IOptions<Melsano.Signer.Site.Configuration.SignatureTypesConfig>>().Value.Enabled = true;
+        await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Uploads, "upload-list", pdf());
+        var id = Assert.Single(await documents.Create(new CreateDocumentRequest
+        {
+            OrganizationId = org.Id,
+            Files = [new FileUploadModel { Id = "upload-list", Name = "contract.pdf", DisplayName = "Contract", ContentType = "application/pdf" }],
+            FlowActions = [new() { Type = FlowActionType.Approver, Step = 1, User = new ParticipantUserModel { Id = bia.Id, Name = bia.Name, Email = bia.EmailAddress } }],
+            Observers = [], DisablePendingActionNotifications = true,
+        })).DocumentId;
+
+        Assert.Equal(id, Assert.Single((await documents.List(new DocumentListParameters { OrganizationId = org.Id })).Items).Id);
+        Assert.Empty((await documents.List(new DocumentListParameters { IsConcluded = true })).Items);
+        Assert.Equal(id, Assert.Single((await documents.GetUserRecentDocuments(new Melsano.Spa.Api.PaginatedSearchParams())).Items).Id);
+        Assert.Equal(id, Assert.Single((await documents.GetUserRecentPendingDocuments(new DocumentRecentPendingParameters())).Documents).Id);
+        var counts = await documents.CountRecentPendingDocuments();
+        Assert.Equal((1, 0), (counts.TotalPending, counts.TotalPendingForMe));
+    }
+
+    [Fact]
     public async Task ApprovingEachStepOpensTheNextThenConcludesTheDocument()
     {
         var (id, users) = await documentAsync(u => new Approver { UserId = u.Id, User = u }, u => new Approver { UserId = u.Id, User = u });
@@ -412,6 +437,12 @@ public class FlowTests : SignerHostTests
         Assert.Equal(ErrorCodes.DOCUMENT_NOT_PAUSED, (await Assert.ThrowsAnyAsync<ApiException<ErrorCodes>>(() => documents.ResumeAsync(doc))).ErrorCode);
         doc.Status = DocumentStatus.Canceled;
         Assert.Equal(ErrorCodes.DOCUMENT_CANCELED, (await Assert.ThrowsAnyAsync<ApiException<ErrorCodes>>(() => documents.PauseAsync(doc, "wait"))).ErrorCode);
+        doc.Status = DocumentStatus.InProgress;
+        await documents.PauseAsync(doc, "wait");
+        Assert.Equal(ErrorCodes.DOCUMENT_ALREADY_PAUSED, (await Assert.ThrowsAnyAsync<ApiException<ErrorCodes>>(() => documents.PauseAsync(doc, "again"))).ErrorCode);
+        await documents.ResumeAsync(doc);
+        using var reader = host.Services.CreateScope();
+        Assert.Equal(DocumentStatus.InProgress, (await loadAsync(reader, id)).Status);
     }
 
     [Fact]
