@@ -592,7 +592,7 @@ namespace Melsano.AmpliaRegNg.Api
 		REQUIRED_FIELD = 564,
 		RequestValidationFailed = 565,
 		ReuseHolderFilessHolderMismatch = 566,
-		StartCertificateIssuing_CsrInvalid = 567,
+		StartCertificateIssuing_CsrInvalid = InvalidCsr, // the same code under its other name: the CSR decoding throws InvalidCsr, the issuance with a CSR file catches StartCertificateIssuing_CsrInvalid
 		StartCertificateIssuing_CsrNotGiven = 568,
 		StartCertificateIssuing_OrderCsrAlreadyPreUploaded = 569,
 		TryingToUnlinkConfirmationOfAnotherAgent = 570,
