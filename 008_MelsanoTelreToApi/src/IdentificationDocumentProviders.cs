@@ -18,8 +18,9 @@ namespace Melsano.TelreTo.Api
 		FaceTec_IdScan = FaceTecIdScan,
 		[Code("FF_SDOC")]
 		FortFaceSdkDocument = 2,
-		[Code("FRONTEND")]
-		Frontend = 3,
+		// the document captured on the frontend is the device SDK's FaceTec ID scan (the subject's document is stored only for it)
+		[Code("FT_IDSC")]
+		Frontend = FaceTecIdScan,
 		[Code("FRST_IDN")]
 		FrostIdns = 4,
 		[Code("IDDC_VID")]

@@ -139,7 +139,9 @@ public sealed class FaceTecV10Server : StandInServer
             {
                 ["sessionMetadata"] = metadata,
                 ["idScanSessionId"] = Guid.NewGuid().ToString(),
+                // no document detection: the crops are the front image as sent
                 ["photoIDFrontImage"] = idScan["frontImage"],
+                ["photoIDFrontCrop"] = idScan["frontImage"],
                 ["photoIDFaceCrop"] = idScan["frontImage"],
                 ["documentData"] = idScan["documentData"],
                 ["didMatchIDScanToOCRTemplate"] = (bool?)idScan["ocrTemplateMatched"] ?? false,

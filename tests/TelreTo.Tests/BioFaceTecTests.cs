@@ -155,6 +155,14 @@ public class BioFaceTecTests : TelreToHostTests
         var status = await sessionsAsync(c => c.GetEnrollmentStatus(start.SessionId));
         Assert.True(status.IdCaptureStatus.Success);
         Assert.True(status.IdCaptureStatus.MatchedFace);
+
+        // the enrolled subject's document is read with its images by a bio session reader
+        await readAsync(await sdk.PostAsJsonAsync("api/bio/sessions/connection/ending", new { }));
+        var documentId = await dbAsync(db => db.BioIdentificationDocuments.Select(d => d.Id).SingleAsync());
+        using var scope = host.Services.CreateScope();
+        var document = await controller<BioIdentificationDocumentsController>(scope).GetIdentificationDocumentByDocumentId(documentId);
+        Assert.NotNull(document.FrontImage);
+        Assert.True(document.MatchedSubjectFace);
     }
 
     /// <summary>One launch of the SDK's ID scan action: the document's front, with the face printed on it.</summary>
