@@ -89,9 +89,11 @@ public class RegNgSiteJobsTests : IAsyncLifetime
     sealed class WebhookReceiver : StandInServer
     {
         public List<string> Bodies { get; } = new();
+        public List<string?> Authorizations { get; } = new();
         protected override Answer Respond(HttpListenerRequest request, byte[] body)
         {
             Bodies.Add(Text(body));
+            Authorizations.Add(request.Headers["Authorization"]);
             return Json(200, new Newtonsoft.Json.Linq.JObject());
         }
     }
@@ -105,7 +107,7 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         Guid salesId;
         using (var scope = host.Services.CreateScope())
             salesId = (await scope.ServiceProvider.GetRequiredService<AppDbContext>().Set<Application>().SingleAsync(a => a.Name == nameof(Roles.ElectronicRegistrationAuthority))).Id;
-        var settings = await sendAsync(owner, HttpMethod.Put, $"api/applications/{salesId}/webhook-settings", new Melsano.AmpliaRegNg.Api.Webhooks.WebhookSettingsRequest { Enabled = true, Url = receiver.Url, Secret = "webhook-secret" });
+        var settings = await sendAsync(owner, HttpMethod.Put, $"api/applications/{salesId}/webhook-settings", new Melsano.AmpliaRegNg.Api.Webhooks.WebhookSettingsRequest { Enabled = true, Url = receiver.Url, Secret = "webhook-secret", AuthType = WebhookAuthenticationTypes.Bearer });
         Assert.Equal(HttpStatusCode.OK, settings.StatusCode);
 
         var number = await createBrazilOrderAsync(sales);
@@ -117,6 +119,7 @@ public class RegNgSiteJobsTests : IAsyncLifetime
                 await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Jobs.SendWebhookNotificationJob>().RunAsync(notification.Id, Hangfire.JobCancellationToken.Null);
 
         Assert.Contains(receiver.Bodies, b => b.Contains(number) && b.Contains(nameof(OrderStatus.Declined)));
+        Assert.All(receiver.Authorizations, a => Assert.Equal("Bearer webhook-secret", a));
         using var check = host.Services.CreateScope();
         Assert.All(await check.ServiceProvider.GetRequiredService<AppDbContext>().WebhookNotifications.ToListAsync(), n => Assert.True(n.Notified));
     }
