@@ -12,6 +12,10 @@ public abstract partial class AppDbContext
     {
         base.OnModelCreating(modelBuilder);
 
+        // A deleted organization contact keeps its row; it drops out of every query unless the query ignores filters
+        // (as the repository does when asked to include deleted ones).
+        modelBuilder.Entity<SubscriptionContact>().HasQueryFilter(c => !c.IsDeleted);
+
         // Signers and approvers share the FlowActions table: their operator and identifier columns are one column each.
         modelBuilder.Entity<Signer>().Property(s => s.OperatorEmail).HasColumnName("OperatorEmail");
         modelBuilder.Entity<Approver>().Property(a => a.OperatorEmail).HasColumnName("OperatorEmail");

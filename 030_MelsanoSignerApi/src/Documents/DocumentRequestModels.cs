@@ -36,6 +36,13 @@ public class BatchStepResult<T>
     }
 
     public List<ItemResultModel<T>> Results { get; set; }
+
+    public void Add(ItemResultModel<T> item) => Results.Add(item);
+
+    /// <summary>
+    /// Adds the results of another step (none when it is null).
+    /// </summary>
+    public void AddRange(BatchStepResult<T> other) => Results.AddRange(other?.Results ?? []);
 }
 
 public class BatchDocumentsModel

@@ -121,6 +121,13 @@ public class DocumentRepository
         return docs;
     }
 
+    /// <summary>
+    /// A batch round's documents: those of the given ids (the batch's next ones still to process), as SelectByIdsAsync
+    /// loads them.
+    /// </summary>
+    public Task<List<Document>> GetUnsignedDocumentsAsync(List<Guid> ids, CancellationToken ct = default)
+        => SelectByIdsAsync(ids, ct: ct);
+
     public async Task<Document> SelectFileByIdAsync(
         Guid id, 
         bool includeSignedFile = false,
