@@ -1,5 +1,6 @@
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Documents;
+using Applications = Melsano.Signer.Api.Applications;
 using Melsano.Signer.Api.Organizations;
 using Melsano.Signer.Api.Payments;
 using Melsano.Signer.Api.SignatureImage;
@@ -199,7 +200,7 @@ public class OrganizationsController : BusinessController
     {
         var sub = await subscriptionRepository.SelectByIdAsync(id);
         await authService.RequirePermissionAsync(User, sub, Permissions.DeleteDocuments);
-        var ongoingRestoration = await documentBatchService.GetOngoingRestorationsAsync(sub.Id, request.DocumentIds);
+        var ongoingRestoration = await documentBatchService.GetOngoingRestorationsAsync(SubscriptionScope.Of(sub.Id), request.DocumentIds);
 
         return ongoingRestoration;
     }
