@@ -24,7 +24,8 @@ namespace TelreTo.Tests;
 /// <summary>
 /// FaceTec 3D sessions as the device SDK drives them: the bio session's connection ticket is
 /// exchanged for the session state, and the SDK's launches and request blobs go through the site's
-/// /api/bio/facetec routes to the FaceTec server (stubs/FaceTec).
+/// /api/bio/facetec routes to the FaceTec server (stubs/FaceTec); the identification API finds a subject
+/// enrolled so from a photo of the face.
 /// </summary>
 public class BioFaceTecTests : TelreToHostTests
 {
@@ -101,6 +102,21 @@ public class BioFaceTecTests : TelreToHostTests
         // the caller completes it with the ticket the ended connection hands over (a subject read, which bio session roles hold)
         var completed = await sessionsAsync(c => c.CompleteIdentification(new CompleteBioSessionRequest { Ticket = (string)ended["completeTicket"] }));
         Assert.Equal(status.IdentifiedSubjectId, completed.IdentifiedSubjectId);
+    }
+
+    [Fact]
+    public async Task Identification_api_finds_the_enrolled_subject_by_a_photo_of_the_face()
+    {
+        var enrollment = await sessionsAsync(c => c.StartEnrollmentSession(new StartBioEnrollmentSessionRequest { SubjectIdentifier = "52998224725", FaceCaptureProvider = FaceCaptureProviders.FaceTecLiveness3d }));
+        var sdk = await connectAsync(enrollment.SessionUrl);
+        var photo = RandomNumberGenerator.GetBytes(64);
+        await scanAsync(sdk, anaFace, auditTrailImage: photo);
+        await readAsync(await sdk.PostAsJsonAsync("api/bio/sessions/connection/ending", new { }));
+
+        using var scope = host.Services.CreateScope();
+        var found = await controller<BioIdentificationsController>(scope).Identify(new() { FaceImage = new() { Content = photo, ContentType = "image/jpeg" } });
+
+        Assert.Equal("52998224725", found.Response.Result.IdentifiedSubjectIdentifier);
     }
 
     [Fact]
@@ -193,13 +209,13 @@ public class BioFaceTecTests : TelreToHostTests
     }
 
     /// <summary>One launch of the SDK's 3D liveness action and the face scan it sends.</summary>
-    private static async Task<JObject> scanAsync(HttpClient sdk, byte[] face, bool auditTrail = true)
+    private static async Task<JObject> scanAsync(HttpClient sdk, byte[] face, bool auditTrail = true, byte[]? auditTrailImage = null)
     {
         var launch = await readAsync(await sdk.GetAsync("api/bio/facetec/next-liveness3d-action"));
         var blob = new JObject
         {
             ["faceScan"] = face,
-            ["auditTrailImage"] = auditTrail ? RandomNumberGenerator.GetBytes(64) : null,
+            ["auditTrailImage"] = auditTrail ? auditTrailImage ?? RandomNumberGenerator.GetBytes(64) : null,
             ["sessionMetadata"] = new JObject { ["installationID"] = "install-1", ["appID"] = "app", ["platformType"] = "web", ["deviceSDKVersion"] = "10" },
         };
         return await readAsync(await sdk.PostAsJsonAsync("api/bio/facetec", new { requestBlob = Encoding.UTF8.GetBytes(blob.ToString()), launchInfoId = (Guid)launch["launchInfoId"] }));
