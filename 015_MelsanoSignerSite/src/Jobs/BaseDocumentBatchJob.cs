@@ -89,7 +89,7 @@ public abstract class BaseDocumentBatchJob<TBatch, TBatchArguments> : BaseJob
             if (documentIds.Count == 0)
                 break;
 
-            var documents = await documentRepository.SelectByIdsAsync(documentIds);
+            var documents = await documentRepository.GetUnsignedDocumentsAsync(documentIds);
             arguments.OffsetDocuments(documentIds.Count);
 
             BatchStepResult<T> results = new();

@@ -63,6 +63,8 @@ public class BatchSignatureJob : BaseDocumentBatchJob<SignatureBatch, SignatureB
         return batch;
     }
 
+    protected override string GetArgumentsStorageId(SignatureBatch batch) => batch.ArgumentsStorageId;
+
     protected override async Task<SignatureBatchArguments> GetBatchArgumentsAsync(SignatureBatch batch)
     {
         var arg = await batchService.GetBatchArgumentsAsync(batch);
