@@ -352,6 +352,11 @@ public class FlowTests : SignerHostTests
         Assert.True(batch.RequireSms);
         Assert.False(batch.RequireWhatsapp);
         Assert.Equal([mine], (await batches.GetElectronicSignatureBatchArgumentsAsync(batch)).GetDocumentIds());
+
+        var ticket = await scope.ServiceProvider.GetRequiredService<Melsano.Signer.Site.Services.FlowActionTicketProvider>().IssueBatchActionInEmailTicketAsync(
+            [new(mine, (await loadAsync(scope, mine)).FlowActions[0].Id, null)], ana.EmailAddress, ana.Id);
+        var byTicket = await batches.CreatePublicElectronicSignatureBatchAsync(new CreatePublicElectronicSignatureBatchRequest { Ticket = ticket });
+        Assert.Equal((ana.Id, true), (byTicket.AgentId, (await batches.GetElectronicSignatureBatchArgumentsAsync(byTicket)).IsPublic));
     }
 
     [Fact]
