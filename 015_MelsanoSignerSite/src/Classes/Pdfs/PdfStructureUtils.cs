@@ -4,7 +4,7 @@ using Melsano.Signer.Site.Services.WorkingFiles;
 namespace Melsano.Signer.Site.Classes.Pdfs;
 
 /// <summary>
-/// Structural helpers on PDFs: page numbers counted from the end, script removal. Written from their callers.
+/// Structural helpers on PDFs: page numbers counted from the end, script removal, page count and size. Written from their callers.
 /// </summary>
 public static class PdfStructureUtils
 {
@@ -38,6 +38,53 @@ public static class PdfStructureUtils
 			var stamper = new PdfStamper(reader, output);
 			stamper.Writer.CloseStream = false;
 			stamper.Close();
+		}
+		finally
+		{
+			reader.Close();
+		}
+	}
+
+	/// <summary>
+	/// Whether the content opens as a PDF.
+	/// </summary>
+	public static bool IsPdf(byte[] content)
+	{
+		try
+		{
+			var reader = new PdfReader(content);
+			reader.Close();
+			return true;
+		}
+		catch (Exception)
+		{
+			return false;
+		}
+	}
+
+	public static int GetPageCount(byte[] pdf)
+	{
+		var reader = new PdfReader(pdf);
+		try
+		{
+			return reader.NumberOfPages;
+		}
+		finally
+		{
+			reader.Close();
+		}
+	}
+
+	/// <summary>
+	/// The width and height of the page (1-based), in points.
+	/// </summary>
+	public static (float, float) GetPageSize(byte[] pdf, int pageNumber)
+	{
+		var reader = new PdfReader(pdf);
+		try
+		{
+			var size = reader.GetPageSize(pageNumber);
+			return (size.Width, size.Height);
 		}
 		finally
 		{

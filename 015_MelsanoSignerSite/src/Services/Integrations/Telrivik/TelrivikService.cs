@@ -14,7 +14,6 @@ using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Classes.Pdfs;
 using Melsano.Signer.Site.Configuration;
-using Melsano.Signer.Site.Controllers.Telrivik;
 using Melsano.Signer.Site.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.Options;
@@ -122,7 +121,7 @@ public class TelrivikService
             }
         }
 
-        var consent = await clickwrapConsentService.ResolveAndValidateAsync(document, user, hasTicket: !string.IsNullOrEmpty(request.Ticket), ClickwrapSigningPath.Certificate, request.Consent);
+        var consent = await clickwrapConsentService.ResolveAndValidateAsync(document, user, isTicketContext: !string.IsNullOrEmpty(request.Ticket), ClickwrapSigningPath.Certificate, request.Consent);
 
         // Default placement needs all three: no position after the mark fallback, automatic
         // positioning not set to None, and visual representation enabled for the subscription.
@@ -208,8 +207,10 @@ public class TelrivikService
 
         // The signature sheet is appended only to PDFs that have a next file and are not forced to
         // CAdES.
+#if SIGNATURE_SHEET // the site's Document holds no signature sheet
         if (exists && !document.ForceCadesSignature && document.MimeType == "application/pdf")
             fileResult = signatureSheetService.AppendTo(fileResult, document);
+#endif
 
         var file = fileResult.ToArray();
 
@@ -342,7 +343,11 @@ public class TelrivikService
     /// sheet.
     /// </summary>
     private static int? footnotePageOf(Entities.Document document)
+#if SIGNATURE_SHEET // the site's Document holds no signature sheet
         => SignatureSheetService.FootnotePage(document.SignatureSheetFirstPage, document.SignatureSheetPageCount);
+#else
+        => null;
+#endif
 
     /// <summary>
     /// Converts the received signature position into Telrivik stamp options, resolving the page
