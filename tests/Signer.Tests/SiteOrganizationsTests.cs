@@ -40,6 +40,39 @@ public class SiteOrganizationsTests : SignerHostTests
     }
 
     [Fact]
+    public async Task AnOrganizationsUsersApplicationsAndSettingsAreManagedThroughIt()
+    {
+        var bia = await addAsync(new User { Id = Guid.NewGuid(), Name = "Bia", Subject = "sub-bia", EmailAddress = "bia@example.com" });
+        var erp = await addAsync(new Application { Id = Guid.NewGuid(), Name = "Erp", SubscriptionId = org.Id });
+        await addAsync(new Application { Id = Guid.NewGuid(), Name = "Elsewhere" });
+        using var scope = host.Services.CreateScope();
+        var orgs = controller<OrganizationsController>(scope);
+
+        await orgs.PostUser(org.Id, new OrganizationUserPostRequest { Id = bia.Id, Name = "Bia", Email = bia.EmailAddress });
+        Assert.Equal(bia.Id, Assert.Single((await orgs.ListUsersPaginated(org.Id, new PaginatedSearchParams { Limit = 10 })).Items).Id);
+        var app = Assert.Single(await orgs.GetApplications(org.Id));
+        Assert.Equal((erp.Id, "Erp"), (app.Id, app.Name));
+        var details = await orgs.GetDetails(org.Id);
+        Assert.Equal(("Org", true), (details.Name, details.Permissions.ManageUsers));
+
+        // The settings page sends every section; the mail colors are hex digits without '#'.
+        UpdateOrganizationSettingsRequest settings(string color) => new()
+        {
+            PrinterFriendly = new(), ValidationStamp = new(), Reminder = new(), SignatureImage = new(), Tags = new(),
+            Mail = new OrganizationMailSettingsData { ButtonBackgroundColor = color, ButtonTextColor = "fff", ThemeColor = "fff", ThemeLinkColor = "fff" },
+            General = new OrganizationGeneralSettingsModel { HideDownloadOptionForPendingDocuments = true, ParticipantTitles = ["Witness"] },
+        };
+        var badColor = await Assert.ThrowsAnyAsync<Exception>(() => orgs.UpdateSettings(org.Id, settings("#1a2b3c")));
+        Assert.Contains(nameof(ErrorCodes.InvalidColor), badColor.ToString());
+        Assert.Null(await orgs.GetGeneralSettings(org.Id));
+        await orgs.UpdateSettings(org.Id, settings("1a2b3c"));
+        var general = await orgs.GetGeneralSettings(org.Id);
+        Assert.Equal((true, "Witness"), (general.HideDownloadOptionForPendingDocuments, Assert.Single(general.ParticipantTitles)));
+        await orgs.DeleteGeneralSettings(org.Id);
+        Assert.Null(await orgs.GetGeneralSettings(org.Id));
+    }
+
+    [Fact]
     public async Task APersonalOrganizationsUsersCannotBeChanged()
     {
         var personal = await addAsync(new Subscription { Id = Guid.NewGuid(), Name = "Ana", OwnerId = ana.Id, CreationDate = DateTimeOffset.Now, UpdateDate = DateTimeOffset.Now });
