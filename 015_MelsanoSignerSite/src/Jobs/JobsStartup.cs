@@ -26,12 +26,8 @@ public static class JobsStartup
         services.AddScoped<ICloseInvoiceJob, CloseInvoiceJob>();
         services.AddScoped<IGenerateGatewayInvoiceJob, GenerateGatewayInvoiceJob>();
         services.AddScoped<IGenerateDocumentsJob, GenerateDocumentsJob>();
-#if BATCH_SIGNATURE_JOB // BatchSignatureJob lacks DocumentService's signature members and the batch arguments
         services.AddScoped<IBatchSignatureJob, BatchSignatureJob>();
-#endif
-#if BATCH_ELECTRONIC_SIGNATURE_JOB // BatchElectronicSignatureJob lacks DocumentService.BatchElectronicSignatureAsync and the batch arguments
         services.AddScoped<IBatchElectronicSignatureJob, BatchElectronicSignatureJob>();
-#endif
         services.AddScoped<ICreateContactJob, CreateContactJob>();
         services.AddScoped<IRestoreDocumentsJob, RestoreDocumentsJob>();
         services.AddScoped<IDocumentUserDenormalizationJob, DocumentUserDenormalizationJob>();
@@ -66,9 +62,7 @@ public static class JobsStartup
 #if NOTIFY_COMPLETED_ACTIONS_JOB // NotifyCompletedActionsJob is another version's (Document.Owner/CustomFields, MailHelper)
         services.AddScoped<INotifyCompletedActionsJob, NotifyCompletedActionsJob>();
 #endif
-#if RESTORATION_BATCH_JOB // RestorationBatchJob lacks DocumentBatchService and DocumentRestoreService
         services.AddScoped<IRestorationBatchJob, RestorationBatchJob>();
-#endif
 
         // Returning the same collection lets this call be chained with other service registrations
         // at startup.
