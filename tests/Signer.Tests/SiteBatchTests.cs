@@ -32,6 +32,8 @@ public class SiteBatchTests : SignerHostTests
 
         var listed = Assert.Single(ongoing);
         Assert.Equal((batch.Id, doc.Id), (listed.BatchId, Assert.Single(listed.DocumentIds)));
+        // The batches page lists it among the ongoing batches too.
+        Assert.Contains(await controller<BatchesController>(scope).GetBatchesInProgress(), b => b.Id == batch.Id);
     }
 
     [Fact]

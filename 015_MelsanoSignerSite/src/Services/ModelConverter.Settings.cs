@@ -146,7 +146,8 @@ public partial class ModelConverter
 		Type = byName<HsmServiceTypes>(config.Type),
 		ImageUrl = config.ImageUrl,
 		Name = config.Name,
-		SupportsPinProtection = hsmService.SupportsPinProtection,
+		// The disabled HSM service answers nothing (it throws): its PIN support is read only when the HSM is on.
+		SupportsPinProtection = config.Enabled && hsmService.SupportsPinProtection,
 	};
 
 	public NotarizeConfigModel ToModel(NotarizeConfig config) => new()

@@ -41,7 +41,8 @@ public class DocumentBatchRepository
     }
 
     /// <summary>
-    /// Returns batches that are Created, Started, Completing or Canceling and hold at least one
+    /// Returns batches that are Created, Running, Processing, Initialized or CancelRequested (the statuses the batches
+    /// keep while they run) and hold at least one
     /// document, newest start first. The result is capped by
     /// MaxOnGoingDocumentBatchesItemsRetrievedFromDatabase, so older ongoing batches beyond the cap
     /// are not returned.
@@ -53,9 +54,10 @@ public class DocumentBatchRepository
         var ongoingStatus = new DocumentBatchStatus[]
             {
                 DocumentBatchStatus.Created,
-                DocumentBatchStatus.Started,
-                DocumentBatchStatus.Completing,
-                DocumentBatchStatus.Canceling
+                DocumentBatchStatus.Running,
+                DocumentBatchStatus.Processing,
+                DocumentBatchStatus.Initialized,
+                DocumentBatchStatus.CancelRequested
             }.Select(status => EnumEncoding.GetCode(status)).ToArray();
 
         var ongoingBatches = await dbContext.DocumentBatches
