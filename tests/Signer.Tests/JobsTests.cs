@@ -3,6 +3,7 @@ using Melsano.Signer.Api;
 using Melsano.Signer.Site.Business;
 using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
+using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
@@ -22,8 +23,9 @@ namespace Signer.Tests;
 /// </summary>
 public class JobsTests : SignerHostTests
 {
-    // SMS through the SMS library's own simulator provider (it logs the message and answers an id).
-    protected override string[] Settings => ["--SMS:Type=Simulator"];
+    // SMS through the SMS library's own simulator provider (it logs the message and answers an id); batches of one
+    // document a round; electronic signatures on.
+    protected override string[] Settings => ["--SMS:Type=Simulator", "--Batches:NumberDocumentsPerSignatureRound=1", "--ElectronicSignature:Enabled=true"];
 
     private async Task runAsync<TJob>(Func<TJob, Task> run)
     {
@@ -271,5 +273,90 @@ public class JobsTests : SignerHostTests
         var csv = await csvReportAsync();
         Assert.Contains("ana@example.com", csv);
         Assert.DoesNotContain("Bia", csv);
+    }
+
+    private async Task<string> argumentsAsync(object arguments)
+    {
+        using var scope = host.Services.CreateScope();
+        return await scope.ServiceProvider.GetRequiredService<JsonService>().UpdateAsync(BlobStorageFolders.JobArgumentsJson, null, arguments);
+    }
+
+    private async Task<RestorationBatch> restorationBatchAsync(DocumentBatchStatus status, params Guid[] ids) => await addAsync(new RestorationBatch
+    {
+        Id = Guid.NewGuid(), AgentId = ana.Id, TotalDocumentsCount = ids.Length, Status = status,
+        ArgumentsStorageId = await argumentsAsync(new RestorationBatchArguments { Type = DocumentRestorationTypes.CanceledOrExpired, DocumentIds = [.. ids], RemoveExpirationDate = true }),
+    });
+
+    private Document expiredDocument() => new()
+    {
+        Id = Guid.NewGuid(), Name = "contract", Key = Guid.NewGuid().ToString("N")[..10], Filename = "contract.pdf", FileSize = 1, MimeType = "application/pdf",
+        ChecksumMd5 = "0", FileStorageId = Guid.NewGuid().ToString(), Status = DocumentStatus.Expired, SignedDocument = new SignedDocument { Id = Guid.NewGuid() },
+        CreatedById = ana.Id, SubscriptionId = org.Id, ExpirationDate = DateTimeOffset.UtcNow.AddDays(-1),
+    };
+
+    [Fact]
+    public async Task RestorationBatchRestoresOneRoundPerRunThenFinishesWithEveryResult()
+    {
+        var first = await addAsync(expiredDocument());
+        var second = await addAsync(expiredDocument());
+        var batch = await restorationBatchAsync(DocumentBatchStatus.Processing, first.Id, second.Id);
+
+        // A round of one document, then the job is queued again for the next.
+        await runAsync<IRestorationBatchJob>(j => j.RunAsync(batch.Id, JobCancellationToken.Null));
+        var afterFirst = await readAsync(db => db.RestorationBatches.SingleAsync(b => b.Id == batch.Id));
+        Assert.Equal((DocumentBatchStatus.Processing, 1), (afterFirst.Status, afterFirst.CompletedCount));
+        Assert.Contains(JobStorage.Current.GetMonitoringApi().EnqueuedJobs("default", 0, 100), j => j.Value.Job.Type == typeof(IRestorationBatchJob) && (Guid)j.Value.Job.Args[0] == batch.Id);
+        await runAsync<IRestorationBatchJob>(j => j.RunAsync(batch.Id, JobCancellationToken.Null));
+
+        var stored = await readAsync(db => db.RestorationBatches.SingleAsync(b => b.Id == batch.Id));
+        Assert.Equal((DocumentBatchStatus.FinishedSuccessfully, 2), (stored.Status, stored.CompletedCount));
+        using var scope = host.Services.CreateScope();
+        var results = await scope.ServiceProvider.GetRequiredService<DocumentBatchService>().GetRestorationBatchResultsAsync(stored);
+        Assert.Equal(new[] { first.Id, second.Id }.Order(), results.Results.Where(r => r.Success).Select(r => r.DocumentId).Order());
+        Assert.DoesNotContain(await readAsync(db => db.Documents.Where(d => d.Id == first.Id || d.Id == second.Id).ToListAsync()), d => d.Status == DocumentStatus.Expired);
+    }
+
+    [Fact]
+    public async Task RestorationBatchWhoseCancelWasRequestedEndsCanceledRestoringNothing()
+    {
+        var document = await addAsync(expiredDocument());
+        var batch = await restorationBatchAsync(DocumentBatchStatus.CancelRequested, document.Id);
+
+        await runAsync<IRestorationBatchJob>(j => j.RunAsync(batch.Id, JobCancellationToken.Null));
+
+        Assert.Equal(DocumentBatchStatus.Canceled, await readAsync(db => db.RestorationBatches.Where(b => b.Id == batch.Id).Select(b => b.Status).SingleAsync()));
+        Assert.Equal(DocumentStatus.Expired, await readAsync(db => db.Documents.Where(d => d.Id == document.Id).Select(d => d.Status).SingleAsync()));
+    }
+
+    [Fact]
+    public async Task ElectronicSignatureBatchSignsUpToThePkiSdkLicenceAndRecordsTheRefusal()
+    {
+        var document = expiredDocument();
+        document.Status = DocumentStatus.InProgress;
+        document.ExpirationDate = null;
+        document.SignatureType = SignatureTypes.ElectronicSignature;
+        var action = new Melsano.Signer.Site.Entities.Signer { Id = Guid.NewGuid(), UserId = ana.Id, Step = 1, Status = ActionStatus.Pending, Phone = "+55 11 99999-0000", RequiredAuthenticationToSignElectronically = [AuthenticationTypes.SmsToken] };
+        document.FlowActions.Add(action);
+        await addAsync(document);
+        using (var scope = host.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Documents, document.FileStorageId, pdf());
+        var batch = await addAsync(new ElectronicSignatureBatch
+        {
+            Id = Guid.NewGuid(), AgentId = ana.Id, TotalDocumentsCount = 1, Status = DocumentBatchStatus.Running,
+            ArgumentsStorageId = await argumentsAsync(new ElectronicSignatureBatchArguments
+            {
+                Documents = [new ElectronicSignatureBatchDocument { DocumentId = document.Id, FlowActionId = action.Id }], Evidences = new SignatureEvidencesModel { AuthenticatedPhoneNumber = "+5511999990000" },
+            }),
+        });
+
+        await runAsync<IBatchElectronicSignatureJob>(j => j.RunAsync(batch.Id, JobCancellationToken.Null));
+
+        var stored = await readAsync(db => db.ElectronicSignatureBatches.SingleAsync(b => b.Id == batch.Id));
+        Assert.Equal((DocumentBatchStatus.Completed, 0), (stored.Status, stored.CompletedCount));
+        using var reader = host.Services.CreateScope();
+        var refused = Assert.Single((await reader.ServiceProvider.GetRequiredService<DocumentBatchService>().GetElectronicSignatureBatchResultsAsync(stored)).Results);
+        Assert.False(refused.Success);
+        Assert.Contains("licen", refused.Error, StringComparison.OrdinalIgnoreCase);
+        Assert.Equal(ActionStatus.Pending, await readAsync(db => db.FlowActions.Where(f => f.Id == action.Id).Select(f => f.Status).SingleAsync()));
     }
 }
