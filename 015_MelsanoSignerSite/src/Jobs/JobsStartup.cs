@@ -18,7 +18,7 @@ public static class JobsStartup
         services.AddScoped<IDeleteBlobJob, DeleteBlobJob>();
         services.AddScoped<INotifyJob, NotifyJob>();
         services.AddScoped<IUpdateUsersAccessJob, UpdateUsersAccessJob>();
-#if NOTARIZE_JOB // NotarizeJob lacks DocumentService's notarization members
+#if NOTARIZE_JOB // NotarizeJob is out (030 FlowActionModel members of another version); nothing enqueues it
         services.AddScoped<INotarizeJob, NotarizeJob>();
 #endif
         services.AddScoped<IDeleteSignatureProcessJob, DeleteSignatureProcessJob>();
@@ -59,7 +59,7 @@ public static class JobsStartup
         services.AddScoped<ICreateDocumentsReportIndexJob, CreateDocumentsReportIndexJob>();
         services.AddScoped<ICreateNotificationFailuresIndexJob, CreateNotificationFailuresIndexJob>();
         services.AddScoped<ICheckInstanceSignatureCertificateExpirationJob, CheckInstanceSignatureCertificateExpirationJob>();
-#if NOTIFY_COMPLETED_ACTIONS_JOB // NotifyCompletedActionsJob is another version's (Document.Owner/CustomFields, MailHelper)
+#if NOTIFY_COMPLETED_ACTIONS_JOB // NotifyCompletedActionsJob is out, another version's (Document.Owner/CustomFields, MailHelper); nothing enqueues it
         services.AddScoped<INotifyCompletedActionsJob, NotifyCompletedActionsJob>();
 #endif
         services.AddScoped<IRestorationBatchJob, RestorationBatchJob>();
