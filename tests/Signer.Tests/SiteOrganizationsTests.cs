@@ -82,6 +82,21 @@ public class SiteOrganizationsTests : SignerHostTests
     }
 
     [Fact]
+    public async Task ContactsAreKeptPerOrganization()
+    {
+        using var scope = host.Services.CreateScope();
+        var contacts = controller<OrganizationContactsController>(scope);
+
+        var carla = await contacts.CreateAsync(new CreateContactRequest { Name = "Carla", EmailAddress = "carla@example.com", Phone = "+5561999990000" }, org.Id);
+        Assert.Equal(carla.Id, Assert.Single((await contacts.ListAsync(new PaginatedSearchParams { Limit = 10 }, org.Id)).Items).Id);
+        var tooLong = await Assert.ThrowsAnyAsync<Exception>(() => contacts.CreateAsync(new CreateContactRequest { Name = "Dora", EmailAddress = "dora@example.com", Description = new string('x', 501) }, org.Id));
+        Assert.Contains(nameof(ErrorCodes.TooLong), tooLong.ToString());
+
+        await contacts.DeleteAsync(carla.Id, org.Id);
+        Assert.Empty((await contacts.ListAsync(new PaginatedSearchParams { Limit = 10 }, org.Id)).Items);
+    }
+
+    [Fact]
     public async Task ARestorationBatchIsFollowedThroughTheBatchesController()
     {
         var doc = await addAsync(new Document
