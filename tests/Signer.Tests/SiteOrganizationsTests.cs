@@ -17,6 +17,8 @@ namespace Signer.Tests;
 /// </summary>
 public class SiteOrganizationsTests : SignerHostTests
 {
+    protected override string[] Settings => ["--General:MaxWebhooksPerOrganization=1"];
+
     [Fact]
     public async Task AnAdminCreatesAnOrganizationAndManagesItsUsers()
     {
@@ -70,6 +72,22 @@ public class SiteOrganizationsTests : SignerHostTests
         Assert.Equal((true, "Witness"), (general.HideDownloadOptionForPendingDocuments, Assert.Single(general.ParticipantTitles)));
         await orgs.DeleteGeneralSettings(org.Id);
         Assert.Null(await orgs.GetGeneralSettings(org.Id));
+    }
+
+    [Fact]
+    public async Task AnOrganizationsWebhooksAreKeptUpToItsLimit()
+    {
+        using var scope = host.Services.CreateScope();
+        var orgs = controller<OrganizationsController>(scope);
+        WebhookSettingsData hook(string url) => new() { AuthType = WebhookAuthenticationTypes.HmacHeader, Url = url };
+
+        var added = await orgs.AddWebhook(org.Id, hook("https://hooks.example.com/signer"));
+        Assert.Equal(added.Id, Assert.Single((await orgs.GetDetails(org.Id)).Webhooks).Id);
+        var second = await Assert.ThrowsAnyAsync<Exception>(() => orgs.AddWebhook(org.Id, hook("https://hooks.example.com/other")));
+        Assert.Contains(nameof(ErrorCodes.CannotAddMoreWebhooks), second.ToString());
+
+        await orgs.DeleteWebhook(org.Id, added.Id);
+        Assert.Empty((await orgs.GetDetails(org.Id)).Webhooks);
     }
 
     [Fact]
