@@ -180,8 +180,8 @@ public class RegNgAgentJobsTests : IAsyncLifetime
         {
             var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
             // The document types as the SAF sync stores them, and an occurrence whose reply the occurrences sync stored.
-            db.AddRange(new SafEntity { Id = Guid.NewGuid(), Type = SafEntityTypes.IdentityDocType, Code = 7, Name = "Foto" },
-                new SafEntity { Id = Guid.NewGuid(), Type = SafEntityTypes.IdentityDocType, Code = 1, Name = "Documento de identidade" },
+            db.AddRange(new SafEntity { Id = Guid.NewGuid(), Type = SafEntityTypes.TiposDeDocumentos, Code = 7, Name = "Foto" },
+                new SafEntity { Id = Guid.NewGuid(), Type = SafEntityTypes.TiposDeDocumentos, Code = 1, Name = "Documento de identidade" },
                 new SafOccurrence { Id = Guid.NewGuid(), Number = "3001", BlobId = blobId, PendingProcess = true });
             await db.SaveChangesAsync();
             await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutStringAsync(Melsano.AmpliaRegNg.Site.Classes.BlobStorageFolders.SafOccurence, blobId, Newtonsoft.Json.JsonConvert.SerializeObject(reply));
