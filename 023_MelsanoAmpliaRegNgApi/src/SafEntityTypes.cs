@@ -17,12 +17,12 @@ namespace Melsano.AmpliaRegNg.Api
         Diligencias = 4,
         [Code("ORG")]
         OrgaosEmissores = 5,
-        // Members the site (006) uses.
-        [Code("AR")] AR = 6,
-        [Code("CO")] Codename = 7,
-        [Code("DI")] Diligence = 8,
-        [Code("DT")] DocumentType = 9,
-        [Code("IDT")] IdentityDocType = 10,
-        [Code("IA")] IssuingAuthority = 11,
+        // Names the site (006) reads the lists under; SafSyncJob stores them under the names above.
+        [Code("AUT")] AR = Autoridades,
+        [Code("COD")] Codename = Codinomes,
+        [Code("DIL")] Diligence = Diligencias,
+        [Code("DOC")] DocumentType = TiposDeDocumentos,
+        [Code("DOC")] IdentityDocType = TiposDeDocumentos,
+        [Code("ORG")] IssuingAuthority = OrgaosEmissores,
     }
 }

@@ -1825,7 +1825,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
             // cache does not know is logged and left out instead of failing the whole conversion.
             if (response.ocorrencia?.ar != null)
             {
-                SafEntity entity = safCache.GetEntity(SafEntityTypes.Autoridades, response.ocorrencia.ar.Value);
+                SafEntity entity = safCache.GetEntity(SafEntityTypes.AR, response.ocorrencia.ar.Value);
 
                 if (entity != null)
                 {
@@ -1839,7 +1839,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
 
             if (response.ocorrencia?.ac != null)
             {
-                SafEntity entity = safCache.GetEntity(SafEntityTypes.Autoridades, response.ocorrencia.ac.Value);
+                SafEntity entity = safCache.GetEntity(SafEntityTypes.AR, response.ocorrencia.ac.Value);
 
                 if (entity != null)
                 {
@@ -1914,7 +1914,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
                 {
                     TAnexo attachment = response.ocorrencia.anexos[i];
 
-                    SafEntity entity = safCache.GetEntity(SafEntityTypes.TiposDeDocumentos, attachment.tipo);
+                    SafEntity entity = safCache.GetEntity(SafEntityTypes.DocumentType, attachment.tipo);
 
                     if (entity != null)
                     {
@@ -1945,13 +1945,13 @@ namespace Melsano.AmpliaRegNg.Site.Services
 
                 foreach (TDocumento document in response.ocorrencia.documentos)
                 {
-                    SafEntity entity = safCache.GetEntity(SafEntityTypes.TiposDeDocumentos, document.tipo);
+                    SafEntity entity = safCache.GetEntity(SafEntityTypes.DocumentType, document.tipo);
 
                     // The issuing authority is optional. It is looked up only when the document
                     // carries one and stays null when the cache has no match. An unknown document
                     // type, on the other hand, drops the whole document.
                     var issuingAuthorityEntity = document.orgaoEmissor != null
-                        ? safCache.GetEntity(SafEntityTypes.OrgaosEmissores, document.orgaoEmissor.Value)
+                        ? safCache.GetEntity(SafEntityTypes.IssuingAuthority, document.orgaoEmissor.Value)
                         : null;
 
                     if (entity != null)
@@ -1985,7 +1985,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
             // and a warning is logged.
             if (response.ocorrencia?.codinome != null)
             {
-                SafEntity entity = safCache.GetEntity(SafEntityTypes.Codinomes, response.ocorrencia.codinome.codinome);
+                SafEntity entity = safCache.GetEntity(SafEntityTypes.Codename, response.ocorrencia.codinome.codinome);
 
                 if (entity != null)
                 {
@@ -2002,7 +2002,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
                 // All diligence codes are resolved in one batch lookup and then matched by code in
                 // the loop. If the same code appears twice, both entries resolve to the same
                 // entity and both are added.
-                var diligenceEntities = safCache.GetEntities(SafEntityTypes.Diligencias, response.ocorrencia.diligencias.Select(d => d.diligencia));
+                var diligenceEntities = safCache.GetEntities(SafEntityTypes.Diligence, response.ocorrencia.diligencias.Select(d => d.diligencia));
                 safOccurrenceModel.Diligences = [];
 
                 foreach (TDiligenciaDaOcorrencia diligencie in response.ocorrencia.diligencias)

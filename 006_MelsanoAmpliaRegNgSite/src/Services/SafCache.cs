@@ -196,7 +196,7 @@ public class SafCache
 
     public SafEntity? GetPhotoFeatureType()
     {
-        var entities = GetEntities(SafEntityTypes.TiposDeDocumentos);
+        var entities = GetEntities(SafEntityTypes.IdentityDocType);
         if (entities == null) return null;
         // Upper-cases the name for the comparison and returns the first match in Code order.
         return entities.FirstOrDefault(se => se.Name.ToUpper() == "FOTO");
@@ -204,7 +204,7 @@ public class SafCache
 
     public SafEntity? GetIdentityDocType()
     {
-        var entities = GetEntities(SafEntityTypes.TiposDeDocumentos);
+        var entities = GetEntities(SafEntityTypes.IdentityDocType);
         if (entities == null) return null;
         return entities.FirstOrDefault(se => se.Name.ToUpper() == "DOCUMENTO DE IDENTIDADE");
     }
