@@ -146,5 +146,8 @@ namespace Melsano.TelreTo.Api
 		AccessSubCA = 122,
 		ViewMembers = 123,
 		ManageMembers = 124,
+		FrameworkReadUsers = 125, Update = 126, ManageInvites = 127, View = 128,
+		ViewWorkspaceAdministration = 129, Administer = 130, ViewAgentActivity = 131,
+		ManageSubscription = 132, ViewAccess = 133, Add = 134, Edit = 135, AccessParentIntegration = 136,
 	}
 }

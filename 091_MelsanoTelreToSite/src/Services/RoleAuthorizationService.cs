@@ -111,11 +111,15 @@ public class RoleAuthorizationService(
             }
         }
 
-        // The engine's application and agent routes check its own names (by name, so they have
-        // values of their own): the lists' application and member reads and their member update.
+        // The engine's application, agent, user and invite routes check its own names (by name, so they
+        // have values of their own): the lists' application and member reads and their member update
+        // (users' update, invites); its subscription, admin and event routes the root Admin's system
+        // administration. Its child integration (AccessParentIntegration) has no equivalent: no role.
         if (all.Contains(Permissions.ReadSubscriptionApplications)) all.Add(Permissions.ViewApplications);
-        if (all.Contains(Permissions.ReadSubscriptionMembers)) all.Add(Permissions.ViewMembers);
-        if (all.Contains(Permissions.UpdateSubscriptionMembers)) all.Add(Permissions.ManageMembers);
+        if (all.Contains(Permissions.ReadSubscriptionMembers)) all.AddRange([Permissions.ViewMembers, Permissions.FrameworkReadUsers]);
+        if (all.Contains(Permissions.UpdateSubscriptionMembers)) all.AddRange([Permissions.ManageMembers, Permissions.Update, Permissions.ManageInvites, Permissions.View]);
+        if (all.Contains(Permissions.SystemAdmin)) all.AddRange([Permissions.ManageSubscription, Permissions.ViewAccess, Permissions.Add, Permissions.Edit,
+            Permissions.ViewWorkspaceAdministration, Permissions.Administer, Permissions.ViewAgentActivity]);
 
         return all.Distinct();
     }
