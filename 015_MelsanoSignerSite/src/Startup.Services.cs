@@ -142,12 +142,10 @@ namespace Melsano.Signer.Site
                 var hsm = sp.GetRequiredService<IOptions<HsmConfig>>().Value;
                 if (hsm.Enabled && hsm.Type == HsmServiceTypes.Amplia)
                     return ActivatorUtilities.CreateInstance<AmpliaHsmService>(sp);
-#if DINAMO_POCKET // DinamoPocketService and MasterDinamoPocketService lack DinamoUtil (out)
                 if (hsm.Enabled && hsm.Type == HsmServiceTypes.DinamoPocket)
                     return ActivatorUtilities.CreateInstance<DinamoPocketService>(sp);
                 if (hsm.Enabled && hsm.Type == HsmServiceTypes.MasterDinamoPocket)
                     return ActivatorUtilities.CreateInstance<MasterDinamoPocketService>(sp);
-#endif
                 return new HsmDisabled();
             });
             services.AddScoped<IPaymentGatewayOperationRecorder, PaymentGatewayOperationRecorder>();
