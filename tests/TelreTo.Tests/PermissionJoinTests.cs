@@ -53,4 +53,24 @@ public class PermissionJoinTests : TelreToHostTests
         Assert.Equal(HttpStatusCode.Forbidden, (await manager.GetAsync("api/timestamp-tiers")).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await rootAdmin.GetAsync("api/timestamp-tiers")).StatusCode);
     }
+
+    /// <summary>
+    /// The engine's routes hosted in the site check the engine's names: the users list and the invites
+    /// answer the subscription Admin (member read and update) and refuse a viewer; the events list (system
+    /// administration) answers the root Admin and refuses the subscription Admin.
+    /// </summary>
+    [Fact]
+    public async Task Engine_users_invites_and_events_answer_their_holders_and_refuse_others()
+    {
+        var admin = await callerAsync(Roles.Admin);
+        var viewer = await callerAsync(Roles.Viewer);
+        var rootAdmin = await callerAsync(Roles.Viewer, [RootRoles.Admin]);
+
+        Assert.Equal(HttpStatusCode.OK, (await admin.GetAsync("api/users")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await viewer.GetAsync($"api/users/subject/{ana.Subject}")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await admin.GetAsync("api/invites")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await viewer.GetAsync("api/invites")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await rootAdmin.GetAsync("api/events")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await admin.GetAsync("api/events")).StatusCode);
+    }
 }

@@ -1,12 +1,14 @@
 using Hangfire;
 using Melsano.Signer.Api;
 using Melsano.Signer.Site.Business;
+using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Services.IdentifierHandlers;
 using Melsano.Signer.Site.Services.Reports;
 using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine.Jobs;
 using Melsano.Spa.Engine.Services;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
@@ -68,6 +70,39 @@ public abstract class BaseDocumentsReportJob : BaseJob
         // Saved before it is queued, so the send job finds it.
         await DbContext.SaveChangesAsync(ct);
         JobScheduler.Enqueue(notification);
+    }
+
+    /// <summary>
+    /// Runs a report for its requester in the requester's language: a user deleted after the job was queued
+    /// ends it quietly; a failure is logged and the requester told of it (a failed notice only logged).
+    /// </summary>
+    protected async Task RunRequestedReportAsync<T>(Guid userId, string reportName, ILogger logger, ReportFileTypes fileType,
+        Func<string> title, Func<IAsyncEnumerable<T>> entries, Guid? subscriptionId, CancellationToken ct, string headerPrefix = DocumentHeaderLocalizerPrefix)
+    {
+        var user = await DbContext.Users.FirstOrDefaultAsync(u => u.Id == userId, ct);
+        if (user == null)
+        {
+            logger.LogWarning("User {UserId} not found; skipping {ReportName} report generation", userId, reportName);
+            return;
+        }
+        try
+        {
+            using var ctx = GeneralConfig.GetCultureInfo(user.NotificationLanguage).CreateContext();
+            await ProcessReportAsync(fileType, entries(), title(),
+                async location => await NotificationService.NotifyReportAvailableAsync(user, location, subscriptionId), ct, headerPrefix);
+        }
+        catch (Exception ex)
+        {
+            logger.LogError(ex, "An error occurred while generating {ReportName} report for User {UserId}", reportName, userId);
+            try
+            {
+                await HandleReportErrorAsync(() => NotificationService.NotifyReportErrorAsync(user, subscriptionId), ct);
+            }
+            catch (Exception notifyEx)
+            {
+                logger.LogError(notifyEx, "Failed to notify User {UserId} about the {ReportName} report error", userId, reportName);
+            }
+        }
     }
 
     protected async Task HandleReportErrorAsync(Func<Task<Notification>> notifyError, CancellationToken ct)

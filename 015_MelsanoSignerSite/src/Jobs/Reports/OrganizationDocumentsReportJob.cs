@@ -49,44 +49,16 @@ public class OrganizationDocumentsReportJob : BaseDocumentsReportJob, IOrganizat
         await base.RunAsync(nameof(OrganizationDocumentsReportJob), ct, c => runAsync(userId, organizationId, startDateUtc, endDateUtc, fileType, c), producesNotification: true);
     }
 
-    private async Task runAsync(Guid userId, Guid organizationId, DateTime startDateUtc, DateTime endDateUtc, ReportFileTypes fileType, CancellationToken ct)
-    {
-        var user = await DbContext.Users.FirstOrDefaultAsync(u => u.Id == userId, ct);
-        if (user == null)
-        {
-            logger.LogWarning("User {UserId} not found; skipping organization documents report generation", userId);
-            return;
-        }
-        try
-        {
-            using var ctx = GeneralConfig.GetCultureInfo(user.NotificationLanguage).CreateContext();
-            var query = DbContext.Documents
+    private Task runAsync(Guid userId, Guid organizationId, DateTime startDateUtc, DateTime endDateUtc, ReportFileTypes fileType, CancellationToken ct)
+        => RunRequestedReportAsync(userId, "organization documents", logger, fileType, () => reportServiceLocalizer["DocumentsReport"],
+            () => getEntriesAsync(DbContext.Documents
                 .IgnoreQueryFilters()
                 .AsSplitQuery()
                 .AsNoTrackingWithIdentityResolution()
                 .Where(d => d.SubscriptionId == organizationId && d.CreationDateUtc >= startDateUtc && d.CreationDateUtc < endDateUtc)
                 .IncludeReportParticipant()
-                .OrderBy(d => d.CreationDateUtc);
-            await ProcessReportAsync(
-                fileType,
-                getEntriesAsync(query, ct),
-                reportServiceLocalizer["DocumentsReport"],
-                async location => await NotificationService.NotifyReportAvailableAsync(user, location, organizationId),
-                ct);
-        }
-        catch (Exception ex)
-        {
-            logger.LogError(ex, "An error occurred while generating organization documents report for User {UserId}", userId);
-            try
-            {
-                await HandleReportErrorAsync(() => NotificationService.NotifyReportErrorAsync(user, organizationId), ct);
-            }
-            catch (Exception notifyEx)
-            {
-                logger.LogError(notifyEx, "Failed to notify User {UserId} about the organization documents report error", userId);
-            }
-        }
-    }
+                .OrderBy(d => d.CreationDateUtc), ct),
+            organizationId, ct);
 
     private async IAsyncEnumerable<OrganizationDocumentsRowModel> getEntriesAsync(IQueryable<Document> orderedQuery, [EnumeratorCancellation] CancellationToken ct = default)
     {

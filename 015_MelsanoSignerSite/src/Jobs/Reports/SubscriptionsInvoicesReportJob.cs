@@ -53,52 +53,25 @@ public class SubscriptionsInvoicesReportJob : BaseDocumentsReportJob, ISubscript
         await base.RunAsync(nameof(SubscriptionsInvoicesReportJob), ct, c => runAsync(userId, month, year, reportType, fileType, c), producesNotification: true);
     }
 
-    private async Task runAsync(Guid userId, int month, int year, OrganizationsInvoicesReportTypes reportType, ReportFileTypes fileType, CancellationToken ct)
+    private Task runAsync(Guid userId, int month, int year, OrganizationsInvoicesReportTypes reportType, ReportFileTypes fileType, CancellationToken ct)
     {
-        var user = await DbContext.Users.FirstOrDefaultAsync(u => u.Id == userId, ct);
-        if (user == null)
+        var query = DbContext.Invoices
+            .AsSplitQuery()
+            .AsNoTrackingWithIdentityResolution()
+            .Include(i => i.Subscription).ThenInclude(s => s.Owner)
+            .Include(i => i.InvoiceTotals)
+            .Where(i => i.Year == year && i.Month == month);
+        // The same ownership filter ReportService checked before queuing the job.
+        if (reportType == OrganizationsInvoicesReportTypes.PersonalAccountOnly)
         {
-            logger.LogWarning("User {UserId} not found; skipping subscriptions invoices report generation", userId);
-            return;
+            query = query.Where(i => i.Subscription.OwnerId.HasValue);
         }
-        try
+        else if (reportType == OrganizationsInvoicesReportTypes.OrganizationOnly)
         {
-            using var ctx = GeneralConfig.GetCultureInfo(user.NotificationLanguage).CreateContext();
-            var query = DbContext.Invoices
-                .AsSplitQuery()
-                .AsNoTrackingWithIdentityResolution()
-                .Include(i => i.Subscription).ThenInclude(s => s.Owner)
-                .Include(i => i.InvoiceTotals)
-                .Where(i => i.Year == year && i.Month == month);
-            // The same ownership filter ReportService checked before queuing the job.
-            if (reportType == OrganizationsInvoicesReportTypes.PersonalAccountOnly)
-            {
-                query = query.Where(i => i.Subscription.OwnerId.HasValue);
-            }
-            else if (reportType == OrganizationsInvoicesReportTypes.OrganizationOnly)
-            {
-                query = query.Where(i => !i.Subscription.OwnerId.HasValue);
-            }
-            await ProcessReportAsync(
-                fileType,
-                getEntriesAsync(query.OrderBy(i => i.Id), ct),
-                reportServiceLocalizer["InvoiceReport"],
-                async location => await NotificationService.NotifyReportAvailableAsync(user, location),
-                ct,
-                InvoiceHeaderLocalizerPrefix);
+            query = query.Where(i => !i.Subscription.OwnerId.HasValue);
         }
-        catch (Exception ex)
-        {
-            logger.LogError(ex, "An error occurred while generating subscriptions invoices report for User {UserId}", userId);
-            try
-            {
-                await HandleReportErrorAsync(() => NotificationService.NotifyReportErrorAsync(user), ct);
-            }
-            catch (Exception notifyEx)
-            {
-                logger.LogError(notifyEx, "Failed to notify User {UserId} about the subscriptions invoices report error", userId);
-            }
-        }
+        return RunRequestedReportAsync(userId, "subscriptions invoices", logger, fileType, () => reportServiceLocalizer["InvoiceReport"],
+            () => getEntriesAsync(query.OrderBy(i => i.Id), ct), null, ct, InvoiceHeaderLocalizerPrefix);
     }
 
     private async IAsyncEnumerable<SubscriptionsInvoiceRowModel> getEntriesAsync(IQueryable<Invoice> orderedQuery, [EnumeratorCancellation] CancellationToken ct = default)
