@@ -48,19 +48,21 @@ public static partial class OrderQueryExtensions
     }
 
     /// <summary>
-    /// Orders waiting for confirmation, of the authority when one is given.
+    /// Orders waiting for confirmation (the validation sets WaitingConfirmation and the queue entry date), of the
+    /// authority when one is given.
     /// </summary>
     public static IQueryable<Order> WithPendingConfirmation(this IQueryable<Order> query, ITimeProvider timeProvider, Authority authority = null)
-        => query.Where(o => o.StatusCode == pendingConfirmationCode).WithAuthority(authority);
+        => query.Where(o => o.StatusCode == waitingConfirmationCode).WithAuthority(authority);
 
     /// <summary>
     /// Orders whose video identification is complete and waits for an agent's validation (the completion
-    /// sets PendingValidation and the queue entry date), of the authority when one is given.
+    /// sets PendingValidation and the queue entry date; an agent's start sets it too, with the agent), of the
+    /// authority when one is given.
     /// </summary>
     public static IQueryable<Order> WithPendingVideoIdentification(this IQueryable<Order> query, Authority authority = null)
-        => query.Where(o => o.StatusCode == pendingValidationCode && o.VideoIdentificationValidationQueueEnterDateUtc != null).WithAuthority(authority);
+        => query.Where(o => o.StatusCode == pendingValidationCode && o.VideoIdentificationValidationQueueEnterDateUtc != null && o.ValidationAgentId == null).WithAuthority(authority);
 
     // Order.Status is not mapped: the queries compare the stored code.
-    static readonly string pendingConfirmationCode = OrderStatus.PendingConfirmation.GetCode();
+    static readonly string waitingConfirmationCode = OrderStatus.WaitingConfirmation.GetCode();
     static readonly string pendingValidationCode = OrderStatus.PendingValidation.GetCode();
 }

@@ -44,11 +44,11 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("HP")] HolderPendency = 20,
         [Code("PC")] PartiallyConfirmed = 21,
         [Code("PA")] PendingApproval = 22,
-        [Code("W_CON")] PendingConfirmation = WaitingConfirmation,
+        [Code("I_CON")] PendingConfirmation = InConfirmation, // the same status under its other name: an agent's start sets PendingConfirmation and its unlink reads it, the queue sets Reading, the confirmation signatures read InConfirmation
         [Code("PD")] PendingData = 23,
         [Code("PS")] PendingSubject = 24,
-        [Code("W_VAL")] PendingValidation = WaitingValidation,
-        [Code("I_CON")] Reading = InConfirmation, // the same status under its other name: the confirmation queue sets Reading, the confirmation signatures and pendency check InConfirmation; nothing reads Reading
+        [Code("I_VAL")] PendingValidation = InValidation, // the same status under its other name: an agent's start sets PendingValidation, the agreement acceptance and validation signatures read InValidation (Decided)
+        [Code("I_CON")] Reading = InConfirmation, // the same status under its other name: the confirmation queue sets Reading, the confirmation signatures and pendency check InConfirmation
         [Code("RETURNED")] Returned = 26,
         [Code("WD")] WAITING_DOCUMENTOSCOPY = 27,
         [Code("WER")] WAITING_EXPERT_REVIEW = 28,
@@ -72,7 +72,7 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("CRE")] Created = 35,
         [Code("SUB")] Submitted = 36,
         [Code("ANA")] Analysing = 37,
-        [Code("I_VAL")] Decided = InValidation, // the same status under its other name: the validation signatures read Decided, the video identification validation sets InValidation (OnValidation), and the agreement acceptance the signatures need takes only InValidation
+        [Code("I_VAL")] Decided = InValidation, // the same status under its other name: the validation signatures read Decided, an agent's start sets InValidation (OnValidation, PendingValidation), and the agreement acceptance the signatures need takes only InValidation
         [Code("S39")] DecidedPendingAgreement = 39,
         [Code("IN_PRO")] InProcess = 40,
         [Code("INF")] Info = 41,

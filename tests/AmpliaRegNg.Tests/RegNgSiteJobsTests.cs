@@ -437,7 +437,7 @@ public class RegNgSiteJobsTests : IAsyncLifetime
             var managerId = (await db.Set<Application>().SingleAsync(a => a.Name == nameof(Roles.GeneralManager))).Id;
             foreach (var order in await db.Orders.ToListAsync())
             {
-                order.Status = order.Number == mine ? OrderStatus.WaitingConfirmation : OrderStatus.Pending;
+                order.Status = order.Number == mine ? OrderStatus.PendingConfirmation : OrderStatus.Pending;
                 order.ConfirmationAgentId = managerId;
             }
             await db.SaveChangesAsync();
@@ -748,7 +748,7 @@ public class RegNgSiteJobsTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Approval_TheAgentTakesAVideoIdentifiedOrderAndAcceptsItsAgreement_ItsValidationSignaturesStopAtTheSdkLicence()
+    public async Task Approval_TheAgentTakesAVideoIdentifiedOrderFromTheQueueStartsItAndAcceptsItsAgreement_ItsValidationSignaturesStopAtTheSdkLicence()
     {
         var sales = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority);
         var video = await createBrazilOrderAsync(sales, IssueTypes.VideoIdentification, await videoIdentificationHolderTypeAsync());
@@ -758,12 +758,11 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         {
             var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
             db.Add(manager);
-            // Video identified, with the issue key its completion gives, waiting its agent: Pending is what the agent's start
-            // takes (the completion sets PendingValidation, and no code of this site sets Pending on such an order).
+            // Its video identification session ran; the completion puts it in the validation queue with its issue key.
             var order = await db.Orders.SingleAsync(o => o.Number == video);
-            order.Status = OrderStatus.Pending;
-            order.SetIssueKey1(scope.ServiceProvider.GetRequiredService<IDataProtectionProvider>(), "1234");
+            order.VideoIdentificationSessionId = Guid.NewGuid();
             await db.SaveChangesAsync();
+            await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Business.OrderService>().CompleteVideoIdentificationAsync(order, null);
             await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Assets, "pdf-background.png",
                 Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4//8/AAX+Av4N70a4AAAAAElFTkSuQmCC"));
         }
@@ -780,8 +779,10 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         using (var scope = agent())
         {
             await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Business.BusinessService>().InitializeAsync(manager, new Melsano.Spa.Engine.SubscriptionSpecifier(raId));
-            Assert.Null((await orders(scope).StartVideoIdentificationValidation(video)).Failure);
+            Assert.Equal(video, (await orders(scope).StartValidationFromQueue()).OrderNumber);
         }
+        using (var scope = agent())
+            Assert.Null((await orders(scope).StartValidation(video, new())).Failure);
         using (var scope = agent())
             await orders(scope).AcceptAgreement(video);
         var refused = await Assert.ThrowsAsync<ApiException>(() => signAsync(open));

@@ -303,9 +303,9 @@ public partial class OrderRepository
     public async Task<PaginatedSearchResponse<OrderSummary>> SelectInConfirmationByAgentAsync(Guid agentId, PaginatedSearchParams searchParams)
     {
         // Status is not mapped: the stored code is compared.
-        var waitingConfirmationCode = OrderStatus.WaitingConfirmation.GetCode();
+        var inConfirmationCode = OrderStatus.InConfirmation.GetCode();
         var query = GetSimpleOrders()
-            .Where(o => o.StatusCode == waitingConfirmationCode && o.ConfirmationAgentId == agentId)
+            .Where(o => o.StatusCode == inConfirmationCode && o.ConfirmationAgentId == agentId)
             .OrderBy(o => o.MaxConfirmationDateUtc);
 
         var count = await query.CountAsync();
