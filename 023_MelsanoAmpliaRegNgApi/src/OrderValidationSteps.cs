@@ -43,7 +43,7 @@ namespace Melsano.AmpliaRegNg.Api
         PreValidation = 8,
         // Members the site (006) uses. The completed steps are bits of an int (Order.CompletedValidationStepsFlags): values stay 0..30.
         AgreementApprovalAndPaymentProof = 9,
-        AgreementSignature = 10,
+        AgreementSignature = Agreement, // the same step under its other name: the agreement acceptance sets it (DocumentUpload), the validation signatures read AgreementSignature and the agent issuance Agreement
         BioFacial = 11,
         [global::Melsano.DataAnnotations.Code("HolderBiometrics")] Biometrics = HolderBiometrics,
         Biometry = HolderBiometrics, // video conference completion sets it when the type's biometrics step is on, under which RequiredValidationSteps lists Biometrics

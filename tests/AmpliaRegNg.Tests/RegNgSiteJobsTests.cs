@@ -794,6 +794,44 @@ public class RegNgSiteJobsTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task AgentIssuance_AnApprovedTokenOrderWhoseAgreementWasAccepted_IsPreparedForIssue_OneWithoutItIsRefused()
+    {
+        var sales = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority);
+        var (accepted, without) = (await createBrazilOrderAsync(sales), await createBrazilOrderAsync(sales));
+        var manager = new User { Id = Guid.NewGuid(), Name = "Manager", Subject = "sub-manager", EmailAddress = "manager@example.com", Identifier = "52998224725" };
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            db.Add(manager);
+            (await db.Set<BrazilCertificateType>().SingleAsync(t => t.Id == typeId)).KeyMediaType = KeyMediaTypes.CryptoDevice;
+            var order = await db.Orders.SingleAsync(o => o.Number == accepted);
+            (order.Status, order.ValidationAgentId) = (OrderStatus.PendingValidation, manager.Id);
+            order.SetIssueKey1(scope.ServiceProvider.GetRequiredService<IDataProtectionProvider>(), "1234");
+            (await db.Orders.SingleAsync(o => o.Number == without)).Status = OrderStatus.Approved;
+            await db.SaveChangesAsync();
+        }
+        IServiceScope agent() => scopeOf(manager, c => Melsano.Spa.Engine.Authentication.ClaimsPrincipalExtensions.SetRole(c.User, raId, Roles.GeneralManager));
+        Melsano.AmpliaRegNg.Site.Controllers.OrdersController orders(IServiceScope scope) => controller<Melsano.AmpliaRegNg.Site.Controllers.OrdersController>(scope);
+        using (var scope = agent())
+        {
+            await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Business.BusinessService>().InitializeAsync(manager, new Melsano.Spa.Engine.SubscriptionSpecifier(raId));
+            await orders(scope).AcceptAgreement(accepted);
+        }
+        using (var scope = host.Services.CreateScope())
+        {
+            // Its validation signatures (which stop at the PKI SDK licence here) would approve it.
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            (await db.Orders.SingleAsync(o => o.Number == accepted)).Status = OrderStatus.Approved;
+            await db.SaveChangesAsync();
+        }
+
+        using (var scope = agent())
+            Assert.False(string.IsNullOrEmpty((await orders(scope).PrePrepareCertificateIssuingByAgent(accepted)).State));
+        using (var scope = agent())
+            Assert.Equal(ErrorCodes.RENEWAL_WITHOUT_AGREEMENT, (await Assert.ThrowsAsync<ApiException>(() => orders(scope).PrePrepareCertificateIssuingByAgent(without))).ErrorCode);
+    }
+
+    [Fact]
     public async Task Confirmation_TheAgentTakesTheNextOrderFromTheQueue_ItsConfirmationSignaturesStopAtTheSdkLicence()
     {
         var waiting = await createBrazilOrderAsync(await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority));
