@@ -58,9 +58,9 @@ namespace Melsano.AmpliaRegNg.Api
         DossierSignature = 20,
         FaceAuthentication = 21,
         FraudDetection = Saf, // RequiredValidationSteps lists it when SAF is enabled; the SAF step sets SafStep
-        HolderContact = HolderEmailValidation, // the same step under its other name: RequiredValidationSteps lists HolderContact when holder e-mail validation is enabled, the holder e-mail validation checks HolderEmailValidation
+        HolderContact = HolderEmailValidation, // the same step under its other name: RequiredValidationSteps lists HolderContact when holder e-mail validation is enabled, the holder e-mail validation checks HolderEmailValidation (PreValidation)
         HolderData = 24,
-        HolderEmailValidation = 25,
+        HolderEmailValidation = PreValidation, // the same step under its other name: RequiredValidationSteps lists it (HolderContact) when holder e-mail validation is on, the pre-validation status, the video conference start and the pre-validation completion read and set PreValidation
         HolderEmailValidationSendingConfirmed = 26,
         HolderPhoto = BioFacial, // the holder photo update sets BioFacial; the pre-validation reset drops the photo and removes HolderPhoto
         HolderValidated = HolderDocuments, // set by the agent's holder documents update (HolderDocuments: holder document validation step, agent)

@@ -33,7 +33,7 @@ public class RegNgOtpTests : IAsyncLifetime
     public async Task InitializeAsync()
     {
         host = await RegNgSite.ServeAsync("--Email:ServerHost=127.0.0.1", $"--Email:ServerPort={smtp.Port}", "--Email:EnableSsl=false", "--Email:SenderAddress=noreply@example.com",
-            "--Otp:VideoIdentification:DeliveryMethods=Email");
+            "--Otp:VideoIdentification:DeliveryMethods=Email", "--Order:HolderEmailValidationEnabled=true");
         http = host.GetTestClient();
         using var scope = host.Services.CreateScope();
         (raId, typeId) = await RegNgSite.SeedBrazilAuthoritiesAsync(scope.ServiceProvider);
@@ -78,5 +78,32 @@ public class RegNgOtpTests : IAsyncLifetime
         Assert.NotNull((await again.Content.ReadFromJsonAsync<SendOtpResponse>(json))!.Failure);
         Assert.NotNull((await wrong.Content.ReadFromJsonAsync<ValidateOtpResponse>(json))!.Failure);
         Assert.Null((await right.Content.ReadFromJsonAsync<ValidateOtpResponse>(json))!.Failure);
+    }
+
+    [Fact]
+    public async Task PreValidationStatus_WithHolderEmailValidationOn_TheHoldersLinkReadsItsSteps()
+    {
+        var request = new HttpRequestMessage(HttpMethod.Post, "api/brazil/orders")
+        {
+            Content = JsonContent.Create(new OrderCreateRequest<BrazilOrderCreateParameters>
+            {
+                RegistrationAuthority = new AuthorityReference { Id = raId }, CertificateType = new CertificateTypeReference { Id = typeId }, IssueType = IssueTypes.Presential, Validity = new PeriodModel { Years = 1 },
+                Parameters = new BrazilOrderCreateParameters { Cpf = "12345678909", Name = "FULANO DE TAL", BirthDate = "1980-01-02" },
+                Contact = new Melsano.AmpliaRegNg.Api.Contact.ContactData { EmailAddress = "fulano@example.com", Phone = "+5561955555555" },
+            }),
+        };
+        request.Headers.Add("X-Api-Key", await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority));
+        request.Headers.Add("X-Subscription", raId.ToString());
+        var number = (await (await http.SendAsync(request)).Content.ReadFromJsonAsync<OrderCreateResponse>())!.Number;
+        string state;
+        using (var scope = host.Services.CreateScope())
+            state = scope.ServiceProvider.GetRequiredService<ApiSessionProvider>().CreateOtpSession(await scope.ServiceProvider.GetRequiredService<AppDbContext>().Orders.Include(o => o.Holder).SingleAsync(o => o.Number == number), OtpPurposes.PreValidation).token;
+
+        var status = await http.PostAsJsonAsync("api/orders/public/pre-validation/status", new PreValidationStatusRequest { State = state });
+
+        Assert.Equal(HttpStatusCode.OK, status.StatusCode);
+        var read = (await status.Content.ReadFromJsonAsync<PreValidationStatusResponse>(json))!;
+        Assert.Equal((number, false), (read.OrderNumber, read.HolderEmailAddressVerified));
+        Assert.Equal([PreValidationSteps.HolderEmailAddress], read.Steps);
     }
 }
