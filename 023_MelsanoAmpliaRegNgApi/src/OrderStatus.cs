@@ -75,7 +75,7 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("I_VAL")] Decided = InValidation, // the same status under its other name: the validation signatures read Decided, an agent's start sets InValidation (OnValidation, PendingValidation), and the agreement acceptance the signatures need takes only InValidation
         [Code("S39")] DecidedPendingAgreement = 39,
         [Code("IN_PRO")] InProcess = 40,
-        [Code("INF")] Info = 41,
+        [Code("W_VAL")] Info = WaitingValidation, // the same status under its other name: an order created without validation started sets Info, the agent's validation start and the validation across authorities take WaitingValidation
         [Code("NOT")] Notified = 42,
         [Code("PRE_APP")] PreApproved = 43,
         [Code("ONL_ISS")] OnlineIssuance = 44,

@@ -748,7 +748,7 @@ public class RegNgSiteJobsTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task Approval_TheAgentTakesAVideoIdentifiedOrderFromTheQueueStartsItAndAcceptsItsAgreement_ItsValidationSignaturesStopAtTheSdkLicence()
+    public async Task Approval_TheAgentTakesAVideoIdentifiedOrderFromTheQueueStartsItAndAcceptsItsAgreement_ItsValidationSignaturesStopAtTheSdkLicence_ACreatedOneIsStartedDirectly()
     {
         var sales = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority);
         var video = await createBrazilOrderAsync(sales, IssueTypes.VideoIdentification, await videoIdentificationHolderTypeAsync());
@@ -791,6 +791,9 @@ public class RegNgSiteJobsTests : IAsyncLifetime
 
         Assert.Equal(ErrorCodes.OrderIsInWrongValidationStatus, refused.ErrorCode);
         Assert.True(stopped is Melsano.Pki.LicenseException || stopped.InnerException is Melsano.Pki.LicenseException, stopped.ToString());
+        // An order created without a started validation waits for it: its agent starts it directly.
+        using (var scope = agent())
+            Assert.Null((await orders(scope).StartValidation(open, new())).Failure);
     }
 
     [Fact]
