@@ -19,7 +19,7 @@ namespace AmpliaRegNg.Tests;
 
 /// <summary>
 /// The holder's order OTP over HTTP (anonymous, by the state of its OTP session): sent by e-mail through the
-/// site's MailKit sender to a local SMTP receiver, validated with the code the mail carries.
+/// site's MailKit sender to a local SMTP receiver, validated with the code the mail carries; the holder's pre-validation link.
 /// </summary>
 [Collection(RegNgSite.Collection)]
 public class RegNgOtpTests : IAsyncLifetime
@@ -45,8 +45,8 @@ public class RegNgOtpTests : IAsyncLifetime
         smtp.Dispose();
     }
 
-    [Fact]
-    public async Task OrderOtp_SentByEmailToTheHolder_ItsCodeValidates_AnotherSendWaitsForTheResendTime()
+    /// <summary>A presential order created by the sales application, and the state of an OTP session of the purpose on it.</summary>
+    async Task<(string number, string state)> createOrderAsync(OtpPurposes purpose)
     {
         var request = new HttpRequestMessage(HttpMethod.Post, "api/brazil/orders")
         {
@@ -60,9 +60,14 @@ public class RegNgOtpTests : IAsyncLifetime
         request.Headers.Add("X-Api-Key", await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority));
         request.Headers.Add("X-Subscription", raId.ToString());
         var number = (await (await http.SendAsync(request)).Content.ReadFromJsonAsync<OrderCreateResponse>())!.Number;
-        string state;
         using (var scope = host.Services.CreateScope())
-            state = scope.ServiceProvider.GetRequiredService<ApiSessionProvider>().CreateOtpSession(await scope.ServiceProvider.GetRequiredService<AppDbContext>().Orders.Include(o => o.Holder).SingleAsync(), OtpPurposes.VideoIdentification).token;
+            return (number, scope.ServiceProvider.GetRequiredService<ApiSessionProvider>().CreateOtpSession(await scope.ServiceProvider.GetRequiredService<AppDbContext>().Orders.Include(o => o.Holder).SingleAsync(o => o.Number == number), purpose).token);
+    }
+
+    [Fact]
+    public async Task OrderOtp_SentByEmailToTheHolder_ItsCodeValidates_AnotherSendWaitsForTheResendTime()
+    {
+        var (number, state) = await createOrderAsync(OtpPurposes.VideoIdentification);
 
         var sent = await http.PostAsJsonAsync("api/order-otps/send", new SendOtpRequest { State = state, DeliveryMethod = OtpDeliveryMethods.Email });
         var again = await http.PostAsJsonAsync("api/order-otps/send", new SendOtpRequest { State = state, DeliveryMethod = OtpDeliveryMethods.Email });
@@ -83,21 +88,7 @@ public class RegNgOtpTests : IAsyncLifetime
     [Fact]
     public async Task PreValidationStatus_WithHolderEmailValidationOn_TheHoldersLinkReadsItsSteps()
     {
-        var request = new HttpRequestMessage(HttpMethod.Post, "api/brazil/orders")
-        {
-            Content = JsonContent.Create(new OrderCreateRequest<BrazilOrderCreateParameters>
-            {
-                RegistrationAuthority = new AuthorityReference { Id = raId }, CertificateType = new CertificateTypeReference { Id = typeId }, IssueType = IssueTypes.Presential, Validity = new PeriodModel { Years = 1 },
-                Parameters = new BrazilOrderCreateParameters { Cpf = "12345678909", Name = "FULANO DE TAL", BirthDate = "1980-01-02" },
-                Contact = new Melsano.AmpliaRegNg.Api.Contact.ContactData { EmailAddress = "fulano@example.com", Phone = "+5561955555555" },
-            }),
-        };
-        request.Headers.Add("X-Api-Key", await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority));
-        request.Headers.Add("X-Subscription", raId.ToString());
-        var number = (await (await http.SendAsync(request)).Content.ReadFromJsonAsync<OrderCreateResponse>())!.Number;
-        string state;
-        using (var scope = host.Services.CreateScope())
-            state = scope.ServiceProvider.GetRequiredService<ApiSessionProvider>().CreateOtpSession(await scope.ServiceProvider.GetRequiredService<AppDbContext>().Orders.Include(o => o.Holder).SingleAsync(o => o.Number == number), OtpPurposes.PreValidation).token;
+        var (number, state) = await createOrderAsync(OtpPurposes.PreValidation);
 
         var status = await http.PostAsJsonAsync("api/orders/public/pre-validation/status", new PreValidationStatusRequest { State = state });
 

@@ -26,19 +26,25 @@ namespace AmpliaRegNg.Tests;
 [Collection(RegNgSite.Collection)]
 public class RegNgSiteJobsTests : IAsyncLifetime
 {
+    readonly Commons.Tests.SmtpReceiver smtp = new();
     IHost host = null!;
     HttpClient http = null!;
     Guid raId, typeId;
 
     public async Task InitializeAsync()
     {
-        host = await RegNgSite.ServeAsync("--General:EnablePep=true", "--Alert:Enabled=true", "--VideoIdentification:Enabled=true", "--TelreTo:Endpoint=http://127.0.0.1:1/");
+        host = await RegNgSite.ServeAsync("--General:EnablePep=true", "--Alert:Enabled=true", "--VideoIdentification:Enabled=true", "--TelreTo:Endpoint=http://127.0.0.1:1/",
+            "--Email:ServerHost=127.0.0.1", $"--Email:ServerPort={smtp.Port}", "--Email:EnableSsl=false", "--Email:SenderAddress=noreply@example.com");
         http = host.GetTestClient();
         using var scope = host.Services.CreateScope();
         (raId, typeId) = await RegNgSite.SeedBrazilAuthoritiesAsync(scope.ServiceProvider);
     }
 
-    public Task DisposeAsync() => RegNgSite.StopAsync(host);
+    public async Task DisposeAsync()
+    {
+        await RegNgSite.StopAsync(host);
+        smtp.Dispose();
+    }
 
     async Task<HttpResponseMessage> sendAsync(string apiKey, HttpMethod method, string path, object? body = null)
     {
@@ -422,6 +428,21 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         var orders = check.ServiceProvider.GetRequiredService<AppDbContext>().Orders;
         Assert.Equal(OrderStatus.Declined, (await orders.SingleAsync(o => o.Number == video)).Status);
         Assert.NotEqual(OrderStatus.Declined, (await orders.SingleAsync(o => o.Number == presential)).Status);
+    }
+
+    [Fact]
+    public async Task Notify_AVideoIdentificationOrdersHolderIsMailedItsLinkByTheJob()
+    {
+        var video = await createBrazilOrderAsync(await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority), IssueTypes.VideoIdentification, await videoIdentificationHolderTypeAsync());
+        using (var scope = host.Services.CreateScope())
+        {
+            var notification = await scope.ServiceProvider.GetRequiredService<AppDbContext>().Notifications.SingleAsync(n => n.Order.Number == video);
+            await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Jobs.INotifyJob>().RunAsync(notification.Id, Hangfire.JobCancellationToken.Null);
+        }
+
+        var mail = Assert.Single(smtp.Messages);
+        Assert.Equal(["fulano@example.com"], mail.Recipients);
+        Assert.Contains("video-identification?state=", MimeKit.MimeMessage.Load(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(mail.Data))).HtmlBody);
     }
 
     [Fact]
