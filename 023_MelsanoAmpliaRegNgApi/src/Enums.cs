@@ -292,7 +292,7 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("CON_ORD")] ConfirmOrder = 5,
         [Code("EXP_ORD")] ExpireOrder = 6,
         [Code("OR_VCA")] OrderAllowedVideoConference = OrderVideoConferenceAllowed,
-        [Code("ORD_PEN_SAF_CHE")] OrderPendingSafCheck = 7,
+        [Code("OR_PVC")] OrderPendingSafCheck = OrderPreValidationCompleted, // the same event under its other name: the pre-validation completion notifies and looks for OrderPendingSafCheck, the webhook job sends OrderPreValidationCompleted
         [Code("ORD_SCH")] OrderStatusTransition = OrderStatusChanged,
         [Code("REJ_ORD")] RejectOrder = 8,
         [Code("SEN_SMS_FAI")] SendSmsFailure = 9,
