@@ -35,8 +35,8 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("W_ONIS")]
         WaitingOnlineIssue = 13,
         // Members the site (006) uses.
-        [Code("APPR")] APPROVED = Approved, // the same status under its other name: validation sets Approved, the pre-validation gates check APPROVED
-        [Code("APPR")] Approved = 15,
+        [Code("W_I")] APPROVED = Approved, // the same status under its other name: validation sets Approved, the pre-validation gates check APPROVED
+        [Code("W_I")] Approved = WaitingIssue, // the same status under its other name: the approval sets Approved and notifies the holder to issue, the holder issuance and the data lock read WaitingIssue
         [Code("ARC")] Archived = 16,
         [Code("BLO")] Blocked = 17,
         [Code("COMPLETE")] Completed = 18,
@@ -66,7 +66,7 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("PENDING")] WithPendency = Pending,
         [Code("HP")] PendingHolder = HolderPendency,
         [Code("ISSUED")] CertificateIssued = Issued,
-        [Code("APPR")] ValidationApproved = Approved,
+        [Code("W_I")] ValidationApproved = Approved,
         [Code("W_ONIS")] WaitingOnlineIssuance = WaitingOnlineIssue,
         [Code("W_VID")] ApprovedPendingVideoIdentification = WaitingVideoIdentification,
         [Code("CRE")] Created = 35,

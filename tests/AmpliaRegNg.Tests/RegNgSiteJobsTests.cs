@@ -30,6 +30,7 @@ public class RegNgSiteJobsTests : IAsyncLifetime
     IHost host = null!;
     HttpClient http = null!;
     Guid raId, typeId;
+    static readonly System.Text.Json.JsonSerializerOptions json = new System.Text.Json.JsonSerializerOptions(System.Text.Json.JsonSerializerDefaults.Web) { Converters = { new System.Text.Json.Serialization.JsonStringEnumConverter() } };
 
     public async Task InitializeAsync()
     {
@@ -735,7 +736,7 @@ public class RegNgSiteJobsTests : IAsyncLifetime
             (await db.Orders.SingleAsync(o => o.Number == other)).RegistrationAuthorityId = otherRa.Id;
             await db.SaveChangesAsync();
         }
-        async Task<ValidationCheckupResponse> checkupAsync(string number) => (await (await sendAsync(manager, HttpMethod.Get, $"api/orders/{number}/validation/checkup")).Content.ReadFromJsonAsync<ValidationCheckupResponse>(new System.Text.Json.JsonSerializerOptions(System.Text.Json.JsonSerializerDefaults.Web) { Converters = { new System.Text.Json.Serialization.JsonStringEnumConverter() } }))!;
+        async Task<ValidationCheckupResponse> checkupAsync(string number) => (await (await sendAsync(manager, HttpMethod.Get, $"api/orders/{number}/validation/checkup")).Content.ReadFromJsonAsync<ValidationCheckupResponse>(json))!;
 
         var found = await checkupAsync(own);
         var unknown = await checkupAsync("999999");
@@ -853,6 +854,33 @@ public class RegNgSiteJobsTests : IAsyncLifetime
             Assert.False(string.IsNullOrEmpty((await orders(scope).PrePrepareCertificateIssuingByAgent(accepted)).State));
         using (var scope = agent())
             Assert.Equal(ErrorCodes.RENEWAL_WITHOUT_AGREEMENT, (await Assert.ThrowsAsync<ApiException>(() => orders(scope).PrePrepareCertificateIssuingByAgent(without))).ErrorCode);
+    }
+
+    [Fact]
+    public async Task HolderIssuance_AnApprovedOrderIsPreparedWithItsIssueKeys_AWrongKeyIsRefused()
+    {
+        var number = await createBrazilOrderAsync(await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority));
+        using (var scope = host.Services.CreateScope())
+        {
+            // As the approval leaves it: approved, with the issue keys its holder was sent.
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var order = await db.Orders.SingleAsync(o => o.Number == number);
+            var protector = scope.ServiceProvider.GetRequiredService<IDataProtectionProvider>();
+            (order.Status, order.ApprovalDate) = (OrderStatus.Approved, DateTimeOffset.UtcNow);
+            order.SetIssueKey1(protector, "1234");
+            order.SetIssueKey2(protector, "5678");
+            await db.SaveChangesAsync();
+        }
+        var manager = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.GeneralManager);
+        async Task<PrepareCertificateIssuingResponse2> prepareAsync(string issueKey2) =>
+            (await (await sendAsync(manager, HttpMethod.Post, "api/orders/v2/issue", new PrepareCertificateIssuingRequest { OrderNumber = number, IssueKey1 = "1234", IssueKey2 = issueKey2 })).Content.ReadFromJsonAsync<PrepareCertificateIssuingResponse2>(json))!;
+
+        var wrong = await prepareAsync("0000");
+        var prepared = await prepareAsync("5678");
+
+        Assert.Equal(PrepareCertificateIssuingFailures.InvalidAuthenticationInfo, wrong.Failure);
+        Assert.Null(prepared.Failure);
+        Assert.False(string.IsNullOrEmpty(prepared.State));
     }
 
     [Fact]
@@ -1071,7 +1099,6 @@ public class RegNgSiteJobsTests : IAsyncLifetime
                 await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Uploads, upload.ToString(), upload.ToByteArray());
         }
         var number = await createBrazilOrderAsync(await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority));
-        var json = new System.Text.Json.JsonSerializerOptions(System.Text.Json.JsonSerializerDefaults.Web) { Converters = { new System.Text.Json.Serialization.JsonStringEnumConverter() } };
         Melsano.AmpliaRegNg.Api.Holders.UploadHolderFileRequest file(Guid upload, HolderFileTypes type, HolderFileSubtypes? subtype = null, DocumentParts? part = null)
             => new() { StorageId = upload, FileName = "doc.jpg", MimeType = "image/jpeg", Type = type.ToString(), Subtype = subtype, DocumentPart = part };
         async Task<string> updateAsync(List<Guid> deleted, params Melsano.AmpliaRegNg.Api.Holders.UploadHolderFileRequest[] added)
