@@ -41,16 +41,16 @@ namespace Melsano.AmpliaRegNg.Api
         OnlineIssuance = 5,
         // Members the site (006) uses.
         [Code("AVC")] AcceptVideoConferenceTerms = 6,
-        [Code("EV")] EmailValidation = 7,
+        [Code("HEV")] EmailValidation = HolderEmailValidation, // the holder e-mail validation under the names its pieces use: the link's validity (EmailValidation), the pre-validation link and status (PreValidation), the invite, code and acceptance (ValidateHolderEmail), the e-mail destination (HolderEmailValidation)
         [Code("HI")] HolderIdentification = 8,
         [Code("IDE")] Identification = 9,
         [Code("OIV")] OrderIssuerValidation = 10,
         [Code("OTH")] Other = 11,
         [Code("PC")] PhoneChange = 12,
         [Code("PV")] PhoneValidation = 13,
-        [Code("PRE")] PreValidation = 14,
+        [Code("HEV")] PreValidation = HolderEmailValidation,
         [Code("SD")] SignDocument = 15,
-        [Code("VHE")] ValidateHolderEmail = 16,
+        [Code("HEV")] ValidateHolderEmail = HolderEmailValidation,
         [Code("VC")] VideoConference = Videoconference,
     }
 }

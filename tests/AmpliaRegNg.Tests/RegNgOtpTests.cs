@@ -45,29 +45,29 @@ public class RegNgOtpTests : IAsyncLifetime
         smtp.Dispose();
     }
 
-    /// <summary>A presential order created by the sales application, and the state of an OTP session of the purpose on it.</summary>
-    async Task<(string number, string state)> createOrderAsync(OtpPurposes purpose)
+    /// <summary>An order created by the sales application, and the state of an OTP session of the purpose on it.</summary>
+    async Task<(string number, string state, OrderCreateResponse created)> createOrderAsync(OtpPurposes purpose, IssueTypes issueType = IssueTypes.Presential)
     {
         var request = new HttpRequestMessage(HttpMethod.Post, "api/brazil/orders")
         {
             Content = JsonContent.Create(new OrderCreateRequest<BrazilOrderCreateParameters>
             {
-                RegistrationAuthority = new AuthorityReference { Id = raId }, CertificateType = new CertificateTypeReference { Id = typeId }, IssueType = IssueTypes.Presential, Validity = new PeriodModel { Years = 1 },
+                RegistrationAuthority = new AuthorityReference { Id = raId }, CertificateType = new CertificateTypeReference { Id = typeId }, IssueType = issueType, Validity = new PeriodModel { Years = 1 },
                 Parameters = new BrazilOrderCreateParameters { Cpf = "12345678909", Name = "FULANO DE TAL", BirthDate = "1980-01-02" },
                 Contact = new Melsano.AmpliaRegNg.Api.Contact.ContactData { EmailAddress = "fulano@example.com", Phone = "+5561955555555" },
             }),
         };
         request.Headers.Add("X-Api-Key", await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority));
         request.Headers.Add("X-Subscription", raId.ToString());
-        var number = (await (await http.SendAsync(request)).Content.ReadFromJsonAsync<OrderCreateResponse>())!.Number;
+        var created = (await (await http.SendAsync(request)).Content.ReadFromJsonAsync<OrderCreateResponse>(json))!;
         using (var scope = host.Services.CreateScope())
-            return (number, scope.ServiceProvider.GetRequiredService<ApiSessionProvider>().CreateOtpSession(await scope.ServiceProvider.GetRequiredService<AppDbContext>().Orders.Include(o => o.Holder).SingleAsync(o => o.Number == number), purpose).token);
+            return (created.Number, scope.ServiceProvider.GetRequiredService<ApiSessionProvider>().CreateOtpSession(await scope.ServiceProvider.GetRequiredService<AppDbContext>().Orders.Include(o => o.Holder).SingleAsync(o => o.Number == created.Number), purpose).token, created);
     }
 
     [Fact]
     public async Task OrderOtp_SentByEmailToTheHolder_ItsCodeValidates_AnotherSendWaitsForTheResendTime()
     {
-        var (number, state) = await createOrderAsync(OtpPurposes.VideoIdentification);
+        var (number, state, _) = await createOrderAsync(OtpPurposes.VideoIdentification);
 
         var sent = await http.PostAsJsonAsync("api/order-otps/send", new SendOtpRequest { State = state, DeliveryMethod = OtpDeliveryMethods.Email });
         var again = await http.PostAsJsonAsync("api/order-otps/send", new SendOtpRequest { State = state, DeliveryMethod = OtpDeliveryMethods.Email });
@@ -86,9 +86,10 @@ public class RegNgOtpTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task PreValidationStatus_WithHolderEmailValidationOn_TheHoldersLinkReadsItsSteps()
+    public async Task PreValidationStatus_WithHolderEmailValidationOn_TheLinkATokenOrdersCreationGivesReadsItsSteps()
     {
-        var (number, state) = await createOrderAsync(OtpPurposes.PreValidation);
+        var (number, _, created) = await createOrderAsync(OtpPurposes.PreValidation, IssueTypes.Token);
+        var state = Uri.UnescapeDataString(created.PreValidation.Url.Split("state=")[1]);
 
         var status = await http.PostAsJsonAsync("api/orders/public/pre-validation/status", new PreValidationStatusRequest { State = state });
 
