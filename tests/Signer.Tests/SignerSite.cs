@@ -12,7 +12,7 @@ namespace Signer.Tests;
 /// </summary>
 public static class SignerSite
 {
-    public const string Server = "Host=127.0.0.1;Port=5432;Username=postgres";
+    public const string Server = "Host=127.0.0.1;Port=5432;Username=postgres;Command Timeout=120";
 
     /// <summary>Host tests run one at a time: Hangfire keeps its storage process-wide (JobStorage.Current).</summary>
     public const string Collection = "Signer site host";

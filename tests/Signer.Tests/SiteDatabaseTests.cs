@@ -10,7 +10,7 @@ namespace Signer.Tests;
 /// </summary>
 public class SiteDatabaseTests
 {
-    internal static string PgServer => Environment.GetEnvironmentVariable("SIGNER_TEST_PG") ?? "Host=127.0.0.1;Port=5432;Username=postgres";
+    internal static string PgServer => Environment.GetEnvironmentVariable("SIGNER_TEST_PG") ?? "Host=127.0.0.1;Port=5432;Username=postgres;Command Timeout=120";
 
     internal static PostgresDbContext NewContext(string database)
         => new(new DbContextOptionsBuilder<PostgresDbContext>().UseNpgsql($"{PgServer};Database={database}").Options);
