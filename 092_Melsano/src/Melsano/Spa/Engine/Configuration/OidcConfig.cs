@@ -16,7 +16,7 @@ public class OidcConfig
     public bool SkipIssuerCheck { get; set; }
     public bool StrictDiscoveryDocumentValidation { get; set; }
     public string? CustomScopes { get; set; }
-    public string? NameClaim { get; set; }
+    public string? NameClaim { get; set; } = "name";
     public string? EmailAddressClaim { get; set; }
     public string? CpfClaim { get; set; }
     public bool IsUsernameCpf { get; set; }
