@@ -127,11 +127,13 @@ public static class MelsanoAuthorizationServiceCollectionExtensions
                 policy.Requirements.Add(new IsParentIntegrationDisabledRequirement(requireAlsoForApplications: false));
             });
 
-            // Two policies are added for each permission value, one checked on the request's
+            // Two policies are added for each permission name, one checked on the request's
             // subscription and one on the root subscription. For example, 3 permissions give 6
-            // policies.
-            foreach (TPermissions permission in Enum.GetValues(typeof(TPermissions)))
+            // policies. Each name gets its own, so an alias (a name sharing another's value) is
+            // found under the name its callers ask for.
+            foreach (var name in Enum.GetNames(typeof(TPermissions)))
             {
+                var permission = (TPermissions)Enum.Parse(typeof(TPermissions), name);
                 foreach (var onRoot in new[] { false, true })
                 {
                     var requirement = new HasPermissionRequirement<TPermissions>(
@@ -139,9 +141,9 @@ public static class MelsanoAuthorizationServiceCollectionExtensions
                         onRoot: onRoot
                     );
 
-                    // Names come from the requirement itself, so callers must use
-                    // Policies.FormatPolicyName with the same flag to refer to these policies.
-                    var fullPolicyName = Policies.FormatPolicyName(requirement);
+                    // Callers must use Policies.FormatPolicyName with the same flag to refer to
+                    // these policies.
+                    var fullPolicyName = Policies.FormatPolicyName(name, onRoot);
 
                     options.AddPolicy(fullPolicyName, policy =>
                     {
