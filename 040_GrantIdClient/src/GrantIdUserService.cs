@@ -72,6 +72,38 @@ namespace Grant.Id.Client
         public Task<UserEmailFactorVerificationResponse> CheckEmailFactorAsync(string userId, UserEmailFactorVerificationRequest request) => client.SendAsync<UserEmailFactorVerificationResponse>(HttpMethod.Post, $"api/users/{userId}/email-factor/verify", request);
 
         /// <summary>
+        /// The user or else the pending invitation holding the username (api/users/user-or-invitation);
+        /// null when neither exists (UserNotFound).
+        /// </summary>
+        public async Task<UserOrInvitationModel> FindUserOrInvitationByUsernameAsync(string username)
+        {
+            try
+            {
+                return await client.SendAsync<UserOrInvitationModel>(HttpMethod.Get, "api/users/user-or-invitation" + Query(("username", username)));
+            }
+            catch (GrantIdApiException ex) when (ex.Code == Grant.Id.Api.ErrorCode.UserNotFound)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Gives the user holding the e-mail the subject (api/users/subject); a refusal is a failed result.
+        /// </summary>
+        public async Task<GrantIdResult<bool>> SetSubjectToUserEmailAsync(string email, string subject)
+        {
+            try
+            {
+                await client.SendAsync(HttpMethod.Put, "api/users/subject", new { email, subject });
+                return GrantIdResult.Ok(true);
+            }
+            catch (GrantIdApiException ex)
+            {
+                return GrantIdResult.Fail<bool>(ex);
+            }
+        }
+
+        /// <summary>
         /// The authorization server's userinfo endpoint, called with the user's access token.
         /// </summary>
         public async Task<UserInfoResponse> GetUserInfoAsync(string accessToken)

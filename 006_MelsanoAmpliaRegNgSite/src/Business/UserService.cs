@@ -77,7 +77,6 @@ public class UserService
     /// <param name="request">The request containing the details of the user to create, including identifier, name, birth date, contact
     /// information, subscription, and an optional predefined user. Cannot be null.</param>
     /// <returns>The newly created user entity.</returns>
-#if GRANTID_INVITATIONS // another version's creation (Grant.Id invitations, FindUserOrInvitationByUsernameAsync, SetSubjectToUserEmailAsync, GrantIdResult) the served client lacks
     public async Task<User> CreateUserAsync(CreateUserRequest request)
     {
         validateBaseUserRequest(request);
@@ -116,7 +115,7 @@ public class UserService
             {
                 // The ApiException thrown here is also caught by the catch below, which runs the
                 // delete a second time before rethrowing.
-                await dbContext.Database.ExecuteSqlInterpolatedAsync($"delete from users where id={user.Id}");
+                await dbContext.Users.Where(u => u.Id == user.Id).ExecuteDeleteAsync();
                 throw new ApiException(ErrorCodes.GrantIdError,
                     $"Error linking Grant.Id user {grantUser.Id} to user {user.Id}. User removed from database with success.",
                     new Exception(result.Error!.Message));
@@ -124,7 +123,7 @@ public class UserService
         }
         catch (Exception ex)
         {
-            await dbContext.Database.ExecuteSqlInterpolatedAsync($"delete from users where id={user.Id}");
+            await dbContext.Users.Where(u => u.Id == user.Id).ExecuteDeleteAsync();
             // An ApiException from the failure branch is rethrown unchanged. Any other exception
             // is wrapped as GrantIdError with the original as its inner exception.
             if (ex is ApiException)
@@ -155,7 +154,6 @@ public class UserService
 
         return user;
     }
-#endif
 
     /// <summary>
     /// Associates the specified user with the request subscription, updating access information as needed.

@@ -21,6 +21,11 @@ public class GrantUserModel
     }
 
     /// <summary>
+    /// A Grant.Id user (or the invitation found for a username) as the user creation records it.
+    /// </summary>
+    public static implicit operator GrantUserModel(UserModel model) => new(model);
+
+    /// <summary>
     /// Id comes from the create response; all other fields echo the request that was sent.
     /// </summary>
     public GrantUserModel(ApplicationCreateUserRequest grantUserRequest, ApplicationCreateUserResponse grantUserResponse)

@@ -80,7 +80,6 @@ public class UsersController : BusinessController
         return await BusinessService.GetUnfilteredAgentModelAsync( user );
     }
 
-#if GRANTID_INVITATIONS // UserService.CreateUserAsync is another version's creation through Grant.Id invitations (fenced there)
     /// <summary>
     /// Cria um usuário a partir do CPF ou email.
     /// Caso seja passado um CPF, busca dados cadastrais no Serpro para gerar usuário. Caso seja passado o email, cria usuário vazio.
@@ -99,7 +98,6 @@ public class UsersController : BusinessController
             Id = user.Id
         };
     }
-#endif
 
     /// <summary>
     /// Edita os dados de um usuário
