@@ -911,7 +911,6 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
 
             await this.orderService.UnlockOrderAsync(order, requestContext.GetUserAgent(), request);
         }
-#if OTHER_STATUS_MODEL // another version's open validation queue (OrderRepository.SelectOpenValidationOrdersByUserIdAsync, fenced there)
 
         [HttpGet("open")]
         [RequirePermission(Api.Permissions.PE_Consultar_Pedidos_Proprios, false)]
@@ -923,7 +922,6 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
             // by the video identification flag within the request's registration authority.
             return await this.orderRepository.SelectOpenValidationOrdersByUserIdAsync(user.Id, queryType, searchParams, await requestContext.GetRegistrationAuthorityFromRequestAsync(), videoIdentification);
         }
-#endif
 
         [HttpPost("{number}/unlink-confirmation")]
         public async Task UnlinkConfirmation(string number, UnlinkAgentRequest request)
@@ -1061,7 +1059,6 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
 
             return await orderService.PrepareCertificateIssuingBySubjectAsync(request);
         }
-#if AGENT_REVOCATION // the agent-signed revocation (OrderService.Start/CompleteAgentRevokeCertificateAsync) is held by no piece; revocation without the signed document is OrderService.RevokeCertificateAsync
 
         [HttpPost("{number}/revocation")]
         public async Task<StartAgentRevocationResponse> StartAgentRevocationOrder(string number, StartAgentRevocationRequest request)
@@ -1088,7 +1085,6 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
 
             await this.orderService.CompleteAgentRevokeCertificateAsync(user, order, session, request);
         }
-#endif
 
         [HttpGet("{number}/latest-similar")]
         public async Task<GetLatestSimilarOrderResponse> GetLatestSimilarOrder(string number)
@@ -2109,7 +2105,6 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
 
             return result;
         }
-#if PUBLIC_REVOCATION // the holder's revocation request letter flow (OrderService.Start/CompletePublicRevocationAsync) is held by no piece
 
         [AllowAnonymous]
         [HttpPost("public/revocation")]
@@ -2127,7 +2122,6 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
         {
             await orderService.CompletePublicRevocationAsync(request);
         }
-#endif
 
         [AllowAnonymous]
         [HttpGet("public/certificate-search/brazil")]

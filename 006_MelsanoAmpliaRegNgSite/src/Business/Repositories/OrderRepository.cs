@@ -330,27 +330,25 @@ public partial class OrderRepository
         return results;
     }
 
-#if OTHER_STATUS_MODEL // another version's open validation queue (Constants.Status, Order.ValidationExpirationDateUtc/VideoIdentificationStatus, RegistrationAuthority.ServiceProviderId: members this site's Order lacks)
     public async Task<PaginatedSearchResponse<OrderSummary>> SelectOpenValidationOrdersByUserIdAsync(Guid userId, OpenOrderQueryType queryType, PaginatedSearchParams searchParams,
         RegistrationAuthority? registrationAuthority, bool videoIdentification)
     {
-        // Orders whose validation window has passed never appear, whatever their status or agent.
+        // Orders whose deadline has passed never appear, whatever their status or agent (no deadline:
+        // never expired, as Order.IsExpired). Status and issue type are not mapped: the stored codes
+        // are compared.
+        var now = timeProvider.Now.UtcDateTime;
+        var videoIdentificationCode = IssueTypes.VideoIdentification.GetCode();
         var openOrders = GetSimpleOrders()
-            .Where(o => o.ValidationExpirationDateUtc > timeProvider.UtcNow)
-            .Where(o => o.Type!.VideoIdentificationRequired == videoIdentification);
+            .Where(o => o.MaxConfirmationDateUtc == null || o.MaxConfirmationDateUtc > now)
+            .Where(o => (o.IssueTypeCode == videoIdentificationCode) == videoIdentification);
 
-        if (!videoIdentification)
-        {
-            openOrders = openOrders.Where(o =>
-                o.Status == Constants.Status.WaitingValidation ||
-                o.Status == Constants.Status.WaitingImages);
-        }
-        else
-        {
-            openOrders = openOrders.Where(o =>
-                o.VideoIdentificationStatus == Constants.VideoIdentificationStatus.WaitingContact ||
-                o.VideoIdentificationStatus == Constants.VideoIdentificationStatus.WaitingInitialOrientations);
-        }
+        // Open validations: waiting for an agent (or for the holder's resources) and started by one
+        // (InValidation, as an agent's start and the completed video identification set it); a video
+        // identification order also while it waits for the holder's video.
+        var statusCodes = (!videoIdentification
+            ? new[] { OrderStatus.WaitingValidation, OrderStatus.InValidation, OrderStatus.WaitingResources }
+            : new[] { OrderStatus.WaitingVideoIdentification, OrderStatus.InValidation }).Select(s => s.GetCode()).ToList();
+        openOrders = openOrders.Where(o => statusCodes.Contains(o.StatusCode));
         
 
         if (queryType == OpenOrderQueryType.CurrentValidation)
@@ -366,14 +364,13 @@ public partial class OrderRepository
         // This branch and ToBeValidated read registrationAuthority with the null-forgiving
         // operator, so callers must pass one for these two query types.
         if (queryType == OpenOrderQueryType.CurrentValidationByOtherUserForManager)
-            openOrders = openOrders.Where(o => o.RegistrationAuthority!.ServiceProviderId == registrationAuthority!.ServiceProviderId);
+            openOrders = openOrders.Where(o => o.RegistrationAuthorityId == registrationAuthority!.Id);
 
         if (queryType == OpenOrderQueryType.ToBeValidated)
         {
             openOrders = openOrders.Where(o => o.ValidationAgentId == null);
 
-            openOrders = openOrders.Where(o => o.RegistrationAuthority != null &&
-                o.RegistrationAuthority.ServiceProviderId == registrationAuthority!.ServiceProviderId);
+            openOrders = openOrders.Where(o => o.RegistrationAuthorityId == registrationAuthority!.Id);
 
             // Video orders still waiting for an agent must also pass the video identification
             // queue filter for the caller's registration authority.
@@ -385,7 +382,7 @@ public partial class OrderRepository
 
         // Oldest orders come first, which also gives a fixed order for paging.
         var query = openOrders
-            .OrderBy(o => o.CreateDateUtc);
+            .OrderBy(o => o.CreationDateUtc);
 
         var count = await query.CountAsync();
 
@@ -398,7 +395,6 @@ public partial class OrderRepository
 
         return new PaginatedSearchResponse<OrderSummary>(summaryOrders, count);
     }
-#endif
 
     public Task<bool> AnyOfType(Guid certificateTypeId)
     {
