@@ -197,6 +197,9 @@ namespace Melsano.Amplia.Api
         OtpClient = 12,
         [Code("KSP")]
         KeyStorePartition = 13,
+        // The engine's administration entity (007 CommonEntityTypes).
+        [Code("ADM")]
+        Administration = 14,
     }
 
     /// <summary>
@@ -490,5 +493,18 @@ namespace Melsano.Amplia.Api
         CertificateAlreadyIssued = OrderAlreadyIssued,
         CertificationAuthorityNotFound = CANotFound,
         INVALID_PARAMETERS = BadTemplateParameters,
+        // The engine's codes (007 CommonErrorCodes, converted by name): the names the site already has under another form
+        // are aliases of them, the others take the next numbers.
+        InvalidCaptchaTicket = 280, CaptchaRequired = 281, ActionDisabled = 282, BlobNotFound = 283, Certificate_NotMatching = 284,
+        Deleted = 285, InvalidHeader = 286, InvalidModel = 287, NotAllowed = 288, UserOrAgentNotFound = 289, AlreadyExists = 290,
+        Unsupported = 291,
+        ItemNotFound = NotFound, EntityNotFound = NotFound, InvalidCode = InvalidClaimCode, MissingUser = NotRegistered,
+        NoRoleSpecified = RoleMissing, GrantIdApiError = GrantIdError, RootSubscriptionNotAllowed = CANNOT_SPECIFY_ROOT_SUBSCRIPTION,
+        CaptchaDisabledButExpected = CaptchaDisabled, CaptchaInvalid = InvalidCaptcha, CaptchaResponseInvalid = InvalidCaptcha,
+        CaptchaResponseParameterRequired = CaptchaRequired, CaptchaTicketMissing = CaptchaTicketHeaderMissing,
+        CaptchaTicketNotFound = CaptchaTicketHeaderMissing, CaptchaTicketEmpty = CaptchaTicketHeaderEmpty, CaptchaTicketInvalid = InvalidCaptchaTicket,
+        PublicKeyAuthentication_Expired = PublicKeyAuthenticationExpired, PublicKeyAuthentication_MissingState = PublicKeyAuthenticationSessionMissing,
+        PublicKeyAuthentication_InvalidState = InvalidPublicKeyAuthenticationSession, Challenge_Reused = NonceReused,
+        Certificate_SignatureVerificationFailed = InvalidNonceSignature,
     }
 }

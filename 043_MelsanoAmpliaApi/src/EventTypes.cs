@@ -70,5 +70,17 @@ namespace Melsano.Amplia.Api
         [Code("KSP_PRG")] KeyStorePartitionPurgeFinished = KeyStorePartitionPurged,
         [Code("KEY_SIS")] ManagedCertificateLogin = KeySignInSuccessful,
         [Code("KEY_SIF")] ManagedCertificateLoginFailure = KeySignInFailed,
+        // Names the engine's user, subscription, application, key and invite flows give the events above (007 CommonEventTypes).
+        [Code("USR_R")] CreateUser = UserRegistered,
+        [Code("SUB_C")] CreateSubscription = SubscriptionCreated,
+        [Code("SUB_U")] UpdateSubscription = SubscriptionUpdated,
+        [Code("APP_C")] CreateApplication = ApplicationCreated,
+        [Code("APP_D")] AppDeleted = ApplicationDeleted,
+        [Code("APK_C")] AppSecretCreated = ApplicationKeyCreated,
+        [Code("APK_D")] AppSecretDeleted = ApplicationKeyDeleted,
+        [Code("INV_U")] InviteModified = InviteUpdated,
+        [Code("SUA_U")] GrantRootAccess = SubscriptionAccessUpdated,
+        [Code("SUA_U")] RootGrantGranted = SubscriptionAccessUpdated,
+        [Code("SUA_U")] SubGrantGranted = SubscriptionAccessUpdated,
     }
 }

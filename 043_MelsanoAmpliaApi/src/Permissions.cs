@@ -100,5 +100,10 @@ namespace Melsano.Amplia.Api
         GET_OWN_USER = Read,
         MANAGE_WEBHOOK_SETTINGS = ManageSettings,
         Download = ViewCAs,
+        // The engine's names (007 CommonPermissions, converted by name), with values of their own: the site's roles grant them
+        // (RoleAuthorizationService).
+        FrameworkReadUsers = 83, ViewMembers = 84, ManageMembers = 85, Update = 86, ManageInvites = 87, View = 88,
+        ManageSubscription = 89, ViewAccess = 90, Add = 91, Edit = 92, Administer = 93, ViewWorkspaceAdministration = 94,
+        ViewAgentActivity = 95, AccessParentIntegration = 96,
     }
 }

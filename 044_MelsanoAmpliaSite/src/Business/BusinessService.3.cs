@@ -122,7 +122,18 @@ public partial class BusinessService : EngineBusinessService<EntitiesRepository,
         this.timeProvider = timeProvider;
         this.jobScheduler = jobScheduler;
         this.notificationService = notificationService;
+        this.httpContextAccessor = httpContextAccessor;
     }
+
+    private readonly IHttpContextAccessor httpContextAccessor;
+
+    /// <summary>
+    /// GET api/subscriptions asks View on the request's subscription, which a subscription's member administrators hold
+    /// there (its invites): each caller gets the subscriptions it holds View on, all of them only with View on every one
+    /// (the root Owner).
+    /// </summary>
+    public override async Task<List<Subscription>> GetSubscriptionsAsync()
+        => (await base.GetSubscriptionsAsync()).Where(s => RoleAuthorizationService.HasPermission(httpContextAccessor.HttpContext!.User, Permissions.View, s)).ToList();
 
     public async Task GenerateSignedAgreementPackageAsync(Stream outStream, Site.Entities.Certificate certificate)
     {

@@ -13,12 +13,19 @@ namespace Melsano.Amplia.Site.Services;
 /// purges, Worker read and operate (orders, issuing, key use), Monitor read only, and a registration
 /// agent handle orders. On the root subscription, Owner may do everything, Contributor everything but
 /// debug requests, Reader read only. The key-store administration and request debugging are root-only.
+/// The engine's names: its member reads (users, application keys) go with ViewUsers to Admin and Manager, its member
+/// update (users' update, members, invites) with EditUsers to Admin; its installation-wide ones (subscriptions' listing,
+/// creation and edit, api/admin, events) to the root Owner; its child integration (AccessParentIntegration) to none.
 /// </summary>
 public class RoleAuthorizationService(SubscriptionMapper subMapper) : EngineRoleAuthorizationService<
 	SubscriptionMapper, Subscription, Agent, Application, SubscriptionAccess, ApplicationKey,
 	AuthorizationData, RootAuthorizationData, SubscriptionAccessModel, EntityTypes, Roles, RootRoles, Permissions>(subMapper)
 {
-	private static readonly Permissions[] rootOnly = [Permissions.KeyStoreManagement, Permissions.KeyStores, Permissions.DebugHttpRequests, Permissions.HangfireAccess, Permissions.ManageSystem];
+	private static readonly Permissions[] installation = [Permissions.ManageSubscription, Permissions.ViewAccess, Permissions.Add, Permissions.Edit,
+		Permissions.Administer, Permissions.ViewWorkspaceAdministration, Permissions.ViewAgentActivity];
+
+	private static readonly Permissions[] rootOnly = [Permissions.KeyStoreManagement, Permissions.KeyStores, Permissions.DebugHttpRequests, Permissions.HangfireAccess, Permissions.ManageSystem,
+		.. installation, Permissions.AccessParentIntegration];
 
 	private static readonly Permissions[] read = [
 		Permissions.Read, Permissions.AccessCertificates, Permissions.AccessOrders, Permissions.ReadAction, Permissions.KeyReadMetadata,
@@ -39,6 +46,7 @@ public class RoleAuthorizationService(SubscriptionMapper subMapper) : EngineRole
 
 	private static readonly Permissions[] adminOnly = [
 		Permissions.ListGrantUsers, Permissions.ManageSettings, Permissions.KeyApprovePurge, Permissions.PurgeKeys, Permissions.ManageAgents, Permissions.EditUsers,
+		Permissions.ManageMembers, Permissions.Update, Permissions.ManageInvites, Permissions.View,
 	];
 
 	protected override IEnumerable<Permissions> GetSubscriptionPermissionsFromRoles(IEnumerable<Roles> subRoles, IEnumerable<RootRoles> rootRoles,
@@ -64,8 +72,8 @@ public class RoleAuthorizationService(SubscriptionMapper subMapper) : EngineRole
 
 	private static IEnumerable<Permissions> getPermissionsForRootRole(RootRoles role) => role switch
 	{
-		RootRoles.Owner => Enum.GetValues<Permissions>(),
-		RootRoles.Contributor => Enum.GetValues<Permissions>().Except([Permissions.DebugHttpRequests]),
+		RootRoles.Owner => Enum.GetValues<Permissions>().Except([Permissions.AccessParentIntegration]),
+		RootRoles.Contributor => Enum.GetValues<Permissions>().Except([Permissions.DebugHttpRequests, .. installation, Permissions.View, Permissions.AccessParentIntegration]),
 		RootRoles.Reader => read,
 		_ => [],
 	};
