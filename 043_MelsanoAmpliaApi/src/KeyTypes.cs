@@ -14,7 +14,7 @@ namespace Melsano.Amplia.Api
         [Code("AES")]
         AES = 3,
         // Names used by the site and the clients of other versions; aliases share the value of the name they repeat.
-        [Code("MCI")] ManagedCertificateToBeIssued = 4,
+        [Code("RSA")] ManagedCertificateToBeIssued = RSA,
         [Code("AES")] Aes = AES,
         [Code("AES")] AesCryptography = AES,
         [Code("RSA")] RsaCryptography = RSA,

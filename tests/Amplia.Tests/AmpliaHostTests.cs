@@ -1,5 +1,9 @@
 using System.Security.Claims;
 using Melsano.Amplia.Api;
+using Melsano.Amplia.Api.CertificateFormatting;
+using Melsano.Amplia.Api.Orders;
+using Melsano.Amplia.Api.Templates;
+using Melsano.Amplia.Site.Controllers;
 using Melsano.Amplia.Site.Business;
 using Melsano.Amplia.Site.Entities;
 using Melsano.Amplia.Site.KeyStores;
@@ -103,6 +107,20 @@ public abstract class AmpliaHostTests : IAsyncLifetime
         {
             Id = Guid.NewGuid(), Name = name, KeyId = key.Id, SubjectName = $"CN={name}", Kind = kind, ContentDigest = "", IsActive = true,
             CrlIssuePeriod = TimeSpan.FromHours(1), CrlIssueValidity = TimeSpan.FromDays(1),
+        });
+    }
+
+    /// <summary>A PKI Brazil order on a template and an active CA of the subscription, made through the site's controllers.</summary>
+    protected async Task<OrderModel2<PkiBrazilCertificateParameters>> orderAsync(IServiceScope scope)
+    {
+        var ca = await seedCAAsync("Issuing");
+        // The CA's certificate, as the CA's creation stores it (its content is read only through the PKI SDK).
+        await scope.ServiceProvider.GetRequiredService<Melsano.Amplia.Site.Services.ICACertificateStore>().PutAsync(ca.Id, [0x30, 0x00]);
+        var template = await controller<TemplatesController>(scope).Create(new CreateTemplateRequest { Name = "Persons", Kind = CertificateKinds.PublicKey, Format = CertificateFormats.PkiBrazil });
+        return await controller<PkiBrazilOrdersController>(scope).Create(new CreateOrderRequest2<PkiBrazilCertificateParameters>
+        {
+            CAId = ca.Id, TemplateId = template.Id, Validity = TimeSpan.FromDays(365),
+            Parameters = new PkiBrazilCertificateParameters { Name = "Ana Souza", Cpf = "529.982.247-25", EmailAddress = "ana@example.com" },
         });
     }
 

@@ -25,19 +25,6 @@ public sealed class CertificatesTests : AmpliaHostTests
     // The end user's confirmation by SMS is left out (no SMS sender here); its codes are checked in ManagedCertificateTests' way.
     protected override string[] Settings => ["--Amplia:IssueProcedureConfirmationEnabled=false"];
 
-    private async Task<OrderModel2<PkiBrazilCertificateParameters>> orderAsync(IServiceScope scope)
-    {
-        var ca = await seedCAAsync("Issuing");
-        // The CA's certificate, as the CA's creation stores it (its content is read only through the PKI SDK).
-        await scope.ServiceProvider.GetRequiredService<Melsano.Amplia.Site.Services.ICACertificateStore>().PutAsync(ca.Id, [0x30, 0x00]);
-        var template = await controller<TemplatesController>(scope).Create(new CreateTemplateRequest { Name = "Persons", Kind = CertificateKinds.PublicKey, Format = CertificateFormats.PkiBrazil });
-        return await controller<PkiBrazilOrdersController>(scope).Create(new CreateOrderRequest2<PkiBrazilCertificateParameters>
-        {
-            CAId = ca.Id, TemplateId = template.Id, Validity = TimeSpan.FromDays(365),
-            Parameters = new PkiBrazilCertificateParameters { Name = "Ana Souza", Cpf = "529.982.247-25", EmailAddress = "ana@example.com" },
-        });
-    }
-
     [Fact]
     public async Task IssueOnAnOrderStopsAtTheLicenceWhenTheCAsCertificateIsRead()
     {

@@ -7,6 +7,7 @@ using Melsano.Amplia.Site.Entities;
 using Melsano.Amplia.Site.KeyStores;
 using Melsano.Amplia.Site.Services;
 using Melsano.Pki;
+using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using OtpNet;
@@ -61,6 +62,21 @@ public sealed class ManagedCertificateTests : AmpliaHostTests
         var (response, session) = await withServiceAsync(s => s.CompleteSmsAuthenticationAsync(sms, new CompleteSmsAuthenticationRequest { Pin = pin, Puk = puk }));
         Assert.True(response.Success, response.Failure?.ToString());
         return session!;
+    }
+
+    [Fact]
+    public async Task KeyGenerationOfAnIssueStartedWithTheOrdersSecretRunsUpToTheLicence()
+    {
+        using var scope = host.Services.CreateScope();
+        var order = await orderAsync(scope);
+        var secret = (string)((JsonResult)await controller<OrdersController>(scope).GetSecret(order.Id)).Value!;
+        var start = controller<ManagedCertificatesController>(scope);
+        Assert.True((await start.PrepareIssue(new StartIssueManagedCertificateRequest { IssueSecret = secret })).Success);
+        var generation = controller<ManagedCertificatesController>(scope);
+        generation.Request.Headers["X-Session-State"] = start.Response.Headers["X-Session-State"].First();
+
+        // The key pair is made in a PIN-protected partition; the licence stops its CSR.
+        await Assert.ThrowsAsync<LicenseException>(() => generation.GenerateKey2(new GenerateManagedCertificateKeyRequest { Pin = "1234" }));
     }
 
     [Fact]
