@@ -68,4 +68,27 @@ public class GrantIdTests
         Assert.Equal(ErrorCode.UserNotFound, error.Code);
         Assert.Equal("User not found", error.Description);
     }
+
+    /// <summary>
+    /// A subject is given to the user holding an e-mail; for an e-mail only an invitation holds it is refused as a
+    /// failed result, not thrown (the user creation removes its user on it).
+    /// </summary>
+    [Fact]
+    public async Task SetSubjectToUserEmail_GivenToTheUserHoldingIt_RefusedAsAFailedResult()
+    {
+        using var server = new GrantIdServer("app", "secret", new());
+        server.Invite("inv-1", "bia", "bia@example.com");
+        server.AddUser("sub-caio", "caio", "Caio", "caio@example.com");
+        using var provider = Build(o => (o.Enabled, o.AuthServerUri, o.ResourceOwnerPasswordAppId, o.ResourceOwnerPasswordAppSecret) = (true, server.Url, "app", "secret"));
+        using var scope = provider.CreateScope();
+        var users = scope.ServiceProvider.GetRequiredService<GrantIdUserService>();
+
+        var linked = await users.SetSubjectToUserEmailAsync("caio@example.com", "sub-new");
+        var refused = await users.SetSubjectToUserEmailAsync("bia@example.com", "inv-1");
+
+        Assert.True(linked.Success);
+        Assert.Equal("sub-new", (string?)Assert.Single(server.Users)["id"]);
+        Assert.False(refused.Success);
+        Assert.Equal(ErrorCode.UserNotFound, refused.Error.Code);
+    }
 }
