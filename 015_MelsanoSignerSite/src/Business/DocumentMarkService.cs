@@ -167,18 +167,18 @@ public class DocumentMarkService
 
         var newMarks = new List<DocumentMarkDto>();
         foreach (var position in (signaturePositions ?? new()).Where(p => !isPrePositioned(DocumentMarkType.Signature, p)))
-            newMarks.Add(new DocumentMarkDto(DocumentMarkType.Signature, position, flowAction.Id, isReadyToBeStamped: true, signRuleUserId: signRuleUserId));
+            newMarks.Add(new DocumentMarkDto(DocumentMarkType.Signature, position, flowAction?.Id, isReadyToBeStamped: true, signRuleUserId: signRuleUserId));
 
         var initialsPositions = (signatureInitialsPositions ?? new()).Where(p => !isPrePositioned(DocumentMarkType.SignatureInitials, p)).ToList();
         if (initialsPositions.Any())
         {
             var (folder, storageId, mimeType) = await getInitialsImageAsync(user, initialsImage);
             foreach (var position in initialsPositions)
-                newMarks.Add(new DocumentMarkDto(DocumentMarkType.SignatureInitials, position, flowAction.Id, isReadyToBeStamped: true, imageFolder: folder, imageStorageId: storageId, imageMimeType: mimeType, signRuleUserId: signRuleUserId));
+                newMarks.Add(new DocumentMarkDto(DocumentMarkType.SignatureInitials, position, flowAction?.Id, isReadyToBeStamped: true, imageFolder: folder, imageStorageId: storageId, imageMimeType: mimeType, signRuleUserId: signRuleUserId));
         }
 
         if (authenticationStampPosition != null && !isPrePositioned(DocumentMarkType.AuthenticationStamp, authenticationStampPosition))
-            newMarks.Add(new DocumentMarkDto(DocumentMarkType.AuthenticationStamp, authenticationStampPosition, flowAction.Id, isReadyToBeStamped: true, signRuleUserId: signRuleUserId));
+            newMarks.Add(new DocumentMarkDto(DocumentMarkType.AuthenticationStamp, authenticationStampPosition, flowAction?.Id, isReadyToBeStamped: true, signRuleUserId: signRuleUserId));
 
         return newMarks;
     }
@@ -199,6 +199,25 @@ public class DocumentMarkService
         var saved = user.SignatureInitialsImage ?? (user.SignatureInitialsImageId == null ? null
             : await dbContext.SignatureInitialsImages.FirstOrDefaultAsync(i => i.Id == user.SignatureInitialsImageId));
         return saved == null ? (null, null, null) : (BlobStorageFolders.SignatureInitialsImages, saved.ImageStorageId, saved.MimeType);
+    }
+
+    /// <summary>
+    /// An upload's bytes (written from its caller, the fast signatures' upload processing): a PDF rewritten as
+    /// NormalizePdf rewrites it, any other file as it was uploaded.
+    /// </summary>
+    public async Task<MemoryStream> GetNormalizedOrOriginalBytesAsync(FileUploadModel upload, bool isPdf)
+    {
+        await using var input = await blobStorage.OpenWorkingFileAsync(BlobStorageFolders.Uploads, upload.Id);
+        var output = new MemoryStream();
+        if (isPdf)
+            NormalizePdf(input, output, upload.Name);
+        else
+        {
+            await using var read = input.OpenRead();
+            await read.CopyToAsync(output);
+        }
+        output.Position = 0;
+        return output;
     }
 
     /// <summary>

@@ -39,7 +39,6 @@ namespace Melsano.Signer.Site.Business
 {
 	public partial class DocumentService
 	{
-#if FAST_SIGNATURE // fast signatures (a signed upload made a document): CreateDocFromFastSignatureAsync and setSignaturesAndAuthenticationMarksAsync are written nowhere, the validation stamp/simplified manifest writers (DocumentMarkService.AddValidationStampAsync, DocumentManifestService.WriteSimplifiedManifestAsync) neither
 		private async Task<(MemoryStream SignedFile, DocumentMarkDto SignatureMark, string DocKey, CloudSignatureSessionHandle OpenedHandle)> 
 			tspSignFileAsync(SignatureFileModel file, int? userTimeZoneOffset, string code, string state, string encodedSession, string title = null, Subscription subscription = null, 
 							 string provider = null, bool keepSessionActive = false, string clientSessionId = null, string clientSessionKey = null, bool viaCloudhub = false)
@@ -60,7 +59,7 @@ namespace Melsano.Signer.Site.Business
 
 			var completedSignature = await signatureService.SignFileWithCertificateAsync(w, file.ContentType, true, signatureMark, certificateWithKey,
 													user, userTimeZoneOffset, false, null, null, null, null, title, null,
-													signaturePageFactory: file.SignatureImage, defaultSignatureType: getDefaultFastSignatureType(), subscription: subscription);
+													signatureImageUpload: file.SignatureImage, signatureType: getDefaultFastSignatureType(), subscription: subscription);
 
 			// Persists what the signing step added before the signed file is returned to build the
 			// document.
@@ -71,6 +70,7 @@ namespace Melsano.Signer.Site.Business
 			return (completedSignature.SignedFile, signatureMark, docKey, openedHandle);
 		}
 
+#if VALIDATION_STAMP // the validation stamp and simplified manifest writers (DocumentMarkService.AddValidationStampAsync, DocumentManifestService.WriteSimplifiedManifestAsync) are written nowhere
 		private async Task<bool> addValidationStampAsync(WorkingFile input, Stream output, FileUploadModel file, string docKey,
 														List<SignerDto> signers, List<SignRuleDto> rules,
 														List<Api.Documents.DocumentTagData> tags = null, NotaryTypes? notaryType = null,
@@ -110,6 +110,8 @@ namespace Melsano.Signer.Site.Business
 			return fileStream;
 		}
 
+#endif
+
 		private async Task<(MemoryStream File, string DocKey)> processUploadedFileAsync(FileUploadModel upload, List<SignerDto> signers = null, List<SignRuleDto> rules = null, Guid? subscriptionId = null)
 		{
 			// Uses the upload's key with punctuation removed. When the key is null or empty, a new
@@ -135,6 +137,7 @@ namespace Melsano.Signer.Site.Business
 				file = homologationWatermarkService.WriteOnUpload(file, upload.Name);
 			}
 
+#if VALIDATION_STAMP // the validation stamp and simplified manifest writers (DocumentMarkService.AddValidationStampAsync, DocumentManifestService.WriteSimplifiedManifestAsync) are written nowhere
 			if (validationStampConfig.Value.Enabled && isPdf)
 			{
 				var stampModel = await documentMarkService.GetValidationStampConfigAsync(subscriptionId);
@@ -150,6 +153,7 @@ namespace Melsano.Signer.Site.Business
 				// Rewound so callers read the stamped file from the start.
 				file.Position = 0;
 			}
+#endif
 
 			return (file, docKey);
 		}
@@ -214,7 +218,6 @@ namespace Melsano.Signer.Site.Business
 				};
 			}
 		}
-#endif
 
 		private async Task completeDocumentSignatureAsync(Document doc, FlowAction flowAction, CompletedDocumentSignatureDto completedSignature, Entities.User user,
 														 string certThumbprint, SignatureEvidencesModel evidences = null, bool disableNotifications = false,

@@ -5,6 +5,7 @@ using Melsano.Signer.Api;
 using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Classes.Dto;
+using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
 using Melsano.Spa.Engine.Services;
@@ -43,21 +44,16 @@ public partial class DocumentService
         var file = request.File;
         var isFileScanned = request.IsFileScanned;
         var signers = doc.FlowActions.OfType<Entities.Signer>().Select(toNewVersionSignerDto).ToList();
-        var signRules = doc.FlowActions.OfType<SignRule>().Select(st => new SignRuleDto
-        {
-            IsAllowed = st.SignerType == SignerTypes.Allowed,
-            IsRequired = st.SignerType == SignerTypes.Required,
-            RequiredSignaturePolicies = st.Policies
-        }).ToList();
+        var signRules = doc.FlowActions.OfType<SignRule>().Select(st => new SignRuleDto(st, mc)).ToList();
         // The new file takes the document's existing key, so the blob info is generated under the
         // same key as before.
         file.Key = doc.Key;
-        // Tags without an external id get a fresh Guid; a null tag list stays null.
+        // A null tag list stays null.
         var docTags = doc.DocumentTags?.ConvertAll(d => new DocumentTagData()
         {
-            Id = d.ExternalId ?? Guid.NewGuid(),
-            Index = d.Index,
-            Text = d.Text,
+            Id = d.Id,
+            Label = d.Label,
+            Value = d.Value,
     });
 
         var info = await GenerateBlobInfoAndKeyInternalAsync(
@@ -72,9 +68,9 @@ public partial class DocumentService
             false,
             doc.SubscriptionId);
 
-        var blobInfo = info.BasicInfo;
-        var docKey = info.DocKey;
-        var detectedPreExistingSignatures = info.DetectedPreExistingSignatures;
+        var blobInfo = info.blobInfo;
+        var docKey = info.key;
+        var detectedPreExistingSignatures = info.isSigned == true;
 
         // Old reminders go first; new ones are created only when pending-action notifications are
         // enabled.
@@ -151,12 +147,14 @@ public partial class DocumentService
             }
         }
 
+#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
         await signatureSheetService.ValidatePrePositioningAsync(doc, doc.Subscription);
         // Prepositioning is validated before the signature sheet is applied; the footnote check
         // needs the applied marks.
         await signatureSheetService.ApplyAsync(doc, doc.Subscription);
 
         await signatureSheetService.ValidateMarksTheFootnoteCannotCarryAsync(doc, doc.Subscription);
+#endif
 
         if (isFileScanned)
         {
@@ -190,4 +188,11 @@ public partial class DocumentService
             jobScheduler.Enqueue<ICancelTelrivikSessionsJob>(j => j.RunForDocumentAsync(doc.SubscriptionId, doc.Id, null, JobCancellationToken.Null));
         }
     }
+
+    /// <summary>
+    /// A signer of the document as the new version's stamp lists it (written from its caller): named and identified as
+    /// the account is, with what the action allows.
+    /// </summary>
+    private SignerDto toNewVersionSignerDto(Entities.Signer signer)
+        => new(signer.User, signer.AllowElectronicSignature, signer.AllowTelrivikSignature, signer.IdentifierType ?? identifierScopeConfig.GetDefaultIdentifierType());
 }

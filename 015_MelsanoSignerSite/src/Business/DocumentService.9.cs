@@ -212,7 +212,6 @@ namespace Melsano.Signer.Site.Business
             }
         }
 
-#if FAST_SIGNATURE // HSM fast signature: a signed upload made a document (CreateDocFromFastSignatureAsync and setSignaturesAndAuthenticationMarksAsync written nowhere, nor the upload's validation stamp writers)
         public async Task<HsmFastSignatureResponse> HsmFastSignatureAsync(HsmFastSignatureRequest request, ClaimsPrincipal? claims)
         {
             // The permission check sits outside the try, so its failure propagates instead of
@@ -320,8 +319,8 @@ namespace Melsano.Signer.Site.Business
                             (new(
                                 DocumentMarkType.Signature,
                                 file.SignaturePositions!.First(),
-                                isAutoPositioned: true
-                            ))
+                                null
+                            ) { IsAutoPositioned = true })
                             : null;
 
             // Marks are stamped before signing so they are part of the signed content; the other
@@ -330,36 +329,27 @@ namespace Melsano.Signer.Site.Business
 
             var completedSignature = await signatureService.SignFileWithCertificateAsync(
                 file: completedSignatureFromCMS,
-                uploadedFileContentType: file.ContentType,
-                isAdvanced: true,
-                signatureMarkPositions: signatureMark,
+                mimeType: file.ContentType,
+                isFirstSignature: true,
+                signatureMark: signatureMark,
                 certificate: certificateWithKey,
                 user: user,
                 userTimeZoneOffset: userTimeZoneOffset,
-                isCounterSignature: false,
                 signatureImage: certificateUser.SignatureImage,
-                verificationEmailIndex: null,
-                signatureRuleId: null,
-                signRuleUserId: null,
-                title: title,
-                pki: pki,
-                isReplacement: false,
-                hasSignatureInitialsMark: false,
-                viaCloudhub: true,
+                flowActionTitle: title,
                 subscription: subscription,
                 signatureImageUpload: file.SignatureImage,
-                signatureTypeHint: getDefaultFastSignatureType()
+                signatureType: getDefaultFastSignatureType()
             );
 
             // The certificate's use count is incremented only after signing succeeded, and it is
             // saved right away.
-            certificateService.IncrementCertificateUse(certificate);
+            await certificateService.IncrementCertificateUseAsync(certificate.Id);
             await dbContext.SaveChangesAsync();
 
             return (completedSignature.SignedFile, signatureMark, docKey);
         }
 
-#endif
         public async Task<CompleteSignatureResponse> SignWithTspAsync(TrustServiceProviderSignRequest request,
             string? ipAddress) =>
                 await SignWithTspAsync(

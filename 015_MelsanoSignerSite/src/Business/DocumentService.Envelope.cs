@@ -1,5 +1,6 @@
 using iTextSharp.text.pdf;
 using Melsano.Signer.Api;
+using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Api.FlowActions;
 using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Classes.Dto;
@@ -70,5 +71,25 @@ public partial class DocumentService
             }
             mark.UploadId = null;
         }
+    }
+
+    /// <summary>
+    /// A new version of an envelope (written from its caller, the documents controller): the new parts are merged as
+    /// the envelope's creation merges them and replace its parts; the merged file is the document's new version.
+    /// </summary>
+    public async Task EnvelopeAddVersionAsync(Entities.Document doc, EnvelopeAddVersionRequest request)
+    {
+        var (parts, envelopeFile) = await combinePdfInBlobAsync(request.Files, doc.Name);
+        dbContext.RemoveRange(await documentFileRepository.SelectByDocumentIdAndTypeAsync(doc.Id, DocumentFileTypes.EnvelopePart));
+        var partsDictionary = await buildFilesDictionaryAsync(request.Files, subscriptionId: doc.SubscriptionId, isEnvelope: true);
+        await documentFileRepository.CreateAsync(doc, business.CurrentAgent, DocumentFileTypes.EnvelopePart, parts, partsDictionary);
+
+        await ReplaceDocumentVersionAsync(doc, new DocumentAddVersionRequest
+        {
+            File = envelopeFile,
+            DisablePendingActionNotifications = request.DisablePendingActionNotifications,
+            AdditionalInfo = request.AdditionalInfo,
+            PrePositionedMarks = request.PrePositionedMarks,
+        });
     }
 }

@@ -39,7 +39,7 @@ public partial class DocumentService
         SignatureTypes signatureType = SignatureTypes.Undefined, Guid? securityContextId = null, Guid? subscriptionId = null)
     {
         var modelName = $"files[{index}]";
-        await flowActionService.ValidateFlowActionsAsync(flowActions, observers, allParticipantsOptional: false, null, null, null, 
+        await flowActionService.ValidateFlowActionsAsync(flowActions, observers, false, null, null, null, 
             true, modelName, false, false, signatureType, securityContextId, subscriptionId);
 
         var emailValidation = new EmailAddressListAttribute().GetValidationResult(notifiedEmails, new ValidationContext(this));
@@ -73,7 +73,7 @@ public partial class DocumentService
             var definedByFieldsRecipients = template?.TemplateRecipientsDefinedByKeys ?? [];
             var fieldsDictionary = template?.FieldsDictionary ?? [];
 
-            var data = await pdfFormService.ReadCsvDataAsync(upload, includeFileId: true);
+            var data = await pdfFormService.ReadCsvDataAsync(upload);
 
             var csvFlowData = CsvUtilities.GetFlowDataFromCsv(data.Entries, logger);
 
@@ -104,7 +104,7 @@ public partial class DocumentService
 
                 if (fieldsDictionary.Any())
                 {
-                    templateValidationService.ValidateFieldValues($"files[{i}]", fieldsDictionary, data.Entries[i], onlyUnfilledFields: true);
+                    templateValidationService.ValidateFieldValues($"files[{i}]", fieldsDictionary, data.Entries[i], ignoreNotFound: true);
                 }
 
                 if (definedByFieldsRecipients.Any())
@@ -146,7 +146,7 @@ public partial class DocumentService
                 {
                     Code = ex.ErrorCode,
                     CodeStr = ex.ErrorCode.ToString(),
-                    Details = ex.Details,
+                    Details = ex.Details as Dictionary<string, string>,
                     Message = ex.ErrorMessage,
                 }
             };
@@ -165,7 +165,7 @@ public partial class DocumentService
             request.FlowActions.ForEach(fa => fa.PrePositionedMarks?.ForEach(m => m.UploadId = null));
         }
         
-        var dataEntries = await pdfFormService.ReadCsvAsync(dataFile, includeFileId: true);
+        var dataEntries = await pdfFormService.ReadCsvAsync(dataFile);
         var csvFlowData = CsvUtilities.GetFlowDataFromCsv(dataEntries, logger);
 
         // One row with flow data switches the whole file to per-row flow mode; every row is then
@@ -214,13 +214,13 @@ public partial class DocumentService
             request.OrganizationId = (await subscriptionService.GetOrInferOrganizationAsync(request.OrganizationId)).Id;
         }
 
-        validateExpirationDate(request, canBeNull: false);
+        validateExpirationDate(request);
 
         var hasDefinedByFieldsParticipants = false;
 
         if (request.TemplateId != null)
         {
-            var template = await templateRepository.SelectByIdAsync(request.TemplateId.Value, includeTrackingToEdit: false, includeExtraElements: true);
+            var template = await templateRepository.SelectByIdAsync(request.TemplateId.Value, false, true);
 
             await authService.RequirePermissionAsync(claims, template, Permissions.ViewTemplate);
 
@@ -233,7 +233,7 @@ public partial class DocumentService
 
             if (hasDefinedByFieldsParticipants)
             {
-                var data = await pdfFormService.ReadCsvDataAsync(request.DataFile, includeFileId: false);
+                var data = await pdfFormService.ReadCsvDataAsync(request.DataFile);
                 var csvEntries = data.Entries;
                 
                 for (int i = 0; i < csvEntries.Count; i++)
@@ -265,14 +265,8 @@ public partial class DocumentService
                 await flowActionService.ValidateFlowActionsAsync(
                     flowActions: request.FlowActions,
                     observers: request.Observers,
-                    allParticipantsOptional: false,
+                    hasXadesSignature: false,
                     documentType: request.Type,
-                    touchstoneValidationType: null,
-                    touchstoneParameterModel: null,
-                    enableFormFilling: false,
-                    flowActionsModelName: null, 
-                    skipValidateGroups: false,
-                    skipProcessAndValidateTemplatedDefinedByKeyTextFields: false,
                     signatureType: request.SignatureType, 
                     securityContextId: request.SecurityContextId, 
                     subscriptionId: request.OrganizationId

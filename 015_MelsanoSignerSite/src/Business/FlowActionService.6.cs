@@ -31,8 +31,9 @@ namespace Melsano.Signer.Site.Business
                 return;
             }
 
-            // The decoded ticket supplies the flow action id and, for rules, the member id.
-            FlowActionTicketDto flowActionTicket = await flowActionTicketProvider.DecodeAsync(oldTicket);
+            // The decoded ticket supplies the flow action id and, for rules, the member id. As for
+            // the centralized ones, an expired ticket still names its participant.
+            FlowActionTicketDto flowActionTicket = await flowActionTicketProvider.DecodeAsync(oldTicket, ensureValidity: false);
             FlowAction flowAction = await flowActionRepository.SelectByIdAsync(flowActionTicket.FlowActionId);
             Document document = await documentRepository.SelectSimpleByIdAsync(flowAction.DocumentId);
             List<Notification> notifications = [];
@@ -92,5 +93,11 @@ namespace Melsano.Signer.Site.Business
                 jobScheduler.Enqueue(notification);
             }
         }
+
+        /// <summary>
+        /// The ticket refresh of the documents controller's public action-ticket route: the participant the (possibly
+        /// expired) ticket names is sent its notifications again, with new tickets.
+        /// </summary>
+        public Task RefreshTicketAsync(string ticket) => RegisterPendingFlowActionNotifications(ticket);
     }
 }

@@ -95,6 +95,12 @@ public static class StringExtensions
 	}
 
 	/// <summary>
+	/// Every bracketed index one up, so a zero-based model key reads one-based ("files[0].Name" gives "files[1].Name").
+	/// </summary>
+	public static string IncrementIndexes(this string str)
+		=> str == null ? null : Regex.Replace(str, @"\[(\d+)\]", m => $"[{int.Parse(m.Groups[1].Value) + 1}]");
+
+	/// <summary>
 	/// The last n digits of the text (e.g. of a card number), ignoring any other character.
 	/// </summary>
 	public static string LastNDigits(this string str, int n)

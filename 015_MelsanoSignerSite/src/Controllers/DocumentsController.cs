@@ -246,14 +246,12 @@ public class DocumentsController : BusinessController
 		return models;
 	}
 
-#if DOCUMENT_GENERATION // generation from a spreadsheet: DocumentService.generation is another version's (9 other call forms), out
 	[HttpPost("generation")]
 	public async Task<DocumentGenerationModel> Generate(GenerateDocumentsRequest request)
 	{
 		var entity = await documentService.CreateDocumentGenerationAsync(request, User);
 		return mc.ToModel(entity);
 	}
-#endif
 
 	[HttpPost("import")]
 	public async Task<ImportDocumentBatchResponse> ImportDocumentsAsync(ImportDocumentBatchRequest request)
@@ -262,7 +260,6 @@ public class DocumentsController : BusinessController
 		return models;
 	}
 
-#if DOCUMENT_GENERATION // as above
 	[HttpPost("generation/file")]
 	public async Task<DocumentGenerationValidationModel> ValidateGenerateFile(UploadModel request,
 		[FromQuery] bool requireFilename = false, [FromQuery] Guid? templateId = null)
@@ -270,7 +267,6 @@ public class DocumentsController : BusinessController
 		var model = await documentService.ValidateGenerationFileAsync(request, requireFilename, templateId);
 		return model;
 	}
-#endif
 
 	[HttpGet("generation/{id}")]
 	public async Task<DocumentGenerationModel> GetGeneration(Guid id)
@@ -301,7 +297,6 @@ public class DocumentsController : BusinessController
 		return File(stream, "text/csv", filename + ".csv");
 	}
 
-#if POST_DOCUMENT_FILES // CreateFilesAsync is written nowhere and 030's PostDocumentFilesRequest holds nothing to write it from
 	[HttpPost("{id}/files")]
 	public async Task<List<Guid>> PostFiles(Guid id, PostDocumentFilesRequest request)
 	{
@@ -311,7 +306,6 @@ public class DocumentsController : BusinessController
 		var files = await documentService.CreateFilesAsync(doc, request, User);
 		return files.ConvertAll(d => d.Id);
 	}
-#endif
 
 	[DocumentedApi]
 	[HttpDelete("{id}")]
@@ -434,41 +428,33 @@ public class DocumentsController : BusinessController
 		return response;
 	}
 
-#if FAST_SIGNATURE // fast signatures (a signed upload made a document): DocumentService's writers of it are written nowhere (fenced there as FAST_SIGNATURE)
 	[HttpPost("fast-signature/certificate")]
 	public async Task<StartSignatureResponse> StartFastSignature(StartFastSignatureRequest request)
 	{
 		var response = await documentService.StartFastSignatureAsync(request, User);
 		return response;
 	}
-#endif
 
-#if FAST_SIGNATURE // fast signatures (a signed upload made a document): DocumentService's writers of it are written nowhere (fenced there as FAST_SIGNATURE)
 	[HttpPost("fast-signature")]
 	public async Task<CompleteFastSignatureResponse> CompleteFastSignature(CompleteFastSignatureRequest request)
 	{
 		var response = await documentService.CompleteFastSignatureAsync(request, User);
 		return response;
 	}
-#endif
 
-#if FAST_SIGNATURE // fast signatures (a signed upload made a document): DocumentService's writers of it are written nowhere (fenced there as FAST_SIGNATURE)
 	[HttpPost("fast-signature/hsm")]
 	public async Task<HsmFastSignatureResponse> HsmFastSignature(HsmFastSignatureRequest request)
 	{
 		var response = await documentService.HsmFastSignatureAsync(request, User);
 		return response;
 	}
-#endif
 
-#if FAST_SIGNATURE // fast signatures (a signed upload made a document): DocumentService's writers of it are written nowhere (fenced there as FAST_SIGNATURE)
 	[HttpPost("fast-signature/tsp")]
 	public async Task<CompleteFastSignatureResponse> TspFastSignature(TspFastSignatureRequest request)
 	{
 		var response = await documentService.TspFastSignatureAsync(request, User);
 		return response;
 	}
-#endif
 
 	[HttpPost("{id}/electronic-signature")]
 	public async Task ElectronicSignature(Guid id, ElectronicSignatureRequest request)
@@ -788,7 +774,6 @@ public class DocumentsController : BusinessController
 		return mc.ToModel(batch);
 	}
 
-#if SHARE_LINK // GetShareLinkAsync is written nowhere and 030's ShareLinkRequest/ShareLinkModel hold nothing to write it from
 	[HttpPost("{id}/share-link")]
 	public async Task<ShareLinkModel> GetShareLink(Guid id, ShareLinkRequest request)
 	{
@@ -797,7 +782,6 @@ public class DocumentsController : BusinessController
 		var sl = await documentService.GetShareLinkAsync(doc, request);
 		return sl;
 	}
-#endif
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("attachments/{id}/file")]
@@ -1039,14 +1023,12 @@ public class DocumentsController : BusinessController
 		await documentService.PublicApproveAsync(key, request, RemoteIpAddress);
 	}
 
-#if REFRESH_TICKET // FlowActionService.RefreshTicketAsync is written nowhere (no ticket-refresh writer or text anywhere)
 	[AllowAnonymous]
 	[HttpPost("public/action-ticket")]
 	public async Task RefreshTicket(string ticket)
 	{
 		await flowActionService.RefreshTicketAsync(ticket);
 	}
-#endif
 
 	[AllowAnonymous]
 	[HttpPost("/api/documents/public/action-ticket/upload")]
@@ -1282,7 +1264,6 @@ public class DocumentsController : BusinessController
 		await documentService.PublicRefuseAsync(key, request, RemoteIpAddress);
 	}
 
-#if ADD_VERSION // a new version replaces the document: DocumentService.17 (ReplaceDocumentVersionAsync) is another version's (SignRule.SignerType/Policies, DocumentTag ExternalId/Index/Text), out
 	[DocumentedApi]
 	[HttpPost("{id}/versions")]
 	public async Task AddVersion(Guid id, [FromBody] DocumentAddVersionRequest request)
@@ -1298,7 +1279,6 @@ public class DocumentsController : BusinessController
 
 		await documentService.ReplaceDocumentVersionAsync(doc, request);
 	}
-#endif
 
 	[HttpPost("{id}/flow-restart")]
 	public async Task RestartFlow(Guid id, bool enableNotifications = false)
@@ -1308,7 +1288,6 @@ public class DocumentsController : BusinessController
 		await documentService.RestartFlowAsync(doc, enableNotifications);
 	}
 
-#if ADD_VERSION // EnvelopeAddVersionAsync is written nowhere (as ReplaceDocumentVersionAsync, out)
 	[DocumentedApi]
 	[HttpPost("{id}/envelope/versions")]
 	public async Task EnvelopeAddVersion(Guid id, [FromBody] EnvelopeAddVersionRequest request)
@@ -1323,7 +1302,6 @@ public class DocumentsController : BusinessController
 
 		await documentService.EnvelopeAddVersionAsync(doc, request);
 	}
-#endif
 
 	[HttpGet("{id}/meetings")]
 	public async Task<List<MeetingModel>> GetMeetings(Guid id)
@@ -1398,14 +1376,12 @@ public class DocumentsController : BusinessController
 		await documentService.UpdateDocumentInformationAsync(document, request);
 	}
 
-#if SCHEDULE_EXPIRE_DOCUMENTS // ScheduleExpireDocumentsJobAsync is written nowhere and 030's ScheduleExpireDocumentsRequest holds nothing to write it from
 	[HttpPost("expiration-jobs")]
 	[RequirePermission(Permissions.ScheduleBatchExpirationDocumentsJob, true)]
 	public async Task ScheduleExpirationJob(ScheduleExpireDocumentsRequest request)
 	{
 		await documentService.ScheduleExpireDocumentsJobAsync(request);
 	}
-#endif
 
 	[HttpPost("pending-actions")]
 	public async Task<DocumentPendingFlowActionsResponse> DocumentPendingFlowActions(DocumentPendingFlowActionsRequest request)

@@ -256,12 +256,13 @@ public class CancelDocumentRequest
 
 public class ShareLinkRequest
 {
-
+    /// <summary>The form of the document the link serves (the original, the signed file...).</summary>
+    public DocumentTicketType Type { get; set; }
 }
 
 public class ShareLinkModel
 {
-
+    public string Url { get; set; }
 }
 
 public class InstanceTotalDocumentsResponse
@@ -279,7 +280,7 @@ public class CreateDocumentsDataModel : CreateDocumentDetails
 
 public class PostDocumentFilesRequest
 {
-
+    public List<FileUploadModel> Files { get; set; }
 }
 
 public class RestoreDocumentStatusRequest
@@ -297,7 +298,10 @@ public class CreateRestorationBatchRequest
 
 public class ScheduleExpireDocumentsRequest
 {
+    public List<Guid> DocumentIds { get; set; }
 
+    /// <summary>When the expiration job runs (it expires those whose expiration date has come).</summary>
+    public DateTimeOffset ExpirationDate { get; set; }
 }
 
 public class ItemResultModel<T>
