@@ -144,12 +144,13 @@ public class RegNgRevocationAndUsersTests : IAsyncLifetime
 
         var wrong = await startAsync("0000");
         var started = await startAsync("5678");
+        var letter = await http.GetAsync(started.RevocationRequestLetterUrl);
         var completed = await sendAsync(null, HttpMethod.Post, "api/orders/public/revocation/complete", new CompleteRevocationRequest { State = started.State });
         var again = await startAsync("5678");
 
         Assert.Equal(StartRevocationFailures.AuthenticationFailed, wrong.Failure);
         Assert.Null(started.Failure);
-        Assert.Contains("/api/pending-revocations/", started.RevocationRequestLetterUrl);
+        Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString((await letter.Content.ReadAsByteArrayAsync()).Take(4).ToArray()));
         Assert.Equal(HttpStatusCode.OK, completed.StatusCode);
         Assert.Equal([certificateId], amplia.Revoked);
         Assert.Equal(StartRevocationFailures.AlreadyRevoked, again.Failure);
