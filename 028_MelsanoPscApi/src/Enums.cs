@@ -46,6 +46,8 @@ namespace Melsano.Psc.Api
         [Code("APP")] Application = 3,
         [Code("INV")] Invite = 4,
         [Code("ORG")] Organization = 5,
+        // The engine's entity type (007 CommonEntityTypes, converted by name): the entity lookups' administration.
+        [Code("ADM")] Administration = 6,
     }
 
     public enum Roles
@@ -70,6 +72,11 @@ namespace Melsano.Psc.Api
         AdminRead = 4,
         ApplicationReport = 5,
         SubscriptionReport = 6,
+        // The names the engine's routes check (007 CommonPermissions, converted by name; each policy is named after
+        // its value's name): values of their own, so no name prints as another.
+        ViewApplications = 7, ViewMembers = 8, ManageMembers = 9, FrameworkReadUsers = 10, Update = 11, ManageInvites = 12,
+        View = 13, ViewWorkspaceAdministration = 14, Administer = 15, ViewAgentActivity = 16, ManageSubscription = 17,
+        ViewAccess = 18, Add = 19, Edit = 20, AccessParentIntegration = 21,
     }
 
     public enum MobileOS

@@ -136,5 +136,15 @@ namespace Melsano.Psc.Api
         WRONG_2FA_CODE,
         // Used by the site (031).
         AccountNotFound,
+
+        // The engine's codes (007 CommonErrorCodes, converted by name), values of their own: a code goes out under the
+        // name its value prints as, and an alias could print instead of the site's own name (InvalidCode for
+        // InvalidClaimCode).
+        InvalidCaptchaTicket, CaptchaRequired, ActionDisabled, AlreadyExists, BlobNotFound, CaptchaDisabledButExpected, CaptchaInvalid,
+        CaptchaResponseInvalid, CaptchaResponseParameterRequired, CaptchaTicketEmpty, CaptchaTicketInvalid, CaptchaTicketMissing,
+        CaptchaTicketNotFound, Certificate_NotMatching, Certificate_SignatureVerificationFailed, Challenge_Reused, Deleted,
+        EmailSendingDisabled, EntityNotFound, GrantIdApiError, InvalidCode, InvalidHeader, InvalidModel, ItemNotFound, MissingUser,
+        NoRoleSpecified, NotAllowed, NotFound, PublicKeyAuthentication_Expired, PublicKeyAuthentication_InvalidState,
+        PublicKeyAuthentication_MissingState, RootSubscriptionNotAllowed, Unsupported, UserOrAgentNotFound,
     }
 }

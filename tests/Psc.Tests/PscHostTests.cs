@@ -1,6 +1,9 @@
 using System.Security.Claims;
 using Melsano.Psc.Site.Entities;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.TestHost;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -24,6 +27,15 @@ public abstract class PscHostTests : IAsyncLifetime
 
     protected virtual void ConfigureOutsideServices(IServiceCollection services) { }
 
+    // Settings a test class adds to the start's.
+    protected virtual string[] Settings => [];
+
+    // Served: the host is started (application start, then the web host on a test server) and called over HTTP.
+    protected virtual bool Served => false;
+
+    // Over HTTPS, as the OAuth server takes only HTTPS requests.
+    protected HttpClient http() => new(host.GetTestServer().CreateHandler()) { BaseAddress = new Uri("https://localhost/") };
+
     public async Task InitializeAsync()
     {
         host = Melsano.Psc.Site.Program.CreateHostBuilder(new[]
@@ -33,13 +45,31 @@ public abstract class PscHostTests : IAsyncLifetime
             $"--ConnectionStrings:DefaultConnection=Host=127.0.0.1;Port={Environment.GetEnvironmentVariable("PSC_TEST_PGPORT") ?? "5432"};Username=postgres;Database={database}",
             "--BlobStorage:Type=FileSystem", $"--BlobStorage:Path={Directory.CreateTempSubdirectory("psc").FullName}",
             "--Logging:LogLevel:Default=Warning",
-        }).ConfigureServices(ConfigureOutsideServices).Build();
-        using var scope = host.Services.CreateScope();
-        await scope.ServiceProvider.GetRequiredService<AppDbContext>().Database.MigrateAsync();
+        }.Concat(Served ? ["--General:AutoUpdateDatabase=true", "--General:ProcessBackgroundJobs=false", "--hostBuilder:reloadConfigOnChange=false", "--SigningCertificate:PfxContent=" + tokenSigningPfx()] : [])
+            .Concat(Settings).ToArray())
+            .ConfigureServices(s => { if (Served) s.AddSingleton<IServer, TestServer>(); }).ConfigureServices(ConfigureOutsideServices).Build();
+        using (var scope = host.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<AppDbContext>().Database.MigrateAsync();
+        if (Served)
+        {
+            await host.StartMelsanoSpaAsync();
+            await host.StartAsync();
+        }
+    }
+
+    // The OAuth server's token signing certificate (the start requires one).
+    private static string tokenSigningPfx()
+    {
+        using var key = System.Security.Cryptography.RSA.Create(2048);
+        var request = new System.Security.Cryptography.X509Certificates.CertificateRequest("CN=PSC tokens", key,
+            System.Security.Cryptography.HashAlgorithmName.SHA256, System.Security.Cryptography.RSASignaturePadding.Pkcs1);
+        using var certificate = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+        return Convert.ToBase64String(certificate.Export(System.Security.Cryptography.X509Certificates.X509ContentType.Pfx, ""));
     }
 
     public async Task DisposeAsync()
     {
+        if (Served) await host.StopAsync();
         using (var scope = host.Services.CreateScope())
             await scope.ServiceProvider.GetRequiredService<AppDbContext>().Database.EnsureDeletedAsync();
         host.Dispose();

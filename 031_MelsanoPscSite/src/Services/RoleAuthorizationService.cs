@@ -19,9 +19,17 @@ public class RoleAuthorizationService(SubscriptionMapper subMapper) : EngineRole
 	protected override IEnumerable<Permissions> GetSubscriptionPermissionsFromRoles(IEnumerable<Roles> subRoles, IEnumerable<RootRoles> rootRoles,
 		Spa.Engine.SubscriptionSpecifier sub)
 	{
-		return subRoles.SelectMany(getPermissionsForRole)
+		var all = subRoles.SelectMany(getPermissionsForRole)
 			.Concat(rootRoles.SelectMany(getPermissionsForRootRole))
-			.Distinct();
+			.ToList();
+
+		// The engine's user, member, application and invite routes check its own names: granted with the reads and
+		// with the management of the subscription's users. Its installation-wide names (the subscription list, create
+		// and update, api/admin, events) come only with the root Owner's everything.
+		if (all.Contains(Permissions.Read)) all.AddRange([Permissions.FrameworkReadUsers, Permissions.ViewMembers, Permissions.ViewApplications]);
+		if (all.Contains(Permissions.ManageUsers)) all.AddRange([Permissions.ManageMembers, Permissions.Update, Permissions.ManageInvites]);
+
+		return all.Distinct();
 	}
 
 	private static IEnumerable<Permissions> getPermissionsForRole(Roles role) => role switch
@@ -34,7 +42,8 @@ public class RoleAuthorizationService(SubscriptionMapper subMapper) : EngineRole
 
 	private static IEnumerable<Permissions> getPermissionsForRootRole(RootRoles role) => role switch
 	{
-		RootRoles.Owner => Enum.GetValues<Permissions>(),
+		// Everything but the child integration: the PSC is no parent site (AccessParentIntegration: no role).
+		RootRoles.Owner => Enum.GetValues<Permissions>().Where(p => p != Permissions.AccessParentIntegration),
 		RootRoles.Contributor => [Permissions.Read, Permissions.Write, Permissions.AdminRead, Permissions.ApplicationReport, Permissions.SubscriptionReport],
 		RootRoles.Reader => [Permissions.Read, Permissions.AdminRead, Permissions.ApplicationReport, Permissions.SubscriptionReport],
 		_ => [],
