@@ -17,7 +17,9 @@ using Melsano.Psc.Site.ParentIntegration;
 using Melsano.Psc.Site.Services;
 using Melsano.Psc.Site.Services.OpendIddict;
 using Melsano.Spa.Engine;
+using Melsano.Spa.Engine.Configuration;
 using Melsano.Spa.Engine.DataStorage;
+using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.EntityFrameworkCore;
@@ -89,7 +91,7 @@ namespace Melsano.Psc.Site
                                                },
                                                dbOptions => { OpenIddictEntityFrameworkCoreHelpers.UseOpenIddict<PscApplication, PscAuthorization, PscScope, PscToken, Guid>(dbOptions); },
                                                null,
-                                               null,
+                                               addOAuthBearerScheme,
                                                selectAuthenticationScheme, configureDataStorage,
                                                null
                                                )
@@ -134,6 +136,19 @@ namespace Melsano.Psc.Site
             // SQL Server and false for Postgres.
             dbBuilder.AddSqlServer<SqlServerDbContext>(null, null, null, true)
                      .AddPostgres<PostgresDbContext>(null, null, null, false);
+        }
+
+        /// <summary>
+        /// The engine sends a "Bearer" header to the scheme of that name, which it registers only with OIDC on (Grant ID's
+        /// tokens). Without it the bearer tokens are the site's own OAuth server's: "Bearer" forwards to the OpenIddict
+        /// validation that validates them.
+        /// </summary>
+        private void addOAuthBearerScheme(AuthenticationBuilder authentication)
+        {
+            if (!(Configuration.GetSection("Oidc").Get<OidcConfig>() ?? new OidcConfig()).Enabled)
+            {
+                authentication.AddPolicyScheme("Bearer", null, options => options.ForwardDefault = OpenIddict.Validation.AspNetCore.OpenIddictValidationAspNetCoreDefaults.AuthenticationScheme);
+            }
         }
 
         /// <summary>

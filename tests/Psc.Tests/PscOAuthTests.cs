@@ -31,6 +31,9 @@ public sealed class PscOAuthTests : PscHostTests
 {
     private readonly List<string> amplia = new();
 
+    // Served, so the site's tokens are issued and used over HTTP.
+    protected override bool Served => true;
+
     // Amplia keeps the certificates and signs with their keys.
     protected override void ConfigureOutsideServices(IServiceCollection services) =>
         services.AddScoped(_ => Fake<Melsano.Amplia.Client.CertificateManagement.IAmpliaCertificateManagementService>.Create((m, a) =>
@@ -229,6 +232,63 @@ public sealed class PscOAuthTests : PscHostTests
             var reused = await Assert.ThrowsAsync<ApiException>(async () => await (await controller<AuthorizationsController>(scope, user)).CreateAuthorization(approved, new ConsentData { CertificateUsageSession = session }));
             Assert.Equal(ErrorCodes.InvalidTicket, reused.ErrorCode);
         }
+    }
+
+    [Fact]
+    public async Task TheSitesOwnTokensReachTheirRoutes()
+    {
+        var rp = http();
+        async Task<System.Text.Json.Nodes.JsonNode> json(HttpResponseMessage response)
+        {
+            var body = await response.Content.ReadAsStringAsync();
+            Assert.True(response.IsSuccessStatusCode, body);
+            return System.Text.Json.Nodes.JsonNode.Parse(body)!;
+        }
+        async Task<HttpResponseMessage> discovery(string token)
+        {
+            using var request = new HttpRequestMessage(HttpMethod.Get, "v0/oauth/certificate-discovery");
+            request.Headers.Authorization = new("Bearer", token);
+            return await rp.SendAsync(request);
+        }
+        var client = await json(await rp.PostAsync("v0/oauth/application", System.Net.Http.Json.JsonContent.Create(new
+        {
+            name = "Relying party", comments = "test", email = "rp@example.com", redirect_uris = new[] { "https://rp.example.com/callback" },
+        })));
+        string id = (string)client["client_id"]!, secret = (string)client["client_secret"]!;
+        async Task<string> token(string endpoint, Dictionary<string, string> form)
+        {
+            form["client_id"] = id;
+            form["client_secret"] = secret;
+            return (string)(await json(await rp.PostAsync(endpoint, new FormUrlEncodedContent(form))))["access_token"]!;
+        }
+
+        // A client-credentials token names no certificate: its discovery finds none. Without a token: 401.
+        var clientToken = await token("v0/oauth/client_token", new() { ["grant_type"] = "client_credentials" });
+        Assert.Equal("not_found", (string)(await json(await discovery(clientToken)))["status"]!);
+        Assert.Equal(System.Net.HttpStatusCode.Unauthorized, (await rp.GetAsync("v0/oauth/certificate-discovery")).StatusCode);
+
+        // The code flow: the user's browser is sent to the authorization page, the user approves in the app, the
+        // completion redirects to the relying party with the code, which it exchanges for a token.
+        var (user, _, session) = await pairedUserWithUsageSessionAsync();
+        const string verifier = "a-verifier-of-the-relying-party-at-least-43-characters-long";
+        var challenge = Base64UrlTextEncoder.Encode(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.ASCII.GetBytes(verifier)));
+        var oauth = $"client_id={id}&redirect_uri=https%3A%2F%2Frp.example.com%2Fcallback&response_type=code&scope=single_signature&state=s3&code_challenge={challenge}&code_challenge_method=S256";
+        var page = await rp.GetAsync("v0/oauth/authorize?" + oauth);
+        var rid = Guid.Parse(QueryHelpers.ParseQuery(new Uri(new Uri("https://localhost"), page.Headers.Location!).Query)["rid"]!);
+        using (var scope = host.Services.CreateScope())
+            await (await controller<AuthorizationsController>(scope, user)).CreateAuthorization(rid, new ConsentData { CertificateUsageSession = session });
+        var back = (await rp.GetAsync($"v0/oauth/complete-authorize?wasDenied=false&rid={rid}&{oauth}")).Headers.Location!;
+        Assert.StartsWith("https://rp.example.com/callback", back.AbsoluteUri);
+        var code = QueryHelpers.ParseQuery(back.Query)["code"]!;
+        var userToken = await token("v0/oauth/token", new()
+        {
+            ["grant_type"] = "authorization_code", ["code"] = code!, ["redirect_uri"] = "https://rp.example.com/callback", ["code_verifier"] = verifier,
+        });
+
+        // It names the approved certificate: its discovery reads it from Amplia and stops at the PKI SDK licence.
+        amplia.Clear();
+        Assert.Equal(System.Net.HttpStatusCode.InternalServerError, (await discovery(userToken)).StatusCode);
+        Assert.Equal(["GetAsync"], amplia);
     }
 
     [Fact]

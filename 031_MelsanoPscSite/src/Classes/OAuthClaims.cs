@@ -16,7 +16,8 @@ namespace Melsano.Psc.Site.Classes;
 public static class OAuthClaims
 {
 	public const string Subject = "sub";
-	public const string AgentId = "http://spa3.lacunasoftware.com/agentid";
+	// The engine's agent id claim (its authentication, the routes' IsAuthenticated check and the agent lookup read it).
+	public const string AgentId = Melsano.Spa.Engine.Authentication.Claims.AgentId;
 	public const string AgentType = "agent_type";
 	public const string CertificateId = "certificate_id";
 	public const string ManagedCertificateSession = "managed_certificate_session";
