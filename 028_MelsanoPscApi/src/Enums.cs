@@ -160,10 +160,14 @@ namespace Melsano.Psc.Api
         [Code("PPC")] PinPukCard = 2,
     }
 
+    /// <summary>
+    /// The site records a notification to its user's e-mail address as PscUser and one to a paired device as
+    /// PscMobileDevice (the values stored); its senders take them as Email and Push, the same values.
+    /// </summary>
     public enum RecipientTypes
     {
-        [Code("EMAIL")] Email = 1,
-        [Code("PUSH")] Push = 2,
+        [Code("EMAIL")] Email = PscUser,
+        [Code("PUSH")] Push = PscMobileDevice,
         [Code("USER")] PscUser = 3,
         [Code("DEVICE")] PscMobileDevice = 4,
     }

@@ -56,20 +56,44 @@ public sealed class PscPinPukCardTests : PscHostTests
         return text.ToString();
     }
 
-    [Fact]
-    public async Task CardIsFilledFromTheTemplateOfTheUiLanguageAndItsTicketFetchesItAgain()
+    // Mail goes out through a mail web API (SendGrid's) on this machine.
+    private static readonly MailApi mailApi = new();
+
+    protected override string[] Settings =>
+        ["--Email:Enabled=true", "--Email:Type=SendGrid", $"--Email:Endpoint={mailApi.Url}v3/", "--Email:ApiKey=key", "--Email:SenderAddress=noreply@example.com"];
+
+    // Maria's phone asks for the card of her certificate's order, from the card template of her UI language (the
+    // caller's, pt-BR).
+    private async Task<PinPukCardNotificationModel> cardAsync(bool doNotSend)
     {
         var phone = new Device { Id = Guid.NewGuid(), User = maria, Platform = "android", PlatformDeviceId = "dev-1", Name = "Phone", FriendlyName = "Phone" };
         await addAsync(phone);
         await addAsync(newCertificate("123456", "A3"));
-        CultureInfo.CurrentUICulture = new CultureInfo("pt-BR");
         using (var scope = host.Services.CreateScope())
             await scope.ServiceProvider.GetRequiredService<Melsano.Psc.Site.Services.BlobStorage>().PutAsync(BlobStorageFolders.Assets, "pin-puk-card-pt.pdf", template());
         var card = new PinPukCardData { FormattedOrderNumber = "12.345-6", Pin = "4821", Puk = "90317265", IssueSecret1 = "S3CR" };
 
-        PinPukCardNotificationModel sent;
-        using (var scope = host.Services.CreateScope())
-            sent = await (await controller<NotificationsController>(scope, maria, phone.Id)).SendPinPukCard(new PinPukCardNotificationData { CardData = card, DoNotSend = true });
+        using var request = host.Services.CreateScope();
+        return await (await controller<NotificationsController>(request, maria, phone.Id)).SendPinPukCard(new PinPukCardNotificationData { CardData = card, DoNotSend = doNotSend });
+    }
+
+    [Fact]
+    public async Task CardIsMailedToTheUserWithThePdfAttached()
+    {
+        CultureInfo.CurrentUICulture = new CultureInfo("pt-BR");
+        var sent = await cardAsync(doNotSend: false);
+        Assert.True(sent.WasSentSuccessfully);
+        var mail = Assert.Single(mailApi.Bodies);
+        Assert.Contains("\"email\":\"maria@example.com\"", mail);
+        Assert.Contains("application/pdf", mail);
+        Assert.DoesNotContain("{{", mail);
+    }
+
+    [Fact]
+    public async Task CardIsFilledFromTheTemplateOfTheUiLanguageAndItsTicketFetchesItAgain()
+    {
+        CultureInfo.CurrentUICulture = new CultureInfo("pt-BR");
+        var sent = await cardAsync(doNotSend: true);
         Assert.Null(sent.WasSentSuccessfully);
         var content = contentOf(sent.CardContent);
         Assert.All(new[] { "(12.345-6)", "(maria@example.com)", "(4821)", "(90317265)", "(S3CR)", "(03/2027)" }, v => Assert.Contains(v, content));
@@ -81,6 +105,34 @@ public sealed class PscPinPukCardTests : PscHostTests
             using var again = new MemoryStream();
             await file.FileStream.CopyToAsync(again);
             Assert.Contains("(4821)", contentOf(again.ToArray()));
+        }
+    }
+
+    /// <summary>The mail web API's send route on 127.0.0.1: keeps each posted message.</summary>
+    private sealed class MailApi
+    {
+        private readonly System.Net.HttpListener listener = new();
+        public string Url { get; }
+        public List<string> Bodies { get; } = new();
+
+        public MailApi()
+        {
+            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            probe.Start();
+            Url = $"http://127.0.0.1:{((System.Net.IPEndPoint)probe.LocalEndpoint).Port}/";
+            probe.Stop();
+            listener.Prefixes.Add(Url);
+            listener.Start();
+            _ = Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    var context = await listener.GetContextAsync();
+                    using (var reader = new StreamReader(context.Request.InputStream)) lock (Bodies) Bodies.Add(reader.ReadToEnd());
+                    context.Response.StatusCode = 202;
+                    context.Response.Close();
+                }
+            });
         }
     }
 }
