@@ -85,6 +85,8 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("SA")] Saf = 22,
         [Code("SUS")] Suspect = 23,
         [Code("TOK")] Token = 24,
+        // The engine's (092) root administration, looked up by name.
+        [Code("ADM")] Administration = 25,
     }
 
     public enum DataValidResponseTypes

@@ -627,5 +627,10 @@ namespace Melsano.AmpliaRegNg.Api
         RE_Notificacao_Pedidos = 256,
         ReadOrder = 257,
         ViewApplicationConfiguration = 258,
+        // The engine's (092) names, checked by name on its user, invite, subscription, application, key, admin,
+        // event and child-integration routes: values of their own after the site's.
+        FrameworkReadUsers = 259, Update = 260, ManageInvites = 261, View = 262, ManageMembers = 263, ViewMembers = 264,
+        ViewWorkspaceAdministration = 265, Administer = 266, ViewAgentActivity = 267, ManageSubscription = 268,
+        ViewAccess = 269, Add = 270, Edit = 271, AccessParentIntegration = 272,
     }
 }

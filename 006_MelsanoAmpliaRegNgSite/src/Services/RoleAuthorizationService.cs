@@ -281,6 +281,15 @@ namespace Melsano.AmpliaRegNg.Site.Services
                 }
             }
 
+            // The engine's user, invite, application and key routes check its own names: the lists' user read
+            // and edit (member read and update) and the application configuration read. Its installation-wide
+            // names (View over all subscriptions, api/admin, subscription create/update, agent lock, events)
+            // come only with the root roles that hold every permission; its child integration
+            // (AccessParentIntegration) has no equivalent here: no role.
+            if (permissions.Contains(Permissions.ViewUsers)) permissions.AddRange([Permissions.FrameworkReadUsers, Permissions.ViewMembers]);
+            if (permissions.Contains(Permissions.EditUsers)) permissions.AddRange([Permissions.Update, Permissions.ManageInvites, Permissions.ManageMembers]);
+            if (permissions.Contains(Permissions.ViewApplicationConfiguration)) permissions.Add(Permissions.ViewApplications);
+
             return permissions.Distinct();
         }
 
@@ -643,13 +652,13 @@ namespace Melsano.AmpliaRegNg.Site.Services
                     return new List<Permissions> { Permissions.AgentEncryptionCertificateLog };
 
                 // The site's own root roles: the owner holds every permission, the contributor all but the root
-                // configuration's edit and the PEP purge, the reader (audit) what the audit role reads plus the
+                // configuration's edit and the PEP purge (neither the engine's child integration), the reader (audit) what the audit role reads plus the
                 // root lists; the service roles what their callbacks check.
                 case RootRoles.Owner:
-                    return [.. Enum.GetValues<Permissions>()];
+                    return [.. Enum.GetValues<Permissions>().Except([Permissions.AccessParentIntegration])];
 
                 case RootRoles.Contributor:
-                    return [.. Enum.GetValues<Permissions>().Except([Permissions.EditarConfiguracoesRaiz, Permissions.Purge])];
+                    return [.. Enum.GetValues<Permissions>().Except([Permissions.EditarConfiguracoesRaiz, Permissions.Purge, Permissions.AccessParentIntegration])];
 
                 case RootRoles.Reader:
                     return [.. audit, .. rootReading];
