@@ -164,8 +164,9 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("LOC")] Locked = 9,
         [Code("LFF")] LockedForFix = 10,
         [Code("ENE")] Released = Enabled,
-        [Code("STA")] Starting = 12,
-        [Code("WA")] WaitingApproval = 13,
+        // A new authority (its creation's status) is the one in accreditation the approval and cancellation read.
+        [Code("ACC")] Starting = Accreditation,
+        [Code("ACC")] WaitingApproval = Accreditation,
     }
     
     public enum SubscriptionTypes

@@ -50,6 +50,10 @@ public class RegistrationAuthority : Authority
 			SubscriptionActionTypes.Enable => EventTypes.RegistrationAuthorityEnable,
 			SubscriptionActionTypes.Disable => EventTypes.RegistrationAuthorityDisable,
 			SubscriptionActionTypes.Remove => EventTypes.RegistrationAuthorityRemove,
+			// The actions SubscriptionService also applies to an authority, under their events.
+			SubscriptionActionTypes.Suspend => EventTypes.RegistrationAuthoritySuspended,
+			SubscriptionActionTypes.ApproveAccreditation => EventTypes.RegistrationAuthorityAccreditationApproved,
+			SubscriptionActionTypes.CancelAccreditation => EventTypes.RegistrationAuthorityAccreditationCanceled,
 			_ => throw new ArgumentException(),
 		};
 	}
