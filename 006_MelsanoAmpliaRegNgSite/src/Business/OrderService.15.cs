@@ -71,6 +71,15 @@ namespace Melsano.AmpliaRegNg.Site.Business
         {
             var blobId = Guid.NewGuid();
 
+            // The preview prints the holder's issue key 1, which the agreement acceptance requires: an order
+            // without one yet (a presential one; video identification, online issuance and pre-approved
+            // orders get theirs earlier) is given it here, once.
+            if (!orderConfig.Value.DisableIssueKey1 && string.IsNullOrEmpty(order.ProtectedIssueKey1))
+            {
+                order.SetIssueKey1(dataProtectionProvider, issueKeyGenerator.Generate());
+                await UpdateAndSaveOrderAsync(order);
+            }
+
             using (var stream = await blobStorage.OpenWriteAsync(BlobStorageFolders.Temp, blobId))
             {
                 await documentGenerator.GenerateAgreementPreviewAsync(order, stream);
