@@ -196,7 +196,8 @@ namespace Melsano.AmpliaRegNg.Site.Business
 
         public async Task<StartValidationResponse> StartValidationAsync(Entities.Order order, Entities.User user, StartValidationRequest request)
         {
-            if (order.Status is not OrderStatus.WaitingValidation and not OrderStatus.PendingValidation and not OrderStatus.Blocked)
+            // Pending is where an unlinked validation returns the order (UnlinkValidationAsync).
+            if (order.Status is not OrderStatus.WaitingValidation and not OrderStatus.PendingValidation and not OrderStatus.Pending and not OrderStatus.Blocked)
             {
                 return new StartValidationResponse
                 {
