@@ -1,4 +1,5 @@
 using Melsano.Signer.Api.Clickwrap;
+using Melsano.Signer.Api.Csc;
 using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Site.Classes.Dto;
 
@@ -7,7 +8,8 @@ namespace Melsano.Signer.Site.Classes;
 /// <summary>
 /// What a certificate signature batch job signs (written from BatchSignatureJob, which reads it): the documents
 /// with their flow actions, the signer's certificate, time zone and consent for the start step; the signatures
-/// sent back for each document's to-sign hash, the evidences and the notification choice for the completion step.
+/// sent back for each document's to-sign hash, the evidences and the notification choice for the completion step;
+/// the CSC provider and credential of a batch a CSC provider signs.
 /// </summary>
 public class SignatureBatchArguments : IDocumentBatchArguments
 {
@@ -28,6 +30,11 @@ public class SignatureBatchArguments : IDocumentBatchArguments
     public bool SendNotifications { get; set; }
 
     public int Offset { get; set; }
+
+    /// <summary>
+    /// The CSC provider and credential that sign a batch created through a CSC provider.
+    /// </summary>
+    public CscSignatureBatchArgumentsModel Csc { get; set; }
 
     public List<Guid> GetDocumentIds() => Documents?.ConvertAll(d => d.DocumentId) ?? new List<Guid>();
 

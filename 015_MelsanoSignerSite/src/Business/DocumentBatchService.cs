@@ -1,14 +1,17 @@
 using Hangfire;
 using Melsano.Signer.Api;
+using Melsano.Signer.Api.Csc;
 using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Api.Signature;
 using Melsano.Signer.Site.Business.Repositories;
 using Melsano.Signer.Site.Classes;
+using Melsano.Signer.Site.Configuration;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
 using Melsano.Signer.Site.Services;
 using Melsano.Spa.Engine.Services;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Options;
 
 namespace Melsano.Signer.Site.Business;
 
@@ -16,7 +19,8 @@ namespace Melsano.Signer.Site.Business;
 /// Document batches: restoration batches (deleted documents, or canceled/expired ones back to their flow) run by
 /// the restoration batch job over the documents kept in the batch's arguments; the arguments and stored results
 /// the electronic signature batch job reads; electronic signature batches created over a user's pending actions, their
-/// signer's authentication steps and their start.
+/// signer's authentication steps and their start; certificate signature batches (the signer's certificate over
+/// their pending actions) whose job prepares each document's hash and, once the signatures come back, completes them.
 /// </summary>
 public class DocumentBatchService(
     AppDbContext dbContext,
@@ -34,7 +38,9 @@ public class DocumentBatchService(
     ElectronicSignatureAuthenticationService electronicSignatureAuthenticationService,
     FlowActionTicketProvider flowActionTicketProvider,
     UserRepository userRepository,
-    BiometricConsentService biometricConsentService)
+    BiometricConsentService biometricConsentService,
+    DocumentUserRepository documentUserRepository,
+    IOptions<BatchesConfig> batchesConfig)
 {
     /// <summary>
     /// Creates the restoration batch of the current agent over the given documents (those of the organization, when
@@ -155,6 +161,125 @@ public class DocumentBatchService(
         dbContext.ElectronicSignatureBatches.Add(batch);
         await dbContext.SaveChangesAsync();
         return batch;
+    }
+
+    /// <summary>
+    /// A certificate signature batch of the signed-in user over the given pending actions (or, with list
+    /// parameters, over those the user can sign in the list), signed with the given certificate (and, when a
+    /// CSC provider signs it, its provider and credential); the batch job prepares each document's hash.
+    /// </summary>
+    public async Task<SignatureBatch> CreateSignatureBatchAsync(CreateSignatureBatchRequest request, CscSignatureBatchArgumentsModel csc = null)
+    {
+        var actions = request.UseDocumentListParams
+            ? (await GetBatchDocumentsByParamsAsync(request.DocumentListParams)).ConvertAll(d => new DocumentFlowActionModel { DocumentId = d.DocumentId, FlowActionId = d.FlowActionId })
+            : request.Documents ?? [];
+        return await createSignatureBatchAsync(business.UserAgent(), actions, request.Certificate, request.UserTimeZoneOffset, false, csc);
+    }
+
+    /// <summary>
+    /// The public form: the batch of the batch ticket's user over the ticket's actions.
+    /// </summary>
+    public async Task<SignatureBatch> CreatePublicSignatureBatchAsync(CreatePublicSignatureBatchRequest request)
+    {
+        var data = await flowActionTicketProvider.DecodeBatchAsync(request.Ticket, true);
+        var user = await userRepository.SelectByIdAsync(data.UserId);
+        var actions = (data.FlowActions ?? []).ConvertAll(a => new DocumentFlowActionModel { DocumentId = a.DocumentId, FlowActionId = a.FlowActionId });
+        return await createSignatureBatchAsync(user, actions, request.Certificate, request.UserTimeZoneOffset, true, null);
+    }
+
+    private async Task<SignatureBatch> createSignatureBatchAsync(User user, List<DocumentFlowActionModel> actions, byte[] certificate, int? userTimeZoneOffset, bool isPublic, CscSignatureBatchArgumentsModel csc)
+    {
+        var documents = new List<DocumentFlowActionModel>();
+        foreach (var item in actions.DistinctBy(d => d.DocumentId))
+        {
+            var doc = await documentRepository.SelectByIdAsync(item.DocumentId);
+            var flowAction = doc.FlowActions.FirstOrDefault(fa => fa.Id == item.FlowActionId)
+                ?? throw exception.Api(ErrorCodes.FlowActionNotFound);
+            flowActionService.ValidateIsPendingForUser(flowAction, user);
+            documents.Add(new DocumentFlowActionModel { DocumentId = doc.Id, FlowActionId = flowAction.Id });
+        }
+        var batch = new SignatureBatch
+        {
+            Id = Guid.NewGuid(),
+            AgentId = user.Id,
+            DateStarted = timeService.GetDateNow(),
+            // The status the batch job's start step prepares the documents from.
+            Status = DocumentBatchStatus.Created,
+            TotalDocumentsCount = documents.Count,
+            ArgumentsStorageId = await jsonService.UpdateAsync(BlobStorageFolders.JobArgumentsJson, null, new SignatureBatchArguments
+            {
+                Documents = documents, Certificate = certificate, UserTimeZoneOffset = userTimeZoneOffset, IsPublic = isPublic, Csc = csc,
+            }),
+        };
+        dbContext.SignatureBatches.Add(batch);
+        await dbContext.SaveChangesAsync();
+
+        jobScheduler.Enqueue<IBatchSignatureJob>(j => j.InitializeBatchAsync(batch.Id, JobCancellationToken.Null));
+        return batch;
+    }
+
+    /// <summary>
+    /// The documents of a list (its parameters) the signed-in user can sign now, each with the action they sign
+    /// it by, up to a batch's size.
+    /// </summary>
+    public async Task<List<BatchDocumentList>> GetBatchDocumentsByParamsAsync(DocumentListParameters listParameters)
+    {
+        var max = batchesConfig.Value.MaxDocumentsInBatch;
+        var rows = await documentUserRepository.SelectTopNByDocumentListParamsAsync(max, business.UserAgent().Id, listParameters);
+        return rows.Where(du => du.IsPending && (du.SignerId ?? du.SignRuleId) != null)
+            .DistinctBy(du => du.DocumentId)
+            .Take(max)
+            .Select(du => new BatchDocumentList { DocumentId = du.DocumentId, FlowActionId = (du.SignerId ?? du.SignRuleId).Value })
+            .ToList();
+    }
+
+    /// <summary>
+    /// The hashes the batch's start step prepared for the signer's key (none before it ran).
+    /// </summary>
+    public Task<BatchStepResult<StartSignatureResponse>> GetBatchToSignHashesAsync(SignatureBatch batch)
+        => readResultsAsync<StartSignatureResponse>(batch, BlobStorageFolders.ToSignHashes, batch.ToSignHashesStorageId);
+
+    /// <summary>
+    /// Completes a certificate signature batch: the signatures of its prepared hashes, the evidences (of the
+    /// caller's request) and the notification choice join its arguments and the batch job completes each document.
+    /// </summary>
+    public async Task StartSignatureCompletionAsync(SignatureBatch batch, CompleteBatchSignaturesRequest request, string ipAddress)
+    {
+        var arguments = await GetBatchArgumentsAsync(batch);
+        var first = arguments.Documents[0];
+        var doc = await documentRepository.SelectByIdAsync(first.DocumentId);
+        arguments.Signatures = (request.Signatures ?? []).ConvertAll(s => new SignatureBatchDocumentSignature { DocumentId = s.DocumentId, Signature = s.Signature, Token = s.Token });
+        arguments.Evidences = await documentService.GetSignatureEvidencesModelAsync(request.Evidences, ipAddress, null, batch.Agent as User,
+            doc.FlowActions.First(fa => fa.Id == first.FlowActionId));
+        arguments.SendNotifications = request.SendNotifications;
+        await jsonService.UpdateAsync(BlobStorageFolders.JobArgumentsJson, batch.ArgumentsStorageId, arguments);
+
+        // The status the batch job's completion step works from.
+        batch.Status = DocumentBatchStatus.Initialized;
+        await dbContext.SaveChangesAsync();
+        jobScheduler.Enqueue<IBatchSignatureJob>(j => j.CompleteBatchAsync(batch.Id, JobCancellationToken.Null));
+    }
+
+    /// <summary>
+    /// The documents (and, for a CSC provider's batch, the provider and credential) a certificate signature batch
+    /// was created with.
+    /// </summary>
+    public async Task<SignatureBatchArgumentsModel> GetArgumentsModelAsync(SignatureBatch batch)
+    {
+        var arguments = await GetBatchArgumentsAsync(batch);
+        return new SignatureBatchArgumentsModel { Documents = arguments.Documents, Csc = arguments.Csc };
+    }
+
+    /// <summary>
+    /// The documents an electronic signature batch was created with.
+    /// </summary>
+    public async Task<ElectronicSignatureBatchArgumentsModel> GetArgumentsModelAsync(ElectronicSignatureBatch batch)
+    {
+        var arguments = await GetElectronicSignatureBatchArgumentsAsync(batch);
+        return new ElectronicSignatureBatchArgumentsModel
+        {
+            Documents = arguments.Documents.ConvertAll(d => new DocumentFlowActionModel { DocumentId = d.DocumentId, FlowActionId = d.FlowActionId }),
+        };
     }
 
     /// <summary>

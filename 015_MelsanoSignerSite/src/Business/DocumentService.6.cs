@@ -176,7 +176,9 @@ namespace Melsano.Signer.Site.Business
         /// Resolves a centralized group ticket to a batch ticket covering the
         /// user's pending actions. Other tickets are returned unchanged.
         /// </summary>
-        public async Task<string> ResolveGroupLinkBatchTicketAsync(string ticket, Guid? userId, bool recordUse = true)
+        /// <param name="forceGenerate">The ticket is generated even where digital signatures are required over an
+        /// action signed electronically (a certificate signature batch signs them all with a certificate).</param>
+        public async Task<string> ResolveGroupLinkBatchTicketAsync(string ticket, Guid? userId, bool recordUse = true, bool forceGenerate = false)
         {
             if (!this.flowActionTicketProvider.IsCentralizedGroupTicket(ticket))
                 return ticket;
@@ -195,8 +197,8 @@ namespace Melsano.Signer.Site.Business
             var requiresDigitalSignature = await this.settingService
                 .ResolveCentralizedLinkRequiresDigitalSignatureAsync(pending[0].document.SubscriptionId);
             // When digital signature is required, a single pending action that needs an electronic
-            // signature rejects the entire batch.
-            this.exception.Assert(!requiresDigitalSignature ||
+            // signature rejects the entire batch, unless the ticket is forced.
+            this.exception.Assert(forceGenerate || !requiresDigitalSignature ||
                 pending.TrueForAll(p => !requiresElectronicSignature(p.document, p.participant.FlowAction)),
                 Melsano.Signer.Api.ErrorCodes.NOT_ALLOWED_ACTION);
 

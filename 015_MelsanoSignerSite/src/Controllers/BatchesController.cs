@@ -53,7 +53,6 @@ public class BatchesController : BusinessController
 	/// signature information.</param>
 	/// <returns>A task that represents the asynchronous operation. The task result contains a model describing the created signature
 	/// batch.</returns>
-#if CERTIFICATE_BATCH // certificate signature batches: DocumentBatchService's writers of them are written nowhere, and 030's CompleteBatchSignaturesRequest/SignatureBatchArgumentsModel hold nothing to write them from
 	[HttpPost("signatures")]
 	public async Task<DocumentBatchModel> CreateSignatureBatch([FromBody] CreateSignatureBatchRequest request)
 	{
@@ -63,7 +62,6 @@ public class BatchesController : BusinessController
 		var model = this.modelConverter.ToModel((DocumentBatch)batch);
 		return model;
 	}
-#endif
 
 	/// <summary>
 	/// Creates a new electronic signature batch based on the specified request.
@@ -171,7 +169,6 @@ public class BatchesController : BusinessController
 		return response;
 	}
 
-#if CERTIFICATE_BATCH // certificate signature batches: DocumentBatchService's writers of them are written nowhere, and 030's CompleteBatchSignaturesRequest/SignatureBatchArgumentsModel hold nothing to write them from
 	[HttpGet("signatures/{id}/arguments")]
 	public async Task<SignatureBatchArgumentsModel> GetSignatureBatchArgumentsAsync([FromRoute] Guid id)
 	{
@@ -179,9 +176,7 @@ public class BatchesController : BusinessController
 		var model = await this.batchService.GetArgumentsModelAsync(batch);
 		return model;
 	}
-#endif
 
-#if BATCH_ARGUMENTS_MODEL // DocumentBatchService.GetArgumentsModelAsync is written nowhere and 030's ElectronicSignatureBatchArgumentsModel holds nothing to write it from
 	[HttpGet("electronic-signatures/{id}/arguments")]
 	public async Task<ElectronicSignatureBatchArgumentsModel> GetElectronicSignatureBatchArgumentsAsync([FromRoute] Guid id)
 	{
@@ -189,7 +184,6 @@ public class BatchesController : BusinessController
 		var model = await this.batchService.GetArgumentsModelAsync(batch);
 		return model;
 	}
-#endif
 
 	[HttpGet("ongoing")]
 	public async Task<List<DocumentBatchModel>> GetBatchesInProgress()
@@ -223,7 +217,6 @@ public class BatchesController : BusinessController
 		return model;
 	}
 
-#if CERTIFICATE_BATCH // certificate signature batches: DocumentBatchService's writers of them are written nowhere, and 030's CompleteBatchSignaturesRequest/SignatureBatchArgumentsModel hold nothing to write them from
 	/// <summary>
 	/// Completes a batch of signatures based on the specified identifier and request data.
 	/// </summary>
@@ -247,7 +240,6 @@ public class BatchesController : BusinessController
 		await this.batchService.StartSignatureCompletionAsync(batch, request, this.RemoteIpAddress);
 		return this.modelConverter.ToModel((DocumentBatch)batch);
 	}
-#endif
 
 	/// <summary>
 	/// Cancels the specified signature batch and returns its updated model.
@@ -267,7 +259,6 @@ public class BatchesController : BusinessController
 		return this.modelConverter.ToModel(batch);
 	}
 
-#if CERTIFICATE_BATCH // certificate signature batches: DocumentBatchService's writers of them are written nowhere, and 030's CompleteBatchSignaturesRequest/SignatureBatchArgumentsModel hold nothing to write them from
 	[AllowAnonymous]
 	[HttpGet("signatures/{id}/prepared-documents")]
 	[Microsoft.AspNetCore.RateLimiting.EnableRateLimiting("FixedRequestsWindowPerIP")]
@@ -277,7 +268,6 @@ public class BatchesController : BusinessController
 		var model = await this.batchService.GetBatchToSignHashesAsync(batch);
 		return model;
 	}
-#endif
 
 	[AllowAnonymous]
 	[HttpGet("signatures/{id}/completed-documents")]
@@ -289,16 +279,13 @@ public class BatchesController : BusinessController
 		return toSignModel;
 	}
 
-#if BATCH_DOCUMENT_LIST // DocumentBatchService.GetBatchDocumentsByParamsAsync is written nowhere and 030's BatchDocumentList holds nothing to write it from
 	[HttpGet("documents")]
 	public async Task<List<BatchDocumentList>> GetDocumentListFromParams([FromQuery] DocumentListParameters listParameters)
 	{
 		var docs = await this.batchService.GetBatchDocumentsByParamsAsync(listParameters);
 		return docs;
 	}
-#endif
 
-#if CERTIFICATE_BATCH // certificate signature batches: DocumentBatchService's writers of them are written nowhere, and 030's CompleteBatchSignaturesRequest/SignatureBatchArgumentsModel hold nothing to write them from
 	[AllowAnonymous]
 	[HttpPost("public/signatures")]
 	[Microsoft.AspNetCore.RateLimiting.EnableRateLimiting("FixedRequestsWindowPerIP")]
@@ -312,7 +299,6 @@ public class BatchesController : BusinessController
 		var model = this.modelConverter.ToModel((DocumentBatch)batch);
 		return model;
 	}
-#endif
 
 	[AllowAnonymous]
 	[HttpPost("public/electronic-signatures")]

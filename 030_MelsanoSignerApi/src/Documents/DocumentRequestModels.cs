@@ -344,6 +344,12 @@ public class ElectronicSignatureBatchModel : DocumentBatchModel
     public bool RequireIdScan { get; set; }
 }
 
+/// <summary>
+/// A document the signed-in user can sign in a batch, with the action they sign it by.
+/// </summary>
 public class BatchDocumentList
 {
+    public Guid DocumentId { get; set; }
+
+    public Guid FlowActionId { get; set; }
 }
