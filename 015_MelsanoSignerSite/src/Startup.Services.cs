@@ -176,6 +176,11 @@ namespace Melsano.Signer.Site
             services.AddSingleton<Melsano.Spa.Engine.Services.ITranslationFileProvider, CustomTranslationFileProvider>();
             services.AddDocumentAccessValidationHandlers();
             services.AddHttpClient();
+            // CSC providers: the client's and the token cache's calls through the handler that pins their servers' certificates.
+            services.AddTransient<Services.Csc.CscClientHttpMessageHandler>();
+            services.AddHttpClient<Services.Csc.CscClientService>().ConfigurePrimaryHttpMessageHandler<Services.Csc.CscClientHttpMessageHandler>();
+            services.AddHttpClient(typeof(Services.Csc.CscClientAuthenticator).FullName!).ConfigurePrimaryHttpMessageHandler<Services.Csc.CscClientHttpMessageHandler>();
+            services.AddSingleton<Services.Csc.CscClientAuthenticator>();
             // Notification provider settings kept in the database: loaded (one loader for the process) at start and polled.
             services.AddSingleton<NotificationProviderConfigurationLoader>();
             services.AddHostedService<Services.Hosted.NotificationProviderStartupService>();
