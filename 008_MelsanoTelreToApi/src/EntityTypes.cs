@@ -53,6 +53,9 @@ namespace Melsano.TelreTo.Api
         BioEnrollmentBatch,
 		// The name the site's batch service uses for BioEnrollmentBatch.
 		[CodeAttribute("BEB")]
-		EnrollmentBatch = BioEnrollmentBatch
+		EnrollmentBatch = BioEnrollmentBatch,
+		// The engine's administration entity (007 CommonEntityTypes, converted by name).
+		[CodeAttribute("ADM")]
+		Administration = 15,
 	}
 }

@@ -399,5 +399,17 @@ namespace Melsano.TelreTo.Api
 		FaceTecProviderNotEnabled = 3155,
 		BioSessionInvalidTrustedOrigin = 3156,
 		SubjectAlreadyEnrolled = 3157,
+
+		// The engine's codes (007 CommonErrorCodes, converted by name), in its order with the next numbers; none is an
+		// alias of a like code above (AlreadyExists of EntityAlreadyExists...): the code goes out as the value's name,
+		// and a value with two names would change the name the site's own errors send.
+		InvalidCaptchaTicket = 3158, CaptchaRequired = 3159, ActionDisabled = 3160, AlreadyExists = 3161,
+		BlobNotFound = 3162, CaptchaDisabledButExpected = 3163, CaptchaInvalid = 3164, CaptchaResponseInvalid = 3165,
+		CaptchaResponseParameterRequired = 3166, CaptchaTicketEmpty = 3167, CaptchaTicketInvalid = 3168,
+		CaptchaTicketMissing = 3169, CaptchaTicketNotFound = 3170, Certificate_NotMatching = 3171,
+		Certificate_SignatureVerificationFailed = 3172, Challenge_Reused = 3173, Deleted = 3174, EmailSendingDisabled = 3175,
+		GrantIdApiError = 3176, InvalidCode = 3177, InvalidHeader = 3178, InvalidModel = 3179, ItemNotFound = 3180,
+		MissingUser = 3181, NoRoleSpecified = 3182, NotAllowed = 3183, PublicKeyAuthentication_Expired = 3184,
+		PublicKeyAuthentication_InvalidState = 3185, PublicKeyAuthentication_MissingState = 3186, UserOrAgentNotFound = 3187,
 	}
 }

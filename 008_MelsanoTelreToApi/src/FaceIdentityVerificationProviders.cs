@@ -17,7 +17,9 @@ namespace Melsano.TelreTo.Api
 		// values continue the numbering).
 		[Code("DTVLD")]
 		Serpro = Datavalid,
-		[Code("VGF_V2")]
-		VigiFaceV2 = 3,
+		// The transaction service names the FortFace verification (the site's second provider) VigiFaceV2; as a value of
+		// its own no verification set it and the available-providers switch failed on it.
+		[Code("FORTF")]
+		VigiFaceV2 = FortFace,
 	}
 }

@@ -1,3 +1,4 @@
+using System.Net;
 using Hangfire;
 using Hangfire.Storage;
 using Melsano.TelreTo.Api;
@@ -56,6 +57,18 @@ public class BioManualValidationTests : TelreToHostTests
         var stats = await scope.ServiceProvider.GetRequiredService<BioManualValidationStatsService>().GetAsync(new() { StartDate = DateTimeOffset.UtcNow.AddHours(-1), EndDate = DateTimeOffset.UtcNow.AddMinutes(1) });
         Assert.Equal((0, 1), (stats.Process.Approved, stats.Process.Expired));
         Assert.Equal(1, Assert.Single(stats.Analysts).NoResponse);
+    }
+
+    [Fact]
+    public async Task Stats_answer_the_root_roles_that_run_validations_and_refuse_a_viewer()
+    {
+        var rootManager = await callerAsync(Roles.Viewer, [RootRoles.Manager]);
+        var viewer = await callerAsync(Roles.Viewer);
+
+        var stats = $"api/bio/manual-validations/stats?startDate={DateTimeOffset.UtcNow.AddDays(-1):O}&endDate={DateTimeOffset.UtcNow:O}".Replace("+", "%2B");
+
+        Assert.Equal(HttpStatusCode.OK, (await rootManager.GetAsync(stats)).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await viewer.GetAsync(stats)).StatusCode);
     }
 
     private async Task<Guid> enqueueAsync()

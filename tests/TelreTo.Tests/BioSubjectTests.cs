@@ -1,5 +1,7 @@
 using Melsano.Spa.Engine.Authorization;
 using Melsano.TelreTo.Api;
+using Melsano.TelreTo.Api.Bio;
+using Melsano.TelreTo.Api.Bio.Authentications;
 using Melsano.TelreTo.Api.Bio.Subjects;
 using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard;
@@ -14,7 +16,7 @@ namespace TelreTo.Tests;
 /// <summary>
 /// Subjects: found by identifier through BioSubjectsController; a deleted subject (kept, marked
 /// deleted by the subjects service) is left out of the search, while the list still shows it as
-/// deleted.
+/// deleted. Deletion and identification documents are the Admin's, 2D authentication the bio readers'.
 /// </summary>
 public class BioSubjectTests : TelreToHostTests
 {
@@ -44,5 +46,36 @@ public class BioSubjectTests : TelreToHostTests
         // a subject is read by the roles that read bio sessions, not by a viewer
         using var viewerScope = host.Services.CreateScope();
         await Assert.ThrowsAsync<ForbiddenException>(() => controller<BioSubjectsController>(viewerScope, Roles.Viewer).Get(kept.Id));
+    }
+
+    [Fact]
+    public async Task Admin_deletes_a_subject_and_reads_its_identification_document_a_viewer_neither()
+    {
+        var subject = await addAsync(new BioSubject { Id = Guid.NewGuid(), SubscriptionId = subscription.Id, Identifier = "52998224725", DateCreated = DateTimeOffset.UtcNow });
+        using var viewerScope = host.Services.CreateScope();
+        var viewer = controller<BioSubjectsController>(viewerScope, Roles.Viewer);
+        await Assert.ThrowsAsync<ForbiddenException>(() => viewer.GetIdentificationDocumentBySubjectId(subject.Id));
+        await Assert.ThrowsAsync<ForbiddenException>(() => viewer.Delete(subject.Id));
+
+        using var scope = host.Services.CreateScope();
+        var admin = controller<BioSubjectsController>(scope);
+        // past the check: the subject has no document
+        Assert.Equal(ErrorCodesV2.BioSubjectIdentificationDocumentNotFound, (await Assert.ThrowsAsync<ApiException>(() => admin.GetIdentificationDocumentBySubjectId(subject.Id))).ErrorCode);
+        await admin.Delete(subject.Id);
+
+        Assert.NotNull((await dbAsync(db => db.BioSubjects.FindAsync(subject.Id).AsTask()))!.DateDeleted);
+    }
+
+    [Fact]
+    public async Task Subject_2d_authentication_passes_the_check_for_a_session_reader_and_refuses_a_viewer()
+    {
+        var request = new BioAuthenticationRequest { Subject = new BioSubjectReference { Identifier = "52998224725" }, FaceImage = new() };
+        using var viewerScope = host.Services.CreateScope();
+        await Assert.ThrowsAsync<ForbiddenException>(() => controller<BioAuthenticationsController>(viewerScope, Roles.Viewer).Authenticate(request));
+
+        using var scope = host.Services.CreateScope();
+        // past the check: no subject of that identifier
+        var refusal = await Assert.ThrowsAsync<ApiException>(() => controller<BioAuthenticationsController>(scope, Roles.CredentialRequester).Authenticate(request));
+        Assert.Equal(ErrorCodesV2.BioSubjectNotFound, refusal.ErrorCode);
     }
 }

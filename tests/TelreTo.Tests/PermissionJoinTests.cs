@@ -1,10 +1,11 @@
 using System.Net;
-using System.Security.Cryptography;
-using Melsano.Spa.Engine.Authentication;
+using System.Net.Http.Json;
+using Melsano.Spa.Engine;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Site.Entities;
 using Microsoft.AspNetCore.TestHost;
-using Microsoft.Extensions.DependencyInjection;
+using Microsoft.EntityFrameworkCore;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace TelreTo.Tests;
@@ -16,16 +17,9 @@ namespace TelreTo.Tests;
 /// </summary>
 public class PermissionJoinTests : TelreToHostTests
 {
-    private async Task<HttpClient> callerAsync(Roles role, RootRoles[]? rootRoles = null)
-    {
-        var app = new Application { Id = Guid.NewGuid(), Name = $"{role}{rootRoles?.Length}", SubscriptionId = subscription.Id, RootRoles = rootRoles ?? [] };
-        app.AppSubscriptions.Add(new SubscriptionAccess { SubscriptionId = subscription.Id, Roles = [role] });
-        var subKey = RandomNumberGenerator.GetBytes(16);
-        var key = await addAsync(new ApplicationKey { Id = Guid.NewGuid(), Application = app, Hash = host.Services.GetRequiredService<IApiKeyHasher>().HashKey(subKey), Description = "tests", DateCreated = DateTimeOffset.Now, DateExpires = DateTimeOffset.Now.AddYears(1) });
-        var client = host.GetTestServer().CreateClient();
-        client.DefaultRequestHeaders.Add("X-Api-Key", new StructuredApiKey(key.Id, subKey, "tests").Encode());
-        return client;
-    }
+    private static readonly string rootPasswordHash = new Microsoft.AspNetCore.Identity.PasswordHasher<User>().HashPassword(new User(), "root-secret");
+
+    protected override string[] Settings => ["--General:RootAuthenticationEnabled=true", $"--General:RootPasswordHash={rootPasswordHash}"];
 
     [Fact]
     public async Task Joined_route_answers_a_role_that_holds_the_granted_name_and_refuses_a_viewer()
@@ -49,6 +43,7 @@ public class PermissionJoinTests : TelreToHostTests
         var rootAdmin = await callerAsync(Roles.Viewer, [RootRoles.Admin]);
 
         Assert.Equal(HttpStatusCode.OK, (await manager.GetAsync("api/settings/webhook-settings")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await manager.GetAsync("api/settings/bio")).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await viewer.GetAsync("api/settings/webhook-settings")).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await manager.GetAsync("api/timestamp-tiers")).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await rootAdmin.GetAsync("api/timestamp-tiers")).StatusCode);
@@ -56,8 +51,9 @@ public class PermissionJoinTests : TelreToHostTests
 
     /// <summary>
     /// The engine's routes hosted in the site check the engine's names: the users list and the invites
-    /// answer the subscription Admin (member read and update) and refuse a viewer; the events list (system
-    /// administration) answers the root Admin and refuses the subscription Admin.
+    /// answer the subscription Admin (member read and update) and refuse a viewer; the events and the
+    /// installation's subscriptions (system administration) answer the root Admin and refuse the subscription
+    /// Admin; the engine's errors answer with the site's codes.
     /// </summary>
     [Fact]
     public async Task Engine_users_invites_and_events_answer_their_holders_and_refuse_others()
@@ -72,5 +68,27 @@ public class PermissionJoinTests : TelreToHostTests
         Assert.Equal(HttpStatusCode.Forbidden, (await viewer.GetAsync("api/invites")).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await rootAdmin.GetAsync("api/events")).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await admin.GetAsync("api/events")).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await rootAdmin.GetAsync("api/subscriptions")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await admin.GetAsync("api/subscriptions")).StatusCode);
+
+        using var badHeader = new HttpRequestMessage(HttpMethod.Get, "api/users") { Headers = { { "X-Subscription", "not-a-guid" } } };
+        var refused = await admin.SendAsync(badHeader);
+        Assert.Equal(HttpStatusCode.UnprocessableEntity, refused.StatusCode);
+        Assert.Contains("\"InvalidHeader\"", await refused.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task Root_login_succeeds_with_the_root_password_and_records_the_root_user()
+    {
+        var client = host.GetTestClient();
+
+        var refused = JObject.Parse(await (await client.PostAsJsonAsync("api/root-auth", new { rootPassword = "wrong" })).Content.ReadAsStringAsync());
+        var login = JObject.Parse(await (await client.PostAsJsonAsync("api/root-auth", new { rootPassword = "root-secret" })).Content.ReadAsStringAsync());
+
+        Assert.Equal("InvalidPassword", (string)refused["result"]!);
+        Assert.Equal("Success", (string)login["result"]!);
+        Assert.False(string.IsNullOrEmpty((string)login["rootToken"]!));
+        var events = await dbAsync(db => db.Events.Where(e => e.EntityId == EngineConstants.RootAgentId).ToListAsync());
+        Assert.Contains(events, e => e.Type == EventTypes.CreateUser);
     }
 }

@@ -1,4 +1,5 @@
 using System.Security.Claims;
+using System.Security.Cryptography;
 using Melsano.Spa.Engine;
 using Melsano.Spa.Engine.Authentication;
 using Melsano.TelreTo.Api;
@@ -6,6 +7,7 @@ using Melsano.TelreTo.Site.Business;
 using Melsano.TelreTo.Site.Entities;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Xunit;
@@ -63,6 +65,21 @@ public abstract class TelreToHostTests : IAsyncLifetime
         var c = ActivatorUtilities.CreateInstance<T>(scope.ServiceProvider);
         c.ControllerContext = new ControllerContext { HttpContext = context };
         return c;
+    }
+
+    /// <summary>
+    /// An HTTP client of the served site calling with the API key of a new application of the subscription in
+    /// the given role (and root roles), through the site's own authentication and permission policies.
+    /// </summary>
+    protected async Task<HttpClient> callerAsync(Roles role, RootRoles[]? rootRoles = null)
+    {
+        var app = new Application { Id = Guid.NewGuid(), Name = $"{role}{rootRoles?.Length}", SubscriptionId = subscription.Id, RootRoles = rootRoles ?? [] };
+        app.AppSubscriptions.Add(new SubscriptionAccess { SubscriptionId = subscription.Id, Roles = [role] });
+        var subKey = RandomNumberGenerator.GetBytes(16);
+        var key = await addAsync(new ApplicationKey { Id = Guid.NewGuid(), Application = app, Hash = host.Services.GetRequiredService<IApiKeyHasher>().HashKey(subKey), Description = "tests", DateCreated = DateTimeOffset.Now, DateExpires = DateTimeOffset.Now.AddYears(1) });
+        var client = host.GetTestServer().CreateClient();
+        client.DefaultRequestHeaders.Add("X-Api-Key", new StructuredApiKey(key.Id, subKey, "tests").Encode());
+        return client;
     }
 
     protected async Task<T> addAsync<T>(T entity) where T : class

@@ -114,11 +114,12 @@ public class RoleAuthorizationService(
         // The engine's application, agent, user and invite routes check its own names (by name, so they
         // have values of their own): the lists' application and member reads and their member update
         // (users' update, invites); its subscription, admin and event routes the root Admin's system
-        // administration. Its child integration (AccessParentIntegration) has no equivalent: no role.
+        // administration, with View (the installation's subscription and server lists check it, as do the
+        // invites' changes). Its child integration (AccessParentIntegration) has no equivalent: no role.
         if (all.Contains(Permissions.ReadSubscriptionApplications)) all.Add(Permissions.ViewApplications);
         if (all.Contains(Permissions.ReadSubscriptionMembers)) all.AddRange([Permissions.ViewMembers, Permissions.FrameworkReadUsers]);
-        if (all.Contains(Permissions.UpdateSubscriptionMembers)) all.AddRange([Permissions.ManageMembers, Permissions.Update, Permissions.ManageInvites, Permissions.View]);
-        if (all.Contains(Permissions.SystemAdmin)) all.AddRange([Permissions.ManageSubscription, Permissions.ViewAccess, Permissions.Add, Permissions.Edit,
+        if (all.Contains(Permissions.UpdateSubscriptionMembers)) all.AddRange([Permissions.ManageMembers, Permissions.Update, Permissions.ManageInvites]);
+        if (all.Contains(Permissions.SystemAdmin)) all.AddRange([Permissions.View, Permissions.ManageSubscription, Permissions.ViewAccess, Permissions.Add, Permissions.Edit,
             Permissions.ViewWorkspaceAdministration, Permissions.Administer, Permissions.ViewAgentActivity]);
 
         return all.Distinct();
@@ -126,7 +127,8 @@ public class RoleAuthorizationService(
 
     /// <summary>
     /// Unknown roles give an empty list rather than throwing, so an unrecognised role adds no
-    /// permissions. Admin and CredentialManager differ only in the member permissions.
+    /// permissions. Admin and CredentialManager differ only in the member permissions, subject deletion and
+    /// identification documents.
     /// </summary>
     private List<Permissions> getPermissionsForRole(Roles role)
     {
@@ -153,6 +155,10 @@ public class RoleAuthorizationService(
                     Permissions.ReadSubscriptionUsage, Permissions.ReadSubscriptionPrices,
                     Permissions.ReadSubscriptionPayments, Permissions.PerformScoreworkSessions,
                     Permissions.ReadSubscriptionScoreSettings,
+                    // Routes newer than these lists: 2D authentication, certificate login start, subject deletion and
+                    // identification documents.
+                    Permissions.DetailsManagement, Permissions.AuthenticationRequestStarting, Permissions.DeleteBioSubjects,
+                    Permissions.BioSubjectReadIdentificationDocument,
                 ];
             case Roles.CredentialManager:
                 return
@@ -174,6 +180,8 @@ public class RoleAuthorizationService(
                     Permissions.ReadSubscriptionUsage, Permissions.ReadSubscriptionPrices,
                     Permissions.ReadSubscriptionPayments, Permissions.PerformScoreworkSessions,
                     Permissions.ReadSubscriptionScoreSettings,
+                    // Routes newer than these lists: 2D authentication and certificate login start.
+                    Permissions.DetailsManagement, Permissions.AuthenticationRequestStarting,
                 ];
             case Roles.CredentialRequester:
                 return
@@ -188,6 +196,8 @@ public class RoleAuthorizationService(
                     Permissions.ReadSubscriptionScore, Permissions.UseBioSessions,
                     Permissions.UseVideoIdentifications, Permissions.ReadBioSessions,
                     Permissions.ReadVideoIdentifications, Permissions.ReadScoreworkActivities,
+                    // Routes newer than these lists: 2D authentication and certificate login start.
+                    Permissions.DetailsManagement, Permissions.AuthenticationRequestStarting,
                 ];
             case Roles.Viewer:
                 return
@@ -238,6 +248,11 @@ public class RoleAuthorizationService(
                     // The installation's administration (the older layer's IsAdmin routes): the system routes.
                     Permissions.SystemAdmin, Permissions.ManageSettings, Permissions.ManageSecurityContexts, Permissions.Diagnostics, Permissions.RemoteAccess,
                     Permissions.Permission_Timestamps_ListAll, Permissions.Permission_Timestamps_ListTiers, Permissions.Permission_Timestamps_TestTimestamps, Permissions.AccessSubCA,
+                    // Routes newer than these lists: 2D authentication, certificate login start, subject deletion and
+                    // identification documents; manual validation, its management and its managers'.
+                    Permissions.DetailsManagement, Permissions.AuthenticationRequestStarting, Permissions.DeleteBioSubjects,
+                    Permissions.BioSubjectReadIdentificationDocument, Permissions.BioManualValidationAnalyst, Permissions.BioManualValidationAnalystResolution,
+                    Permissions.BioManualValidationStats, Permissions.ManageBioManualValidation, Permissions.ManageBioManualValidationManagers,
                 ];
             case RootRoles.Manager:
                 return
@@ -260,6 +275,9 @@ public class RoleAuthorizationService(
                     Permissions.ReadSubscriptionUsage, Permissions.ReadSubscriptionPrices,
                     Permissions.ReadSubscriptionPayments, Permissions.PerformScoreworkSessions,
                     Permissions.ReadSubscriptionScoreSettings,
+                    // Routes newer than these lists: 2D authentication and certificate login start; manual validation (analyst).
+                    Permissions.DetailsManagement, Permissions.AuthenticationRequestStarting, Permissions.BioManualValidationAnalyst,
+                    Permissions.BioManualValidationAnalystResolution, Permissions.BioManualValidationStats,
                 ];
             case RootRoles.Cashier:
                 return
