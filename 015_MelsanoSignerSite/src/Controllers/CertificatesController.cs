@@ -91,27 +91,23 @@ namespace Melsano.Signer.Site.Controllers
         /// The access ticket is passed as null, so this authenticated variant relies on the user
         /// session.
         /// </summary>
-#if EMPTY_030_MODELS // 030 holds CertificateOptionsResponse only as an empty class: CertificateService's GetOptionsAsync is written nowhere and has nothing to be written from
         [HttpGet("options")]
         public async Task<CertificateOptionsResponse> GetOptions(TrustServiceSessionTypes? tspSessionType = null, Guid? flowActionId = null, bool wantsReusableSession = false, Guid? organizationId = null)
         {
             return await certificateService.GetOptionsAsync(tspSessionType, null, flowActionId, wantsReusableSession, organizationId);
         }
-#endif
 
 
         /// <summary>
         /// Anonymous variant: the access ticket takes the place of the session, and no flow action
         /// or organization is sent.
         /// </summary>
-#if EMPTY_030_MODELS // 030 holds CertificateOptionsResponse only as an empty class: CertificateService's GetOptionsAsync is written nowhere and has nothing to be written from
         [HttpGet("options-public")]
         [AllowAnonymous]
         public async Task<CertificateOptionsResponse> GetOptions(string ticket, TrustServiceSessionTypes? tspSessionType = null, bool wantsReusableSession = false)
         {
             return await certificateService.GetOptionsAsync(tspSessionType, accessTicket: ticket, wantsReusableSession: wantsReusableSession, organizationId: null);
         }
-#endif
 
         [HttpGet("/api/attribute-certificates")]
         public async Task<List<AttributeCertificateModel>> ListAttributeCertificates()
@@ -132,7 +128,6 @@ namespace Melsano.Signer.Site.Controllers
             return mc.ToModel(result);
         }
 
-#if EMPTY_030_MODELS // 030 holds IssueLocalCAHsmCertificateRequest only as an empty class: CertificateService's IssueLocalCAHsmCertificateAsync is written nowhere and has nothing to be written from
         [HttpPost("hsm")]
         public async Task<CertificateModel> IssueLocalCAHsmCertificate(IssueLocalCAHsmCertificateRequest request)
         {
@@ -140,9 +135,7 @@ namespace Melsano.Signer.Site.Controllers
 
             return mc.ToModel(result);
         }
-#endif
 
-#if EMPTY_030_MODELS // 030 holds ImportHsmCertificatesRequest/ImportHsmCertificateResult only as an empty class: CertificateService's ImportHsmCertificatesAsync is written nowhere and has nothing to be written from
         [HttpPost("hsm/import")]
         public async Task<List<ImportHsmCertificateResult>> ImportHsm(ImportHsmCertificatesRequest request)
         {
@@ -150,7 +143,6 @@ namespace Melsano.Signer.Site.Controllers
 
             return result;
         }
-#endif
 
         [HttpGet("ca/orders/pending")]
         public async Task<PaginatedSearchResponse<CAOrderSummary>> ListCAPendingOrders([FromQuery] PaginatedSearchParams searchParams)
@@ -170,7 +162,6 @@ namespace Melsano.Signer.Site.Controllers
             return mc.ToModel(order);
         }
 
-#if EMPTY_030_MODELS // 030 holds IssueCACertificateRequest only as an empty class: CertificateService's IssueCACertificateAsync is written nowhere and has nothing to be written from
         [HttpPost("ca/certificate")]
         public async Task<CertificateModel> IssueCACertificate(IssueCACertificateRequest request)
         {
@@ -178,7 +169,6 @@ namespace Melsano.Signer.Site.Controllers
 
             return mc.ToModel(result);
         }
-#endif
 
         [HttpPost("signature-image/info")]
         public async Task<SignatureImageModel> CertificateSignatureImageInfo(SignatureImageTicketRequest request)

@@ -9,6 +9,10 @@ namespace Melsano.Signer.Site.Entities;
 public enum CertificateSources
 {
     LegalAmplia = 1,
+    /// <summary>
+    /// Issued by the site's local CA for a key in its HSM.
+    /// </summary>
+    LocalCA = 2,
 }
 
 /// <summary>

@@ -40,7 +40,10 @@ public class CreateCertificateRequest
 
 public class CertificateOptionsResponse
 {
-
+    /// <summary>
+    /// The cloud certificate providers offered for the signer (none when trust services are off).
+    /// </summary>
+    public TrustServiceProviders.TspSessionModel TspSession { get; set; }
 }
 
 public class CAOrderModel
@@ -60,12 +63,16 @@ public class CAOrderSummary
 
 public class ImportHsmCertificatesRequest
 {
-
+    /// <summary>
+    /// The user's HSM account and its PIN, whose certificates are imported.
+    /// </summary>
+    public string UserId { get; set; }
+    public string Pin { get; set; }
 }
 
 public class ImportHsmCertificateResult
 {
-
+    public CertificateModel Certificate { get; set; }
 }
 
 public class AttributeCertificateModel
@@ -76,10 +83,17 @@ public class AttributeCertificateModel
 
 public class IssueCACertificateRequest
 {
-
+    /// <summary>
+    /// The user's pending CA order, and the PIN protecting the HSM key the certificate is issued for.
+    /// </summary>
+    public Guid OrderId { get; set; }
+    public string Pin { get; set; }
 }
 
 public class IssueLocalCAHsmCertificateRequest
 {
-
+    /// <summary>
+    /// The PIN protecting the HSM key the certificate is issued for.
+    /// </summary>
+    public string Pin { get; set; }
 }
