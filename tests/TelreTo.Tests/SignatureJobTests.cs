@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using Melsano.TelreTo.Api;
@@ -14,7 +16,9 @@ namespace TelreTo.Tests;
 /// Signatures: PAdES and XML (through their controllers) and CAdES (through the site's signature service)
 /// signatures started on the site go up to the PKI SDK, which refuses without its licence; the
 /// visual-representation presets are served without it, a certificate login gets its challenge
-/// but its completion is refused, and a signature inspection is refused at its trust anchors.
+/// but its completion is refused (its start is the signature session creators'), a signature of an uploaded
+/// file named by its blob token alone goes up to the licence, and a signature inspection is refused at its
+/// trust anchors.
 /// </summary>
 public class SignatureJobTests : TelreToHostTests
 {
@@ -90,10 +94,34 @@ public class SignatureJobTests : TelreToHostTests
     }
 
     [Fact]
+    public async Task Signature_of_a_file_named_by_its_upload_blob_token_alone_stops_at_the_pki_sdk_licence()
+    {
+        using var rsa = RSA.Create(2048);
+        var certificate = new CertificateRequest("CN=Ana", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
+        using var scope = host.Services.CreateScope();
+        var uploads = controller<UploadController>(scope);
+        var form = new MultipartFormDataContent { { new StringContent("contract.txt"), "name" }, { new StringContent("text/plain"), "contentType" }, { new ByteArrayContent("contract"u8.ToArray()), "file", "contract.txt" } };
+        uploads.Request.ContentType = form.Headers.ContentType!.ToString();
+        uploads.Request.Body = await form.ReadAsStreamAsync();
+        var uploaded = await uploads.Upload();
+
+        // the file's MIME type is the uploaded blob's, read from its token
+        var refusal = await Assert.ThrowsAnyAsync<Exception>(() => controller<SignatureController>(scope).PrepareSignature(new Melsano.TelreTo.Api.Signature.PrepareSignatureRequest
+        {
+            File = new FileReferenceModel { BlobToken = uploaded.BlobToken },
+            Certificate = new CertificateReferenceModel { Content = certificate.RawData },
+        }));
+        Assert.IsType<Melsano.Pki.LicenseException>(refusal is TypeInitializationException t ? t.InnerException : refusal);
+    }
+
+    [Fact]
     public async Task Certificate_login_issues_a_challenge_and_its_completion_stops_at_the_pki_sdk_licence()
     {
         using var rsa = RSA.Create(2048);
         var certificate = new CertificateRequest("CN=Ana", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1).CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
+        // the start answers the roles that create signature sessions, not a viewer
+        Assert.Equal(HttpStatusCode.OK, (await (await callerAsync(Roles.CredentialRequester)).PostAsJsonAsync("api/v2/authentication", new { })).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await (await callerAsync(Roles.Viewer)).PostAsJsonAsync("api/v2/authentication", new { })).StatusCode);
         using var scope = host.Services.CreateScope();
         var login = controller<AuthenticationController>(scope);
 

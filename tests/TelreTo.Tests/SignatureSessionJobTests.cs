@@ -15,7 +15,7 @@ namespace TelreTo.Tests;
 /// <summary>
 /// Signature sessions: created for the subscription with a link carrying the session's token,
 /// then listed and read as pending; its signer, holding only the session's token, validates
-/// document keys and uploads a file.
+/// document keys, uploads a file and reads its options.
 /// </summary>
 public class SignatureSessionJobTests : TelreToHostTests
 {
@@ -59,5 +59,7 @@ public class SignatureSessionJobTests : TelreToHostTests
         Assert.Equal(DocumentKeyValidationResults.KeyNotAllocated, await validateAsync(generator.Format(generator.Generate())));
         Assert.Equal(DocumentKeyValidationResults.InvalidKeyFormat, await validateAsync("?"));
         Assert.Equal(8L, (long)uploaded["length"]!);
+        // the signer's options (the session's signatures still to sign)
+        Assert.Equal(HttpStatusCode.OK, (await signer.GetAsync("api/signature-sessions/options")).StatusCode);
     }
 }

@@ -115,7 +115,8 @@ public class EntitiesRepository : EngineEntitiesRepository<AppDbContext,
 		var query = DbContext.Signatures.Include(s => s.Document).ThenInclude(d => d.Key).Where(s => s.SessionId == sessionId);
 		if (status != null)
 		{
-			query = query.Where(s => s.Status == status.Value);
+			var code = EnumEncoding.GetCode(status.Value);
+			query = query.Where(s => s.StatusCode == code);
 		}
 		return query.ToListAsync();
 	}

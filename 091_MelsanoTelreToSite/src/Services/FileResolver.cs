@@ -125,6 +125,10 @@ namespace Melsano.TelreTo.Site.Services
             }
 
             if (getReferenceType(file) == FileReferenceTypes.Blob && blobTokenProvider.TryValidate(file.BlobToken, out var blobTokenData)) {
+                // The token carries the uploaded file's MIME type (its name is the blob's).
+                if (string.IsNullOrEmpty(file.MimeType)) {
+                    file.MimeType = blobTokenData.MimeType;
+                }
                 if (blobTokenData.Length > 0) {
                     file.Length = blobTokenData.Length;
                 }
