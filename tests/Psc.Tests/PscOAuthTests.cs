@@ -266,6 +266,13 @@ public sealed class PscOAuthTests : PscHostTests
         var clientToken = await token("v0/oauth/client_token", new() { ["grant_type"] = "client_credentials" });
         Assert.Equal("not_found", (string)(await json(await discovery(clientToken)))["status"]!);
         Assert.Equal(System.Net.HttpStatusCode.Unauthorized, (await rp.GetAsync("v0/oauth/certificate-discovery")).StatusCode);
+        // It maintains its own registration.
+        using (var maintenance = new HttpRequestMessage(HttpMethod.Put, "v0/oauth/client_maintenance"))
+        {
+            maintenance.Headers.Authorization = new("Bearer", clientToken);
+            maintenance.Content = System.Net.Http.Json.JsonContent.Create(new { client_id = id, name = "Relying party", comments = "renamed", email = "rp@example.com", redirect_uris = new[] { "https://rp.example.com/callback" } });
+            await json(await rp.SendAsync(maintenance));
+        }
 
         // The code flow: the user's browser is sent to the authorization page, the user approves in the app, the
         // completion redirects to the relying party with the code, which it exchanges for a token.
@@ -317,7 +324,7 @@ public sealed class PscOAuthTests : PscHostTests
         Assert.Equal(DiscoveryStatus.NotFound.GetCode(), (await call(new ClaimsPrincipal(new ClaimsIdentity()), o => o.CertificateDiscovery(null!))).Status);
         await Assert.ThrowsAsync<Melsano.Pki.LicenseException>(() => call(token(Scopes.Certificates), o => o.CertificateDiscovery(null!)));
 
-        Assert.Equal(ErrorCodes.RequiredAgentTypeWasNotMet, (await Assert.ThrowsAsync<ApiException>(() => call(token(Scopes.SingleSignature, AgentTypes.User), o => o.Signature(sign(1))))).ErrorCode);
+        Assert.Equal(ErrorCodes.RequiredAgentTypeWasNotMet, (await Assert.ThrowsAsync<ApiException>(() => call(token(Scopes.SingleSignature, AgentTypes.ApiClient), o => o.Signature(sign(1))))).ErrorCode);
         Assert.Equal(ErrorCodes.INSUFFICIENT_SCOPE, (await Assert.ThrowsAsync<ApiException>(() => call(token(Scopes.Certificates), o => o.Signature(sign(1))))).ErrorCode);
         Assert.Equal(ErrorCodes.SIGNATURE_NOT_SINGLE, (await Assert.ThrowsAsync<ApiException>(() => call(token(Scopes.SingleSignature), o => o.Signature(sign(2))))).ErrorCode);
         // The trust arbitrator loads its roots through the PKI SDK first (a type initializer: the licence error comes wrapped).
