@@ -78,6 +78,11 @@ namespace Melsano.Signer.Api
         [Melsano.DataAnnotations.Code("ORG")]
         Organization,
         [Melsano.DataAnnotations.Code("STO")]
-        SignedTermsOfUse
+        SignedTermsOfUse,
+        // The engine's names: its administration entity, and Invite, another name of Invitation.
+        [Melsano.DataAnnotations.Code("ADM")]
+        Administration,
+        [Melsano.DataAnnotations.Code("INI")]
+        Invite = Invitation,
     }
 }

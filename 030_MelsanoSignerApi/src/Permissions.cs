@@ -225,6 +225,9 @@ namespace Melsano.Signer.Api
     ManageDocument = 208,
     // Members the site uses that this version lacked (appended).
     protected_document_createFolder,
-    protected_document_resume
+    protected_document_resume,
+    // The engine's names (its users, invites, members, subscriptions, admin and event routes check them by name).
+    FrameworkReadUsers = 211, ViewMembers = 212, ManageMembers = 213, ManageInvites = 214, ViewAccess = 215, ManageSubscription = 216,
+    Add = 217, Administer = 218, ViewWorkspaceAdministration = 219, ViewAgentActivity = 220, AccessParentIntegration = 221,
   }
 }

@@ -791,6 +791,18 @@ namespace Melsano.Signer.Site.Business
             };
         }
 
+        /// <summary>
+        /// GET api/subscriptions: every subscription of the installation for the root Admin (ManageSubscription),
+        /// else the subscriptions the caller views (the engine's View is also the site's document view).
+        /// </summary>
+        public override async Task<List<Entities.Subscription>> GetSubscriptionsAsync()
+        {
+            var user = httpContextAccessor.HttpContext?.User;
+            if (user == null || RoleAuthorizationService.GetSubscriptionScope(user, Permissions.ManageSubscription).All) return await base.GetSubscriptionsAsync();
+            var ids = RoleAuthorizationService.GetOrganizationRolesScope(user, Permissions.View).SubscriptionIds;
+            return await EntitiesRepository.Subscriptions.Where(s => ids.Contains(s.Id)).ToListAsync();
+        }
+
         public override async Task<User?> GetUserAsync(Guid id)
         {
             return await GetUserAsync(id, this.RequestSubscription);

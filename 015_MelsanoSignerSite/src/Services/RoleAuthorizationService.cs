@@ -35,6 +35,9 @@ public class RoleAuthorizationService(SubscriptionMapper subMapper, Subscription
 
 	private static readonly Permissions[] dsr = [Permissions.CreateDsrRequests, Permissions.ViewDsrRequests, Permissions.DsrRequestCreate, Permissions.DsrRequestRead];
 
+	// The engine's child integration: nothing in the site serves child systems.
+	private static readonly Permissions[] none = [Permissions.AccessParentIntegration];
+
 	private static readonly Permissions[] rootOnly = [
 		Permissions.HangfireAccess, Permissions.ManageSystemCertificates, Permissions.ManageSecurityContexts, Permissions.SecurityContextAccess,
 		Permissions.GenerateInstanceDocumentsReport, Permissions.CreateOrganization, Permissions.ManageSystemOrganizations, Permissions.ManageOrganizations,
@@ -44,7 +47,11 @@ public class RoleAuthorizationService(SubscriptionMapper subMapper, Subscription
 		Permissions.ManageBlockedRecipients, Permissions.ManageFlow, Permissions.EditWebhooks, Permissions.GetInstanceDashboard, Permissions.ReadReports,
 		Permissions.ScheduleBatchExpirationDocumentsJob, Permissions.IgnoreDocumentAuthorization, Permissions.DocumentInfoEveryAction, Permissions.RestoreFinishedDocument,
 		.. billingAdmin, .. dsr,
+		// The engine's installation-wide names: subscriptions' creation and update, api/admin, the events.
+		Permissions.ManageSubscription, Permissions.ViewAccess, Permissions.Add, Permissions.Administer, Permissions.ViewWorkspaceAdministration,
+		Permissions.ViewAgentActivity, .. none,
 	];
+
 
 	// What every member of an organization may do: add documents there, act on the documents it reaches, use templates and contacts.
 	private static readonly Permissions[] member = [
@@ -84,6 +91,8 @@ public class RoleAuthorizationService(SubscriptionMapper subMapper, Subscription
 		Permissions.OrganizationBillingUpdate, Permissions.BillingManage, Permissions.BillingViewPaymentInfo, Permissions.BillingPayInvoice, Permissions.PayInvoices,
 		Permissions.ManagePaymentMethods, Permissions.ViewPaymentsInformation, Permissions.ViewInvoiceReceipts, Permissions.ListInvoices, Permissions.ListReceipts,
 		Permissions.CanDownloadInvoice, Permissions.UseCreditcard, Permissions.SetupCreditcard, Permissions.UserSubscribe, Permissions.ManageBillingSubscriptions, Permissions.NotarizeSignatures,
+		// The engine's member read (users list) and member update (users' roles, invites, application keys).
+		Permissions.FrameworkReadUsers, Permissions.ViewMembers, Permissions.ManageMembers, Permissions.ManageInvites,
 	];
 
 	private static readonly Permissions[] rootRead = [
@@ -94,6 +103,7 @@ public class RoleAuthorizationService(SubscriptionMapper subMapper, Subscription
 		Permissions.ListTemplates, Permissions.ViewTemplate, Permissions.ViewDocumentFlow, Permissions.Document_Flow_View, Permissions.ViewSubscriptionContact,
 		Permissions.ViewAttachments, Permissions.ViewMeetings, Permissions.ListMeetings, Permissions.ViewOrganizationBillingInformation, Permissions.ListInvoices,
 		Permissions.ListReceipts, Permissions.ReadReports, Permissions.GetInstanceDashboard, Permissions.AuditLogRead, Permissions.ReadBillingConfigs,
+		Permissions.FrameworkReadUsers, Permissions.ViewMembers,
 	];
 
 	/// <summary>
@@ -127,7 +137,7 @@ public class RoleAuthorizationService(SubscriptionMapper subMapper, Subscription
 
 	private static IEnumerable<Permissions> getPermissionsForRootRole(RootRoles role) => role switch
 	{
-		RootRoles.Admin => Enum.GetValues<Permissions>(),
+		RootRoles.Admin => Enum.GetValues<Permissions>().Except(none),
 		RootRoles.Monitor => rootRead,
 		RootRoles.DocumentCreator => [Permissions.CreateDocument, Permissions.ImportDocument, Permissions.Documents_Import, Permissions.AddDocument],
 		RootRoles.Basic => [Permissions.CreateDocument, Permissions.ImportDocument, Permissions.Documents_Import, Permissions.AddDocument, Permissions.EditOrgDefinition],
