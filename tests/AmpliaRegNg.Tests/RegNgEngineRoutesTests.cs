@@ -106,6 +106,8 @@ public class RegNgEngineRoutesTests : IAsyncLifetime
         Assert.Equal(HttpStatusCode.UnprocessableEntity, (await approve()).StatusCode);
         using var check = host.Services.CreateScope();
         Assert.Equal(SubscriptionStatus.Active, (await check.ServiceProvider.GetRequiredService<AppDbContext>().RegistrationAuthorities.SingleAsync(r => r.Id == created.Id)).Status);
+        // The authorization reads the cached authority: active there too, without a restart.
+        Assert.True(host.Services.GetRequiredService<Melsano.AmpliaRegNg.Site.Services.SubscriptionCache>().TryGet(created.Id!.Value, out var cached) && cached.Status == SubscriptionStatus.Active);
     }
 
     /// <summary>A presential order an electronic registration authority created, and its manager's controller scope.</summary>

@@ -105,6 +105,7 @@ namespace Melsano.AmpliaRegNg.Site.Business {
 
       dbContext.CertificationAuthorities.Add(certificationAuthority);
       await dbContext.SaveChangesAsync();
+      await subscriptionService.RefreshCachedAsync(certificationAuthority.Id);
 
       response.Id = certificationAuthority.Id;
       response.Success = true;
@@ -148,6 +149,7 @@ namespace Melsano.AmpliaRegNg.Site.Business {
 
       entitiesRepository.AddEvent(user, EventTypes.CertificationAuthorityUpdate, certificationAuthority);
       await dbContext.SaveChangesAsync();
+      await subscriptionService.RefreshCachedAsync(certificationAuthority.Id);
 
       response.Success = true;
 

@@ -83,6 +83,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
             entitiesRepository.AddEvent(user, EventTypes.RegistrationAuthorityCreate, registrationAuthority);
             dbContext.RegistrationAuthorities.Add(registrationAuthority);
             await dbContext.SaveChangesAsync();
+            await subscriptionService.RefreshCachedAsync(registrationAuthority.Id);
 
             response.Id = registrationAuthority.Id;
             response.Success = true;
@@ -111,6 +112,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
             registrationAuthority.UpdateDate = timeProvider.Now;
 
             await dbContext.SaveChangesAsync();
+            await subscriptionService.RefreshCachedAsync(registrationAuthority.Id);
             
             response.Success = true;
             return response;

@@ -89,6 +89,7 @@ public class ServicePlaceService(
         entitiesRepository.AddEvent(user, EventTypes.ServicePlace_Created, servicePlace);
         dbContext.ServicePlaces.Add(servicePlace);
         await dbContext.SaveChangesAsync();
+        await subscriptionService.RefreshCachedAsync(servicePlace.Id);
 
         return mc.ToSummary(servicePlace);
     }
@@ -102,6 +103,7 @@ public class ServicePlaceService(
         await fillBaseServicePlaceAsync(servicePlace, request);
         entitiesRepository.AddEvent(user, EventTypes.ServicePlace_Updated, servicePlace);
         await dbContext.SaveChangesAsync();
+        await subscriptionService.RefreshCachedAsync(servicePlace.Id);
 
         return mc.ToSummary(servicePlace);
     }

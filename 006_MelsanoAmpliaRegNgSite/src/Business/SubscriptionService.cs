@@ -18,17 +18,30 @@ public class SubscriptionService
     private readonly ModelConverter mc;
     private readonly EntitiesRepository entitiesRepository;
     private readonly ITimeProvider timeProvider;
+    private readonly SubscriptionCache subscriptionCache;
 
     public SubscriptionService(
         AppDbContext dbContext,
         ModelConverter mc,
         EntitiesRepository entitiesRepository,
-        ITimeProvider timeProvider)
+        ITimeProvider timeProvider,
+        SubscriptionCache subscriptionCache)
     {
         this.dbContext = dbContext;
         this.mc = mc;
         this.entitiesRepository = entitiesRepository;
         this.timeProvider = timeProvider;
+        this.subscriptionCache = subscriptionCache;
+    }
+
+    /// <summary>
+    /// Puts the subscription as now stored into the cache the authorization reads, so a created or
+    /// changed one counts for its agents' access at once.
+    /// </summary>
+    public async Task RefreshCachedAsync(Guid id)
+    {
+        subscriptionCache.Update(id, null);
+        await subscriptionCache.GetAsync(id);
     }
 
     /// <summary>
@@ -109,6 +122,7 @@ public class SubscriptionService
 
         // The event, the new status and UpdateDate are all written in this single save.
         await dbContext.SaveChangesAsync();
+        await RefreshCachedAsync(subscription.Id);
     }
     
     public void ValidateCanUpdate(Subscription subscription)
