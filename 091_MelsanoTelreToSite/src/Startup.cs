@@ -102,6 +102,9 @@ public class Startup {
 		services.Remove(services.First(sd => sd.ServiceType == typeof(ISystemInfoProvider)));
 		services.AddSingleton<ISystemInfoProvider, AppSystemInfoProvider>();
 		services.AddSingleton<IPostConfigureOptions<Melsano.Spa.Engine.Configuration.GeneralConfig>, GeneralConfigPostConfigurator>();
+		// 073 (the FaceTec engine library) carries another site's SDK files controller on the routes of the site's own
+		// FaceTecSdkFilesController (every SDK file route matched both): its part is left out.
+		services.AddControllers().ConfigureApplicationPartManager(m => m.ApplicationParts.Remove(m.ApplicationParts.FirstOrDefault(p => p.Name == "Melsano.FaceTec.Engine")!));
 
 		ServicesStartup.AddAppServices(services, Configuration);
 

@@ -64,7 +64,7 @@ public class FaceTecSdkFilesController : ControllerBase
 	{
 		// Dots in the version become underscores in the resource name. For example, "9.6.1"
 		// becomes "9_6_1".
-		byte[] file = resourceLoader.GetFile("ClientAppResources.FaceTec." + version.Replace(".", "_") + "." + path);
+		byte[] file = resourceLoader.GetFileIfExists("ClientAppResources.FaceTec." + version.Replace(".", "_") + "." + path);
 		// A missing version or file is logged at information level and returns 404.
 		if (file == null)
 		{

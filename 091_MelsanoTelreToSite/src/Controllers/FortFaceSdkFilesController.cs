@@ -42,7 +42,7 @@ public class FortFaceSdkFilesController : ControllerBase
         // The version becomes part of an embedded resource name, so dots and hyphens are replaced
         // by underscores; for example "9.6.1-beta" is looked up as "9_6_1_beta". The file name
         // only has its dots replaced.
-        var content = resourceLoader.GetFile($"ClientAppResources.FortFace.{escapePathName(version)}.{path}");
+        var content = resourceLoader.GetFileIfExists($"ClientAppResources.FortFace.{escapePathName(version)}.{path}");
         // A missing resource is logged at information level and answered with 404, not treated as
         // an error.
         if (content == null)
