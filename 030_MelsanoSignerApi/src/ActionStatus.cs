@@ -20,11 +20,12 @@ namespace Melsano.Signer.Api
 		Signed,
 		[Melsano.DataAnnotations.Code("APV")]
 		Approved,
-		[Melsano.DataAnnotations.Code("RJT")]
-		Rejected,
+		// Another name of Refused (a refusal sets Refused; the refusal lookup and the approvers' mark read Rejected).
+		[Melsano.DataAnnotations.Code("RFS")]
+		Rejected = Refused,
 		// Members the site uses that this version lacked (appended).
 		[Melsano.DataAnnotations.Code("ACT")]
-		Active,
+		Active = 8,
 		[Melsano.DataAnnotations.Code("CNC")]
 		Canceled,
 		[Melsano.DataAnnotations.Code("CLS")]

@@ -21,10 +21,13 @@ namespace Melsano.Signer.Api
         Expired,
         [Melsano.DataAnnotations.Code("PRC")]
         Processing,
-        [Melsano.DataAnnotations.Code("RJT")]
-        Rejected,
+        /// <summary>
+        /// Another name of Refused (a refusal sets Refused; the refusal lookup reads Rejected).
+        /// </summary>
+        [Melsano.DataAnnotations.Code("RFS")]
+        Rejected = Refused,
         [Melsano.DataAnnotations.Code("EFL")]
-        EndingFlow,
+        EndingFlow = 9,
         [Melsano.DataAnnotations.Code("CCL")]
         Concluded,
         [Melsano.DataAnnotations.Code("WSG")]

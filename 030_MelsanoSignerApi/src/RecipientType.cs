@@ -22,10 +22,15 @@ namespace Melsano.Signer.Api
 
         [Code("WPP")]
         Whatsapp,
-        // Members the site uses that this version lacked (appended).
-        Phone,
-        PhoneNumber,
-        PushNotification,
-        WhatsappPhone
+        // Other names the site sets (the authentication code routes, the notification builders) of the types the
+        // notify job, the code checks and the transactions read.
+        [Code("SMS")]
+        Phone = Sms,
+        [Code("SMS")]
+        PhoneNumber = Sms,
+        [Code("PUSH")]
+        PushNotification = Push,
+        [Code("WPP")]
+        WhatsappPhone = Whatsapp,
     }
 }

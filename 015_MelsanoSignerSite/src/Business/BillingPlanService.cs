@@ -109,8 +109,8 @@ namespace Melsano.Signer.Site.Business
                 if (currentDefaultPlan != null && currentDefaultPlan.Id != plan.Id)
                 {
                     currentDefaultPlan.IsDefaultPlan = false;
-                    plan.IsDefaultPlan = true;
                 }
+                plan.IsDefaultPlan = true;
             }
             
             await updatePlanDataAsync(plan, request);
