@@ -149,13 +149,22 @@ namespace Melsano.Signer.Site
                 return new HsmDisabled();
             });
             services.AddScoped<IPaymentGatewayOperationRecorder, PaymentGatewayOperationRecorder>();
+            // 076's factory on the NFE.io key (NFEioService hands it an HttpClient of its own per call).
+            services.AddSingleton(sp => new Melsano.NFEio.Client.NFEioClientFactory(sp.GetRequiredService<IOptions<NFEioConfig>>().Value.ApiKey));
             services.AddScoped<GraphServiceAuthenticator>();
-            services.AddScoped(sp => new GraphServiceClient(new BaseBearerTokenAuthenticationProvider(sp.GetRequiredService<GraphServiceAuthenticator>())));
+            services.AddScoped(sp => new GraphServiceClient(new BaseBearerTokenAuthenticationProvider(sp.GetRequiredService<GraphServiceAuthenticator>()),
+                sp.GetRequiredService<IOptions<GraphConfig>>().Value.Endpoint));
             foreach (var descriptor in typeof(Startup).Assembly.GetTypes().Where(t => !t.IsAbstract && typeof(IPaymentGatewaySettingsDescriptor).IsAssignableFrom(t)))
             {
                 services.AddSingleton(typeof(IPaymentGatewaySettingsDescriptor), descriptor);
             }
             services.AddSingleton<PaymentGatewaySettingsDescriptors>();
+            // The Iugu gateway: the provider the payment gateway service picks, its error parser and its one
+            // throttle for the process (its service and converter join with the site's services below).
+            services.AddScoped<IPaymentGatewayProvider, Services.Payments.Iugu.IuguGatewayProvider>();
+            services.AddScoped<Services.Payments.Iugu.IuguErrorParser>();
+            services.AddSingleton<Services.Payments.Iugu.IIuguRequestThrottle>(sp =>
+                new Services.Payments.Iugu.IuguRequestThrottle(sp.GetRequiredService<IPaymentGatewaySettingsProvider>(), TimeProvider.System));
             foreach (var handler in typeof(Startup).Assembly.GetTypes().Where(t => !t.IsAbstract && typeof(IIdentifierHandler).IsAssignableFrom(t)))
             {
                 services.AddScoped(typeof(IIdentifierHandler), handler);

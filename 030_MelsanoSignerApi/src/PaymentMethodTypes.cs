@@ -22,6 +22,9 @@ public enum PaymentMethodTypes {
     /// Payment method that allows payment by pix. This payment method is available for signers and approver-only participants from companies.
     /// </summary>
     [Code("PIX")]
-    Pix
+    Pix,
     // Members the site uses that this version lacked (appended).
+    /// <summary>Another name of Creditcard (the Iugu converter's card payments).</summary>
+    [Code("CREDIT_CARD")]
+    CreditCard = Creditcard,
 }

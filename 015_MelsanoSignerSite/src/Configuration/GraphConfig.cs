@@ -25,6 +25,11 @@ namespace Melsano.Signer.Site.Configuration
 		/// </summary>
 		public string? DriveId { get; set; }
 
+		/// <summary>
+		/// Gets or sets the Graph API base URL (unset: Microsoft Graph's, https://graph.microsoft.com/v1.0)
+		/// </summary>
+		public string? Endpoint { get; set; }
+
 	}
 
 	/// <summary>

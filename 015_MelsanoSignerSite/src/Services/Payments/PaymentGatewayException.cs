@@ -30,4 +30,12 @@ public class PaymentGatewayException : Exception
         RawResponse = rawResponse;
         StatusCode = statusCode;
     }
+
+    /// <summary>
+    /// The form IuguErrorParser raises: the message is the gateway's error body, kept as the raw response.
+    /// </summary>
+    public PaymentGatewayException(PaymentGatewayTypes paymentGateway, string message, IGatewayErrorTemplate gatewayErrorTemplate, Exception innerException)
+        : this(paymentGateway, gatewayErrorTemplate, innerException, rawResponse: message)
+    {
+    }
 }

@@ -157,7 +157,7 @@ namespace Melsano.Signer.Site.Services.Payments.Iugu
             return gatewayInvoice;
         }
 
-        public async Task<(DateTimeOffset? PaymentDate, PaymentMethodTypes? PaymentMethod, decimal TotalPaid)> FetchInvoiceAndPaymentAsync(GatewayInvoice gatewayInvoice)
+        public async Task<(DateTimeOffset? paymentMethodDate, PaymentMethodTypes? paymentMethodType, decimal totalPaid)> FetchInvoiceAndPaymentAsync(GatewayInvoice gatewayInvoice)
         {
             var nowDateTimeOffset = _timeService.GetDateNow();
             // FetchDate keeps only the calendar day in the site's default time zone. UpdateDate
