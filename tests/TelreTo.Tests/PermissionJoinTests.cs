@@ -51,9 +51,9 @@ public class PermissionJoinTests : TelreToHostTests
 
     /// <summary>
     /// The engine's routes hosted in the site check the engine's names: the users list and the invites
-    /// answer the subscription Admin (member read and update) and refuse a viewer; the events and the
-    /// installation's subscriptions (system administration) answer the root Admin and refuse the subscription
-    /// Admin; the engine's errors answer with the site's codes.
+    /// answer the subscription Admin (member read and update) and refuse a viewer; the events list (system
+    /// administration) answers the root Admin and refuses the subscription Admin, who lists only its own
+    /// subscription; the engine's errors answer with the site's codes.
     /// </summary>
     [Fact]
     public async Task Engine_users_invites_and_events_answer_their_holders_and_refuse_others()
@@ -68,8 +68,9 @@ public class PermissionJoinTests : TelreToHostTests
         Assert.Equal(HttpStatusCode.Forbidden, (await viewer.GetAsync("api/invites")).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await rootAdmin.GetAsync("api/events")).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await admin.GetAsync("api/events")).StatusCode);
-        Assert.Equal(HttpStatusCode.OK, (await rootAdmin.GetAsync("api/subscriptions")).StatusCode);
-        Assert.Equal(HttpStatusCode.Forbidden, (await admin.GetAsync("api/subscriptions")).StatusCode);
+        // the installation's subscriptions to the root Admin, its own to a subscription Admin
+        Assert.Contains(JArray.Parse(await rootAdmin.GetStringAsync("api/subscriptions")), s => (Guid)s["id"]! != subscription.Id);
+        Assert.Equal([subscription.Id], JArray.Parse(await admin.GetStringAsync("api/subscriptions")).Select(s => (Guid)s["id"]!));
 
         using var badHeader = new HttpRequestMessage(HttpMethod.Get, "api/users") { Headers = { { "X-Subscription", "not-a-guid" } } };
         var refused = await admin.SendAsync(badHeader);

@@ -156,6 +156,17 @@ namespace Melsano.TelreTo.Site.Business {
 			return sub;
 		}
 
+		/// <summary>
+		/// GET api/subscriptions: every subscription of the installation to the holders of View on the root (the root
+		/// Admin), else the subscriptions the caller holds View in (a subscription Admin, for its invites: its own).
+		/// </summary>
+		public override async Task<List<Subscription>> GetSubscriptionsAsync() {
+			var all = await base.GetSubscriptionsAsync();
+			var user = _requestContext.User;
+			if (user == null || RoleAuthorizationService.HasPermission(user, Permissions.View, SubscriptionSpecifier.Root)) return all;
+			return all.Where(s => RoleAuthorizationService.HasPermission(user, Permissions.View, new SubscriptionSpecifier(s.Id))).ToList();
+		}
+
 		#region Signature Subject
 
 		/// <summary>

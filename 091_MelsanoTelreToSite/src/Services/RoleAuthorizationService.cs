@@ -114,12 +114,11 @@ public class RoleAuthorizationService(
         // The engine's application, agent, user and invite routes check its own names (by name, so they
         // have values of their own): the lists' application and member reads and their member update
         // (users' update, invites); its subscription, admin and event routes the root Admin's system
-        // administration, with View (the installation's subscription and server lists check it, as do the
-        // invites' changes). Its child integration (AccessParentIntegration) has no equivalent: no role.
+        // administration. Its child integration (AccessParentIntegration) has no equivalent: no role.
         if (all.Contains(Permissions.ReadSubscriptionApplications)) all.Add(Permissions.ViewApplications);
         if (all.Contains(Permissions.ReadSubscriptionMembers)) all.AddRange([Permissions.ViewMembers, Permissions.FrameworkReadUsers]);
-        if (all.Contains(Permissions.UpdateSubscriptionMembers)) all.AddRange([Permissions.ManageMembers, Permissions.Update, Permissions.ManageInvites]);
-        if (all.Contains(Permissions.SystemAdmin)) all.AddRange([Permissions.View, Permissions.ManageSubscription, Permissions.ViewAccess, Permissions.Add, Permissions.Edit,
+        if (all.Contains(Permissions.UpdateSubscriptionMembers)) all.AddRange([Permissions.ManageMembers, Permissions.Update, Permissions.ManageInvites, Permissions.View]);
+        if (all.Contains(Permissions.SystemAdmin)) all.AddRange([Permissions.ManageSubscription, Permissions.ViewAccess, Permissions.Add, Permissions.Edit,
             Permissions.ViewWorkspaceAdministration, Permissions.Administer, Permissions.ViewAgentActivity]);
 
         return all.Distinct();
