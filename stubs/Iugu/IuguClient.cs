@@ -1,14 +1,15 @@
 // Stand-in for the NuGet package iugu.net (not served here): the client, request, response and entity
 // members the Signer site's Iugu gateway calls, and nothing else. Each call goes to Iugu's REST API
 // (IuguClient.BaseUrl, by default https://api.iugu.com/v1) through the HttpClient the caller gives, authenticated with
-// the API token as the Basic user; an error answer throws with the answer's body as the message (the site's
-// IuguErrorParser reads that body).
+// the API token as the Basic user; an error answer throws with its errors as a JSON message (StatusCode,
+// Message), the shape the site's IuguErrorParser reads.
 using System.Net.Http.Headers;
 using System.Text;
 using iugu.net.Entity;
 using iugu.net.Request;
 using iugu.net.Response;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace iugu.net.Lib
 {
@@ -36,8 +37,27 @@ namespace iugu.net.Lib
             using var response = await client.SendAsync(request);
             var text = await response.Content.ReadAsStringAsync();
             if (!response.IsSuccessStatusCode)
-                throw new IuguException(text);
+                throw new IuguException(errorMessage((int)response.StatusCode, text));
             return JsonConvert.DeserializeObject<T>(text);
+        }
+
+        /// <summary>
+        /// The answer's errors as the exception's JSON message: {"StatusCode": n, "Message": the errors by field
+        /// as {"Errors": {...}}, else the error text}.
+        /// </summary>
+        private static string errorMessage(int status, string text)
+        {
+            JToken message;
+            try
+            {
+                var body = JObject.Parse(text);
+                message = body["errors"] is JObject errors ? new JObject { ["Errors"] = errors } : body["errors"] ?? body["message"];
+            }
+            catch (JsonException)
+            {
+                message = text;
+            }
+            return new JObject { ["StatusCode"] = status, ["Message"] = message }.ToString(Formatting.None);
         }
     }
 

@@ -154,6 +154,23 @@ public class SiteBillingAndCodesTests : SignerHostTests, IDisposable
     }
 
     [Fact]
+    public async Task A_customer_the_gateway_refuses_raises_the_gateways_field_errors()
+    {
+        global::iugu.net.Lib.IuguClient.BaseUrl = iugu.Url + "v1/";
+        using var scope = host.Services.CreateScope();
+        var gateway = scope.ServiceProvider.GetRequiredService<PaymentGatewayService>();
+
+        var refused = await Assert.ThrowsAsync<PaymentGatewayException>(() => gateway.CreateCustomerAsync(org.Id, new BillingInformationModel
+        {
+            Type = BillingInformationTypes.Individual, Individual = new() { Name = "Ana", Identifier = "52998224725" }, Email = ana.EmailAddress,
+        }));
+
+        var errors = Assert.IsType<Melsano.Signer.Site.Services.Payments.Iugu.IuguErrorTemplate>(refused.GatewayErrorTemplate);
+        Assert.Equal(["não pode ficar em branco"], errors.CustomerZipCode);
+        Assert.Null(errors.UnknownError);
+    }
+
+    [Fact]
     public async Task A_word_template_is_read_for_its_fields_and_previewed_as_pdf_through_graph()
     {
         using var scope = host.Services.CreateScope();
