@@ -21,7 +21,7 @@ namespace Signer.Tests;
 /// Over HTTP, the engine's routes in the site as its Program builds it (served after the start stopped at
 /// the PKI SDK licence, the database migrated): the root login succeeds and records the root user's
 /// creation; the users list answers an organization's administrator and refuses a member; the subscriptions
-/// list gives the administrator its own organization, not every one of the installation.
+/// list gives the administrator its own organization, not every one of the installation, and no update.
 /// </summary>
 [Collection(SignerSite.Collection)]
 public class SiteEngineRoutesTests : IAsyncLifetime
@@ -87,5 +87,6 @@ public class SiteEngineRoutesTests : IAsyncLifetime
         Assert.Equal(HttpStatusCode.Forbidden, (await member.GetAsync("api/users")).StatusCode);
         var subscriptions = JArray.Parse(await (await admin.GetAsync("api/subscriptions")).Content.ReadAsStringAsync());
         Assert.Equal([org.Id], subscriptions.Select(s => (Guid)s["id"]!));
+        Assert.Equal(HttpStatusCode.Forbidden, (await admin.PutAsJsonAsync($"api/subscriptions/{other.Id}", new { name = "Renamed" })).StatusCode);
     }
 }

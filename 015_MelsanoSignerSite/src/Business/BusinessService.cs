@@ -803,6 +803,16 @@ namespace Melsano.Signer.Site.Business
             return await EntitiesRepository.Subscriptions.Where(s => ids.Contains(s.Id)).ToListAsync();
         }
 
+        /// <summary>
+        /// PUT api/subscriptions/{id}: the engine's Edit there is also the site's document edit every member holds, so
+        /// the update asks for the root Admin's ManageSubscription (subscriptions are updated installation-wide).
+        /// </summary>
+        public override async Task<Entities.Subscription> UpdateSubscriptionAsync(Entities.Subscription sub, SubscriptionData data)
+        {
+            await authService.RequirePermissionAsync(httpContextAccessor.HttpContext!.User, SubscriptionSpecifier.Root, Permissions.ManageSubscription);
+            return await base.UpdateSubscriptionAsync(sub, data);
+        }
+
         public override async Task<User?> GetUserAsync(Guid id)
         {
             return await GetUserAsync(id, this.RequestSubscription);
