@@ -35,11 +35,16 @@ public class DocumentMarkService
     private readonly JsonService jsonService;
     private readonly IOptions<ValidationStampConfig> validationStampConfig;
     private readonly ModelConverter mc;
+    private readonly IOptions<AppGeneralConfig> appGeneralConfig;
+    private readonly IOptions<Melsano.Spa.Engine.Configuration.GeneralConfig> generalConfig;
 
     public DocumentMarkService(DocumentMarkRepository documentMarkRepository, PkiMarkHelper pkiMarkHelper, IOptions<HealthDocumentConfig> healthDocumentConfig, ILogger<DocumentMarkService> logger,
         BlobStorage blobStorage, AppDbContext dbContext, SettingService settingService, FlowActionService flowActionService, ExceptionBuilder exception,
-        JsonService jsonService, IOptions<ValidationStampConfig> validationStampConfig, ModelConverter mc)
+        JsonService jsonService, IOptions<ValidationStampConfig> validationStampConfig, ModelConverter mc,
+        IOptions<AppGeneralConfig> appGeneralConfig, IOptions<Melsano.Spa.Engine.Configuration.GeneralConfig> generalConfig)
     {
+        this.appGeneralConfig = appGeneralConfig;
+        this.generalConfig = generalConfig;
         this.mc = mc;
         this.jsonService = jsonService;
         this.validationStampConfig = validationStampConfig;
@@ -115,6 +120,71 @@ public class DocumentMarkService
         // The logo is kept under the settings' storage id.
         var logo = settings.ShowLogo ? await blobStorage.GetIfExistsAsync(BlobStorageFolders.ValidationStampLogo, storageId) : null;
         return new ValidationStampDto { Settings = settings, Logo = logo, LogoMimeType = logo == null ? null : settings.LogoMimeType };
+    }
+
+    /// <summary>
+    /// The validation stamp on every page of an uploaded PDF: the document's code and the page it is validated on,
+    /// along the right and/or bottom edge (the organization's stamp settings, else the site's), the organization's
+    /// logo where it shows one, and the site's custom mark (where it names a tag, only on documents carrying it).
+    /// </summary>
+    /// <returns>Whether the output holds the stamped file</returns>
+    public Task<bool> AddValidationStampAsync(Stream input, Stream output, string docKey, List<DocumentTagData> tags, NotaryTypes? notaryType, ValidationStampDto validationStamp)
+    {
+        using var buffer = new MemoryStream();
+        input.CopyTo(buffer);
+        buffer.Position = 0;
+        var stamped = pkiMarkHelper.WriteMarks(buffer, validationStampMarks(docKey, tags, validationStamp));
+        stamped.Position = 0;
+        stamped.CopyTo(output);
+        return Task.FromResult(true);
+    }
+
+    public Task<MemoryStream> AddValidationStampAsync(MemoryStream fileStream, string docKey, List<DocumentTagData> tags, NotaryTypes? notaryType, ValidationStampDto validationStamp)
+    {
+        fileStream.Position = 0;
+        var stamped = pkiMarkHelper.WriteMarks(fileStream, validationStampMarks(docKey, tags, validationStamp));
+        stamped.Position = 0;
+        return Task.FromResult(stamped);
+    }
+
+    private List<PdfMark> validationStampMarks(string docKey, List<DocumentTagData> tags, ValidationStampDto validationStamp)
+    {
+        var config = validationStampConfig.Value;
+        var custom = validationStamp?.Settings;
+        var (showOnRight, showOnBottom) = custom != null ? (custom.ShowOnRight, custom.ShowOnBottom) : (config.ShowOnRight, config.ShowOnBottom);
+        var (height, leading, trailing, margin) = custom != null
+            ? (custom.HeightCentimeters, custom.LeadingCentimeters, custom.TrailingCentimeters, custom.MarginToPageCentimeters)
+            : (config.HeightCentimeters, config.LeadingCentimeters, config.TrailingCentimeters, config.MarginToPageCentimeters);
+        var text = $"Document code {docKey}: validate its signatures at {appGeneralConfig.Value.GetDocumentValidationUri(new Uri(generalConfig.Value.SiteUrl))}";
+
+        var marks = new List<PdfMark>();
+        PdfMark strip(PadesVisualRectangle container, PdfMarkRotation rotation, string stripText)
+        {
+            var element = new PdfMarkText { RelativeContainer = new PadesVisualRectangle { Left = 0, Right = 0, Top = 0, Bottom = 0 }, Rotation = rotation };
+            element.AddSection(new PdfTextSection { Text = stripText });
+            return new PdfMark { PageOption = PdfMarkPageOptions.AllPages, MeasurementUnits = PadesMeasurementUnits.Centimeters, Container = container, Elements = { element } };
+        }
+        if (showOnRight)
+            marks.Add(strip(new PadesVisualRectangle { Right = margin, Top = leading, Bottom = trailing, Width = height }, PdfMarkRotation.D90, text));
+        if (showOnBottom)
+            marks.Add(strip(new PadesVisualRectangle { Bottom = margin, Left = leading, Right = trailing, Height = height }, PdfMarkRotation.D0, text));
+
+        if (validationStamp?.Logo != null)
+        {
+            var logo = new PdfMark { PageOption = PdfMarkPageOptions.AllPages, MeasurementUnits = PadesMeasurementUnits.Centimeters,
+                Container = new PadesVisualRectangle { Right = custom.LogoMarginRightCentimeters, Bottom = custom.LogoMarginBottomCentimeters, Width = custom.LogoWidthCentimeters, Height = custom.LogoHeightCentimeters } };
+            logo.Elements.Add(new PdfMarkImage { ImageContent = validationStamp.Logo, RelativeContainer = new PadesVisualRectangle { Left = 0, Right = 0, Top = 0, Bottom = 0 } });
+            marks.Add(logo);
+        }
+
+        var customMark = config.CustomMark;
+        if (!string.IsNullOrEmpty(customMark?.Text)
+            && (string.IsNullOrEmpty(customMark.TagNameForConditionalDisplay) || (tags ?? new()).Any(t => t.Label == customMark.TagNameForConditionalDisplay && !string.IsNullOrEmpty(t.Value))))
+        {
+            var vertical = customMark.Position == MarkPositions.Left || customMark.Position == MarkPositions.Right;
+            marks.Add(strip(customMark.GetRectangle(), vertical ? PdfMarkRotation.D90 : PdfMarkRotation.D0, customMark.Text));
+        }
+        return marks;
     }
 
     /// <summary>

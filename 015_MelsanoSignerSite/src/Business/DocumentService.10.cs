@@ -70,7 +70,6 @@ namespace Melsano.Signer.Site.Business
 			return (completedSignature.SignedFile, signatureMark, docKey, openedHandle);
 		}
 
-#if VALIDATION_STAMP // the validation stamp and simplified manifest writers (DocumentMarkService.AddValidationStampAsync, DocumentManifestService.WriteSimplifiedManifestAsync) are written nowhere
 		private async Task<bool> addValidationStampAsync(WorkingFile input, Stream output, FileUploadModel file, string docKey,
 														List<SignerDto> signers, List<SignRuleDto> rules,
 														List<Api.Documents.DocumentTagData> tags = null, NotaryTypes? notaryType = null,
@@ -110,7 +109,6 @@ namespace Melsano.Signer.Site.Business
 			return fileStream;
 		}
 
-#endif
 
 		private async Task<(MemoryStream File, string DocKey)> processUploadedFileAsync(FileUploadModel upload, List<SignerDto> signers = null, List<SignRuleDto> rules = null, Guid? subscriptionId = null)
 		{
@@ -137,7 +135,6 @@ namespace Melsano.Signer.Site.Business
 				file = homologationWatermarkService.WriteOnUpload(file, upload.Name);
 			}
 
-#if VALIDATION_STAMP // the validation stamp and simplified manifest writers (DocumentMarkService.AddValidationStampAsync, DocumentManifestService.WriteSimplifiedManifestAsync) are written nowhere
 			if (validationStampConfig.Value.Enabled && isPdf)
 			{
 				var stampModel = await documentMarkService.GetValidationStampConfigAsync(subscriptionId);
@@ -153,7 +150,6 @@ namespace Melsano.Signer.Site.Business
 				// Rewound so callers read the stamped file from the start.
 				file.Position = 0;
 			}
-#endif
 
 			return (file, docKey);
 		}
@@ -310,14 +306,12 @@ namespace Melsano.Signer.Site.Business
 			{
 				await signedDocumentService.UpdateAsync(doc.SignedDocument, completedSignature.SignedFile);
 
-#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
 				// The signature sheet is frozen only on the first signature. Later signatures keep
 				// the sheet produced then.
 				if (oldCMSStorageId == null)
 				{
 					await signatureSheetService.FreezeAsync(doc, completedSignature.SignedFile);
 				}
-#endif
 			}
 
 			try

@@ -263,9 +263,7 @@ namespace Melsano.Signer.Site.Business {
 
                         var marks = await documentMarkRepository.SelectByDocumentIdAsync(document.Id);
 
-#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
                         originalStream = signatureSheetService.AppendTo(originalStream, document);
-#endif
 
                         // Marks already stamped on the CMS are left out, so they are not stamped a
                         // second time. The signature sheet is appended first, and stamping runs on
@@ -503,13 +501,11 @@ namespace Melsano.Signer.Site.Business {
             doc.AutomaticSignaturePositioning = newAutomaticSignaturePositioning;
             doc.UpdateDate = DateTimeOffset.Now;
 
-#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
             await signatureSheetService.ValidatePrePositioningAsync(doc, doc.Subscription);
 
             await signatureSheetService.ReconcileAsync(doc, doc.Subscription);
 
             await signatureSheetService.ValidateMarksTheFootnoteCannotCarryAsync(doc, doc.Subscription);
-#endif
 
             await dbContext.SaveChangesAsync();
         }
@@ -603,7 +599,6 @@ namespace Melsano.Signer.Site.Business {
             enqueueNotSentNotifications(document);
         }
 
-#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
         // Re-derives the signature sheet after the flow membership changed. Signers left without a slot
         // are rejected unless the caller accepts the footnote visual representation.
         private async Task refreshSignatureSheetAfterFlowEditAsync(Document doc, bool acceptFootnoteVisualRepresentation) {
@@ -619,6 +614,5 @@ namespace Melsano.Signer.Site.Business {
             if (withoutSlot.Count > 0 && !acceptFootnoteVisualRepresentation)
                 throw exception.Api(ErrorCodes.SignatureSheetCapacityExceeded, new { Count = withoutSlot.Count });
         }
-#endif
     }
 }

@@ -179,9 +179,7 @@ public partial class DocumentService
         // Runs before the pending step and reminders are worked out, so those use the renumbered
         // steps.
         removeEmptySteps(doc);
-#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
         await refreshSignatureSheetAfterFlowEditAsync(doc, acceptFootnoteVisualRepresentation);
-#endif
 
         var hasPendingActions = doc.FlowActions.FirstOrDefault(fa => fa.Status == ActionStatus.Pending) != null;
 

@@ -147,14 +147,12 @@ public partial class DocumentService
             }
         }
 
-#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
         await signatureSheetService.ValidatePrePositioningAsync(doc, doc.Subscription);
         // Prepositioning is validated before the signature sheet is applied; the footnote check
         // needs the applied marks.
         await signatureSheetService.ApplyAsync(doc, doc.Subscription);
 
         await signatureSheetService.ValidateMarksTheFootnoteCannotCarryAsync(doc, doc.Subscription);
-#endif
 
         if (isFileScanned)
         {

@@ -474,7 +474,6 @@ namespace Melsano.Signer.Site.Business
                 }
             }
 
-#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
             // The signature sheet steps run in a second pass, only after every document has been
             // fully built. The pre-positioned page check is skipped for imports.
             foreach (var document in documentList)
@@ -487,7 +486,6 @@ namespace Melsano.Signer.Site.Business
                 await signatureSheetService.ApplyAsync(document, subscription);
                 await signatureSheetService.ValidateMarksTheFootnoteCannotCarryAsync(document, subscription);
             }
-#endif
 
             // Nothing is persisted until SaveChangesAsync below, so any exception before then
             // leaves no documents stored.

@@ -224,10 +224,8 @@ namespace Melsano.Signer.Site.Business
                 if (homologationWatermarkConfig.Value.Enabled)
                     workingFile = await workingFile.TransformAsync((input, output) => homologationWatermarkService.WriteOnUpload(input, output, file.Name));
 
-#if VALIDATION_STAMP // the validation stamp and simplified manifest writers (DocumentMarkService.AddValidationStampAsync, DocumentManifestService.WriteSimplifiedManifestAsync) are written nowhere; the stamped upload of DocumentService.10's addValidationStampAsync is fenced with them
                 if (canAddValidationStamp)
                     workingFile = await workingFile.TransformAsync((input, output) => addValidationStampAsync(input, output, file, key, signers, rules, tags, notaryType, validationStamp, subscriptionId));
-#endif
 
                 // Inspection runs after every transform, so the page count and anchor occurrences
                 // describe the bytes that are stored, not the upload.
@@ -241,9 +239,7 @@ namespace Melsano.Signer.Site.Business
                 var blobInfo = await blobStorage.PutAndComputeDigestAsync(BlobStorageFolders.Documents, newFileId, contentStream);
                 if (inspection != null)
                 {
-#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
                     signatureSheetService.RememberPageCount(newFileId, inspection.PageCount);
-#endif
                     anchoredMarkService.RememberOccurrences(newFileId, inspection.AnchorOccurrences);
                 }
 

@@ -326,9 +326,7 @@ namespace Melsano.Signer.Site.Business
                 // unchanged, so that earlier signatures stay valid.
                 if (isFirstSignature && !doc.ForceCadesSignature && doc.MimeType == "application/pdf")
                 {
-#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
                     file = signatureSheetService.AppendTo(file, doc);
-#endif
                     file = await signatureService.EditFileBeforeFirstSignatureAsync(doc, file, marksToBeStamped, certificate.Certificate); // Second step, use alias only after the first signatures
                 }
 
@@ -340,9 +338,7 @@ namespace Melsano.Signer.Site.Business
             {
                 // Second step, first signature, signer is document sender and flowAction is null (marks will use aliases)
                 marksToBeStamped = doc.DocumentMarks.FindAll(m => !m.IsStampedOnCMS).ConvertAll(dm => new DocumentMarkDto(dm));
-#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
                 file = signatureSheetService.AppendTo(file, doc);
-#endif
                 file = await documentMarkService.StampAllMarksAsync(file, marksToBeStamped, doc.Id, doc.FlowActions, doc.SubscriptionId);
             }
             // Sign
@@ -411,7 +407,6 @@ namespace Melsano.Signer.Site.Business
             return marksToBeStamped;
         }
 
-#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
         private void checkNoPositionOnSignatureSheet(Document doc, IEnumerable<DocumentMarkPositionModel> positions)
         {
             // Null positions are ignored. Only the first position found on the sheet is reported.
@@ -423,7 +418,6 @@ namespace Melsano.Signer.Site.Business
                     new { AttemptedPage = offSignatureSheetPosition.PageNumber, LastPreSheetPage = firstSheetPage.HasValue ? firstSheetPage.Value - 1 : (int?)null });
             }
         }
-#endif
 
         private static List<DocumentMarkDto> oneMarkOfEachTypePerSignRuleMember(Document doc, List<DocumentMarkDto> marks)
         {
@@ -470,11 +464,7 @@ namespace Melsano.Signer.Site.Business
                 // On a first signature the signature sheet has not been appended yet, but it will
                 // be before signing. The page count is therefore taken including the sheet, so a
                 // page-0 mark resolves onto the true last page.
-#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
                 int pagesToBeSigned = isFirstSignature ? SignatureSheetService.PagesIncludingSheet(doc, numberOfPages) : numberOfPages;
-#else
-                int pagesToBeSigned = numberOfPages;
-#endif
                 marks.ForEach(m => m.PageNumber = Melsano.Signer.Site.Classes.Pdfs.PdfStructureUtils.ResolvePageNumber(m.PageNumber, pagesToBeSigned));
             }
         }

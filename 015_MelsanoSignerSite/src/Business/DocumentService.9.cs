@@ -60,11 +60,9 @@ namespace Melsano.Signer.Site.Business
             {
                 // All manually sent positions, including the authentication stamp, are checked
                 // before any mark is collected or saved, so a throw here leaves nothing changed.
-#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
                 checkNoPositionOnSignatureSheet(doc, (signaturePositions ?? new List<DocumentMarkPositionModel>())
                                                         .Concat(signatureInitialsPositions ?? new List<DocumentMarkPositionModel>())
                                                         .Append(authenticationStampPosition));
-#endif
 
                 // Gets all the pre marks associated with this action from the doc received
                 actionPrePositionedMarks = doc.DocumentMarks

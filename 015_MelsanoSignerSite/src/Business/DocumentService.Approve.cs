@@ -228,11 +228,9 @@ namespace Melsano.Signer.Site.Business
                     null, null, null, certificateWithKey, null, null);
 
                 await signedDocumentService.UpdateAsync(doc.SignedDocument, completedSignature.SignedFile);
-#if SIGNATURE_SHEET // the signature-sheet feature: the site's Document holds no sheet (SignatureSheetService builds only FootnotePage)
                 // The signature sheet is frozen against the newly signed file, so this must follow
                 // signing.
                 await signatureSheetService.FreezeAsync(doc, completedSignature.SignedFile);
-#endif
                 doc.SignatureHash = completedSignature.SignatureHash;
             }
 

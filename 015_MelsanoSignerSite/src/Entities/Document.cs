@@ -106,6 +106,14 @@ namespace Melsano.Signer.Site.Entities
         }
 
         /// <summary>
+        /// The signature sheet appended to the document (its first page and how many pages it has); null
+        /// when the document has none.
+        /// </summary>
+        public int? SignatureSheetFirstPage { get; set; }
+
+        public int? SignatureSheetPageCount { get; set; }
+
+        /// <summary>
         /// Tipo de documento (cartório/ARPEN/Outros)
         /// </summary>
         [NotMapped]

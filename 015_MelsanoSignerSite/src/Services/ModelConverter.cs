@@ -394,7 +394,7 @@ public partial class ModelConverter :
             AccessValidationType = doc.AccessValidationType,
             SignerPositioningEnabled = signerPositioningEnabled,
             AutomaticSignaturePositioning = automaticSignaturePositioning,
-            // SignatureSheetFirstPage stays null: the site's model keeps no signature sheet.
+            SignatureSheetFirstPage = doc.SignatureSheetFirstPage,
             ShowSignerIdentifier = showSignerIdentifier,
         };
     }
@@ -480,7 +480,7 @@ public partial class ModelConverter :
         model.TimestampEnabled = doc.TimestampEnabled;
         model.SignerPositioningEnabled = signerPositioningEnabled;
         model.AutomaticSignaturePositioning = automaticSignaturePositioning;
-        // SignatureSheetFirstPage stays null: the site's model keeps no signature sheet.
+        model.SignatureSheetFirstPage = doc.SignatureSheetFirstPage;
         return model;
     }
 

@@ -170,15 +170,16 @@ public class DocumentRepository
 
     /// <summary>
     /// The document's own automatic signature positioning (null: the instance default) and its
-    /// signature sheet pages; documents carry no signature sheet in this model, so those stay null.
+    /// signature sheet pages (null without a sheet).
     /// </summary>
     public async Task<(AutomaticSignaturePositioningModes? mode, int? sheetFirstPage, int? sheetPageCount)> SelectAutomaticSignaturePositioningAsync(Guid documentId)
     {
-        var code = await dbContext.Documents
+        var doc = await dbContext.Documents
             .Where(d => d.Id == documentId)
-            .Select(d => d.AutomaticSignaturePositioningCode)
+            .Select(d => new { d.AutomaticSignaturePositioningCode, d.SignatureSheetFirstPage, d.SignatureSheetPageCount })
             .FirstOrDefaultAsync();
-        return (code != null ? EnumEncoding.GetValue<AutomaticSignaturePositioningModes>(code) : null, null, null);
+        var code = doc?.AutomaticSignaturePositioningCode;
+        return (code != null ? EnumEncoding.GetValue<AutomaticSignaturePositioningModes>(code) : null, doc?.SignatureSheetFirstPage, doc?.SignatureSheetPageCount);
     }
 
     public async Task<Document> SelectSimpleByIdAsync(Guid id, bool includeDeleted = false)

@@ -761,6 +761,12 @@ namespace Melsano.Signer.Site.Migrations.Postgres
                         .HasMaxLength(44)
                         .HasColumnType("character varying(44)");
 
+                    b.Property<int?>("SignatureSheetFirstPage")
+                        .HasColumnType("integer");
+
+                    b.Property<int?>("SignatureSheetPageCount")
+                        .HasColumnType("integer");
+
                     b.Property<string>("SignatureTypeCode")
                         .IsRequired()
                         .HasMaxLength(4)

@@ -207,10 +207,8 @@ public class TelrivikService
 
         // The signature sheet is appended only to PDFs that have a next file and are not forced to
         // CAdES.
-#if SIGNATURE_SHEET // the site's Document holds no signature sheet
         if (exists && !document.ForceCadesSignature && document.MimeType == "application/pdf")
             fileResult = signatureSheetService.AppendTo(fileResult, document);
-#endif
 
         var file = fileResult.ToArray();
 
@@ -343,11 +341,7 @@ public class TelrivikService
     /// sheet.
     /// </summary>
     private static int? footnotePageOf(Entities.Document document)
-#if SIGNATURE_SHEET // the site's Document holds no signature sheet
         => SignatureSheetService.FootnotePage(document.SignatureSheetFirstPage, document.SignatureSheetPageCount);
-#else
-        => null;
-#endif
 
     /// <summary>
     /// Converts the received signature position into Telrivik stamp options, resolving the page
