@@ -61,4 +61,36 @@ public class SiteSignatureSheetTests : SignerHostTests
         var refused = await Assert.ThrowsAnyAsync<Melsano.Spa.Engine.ApiException<ErrorCodes>>(() => documents.Create(request));
         Assert.Equal(ErrorCodes.InvalidDocumentMarkPosition, refused.ErrorCode);
     }
+
+    [Fact]
+    public async Task SignersAddedBeyondTheSheetsSlotsAreRefusedUnlessTheFootnoteIsAccepted()
+    {
+        var users = new List<User>();
+        for (var i = 0; i < 11; i++)
+            users.Add(await addAsync(new User { Id = Guid.NewGuid(), Name = $"Signer {i}", Subject = $"sub-{i}", EmailAddress = $"signer{i}@example.com" }));
+        FlowActionCreateModel signer(User u, int step) => new() { Type = FlowActionType.Signer, Step = step, User = new ParticipantUserModel { Id = u.Id, Name = u.Name, Email = u.EmailAddress } };
+        Guid id;
+        using (var scope = host.Services.CreateScope())
+        {
+            var documents = controller<DocumentsController>(scope);
+            documents.User.SetRootRole(RootRoles.DocumentCreator);
+            await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Uploads, "sheet-upload-3", pdf());
+            id = Assert.Single(await documents.Create(new CreateDocumentRequest
+            {
+                OrganizationId = org.Id,
+                Files = [new FileUploadModel { Id = "sheet-upload-3", Name = "contract.pdf", DisplayName = "Contract", ContentType = "application/pdf" }],
+                FlowActions = [signer(users[0], 1)],
+                Observers = [],
+            })).DocumentId;
+            var refused = await Assert.ThrowsAnyAsync<Melsano.Spa.Engine.ApiException<ErrorCodes>>(() =>
+                documents.EditFlow(id, new DocumentFlowEditRequest { AddedFlowActions = users.Skip(1).Select(u => signer(u, 2)).ToList() }));
+            Assert.Equal(ErrorCodes.SignatureSheetCapacityExceeded, refused.ErrorCode);
+        }
+        using (var scope = host.Services.CreateScope())
+        {
+            var documents = controller<DocumentsController>(scope);
+            await documents.EditFlow(id, new DocumentFlowEditRequest { AddedFlowActions = users.Skip(1).Select(u => signer(u, 2)).ToList() }, acceptFootnoteVisualRepresentation: true);
+            Assert.Equal(10, await scope.ServiceProvider.GetRequiredService<AppDbContext>().DocumentMarks.CountAsync(m => m.DocumentId == id && m.IsAutoPositioned));
+        }
+    }
 }

@@ -191,9 +191,9 @@ public class SignatureSheetService
         for (var i = 0; i < Math.Min(slots, signing.Count); i++)
         {
             var onPage = i % (Columns * Rows);
+            // No key set: a mark added to a stored document's action is then inserted, not taken for a stored one.
             (signing[i].DocumentMarks ??= new()).Add(new DocumentMark
             {
-                Id = Guid.NewGuid(),
                 Type = DocumentMarkType.Signature,
                 IsPrePositioned = true,
                 IsAutoPositioned = true,
