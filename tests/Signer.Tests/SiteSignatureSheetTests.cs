@@ -94,3 +94,36 @@ public class SiteSignatureSheetTests : SignerHostTests
         }
     }
 }
+
+/// <summary>
+/// Where the validation stamp settings ask for the simplified manifest, an uploaded PDF gets its manifest page instead.
+/// </summary>
+public class SiteSimplifiedManifestTests : SignerHostTests
+{
+    protected override string[] Settings =>
+        ["--SignatureTypes:Enabled=true", "--ValidationStamp:Enabled=true", "--ValidationStamp:AddSimplifiedManifest=true"];
+
+    [Fact]
+    public async Task TheStoredPdfEndsWithAManifestNamingItsCodeAndSigner()
+    {
+        var bia = await addAsync(new User { Id = Guid.NewGuid(), Name = "Bia", Subject = "sub-bia", EmailAddress = "bia@example.com" });
+        using var scope = host.Services.CreateScope();
+        var documents = controller<DocumentsController>(scope);
+        documents.User.SetRootRole(RootRoles.DocumentCreator);
+        await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Uploads, "manifest-upload", pdf());
+        var id = Assert.Single(await documents.Create(new CreateDocumentRequest
+        {
+            OrganizationId = org.Id,
+            Files = [new FileUploadModel { Id = "manifest-upload", Name = "contract.pdf", DisplayName = "Contract", ContentType = "application/pdf" }],
+            FlowActions = [new FlowActionCreateModel { Type = FlowActionType.Signer, Step = 1, User = new ParticipantUserModel { Id = bia.Id, Name = bia.Name, Email = bia.EmailAddress } }],
+            Observers = [],
+        })).DocumentId;
+
+        var doc = await scope.ServiceProvider.GetRequiredService<AppDbContext>().Documents.AsNoTracking().FirstAsync(d => d.Id == id);
+        var stored = new PdfReader(await scope.ServiceProvider.GetRequiredService<BlobStorage>().GetAsync(BlobStorageFolders.Documents, doc.FileStorageId));
+        Assert.Equal(2, stored.NumberOfPages);
+        var manifest = System.Text.Encoding.Latin1.GetString(stored.GetPageContent(2));
+        Assert.Contains(doc.Key, manifest);
+        Assert.Contains("Bia", manifest);
+    }
+}
