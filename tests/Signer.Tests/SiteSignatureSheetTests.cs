@@ -54,6 +54,20 @@ public class SiteSignatureSheetTests : SignerHostTests
         var marked = await documents.GetContentB64(id, DocumentDownloadTypes.MarksInDocument);
         Assert.Equal(2, new PdfReader(marked.Bytes).NumberOfPages);
 
+        // A new version's sheet follows its file's pages.
+        var twoPages = new MemoryStream();
+        var pdfDocument = new iTextSharp.text.Document();
+        PdfWriter.GetInstance(pdfDocument, twoPages);
+        pdfDocument.Open();
+        pdfDocument.Add(new iTextSharp.text.Paragraph("Contract"));
+        pdfDocument.NewPage();
+        pdfDocument.Add(new iTextSharp.text.Paragraph("Annex"));
+        pdfDocument.Close();
+        await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Uploads, "sheet-version", twoPages.ToArray());
+        await documents.AddVersion(id, new DocumentAddVersionRequest { File = new FileUploadModel { Id = "sheet-version", Name = "contract.pdf", DisplayName = "Contract", ContentType = "application/pdf" } });
+        Assert.Equal(3, (await db.Documents.AsNoTracking().FirstAsync(d => d.Id == id)).SignatureSheetFirstPage);
+        Assert.Equal(3, (await db.DocumentMarks.AsNoTracking().SingleAsync(m => m.DocumentId == id)).PageNumber);
+
         // A participant's mark must be on a page of the upload (the sheet's page is not one).
         await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Uploads, "sheet-upload-2", pdf());
         request.Files = [new FileUploadModel { Id = "sheet-upload-2", Name = "contract.pdf", DisplayName = "Contract", ContentType = "application/pdf" }];

@@ -136,7 +136,7 @@ public class SignatureSheetService
     {
         if (!takesSheet(doc, subscription))
             return;
-        var firstSheetPage = doc.SignatureSheetFirstPage ?? await pageCountAsync(doc) + 1;
+        var firstSheetPage = await pageCountAsync(doc) + 1;
         refuseMarksFrom(await marksOfAsync(doc), firstSheetPage, firstSheetPage);
     }
 
@@ -150,9 +150,10 @@ public class SignatureSheetService
     }
 
     /// <summary>
-    /// Gives a new document its sheet and slots, where its positioning mode takes a sheet.
+    /// Gives a new document (or a new version's file) its sheet, after the file's pages, and its slots, where its
+    /// positioning mode takes a sheet.
     /// </summary>
-    public async Task ApplyAsync(Document doc, Subscription subscription) => await RefreshAsync(doc, subscription);
+    public async Task ApplyAsync(Document doc, Subscription subscription) => await refreshAsync(doc, subscription, afterTheFile: true);
 
     /// <summary>
     /// Follows a change of the document's positioning mode: the sheet and slots are given or taken away.
@@ -163,7 +164,9 @@ public class SignatureSheetService
     /// Places the sheet and one slot per signing action again (after the flow or the positioning changed).
     /// </summary>
     /// <returns>The signing actions left without a slot (their signatures go to the footnote)</returns>
-    public async Task<List<FlowAction>> RefreshAsync(Document doc, Subscription subscription)
+    public Task<List<FlowAction>> RefreshAsync(Document doc, Subscription subscription) => refreshAsync(doc, subscription, afterTheFile: false);
+
+    private async Task<List<FlowAction>> refreshAsync(Document doc, Subscription subscription, bool afterTheFile)
     {
         foreach (var slot in (await marksOfAsync(doc)).Where(isSlot(doc)).ToList())
         {
@@ -173,11 +176,12 @@ public class SignatureSheetService
                 dbContext.Remove(slot);
         }
 
-        if (!takesSheet(doc, subscription))
+        if (afterTheFile || !takesSheet(doc, subscription))
         {
             doc.SignatureSheetFirstPage = null;
             doc.SignatureSheetPageCount = null;
-            return new List<FlowAction>();
+            if (!takesSheet(doc, subscription))
+                return new List<FlowAction>();
         }
 
         doc.SignatureSheetFirstPage ??= await pageCountAsync(doc) + 1;
