@@ -110,7 +110,8 @@ public class SiteSignatureSheetTests : SignerHostTests
 }
 
 /// <summary>
-/// Where the validation stamp settings ask for the simplified manifest, an uploaded PDF gets its manifest page instead.
+/// Where the validation stamp settings ask for the simplified manifest, an uploaded PDF gets its manifest page
+/// instead; a document switched to the signature sheet gets its sheet after it.
 /// </summary>
 public class SiteSimplifiedManifestTests : SignerHostTests
 {
@@ -139,5 +140,9 @@ public class SiteSimplifiedManifestTests : SignerHostTests
         var manifest = System.Text.Encoding.Latin1.GetString(stored.GetPageContent(2));
         Assert.Contains(doc.Key, manifest);
         Assert.Contains("Bia", manifest);
+
+        // Switched to the signature sheet, the document gets it after the manifest page.
+        await documents.UpdateSignerPositioningSettings(id, new DocumentSignerPositioningSettingsModel { AutomaticSignaturePositioning = AutomaticSignaturePositioningModes.SignatureSheet });
+        Assert.Equal(3, (await scope.ServiceProvider.GetRequiredService<AppDbContext>().Documents.AsNoTracking().FirstAsync(d => d.Id == id)).SignatureSheetFirstPage);
     }
 }
