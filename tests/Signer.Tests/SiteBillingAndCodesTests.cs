@@ -142,7 +142,7 @@ public class SiteBillingAndCodesTests : SignerHostTests, IDisposable
         invoice.Value = 49.90m;
         await db.SaveChangesAsync();
 
-        var gatewayInvoice = await gateway.CreateInvoiceAsync(invoice, DateTime.UtcNow.Date.AddDays(5), customerKey, info, true);
+        var gatewayInvoice = await gateway.CreateInvoiceAsync(invoice, scope.ServiceProvider.GetRequiredService<GatewayInvoiceService>().GetDueDate(), customerKey, info, true);
         var unpaid = await gateway.FetchInvoiceAndPaymentAsync(gatewayInvoice);
         iugu.MarkPaid(gatewayInvoice.GatewayInvoiceKey, "iugu_pix_test");
         var paid = await gateway.FetchInvoiceAndPaymentAsync(gatewayInvoice);

@@ -167,8 +167,9 @@ public class GatewayInvoiceService
     {
         var dueDays = paymentGatewaySettings.Get().General.DueDays;
         // Midnight of today in the default time zone plus the due days. For example, 23:30 on the
-        // 10th with 3 due days gives the 13th at 00:00.
-        return timeService.GetDateNow().ToDefaultTimeZone(generalConfig).Date.AddDays(dueDays);
+        // 10th with 3 due days gives the 13th at 00:00. The date is kept as UTC, the kind
+        // PostgreSQL's timestamp with time zone column takes.
+        return DateTime.SpecifyKind(timeService.GetDateNow().ToDefaultTimeZone(generalConfig).Date.AddDays(dueDays), DateTimeKind.Utc);
     }
 
     /// <summary>
