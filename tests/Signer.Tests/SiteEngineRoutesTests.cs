@@ -88,5 +88,10 @@ public class SiteEngineRoutesTests : IAsyncLifetime
         var subscriptions = JArray.Parse(await (await admin.GetAsync("api/subscriptions")).Content.ReadAsStringAsync());
         Assert.Equal([org.Id], subscriptions.Select(s => (Guid)s["id"]!));
         Assert.Equal(HttpStatusCode.Forbidden, (await admin.PutAsJsonAsync($"api/subscriptions/{other.Id}", new { name = "Renamed" })).StatusCode);
+        // The engine's Edit is also every member's document edit: an agent's lock stays the root Admin's.
+        Guid agentId;
+        using (var scope = host.Services.CreateScope())
+            agentId = (await scope.ServiceProvider.GetRequiredService<AppDbContext>().Applications.FirstAsync()).Id;
+        Assert.Equal(HttpStatusCode.Forbidden, (await admin.PutAsJsonAsync($"api/agents/{agentId}/lock-status", new { isLocked = true })).StatusCode);
     }
 }

@@ -813,6 +813,16 @@ namespace Melsano.Signer.Site.Business
             return await base.UpdateSubscriptionAsync(sub, data);
         }
 
+        /// <summary>
+        /// PUT api/agents/{id}/lock-status checks the same Edit: locking an agent is the root Admin's, as the
+        /// subscription update.
+        /// </summary>
+        public override async Task UpdateAgentLockStatusAsync(Entities.Agent agent, Melsano.Spa.Api.Agents.UpdateAgentLockStatusRequest request)
+        {
+            await authService.RequirePermissionAsync(httpContextAccessor.HttpContext!.User, SubscriptionSpecifier.Root, Permissions.ManageSubscription);
+            await base.UpdateAgentLockStatusAsync(agent, request);
+        }
+
         public override async Task<User?> GetUserAsync(Guid id)
         {
             return await GetUserAsync(id, this.RequestSubscription);
