@@ -55,6 +55,11 @@ public class SubscriptionMapper : EngineSubscriptionMapper<Subscription, Agent, 
 				return bd.Session.SubscriptionSpecifier;
 			case BioEnrollmentBatch be:
 				return be.SubscriptionSpecifier;
+			case BioManualValidation mv:
+				return new SubscriptionSpecifier(mv.SubscriptionId);
+			// An analyst works the queue of every subscription: checked at the root.
+			case BioManualValidationAnalyst:
+				return SubscriptionSpecifier.Root;
 		}
 
 		// Types not listed here fall through to the engine's mapping.
