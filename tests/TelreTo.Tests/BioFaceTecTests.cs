@@ -8,7 +8,10 @@ using Melsano.TelreTo.Api.Bio.Faces;
 using Melsano.TelreTo.Api.Bio.Sessions;
 using Melsano.TelreTo.Site.Controllers;
 using Hangfire;
+using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.Configuration;
+using Melsano.TelreTo.Site.Entities;
+using Microsoft.AspNetCore.Identity;
 using Melsano.TelreTo.Site.Jobs;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.TestHost;
@@ -37,6 +40,8 @@ public class BioFaceTecTests : TelreToHostTests
         $"--FaceTec:Endpoint={faceTec.Url}",
         "--FaceTec:DeviceKeyIdentifier=device-key", "--Bio:Identification:Enabled=true", "--Bio:Identification:DefaultEnabledOnSubscriptions=true",
         $"--FaceTec:PublicFaceScanEncryptionKey={RSA.Create(2048).ExportSubjectPublicKeyInfoPem().Replace("\n", "\\n")}",
+        // the manual validation queue, for the subscriptions that enable it; the root user's login
+        "--Bio:ManualValidation:Enabled=true", "--General:RootAuthenticationEnabled=true", $"--General:RootPasswordHash={new PasswordHasher<User>().HashPassword(new User(), "root-secret")}",
     ];
 
     private static readonly byte[] anaFace = RandomNumberGenerator.GetBytes(256);
@@ -80,6 +85,57 @@ public class BioFaceTecTests : TelreToHostTests
             var status = await sessionsAsync(c => c.GetAuthenticationStatus(authentication.SessionId));
             Assert.Equal(matched, status.Success);
             if (!matched)
+                Assert.Equal(BioAuthenticationFailures.FaceNotMatching, status.Failure);
+        }
+    }
+
+    /// <summary>
+    /// Where the subscription has manual validation, an authentication whose face does not match waits
+    /// for the analysts (the root user over HTTP, Ana a root Manager): two approvals end it in success,
+    /// two rejections as not matching, when the waiting device polls.
+    /// </summary>
+    [Fact]
+    public async Task Authentication_of_another_face_waits_for_the_manual_validation_and_ends_with_its_verdict()
+    {
+        await dbAsync(db => db.Subscriptions.Where(s => s.Id == subscription.Id).ExecuteUpdateAsync(s => s.SetProperty(x => x.BioManualValidationsEnabled, true)));
+        var enrollment = await sessionsAsync(c => c.StartEnrollmentSession(new StartBioEnrollmentSessionRequest { SubjectIdentifier = "52998224725", FaceCaptureProvider = FaceCaptureProviders.FaceTecLiveness3d }));
+        var sdk = await connectAsync(enrollment.SessionUrl);
+        await scanAsync(sdk, anaFace);
+        await readAsync(await sdk.PostAsJsonAsync("api/bio/sessions/connection/ending", new { }));
+        var root = host.GetTestClient();
+        var login = await readAsync(await root.PostAsJsonAsync("api/root-auth", new { rootPassword = "root-secret" }));
+        root.DefaultRequestHeaders.Add("Authorization", $"RootToken {login["rootToken"]}");
+        root.DefaultRequestHeaders.Add("X-Bio-Manual-Validation-Window", Guid.NewGuid().ToString());
+        var anaWindow = Guid.NewGuid().ToString();
+
+        foreach (var (verdict, success) in new[] { (BioManualValidationAnalysisOutcomes.Approved, true), (BioManualValidationAnalysisOutcomes.Rejected, false) })
+        {
+            var authentication = await sessionsAsync(c => c.StartAuthenticationSession(new StartBioAuthenticationSessionRequest { Subject = new BioSubjectReference { Identifier = "52998224725" }, FaceCaptureProvider = FaceCaptureProviders.FaceTecLiveness3d }));
+            var device = await connectAsync(authentication.SessionUrl);
+            var scan = await scanAsync(device, RandomNumberGenerator.GetBytes(256));
+            Assert.True((bool)scan["livenessComplete"]);
+            Assert.False((bool)scan["sessionEnded"]);
+
+            Assert.True((await root.PutAsJsonAsync("api/bio/manual-validations/analyst/status", new { status = "Online" })).IsSuccessStatusCode);
+            var item = await readAsync(await root.PostAsync("api/bio/manual-validations/analyses", null));
+            Assert.True((await root.PostAsJsonAsync($"api/bio/manual-validations/analyses/{item["analysisId"]}/verdict", new { verdict = verdict.ToString() })).IsSuccessStatusCode);
+            Assert.Null((string?)(await readAsync(await device.PostAsJsonAsync("api/bio/sessions/connection/status", new { })))["completeTicket"]);
+
+            using (var scope = host.Services.CreateScope())
+            {
+                var analyst = controller<BioManualValidationsController>(scope, role: null, rootRole: RootRoles.Manager);
+                analyst.Request.Headers["X-Bio-Manual-Validation-Window"] = anaWindow;
+                await analyst.SetAnalystStatus(new() { Status = BioManualValidationAnalystStatuses.Online });
+                var taken = (await analyst.TakeNext()).Value!;
+                Assert.Equal((Guid)item["validationId"], taken.ValidationId);
+                await analyst.RegisterVerdict(taken.AnalysisId, new() { Verdict = verdict });
+            }
+
+            var ended = await readAsync(await device.PostAsJsonAsync("api/bio/sessions/connection/status", new { }));
+            Assert.NotNull((string?)ended["completeTicket"]);
+            var status = await sessionsAsync(c => c.GetAuthenticationStatus(authentication.SessionId));
+            Assert.Equal(success, status.Success);
+            if (!success)
                 Assert.Equal(BioAuthenticationFailures.FaceNotMatching, status.Failure);
         }
     }

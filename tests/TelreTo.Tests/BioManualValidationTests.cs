@@ -69,6 +69,8 @@ public class BioManualValidationTests : TelreToHostTests
 
         Assert.Equal(HttpStatusCode.OK, (await rootManager.GetAsync(stats)).StatusCode);
         Assert.Equal(HttpStatusCode.Forbidden, (await viewer.GetAsync(stats)).StatusCode);
+        // the queue refuses a subscription viewer too
+        Assert.Equal(HttpStatusCode.Forbidden, (await viewer.PostAsync("api/bio/manual-validations/analyses", null)).StatusCode);
     }
 
     private async Task<Guid> enqueueAsync()

@@ -286,8 +286,8 @@ namespace Melsano.TelreTo.Site.Controllers
                 session,
                 Permissions.BioLivenessSessionsRead
             );
-            // Unlike liveness, enrollment and document capture, the authentication status is built
-            // without awaiting.
+            // A session waiting for its manual validation follows the verdict first.
+            await this.bioAuthenticationService.FollowManualValidationAsync(session);
             return this.bioAuthenticationService.GetAuthenticationSessionStatus(session);
         }
 

@@ -437,7 +437,13 @@ public class BioService
         // this request.
         conn.LastHeartbeat = this.timeProvider.Now;
         await this.dbContext.SaveChangesAsync();
-        return await this.getConnectionStatusAsync(conn.Session, apiSession.ConnectionType);
+        // An authentication waiting for its manual validation follows the verdict on the user's poll.
+        var manualValidationWait = conn.Session is BioAuthenticationSession authentication
+            ? await this.bioAuthenticationService.FollowManualValidationAsync(authentication)
+            : null;
+        var status = await this.getConnectionStatusAsync(conn.Session, apiSession.ConnectionType);
+        status.ManualValidationEstimatedWait = manualValidationWait;
+        return status;
     }
     
     public async Task HandleSessionAbortRequestAsync(BioSession session, BioSessionAbortReasons abortReason)

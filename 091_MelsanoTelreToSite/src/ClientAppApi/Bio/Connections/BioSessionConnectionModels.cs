@@ -125,4 +125,9 @@ public class BioSessionConnectionStatusModel
     public FaceTecIdScanStatusModel LastIdScanAttemptStatus { get; set; }
     public bool? IdScanComplete { get; set; }
     public VideoIdentificationQualityCheckFailures? VideoQualityCheckFailure { get; set; }
+
+    /// <summary>
+    /// While the session waits for its manual validation: the estimated time left, when one can be made.
+    /// </summary>
+    public TimeSpan? ManualValidationEstimatedWait { get; set; }
 }

@@ -12,6 +12,7 @@ using Melsano.TelreTo.Site.Classes.FaceTec.Storage;
 using Melsano.TelreTo.Site.Classes.FortFace;
 using Melsano.TelreTo.Site.Configuration;
 using Melsano.TelreTo.Site.Entities;
+using Melsano.TelreTo.Site.Services.Bio.ManualValidation;
 using Melsano.TelreTo.Site.Services.FaceTec;
 using Melsano.TelreTo.Site.Services.FortFace;
 using Microsoft.EntityFrameworkCore;
@@ -41,6 +42,8 @@ public class BioAuthenticationService : SpecializedBioSessionServiceBase<BioAuth
 	private readonly BioIdentityVerificationService bioIdentityVerificationService;
 	private readonly BioSubjectsService bioSubjectsService;
 	private readonly BioSessionTransactionService bioSessionTransactionService;
+	private readonly IBioManualValidationService bioManualValidationService;
+	private readonly BioManualValidationWaitEstimateService bioManualValidationWaitEstimateService;
 
 	public BioAuthenticationService(
 		IOptions<BioConfig> bioConfig,
@@ -60,7 +63,9 @@ public class BioAuthenticationService : SpecializedBioSessionServiceBase<BioAuth
 		BioSensitiveDataService bioSensitiveDataService,
 		BioIdentityVerificationService bioIdentityVerificationService,
 		BioSubjectsService bioSubjectsService,
-		BioSessionTransactionService bioSessionTransactionService)
+		BioSessionTransactionService bioSessionTransactionService,
+		IBioManualValidationService bioManualValidationService,
+		BioManualValidationWaitEstimateService bioManualValidationWaitEstimateService)
 	{
 		this.bioConfig = bioConfig;
 		this.combProvider = combProvider;
@@ -80,6 +85,8 @@ public class BioAuthenticationService : SpecializedBioSessionServiceBase<BioAuth
 		this.bioIdentityVerificationService = bioIdentityVerificationService;
 		this.bioSubjectsService = bioSubjectsService;
 		this.bioSessionTransactionService = bioSessionTransactionService;
+		this.bioManualValidationService = bioManualValidationService;
+		this.bioManualValidationWaitEstimateService = bioManualValidationWaitEstimateService;
 	}
 
 	public async Task PrepareSessionAsync(BioAuthenticationSession session, BioSubjectReference? subjectReference = null, BioSubject? subject = null)
@@ -297,14 +304,7 @@ public class BioAuthenticationService : SpecializedBioSessionServiceBase<BioAuth
 			}
 			else if (faceTecStorage.LivenessStatus == FaceTecV10LivenessStatus.LIVENESS_PROVEN)
 			{
-				if (authentication.VerifyFaceIdentityExternallyOnNoMatch)
-				{
-					await verifyFaceIdentityExternallyAsync(authentication, capturedFace);
-				}
-				else
-				{
-					SetFailureReason(authentication, BioAuthenticationFailures.FaceNotMatching);
-				}
+				await handleNoMatchAsync(authentication, capturedFace);
 			}
 		}
 
@@ -335,10 +335,15 @@ public class BioAuthenticationService : SpecializedBioSessionServiceBase<BioAuth
 		}
 
 		// The SDK is told the session is over only once an outcome exists. A still-undecided
-		// attempt keeps the session open for another capture.
+		// attempt keeps the session open for another capture; a session waiting for the manual
+		// validation's verdict has its capture done, not its outcome.
 		if (authentication.Success || authentication.Failed)
 		{
 			context.SdkResponse.SessionEnded = true;
+			context.SdkResponse.LivenessComplete = true;
+		}
+		else if (authentication.ManualValidation != null)
+		{
 			context.SdkResponse.LivenessComplete = true;
 		}
 	}
@@ -439,14 +444,66 @@ public class BioAuthenticationService : SpecializedBioSessionServiceBase<BioAuth
 				SetFailureReason(authentication, BioAuthenticationFailures.NoFaceDetected, markAsEnded: false);
 			}
 		}
-		else if (authentication.VerifyFaceIdentityExternallyOnNoMatch)
+		else
 		{
-			await verifyFaceIdentityExternallyAsync(authentication, face);
+			await handleNoMatchAsync(authentication, face);
+		}
+	}
+
+	/// <summary>
+	/// A face that does not match goes to the NoMatch strategy: external verification, or manual
+	/// validation where the subscription has it (the session then waits for the analysts' verdict),
+	/// or the failure. A programmatic 2D call ends with its single image, so no one waits there.
+	/// </summary>
+	private async Task handleNoMatchAsync(BioAuthenticationSession authentication, LoadedFaceReference face)
+	{
+		bool manualValidation = authentication.InteractionMethod != BioSessionInteractionMethods.Programmatic2d
+			&& await bioManualValidationService.AreManualValidationsEnabledForSubscriptionAsync(authentication.SubscriptionId);
+		switch (BioNoMatchStrategyResolver.Resolve(authentication.VerifyFaceIdentityExternallyOnNoMatch, manualValidation))
+		{
+			case BioNoMatchStrategies.ExternalVerification:
+				await verifyFaceIdentityExternallyAsync(authentication, face);
+				break;
+			case BioNoMatchStrategies.ManualValidation:
+				await bioManualValidationService.EnqueueAsync(authentication);
+				break;
+			default:
+				SetFailureReason(authentication, BioAuthenticationFailures.FaceNotMatching);
+				break;
+		}
+	}
+
+	/// <summary>
+	/// The waiting session follows its manual validation: the validation's deadlines are enforced,
+	/// and once resolved the session ends with it (approved: success; otherwise the face stays not
+	/// matching). While it is open, returns the estimated wait (null when none can be made).
+	/// </summary>
+	public async Task<TimeSpan?> FollowManualValidationAsync(BioAuthenticationSession authentication)
+	{
+		if (!bioConfig.Value.ManualValidation.Enabled || authentication.IsEnded)
+		{
+			return null;
+		}
+		await bioManualValidationService.EnforceTimeoutsForSessionAsync(authentication);
+		BioManualValidation? validation = authentication.ManualValidation;
+		if (validation == null)
+		{
+			return null;
+		}
+		if (!validation.IsTerminal)
+		{
+			return await bioManualValidationWaitEstimateService.GetEstimatedRemainingTimeAsync(validation);
+		}
+		if (validation.Status == BioManualValidationStatuses.Approved)
+		{
+			setSessionSuccess(authentication);
 		}
 		else
 		{
 			SetFailureReason(authentication, BioAuthenticationFailures.FaceNotMatching);
 		}
+		await FinishSessionAsync(authentication);
+		return null;
 	}
 
 	private bool resolveLowQuality(BioAuthenticationSession authentication, Subscription sub)
