@@ -18,11 +18,12 @@ namespace Grant.Id.Client
         CertificateParseError = 8,
         SignatureParseError = 9,
         ChallengeParseError = 10,
-        // Further reasons as the server names them in error_description (read by 031).
+        // Further reasons as the server names them in error_description (read by 031); INVALID_EMAIL_OR_PASSWORD and
+        // ACCOUNT_LOCKED_OUT are 031's names of the first two.
         UserCanceled = 11,
         OnlySignatureMaxSignInFails = 12,
-        INVALID_EMAIL_OR_PASSWORD = 13,
-        ACCOUNT_LOCKED_OUT = 14,
+        INVALID_EMAIL_OR_PASSWORD = InvalidUsernameOrPassword,
+        ACCOUNT_LOCKED_OUT = AccountLocked,
         EMAIL_NOT_CONFIRMED = 15
     }
 }

@@ -26,14 +26,16 @@ public class PscAccountTests
         return r;
     }
 
-    private static UserService userService(SignInResult grantIdAnswer, List<IEnumerable<string>> scopesAsked)
-    {
-        var grantId = Fake<IGrantIdUserService>.Create((m, a) =>
+    private static UserService userService(SignInResult grantIdAnswer, List<IEnumerable<string>> scopesAsked) =>
+        userService(Fake<IGrantIdUserService>.Create((m, a) =>
         {
             Assert.Equal(nameof(IGrantIdUserService.ResourceOwnerPasswordSignInAsync), m.Name);
             scopesAsked.Add((IEnumerable<string>)a[2]!);
             return Task.FromResult(grantIdAnswer);
-        });
+        }));
+
+    private static UserService userService(IGrantIdUserService grantId)
+    {
         var sp = new ServiceCollection().AddLogging().AddLocalization().BuildServiceProvider();
         var exception = new ExceptionBuilder(sp.GetRequiredService<IStringLocalizer<ErrorModelResource>>());
         return new UserService(NullLogger<UserService>.Instance, exception, null!, null!, null!, null!, grantId,
@@ -58,6 +60,22 @@ public class PscAccountTests
         var service = userService(result(r => r.FailReason = reason), new());
         var ex = await Assert.ThrowsAsync<ApiException>(() => service.SignInAsync("maria@example.com", "wrong"));
         Assert.Equal(expected, ex.ErrorCode);
+    }
+
+    /// <summary>
+    /// Grant ID names its reasons AccountLocked and InvalidUsernameOrPassword (through the 040 client, as served).
+    /// </summary>
+    [Fact]
+    public async Task GrantIdsRefusalsBecomeTheApiErrors()
+    {
+        using var server = new StandIns.GrantIdServer("psc", "secret", new() { ["maria@example.com"] = "right" });
+        var service = userService(new GrantIdUserService(new GrantIdSubscription(new GrantIdOptions
+        {
+            AuthServerUri = server.Url, ResourceOwnerPasswordAppId = "psc", ResourceOwnerPasswordAppSecret = "secret"
+        })));
+        var locked = await Assert.ThrowsAsync<ApiException>(() => service.SignInAsync("maria@example.com", "wrong"));
+        var unknown = await Assert.ThrowsAsync<ApiException>(() => service.SignInAsync("nobody@example.com", "right"));
+        Assert.Equal((ErrorCodes.ACCOUNT_LOCKED, ErrorCodes.USER_INCORRECT_PASSWORD), (locked.ErrorCode, unknown.ErrorCode));
     }
 
     [Fact]
