@@ -31,6 +31,8 @@ public sealed class FaceTecV10Server : StandInServer
     /// <summary>Face databases: route, then group name, then identifier to the enrolled face template.</summary>
     private readonly Dictionary<string, Dictionary<string, Dictionary<string, byte[]>>> databases = new();
 
+    public FaceTecV10Server(int port = 0) : base(port) { }
+
     protected override Answer Respond(HttpListenerRequest request, byte[] body)
     {
         var path = request.Url!.AbsolutePath.TrimStart('/');

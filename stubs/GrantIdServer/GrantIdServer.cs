@@ -19,7 +19,7 @@ public sealed class GrantIdServer : StandInServer
     private readonly List<JObject> users = new();
     private readonly List<JObject> invitations = new();
 
-    public GrantIdServer(string clientId, string clientSecret, Dictionary<string, string> passwords)
+    public GrantIdServer(string clientId, string clientSecret, Dictionary<string, string> passwords, int port = 0) : base(port)
     {
         this.clientId = clientId;
         this.clientSecret = clientSecret;

@@ -1,5 +1,5 @@
 // Base of the local HTTP stand-ins in stubs/ for outside services the clients call (Datavalid, FaceTec,
-// TelreTo): listens on 127.0.0.1 on a free port and hands every request to the stand-in, which does the
+// TelreTo): listens on 127.0.0.1 on a free port (or the one given) and hands every request to the stand-in, which does the
 // called work on it. Not a copy of any of those services.
 using System.Net;
 using System.Net.Sockets;
@@ -18,12 +18,15 @@ public abstract class StandInServer : IDisposable
     /// <summary>Requests the stand-in answered, as "METHOD path".</summary>
     public List<string> Calls { get; } = new();
 
-    protected StandInServer()
+    protected StandInServer(int port = 0)
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        if (port == 0)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+        }
         Url = $"http://127.0.0.1:{port}/";
         listener.Prefixes.Add(Url);
         listener.Start();

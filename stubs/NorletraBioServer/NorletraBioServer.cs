@@ -12,6 +12,8 @@ public sealed class NorletraBioServer : StandInServer
 {
     private readonly Dictionary<string, Dictionary<string, string>> subjects = new();
 
+    public NorletraBioServer(int port = 0) : base(port) { }
+
     protected override Answer Respond(HttpListenerRequest request, byte[] body)
     {
         var segments = request.Url!.AbsolutePath.Trim('/').Split('/', StringSplitOptions.RemoveEmptyEntries);

@@ -11,6 +11,8 @@ public sealed class RfbQueryServer : StandInServer
     private readonly Dictionary<string, (string name, string birthDate)> people = new();
     private readonly Dictionary<string, HashSet<string>> organizationMembers = new();
 
+    public RfbQueryServer(int port = 0) : base(port) { }
+
     /// <summary>A person the registry knows, birth date as the query sends it (ddMMyyyy).</summary>
     public RfbQueryServer WithPerson(string cpf, string name, string birthDate)
     {

@@ -4,8 +4,8 @@
 // sincronizaOcorrencia: one occurrence by its number). It holds no registry data of its own: it answers from
 // what the test registers, each entry stamped with the time it was registered. The messages are in the form
 // the site's client reads them (its data-contract namespace, members in ordinal order, base members first).
-// It listens on 127.0.0.1 with a throwaway self-signed server certificate whose SHA-1 thumbprint it gives, and
-// accepts only the client certificate it is given.
+// It listens on 127.0.0.1 (on a free port or the one given) with a throwaway self-signed server certificate whose
+// SHA-1 thumbprint it gives, and accepts only the client certificate it is given.
 using System.Net;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -45,7 +45,7 @@ public sealed class SafServer : IDisposable
     /// <summary>Operations answered, by name.</summary>
     public List<string> Calls { get; } = new();
 
-    public SafServer(X509Certificate2 clientCertificate)
+    public SafServer(X509Certificate2 clientCertificate, int port = 0)
     {
         using var key = RSA.Create(2048);
         var request = new CertificateRequest("CN=127.0.0.1", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
@@ -59,7 +59,7 @@ public sealed class SafServer : IDisposable
 
         var builder = WebApplication.CreateSlimBuilder();
         builder.Logging.ClearProviders();
-        builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, 0, l => l.UseHttps(serverCertificate, https =>
+        builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, port, l => l.UseHttps(serverCertificate, https =>
         {
             https.ClientCertificateMode = ClientCertificateMode.RequireCertificate;
             https.ClientCertificateValidation = (certificate, _, _) => certificate.Thumbprint == clientCertificate.Thumbprint;
