@@ -12,9 +12,11 @@
 //                              the SAF service (stubs/SafServer), 006: HTTPS, accepting only the site's client
 //                              certificate (PEM or DER); its server certificate's thumbprint is printed
 // Without --port a stand-in takes a free port.
+using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using StandIns;
 
+var started = new List<IDisposable>();
 for (var i = 0; i < args.Length;)
 {
     var name = args[i++];
@@ -27,13 +29,13 @@ for (var i = 0; i < args.Length;)
     switch (name)
     {
         case "facetec":
-            Console.WriteLine($"facetec: {new FaceTecV10Server(port).Url}");
+            started.Add(new FaceTecV10Server(port));
             break;
         case "timestamp":
-            Console.WriteLine($"timestamp: {new TimestampServer(port).Url}");
+            started.Add(new TimestampServer(port));
             break;
         case "norletra":
-            Console.WriteLine($"norletra: {new NorletraBioServer(port).Url}");
+            started.Add(new NorletraBioServer(port));
             break;
         case "rfb":
             var rfb = new RfbQueryServer(port);
@@ -41,7 +43,7 @@ for (var i = 0; i < args.Length;)
                 rfb.WithPerson(p[0], p[1], p[2]);
             foreach (var o in all("organization"))
                 rfb.WithOrganization(o[0], o[1..]);
-            Console.WriteLine($"rfb: {rfb.Url}");
+            started.Add(rfb);
             break;
         case "grantid":
             var passwords = new Dictionary<string, string>();
@@ -54,16 +56,27 @@ for (var i = 0; i < args.Length;)
             }
             foreach (var v in all("invite"))
                 grantId.Invite(v[0], v[1], v[2]);
-            Console.WriteLine($"grantid: {grantId.Url}");
+            started.Add(grantId);
             break;
         case "saf":
-            var saf = new SafServer(X509CertificateLoader.LoadCertificateFromFile(given["client-certificate"].Single()), port);
-            Console.WriteLine($"saf: {saf.Url} (server certificate thumbprint {saf.ServerCertificateThumbprint})");
+            started.Add(new SafServer(X509CertificateLoader.LoadCertificateFromFile(given["client-certificate"].Single()), port));
             break;
         default:
             Console.Error.WriteLine($"Unknown stand-in '{name}': facetec, timestamp, grantid, rfb, norletra or saf");
+            started.ForEach(s => s.Dispose());
             return 1;
     }
+    Console.WriteLine(started[^1] switch
+    {
+        SafServer saf => $"saf: {saf.Url} (server certificate thumbprint {saf.ServerCertificateThumbprint})",
+        var server => $"{name}: {((StandInServer)server).Url}",
+    });
 }
-Thread.Sleep(Timeout.Infinite);
+
+// SAF's web host takes Ctrl+C and SIGTERM for itself: the stand-ins are stopped here on either
+using var stop = new ManualResetEventSlim();
+using var onInterrupt = PosixSignalRegistration.Create(PosixSignal.SIGINT, _ => stop.Set());
+using var onTerminate = PosixSignalRegistration.Create(PosixSignal.SIGTERM, _ => stop.Set());
+stop.Wait();
+started.ForEach(s => s.Dispose());
 return 0;
