@@ -159,9 +159,16 @@ namespace Melsano.Signer.Site
                 services.AddSingleton(typeof(IPaymentGatewaySettingsDescriptor), descriptor);
             }
             services.AddSingleton<PaymentGatewaySettingsDescriptors>();
-            // The Iugu gateway: the provider the payment gateway service picks, its error parser and its one
-            // throttle for the process (its service and converter join with the site's services below).
+            // The effective gateway settings (configuration under the administrator's stored ones): one for the
+            // process, reloaded at start and on its interval by the refresh service and after each save.
+            services.AddSingleton<PaymentGatewaySettingsProvider>();
+            services.AddSingleton<IPaymentGatewaySettingsProvider>(sp => sp.GetRequiredService<PaymentGatewaySettingsProvider>());
+            services.AddHostedService<PaymentGatewaySettingsRefreshService>();
+            // The Iugu gateway: the provider the payment gateway service picks, the credential validator the
+            // gateway settings check, its error parser and its one throttle for the process (its service and
+            // converter join with the site's services below).
             services.AddScoped<IPaymentGatewayProvider, Services.Payments.Iugu.IuguGatewayProvider>();
+            services.AddScoped<IPaymentGatewayCredentialValidator, Services.Payments.Iugu.IuguCredentialValidator>();
             services.AddScoped<Services.Payments.Iugu.IuguErrorParser>();
             services.AddSingleton<Services.Payments.Iugu.IIuguRequestThrottle>(sp =>
                 new Services.Payments.Iugu.IuguRequestThrottle(sp.GetRequiredService<IPaymentGatewaySettingsProvider>(), TimeProvider.System));

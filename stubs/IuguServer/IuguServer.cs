@@ -1,5 +1,6 @@
 // Stand-in for the Iugu payment gateway's REST API (a payment gateway, not here) for the iugu.net stand-in
-// (stubs/Iugu) the Signer site's Iugu gateway calls: checks the API token (Basic user), keeps the customers,
+// (stubs/Iugu) the Signer site's Iugu gateway and credential check call: checks the API token (Basic user) and
+// the account it belongs to, keeps the customers (and lists them),
 // their cards (from a card token), the invoices it issues (a bank slip PDF and a Pix QR code it serves) and
 // their cancelling. Nothing is ever paid by the gateway: invoices stay pending and every card charge is
 // refused (LR 51); only the test's own call MarkPaid sets an invoice paid.
@@ -12,11 +13,16 @@ namespace StandIns;
 public sealed class IuguServer : StandInServer
 {
     private readonly string basicToken;
+    private readonly string accountId;
     private readonly Dictionary<string, JObject> customers = new();
     private readonly Dictionary<string, JObject> cards = new();
     private readonly Dictionary<string, JObject> invoices = new();
 
-    public IuguServer(string apiToken) => basicToken = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(apiToken + ":"));
+    public IuguServer(string apiToken, string accountId = null)
+    {
+        basicToken = "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(apiToken + ":"));
+        this.accountId = accountId;
+    }
 
     /// <summary>A test's own call: the invoice is paid in full by the given method (e.g. iugu_pix_test).</summary>
     public void MarkPaid(string invoiceId, string paymentMethod)
@@ -50,6 +56,11 @@ public sealed class IuguServer : StandInServer
                 data["id"] = Guid.NewGuid().ToString("N").ToUpperInvariant();
                 customers[(string)data["id"]!] = data;
                 return Json(200, data);
+            case ("GET", ["v1", "customers"]):
+                var limit = int.TryParse(request.QueryString["limit"], out var l) ? l : 100;
+                return Json(200, new JObject { ["items"] = new JArray(customers.Values.Take(limit)), ["totalItems"] = customers.Count });
+            case ("GET", ["v1", "accounts", var account]) when account == accountId:
+                return Json(200, new JObject { ["id"] = accountId });
             case ("GET" or "PUT", ["v1", "customers", var id]):
                 if (!customers.TryGetValue(id, out var customer))
                     return Json(404, new JObject { ["errors"] = "Customer Not Found" });

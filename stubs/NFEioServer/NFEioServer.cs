@@ -1,5 +1,5 @@
 // Stand-in for the NFE.io invoice service (an outside service, not here) for the 076 client: checks the bare
-// API key, keeps the service invoices a company is sent under new ids (waiting to be sent to the city) and
+// API key, keeps the service invoices a company is sent under new ids (created, waiting to be sent to the city) and
 // answers a missing description with the service's 400 message shape.
 using System.Net;
 using Newtonsoft.Json.Linq;
@@ -30,6 +30,7 @@ public sealed class NFEioServer : StandInServer
             if (string.IsNullOrEmpty((string)invoice["description"]))
                 return Json(400, new JObject { ["message"] = "description is required" });
             invoice["id"] = Guid.NewGuid().ToString("N");
+            invoice["status"] = "Created";
             invoice["flowStatus"] = "WaitingSend";
             invoices[(string)invoice["id"]] = invoice;
             return Json(202, invoice);

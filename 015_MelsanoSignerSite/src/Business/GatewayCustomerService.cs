@@ -189,9 +189,7 @@ namespace Melsano.Signer.Site.Business
             {
                 throw exception.Api(ErrorCodes.PaymentGatewayCustomerInvalidStreet, new { street = billingInformation.StreetAddress });
             }
-            // With saveChanges false, this step does not persist the billing information itself;
-            // the caller's later SaveChangesAsync does.
-            await subscriptionService.UpdateBillingInformationAsync(subscription, billingInformation, saveChanges: false);
+            await subscriptionService.UpdateBillingInformationAsync(subscription, billingInformation);
         }
 
         public async Task<GatewayCustomerValidateModel> ValidateGatewayCustomerAsync(Subscription subscription)

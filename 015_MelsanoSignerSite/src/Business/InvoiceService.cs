@@ -924,9 +924,9 @@ namespace Melsano.Signer.Site.Business
                 return null;
             }
 
-            // Only a Waiting gateway invoice that is not yet overdue counts. It is returned only
+            // Only a Pending gateway invoice that is not yet overdue counts. It is returned only
             // when it was issued for the subscription's pending plan.
-            var gatewayInvoice = invoice.GatewayInvoices?.FirstOrDefault(i => i.DueDate.Date >= date.Date && i.Status == GatewayInvoiceStatus.Waiting);
+            var gatewayInvoice = invoice.GatewayInvoices?.FirstOrDefault(i => i.DueDate.Date >= date.Date && i.Status == GatewayInvoiceStatus.Pending);
 
             if (gatewayInvoice?.BillingPlanId == subscription.PendingBillingPlanId)
             {

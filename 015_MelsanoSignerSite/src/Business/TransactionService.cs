@@ -70,7 +70,7 @@ namespace Melsano.Signer.Site.Business
 
         public async Task CreateEletronicSignatureAsync(Document doc, Entities.Signer signer)
         {
-            await createAsync(doc, TransactionTypes.EletronicSignature, EntityTypes.Signer, signer.Id);
+            await createAsync(doc, TransactionTypes.ElectronicSignature, EntityTypes.Signer, signer.Id);
             if (subscriptionService.CheckTimestamperEnabled(doc.Subscription, doc.TimestampEnabled))
             {
                 await createAsync(doc, TransactionTypes.Timestamper, EntityTypes.Signer, signer.Id);
@@ -79,7 +79,7 @@ namespace Melsano.Signer.Site.Business
 
         public async Task CreateEletronicSignatureAsync(Document doc, SignRuleUser signRuleUser)
         {
-            await createAsync(doc, TransactionTypes.EletronicSignature, EntityTypes.SignRuleUser, signRuleUser.Id);
+            await createAsync(doc, TransactionTypes.ElectronicSignature, EntityTypes.SignRuleUser, signRuleUser.Id);
             if (subscriptionService.CheckTimestamperEnabled(doc.Subscription, doc.TimestampEnabled))
             {
                 await createAsync(doc, TransactionTypes.Timestamper, EntityTypes.SignRuleUser, signRuleUser.Id);

@@ -64,7 +64,7 @@ public class GatewayInvoiceRepository
 
   /// <summary>
   /// With saveChanges false, the invoice is only tracked and the caller saves it, for example as
-  /// part of a larger batch. New invoices always start as Waiting.
+  /// part of a larger batch. New invoices always start as Pending.
   /// </summary>
   public async Task<GatewayInvoice> CreateAsync(decimal value, Invoice invoice, PaymentGatewayTypes paymentGateway, DateTime dueDate,
     string gatewayInvoiceKey, string gatewayAccountKey, string bankSlipDigitableLine, string bankSlipStorageId, string bankSlipMimeType, 
@@ -84,7 +84,7 @@ public class GatewayInvoiceRepository
       PaymentGateway = paymentGateway,
       PixQrStorageId = pixQrStorageId,
       PixQrMimeType = pixQrMimeType,
-      Status = GatewayInvoiceStatus.Waiting,
+      Status = GatewayInvoiceStatus.Pending,
       BankSlipDigitableLine = bankSlipDigitableLine,
       BankSlipMimeType = bankSlipMimeType,
       PixText = pixText,

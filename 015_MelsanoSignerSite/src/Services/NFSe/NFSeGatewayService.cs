@@ -51,12 +51,12 @@ public class NFSeGatewayService {
             response = await nfeioService.IssueServiceInvoiceAsync(invoice, billingInformation);
         }
         catch (Exception ex) {
-            await receiptRepository.CreateAsync(ReceiptStatus.Failed, ReceiptTypes.ServiceInvoice, ReceiptGatewayTypes.NFEio, string.Empty, string.Empty, string.Empty, invoice.Id, truncateFlowMessage(ex.Message), null, null, null, null, null, true);
+            await receiptRepository.CreateAsync(ReceiptStatus.Failed, ReceiptTypes.NFSe, ReceiptGatewayTypes.NFEio, string.Empty, string.Empty, string.Empty, invoice.Id, truncateFlowMessage(ex.Message), null, null, null, null, null, true);
             throw;
         }
         // A successful issue is not final: the receipt is marked WaitingStatus until FetchAsync
         // reads the outcome.
-        return await receiptRepository.CreateAsync(nfeioConverter.Parse(response.Status), ReceiptTypes.ServiceInvoice, ReceiptGatewayTypes.NFEio, response.Id, response.Provider?.Id ?? string.Empty, response.CityServiceCode, invoice.Id, truncateFlowMessage(response.FlowMessage),
+        return await receiptRepository.CreateAsync(nfeioConverter.Parse(response.Status), ReceiptTypes.NFSe, ReceiptGatewayTypes.NFEio, response.Id, response.Provider?.Id ?? string.Empty, response.CityServiceCode, invoice.Id, truncateFlowMessage(response.FlowMessage),
             response.CnaeCode, null, null, ReceiptPendingActionTypes.WaitingStatus, null, true);
     }
 

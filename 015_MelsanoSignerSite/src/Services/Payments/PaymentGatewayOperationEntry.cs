@@ -43,7 +43,7 @@ public class PaymentGatewayOperationEntry
         {
             Type = type,
             Gateway = gateway,
-            Status = PaymentGatewayOperationStatus.Success
+            Status = PaymentGatewayOperationStatus.Succeeded
         };
     }
 
@@ -55,7 +55,7 @@ public class PaymentGatewayOperationEntry
         {
             Type = type,
             Gateway = exception.PaymentGateway,
-            Status = PaymentGatewayOperationStatus.Error,
+            Status = PaymentGatewayOperationStatus.Failed,
             ErrorCode = getErrorCode(exception.GatewayErrorTemplate),
             ErrorMessage = truncate(GatewayResponseSanitizer.Sanitize(exception.GatewayErrorTemplate?.ToString())),
             RawResponse = exception.RawResponse
@@ -71,7 +71,7 @@ public class PaymentGatewayOperationEntry
         {
             Type = type,
             Gateway = gateway,
-            Status = PaymentGatewayOperationStatus.Error,
+            Status = PaymentGatewayOperationStatus.Failed,
             LrCode = lrCode,
             ErrorCode = LrErrorCode,
             ErrorMessage = $"Transaction refused with LR code {lrCode}"
