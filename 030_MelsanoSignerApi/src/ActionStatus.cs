@@ -10,10 +10,11 @@ namespace Melsano.Signer.Api
 		Created,
 		[Melsano.DataAnnotations.Code("PND")]
 		Pending,
+		// Another name of Created (signers are created Created, approvers Waiting; the flow releases the lowest Waiting step).
 		[Melsano.DataAnnotations.Code("WTG")]
-		Waiting,
+		Waiting = Created,
 		[Melsano.DataAnnotations.Code("CMP")]
-		Completed,
+		Completed = 3,
 		[Melsano.DataAnnotations.Code("RFS")]
 		Refused,
 		[Melsano.DataAnnotations.Code("SGN")]
@@ -36,10 +37,11 @@ namespace Melsano.Signer.Api
 		Done,
 		[Melsano.DataAnnotations.Code("EXC")]
 		ExternallyConcluded,
+		// Another name of Pending (a released step's actions are Pending; the flow waits while one is InProgress).
 		[Melsano.DataAnnotations.Code("INP")]
-		InProgress,
+		InProgress = Pending,
 		[Melsano.DataAnnotations.Code("NRD")]
-		NotReady,
+		NotReady = 15,
 		[Melsano.DataAnnotations.Code("NRL")]
 		NotReleased,
 		[Melsano.DataAnnotations.Code("RUN")]
