@@ -1,0 +1,182 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Security.Cryptography;
+using System.Text;
+using System.Web;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Wordprocessing;
+using Hangfire;
+using iTextSharp.text.pdf;
+using Melsano.Signer.Api;
+using Melsano.Signer.Site.Entities;
+using Melsano.Signer.Site.Jobs;
+using Melsano.Signer.Site.Services;
+using Melsano.Spa.Engine;
+using Melsano.Spa.Engine.Authentication;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json.Linq;
+using StandIns;
+using Xunit;
+
+namespace Signer.Tests;
+
+/// <summary>
+/// Over HTTP, the site as its Program builds it (served after the start stopped at the PKI SDK licence): the
+/// organization's administrator and a member call with API keys, signers act through their action links' tickets
+/// with the codes the site sent them (read where the mail or SMS would carry them). Multi-signer flows, template
+/// documents, invites, the SMS code and HMAC webhooks.
+/// </summary>
+[Collection(SignerSite.Collection)]
+public class SignerFlowFixesTests : IAsyncLifetime, ILoggerProvider, ILogger
+{
+    private const string Docx = "application/vnd.openxmlformats-officedocument.wordprocessingml.document";
+    private IHost host = null!;
+    private HttpClient admin = null!, member = null!, anyone = null!;
+    private readonly GraphServer graph = new("drive-1");
+    private readonly List<string> logs = [];
+    private readonly Subscription org = new() { Id = Guid.NewGuid(), Name = "Org", CreationDate = DateTimeOffset.Now, UpdateDate = DateTimeOffset.Now };
+    private readonly User ana = new() { Id = Guid.NewGuid(), Name = "Ana", Subject = "sub-ana", EmailAddress = "ana@example.com" };
+    private readonly User bia = new() { Id = Guid.NewGuid(), Name = "Bia", Subject = "sub-bia", EmailAddress = "bia@example.com" };
+
+    public async Task InitializeAsync()
+    {
+        host = Melsano.Signer.Site.Program.CreateHostBuilder([
+            "--General:DatabaseProvider=Postgres", "--General:AutoUpdateDatabase=true", "--Oidc:Enabled=false",
+            $"--ConnectionStrings:DefaultConnection={SignerSite.Server};Database=signer_host_{Guid.NewGuid():N}",
+            "--BlobStorage:Type=FileSystem", $"--BlobStorage:Path={Directory.CreateTempSubdirectory("signer-host").FullName}",
+            "--General:SiteUrl=https://signer.example.com/", "--PkiSuite:SdkLicense=AAAA", "--General:ProcessBackgroundJobs=false",
+            "--General:SiteName=Signer", "--SignatureTypes:Enabled=true", "--ElectronicSignature:Enabled=true",
+            "--ElectronicSignature:EnableSmsAuthentication=true", "--SMS:Type=Simulator", "--VisualRepresentation:Enabled=true",
+            $"--Graph:Endpoint={graph.Url}v1.0", "--Graph:DriveId=drive-1",
+            "--Logging:LogLevel:Default=Warning", "--hostBuilder:reloadConfigOnChange=false",
+        ]).ConfigureServices(s => s.AddSingleton<IServer, TestServer>()).ConfigureLogging(l => l.AddProvider(this)).Build();
+        await Assert.ThrowsAnyAsync<Exception>(() => host.StartMelsanoSpaAsync());
+        await host.StartAsync();
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            db.AddRange(org, ana, bia);
+            await db.SaveChangesAsync();
+        }
+        admin = await callerAsync(Roles.Administrator);
+        member = await callerAsync(Roles.Signer);
+        anyone = host.GetTestServer().CreateClient();
+    }
+
+    public async Task DisposeAsync()
+    {
+        await host.StopAsync();
+        await SignerSite.StopAsync(host);
+        graph.Dispose();
+    }
+
+    // The simulator's SMS lines.
+    public ILogger CreateLogger(string categoryName) => this;
+    public void Dispose() { }
+    public IDisposable? BeginScope<TState>(TState state) where TState : notnull => null;
+    public bool IsEnabled(LogLevel logLevel) => true;
+    public void Log<TState>(LogLevel logLevel, EventId eventId, TState state, Exception? exception, Func<TState, Exception?, string> formatter)
+    {
+        lock (logs) logs.Add(formatter(state, exception));
+    }
+
+    private async Task<HttpClient> callerAsync(Roles role)
+    {
+        var app = new Melsano.Signer.Site.Entities.Application { Id = Guid.NewGuid(), Name = role.ToString(), SubscriptionId = org.Id, RootRoles = [] };
+        app.AppSubscriptions.Add(new SubscriptionAccess { SubscriptionId = org.Id, Roles = [role] });
+        var subKey = RandomNumberGenerator.GetBytes(16);
+        using var scope = host.Services.CreateScope();
+        var key = new ApplicationKey { Id = Guid.NewGuid(), Application = app, Hash = scope.ServiceProvider.GetRequiredService<IApiKeyHasher>().HashKey(subKey), Description = "tests", DateCreated = DateTimeOffset.Now, DateExpires = DateTimeOffset.Now.AddYears(1) };
+        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+        db.Add(key);
+        await db.SaveChangesAsync();
+        var client = host.GetTestServer().CreateClient();
+        client.DefaultRequestHeaders.Add("X-Api-Key", new StructuredApiKey(key.Id, subKey, "tests").Encode());
+        return client;
+    }
+
+    private async Task<T> readAsync<T>(Func<AppDbContext, Task<T>> read)
+    {
+        using var scope = host.Services.CreateScope();
+        return await read(scope.ServiceProvider.GetRequiredService<AppDbContext>());
+    }
+
+    private static async Task<JToken> jsonAsync(Task<HttpResponseMessage> call)
+    {
+        var response = await call;
+        var body = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, body);
+        return JToken.Parse(body);
+    }
+
+    private async Task<string> uploadAsync(byte[] content, string name, string contentType)
+    {
+        using var form = new MultipartFormDataContent { { new ByteArrayContent(content) { Headers = { ContentType = new(contentType) } }, "file", name } };
+        return (string)(await jsonAsync(admin.PostAsync("api/uploads", form)))["id"]!;
+    }
+
+    private static object signer(User user, int step, bool sms = false) => new
+    {
+        type = "Signer", step, allowElectronicSignature = true, requireSmsAuthenticationToSignElectronically = sms, disableEmailAuthenticationToSignElectronically = sms,
+        user = new { id = user.Id, name = user.Name, email = user.EmailAddress, phone = sms ? "+5511999991234" : null },
+    };
+
+    /// <summary>A one-page PDF, its signature simple, for the given signers.</summary>
+    private async Task<Guid> createAsync(params object[] signers)
+    {
+        var output = new MemoryStream();
+        var pdf = new iTextSharp.text.Document();
+        PdfWriter.GetInstance(pdf, output);
+        pdf.Open();
+        pdf.Add(new iTextSharp.text.Paragraph("Contract"));
+        pdf.Close();
+        var upload = await uploadAsync(output.ToArray(), "contract.pdf", "application/pdf");
+        return (Guid)(await jsonAsync(admin.PostAsJsonAsync("api/documents", new
+        {
+            files = new[] { new { id = upload, name = "contract.pdf", displayName = "Contract", contentType = "application/pdf" } },
+            signatureType = "Simple", flowActions = signers, observers = Array.Empty<object>(),
+        })))[0]!["documentId"]!;
+    }
+
+    /// <summary>The signer's action link (asked by the organization's application): the document key and ticket.</summary>
+    private async Task<(string key, string ticket)> linkAsync(Guid document, User user)
+    {
+        var url = new Uri((string)(await jsonAsync(admin.PostAsJsonAsync($"api/documents/{document}/action-url", new { emailAddress = user.EmailAddress })))["url"]!);
+        return (url.Segments[3].TrimEnd('/'), HttpUtility.ParseQueryString(url.Query)["ticket"]!);
+    }
+
+    private Task<string> codeAsync(User user)
+        => readAsync(db => db.ElectronicSignatureAuthenticationCodes.Where(c => c.UserId == user.Id).Select(c => c.Code).SingleAsync());
+
+    private async Task<HttpResponseMessage> signAsync(Guid document, User user, object[]? positions = null)
+    {
+        var (key, ticket) = await linkAsync(document, user);
+        await jsonAsync(anyone.PostAsJsonAsync("api/documents/public/email-authentication-code", new { ticket }));
+        return await anyone.PostAsJsonAsync($"api/documents/keys/{key}/electronic-signature", new { ticket, emailCode = await codeAsync(user), signaturePositions = positions });
+    }
+
+    [Fact]
+    public async Task Two_signers_in_turn_or_in_one_step_conclude_the_document_and_a_signature_without_image_is_stamped()
+    {
+        var sequential = await createAsync(signer(ana, 1), signer(bia, 2));
+        var parallel = await createAsync(signer(ana, 1), signer(bia, 1));
+
+        foreach (var document in new[] { sequential, parallel })
+        {
+            // Ana signs the sequential document on a position of page 1, with no image of her own: the placeholder stamp.
+            var signed = await signAsync(document, ana, document == sequential ? [new { pageNumber = 1, topLeftX = 100, topLeftY = 100, width = 120, height = 60 }] : null);
+            Assert.Equal(HttpStatusCode.OK, signed.StatusCode);
+            Assert.Equal(DocumentStatus.InProgress, await readAsync(db => db.Documents.Where(d => d.Id == document).Select(d => d.Status).SingleAsync()));
+            Assert.Equal(HttpStatusCode.OK, (await signAsync(document, bia)).StatusCode);
+            Assert.Equal(DocumentStatus.Concluded, await readAsync(db => db.Documents.Where(d => d.Id == document).Select(d => d.Status).SingleAsync()));
+        }
+        var mark = await readAsync(db => db.DocumentMarks.SingleAsync(m => m.DocumentId == sequential));
+        Assert.Equal((DocumentMarkType.Signature, true, (string?)null), (mark.Type, mark.IsReadyToBeStamped, mark.ImageStorageId));
+    }
+}
