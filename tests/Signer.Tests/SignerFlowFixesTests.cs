@@ -179,4 +179,28 @@ public class SignerFlowFixesTests : IAsyncLifetime, ILoggerProvider, ILogger
         var mark = await readAsync(db => db.DocumentMarks.SingleAsync(m => m.DocumentId == sequential));
         Assert.Equal((DocumentMarkType.Signature, true, (string?)null), (mark.Type, mark.IsReadyToBeStamped, mark.ImageStorageId));
     }
+
+    [Fact]
+    public async Task The_organizations_administrator_creates_a_document_from_a_word_template()
+    {
+        var docx = new MemoryStream();
+        using (var word = WordprocessingDocument.Create(docx, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+            word.AddMainDocumentPart().Document = new DocumentFormat.OpenXml.Wordprocessing.Document(new Body(new Paragraph(new Run(new Text("Contract of {Name}")))));
+        var upload = await uploadAsync(docx.ToArray(), "contract.docx", Docx);
+        var template = (string)(await jsonAsync(admin.PostAsJsonAsync("api/templates", new
+        {
+            name = "Contract", organizationId = org.Id, isEnabled = true, signatureType = "Simple", fileType = "Docx",
+            file = new { id = upload, name = "contract.docx", contentType = Docx },
+            fields = new[] { new { key = "Name", name = "Name", type = "Text", isRequired = true } }, recipients = Array.Empty<object>(),
+        })))["id"]!;
+        var field = (string)(await jsonAsync(admin.GetAsync($"api/templates/{template}")))["fields"]![0]!["id"]!;
+
+        var created = await admin.PostAsJsonAsync("api/documents", new
+        {
+            templateId = template, templateFieldValues = new Dictionary<string, string> { [field] = "Ana" },
+            files = Array.Empty<object>(), flowActions = new[] { signer(ana, 1) }, observers = Array.Empty<object>(),
+        });
+
+        Assert.Equal(HttpStatusCode.OK, created.StatusCode);
+    }
 }

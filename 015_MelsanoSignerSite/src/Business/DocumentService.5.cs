@@ -60,7 +60,7 @@ public partial class DocumentService
         {
             template = await templateRepository.SelectByIdAsync(request.TemplateId.Value, false, true);
 
-            await authService.RequirePermissionAsync(claims, template, Permissions.View | Permissions.UseTemplate);
+            await authService.RequirePermissionAsync(claims, template, Permissions.UseTemplate);
 
             templateValidationService.LoadAndValidateFlowPostdefinedRecipients(request.FlowActions, template);
 
