@@ -203,4 +203,16 @@ public class SignerFlowFixesTests : IAsyncLifetime, ILoggerProvider, ILogger
 
         Assert.Equal(HttpStatusCode.OK, created.StatusCode);
     }
+
+    [Fact]
+    public async Task A_members_invite_granting_the_administrator_role_is_refused()
+    {
+        var invite = new { emailAddress = "eve@example.com", inviteAuthorizationData = new { authorizationData = new { roles = new[] { "Admin" } } } };
+
+        Assert.Equal(HttpStatusCode.Forbidden, (await member.PostAsJsonAsync("api/invites", invite)).StatusCode);
+        var id = (string)(await jsonAsync(admin.PostAsJsonAsync("api/invites", invite)))["invite"]!["id"]!;
+        Assert.Equal(HttpStatusCode.Forbidden, (await member.GetAsync($"api/invites/{id}/claim-code")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await member.PostAsJsonAsync($"api/invites/{id}/fulfill", new { userId = bia.Id })).StatusCode);
+        Assert.Equal(HttpStatusCode.OK, (await admin.PostAsJsonAsync($"api/invites/{id}/fulfill", new { userId = bia.Id })).StatusCode);
+    }
 }

@@ -823,6 +823,25 @@ namespace Melsano.Signer.Site.Business
             await base.UpdateAgentLockStatusAsync(agent, request);
         }
 
+        /// <summary>
+        /// The engine's invite routes (create, read, e-mail, claim code, change, delete, fulfill) check its View,
+        /// which is also the site's document view every member holds: an invite, which grants its roles, is the
+        /// member update's (ManageInvites, the organization administrator's).
+        /// </summary>
+        public override async Task<Invite<Entities.Subscription, Entities.Agent, Entities.SubscriptionAccess, AuthorizationData, RootAuthorizationData, EntityTypes, Roles, RootRoles>> CreateInviteAsync(
+            Melsano.Spa.Api.Invites.CreateInviteRequest<AuthorizationData, RootAuthorizationData, Roles, RootRoles> request)
+        {
+            await authService.RequirePermissionAsync(httpContextAccessor.HttpContext!.User, RequestSubscription ?? SubscriptionSpecifier.Root, Permissions.ManageInvites);
+            return await base.CreateInviteAsync(request);
+        }
+
+        public override async Task<Invite<Entities.Subscription, Entities.Agent, Entities.SubscriptionAccess, AuthorizationData, RootAuthorizationData, EntityTypes, Roles, RootRoles>> GetInviteAsync(Guid id)
+        {
+            var invite = await base.GetInviteAsync(id);
+            await authService.RequirePermissionAsync(httpContextAccessor.HttpContext!.User, invite, Permissions.ManageInvites);
+            return invite;
+        }
+
         public override async Task<User?> GetUserAsync(Guid id)
         {
             return await GetUserAsync(id, this.RequestSubscription);
