@@ -116,7 +116,8 @@ public enum NotificationType {
     RefusedDocument,
     RequestAccess,
     TermsOfUseUpdated,
-    Token,
+    // Another name of ObserverOrParticipantCode (the authentication code notification is created under it; the notify job sends Token's "code|template" as an SMS token).
+    Token = ObserverOrParticipantCode,
     // Members the site uses that this version lacked (appended).
-    ForwardedDocument
+    ForwardedDocument = 67
 }

@@ -215,4 +215,20 @@ public class SignerFlowFixesTests : IAsyncLifetime, ILoggerProvider, ILogger
         Assert.Equal(HttpStatusCode.Forbidden, (await member.PostAsJsonAsync($"api/invites/{id}/fulfill", new { userId = bia.Id })).StatusCode);
         Assert.Equal(HttpStatusCode.OK, (await admin.PostAsJsonAsync($"api/invites/{id}/fulfill", new { userId = bia.Id })).StatusCode);
     }
+
+    [Fact]
+    public async Task An_sms_code_is_sent_as_one_text_with_the_code()
+    {
+        var document = await createAsync(signer(ana, 1, sms: true));
+        var (_, ticket) = await linkAsync(document, ana);
+
+        await jsonAsync(anyone.PostAsJsonAsync("api/documents/public/sms-authentication-code", new { ticket }));
+        // The notify job, as Hangfire runs it.
+        var notification = await readAsync(db => db.Notifications.Where(n => n.Recipient == "+5511999991234").Select(n => n.Id).SingleAsync());
+        using (var scope = host.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<INotifyJob>().RunAsync(notification, JobCancellationToken.Null);
+
+        var sent = Assert.Single(logs, l => l.Contains("[SMS SIMULATION]"));
+        Assert.Contains($"+5511999991234: \"Your code to sign on Signer is {await codeAsync(ana)}.\"", sent);
+    }
 }

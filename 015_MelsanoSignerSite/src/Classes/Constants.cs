@@ -34,9 +34,10 @@ namespace Melsano.Signer.Site.Classes
             public const int TokenMaxValue = 1000000;
 
             /// <summary>
-            /// Placeholder of the code in the SMS message; the SMS content is "code|message".
+            /// Placeholder of the code in the SMS message; the SMS content is "code|message". It is the SMS token
+            /// senders' mask, a 9 for each digit of the code (SmsSenderUtil.ExtractTemplateDetails).
             /// </summary>
-            public const string TokenPlaceholder = "{code}";
+            public const string TokenPlaceholder = "{999999}";
         }
 
         /// <summary>

@@ -31,9 +31,14 @@ internal class SimulatorProvider : ISmsSenderProvider
         return Task.FromResult(new SmsSendResult(SmsSendType.Message, Guid.NewGuid().ToString()));
     }
 
+    /// <summary>
+    /// Logs the text a token gateway sends: the template with the token in its placeholder.
+    /// </summary>
     public Task<SmsSendResult> SendTokenAsync(SmsTokenMessage message, CancellationToken cancellationToken)
     {
-        logger.LogWarning("[SMS SIMULATION] Token delivery triggered to {Number}: {Token} (template {TemplateName}: \"{Template}\")", message.To, message.Token, message.TemplateName, message.Template);
+        var (placeholder, digits) = SmsSenderUtil.ExtractTemplateDetails(message.Template);
+        var text = digits == 0 ? message.Template : message.Template.Replace(placeholder, message.Token.ToString().PadLeft(digits, '0'));
+        logger.LogWarning("[SMS SIMULATION] Token delivery triggered to {Number}: \"{Message}\" (token {Token}, template {TemplateName})", message.To, text, message.Token, message.TemplateName);
         return Task.FromResult(new SmsSendResult(SmsSendType.Token, Guid.NewGuid().ToString()));
     }
 
