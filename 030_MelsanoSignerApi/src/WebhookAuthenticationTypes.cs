@@ -24,10 +24,11 @@ namespace Melsano.Signer.Api
 
         [Code("HMA")]
         HmacSignature,
-        // Members the site uses that this version lacked (appended).
+        // Another name of HmacSignature (organization webhooks get their secret as HmacHeader; the sender signs HmacSignature).
         [Melsano.DataAnnotations.Code("HHE")]
-        HmacHeader,
+        HmacHeader = HmacSignature,
+        // Members the site uses that this version lacked (appended).
         [Melsano.DataAnnotations.Code("NON")]
-        None
+        None = 6
     }
 }

@@ -231,4 +231,30 @@ public class SignerFlowFixesTests : IAsyncLifetime, ILoggerProvider, ILogger
         var sent = Assert.Single(logs, l => l.Contains("[SMS SIMULATION]"));
         Assert.Contains($"+5511999991234: \"Your code to sign on Signer is {await codeAsync(ana)}.\"", sent);
     }
+
+    [Fact]
+    public async Task An_hmac_header_organization_webhook_arrives_signed_with_its_secret()
+    {
+        var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/hooks/");
+        listener.Start();
+        var webhook = await jsonAsync(admin.PostAsJsonAsync($"api/organizations/{org.Id}/webhooks",
+            new { authType = "HmacHeader", url = $"http://127.0.0.1:{port}/hooks/", enabled = true, eventTypes = Array.Empty<string>() }));
+
+        var testing = jsonAsync(admin.PostAsJsonAsync($"api/organizations/{org.Id}/webhooks/{webhook["id"]}/test", new { }));
+        var context = await listener.GetContextAsync();
+        var body = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
+        var signature = context.Request.Headers[WebhookSender.SignatureHeader];
+        context.Response.StatusCode = 204;
+        context.Response.Close();
+        await testing;
+
+        var ts = signature?.Split(',')[0]["t=".Length..];
+        var secret = Encoding.UTF8.GetBytes((string)webhook["generatedSecret"]!);
+        Assert.Equal($"t={ts},v1={Convert.ToHexString(HMACSHA256.HashData(secret, Encoding.UTF8.GetBytes(ts + "." + body))).ToLowerInvariant()}", signature);
+    }
 }
