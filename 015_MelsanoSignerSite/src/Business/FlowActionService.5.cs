@@ -174,7 +174,7 @@ public partial class FlowActionService
                 case Signer sig:
                     // Only signers that have signed are listed. Rule members below are filtered by
                     // their signature date instead.
-                    if(sig.Status != ActionStatus.Signed) continue;
+                    if(sig.Status != ActionStatus.Completed) continue;
                     EvidenceUserDataDto? evidencesDataSig = await GetEvidenceUserDataAsync(sig.EvidencesStorageId);
                     // A signer's date comes from its last update, while a rule member's comes from
                     // its own signature date.
