@@ -30,7 +30,7 @@ namespace Signer.Tests;
 /// Over HTTP, the site as its Program builds it (served after the start stopped at the PKI SDK licence): the
 /// organization's administrator and a member call with API keys, signers act through their action links' tickets
 /// with the codes the site sent them (read where the mail or SMS would carry them). Multi-signer flows, template
-/// documents, invites, the SMS code and HMAC webhooks.
+/// documents, invites, the SMS code, HMAC webhooks and the marks a cosigned document's download draws.
 /// </summary>
 [Collection(SignerSite.Collection)]
 public class SignerFlowFixesTests : IAsyncLifetime, ILoggerProvider, ILogger
@@ -127,8 +127,10 @@ public class SignerFlowFixesTests : IAsyncLifetime, ILoggerProvider, ILogger
         user = new { id = user.Id, name = user.Name, email = user.EmailAddress, phone = sms ? "+5511999991234" : null },
     };
 
-    /// <summary>A one-page PDF, its signature simple, for the given signers.</summary>
-    private async Task<Guid> createAsync(params object[] signers)
+    /// <summary>A one-page PDF, its signature simple (else of the given type), for the given signers.</summary>
+    private Task<Guid> createAsync(params object[] signers) => createAsync("Simple", signers);
+
+    private async Task<Guid> createAsync(string signatureType, object[] signers)
     {
         var output = new MemoryStream();
         var pdf = new iTextSharp.text.Document();
@@ -140,7 +142,7 @@ public class SignerFlowFixesTests : IAsyncLifetime, ILoggerProvider, ILogger
         return (Guid)(await jsonAsync(admin.PostAsJsonAsync("api/documents", new
         {
             files = new[] { new { id = upload, name = "contract.pdf", displayName = "Contract", contentType = "application/pdf" } },
-            signatureType = "Simple", flowActions = signers, observers = Array.Empty<object>(),
+            signatureType, flowActions = signers, observers = Array.Empty<object>(),
         })))[0]!["documentId"]!;
     }
 
@@ -256,5 +258,27 @@ public class SignerFlowFixesTests : IAsyncLifetime, ILoggerProvider, ILogger
         var ts = signature?.Split(',')[0]["t=".Length..];
         var secret = Encoding.UTF8.GetBytes((string)webhook["generatedSecret"]!);
         Assert.Equal($"t={ts},v1={Convert.ToHexString(HMACSHA256.HashData(secret, Encoding.UTF8.GetBytes(ts + "." + body))).ToLowerInvariant()}", signature);
+    }
+
+    [Fact]
+    public async Task A_cosigned_documents_download_with_marks_draws_the_signature_and_its_signer()
+    {
+        var document = await createAsync("CosignedDocument", [new { type = "Signer", step = 1, user = new { id = ana.Id, name = ana.Name, email = ana.EmailAddress },
+            prePositionedMarks = new[] { new { type = "Signature", pageNumber = 1, topLeftX = 20, topLeftY = 20, width = 80, height = 40 } } }]);
+        // Ana's certificate signature stops at the PKI SDK licence here: her action and mark as it leaves them.
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            (await db.DocumentMarks.SingleAsync(m => m.DocumentId == document)).IsReadyToBeStamped = true;
+            (await db.FlowActions.SingleAsync(f => f.DocumentId == document)).Status = ActionStatus.Completed;
+            await db.SaveChangesAsync();
+        }
+
+        var marked = new PdfReader(await admin.GetByteArrayAsync($"api/documents/{document}/content?type=MarksInDocument"));
+
+        // The stamp and the signer's text, each drawn as a form on the page.
+        var forms = marked.GetPageN(1).GetAsDict(PdfName.Resources).GetAsDict(PdfName.Xobject);
+        Assert.Equal(2, forms?.Size);
+        Assert.Contains(forms.Keys.Cast<PdfName>(), name => Encoding.Latin1.GetString(PdfReader.GetStreamBytes((PrStream)PdfReader.GetPdfObject(forms.GetAsIndirectObject(name)))).Contains("Ana"));
     }
 }

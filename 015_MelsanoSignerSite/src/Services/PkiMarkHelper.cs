@@ -203,6 +203,7 @@ public class PkiMarkHelper
                 switch (mark.Type)
                 {
                     case DocumentMarkType.VisualRepresentation:
+                    case DocumentMarkType.Signature:
                         // Visual representation marks are skipped without a log entry unless the
                         // caller asks for them.
                         if (!convertVisualRepresentation)
@@ -221,6 +222,7 @@ public class PkiMarkHelper
                         pdfMarks.Add(await GetSignatureInitialsPdfMarkAsync(mark, pageNumber, imageDictionary));
                         break;
                     case DocumentMarkType.SignatureTitle:
+                    case DocumentMarkType.AuthenticationStamp:
                         pdfMarks.Add(await GetAuthenticationStampPdfMarkAsync(mark));
                         break;
                     default:
