@@ -27,8 +27,8 @@ namespace Melsano.Signer.Api
         // Another name of HmacSignature (organization webhooks get their secret as HmacHeader; the sender signs HmacSignature).
         [Melsano.DataAnnotations.Code("HHE")]
         HmacHeader = HmacSignature,
-        // Members the site uses that this version lacked (appended).
+        // Another name of NoAuth (the default; the site's webhook check exempts None from the token).
         [Melsano.DataAnnotations.Code("NON")]
-        None = 6
+        None = NoAuth
     }
 }

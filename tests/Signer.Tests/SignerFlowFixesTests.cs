@@ -30,7 +30,7 @@ namespace Signer.Tests;
 /// Over HTTP, the site as its Program builds it (served after the start stopped at the PKI SDK licence): the
 /// organization's administrator and a member call with API keys, signers act through their action links' tickets
 /// with the codes the site sent them (read where the mail or SMS would carry them). Multi-signer flows, template
-/// documents, invites, the SMS code, HMAC webhooks and the marks a cosigned document's download draws.
+/// documents, invites, the SMS code, HMAC webhooks and webhooks without authentication, the marks a cosigned document's download draws.
 /// </summary>
 [Collection(SignerSite.Collection)]
 public class SignerFlowFixesTests : IAsyncLifetime, ILoggerProvider, ILogger
@@ -234,8 +234,8 @@ public class SignerFlowFixesTests : IAsyncLifetime, ILoggerProvider, ILogger
         Assert.Contains($"+5511999991234: \"Your code to sign on Signer is {await codeAsync(ana)}.\"", sent);
     }
 
-    [Fact]
-    public async Task An_hmac_header_organization_webhook_arrives_signed_with_its_secret()
+    /// <summary>An organization webhook to a listener here, created by the administrator: the webhook, its test delivery's headers and body.</summary>
+    private async Task<(JToken webhook, System.Collections.Specialized.NameValueCollection headers, string body)> webhookTestAsync(string authType)
     {
         var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
         probe.Start();
@@ -245,19 +245,35 @@ public class SignerFlowFixesTests : IAsyncLifetime, ILoggerProvider, ILogger
         listener.Prefixes.Add($"http://127.0.0.1:{port}/hooks/");
         listener.Start();
         var webhook = await jsonAsync(admin.PostAsJsonAsync($"api/organizations/{org.Id}/webhooks",
-            new { authType = "HmacHeader", url = $"http://127.0.0.1:{port}/hooks/", enabled = true, eventTypes = Array.Empty<string>() }));
+            new { authType, url = $"http://127.0.0.1:{port}/hooks/", enabled = true, eventTypes = Array.Empty<string>() }));
 
         var testing = jsonAsync(admin.PostAsJsonAsync($"api/organizations/{org.Id}/webhooks/{webhook["id"]}/test", new { }));
         var context = await listener.GetContextAsync();
         var body = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
-        var signature = context.Request.Headers[WebhookSender.SignatureHeader];
         context.Response.StatusCode = 204;
         context.Response.Close();
         await testing;
+        return (webhook, context.Request.Headers, body);
+    }
 
+    [Fact]
+    public async Task An_hmac_header_organization_webhook_arrives_signed_with_its_secret()
+    {
+        var (webhook, headers, body) = await webhookTestAsync("HmacHeader");
+
+        var signature = headers[WebhookSender.SignatureHeader];
         var ts = signature?.Split(',')[0]["t=".Length..];
         var secret = Encoding.UTF8.GetBytes((string)webhook["generatedSecret"]!);
         Assert.Equal($"t={ts},v1={Convert.ToHexString(HMACSHA256.HashData(secret, Encoding.UTF8.GetBytes(ts + "." + body))).ToLowerInvariant()}", signature);
+    }
+
+    [Fact]
+    public async Task An_organization_webhook_without_authentication_is_created_and_delivered()
+    {
+        var (_, headers, body) = await webhookTestAsync("NoAuth");
+
+        Assert.Null(headers["Authorization"]);
+        Assert.NotEmpty(body);
     }
 
     [Fact]
