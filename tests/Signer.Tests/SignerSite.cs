@@ -38,6 +38,23 @@ public static class SignerSite
         return (host, database, stop);
     }
 
+    /// <summary>A client calling the served host with a new application's API key, holding the role in the organization
+    /// (and the root roles given).</summary>
+    public static async Task<HttpClient> CallerAsync(IHost host, Guid organizationId, Melsano.Signer.Api.Roles role, params Melsano.Signer.Api.RootRoles[] rootRoles)
+    {
+        var app = new Melsano.Signer.Site.Entities.Application { Id = Guid.NewGuid(), Name = Guid.NewGuid().ToString("N"), SubscriptionId = organizationId, RootRoles = [.. rootRoles] };
+        app.AppSubscriptions.Add(new Melsano.Signer.Site.Entities.SubscriptionAccess { SubscriptionId = organizationId, Roles = [role] });
+        var subKey = System.Security.Cryptography.RandomNumberGenerator.GetBytes(16);
+        using var scope = host.Services.CreateScope();
+        var key = new Melsano.Signer.Site.Entities.ApplicationKey { Id = Guid.NewGuid(), Application = app, Hash = scope.ServiceProvider.GetRequiredService<Melsano.Spa.Engine.Authentication.IApiKeyHasher>().HashKey(subKey), Description = "tests", DateCreated = DateTimeOffset.Now, DateExpires = DateTimeOffset.Now.AddYears(1) };
+        var db = scope.ServiceProvider.GetRequiredService<Melsano.Signer.Site.Entities.AppDbContext>();
+        db.Add(key);
+        await db.SaveChangesAsync();
+        var client = Microsoft.AspNetCore.TestHost.HostBuilderTestServerExtensions.GetTestServer(host).CreateClient();
+        client.DefaultRequestHeaders.Add("X-Api-Key", new Melsano.Spa.Engine.Authentication.StructuredApiKey(key.Id, subKey, "tests").Encode());
+        return client;
+    }
+
     /// <summary>Drops the host's database, then disposes of the host.</summary>
     public static async Task StopAsync(IHost host)
     {

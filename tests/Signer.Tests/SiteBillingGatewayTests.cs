@@ -73,20 +73,7 @@ public class SiteBillingGatewayTests : IAsyncLifetime
         nfeio.Dispose();
     }
 
-    private async Task<HttpClient> callerAsync(Roles role, params RootRoles[] rootRoles)
-    {
-        var app = new Melsano.Signer.Site.Entities.Application { Id = Guid.NewGuid(), Name = Guid.NewGuid().ToString("N"), SubscriptionId = org.Id, RootRoles = [.. rootRoles] };
-        app.AppSubscriptions.Add(new SubscriptionAccess { SubscriptionId = org.Id, Roles = [role] });
-        var subKey = RandomNumberGenerator.GetBytes(16);
-        using var scope = host.Services.CreateScope();
-        var key = new ApplicationKey { Id = Guid.NewGuid(), Application = app, Hash = scope.ServiceProvider.GetRequiredService<IApiKeyHasher>().HashKey(subKey), Description = "tests", DateCreated = DateTimeOffset.Now, DateExpires = DateTimeOffset.Now.AddYears(1) };
-        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
-        db.Add(key);
-        await db.SaveChangesAsync();
-        var client = host.GetTestServer().CreateClient();
-        client.DefaultRequestHeaders.Add("X-Api-Key", new StructuredApiKey(key.Id, subKey, "tests").Encode());
-        return client;
-    }
+    private Task<HttpClient> callerAsync(Roles role, params RootRoles[] rootRoles) => SignerSite.CallerAsync(host, org.Id, role, rootRoles);
 
     private static async Task<JToken> okAsync(Task<HttpResponseMessage> call)
     {

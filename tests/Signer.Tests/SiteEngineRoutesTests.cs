@@ -56,20 +56,7 @@ public class SiteEngineRoutesTests : IAsyncLifetime
         await SignerSite.StopAsync(host);
     }
 
-    private async Task<HttpClient> callerAsync(Roles role)
-    {
-        var app = new Melsano.Signer.Site.Entities.Application { Id = Guid.NewGuid(), Name = role.ToString(), SubscriptionId = org.Id, RootRoles = [] };
-        app.AppSubscriptions.Add(new SubscriptionAccess { SubscriptionId = org.Id, Roles = [role] });
-        var subKey = RandomNumberGenerator.GetBytes(16);
-        using var scope = host.Services.CreateScope();
-        var key = new ApplicationKey { Id = Guid.NewGuid(), Application = app, Hash = scope.ServiceProvider.GetRequiredService<IApiKeyHasher>().HashKey(subKey), Description = "tests", DateCreated = DateTimeOffset.Now, DateExpires = DateTimeOffset.Now.AddYears(1) };
-        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
-        db.Add(key);
-        await db.SaveChangesAsync();
-        var client = host.GetTestServer().CreateClient();
-        client.DefaultRequestHeaders.Add("X-Api-Key", new StructuredApiKey(key.Id, subKey, "tests").Encode());
-        return client;
-    }
+    private Task<HttpClient> callerAsync(Roles role, params RootRoles[] rootRoles) => SignerSite.CallerAsync(host, org.Id, role, rootRoles);
 
     [Fact]
     public async Task Root_login_is_recorded_and_engine_routes_answer_by_the_granted_names()
