@@ -119,13 +119,7 @@ public class SignerFlowFixesTests : IAsyncLifetime, ILoggerProvider, ILogger
 
     private async Task<Guid> createAsync(string signatureType, object[] signers)
     {
-        var output = new MemoryStream();
-        var pdf = new iTextSharp.text.Document();
-        PdfWriter.GetInstance(pdf, output);
-        pdf.Open();
-        pdf.Add(new iTextSharp.text.Paragraph("Contract"));
-        pdf.Close();
-        var upload = await uploadAsync(output.ToArray(), "contract.pdf", "application/pdf");
+        var upload = await uploadAsync(SignerHostTests.pdf(), "contract.pdf", "application/pdf");
         return (Guid)(await jsonAsync(admin.PostAsJsonAsync("api/documents", new
         {
             files = new[] { new { id = upload, name = "contract.pdf", displayName = "Contract", contentType = "application/pdf" } },

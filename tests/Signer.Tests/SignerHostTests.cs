@@ -68,7 +68,7 @@ public abstract class SignerHostTests : IAsyncLifetime
     }
 
     /// <summary>A one-page PDF to upload as a document.</summary>
-    protected static byte[] pdf()
+    protected internal static byte[] pdf()
     {
         var output = new MemoryStream();
         var document = new iTextSharp.text.Document();

@@ -1,4 +1,3 @@
-using iTextSharp.text.pdf;
 using Melsano.Signer.Api;
 using Melsano.Signer.Api.Documents;
 using Melsano.Signer.Api.FlowActions;
@@ -25,13 +24,7 @@ public class SiteDocumentsControllerTests : SignerHostTests
     public async Task ADocumentIsCreatedReadAndCancelled()
     {
         var bia = await addAsync(new User { Id = Guid.NewGuid(), Name = "Bia", Subject = "sub-bia", EmailAddress = "bia@example.com" });
-        var output = new MemoryStream();
-        var pdf = new iTextSharp.text.Document();
-        PdfWriter.GetInstance(pdf, output);
-        pdf.Open();
-        pdf.Add(new iTextSharp.text.Paragraph("Contract"));
-        pdf.Close();
-        var content = output.ToArray();
+        var content = pdf();
 
         Guid id;
         using (var scope = host.Services.CreateScope())
