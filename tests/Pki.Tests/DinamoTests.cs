@@ -2,6 +2,7 @@ using System.Security.Cryptography;
 using Dinamo.Hsm;
 using Melsano.Pki;
 using Melsano.Pki.Dinamo;
+using Melsano.Pki.NLogConnector;
 
 namespace Pki.Tests;
 
@@ -14,6 +15,8 @@ public class DinamoTests
 
     public DinamoTests()
     {
+        // The SDK's logger, set as a program sets it before any PKI use (037 logs HSM errors through it).
+        NLogLogger.Configure();
         DinamoClient.CreateModule(Address, "operator", "secret");
     }
 
