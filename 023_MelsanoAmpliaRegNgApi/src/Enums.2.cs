@@ -350,13 +350,14 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("SUS")] Suspended = 3,
         [Code("CAN")] Canceled = 4,
         // Members the site (006) uses.
+        // The status the device-token check admits: Active, which approval and reactivation set.
+        [Code("ENE")] Valid = Active,
         [Code("ENE")] Active = Enabled,
         [Code("AFC")] AuthorizedForCertificate = 5,
         [Code("DEL")] Deleted = 6,
         [Code("INC")] Incomplete = 7,
         [Code("RFR")] ReadyForRenewal = 8,
         [Code("REJ")] Rejected = 9,
-        [Code("VAL")] Valid = 10,
         [Code("WVC")] WithValidCertificate = 11,
     }
 

@@ -257,7 +257,7 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         return controller;
     }
 
-    /// <summary>An active device of the (single) agent and the token device authentication hands out for it.</summary>
+    /// <summary>An active device of the (single) agent, as approval leaves it, and the token device authentication hands out for it.</summary>
     async Task<string> activeDeviceTokenAsync()
     {
         using var scope = host.Services.CreateScope();
@@ -274,18 +274,25 @@ public class RegNgSiteJobsTests : IAsyncLifetime
     public async Task Biometrics_TheAgentOnItsDeviceEnrollsFingers_VerifiesTheAskedOne_AnotherCaptureDoesNotMatch()
     {
         using var norletra = new NorletraBioServer();
-        var agentUser = await seedAgentAsync();
+        await seedAgentAsync();
         var deviceToken = await activeDeviceTokenAsync();
+        var agentKey = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.RAAgent);
         // The service's endpoint as the setting gives it.
         host.Services.GetRequiredService<Microsoft.Extensions.Options.IOptions<Melsano.AmpliaRegNg.Site.Configuration.NorletraBioServiceConfig>>().Value.AgentBiometricsEndpoint = norletra.Url;
-        IServiceScope onDevice() => scopeOf(agentUser, c => c.Request.Headers["Device-Token"] = deviceToken);
-        var biometrics = controller<Melsano.AmpliaRegNg.Site.Controllers.BiometricsAuthenticationController>;
+        async Task<HttpResponseMessage> onDeviceAsync(string route, object? body)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, $"api/biometrics-authentication/{route}") { Content = JsonContent.Create(body) };
+            request.Headers.Add("X-Api-Key", agentKey);
+            request.Headers.Add("X-Subscription", raId.ToString());
+            request.Headers.Add("Device-Token", deviceToken);
+            return await http.SendAsync(request);
+        }
         Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartData finger(Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartTypes part, byte template, Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartStatus status = Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartStatus.Success) => new() { BodyPart = part, Status = status, Data = [template, 1, 2] };
         var thumb = Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartTypes.RightHandThumb;
         var index = Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartTypes.RightHandIndex;
 
-        using (var scope = onDevice())
-            await biometrics(scope).Enroll(new() { Biometrics = [finger(thumb, 7, Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartStatus.Enrolled), finger(index, 8, Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartStatus.Enrolled)] });
+        var enrolled = await onDeviceAsync("enroll", new Melsano.AmpliaRegNg.Api.RegistrationAgents.EnrollRegistrationAgentRequest { Biometrics = [finger(thumb, 7, Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartStatus.Enrolled), finger(index, 8, Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartStatus.Enrolled)] });
+        Assert.Equal(HttpStatusCode.OK, enrolled.StatusCode);
         using (var scope = host.Services.CreateScope())
         {
             // The coordinator approves the enrollment.
@@ -295,9 +302,10 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         }
         async Task<Melsano.AmpliaRegNg.Api.NorletraBioServices.NorletraBioServiceCompleteVerifyResponse> verifyAsync(Func<Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartTypes, Melsano.AmpliaRegNg.Api.NorletraPSBio.BodyPartData> capture)
         {
-            using var scope = onDevice();
-            var start = await biometrics(scope).StartVerify();
-            return await biometrics(scope).CompleteVerify(new() { State = start.State, Biometric = capture(start.BodyPart) });
+            // The site writes its enums as their EnumMember names (Newtonsoft).
+            async Task<T> read<T>(HttpResponseMessage response) => Newtonsoft.Json.JsonConvert.DeserializeObject<T>(await response.Content.ReadAsStringAsync())!;
+            var start = await read<Melsano.AmpliaRegNg.Api.NorletraBioServices.NorletraBioServiceStartVerifyResponse>(await onDeviceAsync("start", null));
+            return await read<Melsano.AmpliaRegNg.Api.NorletraBioServices.NorletraBioServiceCompleteVerifyResponse>(await onDeviceAsync("complete", new Melsano.AmpliaRegNg.Api.NorletraBioServices.NorletraBioServiceCompleteVerifyRequest { State = start.State, Biometric = capture(start.BodyPart) }));
         }
 
         var matched = await verifyAsync(part => finger(part, part == thumb ? (byte)7 : (byte)8));
