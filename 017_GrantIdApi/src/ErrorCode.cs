@@ -80,6 +80,10 @@ namespace Grant.Id.Api
 
         UserNotFound,
 
+        // UserNotFound as Grant ID's by-identifier lookup names it (031 catches this name, 006 the other). An alias
+        // renumbers nothing; declared here, both print UserNotFound.
+        IDENTIFIER_NOT_FOUND = UserNotFound,
+
         UserNotInSubscription,
 
         SubscriptionAdminRequired,
@@ -291,7 +295,5 @@ namespace Grant.Id.Api
         Grant_Id_Apis_Identity_Validation_Exceptions_InvalidMobilePhone,
 
         Token_NotFound,
-
-        IDENTIFIER_NOT_FOUND
     }
 }
