@@ -276,5 +276,7 @@ public sealed class GrantIdServer : StandInServer
         return Json(401, new JObject());
     }
 
-    private static string newToken() => Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
+    // 64 characters, the reference tokens the client keys (SignInResult), in Base64url: hex digits parse as a structured API
+    // key (StructuredApiKey.TryParse), which 091 sends to its API-key scheme, not to introspection.
+    private static string newToken() => System.Buffers.Text.Base64Url.EncodeToString(RandomNumberGenerator.GetBytes(48));
 }
