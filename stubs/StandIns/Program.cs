@@ -11,6 +11,8 @@
 //   saf --client-certificate FILE
 //                              the SAF service (stubs/SafServer), 006: HTTPS, accepting only the site's client
 //                              certificate (PEM or DER); its server certificate's thumbprint is printed
+//   sendgrid [--folder DIR]    SendGrid's mail API (stubs/SendGridServer), 031: prints each mail and saves its
+//                              attachments in DIR (without it, a new temporary folder, printed)
 // Without --port a stand-in takes a free port.
 using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
@@ -61,14 +63,18 @@ for (var i = 0; i < args.Length;)
         case "saf":
             started.Add(new SafServer(X509CertificateLoader.LoadCertificateFromFile(given["client-certificate"].Single()), port));
             break;
+        case "sendgrid":
+            started.Add(new SendGridServer(given["folder"].SingleOrDefault() ?? Directory.CreateTempSubdirectory("sendgrid").FullName, port));
+            break;
         default:
-            Console.Error.WriteLine($"Unknown stand-in '{name}': facetec, timestamp, grantid, rfb, norletra or saf");
+            Console.Error.WriteLine($"Unknown stand-in '{name}': facetec, timestamp, grantid, rfb, norletra, saf or sendgrid");
             started.ForEach(s => s.Dispose());
             return 1;
     }
     Console.WriteLine(started[^1] switch
     {
         SafServer saf => $"saf: {saf.Url} (server certificate thumbprint {saf.ServerCertificateThumbprint})",
+        SendGridServer sendGrid => $"sendgrid: {sendGrid.Url} (attachments saved in {sendGrid.Folder})",
         var server => $"{name}: {((StandInServer)server).Url}",
     });
 }

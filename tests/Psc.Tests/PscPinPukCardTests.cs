@@ -11,6 +11,7 @@ using Melsano.Psc.Site.Controllers;
 using Melsano.Psc.Site.Entities;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
+using StandIns;
 
 namespace Psc.Tests;
 
@@ -56,11 +57,11 @@ public sealed class PscPinPukCardTests : PscHostTests
         return text.ToString();
     }
 
-    // Mail goes out through a mail web API (SendGrid's) on this machine.
-    private static readonly MailApi mailApi = new();
+    // Mail goes out through SendGrid's mail API (its stand-in) on this machine.
+    private static readonly SendGridServer sendGrid = new(Directory.CreateTempSubdirectory("sendgrid").FullName);
 
     protected override string[] Settings =>
-        ["--Email:Enabled=true", "--Email:Type=SendGrid", $"--Email:Endpoint={mailApi.Url}v3/", "--Email:ApiKey=key", "--Email:SenderAddress=noreply@example.com"];
+        ["--Email:Enabled=true", "--Email:Type=SendGrid", $"--Email:Endpoint={sendGrid.Url}v3/", "--Email:ApiKey=key", "--Email:SenderAddress=noreply@example.com"];
 
     // Maria's phone asks for the card of her certificate's order, from the card template of her UI language (the
     // caller's, pt-BR).
@@ -83,10 +84,10 @@ public sealed class PscPinPukCardTests : PscHostTests
         CultureInfo.CurrentUICulture = new CultureInfo("pt-BR");
         var sent = await cardAsync(doNotSend: false);
         Assert.True(sent.WasSentSuccessfully);
-        var mail = Assert.Single(mailApi.Bodies);
-        Assert.Contains("\"email\":\"maria@example.com\"", mail);
-        Assert.Contains("application/pdf", mail);
-        Assert.DoesNotContain("{{", mail);
+        var mail = Assert.Single(sendGrid.Mails);
+        Assert.Equal("maria@example.com", mail.To);
+        Assert.Contains("(4821)", contentOf(File.ReadAllBytes(Assert.Single(mail.Attachments))));
+        Assert.DoesNotContain("{{", mail.Text);
     }
 
     [Fact]
@@ -105,34 +106,6 @@ public sealed class PscPinPukCardTests : PscHostTests
             using var again = new MemoryStream();
             await file.FileStream.CopyToAsync(again);
             Assert.Contains("(4821)", contentOf(again.ToArray()));
-        }
-    }
-
-    /// <summary>The mail web API's send route on 127.0.0.1: keeps each posted message.</summary>
-    private sealed class MailApi
-    {
-        private readonly System.Net.HttpListener listener = new();
-        public string Url { get; }
-        public List<string> Bodies { get; } = new();
-
-        public MailApi()
-        {
-            var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            probe.Start();
-            Url = $"http://127.0.0.1:{((System.Net.IPEndPoint)probe.LocalEndpoint).Port}/";
-            probe.Stop();
-            listener.Prefixes.Add(Url);
-            listener.Start();
-            _ = Task.Run(async () =>
-            {
-                while (listener.IsListening)
-                {
-                    var context = await listener.GetContextAsync();
-                    using (var reader = new StreamReader(context.Request.InputStream)) lock (Bodies) Bodies.Add(reader.ReadToEnd());
-                    context.Response.StatusCode = 202;
-                    context.Response.Close();
-                }
-            });
         }
     }
 }
