@@ -4,7 +4,7 @@
 //   facetec                    the FaceTec server (stubs/FaceTec), 091
 //   timestamp                  an RFC 3161 timestamp authority (stubs/TimestampServer), 091
 //   grantid --client-id ID --client-secret SECRET [--user id,username,name,email[,password]]... [--invite id,username,email]...
-//                              the Grant ID sign-in server and identity API (stubs/GrantIdServer), 006 and 031
+//                              the Grant ID sign-in server and identity API (stubs/GrantIdServer), 006, 031 and 091
 //   rfb [--person cpf,name,ddMMyyyy]... [--organization cnpj,cpf[,cpf]...]...
 //                              the Receita Federal registry query (stubs/RfbQueryServer), 006
 //   norletra                   the agent biometrics service (stubs/NorletraBioServer), 006
