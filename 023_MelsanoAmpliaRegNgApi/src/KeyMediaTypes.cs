@@ -33,7 +33,7 @@ namespace Melsano.AmpliaRegNg.Api
         [Code("HC")] HardwareCryptographyModule = 10,
         [Code("HS")] Hsm = 11,
         [Code("CL")] Nuvem = Cloud,
-        [Code("CL")] Online = Cloud,
+        [Code("AS")] Online = Adss,
         [Code("CD")] SmartCard = CryptoDevice,
         [Code("PC")] Software = PC,
         [Code("CD")] Token = CryptoDevice,

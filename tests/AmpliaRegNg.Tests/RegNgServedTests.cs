@@ -88,4 +88,18 @@ public class RegNgServedTests : IAsyncLifetime
         Assert.Equal(ErrorCodes.MISSING_ORDER, known.Code);
         Assert.IsNotType<AmpliaRegException>(unknown);
     }
+
+    [Fact]
+    public async Task AppConfiguration_AnswersWithEachKeyMediumOnce_TheCloudOfferedWithoutAdss()
+    {
+        var answer = await http.GetAsync("api/app-configuration");
+
+        Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
+        using var json = System.Text.Json.JsonDocument.Parse(await answer.Content.ReadAsStringAsync());
+        var enabled = json.RootElement.GetProperty("enabledKeyMediaTypes").EnumerateArray().Select(m => m.ToString()).ToList();
+        Assert.Equal(enabled.Distinct(), enabled);
+        Assert.Contains(enabled, m => m == "Cloud" || m == "Nuvem" || m == "StoreCloud");
+        Assert.Equal(Enum.GetValues<KeyMediaTypes>().Distinct().Count() - 1, enabled.Count);
+        Assert.Equal(enabled.Count + 1, json.RootElement.GetProperty("orderConfig").GetProperty("issueUrls").EnumerateObject().Count());
+    }
 }

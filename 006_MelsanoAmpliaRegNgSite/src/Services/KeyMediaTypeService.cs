@@ -30,7 +30,7 @@ namespace Melsano.AmpliaRegNg.Site.Services {
         public List<KeyMediaTypes> GetEnabledKeyMediaTypes() {
             return Enum
                 .GetValues(typeof(KeyMediaTypes))
-                .Cast<KeyMediaTypes>()
+                .Cast<KeyMediaTypes>().Distinct()
                 .Where(km => isKeyMediaTypeEnabled(km))
                 .ToList();
         }

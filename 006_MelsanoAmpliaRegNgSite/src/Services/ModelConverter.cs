@@ -1218,7 +1218,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
                 CertificateFormats = certificateFormats,
                 AllowUserCreateOrder = orderConfig.AllowUserCreateOrder,
                 IssuePasswordLength = orderConfig.IssuePasswordLength,
-                IssueUrls = Enum.GetValues(typeof(KeyMediaTypes)).Cast<KeyMediaTypes>().ToDictionary(t => t, t => urlProvider.TryGetIssueUrl(t, null, out var url) ? url : null),
+                IssueUrls = Enum.GetValues(typeof(KeyMediaTypes)).Cast<KeyMediaTypes>().Distinct().ToDictionary(t => t, t => urlProvider.TryGetIssueUrl(t, null, out var url) ? url : null),
                 PendencyReasons = orderConfig.PendencyReasonsList(safConfig.Value.Enabled),
                 DeclineReasons = orderConfig.DeclineReasonsList,
                 RevocationReasons = orderConfig.RevocationReasonsList,
