@@ -96,9 +96,9 @@ public class RegNgServedTests : IAsyncLifetime
 
         Assert.Equal(HttpStatusCode.OK, answer.StatusCode);
         using var json = System.Text.Json.JsonDocument.Parse(await answer.Content.ReadAsStringAsync());
-        var enabled = json.RootElement.GetProperty("enabledKeyMediaTypes").EnumerateArray().Select(m => m.ToString()).ToList();
+        var enabled = json.RootElement.GetProperty("enabledKeyMediaTypes").EnumerateArray().Select(m => Enum.Parse<KeyMediaTypes>(m.GetString()!)).ToList();
         Assert.Equal(enabled.Distinct(), enabled);
-        Assert.Contains(enabled, m => m == "Cloud" || m == "Nuvem" || m == "StoreCloud");
+        Assert.Contains(KeyMediaTypes.Cloud, enabled);
         Assert.Equal(Enum.GetValues<KeyMediaTypes>().Distinct().Count() - 1, enabled.Count);
         Assert.Equal(enabled.Count + 1, json.RootElement.GetProperty("orderConfig").GetProperty("issueUrls").EnumerateObject().Count());
     }

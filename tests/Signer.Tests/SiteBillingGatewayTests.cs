@@ -1,11 +1,9 @@
 using System.Net;
 using System.Net.Http.Json;
-using System.Security.Cryptography;
 using Melsano.Signer.Api;
 using Melsano.Signer.Site.Business;
 using Melsano.Signer.Site.Entities;
 using Melsano.Spa.Engine;
-using Melsano.Spa.Engine.Authentication;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.TestHost;

@@ -1,10 +1,8 @@
 using System.Net;
 using System.Net.Http.Json;
-using System.Security.Cryptography;
 using Melsano.Signer.Api;
 using Melsano.Signer.Site.Entities;
 using Melsano.Spa.Engine;
-using Melsano.Spa.Engine.Authentication;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Identity;
