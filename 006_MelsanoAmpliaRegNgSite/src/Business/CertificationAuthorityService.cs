@@ -46,14 +46,15 @@ namespace Melsano.AmpliaRegNg.Site.Business {
           return CertificationAuthorityFailure.AmpliaCaIdAlreadyRegistered;
         }
 
-        // The lookup runs only on update and only when the ID differs. Create stores the ID
-        // without checking it remotely.
-        if (certificationAuthority != null && certificationAuthority.AmpliaCaId != request.AmpliaCaId) {
+        // The lookup runs on create, and on update only when the ID differs.
+        if (certificationAuthority == null || certificationAuthority.AmpliaCaId != request.AmpliaCaId) {
           try {
             await ampliaService.GetCAAsync((Guid)request.AmpliaCaId);
             // The new ID is assigned only after the remote lookup succeeds. The caller's
             // SaveChangesAsync persists it.
-            certificationAuthority.AmpliaCaId = request.AmpliaCaId!;
+            if (certificationAuthority != null) {
+              certificationAuthority.AmpliaCaId = request.AmpliaCaId!;
+            }
           }
           catch (AmpliaException exc) when (exc.Code == Amplia.Api.ErrorCodes.CertificationAuthorityNotFound) {
             return CertificationAuthorityFailure.AmpliaCaIdNotFound;
