@@ -321,7 +321,13 @@ public partial class OrderService : IOrderService
             // the SRT text declared as utf-8.
             await File.WriteAllTextAsync(srtFilePath, srtContent, new System.Text.UTF8Encoding(false));
 
-            var stream = new FileStream(srtFilePath, FileMode.Open, FileAccess.Read, FileShare.Read);
+            var stream = new FileStream(srtFilePath, new FileStreamOptions
+            {
+                Mode = FileMode.Open,
+                Access = FileAccess.Read,
+                Share = FileShare.Read,
+                Options = FileOptions.DeleteOnClose,
+            });
             var fileStreamResult = (stream, fileNames.Value.VideoConference + ".srt", "text/plain; charset=utf-8");
 
             // Return the SRT file as text
