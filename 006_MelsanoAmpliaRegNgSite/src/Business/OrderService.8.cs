@@ -246,10 +246,9 @@ public partial class OrderService : IOrderService
 
     private static bool requiresPresentialIssueTypeForPep(IssueTypes issueType)
     {
-        // True for every issue type except RemoteSigned and RemoteEndorsed. Only those two remote
-        // types skip PEP screening.
-        return issueType != IssueTypes.RemoteSigned
-            && issueType != IssueTypes.RemoteEndorsed;
+        // True for every issue type except Presential. Only presential issuing skips PEP
+        // screening.
+        return issueType != IssueTypes.Presential;
     }
 
     private async Task ensureIssueTypeAllowedForHolderAsync(Order order, IssueTypes issueType)
@@ -385,9 +384,10 @@ public partial class OrderService : IOrderService
         var agreementId = Guid.NewGuid();
 
         // Caldenia copies the signed validation agreement unchanged, so the public key hash and
-        // device info are not written into it. This path needs SignedValidationAgreementStorageId
-        // to be set, because .Value on null throws InvalidOperationException.
-        if (appConfig.Value.DocumentGenerator == DocumentGenerators.Caldenia)
+        // device info are not written into it. This path is taken only when
+        // SignedValidationAgreementStorageId is set.
+        if (appConfig.Value.DocumentGenerator == DocumentGenerators.Caldenia
+            && order.SignedValidationAgreementStorageId is not null)
         {
             await blobStorage.CopyAsync(BlobStorageFolders.SignedValidationAgreements,
                 order.SignedValidationAgreementStorageId.Value, BlobStorageFolders.Temp, agreementId);
