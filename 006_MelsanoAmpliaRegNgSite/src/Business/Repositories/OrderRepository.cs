@@ -290,10 +290,13 @@ public partial class OrderRepository
     {
         // Open means not in a closed status and not archived. Orders without a deadline fail the
         // comparison in SQL and are never listed as expired.
-        var query = GetSimpleOrders()
+        IQueryable<Order> query = GetSimpleOrders()
             .Where(o => !ClosedOrderStatusCodes.Contains(o.StatusCode) && o.MaxConfirmationDateUtc!.Value < timeProvider.Now.UtcDateTime)
             .Where(o => !o.IsArchived)
             .OrderBy(o => o.MaxConfirmationDateUtc!.Value);
+
+        if (authority != null)
+            query = query.WithAuthority(authority);
 
         var results = await listPaginatedAsync(searchParams, query);
 
