@@ -13,6 +13,7 @@ namespace Melsano.AmpliaRegNg.Site.Business.Repositories
     {
         private readonly AppDbContext appDbContext;
         private readonly IMemoryCache memoryCache;
+        private readonly HashSet<string> pendingCacheKeys = new HashSet<string>();
         public SettingRepository(AppDbContext appDbContext, IMemoryCache memoryCache)
         {
             this.appDbContext = appDbContext;
@@ -75,6 +76,8 @@ namespace Melsano.AmpliaRegNg.Site.Business.Repositories
             {
                 appDbContext.Settings.Add(new Setting { Name = name.DbNormalize(), Value = value });
             }
+
+            pendingCacheKeys.Add(name.DbNormalize());
         }
 
         public Task SetBinaryAsync(string name, byte[] value)
@@ -94,11 +97,20 @@ namespace Melsano.AmpliaRegNg.Site.Business.Repositories
             {
                 appDbContext.Settings.Remove(entity);
             }
+
+            pendingCacheKeys.Add(name.DbNormalize());
         }
 
         public async Task SaveChangesAsync()
         {
             await appDbContext.SaveChangesAsync();
+
+            foreach (var key in pendingCacheKeys)
+            {
+                memoryCache.Remove(key);
+            }
+
+            pendingCacheKeys.Clear();
         }
 
         private Task<Setting?> getEntityAsync(string name)
