@@ -60,14 +60,15 @@ public class SubscriptionAccessService(AppDbContext dbContext, SubscriptionAcces
         if (!adding_ag && !adding_co)
             return false;
 
-        // Granting Agent and Coordinator together is always a conflict.
-        if (adding_ag && adding_co)
+        var existingSub = subAccesses.FirstOrDefault(sa => sa.SubscriptionId == targetSub.Id);
+        var alreadyBoth = existingSub != null && existingSub.IsAgent && existingSub.IsCoordinator;
+
+        // Granting Agent and Coordinator together is a conflict unless the access already holds both.
+        if (adding_ag && adding_co && !alreadyBoth)
             return true;
 
-        var existingSub = subAccesses.FirstOrDefault(sa => sa.SubscriptionId == targetSub.Id);
-
-        // Check roles conflict with existing sub access
-        if (existingSub != null && !existingSub.CanAddNewRoles(roles))
+        // Check roles conflict with existing sub access (one already holding both keeps them)
+        if (existingSub != null && !alreadyBoth && !existingSub.CanAddNewRoles(roles))
             return true;
 
         // Keeps only accesses whose chain ends at the same top CA as the target, leaving out the
@@ -77,8 +78,8 @@ public class SubscriptionAccessService(AppDbContext dbContext, SubscriptionAcces
 
         if (adding_ag)
         {
-            // Agent conflicts with any Agent or Coordinator access elsewhere in the same CA chain.
-            if (subAccesses.Any(sa => sa.IsAgent || sa.IsCoordinator))
+            // Agent conflicts with any Coordinator access elsewhere in the same CA chain.
+            if (subAccesses.Any(sa => sa.IsCoordinator))
                 return true;
         }
 
