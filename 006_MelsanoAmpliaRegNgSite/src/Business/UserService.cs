@@ -185,7 +185,7 @@ public class UserService
                 var access = await subscriptionAccessRepository.SelectBySubscriptionAndUserIdAsync(subscription.Id, user.Id);
                 if (access == null)
                 {
-                    subscriptionAccessRepository.CreateEmpty(subscription, user);
+                    access = subscriptionAccessRepository.CreateEmpty(subscription, user);
                 }
 
                 return access;
