@@ -147,6 +147,22 @@ public abstract class BatchCommand<TEntity> : ICommand where TEntity : IHasId
         catch (Exception e)
         {
           countError++;
+          if (CommonArgs.SaveChangesStrategy == SaveChangesStrategies.OnEntry)
+          {
+            // Only this entry's changes are unsaved: undo them, keeping the batch's other entities tracked.
+            foreach (var entry in DbContext.ChangeTracker.Entries().Where(en => en.State != EntityState.Unchanged).ToList())
+            {
+              if (entry.State == EntityState.Added)
+              {
+                entry.State = EntityState.Detached;
+              }
+              else
+              {
+                entry.CurrentValues.SetValues(entry.OriginalValues);
+                entry.State = EntityState.Unchanged;
+              }
+            }
+          }
           Console.WriteLine($"({totalIndex}/{total}) [ERROR] {e.Message}");
         }
       }
@@ -172,6 +188,7 @@ public abstract class BatchCommand<TEntity> : ICommand where TEntity : IHasId
           // A failed commit counts every uncommitted entry of the batch as an error, and the run
           // goes on with the next batch.
           countError += currentBatchCount;
+          DbContext.ChangeTracker.Clear();
           Console.WriteLine(batchLog + " [ERROR] " + e.Message);
 
           continue;
