@@ -17,6 +17,7 @@ public partial class CheckCompletedResourcesCommand : BatchCommand<Order>
   private readonly OrderService orderService;
   private readonly EntitiesRepository entitiesRepository;
   private readonly IBackgroundJobClient backgroundJobClient;
+  private readonly AppDbContext dbContext;
   
   public CheckCompletedResourcesCommand(
     AppDbContext dbContext,
@@ -26,8 +27,9 @@ public partial class CheckCompletedResourcesCommand : BatchCommand<Order>
     IBackgroundJobClient backgroundJobClient)
     : base(dbContext)
   {
-    // The jobs below are queued inside RunEntryAsync, before the base class saves this entry.
+    // The jobs below are queued inside RunEntryAsync, after the entry's changes are saved there.
     CommonArgs.SaveChangesStrategy = SaveChangesStrategies.OnEntry;
+    this.dbContext = dbContext;
     this.orderRepository = orderRepository;
     this.orderService = orderService;
     this.entitiesRepository = entitiesRepository;
@@ -49,6 +51,8 @@ public partial class CheckCompletedResourcesCommand : BatchCommand<Order>
     
     // Records the order status that results from the check.
     entitiesRepository.AddEvent(null, EventTypes.CheckCompletedOrder, order, $"Status after check: {order.Status}");
+    
+    await dbContext.SaveChangesAsync();
     
     // Either notification may be null; only the ones returned get a job, one job each.
     if (holderNotification != null)
