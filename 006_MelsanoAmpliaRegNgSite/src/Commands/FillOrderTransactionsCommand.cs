@@ -155,7 +155,7 @@ namespace Melsano.AmpliaRegNg.Site.Commands
                 var eventsToConvert = groupedEvents.OrderBy(e => e.Date).SkipLast(existingCount);
                 foreach (var missingEvent in eventsToConvert)
                 {
-                    var sessionId = tryParseSessionId(missingEvent.Details);
+                    var sessionId = isLivenessEvent(missingEvent.TypeCode) ? tryParseSessionId(missingEvent.Details) : null;
                     // Transactions are only added to the context here, and this method does not
                     // save them.
                     DbContext.OrderTransactions.Add(new OrderTransaction
