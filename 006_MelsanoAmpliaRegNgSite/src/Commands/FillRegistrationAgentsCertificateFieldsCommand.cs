@@ -105,6 +105,8 @@ public class FillRegistrationAgentsCertificateFieldsCommand : ICommand
                 {
                     errorCount++;
 
+                    dbContext.Entry(ra).State = EntityState.Detached;
+
                     Console.WriteLine($"({index}) Error processing certificate data for {ra.Id}: {ex.Message}");
                 }
             }
