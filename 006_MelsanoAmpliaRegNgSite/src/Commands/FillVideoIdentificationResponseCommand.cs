@@ -100,6 +100,7 @@ public class FillVideoIdentificationResponseCommand : ICommand
                 catch (Exception ex)
                 {
                     errorCount++;
+                    o.VideoIdentificationResponseBlobId = null;
 
                     Console.WriteLine($"({index}) Error processing order {o.Id} data: {ex.Message}");
                 }
