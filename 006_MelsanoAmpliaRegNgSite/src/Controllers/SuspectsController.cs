@@ -81,6 +81,7 @@ public class SuspectsController : ControllerBase
 
 
     [HttpGet("{id}")]
+    [RequirePermission(Permissions.ListSuspects)]
     public async Task<SuspectSummary> Get(Guid id)
     {
         var entry = await suspectService.SelectRequiredAsync(id);
