@@ -54,6 +54,8 @@ public class WebhookNotificationsController : ControllerBase
         // This reads the stored body of the last failed delivery, identified by the blob id
         // recorded on the notification.
         var responseData = await blobStorage.GetIfExistsAsync( BlobStorageFolders.WebhookResponses, notification.LastErrorResponseBlobId );
+        if (responseData == null)
+            return NotFound();
         
         // The body is decoded with the shared webhook response encoding and returned as a JSON
         // string value, not parsed into a JSON object.
