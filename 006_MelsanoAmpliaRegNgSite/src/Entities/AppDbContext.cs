@@ -336,10 +336,11 @@ namespace Melsano.AmpliaRegNg.Site.Entities
                 .Where(e => Entry(e).State == EntityState.Added);
 
             // EventData is keyed by its Event reference, so each Event must have at most one
-            // tracked EventData (the one-to-one mapping below); a second one for the same Event,
-            // or one with a null Event, makes ToDictionary throw.
+            // tracked EventData (the one-to-one mapping below); a second one for the same Event
+            // makes ToDictionary throw. Rows whose Event is not loaded are skipped.
             var datas = this.EventData.Local
-                .ToDictionary(d => d.Event);
+                .Where(d => d.Event != null)
+                .ToDictionary(d => d.Event!);
 
             // An added Event with no tracked EventData is paired with null. ToList runs the query
             // now, while the entries are still in the Added state.
