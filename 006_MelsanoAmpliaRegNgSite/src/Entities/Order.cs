@@ -425,7 +425,7 @@ public abstract class Order : IEntity, IHasId
 			{
 				if (CertificateValidityStartDate.HasValue)
 				{
-					return CertificateValidityStartDate.Value >= timeProvider.Now;
+					return CertificateValidityStartDate.Value <= timeProvider.Now;
 				}
 				return false;
 			}
