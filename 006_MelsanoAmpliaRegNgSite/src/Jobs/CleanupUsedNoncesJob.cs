@@ -45,7 +45,7 @@ namespace Melsano.AmpliaRegNg.Site.Jobs
 				rowsAffected = await entitiesRepository.Context.Database.ExecuteSqlInterpolatedAsync($@"
 					DELETE FROM ""UsedNonces""
 					WHERE
-						""Id"" in (SELECT ""Id"" FROM ""UsedNonces"" ORDER BY ""Id"" OFFSET 0 ROWS FETCH FIRST 1000 ROWS ONLY)
+						""Id"" in (SELECT ""Id"" FROM ""UsedNonces"" WHERE ""KeepUntilUtc"" < {now.UtcDateTime} ORDER BY ""Id"" OFFSET 0 ROWS FETCH FIRST 1000 ROWS ONLY)
 						AND ""KeepUntilUtc"" < {now.UtcDateTime}
 				", ct);
 			} while (!ct.IsCancellationRequested && rowsAffected == 1000);
