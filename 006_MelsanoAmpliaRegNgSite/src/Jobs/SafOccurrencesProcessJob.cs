@@ -97,6 +97,8 @@ public class SafOccurrencesProcessJob : BaseJob, ISafOccurrencesProcessJob
                     // Detaching drops this record's pending changes, so the next save does not
                     // write a half-parsed state. It stays PendingProcess and is retried on a later
                     // run.
+                    foreach (var entry in dbContext.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList())
+                        entry.State = EntityState.Detached;
                     dbContext.Entry(occurrence).State = EntityState.Detached;    // Aborting processing
                 }
                 // Set even on failure, so the next page starts past this record.
