@@ -372,7 +372,7 @@ public class SafSyncJob : BaseJob, ISafSyncJob
         var chunks = ocorrencias.Chunk(safConfig.Value.BatchSyncSize);
         foreach (var chunk in chunks)
         {
-            var ocrrNumbers = chunk.Select(o => o.numero);
+            var ocrrNumbers = chunk.Select(o => o.numero.DbNormalize()).ToList();
 
             ct.ThrowIfCancellationRequested();
 
@@ -381,7 +381,7 @@ public class SafSyncJob : BaseJob, ISafSyncJob
 
             var existingOcrrNumber = existingOcrrNumbers.Select(eo => eo.Number);
 
-            var newOcrrNumbers = chunk.Where(o => !existingOcrrNumber.Contains(o.numero)).ToList();
+            var newOcrrNumbers = chunk.Where(o => !existingOcrrNumber.Contains(o.numero.DbNormalize())).ToList();
 
             // A known occurrence that shows up again in the payload is flagged for follow-up once
             // more. Entries that are already pending are not touched.
