@@ -126,7 +126,7 @@ namespace Melsano.AmpliaRegNg.Site.Jobs {
                     // ignored.
                     errorResponse = await response.Content.ReadAsStringAsync(ct);
                 }
-            } catch (Exception ex) when (ex is not OperationCanceledException) {
+            } catch (Exception ex) when (ex is not OperationCanceledException || !ct.IsCancellationRequested) {
                 // A transport failure leaves response null. The exception text is stored in place
                 // of a body.
                 errorResponse = ex.ToString();
