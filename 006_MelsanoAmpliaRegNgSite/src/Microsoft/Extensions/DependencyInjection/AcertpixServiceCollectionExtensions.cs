@@ -1,5 +1,7 @@
+using System.Net.Http;
 using Melsano.AmpliaRegNg.Site.Services.Acertpix;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Http;
 
 namespace Microsoft.Extensions.DependencyInjection
 {
@@ -12,7 +14,7 @@ namespace Microsoft.Extensions.DependencyInjection
             services.addAcertpixService<DocumentoscopiaLiteService>();
             services.addAcertpixService<FacematchService>();
 
-            services.addAcertpixService<AcertpixAnalysisProcessor>();
+            services.AddScoped<AcertpixAnalysisProcessor>();
 
             services.AddSingleton<IAcertpixAuthenticator, AcertpixAuthenticator>();
             // This is a named client keyed by the authenticator's full type name. Any code
@@ -34,7 +36,8 @@ namespace Microsoft.Extensions.DependencyInjection
         {
             services.AddHttpClient<TService>()
                     .ConfigurePrimaryHttpMessageHandler<AcertpixHttpMessageHandler>();
-            services.AddScoped<TService>();
+            services.AddScoped<TService>(sp => sp.GetRequiredService<ITypedHttpClientFactory<TService>>()
+                .CreateClient(sp.GetRequiredService<IHttpClientFactory>().CreateClient(typeof(TService).Name)));
 
             return services;
         }
