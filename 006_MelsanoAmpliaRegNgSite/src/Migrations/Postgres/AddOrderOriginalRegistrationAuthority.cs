@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Melsano.AmpliaRegNg.Site.Migrations.Postgres
 {
-    [DbContext(typeof(PostgresDbContext))]
-    [Migration("20261016160706_AddOrderOriginalRegistrationAuthority")]
     public partial class AddOrderOriginalRegistrationAuthority : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
