@@ -11,9 +11,7 @@ using SpaEnum = Melsano.Spa.Engine.EnumEncoding;
 
 namespace Melsano.AmpliaRegNg.Site.Migrations.Postgres
 {
-	[DbContext(typeof(PostgresDbContext))]
-	[Migration("20260306163930_AddOrderWaitingResourcesReasons")]
-	public class AddOrderWaitingResourcesReasons : Migration
+	public partial class AddOrderWaitingResourcesReasons : Migration
 	{
 		protected override void Up(MigrationBuilder migrationBuilder)
 		{
