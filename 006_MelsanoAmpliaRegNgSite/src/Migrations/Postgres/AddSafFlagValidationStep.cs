@@ -9,9 +9,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Melsano.AmpliaRegNg.Site.Migrations.Postgres;
 
-[DbContext(typeof(PostgresDbContext))]
-[Migration("20260205205022_AddSafFlagValidationStep")]
-public class AddSafFlagValidationStep : Migration
+public partial class AddSafFlagValidationStep : Migration
 {
     protected override void Up(MigrationBuilder migrationBuilder)
     {
