@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 
 namespace Melsano.AmpliaRegNg.Site.Migrations.Postgres
 {
-	[DbContext(typeof(Melsano.AmpliaRegNg.Site.Entities.PostgresDbContext))]
-	[Migration("20250924001400_AddedDocumentoscopyProSupport")]
 	public partial class AddedDocumentoscopyProSupport : Migration
 	{
 		protected override void Up(MigrationBuilder migrationBuilder)
