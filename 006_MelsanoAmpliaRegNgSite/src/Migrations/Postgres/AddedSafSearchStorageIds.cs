@@ -11,8 +11,6 @@ using Melsano.AmpliaRegNg.Site.Entities;
 
 namespace Melsano.AmpliaRegNg.Site.Migrations.Postgres
 {
-    [DbContext(typeof(PostgresDbContext))]
-    [Migration("20251124151333_AddedSafSearchStorageIds")]
     public partial class AddedSafSearchStorageIds : Migration
     {
         /// <inheritdoc />
