@@ -8,13 +8,7 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Melsano.AmpliaRegNg.Site.Migrations.SqlServer
 {
-	/// <summary>
-	/// The context type and migration ID tie this step to SqlServerDbContext and fix its place in
-	/// the migration order.
-	/// </summary>
-	[DbContext(typeof(SqlServerDbContext))]
-	[Migration("20260929135125_AddPreValidation")]
-	public class AddPreValidation : Migration
+	public partial class AddPreValidation : Migration
 	{
 		protected override void Up(MigrationBuilder migrationBuilder)
 		{
