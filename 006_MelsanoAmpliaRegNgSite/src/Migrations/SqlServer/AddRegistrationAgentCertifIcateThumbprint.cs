@@ -6,8 +6,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 #pragma warning disable CA1814 // Prefer jagged arrays over multidimensional
 
 namespace Melsano.AmpliaRegNg.Site.Migrations.SqlServer {
-	[DbContext(typeof(SqlServerDbContext))]
-	[Migration("20260619145357_AddRegistrationAgentCertifIcateThumbprint")]
 	public partial class AddRegistrationAgentCertifIcateThumbprint : Migration {
 
 		protected override void Up(MigrationBuilder migrationBuilder) {
