@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 namespace Melsano.AmpliaRegNg.Site.Migrations.SqlServer;
 
 /// <inheritdoc />
-[DbContext(typeof(SqlServerDbContext))]
-[Migration("20250825180505_AddedOrderAdditionalDossier")]
 public partial class AddedOrderAdditionalDossier : Migration
 {
     /// <inheritdoc />
