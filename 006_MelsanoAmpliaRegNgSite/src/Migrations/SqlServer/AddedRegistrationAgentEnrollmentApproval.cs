@@ -18,8 +18,6 @@ using Melsano.AmpliaRegNg.Site.Entities;
 #nullable disable
 
 /// <inheritdoc />
-[DbContext(typeof(SqlServerDbContext))]
-[Migration("20251013193140_AddedRegistrationAgentEnrollmentApproval")]
 public partial class AddedRegistrationAgentEnrollmentApproval : Migration
 {
 	protected override void Up(MigrationBuilder migrationBuilder)
