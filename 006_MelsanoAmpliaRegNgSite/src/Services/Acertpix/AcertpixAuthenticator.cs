@@ -28,8 +28,6 @@ public class AcertpixAuthenticator : IAcertpixAuthenticator
     private readonly ConcurrentDictionary<AcertpixServiceTypes, SemaphoreSlim> tokenSemaphores;
     private readonly ConcurrentDictionary<AcertpixServiceTypes, TokenInfo> tokenCache;
 
-    private TokenInfo tokenInfo;
-
     public AcertpixAuthenticator(
         IHttpClientFactory httpClientFactory,
         IOptions<AcertpixConfig> acertPixConfig,
@@ -99,7 +97,7 @@ public class AcertpixAuthenticator : IAcertpixAuthenticator
             // Expiry is measured from when the response is received, not from when the request was
             // sent.
             var expiresIn = TimeSpan.FromSeconds(authenticationResponse.ExpiresIn);
-            tokenInfo = new TokenInfo(authenticationResponse.TokenType, authenticationResponse.AccessToken, DateTimeOffset.Now + expiresIn);
+            var tokenInfo = new TokenInfo(authenticationResponse.TokenType, authenticationResponse.AccessToken, DateTimeOffset.Now + expiresIn);
             
             tokenCache[type] = tokenInfo;
 
