@@ -107,10 +107,15 @@ public abstract class AcertpixHttpService
     /// <returns>A task containing a byte array of the response content</returns>
     protected async Task<byte[]> SendBinaryRequestAsync(HttpMethod method, string route, CancellationToken cancellationToken = default)
     {
-        // The status code is not checked here, so an error response's body is returned as bytes
-        // like any other.
+        // An error status code is raised as an AcertpixException instead of being returned as bytes.
         var httpRequest = await createHttpRequestAsync(method, route, cancellationToken: cancellationToken);
         var httpResponse = await client.SendAsync(httpRequest, cancellationToken).ConfigureAwait(false);
+
+        if (!httpResponse.IsSuccessStatusCode)
+        {
+            logger.LogError("Acertpix request to '{Route}' failed with status code {StatusCode}", route, httpResponse.StatusCode);
+            throw new AcertpixException("Falha ao processar validação", (int)httpResponse.StatusCode);
+        }
 
         var result = await httpResponse.Content.ReadAsByteArrayAsync(cancellationToken);
         return result;
