@@ -52,7 +52,7 @@ public class AmpliaHelperService : IAmpliaHelperService
 
         // The relative path starts with '/', so it replaces any path in Endpoint; only its scheme,
         // host and port are kept.
-        var response = await httpClient.GetAsync(new Uri(new Uri(ampliaConfig.Value.Endpoint), $"/api/keys/{appAmpliaConfig.Value.IdnKeyId.Value}/idn/{cpf}"));
+        var response = await httpClient.GetAsync(new Uri(new Uri(ampliaConfig.Value.Endpoint), $"/api/keys/{appAmpliaConfig.Value.IdnKeyId.Value}/idn/{Uri.EscapeDataString(cpf).Replace(".", "%2E")}"));
         // A non-success status throws HttpRequestException before the body is read.
         response.EnsureSuccessStatusCode();
 
