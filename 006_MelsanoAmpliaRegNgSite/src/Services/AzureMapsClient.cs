@@ -50,7 +50,7 @@ public class AzureMapsClient : IRestExceptionBuilder
 
     public async Task<AddressLocation> GetSearchLocationAddressAsync(string query)
     {
-        var response = await Client.GetAsync($"search/address/json?api-version=1.0&language=pt-BR&subscription-key={ mapsConfig.Value.AzurePrimaryKey }&query={ query }");
+        var response = await Client.GetAsync($"search/address/json?api-version=1.0&language=pt-BR&subscription-key={ mapsConfig.Value.AzurePrimaryKey }&query={ Uri.EscapeDataString(query) }");
         string message = await response.Content.ReadAsStringAsync();
         return JsonConvert.DeserializeObject<AddressLocation>(message);
     }
@@ -61,8 +61,8 @@ public class AzureMapsClient : IRestExceptionBuilder
        HttpContent content
    )
     {
-        // The message carries the verb, the full URI and the response body text.
+        // The message carries the verb, the URI without its query string and the response body text.
         var responseReasonText = await content.ReadAsStringAsync();
-        return new Exception($"AzureMapsService - {verb} on {uri.AbsoluteUri} - {responseReasonText}");
+        return new Exception($"AzureMapsService - {verb} on {uri.GetLeftPart(UriPartial.Path)} - {responseReasonText}");
     }
 }
