@@ -15,6 +15,7 @@ using System.IO;
 using Melsano.Abstractions;
 
 namespace Melsano.AmpliaRegNg.Site.Services.DocumentValidation.Handlers;
+
 using DocumentValidation = Melsano.AmpliaRegNg.Site.Entities.DocumentValidation;
 
 /// <summary>
