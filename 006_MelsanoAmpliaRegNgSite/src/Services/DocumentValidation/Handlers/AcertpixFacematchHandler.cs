@@ -199,8 +199,8 @@ public class AcertpixFacematchHandler : BaseDocumentValidationHandler
             AcertpixProduct = "Facematch",
             AcertpixMotivoTexto = errorMessage
         };
-        // Similarity is recorded only when a response exists. The failure path passes null.
-        if (response != null)
+        // Similarity is recorded only when a response with a similarity exists. The failure path passes null.
+        if (response?.Similaridade != null)
         {
             data.AcertpixSimilarity = (float)response.Similaridade;
         }
