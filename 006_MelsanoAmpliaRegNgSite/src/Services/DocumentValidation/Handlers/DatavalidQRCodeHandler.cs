@@ -139,8 +139,9 @@ public class DatavalidQRCodeHandler : SerproHandlerBase<PFFacialQRCodeV4Input, P
             statusFromFace == DocumentValidationStatus.CompletedWithWarning)
         {
             // The QR code is examined only when the face check passed or warned; any other face
-            // status is returned as is. A QR return code always ends as CompletedWithError and
-            // replaces the face message. The mapped status only selects the response type.
+            // status is returned as is. A QR return code ends as CompletedWithFailure when it maps
+            // to a failure, else as CompletedWithError, and replaces the face message. The mapped
+            // status also selects the response type.
             if (result.QRCode.CodigoRetorno != null)
             {
                 var violation = result.QRCode.CodigoRetorno.Value;
@@ -154,7 +155,9 @@ public class DatavalidQRCodeHandler : SerproHandlerBase<PFFacialQRCodeV4Input, P
                 else if (violationStatus == DocumentValidationStatus.CompletedWithError)
                     order.DataValidResponseType = DataValidResponseTypes.SystemError;
 
-                return DocumentValidationStatus.CompletedWithError;
+                return violationStatus == DocumentValidationStatus.CompletedWithFailure
+                    ? violationStatus
+                    : DocumentValidationStatus.CompletedWithError;
             }
 
             // Needs an exact name match of 1f; a value such as 0.98f fails.
