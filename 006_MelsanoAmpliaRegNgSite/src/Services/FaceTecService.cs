@@ -130,7 +130,7 @@ public class FaceTecService
         await dbContext.SaveChangesAsync();
 
         // Silently try to delete the previous liveness trail file
-        if (oldLivenessTrailId.HasValue)
+        if (oldLivenessTrailId.HasValue && oldLivenessTrailId != order.LivenessTrailStorageId)
         {
             // A failed delete only leaves an unreferenced zip. The attempt is already saved.
             try { await blobStorage.DeleteIfExistsAsync(BlobStorageFolders.LivenessTrail, oldLivenessTrailId.Value); }
