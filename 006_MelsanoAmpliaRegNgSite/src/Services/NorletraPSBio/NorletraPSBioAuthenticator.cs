@@ -141,6 +141,8 @@ public class NorletraPSBioAuthenticator : INorletraPSBioAuthenticator
             logger.LogDebug("Norletra PSBio authentication response:\n{Body}", body);
         }
 
+        response.EnsureSuccessStatusCode();
+
         return JsonConvert.DeserializeObject<ClientAuthenticationResponse>(body, SnakeSerializerSettings)!;
     }
 }
