@@ -102,7 +102,7 @@ public class NorletraPSBioService : INorletraPSBioService
 		return new ContentResult
 		{
 			Content = body,
-			ContentType = httpResponse.Content.Headers.ContentType!.MediaType,
+			ContentType = httpResponse.Content.Headers.ContentType?.MediaType,
 			StatusCode = (int)httpResponse.StatusCode
 		};
 	}
