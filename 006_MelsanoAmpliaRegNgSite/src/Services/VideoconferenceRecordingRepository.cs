@@ -1,6 +1,7 @@
 using Melsano.Spa.Engine.Services;
 using System;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using Melsano.AmpliaRegNg.Api;
 using Melsano.AmpliaRegNg.Site.Classes;
@@ -30,6 +31,8 @@ namespace Melsano.AmpliaRegNg.Site.Services
         private readonly BlobStorage blobStorage;
 
         private readonly ITempFileProvider tempFileProvider;
+
+        private static readonly SemaphoreSlim cacheLock = new SemaphoreSlim(1, 1);
 
         public VideoconferenceRecordingRepository(
             ILogger<VideoconferenceRecordingRepository> logger, 
@@ -61,7 +64,11 @@ namespace Melsano.AmpliaRegNg.Site.Services
 
             // The key uses the recording id rather than the order id, so a new recording on the
             // same order gets its own entry and copy.
-            var result = await memoryCache.GetOrCreateAsync($"{nameof(VideoconferenceRecordingRepository)}:{order.ActiveVideoConference.GetRecordingId()}", async entry =>
+            TempFileReference? result;
+            await cacheLock.WaitAsync();
+            try
+            {
+            result = await memoryCache.GetOrCreateAsync($"{nameof(VideoconferenceRecordingRepository)}:{order.ActiveVideoConference.GetRecordingId()}", async entry =>
             {
                 // Each read pushes expiry back. A copy that is not read within the configured
                 // interval is evicted and disposed by the callback below.
@@ -85,6 +92,11 @@ namespace Melsano.AmpliaRegNg.Site.Services
                 var result = await createLocalCopyAsync(order);
                 return result;
             });
+            }
+            finally
+            {
+                cacheLock.Release();
+            }
 
             // Callers get only the path. It stays valid only while the entry is cached, because
             // eviction disposes the reference behind it.
