@@ -1,11 +1,12 @@
 namespace Melsano.FaceTec.Api.Match
 {
+    using System.Collections.Generic;
     using System.ComponentModel.DataAnnotations;
     
     /// <summary>
     /// Both images are required; validation rejects a null array but lets an empty array through.
     /// </summary>
-    public class FaceTecMatch2d2dRequest
+    public class FaceTecMatch2d2dRequest : IValidatableObject
     {
         /// <summary>
         /// The first image to be compared. 
@@ -23,6 +24,21 @@ namespace Melsano.FaceTec.Api.Match
         /// This is the match level threshold...
         /// </summary> 
         [Required]
-        public int MinMatchLevel { get; set; }
+        public int MinMatchLevel
+        {
+            get { return minMatchLevel; }
+            set { minMatchLevel = value; minMatchLevelSet = true; }
+        }
+
+        private int minMatchLevel;
+        private bool minMatchLevelSet;
+
+        public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
+        {
+            if (!minMatchLevelSet)
+            {
+                yield return new ValidationResult("The MinMatchLevel field is required.", new[] { nameof(MinMatchLevel) });
+            }
+        }
     }
 }
