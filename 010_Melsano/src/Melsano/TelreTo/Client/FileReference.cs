@@ -113,7 +113,7 @@ namespace Melsano.TelreTo.Client
                 throw new ArgumentException("Cannot reference a write-only stream", nameof(stream));
             }
             var _stream = stream;
-            return new FileReference(name, mimeType, stream: _stream);
+            return new FileReference(name, mimeType ?? (name != null ? HeyRed.Mime.MimeTypesMap.GetMimeType(name) : "application/octet-stream"), stream: _stream);
         }
 
         /// <summary>
@@ -183,7 +183,7 @@ namespace Melsano.TelreTo.Client
                 throw new ArgumentException("Cannot reference an empty byte array", nameof(bytes));
             }
             var _content = bytes;
-            return new FileReference(name, mimeType, content: _content);
+            return new FileReference(name, mimeType ?? (name != null ? HeyRed.Mime.MimeTypesMap.GetMimeType(name) : "application/octet-stream"), content: _content);
         }
 
         /// <summary>
