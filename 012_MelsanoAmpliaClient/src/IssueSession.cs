@@ -95,6 +95,7 @@ namespace Melsano.Amplia.Client
         /// </summary>
         public DateTimeOffset? ExpiresOn { get; set; }
         public bool AgreementSignatureRequired { get; set; }
+        public IssueProcedureConfirmationModes? ConfirmationMode { get; set; }
 
         public SerializableIssueSession()
         {
@@ -112,6 +113,7 @@ namespace Melsano.Amplia.Client
             ConfirmAttemptsRemaining = session.ConfirmAttemptsRemaining;
             ExpiresOn = session.ExpiresOn;
             AgreementSignatureRequired = session.AgreementSignatureRequired;
+            ConfirmationMode = session.ConfirmationMode;
         }
 
         /// <summary>
@@ -132,6 +134,7 @@ namespace Melsano.Amplia.Client
                 ConfirmAttemptsRemaining = ConfirmAttemptsRemaining,
                 ExpiresOn = ExpiresOn,
                 AgreementSignatureRequired = AgreementSignatureRequired,
+                ConfirmationMode = ConfirmationMode,
             };
 
             return session;
