@@ -8,6 +8,7 @@ namespace Melsano.WebPKI.API {
       public AuthorizeSignatureDialog(string websiteUrl, string certificateSubject, bool allowDontAskAgain) {
          InitializeComponent();
          this.Dispatcher.UnhandledException += Dispatcher_UnhandledException;
+         this.Closed += (s, e) => this.Dispatcher.UnhandledException -= Dispatcher_UnhandledException;
          WebsiteLabel.Content = websiteUrl;
          CertificateLabel.Content = certificateSubject;
 
