@@ -31,7 +31,7 @@ namespace Melsano.WebPKI.API {
             set { _credentials = value; }
         }
 
-        private HttpMethods _method;
+        private Melsano.WebPki.CommonApi.HttpMethods _method;
 
         public Melsano.WebPki.CommonApi.HttpMethods Method {
             get { return _method; }
