@@ -129,14 +129,14 @@ namespace Melsano.WebPKI.API
         private static String replaceTextTags(String text, PKCertificate signerCertificate)
         {
             Dictionary<string, string> dict = new Dictionary<string, string>();
-            dict["signerName"] = !string.IsNullOrEmpty(signerCertificate.PkiBrazil.Responsavel) ? 
+            dict["signerName"] = !string.IsNullOrEmpty(signerCertificate.PkiBrazil?.Responsavel) ? 
                     signerCertificate.PkiBrazil.Responsavel :
                     !string.IsNullOrEmpty(signerCertificate.SubjectName.CommonName) ?
                         signerCertificate.SubjectName.CommonName :
                         signerCertificate.SubjectName.ToString();
-            dict["signerNationalId"] = (signerCertificate.PkiBrazil.CPF != null) ?
+            dict["signerNationalId"] = (signerCertificate.PkiBrazil?.CPF != null) ?
                     signerCertificate.PkiBrazil.CPF :
-                    signerCertificate.PkiItaly.CodiceFiscale != null ?
+                    signerCertificate.PkiItaly?.CodiceFiscale != null ?
                         signerCertificate.PkiItaly.CodiceFiscale :
                         "";
             StringBuilder sb = new StringBuilder(text);
