@@ -55,14 +55,15 @@ namespace Melsano.WebPKI.API {
             // is not a GUID string makes the Guid constructor throw FormatException. The flags
             // reach the shell as their raw number, and a token of -1 selects the Default User
             // profile while 0 selects the current user.
-            var result = SHGetKnownFolderPath(new Guid(_guids[(int)folder]), (uint)flags, new IntPtr(defaultUser ? -1 : 0), out outPath);
-            // HRESULT success codes are zero or positive; a negative result is a failure and is
-            // raised with that code as the exception's ErrorCode.
+            var result = SHGetKnownFolderPath(new Guid(_guids[(int)folder]), (uint)flags, IntPtr.Zero, out outPath);
+            // HRESULT success codes are zero or positive; a negative result is a failure and, when
+            // the caller asks for it, is raised with that code as the exception's ErrorCode.
             if (result >= 0) {
                 return Marshal.PtrToStringUni(outPath);
-            } else {
+            } else if (defaultUser) {
                 throw new ExternalException(StringResolver.GetString(1677249939), result);
             }
+            return null;
         }
 
     }
