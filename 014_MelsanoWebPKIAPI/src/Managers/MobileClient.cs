@@ -150,6 +150,7 @@ namespace Melsano.WebPKI.API.Managers {
         private T pollResponse<T>(Guid requestid) {
             MessageData message = null;
             Exception exception = null;
+            bool timedOut = false;
 
             AutoResetEvent waitHandle = new AutoResetEvent(false);
 
@@ -158,7 +159,7 @@ namespace Melsano.WebPKI.API.Managers {
                     try {
                         // A message with another id is dropped and polling continues, so a stale
                         // reply cannot satisfy this request.
-                        while(message == null || message.Id != requestid.ToString()) {
+                        while(!timedOut && (message == null || message.Id != requestid.ToString())) {
                             // wait a while between the requests to not overload server
                             Thread.Sleep(TimeSpan.FromSeconds(3));
 
@@ -181,11 +182,13 @@ namespace Melsano.WebPKI.API.Managers {
                     }
                 });
 
+            _worker.IsBackground = true;
             _worker.Start();
 
-            // On timeout the worker is not stopped and keeps polling in the background; with the
+            // On timeout the worker is told to stop after its current attempt; with the
             // 60 second default and a 3 second pause that is about 20 attempts.
             if(!waitHandle.WaitOne(_timeout)) {
+                timedOut = true;
                 exception = new WebPkiException(string.Format(t.A(1677250215), _timeout), ErrorCodes.RequestTimeout);
             }
 
