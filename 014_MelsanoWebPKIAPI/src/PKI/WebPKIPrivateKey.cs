@@ -125,7 +125,8 @@ namespace Melsano.WebPKI.API.PKI {
                             // RSA provider under the same container name and key number.
                             CspParameters newCsp = new CspParameters() {
                                 KeyContainerName = cspInfo.KeyContainerName,
-                                KeyNumber = (int)cspInfo.KeyNumber
+                                KeyNumber = (int)cspInfo.KeyNumber,
+                                Flags = cspInfo.MachineKeyStore ? CspProviderFlags.UseMachineKeyStore : CspProviderFlags.NoFlags
                             };
                             // PersistKeyInCsp is set so that disposing or collecting this instance
                             // does not delete the stored key container.
