@@ -215,9 +215,10 @@ namespace Melsano.WebPKI.API
 
 
             // The handler is attached to the shared dispatcher, so it also catches exceptions from
-            // other windows on this thread.
+            // other windows on this thread until the dialog closes.
             this.Dispatcher.UnhandledException +=
                 new System.Windows.Threading.DispatcherUnhandledExceptionEventHandler(Dispatcher_UnhandledException);
+            this.Closed += (s, args) => this.Dispatcher.UnhandledException -= Dispatcher_UnhandledException;
 
             // Setting the boxes raises change events; Validate then runs once so the initial state
             // shows every rule as unmet.
