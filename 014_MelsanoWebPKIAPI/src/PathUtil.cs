@@ -59,7 +59,7 @@ namespace Melsano.WebPKI.API
             ".cgi", ".config", ".exe", ".dll", ".scr", ".pif", ".sh3", ".iso", ".img",
             ".msi", ".application", ".appx", ".appxbundle", ".app",
             ".apk", ".ipa",
-            ".cs", ".java", ".class"
+            ".cs", ".java", ".class", ".jsp", ".svg"
         };
 
         /// <summary>
