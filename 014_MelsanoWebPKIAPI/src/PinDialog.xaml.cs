@@ -20,6 +20,7 @@ namespace Melsano.WebPKI.API {
             // Catches any exception left unhandled on this window's dispatcher while the dialog
             // runs. It is kept, the window closed, and ShowDialogThrowingExceptions rethrows it.
             this.Dispatcher.UnhandledException += Dispatcher_UnhandledException;
+            this.Closed += (s, args) => this.Dispatcher.UnhandledException -= Dispatcher_UnhandledException;
         }
 
         public string PIN { get; private set; }
