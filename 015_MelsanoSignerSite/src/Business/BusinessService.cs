@@ -849,11 +849,12 @@ namespace Melsano.Signer.Site.Business
 
         public async Task<User?> GetUserAsync(Guid id, SubscriptionSpecifier? subSpecifier)
         {
-            // FirstAsync throws InvalidOperationException when no user has this id, so this method
-            // never returns null.
+            // An unknown id raises AgentNotFound, as the engine's GetUserAsync does: its callers
+            // use the user without a null check.
             var user = await EntitiesRepository.Users.Include(u => u.AppSubscriptions)
                             .ThenInclude(sa => sa.Subscription)
-                            .FirstAsync(u => u.Id == id);
+                            .FirstOrDefaultAsync(u => u.Id == id)
+                            ?? throw exception.Api(ErrorCodes.AgentNotFound);
 
             // Parent info replaces local filtering when integration is on. Otherwise personal
             // subscriptions are dropped from the list.
