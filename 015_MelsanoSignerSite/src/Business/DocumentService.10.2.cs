@@ -378,7 +378,7 @@ namespace Melsano.Signer.Site.Business
             // are not concluded, and never to an unmodified original pulled from the originals
             // folder. For a file download document is null, so the check short-circuits before any
             // member access.
-            if(!isUnmodifiedOriginal && !(document == null || document.MimeType != "application/pdf" || document.IsConcluded))
+            if(!isUnmodifiedOriginal && mimeType != "application/pkcs7-signature" && !(document == null || document.MimeType != "application/pdf" || document.IsConcluded))
             {
                 var ts = validationStampConfig.Value;
                 if ((ts.Enabled && ts.AddSimplifiedManifest) || document.HasExternalFlow)
