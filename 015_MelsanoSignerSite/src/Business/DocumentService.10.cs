@@ -322,7 +322,10 @@ namespace Melsano.Signer.Site.Business
 			{
 				// Runs for every failed save, not only for conflicts. The original exception is
 				// then rethrown unchanged unless it is a signature conflict.
-				jobScheduler.Enqueue<IDeleteBlobJob>(j => j.RunAsync(BlobStorageFolders.CMS, doc.SignedDocument.CMSStorageId, JobCancellationToken.Null));
+				if (doc.SignedDocument.CMSStorageId != oldCMSStorageId)
+				{
+					jobScheduler.Enqueue<IDeleteBlobJob>(j => j.RunAsync(BlobStorageFolders.CMS, doc.SignedDocument.CMSStorageId, JobCancellationToken.Null));
+				}
 
 				if (isConcurrentSignatureConflict(ex))
 				{
@@ -336,7 +339,7 @@ namespace Melsano.Signer.Site.Business
 
 			// The previous CMS blob is deleted only after the save has committed, so a failed save
 			// never loses the file the stored row still refers to.
-			if (oldCMSStorageId != null)
+			if (completedSignature != null && oldCMSStorageId != null)
 			{
 				jobScheduler.Enqueue<IDeleteBlobJob>(j => j.RunAsync(BlobStorageFolders.CMS, oldCMSStorageId, JobCancellationToken.Null));
 			}
