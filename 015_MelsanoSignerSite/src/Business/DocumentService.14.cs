@@ -197,9 +197,9 @@ public partial class DocumentService
         else
         {
             // No action is pending, for example because the flow was already signed. If any action
-            // is neither canceled nor refused, the lowest such step becomes pending.
+            // is still in Created status, the lowest such step becomes pending.
             var nonCanceledFlowActions = doc.FlowActions
-                .Where(fa => fa.Status != ActionStatus.Canceled && fa.Status != ActionStatus.Refused);
+                .Where(fa => fa.Status == ActionStatus.Created);
 
             //The flow has already been signed but in the addition, some new action was created
             if (nonCanceledFlowActions.Any())
