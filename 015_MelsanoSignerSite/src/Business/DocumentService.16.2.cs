@@ -171,17 +171,20 @@ public partial class DocumentService
                     RefusalReason = reason
                 };
 
+                Task? setDetailsTask = null;
                 document.AddEvent(EventTypes.Refusal, myevent =>
                 {
                     myevent.AgentId = user.Id;
 
                     myevent.Details = GetEventDetailString(refusalDetails);
-                    documentEventService.SetDetailsAsync(myevent, refusalDetails);
+                    setDetailsTask = documentEventService.SetDetailsAsync(myevent, refusalDetails);
                     bool isSignRuleAction = flowAction2 is SignRule;
 
 
                     AddRefusalEventDetails(documentId, flowAction2, myevent.Id, isSignRuleAction);
                 });
+                if (setDetailsTask is not null)
+                    await setDetailsTask;
 
                 await flowActionService.ProcessDocumentAsync(document);
                 // Saved before notifying, so ProcessAndNotifyNextSigners, which receives only the
