@@ -173,9 +173,9 @@ public partial class DocumentService
         if (!string.IsNullOrEmpty(subscription.WebhookSettingsJsonStorageId))
         {
             var flowActionId = flowAction?.Id;
-            // This passes document.Subscription, not the local subscription, which may have been
-            // loaded by the fallback above.
-            var webhooks = await webhookService.GetWebhooksAsync(document.Subscription);
+            // This passes the local subscription, which may have been loaded by the fallback
+            // above.
+            var webhooks = await webhookService.GetWebhooksAsync(subscription);
             foreach (var webhook in webhooks)
             {
                 // One job per webhook, so a failure in one does not block the others.
