@@ -26,7 +26,7 @@ using System.Diagnostics.CodeAnalysis;
 using Melsano.Signer.Site.Classes.Dto;
 using Melsano.Signer.Site.Integrations.Secullum.Dtos;
 using Melsano.NFEio.Client;
-using Melsano.Signer.Site.Excentions;
+using Melsano.Signer.Site.Exceptions;
 
 namespace Melsano.Signer.Site.Business
 {
