@@ -281,7 +281,14 @@ namespace Melsano.Signer.Site.Business
                                     su.EvidencesSha256 = sha256;
                                     su.EvidencesStorageId = storageId;
                                 }
+                                else
+                                {
+                                    su.EvidencesSha256 = null;
+                                    su.EvidencesStorageId = null;
+                                }
                             }
+                            flowActionModel.EvidencesSha256 = null;
+                            flowActionModel.EvidencesStorageId = null;
                         }
                         else 
                         {
