@@ -239,7 +239,7 @@ public partial class DocumentService
                         try {
                             // Copied so the per-row additions never accumulate into
                             // request.FlowActions across rows.
-                            var currentFlowActions = new List<FlowActionCreateModel>(request.FlowActions);
+                            var currentFlowActions = new List<FlowActionCreateModel>(request.FlowActions ?? Enumerable.Empty<FlowActionCreateModel>());
                             if (hasDefinedByFieldsParticipants)
                             {
                                 currentFlowActions.AddRange(byFieldsFlowActions[completedCount]);
