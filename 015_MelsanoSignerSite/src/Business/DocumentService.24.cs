@@ -180,7 +180,7 @@ public partial class DocumentService
                            await subscriptionRepository.SelectByIdAsync(document.SubscriptionId);
         if (await webhookService.HasWebhooksAsync(subscription))
         {
-            var webhooks = await webhookService.GetWebhooksAsync(document.Subscription);
+            var webhooks = await webhookService.GetWebhooksAsync(subscription);
             var flowActionId = flowAction?.Id;
             // Processa webhook de documento recusado
             var refusedWebhooks = webhooks
