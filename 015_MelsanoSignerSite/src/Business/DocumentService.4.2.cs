@@ -268,6 +268,7 @@ namespace Melsano.Signer.Site.Business
 			participantsIds.AddRange(
 				flowActions.Where(f => f.RuleUsers != null)
 				.SelectMany(f => f.RuleUsers)
+				.Where(sru => sru.Id.HasValue)
 				.Select(sru => sru.Id.Value));
 
 			//Filter observers with a user already associated.
