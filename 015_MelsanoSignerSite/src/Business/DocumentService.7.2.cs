@@ -383,13 +383,16 @@ namespace Melsano.Signer.Site.Business
                 // Runs only when saving fails: the new CMS blob that the signed-document update
                 // may have written is queued for deletion so nothing is left pointing at it, and
                 // the exception is rethrown.
-                jobScheduler.Enqueue<IDeleteBlobJob>(j => j.RunAsync(BlobStorageFolders.CMS, doc.SignedDocument.CMSStorageId, JobCancellationToken.Null));
+                if (doc.SignedDocument.CMSStorageId != oldCMSStorageId)
+                {
+                    jobScheduler.Enqueue<IDeleteBlobJob>(j => j.RunAsync(BlobStorageFolders.CMS, doc.SignedDocument.CMSStorageId, JobCancellationToken.Null));
+                }
                 throw;
             }
 
             // The previous CMS blob is deleted only after the new state is committed, so a failed
             // save never leaves the document without its earlier CMS.
-            if (oldCMSStorageId != null)
+            if (oldCMSStorageId != null && oldCMSStorageId != doc.SignedDocument.CMSStorageId)
             {
                 jobScheduler.Enqueue<IDeleteBlobJob>(j => j.RunAsync(BlobStorageFolders.CMS, oldCMSStorageId, JobCancellationToken.Null));
             }
