@@ -347,7 +347,7 @@ public partial class DocumentService
 
             var pendingActions = doc.FlowActions
                 .Where(f => f.Status is ActionStatus.Pending && !f.IsOptional)
-                .Where(f => f is Entities.Signer || (f is SignRule rule && rule.SignRuleUsers.Any(r => r.UserId == signatoryUser.Id && r.SignatureDate == null && r.RefusalDate == null && !r.IsOptional)));
+                .Where(f => (f is Entities.Signer s && s.User?.Id == signatoryUser.Id) || (f is SignRule rule && rule.SignRuleUsers.Any(r => r.UserId == signatoryUser.Id && r.SignatureDate == null && r.RefusalDate == null && !r.IsOptional)));
 
             foreach (var p in pendingActions)
             {
