@@ -199,6 +199,11 @@ namespace Melsano.Signer.Site.Business
                 }
             }
 
+            if (!string.IsNullOrEmpty(ipAddress))
+            {
+                evidencesModel.Ip = ipAddress;
+            }
+
             return evidencesModel;
         }
 #endif
