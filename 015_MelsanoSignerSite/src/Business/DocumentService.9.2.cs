@@ -163,12 +163,14 @@ namespace Melsano.Signer.Site.Business
                         ActionTypes.DigitalProfileSign);
                 foreach (var action in flowActionsWithSignRule)
                 {
-                    // First throws when a sign rule has no rule user for this user. For every sign
-                    // rule in the document, the user of this ticket must be one of its rule users.
+                    // A sign rule with no rule user for this user is skipped, so no ticket is
+                    // issued for it.
                     // For actions that are not sign rules, ruleUserId stays null and the ticket is
                     // issued without a rule user.
-                    SignRuleUser? rule = (action as SignRule)?.SignRuleUsers.First(ruleUser =>
+                    SignRuleUser? rule = (action as SignRule)?.SignRuleUsers.FirstOrDefault(ruleUser =>
                         ruleUser.UserId == user.Id);
+                    if (action is SignRule && rule == null)
+                        continue;
                     Guid? ruleUserId = rule?.Id;
                     // The requester, when the ticket has one, stays the user of each new ticket.
                     // Otherwise the user of this action is used.
