@@ -59,6 +59,11 @@ namespace Melsano.Signer.Site.Business
                 du.UserHasFlowAction = false;
             }
 
+            foreach (var du in doc.DocumentUsers.Where(du => !du.UserHasFlowAction && userIds.Contains(du.UserId)))
+            {
+                du.UserHasFlowAction = true;
+            }
+
             // Filtra userIds removendo os que já estão na lista de DocumentUsers
             userIds.RemoveAll(uId => doc.DocumentUsers.Any(du => du.UserId == uId));
 
