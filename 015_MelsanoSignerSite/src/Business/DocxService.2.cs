@@ -85,7 +85,7 @@ namespace Melsano.Signer.Site.Business
         {
             var offset = 0;
             var fieldCut = false;
-            foreach (var text in paragraph.Descendants<Text>())
+            foreach (var text in paragraph.Descendants<Text>().ToList())
             {
                 var start = -1;
                 var end = -1;
@@ -150,7 +150,7 @@ namespace Melsano.Signer.Site.Business
                     // at 2.
                     start += value.Length - 1;
                     
-                } while (start > -1 && fieldCut == false && loopSafeguard < 1000);
+                } while (start >= -1 && fieldCut == false && loopSafeguard < 1000);
 
                 // Uses the run's rewritten length, which keeps offset aligned with
                 // paragraph.InnerText after replacement.
