@@ -108,7 +108,7 @@ public class DocxService
         int offset = 0;
         // control if a data field ended in the last node (and has to start on the next one)
         bool continueDelete = false;
-        foreach (var t in paragraph.Descendants<Text>())
+        foreach (var t in paragraph.Descendants<Text>().ToList())
         {
             int s = -1; // start position
             int e = -1; // end position
@@ -180,7 +180,7 @@ public class DocxService
                     // Jump to the value content end
                     s += (value.Length - 1);
                 }
-            } while (s > -1 && !continueDelete && timeOut < 1000);
+            } while (s >= -1 && !continueDelete && timeOut < 1000);
 
             // Uses the replaced length so offset matches the re-read paragraph text.
             offset += text.Length;
