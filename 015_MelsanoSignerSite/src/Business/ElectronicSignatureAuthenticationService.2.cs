@@ -394,7 +394,7 @@ namespace Melsano.Signer.Site.Business
                 pixAuthentication.PaymentDate = firstPix.Horario;
                 pixAuthentication.UpdateDate = DateTimeOffset.Now;
             }
-            else if (chargeResponse.Status == CobrancaStatus.CONCLUIDA)
+            else if (chargeResponse.Status == CobrancaStatus.CONCLUIDA && pixAuthentication.Status != ElectronicSignaturePixAuthenticationStatus.WrongPayer)
             {
                 pixAuthentication.Status = ElectronicSignaturePixAuthenticationStatus.WrongPayer;
                 // Every concluded charge paid by another CPF counts toward MaxOfInvalidPayments.
