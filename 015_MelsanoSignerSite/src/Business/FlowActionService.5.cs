@@ -149,7 +149,7 @@ public partial class FlowActionService
             return null;
         }
 
-        var stream = await blobStorage.OpenReadIfExistsAsync(BlobStorageFolders.SignatureEvidences, evidencesStorageId);
+        using var stream = await blobStorage.OpenReadIfExistsAsync(BlobStorageFolders.SignatureEvidences, evidencesStorageId);
         if (stream == null)
         {
             return null;
