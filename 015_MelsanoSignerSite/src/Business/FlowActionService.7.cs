@@ -53,7 +53,7 @@ public partial class FlowActionService
         var signRules = actionsToAdd.Where(fa => fa.Type == FlowActionType.SignRule);
         var approverRules = actionsToAdd.Where(fa => fa.Type == FlowActionType.ApproverRule);
         // Mime type and the forced CAdES flag together decide this flag, which is passed to the
-        // signer and sign rule repositories.
+        // signer and sign rule repositories as their isDocXml (XAdES options are kept only then).
         var isPdfDocument = !doc.ForceCadesSignature && MimeTypes.Xml.Contains(doc.MimeType);
         signerRepository.Create(doc, signers, usersDict, isPdfDocument, fileUploadId);
         approverRepository.Create(doc, approvers, usersDict);
@@ -258,8 +258,8 @@ public partial class FlowActionService
                             $"{modelName}[{i}].{nameof(action.RuleUsers)}",
                             j,
                             ru,
-                            requirePhoneNumber,
-                            false);
+                            false,
+                            requirePhoneNumber);
                     }
                 }
             }
