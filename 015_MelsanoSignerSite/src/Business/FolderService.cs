@@ -503,7 +503,7 @@ namespace Melsano.Signer.Site.Business
 
 
             // User doesn't have permission on folder
-            if (false == roleAuthorizationService.HasPermission(claims, Permissions.TemplateCreate, result))
+            if (false == roleAuthorizationService.HasPermission(claims, Permissions.AddDocument, result))
             {
                 throw exception.Api(ErrorCodes.AccessDeniedAddDocumentNoFolderPermission);
             }
