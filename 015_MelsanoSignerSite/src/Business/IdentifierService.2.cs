@@ -121,7 +121,7 @@ namespace Melsano.Signer.Site.Business
             }
 
             var subSpec = user.CreatedBySubscriptionId.HasValue ? new SubscriptionSpecifier(user.CreatedBySubscriptionId.Value) : SubscriptionSpecifier.Root;
-            var validator = identifierHandlerProvider.GetHandlerOfType(identifierModel.Type);
+            var validator = identifierHandlerProvider.GetHandlerOfType(identifier.Type);
 
             if (!validator.IsValid(identifierModel.Value))
             {
@@ -129,17 +129,17 @@ namespace Melsano.Signer.Site.Business
             }
 
             // The identifier's own type is not changed; only the value and update time are. The
-            // type in the request only picks the validator and decides the sync below.
+            // identifier's own type picks the validator and decides the sync below.
             identifier.Value = identifierModel.Value;
             identifier.UpdateDate = timeService.GetDateNow();
 
-            if (identifierScopeConfig.GetDefaultIdentifierType() == identifierModel.Type)
+            if (identifierScopeConfig.GetDefaultIdentifierType() == identifier.Type)
             {
                 await userService.UpdateUserInfoAsync(user, subSpec, new UserUpdateRequest
                 {
                     Email = user.EmailAddress,
                     Identifier = identifierModel.Value,
-                    IdentifierType = identifierModel.Type,
+                    IdentifierType = identifier.Type,
                     Name = user.Name,
                 });
             }
