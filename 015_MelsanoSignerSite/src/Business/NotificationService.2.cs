@@ -148,7 +148,7 @@ public class NotificationService
         {
             // For a sign rule the request must name which rule user is targeted. An unknown user
             // is reported as a missing flow action.
-            var sru = signRule.SignRuleUsers.FirstOrDefault(sru => sru.User.Id == request.SignRuleUserId);
+            var sru = signRule.SignRuleUsers.FirstOrDefault(sru => sru.Id == request.SignRuleUserId);
             if (sru == null)
                 throw exception.Api(ErrorCodes.FlowActionNotFound);
             target = sru.User;
