@@ -189,7 +189,7 @@ namespace Melsano.Signer.Site.Business
                     throw exception.Api(ErrorCodes.ReminderWhatsappApprover);
 
                 case SignRule signRule:
-                    var signRuleUser = signRule.SignRuleUsers.FirstOrDefault(sru => sru.User.Id == request.SignRuleUserId);
+                    var signRuleUser = signRule.SignRuleUsers.FirstOrDefault(sru => sru.Id == request.SignRuleUserId);
                     if (signRuleUser == null) throw exception.Api(ErrorCodes.ActionNotFound);
                     target = signRuleUser.User;
                     cadastroPhone = signRuleUser.Phone;
