@@ -655,6 +655,8 @@ public class DocumentRepository
         
         if (searchParams.OrderColumn == 0 || searchParams.OrderColumn == 1)
             queryAfterSort = queryAfterSort.OrderByDescending(d => d.CreationDateUtc);
+        else
+            queryAfterSort = queryAfterSort.OrderByDescending(d => d.CreationDateUtc).ThenBy(d => d.Id);
 
         searchParams.Start = searchParams.Start < filteredCount ? searchParams.Start : Math.Max(0, filteredCount - searchParams.Length);
         var docs = await queryAfterSort.Skip(searchParams.Start).Take(searchParams.Length).ToListAsync();
