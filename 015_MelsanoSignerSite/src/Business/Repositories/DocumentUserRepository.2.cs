@@ -90,11 +90,13 @@ public partial class DocumentUserRepository
                     query = dbContext.DocumentUsers.FromSqlRaw($@"
 						SELECT du.*
 						FROM ""DocumentUsers"" AS du
-						INNER JOIN ""FlowActions"" AS fa ON fa.""DocumentId"" = du.""DocumentId""
+						WHERE du.""UserId"" = @userId AND EXISTS (
+						SELECT 1
+						FROM ""FlowActions"" AS fa
 						LEFT JOIN ""SignRuleUsers"" AS sru ON sru.""SignRuleId"" = fa.""Id""
 						LEFT JOIN ""ApproverRuleUsers"" AS aru ON aru.""ApproverRuleId"" = fa.""Id""
-						WHERE du.""UserId"" = @userId AND 
-						(fa.""Signer_UserId"" IN ({inClauseForSql}) OR fa.""UserId"" IN ({inClauseForSql}) OR sru.""UserId"" IN ({inClauseForSql}) OR aru.""UserId"" IN ({inClauseForSql}))
+						WHERE fa.""DocumentId"" = du.""DocumentId"" AND 
+						(fa.""Signer_UserId"" IN ({inClauseForSql}) OR fa.""UserId"" IN ({inClauseForSql}) OR sru.""UserId"" IN ({inClauseForSql}) OR aru.""UserId"" IN ({inClauseForSql})))
 					", parameters.ToArray());
                 }
                 else
