@@ -92,7 +92,8 @@ public class FlowActionRepository
 		var next = document.FlowActions.Exists(a =>
 			a.Id != flowAction.Id &&
 			(a is Entities.Signer || a is SignRule) &&
-			a.Status != ActionStatus.Completed);
+			a.Status != ActionStatus.Completed &&
+			a.Status != ActionStatus.Signed);
 
 		if (flowAction is Entities.Signer)
 		{
