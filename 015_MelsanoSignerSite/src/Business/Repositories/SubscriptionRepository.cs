@@ -182,10 +182,10 @@ namespace Melsano.Signer.Site.Business.Repositories
             }
 
             var countList = await documentsCount.ToListAsync();
-            // Only the first group matching either pending status is taken. If documents exist in
-            // both WaitingSignatures and DefinitionPending, only one of those counts ends up in
-            // TotalPendingDocuments.
-            var countPending = countList.FirstOrDefault(q => q.Key.StatusCode == DocumentStatus.WaitingSignatures.GetCode() || q.Key.StatusCode == DocumentStatus.DefinitionPending.GetCode());
+            // The groups of both pending statuses are summed into TotalPendingDocuments; a hidden
+            // (-1) group hides the whole pending total.
+            var countPending = countList.Where(q => q.Key.StatusCode == DocumentStatus.WaitingSignatures.GetCode() || q.Key.StatusCode == DocumentStatus.DefinitionPending.GetCode());
+            var totalPendingDocuments = countPending.Any(p => p.Count == -1) ? -1 : countPending.Sum(x => x.Count);
             var countConcluded = countList.Where(q => q.Key.StatusCode != DocumentStatus.WaitingSignatures.GetCode() && q.Key.StatusCode != DocumentStatus.DefinitionPending.GetCode());
             // One hidden (-1) group hides the whole concluded total, since adding -1 to real
             // counts would give a wrong number. With groups of 3 and 7 the total is 10; with 3 and
@@ -201,7 +201,7 @@ namespace Melsano.Signer.Site.Business.Repositories
 
             var result = new OrganizationDetailsModel
             {
-                TotalPendingDocuments = countPending?.Count ?? 0,
+                TotalPendingDocuments = totalPendingDocuments,
                 TotalConcludedDocuments = totalConcludedDocuments,
                 TotalDocumentsTreshold = treshold,
                 TotalFolders = dbContext.Folders.Count(f => f.SubscriptionId == id),
