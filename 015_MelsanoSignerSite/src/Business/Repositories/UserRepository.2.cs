@@ -184,10 +184,12 @@ namespace Melsano.Signer.Site.Business.Repositories
 			// contact email.
 			if (oidcConfig.IsUsernameCpf())
 			{
+				if (string.IsNullOrEmpty(subjectIdentities.IdCpf)) return null;
 				query = query.Where(u => u.Identifier == subjectIdentities.IdCpf);
 			}
 			else
 			{
+				if (string.IsNullOrEmpty(subjectIdentities.ContactEmail)) return null;
 				query = query.Where(u => u.EmailAddress == subjectIdentities.ContactEmail);
 			}
 			return await query.FirstOrDefaultAsync();
@@ -283,7 +285,7 @@ namespace Melsano.Signer.Site.Business.Repositories
 				u.Name,
 				u.EmailAddress,
 				u.Identifier,
-				u.Identifiers,
+				Identifiers = u.Identifiers.Where(i => !i.DeleteDateUtc.HasValue).ToList(),
 				u.Phone,
 				u.RootRoleFlags,
 				u.NotificationLanguageCode
