@@ -273,9 +273,8 @@ CjeRZD+P1vbXXyCN3w==
         }
 
         /// <summary>
-        /// Rejects a request that selects nothing and has no stored roots left. Because the check
-        /// also requires a non-null arbitrator, it only applies on update; on create the arbitrator
-        /// is null and the check never throws.
+        /// Rejects a request that selects nothing and has no stored roots left. On create the
+        /// arbitrator is null and counts as holding no stored roots.
         /// </summary>
         private void validateCreateOrUpdate(SecurityContextData data, TrustArbitratorJson trustArbitrator = null)
         {
@@ -288,8 +287,7 @@ CjeRZD+P1vbXXyCN3w==
                 !StandardPkis.Any() &&
                 !trustedRootsToAdd.Any() &&
                 !trustedRootsToDelete.Any() &&
-                trustArbitrator != null &&
-                !trustArbitrator.TrustedRoots.Any())
+                (trustArbitrator == null || !trustArbitrator.TrustedRoots.Any()))
             {
                 throw exception.Api(ErrorCodes.SecurityContext_Empty);
             }
