@@ -90,7 +90,8 @@ namespace Melsano.Signer.Site.Business
                 this.dbContext.SignatureInitialsImages.Remove(image);
             }
 
-            // The user's SignatureInitialsImageId is not cleared here.
+            // The user's SignatureInitialsImageId is cleared in the same save.
+            user.SignatureInitialsImageId = null;
             await this.dbContext.SaveChangesAsync();
         }
     }
