@@ -419,11 +419,12 @@ public class UpdateUserAccessService
         SubscriptionAccessModel subscriptionAccess;
         if (subscriptionAccessEntity == null)
         {
+            var owner = await userRepository.GetOwnerOfPersonalSubscriptionAsync(subscriptionId);
             subscriptionAccess = new SubscriptionAccessModel()
             {
                 AgentId = userId,
                 SubscriptionId = subscriptionId,
-                Roles = new List<Roles>()
+                Roles = owner != null && owner.Id == userId ? new List<Roles> { Roles.Admin } : new List<Roles>()
             };
         }
         else
