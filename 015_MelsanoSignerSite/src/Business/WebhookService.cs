@@ -118,16 +118,14 @@ public class WebhookService
 
     public async Task<List<WebhookJson>> GetWebhooksAsync(Subscription subscription)
     {
-        // Read-only path: rows are built from the blob without being saved. An unreadable blob
-        // yields an empty list.
-        if (hasLegacySettings(subscription) && isInTransaction())
+        // Read-only path, taken inside a transaction or when the import did not happen: rows are
+        // built from the blob without being saved. An unreadable blob yields an empty list.
+        if (hasLegacySettings(subscription) && (isInTransaction() || !await ImportLegacySettingsAsync(subscription)))
         {
             return (await readLegacyWebhooksAsync(subscription, utcNow()))?
                        .ConvertAll(toJson)
                    ?? new List<WebhookJson>();
         }
-
-        await ImportLegacySettingsAsync(subscription);
 
         return (await webhookRepository.SelectActiveAsync(subscription.Id))
             .ConvertAll(toJson);
@@ -1107,6 +1105,16 @@ public class WebhookService
 
             try
             {
+                var current = await getDeliveryWebhookAsync(original);
+                if (current != null && (current.IsPaused ||
+                                        original.SubscriptionId != null && await isSuspendedAsync(original.SubscriptionId.Value, current)))
+                {
+                    stoppedWebhooks.Add(original.WebhookId);
+                    logger.LogInformation("Bulk resend of subscription {SubscriptionId} skipped webhook {WebhookId}, which is paused or suspended",
+                                          subscriptionId, original.WebhookId);
+                    continue;
+                }
+
                 var resend = await ResendAsync(original, ct);
                 if (resend.Status == WebhookDeliveryStatus.Succeeded)
                 {
