@@ -70,9 +70,8 @@ namespace Melsano.Signer.Site.Classes.Dto
         }
 
         /// <summary>
-        /// NotificationLanguage is left out of equality, yet GetHashCode includes it, so two equal
-        /// instances differing only in language can hash apart and be kept twice by a HashSet or
-        /// Distinct.
+        /// NotificationLanguage is left out of equality and of GetHashCode, so two instances
+        /// differing only in language are treated as the same recipient.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -89,7 +88,7 @@ namespace Melsano.Signer.Site.Classes.Dto
 
         public override int GetHashCode()
         {
-            return HashCode.Combine(UserId, Name, EmailAddress, MobileDeviceToken, Phone, NotificationLanguage);
+            return HashCode.Combine(UserId, Name, EmailAddress, MobileDeviceToken, Phone);
         }
     }
 }
