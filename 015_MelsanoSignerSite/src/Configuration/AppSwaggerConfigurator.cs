@@ -119,7 +119,7 @@ namespace Melsano.Signer.Site.Configuration {
         /// </summary>
         public static bool IsUploadApi(ApiDescription apiDesc) {
             if (apiDesc.ActionDescriptor is ControllerActionDescriptor descriptor &&
-                descriptor.ControllerName.StartsWith(UploadController) &&
+                descriptor.ControllerTypeInfo.Name.StartsWith(UploadController) &&
                 descriptor.ActionName == UploadAction) {
                 return true;
             }
