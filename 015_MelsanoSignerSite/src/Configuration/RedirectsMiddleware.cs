@@ -53,7 +53,7 @@ public class RedirectsMiddleware
             {
                 // The key is kept only when the path has a second slash: "/verificar/ABC" goes to
                 // "/validate/ABC" and "/verificar" goes to "/validate".
-                context.Response.Redirect(ValidatePath + (context.Request.Path.Value.IndexOf('/') != lastIndex ? "/" + key : string.Empty));
+                context.Response.Redirect(ValidatePath + (context.Request.Path.Value.IndexOf('/') != lastIndex ? "/" + key : string.Empty) + context.Request.QueryString.Value);
                 return;
             }
             // Healthcare documents check for ITI validation (e.g.: /verificar/{key}?_format=application/validador-iti%20json)
