@@ -10,7 +10,7 @@ using Melsano.Spa.Api;
 namespace Melsano.Signer.Site.Controllers;
 
 /// <summary>
-/// Certificate administration; both listing and creation require only the admin read permission.
+/// Certificate administration; listing requires the admin read permission and creation the admin edit permission.
 /// </summary>
 [ApiController]
 [Route("api/admin/certificates")]
@@ -41,7 +41,7 @@ public class AdminCertificatesController : BusinessController
     }
 
     [HttpPost]
-    [RequirePermission(Permissions.CertificateAdminRead)]
+    [RequirePermission(Permissions.CertificateAdminEdit)]
     public async Task<CertificateModel> AdminPost(CreateCertificateRequest request)
     {
         // Only the certificate content from the request is passed on to the service.
