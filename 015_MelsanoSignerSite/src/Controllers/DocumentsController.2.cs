@@ -1277,6 +1277,12 @@ namespace Melsano.Signer.Site.Controllers
 
             await authService.RequirePermissionAsync(User, doc, Permissions.GetMeetingRecording);
 
+            var meetings = await this.meetingService.ListByDocumentIdAsync(doc.Id);
+            if (!meetings.Any(m => m.Id == meetingId))
+            {
+                throw exception.Api(ErrorCodes.FileNotFoundInDocument);
+            }
+
             var ticket = await this.meetingService.GenerateDownloadTicketAsync(meetingId);
 
             return new TicketModel { Location = ticket };
@@ -1299,6 +1305,12 @@ namespace Melsano.Signer.Site.Controllers
             var doc = await documentRepository.SelectByIdAsync(id);
 
             await authService.RequirePermissionAsync(User, doc, Permissions.DeleteMeetingRecording);
+
+            var meetings = await this.meetingService.ListByDocumentIdAsync(doc.Id);
+            if (!meetings.Any(m => m.Id == meetingId))
+            {
+                throw exception.Api(ErrorCodes.FileNotFoundInDocument);
+            }
 
             await this.meetingService.DeleteAsync(meetingId);
         }
