@@ -1317,6 +1317,11 @@ public class DocumentsController : BusinessController
 	{
 		var doc = await documentRepository.SelectByIdAsync(id);
 		await authService.RequirePermissionAsync(User, doc, Permissions.ListMeetings);
+		var meetings = await meetingService.ListByDocumentIdAsync(id);
+		if (!meetings.Exists(m => m.Id == meetingId))
+		{
+			throw exception.Api(ErrorCodes.MeetingNotFound);
+		}
 		var location = await meetingService.GenerateDownloadTicketAsync(meetingId);
 
 		return new TicketModel { Location = location };
@@ -1335,6 +1340,11 @@ public class DocumentsController : BusinessController
 	{
 		var doc = await documentRepository.SelectByIdAsync(id);
 		await authService.RequirePermissionAsync(User, doc, Permissions.DeleteMeetings);
+		var meetings = await meetingService.ListByDocumentIdAsync(id);
+		if (!meetings.Exists(m => m.Id == meetingId))
+		{
+			throw exception.Api(ErrorCodes.MeetingNotFound);
+		}
 		await meetingService.DeleteAsync(meetingId);
 	}
 
