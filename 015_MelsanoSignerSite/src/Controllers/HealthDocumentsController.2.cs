@@ -67,6 +67,7 @@ public class HealthDocumentsController : BusinessController
             var (stream, _, _) = await documentService.GetDocumentFileAsync(
                 signaturesInfo.Document.Id,
                 DocumentDownloadTypes.Signed);
+            using var fileStream = stream;
             var healthDocument = documentMarkService.ReadHealthDocumentData(stream);
             // The name comes from the last signer's certificate and replaces whatever name the
             // file holds.
