@@ -119,7 +119,9 @@ namespace Melsano.Signer.Site.Controllers
         [HttpGet("{id}/applications/autocomplete")]
         public async Task<List<ApplicationDisplayModel>> GetApplications([FromRoute] Guid id)
         {
-            var _ = await subscriptionRepository.SelectByIdAsync(id);
+            var sub = await subscriptionRepository.SelectByIdAsync(id);
+
+            await authService.RequirePermissionAsync(User, sub, Permissions.OrganizationFullDetails);
 
             var items = await subscriptionRepository.GetSubscriptionApplicationsAutocompleteAsync(id);
 
