@@ -216,6 +216,7 @@ public class OrganizationsController : BusinessController
     public async Task<List<Applications.ApplicationDisplayModel>> GetApplications([FromRoute] Guid id)
     {
         var org = await subscriptionRepository.SelectByIdAsync(id);
+        await authService.RequirePermissionAsync(User, org, Permissions.ViewWithoutDetails);
         var applications = await subscriptionRepository.GetSubscriptionApplicationsAutocompleteAsync(id);
         return applications.ConvertAll(a => mc.ToDisplayModel(a));
     }
