@@ -59,10 +59,9 @@ namespace Melsano.Signer.Site.Entities {
 
 
         /// <summary>
-        /// No initializer, so the list stays null until the flags column is loaded or it is
-        /// assigned; AllowElectronicSignature and the flags getter throw before that.
+        /// Starts as an empty list until the flags column is loaded or it is assigned.
         /// </summary>
-        [NotMapped] public IEnumerable<AuthenticationTypes> RequiredAuthenticationToSignElectronically { get; set; }
+        [NotMapped] public IEnumerable<AuthenticationTypes> RequiredAuthenticationToSignElectronically { get; set; } = new List<AuthenticationTypes>();
         [NotMapped]
         public bool AllowElectronicSignature => RequiredAuthenticationToSignElectronically.Count() > 0;
 
