@@ -70,9 +70,18 @@ public abstract class BaseDocumentBatchJob<TBatch, TBatchArguments> : BaseJob
         {
             // The database is updated before the in-memory code changes, because the update
             // matches on the batch's current StatusCode.
-            await TryUpdateBatchStatus(batch, processingStatus);
+            if (await TryUpdateBatchStatus(batch, processingStatus) == 0)
+                return;
             batch.StatusCode = processingStatus.GetCode();
             batchHasChanged = true;
+        }
+        else if (batch.StatusCode != processingStatus.GetCode())
+        {
+            // A cancel requested while the batch ran is settled here; any other status is final
+            // or belongs to another run.
+            if (batch.StatusCode == DocumentBatchStatus.CancelRequested.GetCode())
+                await TryUpdateBatchStatus(batch, DocumentBatchStatus.Canceled);
+            return;
         }
 
         var arguments = await GetBatchArgumentsAsync(batch);
