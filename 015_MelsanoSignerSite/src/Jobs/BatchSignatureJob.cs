@@ -173,9 +173,9 @@ public class BatchSignatureJob : BaseDocumentBatchJob<SignatureBatch, SignatureB
             DisableNotifications = true, // Notifications are sent in batch, after all documents are processed
         };
         
-        // Per-document notifications are on unless NotifyPendingActionsIndividually and
-        // SendNotifications are both true. Example: true/true gives false; true/false gives true.
-        var response = await documentService.CompleteDocumentSignatureAsync(doc, args, arguments.Evidences, false, batch.Agent as User, notificationsEnabled: !BatchesConfig.Value.NotifyPendingActionsIndividually || !arguments.SendNotifications);
+        // Per-document notifications are on only when NotifyPendingActionsIndividually and
+        // SendNotifications are both true. Example: true/true gives true; true/false gives false.
+        var response = await documentService.CompleteDocumentSignatureAsync(doc, args, arguments.Evidences, false, batch.Agent as User, notificationsEnabled: BatchesConfig.Value.NotifyPendingActionsIndividually && arguments.SendNotifications);
 
         return response;
     }
