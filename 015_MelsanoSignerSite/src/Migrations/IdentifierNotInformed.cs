@@ -7,8 +7,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Melsano.Signer.Site.Migrations
 {
-    [DbContext(typeof(AppDbContext))]
-    [Migration("20261126205250_IdentifierNotInformed")]
     public partial class IdentifierNotInformed : Migration
     {
         protected override void Up(MigrationBuilder migrationBuilder)
