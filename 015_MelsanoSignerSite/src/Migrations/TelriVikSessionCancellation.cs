@@ -8,8 +8,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Melsano.Signer.Site.Migrations
 {
-    [DbContext(typeof(AppDbContext))]
-    [Migration("20260803142346_TelriVikSessionCancellation")]
     /// <inheritdoc />
     public partial class TelriVikSessionCancellation : Migration
     {
