@@ -74,7 +74,7 @@ namespace Melsano.Signer.Site.Services
         {
             // The blob must already exist. The IfExists variants are the ones that allow a blob to
             // be missing.
-            var stream = await underlyingProvider.OpenReadAsync(folder, blobName);
+            await using var stream = await underlyingProvider.OpenReadAsync(folder, blobName);
             // The whole blob ends up in memory, so the blob's size is limited by the memory
             // available.
             var retorno = stream.ToMemoryStream();
