@@ -131,9 +131,9 @@ public class MasterDinamoPocketService : IHsmService
         var client = new DinamoClient();
         try
         {
-            // This method connects with the passed user parameters rather than the master account,
+            // This method connects with the master account,
             // and only DinamoException is handled.
-            client.Connect(dinamoConfig.Address, authParams.UserId, authParams.Pin);
+            client.Connect(dinamoConfig.Address, dinamoConfig.MasterUser, dinamoConfig.MasterPassword);
             var certAssociations = client.ListCertAssociations(true);
 
             foreach (var certAssociation in certAssociations)
