@@ -73,10 +73,10 @@ namespace Melsano.Signer.Site.Services.IdentifierHandlers
         {
             var value = certificate.PkiParaguay?.Pasaporte;
 
-            // The passport value is checked with the RUC validator before the certificate is
+            // The passport value is checked with the passport validator before the certificate is
             // claimed.
             return !string.IsNullOrEmpty(value) &&
-                Validations.IsValidRuc(value);
+                IsValid(value);
         }
 
         public string GetIdentifierFromPkCertificate(PKCertificate certificate)
