@@ -635,7 +635,7 @@ namespace Melsano.Signer.Site.Services
             // part includes the short-site-name prefix and the link. For example, if it comes to
             // 120 characters, 40 are left for the name.
             var baseMessage = string.Format(message, String.Empty, docUri);
-            var remainingChars = SMSMaxLength - baseMessage.Length;
+            var remainingChars = Math.Max(0, SMSMaxLength - baseMessage.Length);
             // Diacritics are removed before measuring, so the length checked is the length of the
             // text that is sent.
             documentName = documentName.RemoveDiacritics().NormalizeForSMS();
