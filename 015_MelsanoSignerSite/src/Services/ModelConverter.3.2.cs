@@ -94,7 +94,7 @@ public partial class ModelConverter : EngineModelConverter<Subscription, Agent, 
 		{
 			AddedActions = details.AddedActions.ConvertAll(e => ToJson(e)),
 			DeletedActions = details.DeletedActions.ConvertAll(e => ToJson(e)),
-			EditedActions = details.EditedActions.ToList().ConvertAll(kp => ToJson(kp.Key, kp.Value, details.EditedSignRuleUsers)),
+			EditedActions = details.EditedActions.ToList().ConvertAll(kp => ToJson(kp.Key, kp.Value, details.EditedSignRuleUsers, details.EditedApproverRuleUsers)),
 		};
 		json.AddedActions.AddRange(details.AddedObservers.ConvertAll(e => ToJson(e)));
 		json.DeletedActions.AddRange(details.DeletedObservers.ConvertAll(e => ToJson(e)));
