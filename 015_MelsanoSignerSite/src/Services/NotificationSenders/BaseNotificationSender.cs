@@ -25,6 +25,8 @@ namespace Melsano.Signer.Site.Services.NotificationSenders
         private readonly ConcurrentDictionary<string, TSender> senders = new();
         // only entries created locally (not handed out by the factory) are disposed
         private readonly ConcurrentDictionary<string, TSender> ownedSenders = new();
+        // owned senders dropped from the cache; other in-flight sends may still use them until Dispose
+        private readonly ConcurrentBag<TSender> retiredSenders = new();
 
         protected BaseNotificationSender(
                             Func<NotificationChannel, CancellationToken, Task<List<string>>> getEnabledProviderNamesAsync,
@@ -70,7 +72,7 @@ namespace Melsano.Signer.Site.Services.NotificationSenders
             senders.TryRemove(name, out _);
 
             if (ownedSenders.TryRemove(name, out var owned))
-                disposeSender(owned);
+                retiredSenders.Add(owned); // released at Dispose, as concurrent sends may still hold it
             // a factory-provided sender is left to its factory (possibly a shared, cached instance)
         }
 
@@ -214,6 +216,9 @@ namespace Melsano.Signer.Site.Services.NotificationSenders
             // dispose only what was created locally; factory-provided senders belong to the factory
             foreach (var sender in ownedSenders.Values)
                 disposeSender(sender);
+
+            while (retiredSenders.TryTake(out var retired))
+                disposeSender(retired);
 
             // Clearing makes a second Dispose a no-op for owned senders. The senders cache is left
             // as is.
