@@ -26,7 +26,8 @@ namespace Melsano.Signer.Site.Services.Payments.Iugu
             var errorMessage = new List<string>()
             {
                 "charge invoice must be pending",
-                "a fatura cobrada precisa estar pendente"
+                "a fatura cobrada precisa estar pendente",
+                "fatura cobrada precisa estar pendente"
             };
 
             if (string.IsNullOrEmpty(message))
