@@ -164,13 +164,20 @@ public class PkiMarkHelper
         visualRepresentationSettings ??= new VisualRepresentationSettings();
         var pdfMarks = new List<PdfMark>();
         // Initials images are fetched once per distinct (folder, storage id) pair, so a document
-        // with many initials marks of the same image downloads it only once. Each key's folder
-        // must be non-null, because .Value is read on it.
+        // with many initials marks of the same image downloads it only once. A key whose image
+        // cannot be fetched here is logged and left to the per-mark handling below.
         var imagesStorageIdsGrouped = marks.Where(m => m.Type == DocumentMarkType.SignatureInitials).GroupBy(m => (m.ImageBlobStorageFolder, m.ImageStorageId));
         var imageDictionary = new Dictionary<(BlobStorageFolders?, string), byte[]>();
         foreach (var imagesStorageIdGroup in imagesStorageIdsGrouped)
         {
-            imageDictionary[imagesStorageIdGroup.Key] = await blobStorage.GetAsync(imagesStorageIdGroup.Key.Item1.Value, imagesStorageIdGroup.Key.Item2);
+            try
+            {
+                imageDictionary[imagesStorageIdGroup.Key] = await blobStorage.GetAsync(imagesStorageIdGroup.Key.Item1.Value, imagesStorageIdGroup.Key.Item2);
+            }
+            catch (Exception e)
+            {
+                logger.LogError(e, $"Error trying to load an initials image ({imagesStorageIdGroup.Key.Item2})");
+            }
         }
         // A failure on one mark is logged and that mark is dropped, so the returned list can be
         // shorter than the input and the caller still gets every mark that worked.
@@ -404,8 +411,8 @@ public class PkiMarkHelper
             var mk = new PdfMark()
             {
                 MeasurementUnits = PadesMeasurementUnits.Absolute,
-                PageOption = PdfMarkPageOptions.Number,
-                PageOptionNumber = mark.PageNumber.Value,
+                PageOption = mark.PageNumber != null ? PdfMarkPageOptions.Number : PdfMarkPageOptions.All,
+                PageOptionNumber = mark.PageNumber ?? 0,
                 Container = container,
                 Elements = new List<PdfMarkElement>()
                 {
