@@ -520,10 +520,9 @@ namespace Melsano.Signer.Site.Services
 			foreach (var signature in xmlSigners)
 			{
 				var vr = signature.item2;
-				// Only the first DataObjectFormat is read. A signature without one throws
-				// NullReferenceException here.
-				var data = signature.item1.DataObjectFormats.FirstOrDefault().XmlNode.InnerText;
-				var hashResume = CustomSignatureFieldNameHelper.GetCustomFieldNameData(data, validationContext);
+				// Only the first DataObjectFormat is read. A signature without one has no field name data.
+				var data = signature.item1.DataObjectFormats.FirstOrDefault()?.XmlNode?.InnerText;
+				var hashResume = data is null ? null : CustomSignatureFieldNameHelper.GetCustomFieldNameData(data, validationContext);
 
 				SignerDto signer = await this.getSignerFromFieldNameDataAsync(hashResume, signature.item1.EncodedCertificate, docFlowActions, vr);
 
