@@ -22,7 +22,7 @@ namespace Melsano.Signer.Site.Services
 			// When docFlowActions is non-null, the loaded actions are appended to that same list,
 			// so the caller's list grows and the returned list is that list.
 			var flowActions = docFlowActions ?? new List<FlowAction>();
-			var ids = fieldNameDataList.FindAll(s => !s.IsDefaultSignature).ConvertAll(s => s.FlowActionId);
+			var ids = fieldNameDataList.FindAll(s => s != null && !s.IsDefaultSignature).ConvertAll(s => s.FlowActionId);
 
 			// With no non-default field names, the database is not queried.
 			if (ids.Count > 0)
