@@ -4,8 +4,8 @@ using Swashbuckle.AspNetCore.Filters;
 namespace Melsano.Signer.Site.SwaggerExamples
 {
     /// <summary>
-    /// Both properties are object, so the example can hold tuple arrays instead of the full API
-    /// request types.
+    /// Both properties are object, so the example can hold anonymous objects instead of the full
+    /// API request types.
     /// </summary>
     public class DocumentSimplifiedRequest
     {
@@ -21,12 +21,12 @@ namespace Melsano.Signer.Site.SwaggerExamples
             {
                 Files = new[]
                 {
-                    ("Contrato Swagger", "0429c723-a66d-4e55-a912-ff636d1b2745", "Contrato.pdf", "application/pdf"),
+                    new { DisplayName = "Contrato Swagger", Id = "0429c723-a66d-4e55-a912-ff636d1b2745", Name = "Contrato.pdf", ContentType = "application/pdf" },
                 },
                 FlowActions = new[]
                 {
-                    (FlowActionType.Signature, 1, false, ("John Wick", "81976153069", "john.wick@mailinator.com")),
-                    (FlowActionType.Signature, 2, true,  ("Winston Scott", "24988301070", "winston.scott@mailinator.com"))
+                    new { Type = FlowActionType.Signature, Step = 1, AllowElectronicSignature = false, User = new { Name = "John Wick", Identifier = "81976153069", Email = "john.wick@mailinator.com" } },
+                    new { Type = FlowActionType.Signature, Step = 2, AllowElectronicSignature = true,  User = new { Name = "Winston Scott", Identifier = "24988301070", Email = "winston.scott@mailinator.com" } }
                 }
             };
 
