@@ -12,7 +12,7 @@ namespace Melsano.PdfService.Client
 		public string ErrorCodeStr { get; private set; }
 
 		public PdfServiceException(HttpMethod verb, Uri uri, ErrorModel errorModel)
-			: base(formatExceptionMessage(verb, uri, errorModel.CodeStr), verb, uri, null)
+			: base(formatExceptionMessage(verb, uri, errorModel?.CodeStr), verb, uri, null)
 		{
 			try
 			{
@@ -23,7 +23,7 @@ namespace Melsano.PdfService.Client
 			{
 				ErrorCode = default(ErrorCodes);
 			}
-			ErrorCodeStr = errorModel.CodeStr;
+			ErrorCodeStr = errorModel?.CodeStr;
 		}
 
 		static string formatExceptionMessage(HttpMethod verb, Uri uri, string errorCode)
