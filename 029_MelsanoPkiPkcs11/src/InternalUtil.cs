@@ -380,9 +380,10 @@ namespace Melsano.Pki.Pkcs11
                     {
                         // The cast to TokenRsaPrivateKey is only reached when the key type is RSA,
                         // because the && short-circuits. PublicParameters may hold a null Modulus
-                        // when the modulus could not be read from the token, and ParseInteger then
-                        // fails on the null content.
-                        if (key.Type == CKK.CKK_RSA && ParseInteger(rsaPublicKey.RSAParameters.Modulus) ==
+                        // when the modulus could not be read from the token, and such a key then
+                        // matches no certificate.
+                        if (key.Type == CKK.CKK_RSA && ((TokenRsaPrivateKey)key).PublicParameters.Modulus != null &&
+                                                       ParseInteger(rsaPublicKey.RSAParameters.Modulus) ==
                                                        ParseInteger(((TokenRsaPrivateKey)key).PublicParameters.Modulus))
                         {
                             return cert;
@@ -838,7 +839,7 @@ namespace Melsano.Pki.Pkcs11
                 if (key.Id != null && key is TokenRsaPrivateKey rsaPrivateKey)
                 {
                     var keyModulus = rsaPrivateKey.PublicParameters.Modulus;
-                    if (ParseInteger(rsaPublicKey.RSAParameters.Modulus) ==
+                    if (keyModulus != null && ParseInteger(rsaPublicKey.RSAParameters.Modulus) ==
                         ParseInteger(keyModulus))
                     {
                         privateKey = rsaPrivateKey;
