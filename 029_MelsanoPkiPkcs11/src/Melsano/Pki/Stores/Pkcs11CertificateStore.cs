@@ -174,6 +174,7 @@ namespace Melsano.Pki.Stores
             {
                 // Releases every token this store opened.
                 tokens.ForEach(t => t.Dispose());
+                context.Dispose();
                 disposed = true;
             }
         }
