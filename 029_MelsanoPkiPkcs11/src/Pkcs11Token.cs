@@ -520,6 +520,7 @@ namespace Melsano.Pki.Pkcs11
             _tokenCertificates.Reset();
             _tokenPublicKeys.Reset();
             _tokenPrivateKeys.Reset();
+            _tokenSecretKeys.Reset();
             
             // Both the in-memory result and the disk-cache result are dropped. The files on disk
             // are kept.
