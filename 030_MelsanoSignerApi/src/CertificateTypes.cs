@@ -58,7 +58,7 @@ namespace Melsano.Signer.Api
         /// <summary>
 		/// ICP-Brasil T3 certificate (file signature).
         /// </summary>
-        [Code("T4")]
+        [Code("T3")]
         T3 = 9,
 
         /// <summary>
