@@ -198,7 +198,7 @@ namespace Melsano.WebPki.CommonApi {
         private static String replaceTextTags(String text, PKCertificate signerCertificate) {
             Dictionary<String, String> tags = new Dictionary<String, String>();
 
-            if (!String.IsNullOrEmpty(signerCertificate.PkiBrazil.Responsavel)) {
+            if (!String.IsNullOrEmpty(signerCertificate.PkiBrazil?.Responsavel)) {
                 tags["signer_name"] = signerCertificate.PkiBrazil.Responsavel;
             } else if (!String.IsNullOrEmpty(signerCertificate.SubjectName.CommonName)) {
                 tags["signer_name"] = signerCertificate.SubjectName.CommonName;
@@ -206,9 +206,9 @@ namespace Melsano.WebPki.CommonApi {
                 tags["signer_name"] = signerCertificate.SubjectName.ToString();
             }
 
-            if (signerCertificate.PkiBrazil.CPF != null) {
+            if (signerCertificate.PkiBrazil?.CPF != null) {
                 tags["signer_cpf"] = signerCertificate.PkiBrazil.CPF;
-            } else if(signerCertificate.PkiItaly.CodiceFiscale != null) {
+            } else if(signerCertificate.PkiItaly?.CodiceFiscale != null) {
                 tags["signer_cpf"] = signerCertificate.PkiItaly.CodiceFiscale;
             } else {
                 tags["signer_cpf"] = string.Empty;
