@@ -19,8 +19,9 @@ namespace Melsano.Pki.Dinamo {
         internal override void ConnectClient() {
             // A fresh client is created for each connection attempt; this runs under the base
             // class lock.
-            Client = new DinamoClient();
-            Client.Connect(address, userId, password);
+            var client = new DinamoClient();
+            client.Connect(address, userId, password);
+            Client = client;
         }
     }
 }
