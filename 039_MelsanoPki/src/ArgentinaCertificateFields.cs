@@ -43,14 +43,14 @@ namespace Melsano.Pki
 				// "cuit20123456789".
 				var normalized = serialNumber.Trim().ToLower()
 					.Replace("-", String.Empty)
-					.Replace("cuil", String.Empty);
+					.Replace(" ", String.Empty);
 
 				// Substring(4) drops the four-letter prefix; the rest must be exactly 11 digits or
 				// nothing is stored.
 				if (normalized.StartsWith("cuit") && Regex.IsMatch(normalized.Substring(4), @"^\d{11}$")) {
-					_CuilAsString = normalized.Substring(4);
-				} else if (normalized.StartsWith("cuil") && Regex.IsMatch(normalized.Substring(4), @"^\d{11}$")) {
 					_CuitAsString = normalized.Substring(4);
+				} else if (normalized.StartsWith("cuil") && Regex.IsMatch(normalized.Substring(4), @"^\d{11}$")) {
+					_CuilAsString = normalized.Substring(4);
 				}
 
 			} finally {
