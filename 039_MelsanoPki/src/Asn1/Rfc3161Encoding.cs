@@ -89,7 +89,7 @@ namespace Melsano.Pki.Asn1
             PkiFailureInfo failInfo = null;
             if (failureInfo != null)
             {
-                failInfo = new PkiFailureInfo((int)failureInfo);
+                failInfo = new PkiFailureInfo(FailureBitToMask((int)failureInfo));
             }
             PkiStatusInfo status = new PkiStatusInfo((int)statusCode, freeText, failInfo);
             ContentInfo tst = null;
@@ -181,7 +181,7 @@ namespace Melsano.Pki.Asn1
                 }
                 // An absent failInfo stays null, which is distinct from a present value of zero.
                 Rfc3161FailureInfos? failInfo = timestampResp.Status.FailInfo != null
-                    ? (Rfc3161FailureInfos)timestampResp.Status.FailInfo.IntValue
+                    ? (Rfc3161FailureInfos)FailureMaskToBit(timestampResp.Status.FailInfo.IntValue)
                     : (Rfc3161FailureInfos?)null;
                 throw new TimestampRequestException(
                     string.Format(TimestampRequestException_Message, status, string.Join(", ", statusStrings), failInfo),
@@ -235,6 +235,25 @@ namespace Melsano.Pki.Asn1
             Org.BouncyCastle.Asn1.X509.X509Extensions extensions = null;
 
             return new TimeStampReq(mi, reqPolicy, derNonce, certReq, extensions);
+        }
+
+        // Maps a named bit position of the failInfo BIT STRING to the integer mask used by PkiFailureInfo.
+        private static int FailureBitToMask(int bit)
+        {
+            return 1 << ((bit / 8) * 8 + 7 - bit % 8);
+        }
+
+        // Returns the lowest named bit position set in a PkiFailureInfo mask, or -1 if none is set.
+        private static int FailureMaskToBit(int mask)
+        {
+            for (int bit = 0; bit < 32; bit++)
+            {
+                if ((mask & FailureBitToMask(bit)) != 0)
+                {
+                    return bit;
+                }
+            }
+            return -1;
         }
 
 		#endregion
