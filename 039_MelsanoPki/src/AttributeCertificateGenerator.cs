@@ -430,11 +430,23 @@ namespace Melsano.Pki
 
 			var extGen = new Org.BouncyCastle.Asn1.X509.X509ExtensionsGenerator();
 			{
+				var accessDescriptions = new List<AccessDescription>();
 				if (_caIssuersUri != null)
 				{
 					var derOid = new BcDerObjectIdentifier(Oids.AccessDescriptionCAIssuers);
 					var generalName = new BcGeneralName(BcGeneralName.UniformResourceIdentifier, _caIssuersUri.AbsoluteUri);
-					var authorityInformationAccess = new BcAuthorityInformationAccess(new AccessDescription(derOid, generalName));
+					accessDescriptions.Add(new AccessDescription(derOid, generalName));
+				}
+
+				if (_ocspUri != null)
+				{
+					var ocspName = new BcGeneralName(BcGeneralName.UniformResourceIdentifier, _ocspUri.AbsoluteUri);
+					accessDescriptions.Add(new AccessDescription(AccessDescription.IdADOcsp, ocspName));
+				}
+
+				if (accessDescriptions.Count > 0)
+				{
+					var authorityInformationAccess = new BcAuthorityInformationAccess(accessDescriptions.ToArray());
 					extGen.AddExtension(new BcDerObjectIdentifier(Oids.X509ExtensionAuthorityInformationAccess), false, authorityInformationAccess);
 				}
 
@@ -450,7 +462,7 @@ namespace Melsano.Pki
 				}
 
 				// verifyStartParameters rejects this flag together with a CRL distribution point,
-				// but not together with the OCSP URI, which this method never encodes.
+				// but not together with the OCSP URI.
 				if (_noRevocationAvailable)
 				{
 					extGen.AddExtension(new BcDerObjectIdentifier(Oids.X509ExtensionNoRevocationAvailable), false, BcDerNull.Instance);
@@ -464,8 +476,7 @@ namespace Melsano.Pki
 
 				gen.SetExtensions(extGen.Generate());
 
-				// The result is stored in cInfo, and Generate reuses it instead of building a
-				// second copy.
+				// The result is stored in cInfo for signing and encoding.
 				cInfo = gen.GenerateAttributeCertificateInfo();
 			}
 		}
@@ -477,9 +488,9 @@ namespace Melsano.Pki
         /// <returns>The generate AC with the assigned parameters.</returns>
 		public AttributeCertificate Generate(bool validate = true)
 		{
-			// A structure already built, by GenerateToSignBytes or SetPrecomputedSignature, is
-			// reused, so settings changed after that point do not reach the signed AC.
-			if (cInfo == null)
+			// A structure set by SetPrecomputedSignature is reused, since the signature covers
+			// those bytes; otherwise the structure is rebuilt from the current settings.
+			if (cInfo == null || _presignature == null)
 			{
 				generateACInfo();
 			}
