@@ -1020,7 +1020,7 @@ namespace Melsano.Pki.Cades
 				policy.PolicyDigest = new DigestAlgorithmAndValue(DigestAlgorithm.SHA1, PkiUtil.DecodeHexString("8E4DB8890B9E046A75F64CF7411E8F03"));
 				policy.AddTrustArbitrator(new TrustedRoots(new PKCertificate[] { CoreCertificateStore.GetIcpBrasilRootV1(), CoreCertificateStore.GetIcpBrasilRootV2() }), true);
 				policy.SigningPeriodStart = InternalUtil.GetBrasilia0H(2011, 12, 26);
-				policy.SigningPeriodEnd = InternalUtil.GetBrasilia24H(2012, 2, 29);
+				policy.SigningPeriodEnd = InternalUtil.GetBrasilia24H(2014, 12, 31);
 				return policy;
 			}
 			/// <summary>
