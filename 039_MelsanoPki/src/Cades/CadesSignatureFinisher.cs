@@ -415,10 +415,9 @@ namespace Melsano.Pki.Cades {
 								"its signer certificate is no longer valid",
 								signer.SigningCertificate.SubjectDisplayName);
 						}
-						// This leaves the whole method, not just the current signer. Later signers
-						// get no timestamp attempt, and an earlier success is not copied back into
-						// Signature.
-						return;
+						// Moves on to the next signer; earlier successes are still copied back into
+						// Signature below.
+						continue;
 					} else {
 						// Try to add the timestamp
 						try {
@@ -571,9 +570,10 @@ namespace Melsano.Pki.Cades {
 			if (policy.AttributeGeneration.IncludeCertificatesInSignedData != InclusionLevel.No ||
 				policy.AttributeGeneration.IncludeCrlsInSignedData) {
 				
-				// This uses the current Signature, so any signer that has an archive timestamp
-				// triggers the error for this signer.
-				if (Signature.Signers.Exists(delegate (CadesSignerInfo s) {
+				// This uses the current Signature, so when archive timestamps are disabled, any
+				// signer that has an archive timestamp triggers the error for this signer.
+				if (policy.AttributeGeneration.ArchiveTimestamp == GenerationRequirementLevels.NotAdd &&
+					Signature.Signers.Exists(delegate (CadesSignerInfo s) {
 					return s.ArchiveTimestamps.Count > 0;
 				})) {
 					AddError(signerIndex,
