@@ -222,14 +222,17 @@ namespace Melsano.Pki.Cades
         /// <param name="toSignBytes">The original bytes used to generate the signature.</param>
         public void SetPrecomputedSignature(byte[] signature, byte[] toSignBytes)
         {
-            // When toSignBytes is null, the signed attributes are generated again in
-            // computeSignature and must encode exactly as they did when the signature was made, or
-            // the verification check there fails.
+            // When toSignBytes is null, computeSignature reuses the signed attributes cached by
+            // GenerateToSignBytes, or else generates them again, and they must encode exactly as
+            // they did when the signature was made, or the verification check there fails.
             this.preComputedToSignBytes = toSignBytes;
             this.signatureBytes = signature;
-            // Drops any cached signed attributes so that computeSignature either regenerates them
-            // or decodes them from toSignBytes.
-            this.signedAttributesAsn1 = null;
+            // When toSignBytes is given, drops any cached signed attributes so that
+            // computeSignature decodes them from toSignBytes.
+            if (toSignBytes != null)
+            {
+                this.signedAttributesAsn1 = null;
+            }
         }
 
         /// <summary>
@@ -498,6 +501,7 @@ namespace Melsano.Pki.Cades
                     catch (Exception ex)
                     {
                         Logger.Error(ex, Language.Tag("log.UnableToGenerateArchiveTs"));
+                        throw;
                     }
                 }
             }
@@ -725,9 +729,13 @@ namespace Melsano.Pki.Cades
 
                 if (this.finishSignature)
                 {
-                    // When finishSignature is false, no CRLs are written, even the ones already in
-                    // the SignedData being co-signed.
+                    // When finishSignature is false, only the CRLs already in the SignedData being
+                    // co-signed are written.
                     asn1Crls = this.policy.AttributeGeneration.IncludeCrlsInSignedData ? CadesEncoding.MergeCrlsSet(this.signedData.Crls, this.ValidationResults.GetAllUsedCrls()) : this.signedData.Crls;
+                }
+                else
+                {
+                    asn1Crls = this.signedData.Crls;
                 }
 
                 signerInfosAsn1 = CadesEncoding.MergeSignerInfoSet(this.signedData.SignerInfos, si);
