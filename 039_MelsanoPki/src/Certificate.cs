@@ -321,10 +321,9 @@ namespace Melsano.Pki {
 			var results = new ValidationResults();
 
 			var issuerValidationOptions = new CertificateValidationOptions(validationOptions);
-			// The issuer is validated at the validation context's date, not at this call's
-			// DateReference. With no context the reference is null, so the issuer is checked
-			// against the current time.
-			issuerValidationOptions.DateReference = validationOptions.ValidationContext == null ? null : new DateTimeOffset?(validationOptions.ValidationContext.DateReference);
+			// With a validation context, the issuer is validated at the context's date. With no
+			// context, it is validated at this call's DateReference.
+			issuerValidationOptions.DateReference = validationOptions.ValidationContext == null ? validationOptions.DateReference : new DateTimeOffset?(validationOptions.ValidationContext.DateReference);
 
 			if(this.IsSelfSigned) {
 				// If the certificate for which the issuer is needed is self-signed, then validate it
@@ -822,7 +821,7 @@ namespace Melsano.Pki {
 						crlResults.AddWarning(new ValidationItem(ValidationItemTypes.InvalidCrl, Language.GetString(CrlMessageKeys.CrlIssuerIsTheValidatingCertificate, cdp.Uri)));
 						continue;
 					}
-					if(crlIssuer.Issuer.GetCertificateChain().Exists(cert => cert.Equals(this))) {
+					if(crlIssuer.GetCertificateChain().Exists(cert => cert.Equals(this))) {
 						crlResults.AddWarning(new ValidationItem(ValidationItemTypes.InvalidCrl, Language.GetString(CrlMessageKeys.CertificateUnderValidationPresentInCrlIssuersChain, cdp.Uri)));
 						continue;
 					}
