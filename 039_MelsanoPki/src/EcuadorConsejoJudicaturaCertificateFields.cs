@@ -47,7 +47,7 @@ namespace Melsano.Pki
         private static readonly string ApellidosOid = "1.3.6.1.4.1.43745.1.4.1.3";
         private static readonly string NombreCompletoOid = "1.3.6.1.4.1.43745.1.4.1.1";
         private static readonly string FuncionJudicialOid = "1.3.6.1.4.1.43745.1.4.1.4";
-        private static readonly string PaisOid = "1.3.6.1.4.4.43745.1.4.1.5";
+        private static readonly string PaisOid = "1.3.6.1.4.1.43745.1.4.1.5";
 
         private static readonly string PolicyPersonaJuridica = "1.3.6.1.4.1.43745.1.1.27.2";
         /// <summary>
