@@ -13,7 +13,7 @@ namespace Melsano.Pki
 
         public override string Name
         {
-            get { return "http://www.w3.org/TR/1999/REC-xpath-19991116"; }
+            get { return "http://www.w3.org/2000/09/xmldsig#enveloped-signature"; }
         }
         public override string Uri
         {
