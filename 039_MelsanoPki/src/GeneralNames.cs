@@ -68,8 +68,14 @@ namespace Melsano.Pki
                         return Name.GetInstance(this.value);
                     case Choices.IPAddress:
                         var octets = Asn1OctetString.GetInstance(this.value).GetOctets();
-                        // Only four-byte IPv4 addresses are accepted. A 16-byte IPv6 address
-                        // throws.
+                        // IPv4 and IPv6 addresses are accepted, as is an address followed by its mask.
+                        // Any other length throws.
+                        if (octets.Length == 16) return new IPAddress(octets).ToString();
+                        if (octets.Length == 8 || octets.Length == 32)
+                        {
+                            var half = octets.Length / 2;
+                            return new IPAddress(octets.Take(half).ToArray()) + "/" + new IPAddress(octets.Skip(half).ToArray());
+                        }
                         if (octets.Length != 4) throw new Exception();
                         return String.Format(t.A(1625973520), octets[0], octets[1], octets[2], octets[3]);
                     case Choices.RegisteredId:
