@@ -471,8 +471,8 @@ namespace Melsano.Pki {
 			// characters remain.
 			var rg = serializedFieldsFromSan.Substring(30);
 			var rgNumber = removeLeadingZeroes(rg.Substring(0, 15));
-			// An all-zero or non-numeric RG number yields an empty match and is treated as absent.
-			if (rgNumber == string.Empty) return null;
+			// An all-zero or non-numeric RG number is treated as absent.
+			if (rgNumber == string.Empty || rgNumber == "0") return null;
 			string rgIssuer = null;
 			string rgUF = null;
 			if (rg.Length > 17) {
@@ -499,7 +499,7 @@ namespace Melsano.Pki {
 			if (fullString.Length < 9) throw new Exception(@"Invalid OAB fields: " + fullString);
 
 			var oabNumber = removeLeadingZeroes(fullString.Substring(0, 7));
-			if (oabNumber == string.Empty) return null;
+			if (oabNumber == string.Empty || oabNumber == "0") return null;
 
 			var oabUF = fullString.Substring(7, 2);
 
@@ -581,7 +581,7 @@ namespace Melsano.Pki {
 			// The titulo here is the 11 characters at offset 19 of the basic-data block, between
 			// the CPF and the RG.
 			string title = removeLeadingZeroes(serializedFieldsFromSan.Substring(19, 11));
-			if (title == string.Empty) return null;
+			if (title == string.Empty || title == "0") return null;
 			return title;
 		}
 
