@@ -443,6 +443,10 @@ namespace Melsano.Pki
         static bool carriesCredentials(WebRequestOptions requestOptions)
         {
             return requestOptions.Credentials != null
+                || requestOptions.ClientCertificate != null
+                || (requestOptions.CustomHeaders != null && requestOptions.CustomHeaders.Any())
+                || requestOptions.Method != HttpMethods.Get
+                || requestOptions.Body != null
                 || !string.IsNullOrEmpty(requestOptions.AuthorizationScheme)
                 || !string.IsNullOrEmpty(requestOptions.AuthorizationParameter);
         }
