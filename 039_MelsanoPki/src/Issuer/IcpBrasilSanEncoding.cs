@@ -221,9 +221,8 @@ namespace Melsano.Pki.Issuer
 		{
 			if (!string.IsNullOrEmpty(email))
 			{
-				// The pattern is case-sensitive: uppercase letters fail, and the top-level part
-				// must be 2 to 5 lowercase letters.
-				var regex = new Regex(@"^([a-z0-9_\-\.]+)@([a-z0-9_\-\.]+)\.([a-z]{2,5})$");
+				// The pattern ignores case, and the top-level part must be at least 2 letters.
+				var regex = new Regex(@"^([a-z0-9_\-\.]+)@([a-z0-9_\-\.]+)\.([a-z]{2,})$", RegexOptions.IgnoreCase);
 				
 				// A null or empty email is accepted and skipped, matching the encoders, which omit
 				// the Rfc822Name in that case.
