@@ -172,12 +172,13 @@ namespace Melsano.Pki.Lapp {
 
 			// Check if we have a good cached CRL
 			Crl crl;
-			// A cached CRL is reused only when it is older than the last known CRL and also passes
+			// A cached CRL is reused only when it is newer than the last known CRL and also passes
 			// the caller's predicate. Otherwise the service is asked.
 			if (LocalCrlCache.Instance.TryGet(issuerUri, out crl)) {
 				// the cached crl could be used to prevent file download
-				if ((crl.ThisUpdate < lastKnownCrlThisUpdate) && validateCachedCrl(crl))
+				if ((crl.ThisUpdate > lastKnownCrlThisUpdate) && validateCachedCrl(crl))
 					return crl;
+				crl = null;
 			}
 
 			// set request options
@@ -192,8 +193,8 @@ namespace Melsano.Pki.Lapp {
 				// CrlDownloadTimeout is used here, not the connectionTimeout parameter.
 				var responseBytes = sendRequest(servletName, getOptions(requestBody), PkiConfig.CrlDownloadTimeout);
 				if (responseBytes != null) {
-					// If the response is null, crl keeps whatever TryGet wrote, which may be a
-					// cached CRL that was rejected above, and that value is returned.
+					// If the response is null, crl stays null, since a rejected cached CRL was
+					// discarded above.
 					crl = Crl.Decode(responseBytes);
 				}
 				if (crl != null) {
