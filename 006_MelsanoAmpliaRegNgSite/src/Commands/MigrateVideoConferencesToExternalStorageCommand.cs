@@ -94,6 +94,7 @@ public class MigrateVideoconferencesToExternalStorageCommand : ICommand
                 catch (Exception ex)
                 {
                     errorCount++;
+                    vc.EncryptedRecordingStorageId = null;
                     Console.WriteLine($"({index}) Error migrating {vc.Id}: {ex.Message}");
                 }
             }
