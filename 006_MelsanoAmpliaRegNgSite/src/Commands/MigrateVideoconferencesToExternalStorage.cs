@@ -93,6 +93,7 @@ namespace Melsano.AmpliaRegNg.Site.Commands
                         // Each failure raises the Skip of the next query by one, so the failed row
                         // is not retried in this run.
                         errorCount++;
+                        vc.EncryptedRecordingStorageId = null;
                         Console.WriteLine($"({index}) Error migrating {vc.Id}: {ex.Message}");
                     }
                 }
