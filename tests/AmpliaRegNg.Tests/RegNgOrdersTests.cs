@@ -161,6 +161,60 @@ public class RegNgOrdersTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task DeadlineExpiredList_HoldsOnlyTheOrdersOfTheGivenAuthority()
+    {
+        var number = await createOrderAsync();
+        using (var scope = scopeOfAna())
+        {
+            var order = await scope.ServiceProvider.GetRequiredService<OrderRepository>().RequiredSelectByNumberAsync(number);
+            order.MaxConfirmationDateUtc = DateTime.UtcNow.AddDays(-1);
+            await scope.ServiceProvider.GetRequiredService<AppDbContext>().SaveChangesAsync();
+        }
+        using var check = scopeOfAna();
+        var orders = check.ServiceProvider.GetRequiredService<OrderRepository>();
+        var ra = await check.ServiceProvider.GetRequiredService<RegistrationAuthorityRepository>().SelectRequiredByIdAsync(raId);
+
+        var own = await orders.ListDeadlineExpiredAsync(new Melsano.Spa.Api.PaginatedSearchParams { Limit = 10 }, ra);
+        var other = await orders.ListDeadlineExpiredAsync(new Melsano.Spa.Api.PaginatedSearchParams { Limit = 10 }, new RegistrationAuthority { Id = Guid.NewGuid() });
+
+        Assert.Equal(number, Assert.Single(own.Items).Number);
+        Assert.Empty(other.Items);
+    }
+
+    [Fact]
+    public async Task EventDataReadWithoutItsEvent_TheNextSaveGoesThrough()
+    {
+        var number = await createOrderAsync();
+        using (var scope = scopeOfAna())
+        {
+            var order = await scope.ServiceProvider.GetRequiredService<OrderRepository>().RequiredSelectByNumberAsync(number);
+            scope.ServiceProvider.GetRequiredService<EntitiesRepository>().AddEvent(null!, EventTypes.OrderDocumentValidationCompleted, order, "done", new EventData());
+            await scope.ServiceProvider.GetRequiredService<AppDbContext>().SaveChangesAsync();
+        }
+        using (var scope = scopeOfAna())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            Assert.NotEmpty(await db.Set<EventData>().ToListAsync());
+            var order = await scope.ServiceProvider.GetRequiredService<OrderRepository>().RequiredSelectByNumberAsync(number);
+            order.SaleNumber = "S-1";
+            await db.SaveChangesAsync();
+        }
+        using var check = scopeOfAna();
+        Assert.Equal("S-1", (await check.ServiceProvider.GetRequiredService<OrderRepository>().RequiredSelectByNumberAsync(number)).SaleNumber);
+    }
+
+    [Fact]
+    public void IssuedOrder_IsOperativeOnceItsValidityHasStarted()
+    {
+        var timeProvider = host.Services.GetRequiredService<Melsano.Abstractions.ITimeProvider>();
+        var started = new BrazilOrder { Status = OrderStatus.Issued, CertificateValidityStartDate = timeProvider.Now.AddDays(-1) };
+        var notYet = new BrazilOrder { Status = OrderStatus.Issued, CertificateValidityStartDate = timeProvider.Now.AddDays(1) };
+
+        Assert.True(started.IsOperative(timeProvider));
+        Assert.False(notYet.IsOperative(timeProvider));
+    }
+
+    [Fact]
     public async Task Suspects_RegisteredFromAnUpload_TopListHoldsOnlyTopOnes()
     {
         using var scope = scopeOfAna();
