@@ -92,6 +92,47 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         Assert.Equal(PepImportStatus.Completed, (await check.ServiceProvider.GetRequiredService<AppDbContext>().Set<PepImport>().SingleAsync()).Status);
     }
 
+    [Fact]
+    public async Task PepHolder_APresentialOrderIsCreated_ARemoteSignedOneIsRefused()
+    {
+        var sales = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority);
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            db.Add(new Pep { Id = Guid.NewGuid(), Cpf = "12345678909", Name = "FULANO DE TAL" });
+            await db.SaveChangesAsync();
+        }
+
+        var presential = await createBrazilOrderAsync(sales);
+        var remote = await sendAsync(sales, HttpMethod.Post, "api/brazil/orders", new OrderCreateRequest<BrazilOrderCreateParameters>
+        {
+            RegistrationAuthority = new AuthorityReference { Id = raId },
+            CertificateType = new CertificateTypeReference { Id = typeId }, IssueType = IssueTypes.RemoteSigned, Validity = new PeriodModel { Years = 1 },
+            Parameters = new BrazilOrderCreateParameters { Cpf = "12345678909", Name = "FULANO DE TAL", BirthDate = "1980-01-02" },
+            Contact = new Melsano.AmpliaRegNg.Api.Contact.ContactData { EmailAddress = "fulano@example.com", Phone = "+5561955555555" },
+        });
+
+        Assert.NotNull(presential);
+        Assert.Contains(nameof(ErrorCodes.InvalidIssueType), await remote.Content.ReadAsStringAsync());
+    }
+
+    [Fact]
+    public async Task Suspects_TheOwnerReadsOne_AnAuditorOfTheAuthorityCannot()
+    {
+        var owner = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.Auditor, RootRoles.Owner);
+        var auditor = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.Auditor);
+        var id = Guid.NewGuid();
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            db.Add(new Suspect { Id = id, CreationDate = DateTimeOffset.UtcNow, FaceBiometricsBlobId = Guid.NewGuid(), FaceBiometricsMimeType = "image/jpeg" });
+            await db.SaveChangesAsync();
+        }
+
+        Assert.Equal(HttpStatusCode.OK, (await sendAsync(owner, HttpMethod.Get, $"api/suspects/{id}")).StatusCode);
+        Assert.Equal(HttpStatusCode.Forbidden, (await sendAsync(auditor, HttpMethod.Get, $"api/suspects/{id}")).StatusCode);
+    }
+
     /// <summary>Answers each webhook call 200 and keeps its body.</summary>
     sealed class WebhookReceiver : StandInServer
     {
@@ -1040,6 +1081,33 @@ public class RegNgSiteJobsTests : IAsyncLifetime
         Assert.True(renamed.Success, renamed.CommonFailure?.ToString());
         using var check = host.Services.CreateScope();
         Assert.Equal("[CA] Renamed", (await check.ServiceProvider.GetRequiredService<AppDbContext>().CertificationAuthorities.SingleAsync()).Name);
+    }
+
+    [Fact]
+    public async Task RolesConflict_AnAgentMayBeAgentOfAnotherAuthorityOfTheCertificationAuthority_AnAccessHoldingAgentAndCoordinatorKeepsBoth()
+    {
+        var bia = new User { Id = Guid.NewGuid(), Name = "Bia", Subject = "sub-bia", EmailAddress = "bia@example.com" };
+        var caio = new User { Id = Guid.NewGuid(), Name = "Caio", Subject = "sub-caio", EmailAddress = "caio@example.com" };
+        var otherRaId = Guid.NewGuid();
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var ra = await db.RegistrationAuthorities.Include(r => r.Responsible).Include(r => r.LegalRepresentant).SingleAsync();
+            var otherRa = new RegistrationAuthority { Id = otherRaId, Name = "[RA] Other", CorporateName = "Other", Cnpj = "11444777000161", LegalRepresentant = ra.LegalRepresentant, Responsible = ra.Responsible, EmailAddress = "other@example.com", Phone = ra.Phone, Country = "Brazil", ZipCode = "70000000", Street = "S", AddressNumber = "1", District = "D", City = "Brasilia", StateCode = "DF", ProcessNumber = "2", Status = SubscriptionStatus.Active, CreationDate = DateTimeOffset.UtcNow, UpdateDate = DateTimeOffset.UtcNow, CertificationAuthorityId = ra.CertificationAuthorityId };
+            db.AddRange(bia, caio, otherRa,
+                new SubscriptionAccess { Agent = bia, AgentId = bia.Id, SubscriptionId = raId, Roles = [Roles.ValidationAgent] },
+                new SubscriptionAccess { Agent = caio, AgentId = caio.Id, SubscriptionId = raId, Roles = [Roles.ValidationAgent, Roles.Coordinator] });
+            await db.SaveChangesAsync();
+        }
+        using var check = host.Services.CreateScope();
+        var checkDb = check.ServiceProvider.GetRequiredService<AppDbContext>();
+        var accesses = check.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Business.SubscriptionAccessService>();
+
+        var agentElsewhere = await accesses.HasRolesConflictAsync(await checkDb.Users.SingleAsync(u => u.Id == bia.Id), await checkDb.RegistrationAuthorities.SingleAsync(r => r.Id == otherRaId), [Roles.ValidationAgent]);
+        var bothKept = await accesses.HasRolesConflictAsync(await checkDb.Users.SingleAsync(u => u.Id == caio.Id), await checkDb.RegistrationAuthorities.SingleAsync(r => r.Id == raId), [Roles.ValidationAgent, Roles.Coordinator]);
+
+        Assert.False(agentElsewhere);
+        Assert.False(bothKept);
     }
 
     [Fact]
