@@ -35,12 +35,12 @@ public class CleanupRemoteSignatureStatesJob : BaseJob
 		int deleted;
 		do
 		{
-			// The delete works in batches of at most 1000 lowest Ids. The loop continues only
+			// The delete works in batches of at most 1000 lowest expired Ids. The loop continues only
 			// after a batch removed exactly 1000 rows.
 			deleted = await entitiesRepository.Context.Database.ExecuteSqlInterpolatedAsync($@"
 					DELETE FROM ""RemoteSignatureStates""
 					WHERE
-						""Id"" in (SELECT ""Id"" FROM ""RemoteSignatureStates"" ORDER BY ""Id"" OFFSET 0 ROWS FETCH FIRST 1000 ROWS ONLY)
+						""Id"" in (SELECT ""Id"" FROM ""RemoteSignatureStates"" WHERE ""KeepUntilUtc"" < {now.UtcDateTime} ORDER BY ""Id"" OFFSET 0 ROWS FETCH FIRST 1000 ROWS ONLY)
 						AND ""KeepUntilUtc"" < {now.UtcDateTime}
 				", cancellationToken: ct);
 		} while(!ct.IsCancellationRequested && deleted == 1000);
