@@ -40,7 +40,7 @@ public class CleanupUsedNoncesJob : BaseJob
 			deleted = await entitiesRepository.Context.Database.ExecuteSqlInterpolatedAsync($@"
 					DELETE FROM ""UsedNonces""
 					WHERE
-						""Id"" in (SELECT ""Id"" FROM ""UsedNonces"" ORDER BY ""Id"" OFFSET 0 ROWS FETCH FIRST 1000 ROWS ONLY)
+						""Id"" in (SELECT ""Id"" FROM ""UsedNonces"" WHERE ""KeepUntilUtc"" < {now.UtcDateTime} ORDER BY ""Id"" OFFSET 0 ROWS FETCH FIRST 1000 ROWS ONLY)
 						AND ""KeepUntilUtc"" < {now.UtcDateTime}
 				", cancellationToken: ct);
 		} while(!ct.IsCancellationRequested && deleted == 1000);
