@@ -34,12 +34,12 @@ public class CleanupUsedOtpsJob : BaseJob
 		int cleaned;
 		do
 		{
-			// The subquery limits each statement to the 1000 lowest Ids. Only the rows among those
-			// that are past KeepUntilUtc get deleted.
+			// The subquery limits each statement to the 1000 lowest Ids among the rows that are past
+			// KeepUntilUtc.
 			cleaned = await entitiesRepository.Context.Database.ExecuteSqlInterpolatedAsync($@"
 					DELETE FROM ""UsedOtps""
 					WHERE
-						""Id"" in (SELECT ""Id"" FROM ""UsedOtps"" ORDER BY ""Id"" OFFSET 0 ROWS FETCH FIRST 1000 ROWS ONLY)
+						""Id"" in (SELECT ""Id"" FROM ""UsedOtps"" WHERE ""KeepUntilUtc"" < {now.UtcDateTime} ORDER BY ""Id"" OFFSET 0 ROWS FETCH FIRST 1000 ROWS ONLY)
 						AND ""KeepUntilUtc"" < {now.UtcDateTime}
 				", ct);
 		} while(!ct.IsCancellationRequested && cleaned == 1000);
