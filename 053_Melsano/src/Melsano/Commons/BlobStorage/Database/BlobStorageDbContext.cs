@@ -76,13 +76,12 @@ namespace Melsano.Commons.BlobStorage.Database
 			int numDeleted;
 			do
 			{
-				// Each pass examines only the first 1000 uploads by Id. The loop repeats only
-				// while a full 1000 were deleted, so expired rows past that window can remain when
-				// earlier rows have not expired.
+				// Each pass deletes at most the first 1000 expired uploads by Id. The loop repeats
+				// only while a full 1000 were deleted.
 				numDeleted = await Database.ExecuteSqlInterpolatedAsync($@"
 					DELETE FROM ""BlobStorage"".""Uploads""
 					WHERE
-						""Id"" in (SELECT ""Id"" FROM ""BlobStorage"".""Uploads"" ORDER BY ""Id"" OFFSET 0 ROWS FETCH FIRST 1000 ROWS ONLY)
+						""Id"" in (SELECT ""Id"" FROM ""BlobStorage"".""Uploads"" WHERE ""ExpirationUtc"" < {nowUtc} ORDER BY ""Id"" OFFSET 0 ROWS FETCH FIRST 1000 ROWS ONLY)
 						AND ""ExpirationUtc"" < {nowUtc}
 				", ct);
 			} while(!ct.IsCancellationRequested && 1000 == numDeleted);
