@@ -63,6 +63,24 @@ public class RegNgHostTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task NonceCleanupJob_DeletesExpiredNoncesPastAFirstThousandThatHoldsAnUnexpiredOne()
+    {
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            db.UsedNonces.Add(new UsedNonce { Value = "kept", KeepUntil = DateTimeOffset.UtcNow.AddHours(1) });
+            await db.SaveChangesAsync();
+            db.UsedNonces.AddRange(Enumerable.Range(0, 1000).Select(i => new UsedNonce { Value = $"old{i}", KeepUntil = DateTimeOffset.UtcNow.AddMinutes(-1) }));
+            await db.SaveChangesAsync();
+        }
+        using (var scope = host.Services.CreateScope())
+            await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Jobs.CleanupUsedNoncesJob>().RunAsync(Hangfire.JobCancellationToken.Null);
+
+        using (var scope = host.Services.CreateScope())
+            Assert.Equal("kept", Assert.Single(await scope.ServiceProvider.GetRequiredService<AppDbContext>().UsedNonces.ToListAsync()).Value);
+    }
+
+    [Fact]
     public async Task IssueInstructions_OnlyForOrdersWaitingIssue_AndNotAgainWithinTheCooldown()
     {
         using var scope = host.Services.CreateScope();
