@@ -66,6 +66,25 @@ public class SafSyncJobTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task SafSync_AnOccurrenceSentAgainIsFlaggedAgain_NotAddedTwice()
+    {
+        saf.WithOccurrence("oc3001", new DateTime(2026, 1, 2), "Documento falso", "12345678909", "FULANO", "61995555555");
+        await runAsync<ISafSyncJob>((j, t) => j.RunAsync(t));
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            (await db.SafOccurrences.SingleAsync()).PendingSync = false;
+            await db.SaveChangesAsync();
+        }
+        saf.WithOccurrence("oc3001", new DateTime(2026, 1, 2), "Documento falso", "12345678909", "FULANO", "61995555555");
+        await runAsync<ISafSyncJob>((j, t) => j.RunAsync(t));
+
+        using var check = host.Services.CreateScope();
+        var occurrence = await check.ServiceProvider.GetRequiredService<AppDbContext>().SafOccurrences.SingleAsync();
+        Assert.Equal(("OC3001", true), (occurrence.Number, occurrence.PendingSync));
+    }
+
+    [Fact]
     public async Task SafOccurrencesSync_StoresTheReplyOfEachPendingOccurrence_AndLeavesAnUnknownOnePending()
     {
         saf.WithOccurrence("3001", new DateTime(2026, 1, 2), "Documento falso", "12345678909", "FULANO", "61995555555", (7, "foto.jpg", [1, 2, 3]));
