@@ -195,6 +195,40 @@ public class RegNgAgentJobsTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task SafOccurrencesProcess_AnOccurrenceWhoseSaveFailsStaysPendingWithTheFeaturesItHad_TheNextIsProcessed()
+    {
+        var (failingId, nextId) = (Guid.Parse("00000000-0000-0000-0000-000000000001"), Guid.Parse("00000000-0000-0000-0000-000000000002"));
+        var (failingBlob, nextBlob) = (Guid.NewGuid(), Guid.NewGuid());
+        Melsano.SafClient.TRespostaSincronizaOcorrencia reply(string phone) => new()
+        {
+            ocorrencia = new() { dataDaOcorrencia = new DateTime(2026, 1, 2), pessoa = new() { cpf = "123.456.789-09", telefone = phone, caracteristicas = [new() { opcao = 11 }] } },
+        };
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            var eyes = new SafFeatureType { Id = Guid.NewGuid(), Code = 10, Name = "Olhos" };
+            var blue = new SafFeatureValue { Id = Guid.NewGuid(), Code = 11, Name = "Azuis", Type = eyes };
+            db.AddRange(new SafEntity { Id = Guid.NewGuid(), Type = SafEntityTypes.TiposDeDocumentos, Code = 7, Name = "Foto" },
+                new SafEntity { Id = Guid.NewGuid(), Type = SafEntityTypes.TiposDeDocumentos, Code = 1, Name = "Documento de identidade" },
+                eyes, blue,
+                // Processed before, and synced again since.
+                new SafOccurrence { Id = failingId, Number = "3001", BlobId = failingBlob, PendingProcess = true, Features = [new() { Id = Guid.NewGuid(), Feature = blue }] },
+                new SafOccurrence { Id = nextId, Number = "3002", BlobId = nextBlob, PendingProcess = true });
+            await db.SaveChangesAsync();
+            var blobs = scope.ServiceProvider.GetRequiredService<BlobStorage>();
+            // The first gives two phones in one field, longer than the stored phone, so its save fails.
+            await blobs.PutStringAsync(Melsano.AmpliaRegNg.Site.Classes.BlobStorageFolders.SafOccurence, failingBlob, Newtonsoft.Json.JsonConvert.SerializeObject(reply("(61) 99555-5555 / (61) 3333-4444")));
+            await blobs.PutStringAsync(Melsano.AmpliaRegNg.Site.Classes.BlobStorageFolders.SafOccurence, nextBlob, Newtonsoft.Json.JsonConvert.SerializeObject(reply("(61) 99555-5555")));
+            await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Services.SafCache>().RefreshAsync(CancellationToken.None);
+            await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Jobs.ISafOccurrencesProcessJob>().RunAsync(Hangfire.JobCancellationToken.Null);
+        }
+
+        using var check = host.Services.CreateScope();
+        var occurrences = await check.ServiceProvider.GetRequiredService<AppDbContext>().SafOccurrences.Include(o => o.Features).OrderBy(o => o.Id).ToListAsync();
+        Assert.Equal([(true, 1, null), (false, 1, "+5561995555555")], occurrences.Select(o => (o.PendingProcess, o.Features.Count, o.Phone)));
+    }
+
+    [Fact]
     public async Task Roles_AnAgentValidatesOnlyOnItsAuthorizedDevice_AuthorityAdministrationOnlyOnTheCertificationAuthority()
     {
         using var scope = host.Services.CreateScope();
