@@ -326,12 +326,12 @@ namespace Melsano.Signer.Site.Business {
             }
 
             // ER-55: Adiciona marca d'água no topo do documento original indicando arquivo original (quando habilitado)
-            if (!isUnmodifiedOriginal && document != null && document.MimeType == "application/pdf" && !document.IsConcluded) {
+            if (!isUnmodifiedOriginal && mimeType != "application/pkcs7-signature" && document != null && document.MimeType == "application/pdf" && !document.IsConcluded) {
                 // The && binds tighter than ||, so a document with an external flow always gets
                 // the original-file watermark, whatever the validation stamp settings are. This
-                // applies to every download type, print and mark versions included, because the
-                // test is on the source MimeType and not on the output. Attachments never get it,
-                // because document is null for them.
+                // applies to every PDF download type, print and mark versions included; a signed
+                // download served as PKCS#7 (CAdES forced) is not a PDF and is left as it is.
+                // Attachments never get it, because document is null for them.
                 var vsConfig = validationStampConfig.Value;
                 if (vsConfig.Enabled && vsConfig.AddSimplifiedManifest || document.HasExternalFlow) {
                     stream = markHelper.GenerateOriginalFileWatermark(stream);
