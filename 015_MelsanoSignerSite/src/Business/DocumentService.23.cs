@@ -187,18 +187,20 @@ public partial class DocumentService
 
         List<string?> pendingSignatureTickets = [];
 
-        // Tickets for other pending signatures are issued only when asked for, only on unpaused
-        // documents, and never for approver links.
+        // Tickets for this user's other pending signatures are issued only when asked for, only
+        // on unpaused documents, and never for approver links.
         if (flowAction is not (Entities.Approver or ApproverRule) && getPendingSignatureTickets &&
             !doc.IsPaused)
         {
             var actionUser = flowActionService.GetActionUser(flowAction, ticketData.RuleUserId);
-            foreach (var pending in doc.FlowActions.Where(x => x.Status == ActionStatus.Pending))
+            foreach (var pending in doc.FlowActions.Where(x => x.Status == ActionStatus.Pending &&
+                         (x is Entities.Signer s && s.UserId == actionUser.Id ||
+                          x is SignRule r && r.SignRuleUsers.Any(u => u.UserId == actionUser.Id && u.SignatureDate == null && u.RefusalDate == null))))
             {
-                // For a sign rule, the ticket targets its first user who has neither signed nor
-                // refused. First throws if no such user exists.
+                // For a sign rule, the ticket targets this user's rule user, who has neither
+                // signed nor refused (the filter above ensures there is one).
                 var userRuleId = pending is SignRule sR
-                    ? sR.SignRuleUsers.First(s => s.SignatureDate == null && s.RefusalDate == null).Id
+                    ? sR.SignRuleUsers.First(s => s.UserId == actionUser.Id && s.SignatureDate == null && s.RefusalDate == null).Id
                     : (Guid?)null;
 
                 
