@@ -150,8 +150,9 @@ namespace Melsano.Signer.Site.Business
 
             List<string> pendingSignatureTickets = new();
             // Approvers and approver rules never get pending signature tickets, since only signing
-            // actions need them. For a signer, one ticket is issued per signing-type action in the
-            // document, so the caller can move on to the other signatures without a new link.
+            // actions need them. For a signer, one ticket is issued per signing-type action of this
+            // user in the document, so the caller can move on to the other signatures without a
+            // new link.
             if (flowAction is not (Approver or ApproverRule) && getPendingSignatureTickets)
             {
                 var user = flowActionService.GetActionUser(flowAction, ticketData.RuleUserId);
@@ -170,6 +171,9 @@ namespace Melsano.Signer.Site.Business
                     SignRuleUser? rule = (action as SignRule)?.SignRuleUsers.FirstOrDefault(ruleUser =>
                         ruleUser.UserId == user.Id);
                     if (action is SignRule && rule == null)
+                        continue;
+                    // Another participant's signer action gets no ticket either.
+                    if (action is Entities.Signer signerAction && signerAction.UserId != user.Id)
                         continue;
                     Guid? ruleUserId = rule?.Id;
                     // The requester, when the ticket has one, stays the user of each new ticket.
