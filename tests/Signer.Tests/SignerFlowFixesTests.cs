@@ -8,6 +8,7 @@ using DocumentFormat.OpenXml.Wordprocessing;
 using Hangfire;
 using iTextSharp.text.pdf;
 using Melsano.Signer.Api;
+using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Entities;
 using Melsano.Signer.Site.Jobs;
 using Melsano.Signer.Site.Services;
@@ -29,7 +30,8 @@ namespace Signer.Tests;
 /// Over HTTP, the site as its Program builds it (served after the start stopped at the PKI SDK licence): the
 /// organization's administrator and a member call with API keys, signers act through their action links' tickets
 /// with the codes the site sent them (read where the mail or SMS would carry them). Multi-signer flows, template
-/// documents, invites, the SMS code, HMAC webhooks and webhooks without authentication, the marks a cosigned document's download draws.
+/// documents, invites, the SMS code, HMAC webhooks and webhooks without authentication, the marks a cosigned document's download draws,
+/// a signer added to a concluded flow, a simple signature on a document already signed, a signer's pending signature tickets.
 /// </summary>
 [Collection(SignerSite.Collection)]
 public class SignerFlowFixesTests : IAsyncLifetime, ILoggerProvider, ILogger
@@ -160,6 +162,53 @@ public class SignerFlowFixesTests : IAsyncLifetime, ILoggerProvider, ILogger
         }
         var mark = await readAsync(db => db.DocumentMarks.SingleAsync(m => m.DocumentId == sequential));
         Assert.Equal((DocumentMarkType.Signature, true, (string?)null), (mark.Type, mark.IsReadyToBeStamped, mark.ImageStorageId));
+    }
+
+    [Fact]
+    public async Task A_signer_added_to_a_concluded_documents_flow_is_told_and_reminded_to_sign()
+    {
+        var document = await createAsync(signer(ana, 1));
+        Assert.Equal(HttpStatusCode.OK, (await signAsync(document, ana)).StatusCode);
+        Assert.Equal(DocumentStatus.Concluded, await readAsync(db => db.Documents.Where(d => d.Id == document).Select(d => d.Status).SingleAsync()));
+
+        await jsonAsync(admin.PostAsJsonAsync($"api/documents/{document}/flow", new { addedFlowActions = new[] { signer(bia, 2) } }));
+
+        var action = await readAsync(db => db.Signers.SingleAsync(s => s.DocumentId == document && s.UserId == bia.Id));
+        Assert.Equal(ActionStatus.Pending, action.Status);
+        Assert.True(await readAsync(db => db.Notifications.AnyAsync(n => n.DocumentId == document && n.Recipient == bia.EmailAddress)));
+        Assert.True(await readAsync(db => db.Reminders.AnyAsync(r => r.FlowActionId == action.Id)));
+    }
+
+    [Fact]
+    public async Task A_simple_signature_keeps_the_signed_file_the_document_already_has()
+    {
+        var document = await createAsync(signer(bia, 1));
+        // The signed file an earlier signature left (certificate signatures stop at the PKI SDK licence here).
+        var cms = Guid.NewGuid().ToString();
+        using (var scope = host.Services.CreateScope())
+        {
+            await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.CMS, cms, SignerHostTests.pdf());
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            (await db.Documents.Include(d => d.SignedDocument).SingleAsync(d => d.Id == document)).SignedDocument.CMSStorageId = cms;
+            await db.SaveChangesAsync();
+        }
+
+        Assert.Equal(HttpStatusCode.OK, (await signAsync(document, bia)).StatusCode);
+
+        Assert.Equal(cms, await readAsync(db => db.Documents.Where(d => d.Id == document).Select(d => d.SignedDocument.CMSStorageId).SingleAsync()));
+        Assert.DoesNotContain(JobStorage.Current.GetMonitoringApi().EnqueuedJobs(HangfireQueues.Low, 0, 100),
+            j => j.Value.Job.Type == typeof(IDeleteBlobJob) && j.Value.Job.Args[1] as string == cms);
+    }
+
+    [Fact]
+    public async Task A_signers_pending_signature_tickets_are_for_their_own_actions_only()
+    {
+        var document = await createAsync(signer(ana, 1), signer(bia, 1));
+        var (key, ticket) = await linkAsync(document, ana);
+
+        var info = await jsonAsync(anyone.GetAsync($"api/documents/keys/{key}?ticket={Uri.EscapeDataString(ticket)}&getPendingSignatureTickets=true"));
+
+        Assert.Single(info["pendingSignatureTickets"]!);
     }
 
     [Fact]
