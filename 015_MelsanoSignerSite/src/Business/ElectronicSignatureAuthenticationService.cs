@@ -563,9 +563,9 @@ public partial class ElectronicSignatureAuthenticationService
         else
         {
             // The charge is paid but nothing matched the signer's CPF, so someone else paid. The
-            // count of invalid payments rises, and createPixAuthenticationOnGatewayAsync refuses
+            // count of invalid payments rises once per charge, and createPixAuthenticationOnGatewayAsync refuses
             // new charges once it reaches MaxOfInvalidPayments.
-            if (chargeResponse.Status == CobrancaStatus.CONCLUIDA)
+            if (chargeResponse.Status == CobrancaStatus.CONCLUIDA && pixAuthentication.Status != ElectronicSignaturePixAuthenticationStatus.WrongPayer)
             {
                 pixAuthentication.Status = ElectronicSignaturePixAuthenticationStatus.WrongPayer;
                 pixAuthentication.NumberOfInvalidPayments += 1;
