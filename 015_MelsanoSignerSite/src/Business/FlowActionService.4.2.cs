@@ -347,7 +347,7 @@ namespace Melsano.Signer.Site.Business
             if (string.IsNullOrEmpty(evidencesStorageId))
                 return null;
 
-            var stream = await blobStorage.OpenReadIfExistsAsync(BlobStorageFolders.SignatureEvidences, evidencesStorageId);
+            using var stream = await blobStorage.OpenReadIfExistsAsync(BlobStorageFolders.SignatureEvidences, evidencesStorageId);
             if (stream == null)
                 return null;
 
