@@ -282,13 +282,15 @@ public class UserRepository
         var query = this.users.AsQueryable();
 
         // Match by CPF identifier when the login username is a CPF, otherwise by contact email.
-        // Returns null when neither matches.
+        // Returns null when neither matches or the value to match is missing.
         if (this.oidcConfig.IsUsernameCpf())
         {
+            if (string.IsNullOrEmpty(subjectIdentities.IdCpf)) return null;
             query = query.Where(u => u.Identifier == subjectIdentities.IdCpf);
         }
         else
         {
+            if (string.IsNullOrEmpty(subjectIdentities.ContactEmail)) return null;
             query = query.Where(u => u.EmailAddress == subjectIdentities.ContactEmail);
         }
 
@@ -396,7 +398,7 @@ public class UserRepository
         var query =
         (
             from u in queryBase
-            select new { u.Id, u.Name, u.SocialName, u.EmailAddress, u.Identifier, u.Identifiers, u.Phone, u.RootRoleFlags, u.NotificationLanguageCode }
+            select new { u.Id, u.Name, u.SocialName, u.EmailAddress, u.Identifier, Identifiers = u.Identifiers.Where(i => i.DeleteDateUtc == null).ToList(), u.Phone, u.RootRoleFlags, u.NotificationLanguageCode }
         ).AsNoTracking();
 
         // The query is materialized first, and the language code is converted to an enum in memory
