@@ -46,4 +46,16 @@ public class SiteTemplateTests
         var refused = Assert.Throws<ApiException>(() => service.ReadFieldKeys(new MemoryStream([1, 2, 3])));
         Assert.Equal(ErrorCodes.InvalidParameterFileInvalid, refused.ErrorCode);
     }
+
+    [Fact]
+    public void KeysAfterAnEmptyValueAreFilled()
+    {
+        var localizer = new ServiceCollection().AddLogging().AddLocalization().BuildServiceProvider().GetRequiredService<IStringLocalizer<ErrorModelResource>>();
+        var service = new DocxService(new ExceptionBuilder(localizer));
+        using var template = docx("Hi {Name}, ", "{Title}{City} and {City}.");
+
+        using var filled = service.ReplaceKeysWithValues(template, new() { ["Name"] = "Ann", ["Title"] = "", ["City"] = "Rio" });
+        using var result = WordprocessingDocument.Open(filled, false);
+        Assert.Equal("Hi Ann, Rio and Rio.", result.MainDocumentPart!.Document.Body!.InnerText);
+    }
 }
