@@ -34,4 +34,16 @@ public class SiteDsrTests : SignerHostTests
         var refused = await Assert.ThrowsAnyAsync<Exception>(() => dsr.ProcessDsrRequest(request("ana@example.com", DsrSubjectRequestType.Access)));
         Assert.Contains(nameof(ErrorCodes.RIDIrequestfieldIsInvalid), refused.ToString());
     }
+
+    [Fact]
+    public async Task ARequestWithoutTheSubjectsEmailMatchesNoUser()
+    {
+        var bia = await addAsync(new Melsano.Signer.Site.Entities.User { Id = Guid.NewGuid(), Name = "Bia", Subject = "sub-bia" });
+        await addAsync(new Melsano.Signer.Site.Entities.Subscription { Id = Guid.NewGuid(), OwnerId = bia.Id, CreationDate = DateTimeOffset.Now, UpdateDate = DateTimeOffset.Now });
+        using var scope = host.Services.CreateScope();
+        var dsr = controller<DsrController>(scope);
+
+        var byCpf = new DsrRequestModel { ApiVersion = "1", SubjectRequestType = DsrSubjectRequestType.None, SubjectIdentities = [new SubjectIdentityModel { IdentityType = DsrSubjectIdentityType.CpfNumber, IdentityValue = "52998224725" }] };
+        Assert.Equal(DsrRequestStatus.NotFound, (await dsr.ProcessDsrRequest(byCpf)).RequestStatus);
+    }
 }
