@@ -1,9 +1,16 @@
 using Melsano.Signer.Api;
+using Melsano.Signer.Api.Documents;
+using Melsano.Signer.Api.FlowActions;
 using Melsano.Signer.Api.Folders;
+using Melsano.Signer.Api.Users;
+using Melsano.Signer.Site.Classes;
 using Melsano.Signer.Site.Controllers;
+using Melsano.Signer.Site.Entities;
 using Melsano.Spa.Api;
+using Melsano.Spa.Engine.Authentication;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
+using BlobStorage = Melsano.Signer.Site.Services.BlobStorage;
 
 namespace Signer.Tests;
 
@@ -13,6 +20,8 @@ namespace Signer.Tests;
 /// </summary>
 public class SiteFolderTests : SignerHostTests
 {
+    protected override string[] Settings => ["--SignatureTypes:Enabled=true"];
+
     [Fact]
     public async Task AnAdministratorCreatesATopLevelFolderThatTheRootFolderRoleLists()
     {
@@ -23,6 +32,31 @@ public class SiteFolderTests : SignerHostTests
         {
             var list = await controller<FoldersController>(scope, Roles.Administrator, Roles.RootFolder).List(new PaginatedSearchParams(), org.Id);
             Assert.Equal("Contracts", Assert.Single(list.Items).Name);
+        }
+    }
+
+    [Fact]
+    public async Task AMemberAddsADocumentToAnExistingFolder()
+    {
+        var bia = await addAsync(new User { Id = Guid.NewGuid(), Name = "Bia", Subject = "sub-bia", EmailAddress = "bia@example.com" });
+        FolderInfoModel folder;
+        using (var scope = host.Services.CreateScope())
+            folder = await controller<FoldersController>(scope).Create(new FolderCreateRequest { Name = "Contracts", OrganizationId = org.Id });
+
+        using (var scope = host.Services.CreateScope())
+        {
+            var documents = controller<DocumentsController>(scope, Roles.Signer);
+            documents.User.SetRootRole(RootRoles.DocumentCreator);
+            await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.Uploads, "upload-1", pdf());
+            var id = Assert.Single(await documents.Create(new CreateDocumentRequest
+            {
+                OrganizationId = org.Id,
+                FolderId = folder.Id,
+                Files = [new FileUploadModel { Id = "upload-1", Name = "contract.pdf", DisplayName = "Contract", ContentType = "application/pdf" }],
+                FlowActions = [new FlowActionCreateModel { Type = FlowActionType.Approver, Step = 1, User = new ParticipantUserModel { Id = bia.Id, Name = bia.Name, Email = bia.EmailAddress } }],
+                Observers = [],
+            })).DocumentId;
+            Assert.Equal(folder.Id, (await scope.ServiceProvider.GetRequiredService<AppDbContext>().Documents.FindAsync(id))!.FolderId);
         }
     }
 }
