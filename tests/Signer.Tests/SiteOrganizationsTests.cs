@@ -100,6 +100,35 @@ public class SiteOrganizationsTests : SignerHostTests
     }
 
     [Fact]
+    public async Task APersonalOrganizationsOwnerKeepsFolderAccessWhenTheirAccessIsUpdated()
+    {
+        var personal = await addAsync(new Subscription { Id = Guid.NewGuid(), Name = "Ana", OwnerId = ana.Id, CreationDate = DateTimeOffset.Now, UpdateDate = DateTimeOffset.Now });
+        var folder = await addAsync(new Folder { Id = Guid.NewGuid(), Name = "contracts", SubscriptionId = personal.Id, CreationDate = DateTimeOffset.Now, UpdateDate = DateTimeOffset.Now });
+        using var scope = host.Services.CreateScope();
+
+        await scope.ServiceProvider.GetRequiredService<Melsano.Signer.Site.Business.UpdateUserAccessService>().UpdateSubscriptionAccessAsync(personal.Id, ana.Id, default);
+
+        var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+        Assert.True(await db.FolderAccesses.AnyAsync(a => a.FolderId == folder.Id && a.AgentId == ana.Id));
+    }
+
+    [Fact]
+    public async Task TheDetailsCountDocumentsOfBothPendingStatuses()
+    {
+        foreach (var status in new[] { DocumentStatus.WaitingSignatures, DocumentStatus.DefinitionPending, DocumentStatus.Concluded })
+            await addAsync(new Document
+            {
+                Id = Guid.NewGuid(), Name = "contract", Key = Guid.NewGuid().ToString("N")[..10], Filename = "contract.pdf", FileSize = 1, MimeType = "application/pdf",
+                ChecksumMd5 = "0", FileStorageId = Guid.NewGuid().ToString(), Status = status, SignedDocument = new SignedDocument { Id = Guid.NewGuid() },
+                CreatedById = ana.Id, SubscriptionId = org.Id, CreationDate = DateTimeOffset.Now, UpdateDate = DateTimeOffset.Now,
+            });
+        using var scope = host.Services.CreateScope();
+
+        var details = await controller<OrganizationsController>(scope).GetDetails(org.Id);
+        Assert.Equal((2, 1), (details.TotalPendingDocuments, details.TotalConcludedDocuments));
+    }
+
+    [Fact]
     public async Task ContactsAreKeptPerOrganization()
     {
         using var scope = host.Services.CreateScope();
