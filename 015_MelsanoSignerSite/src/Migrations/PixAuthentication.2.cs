@@ -5,8 +5,6 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Melsano.Signer.Site.Migrations
 {
-    [DbContext(typeof(AppDbContext))]
-    [Migration("20210623154747_PixAuthentication")]
     public partial class PixAuthentication : Migration
     {
         /// <summary>

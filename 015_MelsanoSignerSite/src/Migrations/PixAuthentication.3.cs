@@ -7,13 +7,11 @@ using Microsoft.EntityFrameworkCore.Migrations;
 
 namespace Melsano.Signer.Site.Migrations
 {
-    [DbContext(typeof(AppDbContext))]
-    [Migration("20210623154747_PixAuthentication")]
     public partial class PixAuthentication : Migration
     {
         /// <summary>
-        /// Left empty; the migration identity comes from the attributes above, and its steps live
-        /// in the other partial.
+        /// Left empty; the migration identity comes from the attributes of the partial in
+        /// PixAuthentication.cs, and its steps live in the other partials.
         /// </summary>
         public PixAuthentication()
         {
