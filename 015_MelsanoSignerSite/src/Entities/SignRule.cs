@@ -53,11 +53,10 @@ public class SignRule : FlowAction, IUserNotifiable
     }
 
     [NotMapped]
-    public IEnumerable<AuthenticationTypes> RequiredAuthenticationToSignElectronically { get; set; }
+    public IEnumerable<AuthenticationTypes> RequiredAuthenticationToSignElectronically { get; set; } = new List<AuthenticationTypes>();
 
     /// <summary>
-    /// This throws if the flags were never set; it relies on
-    /// RequiredAuthenticationToSignElectronically being loaded.
+    /// The list starts empty until the flags column is loaded or it is assigned.
     /// </summary>
     [NotMapped]
     public bool AllowElectronicSignature => RequiredAuthenticationToSignElectronically.Count() > 0;
