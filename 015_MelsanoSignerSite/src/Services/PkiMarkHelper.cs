@@ -190,7 +190,7 @@ public class PkiMarkHelper
         var pdfMarks = new List<PdfMark>();
 
         // Initials images are fetched once for each distinct folder and storage id before the
-        // loop. This runs outside the per-mark try, so a failed fetch aborts the whole conversion.
+        // loop. A failed fetch is logged there, and only the marks of that image are dropped below.
         var imageDictionary = await loadSignatureInitialsImagesAsync(marks);
 
         foreach (var mark in marks)
@@ -251,8 +251,16 @@ public class PkiMarkHelper
         foreach (var group in groupedMarks)
         {
             // For a null folder, the enum's default value is used for the fetch, while the key
-            // keeps the null.
-            imageDictionary[group.Key] = await blobStorage.GetAsync(group.Key.ImageBlobStorageFolder.GetValueOrDefault(), group.Key.ImageStorageId!);
+            // keeps the null. An image that cannot be fetched here is logged and left to the
+            // per-mark handling, which drops only its marks.
+            try
+            {
+                imageDictionary[group.Key] = await blobStorage.GetAsync(group.Key.ImageBlobStorageFolder.GetValueOrDefault(), group.Key.ImageStorageId!);
+            }
+            catch (Exception ex)
+            {
+                logger.LogError(ex, "Error trying to load an initials image {ImageStorageId}", group.Key.ImageStorageId);
+            }
         }
 
         return imageDictionary;
