@@ -53,7 +53,7 @@ namespace Melsano.Signer.Site.Configuration
                     // Keeps the final segment only when the path has more than one slash. For
                     // example, "/verificar/ABC" redirects to "/validate/ABC", while "/verificar"
                     // redirects to plain "/validate".
-                    context.Response.Redirect(ValidatePath + (context.Request.Path.Value.IndexOf('/') != index ? "/" + path : string.Empty));
+                    context.Response.Redirect(ValidatePath + (context.Request.Path.Value.IndexOf('/') != index ? "/" + path : string.Empty) + context.Request.QueryString.Value);
                     return;
                 }
                 //  intercepts /validate to check the _format parameter
