@@ -588,7 +588,7 @@ namespace Melsano.Signer.Site.Services
             // The budget is measured on the finished text with an empty name, so it already counts
             // the prefix, the template text and the link. For example, a 100-character text leaves
             // 160 - 100 = 60 characters for the name.
-            var limitSMS = SMSMaxLength - text.Length;
+            var limitSMS = Math.Max(0, SMSMaxLength - text.Length);
 
             // Diacritics are stripped and the name is normalised before measuring, so the length
             // check applies to the characters actually sent.
