@@ -26,7 +26,8 @@ public class IuguErrorParser
         var messagesOfInvoiceAlreadyPaid = new List<string>()
         {
             "charge invoice must be pending",
-            "a fatura cobrada precisa estar pendente"
+            "a fatura cobrada precisa estar pendente",
+            "fatura cobrada precisa estar pendente"
         };
         
         if (String.IsNullOrEmpty(message))
