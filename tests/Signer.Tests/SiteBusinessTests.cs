@@ -71,6 +71,26 @@ public class SiteBusinessTests : SignerHostTests
     }
 
     [Fact]
+    public async Task AMeetingRecordingIsReachedAndDeletedOnlyThroughItsOwnDocument()
+    {
+        var other = await addAsync(document());
+        var doc = await addAsync(document());
+        var meeting = await addAsync(new Meeting { Id = Guid.NewGuid(), DocumentId = doc.Id, ExternalMeetingId = "recorded", Date = DateTimeOffset.Now, HasRecording = true });
+        using var scope = host.Services.CreateScope();
+        var documents = controller<DocumentsController>(scope);
+        async Task<bool> deletedAsync() => await scope.ServiceProvider.GetRequiredService<AppDbContext>().Meetings.IgnoreQueryFilters().AsNoTracking().AnyAsync(m => m.Id == meeting.Id && m.IsDeleted);
+
+        var ticket = await Assert.ThrowsAnyAsync<Melsano.Spa.Engine.ApiException<ErrorCodes>>(() => documents.GetMeetingDownloadTicket(other.Id, meeting.Id));
+        var delete = await Assert.ThrowsAnyAsync<Melsano.Spa.Engine.ApiException<ErrorCodes>>(() => documents.DeleteMeeting(other.Id, meeting.Id));
+        Assert.False(await deletedAsync());
+        Assert.NotNull((await documents.GetMeetingDownloadTicket(doc.Id, meeting.Id)).Location);
+        await documents.DeleteMeeting(doc.Id, meeting.Id);
+
+        Assert.Equal((ErrorCodes.MeetingNotFound, ErrorCodes.MeetingNotFound), (ticket.ErrorCode, delete.ErrorCode));
+        Assert.True(await deletedAsync());
+    }
+
+    [Fact]
     public async Task DocumentFlowIsCreatedWithItsStepsOnlyWithAnActionAndReadBack()
     {
         using var scope = host.Services.CreateScope();
