@@ -329,6 +329,32 @@ public class JobsTests : SignerHostTests
     }
 
     [Fact]
+    public async Task BatchJobsRunAgainOnACanceledBatchOrOneWhoseCancelWasRequestedHandleNoDocument()
+    {
+        var document = await addAsync(expiredDocument());
+        var canceled = await restorationBatchAsync(DocumentBatchStatus.Canceled, document.Id);
+        var signed = expiredDocument();
+        signed.Status = DocumentStatus.InProgress;
+        signed.ExpirationDate = null;
+        var action = new Melsano.Signer.Site.Entities.Signer { Id = Guid.NewGuid(), UserId = ana.Id, Step = 1, Status = ActionStatus.Pending, RequiredAuthenticationToSignElectronically = [AuthenticationTypes.SmsToken] };
+        signed.FlowActions.Add(action);
+        await addAsync(signed);
+        var canceling = await addAsync(new ElectronicSignatureBatch
+        {
+            Id = Guid.NewGuid(), AgentId = ana.Id, TotalDocumentsCount = 1, Status = DocumentBatchStatus.CancelRequested,
+            ArgumentsStorageId = await argumentsAsync(new ElectronicSignatureBatchArguments { Documents = [new ElectronicSignatureBatchDocument { DocumentId = signed.Id, FlowActionId = action.Id }] }),
+        });
+
+        await runAsync<IRestorationBatchJob>(j => j.RunAsync(canceled.Id, JobCancellationToken.Null));
+        await runAsync<IBatchElectronicSignatureJob>(j => j.RunAsync(canceling.Id, JobCancellationToken.Null));
+
+        Assert.Equal(DocumentBatchStatus.Canceled, await readAsync(db => db.RestorationBatches.Where(b => b.Id == canceled.Id).Select(b => b.Status).SingleAsync()));
+        Assert.Equal(DocumentStatus.Expired, await readAsync(db => db.Documents.Where(d => d.Id == document.Id).Select(d => d.Status).SingleAsync()));
+        var stored = await readAsync(db => db.ElectronicSignatureBatches.SingleAsync(b => b.Id == canceling.Id));
+        Assert.Equal((DocumentBatchStatus.Canceled, null), (stored.Status, stored.ResultStorageId));
+    }
+
+    [Fact]
     public async Task ElectronicSignatureBatchSignsUpToThePkiSdkLicenceAndRecordsTheRefusal()
     {
         var document = expiredDocument();
