@@ -26,8 +26,8 @@ namespace Melsano.Pki.Dinamo {
             if (Client == null) {
                 lock (this.locker) {
                     if (Client == null) {
-                        // If the connect step throws, the client field may stay unset or hold an
-                        // unconnected client, depending on where the failure happens.
+                        // The client field is set only once connected, so if the connect step
+                        // throws, it stays unset and the next call tries again.
                         this.ConnectClient();
                     }
                 }

@@ -21,8 +21,9 @@ namespace Melsano.Pki.Dinamo {
         internal override void ConnectClient() {
             // A fresh client is created and authenticated with the bearer token; this runs under
             // the base class lock.
-            Client = new DinamoClient();
-            Client.ConnectToken(address, userId, token);
+            var client = new DinamoClient();
+            client.ConnectToken(address, userId, token);
+            Client = client;
         }
     }
 }
