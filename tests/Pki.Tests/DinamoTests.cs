@@ -45,6 +45,25 @@ public class DinamoTests
     }
 
     [Fact]
+    public void ConnectorConnectsAgainAfterAFailedFirstConnect()
+    {
+        // The module is not reachable yet at the first use, so that connect fails; the next use connects.
+        var address = "dinamo-late-module-" + Guid.NewGuid();
+        using var connector = DinamoClientConnectorFactory.Create(address, "operator", "secret");
+        var csp = new DinamoPrivateKey(connector, "signing-key").GetSignatureCsp(DigestAlgorithm.SHA256);
+        var hash = SHA256.HashData(new byte[] { 1, 2, 3 });
+        Assert.Throws<DinamoException>(() => csp.SignHash(hash));
+
+        using var rsa = RSA.Create(2048);
+        var (_, der) = TestCertificates.SelfSigned();
+        DinamoClient.CreateModule(address, "operator", "secret");
+        DinamoClient.AddKeyAndCertificate(address, "signing-key", rsa, "signing-cert", der);
+        var signature = csp.SignHash(hash);
+
+        Assert.True(rsa.VerifyHash(hash, signature, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1));
+    }
+
+    [Fact]
     public void WrongPasswordIsRefusedByTheHsm()
     {
         using var connector = DinamoClientConnectorFactory.Create(Address, "operator", "wrong");
