@@ -35,20 +35,24 @@ public class Pkcs11Tests
         // Environment.SetEnvironmentVariable does not change on Linux.
         Environment.SetEnvironmentVariable("SOFTHSM2_CONF", conf);
         Assert.Equal(0, setenv("SOFTHSM2_CONF", conf, 1));
-        var init = Process.Start(new ProcessStartInfo("softhsm2-util", $"--init-token --free --label pki-tests --so-pin 5678 --pin {Pin}")
+        // A second token, for the test that counts the keys it makes.
+        foreach (var label in new[] { "pki-tests", "pki-tests-keys" })
         {
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-        })!;
-        init.WaitForExit();
-        Assert.Equal(0, init.ExitCode);
+            var init = Process.Start(new ProcessStartInfo("softhsm2-util", $"--init-token --free --label {label} --so-pin 5678 --pin {Pin}")
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            })!;
+            init.WaitForExit();
+            Assert.Equal(0, init.ExitCode);
+        }
         return true;
     }
 
-    private static Pkcs11Token openToken(Pkcs11TokenStore store)
+    private static Pkcs11Token openToken(Pkcs11TokenStore store, string label = "pki-tests")
     {
         Assert.True(token.Value);
-        return store.GetTokens().Single(t => t.TokenInfo.Label?.Trim() == "pki-tests");
+        return store.GetTokens().Single(t => t.TokenInfo.Label?.Trim() == label);
     }
 
     [Fact]
@@ -74,6 +78,20 @@ public class Pkcs11Tests
         Assert.NotEqual(plaintext, ciphertext);
         Assert.Equal(plaintext, pkcs11Token.DecryptAes(key, iv, ciphertext));
         Assert.Single(pkcs11Token.GetSecretKeys());
+    }
+
+    [Fact]
+    public void SecretKeysReadAgainIncludeAKeyMadeSince()
+    {
+        Assert.True(token.Value);
+        using var store = Pkcs11TokenStore.Load(Library, new StaticLoginProvider(Pin), true);
+        var pkcs11Token = openToken(store, "pki-tests-keys");
+        pkcs11Token.GenerateAesKey(256, "generated");
+        Assert.Single(pkcs11Token.GetSecretKeys());
+
+        pkcs11Token.ImportAesKey(new byte[32], "imported");
+
+        Assert.Equal(new[] { "generated", "imported" }, pkcs11Token.GetSecretKeys().Select(k => k.Label).OrderBy(l => l));
     }
 
     [Fact]
