@@ -8,6 +8,7 @@ namespace Melsano.WebPKI.API {
       public AuthorizeMultipleSignaturesDialog(string websiteUrl, string certificateSubject, int signatureCount, bool allowDontAskAgain) {
          InitializeComponent();
          this.Dispatcher.UnhandledException += Dispatcher_UnhandledException;
+         this.Closed += (s, e) => this.Dispatcher.UnhandledException -= Dispatcher_UnhandledException;
          WebsiteLabel.Content = websiteUrl;
          CertificateLabel.Content = certificateSubject;
          // Shows the count as given; zero or negative values are not checked.
