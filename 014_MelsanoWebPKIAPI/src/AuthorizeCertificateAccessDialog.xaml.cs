@@ -8,6 +8,7 @@ namespace Melsano.WebPKI.API {
       public AuthorizeCertificateAccessDialog(string websiteUrl) {
          InitializeComponent();
          this.Dispatcher.UnhandledException += Dispatcher_UnhandledException;
+         this.Closed += (s, e) => this.Dispatcher.UnhandledException -= Dispatcher_UnhandledException;
          WebsiteLabel.Text = websiteUrl;
       }
 
