@@ -19,6 +19,7 @@ namespace Melsano.WebPKI.API {
 			// Exceptions thrown by the action on this dispatcher are recorded so that Show can
 			// rethrow them after the dialog closes.
 			this.Dispatcher.UnhandledException += new DispatcherUnhandledExceptionEventHandler(Dispatcher_UnhandledException);
+			this.Closed += (s, e) => this.Dispatcher.UnhandledException -= Dispatcher_UnhandledException;
 			this.MessageLabel.Content = message;
 			this.Title = Melsano.WebPKI.API.Language.GetString<Messages>(Melsano.WebPKI.API.Messages.Alert);
 			this.action = action;
