@@ -1,4 +1,6 @@
+using System.ComponentModel.DataAnnotations;
 using Melsano.FaceTec.Api.Liveness;
+using Melsano.FaceTec.Api.Match;
 using Melsano.FaceTec.Client;
 using Melsano.FaceTec.Engine;
 using Microsoft.Extensions.Configuration;
@@ -92,5 +94,22 @@ public class FaceTecTests
         Assert.True(response.WasProcessed);
         Assert.False(response.Success);
         Assert.Contains("POST /liveness-3d", server.Calls);
+    }
+
+    /// <summary>A match request's threshold is required: one posted without it fails validation, as ASP.NET Core
+    /// validates a bound body, instead of matching at level 0.</summary>
+    [Fact]
+    public void MatchRequests_WithoutTheThresholdAreInvalid()
+    {
+        static bool valid<T>(string json)
+        {
+            var request = System.Text.Json.JsonSerializer.Deserialize<T>(json, new System.Text.Json.JsonSerializerOptions(System.Text.Json.JsonSerializerDefaults.Web))!;
+            return Validator.TryValidateObject(request, new ValidationContext(request), new List<ValidationResult>(), validateAllProperties: true);
+        }
+
+        Assert.False(valid<FaceTecMatch2d2dRequest>("""{"image0":"AQ==","image1":"Ag=="}"""));
+        Assert.True(valid<FaceTecMatch2d2dRequest>("""{"image0":"AQ==","image1":"Ag==","minMatchLevel":0}"""));
+        Assert.False(valid<FaceTecMatch3d2dFacePortraitRequest>("""{"subjectIdentifier":"ana","image":"AQ=="}"""));
+        Assert.True(valid<FaceTecMatch3d2dFacePortraitRequest>("""{"subjectIdentifier":"ana","image":"AQ==","minMatchLevel":3}"""));
     }
 }
