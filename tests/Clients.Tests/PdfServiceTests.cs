@@ -35,4 +35,26 @@ public class PdfServiceTests
         var error = await Assert.ThrowsAsync<PdfServiceException>(() => client.ValidatePdfAAsync(new ValidatePdfARequest { InputBlob = new BlobReference { Folder = "docs", Name = "notes.txt" } }));
         Assert.Equal(ErrorCodes.InvalidPdfFile, error.ErrorCode);
     }
+
+    /// <summary>Answers every call with the service's error status (422) and no body.</summary>
+    private sealed class BodilessErrorServer : StandInServer
+    {
+        protected override Answer Respond(System.Net.HttpListenerRequest request, byte[] body) => new(422, "application/json", []);
+    }
+
+    [Fact]
+    public async Task ValidatePdfA_ErrorWithoutABodyIsStillPdfServiceException()
+    {
+        using var server = new BodilessErrorServer();
+        var services = new ServiceCollection();
+        services.AddPdfService().Configure(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["PdfService:Endpoint"] = server.Url,
+            ["PdfService:ApiKey"] = "key",
+        }).Build().GetSection("PdfService"));
+        var client = services.BuildServiceProvider().GetRequiredService<IPdfServiceClient>();
+
+        var error = await Assert.ThrowsAsync<PdfServiceException>(() => client.ValidatePdfAAsync(new ValidatePdfARequest { InputBlob = new BlobReference { Folder = "docs", Name = "declared.pdf" } }));
+        Assert.Null(error.ErrorCodeStr);
+    }
 }
