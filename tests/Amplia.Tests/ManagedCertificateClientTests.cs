@@ -1,6 +1,9 @@
 using System.Net;
 using System.Text;
 using Melsano.Amplia.Api;
+using Melsano.Amplia.Api.CertificateFormatting;
+using Melsano.Amplia.Api.IssueProcedure;
+using Melsano.Amplia.Api.Orders;
 using Melsano.Amplia.Api.ManagedCertificates;
 using Melsano.Amplia.Client;
 using Melsano.Amplia.Client.CertificateManagement;
@@ -33,6 +36,7 @@ public class ManagedCertificateClientTests
             if (newSession != null)
             {
                 response.Headers.Add("X-Session-State", newSession);
+                response.Headers.Add("X-Issue-Session-State", newSession);
                 response.Headers.Add("X-Session-Expires-In", "600000");
             }
             return response;
@@ -127,5 +131,30 @@ public class ManagedCertificateClientTests
         var expired = new ManagedCertificateSession { State = "x", ExpiresOn = DateTimeOffset.Now.AddSeconds(-1) };
         await Assert.ThrowsAsync<InvalidOperationException>(() => client(fake).CreateOtpClientAsync(expired));
         Assert.Empty(fake.Requests);
+    }
+
+    /// <summary>The end user's issue procedure (012's AmpliaService): a session saved with Serialize and restored
+    /// keeps the confirmation mode its start reported, so completing it unconfirmed is still refused.</summary>
+    [Fact]
+    public async Task RestoredIssueSessionStillNeedsItsConfirmation()
+    {
+        var fake = new FakeAmplia();
+        fake.Answer = (path, session) => path switch
+        {
+            "/api/v4/issue-procedure" => (HttpStatusCode.OK, new StartIssueProcedureResponse4
+            {
+                Success = true, ConfirmationMode = IssueProcedureConfirmationModes.Phone,
+                Order = new OrderModel2 { Id = Guid.NewGuid(), Parameters = new PkiBrazilCertificateParameters { Name = "ANA" } },
+            }, "s1"),
+            _ => (HttpStatusCode.NotFound, null, null)
+        };
+        var amplia = AmpliaServicesFactory.GetService(new AmpliaOptions { Endpoint = "https://amplia.test/", ApiKey = "app|key" }, new HttpClient(fake));
+
+        var started = await amplia.StartIssueProcedureAsync("secret");
+        var restored = IssueSession.Deserialize(started.Serialize());
+
+        Assert.Equal(IssueProcedureConfirmationModes.Phone, restored.ConfirmationMode);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => amplia.CompleteIssueProcedureAsync(restored, "csr"));
+        Assert.DoesNotContain(fake.Requests, r => r.Path.Contains("completion"));
     }
 }
