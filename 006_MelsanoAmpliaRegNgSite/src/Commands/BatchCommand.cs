@@ -150,18 +150,7 @@ public abstract class BatchCommand<TEntity> : ICommand where TEntity : IHasId
           if (CommonArgs.SaveChangesStrategy == SaveChangesStrategies.OnEntry)
           {
             // Only this entry's changes are unsaved: undo them, keeping the batch's other entities tracked.
-            foreach (var entry in DbContext.ChangeTracker.Entries().Where(en => en.State != EntityState.Unchanged).ToList())
-            {
-              if (entry.State == EntityState.Added)
-              {
-                entry.State = EntityState.Detached;
-              }
-              else
-              {
-                entry.CurrentValues.SetValues(entry.OriginalValues);
-                entry.State = EntityState.Unchanged;
-              }
-            }
+            DbContext.ChangeTracker.UndoPendingChanges();
           }
           Console.WriteLine($"({totalIndex}/{total}) [ERROR] {e.Message}");
         }

@@ -89,18 +89,7 @@ public class FillServicePlacesIgbeCodeCommand : ICommand
                     errorCount++;
 
                     // Drop the unsaved changes of this place so later saves do not carry them.
-                    foreach (var entry in dbContext.ChangeTracker.Entries().Where(e => e.State != EntityState.Unchanged).ToList())
-                    {
-                        if (entry.State == EntityState.Added)
-                        {
-                            entry.State = EntityState.Detached;
-                        }
-                        else
-                        {
-                            entry.CurrentValues.SetValues(entry.OriginalValues);
-                            entry.State = EntityState.Unchanged;
-                        }
-                    }
+                    dbContext.ChangeTracker.UndoPendingChanges();
 
                     Console.WriteLine($"({index}) Error processing ibge code for {sp.Id}: {ex.Message}");
                 }

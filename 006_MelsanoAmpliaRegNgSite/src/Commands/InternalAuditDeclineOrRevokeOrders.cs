@@ -85,16 +85,7 @@ public class InternalAuditDeclineOrRevokeOrders : ICommand
             }
             catch (Exception)
             {
-                foreach (var entry in dbContext.ChangeTracker.Entries().ToList())
-                {
-                    if (entry.State == EntityState.Added)
-                        entry.State = EntityState.Detached;
-                    else if (entry.State == EntityState.Modified || entry.State == EntityState.Deleted)
-                    {
-                        entry.CurrentValues.SetValues(entry.OriginalValues);
-                        entry.State = EntityState.Unchanged;
-                    }
-                }
+                dbContext.ChangeTracker.UndoPendingChanges();
                 errors.Add(order.Number);
             }
         }
