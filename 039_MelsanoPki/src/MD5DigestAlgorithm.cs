@@ -69,7 +69,7 @@ namespace Melsano.Pki {
 		/// </summary>
 		public override string XmlUri {
 			// Must match the URI exactly as it appears in XML signature documents.
-			get { return "http://www.w3.org/2001/04/xmlenc#md5"; }
+			get { return "http://www.w3.org/2001/04/xmldsig-more#md5"; }
 		}
 
 
