@@ -22,7 +22,7 @@ namespace Melsano.Lapp.Api {
 		/// Whole seconds plus offset only, so sub-second parts are lost on a round trip.
 		/// </summary>
 		protected static string ToJson(DateTimeOffset d) {
-			return d.ToString("yyyy-MM-ddTHH:mm:sszzz");
+			return d.ToString("yyyy-MM-ddTHH:mm:sszzz", System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		protected static string ToJson(byte[] b) {
@@ -37,7 +37,7 @@ namespace Melsano.Lapp.Api {
 		/// </summary>
 		protected static DateTimeOffset DateFromJson(string s) {
 			DateTimeOffset dt;
-			DateTimeOffset.TryParse(s, out dt);
+			DateTimeOffset.TryParse(s, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out dt);
 			return dt;
 		}
 
