@@ -452,7 +452,7 @@ namespace Melsano.Pki
             // thisUpdate is used as the thisUpdate of every single response. An unset value
             // encodes DateTimeOffset's default.
             DerGeneralizedTime producedAt = new DerGeneralizedTime(ThisUpdate.UtcDateTime);
-            DerGeneralizedTime nextUpdate = new DerGeneralizedTime(NextUpdate.UtcDateTime);
+            DerGeneralizedTime nextUpdate = NextUpdate == default(DateTimeOffset) ? null : new DerGeneralizedTime(NextUpdate.UtcDateTime);
             // producedAt is taken from the system clock at build time, not from PkiTimeProvider.
             DerGeneralizedTime responseTime = new DerGeneralizedTime(DateTimeOffset.UtcNow.UtcDateTime);
             Asn1EncodableVector responseEntries = new Asn1EncodableVector();
