@@ -578,7 +578,10 @@ namespace Melsano.Pki {
 
             if (revoked != null)
             {
-                RevocationReason = (RevocationReasons)revoked.RevocationReason;
+                if (revoked.HasRevocationReason)
+                {
+                    RevocationReason = (RevocationReasons)revoked.RevocationReason;
+                }
                 // Revocation time is taken as UTC.
                 RevocationDate = new DateTimeOffset(revoked.RevocationTime, TimeSpan.Zero);
             }
