@@ -47,10 +47,10 @@ namespace Melsano.Pki
         public static readonly PKAlgorithm EC = new ECPKAlgorithm();
 
         /// <summary>
-        /// Only RSA is registered here. All the lookups below search this list, so any algorithm
+        /// RSA and DSA are registered here. All the lookups below search this list, so any algorithm
         /// left out of it makes them return null.
         /// </summary>
-        private static List<PKAlgorithm> instances = new List<PKAlgorithm>() { RSA };
+        private static List<PKAlgorithm> instances = new List<PKAlgorithm>() { RSA, DSA };
 
         internal static PKAlgorithm GetInstance(AlgorithmIdentifier algId)
         {
