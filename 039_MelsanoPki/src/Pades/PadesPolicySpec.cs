@@ -165,14 +165,19 @@ namespace Melsano.Pki.Pades
         public void ClearTrustArbitrators(bool propagateToTimestampPolicies = false)
         {
             // This only empties this policy's own arbitrator chain. The timestamp validation spec
-            // is cleared only when propagation is requested and both StamperSpecs and its
-            // TimestampValidationSpec exist.
+            // and the CMS signature timestamp policy are cleared only when propagation is
+            // requested and the respective spec exists.
             linkedTrustArbitrator.Clear();
 
             if (propagateToTimestampPolicies && StamperSpecs != null && StamperSpecs.TimestampValidationSpec != null)
             {
                 // False is passed so the timestamp spec does not pass the clear on any further.
                 StamperSpecs.TimestampValidationSpec.ClearTrustArbitrator(false);
+            }
+
+            if (propagateToTimestampPolicies && SignerSpecs.CmsSignatureTimestampPolicy != null)
+            {
+                SignerSpecs.CmsSignatureTimestampPolicy.ClearTrustArbitrator(false);
             }
         }
 
@@ -915,7 +920,7 @@ namespace Melsano.Pki.Pades
                 spec.SignerSpecs.PolicyOid = Oids.IcpBrasil.PadesAdrTempoV13;
                 spec.SignerSpecs.PolicyUri = new Uri("http://politicas.icpbrasil.gov.br/PA_PAdES_AD_TB_v1_3.der");
                 spec.SignerSpecs.PolicyDigest = new DigestAlgorithmAndValue(
-                    DigestAlgorithm.SHA256,
+                    DigestAlgorithm.SHA512,
                     PkiUtil.DecodeHexString("95288ca4b8f9a5a39c637a3a13afcb9b406e55c399ab211235fcabc53e4e67acbb09274f6b38482c0cc7a0383d7a732b3ff4a7a2c46098b814e8800f43f6ffb2")
                 );
 
