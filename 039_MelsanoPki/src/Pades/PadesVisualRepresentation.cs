@@ -244,7 +244,7 @@ namespace Melsano.Pki.Pades {
 
 		/// <summary>
 		/// Builds the newer representation from the obsolete settings. Static position wins over
-		/// PagePosition; any PagePosition other than LastPage becomes a new page.
+		/// PagePosition; any PagePosition other than NewPage becomes a footnote.
 		/// </summary>
 		internal PadesVisualRepresentation2 ToPadesVisualRepresentation2() {
 			var newVisualRepr = new PadesVisualRepresentation2();
@@ -262,9 +262,9 @@ namespace Melsano.Pki.Pades {
 					},
 					MeasurementUnits = PadesMeasurementUnits.PdfPoints,
 				};
-			} else if (this.PagePosition == PadesVisualPosition.LastPage) {
-				// LastPage maps to a footnote on page -1 with the argument 1; both values are
-				// passed through unchanged to GetFootnote.
+			} else if (this.PagePosition != PadesVisualPosition.NewPage) {
+				// Footnote and LastPage map to a footnote on page -1 (the last page) with one row;
+				// both values are passed through unchanged to GetFootnote.
 				newVisualRepr.Position = PadesVisualAutoPositioning.GetFootnote(-1, 1);
 			} else {
 				newVisualRepr.Position = PadesVisualAutoPositioning.GetNewPage();
