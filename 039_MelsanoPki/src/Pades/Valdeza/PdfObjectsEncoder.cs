@@ -1272,8 +1272,8 @@ namespace Melsano.Pki.Pades.Valdeza
 
             if (conformanceEl != null && partEl != null)
             {
-                part = conformanceEl.InnerText;
-                conformance = partEl.InnerText;
+                part = partEl.InnerText;
+                conformance = conformanceEl.InnerText;
             }
             else
             {
