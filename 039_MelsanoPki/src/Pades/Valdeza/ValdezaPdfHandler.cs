@@ -309,7 +309,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 		}
 
 		public void SetSigningDateM(DateTimeOffset signingDateM) {
-			getCryptoDictionary().Date = new PdfDate(signingDateM.DateTime);
+			getCryptoDictionary().Date = new PdfDate(signingDateM.LocalDateTime);
 		}
 
 		public void SetSigningReason(string signingReason) {
