@@ -143,9 +143,10 @@ namespace Melsano.Pki.Stores
                 Logger.Warning(ex, "Failed to download CRL from {0}", uri);
             }
             // The LAPP service is also asked when the endpoint's CRL decodes but is older than the
-            // cached one. If LAPP fails too, that decoded but stale CRL is still kept in crl.
+            // cached one. If LAPP fails too, that decoded but stale CRL is discarded.
             if (!InternalUtil.TryDecodeCrl(encodedCrl, uri, out crl) || !LocalCrlCache.Instance.IsLatestCrl(uri, crl))
             {
+                crl = null;
                 encodedCrl = LappClient.Instance.DownloadLatestCrl(uri);
 
                 // try to decode received bytes as CRL
@@ -184,7 +185,12 @@ namespace Melsano.Pki.Stores
             // download, not from this call. For example, a start at 10:00:00 with a 30 s timeout
             // ends polling at 10:00:30 whenever the call is made. The indexer throws if that URI
             // has no recorded start time.
-            var timeOutTime = preemtiveCrlDownloadTimeMap[uri.ToString()] + maxCrlTimeout;
+            DateTimeOffset startTime;
+            lock (preemtiveCrlDownloadTaskMap)
+            {
+                startTime = preemtiveCrlDownloadTimeMap[uri.ToString()];
+            }
+            var timeOutTime = startTime + maxCrlTimeout;
 
             // The cache is polled every 500 ms until the timeout or the cutoff passes, whichever
             // comes first. This blocks the calling thread.
@@ -207,10 +213,9 @@ namespace Melsano.Pki.Stores
         /// <param name="uri">Specifies the URI of the CA whose CRLs is to be downloaded</param> 
         internal void CheckAndStartPreemptiveCrl(Uri uri)
         {
-            // The lookup is checked once outside the lock to avoid locking on every call, then
-            // again inside it so only one task is started per URI. The time map is written under
-            // the same lock.
-            if (PkiConfig.PreemptiveCrlDownload && !preemtiveCrlDownloadTaskMap.ContainsKey(uri.ToString()))
+            // The lookup is checked inside the lock so only one task is started per URI. The time
+            // map is written under the same lock.
+            if (PkiConfig.PreemptiveCrlDownload)
             {
                 lock (preemtiveCrlDownloadTaskMap)
                 {
