@@ -39,12 +39,12 @@ namespace Melsano.Pki.Stores
         /// <returns>A task to be waited if necessary</returns>
         public Task StartPreemptiveDownload()
         {
-            // StartNew with an async lambda returns a Task<Task>. The outer task finishes at the
-            // first await, not when the loop ends, and the loop never ends on its own.
+            // StartNew with an async lambda returns a Task<Task>. It is unwrapped so the returned
+            // task follows the loop, and the loop never ends on its own.
             return Task.Factory.StartNew(async () =>
             {
                 await preemptiveDownloadWorkAsync();
-            }, System.Threading.CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+            }, System.Threading.CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default).Unwrap();
         }
 
 
@@ -77,7 +77,15 @@ namespace Melsano.Pki.Stores
                 // download fails or its CRL is not the latest one cached.
                 if (!InternalUtil.TryDecodeCrl(encodedCrl, crlUri, out crl) || !LocalCrlCache.Instance.IsLatestCrl(crlUri, crl))
                 {
-                    encodedCrl = LappClient.Instance.DownloadLatestCrl(crlUri);
+                    try
+                    {
+                        encodedCrl = LappClient.Instance.DownloadLatestCrl(crlUri);
+                    }
+                    catch (Exception ex)
+                    {
+                        encodedCrl = null;
+                        Logger.Warning(ex, "Failed to download CRL from LAPP service for issuer " + crlUri.AbsoluteUri);
+                    }
                     // try to decode received bytes as CRL
                     Crl lappCrl;
                     if (InternalUtil.TryDecodeCrl(encodedCrl, crlUri, out lappCrl))
