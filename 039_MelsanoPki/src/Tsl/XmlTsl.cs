@@ -140,7 +140,7 @@ namespace Melsano.Pki.Tsl
 
 			// The signature is configured with this.xmlTslSchemeInfo node. 
 			var signedXml = new ExtendedSignedXml((XmlElement)this.xmlTslSchemeInfo);
-			signedXml.LoadXml((XmlElement)this.xmlTslSchemeInfo);
+			signedXml.LoadXml((XmlElement)this.xmlTslSignInfo);
 
 			// The signature is checked against the certificate embedded in SchemeInformation. That
 			// certificate is only trusted through the validation at the end of this method.
@@ -166,7 +166,7 @@ namespace Melsano.Pki.Tsl
 						openXml(xmlTsl);
 						// The signature is configured with this.xmlTslSchemeInfo node. 
 						var signedXml2 = new ExtendedSignedXml((XmlElement)this.xmlTslSchemeInfo);
-						signedXml2.LoadXml((XmlElement)this.xmlTslSchemeInfo);
+						signedXml2.LoadXml((XmlElement)this.xmlTslSignInfo);
 						if (!signedXml2.PkiCheckSignature(cert2, true)) {
 							vr.AddError(new ValidationItem(ValidationItemTypes.SignatureAlgorithmValidationFailed,
 								Language.GetString<TslMessageKeys>(TslMessageKeys.InvalidTslSignature, new object[] { SchemeInfo.OperatorName.First().ToString() })
@@ -189,12 +189,12 @@ namespace Melsano.Pki.Tsl
 		}
 
 		protected override SchemeInformation getSchemeInfo() {
-			return new XmlSchemeInformation(this.xmlTrustServiceProviderList);
+			return new XmlSchemeInformation(this.xmlTslSchemeInfo);
 		}
 
 		protected override List<TrustServiceProvider> getTrustServiceProviders() {
 			var trustList = new List<TrustServiceProvider>();
-			foreach (var xmlTsp in this.xmlTslSignInfo.SelectNodes("TrustServiceProvider", this.nsmgr)) {
+			foreach (var xmlTsp in this.xmlTrustServiceProviderList.SelectNodes("TrustServiceProvider", this.nsmgr)) {
 				try {
 					trustList.Add(new XmlTrustServiceProvider((XmlNode)xmlTsp));
 				} catch (Exception e) {
