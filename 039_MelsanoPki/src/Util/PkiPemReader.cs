@@ -133,7 +133,7 @@ namespace Melsano.Pki.Util
 					// from the private scalar.
 					if (bits != null)
 					{
-						pubSpec = BCSecurity.PublicKeyFactory.CreateKey(new BCAsn1X509.SubjectPublicKeyInfo(ai, (BCAsn1.Asn1Encodable)bits));
+						pubSpec = BCSecurity.PublicKeyFactory.CreateKey(new BCAsn1X509.SubjectPublicKeyInfo(ai, bits.GetBytes()));
 					}
 					else
 					{
