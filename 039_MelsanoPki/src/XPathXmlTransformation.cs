@@ -23,7 +23,7 @@ namespace Melsano.Pki
             // With no expression given, the filter excludes the Signature element and everything
             // inside it. This is the usual enveloped-signature filter, and it needs the Signature
             // namespace prefix bound.
-            this.xpath = xpath ?? $"not(ancestor-or-self::{XmlNames.XmlDSig.Signature.Namespace}:{XmlNames.XmlDSig.Signature.LocalName})";
+            this.xpath = xpath ?? $"not(ancestor-or-self::{XmlNames.XmlDSig.Signature.Prefix}:{XmlNames.XmlDSig.Signature.LocalName})";
             this.nsm = nsm;
         }
 
@@ -41,6 +41,9 @@ namespace Melsano.Pki
         {
             // Use native transformation from .NET
             var xElem = new XmlDocument().CreateElement(XmlNames.XmlDSig.XPath.LocalName);
+            // The Signature prefix used by the default expression is bound to the XML-DSig namespace;
+            // declarations from the namespace manager below take precedence.
+            xElem.SetAttribute($"xmlns:{XmlNames.XmlDSig.Signature.Prefix}", XmlNames.XmlDSig.Signature.Namespace);
             // Each namespace is declared on the XPath element, so prefixes used in the expression
             // resolve when the transform runs.
             Nsm?.Namespaces?.ForEach(ns => 
