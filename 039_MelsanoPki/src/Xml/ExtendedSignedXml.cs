@@ -210,7 +210,10 @@ namespace Melsano.Pki.Xml {
 		}
 
 		private static bool hasRule(XmlElement element, Dictionary<XmlNodeName, XmlNodeName> rules) {
-			return rules.Keys.Any(x => x.LocalName == element.LocalName && x.Namespace == element.NamespaceURI);
+			var parent = element.ParentNode as XmlElement;
+			return parent != null && rules.Any(x =>
+				x.Key.LocalName == parent.LocalName && (string.IsNullOrEmpty(x.Key.Namespace) || x.Key.Namespace == parent.NamespaceURI) &&
+				x.Value.LocalName == element.LocalName && (string.IsNullOrEmpty(x.Value.Namespace) || x.Value.Namespace == element.NamespaceURI));
 		}
 	}
 }
