@@ -100,21 +100,21 @@ namespace Melsano.Pki.Xml {
 		private static void addOcspRef(XmlElement node, Ocsp ocsp, DigestAlgorithm h) {
 			byte[] ocspHash = h.ComputeHash(ocsp.GetEncodedValue());
 			addDigestAlgAndValueType(appendChild(node, XmlNames.Xades.DigestAlgAndValue), new DigestAlgorithmAndValue(h, ocspHash));
-			appendChild(node, XmlNames.Xades.OCSPIdentifier);
-			appendChild(node, XmlNames.Xades.ProducedAt).InnerText = ocsp.ThisUpdate.ToXmlDateTime();
-			appendChild(node, XmlNames.Xades.ResponderID);
+			var ocspIdentifier = appendChild(node, XmlNames.Xades.OCSPIdentifier);
+			appendChild(ocspIdentifier, XmlNames.Xades.ProducedAt).InnerText = ocsp.ThisUpdate.ToXmlDateTime();
+			var responderId = appendChild(ocspIdentifier, XmlNames.Xades.ResponderID);
 			// ResponderID is an ASN.1 CHOICE: explicit tag 1 carries the responder's name and tag
-			// 0 the key hash. Those map to ByName and ByKey, and any other tag writes neither
+			// 2 the key hash. Those map to ByName and ByKey, and any other tag writes neither
 			// child.
 			var tagged = (Asn1TaggedObject)BasicOcspResponse.GetInstance(ocsp.GetAsn1Encodable()).TbsResponseData.ResponderID.ToAsn1Object();
 			if (tagged.TagNo == 1) {
 				var name = Name.GetInstance(X509Name.GetInstance(tagged, true));
-				appendChild(node, XmlNames.Xades.ByName).InnerText = name.ToString(true);
-			} else if (tagged.TagNo == 0) {
+				appendChild(responderId, XmlNames.Xades.ByName).InnerText = name.ToString(true);
+			} else if (tagged.TagNo == 2) {
 				// The key identifier is written base64-encoded, which is the form getOcspReference
 				// decodes back with FromBase64.
 				var keyIdentifier = Convert.ToBase64String(Asn1OctetString.GetInstance(tagged, true).GetOctets());
-				appendChild(node, XmlNames.Xades.ByKey).InnerText = keyIdentifier;
+				appendChild(responderId, XmlNames.Xades.ByKey).InnerText = keyIdentifier;
 			}
 		}
 
@@ -264,7 +264,7 @@ namespace Melsano.Pki.Xml {
 
 			if (crlIdentifierNode != null) {
 				XmlNode issuerNode = crlIdentifierNode.SelectSingleNode(string.Format("./xades:{0}", XmlNames.Xades.Issuer), ns);
-				reference.Issuer = Name.GetInstance(new X509Name(issuerNode.InnerText));
+				reference.Issuer = Name.GetInstance(new X509Name(true, issuerNode.InnerText));
 
 				XmlNode issueTimeNode = crlIdentifierNode.SelectSingleNode(string.Format("./xades:{0}", XmlNames.Xades.IssueTime), ns);
 				// IssueTime is parsed with DateTimeOffset.Parse, so a missing or unparsable value
@@ -299,7 +299,7 @@ namespace Melsano.Pki.Xml {
 					}
 					XmlNode byNameNode = responderIdNode.SelectSingleNode(string.Format("./xades:{0}", XmlNames.Xades.ByName), ns);
 					if (byNameNode != null) {
-						reference.IssuerName = Name.GetInstance(new X509Name(byNameNode.InnerText));
+						reference.IssuerName = Name.GetInstance(new X509Name(true, byNameNode.InnerText));
 					}
 				}
 			}
