@@ -230,7 +230,7 @@ namespace Melsano.Pki.Xml
             if (xpath == null)
             {
                 /* default insertion point */
-                xpath = "ds:Signature";
+                xpath = ".";
                 insertionOption = XmlInsertionOptions.AppendSibling;
             }
 
