@@ -77,6 +77,8 @@ namespace Melsano.Pki.Xml {
 
 		private XmlDocument _document;
 
+		private Func<string, byte[]> _detachedResourceResolver;
+
 		// XmlElements
 		private XmlElement _signedInfoElement;
 		private XmlElement _signedPropertiesElement; // optional
@@ -413,6 +415,7 @@ namespace Melsano.Pki.Xml {
 			}
 
 			// Process the references to external resources
+			_detachedResourceResolver = detachedResourceResolver;
 			processReferences();
 
 
@@ -449,8 +452,11 @@ namespace Melsano.Pki.Xml {
 					content = SignedDetachedResourceContent;
 				} else if (reference.Uri != String.Empty && !reference.Uri.StartsWith("#")) {
 					if (SignedDetachedResourceContent == null) {
+						if (_detachedResourceResolver == null) {
+							throw new InvalidOperationException("The Reference element points to a detached resource and neither the SignedDetachedResourceContent property nor a detached resource resolver is set, preventing the validation of the signed data object");
+						}
 						try {
-							content = new WebClient().DownloadData(reference.Uri);
+							content = _detachedResourceResolver(reference.Uri);
 						} catch (Exception ex) {
 							throw new Exception("Could not resolve the reference " + reference.Uri, ex);
 						}
@@ -466,6 +472,7 @@ namespace Melsano.Pki.Xml {
 					newReference.TransformChain = reference.TransformChain;
 					newReference.Type = reference.Type;
 					newReference.Uri = reference.Uri;
+					xmlReferencesList.Add(newReference);
 				} else {
 					xmlReferencesList.Add(reference);
 				}
@@ -631,7 +638,8 @@ namespace Melsano.Pki.Xml {
 					.Where(
 						e => 
 							(e.NamespaceURI != XmlNames.XAdESNamespace &&
-							e.NamespaceURI != XmlNames.XmlDSig.Namespace) ||
+							e.NamespaceURI != XmlNames.XmlDSig.Namespace &&
+							e.NamespaceURI != XmlNames.XadesV141.ArchiveTimeStamp.Namespace) ||
 							!knownPropertyNames.Any(known => known == e.LocalName));
 				if (unknownElements.Any()) {
 					results.AddFailure(new ValidationItem(ValidationItemTypes.UnknownUnsignedAttributesPresent, "Signature Validation Failed (4.4.2.2) - Unknown Qualifying Properties: {0}", string.Join(", ", unknownElements.Select(e => e.Name))), policy.ValidationLevels);
