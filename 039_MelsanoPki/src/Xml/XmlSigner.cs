@@ -592,7 +592,7 @@ namespace Melsano.Pki.Xml {
 			AddReferences(signedXml, _digestAlgorithm, _policy);
 
 			// Add key information if needed
-			if(_policy.Generation.X509DataCertificates != InclusionLevel.None && _policy.Generation.IncludeSigningCertificateProperty != InclusionLevel.None && _policy.Generation.IncludeSigningCertificateProperty != InclusionLevel.CertificateAuthoritiesOnly) {
+			if((_policy.Generation.X509DataCertificates != InclusionLevel.None && _policy.Generation.IncludeSigningCertificateProperty != InclusionLevel.None && _policy.Generation.IncludeSigningCertificateProperty != InclusionLevel.CertificateAuthoritiesOnly) || _policy.Generation.X509DataCertificates == InclusionLevel.WholeChain || _policy.Generation.X509DataCertificates == InclusionLevel.CertificateAuthoritiesOnly) {
 				// The chain is filled only when certificates may be embedded, so the issuer loop
 				// below can walk Issuer links.
 				_signerCertificate.TryFillChain(_policy.GetCertificateStore());
