@@ -22,12 +22,12 @@ namespace Melsano.Amplia.Api.Orders
         }
 
         /// <summary>
-        /// The anonymous type hashes the UserNotices list reference, so equal objects holding
-        /// different list instances can hash differently.
+        /// The hash covers Oid and StatementUrl only, so equal objects holding different
+        /// UserNotices list instances hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return new { Oid, StatementUrl, UserNotices }.GetHashCode();
+            return new { Oid, StatementUrl }.GetHashCode();
         }
 
         /// <summary>
