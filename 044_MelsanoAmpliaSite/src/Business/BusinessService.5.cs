@@ -228,6 +228,9 @@ public partial class BusinessService : EngineBusinessService<EntitiesRepository,
 			if (template.Format != request.Parameters.Format)
 				throw new ApiException(ErrorCodes.RequestOrderTemplateFormatMismatch, $"Cannot update an order for {request.Parameters.Format} certificate based on template {template.Name} ({template.Id}) because it only issues {template.Format} certificates");
 
+			if (template.Kind != order.Kind)
+				throw new ApiException(ErrorCodes.RequestOrderCAKindMismatch, $"Cannot update an order for {order.Kind} certificate based on template {template.Name} ({template.Id}) because it only issues {template.Kind} certificates");
+
 			if (request.ValidityEnd is not null && !template.AllowCustomValidity)
 				throw new ApiException(ErrorCodes.RequestOrderForbidsCustomValidity, $"The template {template.Name} ({template.Id}) forbids the specification of a custom validity");
 
@@ -246,7 +249,7 @@ public partial class BusinessService : EngineBusinessService<EntitiesRepository,
 			formatter.FillFromCertificate(request.Parameters, certificate);
 		}
 
-		TemplateParameters? templateParams = order.Template?.GetParameters();
+		TemplateParameters? templateParams = template?.GetParameters();
 
 		CertificateParameters normalizedParams = formatter.ValidateOrder(request.Parameters, templateParams);
 
@@ -389,6 +392,8 @@ public partial class BusinessService : EngineBusinessService<EntitiesRepository,
 
 			if (data.PkiBrazil.RGNumero is not null)
 				pkiBrazilCertificateParams.RGNumero = data.PkiBrazil.RGNumero;
+
+			order.SetParameters(pkiBrazilCertificateParams);
 		}
 
 		addEvent(EventTypes.OrderUpdated, order);
