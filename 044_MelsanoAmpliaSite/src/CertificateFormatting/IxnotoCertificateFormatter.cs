@@ -30,6 +30,7 @@ public class IxnotoCertificateFormatter : BaseCertificateFormatter<IxnotoCertifi
         if (certParams.Type == IxnotoCertificateTypes.Person)
         {
             if (!string.IsNullOrEmpty(certParams.CompanyName)) throw new ApiException(ErrorCodes.InvalidPostBody, $"{certParams.Type} certificates cannot have a {nameof(certParams.CompanyName)}");
+            if (string.IsNullOrEmpty(certParams.CedulaDeIdentidad) && string.IsNullOrEmpty(certParams.Passport)) throw new ApiException(ErrorCodes.InvalidPostBody, $"{certParams.Type} certificates must have a {nameof(certParams.CedulaDeIdentidad)} or a {nameof(certParams.Passport)}");
             // A person identified only by passport must give a country, since a passport number
             // alone does not say which country issued it.
             if (string.IsNullOrEmpty(certParams.CedulaDeIdentidad) && !string.IsNullOrEmpty(certParams.Passport) && string.IsNullOrEmpty(certParams.Country)) throw new ApiException(ErrorCodes.InvalidPostBody, $"{certParams.Type} certificates with passport number only must have a {nameof(certParams.Country)} parameter");
