@@ -286,10 +286,9 @@ namespace Melsano.Amplia.Site.Classes
 		}
 
 		/// <summary>
-		/// Uses a's length; b must be at least that long, and a longer b still compares equal on
-		/// its prefix.
+		/// Arrays of different lengths never compare equal.
 		/// </summary>
-		public static bool ByteArraysEqual(byte[] a, byte[] b) => ByteArraysEqual(a, 0, b, 0, a.Length);
+		public static bool ByteArraysEqual(byte[] a, byte[] b) => a.Length == b.Length && ByteArraysEqual(a, 0, b, 0, a.Length);
 
 		public static EncryptionParameters GetEncryptionParameters(EncryptionAlgorithms algorithm)
 		{
