@@ -196,16 +196,20 @@ public class RepairBlobStorageCommand : ICommand {
       // Scanning from the highest Id down reaches the newest CRLs first.
       query = query.OrderByDescending(crl => crl.Id);
 
-      await foreach (var crl in query.AsAsyncEnumerable().WithCancellation(cancellationToken)) {
-        var exists = await blobStorage.ExistsAsync(BlobStorageFolders.Crls, getCrlBlobName(crl));
-        if (!exists) {
-          await channelWriter.WriteAsync(crl, cancellationToken);
+      try {
+        await foreach (var crl in query.AsAsyncEnumerable().WithCancellation(cancellationToken)) {
+          var exists = await blobStorage.ExistsAsync(BlobStorageFolders.Crls, getCrlBlobName(crl));
+          if (!exists) {
+            await channelWriter.WriteAsync(crl, cancellationToken);
+          }
         }
+      } catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested) {
+        logger.LogError(ex, "Error scanning CRL blobs");
+      } finally {
+        // Completing the writer lets the ReadAllAsync loops end once the channel is empty; after
+        // cancellation the readers stop on the token instead.
+        channelWriter.Complete();
       }
-
-      // Completing the writer lets the ReadAllAsync loops end once the channel is empty; after
-      // cancellation the readers stop on the token instead.
-      channelWriter.Complete();
     }
   }
 
