@@ -63,9 +63,9 @@ public class AmpliaConfig
 
         if (commaSeparatedList is not null)
         {
-            // Empty entries are dropped before trimming, so a whitespace-only entry such as " " is
-            // kept as an empty string.
-            list.AddRange(commaSeparatedList.Split(',', StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()));
+            // Entries are trimmed before empty ones are dropped, so a whitespace-only entry such as " " is
+            // dropped as well.
+            list.AddRange(commaSeparatedList.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
         }
 
         if (legacyList is not null)
