@@ -22,9 +22,9 @@ public class OidcConfigurator : IConfigureOptions<OidcConfig>
     {
         if (appConfig.Value.UseCustomStaticHomePage)
         {
-            // Since "/private" starts with a slash, it replaces any path on the site URI, so a
-            // site at a subpath still redirects to the host root plus /private.
-            options.RedirectUri = new Uri(generalConfig.Value.GetSiteUri(), "/private").AbsoluteUri;
+            // "/private" is appended to the site URI, so a site at a subpath redirects to its own
+            // private area.
+            options.RedirectUri = generalConfig.Value.GetSiteUri().AbsoluteUri.TrimEnd('/') + "/private";
         }
     }
 }
