@@ -77,6 +77,8 @@ public class CrlsController : BusinessController
     {
         var ca = await businessService.GetCAAsync(caId);
 
+        await auth.RequirePermissionAsync(User, ca, Melsano.Amplia.Api.Permissions.Download);
+
         var response = await businessService.GetCrlsFromCAAsync(ca, searchParams);
 
         // Each page item is converted to the API model, and the paging data is kept as returned.
