@@ -105,13 +105,14 @@ public class CheckStaleManagedCertificatesJob : BaseJob
 
 	private async Task deleteExpiredCertificateKeysAsync(CancellationToken cancellationToken)
 	{
+		var failedCertList = new List<ManagedCertificate>();
 		List<ManagedCertificate> managedCertificatesBatch;
 		do
 		{
-			// The filter matches keys not yet marked deleted. A deletion that fails leaves its key
-			// matching, so the row can appear again in the next batch.
+			// The filter matches keys not yet marked deleted. Certificates whose key deletion
+			// failed are excluded so the same failing rows are not fetched again.
 			managedCertificatesBatch = await entitiesRepository.ManagedCertificates
-				.Where(mc => mc.DateExpiresUtc < timeProvider.Now.UtcDateTime && !mc.Key.DateDeletedUtc.HasValue)
+				.Where(mc => mc.DateExpiresUtc < timeProvider.Now.UtcDateTime && !mc.Key.DateDeletedUtc.HasValue && !failedCertList.Contains(mc))
 				.Take(certificateManagementConfig.Value.ExpirationCheckBatchSize)
 				.ToListAsync(cancellationToken);
 
@@ -128,6 +129,7 @@ public class CheckStaleManagedCertificatesJob : BaseJob
 					// One failed deletion is logged and skipped so the rest of the batch still
 					// gets processed.
 					Logger.LogError(ex, "Failed to delete key for managed certificate {Id}", managedCertificate.Id);
+					failedCertList.Add(managedCertificate);
 				}
 			}
 
