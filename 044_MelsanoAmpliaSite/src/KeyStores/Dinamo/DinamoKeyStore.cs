@@ -360,7 +360,7 @@ public class DinamoKeyStore : BaseKeyStore<DinamoKeyStoreConfig>
             {
                 throw new InvalidOperationException();
             }
-            using var csp = await keyStore.ConnectPartitionPinAsync(new KeyStorePartitionInfo(keyParams.UserId, null), legacyPin, false, false);
+            using var csp = await keyStore.ConnectPartitionPinAsync(new KeyStorePartitionInfo(keyParams.UserId, new PartitionState().Serialize()), legacyPin, false, false);
             return await csp.SignHashAsync(keyParams, hash, hashAlgorithm, null, default);
         }
 
