@@ -1,5 +1,6 @@
 using Melsano.Spa.Engine;
 using Newtonsoft.Json;
+using System.Globalization;
 
 namespace Melsano.Amplia.Site.KeyStores.Kryptus.Kmip.MessageObjects;
 
@@ -94,9 +95,9 @@ public class KmipStructureItem<TList> : KmipItem<List<TList>>
 public class KmipDateTimeItem : KmipItem<string?>
 {
     /// <summary>
-    /// Serialized through DateTime.ToString, so the text follows the current culture's format.
+    /// Serialized as ISO 8601 text in UTC, independent of the current culture.
     /// </summary>
-    public override string? Value => DateTime.ToString();
+    public override string? Value => DateTime.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture);
 
     public DateTime DateTime { get; }
 
