@@ -172,9 +172,14 @@ namespace Melsano.Amplia.Site.KeyStores
 
         public void Dispose()
         {
-            TokenStore.Dispose();
-
-            semaphore.Release();
+            try
+            {
+                TokenStore.Dispose();
+            }
+            finally
+            {
+                semaphore.Release();
+            }
             logger.LogInformation("Released synchronization context for module {Module} in {ElapsedMilliseconds} ms", module, sw.ElapsedMilliseconds);
         }
     }
