@@ -12,7 +12,10 @@ public static class AppDictionaryExtensions
     {
         foreach (var key in collection.AllKeys)
         {
-            // The key can be null in a NameValueCollection; it is used here as if it never is.
+            // The key can be null in a NameValueCollection; such entries are skipped.
+            if (key == null)
+                continue;
+
             if (!items.TryGetValue(key!, out var values))
             {
                 values = new List<string>();
