@@ -60,6 +60,16 @@ namespace Melsano.AmpliaReg.Api.Users
         {
             return Subject == other.Subject;
         }
+
+        public override bool Equals(object obj)
+        {
+            return obj is UserModel<TSubscriptionAccessModel, TRootRoles> other && Equals(other);
+        }
+
+        public override int GetHashCode()
+        {
+            return Subject?.GetHashCode() ?? 0;
+        }
     }
 
     /// <summary>
