@@ -173,9 +173,9 @@ namespace Melsano.Commons.BlobStorage.AwsS3
         /// <returns>Awaitable task.</returns>
         public async Task<BlobInfo> GetBlobInfoAsync(string folder, string blobName)
         {
-            // Not wrapped in runFuncAsync, so a missing blob surfaces as the raw
-            // AmazonS3Exception, not BlobNotFoundException.
-            var response = await amazonS3.GetObjectMetadataAsync(BucketName, BlobUtil.FormatBlobName(folder, blobName));
+            // Wrapped in runFuncAsync, so a missing blob surfaces as BlobNotFoundException.
+            var response = await runFuncAsync(folder, blobName, async () =>
+                await amazonS3.GetObjectMetadataAsync(BucketName, BlobUtil.FormatBlobName(folder, blobName)));
 
             return new BlobInfo
             (
