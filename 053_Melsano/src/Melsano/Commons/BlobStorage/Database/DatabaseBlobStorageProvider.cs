@@ -334,7 +334,7 @@ internal class DatabaseBlobStorageProvider
 			.Select(sid => int.TryParse(sid, out int idNum) ? idNum : throw new ArgumentException("Invalid segment ID: '" + sid + "'"))
 			.ToList();
 		Dictionary<int, BlobSegment> segmentsById = await dbContext.Segments.AsNoTracking()
-			.Where(s => parsedSegmentIds.Contains(s.Id))
+			.Where(s => s.UploadId == session.UploadId && parsedSegmentIds.Contains(s.Id))
 			.ToDictionaryAsync(s => s.Id);
 		var segments = parsedSegmentIds.ConvertAll(id =>
 			segmentsById.TryGetValue(id, out BlobSegment? s) ? s :
