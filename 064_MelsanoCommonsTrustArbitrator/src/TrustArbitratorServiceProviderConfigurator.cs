@@ -67,7 +67,7 @@ namespace Melsano.Commons.TrustArbitrator
                     throw new InvalidOperationException($"Trust arbitrator not configured: '{name}'");
             }
 
-            serviceConfigSection!.Bind(options);
+            serviceConfigSection?.Bind(options);
         }
     }
 }
