@@ -8,11 +8,12 @@ public class WhatsappOptions
 	/// Specify "Simulator" if you want to simulate Whatsapp sending to console instead of sending.
 	/// Specify "Zenvia" if you want to use the Zenvia provider.
 	/// </summary>
-	public string Type { get; set; } = "Meta";
+	public string Type { get; set; } = string.Empty;
 	/// <summary>
 	/// Use optional FallbackType when Type is not specified and more than 1 provider is registered that returns true for IsConfigured()
+	/// (Meta unless set; the simulator counts as configured by default).
 	/// </summary>
-	public string? FallbackType { get; set; }
+	public string? FallbackType { get; set; } = "Meta";
 	/// <summary>
 	/// Set to true to prevent delivery of Whatsapp messages regardless of configuration and set Type 
 	/// </summary>
