@@ -29,6 +29,7 @@ namespace Melsano.CrossAuthenticator.Database
 
         private static SQLiteAsyncConnection Database => lazyInitializer.Value;
         private static bool initialized = false;
+        private readonly Task initTask;
 
         public static AccountsDatabase Instance
         {
@@ -45,7 +46,8 @@ namespace Melsano.CrossAuthenticator.Database
 
         private AccountsDatabase()
         {
-            Util.SafeFireAndForget(InitializeAsync(), false, null);
+            initTask = InitializeAsync();
+            Util.SafeFireAndForget(initTask, false, null);
         }
 
         private async Task InitializeAsync()
@@ -63,35 +65,61 @@ namespace Melsano.CrossAuthenticator.Database
 
         public async Task<Account> GetAccountAsync(string guid)
         {
+            await initTask;
             await Semaphore.WaitAsync();
-            var account = await Database.Table<Account>().FirstOrDefaultAsync(acc => acc.Guid == guid);
-            Semaphore.Release();
-            return account;
+            try
+            {
+                return await Database.Table<Account>().FirstOrDefaultAsync(acc => acc.Guid == guid);
+            }
+            finally
+            {
+                Semaphore.Release();
+            }
         }
 
         public async Task<List<Account>> GetAccountsAsync()
         {
+            await initTask;
             await Semaphore.WaitAsync();
-            var accounts = await Database.Table<Account>().ToListAsync();
-            Semaphore.Release();
-            return accounts;
+            try
+            {
+                return await Database.Table<Account>().ToListAsync();
+            }
+            finally
+            {
+                Semaphore.Release();
+            }
         }
 
         public async Task<bool> DeleteAllAsync()
         {
+            await initTask;
             await Semaphore.WaitAsync();
-            await Database.DeleteAllAsync<Account>();
-            Semaphore.Release();
+            try
+            {
+                await Database.DeleteAllAsync<Account>();
+            }
+            finally
+            {
+                Semaphore.Release();
+            }
             return true;
         }
 
         public async Task<bool> ExistsAsync(string issuer, string user)
         {
+            await initTask;
             await Semaphore.WaitAsync();
-            // Matches on the issuer and user pair, not on Guid.
-            var existing = await Database.Table<Account>().FirstOrDefaultAsync(acc => acc.User == user && acc.Issuer == issuer);
-            Semaphore.Release();
-            return existing != null;
+            try
+            {
+                // Matches on the issuer and user pair, not on Guid.
+                var existing = await Database.Table<Account>().FirstOrDefaultAsync(acc => acc.User == user && acc.Issuer == issuer);
+                return existing != null;
+            }
+            finally
+            {
+                Semaphore.Release();
+            }
         }
 
         public async Task<string> GetSecretAsync(string guid)
@@ -116,8 +144,14 @@ namespace Melsano.CrossAuthenticator.Database
             var acc = await GetAccountAsync(guid);
 
             await Semaphore.WaitAsync();
-            await Database.DeleteAsync<Account>(acc.Id);
-            Semaphore.Release();
+            try
+            {
+                await Database.DeleteAsync<Account>(acc.Id);
+            }
+            finally
+            {
+                Semaphore.Release();
+            }
         }
 
         public async Task<Account> InsertOrUpdateAsync(Account account)
@@ -127,9 +161,16 @@ namespace Melsano.CrossAuthenticator.Database
             {
                 account.Guid = $"{Guid.NewGuid()}";
 
+                await initTask;
                 await Semaphore.WaitAsync();
-                await Database.InsertAsync(account);
-                Semaphore.Release();
+                try
+                {
+                    await Database.InsertAsync(account);
+                }
+                finally
+                {
+                    Semaphore.Release();
+                }
 
                 return account;
             }
@@ -139,8 +180,14 @@ namespace Melsano.CrossAuthenticator.Database
                 if (existingAcc != null)
                 {
                     await Semaphore.WaitAsync();
-                    await Database.UpdateAsync(account);
-                    Semaphore.Release();
+                    try
+                    {
+                        await Database.UpdateAsync(account);
+                    }
+                    finally
+                    {
+                        Semaphore.Release();
+                    }
                     return account;
                 }
             }
