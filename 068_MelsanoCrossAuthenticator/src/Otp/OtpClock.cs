@@ -28,15 +28,21 @@ namespace Melsano.CrossAuthenticator.Otp
 		public static async Task<TimeSpan> GetTimeCorrectionAsync()
 		{
 			await Semaphore.WaitAsync();
-			// The first caller fetches server time once. Later calls reuse the offset until
-			// RefreshTimeCorrectionAsync replaces it.
-			if (!cachedTimeCorrection.HasValue)
+			TimeSpan cached;
+			try
 			{
-				await refreshNowAsync();
+				// The first caller fetches server time once. Later calls reuse the offset until
+				// RefreshTimeCorrectionAsync replaces it.
+				if (!cachedTimeCorrection.HasValue)
+				{
+					await refreshNowAsync();
+				}
+				cached = cachedTimeCorrection.Value;
 			}
-			TimeSpan cached = cachedTimeCorrection.Value;
-
-			Semaphore.Release();
+			finally
+			{
+				Semaphore.Release();
+			}
 
 			return cached;
 		}
@@ -60,7 +66,7 @@ namespace Melsano.CrossAuthenticator.Otp
 			}
 			catch (Exception ex)
 			{
-				throw new Exception("It wasn't possible to sync the correction minutes", ex);
+				System.Diagnostics.Debug.WriteLine(new Exception("It wasn't possible to sync the correction minutes", ex));
 			}
 			finally
 			{
