@@ -12,8 +12,9 @@ namespace Melsano.DataAnnotations
         public ValidationResult Validate(object value, ValidationContext validationContext, RequiredNonDefaultAttribute attribute)
         {
             // Activator.CreateInstance needs a parameterless constructor, so a reference type
-            // without one throws here.
-            if (value != null && !object.Equals(value, Activator.CreateInstance(value.GetType())))
+            // without one has no default instance and any non-null value of it counts as set.
+            Type type = value?.GetType();
+            if (value != null && ((!type.IsValueType && type.GetConstructor(Type.EmptyTypes) == null) || !object.Equals(value, Activator.CreateInstance(type))))
             {
                 return ValidationResult.Success;
             }
