@@ -70,7 +70,7 @@ namespace Melsano.FaceTec.Client
                 // keeps the path relative to Endpoint, and the trailing slash keeps the last
                 // segment when assets are resolved against it.
                 proxyAssetsPath = proxyAssetsPath.TrimStart('/').TrimEnd('/') + "/";
-                assetsBaseUrl = new System.Uri(new System.Uri(localSettings.Endpoint), proxyAssetsPath).ToString();
+                assetsBaseUrl = new System.Uri(new System.Uri(localSettings.Endpoint.TrimEnd('/') + "/"), proxyAssetsPath).ToString();
             }
 
             // Each key prefers the local setting and falls back to the remote one field by field.
