@@ -6,11 +6,11 @@ namespace Microsoft.AspNetCore.Http
     {
         /// <summary>
         /// Builds the headers forwarded to the biometric server; an X-FT-IPAddress request header
-        /// overrides the clientIpAddress argument.
+        /// is used only when no clientIpAddress argument is given.
         /// </summary>
         public static FaceTecApiHeaders GetFaceTecServerApiHeaders(this HttpRequest request, string? clientIpAddress = default)
         {
-            if (request?.Headers?.ContainsKey("X-FT-IPAddress") is true)
+            if (string.IsNullOrEmpty(clientIpAddress) && request?.Headers?.ContainsKey("X-FT-IPAddress") is true)
             {
                 clientIpAddress = request.Headers["X-FT-IPAddress"].ToString();
             }
