@@ -465,11 +465,11 @@ namespace Melsano.Pki.BrazilTrustServices {
 				var response = await sendUserRequestAsync(session, HttpMethod.Post, "oauth/signature", request, null, null, false);
 				session.SignatureOperations++;
 				var responseBody = await response.Content.ReadAsAsync<SignatureResponse>();
-				// The projection walks the returned list only to get the index i. Each signature
+				// The projection walks the requested hashes to get the index i. Each signature
 				// is then looked up by id "{operationId}_{i}", so the output follows the order of
 				// the request, not the order of the response. If the service returns fewer entries
-				// than hashes were sent, the result is shorter and no exception is thrown.
-				var signatures = responseBody.Signatures.Select((s, i) => {
+				// than hashes were sent, the missing id throws.
+				var signatures = request.Hashes.Select((h, i) => {
 					// A missing id throws, so a partial or mismatched response never yields a null
 					// entry in the result.
 					var value = responseBody.Signatures?.FirstOrDefault(c => c.Id == $"{operationId}_{i}")?.RawSignature;
