@@ -34,9 +34,14 @@ namespace Melsano.Pki.BrazilTrustServices {
 		protected override HttpClient GetHttpClient(string name) {
 
 			int serviceIndex;
-			// The first lookup runs without the lock. The second lookup inside the lock stops two
+			bool found;
+			// The first lookup also takes the lock, as the dictionary must not be read while
+			// another thread adds to it. The second lookup inside the lock stops two
 			// threads from giving the same new name two different indexes.
-			if (!serviceIndexes.TryGetValue(name, out serviceIndex)) {
+			lock (serviceIndexes) {
+				found = serviceIndexes.TryGetValue(name, out serviceIndex);
+			}
+			if (!found) {
 				lock (serviceIndexes) {
 					if (!serviceIndexes.TryGetValue(name, out serviceIndex)) {
 						// Indexes are handed out in first-seen order: the first name gets 0, the
