@@ -97,9 +97,9 @@ namespace Melsano.RestClient
                 this.HttpClient = (messageHandler != null)
                                     ? new HttpClient(messageHandler)
                                     : new HttpClient();
-                // The client timeout is set only on a client built here; a supplied HttpClient
-                // keeps its own, and the shorter of the two ends the request.
-                this.HttpClient.Timeout = this.Timeout;
+                // A client built here gets no timeout of its own, so the per-request timer ends
+                // the request; a supplied HttpClient keeps its own, and the shorter of the two ends the request.
+                this.HttpClient.Timeout = System.Threading.Timeout.InfiniteTimeSpan;
             }
         }
 
@@ -319,11 +319,13 @@ namespace Melsano.RestClient
 
                 // The timeout is checked separately so it can be told apart from the caller's own
                 // cancellation.
-                var ctTimeout = new CancellationTokenSource(Timeout).Token;
+                using var ctsTimeout = new CancellationTokenSource(Timeout);
+                var ctTimeout = ctsTimeout.Token;
+                using var ctsLinked = CancellationTokenSource.CreateLinkedTokenSource(ct, ctTimeout);
 
                 try
                 {
-                    httpResponse = await this.HttpClient.SendAsync(request, CancellationTokenSource.CreateLinkedTokenSource(ct, ctTimeout).Token)
+                    httpResponse = await this.HttpClient.SendAsync(request, ctsLinked.Token)
                                                         .ConfigureAwait(false);
                 }
                 catch (OperationCanceledException) when (ctTimeout.IsCancellationRequested)
