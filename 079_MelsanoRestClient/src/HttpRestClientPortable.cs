@@ -33,7 +33,7 @@ namespace Melsano.RestClient
             this.CustomRequestHeaders = new Dictionary<string, string>();
             // A null timeout means DefaultTimeout, 60 seconds.
             if (timeout.HasValue) { this.Timeout = timeout.Value; } else { this.Timeout = DefaultTimeout; }
-            this.httpClient = new HttpClient();
+            this.httpClient = new HttpClient { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
         }
 
         /// <summary>
@@ -165,11 +165,13 @@ namespace Melsano.RestClient
             try
             {
                 var timeout = this.Timeout;
-                var serverTask = this.httpClient.SendAsync(r);
+                using var cts = new System.Threading.CancellationTokenSource();
+                var serverTask = this.httpClient.SendAsync(r, cts.Token);
                 // Timeout is read once per call, so changing it affects later requests only.
                 var completed = await Task.WhenAny(serverTask, Task.Delay(timeout)).ConfigureAwait(false);
                 if (completed != serverTask)
                 {
+                    cts.Cancel();
                     // Thrown inside the try, so callers see a RestUnreachableException whose inner
                     // exception is this TimeoutException.
                     throw new TimeoutException("The REST request timed out after " + timeout);
