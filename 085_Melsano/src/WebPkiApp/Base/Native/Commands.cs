@@ -292,6 +292,8 @@ namespace Melsano.WebPkiApp.Base.Native {
         [Command]
         public async Task<ResultWrapper> SignWithTelreTo(SignWithTelreToRequest request) {
             var url = request.TelreToUrl;
+            if (!string.IsNullOrEmpty(url) && !melsanoTelreToUrls.Any(u => (url.TrimEnd('/') + "/").StartsWith(u, StringComparison.OrdinalIgnoreCase)))
+                throw new WebPkiException("The TelreToUrl is not one of the allowed URLs", ErrorCodes.SdkBadArgument);
 
             Logger.Info("Sign with TelreTo on URL " + url);
 
