@@ -423,11 +423,15 @@ namespace Melsano.WebPkiApp.Base.Renderers
             {
                 try
                 {
-                    var resources = request.GetResources();
-                    var allow = await PermissionsUtil.CheckCameraAllowedAsync();
+                    var resources = request.GetResources()?.Where(r => r == PermissionRequest.ResourceVideoCapture || r == PermissionRequest.ResourceAudioCapture).ToArray() ?? new string[0];
+                    var allow = resources.Length > 0 && await PermissionsUtil.CheckCameraAllowedAsync();
                     if (allow)
                     {
                         allow &= await PermissionsUtil.CheckMicrophoneAllowedAsync();
+                    }
+                    if (allow)
+                    {
+                        allow &= await confirmMediaAccessAsync(request.Origin?.ToString());
                     }
                     if (allow)
                     {
@@ -440,6 +444,24 @@ namespace Melsano.WebPkiApp.Base.Renderers
                     Logger.Warn(e, "Error requesting permission");
                 }
                 base.OnPermissionRequest(request);
+            }
+
+            private static System.Threading.Tasks.Task<bool> confirmMediaAccessAsync(string origin)
+            {
+                var tcs = new System.Threading.Tasks.TaskCompletionSource<bool>();
+                var activity = Xamarin.Essentials.Platform.CurrentActivity;
+                if (activity == null)
+                {
+                    tcs.TrySetResult(false);
+                    return tcs.Task;
+                }
+                new AlertDialog.Builder(activity)
+                    .SetMessage($"{origin} wants to use the camera and microphone.")
+                    .SetPositiveButton("Allow", (s, e) => tcs.TrySetResult(true))
+                    .SetNegativeButton("Deny", (s, e) => tcs.TrySetResult(false))
+                    .SetCancelable(false)
+                    .Show();
+                return tcs.Task;
             }
         }
 
