@@ -37,6 +37,7 @@ namespace Melsano.WebPkiApp.Base.Services
                 // Tapping outside must not close the dialog, or the awaited task would never
                 // complete.
                 dialog.SetCanceledOnTouchOutside(false);
+                dialog.SetCancelable(false);
                 dialog.Show();
 
                 // The message view exists only after Show, so restyling must follow it.
