@@ -39,7 +39,7 @@ namespace Melsano.Commons.BlobStorage
             if (blobBasicInfo is BlobInfo blobInfo) return blobInfo;
             if (string.IsNullOrEmpty(blobBasicInfo.Name))
                 throw new InvalidOperationException("The given BlobBasicInfo does not have the Name property filled");
-            return await this.provider.GetBlobInfoAsync(blobBasicInfo.Folder, blobBasicInfo.Name);
+            return await this.runFuncAsync(() => this.provider.GetBlobInfoAsync(blobBasicInfo.Folder, blobBasicInfo.Name));
         }
         public Task CopyAsync(string sourceFolder, string sourceName, string destFolder, string destName) =>
             this.runActionAsync(() => this.provider.CopyAsync(sourceFolder, sourceName, destFolder, destName));
