@@ -45,6 +45,7 @@ namespace Melsano.TelreTo.Site.Api {
             return Ok(response);
         }
 
+        [ClaimsAuthorization("IsAdmin", "True")]
         [HttpGet]
         [Route("Api/Admin/SecurityContexts")]
         [ResponseType(typeof(List<SecurityContextSummary>))]
