@@ -133,9 +133,11 @@ namespace Melsano.TelreTo.Site.Api {
             if (request == null) {
                 return q;
             }
-            // This filter is always applied once a request exists, so a missing InvoiceId matches
-            // only transactions whose InvoiceId equals the unset value.
-            q = q.Where(t => t.InvoiceId == request.InvoiceId);
+            // This filter is applied only when an InvoiceId is given, so a missing InvoiceId leaves
+            // the invoice unfiltered.
+            if (request.InvoiceId != null) {
+                q = q.Where(t => t.InvoiceId == request.InvoiceId);
+            }
             // A null or empty Type list leaves the type unfiltered instead of matching nothing.
             if (request.Type != null && request.Type.Count > 0) {
                 // Enum values are turned into a local list of codes so the query compares stored
