@@ -88,6 +88,9 @@ namespace Melsano.TelreTo.Site.Api {
         [ResponseType(typeof(UserModel))]
         public async Task<IHttpActionResult> Get(string id) {
             var user = await UserManager.FindByIdAsync(id);
+            if (user == null) {
+                return NotFound();
+            }
             UserModel response = user.ToModel();
             return Ok(response);
         }
@@ -156,6 +159,9 @@ namespace Melsano.TelreTo.Site.Api {
             }
 
             var user = await UserManager.FindByIdAsync(id);
+            if (user == null) {
+                return NotFound();
+            }
 
             if (request.IsAdmin && !user.IsAdmin) {
                 await UserManager.AddClaimAsync(id, new Claim("IsAdmin", true.ToString()));
@@ -287,6 +293,9 @@ namespace Melsano.TelreTo.Site.Api {
 			}
 
 			var user = await UserManager.FindByIdAsync(id);
+			if (user == null) {
+				return NotFound();
+			}
 			// Users that fail CanDelete are refused before any row is touched.
 			if (!user.CanDelete) {
 				return BadRequest(string.Format("The user {0} cannot be deleted", user.UserName));
