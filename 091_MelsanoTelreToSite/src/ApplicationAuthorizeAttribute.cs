@@ -62,9 +62,16 @@ namespace Melsano.TelreTo.Site {
             var user = await userManager.FindByIdAsync(owinPrincipal.Identity.GetUserId());
             logger.Info($"Found user by id in {sw.ElapsedMilliseconds}ms");
 
+            if (user == null) {
+                // the user no longer exists - return 401 to prompt the user to login again
+                logger.Info($"Request not authenticated due to unknown user in {swTotal.ElapsedMilliseconds}ms");
+                actionContext.Response = actionContext.Request.CreateResponse(HttpStatusCode.Unauthorized);
+                return;
+            }
+
             // check if user had its token reset since the token was issued            
             sw.Restart();
-            // user is null for an unknown id, which makes user.Id throw.
+            // user is known to be non-null here; an unknown id was answered with 401 above.
             var userResetCount = await userManager.GetClaimsAsync(user.Id);
             var userClaimResetCount = (from c in userResetCount where c.Type == "TokenResetCount" select c.Value).SingleOrDefault();
 
