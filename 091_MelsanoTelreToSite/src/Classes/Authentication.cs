@@ -96,7 +96,9 @@ namespace Melsano.TelreTo.Site.Classes {
 			var sideSig = authProcess.ClientSideSignature;
 
 			dbContext.Authentications.Remove(authProcess);
-			dbContext.ClientSideSignatures.Remove(sideSig);
+			if (sideSig != null) {
+				dbContext.ClientSideSignatures.Remove(sideSig);
+			}
 		}
 
 	}
