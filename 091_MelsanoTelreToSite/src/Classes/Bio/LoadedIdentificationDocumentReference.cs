@@ -48,7 +48,8 @@ public class LoadedIdentificationDocumentReference
 			Back = storageData?.BackImage == null ? null : new LoadedIdentificationDocumentPart { Blob = storageData?.BackImage },
 			Front = storageData?.FrontImage == null ? null : new LoadedIdentificationDocumentPart { Blob = storageData?.FrontImage },
 			FaceCrop = storageData?.FaceCropImage == null ? null : new LoadedIdentificationDocumentPart { Blob = storageData?.FaceCropImage },
-			File = storageData?.File == null ? null : new LoadedIdentificationDocumentPart { Blob = storageData?.File }
+			File = storageData?.File == null ? null : new LoadedIdentificationDocumentPart { Blob = storageData?.File },
+			PossibleTruncationDetectedOnBackData = storageData?.PossibleTruncationDetectedOnBackData ?? false
 		};
 	}
 }
