@@ -205,9 +205,12 @@ namespace Melsano.TelreTo.Site.Classes.BlobStorage {
                 }
 
                 // dbContext must be a DbContext; the cast runs only after the new state is saved.
-                // The caller's context gets the saved values as originals for these columns, while
-                // the current values on blob are left untouched.
+                // The caller's context gets the saved values as both current and original values
+                // for these columns.
                 var dbFileEntry = ((DbContext)dbContext).Entry(blob);
+                dbFileEntry.Property(sf => sf.Size).CurrentValue = isolatedFile.Size;
+                dbFileEntry.Property(sf => sf.StateCode).CurrentValue = isolatedFile.StateCode;
+                dbFileEntry.Property(sf => sf.IV).CurrentValue = isolatedFile.IV;
                 dbFileEntry.Property(sf => sf.Size).OriginalValue = isolatedFile.Size;
                 dbFileEntry.Property(sf => sf.StateCode).OriginalValue = isolatedFile.StateCode;
                 dbFileEntry.Property(sf => sf.IV).OriginalValue = isolatedFile.IV;
