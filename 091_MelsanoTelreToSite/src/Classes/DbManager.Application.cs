@@ -147,6 +147,7 @@ namespace Melsano.TelreTo.Site.Classes {
         private void monitorSettings() {
             var monitoredValues = new Dictionary<Settings, string>();
             while (true) {
+                try {
                 logger.Trace("Refreshing settings cache");
                 using (var dbContext = new ApplicationDbContext()) {
                     var settingRecords = dbContext.SettingsTable.ToList();
@@ -184,6 +185,11 @@ namespace Melsano.TelreTo.Site.Classes {
                     // A request made during the pass is dropped here, since that pass already read
                     // fresh data.
                     updateRequestedEvent.Reset();
+                    updateRequestedEvent.WaitOne(SettingsRefreshInterval);
+                }
+                }
+                catch (Exception ex) {
+                    logger.Error(ex, "Error refreshing settings cache");
                     updateRequestedEvent.WaitOne(SettingsRefreshInterval);
                 }
             }
