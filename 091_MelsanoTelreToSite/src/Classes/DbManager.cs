@@ -9,6 +9,7 @@ using System.Data.Entity.Infrastructure;
 using System.Data.Entity.Migrations;
 using System.Data.Entity.Migrations.Infrastructure;
 using System.Linq;
+using System.Reflection;
 using Npgsql;
 
 namespace Melsano.TelreTo.Site.Classes {
@@ -104,6 +105,7 @@ namespace Melsano.TelreTo.Site.Classes {
                     logger.Trace("Injecting PostgreSQL connection string \"{0}\"", name);
                     // Adding a name already present in the configured collection throws, so each
                     // name may be injected only once per process.
+                    typeof(ConfigurationElementCollection).GetField("bReadOnly", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(ConfigurationManager.ConnectionStrings, false);
                     ConfigurationManager.ConnectionStrings.Add(new ConnectionStringSettings(name, value, "Npgsql"));
                 }
             }
@@ -184,10 +186,11 @@ namespace Melsano.TelreTo.Site.Classes {
                     // ModelOk alone does not make Ok true; CheckInitialized must also pass, and
                     // its result is stored only once true.
                     if (!Ok) {
-                        Ok = CheckInitialized(dbContext);
-                        if (Ok) {
+                        bool initialized = CheckInitialized(dbContext);
+                        if (initialized) {
                             logger.Info("Database is initialized");
                             OnOk();
+                            Ok = true;
                         }
                         else {
                             logger.Info("Database is not initialized");
