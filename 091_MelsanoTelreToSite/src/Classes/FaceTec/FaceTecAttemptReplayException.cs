@@ -8,5 +8,14 @@ namespace Melsano.TelreTo.Site.Classes.FaceTec
     public class FaceTecAttemptReplayException : Exception
     {
         public readonly Guid ReplayedAttemptId;
+
+        public FaceTecAttemptReplayException()
+        {
+        }
+
+        public FaceTecAttemptReplayException(Guid replayedAttemptId)
+        {
+            ReplayedAttemptId = replayedAttemptId;
+        }
     }
 }
