@@ -13,7 +13,7 @@ namespace Melsano.TelreTo.Site.Classes.FortFace
     public enum FortFaceActions
     {
         [EnumMember(Value = "enroll")]
-        [Code("DOC")]
+        [Code("ENR")]
         Enroll = 0,
         [EnumMember(Value = "identify")]
         [Code("IDF")]
