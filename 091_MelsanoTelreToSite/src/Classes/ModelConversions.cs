@@ -556,10 +556,10 @@ namespace Melsano.TelreTo.Site.Classes
         {
             switch(e)
             {
-                case DateFormats.Short: return "F";
+                case DateFormats.Short: return "G";
                 case DateFormats.Medium: return "g";
                 case DateFormats.Long: return "f";
-                case DateFormats.Full: return "G";
+                case DateFormats.Full: return "F";
                 default: return string.Empty;
             }
         }
