@@ -368,7 +368,8 @@ namespace Melsano.TelreTo.Site.Classes.Pdf
                 section.AddParagraph();
                 section.AddParagraph();
                 paragraph = section.AddParagraph();
-                paragraph.AddText(getValidationSummary(signer.ValidationResults, 0));
+                if (signer.ValidationResults != null)
+                    paragraph.AddText(getValidationSummary(signer.ValidationResults, 0));
 
                 i++;
 
