@@ -74,6 +74,11 @@ namespace Melsano.TelreTo.Site.Classes
                 {
                     throw new Exception("Invalid url: " + model.Url);
                 }
+
+                if (this.url.Scheme != Uri.UriSchemeHttp && this.url.Scheme != Uri.UriSchemeHttps)
+                {
+                    throw new Exception("Invalid url: " + model.Url);
+                }
             }
 
             if (this.content == null && this.blobToken == null && this.url == null)
