@@ -430,10 +430,9 @@ namespace Melsano.TelreTo.Site.Classes.SignatureExplorers {
 		}
 
 		protected override ValidationResults ValidateSigner(List<Pki.Xml.XmlSignature> signature, Pki.Xml.XmlSignature signer, XmlValidationPolicyMapper policyMapper, DateTimeOffset? dateReference) {
-			// The date reference passed in is not used; validation here runs with a null context,
-			// so a signing time trusted via TrustUncertifiedSigningTime has no effect for XML
-			// signatures.
-			return signer.Validate(policyMapper, (ValidationContext) null);
+			// The date reference passed in, when present, sets the time the signer is validated
+			// against; without it validation runs at the current time.
+			return signer.Validate(policyMapper, dateReference);
 		}
 	}
 }
