@@ -387,7 +387,7 @@ public static class Util
 
     private static bool isValidCnpjDigits(string cnpj)
     {
-        // Letters count as their ASCII code minus 48, so 'A' = 10 through 'Z' = 35, and digits
+        // Letters count as their ASCII code minus 48, so 'A' = 17 through 'Z' = 42, and digits
         // keep their values. This lets alphanumeric CNPJs share the same modulo-11 rule as numeric
         // ones.
         var values = new List<int>();
@@ -396,7 +396,7 @@ public static class Util
                 values.Add(c - '0');
             }
             else if (c >= 'A' && c <= 'Z') {
-                values.Add(10 + (c - 'A'));
+                values.Add(c - '0');
             }
             else {
                 // Lower-case letters are rejected here. The public entry point upper-cases its
