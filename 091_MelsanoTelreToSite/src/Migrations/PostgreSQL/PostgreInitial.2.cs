@@ -24,7 +24,7 @@ namespace Melsano.TelreTo.Site.Migrations.PostgreSQL
             // A unique index on Name means two roles can never share a name, and inserting a
             // duplicate fails. Name is non-nullable, so every role row gets an entry in this
             // index.
-            Sql(@"create unique index ""RoleNameIndex"" on ""aspnetroles"" (""Name"");");
+            Sql(@"create unique index ""RoleNameIndex"" on ""dbo"".""aspnetroles"" (""Name"");");
             
             // Settings are keyed by the string Key, so each setting name exists at most once, up
             // to 256 characters.
