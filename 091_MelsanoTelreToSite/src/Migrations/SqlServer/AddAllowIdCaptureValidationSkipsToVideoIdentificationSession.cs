@@ -8,8 +8,6 @@ namespace Melsano.TelreTo.Site.Migrations.SqlServer
     using Entities;
 
     /// <inheritdoc />
-    [DbContext(typeof(SqlServerDbContext))]
-    [Migration("20260729212545_AddAllowIdCaptureValidationSkipsToVideoIdentificationSession")]
     public partial class AddAllowIdCaptureValidationSkipsToVideoIdentificationSession : Migration
     {
         /// <inheritdoc />
