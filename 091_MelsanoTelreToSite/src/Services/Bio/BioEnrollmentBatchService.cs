@@ -143,7 +143,7 @@ public partial class BioEnrollmentBatchService(
 			// there were entries left from a previous run, possibly the batch was cancelled and needs to be resumed
 			if (batch.Entries?.Count > 0)
 			{
-				throw new InvalidOperationException();
+				logger.LogInformation("Resuming BioEnrollmentBatch {BatchId} with {EntryCount} entries from a previous run.", batch.Id, batch.Entries.Count);
 			}
 
 			if (batch.State == BioEnrollmentBatchStates.Processing)
