@@ -155,7 +155,7 @@ namespace Melsano.TelreTo.Site.Services.Bio {
 						// Implicit sessions have no separate finish step, so they are finished
 						// here. saveChanges is false because the processor is left to persist the
 						// changes.
-						if (context.BioSession.ImplicitFromFaceTecSession) {
+						if (context.BioSession?.ImplicitFromFaceTecSession == true) {
 							await FinishSessionAsync(context.GetRequiredBioSession(), false);
 						}
 					}
