@@ -92,7 +92,7 @@ public partial class BioEnrollmentBatchService
     }
 
     /// <summary>
-    /// FirstAsync throws if the batch is missing, so this never returns null.
+    /// Returns null if the batch is missing.
     /// </summary>
     private async Task<(string StateCode, int RunGeneration)?> GetBatchForJob(Guid batchId, CancellationToken ct)
     {
@@ -100,7 +100,11 @@ public partial class BioEnrollmentBatchService
             .AsNoTracking()
             .Where(b => b.Id == batchId)
             .Select(b => new { b.StateCode, b.RunGeneration })
-            .FirstAsync(ct);
+            .FirstOrDefaultAsync(ct);
+        if (batch == null)
+        {
+            return null;
+        }
         return (batch.StateCode, batch.RunGeneration);
     }
 
@@ -177,7 +181,7 @@ public partial class BioEnrollmentBatchService
                 cursor = e;
             }
         }
-        while (true);
+        while (page.Count < pageSize);
 
         return page ?? [];
     }
