@@ -28,9 +28,9 @@ public class ExpectedMrzIdNumberValidationStrategy : FaceTecIdScanValidationStra
 			return 0;
 		}
 
-		// Assumes FrontChosenFields is not null here. A null IdNumber in it passes straight into
-		// NormalizeIdNumber.
-		var frontIdNumber = ExpectedIdNumberValidationStrategy.NormalizeIdNumber(ctx.FrontChosenFields.IdNumber);
+		// Assumes FrontChosenFields is not null here. A null IdNumber in it is treated as empty
+		// before NormalizeIdNumber.
+		var frontIdNumber = ExpectedIdNumberValidationStrategy.NormalizeIdNumber(ctx.FrontChosenFields.IdNumber ?? string.Empty);
 		var mrzIdNumber = ExpectedIdNumberValidationStrategy.NormalizeIdNumber(ctx.MrzData.DocumentNumber);
 		// The length check stops an empty MRZ number from matching an empty front number.
 		if ((mrzIdNumber.Length > 0) &&
