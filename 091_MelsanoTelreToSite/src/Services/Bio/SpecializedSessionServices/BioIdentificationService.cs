@@ -93,6 +93,7 @@ namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices
             // relies on it.
             requestContext.EnsureNormalSubscriptionSpecified();
             var subId = requestContext.RequestSubscriptionDbId.Value;
+            ensureIdentificationsEnabled(await subscriptionCache.GetAsync(subId));
 
             var identification = new BioIdentificationSession
             {
