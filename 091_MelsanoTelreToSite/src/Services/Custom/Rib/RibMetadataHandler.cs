@@ -110,9 +110,8 @@ public class RibMetadataHandler : IMetadataHandler
 				failReason = $"Invalid '{"cns"}' metadata: '{cns}' (not a number)";
 				return false;
 			}
-			var cnsInt = int.Parse(cnsNumber);
 			// Rejecting seven or more digits before padding keeps the code at exactly six digits.
-			if (cnsInt >= 1000000) // only 6-digit numbers are expected
+			if (!int.TryParse(cnsNumber, out var cnsInt) || cnsInt >= 1000000) // only 6-digit numbers are expected
 			{
 				failReason = $"Invalid '{"cns"}' metadata: '{cns}' (too many digits)";
 				return false;
