@@ -39,11 +39,11 @@ namespace Melsano.TelreTo.Site.Services.Custom.Rib
 
         private PdfMark getQRCodeTextMark()
         {
-            // Container values are in PDF points (1/72 inch), not centimeters.
+            // Container values are in centimeters.
             var mark = new PdfMark()
             {
                 PageOption = PdfMarkPageOptions.AllPages,
-                MeasurementUnits = PadesMeasurementUnits.PdfPoints,
+                MeasurementUnits = PadesMeasurementUnits.Centimeters,
                 Container = new PadesVisualRectangle()
                 {
                     Top    = 0.7,
