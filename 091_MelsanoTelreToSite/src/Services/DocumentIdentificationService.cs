@@ -59,7 +59,7 @@ public class DocumentIdentificationService
             }
             // Query the key by its parsed value.
             var keyEntity = await entitiesRepository.FindDocumentKeyAsync(parsedKey);
-            if (keyEntity is null)
+            if (keyEntity is null || keyEntity.SubscriptionId != sub.Id)
             {
                 throw new ApiException(ErrorCodesV2.KeyNotFound, $"The given key '{givenDocumentKey}' does not exist");
             }
