@@ -161,7 +161,7 @@ namespace Melsano.TelreTo.Site.Services
                 if (!string.IsNullOrEmpty(ContentDisposition.FileNameStar))
                     return ContentDisposition.FileNameStar;
                 if (!string.IsNullOrEmpty(ContentDisposition.FileName))
-                    return ContentDisposition.FileName;
+                    return ContentDisposition.FileName.Trim('"');
             }
             var fileName = uri.Segments.LastOrDefault();
             if (fileName != null) {
