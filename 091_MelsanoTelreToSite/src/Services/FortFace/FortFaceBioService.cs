@@ -88,7 +88,7 @@ namespace Melsano.TelreTo.Site.Services.FortFace {
             FortFaceSession? fortFaceSession = attemptSessions
                 .OrderByDescending(session => session.DateStarted)
                 .FirstOrDefault();
-            if (fortFaceSession == null || fortFaceSession.BioSession.IsEnded) {
+            if (fortFaceSession == null || fortFaceSession.BioSession.IsEnded || fortFaceSession.DateCompleted != null) {
                 throw new InvalidOperationException();
             }
             // Assign bioSession so we're working with the same context
