@@ -82,7 +82,7 @@ public class FortFaceService
 
         // Search for original session
         var sessionOrigin = fortFaceSessions.OrderByDescending(session => session.DateStarted).FirstOrDefault();
-        if (sessionOrigin == null || sessionOrigin.BioSession.IsEnded)
+        if (sessionOrigin == null || sessionOrigin.BioSession.IsEnded || sessionOrigin.DateCompleted != null)
         {
             throw new System.InvalidOperationException();
         }
