@@ -44,7 +44,8 @@ public class InvoiceProcessor
                 // with 3 cycles gives 30 × (1 + 3) = 120 s.
                 var timeout = processingCycleBaseTimeout * (double)(1 + processingCycleMaxTimes);
                 // The linked token cancels on either host shutdown or the per-cycle timeout.
-                var cts = CancellationTokenSource.CreateLinkedTokenSource(ct, new CancellationTokenSource(timeout).Token);
+                using var timeoutCts = new CancellationTokenSource(timeout);
+                using var cts = CancellationTokenSource.CreateLinkedTokenSource(ct, timeoutCts.Token);
                 var engine = scope.ServiceProvider.GetRequiredService<ScopedInvoiceProcessor>();
                 // A fresh scoped engine is built each cycle and receives this processor before it
                 // runs.
