@@ -75,7 +75,9 @@ public class ScopedInvoiceProcessor
         {
             // Each cycle is cancelled either by the caller's token or by its own timeout,
             // whichever comes first.
-            var cyCt = CancellationTokenSource.CreateLinkedTokenSource(ct, new CancellationTokenSource(cycleTimeout).Token).Token;
+            using var timeoutCts = new CancellationTokenSource(cycleTimeout);
+            using var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(ct, timeoutCts.Token);
+            var cyCt = linkedCts.Token;
             var result = await _invoiceService.ProcessSubscriptionInvoicingCycleAsync(subscription, timeReference, cyCt);
 
             if (result.Complete)
