@@ -55,9 +55,10 @@ public class RibOtherNameFormatter : IOtherNameFormatter
         if (!string.IsNullOrEmpty(asn1Data.Email))
         {
             var encodedEmail = HttpUtility.HtmlEncode(asn1Data.Email);
+            var emailHref = asn1Data.Email.Contains(':') ? encodedEmail : "mailto:" + encodedEmail;
             if (isLinkable(asn1Data.Email))
             {
-                builder.Append($"<p><label>Email:</label> <a href=\"{encodedEmail}\">{encodedEmail}</a></p>");
+                builder.Append($"<p><label>Email:</label> <a href=\"{emailHref}\">{encodedEmail}</a></p>");
             }
             else
             {
