@@ -105,7 +105,7 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
             var doc = new XmlDocument() {
                 PreserveWhitespace = true
             };
-            var toExtendFileStream = await signatureSubjectResolver.OpenReadToSignFileAsync(subject);
+            using var toExtendFileStream = await signatureSubjectResolver.OpenReadToSignFileAsync(subject);
             LoadXmlDocument(() => doc.Load(toExtendFileStream));
             var signatureEditor = MapXmlSignatureErrors(() => XmlSignatureEditor.Open(doc));
             // Attempt to find signature to extend
@@ -209,7 +209,7 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
 
         private async Task<byte[]> getToSignFileAsync(SignatureParameters parameters) {
             using (var buffer = new MemoryStream()) {
-                var toSignFileStream = await signatureSubjectResolver.OpenReadToSignFileAsync(parameters.Subject);
+                using var toSignFileStream = await signatureSubjectResolver.OpenReadToSignFileAsync(parameters.Subject);
                 await toSignFileStream.CopyToAsync(buffer);
                 // ToArray copies the data out before the buffer is disposed.
                 return buffer.ToArray();
