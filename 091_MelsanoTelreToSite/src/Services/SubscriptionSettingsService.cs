@@ -220,6 +220,10 @@ public class SubscriptionSettingsService
     {
         var subscription = await GetSubscriptionAsync();
 
+        if (request != null)
+        {
+            validatePdfSettings(request);
+        }
         subscription.PdfMarkingPolicy = request?.MarkingPolicy;
         subscription.PdfWatermarkBackgroundColor = request?.WatermarkBackgroundColor;
         subscription.PdfWatermarkBackgroundOpacity = request?.WatermarkBackgroundOpacity;
