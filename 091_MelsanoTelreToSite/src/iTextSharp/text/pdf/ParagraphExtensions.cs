@@ -7,7 +7,7 @@ public static class ParagraphExtensions {
     extension(Paragraph paragraph) {
         public Paragraph Append(params Chunk?[] chunks) {
             foreach (var chunk in chunks) {
-                if (paragraph != null) {
+                if (paragraph != null && chunk != null) {
                     paragraph.Add(chunk);
                 }
             }
