@@ -119,17 +119,22 @@ public class ApiKeyValidator<
         }
 
         // The cache stores the Task, so concurrent callers for the same id share one fetch; a
-        // faulted Task also stays cached until expiry. Misses are cached too, so a newly created
+        // faulted Task is removed so the next call fetches again. Misses are cached too, so a newly created
         // key can be rejected for up to the cache duration.
-        return await memoryCache.GetOrCreate(
-            $"ApplicationKey:{id}",
-            entry => {
-                // Absolute expiration bounds how long a revoked or changed key keeps validating,
-                // e.g. 5 minutes means at most 5 minutes of stale results.
-                entry.SetAbsoluteExpiration(cacheDuration);
-                return fetchApplicationKeyAsync(id);
-            }
-        );
+        try {
+            return await memoryCache.GetOrCreate(
+                $"ApplicationKey:{id}",
+                entry => {
+                    // Absolute expiration bounds how long a revoked or changed key keeps validating,
+                    // e.g. 5 minutes means at most 5 minutes of stale results.
+                    entry.SetAbsoluteExpiration(cacheDuration);
+                    return fetchApplicationKeyAsync(id);
+                }
+            );
+        } catch {
+            memoryCache.Remove($"ApplicationKey:{id}");
+            throw;
+        }
     }
 
     private async Task<(Guid? ApplicationId, string? Hash)> fetchApplicationKeyAsync(Guid id) {
