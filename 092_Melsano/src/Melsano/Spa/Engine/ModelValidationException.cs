@@ -2,6 +2,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Melsano.Spa.Engine
 {
@@ -35,7 +36,7 @@ namespace Melsano.Spa.Engine
             // With null errors the message is just the fixed prefix.
             if (errors != null)
             {
-                message += string.Join(';', errors);
+                message += string.Join(';', errors.Select(e => e.Key + ": " + string.Join(", ", e.Value ?? new List<string>())));
             }
 
             return message;
