@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Reflection;
 using Melsano.Commons.BlobStorage;
 using Melsano.Spa.Api;
@@ -81,7 +82,7 @@ internal class CustomizableAssetLoader<TBlobStorageFolders> : ICustomizableAsset
     /// <summary>
     /// Written only under the semaphore, but read without it on the fast path.
     /// </summary>
-    private readonly Dictionary<string, (byte[]? Content, string? ContentType)> cache = [];
+    private readonly ConcurrentDictionary<string, (byte[]? Content, string? ContentType)> cache = new();
 
     public async Task<(byte[]? Content, string? ContentType)> GetAssetAsync(string name)
     {
