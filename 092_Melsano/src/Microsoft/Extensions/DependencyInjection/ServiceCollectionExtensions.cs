@@ -280,11 +280,14 @@ public static class MelsanoAuthenticationServiceCollectionExtensions
                 }
 
                 // Returns the header's own scheme word, for example "Bearer", as the target scheme
-                // name. A scheme word that matches no registered scheme makes authentication fail
-                // for that request.
+                // name. A scheme word that matches no registered scheme falls through to the default.
                 if (context.Request.Headers.ContainsKey("Authorization") && AuthenticationHeaderValue.TryParse(context.Request.Headers["Authorization"], out var bearerToken))
                 {
-                    return bearerToken.Scheme;
+                    var schemeProvider = context.RequestServices.GetRequiredService<IAuthenticationSchemeProvider>();
+                    if (schemeProvider.GetSchemeAsync(bearerToken.Scheme).GetAwaiter().GetResult() != null)
+                    {
+                        return bearerToken.Scheme;
+                    }
                 }
 
                 // Null makes the policy scheme use ForwardDefault.
