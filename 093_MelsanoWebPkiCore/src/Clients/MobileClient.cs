@@ -171,8 +171,8 @@ namespace Melsano.WebPkiCore.Clients
                 if (commandResult.Exception != null)
                 {
                     // Underscores are removed so codes such as "INTERNAL_ERROR" parse
-                    // case-sensitively against ErrorCodes; unknown codes become InternalError.
-                    if (!Enum.TryParse(commandResult.Exception.Code.Replace("_", string.Empty), out ErrorCodes errorCode))
+                    // case-insensitively against ErrorCodes; unknown codes become InternalError.
+                    if (!Enum.TryParse(commandResult.Exception.Code.Replace("_", string.Empty), true, out ErrorCodes errorCode))
                     {
                         errorCode = ErrorCodes.InternalError;
                     }
