@@ -161,6 +161,13 @@ namespace Melsano.WebPkiCore
             // Remove trailing underscores and whitespace
             fileName = fileName.TrimEnd(['_', ' ']);
 
+            // Trimming can leave a bare reserved device name, so check it again
+            filenameNoExtension = Path.GetFileNameWithoutExtension(fileName);
+            if (!string.IsNullOrEmpty(filenameNoExtension) && reservedNamesRegex.IsMatch(filenameNoExtension))
+            {
+                fileName = "_" + fileName;
+            }
+
             // Enforce maximum length
             if (fileName.Length > maxLength)
             {
@@ -301,6 +308,12 @@ namespace Melsano.WebPkiCore
 
                 // Remove trailing underscores and whitespace
                 safeFileName = safeFileName.TrimEnd(['_', ' ']);
+
+                // Trimming can leave a bare reserved device name, so check it again
+                if (!string.IsNullOrEmpty(safeFileName) && reservedNamesRegex.IsMatch(safeFileName))
+                {
+                    safeFileName = "_" + safeFileName;
+                }
 
                 // Enforce maximum length
                 if (safeFileName.Length > maxSegmentLength)
