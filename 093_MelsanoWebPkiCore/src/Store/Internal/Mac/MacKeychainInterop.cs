@@ -195,6 +195,7 @@ namespace Melsano.WebPkiCore.Store.Internal.Mac
         public static void RemoveItem(nint iHandle)
         {
             int result = removeItem(iHandle);
+            checkResult("removeItem", result);
         }
 
         /// <summary>
