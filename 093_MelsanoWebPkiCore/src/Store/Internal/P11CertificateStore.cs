@@ -181,9 +181,8 @@ namespace Melsano.WebPkiCore.Store.Internal
                 errorText = Localization.GetString(Localization.Messages.PinIncorrect);
             }
 
-            // Keeps prompting until a login succeeds. The error text is set only before the loop,
-            // so retries show the first warning again. The token info is refreshed after each
-            // failure.
+            // Keeps prompting until a login succeeds, the dialog is cancelled (which throws) or the
+            // token is locked. The token info and error text are refreshed after each failure.
             while (true)
             {
                 // Blocks on the async dialog with Result, so calling this on the UI thread can
@@ -204,6 +203,13 @@ namespace Melsano.WebPkiCore.Store.Internal
                 else
                 {
                     tokenInfo = updateTokenInfo();
+                    if (tokenInfo.UserPinLocked == true || loginResult.RV == Net.Pkcs11Interop.Common.CKR.CKR_PIN_LOCKED)
+                    {
+                        throw new Melsano.WebPki.CommonApi.WebPkiException(Localization.GetString(Localization.Messages.TokenBlocked), loginResult.Exception, Melsano.WebPki.CommonApi.ErrorCodes.Pkcs11Error);
+                    }
+                    errorText = tokenInfo.UserPinFinalTry == true ?
+                        Localization.GetString(Localization.Messages.PinLastTry) :
+                        Localization.GetString(Localization.Messages.PinIncorrect);
                 }
             }
         }
