@@ -389,11 +389,11 @@ namespace Melsano.WebPkiCore.Store
             {
                 var osPlatform = PlatformUtil.Platform;
 
-                // On Mac the PKCS#12 key is loaded as exportable; other platforms use the default
-                // storage flags.
+                // On Mac the PKCS#12 key is loaded as exportable; other platforms persist the key
+                // so it stays with the certificate in the store.
                 X509Certificate2 x509Cert = (osPlatform == Platforms.Mac)
                     ? new X509Certificate2(pkcs12Content, password, X509KeyStorageFlags.Exportable)
-                    : new X509Certificate2(pkcs12Content, password);
+                    : new X509Certificate2(pkcs12Content, password, X509KeyStorageFlags.PersistKeySet);
 
                 store = new X509Store(
                     StoreName.My,
