@@ -27,20 +27,20 @@ namespace Melsano.PkiExpress.Commands
         public override int? MaxArguments => 4;
 
         public override IEnumerable<string> Syntax => new string[] {
-"pkie {0} transfer_file transfer_data output_file signature [options]".Fill(this.Name),
+"pkie {0} transfer_file transfer_data signature output_file [options]".Fill(this.Name),
 "",
 "Where:",
 "    transfer_file       The file for which the signature was performed with the" + "\n" +
 "                        \"prepare-sig\" command",
 "    transfer_data       The transfer data of the signature operation, as output by" + "\n" +
 "                        the \"prepare-sig\" command",
+"    signature           The signature file produced offline.",
 "    output_file         The output file where the signed data will be written. If" + "\n" +
 "                        the signature is in CAdES format, the output file will be" + "\n" +
 "                        a p7s, which is a detached signature (it doesn't contain" + "\n" +
 "                        a copy of the original file). Otherwise, in cases of PDF" + "\n" +
 "                        and XML files, the original file is updated with the" + "\n" +
 "                        signature data.",
-"    signature           The signature file produced offline.",
 "",
 "Options:",
 "    --data-file A_FILE  Only required when [transfer_file] is a p7s file in CAdES",
@@ -52,8 +52,8 @@ namespace Melsano.PkiExpress.Commands
         {
             var fileInput = arguments[0];
             var transferDataInput = arguments[1];
-            // The usage text puts output_file before signature, but the code reads the signature
-            // as the third argument and the output path as the fourth.
+            // The signature is the third argument and the output path the fourth, as the usage
+            // text shows.
             var signature = arguments[2];
             var outputPath = arguments[3];
 
