@@ -382,13 +382,15 @@ namespace Data.Binary
         private static class DebugHook
         {
             private static readonly Dictionary<MethodBase, MethodInfo> wrapperCache = new Dictionary<MethodBase, MethodInfo>();
+            private static readonly Dictionary<MethodBase, MethodInfo> virtualWrapperCache = new Dictionary<MethodBase, MethodInfo>();
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static MethodBase GetOrEmitWrapper(ILInterpreter pc, MethodSignatureInfo method, MethodBase info, bool virt)
             {
                 lock (wrapperCache)
                 {
                     MethodInfo result;
-                    if (wrapperCache.TryGetValue(info, out result)) return result;
+                    var cache = virt ? virtualWrapperCache : wrapperCache;
+                    if (cache.TryGetValue(info, out result)) return result;
                     var returnType = info is MethodInfo
                         ? ((MethodInfo)info).ReturnType
                         : VoidType;
@@ -442,7 +444,7 @@ namespace Data.Binary
                             : OpCodes.Call, (MethodInfo)info);
                     }
                     ilgen.Emit(OpCodes.Ret);
-                    wrapperCache.Add(info, dm);
+                    cache.Add(info, dm);
                     return dm;
                 }
             }
