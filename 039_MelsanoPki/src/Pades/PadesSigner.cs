@@ -453,7 +453,7 @@ namespace Melsano.Pki.Pades
             pdfHandler.SetCertificationLevel(CertificationLevel);
 
             if (PadesPolicy.SignerSpecs.AttributeGeneration.IncludeSigningDateM)
-                pdfHandler.SetSigningDateM(m_dtSigningTime.DateTime);
+                pdfHandler.SetSigningDateM(m_dtSigningTime);
 
             if (SignatureReason != null)
                 pdfHandler.SetSigningReason(SignatureReason);
