@@ -98,7 +98,7 @@ public class OidcConfigurator : IConfigureOptions<OidcConfig>
     {
         if (appConfig.Value.UseCustomStaticHomePage)
         {
-            options.RedirectUri = new Uri(generalConfig.Value.GetSiteUri(), "/private").AbsoluteUri;
+            options.RedirectUri = generalConfig.Value.GetSiteUri().AbsoluteUri.TrimEnd('/') + "/private";
         }
     }
 }
