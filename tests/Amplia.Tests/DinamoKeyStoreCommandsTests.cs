@@ -2,6 +2,8 @@ using Dinamo.Hsm;
 using Melsano.Amplia.Api;
 using Melsano.Amplia.Site.Controllers;
 using Melsano.Amplia.Site.Entities;
+using Melsano.Amplia.Site.KeyStores;
+using Melsano.Amplia.Site.KeyStores.Dinamo;
 using Melsano.Amplia.Site.Services;
 using Melsano.Spa.Engine.Commands;
 using Microsoft.Extensions.DependencyInjection;
@@ -54,6 +56,21 @@ public sealed class DinamoKeyStoreCommandsTests : AmpliaHostTests
         using var scope = host.Services.CreateScope();
         var stores = controller<AdminController>(scope).GetKeyStores().Select(k => (k.Name, k.Type, k.IsDefault));
         Assert.Equal([("Hsm", KeyStoreTypes.Dinamo, false), ("Database", KeyStoreTypes.Database, true)], stores);
+    }
+
+    [Fact]
+    // A key kept with its partition's user, as older keys are, signs from the root with that partition's PIN.
+    public async Task LegacyKeySignsFromTheRootWithItsPartitionsPin()
+    {
+        var store = host.Services.GetRequiredService<IKeyStoreProvider>().GetKeyStore("Hsm");
+        var partition = await store.CreatePartitionAsync("12345678");
+        DinamoKeyParameters key;
+        using (var csp = await store.ConnectPartitionPinAsync(partition, "12345678"))
+            key = (DinamoKeyParameters)await csp.CreateRSAKeyAsync("legacy", 2048);
+        key.UserId = partition.Name;
+
+        using var root = await store.ConnectRootAsync();
+        Assert.Equal(256, (await root.SignHashAsync(key, new byte[32], System.Security.Cryptography.HashAlgorithmName.SHA256, "12345678")).Length);
     }
 
     [Fact]

@@ -1,7 +1,9 @@
 using Melsano.Amplia.Api;
 using Melsano.Amplia.Site.Classes;
+using Melsano.Amplia.Site.Configuration;
 using Melsano.Amplia.Site.Services;
 using Melsano.Amplia.Site.Utils;
+using Melsano.Spa.Engine.Configuration;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json.Linq;
 
@@ -27,6 +29,16 @@ public class SiteServicesTests
 
         Assert.False(derivator.TryRederiveKey("4321", result.KeyDerivationParams, out _));
         Assert.Throws<FormatException>(() => derivator.TryRederiveKey("1234", Convert.ToBase64String(new byte[] { 0x90, 1 }), out _));
+    }
+
+    [Fact]
+    public void BlankAccessDomainsAreDroppedAndSignInReturnsUnderTheSitesOwnPath()
+    {
+        Assert.Equal(["a.example.com", "b.example.com"], new AmpliaConfig { AccessDomains = "a.example.com, ,b.example.com" }.GetAccessDomains());
+
+        var oidc = new OidcConfig();
+        new OidcConfigurator(Options.Create(new GeneralConfig { SiteUrl = "https://example.com/amplia/" }), Options.Create(new AppGeneralConfig { UseCustomStaticHomePage = true })).Configure(oidc);
+        Assert.Equal("https://example.com/amplia/private", oidc.RedirectUri);
     }
 
     [Fact]

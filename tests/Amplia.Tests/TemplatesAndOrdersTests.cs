@@ -113,6 +113,18 @@ public sealed class TemplatesAndOrdersTests : AmpliaHostTests
     }
 
     [Fact]
+    public async Task OrdersPkiBrazilFieldsChangedThroughTheOrdersRouteAreSaved()
+    {
+        using var scope = host.Services.CreateScope();
+        var order = await orderAsync(scope);
+
+        await controller<OrdersController>(scope).Put(order.Id, new OrderData { PkiBrazil = new PkiBrazilOrderFieldsModel { RGNumero = "123456" } });
+
+        var saved = await dbAsync(db => db.Set<Melsano.Amplia.Site.Entities.Order>().FindAsync(order.Id).AsTask());
+        Assert.Equal("123456", ((PkiBrazilCertificateParameters)saved!.GetParameters()).RGNumero);
+    }
+
+    [Fact]
     public async Task TemplatesAreRefusedForATakenNameAKindTheFormatLacksOrAnotherFormatsParameters()
     {
         using var scope = host.Services.CreateScope();
