@@ -155,7 +155,9 @@ namespace Melsano.TelreTo.Site.Classes {
 			// removed as well, in the same save.
 			var clientSideSignature = auth.ClientSideSignature;
 			Authentications.Remove(auth);
-			ClientSideSignatures.Remove(clientSideSignature);
+			if (clientSideSignature != null) {
+				ClientSideSignatures.Remove(clientSideSignature);
+			}
 			await SaveChangesAsync();
 		}
 
