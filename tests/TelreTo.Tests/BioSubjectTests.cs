@@ -79,3 +79,14 @@ public class BioSubjectTests : TelreToHostTests
         Assert.Equal(ErrorCodesV2.BioSubjectNotFound, refusal.ErrorCode);
     }
 }
+
+public class SubjectIdentifierTests
+{
+    [Fact]
+    public void Alphanumeric_cnpj_with_right_check_digits_is_valid()
+    {
+        // letters count as their ASCII code minus 48 (A = 17)
+        Assert.True(Melsano.TelreTo.Site.Classes.Util.IsValidCnpjIgnoringCaseAndPunctuation("12.abc.345/01de-35", out var cnpj));
+        Assert.Equal("12ABC34501DE35", cnpj);
+    }
+}
