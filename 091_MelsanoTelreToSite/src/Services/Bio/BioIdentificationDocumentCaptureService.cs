@@ -109,7 +109,7 @@ public class BioIdentificationDocumentCaptureService : SpecializedBioSessionServ
 				context.FaceTecSession.DateSucceeded = timeProvider.Now;
 				// Only implicit sessions are finished here, with saving deferred to the caller;
 				// explicit sessions are finished through the normal session flow.
-				if (context.BioSession.ImplicitFromFaceTecSession) {
+				if (context.BioSession?.ImplicitFromFaceTecSession == true) {
 					await FinishSessionAsync(context.GetRequiredBioSession(), saveChanges: false);
 				}
 			}
