@@ -2,12 +2,14 @@ using Melsano.Spa.Engine.Authorization;
 using Melsano.TelreTo.Api;
 using Melsano.TelreTo.Api.Bio;
 using Melsano.TelreTo.Api.Bio.Authentications;
+using Melsano.TelreTo.Api.Bio.Identifications;
 using Melsano.TelreTo.Api.Bio.Subjects;
 using Melsano.TelreTo.Site.Classes;
 using Melsano.TelreTo.Site.ClientAppApi.Bio.Dashboard;
 using Melsano.TelreTo.Site.Controllers;
 using Melsano.TelreTo.Site.Entities;
 using Melsano.TelreTo.Site.Services.Bio;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -77,6 +79,16 @@ public class BioSubjectTests : TelreToHostTests
         // past the check: no subject of that identifier
         var refusal = await Assert.ThrowsAsync<ApiException>(() => controller<BioAuthenticationsController>(scope, Roles.CredentialRequester).Authenticate(request));
         Assert.Equal(ErrorCodesV2.BioSubjectNotFound, refusal.ErrorCode);
+    }
+
+    [Fact]
+    public async Task Identification_on_a_server_without_identifications_is_refused_and_stores_no_session()
+    {
+        using var scope = host.Services.CreateScope();
+        var request = new BioIdentificationRequest { FaceImage = new() { Content = [0xFF, 0xD8, 0xFF, 0xD9], ContentType = "image/jpeg" } };
+        var refusal = await Assert.ThrowsAsync<ApiException>(() => controller<BioIdentificationsController>(scope).Identify(request));
+        Assert.Equal(ErrorCodesV2.BioIdentificationsNotEnabled, refusal.ErrorCode);
+        Assert.False(await dbAsync(db => db.BioSessions.OfType<BioIdentificationSession>().AnyAsync()));
     }
 }
 
