@@ -231,7 +231,7 @@ public class Startup {
 
 	/// <summary>
 	/// Picks the authentication scheme from request headers. An X-Api-Key header wins over
-	/// Authorization, even when both are present. A null result means neither header is usable.
+	/// Authorization, even when both are present. A null result leaves the choice to the engine.
 	/// </summary>
 	private string? selectAuthenticationScheme(HttpContext context) {
 		if (context.Request.Headers.ContainsKey("X-Api-Key")) {
@@ -246,9 +246,9 @@ public class Startup {
 				return "ApiKey";
 			}
 
-			// The scheme text is returned exactly as sent, so it only matches a registered scheme
-			// if the case and spelling agree.
-			return authorizationHeader.Scheme;
+			// Any other header is left to the engine's selector, which forwards to the header's own
+			// scheme only when it is registered.
+			return null;
 		}
 
 		return null;
