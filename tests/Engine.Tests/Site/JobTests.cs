@@ -51,6 +51,14 @@ public class JobTests
     }
 
     [Fact]
+    public async Task Authentication_UnregisteredAuthorizationScheme_IsUnauthorized()
+    {
+        var request = new HttpRequestMessage(HttpMethod.Get, "api/subscriptions");
+        request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", "dXNlcjpwdw==");
+        Assert.Equal(HttpStatusCode.Unauthorized, (await site.Client.SendAsync(request)).StatusCode);
+    }
+
+    [Fact]
     public async Task Tenancy_ClaimAccess_WithAnInviteCode_GivesItsRoles()
     {
         var (root, subId) = await newSubscriptionAsync();
