@@ -39,6 +39,13 @@ public class WebPkiCoreTests
         Assert.Equal(256, signature.Length);
     }
 
+    [Fact]
+    public void NamesEndingInAnUnderscoreDoNotBecomeDeviceNames()
+    {
+        Assert.Equal("_CON", Melsano.WebPkiCore.PathUtil.SanitizeFilename("CON_"));
+        Assert.Equal(Path.Combine("docs", "_nul"), Melsano.WebPkiCore.PathUtil.SanitizeFolderPath("docs/nul_"));
+    }
+
     [DllImport("libc")]
     private static extern int setenv(string name, string value, int overwrite);
 
