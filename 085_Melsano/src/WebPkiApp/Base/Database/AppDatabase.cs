@@ -31,6 +31,7 @@ namespace Melsano.WebPkiApp.Base.Database {
 		private static bool initialized = false;
 
 		private static AppDatabase instance;
+		private readonly Task initTask;
 		public static AppDatabase Instance {
 			get {
 				if (instance == null) {
@@ -41,9 +42,10 @@ namespace Melsano.WebPkiApp.Base.Database {
 		}
 
 		private AppDatabase() {
-			// Not awaited: the constructor returns before the table exists, so early queries may
-			// race table creation.
-			InitializeAsync().SafeFireAndForget(false);
+			// Not awaited here: the constructor returns before the table exists, so every query
+			// awaits initTask first.
+			initTask = InitializeAsync();
+			initTask.SafeFireAndForget(false);
 		}
 		
 		private async Task InitializeAsync() {
@@ -62,6 +64,7 @@ namespace Melsano.WebPkiApp.Base.Database {
 		/// </summary>
 		private Task<T> lockedQuery<T>(Func<Task<T>> query) {
 			return Task.Run(async () => {
+				await initTask;
 				await semaphore.WaitAsync();
 				try {
 					var result = await query();
@@ -74,6 +77,7 @@ namespace Melsano.WebPkiApp.Base.Database {
 		}
 
 		public async Task<bool> HasSessionAsync(string id) {
+			await initTask;
 			return await DatabaseConnection.Table<Session>().FirstOrDefaultAsync(s => s.Guid == id) != null;
 		}
 
