@@ -48,7 +48,7 @@ namespace Melsano.FaceTec.Client
 
         private Uri getFullApiRoute(string apiRoute)
         {
-            return new Uri(new Uri(endpoint.Value), !String.IsNullOrEmpty(pathPrefix) ? (pathPrefix + "/" + apiRoute) : apiRoute);
+            return new Uri(new Uri(endpoint.Value.TrimEnd('/') + "/"), !String.IsNullOrEmpty(pathPrefix) ? (pathPrefix + "/" + apiRoute) : apiRoute);
         }
 
         /// <summary>
