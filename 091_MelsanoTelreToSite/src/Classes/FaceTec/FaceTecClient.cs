@@ -59,7 +59,7 @@ namespace Melsano.TelreTo.Site.Classes.FaceTec
                 effectiveAssetsPath = effectiveAssetsPath.TrimStart('/').TrimEnd('/') + "/";
 
                 // Construct base url to assets (public-facing server) from Api.Endpoint (PKI server)
-                assetsUrl = new Uri(new Uri(localSettings.Endpoint), effectiveAssetsPath).ToString();
+                assetsUrl = new Uri(new Uri(localSettings.Endpoint.TrimEnd('/') + "/"), effectiveAssetsPath).ToString();
             }
 
             // Each key prefers the local option and falls back to the cached server value.
