@@ -59,6 +59,29 @@ public class FaceTecTests
         await Assert.ThrowsAsync<FaceTecApiException>(() => client.GetSessionTokenAsync(new FaceTecApiHeaders()));
     }
 
+    private sealed class ProxyStandIn : StandInServer
+    {
+        protected override Answer Respond(System.Net.HttpListenerRequest request, byte[] body) => Json(200, new Newtonsoft.Json.Linq.JObject());
+    }
+
+    /// <summary>In proxy mode an Endpoint with a path keeps that path, for the config call and the assets URL.</summary>
+    [Fact]
+    public async Task Client_ProxyEndpointPathIsKept()
+    {
+        using var proxy = new ProxyStandIn();
+        var configuration = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["FaceTec:Endpoint"] = proxy.Url + "facetec", ["FaceTec:UsingProxyServer"] = "true", ["FaceTec:ApiKey"] = "k",
+        }).Build();
+        var services = new ServiceCollection();
+        services.AddLogging().AddMemoryCache().AddHttpClient();
+        services.AddFaceTecClient().Configure(configuration.GetSection("FaceTec"));
+        var config = await services.BuildServiceProvider().GetRequiredService<IFaceTecClient>().GetConfigAsync();
+
+        Assert.Equal(proxy.Url + "facetec/assets/facetec-sdk/", config.AssetsBaseUrl);
+        Assert.Equal(new[] { "GET /facetec/config" }, proxy.Calls);
+    }
+
     /// <summary>The older service face (AddFaceTec) the Signer site's liveness check calls.</summary>
     [Fact]
     public async Task Service_SessionTokenThenLiveness3DWithThatSession()
