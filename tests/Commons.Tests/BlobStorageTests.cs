@@ -147,6 +147,18 @@ public class AwsS3BlobStorageTests
         Assert.Equal(new byte[] { 7, 8 }, await storage.GetAsync(TestFolders.Documents, "multi.bin"));
         await Assert.ThrowsAsync<BlobNotFoundException>(() => storage.OpenReadAsync(TestFolders.Documents, "missing"));
     }
+
+    [Fact]
+    public async Task S3_blob_info_of_a_missing_blob_is_BlobNotFoundException()
+    {
+        await moto.SendAsync(HttpMethod.Put, "/info-bucket", "s3");
+        using var sp = BlobStorageSetup.Build(new()
+        {
+            ["Type"] = "AwsS3", ["BucketName"] = "info-bucket", ["Endpoint"] = moto.Endpoint, ["AccessKey"] = "test", ["SecretKey"] = "test",
+        });
+        using var scope = sp.CreateScope();
+        await Assert.ThrowsAsync<BlobNotFoundException>(() => scope.ServiceProvider.GetRequiredService<IBlobStorage<TestFolders>>().GetBlobInfoAsync(TestFolders.Documents, "missing"));
+    }
 }
 
 public class AzureBlobStorageTests
