@@ -50,4 +50,25 @@ public class RestClientTests
         Assert.Equal(HttpStatusCode.InternalServerError, ex.StatusCode);
         Assert.Equal(HttpMethod.Delete, ex.Verb);
     }
+
+    private class SlowClient : HttpRestClient
+    {
+        public SlowClient() : base(new Uri("http://api.test/"), null!, null, TimeSpan.FromMilliseconds(100)) { }
+        protected override HttpMessageHandler GetHttpMessageHandler() => new SlowHandler();
+        private class SlowHandler : HttpMessageHandler
+        {
+            protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+            {
+                await Task.Delay(500, cancellationToken);
+                return new HttpResponseMessage(HttpStatusCode.OK);
+            }
+        }
+    }
+
+    [Fact]
+    public async Task A_timeout_raised_after_construction_lets_a_slower_request_finish()
+    {
+        var client = new SlowClient { Timeout = TimeSpan.FromSeconds(30) };
+        Assert.True((await client.GetAsync("api/things/1")).IsSuccessStatusCode);
+    }
 }
