@@ -34,4 +34,14 @@ public class WhatsappTests
         Assert.Equal("5511987654321", body.GetProperty("to").GetString());
         Assert.Equal("otp", body.GetProperty("template").GetProperty("name").GetString());
     }
+
+    [Fact]
+    public async Task Without_a_type_the_fallback_type_sends()
+    {
+        using var zenvia = new HttpStandIn(_ => (200, "{\"id\":\"z1\"}"));
+        using var sp = build(new() { ["WhatsApp:FallbackType"] = "Zenvia", ["WhatsApp:Endpoint"] = zenvia.Url, ["WhatsApp:ApiToken"] = "tok", ["WhatsApp:PhoneNumber"] = "5511900000000" });
+        await sp.GetRequiredService<IWhatsappSender>().SendTemplateMessageAsync("5511987654321", "otp", bodyParameters: new() { "4321" }, languageCode: "pt_BR");
+
+        Assert.Equal("/v2/channels/whatsapp/messages", Assert.Single(zenvia.Requests).Path);
+    }
 }
