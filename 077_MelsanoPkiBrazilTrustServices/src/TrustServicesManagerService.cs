@@ -34,29 +34,23 @@ namespace Melsano.Pki.BrazilTrustServices {
 		protected override HttpClient GetHttpClient(string name) {
 
 			int serviceIndex;
-			bool found;
-			// The first lookup also takes the lock, as the dictionary must not be read while
-			// another thread adds to it. The second lookup inside the lock stops two
-			// threads from giving the same new name two different indexes.
+			// The lookup and the add both run under the lock, as the dictionary must not be read while
+			// another thread adds to it, and two threads never give the same new name two different
+			// indexes.
 			lock (serviceIndexes) {
-				found = serviceIndexes.TryGetValue(name, out serviceIndex);
-			}
-			if (!found) {
-				lock (serviceIndexes) {
-					if (!serviceIndexes.TryGetValue(name, out serviceIndex)) {
-						// Indexes are handed out in first-seen order: the first name gets 0, the
-						// second gets 1, and so on.
-						serviceIndex = serviceIndexes.Count;
-						if (serviceIndex < 20) {
-							logger.LogInformation("Service '{TrustServiceName}' assigned to index {TrustServiceIndex}", name, serviceIndex);
-						} else {
-							// From the 21st name on, slots are shared. For example, the 21st name
-							// (Count 20) reuses index 0 and the 22nd reuses index 1.
-							serviceIndex = serviceIndex % 20;
-							logger.LogWarning("Service '{TrustServiceName}' reusing index {TrustServiceIndex}", name, serviceIndex);
-						}
-						serviceIndexes.Add(name, serviceIndex);
+				if (!serviceIndexes.TryGetValue(name, out serviceIndex)) {
+					// Indexes are handed out in first-seen order: the first name gets 0, the
+					// second gets 1, and so on.
+					serviceIndex = serviceIndexes.Count;
+					if (serviceIndex < 20) {
+						logger.LogInformation("Service '{TrustServiceName}' assigned to index {TrustServiceIndex}", name, serviceIndex);
+					} else {
+						// From the 21st name on, slots are shared. For example, the 21st name
+						// (Count 20) reuses index 0 and the 22nd reuses index 1.
+						serviceIndex = serviceIndex % 20;
+						logger.LogWarning("Service '{TrustServiceName}' reusing index {TrustServiceIndex}", name, serviceIndex);
 					}
+					serviceIndexes.Add(name, serviceIndex);
 				}
 			}
 
