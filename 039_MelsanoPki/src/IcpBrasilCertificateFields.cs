@@ -472,7 +472,7 @@ namespace Melsano.Pki {
 			var rg = serializedFieldsFromSan.Substring(30);
 			var rgNumber = removeLeadingZeroes(rg.Substring(0, 15));
 			// An all-zero or non-numeric RG number is treated as absent.
-			if (rgNumber == string.Empty || rgNumber == "0") return null;
+			if (rgNumber == string.Empty) return null;
 			string rgIssuer = null;
 			string rgUF = null;
 			if (rg.Length > 17) {
@@ -499,7 +499,7 @@ namespace Melsano.Pki {
 			if (fullString.Length < 9) throw new Exception(@"Invalid OAB fields: " + fullString);
 
 			var oabNumber = removeLeadingZeroes(fullString.Substring(0, 7));
-			if (oabNumber == string.Empty || oabNumber == "0") return null;
+			if (oabNumber == string.Empty) return null;
 
 			var oabUF = fullString.Substring(7, 2);
 
@@ -569,9 +569,9 @@ namespace Melsano.Pki {
 		}
 
 		private static string removeLeadingZeroes(string str) {
-			// Returns an empty string when the input is not all digits; "000" returns "0" because
-			// at least one digit must be captured.
-			return System.Text.RegularExpressions.Regex.Match(str, @"^0*(\d+)$").Groups[1].Value;
+			// Returns an empty string when the input is not all digits or is all zeroes, which
+			// every caller treats as an absent field.
+			return System.Text.RegularExpressions.Regex.Match(str, @"^0*(\d*)$").Groups[1].Value;
 		}
 		
 		private string getTitulo() {
@@ -581,7 +581,7 @@ namespace Melsano.Pki {
 			// The titulo here is the 11 characters at offset 19 of the basic-data block, between
 			// the CPF and the RG.
 			string title = removeLeadingZeroes(serializedFieldsFromSan.Substring(19, 11));
-			if (title == string.Empty || title == "0") return null;
+			if (title == string.Empty) return null;
 			return title;
 		}
 
