@@ -24,18 +24,13 @@ namespace Melsano.FaceTec.Api.Match
         /// This is the match level threshold...
         /// </summary> 
         [Required]
-        public int MinMatchLevel
-        {
-            get { return minMatchLevel; }
-            set { minMatchLevel = value; minMatchLevelSet = true; }
-        }
+        public int MinMatchLevel { get { return minMatchLevel ?? 0; } set { minMatchLevel = value; } }
 
-        private int minMatchLevel;
-        private bool minMatchLevelSet;
+        private int? minMatchLevel;
 
         public IEnumerable<ValidationResult> Validate(ValidationContext validationContext)
         {
-            if (!minMatchLevelSet)
+            if (!minMatchLevel.HasValue)
             {
                 yield return new ValidationResult("The MinMatchLevel field is required.", new[] { nameof(MinMatchLevel) });
             }
