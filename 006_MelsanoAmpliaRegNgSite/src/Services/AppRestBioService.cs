@@ -373,7 +373,8 @@ namespace Melsano.AmpliaRegNg.Site.Services
 
             // Attempts add up across sessions, so LivenessCount keeps growing with every session
             // completed.
-            order.LivenessCount += response.FaceLivenessStatus?.AttemptCount ?? 0;
+            var attemptCount = response.FaceLivenessStatus?.AttemptCount ?? 0;
+            order.LivenessCount += attemptCount;
             order.LivenessSessionId = response.SessionId;
             order.LivenessBypassed = false;
 
@@ -385,14 +386,14 @@ namespace Melsano.AmpliaRegNg.Site.Services
             }
 
             this.entitiesRepository.AddEvent(this.requestContext.Agent, EventTypes.OrderLivenessSessionCompleted, order,
-                $"Session: {response.SessionId}, Attempts: {response.FaceLivenessStatus?.AttemptCount ?? 0}", new EventData()
+                $"Session: {response.SessionId}, Attempts: {attemptCount}", new EventData()
                 {
                     LivenessSuccess = order.LivenessSucceeded,
                 });
 
             LivenessTypes livenessType = this.getLivenessType(order);
             this.orderTransactionService.AddOrderTransaction(order,
-                OrderTransactionTypes.GetLivenessSubtype(livenessType, true), response.FaceLivenessStatus?.AttemptCount ?? 0);
+                OrderTransactionTypes.GetLivenessSubtype(livenessType, true), attemptCount);
 
             await this.dbContext.SaveChangesAsync();
 
