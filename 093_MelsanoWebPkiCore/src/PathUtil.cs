@@ -133,17 +133,8 @@ namespace Melsano.WebPkiCore
             // so both are removed.
             fileName = fileName.TrimEnd(new char[] { '.', ' ' });
 
-            // Check for reserved device names
-            var filenameNoExtension = Path.GetFileNameWithoutExtension(fileName);
-            if (!string.IsNullOrEmpty(filenameNoExtension) && reservedNamesRegex.IsMatch(filenameNoExtension))
-            {
-                // Prefixing keeps the name but moves it off the device name: "nul.txt" becomes
-                // "_nul.txt".
-                fileName = "_" + fileName;
-            }
-
             // Check for names ending with 8.3 style suffixes
-            filenameNoExtension = Path.GetFileNameWithoutExtension(fileName);
+            var filenameNoExtension = Path.GetFileNameWithoutExtension(fileName);
             // Only names ending in "~digits" are rewritten, and then every "~digits" run is
             // changed: "report~1.pdf" becomes "report_1.pdf".
             if (!string.IsNullOrEmpty(filenameNoExtension) && Regex.IsMatch(filenameNoExtension, @"~\d+$"))
@@ -161,10 +152,12 @@ namespace Melsano.WebPkiCore
             // Remove trailing underscores and whitespace
             fileName = fileName.TrimEnd(['_', ' ']);
 
-            // Trimming can leave a bare reserved device name, so check it again
+            // Check for reserved device names, after the trimming, which can leave a bare one
             filenameNoExtension = Path.GetFileNameWithoutExtension(fileName);
             if (!string.IsNullOrEmpty(filenameNoExtension) && reservedNamesRegex.IsMatch(filenameNoExtension))
             {
+                // Prefixing keeps the name but moves it off the device name: "nul.txt" becomes
+                // "_nul.txt".
                 fileName = "_" + fileName;
             }
 
@@ -288,12 +281,6 @@ namespace Melsano.WebPkiCore
                 safeFileName = safeFileName.TrimStart('.');
                 safeFileName = safeFileName.TrimEnd(new char[] { '.', ' ' });
 
-                // Check for reserved device names
-                if (!string.IsNullOrEmpty(safeFileName) && reservedNamesRegex.IsMatch(safeFileName))
-                {
-                    safeFileName = "_" + safeFileName;
-                }
-
                 // Check for names ending with 8.3 style suffixes
                 if (!string.IsNullOrEmpty(safeFileName) && Regex.IsMatch(safeFileName, @"~\d+$"))
                 {
@@ -309,7 +296,7 @@ namespace Melsano.WebPkiCore
                 // Remove trailing underscores and whitespace
                 safeFileName = safeFileName.TrimEnd(['_', ' ']);
 
-                // Trimming can leave a bare reserved device name, so check it again
+                // Check for reserved device names, after the trimming, which can leave a bare one
                 if (!string.IsNullOrEmpty(safeFileName) && reservedNamesRegex.IsMatch(safeFileName))
                 {
                     safeFileName = "_" + safeFileName;
