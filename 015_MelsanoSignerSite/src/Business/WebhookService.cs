@@ -1105,9 +1105,10 @@ public class WebhookService
 
             try
             {
-                var current = await getDeliveryWebhookAsync(original);
-                if (current != null && (current.IsPaused ||
-                                        original.SubscriptionId != null && await isSuspendedAsync(original.SubscriptionId.Value, current)))
+                var current = await getDeliveryWebhookAsync(original)
+                              ?? throw exception.Api(ErrorCodes.WebhookNotFound);
+                if (current.IsPaused ||
+                    original.SubscriptionId != null && await isSuspendedAsync(original.SubscriptionId.Value, current))
                 {
                     stoppedWebhooks.Add(original.WebhookId);
                     logger.LogInformation("Bulk resend of subscription {SubscriptionId} skipped webhook {WebhookId}, which is paused or suspended",
@@ -1115,7 +1116,7 @@ public class WebhookService
                     continue;
                 }
 
-                var resend = await ResendAsync(original, ct);
+                var resend = await resendAsync(original, current, ct);
                 if (resend.Status == WebhookDeliveryStatus.Succeeded)
                 {
                     resent++;
@@ -1166,6 +1167,11 @@ public class WebhookService
         var webhook = await getDeliveryWebhookAsync(original)
                       ?? throw exception.Api(ErrorCodes.WebhookNotFound);
 
+        return await resendAsync(original, webhook, ct);
+    }
+
+    private async Task<WebhookDelivery> resendAsync(WebhookDelivery original, WebhookJson webhook, CancellationToken ct)
+    {
         // Same event id and date as the original, so a receiver can recognise the resend. The
         // attempt number starts again at 1.
         var context = new EventContext(original.EventId, original.EventDate, Attempt: 1, original.EventArgs);
