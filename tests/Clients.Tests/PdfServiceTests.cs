@@ -10,6 +10,17 @@ namespace Clients.Tests;
 
 public class PdfServiceTests
 {
+    private static IPdfServiceClient clientFor(string endpoint)
+    {
+        var services = new ServiceCollection();
+        services.AddPdfService().Configure(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["PdfService:Endpoint"] = endpoint,
+            ["PdfService:ApiKey"] = "key",
+        }).Build().GetSection("PdfService"));
+        return services.BuildServiceProvider().GetRequiredService<IPdfServiceClient>();
+    }
+
     [Fact]
     public async Task ValidatePdfA_ReadsTheResultAndMapsErrorsToPdfServiceException()
     {
@@ -17,13 +28,7 @@ public class PdfServiceTests
         server.Blobs["docs/declared.pdf"] = Encoding.ASCII.GetBytes("%PDF-1.7\n<rdf:Description pdfaid:part=\"2\" pdfaid:conformance=\"B\"/>\n%%EOF");
         server.Blobs["docs/plain.pdf"] = Encoding.ASCII.GetBytes("%PDF-1.7\n%%EOF");
         server.Blobs["docs/notes.txt"] = Encoding.ASCII.GetBytes("notes");
-        var services = new ServiceCollection();
-        services.AddPdfService().Configure(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["PdfService:Endpoint"] = server.Url,
-            ["PdfService:ApiKey"] = "key",
-        }).Build().GetSection("PdfService"));
-        var client = services.BuildServiceProvider().GetRequiredService<IPdfServiceClient>();
+        var client = clientFor(server.Url);
 
         var declared = await client.ValidatePdfAAsync(new ValidatePdfARequest { InputBlob = new BlobReference { Folder = "docs", Name = "declared.pdf" } });
         Assert.True(declared.IsCompliant);
@@ -46,13 +51,7 @@ public class PdfServiceTests
     public async Task ValidatePdfA_ErrorWithoutABodyIsStillPdfServiceException()
     {
         using var server = new BodilessErrorServer();
-        var services = new ServiceCollection();
-        services.AddPdfService().Configure(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string?>
-        {
-            ["PdfService:Endpoint"] = server.Url,
-            ["PdfService:ApiKey"] = "key",
-        }).Build().GetSection("PdfService"));
-        var client = services.BuildServiceProvider().GetRequiredService<IPdfServiceClient>();
+        var client = clientFor(server.Url);
 
         var error = await Assert.ThrowsAsync<PdfServiceException>(() => client.ValidatePdfAAsync(new ValidatePdfARequest { InputBlob = new BlobReference { Folder = "docs", Name = "declared.pdf" } }));
         Assert.Null(error.ErrorCodeStr);
