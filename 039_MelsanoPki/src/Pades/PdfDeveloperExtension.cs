@@ -3,39 +3,39 @@ using iTextSharp.text.pdf;
 
 namespace Melsano.Pki.Pades {
 	class PdfDeveloperExtension {
-		internal iTextSharp.text.pdf.PdfDeveloperExtension T8Extension { get; set; }
+		internal iTextSharp.text.pdf.PdfDeveloperExtension ITextSharpExtension { get; set; }
 
 		/// <summary>
 		/// Unknown base versions fall back to PDF 1.7, the same version used by the static
 		/// instances below.
 		/// </summary>
 		public PdfDeveloperExtension(string prefix, PdfBaseVersions baseVersion, int level) {
-			PdfName t8BaseVersion;
+			PdfName iTextSharpBaseVersion;
 			switch (baseVersion) {
 				case PdfBaseVersions.V12:
-					t8BaseVersion = PdfWriter.PdfVersion12;
+					iTextSharpBaseVersion = PdfWriter.PdfVersion12;
 					break;
 				case PdfBaseVersions.V13:
-					t8BaseVersion = PdfWriter.PdfVersion13;
+					iTextSharpBaseVersion = PdfWriter.PdfVersion13;
 					break;
 				case PdfBaseVersions.V14:
-					t8BaseVersion = PdfWriter.PdfVersion14;
+					iTextSharpBaseVersion = PdfWriter.PdfVersion14;
 					break;
 				case PdfBaseVersions.V15:
-					t8BaseVersion = PdfWriter.PdfVersion15;
+					iTextSharpBaseVersion = PdfWriter.PdfVersion15;
 					break;
 				case PdfBaseVersions.V16:
-					t8BaseVersion = PdfWriter.PdfVersion16;
+					iTextSharpBaseVersion = PdfWriter.PdfVersion16;
 					break;
 				case PdfBaseVersions.V17:
-					t8BaseVersion = PdfWriter.PdfVersion17;
+					iTextSharpBaseVersion = PdfWriter.PdfVersion17;
 					break;
 				default:
-					t8BaseVersion = PdfWriter.PdfVersion17;
+					iTextSharpBaseVersion = PdfWriter.PdfVersion17;
 					break;
 			}
-			this.T8Extension = new iTextSharp.text.pdf.PdfDeveloperExtension(
-				new PdfName(prefix), t8BaseVersion, level);
+			this.ITextSharpExtension = new iTextSharp.text.pdf.PdfDeveloperExtension(
+				new PdfName(prefix), iTextSharpBaseVersion, level);
 		}
 
 		/// <remarks>
@@ -49,12 +49,12 @@ namespace Melsano.Pki.Pades {
 		/// it must match what the public constructor would produce.
 		/// </summary>
 		internal static PdfDeveloperExtension EsicLevel2 = new PdfDeveloperExtension {
-			T8Extension = new iTextSharp.text.pdf.PdfDeveloperExtension(
+			ITextSharpExtension = new iTextSharp.text.pdf.PdfDeveloperExtension(
 				ZPdfName.ESIC, PdfWriter.PdfVersion17, 2),
 		};
 
 		internal static PdfDeveloperExtension PbadLevel1 = new PdfDeveloperExtension {
-			T8Extension = new iTextSharp.text.pdf.PdfDeveloperExtension(
+			ITextSharpExtension = new iTextSharp.text.pdf.PdfDeveloperExtension(
 				new PdfName("ETSI.ADRB"), PdfWriter.PdfVersion17, 1),
 		};
 	}

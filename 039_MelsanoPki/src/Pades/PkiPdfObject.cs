@@ -11,9 +11,9 @@ namespace Melsano.Pki.Pades {
     internal class PkiPdfObject {
 
         /// <summary>
-        /// Creates an instance from the T8 PDF object.
+        /// Creates an instance from the iTextSharp PDF object.
         /// </summary>
-        /// <param name="pdfObject">the T8 PDF object.</param>
+        /// <param name="pdfObject">the iTextSharp PDF object.</param>
         public PkiPdfObject(PdfObject pdfObject) {
             // All three values are copied once here, and the private setters let nothing outside
             // this class change them afterwards.

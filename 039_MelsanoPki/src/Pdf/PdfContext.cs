@@ -35,13 +35,13 @@ namespace Melsano.Pki.Pdf
             try
             {
                 // Only the reader constructor is wrapped; reader errors become library exceptions
-                // through TryMapT8Exception.
+                // through TryMapITextSharpException.
                 return new PdfContext { Reader = new iTextSharp.text.pdf.PdfReader(pdf) };
             }
             catch (Exception ex)
             {
                 Exception mapped;
-                if (TryMapT8Exception(ex, out mapped))
+                if (TryMapITextSharpException(ex, out mapped))
                 {
                     // Throwing the mapped exception starts a new stack trace, but the original
                     // error stays available as the inner exception.
@@ -66,7 +66,7 @@ namespace Melsano.Pki.Pdf
             return new PdfContext { Reader = pades.PdfHandler.Reader};
         }
 
-        internal static bool TryMapT8Exception(
+        internal static bool TryMapITextSharpException(
             Exception exception, out Exception mapped
             )
         {

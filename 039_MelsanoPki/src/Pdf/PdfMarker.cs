@@ -168,7 +168,7 @@ namespace Melsano.Pki.Pdf
 
             // As the text is written (a table cell without side padding), with its line spacing.
             var column = new ColumnText(null);
-            column.SetSimpleColumn(createPhrase(text), 0, 0, width, 100000, 0, PdfVisualHandler.GetT8HorizontalAlign(text.Align));
+            column.SetSimpleColumn(createPhrase(text), 0, 0, width, 100000, 0, PdfVisualHandler.GetITextSharpHorizontalAlign(text.Align));
             column.SetLeading(0, (float)(text.LineSpacing ?? PkiConfig.DefaultPadesVisualLineSpacing));
             column.Go(true);
             return new PdfTextArea { Lines = column.LinesWritten };

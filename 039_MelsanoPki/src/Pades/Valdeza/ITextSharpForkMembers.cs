@@ -110,7 +110,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 namespace Melsano.Pki {
 	using Melsano.Pki.Pades.Valdeza;
 
-	internal static class T8ForkMembers {
+	internal static class ITextSharpForkMembers {
 
 		private class ReadPosition {
 			public int? Offset, Number, Generation;

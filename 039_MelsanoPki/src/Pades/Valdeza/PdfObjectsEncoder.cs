@@ -66,7 +66,7 @@ namespace Melsano.Pki.Pades.Valdeza
         /// </summary>
         public static void AddToDss(PdfStamper stamper, IEnumerable<DssEntry> entries)
         {
-            stamper.Writer.AddDeveloperExtension(Melsano.Pki.Pades.PdfDeveloperExtension.EsicLevel2.T8Extension);
+            stamper.Writer.AddDeveloperExtension(Melsano.Pki.Pades.PdfDeveloperExtension.EsicLevel2.ITextSharpExtension);
             // Keys are SHA-256 hex of the uncompressed artifact bytes from both the aggregate
             // arrays and every VRI. Matching content is reused instead of written again, both from
             // earlier revisions and within this call.

@@ -23,7 +23,7 @@ namespace Melsano.Pki.Pades.Valdeza
         /// </summary>
         private string _fulfillBlankSignatureName;
         /// <summary>
-        /// T8's PdfStamper
+        /// iTextSharp's PdfStamper
         /// </summary>
         private PdfStamper stamper;
         /// <summary>
@@ -35,7 +35,7 @@ namespace Melsano.Pki.Pades.Valdeza
         /// </summary>
         private readonly string signerName;
         /// <summary>
-        /// T8's signature appearance
+        /// iTextSharp's signature appearance
         /// </summary>
         private readonly PdfSignatureAppearance signature;
         /// <summary>
@@ -126,9 +126,9 @@ namespace Melsano.Pki.Pades.Valdeza
 
         /// <summary>
         /// Creates an embedded Roboto font
-        /// (used, for instance, when the T8's font is not available).
+        /// (used, for instance, when iTextSharp's font is not available).
         /// </summary>
-        /// <returns>A T8 Font instance</returns>
+        /// <returns>An iTextSharp Font instance</returns>
         public static Font CreateEmbeddedFont()
         {
             return new Font(BaseFont.CreateFont("Roboto-Regular.ttf", "Identity-H", true, true,
@@ -580,8 +580,8 @@ namespace Melsano.Pki.Pades.Valdeza
 
         internal static PdfPTable CreateTextTable(Phrase phrase, Rectangle rect, PadesHorizontalAlign horizontalAlign, PadesVerticalAlign verticalAlign, double spacing)
         {
-            var hAlign = GetT8HorizontalAlign(horizontalAlign);
-            var vAlign = GetT8VerticalAlign(verticalAlign);
+            var hAlign = GetITextSharpHorizontalAlign(horizontalAlign);
+            var vAlign = GetITextSharpVerticalAlign(verticalAlign);
 
             var offset = (float)spacing;
             var padding = 0f;
@@ -615,9 +615,9 @@ namespace Melsano.Pki.Pades.Valdeza
         }
 
         /// <summary>
-        /// Converte o enum PadesHorizontalAlign para o valor equivalente na T8
+        /// Converte o enum PadesHorizontalAlign para o valor equivalente no iTextSharp
         /// </summary>
-        internal static int GetT8HorizontalAlign(PadesHorizontalAlign horizontalAlign)
+        internal static int GetITextSharpHorizontalAlign(PadesHorizontalAlign horizontalAlign)
         {
             switch (horizontalAlign)
             {
@@ -640,9 +640,9 @@ namespace Melsano.Pki.Pades.Valdeza
         }
 
         /// <summary>
-        /// Converte o enum PadesVerticalAlign para o valor equivalente na T8
+        /// Converte o enum PadesVerticalAlign para o valor equivalente no iTextSharp
         /// </summary>
-        internal static int GetT8VerticalAlign(PadesVerticalAlign verticalAlign)
+        internal static int GetITextSharpVerticalAlign(PadesVerticalAlign verticalAlign)
         {
             switch (verticalAlign)
             {

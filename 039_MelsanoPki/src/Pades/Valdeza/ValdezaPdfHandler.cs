@@ -87,7 +87,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 				reader = new iTextSharp.text.pdf.PdfReader(pdf);
 			} catch (Exception e) {
 				Exception pkiException;
-				if (PdfContext.TryMapT8Exception(e, out pkiException)) {
+				if (PdfContext.TryMapITextSharpException(e, out pkiException)) {
 					throw pkiException;
 				}
 				throw;
@@ -111,7 +111,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 				stamper.SetImmutableMetadata(IsPdfA);
 			} catch (Exception e) {
 				Exception pkiException;
-				if (PdfContext.TryMapT8Exception(e, out pkiException)) {
+				if (PdfContext.TryMapITextSharpException(e, out pkiException)) {
 					throw pkiException;
 				}
 				throw;
@@ -139,7 +139,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 				this.stamper.SetImmutableMetadata(IsPdfA);
 			} catch (Exception e) {
 				Exception pkiException;
-				if (PdfContext.TryMapT8Exception(e, out pkiException)) {
+				if (PdfContext.TryMapITextSharpException(e, out pkiException)) {
 					throw pkiException;
 				}
 				throw;
@@ -244,7 +244,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 
 		public void SetDeveloperExtensions(List<PdfDeveloperExtension> extensions) {
 			foreach (PdfDeveloperExtension extension in extensions) {
-				stamper.Writer.AddDeveloperExtension(extension.T8Extension);
+				stamper.Writer.AddDeveloperExtension(extension.ITextSharpExtension);
 			}
 		}
 
