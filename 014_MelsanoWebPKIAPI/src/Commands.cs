@@ -1583,7 +1583,7 @@ namespace Melsano.WebPKI.API
             var toSignElementsIds = new List<string>();
             if (request.SignerType == XmlSignedEntityTypes.XmlElement)
             {
-                toSignElementsIds = CommonUtil.GetXmToSignlElementsIds(originalXml, request);
+                toSignElementsIds = CommonUtil.GetXmlToSignElementsIds(originalXml, request);
                 sigCount = toSignElementsIds.Count;
             }
 

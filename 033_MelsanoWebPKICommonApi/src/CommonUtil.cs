@@ -171,7 +171,7 @@ namespace Melsano.WebPki.CommonApi
         /// Precedence: explicit Id list, then XPath, then the single Id; only the first one set is
         /// used.
         /// </summary>
-        public static List<string> GetXmToSignlElementsIds(byte[] xmlContent, SignXmlRequest request)
+        public static List<string> GetXmlToSignElementsIds(byte[] xmlContent, SignXmlRequest request)
         {
             if (request.ToSignElementsIds != null && request.ToSignElementsIds.ListAny())
                 return request.ToSignElementsIds;

@@ -319,7 +319,7 @@ namespace Melsano.WebPki.CommonApi
                     padesPolicy = getDaltalinLegacy(trustArbitrator);
                     break;
                 case PadesPolicies.AdobeReader:
-                    padesPolicy = geAdobeReader(trustArbitrator);
+                    padesPolicy = getAdobeReader(trustArbitrator);
                     break;
                 default:
                     throw new WebPkiException(Strings.Get(1508874471) + policy.ToString(), ErrorCodes.CommandInvalidParameter);
@@ -362,7 +362,7 @@ namespace Melsano.WebPki.CommonApi
         /// Accepts any known digest and signature algorithm. Failures of attributes, revocation,
         /// signature policies and the chain are set to NotAllowed.
         /// </summary>
-        private PadesPolicySpec geAdobeReader(ITrustArbitrator trustArbitrator)
+        private PadesPolicySpec getAdobeReader(ITrustArbitrator trustArbitrator)
         {
             PadesPolicySpec policy = PadesPolicySpec.GetBasic(trustArbitrator);
             policy.SetFailureLevel(ValidationItemTypes.SignedAttribute, ValidationFailureLevels.NotAllowed);
