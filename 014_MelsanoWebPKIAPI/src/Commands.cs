@@ -2429,7 +2429,7 @@ namespace Melsano.WebPKI.API
                 }
                 catch
                 {
-                    httpOptions.Body = Util.GetEnconding(request.Headers).GetBytes(request.Body);
+                    httpOptions.Body = Util.GetEncoding(request.Headers).GetBytes(request.Body);
                 }
             }
 

@@ -107,11 +107,11 @@ namespace Melsano.WebPKI.API {
 		/// </summary>
 		/// <param name="requestHeader">Header from the request</param>
 		/// <returns>Encoding from the request or UTF8 as default</returns>
-		public static System.Text.Encoding GetEnconding(Dictionary<string, string> requestHeader) {
+		public static System.Text.Encoding GetEncoding(Dictionary<string, string> requestHeader) {
 			if (requestHeader != null && requestHeader.Any()) {
 				// Only hyphens are removed from the key here. With no Content-Type entry the value
 				// is null, which falls back to UTF-8.
-				return GetEnconding(requestHeader.FirstOrDefault(kv => kv.Key.Replace("-", string.Empty).Equals("contenttype", StringComparison.InvariantCultureIgnoreCase)).Value);
+				return GetEncoding(requestHeader.FirstOrDefault(kv => kv.Key.Replace("-", string.Empty).Equals("contenttype", StringComparison.InvariantCultureIgnoreCase)).Value);
 			}
 
 			Util.Trace("Using default UTF-8 enconding");
@@ -123,7 +123,7 @@ namespace Melsano.WebPKI.API {
 		/// </summary>
 		/// <param name="contentTypeHeader">Content-type from the request</param>
 		/// <returns>Encoding from the request or UTF8 as default</returns>
-		public static System.Text.Encoding GetEnconding(string contentTypeHeader) {
+		public static System.Text.Encoding GetEncoding(string contentTypeHeader) {
 			if (!string.IsNullOrEmpty(contentTypeHeader)) {
 				// For "text/html; charset=ISO-8859-1" the group captures "ISO-8859-1".
 				var match = Regex.Match(contentTypeHeader, @"charset=([\w-]+)", RegexOptions.IgnoreCase);

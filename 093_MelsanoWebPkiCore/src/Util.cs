@@ -289,19 +289,19 @@ namespace Melsano.WebPkiCore
             return BitConverter.ToString(id).ToLower().Replace("-", "");
         }
 
-        public static Encoding GetEnconding(Dictionary<string, string> headers)
+        public static Encoding GetEncoding(Dictionary<string, string> headers)
         {
             if (headers != null && headers.Any())
             {
 
-                return GetEnconding(headers.FirstOrDefault(h =>
+                return GetEncoding(headers.FirstOrDefault(h =>
                     h.Key.Replace("-", string.Empty).Equals("ContentType", StringComparison.InvariantCultureIgnoreCase)).Value);
             }
             Logger.Trace("No headers, using default UTF-8 encoding");
             return Encoding.UTF8;
         }
 
-        public static Encoding GetEnconding(string contentType)
+        public static Encoding GetEncoding(string contentType)
         {
             if (!string.IsNullOrEmpty(contentType))
             {
