@@ -42,12 +42,12 @@ namespace Melsano.Pki.BrazilTrustServices {
 					// Indexes are handed out in first-seen order: the first name gets 0, the
 					// second gets 1, and so on.
 					serviceIndex = serviceIndexes.Count;
-					if (serviceIndex < 20) {
+					if (serviceIndex < Constants.MaxExpectedServices) {
 						logger.LogInformation("Service '{TrustServiceName}' assigned to index {TrustServiceIndex}", name, serviceIndex);
 					} else {
 						// From the 21st name on, slots are shared. For example, the 21st name
 						// (Count 20) reuses index 0 and the 22nd reuses index 1.
-						serviceIndex = serviceIndex % 20;
+						serviceIndex = serviceIndex % Constants.MaxExpectedServices;
 						logger.LogWarning("Service '{TrustServiceName}' reusing index {TrustServiceIndex}", name, serviceIndex);
 					}
 					serviceIndexes.Add(name, serviceIndex);

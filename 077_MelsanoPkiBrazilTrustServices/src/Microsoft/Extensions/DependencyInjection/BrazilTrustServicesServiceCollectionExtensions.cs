@@ -18,7 +18,7 @@ namespace Microsoft.Extensions.DependencyInjection
 
             // Registers twenty named clients, indices 0 to 19; InternalUtil.GetHttpClientName must
             // yield a distinct name per index or registrations share one name.
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < Constants.MaxExpectedServices; i++)
             {
                 services.AddHttpClient(InternalUtil.GetHttpClientName(i))
                 .ConfigurePrimaryHttpMessageHandler(() => new HttpClientHandler
