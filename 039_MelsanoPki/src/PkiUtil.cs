@@ -41,8 +41,7 @@ namespace Melsano.Pki {
 		}
 
 		public static string EncodeToHexString(byte[] bytes, string separator = "", bool upperCase = true) {
-			var hex = string.Join(separator ?? string.Empty, bytes.Select(b => b.ToString(upperCase ? "X2" : "x2")));
-			return hex;
+			return string.Join(separator ?? string.Empty, bytes.Select(b => b.ToString(upperCase ? "X2" : "x2")));
 		}
 
 		/// <summary>

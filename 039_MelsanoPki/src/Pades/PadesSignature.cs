@@ -420,8 +420,7 @@ namespace Melsano.Pki.Pades
 			if (validationContext == null && (dateReference.HasValue || _pdfHandler.HasDss())) {
 				validationContext = createValidationContext(signerInfo, null, dateReference);
 			}
-			var result = validateSignature(signerInfo, policyMapper, validationContext, dateReference, out _);
-			return result;
+			return validateSignature(signerInfo, policyMapper, validationContext, dateReference, out _);
 		}
 
 		private ValidationResults validateSignature(PadesSignerInfo signerInfo, IPadesPolicyMapperBySignerInfo policyMapper, ValidationContext validationContext, DateTimeOffset? dateReference, out DateTimeOffset? timestamptGenTime) {
