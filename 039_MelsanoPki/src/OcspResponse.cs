@@ -52,8 +52,8 @@ namespace Melsano.Pki {
         }
 
         /// <summary>
-        /// <para xml:lang="pt-br">Retorna uma instância da classe OcspResposta a partir de um array de bytes.</para>
-        /// <para xml:lang="en">Returns an instance of the OcspResposta class based on a byte array.</para>
+        /// <para xml:lang="pt-br">Retorna uma instância da classe OcspResponse a partir de um array de bytes.</para>
+        /// <para xml:lang="en">Returns an instance of the OcspResponse class based on a byte array.</para>
         /// </summary>
         /// <param name="encodedResponse">
         /// <para xml:lang="pt-br">Os bytes do objeto OCSP.</para>
