@@ -30,9 +30,9 @@ namespace Melsano.Pki {
 		internal static CompleteRevocationReferences GetInstance(BC.Asn1.Asn1Object obj) {
 			var sr = BC.Asn1.Asn1Sequence.GetInstance(obj);
 			var result = new CompleteRevocationReferences();
-			foreach(var obj2 in sr) {
+			foreach(var element in sr) {
 			    try {
-			        var crlOcspRef = BC.Asn1.Esf.CrlOcspRef.GetInstance(obj2);
+			        var crlOcspRef = BC.Asn1.Esf.CrlOcspRef.GetInstance(element);
 
 			        // A missing CRL or OCSP part contributes an empty array, so both lists are
 			        // never null, only possibly empty.
