@@ -10,7 +10,7 @@ public partial class DocumentService
 {
     /// <summary>
     /// The signer's authentication for a whole electronic signature batch (its start), the batch's counterpart of
-    /// a single signature's checks (DocumentService.8): the codes, one-time password, liveness, selfie, ID scan,
+    /// a single signature's checks (DocumentService.CertificateSignature): the codes, one-time password, liveness, selfie, ID scan,
     /// Datavalid and Pix the batch requires are checked once, against the batch, and become the evidences every
     /// document of the batch is signed with; used codes are deleted only once every check passed.
     /// </summary>

@@ -15,7 +15,7 @@ public partial class DocumentService
 {
     /// <summary>
     /// Document creation in the form its callers use (create, groups, templates, generation,
-    /// imports): CreateDocumentsAsync (DocumentService.19) under the callers' name and argument
+    /// imports): CreateDocumentsAsync (DocumentService.CreateDocuments) under the callers' name and argument
     /// order. filesDictionary is null at every caller; scheduleExpirationJob also gates the
     /// documents-created webhook, scheduleUsersAccessJob the users' access job.
     /// </summary>

@@ -9,7 +9,7 @@ namespace Melsano.Signer.Site.Business;
 
 /// <summary>
 /// A participant's electronic signature (written from the documents controller's routes, the
-/// signature core of DocumentService.8/.10 and the older piece's electronicSignatureAsync): the
+/// signature core of DocumentService.CertificateSignature/.SignatureCompletion and the older piece's electronicSignatureAsync): the
 /// authentication the action requires is checked and kept as evidences, then the document is
 /// sealed with the site's electronic signature certificate (simple signatures only stamp their
 /// marks) and the action completes.

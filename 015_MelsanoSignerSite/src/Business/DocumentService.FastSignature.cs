@@ -13,7 +13,7 @@ namespace Melsano.Signer.Site.Business;
 
 /// <summary>
 /// Fast signatures: an upload signed at once becomes a concluded document (written from the callers: the documents
-/// controller's certificate start/completion, the HSM and trust service provider flows of DocumentService.9/.10, and
+/// controller's certificate start/completion, the HSM and trust service provider flows of DocumentService.HsmTspSignature/.SignatureCompletion, and
 /// CompleteFastSignatureRequestDto, the shape of a single completion or of one file of a batch).
 /// </summary>
 public partial class DocumentService

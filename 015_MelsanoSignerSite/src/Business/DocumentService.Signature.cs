@@ -129,7 +129,7 @@ public partial class DocumentService
     /// <summary>
     /// The file the next signature signs (the Telrivik session's start calls it): the original for
     /// a first signature, else the last signed file; the flag tells a first signature, on which the
-    /// caller prepares the PDF as DocumentService.8 does.
+    /// caller prepares the PDF as DocumentService.CertificateSignature does.
     /// </summary>
     public async Task<(bool IsFirstSignature, MemoryStream File)> GetNextFileToSignAsync(Document doc)
     {

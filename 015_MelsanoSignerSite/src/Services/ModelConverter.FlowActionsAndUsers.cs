@@ -489,7 +489,7 @@ namespace Melsano.Signer.Site.Services
 		}
 		#endregion
 
-		#region Signatures info and evidences (DocumentService.11, .Approve)
+		#region Signatures info and evidences (DocumentService.SignaturesInfo, .Approve)
 		public DocumentSignaturesInfoModel ToSignaturesInfoModel(Document doc, List<SignerModel> signers) => new()
 		{
 			Id = doc.Id,
