@@ -1260,14 +1260,14 @@ public class WebhookService
             Id = combProvider.Create(),
             SubscriptionId = subscriptionId,
             WebhookId = webhook.Id == Guid.Empty ? null : webhook.Id,
-            WebhookUrl = truncate(webhook.Url, 2048),
+            WebhookUrl = truncate(webhook.Url, WebhookDelivery.MaxUrlLength),
             EventType = type,
             DocumentId = documentId,
             Origin = origin,
             Status = status,
             EventId = context.EventId,
             EventDate = context.EventDate,
-            EventArgs = context.EventArgs?.Length <= 500 ? context.EventArgs : null,
+            EventArgs = context.EventArgs?.Length <= WebhookDelivery.MaxEventArgsLength ? context.EventArgs : null,
             Date = utcNow()
         };
     }
@@ -1328,9 +1328,9 @@ public class WebhookService
 
 
             delivery.HttpStatusCode = (int)result.StatusCode;
-            delivery.ResponseBody = truncate(result.ResponseContent, 8192);
+            delivery.ResponseBody = truncate(result.ResponseContent, WebhookDelivery.MaxResponseBodyLength);
             // Truncated either by the sender or by the 8192-character cut here.
-            delivery.IsResponseTruncated = result.IsResponseTruncated || result.ResponseContent?.Length > 8192;
+            delivery.IsResponseTruncated = result.IsResponseTruncated || result.ResponseContent?.Length > WebhookDelivery.MaxResponseBodyLength;
 
             if (result.IsSuccess)
             {
@@ -1338,7 +1338,7 @@ public class WebhookService
             }
             else
             {
-                delivery.ErrorMessage = truncate($"{(int)result.StatusCode} {result.ReasonPhrase}", 500);
+                delivery.ErrorMessage = truncate($"{(int)result.StatusCode} {result.ReasonPhrase}", WebhookDelivery.MaxErrorMessageLength);
 
                 sendException = new WebhookDeliveryException(webhook.Id, webhook.Url, result.StatusCode, result.ReasonPhrase,
                                                              string.IsNullOrEmpty(result.ResponseContent) ? "<Empty>" : result.ResponseContent);
@@ -1346,7 +1346,7 @@ public class WebhookService
         }
         catch (Exception ex) when (isDeliveryFailure(ex, ct))
         {
-            delivery.ErrorMessage = truncate(ex.Message, 500);
+            delivery.ErrorMessage = truncate(ex.Message, WebhookDelivery.MaxErrorMessageLength);
             sendException = ex;
         }
 

@@ -9,18 +9,17 @@ namespace Melsano.Signer.Site.Entities
     public class DocumentGroup
     {
         /// <summary>
-        /// These limits repeat the literals in the MaxLength attributes below, so the two must be
-        /// changed together.
+        /// The column lengths of Name and Description, used by their MaxLength attributes below.
         /// </summary>
         public const int NameMaxLength = 200;
         public const int DescriptionMaxLength = 600;
 
         public Guid Id { get; set; }
 
-        [MaxLength(200)]
+        [MaxLength(NameMaxLength)]
         public string Name { get; set; }
 
-        [MaxLength(600)]
+        [MaxLength(DescriptionMaxLength)]
         public string Description { get; set; }
 
         public Guid SubscriptionId { get; set; }

@@ -40,7 +40,7 @@ public class NotificationEvidence
     /// <summary>
     /// Any complementary text of the evidence that won't fit on the other fields.
     /// </summary>
-    [MaxLength(250)]
+    [MaxLength(MaxTextLength)]
     public string Text { get; set; }
 
     public Guid NotificationId { get; set; }
