@@ -345,8 +345,8 @@ public partial class FlowActionService
                     if (!MatchUserByInfo(approver, request))
                         continue;
 
-                    var ticket2 = await flowActionTicketProvider.IssueApplicationTicketAsync(approver.Id, application.Id);
-                    return mailFormatter.AppendCulture(mailFormatter.GetPublicApprovalUri(doc.Key, ticket2), approver.GetNotificationLanguage()).AbsoluteUri;
+                    var approverTicket = await flowActionTicketProvider.IssueApplicationTicketAsync(approver.Id, application.Id);
+                    return mailFormatter.AppendCulture(mailFormatter.GetPublicApprovalUri(doc.Key, approverTicket), approver.GetNotificationLanguage()).AbsoluteUri;
                 case SignRule signRule:
                     // Rule members who already signed or refused are skipped, so a matching but
                     // finished member falls through to the next step.

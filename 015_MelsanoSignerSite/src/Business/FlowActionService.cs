@@ -250,9 +250,9 @@ namespace Melsano.Signer.Site.Business
                                 // address is EmailAddress ?? User.EmailAddress.
                                 signer.EmailAddress = edit.ParticipantEmailAddress != signer.User.EmailAddress
                                     ? edit.ParticipantEmailAddress : null;
-                                var user2 = new NotificationUserDto(signer);
-                                notifications.AddRange(await notificationService.CreatePendingSignatureNotificationsAsync(doc, signer.Id, user2,
-                                    notificationService.GetRecipientType(signer), notificationLanguage: user2.NotificationLanguage));
+                                var notificationUser = new NotificationUserDto(signer);
+                                notifications.AddRange(await notificationService.CreatePendingSignatureNotificationsAsync(doc, signer.Id, notificationUser,
+                                    notificationService.GetRecipientType(signer), notificationLanguage: notificationUser.NotificationLanguage));
 
                                 // Restart reminders
                                 await reminderService.ResetReminderAsync(signer.Id, doc.SubscriptionId);
@@ -304,8 +304,8 @@ namespace Melsano.Signer.Site.Business
                             {
                                 approver.EmailAddress = edit.ParticipantEmailAddress != approver.User.EmailAddress
                                     ? edit.ParticipantEmailAddress : null;
-                                var user2 = new NotificationUserDto(approver);
-                                notifications.AddRange(await notificationService.CreatePendingApprovalNotificationsAsync(doc, user2, approver.Id, notificationLanguage: user2.NotificationLanguage));
+                                var notificationUser = new NotificationUserDto(approver);
+                                notifications.AddRange(await notificationService.CreatePendingApprovalNotificationsAsync(doc, notificationUser, approver.Id, notificationLanguage: notificationUser.NotificationLanguage));
 
                                 // Restart reminders
                                 await reminderService.ResetReminderAsync(approver.Id, doc.SubscriptionId);
@@ -374,9 +374,9 @@ namespace Melsano.Signer.Site.Business
                                 {
                                     signRuleUser.EmailAddress = signRuleUserEdit.EmailAddress != signRuleUser.User.EmailAddress
                                         ? signRuleUserEdit.EmailAddress : null;
-                                    var user2 = new NotificationUserDto(signRuleUser);
-                                    notifications.AddRange(await notificationService.CreatePendingSignatureNotificationsAsync(doc, signRule.Id, user2,
-                                        notificationService.GetRecipientType(signRule), signRuleUserId: signRuleUser.Id, notificationLanguage: user2.NotificationLanguage));
+                                    var notificationUser = new NotificationUserDto(signRuleUser);
+                                    notifications.AddRange(await notificationService.CreatePendingSignatureNotificationsAsync(doc, signRule.Id, notificationUser,
+                                        notificationService.GetRecipientType(signRule), signRuleUserId: signRuleUser.Id, notificationLanguage: notificationUser.NotificationLanguage));
 
                                     // Restart reminders (once)
                                     if (!signRuleReminderReset)
@@ -469,14 +469,14 @@ namespace Melsano.Signer.Site.Business
                                 {
                                     approverRuleUser.EmailAddress = signRuleUserEdit.EmailAddress != approverRuleUser.User.EmailAddress
                                         ? signRuleUserEdit.EmailAddress : null;
-                                    var user2 = new NotificationUserDto(approverRuleUser);
+                                    var notificationUser = new NotificationUserDto(approverRuleUser);
                                     notifications.AddRange(
                                         await notificationService.CreatePendingApprovalNotificationsAsync(
                                             doc,
-                                            user2,
+                                            notificationUser,
                                             approverRule.Id,
                                             approverRuleUserId: approverRuleUser.Id,
-                                            notificationLanguage: user2.NotificationLanguage));
+                                            notificationLanguage: notificationUser.NotificationLanguage));
 
                                     // Restart reminders (once)
                                     if (!approverRuleReminderReset)

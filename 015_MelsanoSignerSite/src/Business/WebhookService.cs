@@ -342,11 +342,11 @@ public class WebhookService
         // migrate from version 1 to 2
         if (migrateToLatestVersion && settings.Version == "1")
         {
-            var settings2 = new WebhookSettingsJson();
+            var migratedSettings = new WebhookSettingsJson();
             if (!string.IsNullOrEmpty(settings.Url))
             {
                 // No Id is set, so the import gives this webhook the subscription's Id.
-                settings2.Webhooks.Add(new WebhookJson
+                migratedSettings.Webhooks.Add(new WebhookJson
                 {
                     Url = settings.Url,
                     AuthType = settings.AuthType,
@@ -354,7 +354,7 @@ public class WebhookService
                 });
             }
 
-            settings = settings2;
+            settings = migratedSettings;
         }
 
         return settings;

@@ -263,9 +263,9 @@ namespace Melsano.Signer.Site.Business.Repositories {
 					.ToListAsync();
 
 			// The count runs on the unpaged, unordered query, separately from the Take(n) read.
-			var n2 = await query.TresholdCountDocumentUserAsync(100, n, 0, documentUsers.Count);
+			var total = await query.TresholdCountDocumentUserAsync(100, n, 0, documentUsers.Count);
 
-			return (documentUsers, n2);
+			return (documentUsers, total);
 		}
 
 		public async Task<DocumentRecentCountResponse> CountRecentPendingByUserAsync(Guid userId) {

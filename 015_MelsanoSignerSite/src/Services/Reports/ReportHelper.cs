@@ -128,10 +128,10 @@ namespace Melsano.Signer.Site.Services.Reports
         private string formatDocumentSigners(Document document)
         {
             var list = document.FlowActions.OfType<Entities.Signer>().Select(formatSigner).ToList();
-            var list2 = document.FlowActions.OfType<SignRule>().SelectMany(rule => rule.SignRuleUsers).Select(formatSignRuleUser).ToList();
+            var signRuleUserLines = document.FlowActions.OfType<SignRule>().SelectMany(rule => rule.SignRuleUsers).Select(formatSignRuleUser).ToList();
             // Direct signers come before sign rule members. Lines are joined with CRLF, and no
             // signers gives an empty string.
-            list.AddRange(list2);
+            list.AddRange(signRuleUserLines);
             return string.Join("\r\n", list);
         }
 
