@@ -113,7 +113,7 @@ namespace Melsano.Signer.Site.Business
                     files = await convertFilesToPdfAAsync(files, mapPdfAProfile(details.PdfAProfile));
                 }
             }
-#if CSV_PARTICIPANTS // the per-file participants of a CSV: validateAndBuildCsvFileFlowData is written nowhere and getFlowDataFromCsvAsync (DocumentService.generation, out) has no fillMissingCellPhoneWithCc
+#if CSV_PARTICIPANTS // the per-file participants of a CSV: validateAndBuildCsvFileFlowData is written nowhere and getFlowDataFromCsvAsync (DocumentService.Generation) has no fillMissingCellPhoneWithCc
             else if (participantsDataFile != null)
             {
                 var (shouldApply, csvFlows) = await getFlowDataFromCsvAsync(participantsDataFile, details, fillMissingCellPhoneWithCc: false);
