@@ -7,7 +7,7 @@ using Xunit;
 
 namespace TelreTo.Tests;
 
-// The site's own PostgreSQL context (AppDbContext.2.cs) builds the model every job and repository
+// The site's own PostgreSQL context (EngineDbContexts.cs) builds the model every job and repository
 // rests on; the replay check of signature nonces runs through the site's EntitiesRepository.
 public class SiteDatabaseTests
 {
