@@ -71,52 +71,52 @@ namespace Melsano.TelreTo.Site.Entities
 		/// Common name of the subject.
 		/// </summary>
 		[Required]
-		[MaxLength(200)]
+		[MaxLength(SubjectMaxLength)]
 		public string Subject { get; set; }
 
 		/// <summary>
 		/// Subject identifier (CPF in brazil), if available.
 		/// </summary>
-		[MaxLength(20)]
+		[MaxLength(SubjectIdentifierMaxLength)]
 		public string SubjectIdentifier { get; set; }
 
 		/// <summary>
 		/// Distinguished name of the subject.
 		/// </summary>
 		[Required]
-		[MaxLength(1024)]
+		[MaxLength(DistinguishedNameMaxLength)]
 		public string SubjectDN { get; set; }
 
 		/// <summary>
 		/// Common name of the issuer.
 		/// </summary>
 		[Required]
-		[MaxLength(200)]
+		[MaxLength(IssuerMaxLength)]
 		public string Issuer { get; set; }
 
 		/// <summary>
 		/// Distinguished name of the issuer.
 		/// </summary>
 		[Required]
-		[MaxLength(1024)]
+		[MaxLength(DistinguishedNameMaxLength)]
 		public string IssuerDN { get; set; }
 
 		/// <summary>
 		/// Email of the subject, if available.
 		/// </summary>
-		[MaxLength(200)]
+		[MaxLength(EmailMaxLength)]
 		public string Email { get; set; }
 
 		/// <summary>
 		/// Organization of the subject, if available.
 		/// </summary>
-		[MaxLength(200)]
+		[MaxLength(OrganizationMaxLength)]
 		public string Organization { get; set; }
 
 		/// <summary>
 		/// Organization identifier of the subject (CNPJ in brazil), if available.
 		/// </summary>
-		[MaxLength(20)]
+		[MaxLength(OrganizationIdentifierMaxLength)]
 		public string OrganizationIdentifier { get; set; }
 
 		/// <summary>
@@ -157,16 +157,15 @@ namespace Melsano.TelreTo.Site.Entities
 		public void FillFrom(PKCertificate certObj)
 		{
 			// Each text value is cropped to its column's MaxLength, so a long name or DN from the
-			// certificate cannot make the save fail on length. The literal 200 and 20 values must
-			// stay in step with the constants and attributes above.
-			Subject = certObj.GetSubjectName().Crop(200);
+			// certificate cannot make the save fail on length.
+			Subject = certObj.GetSubjectName().Crop(SubjectMaxLength);
 			SubjectDN = certObj.SubjectName.ToString().Crop(DistinguishedNameMaxLength);
-			SubjectIdentifier = certObj.GetSubjectIdentifier().Crop(20);
-			Issuer = ((Melsano.Pki.Certificate)certObj).IssuerDisplayName.Crop(200);
+			SubjectIdentifier = certObj.GetSubjectIdentifier().Crop(SubjectIdentifierMaxLength);
+			Issuer = certObj.IssuerDisplayName.Crop(IssuerMaxLength);
 			IssuerDN = certObj.IssuerName.ToString().Crop(DistinguishedNameMaxLength);
-			Email = certObj.EmailAddress.Crop(200);
-			Organization = certObj.GetOrganizationName().Crop(200);
-			OrganizationIdentifier = certObj.GetOrganizationIdentifier().Crop(20);
+			Email = certObj.EmailAddress.Crop(EmailMaxLength);
+			Organization = certObj.GetOrganizationName().Crop(OrganizationMaxLength);
+			OrganizationIdentifier = certObj.GetOrganizationIdentifier().Crop(OrganizationIdentifierMaxLength);
 			// Thumbprints are not cropped. Hex of a SHA-1 hash is 20 bytes × 2 = 40 characters,
 			// and of SHA-256 is 32 × 2 = 64, exactly matching the columns.
 			ThumbprintSha1 = EngineUtil.ConvertToHexString(((Melsano.Pki.Certificate)certObj).ThumbprintSHA1);
