@@ -19,6 +19,3 @@ public enum BioManualValidationResolutionOutcomes {
     Rejected,
     Conflicted
 }
-
-// The interface IBioManualValidationService itself is built from IBioManualValidationService.cs
-// (same members); this piece adds the enum above.
