@@ -78,7 +78,7 @@ namespace Melsano.TelreTo.Site.Entities
 		/// <summary>
 		/// SHA-256 digest of the processed image, in hex.
 		/// </summary>
-		[MaxLength(64)]
+		[MaxLength(Melsano.TelreTo.Site.Classes.Constants.BioSessionDataBlobHashLength)]
 		public string EncryptedContentDigest { get; set; }
 
 		/// <summary>
@@ -111,7 +111,7 @@ namespace Melsano.TelreTo.Site.Entities
 		/// <summary>
 		/// SHA-256 digest of the original image, in hex.
 		/// </summary>
-		[MaxLength(64)]
+		[MaxLength(Melsano.TelreTo.Site.Classes.Constants.BioSessionDataBlobHashLength)]
 		public string RawContentDigest { get; set; }
 
 		/// <summary>

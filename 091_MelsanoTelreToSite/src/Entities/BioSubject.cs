@@ -22,7 +22,7 @@ namespace Melsano.TelreTo.Site.Entities
 		/// An identifier for the subject (must be unique in a subscription)
 		/// </summary>
 		[Required]
-		[MaxLength(200)]
+		[MaxLength(Constants.BioSubjectIdentifierMaxLength)]
 		public string Identifier { get; set; }
 
 		/// <summary>

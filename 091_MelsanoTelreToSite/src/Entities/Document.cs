@@ -184,7 +184,7 @@ namespace Melsano.TelreTo.Site.Entities
 		/// <summary>
 		/// SHA-256 hash of PDF signature visual representation image, if applicable.
 		/// </summary>
-		[MaxLength(64)]
+		[MaxLength(Constants.ThumbprintStrLength)]
 		public string PdfSignatureVisualRepImageThumbprint { get; set; }
 
         /// <summary>

@@ -26,10 +26,10 @@ namespace Melsano.TelreTo.Site.Entities
         [Key]
         public Guid Id { get; set; }
 
-        [MaxLength(30)]
+        [MaxLength(Constants.ProductVersionMaxLength)]
         public string SystemVersion { get; set; }
 
-        [MaxLength(30)]
+        [MaxLength(Constants.ProductVersionMaxLength)]
         public string ClientVersion { get; set; }
 
         public Guid SubscriptionId { get; set; }
@@ -232,7 +232,7 @@ namespace Melsano.TelreTo.Site.Entities
             }
         }
 
-        [MaxLength(64)]
+        [MaxLength(Constants.ThumbprintStrLength)]
         public string PdfSignatureVisualRepImageThumbprint { get; set; }
 
         [NotMapped]

@@ -226,9 +226,9 @@ namespace Melsano.TelreTo.Site.Entities
         /// to the version of the system that is using this API and not the version of the API itself, e.g., for a web site
         /// the system version should be something like "1.0.0", not the version of TelreTo)
         /// </summary>
-        [System.ComponentModel.DataAnnotations.MaxLength(30)]
+        [System.ComponentModel.DataAnnotations.MaxLength(Melsano.TelreTo.Site.Classes.Constants.ProductVersionMaxLength)]
         public string SystemVersion { get; set; }
-        [System.ComponentModel.DataAnnotations.MaxLength(30)]
+        [System.ComponentModel.DataAnnotations.MaxLength(Melsano.TelreTo.Site.Classes.Constants.ProductVersionMaxLength)]
         public string ClientVersion { get; set; }
 
         public Guid? AgentId { get; set; }

@@ -93,7 +93,7 @@ public class RequestContext
 
     public string? RemoteIpAddress => _httpContextAccessor.HttpContext?.Connection?.RemoteIpAddress?.ToString();
 
-    public string? ClientVersion => _httpContextAccessor.HttpContext?.Request.Headers["X-TelreTo-Client"].FirstOrDefault()?.Crop(30);
+    public string? ClientVersion => _httpContextAccessor.HttpContext?.Request.Headers["X-TelreTo-Client"].FirstOrDefault()?.Crop(Constants.ProductVersionMaxLength);
 
     public int? RemotePort => _httpContextAccessor.HttpContext?.Connection.RemotePort;
 

@@ -294,11 +294,11 @@ public partial class BioEnrollmentBatchService(
 				{
 					entry.Failure = createEntryFailure(entry.Id, BioEnrollmentBatchEntryFailures.SubjectIdentifierExtractionFailed, details: $"Can't extract valid SubjectIdenfier from file name: {zipEntry.Name}");
 				}
-				else if (normalizedIdentifier!.Length > 200)
+				else if (normalizedIdentifier!.Length > Constants.BioSubjectIdentifierMaxLength)
 				{
 					logger.LogWarning(
 						"Found invalid entry in batch {BioEnrollmentBatchId}: identifier length exceeds {SubjectIdentifierMaxLength} characters ({SubjectIdentifier})",
-						batch.Id, 200, normalizedIdentifier
+						batch.Id, Constants.BioSubjectIdentifierMaxLength, normalizedIdentifier
 					);
 					entry.Failure = createEntryFailure(entry.Id, BioEnrollmentBatchEntryFailures.SubjectIdentifierTooLong, details: $"SubjectIdentifier is too long: '{normalizedIdentifier}'");
 				}
