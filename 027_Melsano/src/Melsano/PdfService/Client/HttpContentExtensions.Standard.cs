@@ -19,9 +19,7 @@ namespace Melsano.PdfService.Client
 			this HttpContent content,
 			CancellationToken cancellationToken = default)
 		{
-			var result = await content.ReadAsAsync<T>(Formatters, cancellationToken).ConfigureAwait(false);
-
-			return result;
+			return await content.ReadAsAsync<T>(Formatters, cancellationToken).ConfigureAwait(false);
 		}
 
 		static HttpContentExtensions()
