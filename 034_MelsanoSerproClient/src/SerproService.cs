@@ -73,8 +73,7 @@ namespace Melsano.SerproClient
 
             // Sends a GET with no body and decodes it with camelCase names instead of the
             // snake_case default.
-            var response = await sendRequestAsync<CnpjEnterpriseV2Result>(HttpMethod.Get, $"consulta-cnpj-df/empresa/{cnpj}", null, SerializerSettingTypes.Camel, options);
-            return response;
+            return await sendRequestAsync<CnpjEnterpriseV2Result>(HttpMethod.Get, $"consulta-cnpj-df/empresa/{cnpj}", null, SerializerSettingTypes.Camel, options);
         }
 
         /// <summary>
@@ -83,8 +82,7 @@ namespace Melsano.SerproClient
         /// </summary>
         public CnpjEnterpriseV2Result DecodeCnpjEnterpriseV2Result(string rawResponse)
         {
-            var result = Newtonsoft.Json.JsonConvert.DeserializeObject<CnpjEnterpriseV2Result>(rawResponse, SerproUtil.CamelSerializerSettings);
-            return result;
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<CnpjEnterpriseV2Result>(rawResponse, SerproUtil.CamelSerializerSettings);
         }
 
         #region Internal methods
