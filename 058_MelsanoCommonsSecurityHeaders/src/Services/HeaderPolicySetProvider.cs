@@ -24,8 +24,7 @@ namespace Melsano.Commons.SecurityHeaders.Services
         {
             // The set is rebuilt on every call and is not cached across requests.
             var options = optionsProvider.Get(name);
-            var policySet = policyBuilder.Build(options);
-            return policySet;
+            return policyBuilder.Build(options);
         }
     }
 }
