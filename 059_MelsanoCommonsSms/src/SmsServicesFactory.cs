@@ -98,9 +98,7 @@ namespace Melsano.Commons.Sms
 			}
 
 			// Each provider type must also be registered in the container, as the Add methods do.
-			var provider = (ISmsServiceProvider)serviceProvider.GetRequiredService(providerType);
-
-			return provider;
+			return (ISmsServiceProvider)serviceProvider.GetRequiredService(providerType);
 		}
 		
 		private bool getIsEnabled()
