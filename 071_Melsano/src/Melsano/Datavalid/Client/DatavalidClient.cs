@@ -60,8 +60,7 @@ namespace Melsano.Datavalid.Client
 
             var message = await HttpClient.SendAsync(httpRequestMessage);
 
-            var response = await deserializeResponseAsync<ValidationResponse>(message);
-            return response;
+            return await deserializeResponseAsync<ValidationResponse>(message);
         }
         
         private async Task<ValidationResponseV3> sendV3ValidationRequestAsync(string route, string cpf, BaseValidationRequest request, string requestTag = null, string traceId = null)
@@ -73,8 +72,7 @@ namespace Melsano.Datavalid.Client
 
             var message = await HttpClient.SendAsync(httpRequestMessage);
 
-            var response = await deserializeResponseAsync<ValidationResponseV3>(message);
-            return response;
+            return await deserializeResponseAsync<ValidationResponseV3>(message);
         }
 
         public Task<ValidationResponse> ValidateAsync(string cpf, ValidationRequest request, string requestTag = null, string traceId = null) =>
