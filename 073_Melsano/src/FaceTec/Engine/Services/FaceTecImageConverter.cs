@@ -10,9 +10,7 @@ public static class FaceTecImageConverter
     /// </summary>
     public static string GetBase64Selfie(Liveness3dParameters livenessData)
     {
-        string selfieBase64 = "data:image/jpeg;base64," + livenessData.AuditTrailImage;
-
-        return selfieBase64;
+        return "data:image/jpeg;base64," + livenessData.AuditTrailImage;
     }
 
 }
