@@ -12,26 +12,22 @@ namespace Melsano.RestClient
     {
         public static async Task<HttpResponseMessage> PostAsJsonAsyncP<T>(this HttpClient client, string requestUri, T value)
         {
-            var response = await client.PostAsJsonAsync(requestUri, value);
-            return response;
+            return await client.PostAsJsonAsync(requestUri, value);
         }
 
         public static async Task<HttpResponseMessage> PostAsJsonAsyncP<T>(this HttpClient client, Uri requestUri, T value)
         {
-            var response = await client.PostAsJsonAsync(requestUri, value);
-            return response;
+            return await client.PostAsJsonAsync(requestUri, value);
         }
 
         public static async Task<HttpResponseMessage> PutAsJsonAsyncP<T>(this HttpClient client, string requestUri, T value)
         {
-            var response = await client.PutAsJsonAsync(requestUri, value);
-            return response;
+            return await client.PutAsJsonAsync(requestUri, value);
         }
 
         public static async Task<HttpResponseMessage> PutAsJsonAsyncP<T>(this HttpClient client, Uri requestUri, T value)
         {
-            var response = await client.PutAsJsonAsync(requestUri, value);
-            return response;
+            return await client.PutAsJsonAsync(requestUri, value);
         }
     }
 }

@@ -11,8 +11,7 @@ namespace Melsano.RestClient
     {
         public static async Task<T> ReadAsAsyncP<T>(this HttpContent content)
         {
-            var response = await content.ReadAsAsync<T>();
-            return response;
+            return await content.ReadAsAsync<T>();
         }
     }
 }
