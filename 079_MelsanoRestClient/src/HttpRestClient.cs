@@ -46,7 +46,7 @@ namespace Melsano.RestClient
         public CultureInfo? Culture { get; set; }
 
         public HttpRestClient(Uri? endpointUri, IRestExceptionBuilder exceptionBuilder) :
-            this(endpointUri, exceptionBuilder, (string?)null)
+            this(endpointUri, exceptionBuilder, null)
         { }
 
         public HttpRestClient(Uri? endpointUri, IRestExceptionBuilder exceptionBuilder, string? authToken) :
