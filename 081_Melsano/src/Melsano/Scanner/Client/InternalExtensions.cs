@@ -35,8 +35,7 @@ namespace Melsano.Scanner.Client
                 $"&offset={searchParams.Offset}" +
                 $"&order={searchParams.Order}";
 
-            var response = await restClient.SendAsync(requestUri, request).ConfigureAwait(false);
-            return response;
+            return await restClient.SendAsync(requestUri, request).ConfigureAwait(false);
         }
     }
 }
