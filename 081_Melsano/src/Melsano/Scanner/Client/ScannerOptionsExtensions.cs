@@ -8,7 +8,7 @@ namespace Melsano.Scanner.Client
         {
             // Uses TimeSpan.Parse, so "00:00:10" gives 10 seconds. A malformed value throws
             // FormatException when the client is first used.
-            return string.IsNullOrEmpty(options.Timeout) ? (TimeSpan?) null : TimeSpan.Parse(options.Timeout);
+            return string.IsNullOrEmpty(options.Timeout) ? null : TimeSpan.Parse(options.Timeout);
         }
         
         /// <summary>
