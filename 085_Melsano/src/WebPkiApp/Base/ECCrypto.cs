@@ -95,9 +95,7 @@ namespace Melsano.WebPkiApp.Base
                 throw new Org.BouncyCastle.Security.InvalidParameterException("Point coordinate is grater than field size");
             }
 
-            var ret = new byte[fieldBytesLength - b.Length].Concat(b).ToArray();
-
-            return ret;
+            return new byte[fieldBytesLength - b.Length].Concat(b).ToArray();
 
 
         }

@@ -55,8 +55,7 @@ namespace Melsano.WebPkiApp.Base.Clients {
 				DeviceId = Guid.Parse(deviceId),
 				IsTemporary = isTemporary
 			};
-			var response = await HandleResponse<SessionProducerConnectResponse>(() => client.PostAsync("api/Sessions/" + sessionId + "/Producer", BaseClient.BuildContent(request)));
-			return response;
+			return await HandleResponse<SessionProducerConnectResponse>(() => client.PostAsync("api/Sessions/" + sessionId + "/Producer", BaseClient.BuildContent(request)));
 		}
 
 		public async Task<SessionProducerConnectResponse> Connect(string sessionId, string deviceId, string firebaseId, bool isTemporary) {
@@ -67,8 +66,7 @@ namespace Melsano.WebPkiApp.Base.Clients {
 				IsTemporary = isTemporary,
 				FirebaseId = firebaseId
 			};
-			var response = await HandleResponse<SessionProducerConnectResponse>(() => client.PostAsync("api/Sessions/" + sessionId + "/Producer", BaseClient.BuildContent(request)));
-			return response;
+			return await HandleResponse<SessionProducerConnectResponse>(() => client.PostAsync("api/Sessions/" + sessionId + "/Producer", BaseClient.BuildContent(request)));
 		}
 
 		public async Task<CloudRequestMessageModel> GetRequestAndPostReceipt(string sessionId) {
@@ -87,9 +85,7 @@ namespace Melsano.WebPkiApp.Base.Clients {
 		}
 		
 		public async Task<byte[]> GetCertificate(string id) {
-			var result = await HandleResponse<byte[]>(() => client.GetAsync("api/Upload/" + id));
-
-			return result;
+			return await HandleResponse<byte[]>(() => client.GetAsync("api/Upload/" + id));
 		}
 
 		public async Task DeleteCertificate(string id) {
@@ -101,8 +97,7 @@ namespace Melsano.WebPkiApp.Base.Clients {
 				Data = data
 			};
 
-			var result = await HandleResponse<CreateDiagResponse>(() => client.PostAsync("api/diag", BaseClient.BuildContent(request)));
-			return result;
+			return await HandleResponse<CreateDiagResponse>(() => client.PostAsync("api/diag", BaseClient.BuildContent(request)));
 		}
 
 		public async Task<bool> SendDiagnosticMessage(string deviceId, string firebaseId, string text) {

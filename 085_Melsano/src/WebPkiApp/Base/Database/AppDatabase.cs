@@ -67,9 +67,7 @@ namespace Melsano.WebPkiApp.Base.Database {
 				await initTask;
 				await semaphore.WaitAsync();
 				try {
-					var result = await query();
-
-					return result;
+					return await query();
 				} finally {
 					semaphore.Release();
 				}

@@ -397,8 +397,7 @@ namespace Melsano.WebPkiApp.Base.Services
         {
             try
             {
-                string resultJson = result.ToJson();
-                return resultJson;
+                return result.ToJson();
             }
             catch (Exception ex)
             {
