@@ -550,7 +550,7 @@ namespace Melsano.Commons.BlobStorage.Gcp
         private async Task<string> getAccessTokenAsync()
         {
             var credentials=getGoogleCredentials().CreateScoped(GcpBlobStorageConstants.AccessTokenScope);         
-            return await ((ITokenAccess)credentials.UnderlyingCredential).GetAccessTokenForRequestAsync();
+            return await credentials.UnderlyingCredential.GetAccessTokenForRequestAsync();
         }
 
         /// <summary>
