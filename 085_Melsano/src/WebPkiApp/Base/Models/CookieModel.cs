@@ -39,7 +39,7 @@ namespace Melsano.WebPkiApp.Base.Models
             this.HttpOnly = netCookie.HttpOnly;
             // System.Net.Cookie uses DateTime.MinValue for "no expiry", so that value maps to null
             // here and the cookie stays a session cookie.
-            this.Expires = netCookie.Expires != DateTime.MinValue ? netCookie.Expires : (DateTime?)null;
+            this.Expires = netCookie.Expires != DateTime.MinValue ? netCookie.Expires : null;
             this.Domain = netCookie.Domain;
             this.Path = netCookie.Path;
         }
@@ -79,9 +79,9 @@ namespace Melsano.WebPkiApp.Base.Models
             if (!string.IsNullOrEmpty(Domain))
                 stringBuilder.Append("; Domain=" + Domain);
             if (this.Expires.HasValue)
-                stringBuilder.Append("; Expires=" + this.Expires.Value.ToString(JSDateFormat, (IFormatProvider)new System.Globalization.CultureInfo("en-US").DateTimeFormat));
+                stringBuilder.Append("; Expires=" + this.Expires.Value.ToString(JSDateFormat, new System.Globalization.CultureInfo("en-US").DateTimeFormat));
             if (MaxAge.HasValue)
-                stringBuilder.Append(string.Format("; Max-Age={0}", (object)this.MaxAge.Value));
+                stringBuilder.Append(string.Format("; Max-Age={0}", this.MaxAge.Value));
             if (!string.IsNullOrEmpty(SameSite))
                 stringBuilder.Append("; SameSite=" + SameSite);
             if (!string.IsNullOrEmpty(Path))
