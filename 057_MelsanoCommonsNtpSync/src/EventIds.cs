@@ -10,13 +10,13 @@ internal static class EventIds
 	/// </summary>
 	private const int BaseEventId = 39700;
 
-	public static readonly EventId NtpServerSyncStarted = new(39701, nameof(NtpServerSyncStarted));
-	public static readonly EventId NtpServerSyncError = new(39702, nameof(NtpServerSyncError));
-	public static readonly EventId NtpServerSyncStopped = new(39703, nameof(NtpServerSyncStopped));
-	public static readonly EventId NtpServerSyncFailed = new(39704, nameof(NtpServerSyncFailed));
-	public static readonly EventId NtpServerSynchronized = new(39705, nameof(NtpServerSynchronized));
-	public static readonly EventId NtpServerOutOfSync = new(39706, nameof(NtpServerOutOfSync));
-	public static readonly EventId NtpServerRestored = new(39707, nameof(NtpServerRestored));
-	public static readonly EventId UsingServerNotInSync = new(39708, nameof(UsingServerNotInSync));
-	public static readonly EventId FallingBackToSystemClock = new(39709, nameof(FallingBackToSystemClock));
+	public static readonly EventId NtpServerSyncStarted = new(BaseEventId + 1, nameof(NtpServerSyncStarted));
+	public static readonly EventId NtpServerSyncError = new(BaseEventId + 2, nameof(NtpServerSyncError));
+	public static readonly EventId NtpServerSyncStopped = new(BaseEventId + 3, nameof(NtpServerSyncStopped));
+	public static readonly EventId NtpServerSyncFailed = new(BaseEventId + 4, nameof(NtpServerSyncFailed));
+	public static readonly EventId NtpServerSynchronized = new(BaseEventId + 5, nameof(NtpServerSynchronized));
+	public static readonly EventId NtpServerOutOfSync = new(BaseEventId + 6, nameof(NtpServerOutOfSync));
+	public static readonly EventId NtpServerRestored = new(BaseEventId + 7, nameof(NtpServerRestored));
+	public static readonly EventId UsingServerNotInSync = new(BaseEventId + 8, nameof(UsingServerNotInSync));
+	public static readonly EventId FallingBackToSystemClock = new(BaseEventId + 9, nameof(FallingBackToSystemClock));
 }
