@@ -360,7 +360,7 @@ namespace Dinamo.Hsm
         private IntPtr handle(string keyId)
         {
             handles.Add(keyId);
-            return (IntPtr)handles.Count;
+            return handles.Count;
         }
 
         private static HashAlgorithmName hashAlgorithmName(HASH_ALG hashAlgorithm) => hashAlgorithm switch
