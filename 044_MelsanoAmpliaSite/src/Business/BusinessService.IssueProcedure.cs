@@ -372,7 +372,7 @@ partial class BusinessService
         return order;
     }
 
-#if PARENT_USER_ORDER // BusinessService.7.cs builds CreateUserOrderAsync (Grant ID lookup, on the request 043 defines); this version reads request fields of another version (PkiBrazil, CopyFromCertificate)
+#if PARENT_USER_ORDER // BusinessService.UserOrders.cs builds CreateUserOrderAsync (Grant ID lookup, on the request 043 defines); this version reads request fields of another version (PkiBrazil, CopyFromCertificate)
     public async Task<Order> CreateUserOrderAsync(CreateUserOrderRequest request)
     {
         if (Agent.DefaultCAId is null) {
