@@ -58,24 +58,24 @@ partial class BusinessService
         // agreement signature.
         var session = new IssueSession {
             OrderId = order.Id,
-            KeySize = pkTemplate?.DefaultKeySize ?? 2048,
+            KeySize = pkTemplate?.DefaultKeySize ?? Constants.SuggestedDefaultKeySize,
             KeyMediaConstraints = pkTemplate?.KeyMediaConstraints,
             AgreementSignatureRequired = pkTemplate?.RequireAgreementSignature ?? false,
         };
 
         if (this.ampliaConfig.Value.IssueProcedureConfirmationEnabled && !bypassConfirmation) {
             session.ConfirmationMode = IssueProcedureConfirmationModes.Smart;
-            session.ConfirmAttemptsRemaining = 2;
+            session.ConfirmAttemptsRemaining = Constants.ConfirmAttemptPerProcedureLimit;
             using var rng = RandomNumberGenerator.Create();
             // The upper bound of Next is exclusive, so codes span 100000 to 999999 and always have
             // exactly six digits.
-            session.ConfirmCode = new Pki.SecureRandom(rng).Next(100000, 999999 + 1);  // only 6 digits
+            session.ConfirmCode = new Pki.SecureRandom(rng).Next(Constants.ConfirmCodeLowerBound, Constants.ConfirmCodeUpperBound);  // only 6 digits
         }
 
         // Calculate the order limit: 1) perform the confirmation, 2) 3 total certificates, 3) attempt to issue mobile additionally
         // This audit counter is not related to the confirmation counter: a confirmation conclusion (correct or not) restarts the confirmation counter,
         // while performing an issue call does not. Thus, the issue counter can reach this limit, but the confirmation counter can't.
-        var orderCounterLimit = 3;
+        var orderCounterLimit = Constants.IssueAttemptLimit;
         if(session.KeyMediaConstraints?.HasFlag(KeyMediaFlags.Mobile) is true) {
             // HasFlag with a combined mask is true only when both PC and CryptoDevice are set, so
             // the limit rises to 5 only for templates that allow Mobile, PC and CryptoDevice
@@ -139,7 +139,7 @@ partial class BusinessService
             success = false;
             // Failures are counted per order. The third wrong code locks the order, because 3 is
             // greater than the limit of 2.
-            await checkAndSaveOrderCounterAsync(order, ++order.ConfirmFailures, 2, false);
+            await checkAndSaveOrderCounterAsync(order, ++order.ConfirmFailures, Constants.ConfirmFailureLimit, false);
             locked = order.IsLocked;
         }
         extendIssueSessionExpiration(session);

@@ -111,7 +111,7 @@ namespace Melsano.Amplia.Site.Business
                     Kind = request.Kind,
                     Format = request.Format,
                     AllowCustomValidity = true,//Always true for CPCertificates
-                    DefaultKeySize = 2048
+                    DefaultKeySize = Constants.SuggestedDefaultKeySize
                 };             
             }
             else

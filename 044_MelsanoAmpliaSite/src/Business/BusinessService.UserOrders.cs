@@ -233,7 +233,7 @@ namespace Melsano.Amplia.Site.Business {
 		public async Task<IssueSoftwareCertificateResponse> IssueSoftwareCertificateAsync(Order order, string? password = null, int? keySize = null, bool fillModelContent = false) {
 			// Key size precedence: the explicit argument, then the template's default, then 2048
 			// bits when the order has no key template or it sets no default.
-			using var key = RSA.Create(keySize ?? order.GetPKTemplate()?.DefaultKeySize ?? 2048);
+			using var key = RSA.Create(keySize ?? order.GetPKTemplate()?.DefaultKeySize ?? Constants.SuggestedDefaultKeySize);
 
 			var publicKey = Melsano.Pki.PublicKey.GetInstance(key);
 
