@@ -91,7 +91,7 @@ namespace Microsoft.Extensions.Logging
         static EventId getEventId(EventIds id)
         {
             // ToString on a value with no named member yields the number as text.
-            return new EventId(52200 + (int)id, id.ToString());
+            return new EventId(Melsano.Spa.Engine.EngineConstants.EventIdOffset + (int)id, id.ToString());
         }
     }
 }
