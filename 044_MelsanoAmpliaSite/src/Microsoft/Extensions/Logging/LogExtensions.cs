@@ -88,6 +88,6 @@ internal static class LogExtensions
     {
         // Ids are offset by 57600 so they occupy their own range; the name is the enum member
         // name, so renaming a member changes logged names.
-        return new EventId(57600 + (int)id, id.ToString());
+        return new EventId(Constants.EventIdOffset + (int)id, id.ToString());
     }
 }
