@@ -75,6 +75,6 @@ internal static class LogExtensions
 	/// </summary>
 	private static EventId getEventId(EventIds id)
 	{
-		return new(57200 + (int)id, id.ToString());
+		return new(Constants.EventIdOffset + (int)id, id.ToString());
 	}
 }
