@@ -184,7 +184,7 @@ public partial class BusinessService : EngineBusinessService<EntitiesRepository,
 		// The order secret is 16 bytes from the cryptographic generator, stored as hex. The SMS
 		// issue link is built from this value.
 		var rng = RandomNumberGenerator.Create();
-		var secretBytes = new byte[16];
+		var secretBytes = new byte[Constants.OrderSecretBinaryLength];
 		rng.GetBytes(secretBytes);
 		order.Secret = Util.ConvertToHexString(secretBytes);
 
