@@ -139,7 +139,7 @@ public class PublicKeyAuthenticationController<TBusinessService,
 
         // 16 random bytes from a cryptographic generator form the one-time challenge. It is also
         // the replay key checked in Complete.
-        var digestData = new byte[16];
+        var digestData = new byte[EngineConstants.ChallengeNonceLength];
         using (var rng = RandomNumberGenerator.Create())
         {
             rng.GetBytes(digestData);
