@@ -38,7 +38,7 @@ public class GeneralConfig
     public TimeSpan ApplicationKeyCacheDuration { get; set; } = TimeSpan.FromMinutes(1);
     public int CaptchaTicketDurationInSeconds { get; set; } = 300;
 
-    public long MaxFileSize { get; set; } = 100 * 1024 * 1024;
+    public long MaxFileSize { get; set; } = EngineConstants.MaxFileSize;
     public int MaxFilenameSize { get; set; } = 255;
     public double SegmentedUploadThresholdMB { get; set; } = 10;
     public string? Theme { get; set; }

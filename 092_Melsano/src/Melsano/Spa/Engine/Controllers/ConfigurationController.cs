@@ -171,7 +171,7 @@ public class ConfigurationController<TBusinessService, TEntitiesRepository, TApp
             },
             MaxFileSizeLong = generalConfig.MaxFileSize,
             MaxFilenameSize = generalConfig.MaxFilenameSize,
-            MaxShowingSubscriptions = 5,
+            MaxShowingSubscriptions = EngineConstants.MaxShowingSubscriptions,
             Labels = new ClientLabelsConfig
             {
                 Subscription = labelsConfig.Subscription,
