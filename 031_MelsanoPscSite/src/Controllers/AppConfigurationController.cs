@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Melsano.Psc.Api;
 using Melsano.Psc.Api.Configuration;
+using Melsano.Psc.Site.Classes;
 using Melsano.Psc.Site.Configuration;
 using Melsano.Psc.Site.Services;
 using Melsano.Psc.Site.Services.Flavours;
@@ -57,7 +58,7 @@ namespace Melsano.Psc.Site.Controllers
 				PasswordPolicy = appGeneralConfig.PasswordPolicy,
 				AuthorizationPage = appGeneralConfig.AuthorizationPage,
 				IsAccountDeletionEnabled = appGeneralConfig.AccountDeletionMode != 0,
-				CurrentAuthorizationRequestVersion = 1
+				CurrentAuthorizationRequestVersion = Constants.CurrentAuthorizationRequestVersion
 			};
 		}
 
