@@ -64,21 +64,18 @@ public class AuthorizationService
 
     public async Task<AuthorizationRequestJsonV0> GetAuthorizationRequestParamsV0Async(Guid authorizationRequestId)
     {
-        var result = await getAuthorizationRequestParamsAsync<AuthorizationRequestJsonV0>(authorizationRequestId);
-        return result;
+        return await getAuthorizationRequestParamsAsync<AuthorizationRequestJsonV0>(authorizationRequestId);
     }
 
     public async Task<AuthorizationRequestJsonV1> GetAuthorizationRequestParamsV1Async(Guid authorizationRequestId)
     {
-        var result = await getAuthorizationRequestParamsAsync<AuthorizationRequestJsonV1>(authorizationRequestId);
-        return result;
+        return await getAuthorizationRequestParamsAsync<AuthorizationRequestJsonV1>(authorizationRequestId);
     }
 
     private async Task<T> getAuthorizationRequestParamsAsync<T>(Guid authorizationRequestId)
     {
         // A missing blob becomes the not-found-or-expired API error instead of a null result.
-        var json = await blobStorage.GetJsonIfExistsAsync<T>(BlobStorageFolders.AuthorizationRequest, authorizationRequestId) ?? throw exception.Api(ErrorCodes.Requisição_de_autorização_não_encontrada_ou_expirada, new { AuthorizationRequestId = authorizationRequestId });
-        return json;
+        return await blobStorage.GetJsonIfExistsAsync<T>(BlobStorageFolders.AuthorizationRequest, authorizationRequestId) ?? throw exception.Api(ErrorCodes.Requisição_de_autorização_não_encontrada_ou_expirada, new { AuthorizationRequestId = authorizationRequestId });
     }
 
     /// <summary>
@@ -209,7 +206,6 @@ public class AuthorizationService
         query.Add("rid", authorizationRequestId.ToString());
         query.Add("v", "1");
         builder.Query = query.ToString();
-        var directAuthorizationUri = builder.Uri;
-        return directAuthorizationUri;
+        return builder.Uri;
     }
 }

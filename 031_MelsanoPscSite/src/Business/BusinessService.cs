@@ -173,8 +173,7 @@ public class BusinessService : EngineBusinessService<
 
     public override async Task<object> GetEntityAsync(EntityTypes type, Guid id)
     {
-        var entity = await base.GetEntityAsync(type, id);
-        return entity;
+        return await base.GetEntityAsync(type, id);
     }
 
     public override string GetName(EntityTypes type, object entity)

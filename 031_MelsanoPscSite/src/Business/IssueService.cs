@@ -107,8 +107,7 @@ namespace Melsano.Psc.Site.Business
         {
             try
             {
-                var generateKeyResult = await certificateManagementService.GenerateKey2Async(session, pin, puk);
-                return generateKeyResult;
+                return await certificateManagementService.GenerateKey2Async(session, pin, puk);
             }
             catch (Melsano.Amplia.Client.AmpliaException ex) when (ex.Code == Melsano.Amplia.Api.ErrorCodes.BadRequest || ex.Code == Melsano.Amplia.Api.ErrorCodes.BadOtpClient)
             {
@@ -135,8 +134,7 @@ namespace Melsano.Psc.Site.Business
         {
             try
             {
-                var completeIssueResult = await certificateManagementService.CompleteIssue2Async(session, otpClientId, otpValue, pinOrPuk);
-                return completeIssueResult;
+                return await certificateManagementService.CompleteIssue2Async(session, otpClientId, otpValue, pinOrPuk);
             }
             catch (Melsano.Amplia.Client.AmpliaException ex) when (ex.Code == Melsano.Amplia.Api.ErrorCodes.BadRequest || ex.Code == Melsano.Amplia.Api.ErrorCodes.InvalidOtp)
             {

@@ -93,14 +93,12 @@ public class OAuthService(ExceptionBuilder exception,
 
     public async Task<ClaimsPrincipal> GetAuthorizationClaimsPrincipalAsync(OpenIddictRequest codeFlowRequest, string consentId)
     {
-        var authorizationClaims = await getAuthorizationClaimsPrincipalAsync(codeFlowRequest.ClientId, consentId, codeFlowRequest);
-        return authorizationClaims;
+        return await getAuthorizationClaimsPrincipalAsync(codeFlowRequest.ClientId, consentId, codeFlowRequest);
     }
 
     public async Task<ClaimsPrincipal> GetAuthorizationClaimsPrincipalAsync(string clientId, string consentId)
     {
-        var authorizationClaims = await getAuthorizationClaimsPrincipalAsync(clientId, consentId, null);
-        return authorizationClaims;
+        return await getAuthorizationClaimsPrincipalAsync(clientId, consentId, null);
     }
 
     /// <summary>

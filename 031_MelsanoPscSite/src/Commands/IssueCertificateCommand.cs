@@ -140,8 +140,7 @@ namespace Melsano.Psc.Site.Commands
         private string getStringFromCommandLine(string messasge)
         {
             Console.WriteLine(messasge);
-            var userResult = Console.ReadLine()!;
-            return userResult;
+            return Console.ReadLine()!;
         }
 
         /// <summary>

@@ -30,16 +30,14 @@ namespace Melsano.Psc.Site.Controllers
 		public async Task<PaginatedSearchResponse<AccountSummary>> ListAccounts([FromQuery] PaginatedSearchParams searchParams)
 		{
 			// Paging and search terms come from the query string, as bound into searchParams.
-			var result = await userRepository.SelectPaginatedAccountsAsync(searchParams);
-			return result;
+			return await userRepository.SelectPaginatedAccountsAsync(searchParams);
 		}
 
 		[HttpGet("{id}")]
 		[RequirePermission(Permissions.ManageUsers, true)]
 		public async Task<AccountModel> Get(Guid id)
 		{
-			var result = await userRepository.SelectRequiredAccountByIdAsync(id);
-			return result;
+			return await userRepository.SelectRequiredAccountByIdAsync(id);
 		}
 	}
 }

@@ -200,8 +200,7 @@ public class OAuthController : BusinessController
         oauthService.RequireAgentType(User, AgentTypes.Certified);
 
         var cclaims = new SignatureAuthorizationClaims(User);
-        var response = await signatureService.HandleSignaturesAsync(data.Hashes, cclaims, true);
-        return response;
+        return await signatureService.HandleSignaturesAsync(data.Hashes, cclaims, true);
     }
 
     /// <summary>

@@ -28,8 +28,7 @@ namespace Melsano.Psc.Site.Services
             }
 
             // fallback to app check
-            var appCheckToken = await appCheckService.EnsureValidAppCheckTokenAsync(request);
-            return appCheckToken;
+            return await appCheckService.EnsureValidAppCheckTokenAsync(request);
         }
     }
 }

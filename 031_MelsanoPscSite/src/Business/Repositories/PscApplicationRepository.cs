@@ -140,8 +140,7 @@ public class PscApplicationRepository
 	}
 
     public async Task<PscApplication?> SelectByClientIdAsync(string clientId) {
-    	var application = await applicationManager.FindByClientIdAsync(clientId);
-    	return application;
+    	return await applicationManager.FindByClientIdAsync(clientId);
     }
 
     public async Task<PscApplication> SelectByClientIdRequiredAsync(string clientId) {
@@ -157,8 +156,7 @@ public class PscApplicationRepository
     public async Task<bool> ValidateClientCredentialsAsync(string clientId, string clientSecret) {
     	var pscApplication = await SelectByClientIdRequiredAsync(clientId);
 
-    	var valid = await applicationManager.ValidateClientSecretAsync(pscApplication, clientSecret);
-    	return valid;
+    	return await applicationManager.ValidateClientSecretAsync(pscApplication, clientSecret);
     }
 
     /// <summary>

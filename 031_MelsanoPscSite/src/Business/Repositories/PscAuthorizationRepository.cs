@@ -114,8 +114,7 @@ public class PscAuthorizationRepository
     }
 
     public async Task<PscAuthorization?> SelectByIdAsync(string id) {
-    	var authorization = await authorizationManager.FindByIdAsync(id);
-    	return authorization;
+    	return await authorizationManager.FindByIdAsync(id);
     }
 
     public async Task<PscAuthorization> SelectByIdRequiredAsync(string id) {

@@ -24,8 +24,7 @@ public class PscTokenRepository
 	}
 
     public async Task<PscToken?> SelectByIdAsync(string id) {
-    	var token = await tokenManager.FindByIdAsync(id);
-    	return token;
+    	return await tokenManager.FindByIdAsync(id);
     }
 
     /// <summary>
@@ -53,8 +52,7 @@ public class PscTokenRepository
     /// Lazily enumerated: the query runs only when the caller iterates.
     /// </summary>
     public IAsyncEnumerable<PscToken> SelectByAuthorizationIdAsync(string authorizationId) {
-    	var tokens = tokenManager.FindByAuthorizationIdAsync(authorizationId);
-    	return tokens;
+    	return tokenManager.FindByAuthorizationIdAsync(authorizationId);
     }
 
 }
