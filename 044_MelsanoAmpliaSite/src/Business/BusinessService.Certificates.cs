@@ -320,8 +320,7 @@ namespace Melsano.Amplia.Site.Business
             }
             certFormatter.FormatAttributeCertificate(certGen, order.GetParameters(), order.Template?.GetParameters(), caCertWithKey.Certificate);
             // The generator is asked to validate the certificate it produces before returning it.
-            AttributeCertificate certificate = certGen.Generate(validate: true);
-            return certificate;
+            return certGen.Generate(validate: true);
         }
 
         #endregion

@@ -368,8 +368,7 @@ partial class BusinessService
             TemplateId = template.Id,
             Parameters = parameters
         };
-        var order = await CreateOrderAsync(createRequest, parameters);
-        return order;
+        return await CreateOrderAsync(createRequest, parameters);
     }
 
 #if PARENT_USER_ORDER // BusinessService.UserOrders.cs builds CreateUserOrderAsync (Grant ID lookup, on the request 043 defines); this version reads request fields of another version (PkiBrazil, CopyFromCertificate)

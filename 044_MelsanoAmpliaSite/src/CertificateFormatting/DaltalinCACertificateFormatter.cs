@@ -24,8 +24,7 @@ public class DaltalinCACertificateFormatter : BaseCertificateFormatter<DaltalinC
         DaltalinCATemplateParameters currentParameters,
         DaltalinCATemplateParameters newParameters)
     {
-        var changes = new List<EntityChange>();
-        return changes;
+        return new List<EntityChange>();
     }
 
     protected override void FillFromCertificateAsync(DaltalinCACertificateParameters certParams, PKCertificate certificate)

@@ -45,8 +45,7 @@ namespace Melsano.Amplia.Site.CertificateFormatting
         /// </summary>
         protected override List<EntityChange> CompareTemplates(DalvanexTemplateParameters currentParameters, DalvanexTemplateParameters newParameters)
         {
-            List<EntityChange> changes = new List<EntityChange>();
-            return changes;
+            return new List<EntityChange>();
         }
 
         /// <summary>

@@ -54,8 +54,7 @@ public class CACertificatesController(
     [RequirePermission(Permissions.CACertificatesManageAll)]
     public async Task<IEnumerable<CACertificateSummary>> List()
     {
-        var certs = await BusinessService.GetCACertificatesAsync();
-        return certs;
+        return await BusinessService.GetCACertificatesAsync();
     }
 
     [HttpGet("{id}")]

@@ -143,8 +143,7 @@ namespace Melsano.Amplia.Site.Controllers
                 throw new ApiException(ErrorCodes.InvalidOperation, "Only PublicKey certificates can be issued with this action");
             }
 
-            var response = await this.businessService.IssueSoftwareCertificateAsync(order, request.Password, request.KeySize, fillModelContent);
-            return response;
+            return await this.businessService.IssueSoftwareCertificateAsync(order, request.Password, request.KeySize, fillModelContent);
         }
 
         /// <summary>
@@ -226,8 +225,7 @@ namespace Melsano.Amplia.Site.Controllers
             // The stored bytes are decoded by the entity's kind, so the same blob folder can hold
             // different certificate kinds.
             var pkiCert = Util.DecodeCertificate(buffer, cert.Kind);
-            var model = this.modelConverter.ToModel(cert, pkiCert, fillContent);
-            return model;
+            return this.modelConverter.ToModel(cert, pkiCert, fillContent);
         }
 
         [HttpGet("/api/v2/certificates/{id}")]
@@ -236,8 +234,7 @@ namespace Melsano.Amplia.Site.Controllers
             var cert = await this.businessService.GetCertificateAsync(id);
             await this.auth.RequirePermissionAsync(this.User, cert, Api.Permissions.AccessCertificates);
 
-            var model = await this.businessService.GetModelAsync(cert, fillContent);
-            return model;
+            return await this.businessService.GetModelAsync(cert, fillContent);
         }
 
         [HttpGet]
@@ -413,8 +410,7 @@ namespace Melsano.Amplia.Site.Controllers
             var cert = await this.businessService.GetCertificateAsync(id);
             await this.auth.RequirePermissionAsync(this.User, cert, Api.Permissions.AccessCertificates);
 
-            var model = await this.businessService.GetModelAsync<TParameters>(cert, fillContent);
-            return model;
+            return await this.businessService.GetModelAsync<TParameters>(cert, fillContent);
         }
     }
 

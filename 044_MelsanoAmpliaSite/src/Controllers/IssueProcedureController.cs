@@ -91,14 +91,12 @@ public class IssueProcedureController : BusinessController
 
         [HttpPost("/api/v3/issue-procedure")]
     public async Task<StartIssueProcedureResponse3> StartV3([FromBody] StartIssueProcedureRequest request) {
-        var response = await startV3OrV4Async(request, requireConfirmationByPhone: true);
-        return response;
+        return await startV3OrV4Async(request, requireConfirmationByPhone: true);
     }
     
     [HttpPost("/api/v4/issue-procedure")]
     public async Task<StartIssueProcedureResponse4> StartV4([FromBody] StartIssueProcedureRequest request) {
-        var response = await startV3OrV4Async(request, requireConfirmationByPhone: false);
-        return response;
+        return await startV3OrV4Async(request, requireConfirmationByPhone: false);
     }
     
     /// <summary>

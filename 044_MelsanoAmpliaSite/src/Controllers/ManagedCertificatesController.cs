@@ -141,8 +141,7 @@ namespace Melsano.Amplia.Site.Controllers
             // Permission is checked against the loaded certificate, so the lookup happens before
             // authorization.
             await authService.RequirePermissionAsync(User, cert, Permissions.ManagedCertificateView);
-            var certificate = await scopedModelConverter.ToModelAsync(cert);
-            return certificate;
+            return await scopedModelConverter.ToModelAsync(cert);
         }
 
         [HttpGet]
@@ -167,8 +166,7 @@ namespace Melsano.Amplia.Site.Controllers
             var otpClient = await keyService.GetOtpClientAsync(id);
             await authService.RequirePermissionAsync(User, otpClient, Permissions.OtpClientView);
 
-            var date = await certificateManagementService.GetOtpDateAsync(otpClient);
-            return date;
+            return await certificateManagementService.GetOtpDateAsync(otpClient);
         }
 
         [RequirePermission(Permissions.OtpClientDelete, false)]
@@ -266,16 +264,14 @@ namespace Melsano.Amplia.Site.Controllers
         public async Task<ConfirmSmsAuthNumberChangeResponse> ConfirmSmsAuthNumberChange(ConfirmSmsAuthNumberChangeRequest request)
         {
             var session = getSession<ManagedCertificateSmsAuthNumberChangeSession>();
-            var response = await certificateManagementService.ConfirmSmsAuthNumberChangeAsync(session, request.Code);
-            return response;
+            return await certificateManagementService.ConfirmSmsAuthNumberChangeAsync(session, request.Code);
         }
 
         [HttpPost("otp-client")]
         public async Task<GeneratedOtpClient> CreateOtpClient()
         {
             var session = getSession<ManagedCertificateOperationSession>();
-            var response = await certificateManagementService.CreateOtpClientAsync(session);
-            return response;
+            return await certificateManagementService.CreateOtpClientAsync(session);
         }
 
         /// <summary>

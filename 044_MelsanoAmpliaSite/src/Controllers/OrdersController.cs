@@ -56,8 +56,7 @@ public class OrdersController : BusinessController
     [RequirePermission(Permissions.ListSelfOrders)]
     public async Task<PaginatedSearchResponse<OrderSummary>> List(PaginatedSearchParams searchParams)
     {
-        var response = await businessService.GetOrdersAsync(searchParams);
-        return response;
+        return await businessService.GetOrdersAsync(searchParams);
     }
 
     [HttpGet("pending-for-user")]
@@ -70,16 +69,14 @@ public class OrdersController : BusinessController
         PaginatedSearchParams searchParams
     )
     {
-        var response = await businessService.GetOrdersPendingForUserAsync(subject, nolocked, keyMedia, searchParams);
-        return response;
+        return await businessService.GetOrdersPendingForUserAsync(subject, nolocked, keyMedia, searchParams);
     }
 
     [HttpGet("/api/grant-users/{userId}/cpf")]
     [RequirePermission(Permissions.ListGrantUsers)]
     public async Task<string?> GetGrantUserCpf(string userId)
     {
-        var cpf = await businessService.GetGrantIdCpfAsync(userId);
-        return cpf;
+        return await businessService.GetGrantIdCpfAsync(userId);
     }
 
     [HttpGet("/api/users/check-email")]
@@ -99,8 +96,7 @@ public class OrdersController : BusinessController
     public async Task<OrderModel> Create([FromBody] CreateOrderRequest request)
     {
         var order = await businessService.CreateOrderAsync(request);
-        var orderModel = modelConverter.ToModel(order);
-        return orderModel;
+        return modelConverter.ToModel(order);
     }
 
     /// <summary>
@@ -124,8 +120,7 @@ public class OrdersController : BusinessController
         }
 
         var order = await businessService.CreateOrderAsync(request, parameters, null);
-        var orderModel = modelConverter.ToModel2(order);
-        return orderModel;
+        return modelConverter.ToModel2(order);
     }
 
     [HttpPost("create-user-order")]
@@ -139,8 +134,7 @@ public class OrdersController : BusinessController
             request.ValidityEnd = timeProvider.Now + request.Validity.Value;
 
         var order = await businessService.CreateUserOrderAsync(request);
-        var orderModel = modelConverter.ToModel(order);
-        return orderModel;
+        return modelConverter.ToModel(order);
     }
 
     /// <summary>
@@ -154,8 +148,7 @@ public class OrdersController : BusinessController
         // The check runs before the order is converted, so a caller without the permission gets
         // nothing back.
         await auth.RequirePermissionAsync(User, order, Permissions.ListSelfOrders);
-        var orderModel = modelConverter.ToModel(order);
-        return orderModel;
+        return modelConverter.ToModel(order);
     }
 
     [HttpGet("/api/v2/orders/{id}")]
@@ -163,8 +156,7 @@ public class OrdersController : BusinessController
     {
         var order = await businessService.GetOrderAsync(id);
         await auth.RequirePermissionAsync(User, order, Permissions.ListSelfOrders);
-        var orderModel = modelConverter.ToModel2(order);
-        return orderModel;
+        return modelConverter.ToModel2(order);
     }
 
     /// <summary>
@@ -248,8 +240,7 @@ public class OrdersController : BusinessController
         var order = await businessService.GetOrderAsync(id);
         await auth.RequirePermissionAsync(User, order, Permissions.EditOrders);
         order = await businessService.UpdateOrderAsync(order, data);
-        var orderModel = modelConverter.ToModel(order);
-        return orderModel;
+        return modelConverter.ToModel(order);
     }
 
     [HttpPut("{id}/unlock-request")]
@@ -260,8 +251,7 @@ public class OrdersController : BusinessController
         var order = await businessService.GetOrderAsync(id);
         await auth.RequirePermissionAsync(User, order, Permissions.EditOrders);
         order = await businessService.UnlockOrderAsync(order);
-        var orderModel = modelConverter.ToModel2(order);
-        return orderModel;
+        return modelConverter.ToModel2(order);
     }
 
     [HttpPost("{id}/send-issue-email-request")]

@@ -37,8 +37,7 @@ public class TemplatesController : BusinessController
     [HttpGet]
     public async Task<List<TemplateSummary>> List()
     {
-        var templates = await businessService.GetTemplatesAsync();
-        return templates;
+        return await businessService.GetTemplatesAsync();
     }
 
     [HttpGet("{id}")]
@@ -48,8 +47,7 @@ public class TemplatesController : BusinessController
         // that specific template.
         var template = await businessService.GetTemplateAsync(id);
         await auth.RequirePermissionAsync(User, template, Api.Permissions.LIST_TEMPLATES);
-        var model = modelConverter.ToModel(template);
-        return model;
+        return modelConverter.ToModel(template);
     }
 
     [HttpGet("public-key/{id}")]
@@ -57,8 +55,7 @@ public class TemplatesController : BusinessController
     {
         var template = await businessService.GetPKTemplateAsync(id);
         await auth.RequirePermissionAsync(User, template, Api.Permissions.LIST_TEMPLATES);
-        var model = modelConverter.ToModel(template);
-        return model;
+        return modelConverter.ToModel(template);
     }
 
     [HttpGet("{id}/can-delete")]
@@ -67,8 +64,7 @@ public class TemplatesController : BusinessController
         Template template = await businessService.GetTemplateAsync(id);
         await auth.RequirePermissionAsync(User, template, Api.Permissions.LIST_TEMPLATES);
         // Viewing rights are enough to ask; the answer itself comes from the service.
-        bool canDelete = await businessService.GetCanDeleteTemplateAsync(template);
-        return canDelete;
+        return await businessService.GetCanDeleteTemplateAsync(template);
     }
 
     [HttpPost]
@@ -76,8 +72,7 @@ public class TemplatesController : BusinessController
     public async Task<ITemplateModel> Create([FromBody] CreateTemplateRequest request)
     {
         var template = await businessService.CreateTemplateAsync(request);
-        var model = modelConverter.ToModel(template);
-        return model;
+        return modelConverter.ToModel(template);
     }
 
     [HttpPost("public-key")]
@@ -92,8 +87,7 @@ public class TemplatesController : BusinessController
             Name = request.Name,
             Format = request.Format,
         });
-        var model = modelConverter.ToModel((PKTemplate)template);
-        return model;
+        return modelConverter.ToModel((PKTemplate)template);
     }
 
     [HttpPut("{id}")]
@@ -112,8 +106,7 @@ public class TemplatesController : BusinessController
             throw new ApiException(Api.ErrorCodes.INVALID_PARAMETERS, $"Bad template parameters: {ex.Message}", innerException: ex);
         }
         var updatdTemplate = await businessService.UpdateTemplateAsync(template, data, parameters);
-        var model = modelConverter.ToModel(updatdTemplate);
-        return model;
+        return modelConverter.ToModel(updatdTemplate);
     }
 
     [HttpPut("public-key/{id}")]
@@ -131,8 +124,7 @@ public class TemplatesController : BusinessController
             throw new ApiException(Api.ErrorCodes.INVALID_PARAMETERS, $"Bad template parameters: {ex.Message}", innerException: ex);
         }
         var updatdTemplate = await businessService.UpdateTemplateAsync(template, data, parameters);
-        var model = modelConverter.ToModel(updatdTemplate);
-        return model;
+        return modelConverter.ToModel(updatdTemplate);
     }
 
     [HttpDelete("{id}")]
@@ -148,8 +140,7 @@ public class TemplatesController : BusinessController
     public async Task<bool> CheckNameAvailability(string name)
     {
         // Checked without a permission attribute, unlike listing and creation.
-        bool avail = await BusinessService.IsTemplateNameAvailableAsync(name);
-        return avail;
+        return await BusinessService.IsTemplateNameAvailableAsync(name);
     }
 
     /// <summary>

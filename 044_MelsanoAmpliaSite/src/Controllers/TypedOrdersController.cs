@@ -49,8 +49,7 @@ public abstract partial class TypedOrdersController<TParameters> : BusinessContr
     public async Task<OrderModel2<TParameters>> Create([FromBody] CreateOrderRequest2<TParameters> request)
     {
         var order = await BusinessService.CreateOrderAsync(request, request.Parameters, null);
-        var orderModel = modelConverter.ToModel2(order, getTypedParameters(order));
-        return orderModel;
+        return modelConverter.ToModel2(order, getTypedParameters(order));
     }
 
     [HttpPut("{id}")]
@@ -101,8 +100,7 @@ public abstract partial class TypedOrdersController<TParameters> : BusinessContr
             request.ValidityEnd = timeProvider.Now + request.Validity.Value;
 
         await BusinessService.UpdateOrderAsync(order, request, null, whatIf);
-        var orderModel = modelConverter.ToModel2(order, getTypedParameters(order));
-        return orderModel;
+        return modelConverter.ToModel2(order, getTypedParameters(order));
     }
 
     [HttpGet("{id}")]
@@ -110,7 +108,6 @@ public abstract partial class TypedOrdersController<TParameters> : BusinessContr
     {
         var order = await BusinessService.GetOrderAsync(id);
         await auth.RequirePermissionAsync(User, order, Permissions.ListSelfOrders);
-        var orderModel = modelConverter.ToModel2(order, getTypedParameters(order));
-        return orderModel;
+        return modelConverter.ToModel2(order, getTypedParameters(order));
     }
 }

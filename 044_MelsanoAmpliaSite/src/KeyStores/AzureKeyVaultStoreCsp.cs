@@ -220,8 +220,7 @@ public class AzureKeyVaultStoreCsp : BaseKeyStoreCsp<AzureKeyParameters>
 			// Key Vault returns the EC point as separate X and Y coordinates. This rebuilds the
 			// uncompressed point 0x04 || X || Y, so a P-256 key gives 1 + 32 + 32 = 65 bytes.
 			var q = new byte[] { 0x04 }.Concat(key.Key.X).Concat(key.Key.Y).ToArray();
-			var publicKey = ECPublicKey.CreateFromQ(q, curveOid, strict: false);
-			return publicKey;
+			return ECPublicKey.CreateFromQ(q, curveOid, strict: false);
 		}
 
 		throw new NotSupportedException("Unsupported key type: " + keyParams.Kty);

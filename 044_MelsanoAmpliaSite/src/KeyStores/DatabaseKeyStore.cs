@@ -246,8 +246,7 @@ public class DatabaseKeyStore : BaseKeyStore<DatabaseKeyStoreConfig> {
         private byte[] signHash(byte[] privateKeyEncoded, byte[] hash, HashAlgorithmName hashAlgorithm) {
             var privateKey = PrivateKey.Decode(privateKeyEncoded);
             var signer = privateKey.GetSignatureCsp(DigestAlgorithm.GetInstanceByHashAlgorithmName(hashAlgorithm));
-            byte[] signature = signer.SignHash(hash);
-            return signature;
+            return signer.SignHash(hash);
         }
 
         protected override Task<byte[]> DecryptAsync(DatabaseKeyParameters keyParams, CipherAlgorithmAndValueModel cipher, CancellationToken _) {
@@ -275,8 +274,7 @@ public class DatabaseKeyStore : BaseKeyStore<DatabaseKeyStoreConfig> {
             var privateKey = PrivateKey.Decode(privateKeyEncoded);
             var cipherer = privateKey.GetEncryptionCsp();
             var encParams = CryptoUtil.GetEncryptionParameters(cipher.Algorithm);
-            byte[] plaintext = cipherer.Decrypt(cipher.Value, encParams);
-            return plaintext;
+            return cipherer.Decrypt(cipher.Value, encParams);
         }
 
         /// <summary>

@@ -41,15 +41,13 @@ public class GoogleKmsKeyStoreCsp: BaseKeyStoreCsp<GoogleKmsKeyParameters>
     protected override async Task<GoogleKmsKeyParameters> CreateRSAKeyAsync(string name, int size)
     {
         var algorithm = getRsaKeyVersionAlgorithm(size);
-        var keyParams = await createKeyAsync(name, algorithm);
-        return keyParams;
+        return await createKeyAsync(name, algorithm);
     }
 
     protected override async Task<GoogleKmsKeyParameters> CreateECKeyAsync(string name, string curveOid)
     {
         var algorithm = getECKeyVersionAlgorithm(curveOid);
-        var keyParams = await createKeyAsync(name, algorithm);
-        return keyParams;
+        return await createKeyAsync(name, algorithm);
     }
 
     protected override async Task<PublicKey> GetPublicKeyAsync(GoogleKmsKeyParameters keyParams)

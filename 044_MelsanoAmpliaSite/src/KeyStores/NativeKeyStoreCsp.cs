@@ -124,8 +124,7 @@ namespace Melsano.Amplia.Site.KeyStores
             var precomputedSignatureToSign = generator.GenerateToSignData();
             var precomputedSignature = sigProv.SignData(precomputedSignatureToSign);
 
-            var cert = RemotePKCertificateGenerator.GenerateCertificate(generator.SignatureAlgorithm, precomputedSignatureToSign, precomputedSignature);
-            return cert;
+            return RemotePKCertificateGenerator.GenerateCertificate(generator.SignatureAlgorithm, precomputedSignatureToSign, precomputedSignature);
         }
 
         private string storeKey(AsymmetricAlgorithm key, PKCertificate cert)

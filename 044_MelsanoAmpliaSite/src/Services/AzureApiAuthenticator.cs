@@ -133,8 +133,7 @@ public class AzureApiAuthenticatorByAppKey : BaseAzureApiAuthenticator
         // Client-credentials flow: the token is issued to the app itself, not to a user.
         var credentials = new ClientCredential(appId, appKey);
 
-        var authResult = await authContext.AcquireTokenAsync(resource, credentials);
-        return authResult;
+        return await authContext.AcquireTokenAsync(resource, credentials);
     }
 }
 
@@ -171,7 +170,6 @@ public class AzureApiAuthenticatorByCertificate : BaseAzureApiAuthenticator
         }
         var assertion = new ClientAssertionCertificate(appId, certificate);
 
-        var authResult = await authContext.AcquireTokenAsync(resource, assertion);
-        return authResult;
+        return await authContext.AcquireTokenAsync(resource, assertion);
     }
 }

@@ -47,14 +47,12 @@ public class CAService : ICAService, IPrivateKey
     /// </summary>
     public async Task<byte[]> SignDataAsync(byte[] data, DigestAlgorithm digestAlgorithm, System.Threading.CancellationToken cancellationToken = default)
     {
-        var resp = await SignHashAsync(digestAlgorithm.ComputeHash(data), digestAlgorithm, cancellationToken);
-        return resp;
+        return await SignHashAsync(digestAlgorithm.ComputeHash(data), digestAlgorithm, cancellationToken);
     }
 
     public async Task<byte[]> SignHashAsync(byte[] hash, DigestAlgorithm digestAlgorithm, System.Threading.CancellationToken cancellationToken = default)
     {
-        var resp = await keyStore.SignHashAsync(keyParams, hash, digestAlgorithm.HashAlgorithmName, cancellationToken);
-        return resp;
+        return await keyStore.SignHashAsync(keyParams, hash, digestAlgorithm.HashAlgorithmName, cancellationToken);
     }   
 
 

@@ -628,8 +628,7 @@ public class CertificateManagementService
 
     private IKeyStore getKeyStore()
     {
-        var keyStore = keyStoreProvider.FindKeyStore(certificateManagementConfig.Value.KeyStore);
-        return keyStore;
+        return keyStoreProvider.FindKeyStore(certificateManagementConfig.Value.KeyStore);
     }
 
     private string generateRandomPuk()

@@ -492,8 +492,7 @@ public class KeyService {
     }
 
     public async Task<IKeyStoreCsp> ConnectKeyStorePartitionPinAsync(IKeyStore keyStore, KeyStorePartition partition, PinOrPuk pinOrPuk, bool bypassOtp = false) {
-        var csp = await connectKeyStorePartitionPinAndOrOtpAsync(partition, pinOrPuk, (pin, isLastAttempt) => keyStore.ConnectPartitionPinAsync(partition, pin, bypassOtp, isLastAttempt));
-        return csp;
+        return await connectKeyStorePartitionPinAndOrOtpAsync(partition, pinOrPuk, (pin, isLastAttempt) => keyStore.ConnectPartitionPinAsync(partition, pin, bypassOtp, isLastAttempt));
     }
 
     /// <summary>
@@ -1247,8 +1246,7 @@ public class KeyService {
         var idnBytes = new byte[hash1.Length + hash2.Length];
         Buffer.BlockCopy(hash1, 0, idnBytes, 0, hash1.Length);
         Buffer.BlockCopy(hash2, 0, idnBytes, hash1.Length, hash2.Length);
-        var idn = Convert.ToBase64String(idnBytes);
-        return idn;
+        return Convert.ToBase64String(idnBytes);
     }
 
     private string completeCpfSize(string cpf) {

@@ -48,8 +48,7 @@ namespace Melsano.Amplia.Site.Services {
         /// </summary>
         public async Task<Subscription> GetSubscriptionAsync() {
             EnsureNormalSubscriptionSpecified();
-            var subscription = await subscriptionCache.GetAsync(RequestSubscription.Value.NormalSubscriptionId);
-            return subscription;
+            return await subscriptionCache.GetAsync(RequestSubscription.Value.NormalSubscriptionId);
         }
 
         public User GetUserAgent() {

@@ -55,26 +55,22 @@ namespace Melsano.Amplia.Site.KeyStores.Kryptus
 
 		private KryptusKmipClient createKmipClientAsync(Credential credential)
 		{
-			var client = new KryptusKmipClient(Config, loggerFactory.CreateLogger<KryptusKmipClient>(), generalConfig, httpClientFactory.CreateClient(nameof(KryptusKmipClient)), credential);
-			return client;
+			return new KryptusKmipClient(Config, loggerFactory.CreateLogger<KryptusKmipClient>(), generalConfig, httpClientFactory.CreateClient(nameof(KryptusKmipClient)), credential);
 		}
 
 		private async Task<KryptusKmipClient> connectVcoAsync()
 		{
-			var client = await connectClientAsync(new UsernameAndPasswordCredential(Config.VcoUsername, Config.VcoPassword), KmipUserTypes.VCO);
-			return client;
+			return await connectClientAsync(new UsernameAndPasswordCredential(Config.VcoUsername, Config.VcoPassword), KmipUserTypes.VCO);
 		}
 
 		private async Task<KryptusKmipClient> connectRootAsync()
 		{
-			var client = await connectClientAsync(new UsernameAndPasswordCredential(Config.RootUsername, Config.RootPassword), KmipUserTypes.User);
-			return client;
+			return await connectClientAsync(new UsernameAndPasswordCredential(Config.RootUsername, Config.RootPassword), KmipUserTypes.User);
 		}
 
 		private async Task<KryptusKmipClient> connectUserWithPasswordAsync(string username, string password)
 		{
-			var client = await connectClientAsync(new UsernameAndPasswordCredential(username, password), KmipUserTypes.User);
-			return client;
+			return await connectClientAsync(new UsernameAndPasswordCredential(username, password), KmipUserTypes.User);
 		}
 
 		private async Task<KryptusKmipClient> connectUserWithProvidedPasswordAsync(string username, string password)
@@ -158,8 +154,7 @@ namespace Melsano.Amplia.Site.KeyStores.Kryptus
 			}
 
 			var state = new PartitionState { IsOtpProtected = false };
-			var info = new KeyStorePartitionInfo(username, state.Serialize());
-			return info;
+			return new KeyStorePartitionInfo(username, state.Serialize());
 		}
 
 		private static string generateUsername()
@@ -167,8 +162,7 @@ namespace Melsano.Amplia.Site.KeyStores.Kryptus
 			// Partition names are random 30-character strings over lowercase letters and digits,
 			// giving 36^30 possible names.
 			var rnd = new SecureRandom();
-			var username = rnd.NextPassword(UsernameAlphabet, UsernameMaxLength);
-			return username;
+			return rnd.NextPassword(UsernameAlphabet, UsernameMaxLength);
 		}
 
 		public override async Task<IKeyStoreCsp> ConnectPartitionPinAsync(IKeyStorePartitionInfo partitionInfo, string pin, bool bypassOtp = false, bool isLastAttempt = false)

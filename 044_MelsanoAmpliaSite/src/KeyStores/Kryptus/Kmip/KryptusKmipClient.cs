@@ -251,8 +251,7 @@ public class KryptusKmipClient
     {
         var payload = PayloadUtil.BuildGetRequesterInfoRequestPayload();
         var responseBatchItems = await postPayloadAsync(KmipOperations.GetRequesterInfo, payload);
-        var responsePayload = new GetRequesterInfoResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new GetRequesterInfoResponsePayload(responseBatchItems);
     }
 
     public async Task<CreateUserResponsePayload> CreateUserAsync(
@@ -262,16 +261,14 @@ public class KryptusKmipClient
     {
         var payload = PayloadUtil.BuildCreateUserRequestPayload(username, kmipUserType, enforceOtp);
         var responseBatchItems = await postPayloadAsync(KmipOperations.CreateUser, payload);
-        var responsePayload = new CreateUserResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new CreateUserResponsePayload(responseBatchItems);
     }
 
     public async Task<DeleteUserResponsePayload> DeleteUserAsync(string username, KmipUserTypes kmipUserType = KmipUserTypes.User)
     {
         var payload = PayloadUtil.BuildDeleteUserRequestPayload(username, kmipUserType);
         var responseBatchItems = await postPayloadAsync(KmipOperations.DeleteUser, payload);
-        var responsePayload = new DeleteUserResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new DeleteUserResponsePayload(responseBatchItems);
     }
 
     /// <summary>
@@ -288,8 +285,7 @@ public class KryptusKmipClient
     {
         var payload = PayloadUtil.BuildCreateKeyPairRequestPayload(privateKeyName, publicKeyName, privateKeyUsageMask, publicKeyUsageMask, algorithm, length);
         var responseBatchItems = await postPayloadAsync(KmipOperations.CreateKeyPair, payload);
-        var responsePayload = new CreateKeyPairResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new CreateKeyPairResponsePayload(responseBatchItems);
     }
 
     /// <summary>
@@ -303,16 +299,14 @@ public class KryptusKmipClient
     {
         var payload = PayloadUtil.BuildCreateKeyRequestPayload(keyName, keyUsageMask, algorithm, length);
         var responseBatchItems = await postPayloadAsync(KmipOperations.Create, payload);
-        var responsePayload = new CreateResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new CreateResponsePayload(responseBatchItems);
     }
 
     public async Task<ChangePasswordResponsePayload> ChangePasswordAsync(string oldPassword, string newPassword)
     {
         var payload = PayloadUtil.BuildChangePasswordRequestPayload(oldPassword, newPassword);
         var responseBatchItems = await postPayloadAsync(KmipOperations.ChangePassword, payload);
-        var responsePayload = new ChangePasswordResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new ChangePasswordResponsePayload(responseBatchItems);
     }
 
     /// <summary>
@@ -321,15 +315,13 @@ public class KryptusKmipClient
     public async Task<GetSessionCredentialResponsePayload> GetSessionCredentialAsync()
     {
         var responseBatchItems = await postPayloadAsync(KmipOperations.GetSessionCredential, new EmptyRequestPayload());
-        var responsePayload = new GetSessionCredentialResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new GetSessionCredentialResponsePayload(responseBatchItems);
     }
 
     public async Task<GetSessionTimeoutResponsePayload> GetSessionTimeoutAsync()
     {
         var responseBatchItems = await postPayloadAsync(KmipOperations.GetSessionTimeout, new EmptyRequestPayload());
-        var responsePayload = new GetSessionTimeoutResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new GetSessionTimeoutResponsePayload(responseBatchItems);
     }
 
     public async Task<GetRsaPublicKeyResponsePayload> GetRsaPublicKeyAsync(string uniqueIdentifier)
@@ -339,8 +331,7 @@ public class KryptusKmipClient
         var payload = PayloadUtil.BuildGetRequestPayload(uniqueIdentifier, KmipKeyFormatTypes.TransparentRSAPublicKey);
         var responseBatchItems = await postPayloadAsync(KmipOperations.Get, payload);
 
-        var responsePayload = new GetRsaPublicKeyResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new GetRsaPublicKeyResponsePayload(responseBatchItems);
     }
 
     public async Task<GetSecretDataResponsePayload> GetSecretDataAsync(string uniqueIdentifier)
@@ -348,8 +339,7 @@ public class KryptusKmipClient
         var payload = PayloadUtil.BuildGetRequestPayload(uniqueIdentifier, KmipKeyFormatTypes.KnetSecretData);
         var responseBatchItems = await postPayloadAsync(KmipOperations.Get, payload);
 
-        var responsePayload = new GetSecretDataResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new GetSecretDataResponsePayload(responseBatchItems);
     }
 
     /// <summary>
@@ -368,8 +358,7 @@ public class KryptusKmipClient
         var payload = PayloadUtil.BuildSignHashRequestPayload(keyIdentifier, hash, cryptographicAlgorithm, hashingAlgorithm, paddingMethod);
         var responseBatchItems = await postPayloadAsync(KmipOperations.Sign, payload, cancellationToken: cancellationToken);
 
-        var responsePayload = new SignHashResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new SignHashResponsePayload(responseBatchItems);
     }
 
     public async Task<GetAttributeListResponsePayload> GetAttributeListAsync(string uniqueIdentifier)
@@ -377,8 +366,7 @@ public class KryptusKmipClient
         var payload = PayloadUtil.BuildGetAttributeListRequestPayload(uniqueIdentifier);
         var responseBatchItems = await postPayloadAsync(KmipOperations.GetAttributeList, payload);
 
-        var responsePayload = new GetAttributeListResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new GetAttributeListResponsePayload(responseBatchItems);
     }
 
     public async Task<ModifyAttributeResponsePayload> ModifyAttributeAsync(string uniqueIdentifier, KmipAttribute attribute)
@@ -386,8 +374,7 @@ public class KryptusKmipClient
         var payload = PayloadUtil.BuildModifyAttributeRequestPayload(uniqueIdentifier, attribute);
         var responseBatchItems = await postPayloadAsync(KmipOperations.ModifyAttribute, payload);
 
-        var responsePayload = new ModifyAttributeResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new ModifyAttributeResponsePayload(responseBatchItems);
     }
 
     public async Task<ActivateResponsePayload> ActivateAsync(string uniqueIdentifier)
@@ -395,8 +382,7 @@ public class KryptusKmipClient
         var payload = PayloadUtil.BuildActivateRequestPayload(uniqueIdentifier);
         var responseBatchItems = await postPayloadAsync(KmipOperations.Activate, payload);
 
-        var responsePayload = new ActivateResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new ActivateResponsePayload(responseBatchItems);
     }
 
     /// <summary>
@@ -413,8 +399,7 @@ public class KryptusKmipClient
         var payload = PayloadUtil.BuildEncryptRequestPayload(keyIdentifier, data, ivCounterNonce, blockCipherMode, paddingMethod);
         var responseBatchItems = await postPayloadAsync(KmipOperations.Encrypt, payload);
 
-        var responsePayload = new EncryptResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new EncryptResponsePayload(responseBatchItems);
     }
 
     /// <summary>
@@ -430,8 +415,7 @@ public class KryptusKmipClient
         var payload = PayloadUtil.BuildDecryptRequestPayload(keyIdentifier, data, ivCounterNonce, blockCipherMode, paddingMethod);
         var responseBatchItems = await postPayloadAsync(KmipOperations.Decrypt, payload);
 
-        var responsePayload = new DecryptResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new DecryptResponsePayload(responseBatchItems);
     }
 
     public async Task<RegisterResponsePayload> RegisterSecretDataAsync(byte[] data, KmipSecretDataTypes type, string name)
@@ -439,8 +423,7 @@ public class KryptusKmipClient
         var payload = PayloadUtil.BuildRegisterSecretDataRequestPayload(data, type, name);
         var responseBatchItems = await postPayloadAsync(KmipOperations.Register, payload);
 
-        var responsePayload = new RegisterResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new RegisterResponsePayload(responseBatchItems);
     }
 
     /// <summary>
@@ -455,8 +438,7 @@ public class KryptusKmipClient
         var payload = PayloadUtil.BuildRegisterAesKeyRequestPayload(data, name, keyUsageMask);
         var responseBatchItems = await postPayloadAsync(KmipOperations.Register, payload);
 
-        var responsePayload = new RegisterResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new RegisterResponsePayload(responseBatchItems);
     }
 
     public async Task<GetKeyAttributesResponsePayload> GetKeyAttributesAsync(string uniqueIdentifier)
@@ -464,7 +446,6 @@ public class KryptusKmipClient
         var payload = PayloadUtil.BuildGetKeyAttributesRequestPayload(uniqueIdentifier);
         var responseBatchItems = await postPayloadAsync(KmipOperations.GetAttributes, payload);
 
-        var responsePayload = new GetKeyAttributesResponsePayload(responseBatchItems);
-        return responsePayload;
+        return new GetKeyAttributesResponsePayload(responseBatchItems);
     }
 }
