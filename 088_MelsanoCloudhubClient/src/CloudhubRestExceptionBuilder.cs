@@ -27,8 +27,7 @@ namespace Melsano.Cloudhub.Client
 
             // The exception is returned, not thrown, so the calling rest client decides when to
             // raise it.
-            var ex = new CloudhubApiException(verb, uri, error);
-            return ex;
+            return new CloudhubApiException(verb, uri, error);
         }
     }
 }
