@@ -34,8 +34,7 @@ namespace Microsoft.EntityFrameworkCore
 
             // No-tracking results are not attached to the context, so changes made to them are not
             // saved by SaveChanges.
-            var retValue = query.AsNoTracking();
-            return retValue;
+            return query.AsNoTracking();
         }
     }
 }

@@ -361,8 +361,7 @@ public abstract partial class EngineBusinessService<
     /// </summary>
     public virtual async Task<TApplicationKey> GetApplicationKeyAsync(Guid id)
     {
-        var key = await EntitiesRepository.GetApplicationKeyAsync(id);
-        return key;
+        return await EntitiesRepository.GetApplicationKeyAsync(id);
     }
 
     /// <summary>
