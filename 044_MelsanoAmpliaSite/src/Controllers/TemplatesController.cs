@@ -105,8 +105,8 @@ public class TemplatesController : BusinessController
         {
             throw new ApiException(Api.ErrorCodes.INVALID_PARAMETERS, $"Bad template parameters: {ex.Message}", innerException: ex);
         }
-        var updatdTemplate = await businessService.UpdateTemplateAsync(template, data, parameters);
-        return modelConverter.ToModel(updatdTemplate);
+        var updatedTemplate = await businessService.UpdateTemplateAsync(template, data, parameters);
+        return modelConverter.ToModel(updatedTemplate);
     }
 
     [HttpPut("public-key/{id}")]
@@ -123,8 +123,8 @@ public class TemplatesController : BusinessController
         {
             throw new ApiException(Api.ErrorCodes.INVALID_PARAMETERS, $"Bad template parameters: {ex.Message}", innerException: ex);
         }
-        var updatdTemplate = await businessService.UpdateTemplateAsync(template, data, parameters);
-        return modelConverter.ToModel(updatdTemplate);
+        var updatedTemplate = await businessService.UpdateTemplateAsync(template, data, parameters);
+        return modelConverter.ToModel(updatedTemplate);
     }
 
     [HttpDelete("{id}")]
