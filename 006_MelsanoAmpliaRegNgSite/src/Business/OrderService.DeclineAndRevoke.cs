@@ -11,7 +11,7 @@ using ErrorCodes = Melsano.AmpliaRegNg.Api.ErrorCodes;
 
 namespace Melsano.AmpliaRegNg.Site.Business;
 
-// Members the other OrderService pieces call and no piece holds, written from their callers.
+// Declining, revoking and unlocking orders, declining a video identification and sending the certificate issue instructions.
 public partial class OrderService
 {
     /// <summary>

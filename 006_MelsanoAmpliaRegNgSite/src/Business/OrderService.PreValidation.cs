@@ -466,7 +466,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
 			await UpdateAndSaveOrderAsync(order);
 		}
 
-#if PRE_COLUMN_HOLDER_TYPES // another version's query on holder type tokens this site's holders lack; queryCnpjEnterpriseAfterPreValidationCaptureAsync (OrderService.26) is the one called
+#if PRE_COLUMN_HOLDER_TYPES // another version's query on holder type tokens this site's holders lack; queryCnpjEnterpriseAfterPreValidationCaptureAsync (OrderService.CnpjEnterpriseAndStatus) is the one called
 		/// <summary>
 		/// Queries the enterprise data of the holder once the pre-validation document is concluded.
 		/// </summary>

@@ -448,7 +448,7 @@ public partial class OrderService : IOrderService
         await UpdateAndSaveOrderAsync(videoConference.Order);
     }
 
-#if APP_WEBHOOK_EVENTS // another version's handler (app webhook pending events this site lacks); the Jitsi upload webhook calls OnVideoconferenceUploadedAsync (OrderService.24)
+#if APP_WEBHOOK_EVENTS // another version's handler (app webhook pending events this site lacks); the Jitsi upload webhook calls OnVideoconferenceUploadedAsync (OrderService.VideoConferenceUploadAndCsr)
     public async Task VideoConfereceUploadedWebhookAsync(VideoConferenceUploadedRequest request)
     {
         var appEventModel = new Api.Webhooks.AppEventModel

@@ -217,7 +217,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
             return (csrObject, publicKeyDigest, null);
         }
 
-#if BRAZIL_CSR_REASONS // another version's reasons (Order.BrazilOrder, audit fields, agent IP lists, mailer): nothing calls it; ComputeConfirmationRequirementAsync (OrderService.25) is the one used
+#if BRAZIL_CSR_REASONS // another version's reasons (Order.BrazilOrder, audit fields, agent IP lists, mailer): nothing calls it; ComputeConfirmationRequirementAsync (OrderService.ConfirmationRequirement) is the one used
         /// <summary>
         /// Reasons are added in this order: minor, poor man, then Serpro CNPJ flags in the order
         /// returned. Unknown flags are ignored, and a repeated flag adds its reason twice.
