@@ -87,9 +87,6 @@ public static class Constants
 	};
 
 	/// <summary>
-	/// Keys of the state entries (name/value rows) the caches and jobs keep.
-	/// </summary>
-	/// <summary>
 	/// E-mail templates a subscription may replace with its own asset (the certificate renewal mails).
 	/// </summary>
 	public static class CustomizableEmailTemplates
@@ -100,6 +97,9 @@ public static class Constants
 		};
 	}
 
+	/// <summary>
+	/// Keys of the state entries (name/value rows) the caches and jobs keep.
+	/// </summary>
 	public static class StateEntries
 	{
 		public const string AlertCacheUpdateDateUtcTicks = "AlertCacheUpdateDateUtcTicks";
