@@ -14,9 +14,7 @@ using OrderStatus = Melsano.AmpliaRegNg.Api.OrderStatus;
 
 namespace Melsano.AmpliaRegNg.Site.Business;
 
-// The revocation starts and completions the orders controller calls and no piece holds, written from the
-// controller, their sessions (ApiSessionProvider), letters (IDocumentGenerator), download routes and the
-// signed start/complete pairs beside them (the confirmation signatures).
+// The agent's and the holder's (public) revocation: each started with its request letter generated, then completed.
 public partial class OrderService
 {
     /// <summary>
