@@ -76,7 +76,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
             Guid fileId = Guid.NewGuid();
             using (Stream stream = await blobStorage.OpenWriteAsync(BlobStorageFolders.HolderFiles, fileId))
             {
-                documentGenerator.GenerateQueryCnpjEnterpriseAsync(order, serproResult.Result, stream);
+                documentGenerator.GenerateQueryCnpjEnterprise(order, serproResult.Result, stream);
             }
             Guid sourceId = Guid.NewGuid();
             // The raw response and its stamp are stored separately, and the file row references

@@ -415,7 +415,7 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentGeneration
 		/// <summary>
 		/// Throws unless a derived generator overrides it.
 		/// </summary>
-		public virtual void GenerateQueryCnpjEnterpriseAsync(Order order, CnpjEnterpriseV2Result result, Stream stream)
+		public virtual void GenerateQueryCnpjEnterprise(Order order, CnpjEnterpriseV2Result result, Stream stream)
 		{
 			throw new NotSupportedException();
 		}

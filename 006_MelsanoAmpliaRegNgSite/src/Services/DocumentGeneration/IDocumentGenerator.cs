@@ -37,9 +37,9 @@ public interface IDocumentGenerator
     public Task GenerateValidationAgreementUnsignedAsync(Order order, Stream stream, string publicKeyHash, CryptoDeviceInfo? cryptoDeviceInfo);
 
     /// <summary>
-    /// Runs synchronously: it returns void, so there is no task to await.
+    /// Writes the CNPJ enterprise query proof of the order to the stream (synchronously).
     /// </summary>
-    public void GenerateQueryCnpjEnterpriseAsync(
+    public void GenerateQueryCnpjEnterprise(
         Order order,
         Melsano.SerproClient.Api.CnpjEnterpriseV2.CnpjEnterpriseV2Result result,
         Stream stream);

@@ -1333,7 +1333,7 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentGeneration
             return header;
         }
 
-        private IElement getRepublicBackgroundImageAsync()
+        private IElement getRepublicBackgroundImage()
         {
             
             // The image is pinned at the bottom-left corner and stretched to exactly A4 (595 × 842
@@ -1346,12 +1346,12 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentGeneration
         }
 
 
-        public override void GenerateQueryCnpjEnterpriseAsync(Order order, CnpjEnterpriseV2Result result, Stream stream)
+        public override void GenerateQueryCnpjEnterprise(Order order, CnpjEnterpriseV2Result result, Stream stream)
         {
             // This proof does not use the order header and background. It uses its own margins,
             // then the background image and republic header, before the data tables.
             var doc = StartDocumentGeneration(stream, 40, 40, 30, 30)
-                .Append(getRepublicBackgroundImageAsync())
+                .Append(getRepublicBackgroundImage())
                 .Append(getRepublicHeader())
                 .Then(d => appendQueryCnpjEnterprise(result, d));
 
