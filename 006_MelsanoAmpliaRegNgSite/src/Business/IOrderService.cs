@@ -270,7 +270,7 @@ public interface IOrderService
     Task<(Stream stream, string fileName, string contentType)> GetAgreementSignatureAsync(Order order);
     Task<(Stream stream, string fileName, string contentType)> GetSignedAgentRevokeDocumentFileAsync(Order order);
     Task<(byte[] stream, string fileName, string contentType)> GetCertificateFileAsync(Order order);
-    Task<(QueryCnpjEnterpriseResponse result, CnpjEnterpriseV2Result net)> QueryCnpjEnterpriseAsync(Order order);
+    Task<(QueryCnpjEnterpriseResponse result, CnpjEnterpriseV2Result cnpjEnterpriseResult)> QueryCnpjEnterpriseAsync(Order order);
     Task<(byte[] content, string mimeType)?> GetHolderPhotoContentAsync(string number);
     Task<(Notification holderNotification, Notification agentNotification)> OnResourceCompletedAsync(Order order);
     Task UnflagAlertAsync(Order order, UnflagAlertRequest request);

@@ -43,17 +43,17 @@ namespace Melsano.AmpliaRegNg.Site.Business
 			return (stream, fileName, "text/vtt");
 		}
 
-		public async Task<(QueryCnpjEnterpriseResponse result, CnpjEnterpriseV2Result net)> QueryCnpjEnterpriseAsync(
+		public async Task<(QueryCnpjEnterpriseResponse result, CnpjEnterpriseV2Result cnpjEnterpriseResult)> QueryCnpjEnterpriseAsync(
 			Order order)
 		{
 			var brazilOrder = ensureBrazilOrder(order);
-			var net = await getLatestCnpjEnterpriseQueryResultAsync(order);
+			var cnpjEnterpriseResult = await getLatestCnpjEnterpriseQueryResultAsync(order);
 			QueryCnpjEnterpriseFailures? fail;
 			// With no stored result, a fresh query is made instead of reporting a failure.
-			if (net == null) return await executeCnpjEnterpriseQueryAsync(order, null);
+			if (cnpjEnterpriseResult == null) return await executeCnpjEnterpriseQueryAsync(order, null);
 			// A stored result that fails the check against this order is not returned; the caller
 			// gets only the failure and a null result, and no fresh query is made.
-			fail = checkCnpjEnterpriseQueryResult(net, brazilOrder);
+			fail = checkCnpjEnterpriseQueryResult(cnpjEnterpriseResult, brazilOrder);
 			if (fail.HasValue)
 			{
 				var err = new QueryCnpjEnterpriseResponse();
@@ -62,7 +62,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
 			}
 			else
 			{
-				return (new QueryCnpjEnterpriseResponse { EmptyCorporateStructure = hasEmptyCorporateStructure(net) }, net);
+				return (new QueryCnpjEnterpriseResponse { EmptyCorporateStructure = hasEmptyCorporateStructure(cnpjEnterpriseResult) }, cnpjEnterpriseResult);
 			}
 		}
 	}
