@@ -31,9 +31,7 @@ namespace Melsano.PgccService
 			// exception and must null-check.
 			using (var reader = new JsonTextReader(new StringReader(json ?? "")))
 			{
-				var obj = Json.Deserialize<T>(reader);
-
-				return obj;
+				return Json.Deserialize<T>(reader);
 			}
 		}
 
