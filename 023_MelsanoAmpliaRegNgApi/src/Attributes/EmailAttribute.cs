@@ -28,9 +28,7 @@ namespace Melsano.AmpliaRegNg.Api.Attributes
             }
             // Runs the Melsano.DataAnnotations e-mail rule on the original value, so its message is
             // returned as is.
-            var ret = dataAnnotation.GetValidationResult(value, validationContext);
-
-            return ret;
+            return dataAnnotation.GetValidationResult(value, validationContext);
         }
 
         private ValidationResult validatePrintableAscii(string value)
