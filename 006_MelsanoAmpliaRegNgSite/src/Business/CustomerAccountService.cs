@@ -59,8 +59,7 @@ namespace Melsano.AmpliaRegNg.Site.Business {
     public async Task<CustomerAccount?> GetByNameIfExistsAsync(CertificationAuthority certificationAuthority, string name) {
       // Names are matched on NormalizedName against DbNormalize of the input, and only within this
       // authority.
-      var customerAccount = await dbContext.CustomerAccounts.Where(ca => ca.CertificationAuthorityId == certificationAuthority.Id && ca.NormalizedName == name!.DbNormalize()).FirstOrDefaultAsync();
-      return customerAccount;
+      return await dbContext.CustomerAccounts.Where(ca => ca.CertificationAuthorityId == certificationAuthority.Id && ca.NormalizedName == name!.DbNormalize()).FirstOrDefaultAsync();
     }
 
     public async Task UpdateAsync(CustomerAccount customerAccount, CustomerAccountBaseRequest request, User user) {

@@ -151,8 +151,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
         {
             // The export uses the same search parameters as the device listing.
             var list = await deviceRepository.SelectByParamsAsync(searchParams);
-            var file = await reportsService.ExportDevicesReportAsync(list);
-            return file;
+            return await reportsService.ExportDevicesReportAsync(list);
         }
 
         /// <summary>

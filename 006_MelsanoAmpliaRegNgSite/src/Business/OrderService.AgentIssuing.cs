@@ -279,9 +279,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
             if (order.IsApproved)
                 await SetStatusAsync(order, OrderStatus.Issued);
 
-            var response = await finishCertificateIssuingAsync(order, certificate, notification);
-
-            return response;
+            return await finishCertificateIssuingAsync(order, certificate, notification);
         }
 
         private async Task<CompleteCertificateIssuingResponse> finishCertificateIssuingAsync(Order order, (byte[] content, DateTimeOffset validityStart, DateTimeOffset validityEnd, string label) certificate, Entities.Notification notification)

@@ -265,9 +265,7 @@ public partial class OrderService : IOrderService
         }
 
         entitiesRepository.AddEvent(null, EventTypes.PreValidationHolderPhotoCaptured, order);
-        var notification = await completePreValidationIfConcludedAsync(order);
-
-        return notification;
+        return await completePreValidationIfConcludedAsync(order);
     }
 
     private async Task<Notification?> completePreValidationIfConcludedAsync(Order order)

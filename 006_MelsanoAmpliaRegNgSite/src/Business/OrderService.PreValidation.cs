@@ -180,8 +180,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
 				// The justification is null because this only evaluates quality and nothing is
 				// submitted.
 				var request = buildFaceOnlyBiometricsData(face, null);
-				var response = await norletraPSBioService.EvaluateBiometricsAsync(request.BodyParts);
-				return response;
+				return await norletraPSBioService.EvaluateBiometricsAsync(request.BodyParts);
 			}
 			catch (Exception ex)
 			{

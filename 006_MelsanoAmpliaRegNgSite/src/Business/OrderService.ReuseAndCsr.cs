@@ -330,8 +330,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
         {
             ensureOrderHasCsr(order);
             var csrEncoded = await blobStorage.GetAsync(BlobStorageFolders.OrderCsrs, order.CsrStorageId.Value);
-            var csrObj = Csr.Decode(csrEncoded);
-            return csrObj;
+            return Csr.Decode(csrEncoded);
         }
 
         public async Task FillFromCsrAsync(Order order)

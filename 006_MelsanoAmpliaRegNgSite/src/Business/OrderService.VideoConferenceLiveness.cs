@@ -100,8 +100,7 @@ public partial class OrderService : IOrderService
         // error and not an ApiException.
         await processPSBioSimilarEnrollAsync(brazilOrder);
 
-        var operationAndExists = await norletraPSBioService.GetOperationAsync(brazilOrder);
-        return operationAndExists;
+        return await norletraPSBioService.GetOperationAsync(brazilOrder);
     }
 
     private async Task<AppBiometricBaseResponse> runFaceOnlyPSBioTransactionAsync(Order order, byte[] face, string icaoJustification)

@@ -146,8 +146,7 @@ public partial class OrderService : IOrderService {
 		if (order.VideoIdentificationResponseBlobId == null) throw new ApiException(ErrorCodes.VIDEO_IDENTIFICATION_DATA_NOT_AVAILABLE, $"Order {order.Id} does not have video identification response");
 		var videoIdentificationResponseString = await blobStorage.GetStringAsync(BlobStorageFolders.videoIdentificationResponses, order.VideoIdentificationResponseBlobId!.Value);
 
-		var responseJson = VideoIdentificationDataJson.Deserialize(videoIdentificationResponseString);
-		return responseJson;
+		return VideoIdentificationDataJson.Deserialize(videoIdentificationResponseString);
 	}
 
 	public async Task<VideoIdentificationCompletedModel> GetVideoIdentificationCompletedModelAsync(Order order) {
@@ -254,8 +253,7 @@ public partial class OrderService : IOrderService {
 	}
 
 	public async Task<PaginatedSearchResponse<SafOccurrenceSummary>> ValidationSafListPaginatedAsync(ValidationSafListPaginatedSearchParams searchParams, Order order) {
-		var response = await safService.ValidationListPaginatedAsync(searchParams, order);
-		return response;
+		return await safService.ValidationListPaginatedAsync(searchParams, order);
 	}
 
 	public Task ValidateDocumentsAsync(Order order) {

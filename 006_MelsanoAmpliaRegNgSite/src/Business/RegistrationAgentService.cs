@@ -780,8 +780,7 @@ public class RegistrationAgentService
 
     public async Task<string> ExportRegistrationAgentsReportAsync(List<RegistrationAgent> registrationAgents)
     {
-        var path = await reportsService.ExportRegistrationAgentsReportAsync(registrationAgents);
-        return path;
+        return await reportsService.ExportRegistrationAgentsReportAsync(registrationAgents);
     }
 
 

@@ -213,9 +213,7 @@ public class ReportsService
                                           (!certificateRequired || ra.CertificateBlobId != null) &&
                                           ra.ReportTransactions.Any(rt => rt.DateUtc >= (DateTime?)searchParams.StartDate.UtcDateTime && rt.DateUtc < (DateTime?)searchParams.EndDate.UtcDateTime));
 
-        var registrationAgents = await query.ToListAsync();
-
-        return registrationAgents;
+        return await query.ToListAsync();
     }
 
     public async Task<List<RegistrationAgentModel>> GetCarReportAsync(CarReportParameters searchParams)
@@ -228,9 +226,7 @@ public class ReportsService
     {
         var registrationAgentsCsvModelList = registrationAgents.ConvertAll(ra => mc.ToCsvModel(ra, requestContext.TimeZoneOrDefault));
 
-        var fileUrl = await ExportCsvReportAsync(registrationAgentsCsvModelList, fileNames.RequestValue.RegistrationAgentsReport!);
-
-        return fileUrl;
+        return await ExportCsvReportAsync(registrationAgentsCsvModelList, fileNames.RequestValue.RegistrationAgentsReport!);
     }
 
     /// <summary>
@@ -253,16 +249,13 @@ public class ReportsService
                                      timeProvider.Now.ToString("yyyyMMdd"),
                                      authority.Name.Replace(" ", "-")
                                     );
-        var fileUrl = await ExportCsvReportAsync(registrationAgentsCsvModelList, fileName, carDelimiter);
-
-        return fileUrl;
+        return await ExportCsvReportAsync(registrationAgentsCsvModelList, fileName, carDelimiter);
     }
 
     public async Task<string> ExportCumulativeCertificatesByTypeAsync(CumulativeCertificatesByTypeReportParameters parameters)
     {
         var report = await GetCumulativeCertificatesByTypeAsync(parameters);
-        var fileUrl = await ExportCsvReportAsync(report.Items, fileNames.RequestValue.CumulativeCertificatesByTypeReport!);
-        return fileUrl;
+        return await ExportCsvReportAsync(report.Items, fileNames.RequestValue.CumulativeCertificatesByTypeReport!);
     }
 
     /// <summary>
@@ -340,18 +333,14 @@ public class ReportsService
         }
 
         // The extension is added here, so file name settings must not include it.
-        var fileUrl = await fileExportService.ExportFileAsync(fileContent, "text/csv", fileNameWithoutExtension + ".csv");
-
-        return fileUrl;
+        return await fileExportService.ExportFileAsync(fileContent, "text/csv", fileNameWithoutExtension + ".csv");
     }
 
     public async Task<string> ExportDevicesReportAsync(List<Device> devices)
     {
         var devicesCsvModelList = devices.ConvertAll(d => mc.ToCsvModel(d, requestContext.TimeZoneOrDefault));
 
-        var fileUrl = await ExportCsvReportAsync(devicesCsvModelList, fileNames.RequestValue.DevicesReport!);
-
-        return fileUrl;
+        return await ExportCsvReportAsync(devicesCsvModelList, fileNames.RequestValue.DevicesReport!);
     }
 
     /// <summary>
@@ -401,9 +390,7 @@ public class ReportsService
             return csv;
         });
 
-        var fileUrl = await ExportCsvReportAsync(ordersCsvModelList, fileNames.RequestValue.OrdersReport!);
-
-        return fileUrl;
+        return await ExportCsvReportAsync(ordersCsvModelList, fileNames.RequestValue.OrdersReport!);
     }
 
     /// <summary>
@@ -469,9 +456,7 @@ public class ReportsService
 
         var csvModels = rows.Select(row => mc.ToOrderTransactionsReportCsvModel(row, requestContext.TimeZoneOrDefault));
 
-        var fileUrl = await ExportCsvReportAsync(csvModels, fileNames.RequestValue.OrderTransactionsReport!);
-
-        return fileUrl;
+        return await ExportCsvReportAsync(csvModels, fileNames.RequestValue.OrderTransactionsReport!);
     }
 
     /// <summary>

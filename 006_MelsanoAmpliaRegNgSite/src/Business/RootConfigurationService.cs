@@ -14,8 +14,7 @@ public class RootConfigurationService
 	public async Task<RootConfiguration?> GetAsync()
 	{
 		// Yields null when no row with FixedId exists.
-		var rootConfig = await this.dbContext.RootConfigurations.FindAsync(RootConfiguration.FixedId);
-		return rootConfig;
+		return await this.dbContext.RootConfigurations.FindAsync(RootConfiguration.FixedId);
 	}
 
 	/// <summary>

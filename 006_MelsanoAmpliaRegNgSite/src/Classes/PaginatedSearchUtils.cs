@@ -23,7 +23,6 @@ public static class PaginatedSearchUtils
             .ToListAsync();
         var accountModels = pageAccounts.Select(map);
 
-        var resp = new PaginatedSearchResponse<TModel>(accountModels, count);
-        return resp;
+        return new PaginatedSearchResponse<TModel>(accountModels, count);
     }
 }

@@ -49,9 +49,7 @@ public class CertificateAuthenticationController : BusinessController
         // The agent comes from the device token on the request, not from the certificate. The
         // service gets both to compare or combine.
         var userAgent = await this.deviceService.GetRegistrationAgentByDeviceTokenAsync(HttpContext);
-        var response = await registrationAgentService.StartCertificateAuthenticationAsync(userAgent, certThumbClaim);
-
-        return response;
+        return await registrationAgentService.StartCertificateAuthenticationAsync(userAgent, certThumbClaim);
     }
 
     /// <summary>
@@ -66,8 +64,6 @@ public class CertificateAuthenticationController : BusinessController
         var session = apiSessionProvider.ValidateAndGetRegistrationAgentCertificateAuthenticationStartSession(request.State);
         var ra = await this.registrationAgentRepository.SelectByIdAsync(session.RegistrationAgentId);
 
-        var response = await registrationAgentService.CompleteCertificateAuthenticationAsync(session, ra, request);
-
-        return response;
+        return await registrationAgentService.CompleteCertificateAuthenticationAsync(session, ra, request);
     }
 }

@@ -70,8 +70,7 @@ public class CertificateTypesController : ControllerBase
         // The ! assumes the request resolves to a certification authority. It only silences the
         // nullable warning and adds no runtime check.
         var ca = (await requestContext.GetCertificationAuthorityFromRequestAsync())!;
-        var response = await certificateTypeService.CreateAsync(ca, request, requestContext.GetUserAgent());
-        return response;
+        return await certificateTypeService.CreateAsync(ca, request, requestContext.GetUserAgent());
     }
 
     [HttpPost("{id}")]
@@ -84,8 +83,7 @@ public class CertificateTypesController : ControllerBase
         // Keep this check ahead of UpdateAsync so nothing changes before permission on this type
         // is confirmed.
         await this.authService.RequirePermissionAsync(User, certificateType, Permissions.CERTIFICATE_TYPE_ADMINISTER);
-        var response = await certificateTypeService.UpdateAsync(certificateType, request, requestContext.GetUserAgent());
-        return response;
+        return await certificateTypeService.UpdateAsync(certificateType, request, requestContext.GetUserAgent());
     }
 
     [HttpPost("{id}/action")]
@@ -95,8 +93,7 @@ public class CertificateTypesController : ControllerBase
 
         // Same order as Update: check this instance, then act.
         await this.authService.RequirePermissionAsync(User, certificateType, Permissions.CERTIFICATE_TYPE_ADMINISTER);
-        var response = await certificateTypeService.CreateActionAsync(certificateType, request, requestContext.GetUserAgent());
-        return response;
+        return await certificateTypeService.CreateActionAsync(certificateType, request, requestContext.GetUserAgent());
     }
 
     /// <summary>

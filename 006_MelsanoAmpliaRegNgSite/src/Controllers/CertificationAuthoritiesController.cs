@@ -56,8 +56,7 @@ public class CertificationAuthoritiesController : BusinessController
     [RequirePermission(Permissions.AUTHORITY_VIEW_DETAILS, allowParentAudit: true)]
     public async Task<PaginatedSearchResponse<AuthoritySummary>> List([FromQuery] AuthoritySearchParams searchParams)
     {
-        var response = await this.certificationAuthorityRepository.SelectPaginatedAsync(searchParams);
-        return response;
+        return await this.certificationAuthorityRepository.SelectPaginatedAsync(searchParams);
     }
 
     [HttpPost("{id}/action")]
@@ -88,8 +87,7 @@ public class CertificationAuthoritiesController : BusinessController
     public async Task<AuthorityBaseResponse> Create(CertificationAuthorityCreateRequest request)
     {
         // No authority instance exists yet, so only the attribute check guards creation.
-        var response = await certificationAuthorityService.CreateAsync(request, this.business.UserAgent());
-        return response;
+        return await certificationAuthorityService.CreateAsync(request, this.business.UserAgent());
     }
 
     [HttpPut("{id}")]
@@ -98,8 +96,7 @@ public class CertificationAuthoritiesController : BusinessController
         var ca = await this.certificationAuthorityRepository.SelectByIdAsync(id);
 
         await this.authService.RequirePermissionAsync(User, ca, Permissions.AUTHORITY_ADMINISTER);
-        var response = await certificationAuthorityService.UpdateAsync(ca, request, this.business.UserAgent());
-        return response;
+        return await certificationAuthorityService.UpdateAsync(ca, request, this.business.UserAgent());
     }
 
     [HttpPost("{id}/auditing")]

@@ -54,8 +54,7 @@ public class CustomerAccountsController : BusinessController
         // The ! assumes an authority is resolved. It adds no runtime check, and the same applies
         // in Create and Lookup.
         var ca = (await this.requestContext.GetCertificationAuthorityFromRequestAsync())!;
-        var response = await this.customerAccountRepository.SelectPaginatedAsync(ca, searchParams);
-        return response;
+        return await this.customerAccountRepository.SelectPaginatedAsync(ca, searchParams);
     }
 
     [HttpGet("{id}")]
@@ -104,8 +103,7 @@ public class CustomerAccountsController : BusinessController
     public async Task<CustomerAccountCreateResponse> Create(CustomerAccountBaseRequest request)
     {
         var ca = (await this.requestContext.GetCertificationAuthorityFromRequestAsync())!;
-        var response = await this.customerAccountService.CreateAsync(ca, request, requestContext.GetUserAgent());
-        return response;
+        return await this.customerAccountService.CreateAsync(ca, request, requestContext.GetUserAgent());
     }
 
     [HttpGet("lookup")]

@@ -1926,9 +1926,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
             // before any order is looked up.
             await captchaService.EnsureValidResponseAsync(request.Captcha);
 
-            var r2 = await orderService.PrepareCertificateIssuingBySubjectAsync(request);
-
-            return r2;
+            return await orderService.PrepareCertificateIssuingBySubjectAsync(request);
         }
 
         [AllowAnonymous]
@@ -1937,9 +1935,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
         {
             await captchaService.EnsureValidResponseAsync(request.Captcha);
 
-            var response = await this.orderService.PublicReinstallCertificateAsync(request);
-
-            return response;
+            return await this.orderService.PublicReinstallCertificateAsync(request);
         }
 
         [AllowAnonymous]
@@ -1973,9 +1969,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
         {
             await captchaService.EnsureValidResponseAsync(request.Captcha);
 
-            var response = await orderService.PrepareOnlineIssuanceAsync(request);
-
-            return response;
+            return await orderService.PrepareOnlineIssuanceAsync(request);
         }
 
         [AllowAnonymous]
@@ -2036,9 +2030,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
 
             // The ADSS user comes from the session, not the request, so recovery can only target
             // the user the issuing session was prepared for.
-            var result = await this.adssService.StartPasswordRecoveryAsync(session.AdssUserId);
-
-            return result;
+            return await this.adssService.StartPasswordRecoveryAsync(session.AdssUserId);
         }
 
         [AllowAnonymous]
@@ -2050,9 +2042,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
 
             // The new PIN and both OTPs are passed together in one call for the session's ADSS
             // user.
-            var result = await this.adssService.CompletePasswordRecoveryAsync(session.AdssUserId, request.NewPin, request.SmsOtp, request.EmailOtp);
-
-            return result;
+            return await this.adssService.CompletePasswordRecoveryAsync(session.AdssUserId, request.NewPin, request.SmsOtp, request.EmailOtp);
         }
 
         [AllowAnonymous]
@@ -2064,9 +2054,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
 
             // The new email address is applied to the issuing session, which is passed whole to
             // the service.
-            var result = await this.orderService.ChangeIssuingSessionAdssUserAsync(session, request.NewEmailAddress);
-
-            return result;
+            return await this.orderService.ChangeIssuingSessionAdssUserAsync(session, request.NewEmailAddress);
         }
 
         [AllowAnonymous]
@@ -2077,9 +2065,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
                 Api.KeyMediaTypes.Remote_ADSS, null);
 
             // The current PIN must accompany the new phone number.
-            var result = await this.adssService.StartUpdateUserPhoneAsync(session.AdssUserId, request.NewPhoneNumber, request.Pin);
-
-            return result;
+            return await this.adssService.StartUpdateUserPhoneAsync(session.AdssUserId, request.NewPhoneNumber, request.Pin);
         }
 
         [AllowAnonymous]
@@ -2101,9 +2087,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
             IssuePreparationSession session = apiSessionProvider.ValidateAndGetIssuePreparationSession(request.State,
                 Api.KeyMediaTypes.Remote_ADSS, null);
 
-            var result = await this.adssService.CompleteUpdateUserPhoneAsync(session.AdssUserId, request.SmsOtp, request.EmailOtp);
-
-            return result;
+            return await this.adssService.CompleteUpdateUserPhoneAsync(session.AdssUserId, request.SmsOtp, request.EmailOtp);
         }
 
         [AllowAnonymous]

@@ -37,16 +37,14 @@ public class SuspectsController : ControllerBase
     [RequirePermission(Permissions.ListSuspects)]
     public async Task<PaginatedSearchResponse<SuspectSummary>> ListTop([FromQuery] PaginatedSearchParams searchParams)
     {
-        var response = await this.suspectService.ListAsync(searchParams, topOnly: true);
-        return response;
+        return await this.suspectService.ListAsync(searchParams, topOnly: true);
     }
 
     [HttpGet]
     [RequirePermission(Permissions.ListSuspects)]
     public async Task<PaginatedSearchResponse<SuspectSummary>> List([FromQuery] PaginatedSearchParams searchParams)
     {
-        var response = await this.suspectService.ListAsync(searchParams, topOnly: false);
-        return response;
+        return await this.suspectService.ListAsync(searchParams, topOnly: false);
     }
 
 
@@ -57,8 +55,7 @@ public class SuspectsController : ControllerBase
         var order = await orderRepository.RequiredSelectSimpleByNumberAsync(searchParams.OrderNumber);
         await authorizationService.RequirePermissionAsync(User, order, Api.Permissions.ReadOrder);
         
-        var response = await this.suspectService.ListByOrderAsync(order, searchParams);
-        return response;
+        return await this.suspectService.ListByOrderAsync(order, searchParams);
     }
 
 

@@ -79,9 +79,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
                 return null;
             }
 
-            var webhookSettings = JsonConvert.DeserializeObject<WebhookSettings>(WebhookSettingsJson);
-
-            return webhookSettings;
+            return JsonConvert.DeserializeObject<WebhookSettings>(WebhookSettingsJson);
         }
 
         /// <summary>
@@ -111,8 +109,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
             }
 
             var dataProtector = dataProtectionProvider.CreateProtector(DataProtectionPurposes.WebhookSecretProtection);
-            var unprotected = dataProtector.Unprotect(WebhookProtectedSecret);
-            return unprotected;
+            return dataProtector.Unprotect(WebhookProtectedSecret);
         }
 
         /// <summary>

@@ -217,8 +217,7 @@ public class Device : IEntity, IHasId
         var nextMonthYear = (day.Month == 12) ? day.Year + 1 : day.Year;
         // The offset is kept from AuditDate. A value loaded from the database has offset zero, so
         // the deadline is UTC midnight.
-        var nextAuditTest = new DateTimeOffset(nextMonthYear, nextMonth, 1, 0, 0, 0, day.Offset);
-        return nextAuditTest;
+        return new DateTimeOffset(nextMonthYear, nextMonth, 1, 0, 0, 0, day.Offset);
     }
 
     /// <summary>

@@ -329,8 +329,7 @@ public class PkiBrazilDailyReportProcessJob : BaseJob, IPkiBrazilDailyReportProc
             var correctDate = EngineUtil.ConvertToDefaultTimeZone(date.Value, generalConfig.Value);
             // The "zzz" offset is cut to its sign and hours, so an offset of -03:00 is written as
             // -03 and any offset minutes are dropped.
-            var dateTime = correctDate.ToString("yyyy-MM-dd'T'HH:mm:ss") + correctDate.ToString("zzz").Substring(0, 3);
-            return dateTime;
+            return correctDate.ToString("yyyy-MM-dd'T'HH:mm:ss") + correctDate.ToString("zzz").Substring(0, 3);
         }
 
         return getStrOrEmpty(string.Empty);

@@ -93,8 +93,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
 
         public async Task<PaginatedSearchResponse<PepImportSummary>> ListImportsAsync(PaginatedSearchParams searchParams)
         {
-            var imports = await pepRepository.ListImportsPaginatedAsync(searchParams);
-            return imports;
+            return await pepRepository.ListImportsPaginatedAsync(searchParams);
         }
 
         public async Task<(Stream Stream, string FileName, string ContentType)> DownloadCsvAsync(Guid importId)
@@ -117,8 +116,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
         {
             // EnablePep is checked first, so a disabled feature never reaches the portal or the
             // database.
-            var isPep = appGeneralConfig.Value.EnablePep && (await queryHolderPepAsync(order)).IsPep;
-            return isPep;
+            return appGeneralConfig.Value.EnablePep && (await queryHolderPepAsync(order)).IsPep;
         }
 
         public async Task<bool> QueryAndSaveHolderPepAsync(Order order)

@@ -61,9 +61,7 @@ public class PkiBrazilDailyReportService
     public async Task<PkiBrazilDailyReport> CreateAsync(PkiBrazilDailyReportCreateRequest request)
     {
         var certificationAuthority = await requestContext.GetCertificationAuthorityFromRequestAsync();
-        var dailyReport = await CreateAsync(request.Date, certificationAuthority);
-
-        return dailyReport;
+        return await CreateAsync(request.Date, certificationAuthority);
     }
 
     public async Task<PkiBrazilDailyReport> CreateAsync(DateTime date, CertificationAuthority certificationAuthority)

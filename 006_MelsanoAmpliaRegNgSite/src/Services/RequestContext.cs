@@ -63,8 +63,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
         {
             this.EnsureNormalSubscriptionSpecified();
 
-            var res = await this.subscriptionCache.GetAsync(this.RequestSubscription.Value.NormalSubscriptionId);
-            return res;
+            return await this.subscriptionCache.GetAsync(this.RequestSubscription.Value.NormalSubscriptionId);
         }
 
         public User GetUserAgent()
@@ -147,8 +146,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
             // Rejects a missing or root subscription first, so the lookup below always has a
             // normal subscription id.
             this.EnsureNormalSubscriptionSpecified();
-            var ce = await this.GetCertificationAuthorityFromRequestIfExistsAsync();
-            return ce;
+            return await this.GetCertificationAuthorityFromRequestIfExistsAsync();
         }
 
         public async Task<Authority> GetAuthorityFromRequestAsync() {

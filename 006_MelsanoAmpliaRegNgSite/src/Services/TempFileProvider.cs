@@ -19,9 +19,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
             var path = Path.GetTempFileName();
             var stream = File.Create(path);
 
-            var tempFile = new TempFileReference(this.logger, path, stream);
-
-            return tempFile;
+            return new TempFileReference(this.logger, path, stream);
         }
     }
 }

@@ -89,8 +89,7 @@ namespace Melsano.AmpliaRegNg.Site.Services
                     }
                 });
 
-                var result = await createLocalCopyAsync(order);
-                return result;
+                return await createLocalCopyAsync(order);
             });
             }
             finally

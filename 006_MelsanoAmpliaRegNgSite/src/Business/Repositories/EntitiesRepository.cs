@@ -123,8 +123,7 @@ public class EntitiesRepository : EngineEntitiesRepository<AppDbContext,
 
     private async Task<List<Event>> getEntityEventsAsync(EntityTypes entityType, Guid id){
         var entityTypeCode = EnumEncoding.GetCode(entityType);
-        var events = await this.Events.Where(e => e.EntityTypeCode == entityTypeCode && e.EntityId == id).ToListAsync();
-        return events;
+        return await this.Events.Where(e => e.EntityTypeCode == entityTypeCode && e.EntityId == id).ToListAsync();
     }
     /// <summary>
     /// Lists properties whose original and current values differ; both null counts as unchanged.

@@ -79,9 +79,7 @@ public partial class OrderRepository
 
     public async Task<Order?> SelectByIdAsync(Guid id)
     {
-        var order = await GetFullOrders().Where(o => o.Id == id).FirstOrDefaultAsync();
-
-        return order;
+        return await GetFullOrders().Where(o => o.Id == id).FirstOrDefaultAsync();
     }
 
     public async Task<Order> RequiredSelectByIdAsync(Guid id)
@@ -113,16 +111,12 @@ public partial class OrderRepository
     {
         // The input is normalized the same way as the stored NormalizedNumber, so formatting
         // differences in the typed number still match.
-        var order = await GetFullOrders().Where(o => o.NormalizedNumber == number.DbNormalizeNumber()).FirstOrDefaultAsync();
-
-        return order;
+        return await GetFullOrders().Where(o => o.NormalizedNumber == number.DbNormalizeNumber()).FirstOrDefaultAsync();
     }
 
     public async Task<Order?> SelectSimpleByNumberAsync(string number)
     {
-        var order = await GetSimpleOrders().Where(o => o.NormalizedNumber == number.DbNormalizeNumber()).FirstOrDefaultAsync();
-
-        return order;
+        return await GetSimpleOrders().Where(o => o.NormalizedNumber == number.DbNormalizeNumber()).FirstOrDefaultAsync();
     }
 
     public async Task<Order> RequiredSelectByNumberAsync(string number)
@@ -179,9 +173,7 @@ public partial class OrderRepository
         // queue the current user would start from.
         var query = GetFromConfirmationQueue(true, authority);
 
-        var count = await query.CountAsync();
-
-        return count;
+        return await query.CountAsync();
     }
 
     public async Task<int> SelectPendingVideoIdentificationCountAsync(Guid userId, Authority? authority = null)
@@ -226,9 +218,7 @@ public partial class OrderRepository
 
     public async Task<PaginatedSearchResponse<OrderSummary>> ListAsync(OrderListParameters searchParams, Authority? authority = null, string? orderBy = null)
     {
-        var results = await listPaginatedAsync(searchParams, getListQuery(searchParams, authority, orderBy: orderBy));
-
-        return results;
+        return await listPaginatedAsync(searchParams, getListQuery(searchParams, authority, orderBy: orderBy));
     }
 
     public async Task<PaginatedSearchResponse<OrderSummary>> ListSelfAsync(OrderListParameters searchParams, Authority? authority = null)
@@ -236,9 +226,7 @@ public partial class OrderRepository
         // The self flag is passed to the shared list query, which paging then uses unchanged.
         var query = getListQuery(searchParams, authority, isSelfOperation: true);
 
-        var orders = await listPaginatedAsync(searchParams, query);
-
-        return orders;
+        return await listPaginatedAsync(searchParams, query);
     }
 
     public async Task<List<Order>> ListExportAllAsync(OrderListParameters searchParams, Authority authority)
@@ -246,9 +234,7 @@ public partial class OrderRepository
         var query = getListQuery(searchParams, authority, isExport: true);
 
         // Export has no paging, so every matching order is loaded into memory.
-        var data = await query.ToListAsync();
-
-        return data;
+        return await query.ToListAsync();
     }
     public async Task<List<Order>> ListExportAllSelfAsync(OrderListParameters searchParams, Authority authority)
     {
@@ -261,9 +247,7 @@ public partial class OrderRepository
     {
         var query = GetFromConfirmationQueue(searchParams.StartConfirmation, authority);
 
-        var ordersInQueue = await listPaginatedAsync(searchParams, query);
-
-        return ordersInQueue;
+        return await listPaginatedAsync(searchParams, query);
     }
 
     public async Task<PaginatedSearchResponse<OrderSummary>> ListImminentDeadlineAsync(PaginatedSearchParams searchParams, Authority? authority = null)
@@ -281,9 +265,7 @@ public partial class OrderRepository
         if (authority != null)
             query = query.WithAuthority(authority);
 
-        var results = await listPaginatedAsync(searchParams, query);
-
-        return results;
+        return await listPaginatedAsync(searchParams, query);
     }
 
     public async Task<PaginatedSearchResponse<OrderSummary>> ListDeadlineExpiredAsync(PaginatedSearchParams searchParams, Authority? authority = null)
@@ -298,9 +280,7 @@ public partial class OrderRepository
         if (authority != null)
             query = query.WithAuthority(authority);
 
-        var results = await listPaginatedAsync(searchParams, query);
-
-        return results;
+        return await listPaginatedAsync(searchParams, query);
     }
 
     public async Task<PaginatedSearchResponse<OrderSummary>> SelectInConfirmationByAgentAsync(Guid agentId, PaginatedSearchParams searchParams)
@@ -328,9 +308,7 @@ public partial class OrderRepository
         var query = GetSimpleOrders()
             .FromVideoIdentificationQueue(authority);
 
-        var results = await listPaginatedAsync(searchParams, query);
-
-        return results;
+        return await listPaginatedAsync(searchParams, query);
     }
 
     public async Task<PaginatedSearchResponse<OrderSummary>> SelectOpenValidationOrdersByUserIdAsync(Guid userId, OpenOrderQueryType queryType, PaginatedSearchParams searchParams,
@@ -559,9 +537,7 @@ public partial class OrderRepository
         // date.
         query = query.OrderBy(o => o.UpdateDateUtc, searchParams.Order);
 
-        var results = await listPaginatedAsync(searchParams, query);
-
-        return results;
+        return await listPaginatedAsync(searchParams, query);
     }
 
     /// <summary>

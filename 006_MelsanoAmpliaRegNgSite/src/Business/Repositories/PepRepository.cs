@@ -253,9 +253,7 @@ public class PepRepository
             .Include(pi => pi.Agent)
             .OrderBy(pi => pi.DateUtc, searchParams.Order);
 
-        var result = await PaginatedSearchUtils.GetAsync(query, searchParams, mc.ToSummary);
-
-        return result;
+        return await PaginatedSearchUtils.GetAsync(query, searchParams, mc.ToSummary);
     }
 
     // True when another import completed after this one.

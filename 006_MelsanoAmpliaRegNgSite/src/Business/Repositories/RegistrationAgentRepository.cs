@@ -126,8 +126,7 @@ public partial class RegistrationAgentRepository
     
     public async Task<List<RegistrationAgent>> SelectByParamsAsync(RegistrationAgentSearchParams searchParams, Authority? authority)
     {
-        var list = await QueryWithParams(searchParams, authority).Include(rau => rau.ReportTransactions).ToListAsync();
-        return list;
+        return await QueryWithParams(searchParams, authority).Include(rau => rau.ReportTransactions).ToListAsync();
     }
 
     private IQueryable<RegistrationAgent> queryByUserAndSubscription(Guid userId, Guid registrationAuthorityId)
@@ -138,8 +137,7 @@ public partial class RegistrationAgentRepository
 
     public async Task<RegistrationAgent?> SelectByUserAndSubscriptionAsync(Guid userId, Guid registrationAuthorityId)
     {
-        var agent = await queryByUserAndSubscription(userId, registrationAuthorityId).FirstOrDefaultAsync();
-        return agent;
+        return await queryByUserAndSubscription(userId, registrationAuthorityId).FirstOrDefaultAsync();
     }
     
     /// <summary>

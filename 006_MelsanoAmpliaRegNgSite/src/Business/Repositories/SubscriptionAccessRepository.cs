@@ -73,9 +73,7 @@ namespace Melsano.AmpliaRegNg.Site.Business.Repositories
                 query = query.Where(a => a.AgentId != excludedUserId.Value);
             }
 
-            var result = await query.CountAsync();
-
-            return result;
+            return await query.CountAsync();
         }
 
         /// <summary>
@@ -83,8 +81,7 @@ namespace Melsano.AmpliaRegNg.Site.Business.Repositories
         /// </summary>
         public SubscriptionAccess CreateEmpty(Subscription subscription, Agent agent)
         {
-            var entity = Create(subscription, agent, Array.Empty<Roles>());
-            return entity;
+            return Create(subscription, agent, Array.Empty<Roles>());
         }
 
         /// <summary>

@@ -27,9 +27,7 @@ namespace Melsano.AmpliaRegNg.Site.Business.Repositories
         {
             identifier = identifier.DbNormalize();
 
-            var user = await dbContext.Users.Where(u => u.NormalizedIdentifier == identifier).FirstOrDefaultAsync();
-
-            return user;
+            return await dbContext.Users.Where(u => u.NormalizedIdentifier == identifier).FirstOrDefaultAsync();
         }
 
         /// <summary>

@@ -161,8 +161,7 @@ public class AcertpixAuthenticator : IAcertpixAuthenticator
 
         if (httpResponse.IsSuccessStatusCode)
         {
-            var response = JsonConvert.DeserializeObject<AuthenticationResponse>(responseContent);
-            return response;
+            return JsonConvert.DeserializeObject<AuthenticationResponse>(responseContent);
         }
         else
         {

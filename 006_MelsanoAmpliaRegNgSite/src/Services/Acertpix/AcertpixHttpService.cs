@@ -117,8 +117,7 @@ public abstract class AcertpixHttpService
             throw new AcertpixException("Falha ao processar validação", (int)httpResponse.StatusCode);
         }
 
-        var result = await httpResponse.Content.ReadAsByteArrayAsync(cancellationToken);
-        return result;
+        return await httpResponse.Content.ReadAsByteArrayAsync(cancellationToken);
     }
 
     private async Task<HttpRequestMessage> createHttpRequestAsync(HttpMethod method, string route, object content = null, List<(string, string)> customHeaders = null, CancellationToken cancellationToken = default)

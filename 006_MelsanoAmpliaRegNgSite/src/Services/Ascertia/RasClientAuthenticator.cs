@@ -67,8 +67,7 @@ public class RasClientAuthenticator(IHttpClientFactory httpClientFactory, IOptio
 		// T.
 		AdssUtil.CheckResponse(response, stringContent, this.logger, this.generalConfig.Value.EnableSensitiveDataLogging);
 
-		var responseObject = JsonConvert.DeserializeObject<T>(stringContent);
-		return responseObject;
+		return JsonConvert.DeserializeObject<T>(stringContent);
 	}
 
 	#region RASClientAuthenticator

@@ -99,20 +99,17 @@ namespace Melsano.AmpliaRegNg.Site.Services.Ascertia
             AdssUtil.CheckResponse(response, stringContent, logger, generalConfig.EnableSensitiveDataLogging);
             // Runs only after CheckResponse returns. Callers that use object as T discard the
             // parsed body.
-            var result = JsonConvert.DeserializeObject<T>(stringContent);
-            return result;
+            return JsonConvert.DeserializeObject<T>(stringContent);
        }
 
          private async Task<T> getAsync<T>(string path, CancellationToken cancellationToken = default)
         {
-            var result = await sendAndCheckResponseAsync<T>(HttpMethod.Get, path, cancellationToken: cancellationToken);
-            return result;
+            return await sendAndCheckResponseAsync<T>(HttpMethod.Get, path, cancellationToken: cancellationToken);
         }
 
         private async Task<T> postJsonAsync<T>(string path, object jsonObj, AuthenticationHeaderValue authenticationHeader = null, CancellationToken cancellationToken = default)
         {
-            var result = await sendAndCheckResponseAsync<T>(HttpMethod.Post, path, jsonObj: jsonObj, authenticationHeader: authenticationHeader, cancellationToken: cancellationToken);
-            return result;
+            return await sendAndCheckResponseAsync<T>(HttpMethod.Post, path, jsonObj: jsonObj, authenticationHeader: authenticationHeader, cancellationToken: cancellationToken);
         }
 
         /// <summary>
@@ -132,8 +129,7 @@ namespace Melsano.AmpliaRegNg.Site.Services.Ascertia
         /// </summary>
         private async Task<T> postJsonAsync<T>(string path, object jsonObj, CancellationToken cancellationToken = default)
         {
-            var result = await postJsonAsync<T>(path, jsonObj, authenticationHeader: null, cancellationToken: cancellationToken);
-            return result;
+            return await postJsonAsync<T>(path, jsonObj, authenticationHeader: null, cancellationToken: cancellationToken);
         }
 
         /// <summary>
@@ -167,15 +163,13 @@ namespace Melsano.AmpliaRegNg.Site.Services.Ascertia
                 ClientSecret = adssConfig.ClientSecret,
             };
             var authenticationHeader = new AuthenticationHeaderValue("Basic", EncodeBasicAuthenticationValue(userId, password));
-            var response = await postJsonAsync<CscAuthenticationResponse>("/adss/service/ras/csc/v1/auth/login", request, authenticationHeader, cancellationToken);
-            return response;
+            return await postJsonAsync<CscAuthenticationResponse>("/adss/service/ras/csc/v1/auth/login", request, authenticationHeader, cancellationToken);
         }
 
         public async Task<GetUserResponse> GetUserAsync(string userId, CancellationToken cancellationToken = default)
         {
              // userId is inserted into the path exactly as given.
-             var result = await getAsync<GetUserResponse>($"/adss/service/ras/v1/users/{adssConfig.ClientId}/{userId}", cancellationToken);
-            return result;
+             return await getAsync<GetUserResponse>($"/adss/service/ras/v1/users/{adssConfig.ClientId}/{userId}", cancellationToken);
         }
 
         /// <summary>
@@ -206,8 +200,7 @@ namespace Melsano.AmpliaRegNg.Site.Services.Ascertia
                 ClientId = adssConfig.ClientId,
                 UserId = userId,
             };
-            var response = await postJsonAsync<List<SentToResponse>>("/adss/service/ras/v1/users/password/recover", request, cancellationToken);
-            return response;
+            return await postJsonAsync<List<SentToResponse>>("/adss/service/ras/v1/users/password/recover", request, cancellationToken);
         }
 
         /// <summary>
@@ -239,8 +232,7 @@ namespace Melsano.AmpliaRegNg.Site.Services.Ascertia
                 UserId = userId,
                 UserMobile = FormatPhoneInputForAdss(newPhoneNumber),
             };
-            var response = await postJsonAsync<List<SentToResponse>>("/adss/service/ras/v1/users/mobile/change", request, cancellationToken);
-            return response;
+            return await postJsonAsync<List<SentToResponse>>("/adss/service/ras/v1/users/mobile/change", request, cancellationToken);
         }
 
         public async Task ChangeUserPhoneNumberConfirmationAsync(string userId, string smsOtp = null, string emailOtp = null, CancellationToken cancellationToken = default)
@@ -283,8 +275,7 @@ namespace Melsano.AmpliaRegNg.Site.Services.Ascertia
             {
                 UserId = userId,
             };
-            var response = await postJsonAsync<ListCredentialsResponse>("/adss/service/ras/csc/v1/credentials/list", request, authenticationHeader, cancellationToken);
-            return response;
+            return await postJsonAsync<ListCredentialsResponse>("/adss/service/ras/csc/v1/credentials/list", request, authenticationHeader, cancellationToken);
         }
 
         /// <summary>
@@ -300,8 +291,7 @@ namespace Melsano.AmpliaRegNg.Site.Services.Ascertia
                 UserPassword = userPassword,
                 KeyAlias = keyAlias,
             };
-            var response = await postJsonAsync<GetCsrResponse>("/adss/service/ras/v1/keypairs/csr", request, cancellationToken);
-            return response;
+            return await postJsonAsync<GetCsrResponse>("/adss/service/ras/v1/keypairs/csr", request, cancellationToken);
         }
 
         /// <summary>

@@ -238,9 +238,7 @@ public class DocumentValidationService
 	{
 		// Uses the first handler registered for the type. A missing one throws
 		// NotSupportedException, not ApiException.
-		var handler = validationHandlers.FirstOrDefault(h => h.Type == validationType) ?? throw new NotSupportedException($"No handler found for validation type: {validationType}");
-
-		return handler;
+		return validationHandlers.FirstOrDefault(h => h.Type == validationType) ?? throw new NotSupportedException($"No handler found for validation type: {validationType}");
 	}
 
 	// THIS WILL NOT SAVE THE MODEL

@@ -377,15 +377,13 @@ namespace Melsano.AmpliaRegNg.Site.Services.DocumentValidation.Report
         {
             if (documentValidation.BiometricSource == Classes.BiometricSource.HolderFile)
             {
-                var fileBytes = await BlobStorage.GetAsync(Classes.BlobStorageFolders.HolderFiles, documentValidation.BiometricReferenceId!.Value);
-                return fileBytes;
+                return await BlobStorage.GetAsync(Classes.BlobStorageFolders.HolderFiles, documentValidation.BiometricReferenceId!.Value);
             }
             else if (documentValidation.BiometricSource == Classes.BiometricSource.NorletraPSBio)
             {
                 var json = await BlobStorage.GetStringAsync(Classes.BlobStorageFolders.NorletraPSBioData, documentValidation.BiometricReferenceId!.Value);
                 var biometricData = JsonConvert.DeserializeObject<BiometricsData>(json);
-                var document = biometricData.BodyParts.FirstOrDefault(bp => bp.BodyPart == BodyPartTypes.FaceImage)?.Data;
-                return document;
+                return biometricData.BodyParts.FirstOrDefault(bp => bp.BodyPart == BodyPartTypes.FaceImage)?.Data;
             }
 
             throw new NotSupportedException();

@@ -153,8 +153,7 @@ namespace Melsano.AmpliaRegNg.Site.Services.Flavours.Paraguay
         {
             // The holder identifier is the subject's serial number attribute as read, with no
             // prefix removed.
-            var pass = pkCertificate.SubjectName.SerialNumber;
-            return pass;
+            return pkCertificate.SubjectName.SerialNumber;
         }
     }
 }
