@@ -18,8 +18,8 @@ namespace Melsano.AmpliaRegNg.Site
         /// The work buffer and keystream pad are both exactly one block long.
         /// </summary>
         private const int BlockSize = 16; // AES block size in bytes
-        private readonly byte[] buffer = new byte[16];
-        private readonly byte[] pad = new byte[16];
+        private readonly byte[] buffer = new byte[BlockSize];
+        private readonly byte[] pad = new byte[BlockSize];
         private readonly Stream underlyingStream;
         private readonly int headerLength;
         private readonly byte[] nonce;

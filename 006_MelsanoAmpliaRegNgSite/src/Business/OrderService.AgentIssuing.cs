@@ -270,7 +270,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
                 order.CryptoDeviceProvider = session.CryptoDeviceProvider.Value;
                 
                 // on details, get less 100 chars
-                order.CryptoDeviceSerialNumber = session.CryptoDeviceSerialNumber.Crop(100);
+                order.CryptoDeviceSerialNumber = session.CryptoDeviceSerialNumber.Crop(Order.CryptoDeviceSerialNumberMaxLength);
                 order.CryptoDeviceManufacturer = session.CryptoDeviceManufacturer;
                 order.CryptoDeviceModel = session.CryptoDeviceModel;
             }

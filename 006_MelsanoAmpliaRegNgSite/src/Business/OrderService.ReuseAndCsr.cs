@@ -387,7 +387,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
             // A null file name fails this test as well as one longer than 100 characters, so both
             // are stored as null rather than truncated, and GetCsrFileAsync then falls back to the
             // configured default name.
-            order.CsrFileName = fileName?.Length <= 100 ? fileName : null;
+            order.CsrFileName = fileName?.Length <= Order.CsrFileNameMaxLength ? fileName : null;
             order.CsrPreUploaded = isPreUpload;
             // The stored blob is the PEM re-encoding of the decoded request in ASCII, not the text
             // the caller sent. Only the decode-failure path keeps the raw input.

@@ -341,7 +341,7 @@ public partial class OrderService : IOrderService
                 request.CryptoDeviceProvider!.Value,
                 request.CryptoDeviceManufacturer,
                 request.CryptoDeviceModel,
-                request.CryptoDeviceSerialNumber.Crop(100))
+                request.CryptoDeviceSerialNumber.Crop(Order.CryptoDeviceSerialNumberMaxLength))
             : null;
         // Device info exists only for Cloud media, where validation has already required all four
         // fields. The serial number is cropped to 100 characters before it goes into the

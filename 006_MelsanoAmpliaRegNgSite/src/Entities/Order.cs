@@ -210,7 +210,7 @@ public abstract class Order : IEntity, IHasId
 		}
 	}
 
-	[MaxLength(100)]
+	[MaxLength(CryptoDeviceSerialNumberMaxLength)]
 	public string CryptoDeviceSerialNumber
 	{
 		get;
@@ -484,7 +484,7 @@ public abstract class Order : IEntity, IHasId
 		set;
 	}
 
-	[MaxLength(100)]
+	[MaxLength(CsrFileNameMaxLength)]
 	public string CsrFileName
 	{
 		get;
