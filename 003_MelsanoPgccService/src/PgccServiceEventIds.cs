@@ -9,7 +9,7 @@ namespace Melsano.PgccService
 		/// "PgccServiceSendingGetHashRequest". Keep new numbers unique and leave existing ones
 		/// unchanged, so log filters keep matching.
 		/// </summary>
-		private static EventId createEventId(int localNumber, string suffix) => new(58000 + localNumber, "PgccService" + suffix);
+		private static EventId createEventId(int localNumber, string suffix) => new(PgccServiceConstants.EventIdOffset + localNumber, "PgccService" + suffix);
 
 		public static readonly EventId SendingGetHashRequest = createEventId(1, "SendingGetHashRequest");
 		public static readonly EventId GetHashRequestSent = createEventId(2, "GetHashRequestSent");

@@ -129,7 +129,7 @@ namespace Melsano.PgccService
 				// digits.
 				return DocumentLike.Replace(
 					s,
-					m => (m.Value.Count(Char.IsDigit) >= 11) ? "[REDACTED]" : m.Value
+					m => (m.Value.Count(Char.IsDigit) >= 11) ? REDACTED : m.Value
 				);
 			}
 			catch (RegexMatchTimeoutException)
