@@ -83,7 +83,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
 
 		[MaxLength(1)]
 		public string GenderCode {
-			get => Gender == null ? (string) null : EnumEncoding.GetCode(Gender.Value);
+			get => Gender == null ? null : EnumEncoding.GetCode(Gender.Value);
 			set => Gender = value == null ? (ParaguayGenderTypes?) null : EnumEncoding.GetValue<ParaguayGenderTypes>(value);
 		}
 
