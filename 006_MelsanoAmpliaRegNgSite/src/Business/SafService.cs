@@ -424,8 +424,7 @@ public class SafService : ISafService
 
         byte[] content = await this.blobStorage.GetAsync(BlobStorageFolders.SafOccurence.ToString(), occurrence.BlobId.Value.ToString());
         string contentString = Encoding.UTF8.GetString(content);
-        TRespostaSincronizaOcorrencia respostaSincronizaOcorrencia = JsonConvert.DeserializeObject<TRespostaSincronizaOcorrencia>(contentString)!;
-        return respostaSincronizaOcorrencia;
+        return JsonConvert.DeserializeObject<TRespostaSincronizaOcorrencia>(contentString)!;
     }
 
     /// <summary>

@@ -44,9 +44,7 @@ public class ApplicationsController(BusinessService businessService, ModelConver
     {
         Application app = await BusinessService.GetApplicationAsync(id);
         await authService.RequirePermissionAsync(User, app, Api.Permissions.ViewApplicationConfiguration);
-        WebhookSettingsSecretResponse response = await webhookService.GetWebhookSecretAsync(app);
-
-        return response;
+        return await webhookService.GetWebhookSecretAsync(app);
     }
 
     [HttpPut("{id}/webhook-settings")]

@@ -870,9 +870,7 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
             // writing endpoints.
             var order = await orderService.GetAndValidateCanUpdateOrderAsync(number, User, Api.Permissions.PE_Consultar_Pedidos);
 
-            VideoIdentificationData data = await orderService.GetVideoIdentificationDataAsync(order);
-
-            return data;
+            return await orderService.GetVideoIdentificationDataAsync(order);
         }
 
         [HttpPost("{number}/pendency")]
