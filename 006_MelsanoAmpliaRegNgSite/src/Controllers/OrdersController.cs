@@ -1022,28 +1022,28 @@ namespace Melsano.AmpliaRegNg.Site.Controllers
 
             await authorizationService.RequirePermissionAsync(User, order, Api.Permissions.PE_Validacao_IniciarEmissao);
 
-            var r2 = await orderService.PrepareCertificateIssuingBySubjectAsync(request);
+            var v2Result = await orderService.PrepareCertificateIssuingBySubjectAsync(request);
 
             // This maps the v2 result to the older response shape. Failure is a numeric enum cast,
             // so both failure enums must keep the same numeric values.
             return new PrepareCertificateIssuingResponse
             {
-                Failure = (PrepareCertificateIssuingFailures?)r2.Failure,
-                KeySize = r2.KeySize,
-                State = r2.State,
-                KeyMediaType = r2.KeyMediaType,
-                AuthenticationResult = r2.AuthenticationResult,
-                CertificateFormat = r2.CertificateFormat,
-                CertificateType = r2.CertificateType,
+                Failure = (PrepareCertificateIssuingFailures?)v2Result.Failure,
+                KeySize = v2Result.KeySize,
+                State = v2Result.State,
+                KeyMediaType = v2Result.KeyMediaType,
+                AuthenticationResult = v2Result.AuthenticationResult,
+                CertificateFormat = v2Result.CertificateFormat,
+                CertificateType = v2Result.CertificateType,
 
-                HolderIdentifier = r2.SubjectIdentifier,
-                HolderName = r2.SubjectName,
-                HolderEmailAddress = r2.HolderEmailAddress,
-                HolderPhone = r2.HolderPhone,
-                ExpiresIn = r2.ExpiresIn,
-                IssueByCsr = r2.IssueByCsr,
-                RequireCsr = r2.RequireCsr,
-                NonExportableKey = r2.NonExportableKey
+                HolderIdentifier = v2Result.SubjectIdentifier,
+                HolderName = v2Result.SubjectName,
+                HolderEmailAddress = v2Result.HolderEmailAddress,
+                HolderPhone = v2Result.HolderPhone,
+                ExpiresIn = v2Result.ExpiresIn,
+                IssueByCsr = v2Result.IssueByCsr,
+                RequireCsr = v2Result.RequireCsr,
+                NonExportableKey = v2Result.NonExportableKey
             };
         }
 
