@@ -1,3 +1,0 @@
-namespace Melsano.AmpliaRegNg.Api.VideoConference
-{
-}
