@@ -43,7 +43,7 @@ namespace Melsano.Pki {
 			var date = value.Substring(0, 8);
 			var issuerAndState = value.Length > 49 ? value.Substring(49) : "";
 			return new CieStudentIdentity {
-				DataNascimento = date.All(c => c == '0') ? (DateTime?)null : DateTime.ParseExact(date, "ddMMyyyy", CultureInfo.InvariantCulture),
+				DataNascimento = date.All(c => c == '0') ? null : DateTime.ParseExact(date, "ddMMyyyy", CultureInfo.InvariantCulture),
 				Cpf = CieFields.Field(value, 8, 11),
 				Matricula = CieFields.Field(value, 19, 15).TrimStart('0'),
 				RG = CieFields.Field(value, 34, 15).TrimStart('0'),

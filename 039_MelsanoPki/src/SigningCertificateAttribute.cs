@@ -43,7 +43,7 @@ namespace Melsano.Pki {
 					HashAlgorithm = DigestAlgorithm.SHA1,
 					HashValue = id.GetCertHash(),
 					Issuer = id.IssuerSerial == null ? null : GeneralNames.GetInstance(id.IssuerSerial.Issuer),
-					SerialNumber = id.IssuerSerial == null ? (System.Numerics.BigInteger?)null : id.IssuerSerial.Serial.ToNetBigInteger()
+					SerialNumber = id.IssuerSerial == null ? null : id.IssuerSerial.Serial.ToNetBigInteger()
 				}).ToList()
 			};
 		}
@@ -55,7 +55,7 @@ namespace Melsano.Pki {
 					HashAlgorithm = DigestAlgorithm.GetInstanceByOid(id.HashAlgorithm.Algorithm.Id),
 					HashValue = id.GetCertHash(),
 					Issuer = id.IssuerSerial == null ? null : GeneralNames.GetInstance(id.IssuerSerial.Issuer),
-					SerialNumber = id.IssuerSerial == null ? (System.Numerics.BigInteger?)null : id.IssuerSerial.Serial.ToNetBigInteger()
+					SerialNumber = id.IssuerSerial == null ? null : id.IssuerSerial.Serial.ToNetBigInteger()
 				}).ToList()
 			};
 		}

@@ -25,7 +25,7 @@ namespace Melsano.Pki.Asn1
 			// T must carry an Asn1TypeAttribute directly; content must hold one complete ASN.1
 			// object.
 			var asn1Obj = content.ToAsn1Object();
-			var decodedValue = decodeDer((Asn1Encodable)asn1Obj, typeof(T));
+			var decodedValue = decodeDer(asn1Obj, typeof(T));
 			return (T)decodedValue;
 		}
 
@@ -37,7 +37,7 @@ namespace Melsano.Pki.Asn1
 		public static string DecodeUtf8String(byte[] content)
 		{
 			var asn1Obj = content.ToAsn1Object();
-			var decodedValue = decodeDer((Asn1Encodable)asn1Obj, typeof(string), Asn1PrimitiveTypes.UTF8String);
+			var decodedValue = decodeDer(asn1Obj, typeof(string), Asn1PrimitiveTypes.UTF8String);
 			return (string)decodedValue;
 		}
 
@@ -49,7 +49,7 @@ namespace Melsano.Pki.Asn1
 		public static string DecodeIA5String(byte[] content)
 		{
 			var asn1Obj = content.ToAsn1Object();
-			var decodedValue = decodeDer((Asn1Encodable)asn1Obj, typeof(string), Asn1PrimitiveTypes.IA5String);
+			var decodedValue = decodeDer(asn1Obj, typeof(string), Asn1PrimitiveTypes.IA5String);
 			return (string)decodedValue;
 		}
 
@@ -61,7 +61,7 @@ namespace Melsano.Pki.Asn1
 		public static string DecodePrintableString(byte[] content)
 		{
 			var asn1Obj = content.ToAsn1Object();
-			var decodedValue = decodeDer((Asn1Encodable)asn1Obj, typeof(string), Asn1PrimitiveTypes.PrintableString);
+			var decodedValue = decodeDer(asn1Obj, typeof(string), Asn1PrimitiveTypes.PrintableString);
 			return (string)decodedValue;
 		}
 
@@ -90,7 +90,7 @@ namespace Melsano.Pki.Asn1
 		public static int DecodeIntegerAsInt32(byte[] content)
 		{
 			var asn1Obj = content.ToAsn1Object();
-			var decodedValue = decodeDer((Asn1Encodable)asn1Obj, typeof(int), Asn1PrimitiveTypes.Integer);
+			var decodedValue = decodeDer(asn1Obj, typeof(int), Asn1PrimitiveTypes.Integer);
 			return (int)decodedValue;
 		}
 
@@ -102,7 +102,7 @@ namespace Melsano.Pki.Asn1
 		public static BigInteger DecodeIntegerAsBigInteger(byte[] content)
 		{
 			var asn1Obj = content.ToAsn1Object();
-			var decodedValue = decodeDer((Asn1Encodable)asn1Obj, typeof(BigInteger), Asn1PrimitiveTypes.Integer);
+			var decodedValue = decodeDer(asn1Obj, typeof(BigInteger), Asn1PrimitiveTypes.Integer);
 			return (BigInteger)decodedValue;
 		}
 
@@ -114,7 +114,7 @@ namespace Melsano.Pki.Asn1
 		public static DateTime DecodeUtcTimeAsDateTime(byte[] content)
 		{
 			var asn1Obj = content.ToAsn1Object();
-			var decodedValue = decodeDer((Asn1Encodable)asn1Obj, typeof(DateTime), Asn1PrimitiveTypes.UTCTime);
+			var decodedValue = decodeDer(asn1Obj, typeof(DateTime), Asn1PrimitiveTypes.UTCTime);
 			return (DateTime)decodedValue;
 		}
 
@@ -126,7 +126,7 @@ namespace Melsano.Pki.Asn1
 		public static DateTimeOffset DecodeUtcTimeAsDateTimeOffset(byte[] content)
 		{
 			var asn1Obj = content.ToAsn1Object();
-			var decodedValue = decodeDer((Asn1Encodable)asn1Obj, typeof(DateTimeOffset), Asn1PrimitiveTypes.UTCTime);
+			var decodedValue = decodeDer(asn1Obj, typeof(DateTimeOffset), Asn1PrimitiveTypes.UTCTime);
 			return (DateTimeOffset)decodedValue;
 		}
 
@@ -138,7 +138,7 @@ namespace Melsano.Pki.Asn1
 		public static byte[] DecodeOctetString(byte[] content)
 		{
 			var asn1Obj = content.ToAsn1Object();
-			var decodedValue = decodeDer((Asn1Encodable)asn1Obj, typeof(byte[]), Asn1PrimitiveTypes.OctetString);
+			var decodedValue = decodeDer(asn1Obj, typeof(byte[]), Asn1PrimitiveTypes.OctetString);
 			return (byte[])decodedValue;
 		}
 
@@ -150,7 +150,7 @@ namespace Melsano.Pki.Asn1
 		public static string DecodeObjectIdentifier(byte[] content)
 		{
 			var asn1Obj = content.ToAsn1Object();
-			var decodedValue = decodeDer((Asn1Encodable)asn1Obj, typeof(string), Asn1PrimitiveTypes.ObjectIdentifier);
+			var decodedValue = decodeDer(asn1Obj, typeof(string), Asn1PrimitiveTypes.ObjectIdentifier);
 			return (string)decodedValue;
 		}
 

@@ -182,7 +182,7 @@ namespace Melsano.Pki.Asn1
                 // An absent failInfo stays null, which is distinct from a present value of zero.
                 Rfc3161FailureInfos? failInfo = timestampResp.Status.FailInfo != null
                     ? (Rfc3161FailureInfos)FailureMaskToBit(timestampResp.Status.FailInfo.IntValue)
-                    : (Rfc3161FailureInfos?)null;
+                    : null;
                 throw new TimestampRequestException(
                     string.Format(TimestampRequestException_Message, status, string.Join(", ", statusStrings), failInfo),
                     status,

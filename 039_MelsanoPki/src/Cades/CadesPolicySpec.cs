@@ -175,7 +175,7 @@ namespace Melsano.Pki.Cades
 		/// </param>
 		public void AddTrustArbitrator(params ITrustArbitrator[] arbitrators)
 		{
-			linkedTrustArbitrator.Add((IEnumerable<ITrustArbitrator>)arbitrators);
+			linkedTrustArbitrator.Add(arbitrators);
 		}
 
 		private LinkedTrustArbitrator linkedTrustArbitrator;

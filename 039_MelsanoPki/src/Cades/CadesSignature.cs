@@ -412,7 +412,7 @@ namespace Melsano.Pki.Cades
 
         public Dictionary<CadesSignerInfo, ValidationResults> ValidateAllSignatures(ICadesPolicyMapper policyMapper, ValidationContext validationContext)
         {
-            return ValidateAllSignatures((ICadesPolicyMapperBySignerInfo)new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper), validationContext);
+            return ValidateAllSignatures(new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper), validationContext);
         }
 
         public Dictionary<CadesSignerInfo, ValidationResults> ValidateAllSignatures(ICadesPolicyMapperBySignerInfo policyMapper, ValidationContext validationContext)
@@ -427,7 +427,7 @@ namespace Melsano.Pki.Cades
 
         public Dictionary<CadesSignerInfo, ValidationResults> ValidateAllSignatures(ICadesPolicyMapper policyMapper, DateTimeOffset? dateReference = null, IReferencedCrlStore crlStore = null)
         {
-            return ValidateAllSignatures((ICadesPolicyMapperBySignerInfo)new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper), dateReference, crlStore);
+            return ValidateAllSignatures(new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper), dateReference, crlStore);
         }
 
         public Dictionary<CadesSignerInfo, ValidationResults> ValidateAllSignatures(ICadesPolicyMapperBySignerInfo policyMapper, DateTimeOffset? dateReference = null, IReferencedCrlStore crlStore = null)
@@ -457,7 +457,7 @@ namespace Melsano.Pki.Cades
 
         public ValidationResults ValidateSignature(CadesSignerInfo signerInfo, ICadesPolicyMapper policyMapper, ValidationContext validationContext)
         {
-            return ValidateSignature(signerInfo, (ICadesPolicyMapperBySignerInfo)new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper), validationContext);
+            return ValidateSignature(signerInfo, new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper), validationContext);
         }
 
         public ValidationResults ValidateSignature(CadesSignerInfo signerInfo, ICadesPolicyMapperBySignerInfo policyMapper, ValidationContext validationContext)
@@ -472,7 +472,7 @@ namespace Melsano.Pki.Cades
 
         public ValidationResults ValidateSignature(CadesSignerInfo signerInfo, ICadesPolicyMapper policyMapper, DateTimeOffset? dateReference = null, IReferencedCrlStore crlStore = null)
         {
-            return ValidateSignature(signerInfo, (ICadesPolicyMapperBySignerInfo)new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper), dateReference, crlStore);
+            return ValidateSignature(signerInfo, new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper), dateReference, crlStore);
         }
 
         public ValidationResults ValidateSignature(CadesSignerInfo signerInfo, ICadesPolicyMapperBySignerInfo policyMapper, DateTimeOffset? dateReference = null, IReferencedCrlStore crlStore = null)
@@ -482,7 +482,7 @@ namespace Melsano.Pki.Cades
 
         internal ValidationResults ValidateSignature(CadesSignerInfo signerInfo, CadesPolicySpec policy, DateTimeOffset? dateReference, IReferencedCrlStore crlStore, ValidationContext validationContext)
         {
-            return ValidateSignature(signerInfo, (ICadesPolicyMapperBySignerInfo)new CadesStaticPolicyMapper(policy), dateReference, crlStore, validationContext);
+            return ValidateSignature(signerInfo, new CadesStaticPolicyMapper(policy), dateReference, crlStore, validationContext);
         }
 
         internal ValidationResults ValidateSignature(CadesSignerInfo signerInfo, ICadesPolicyMapperBySignerInfo policyMapper, DateTimeOffset? dateReference, IReferencedCrlStore crlStore, ValidationContext validationContext)

@@ -116,7 +116,7 @@ namespace Melsano.Pki.Cades {
                 // Each offset receives one full copy of the part, so the buffer grows by its
                 // length times the offset count. For example, a 1000-byte buffer and a 200-byte
                 // part at 3 offsets needs 1600 bytes.
-                var newLength = (long)buffer.Length + (long)replacementBytes.Length * part.Offsets.Count;
+                var newLength = buffer.Length + (long)replacementBytes.Length * part.Offsets.Count;
                 // The sum is worked out in long so a large part or many offsets cannot wrap around
                 // int before the size check.
                 if (newLength > int.MaxValue) {

@@ -257,7 +257,7 @@ namespace Melsano.Pki.Cades {
 		public void SetPolicyMapper(ICadesPolicyMapper policyMapper) {
 			// Wraps a certificate-based mapper so that the rest of the class only has to deal with
 			// per-signer-info lookups.
-			SetPolicyMapper((ICadesPolicyMapperBySignerInfo)new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper));
+			SetPolicyMapper(new CadesPolicyMapperBySignerInfoFromSimpleMapper(policyMapper));
 		}
 
 		/// <summary>

@@ -886,7 +886,7 @@ namespace Melsano.Pki.Cades
             {
                 // A digest given through SetDataDigestToSign must be one the policy allows. If the
                 // policy lists no digest algorithms, every digest is rejected.
-                if (!((IEnumerable<DigestAlgorithm>)this.policy.DigestAlgorithms).Any(p => p.Oid == this.dataDigestAlg.Oid))
+                if (!this.policy.DigestAlgorithms.Any(p => p.Oid == this.dataDigestAlg.Oid))
                 {
                     throw new Exception(string.Format(Language.Tag("ex.DigestAlgNotPermitted"), this.dataDigestAlg.Name, this.dataDigestAlg.Oid));
                 }

@@ -195,14 +195,14 @@ namespace Melsano.Pki.Issuer {
         /// <param name="policyOid">The policy identifier.</param>
         /// <param name="cpsUri">The CPS URI, if applicable.</param>
         public void AddCertificatePolicy(string policyOid, Uri cpsUri)
-                => AddCertificatePolicy(policyOid, cpsUri, (IEnumerable<string>)null);
+                => AddCertificatePolicy(policyOid, cpsUri, null);
 
         /// <summary>
         /// Adds a certificate policy to the certificate generated.
         /// </summary>
         /// <param name="policyOid">The policy identifier.</param>
         public void AddCertificatePolicy(string policyOid)
-                => AddCertificatePolicy(policyOid, (Uri)null, (IEnumerable<string>)null);
+                => AddCertificatePolicy(policyOid, null, null);
 
         /// <summary>
         /// Adds a certificate policy to the certificate generated.

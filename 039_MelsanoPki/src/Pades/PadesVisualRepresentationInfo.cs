@@ -33,7 +33,7 @@ namespace Melsano.Pki.Pades {
 			// Any unit other than points or centimetres throws before any arithmetic is done.
 			double? pointsPerCmFactor =
 				measurementUnits == PadesMeasurementUnits.PdfPoints
-				? (double?)null
+				? null
 				: measurementUnits == PadesMeasurementUnits.Centimeters
 				? PdfRectangleUtil.ComputePointsPerCmFactor(
 					this.pageRectangle, pageOptimization)

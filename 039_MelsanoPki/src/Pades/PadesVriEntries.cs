@@ -4,11 +4,11 @@ namespace Melsano.Pki.Pades {
 	/// itself has no per-entry form.
 	/// </summary>
 	public enum PadesVriEntries {
-		Cert = (int)PadesDssEntries.Certs,
-		Crl = (int)PadesDssEntries.Crls,
-		Ocsp = (int)PadesDssEntries.Ocsps,
-		PbadPolicyArtifact = (int)PadesDssEntries.PbadPolicyArtifacts,
-		PbadLpaArtifact = (int)PadesDssEntries.PbadLpaArtifacts,
-		PbadLpaSignature = (int)PadesDssEntries.PbadLpaSignatures
+		Cert = PadesDssEntries.Certs,
+		Crl = PadesDssEntries.Crls,
+		Ocsp = PadesDssEntries.Ocsps,
+		PbadPolicyArtifact = PadesDssEntries.PbadPolicyArtifacts,
+		PbadLpaArtifact = PadesDssEntries.PbadLpaArtifacts,
+		PbadLpaSignature = PadesDssEntries.PbadLpaSignatures
 	}
 }

@@ -32,12 +32,12 @@ namespace Melsano.Pki.Pades {
 				PadesVisualRectangle padesRect, double pointsPerCmFactor,
 				float offsetX, float offsetY,
 				float parentWidth, float parentHeight) {
-			double? left = padesRect.Left == null ? (double?)null : padesRect.Left * pointsPerCmFactor;
-			double? right = padesRect.Right == null ? (double?)null : padesRect.Right * pointsPerCmFactor;
-			double? top = padesRect.Top == null ? (double?)null : padesRect.Top * pointsPerCmFactor;
-			double? bottom = padesRect.Bottom == null ? (double?)null : padesRect.Bottom * pointsPerCmFactor;
-			double? width = padesRect.Width == null ? (double?)null : padesRect.Width * pointsPerCmFactor;
-			double? height = padesRect.Height == null ? (double?)null : padesRect.Height * pointsPerCmFactor;
+			double? left = padesRect.Left == null ? null : padesRect.Left * pointsPerCmFactor;
+			double? right = padesRect.Right == null ? null : padesRect.Right * pointsPerCmFactor;
+			double? top = padesRect.Top == null ? null : padesRect.Top * pointsPerCmFactor;
+			double? bottom = padesRect.Bottom == null ? null : padesRect.Bottom * pointsPerCmFactor;
+			double? width = padesRect.Width == null ? null : padesRect.Width * pointsPerCmFactor;
+			double? height = padesRect.Height == null ? null : padesRect.Height * pointsPerCmFactor;
 
 			double newX, newY, newWidth, newHeight;
 

@@ -178,7 +178,7 @@ namespace Melsano.Pki.Xml
 			// Unlike the other overload, this one never reaches the timestamp policies.
 			// Arbitrators added through it stay local to this policy. The cast selects the
 			// collection overload of Add rather than the single-item one.
-			this._trustArbitrator.Add((IEnumerable<ITrustArbitrator>)arbitrators);
+			this._trustArbitrator.Add(arbitrators);
 		}
 
 		/// <summary>

@@ -368,7 +368,7 @@ namespace Melsano.Pki.Xml {
 		/// Validates the XML Signature and maps it to a XML policy using the specified policy mapper.
 		/// </summary>
 		public ValidationResults Validate(IXmlPolicyMapper policyMapper, ValidationContext validationContext, Func<string, byte[]> detachedResourceResolver = null) {
-			return Validate((IXmlPolicyMapperBySignature)new XmlPolicyMapperBySignatureFromSimpleMapper(policyMapper), validationContext, detachedResourceResolver);
+			return Validate(new XmlPolicyMapperBySignatureFromSimpleMapper(policyMapper), validationContext, detachedResourceResolver);
 		}
 
 		/// <summary>
@@ -389,7 +389,7 @@ namespace Melsano.Pki.Xml {
 		/// Validates the XML Signature and maps it to a XML policy using the given date as reference.
 		/// </summary>
 		public ValidationResults Validate(IXmlPolicyMapper policyMapper, DateTimeOffset? dateReference = null, Func<string, byte[]> detachedResourceResolver = null) {
-			return Validate((IXmlPolicyMapperBySignature)new XmlPolicyMapperBySignatureFromSimpleMapper(policyMapper), dateReference, detachedResourceResolver);
+			return Validate(new XmlPolicyMapperBySignatureFromSimpleMapper(policyMapper), dateReference, detachedResourceResolver);
 		}
 
 		/// <summary>

@@ -366,7 +366,7 @@ namespace Melsano.Pki.Xml
 		/// <returns>A dictionary mapping each signature of this entity with its validation results object.</returns>
 		public Dictionary<XmlSignature, ValidationResults> ValidateAllSignatures(IXmlPolicyMapper policyMapper, DateTimeOffset? dateReference = null)
 		{
-			return this.ValidateAllSignatures((IXmlPolicyMapperBySignature)new XmlPolicyMapperBySignatureFromSimpleMapper(policyMapper), dateReference);
+			return this.ValidateAllSignatures(new XmlPolicyMapperBySignatureFromSimpleMapper(policyMapper), dateReference);
 		}
 
 		/// <summary>

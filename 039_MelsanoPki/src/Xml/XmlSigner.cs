@@ -841,7 +841,7 @@ namespace Melsano.Pki.Xml {
 					cadesPolicy.AttributeGeneration.IncludeRevocationValues) {
 
 					try {
-						var editor = CadesSignatureEditor.Open((CadesSignature)timestamp);
+						var editor = CadesSignatureEditor.Open(timestamp);
 						editor.AdjustReferencesAndValues(timestamp.Signers.First(), cadesPolicy);
 						timestamp = (editor.GetSignature() as CadesTimestamp) ?? timestamp;
 					} catch(Exception ex) {

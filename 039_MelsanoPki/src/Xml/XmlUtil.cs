@@ -182,7 +182,7 @@ namespace Melsano.Pki.Xml {
 				if (element == null) {
 					throw new System.Security.Cryptography.CryptographicException("Referenced element not found: " + reference.Uri);
 				}
-				input = exportElement ? ExportElement(element) : (object)element.SelectNodes("descendant-or-self::node()|descendant-or-self::node()/@*");
+				input = exportElement ? ExportElement(element) : element.SelectNodes("descendant-or-self::node()|descendant-or-self::node()/@*");
 			} else {
 				throw new NotSupportedException("Only same-document references are canonicalized here: " + reference.Uri);
 			}

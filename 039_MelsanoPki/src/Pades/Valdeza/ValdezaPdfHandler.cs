@@ -400,7 +400,7 @@ namespace Melsano.Pki.Pades.Valdeza {
 			return new PadesSignerInfo(this, signatureFieldName) {
 				Signature = Cades.CadesSignature.OpenInternal(p7sContent.GetOriginalBytes(), true),
 				SigningTime = parsedSigningTimestamp == null
-					? (DateTimeOffset?) null
+					? null
 					: (DateTimeOffset) parsedSigningTimestamp,
 				CertificationLevel = padesCertificationLevel,
 				Reason = reasonStr,

@@ -64,7 +64,7 @@ namespace Melsano.Pki.Pades.Valdeza
         {
             // Returns the live enumerator of the underlying list, unlike the typed overload, which
             // works on a copy.
-            return (IEnumerator)arrayList.GetEnumerator();
+            return arrayList.GetEnumerator();
         }
 
         public static List<PdfObject> ToEnumerable(PdfArray array)
