@@ -99,8 +99,7 @@ namespace Melsano.Pki.Stores
 		private string getHexDigest(byte[] data)
 		{
 			var digest = DigestAlgorithm.SHA1.ComputeHash(data);
-			var hexDigest = string.Join(string.Empty, Array.ConvertAll(digest, x => x.ToString("x2")));
-			return hexDigest;
+			return string.Join(string.Empty, Array.ConvertAll(digest, x => x.ToString("x2")));
 		}
 
         public PKCertificate GetCertificate(Name issuerName, BigInteger serialNumber)

@@ -213,8 +213,7 @@ namespace Melsano.Pki.Stores
             // cache file.
             var uriBytes = System.Text.Encoding.UTF8.GetBytes(uri.AbsoluteUri);
             var digest = DigestAlgorithm.SHA1.ComputeHash(uriBytes);
-            var hexDigest = string.Join(string.Empty, Array.ConvertAll(digest, x => x.ToString("x2")));
-            return hexDigest;
+            return string.Join(string.Empty, Array.ConvertAll(digest, x => x.ToString("x2")));
         }
 
 

@@ -70,8 +70,7 @@ namespace Melsano.Pki.Pades.Valdeza
         public static List<PdfObject> ToEnumerable(PdfArray array)
         {
             // Throws on a null array; the result is a detached copy of the elements.
-            var list = array.ArrayList.Cast<PdfObject>().ToList();
-            return list;
+            return array.ArrayList.Cast<PdfObject>().ToList();
         }
     }
 }
