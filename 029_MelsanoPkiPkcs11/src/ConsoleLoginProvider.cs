@@ -68,7 +68,7 @@ namespace Melsano.Pki.Pkcs11
             int failStackTrace = 0;
             // rv starts as zero and is never changed below, so the CKR_PIN_INCORRECT test never
             // matches.
-            RV rv = (RV)0;
+            RV rv = 0;
 
             var tokenInfo = updateTokenInfo();
 

@@ -197,7 +197,7 @@ namespace Melsano.Pki.Pkcs11
                     {
                         // The file name is the hex SHA-1 of the SHA-1 thumbprint, so a certificate
                         // always maps to the same file.
-                        File.WriteAllBytes(Path.Combine(tokenPath, string.Join("", DigestAlgorithm.SHA1.ComputeHash(((Pki.Certificate)cert.Certificate).ThumbprintSHA1).Select(b => b.ToString("X2")))), ((Pki.Certificate)cert.Certificate).EncodedValue);
+                        File.WriteAllBytes(Path.Combine(tokenPath, string.Join("", DigestAlgorithm.SHA1.ComputeHash(cert.Certificate.ThumbprintSHA1).Select(b => b.ToString("X2")))), cert.Certificate.EncodedValue);
                     }
                     
                     // The digest is written last. If a certificate write throws, no digest file
