@@ -567,7 +567,7 @@ namespace Melsano.WebPKI.API
             {
                 throw new WebPkiException(StringResolver.GetString(1677259361), ErrorCodes.INVALID_PARAM_VALUE);
             }
-            return ((Melsano.Pki.Certificate)LocateCertificate(request.CertificateThumbprint).Certificate).EncodedValue;
+            return LocateCertificate(request.CertificateThumbprint).Certificate.EncodedValue;
         }
 
         /// <summary>

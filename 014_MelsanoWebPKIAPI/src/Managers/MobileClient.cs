@@ -212,9 +212,9 @@ namespace Melsano.WebPKI.API.Managers {
                 }
             }
 
-            // The double cast only unboxes or casts the stored object; it does not convert it, so
+            // The cast only unboxes or casts the stored object; it does not convert it, so
             // T must match the runtime type of Response.
-            return (T)(object)response2.Response;
+            return (T)response2.Response;
         }
 
         #endregion Communication
