@@ -1351,12 +1351,11 @@ namespace Melsano.WebPKI.API
 
             if (vr != null)
             {
-                SignCadesResponse resp = new SignCadesResponse
+                return new SignCadesResponse
                 {
                     IsValid = false,
                     SigningCertificateValidationResults = vr.ToModel()
                 };
-                return resp;
             }
 
             // Compute the signature, return it to the user agent
@@ -1512,12 +1511,11 @@ namespace Melsano.WebPKI.API
 
             if (vr != null)
             {
-                SignPdfResponse resp = new SignPdfResponse
+                return new SignPdfResponse
                 {
                     IsValid = false,
                     SigningCertificateValidationResults = vr.ToModel()
                 };
-                return resp;
             }
 
             // Get the signed PDF
@@ -1669,12 +1667,11 @@ namespace Melsano.WebPKI.API
 
                 if (vr != null)
                 {
-                    SignXmlResponse resp = new SignXmlResponse
+                    return new SignXmlResponse
                     {
                         IsValid = false,
                         SigningCertificateValidationResults = vr.ToModel()
                     };
-                    return resp;
                 }
 
                 originalXml = xmlSignatureVerifier.GetSignedXml();

@@ -55,8 +55,7 @@ namespace Melsano.WebPKI.API {
 			if (string.IsNullOrEmpty(userName) || string.IsNullOrEmpty(password)) {
 				return null;
 			}
-			var credentials = new NetworkCredential() { UserName = userName, Password = password, Domain = domain };
-			return credentials;
+			return new NetworkCredential() { UserName = userName, Password = password, Domain = domain };
 		}
 
 		/// <summary>
