@@ -539,7 +539,7 @@ namespace Melsano.WebPki.CommonApi {
                 Type = s.SignedEntityType,
                 Certificate = s.SigningCertificate.ToModel(),
                 DataObjectFormat = s.DataObjectFormat,
-                CertifiedDateReference = Util.ListAny(s.SignatureTimestamps) ? (DateTimeOffset?)s.SignatureTimestamps.First().EncapsulatedTimestamp.GenTime : null,
+                CertifiedDateReference = Util.ListAny(s.SignatureTimestamps) ? s.SignatureTimestamps.First().EncapsulatedTimestamp.GenTime : null,
                 Signature = s.SignatureAlgorithm.ToModel(s.SignatureValue),
                 SignaturePolicy = s.PolicyIdentifier.ToModel(),
                 SigningTime = s.SigningTime,
