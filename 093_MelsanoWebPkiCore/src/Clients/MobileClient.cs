@@ -186,7 +186,7 @@ namespace Melsano.WebPkiCore.Clients
 
             // The response is cast as is, so T must match the JSON type that is returned; a string
             // is expected here.
-            return (T)(object)commandResult.Response;
+            return (T)commandResult.Response;
         }
     }
 
