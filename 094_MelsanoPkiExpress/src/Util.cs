@@ -301,7 +301,7 @@ namespace Melsano.PkiExpress {
 			}
 			return new CadesPolicyWrapper(factory) {
 				OverrideTrustArbitrator = arbitrator,
-				OverrideIncludeCrlsInSignedData = offline ? false : (bool?)null,
+				OverrideIncludeCrlsInSignedData = offline ? false : null,
 			};
 		}
 
