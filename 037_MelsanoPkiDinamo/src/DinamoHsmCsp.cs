@@ -34,8 +34,7 @@ namespace Melsano.Pki.Dinamo
             // The data is hashed locally with the chosen digest, and only the hash is sent to the
             // module for signing.
             var hash = digestAlgorithm.ComputeHash(buffer);
-            var signature = SignHash(hash);
-            return signature;
+            return SignHash(hash);
         }
 
         /// <summary>
