@@ -394,8 +394,7 @@ namespace Melsano.Pki.BrazilTrustServices {
 			var nonce = pkAuth.Start();
 			var nonceSignature = await SignHashAsync(session, certificateWithKey.Alias, PKCertificateAuthentication.DigestAlgorithm.ComputeHash(nonce), PKCertificateAuthentication.DigestAlgorithm);
 			PKCertificate certificate;
-			var vr = pkAuth.Complete(nonce, certificateWithKey.Certificate.EncodedValue, nonceSignature, validationOptions, out certificate);
-			return vr;
+			return pkAuth.Complete(nonce, certificateWithKey.Certificate.EncodedValue, nonceSignature, validationOptions, out certificate);
 		}
 
 		internal async Task<byte[]> SignHashAsync(TrustServiceSession session, string certAlias, byte[] hash, DigestAlgorithm digestAlgorithm) {
@@ -484,8 +483,7 @@ namespace Melsano.Pki.BrazilTrustServices {
 
 		public string SaveSession(TrustServiceSession session) {
 			var serializedSession = session.Serialize();
-			var protectedSession = Protect(serializedSession, SessionProtectionPurpose);
-			return protectedSession;
+			return Protect(serializedSession, SessionProtectionPurpose);
 		}
 
 		public TrustServiceSession LoadSession(string savedSession) {
