@@ -39,7 +39,7 @@ namespace Melsano.TelreTo.Client
 			}
 			set {
 				// Null clears Timeout; a value such as 30 gives a 30-second TimeSpan.
-				Timeout = (value.HasValue ? TimeSpan.FromSeconds(value.Value) : (TimeSpan?)null);
+				Timeout = (value.HasValue ? TimeSpan.FromSeconds(value.Value) : null);
 			}
 		}
 
