@@ -368,7 +368,7 @@ namespace Melsano.TelreTo.Site.Business {
 		private string getBioSubjectName(BioSubject bioSubject) {
 			const string separator = " | ";
 			return string.Join(separator,
-				SubscriptionCache.TryGet(bioSubject.SubscriptionId, out var sub) ? sub.Name : (object)bioSubject.SubscriptionId,
+				SubscriptionCache.TryGet(bioSubject.SubscriptionId, out var sub) ? sub.Name : bioSubject.SubscriptionId,
 				bioSubject.Identifier);
 		}
 

@@ -379,7 +379,7 @@ namespace Melsano.TelreTo.Site.Classes {
         /// Data-hash subjects have no MIME type and return null.
         /// </summary>
         public string DocumentMimeType => Type == SignatureSubjectTypes.File ? File.MimeType :
-            Type == SignatureSubjectTypes.DataHashes ? (string)null :
+            Type == SignatureSubjectTypes.DataHashes ? null :
             DocumentOrSignatureDocument.ContentType;
 
         /// <summary>
@@ -475,7 +475,7 @@ namespace Melsano.TelreTo.Site.Classes {
             // Only LegacySystemInfo carries an annotation; any other system info type yields the
             // bare version.
             var annotation = (systemInfo as LegacySystemInfo)?.ProductVersionAnnotation;
-            var normalizedAnnotation = string.IsNullOrEmpty(annotation) ? (string)null : normalizePrereleaseSuffix(annotation);
+            var normalizedAnnotation = string.IsNullOrEmpty(annotation) ? null : normalizePrereleaseSuffix(annotation);
 
             // With no recognised annotation the plain product version is returned; otherwise the
             // suffix is joined with a hyphen, for example a version of 2.1.0 with "RC 2" gives

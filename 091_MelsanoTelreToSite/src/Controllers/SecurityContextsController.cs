@@ -124,7 +124,7 @@ public class SecurityContextsController : ControllerBase
             ApiException<ErrorCodesV2> exception => exception.ErrorCode switch
             {
                 ErrorCodesV2.PKI_CERTIFICATE_CHAIN_ERR => SecurityContextOperationFailures.BadCertificate,
-                _ => (SecurityContextOperationFailures?)null,
+                _ => null,
             },
             _ => (SecurityContextOperationFailures?)null,
         };

@@ -50,7 +50,7 @@ namespace Melsano.TelreTo.Site.Entities
             {
                 // Empty or whitespace-only codes read back as no format instead of being passed to
                 // the decoder. So "" and "  " both become null.
-                IdentifierFormat = string.IsNullOrWhiteSpace(value) ? ((BioSubjectIdentifierFormats?)null) : EnumEncoding.GetValue<BioSubjectIdentifierFormats>(value);
+                IdentifierFormat = string.IsNullOrWhiteSpace(value) ? null : EnumEncoding.GetValue<BioSubjectIdentifierFormats>(value);
             }
         }
 
@@ -137,7 +137,7 @@ namespace Melsano.TelreTo.Site.Entities
 		/// <summary>
 		/// UTC date this subject was deleted.
 		/// </summary>
-		public DateTime? DateDeletedUtc { get => DateDeleted?.UtcDateTime; set => DateDeleted = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : ((DateTimeOffset?)null); }
+		public DateTime? DateDeletedUtc { get => DateDeleted?.UtcDateTime; set => DateDeleted = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null; }
 
 		/// <summary>
 		/// Associated FaceTec subject, only when old Liveness authentications were performed on this subject.

@@ -168,13 +168,13 @@ namespace Melsano.TelreTo.Site.Entities
 			OrganizationIdentifier = certObj.GetOrganizationIdentifier().Crop(OrganizationIdentifierMaxLength);
 			// Thumbprints are not cropped. Hex of a SHA-1 hash is 20 bytes × 2 = 40 characters,
 			// and of SHA-256 is 32 × 2 = 64, exactly matching the columns.
-			ThumbprintSha1 = EngineUtil.ConvertToHexString(((Melsano.Pki.Certificate)certObj).ThumbprintSHA1);
-			ThumbprintSha256 = EngineUtil.ConvertToHexString(((Melsano.Pki.Certificate)certObj).ThumbprintSHA256);
+			ThumbprintSha1 = EngineUtil.ConvertToHexString(certObj.ThumbprintSHA1);
+			ThumbprintSha256 = EngineUtil.ConvertToHexString(certObj.ThumbprintSHA256);
 			// These set the unmapped DateTimeOffset values. Persistence goes through
 			// ValidityStartUtc and ValidityEndUtc, which store the UTC instant and read it back
 			// with a zero offset.
-			ValidityStart = ((Melsano.Pki.Certificate)certObj).ValidityStart;
-			ValidityEnd = ((Melsano.Pki.Certificate)certObj).ValidityEnd;
+			ValidityStart = certObj.ValidityStart;
+			ValidityEnd = certObj.ValidityEnd;
 		}
 	}
 }

@@ -104,7 +104,7 @@ namespace Melsano.TelreTo.Site.Entities
 		/// <summary>
 		/// UTC date after which the document is considered expired.
 		/// </summary>
-		public DateTime? AvailableUntilUtc { get => AvailableUntil?.UtcDateTime; set => AvailableUntil = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : ((DateTimeOffset?)null); }
+		public DateTime? AvailableUntilUtc { get => AvailableUntil?.UtcDateTime; set => AvailableUntil = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null; }
 
 		/// <summary>
 		/// ID of the last signature realized on this document, if any.

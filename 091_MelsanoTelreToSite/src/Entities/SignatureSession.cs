@@ -72,7 +72,7 @@ namespace Melsano.TelreTo.Site.Entities
         public DateTime? DateCompletedUtc
         {
             get => DateCompleted?.UtcDateTime;
-            set => DateCompleted = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : (DateTimeOffset?)null;
+            set => DateCompleted = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null;
         }
 
         [NotMapped]
@@ -80,7 +80,7 @@ namespace Melsano.TelreTo.Site.Entities
         public DateTime? DateSignaturesStartedUtc
         {
             get => DateSignaturesStarted?.UtcDateTime;
-            set => DateSignaturesStarted = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : (DateTimeOffset?)null;
+            set => DateSignaturesStarted = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null;
         }
 
         [NotMapped]

@@ -695,7 +695,7 @@ namespace Melsano.TelreTo.Site.Entities
         /// </para>
         /// </summary>
         public TimeSpan? GetPingAge(Abstractions.ITimeProvider timeProvider)
-            => this.LastHeartbeat == null ? (TimeSpan?)null : timeProvider.Now - this.LastHeartbeat.Value;
+            => this.LastHeartbeat == null ? null : timeProvider.Now - this.LastHeartbeat.Value;
 
         [System.ComponentModel.DataAnnotations.Schema.NotMapped]
         public TelreTo.Site.Classes.Storage.GeolocationCaptureData GeolocationCapture { get; set; }

@@ -237,7 +237,7 @@ namespace Melsano.TelreTo.Site.Entities
                 // An empty or null code clears the key type. Any other code is mapped through
                 // GetValue, so an unrecognised code is handled however GetValue handles it.
                 DocumentKeyType = string.IsNullOrEmpty(value) ? null :
-                    (DocumentKeyTypes?)value.GetValue<DocumentKeyTypes>();
+                    value.GetValue<DocumentKeyTypes>();
             }
         }
 
@@ -375,7 +375,7 @@ namespace Melsano.TelreTo.Site.Entities
             {
                 // An empty or null code clears the policy, meaning no marking policy is set.
                 PdfMarkingPolicy = string.IsNullOrEmpty(value) ? null :
-                    (PdfMarkingPolicies?)value.GetValue<PdfMarkingPolicies>();
+                    value.GetValue<PdfMarkingPolicies>();
             }
         }
 

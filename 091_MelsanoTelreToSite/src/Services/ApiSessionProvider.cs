@@ -100,7 +100,7 @@ namespace Melsano.TelreTo.Site.Services
         private (TSession, string) completeSessionCreation<TSession>(TSession session, DataProtectionPurposes dataProtectionPurpose, TimeSpan? validity = null)
             where TSession : ApiSession
         {
-            ((ApiSession)session).ExpiresOn = timeProvider.Now + (validity ?? appConfig.Value.DefaultApiSessionExpiration);
+            session.ExpiresOn = timeProvider.Now + (validity ?? appConfig.Value.DefaultApiSessionExpiration);
             var state = dataProtectionProvider
                 .CreateProtector(dataProtectionPurpose)
                 .Protect(session.Serialize());

@@ -1069,7 +1069,7 @@ public class ModelConverter(
         summary.DateCreated = session.DateCreated;
         // Duration is only defined once the session has completed. An open session reports null.
         summary.Duration =
-            session.DateCompleted != null ? session.DateCompleted.Value - session.DateCreated : (TimeSpan?)null;
+            session.DateCompleted != null ? session.DateCompleted.Value - session.DateCreated : null;
         return summary;
     }
 

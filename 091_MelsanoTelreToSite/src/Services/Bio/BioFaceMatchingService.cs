@@ -163,8 +163,8 @@ public class BioFaceMatchingService
 				WasProcessed = faceTecMatch3d2dFacePortraitResponse?.WasProcessed ?? false,
 				Success = faceTecMatch3d2dFacePortraitResponse?.Success ?? false,
 				MatchLevel = faceTecMatch3d2dFacePortraitResponse?.MatchLevel,
-				ReferenceImageStatus = ((!isReferenceMap) ? faceTecMatch3d2dFacePortraitResponse?.ImageProcessingStatusEnumInt : ((ImageProcessingStatusEnumInt?)null)),
-				ProbeImageStatus = ((!isReferenceMap) ? ((ImageProcessingStatusEnumInt?)null) : faceTecMatch3d2dFacePortraitResponse?.ImageProcessingStatusEnumInt)
+				ReferenceImageStatus = ((!isReferenceMap) ? faceTecMatch3d2dFacePortraitResponse?.ImageProcessingStatusEnumInt : null),
+				ProbeImageStatus = ((!isReferenceMap) ? null : faceTecMatch3d2dFacePortraitResponse?.ImageProcessingStatusEnumInt)
 			};
 		}
 		case FaceMatchingTypes.Match2d2d:

@@ -527,7 +527,7 @@ public class FaceTecService
         // Wrapping it with the local offset and converting back gives midnight UTC, so the date
         // does not shift with the server's time zone.
         return result
-            ? (DateTimeOffset?)new DateTimeOffset(finalDate).ToUniversalTime()
+            ? new DateTimeOffset(finalDate).ToUniversalTime()
             : null;
     }
 

@@ -157,7 +157,7 @@ public class FortFaceService
 
         FortFaceSdkLivenessResult result = new()
         {
-            Response = new FortFaceSdkLivenessResponse { Success = sessionOrigin.Success, FaceOcclusion = hasOcclusion ? (FortFaceFaceOcclusionReasons?)(sdkLivenessResponse.Photo.FaceOcclusion.Reason ?? FortFaceFaceOcclusionReasons.Object) : null },
+            Response = new FortFaceSdkLivenessResponse { Success = sessionOrigin.Success, FaceOcclusion = hasOcclusion ? sdkLivenessResponse.Photo.FaceOcclusion.Reason ?? FortFaceFaceOcclusionReasons.Object : null },
             CapturedFace = returnCapturedPhoto && sessionOrigin.Success ? new LoadedFaceReference
             {
                 OriginFortFaceSession = sessionOrigin,
@@ -560,7 +560,7 @@ public class FortFaceService
 
             // our target maximum height
             // we dont need bigger images
-            targetHeight = (int)Math.Min(image.Height, 720);
+            targetHeight = Math.Min(image.Height, 720);
 
             // image is wider than the target ratio?
             if (imageRatio < targetAspectRatio)

@@ -42,7 +42,7 @@ public class InvoiceProcessor
                 var processingCycleMaxTimes = config.Value.MaxProcessingCyclesPerSubscription;
                 // The cycle limit scales with the configured cycle count. For example, a 30 s base
                 // with 3 cycles gives 30 × (1 + 3) = 120 s.
-                var timeout = processingCycleBaseTimeout * (double)(1 + processingCycleMaxTimes);
+                var timeout = processingCycleBaseTimeout * (1 + processingCycleMaxTimes);
                 // The linked token cancels on either host shutdown or the per-cycle timeout.
                 using var timeoutCts = new CancellationTokenSource(timeout);
                 using var cts = CancellationTokenSource.CreateLinkedTokenSource(ct, timeoutCts.Token);

@@ -210,7 +210,7 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
 			var model = new SignerModel();
 			modelConverter.FillModel(model, signerInfo, vr);
 			if (vr != null) {
-				model.StandardTrustAnchor = trustArbitratorProvider.DetectStandardTrustAnchor(signerInfo.SigningCertificate, model.Date == default ? (DateTimeOffset?)null : model.Date);
+				model.StandardTrustAnchor = trustArbitratorProvider.DetectStandardTrustAnchor(signerInfo.SigningCertificate, model.Date == default ? null : model.Date);
 			}
 			return model;
 		}

@@ -211,7 +211,7 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
             if (vr != null) {
                 // A default Date means no date was filled, so null is passed instead of the
                 // minimum value.
-                result.StandardTrustAnchor = trustArbitratorProvider.DetectStandardTrustAnchor(padesSigner.Signer.SigningCertificate, result.Date == default ? (DateTimeOffset?)null : result.Date);
+                result.StandardTrustAnchor = trustArbitratorProvider.DetectStandardTrustAnchor(padesSigner.Signer.SigningCertificate, result.Date == default ? null : result.Date);
             }
 
             return result;
@@ -305,7 +305,7 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
 			// The timestamp tier is non-null only for the WithTime default, AdrTempo and
 			// PadesTWithPkiBrazilCerts. getSignerAsync uses that as its signal to check the
 			// transaction limit and attach a timestamp requester.
-			timestampTier = timestampingRequired ? this.trustArbitratorProvider.GetTimestampTier(trustArbitrator) : (Guid?)null;
+			timestampTier = timestampingRequired ? this.trustArbitratorProvider.GetTimestampTier(trustArbitrator) : null;
 			// Whatever mapper was chosen is wrapped again, so the trust arbitrator,
 			// signature-timestamp filling and revocation leniency are applied the same way to
 			// every policy.

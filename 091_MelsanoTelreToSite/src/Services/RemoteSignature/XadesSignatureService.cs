@@ -273,7 +273,7 @@ namespace Melsano.TelreTo.Site.Services.RemoteSignature {
             if (vr != null) {
                 // A default date is passed as null, so trust anchor detection does not evaluate
                 // the certificate at the minimum date.
-                model.StandardTrustAnchor = trustArbitratorProvider.DetectStandardTrustAnchor(sig.SigningCertificate, model.Date == default ? (DateTimeOffset?)null : model.Date);
+                model.StandardTrustAnchor = trustArbitratorProvider.DetectStandardTrustAnchor(sig.SigningCertificate, model.Date == default ? null : model.Date);
             }
             return model;
         }

@@ -96,7 +96,7 @@ public partial class BioManualValidationWaitEstimateService {
 
 		//--- the remaining time is the remaining steps at the average analysis time divided by the analysts online
 
-		var elapsedPerStep = averageAnalysisTime / (double)onlineAnalysts;
+		var elapsedPerStep = averageAnalysisTime / onlineAnalysts;
 		// Example: 4 people ahead and 1 own step done gives 2*4+3-1 = 10 steps; with a 6 minute
 		// average and 3 analysts that is 10 * 2 min = 20 minutes.
 		return remainingSteps * elapsedPerStep;

@@ -83,7 +83,7 @@ namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices
                         await _faceTecService.CheckImageQualityAsync(result.CapturedFace.Image,
                             sub.Enrollment2dValidationFaceTecMinMatchLevel ?? _bioConfig.Value
                                 .Enrollment2dValidationFaceTecMinMatchLevel);
-                    result.Session.FaceSelfMatchLevel = (int)qualityCheckResult.SelfMatchLevel;
+                    result.Session.FaceSelfMatchLevel = qualityCheckResult.SelfMatchLevel;
                     result.Session.FaceSelfMatchSuccess = qualityCheckResult.Success;
                 }
                 catch (Exception e)
