@@ -144,8 +144,7 @@ namespace Melsano.TelreTo.Client {
 				.WithMethod(HttpMethod.Get)
 				.WithSubscription(subscriptionId);
 			var response = await SendAsync("api/bio/subjects/list" + ToQueryString(request), httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseData = await response.Content.CustomReadAsAsync<Melsano.Spa.Api.PaginatedSearchResponse<BioSubjectSummary>>(cancellationToken).ConfigureAwait(false);
-			return responseData;
+			return await response.Content.CustomReadAsAsync<Melsano.Spa.Api.PaginatedSearchResponse<BioSubjectSummary>>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<SignatureSession> GetSignatureSessionAsync(Guid id, CancellationToken cancellationToken = default) {
@@ -222,8 +221,7 @@ namespace Melsano.TelreTo.Client {
 				.WithMethod(HttpMethod.Get)
 				.WithSubscription(subscriptionId);
 			var response = await SendAsync($"{"api/file-validation"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var fileDetails = await response.Content.CustomReadAsAsync<FileValidationOptions>(cancellationToken).ConfigureAwait(false);
-			return fileDetails;
+			return await response.Content.CustomReadAsAsync<FileValidationOptions>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<Melsano.TelreTo.Api.Documents.ValidateFileResponse> ValidateFileAsync(FileDescription fileInfo, Guid? subscriptionId = null, CancellationToken cancellationToken = default) {
@@ -232,8 +230,7 @@ namespace Melsano.TelreTo.Client {
 				.WithJsonContent(fileInfo)
 				.WithSubscription(subscriptionId);
 			var response = await SendAsync($"{"api/file-validation"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var streamResult = await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Documents.ValidateFileResponse>(cancellationToken).ConfigureAwait(false);
-			return streamResult;
+			return await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Documents.ValidateFileResponse>(cancellationToken).ConfigureAwait(false);
 		}
 
 		/// <summary>
@@ -254,8 +251,7 @@ namespace Melsano.TelreTo.Client {
 				.WithJsonContent(request)
 				.WithSubscription(subscriptionId);
 			var response = await SendAsync($"{"api/certificates"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var contentResult = await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.SignatureSessions.UploadCertificateResponse>(cancellationToken).ConfigureAwait(false);
-			return contentResult;
+			return await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.SignatureSessions.UploadCertificateResponse>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<DocumentKeyModel> AllocateDocumentKeyAsync(NameValueCollection provisionalMetadata = null, Guid? subscriptionId = null, System.Threading.CancellationToken cancellationToken = default) {
@@ -265,8 +261,7 @@ namespace Melsano.TelreTo.Client {
 				.WithJsonContent(request)
 				.WithSubscription(subscriptionId);
 			var response = await SendAsync($"{"api/document-keys"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<DocumentKeyModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<DocumentKeyModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<List<DocumentKeyModel>> AllocateDocumentKeysAsync(int count, NameValueCollection provisionalMetadata = null, Guid? subscriptionId = null, System.Threading.CancellationToken cancellationToken = default) {
@@ -276,8 +271,7 @@ namespace Melsano.TelreTo.Client {
 				.WithJsonContent(request)
 				.WithSubscription(subscriptionId);
 			var response = await SendAsync($"{"api/document-keys/batch"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<List<DocumentKeyModel>>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<List<DocumentKeyModel>>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<ApplicationModel> CreateApplicationAsync(string name, IEnumerable<Melsano.TelreTo.Api.Roles> roles, NameValueCollection defaultDocumentMetadata = null, Guid? subscriptionId = null, CancellationToken cancellationToken = default) {
@@ -528,16 +522,14 @@ namespace Melsano.TelreTo.Client {
 				.WithJsonContent(request)
 				.WithSubscription(subscriptionId);
 			var response = await SendAsync($"{"api/bio/sessions"}/liveness", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Sessions.StartBioSessionResponse>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Sessions.StartBioSessionResponse>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<LivenessSessionStatusModel> GetLivenessSessionStatusAsync(Guid sessionId, CancellationToken cancellationToken = default) {
 			var httpRequest = new HttpRequestMessage()
 				.WithMethod(HttpMethod.Get);
 			var response = await SendAsync($"{"api/bio/sessions"}/liveness/{sessionId}{"/status"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<LivenessSessionStatusModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<LivenessSessionStatusModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<LivenessSessionStatusModel> CompleteLivenessSessionAsync(string ticket, CancellationToken cancellationToken = default) {
@@ -545,8 +537,7 @@ namespace Melsano.TelreTo.Client {
 				.WithMethod(HttpMethod.Post)
 				.WithJsonContent(new CompleteBioSessionRequest { Ticket = ticket });
 			var response = await SendAsync($"{"api/bio/sessions"}/liveness/completion", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<LivenessSessionStatusModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<LivenessSessionStatusModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<Melsano.TelreTo.Api.Bio.Sessions.StartBioSessionResponse> StartEnrollmentSessionAsync(StartBioEnrollmentSessionRequest request, Guid? subscriptionId = null, CancellationToken cancellationToken = default) {
@@ -555,16 +546,14 @@ namespace Melsano.TelreTo.Client {
 				.WithJsonContent(request)
 				.WithSubscription(subscriptionId);
 			var response = await SendAsync($"{"api/bio/sessions"}/enrollment", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Sessions.StartBioSessionResponse>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Sessions.StartBioSessionResponse>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<BioEnrollmentSessionStatusModel> GetEnrollmentSessionStatusAsync(Guid sessionId, CancellationToken cancellationToken = default) {
 			var httpRequest = new HttpRequestMessage()
 				.WithMethod(HttpMethod.Get);
 			var response = await SendAsync($"{"api/bio/sessions"}/enrollment/{sessionId}{"/status"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<BioEnrollmentSessionStatusModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<BioEnrollmentSessionStatusModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<BioEnrollmentSessionStatusModel> CompleteEnrollmentSessionAsync(string ticket, CancellationToken cancellationToken = default) {
@@ -572,8 +561,7 @@ namespace Melsano.TelreTo.Client {
 				.WithMethod(HttpMethod.Post)
 				.WithJsonContent(new CompleteBioSessionRequest { Ticket = ticket });
 			var response = await SendAsync($"{"api/bio/sessions"}/enrollment/completion", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<BioEnrollmentSessionStatusModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<BioEnrollmentSessionStatusModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<Melsano.TelreTo.Api.Bio.Sessions.StartBioSessionResponse> StartAuthenticationSessionAsync(StartBioAuthenticationSessionRequest request, Guid? subscriptionId = null, CancellationToken cancellationToken = default) {
@@ -582,16 +570,14 @@ namespace Melsano.TelreTo.Client {
 				.WithJsonContent(request)
 				.WithSubscription(subscriptionId);
 			var response = await SendAsync($"{"api/bio/sessions"}/authentication", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Sessions.StartBioSessionResponse>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Sessions.StartBioSessionResponse>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<BioAuthenticationSessionStatusModel> GetAuthenticationSessionStatusAsync(Guid sessionId, CancellationToken cancellationToken = default) {
 			var httpRequest = new HttpRequestMessage()
 				.WithMethod(HttpMethod.Get);
 			var response = await SendAsync($"{"api/bio/sessions"}/authentication/{sessionId}{"/status"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<BioAuthenticationSessionStatusModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<BioAuthenticationSessionStatusModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<BioAuthenticationSessionStatusModel> CompleteAuthenticationSessionAsync(string ticket, CancellationToken cancellationToken = default) {
@@ -599,8 +585,7 @@ namespace Melsano.TelreTo.Client {
 				.WithMethod(HttpMethod.Post)
 				.WithJsonContent(new CompleteBioSessionRequest { Ticket = ticket });
 			var response = await SendAsync($"{"api/bio/sessions"}/authentication/completion", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<BioAuthenticationSessionStatusModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<BioAuthenticationSessionStatusModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<Melsano.TelreTo.Api.Bio.Sessions.StartBioSessionResponse> StartIdentificationSessionAsync(StartBioIdentificationSessionRequest request, Guid? subscriptionId = null, CancellationToken cancellationToken = default) {
@@ -609,16 +594,14 @@ namespace Melsano.TelreTo.Client {
 				.WithJsonContent(request)
 				.WithSubscription(subscriptionId);
 			var response = await SendAsync($"{"api/bio/sessions"}/identification", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Sessions.StartBioSessionResponse>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Sessions.StartBioSessionResponse>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<BioIdentificationSessionStatusModel> GetIdentificationSessionStatusAsync(Guid sessionId, CancellationToken cancellationToken = default) {
 			var httpRequest = new HttpRequestMessage()
 				.WithMethod(HttpMethod.Get);
 			var response = await SendAsync($"{"api/bio/sessions"}/identification/{sessionId}{"/status"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<BioIdentificationSessionStatusModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<BioIdentificationSessionStatusModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<BioIdentificationSessionStatusModel> CompleteIdentificationSessionAsync(string ticket, CancellationToken cancellationToken = default) {
@@ -626,8 +609,7 @@ namespace Melsano.TelreTo.Client {
 				.WithMethod(HttpMethod.Post)
 				.WithJsonContent(new CompleteBioSessionRequest { Ticket = ticket });
 			var response = await SendAsync($"{"api/bio/sessions"}/identification/completion", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<BioIdentificationSessionStatusModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<BioIdentificationSessionStatusModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<Melsano.TelreTo.Api.Bio.Sessions.StartBioSessionResponse> StartIdentificationDocumentCaptureSessionAsync(StartIdentificationDocumentCaptureSessionRequest request, Guid? subscriptionId = null, CancellationToken cancellationToken = default) {
@@ -636,16 +618,14 @@ namespace Melsano.TelreTo.Client {
 				.WithJsonContent(request)
 				.WithSubscription(subscriptionId);
 			var response = await SendAsync($"{"api/bio/sessions"}/id-capture", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Sessions.StartBioSessionResponse>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Sessions.StartBioSessionResponse>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<IdentificationDocumentCaptureSessionStatusModel> GetIdentificationDocumentCaptureSessionStatusAsync(Guid sessionId, CancellationToken cancellationToken = default) {
 			var httpRequest = new HttpRequestMessage()
 				.WithMethod(HttpMethod.Get);
 			var response = await SendAsync($"{"api/bio/sessions"}/id-capture/{sessionId}{"/status"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<IdentificationDocumentCaptureSessionStatusModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<IdentificationDocumentCaptureSessionStatusModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<IdentificationDocumentCaptureSessionStatusModel> CompleteIdentificationDocumentCaptureSessionAsync(string ticket, CancellationToken cancellationToken = default) {
@@ -653,8 +633,7 @@ namespace Melsano.TelreTo.Client {
 				.WithMethod(HttpMethod.Post)
 				.WithJsonContent(new CompleteBioSessionRequest { Ticket = ticket });
 			var response = await SendAsync($"{"api/bio/sessions"}/id-capture/completion", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<IdentificationDocumentCaptureSessionStatusModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<IdentificationDocumentCaptureSessionStatusModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<Melsano.TelreTo.Api.Bio.Sessions.StartBioSessionResponse> StartVideoIdentificationSessionAsync(StartVideoIdentificationSessionRequest request, Guid? subscriptionId = null, CancellationToken cancellationToken = default) {
@@ -663,16 +642,14 @@ namespace Melsano.TelreTo.Client {
 				.WithJsonContent(request)
 				.WithSubscription(subscriptionId);
 			var response = await SendAsync($"{"api/bio/sessions"}/video-identification", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Sessions.StartBioSessionResponse>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Sessions.StartBioSessionResponse>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<VideoIdentificationSessionStatusModel> GetVideoIdentificationSessionStatusAsync(Guid sessionId, CancellationToken cancellationToken = default) {
 			var httpRequest = new HttpRequestMessage()
 				.WithMethod(HttpMethod.Get);
 			var response = await SendAsync($"{"api/bio/sessions"}/video-identification/{sessionId}{"/status"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<VideoIdentificationSessionStatusModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<VideoIdentificationSessionStatusModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<VideoIdentificationSessionStatusModel> CompleteVideoIdentificationSessionAsync(string ticket, CancellationToken cancellationToken = default) {
@@ -680,24 +657,21 @@ namespace Melsano.TelreTo.Client {
 				.WithMethod(HttpMethod.Post)
 				.WithJsonContent(new CompleteBioSessionRequest { Ticket = ticket });
 			var response = await SendAsync($"{"api/bio/sessions"}/video-identification/completion", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<VideoIdentificationSessionStatusModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<VideoIdentificationSessionStatusModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<BioSessionResultDataModel> GetSessionResultDataAsync(Guid sessionId, CancellationToken cancellationToken = default) {
 			var httpRequest = new HttpRequestMessage()
 				.WithMethod(HttpMethod.Get);
 			var response = await SendAsync($"{"api/bio/sessions"}/{sessionId}{"/result-data"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<BioSessionResultDataModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<BioSessionResultDataModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<BioSessionModel> GetSessionDetailsAsync(Guid sessionId, CancellationToken cancellationToken = default) {
 			var httpRequest = new HttpRequestMessage()
 				.WithMethod(HttpMethod.Get);
 			var response = await SendAsync($"{"api/bio/sessions"}/{sessionId}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<BioSessionModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<BioSessionModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		/// <summary>
@@ -719,40 +693,35 @@ namespace Melsano.TelreTo.Client {
 				.WithMethod(HttpMethod.Get)
 				.WithSubscription(subscriptionId);
 			var response = await SendAsync($"{"api/bio/subjects"}" + ToQueryString(new { identifier, nullExpected }), httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Subjects.BioSubjectModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Subjects.BioSubjectModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<Melsano.TelreTo.Api.Bio.Subjects.BioSubjectModel> GetSubjectByIdAsync(Guid subjectId, CancellationToken cancellationToken = default) {
 			var httpRequest = new HttpRequestMessage()
 				.WithMethod(HttpMethod.Get);
 			var response = await SendAsync($"{"api/bio/subjects"}/{subjectId}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Subjects.BioSubjectModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Subjects.BioSubjectModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<Melsano.TelreTo.Api.Bio.Subjects.BioSubjectIdentificationDocumentModel> GetIdentificationDocumentByIdAsync(Guid documentId, CancellationToken cancellationToken = default) {
 			var httpRequest = new HttpRequestMessage()
 				.WithMethod(HttpMethod.Get);
 			var response = await SendAsync($"{"api/bio/identification-documents"}/{documentId}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Subjects.BioSubjectIdentificationDocumentModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Subjects.BioSubjectIdentificationDocumentModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<Melsano.TelreTo.Api.Bio.Subjects.BioSubjectIdentificationDocumentModel> GetIdentificationDocumentBySubjectIdAsync(Guid subjectId, CancellationToken cancellationToken = default) {
 			var httpRequest = new HttpRequestMessage()
 				.WithMethod(HttpMethod.Get);
 			var response = await SendAsync($"{"api/bio/subjects"}/{subjectId}{"/identification-document"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Subjects.BioSubjectIdentificationDocumentModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<Melsano.TelreTo.Api.Bio.Subjects.BioSubjectIdentificationDocumentModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<BioSubjectFaceModel> GetFaceBySubjectIdAsync(Guid subjectId, CancellationToken cancellationToken = default) {
 			var httpRequest = new HttpRequestMessage()
 				.WithMethod(HttpMethod.Get);
 			var response = await SendAsync($"{"api/bio/subjects"}/{subjectId}{"/face"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<BioSubjectFaceModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<BioSubjectFaceModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		/// <summary>
@@ -769,8 +738,7 @@ namespace Melsano.TelreTo.Client {
 				.WithJsonContent(request)
 				.WithSubscription(subscriptionId);
 			var response = await SendAsync($"{"api/bio/enrollments"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var model = await response.Content.CustomReadAsAsync<BioEnrollmentStatusModel>(cancellationToken).ConfigureAwait(false);
-			return model;
+			return await response.Content.CustomReadAsAsync<BioEnrollmentStatusModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		/// <summary>
@@ -781,8 +749,7 @@ namespace Melsano.TelreTo.Client {
 			var httpRequest = new HttpRequestMessage()
 				.WithMethod(HttpMethod.Get);
 			var response = await SendAsync(queryUrl, httpRequest, cancellationToken).ConfigureAwait(false);
-			var model = await response.Content.CustomReadAsAsync<BioEnrollmentStatusModel>(cancellationToken).ConfigureAwait(false);
-			return model;
+			return await response.Content.CustomReadAsAsync<BioEnrollmentStatusModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public Task<BioEnrollmentStatusModel> GetEnrollStatusAsync(Guid enrollmentId, CancellationToken cancellationToken = default) {
@@ -802,16 +769,14 @@ namespace Melsano.TelreTo.Client {
 				.WithJsonContent(request)
 				.WithSubscription(subscriptionId);
 			var response = await SendAsync($"{"api/bio/identifications"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var model = await response.Content.CustomReadAsAsync<BioIdentificationStatusModel>(cancellationToken).ConfigureAwait(false);
-			return model;
+			return await response.Content.CustomReadAsAsync<BioIdentificationStatusModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<BioIdentificationStatusModel> GetIdentificationStatusAsync(string queryUrl, CancellationToken cancellationToken = default) {
 			var httpRequest = new HttpRequestMessage()
 				.WithMethod(HttpMethod.Get);
 			var response = await SendAsync(queryUrl, httpRequest, cancellationToken).ConfigureAwait(false);
-			var model = await response.Content.CustomReadAsAsync<BioIdentificationStatusModel>(cancellationToken).ConfigureAwait(false);
-			return model;
+			return await response.Content.CustomReadAsAsync<BioIdentificationStatusModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public Task<BioIdentificationStatusModel> GetIdentificationStatusAsync(Guid identificationId, CancellationToken cancellationToken = default) {
@@ -827,8 +792,7 @@ namespace Melsano.TelreTo.Client {
 				.WithMethod(HttpMethod.Post)
 				.WithJsonContent(request);
 			var response = await SendAsync($"{"api/bio/authentications"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<BioAuthenticationResponse>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<BioAuthenticationResponse>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<Melsano.TelreTo.Api.Bio.IdentificationDocuments.IdentificationDocumentFaceMatchingResponse> MatchIdentificationDocumentToFaceAsync(IdentificationDocumentFaceMatchingRequest request, CancellationToken cancellationToken = default) {
@@ -836,16 +800,14 @@ namespace Melsano.TelreTo.Client {
 				.WithMethod(HttpMethod.Post)
 				.WithJsonContent(request);
 			var response = await SendAsync($"{"api/bio/identification-documents"}/{"face-matching"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<IdentificationDocumentFaceMatchingResponse>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<IdentificationDocumentFaceMatchingResponse>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<Melsano.TelreTo.Api.Bio.VideoIdentifications.VideoIdentificationPlaybackModel> GetVideoIdentificationPlaybackAsync(Guid videoIdentificationSessionId, CancellationToken cancellationToken = default) {
 			var httpRequest = new HttpRequestMessage()
 				.WithMethod(HttpMethod.Get);
 			var response = await SendAsync($"{"api/bio/video-identifications"}/{videoIdentificationSessionId}{"/playback"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<VideoIdentificationPlaybackModel>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<VideoIdentificationPlaybackModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		public async Task<FaceMatchingResponse> MatchFacesAsync(FaceMatchingRequest request, CancellationToken cancellationToken = default) {
@@ -853,8 +815,7 @@ namespace Melsano.TelreTo.Client {
 				.WithMethod(HttpMethod.Post)
 				.WithJsonContent(request);
 			var response = await SendAsync($"{"api/bio/faces"}/{"matching"}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var responseModel = await response.Content.CustomReadAsAsync<FaceMatchingResponse>(cancellationToken).ConfigureAwait(false);
-			return responseModel;
+			return await response.Content.CustomReadAsAsync<FaceMatchingResponse>(cancellationToken).ConfigureAwait(false);
 		}
 
 		/// <summary>
@@ -891,8 +852,7 @@ namespace Melsano.TelreTo.Client {
 			var httpRequest = new HttpRequestMessage()
 				.WithMethod(HttpMethod.Get);
 			var response = await SendAsync($"{"api/documents"}/{id}", httpRequest, cancellationToken).ConfigureAwait(false);
-			var streamResult = await response.Content.CustomReadAsAsync<DocumentModel>(cancellationToken).ConfigureAwait(false);
-			return streamResult;
+			return await response.Content.CustomReadAsAsync<DocumentModel>(cancellationToken).ConfigureAwait(false);
 		}
 
 		/// <summary>
