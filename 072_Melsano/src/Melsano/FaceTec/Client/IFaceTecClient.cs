@@ -127,8 +127,7 @@ namespace Melsano.FaceTec.Client
         {
             // Forwards the caller's browser headers so the service sees the end user's agent, IP
             // and session state.
-            FaceTecSessionTokenResponse response = await httpClient.ApiGetAsync<FaceTecSessionTokenResponse>($"session-token", headers);
-            return response;
+            return await httpClient.ApiGetAsync<FaceTecSessionTokenResponse>($"session-token", headers);
         }
 
         /// <summary>
@@ -138,15 +137,13 @@ namespace Melsano.FaceTec.Client
         public async Task<FaceTecLiveness3dResponse> ProcessLiveness3dAsync(FaceTecLiveness3dRequest request, FaceTecApiHeaders headers)
         {
             // The request object is camelCase-serialized with null members omitted.
-            FaceTecLiveness3dResponse response = await httpClient.ApiPostAsync<FaceTecLiveness3dResponse>($"liveness-3d", headers, request);
-            return response;
+            return await httpClient.ApiPostAsync<FaceTecLiveness3dResponse>($"liveness-3d", headers, request);
         }
 
         public async Task<FaceTecIdScanOnlyResponse> ProcessIdScanOnlyAsync(FaceTecIdScanOnlyRequest request, FaceTecApiHeaders headers)
         {
             // Same header and body handling as the liveness call.
-            FaceTecIdScanOnlyResponse response = await httpClient.ApiPostAsync<FaceTecIdScanOnlyResponse>($"idscan-only", headers, request);
-            return response;
+            return await httpClient.ApiPostAsync<FaceTecIdScanOnlyResponse>($"idscan-only", headers, request);
         }
     }
 }
