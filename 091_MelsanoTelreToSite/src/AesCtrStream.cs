@@ -96,8 +96,7 @@ public class AesCtrStream : Stream {
   }
 
   public override async Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken cancellationToken) {
-    var readCount = await ReadAsync(buffer.AsMemory(offset, count), cancellationToken);
-    return readCount;
+    return await ReadAsync(buffer.AsMemory(offset, count), cancellationToken);
   }
 
   public override async ValueTask<int> ReadAsync(Memory<byte> destination, CancellationToken cancellationToken = default) {

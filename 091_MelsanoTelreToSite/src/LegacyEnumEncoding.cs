@@ -22,10 +22,9 @@ public static class LegacyEnumEncoding {
     Type type = typeof(T);
     // Uses reflection on every call, and the value must be a named member so that its field
     // exists.
-    bool isSensitive = type.GetField(value.ToString())
+    return type.GetField(value.ToString())
       .GetCustomAttributes(typeof(SensitiveAttribute), false)
       .Any();
-    return isSensitive;
   }
 
   private static ConcurrentDictionary<Type, Dictionary<string, object>> typeValues = new();

@@ -346,10 +346,9 @@ namespace Melsano.TelreTo.Site.Business {
 			if (!string.IsNullOrWhiteSpace(searchParams.Key)) {
 				query = query.Where(doc => doc.Key.Value.Contains(searchParams.Key));
 			}
-			var response = await query.ToDtoPaginatedSearchResponseByDateAsync(
+			return await query.ToDtoPaginatedSearchResponseByDateAsync(
 					doc => doc.DateCreatedUtc,
 					doc => ModelConverter.ToSummary(doc, sub), doc => doc.DateCreated, searchParams);
-			return response;
 		}
 
 		private string normalizeDocumentKey(string s) {
@@ -1534,8 +1533,7 @@ namespace Melsano.TelreTo.Site.Business {
 				query = query.Where(w => w.SubscriptionId == RequestSubscription.Value.NormalSubscriptionId);
 			}
 
-			var response = await query.ToListPaginatedAsync(searchParams, w => w.DateEmittedUtc, ModelConverter.ToSummary);
-			return response;
+			return await query.ToListPaginatedAsync(searchParams, w => w.DateEmittedUtc, ModelConverter.ToSummary);
 		}
 		#endregion
 
@@ -1555,8 +1553,7 @@ namespace Melsano.TelreTo.Site.Business {
 				query = query.Where(f => f.SubscriptionId == RequestSubscription.Value.NormalSubscriptionId);
 			}
 
-			var response = await query.ToListPaginatedAsync(searchParams, f => f.DateUtc, ModelConverter.ToSummary);
-			return response;
+			return await query.ToListPaginatedAsync(searchParams, f => f.DateUtc, ModelConverter.ToSummary);
 		}
 		#endregion
 

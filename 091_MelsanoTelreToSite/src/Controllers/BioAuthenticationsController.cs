@@ -49,8 +49,7 @@ namespace Melsano.TelreTo.Site.Controllers
 			// Authenticating a subject requires the details-management permission on that subject
 			// or on its subscription.
 			var subject = await getSubjectAndAuthorizeAsync(request.Subject, Permissions.DetailsManagement);
-			var response = await authenticationService.AuthenticateSubject2dAsync(subject, request);
-			return response;
+			return await authenticationService.AuthenticateSubject2dAsync(subject, request);
 		}
 
 		/// <summary>

@@ -39,8 +39,7 @@ public class BioSessionConnectionController(
 	[AllowAnonymous]
 	public async Task<BioSessionConnectionInitializationResponse> StartConnection(BioSessionConnectionInitializationRequest request)
 	{
-		var response = await bioService.StartConnectionAsync(request);
-		return response;
+		return await bioService.StartConnectionAsync(request);
 	}
 
 	/// <summary>
@@ -77,11 +76,10 @@ public class BioSessionConnectionController(
 	[RequireBioApiSession]
 	public async Task<BioSessionConnectionStateModel> GetAuxiliaryConnectionSession()
 	{
-		var model = new BioSessionConnectionStateModel
+		return new BioSessionConnectionStateModel
 		{
 			State = await bioService.GetAuxiliaryConnectionSessionAsync(requestContext.BioApiSession)
 		};
-		return model;
 	}
 	
 	/// <summary>
@@ -92,8 +90,7 @@ public class BioSessionConnectionController(
 	[RequireBioApiSession]
 	public async Task<BioSessionConnectionStatusModel> GetConnectionStatus()
 	{
-		var model = await bioService.HandleConnectionStatusRequestAsync(requestContext.BioApiSession);
-		return model;
+		return await bioService.HandleConnectionStatusRequestAsync(requestContext.BioApiSession);
 	}
 
 	/// <summary>
@@ -150,8 +147,7 @@ public class BioSessionConnectionController(
 			.GetSpecializedBioSessionService(session.Type, false)
 			.FinishSessionAsync(session, true);
 
-		var model = await bioService.HandleFinishedConnectionAsync(session, apiSession);
-		return model;
+		return await bioService.HandleFinishedConnectionAsync(session, apiSession);
 	}
 
 	

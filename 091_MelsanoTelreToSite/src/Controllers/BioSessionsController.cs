@@ -396,7 +396,7 @@ namespace Melsano.TelreTo.Site.Controllers
             var storageData = await this.bioService.GetBioSessionResultDataAsync(session);
             // Storage data is copied field by field into the API model. A missing document part or
             // face part stays null in the response instead of becoming an empty object.
-            var modelData = new BioSessionResultDataModel
+            return new BioSessionResultDataModel
             {
                 DocumentData =
                     storageData.DocumentData != null
@@ -417,7 +417,6 @@ namespace Melsano.TelreTo.Site.Controllers
                         }
                         : null,
             };
-            return modelData;
         }
 
         [HttpGet("{sessionId}/result-report")]

@@ -62,16 +62,14 @@ public class FaceTecSessionsController : ControllerBase
 	public async Task<FaceTecV10NextSdkActionResponse> GetNextLiveness3dSdkAction()
 	{
 		await prepareContextAsync();
-		FaceTecV10NextSdkActionResponse livenessSdkActionAsync = await faceTecSessionProcessor.GetNextLivenessSdkActionAsync();
-		return livenessSdkActionAsync;
+		return await faceTecSessionProcessor.GetNextLivenessSdkActionAsync();
 	}
 
 	[HttpGet("next-id-scan-action")]
 	public async Task<FaceTecV10NextSdkActionResponse> GetNextIdScanSdkAction()
 	{
 		await prepareContextAsync();
-		FaceTecV10NextSdkActionResponse idScanSdkActionAsync = await faceTecSessionProcessor.GetNextIdScanSdkActionAsync();
-		return idScanSdkActionAsync;
+		return await faceTecSessionProcessor.GetNextIdScanSdkActionAsync();
 	}
 
 	[HttpGet("startup-action")]

@@ -72,11 +72,10 @@ public class PadesSignatureController : BusinessController
     {
         // Version 1 requests carry the PDF as raw bytes, so they are wrapped in a file reference
         // before sharing the v2 start path.
-        var r = await startSignatureAsync(
+        return await startSignatureAsync(
             new FileReferenceModel { Content = request.PdfToSign },
             request
         );
-        return r;
     }
 
     /// <summary>
@@ -87,10 +86,9 @@ public class PadesSignatureController : BusinessController
     [RequirePermission(Api.Permissions.PadesSignatures_Start, crossAccount: false)]
     public async Task<IActionResult> Start(PadesSignaturePostRequestV2 request)
     {
-        var r = await startSignatureAsync(
+        return await startSignatureAsync(
                 request.PdfToSign?.ToFileReferenceModel(),
                 request);
-        return r;
     }
 
     private async Task<IActionResult> startSignatureAsync(

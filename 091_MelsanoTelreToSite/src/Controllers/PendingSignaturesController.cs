@@ -70,12 +70,11 @@ public class PendingSignaturesController : ControllerBase
         // the state after the certificate has been submitted.
         await signatureStateService.SubmitCertificateAsync(stateEntity, request.Certificate);
 
-        var response = new PostPendingSignatureCertificateResponse
+        return new PostPendingSignatureCertificateResponse
         {
             ToSignHash = stateEntity.ToSignHash,
             DigestAlgorithmOid = stateEntity.DigestAlgorithm.Oid
         };
-        return response;
     }
 
     [HttpPost("{token}")]

@@ -41,8 +41,7 @@ public class SecurityContextsController : ControllerBase
     public async Task<PaginatedSearchResponse<SecurityContextSummary>> GetSecurityContexts(
         [FromQuery] PaginatedSearchByDateParams searchParams)
     {
-        var data = await securityContextService.ListAsync(searchParams);
-        return data;
+        return await securityContextService.ListAsync(searchParams);
     }
 
     [RequirePermission(Permissions.ManageSecurityContexts)]

@@ -88,8 +88,7 @@ public class SignatureController : BusinessController
         var state = protector.UnprotectExternal(request.State);
         var entity = await BusinessService.SubmitSignatureAsync(state, request.Signature);
         // Only the resulting document is returned, converted in the caller's scope.
-        var model = await scopedModelConverter.ToModelAsync(entity.Document);
-        return model;
+        return await scopedModelConverter.ToModelAsync(entity.Document);
     }
 
     [HttpPost("archival-extension")]

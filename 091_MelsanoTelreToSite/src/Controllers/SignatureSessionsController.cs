@@ -94,8 +94,7 @@ namespace Melsano.TelreTo.Site.Controllers
         [HttpGet]
         public async Task<PaginatedSearchResponse<SignatureSessionSummary>> List([FromQuery] SignatureSessionSearchParams searchParams)
         {
-            var result = await BusinessService.ListPaginatedSignatureSessionsAsync(searchParams);
-            return result;
+            return await BusinessService.ListPaginatedSignatureSessionsAsync(searchParams);
         }
 
         [DocumentedApi]
@@ -108,8 +107,7 @@ namespace Melsano.TelreTo.Site.Controllers
             // unknown id fails in the load, before any permission is evaluated.
             await _authService.RequirePermissionAsync(User, session, Permissions.TELRETO_CREATE_SIGNATURE_SESSIONS);
 
-            var signatureSession = await _scopedModelConverter.ToModelAsync(session);
-            return signatureSession;
+            return await _scopedModelConverter.ToModelAsync(session);
         }
 
         [DocumentedApi]
@@ -148,8 +146,7 @@ namespace Melsano.TelreTo.Site.Controllers
             // the options.
             var unsignedSignatures = await _entitiesRepository.GetSignatureSessionSignaturesAsync(session.Id, DocumentStatus.Available);
 
-            var options = await _mc.ToOptionsAsync(session, unsignedSignatures);
-            return options;
+            return await _mc.ToOptionsAsync(session, unsignedSignatures);
         }
 
         [AllowAnonymous]
@@ -197,12 +194,11 @@ namespace Melsano.TelreTo.Site.Controllers
                 Language = request.Language
             };
 
-            var authParams = await _trustServicesManager.DiscoverByCpfAndStartAuthAsync(
+            return await _trustServicesManager.DiscoverByCpfAndStartAuthAsync(
                 cpf,
                 callbackUri.AbsoluteUri,
                 TrustServiceSessionTypes.AdvancedElectronicSignature,
                 state.Serialize());
-            return authParams;
         }
 
         [AllowAnonymous]
@@ -223,14 +219,13 @@ namespace Melsano.TelreTo.Site.Controllers
                 var protector = _dataProtectionProvider.CreateTrustServiceSessionProtector();
                 var protectedTrustServiceSession = protector.Protect(trustServiceSession);
 
-                var response = new CompleteCloudCertificateAuthResponse()
+                return new CompleteCloudCertificateAuthResponse()
                 {
                     Success = true,
                     CertificateId = certificate.Id,
                     Certificate = _mc.ToModel(pkCertificate),
                     TrustServiceSession = protectedTrustServiceSession
                 };
-                return response;
             }
             catch (CertificateValidationException cvex)
             {
@@ -267,8 +262,7 @@ namespace Melsano.TelreTo.Site.Controllers
         [HttpPost("upload")]
         public async Task<FileReferenceModel> Upload(string? ticket)
         {
-            var fileRef = await _uploadService.UploadAsync(this.Request, ticket);
-            return fileRef;
+            return await _uploadService.UploadAsync(this.Request, ticket);
         }
 
         [AllowAnonymous]
@@ -408,8 +402,7 @@ namespace Melsano.TelreTo.Site.Controllers
         public async Task<ValidateFileResponse> ValidateFile(FileDescription file)
         {
             var session = await getSessionAsync();
-            var response = await _fileValidationService.ValidateFileAsync(file, session);
-            return response;
+            return await _fileValidationService.ValidateFileAsync(file, session);
         }
 
         [AllowAnonymous]
@@ -518,8 +511,7 @@ namespace Melsano.TelreTo.Site.Controllers
             }
 
             var protector = _dataProtectionProvider.CreateSignatureStateProtector();
-            var state = protector.UnprotectExternal(unprotected, ErrorCodesV2.INVALID_DOWNLOAD_TOKEN);
-            return state;
+            return protector.UnprotectExternal(unprotected, ErrorCodesV2.INVALID_DOWNLOAD_TOKEN);
         }
 
         #endregion

@@ -284,23 +284,20 @@ public class SubscriptionSettingsController : ControllerBase
 		Subscription subscription = await _service.GetSubscriptionAsync();
 		// General settings are the only state that needs an awaited call to build, unlike the
 		// synchronous getters above.
-		var result = await _service.GetGeneralSettingsAsync(subscription);
-		return result;
+		return await _service.GetGeneralSettingsAsync(subscription);
 	}
 
 	[HttpPut("general")]
 	public async Task<SettingsStateModel<GeneralSettingsModel>> UpdateGeneralSettings(GeneralSettingsModel request)
 	{
 		var subscription = await _service.UpdateGeneralSettingsAsync(request);
-		var result = await _service.GetGeneralSettingsAsync(subscription);
-		return result;
+		return await _service.GetGeneralSettingsAsync(subscription);
 	}
 
 	[HttpDelete("general")]
 	public async Task<SettingsStateModel<GeneralSettingsModel>> ResetGeneralSettings()
 	{
 		var subscription = await _service.UpdateGeneralSettingsAsync(null);
-		var result = await _service.GetGeneralSettingsAsync(subscription);
-		return result;
+		return await _service.GetGeneralSettingsAsync(subscription);
 	}
 }

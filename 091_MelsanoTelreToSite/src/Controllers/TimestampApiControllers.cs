@@ -37,8 +37,7 @@ namespace Melsano.TelreTo.Site.Controllers {
         [HttpGet]
         public async Task<PaginatedSearchResponse<TimestampRequestSummary>> List([FromQuery] TimestampTierSearchParams searchParams) {
             // Results are limited to the selected subscription, unlike the per-tier listing below.
-            var response = await timestampService.ListPaginatedRequestsBySelectedSubscriptionAsync(searchParams);
-            return response;
+            return await timestampService.ListPaginatedRequestsBySelectedSubscriptionAsync(searchParams);
         }
 
         [HttpGet("{id}")]
@@ -46,8 +45,7 @@ namespace Melsano.TelreTo.Site.Controllers {
             var timestampRequest = await timestampService.GetRequiredTimestampRequestAsync(id);
             // Download tickets are included here so the client can fetch the files through the
             // ticket-authorized routes.
-            var model = mc.ToModel(timestampRequest, setDownloadTickets: true);
-            return model;
+            return mc.ToModel(timestampRequest, setDownloadTickets: true);
         }
     }
 
@@ -120,8 +118,7 @@ namespace Melsano.TelreTo.Site.Controllers {
 
         [HttpGet("{id}/requests")]
         public async Task<PaginatedSearchResponse<TimestampRequestSummary>> ListTiersRequests(Guid id, [FromQuery] TimestampTierSearchParams searchParams) {
-            var response = await timestampService.ListPaginatedRequestsAsync(id, searchParams);
-            return response;
+            return await timestampService.ListPaginatedRequestsAsync(id, searchParams);
         }
 
         [HttpGet("requests/{id}")]
@@ -130,8 +127,7 @@ namespace Melsano.TelreTo.Site.Controllers {
             var timestampRequest = await timestampService.GetRequiredTimestampRequestAsync(id);
             // Unlike the requests controller, no download tickets are set here, so files cannot be
             // fetched through this model alone.
-            var model = mc.ToModel(timestampRequest, setDownloadTickets: false);
-            return model;
+            return mc.ToModel(timestampRequest, setDownloadTickets: false);
         }
 
         /// <summary>

@@ -68,8 +68,7 @@ public class TimestampProviderController : ControllerBase
     [HttpGet("{id}/calls")]
     public async Task<PaginatedSearchResponse<TimestampProviderCallSummary>> ListCalls(Guid id, [FromQuery] TimestampProviderCallSearchParams searchParams)
     {
-        var pageResult = await this.timestampService.ListPaginatedProviderCallsAsync(id, searchParams);
-        return pageResult;
+        return await this.timestampService.ListPaginatedProviderCallsAsync(id, searchParams);
     }
 
     /// <summary>

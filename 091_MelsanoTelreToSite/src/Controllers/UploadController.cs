@@ -41,8 +41,7 @@ namespace Melsano.TelreTo.Site.Controllers
         // Prevents the binder from trying to build the form model, which consumes too much memory on large files
         [DisableFormValueModelBinding]
         public async Task<FileReferenceModel> Upload() {
-            var result = await uploadService.UploadAsync(Request);
-            return result;
+            return await uploadService.UploadAsync(Request);
         }
         #region Obsolete
         /// <summary>
@@ -51,8 +50,7 @@ namespace Melsano.TelreTo.Site.Controllers
         /// </summary>
         [HttpPost("Api/MultipartUploads")]
         public async Task<MultipartUploadBeginResponse> BeginMultipartUpload() {
-            var result = await legacyUploadService.BeginMultipartUploadAsync();
-            return result;
+            return await legacyUploadService.BeginMultipartUploadAsync();
         }
 
 		/// <summary>

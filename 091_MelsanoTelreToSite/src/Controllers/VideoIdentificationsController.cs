@@ -30,8 +30,7 @@ public class VideoIdentificationsController(
         // decide access.
         VideoIdentificationSession session = await bioService.GetRequiredBioSessionAsync<VideoIdentificationSession>(id);
         await authorizationService.RequirePermissionAsync(User, session, Permissions.Permission_Bio_DownloadFiles);
-        VideoIdentificationPlaybackModel playbackModel = await videoIdentificationService.GetPlaybackAsync(session);
-        return playbackModel;
+        return await videoIdentificationService.GetPlaybackAsync(session);
     }
 
     /// <summary>

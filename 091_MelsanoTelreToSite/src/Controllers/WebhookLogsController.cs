@@ -33,8 +33,7 @@ namespace Melsano.TelreTo.Site.Controllers {
         [HttpGet("api/webhook-notifications")]
         public async Task<PaginatedSearchResponse<TelreTo.Api.Webhooks.WebhookNotificationSummary>>
             ListWebhookNotifications([FromQuery] PaginatedSearchParams searchParams) {
-            var results = await BusinessService.ListWebhookNotificationsAsync(searchParams);
-            return results;
+            return await BusinessService.ListWebhookNotificationsAsync(searchParams);
         }
 
         /// <summary>
@@ -55,8 +54,7 @@ namespace Melsano.TelreTo.Site.Controllers {
         [HttpGet("api/file-validation-events")]
         public async Task<PaginatedSearchResponse<TelreTo.Api.Webhooks.FileValidationEventSummary>>
             List([FromQuery] PaginatedSearchParams searchParams) {
-            var results = await BusinessService.ListFileValidationEventsAsync(searchParams);
-            return results;
+            return await BusinessService.ListFileValidationEventsAsync(searchParams);
         }
 
         /// <summary>

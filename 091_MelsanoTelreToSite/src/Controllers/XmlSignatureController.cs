@@ -60,8 +60,7 @@ namespace Melsano.TelreTo.Site.Controllers
 		[HttpPost("FullXmlSignature")]
 		[SwaggerResponse(201, Type = typeof(XmlSignaturePostResponse))]
 		public async Task<IActionResult> Start(FullXmlSignaturePostRequest request) {
-			var response = await startSignatureAsync(request);
-			return response;
+			return await startSignatureAsync(request);
 		}
 
 		/// <summary>
@@ -70,8 +69,7 @@ namespace Melsano.TelreTo.Site.Controllers
 		[HttpPost("XmlElementSignature")]
 		[SwaggerResponse(201, Type = typeof(XmlSignaturePostResponse))]
         public async Task<IActionResult> Start(XmlElementSignaturePostRequest request) {
-            var response = await startSignatureAsync(request);
-            return response;
+            return await startSignatureAsync(request);
         }
 
         /// <summary>
@@ -102,8 +100,7 @@ namespace Melsano.TelreTo.Site.Controllers
 		public async Task<XmlSignaturePostSignedBytesResponse> Complete(
 			string token, XmlSignaturePostSignedBytesRequest request)
 		{
-			var response = await completeSignatureAsync(token, request.Signature);
-			return response;
+			return await completeSignatureAsync(token, request.Signature);
 		}
 
 		/// <summary>
@@ -113,8 +110,7 @@ namespace Melsano.TelreTo.Site.Controllers
 		[HttpPost("{token}/Finalize")]
 		public async Task<XmlSignaturePostSignedBytesResponse> Finalize(string token)
 		{
-			var response = await completeSignatureAsync(token);
-			return response;
+			return await completeSignatureAsync(token);
 		}
 
 		/// <summary>
@@ -145,8 +141,7 @@ namespace Melsano.TelreTo.Site.Controllers
         /// <param name="request">The object containing information on the signed XML document</param>
         [HttpPost("Open")]
 		public async Task<List<XmlSignatureModel>> OpenSignature(OpenXmlSignatureRequestModel request) {
-            var response = await openSignatureAsync(request);
-            return response;
+            return await openSignatureAsync(request);
         }
 
 		/// <summary>

@@ -502,8 +502,7 @@ public abstract class AppDbContext
     /// </summary>
     public override async Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
     {
-        var retVal = await saveChangesAsync(acceptAllChangesOnSuccess, RunOption.Async(cancellationToken));
-        return retVal;
+        return await saveChangesAsync(acceptAllChangesOnSuccess, RunOption.Async(cancellationToken));
     }
 
     public override int SaveChanges(bool acceptAllChangesOnSuccess)

@@ -89,8 +89,7 @@ namespace Melsano.TelreTo.Site.Services
                     : bioConfig.Value.BioSessionUrlExpiration),
             };
             var ticketBytes = ticket.ToByteArray();
-            var state = WebEncoders.Base64UrlEncode(dataProtectionProvider.CreateProtector(DataProtectionPurposes.BioSessionConnectionTicket).Protect(ticketBytes));
-            return state;
+            return WebEncoders.Base64UrlEncode(dataProtectionProvider.CreateProtector(DataProtectionPurposes.BioSessionConnectionTicket).Protect(ticketBytes));
         }
 
         /// <summary>

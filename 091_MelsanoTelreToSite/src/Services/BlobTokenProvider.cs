@@ -74,8 +74,7 @@ public class BlobTokenProvider {
         tokenData.ExpiresOn = persistent ? null : DateTimeOffset.Now + appConfig.Value.BlobTokenValidity;
         // The protector both encrypts and authenticates the JSON, so a token that has been altered
         // fails in Unprotect.
-        var protectedData = dataProtectionProvider.CreateBlobTokenProtector().Protect(tokenData.Serialize());
-        return protectedData;
+        return dataProtectionProvider.CreateBlobTokenProtector().Protect(tokenData.Serialize());
     }
 
     /// <summary>

@@ -103,8 +103,7 @@ public class CertificateAuthenticationService
 	public async Task<AuthenticationState> GetRemoteStateAsync(byte[] nonce)
 	{
 		string nonceStr = EngineUtil.ConvertToHexString(nonce);
-		var state = await entitiesRepository.GetAuthenticationStateByNonceAsync(nonceStr) ?? throw new ApiException(ErrorCodesV2.NotFound, "No authentication was found with nonce " + nonceStr);
-		return state;
+		return await entitiesRepository.GetAuthenticationStateByNonceAsync(nonceStr) ?? throw new ApiException(ErrorCodesV2.NotFound, "No authentication was found with nonce " + nonceStr);
 	}
 
 	public async Task<RemoteSignatureParametersAndState> PrepareAsync(Guid? securityContextId,
@@ -243,8 +242,7 @@ public class CertificateAuthenticationService
 		var stateData = StateData.Deserialize(remoteState.SerializedData);
 		var certObj = await pkiContext.GetRequiredPKCertificateAsync((remoteState.Certificate ?? throw new Exception("The client's signature was set, but not their certificate content")).Id, true);
 
-		var result = await legacyCompleteAsync(remoteState, stateData, certObj, remoteState.Signature);
-		return result;
+		return await legacyCompleteAsync(remoteState, stateData, certObj, remoteState.Signature);
 	}
 
 	public async Task<(PKCertificate, ValidationResults)> CompleteV1Async(AuthenticationState remoteState, byte[] certificateContent, byte[] signature)
@@ -255,8 +253,7 @@ public class CertificateAuthenticationService
 		// when using API V1, the certificate is also stored in the cert store
 		var certEntity = await certificatesRepository.GetOrCreateEntityAsync(certObj);
 
-		var result = await legacyCompleteAsync(remoteState, stateData, certObj, signature);
-		return result;
+		return await legacyCompleteAsync(remoteState, stateData, certObj, signature);
 	}
 
 	public async Task<(PKCertificate, ValidationResults)> CompleteV0Async(AuthenticationState remoteState, AuthenticationPostRequest request)
@@ -271,8 +268,7 @@ public class CertificateAuthenticationService
 		// when using API V0, the certificate is also stored in the cert store
 		var certEntity = await certificatesRepository.GetOrCreateEntityAsync(certObj);
 
-		var result = await legacyCompleteAsync(remoteState, stateData, certObj, request.Signature);
-		return result;
+		return await legacyCompleteAsync(remoteState, stateData, certObj, request.Signature);
 	}
 
 	private async Task<(PKCertificate, ValidationResults)> legacyCompleteAsync(AuthenticationState stateEntity, StateData stateData, PKCertificate cert, byte[] signature)

@@ -114,9 +114,8 @@ namespace Melsano.TelreTo.Site.Services
 
             // Unprotect runs before any content is read, so a key ring or purpose mismatch fails
             // here instead of producing garbage output.
-            var decryptionStream = new AesCtrStream(encryptedStream, getHeaderLength(protectedCek),
+            return new AesCtrStream(encryptedStream, getHeaderLength(protectedCek),
                 dataProtector.Value.Unprotect(protectedCek), nonce);
-            return decryptionStream;
         }
 
 

@@ -386,13 +386,12 @@ namespace Melsano.TelreTo.Site.Services
             var blobName = uploadUri.Segments.Last();
             var contentType = urlParams.Get("contentType");
             var accessTicket = urlParams.Get("access_ticket");
-            var upload = new UploadReference {
+            return new UploadReference {
                 OriginalUrl = url,
                 BlobName = blobName,
                 ContentType = contentType,
                 AccessTicket = accessTicket,
             };
-            return upload;
         }
 
         private HttpClient getHttpClient(Uri uri)

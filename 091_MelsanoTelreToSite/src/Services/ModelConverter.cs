@@ -1322,7 +1322,7 @@ public class ModelConverter(
 
     public T ToModel<T>(FortFaceSession session) where T : FortFaceSessionModel, new()
     {
-        var model = new T()
+        return new T()
         {
             Id = session.Id,
             Action = session.Action,
@@ -1337,7 +1337,6 @@ public class ModelConverter(
             ProviderSessionId = session.ProviderSessionId,
             Success = session.Success
         };
-        return model;
     }
 
     public BioSessionConnectionModel ToModel(BioSessionConnection processor)
@@ -1368,7 +1367,7 @@ public class ModelConverter(
 
     public T ToSummary<T>(BioSession session) where T : BioSessionSummary, new()
     {
-        var model = new T()
+        return new T()
         {
             Id = session.Id,
             SessionType = session.Type,
@@ -1382,7 +1381,6 @@ public class ModelConverter(
             // Status is derived by the summary from Success and the dates copied here.
             Success = session.Success,
         };
-        return model;
     }
 
     /// <summary>
@@ -1400,7 +1398,7 @@ public class ModelConverter(
 
     public T ToSummary<T>(BioEnrollmentBatch batch) where T : BioEnrollmentBatchSummary, new()
     {
-        var model = new T()
+        return new T()
         {
             DateCreated = batch.DateCreated,
             FileName = batch.FileName,
@@ -1408,7 +1406,6 @@ public class ModelConverter(
             State = batch.State,
             SubscriptionId = batch.SubscriptionId
         };
-        return model;
     }
 
     public BioEnrollmentBatchModel ToModel(BioEnrollmentBatch batch, BioEnrollmentBatchEntryCountsModel counts)

@@ -129,7 +129,7 @@ public abstract class BasePdfMarkingService : IPdfMarkingService
             MarkLocations.TopMargin or MarkLocations.BottomMargin => PdfMarkRotation.None,
             _ => throw new NotImplementedException(),
         };
-        var mark = new PdfMark
+        return new PdfMark
         {
             PageOption = PdfMarkPageOptions.AllPages,
             MeasurementUnits = PadesMeasurementUnits.Cm,
@@ -144,7 +144,6 @@ public abstract class BasePdfMarkingService : IPdfMarkingService
                 },
             },
         };
-        return mark;
     }
 
     protected virtual MarkLocations GetAccessTextMarkLocation(PdfMarker.Context context) => MarkLocations.LeftMargin;

@@ -30,11 +30,9 @@ public class RemoteSignatureStateService(
             case RemoteTokenTypes.AuthenticationState:
                 // Authentication states are keyed by certificate thumbprint and created on first
                 // use, so this branch does not throw not-found.
-                var authenticationState = await certificateAuthenticationService.GetOrCreateStateAsync(authenticationCertificateThumbprint);
-                return authenticationState;
+                return await certificateAuthenticationService.GetOrCreateStateAsync(authenticationCertificateThumbprint);
             case RemoteTokenTypes.RemoteSignatureStateId:
-                var remoteSignatureState = await GetAsync(remoteSignatureStateId);
-                return remoteSignatureState;
+                return await GetAsync(remoteSignatureStateId);
             default:
                 throw new NotSupportedException("Unsupported remote token type: " + tokenType);
         }

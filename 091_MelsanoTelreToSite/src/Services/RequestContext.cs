@@ -166,7 +166,6 @@ public class RequestContext
     {
         // This throws when the subscription is missing or is the root.
         EnsureNormalSubscriptionSpecified();
-        var subscription = await subscriptionCache.GetAsync(RequestSubscription!.Value.NormalSubscriptionId);
-        return subscription;
+        return await subscriptionCache.GetAsync(RequestSubscription!.Value.NormalSubscriptionId);
     }
 }

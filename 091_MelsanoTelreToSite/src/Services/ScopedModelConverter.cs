@@ -166,7 +166,7 @@ public class ScopedModelConverter(
         // The tier may be null, in which case TimestampTier in the model is null rather than an
         // empty summary.
         var timestampTier = transactionService.GetTierFromTransaction(transaction);
-        var result = modelConverter.FillTransactionSummary<TransactionDetailsModel>(transaction,
+        return modelConverter.FillTransactionSummary<TransactionDetailsModel>(transaction,
             new TransactionDetailsModel()
             {
                 Details = transaction.Details,
@@ -175,6 +175,5 @@ public class ScopedModelConverter(
                 Success = TransactionService.GetSuccessInformation(transaction),
                 Liveness3dMonthlyUserTier = TransactionService.GetLiveness3dMonthlyUserTier(transaction),                
             });
-        return result;
     }
 }

@@ -159,8 +159,7 @@ public class SecurityContextService
 	public async Task<SubscriptionTrustArbitrator> GetTrustArbitratorForRequestAsync(Guid? requestSecurityContextId = null)
 	{
 		var securityContext = await GetForRequestAsync(requestSecurityContextId);
-		var trustArbitrator = await trustArbitratorProvider.CreateFromSecurityContextAsync(securityContext);
-		return trustArbitrator;
+		return await trustArbitratorProvider.CreateFromSecurityContextAsync(securityContext);
 	}
 
     public async Task<PaginatedSearchResponse<SecurityContextSummary>> ListAsync(PaginatedSearchByDateParams searchParams)

@@ -330,8 +330,7 @@ namespace Melsano.TelreTo.Site.Services
 			};
 			// The final true argument is passed unchanged to the inspection service for every open
 			// request.
-			var result = await this.signatureInspectionService.InspectSignatureAsync(param, securityContext.TrustArbitrator, request.DefaultSignaturePolicyId, request.AcceptableExplicitPolicies, true);
-			return result;
+			return await this.signatureInspectionService.InspectSignatureAsync(param, securityContext.TrustArbitrator, request.DefaultSignaturePolicyId, request.AcceptableExplicitPolicies, true);
 		}
 
 		private async Task<byte[]> prepareSignatureAsync(StateData stateData, RemoteSignatureState stateEntity, PKCertificate certificate)

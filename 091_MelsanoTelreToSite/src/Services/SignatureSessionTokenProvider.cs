@@ -34,8 +34,7 @@ public class SignatureSessionTokenProvider
             ExpiresOn = DateTimeOffset.Now + appConfig.Value.SignatureSessionValidity,
         };
         var str = JsonConvert.SerializeObject(data);
-        var token = dataProtector.Protect(str);
-        return token;
+        return dataProtector.Protect(str);
     }
 
     /// <summary>

@@ -431,7 +431,7 @@ public class SubscriptionSettingsService
     /// </summary>
     public async Task<PdfMarkingOptions> GetPdfMarkingOptionsAsync(Subscription subscription)
     {
-        var options = new PdfMarkingOptions
+        return new PdfMarkingOptions
         {
             WatermarkBackgroundColor = !string.IsNullOrEmpty(subscription.PdfWatermarkBackgroundColor) ? subscription.PdfWatermarkBackgroundColor : _pdfConfig.Value.WatermarkBackgroundColor,
             WatermarkBackgroundOpacity = subscription.PdfWatermarkBackgroundOpacity ?? _pdfConfig.Value.WatermarkBackgroundOpacity,
@@ -444,7 +444,6 @@ public class SubscriptionSettingsService
             BottomMargin = _pdfConfig.Value.BottomMargin,
             WatermarkImageContent = await getWatermarkImageContentOrDefaultAsync(subscription.PdfWatermarkImage)
         };
-        return options;
     }
 
     #endregion

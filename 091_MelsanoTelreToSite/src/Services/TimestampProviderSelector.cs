@@ -23,10 +23,9 @@ public class TimestampProviderSelector
         var priorityGroups = providers
             .GroupBy(p => timestampManager.GetProviderOptions(p).Priority)
             .OrderBy(g => g.Key);
-        var orderedProviders = priorityGroups
+        return priorityGroups
             .SelectMany(group => orderByRoundRobin(group.Key, group.ToList()))
             .ToList();
-        return orderedProviders;
     }
     private IEnumerable<TimestampProvider> orderByRoundRobin(uint priority, List<TimestampProvider> providers)
     {

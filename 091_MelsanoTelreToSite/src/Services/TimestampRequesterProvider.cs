@@ -438,8 +438,7 @@ namespace Melsano.TelreTo.Site.Services {
             // read the response type, which is not interestest in this context
             read(socket, 1);
 
-            var content = readContent(socket, contentLength);
-            return content;
+            return readContent(socket, contentLength);
         }
 
         static byte[] readContent(Socket socket, int contentLength) {

@@ -99,8 +99,7 @@ public class TransactionLimitingService
 
         if (_requestContext.RequestSubscription.Value.IsRoot) return null;
 
-        var subId = _requestContext.RequestSubscriptionDbId!.Value;
-        return subId;
+        return _requestContext.RequestSubscriptionDbId!.Value;
     }
 
     public async Task<TransactionLimitingStatus> GetStatusAsync(Guid subId, TransactionTypesV2 type)

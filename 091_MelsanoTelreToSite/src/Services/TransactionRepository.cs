@@ -27,8 +27,7 @@ public class TransactionRepository
 
     public async Task<Transaction?> SelectByIdAsync(Guid id)
     {
-        var tr = await _entitiesRepository.Transactions.FirstOrDefaultAsync(t => t.Id == id);
-        return tr;
+        return await _entitiesRepository.Transactions.FirstOrDefaultAsync(t => t.Id == id);
     }
 
     public async Task<Transaction?> SelectByIdWithSessionsAsync(Guid id)

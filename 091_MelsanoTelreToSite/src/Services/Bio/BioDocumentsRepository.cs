@@ -32,12 +32,11 @@ namespace Melsano.TelreTo.Site.Services.Bio {
         public async Task<BioIdentificationDocument?> GetByIdAsync(Guid id) {
             // Subject and CurrentOf are loaded eagerly so callers can use them without further
             // queries.
-            BioIdentificationDocument? document = await this.dbContext.BioIdentificationDocuments
+            return await this.dbContext.BioIdentificationDocuments
                 .Include(bid => bid.Subject)
                 .Include(bid => bid.CurrentOf)
                 .Where(bid => bid.Id == id)
                 .FirstOrDefaultAsync();
-            return document;
         }
 
         public async Task<BioIdentificationDocument> GetRequiredByIdAsync(Guid id) {

@@ -31,9 +31,8 @@ public class BioEnrollmentBatchesRepository
 
     public async Task<BioEnrollmentBatch?> GetByIdAsync(Guid id, CancellationToken ct = default)
     {
-        var bbe = await _dbContext.BioEnrollmentBatches
+        return await _dbContext.BioEnrollmentBatches
             .FirstOrDefaultAsync(bbe => bbe.Id == id, ct);
-        return bbe;
     }
 
     /// <summary>

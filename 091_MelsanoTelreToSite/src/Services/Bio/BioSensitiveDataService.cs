@@ -161,8 +161,7 @@ namespace Melsano.TelreTo.Site.Services.Bio
             // even for the same item.
             var sessionId = _apiSessionProvider.CreateBioSensitiveDataSession(ticket);
             // The session id is escaped because it is placed in a query string.
-            var requestUrl = "/api/bio/sensitive-data?t=" + Uri.EscapeDataString(sessionId);
-            return requestUrl;
+            return "/api/bio/sensitive-data?t=" + Uri.EscapeDataString(sessionId);
         }
 
         public async Task<BlobModel?> GetDataAsync(string session)

@@ -138,16 +138,14 @@ public class BioService
     /// </summary>
     public async Task<BioSubjectFaceImage> GetRequiredFaceAsync(Guid id)
     {
-        var face = await this.bioSubjectsRepository.GetFaceByIdAsync(id) ?? throw new ApiException(Melsano.TelreTo.Api.ErrorCodesV2.BioSubjectFaceImageNotFound,
+        return await this.bioSubjectsRepository.GetFaceByIdAsync(id) ?? throw new ApiException(Melsano.TelreTo.Api.ErrorCodesV2.BioSubjectFaceImageNotFound,
             $"BioSubjectFaceImage not found: {id}");
-        return face;
     }
 
     public async Task<BioSession> GetRequiredBioSessionAsync(Guid id)
     {
-        var session = await this.bioSessionsRepository.GetByIdAsync(id) ?? throw new ApiException(Melsano.TelreTo.Api.ErrorCodesV2.BioSessionNotFound,
+        return await this.bioSessionsRepository.GetByIdAsync(id) ?? throw new ApiException(Melsano.TelreTo.Api.ErrorCodesV2.BioSessionNotFound,
             $"BioSession not found: {id}");
-        return session;
     }
 
     public async Task<T> GetRequiredBioSessionAsync<T>(Guid id)
@@ -159,9 +157,8 @@ public class BioService
 
     public async Task<BioIdentificationDocument> GetRequiredIdentificationDocumentAsync(Guid id)
     {
-        var doc = await this.bioDocumentsRepository.GetByIdAsync(id) ?? throw new ApiException(Melsano.TelreTo.Api.ErrorCodesV2.BioIdentificationDocumentNotFound,
+        return await this.bioDocumentsRepository.GetByIdAsync(id) ?? throw new ApiException(Melsano.TelreTo.Api.ErrorCodesV2.BioIdentificationDocumentNotFound,
             $"BioIdentificationDocument not found: {id}");
-        return doc;
     }
 
     public void EnsureFortFaceEnabled()
@@ -388,8 +385,7 @@ public class BioService
     /// </summary>
     public async Task<BioSession> GetBioSessionAsync(BioApiSession apiSession)
     {
-        var session = await this.bioSessionsRepository.GetRequiredByIdAsync(apiSession.SessionId);
-        return session;
+        return await this.bioSessionsRepository.GetRequiredByIdAsync(apiSession.SessionId);
     }
 
     public async Task<TSession> CompleteBioSessionAsync<TSession>(string ticket)

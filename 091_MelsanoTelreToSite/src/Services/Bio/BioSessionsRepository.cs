@@ -52,9 +52,8 @@ public class BioSessionsRepository
 
     public async Task<BioSession?> GetByIdAsync(Guid id)
     {
-        var bioSession = await _dbContext.BioSessions.Where(bs => bs.Id == id)
+        return await _dbContext.BioSessions.Where(bs => bs.Id == id)
             .FirstOrDefaultAsync();
-        return bioSession;
     }
 
     private IQueryable<BioSessionDataBlob> getDataBlobsQuery(bool includeBioSession)
@@ -69,9 +68,8 @@ public class BioSessionsRepository
 
     public async Task<BioSessionDataBlob?> GetDataBlobByIdAsync(Guid dataBlobId, bool includeBioSession = false)
     {
-        var dataBlob = await getDataBlobsQuery(includeBioSession).Where(bdb => bdb.Id == dataBlobId)
+        return await getDataBlobsQuery(includeBioSession).Where(bdb => bdb.Id == dataBlobId)
             .FirstOrDefaultAsync();
-        return dataBlob;
     }
 
     public async Task LoadConnectionsAsync(BioSession bioSession)
@@ -102,9 +100,8 @@ public class BioSessionsRepository
     public async Task<BioSessionConnection?> GetConnectionByIdAsync(Guid id)
     {
         // Loads the session and all its connections together with the connection.
-        var c = await _dbContext.BioSessionConnections.Include(bsp => bsp.Session).ThenInclude(bs => bs.Connections)
+        return await _dbContext.BioSessionConnections.Include(bsp => bsp.Session).ThenInclude(bs => bs.Connections)
             .Where(bsp => bsp.Id == id).FirstOrDefaultAsync();
-        return c;
     }
     
     public async Task<BioSessionConnection> GetRequiredConnectionByIdAsync(Guid id)
@@ -206,9 +203,8 @@ public class BioSessionsRepository
             throw new InvalidOperationException();
         }
 
-        var dbContent =
+        return 
             await _bioDataStorage.GetAsync(Melsano.TelreTo.Site.Classes.BlobStorageFolders.BioSessionData, dataBlob.Id.ToString());
-        return dbContent;
     }
 
     public async Task LoadIdentifiedSubjectAsync(BioIdentificationSession identification)
@@ -381,8 +377,7 @@ public class BioSessionsRepository
 
     public async Task<BioSessionResultStorageData?> GetBioSessionResultDataAsync(BioSession bioSession)
     {
-        var rd = await _bioDataStorage.GetAsJsonAsync<BioSessionResultStorageData>(BlobStorageFolders.BioSessionResults,
+        return await _bioDataStorage.GetAsJsonAsync<BioSessionResultStorageData>(BlobStorageFolders.BioSessionResults,
             bioSession.Id);
-        return rd;
     }
 }

@@ -86,11 +86,10 @@ public class BioSubjectsRepository
     /// <param name="id">The face image ID.</param>
     public async Task<BioSubjectFaceImage?> GetFaceByIdAsync(Guid id)
     {
-        var face = await this.dbContext.BioSubjectFaceImages
+        return await this.dbContext.BioSubjectFaceImages
             .Include(fi => fi.Subject)
             .Where(bsfi => bsfi.Id == id)
             .FirstOrDefaultAsync();
-        return face;
     }
 
     /// <summary>

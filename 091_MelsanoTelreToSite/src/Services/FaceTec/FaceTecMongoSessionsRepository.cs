@@ -29,11 +29,10 @@ namespace Melsano.TelreTo.Site.Services.FaceTec
             // Ordering is by the id's string form, which follows creation order only while every
             // stored id keeps the same hex length. Returns null when the subscription has no
             // imported sessions.
-            var mongoSession = await ctv.FaceTecMongoSessions
+            return await ctv.FaceTecMongoSessions
                 .Where(ms => ms.SubscriptionId == subId)
                 .OrderByDescending(ms => ms.MongoIdStr)
                 .FirstOrDefaultAsync(ct);
-            return mongoSession;
         }
 
         public async Task<FaceTecMongoSession> GetMongoSessionAsync(Guid subId, ObjectId id, CancellationToken ct = default)
@@ -59,13 +58,12 @@ namespace Melsano.TelreTo.Site.Services.FaceTec
         {
             // Oldest unmigrated session for this path comes first; sessions with a
             // MigratedAttemptId set are skipped, so once one is marked, the next call moves on.
-            var mongoSession = await ctv.FaceTecMongoSessions
+            return await ctv.FaceTecMongoSessions
                 .Where(ms => ms.SubscriptionId == subId
                           && ms.MigratedAttemptId == null
                           && ms.CallDataPath == callDataPath)
                 .OrderBy(ms => ms.MongoIdStr)
                 .FirstOrDefaultAsync(ct);
-            return mongoSession;
         }
 
         /// <summary>
@@ -81,7 +79,7 @@ namespace Melsano.TelreTo.Site.Services.FaceTec
             // Unlike the single-session lookup, this takes the newest first. Duplicate ref ids are
             // not removed, so one subject can appear several times and fewer than amount distinct
             // subjects may come back.
-            var subjectIdentifiers = await ctv.FaceTecMongoSessions
+            return await ctv.FaceTecMongoSessions
                 .Where(ms => ms.SubscriptionId == subId
                           && ms.MigratedAttemptId == null
                           && ms.CallDataPath == callDataPath)
@@ -89,7 +87,6 @@ namespace Melsano.TelreTo.Site.Services.FaceTec
                 .Select(g => g.ExternalDatabaseRefId)
                 .Take(amount)
                 .ToListAsync(ct);
-            return subjectIdentifiers;
         }
 
         public async Task<List<FaceTecMongoSession>> GetMongoSessionsByExternalDatabaseRefIdAsync(Guid subId, string externalDatabaseRefId, List<string> callDataPath, CancellationToken ct = default)

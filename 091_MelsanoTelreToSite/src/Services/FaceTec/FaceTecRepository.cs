@@ -50,20 +50,17 @@ namespace Melsano.TelreTo.Site.Services.FaceTec
 		/// </summary>
 		public async Task<FaceTecAttempt> FindIdScanAttemptAsync (byte[] hash)
 		{
-			var re = await attemptsQuery.Where(fa => fa.IdScanHash == hash).FirstOrDefaultAsync();
-			return re;
+			return await attemptsQuery.Where(fa => fa.IdScanHash == hash).FirstOrDefaultAsync();
 		}
 
 		public async Task<FaceTecAttempt> FindFaceScanAttemptAsync (byte[] hash)
 		{
-			var re = await attemptsQuery.Where(fa => fa.FaceScanHash == hash).FirstOrDefaultAsync();
-			return re;
+			return await attemptsQuery.Where(fa => fa.FaceScanHash == hash).FirstOrDefaultAsync();
 		}
 
 		public async Task<FaceTecReplayCheck> FindV10ReplayCheckAsync (string sha256Hash)
 		{
-			var re = await _dbContext.FaceTecReplayChecks.Where(rc => rc.Sha256Hash == sha256Hash).FirstOrDefaultAsync();
-			return re;
+			return await _dbContext.FaceTecReplayChecks.Where(rc => rc.Sha256Hash == sha256Hash).FirstOrDefaultAsync();
 		}
 
 		/// <summary>
@@ -77,8 +74,7 @@ namespace Melsano.TelreTo.Site.Services.FaceTec
 
 		public async Task<FaceTecSubject?> GetSubjectByIdAsync (Guid id)
 		{
-			var re = await subjectsQuery.Where(fe => fe.Id == id).FirstOrDefaultAsync();
-			return re;
+			return await subjectsQuery.Where(fe => fe.Id == id).FirstOrDefaultAsync();
 		}
 
 		/// <summary>
@@ -92,14 +88,12 @@ namespace Melsano.TelreTo.Site.Services.FaceTec
 
 		public async Task<FaceTecSession> GetSessionByParentIdAsync (Guid parentId)
 		{
-			var re = await _dbContext.FaceTecSessions.Where(fts => fts.ParentId == parentId).FirstOrDefaultAsync();
-			return re;
+			return await _dbContext.FaceTecSessions.Where(fts => fts.ParentId == parentId).FirstOrDefaultAsync();
 		}
 
 		public async Task<FaceTecSession?> GetSessionByIdAsync (Guid id)
 		{
-			var re = await _dbContext.FaceTecSessions.Where(fts => fts.Id == id).FirstOrDefaultAsync();
-			return re;
+			return await _dbContext.FaceTecSessions.Where(fts => fts.Id == id).FirstOrDefaultAsync();
 		}
 
 		/// <summary>
@@ -118,10 +112,9 @@ namespace Melsano.TelreTo.Site.Services.FaceTec
 		public async Task<FaceTecSession?> GetLastFaceTecFaceScanSessionAsync (BioSession bioSession, bool onlySuccessfull)
 		{
 			var attempts = await GetFaceScanAttemptsAsync(bioSession);
-			var attempt = attempts
+			return attempts
 				.OrderByDescending(fts => fts.DateStarted)
 				.FirstOrDefault(fts => onlySuccessfull ? fts.DateSucceeded != null : true);
-			return attempt;
 		}
 
 		/// <summary>
@@ -133,10 +126,9 @@ namespace Melsano.TelreTo.Site.Services.FaceTec
 			// Obtem tudo
 			await LoadAllAttemptsAsync(bioSession);
 			// Procura na raiz
-			var attempt = bioSession.FaceTecSessions.
+			return bioSession.FaceTecSessions.
 				OrderByDescending(fts => fts.DateStarted)
 				.FirstOrDefault(fts => fts.Type.HasIdScan() && (onlySuccessfull ? fts.DateSucceeded != null : true));
-			return attempt;
 		}
 
 		// Os attempts na raiz (não filhos)
@@ -144,8 +136,7 @@ namespace Melsano.TelreTo.Site.Services.FaceTec
 		{
 			// Obtem tudo
 			await LoadAllAttemptsAsync(bioSession);
-			var re = bioSession.FaceTecSessions.FindAll(fts => fts.Type.HasLiveness3d());
-			return re;
+			return bioSession.FaceTecSessions.FindAll(fts => fts.Type.HasLiveness3d());
 		}
 
 		/// <summary>
@@ -241,8 +232,7 @@ namespace Melsano.TelreTo.Site.Services.FaceTec
 		public async Task<List<FaceTecSession>> GetSessionsOfTypeSortedByDateAscendingAsync(BioSession bioSession, FaceTecSessionTypes faceTecSessionType)
 		{
 			await LoadAllAttemptsAsync(bioSession);
-			var re = bioSession.FaceTecSessions.OrderBy(fts => fts.DateStarted).Where(fts => fts.Type == faceTecSessionType).ToList();
-			return re;
+			return bioSession.FaceTecSessions.OrderBy(fts => fts.DateStarted).Where(fts => fts.Type == faceTecSessionType).ToList();
 		}
 
 		/// <summary>
@@ -307,14 +297,12 @@ namespace Melsano.TelreTo.Site.Services.FaceTec
 		/// </summary>
 		public async Task<FaceTecFaceMapJsonStorageData?> GetFaceMapBlobAsync(FaceTecFaceMap faceMap)
 		{
-			var faceMapContent = await _bioDataStorage.GetAsJsonAsync<FaceTecFaceMapJsonStorageData>(BlobStorageFolders.FaceTecFaceMaps, faceMap.Id.ToString());
-			return faceMapContent;
+			return await _bioDataStorage.GetAsJsonAsync<FaceTecFaceMapJsonStorageData>(BlobStorageFolders.FaceTecFaceMaps, faceMap.Id.ToString());
 		}
 
 		public async Task<T?> GetAttemptBlobAsync<T>(FaceTecAttempt attempt)
 		{
-			var doc = await _bioDataStorage.GetAsJsonAsync<T>(BlobStorageFolders.FaceTecAttempts, attempt.Id.ToString());
-			return doc;
+			return await _bioDataStorage.GetAsJsonAsync<T>(BlobStorageFolders.FaceTecAttempts, attempt.Id.ToString());
 		}
 
 		/// <summary>
@@ -323,16 +311,14 @@ namespace Melsano.TelreTo.Site.Services.FaceTec
 		/// </summary>
 		public async Task<T?> GetLegacyAttemptBlobAsync<T> (Guid attemptId, BlobStorageFolders folder)
 		{
-			var doc = await _blobStorage.GetJsonAsAsync<T>(folder, attemptId.ToString());
-			return doc;
+			return await _blobStorage.GetJsonAsAsync<T>(folder, attemptId.ToString());
 		}
 
 		public async Task<FaceTecAttempt?> GetAttemptByIdAsync(Guid id)
 		{
 			// Session and its BioSession are loaded together with the attempt, in addition to
 			// Transaction.
-			var attempt = await attemptsQuery.Include(fta => fta.Session).ThenInclude(fts => fts.BioSession).Where(fta => fta.Id == id).FirstOrDefaultAsync();
-			return attempt;
+			return await attemptsQuery.Include(fta => fta.Session).ThenInclude(fts => fts.BioSession).Where(fta => fta.Id == id).FirstOrDefaultAsync();
 		}
 
 		/// <summary>
@@ -385,8 +371,7 @@ namespace Melsano.TelreTo.Site.Services.FaceTec
 
 		public async Task<FaceTecAbisRecord?> GetAbisRecordByIdAsync(Guid id)
 		{
-			var re = await _dbContext.FaceTecAbisRecords.Include(abr => abr.BioSubject).Where(abr => abr.Id == id).FirstOrDefaultAsync();
-			return re;
+			return await _dbContext.FaceTecAbisRecords.Include(abr => abr.BioSubject).Where(abr => abr.Id == id).FirstOrDefaultAsync();
 		}
 	}
 }

@@ -55,8 +55,7 @@ namespace Melsano.TelreTo.Site.Services.FortFace
         /// </summary>
         private async Task<TResponse> apiGetAsync<TResponse>(string route, string? sessionToken = null)
         {
-            var responseObject = await sendApiRequestAsync<TResponse>(HttpMethod.Get, route, null, sessionToken);
-            return responseObject;
+            return await sendApiRequestAsync<TResponse>(HttpMethod.Get, route, null, sessionToken);
         }
 
         /// <summary>
@@ -74,8 +73,7 @@ namespace Melsano.TelreTo.Site.Services.FortFace
         /// </summary>
         private async Task<TResponse> apiPostAsync<TResponse>(string route, object? content = null, string? sessionToken = null)
         {
-            var responseObject = await sendApiRequestAsync<TResponse>(HttpMethod.Post, route, content, sessionToken);
-            return responseObject;
+            return await sendApiRequestAsync<TResponse>(HttpMethod.Post, route, content, sessionToken);
         }
 
         /// <summary>

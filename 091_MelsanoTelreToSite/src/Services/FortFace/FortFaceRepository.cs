@@ -63,19 +63,17 @@ namespace Melsano.TelreTo.Site.Services.FortFace
         {
             // BioSession is included so callers can reach the owning biometric session without
             // another query.
-            var session = await dbContext.FortFaceSessions
+            return await dbContext.FortFaceSessions
                 .Include(ffs => ffs.BioSession)
                 .Where(ffs => ffs.Id == id)
                 .FirstOrDefaultAsync();
-            return session;
         }
 
         public async Task<T?> GetSessionDataAsync<T>(FortFaceSession session)
         {
             // Session data is read from blob storage under the session Id, not from the database
             // row.
-            var blob = await bioDataStorage.GetAsJsonAsync<T>(BlobStorageFolders.FortFaceSessions, session.Id);
-            return blob;
+            return await bioDataStorage.GetAsJsonAsync<T>(BlobStorageFolders.FortFaceSessions, session.Id);
         }
 
         /// <summary>

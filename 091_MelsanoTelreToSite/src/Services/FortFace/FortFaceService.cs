@@ -468,14 +468,13 @@ public class FortFaceService
         if (fortFaceSession == null || fortFaceSession.JsonStorageBlobVersion == 0)
             return null;
 
-        LoadedFaceReference loadedFaceReference = new()
+        return new()
         {
             OriginFortFaceSession = fortFaceSession,
             Image = loadAttemptData && fortFaceSession != null
                 ? await LoadLastCapturedFaceImageAsync(fortFaceSession)
                 : null
         };
-        return loadedFaceReference;
     }
 
     public async Task<BlobModel> LoadLastCapturedFaceImageAsync(FortFaceSession session)

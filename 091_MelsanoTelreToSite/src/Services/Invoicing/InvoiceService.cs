@@ -303,8 +303,7 @@ namespace Melsano.TelreTo.Site.Services.Invoicing
 
         private async Task<Invoice> createAsync(Guid subscriptionId, InvoicePeriod period)
         {
-            var invoice = await _invoicesRepository.CreateAsync(subscriptionId, period.StartDate, period.EndDate);
-            return invoice;
+            return await _invoicesRepository.CreateAsync(subscriptionId, period.StartDate, period.EndDate);
         }
 
         private async Task<Invoice> getOrCreateNextPendingInvoiceAsync(Guid subscriptionId, DateTimeOffset timeReference)
@@ -371,10 +370,9 @@ namespace Melsano.TelreTo.Site.Services.Invoicing
             if (from.EndDate > to && !from.IncludesDate(to))
                 throw new InvalidOperationException();
 
-            var chain = await createChainedInvoicesAsync(from,
+            return await createChainedInvoicesAsync(from,
                 current => createNextInvoiceAsync(subscriptionId, current),
                 current => current.EndDate > to);
-            return chain;
         }
 
         private async Task<List<Invoice>> createChainedInvoicesRetroactiveAsync(Guid subscriptionId, Invoice from,
@@ -383,10 +381,9 @@ namespace Melsano.TelreTo.Site.Services.Invoicing
             if (from.StartDate < to && !from.IncludesDate(to))
                 throw new InvalidOperationException();
 
-            var chain = await createChainedInvoicesAsync(from,
+            return await createChainedInvoicesAsync(from,
                 current => createPreviousInvoiceAsync(subscriptionId, current),
                 current => current.StartDate <= to);
-            return chain;
         }
 
         private async Task<List<Invoice>> createChainedInvoicesAsync(Invoice from,

@@ -53,8 +53,7 @@ public class InvoicesRepository
 
     public async Task<Invoice?> GetByIdAsync(Guid id)
     {
-        var invoice = await _dbContext.Invoices.FirstOrDefaultAsync(i => i.Id == id);
-        return invoice;
+        return await _dbContext.Invoices.FirstOrDefaultAsync(i => i.Id == id);
     }
 
     /// <summary>
@@ -63,40 +62,36 @@ public class InvoicesRepository
     /// </summary>
     public async Task<Invoice?> GetIncludingDateAsync(Guid subscriptionId, DateTimeOffset date)
     {
-        var invoice = await _dbContext.Invoices
+        return await _dbContext.Invoices
             .Where(i => i.SubscriptionId == subscriptionId && date.UtcDateTime >= i.StartDateUtc && date.UtcDateTime < i.EndDateUtc)
             .FirstOrDefaultAsync();
-        return invoice;
     }
 
     public async Task<Invoice?> GetLatestInvoiceAsync(Guid subscriptionId)
     {
         // Latest means the greatest end date, not the latest creation.
-        var invoice = await _dbContext.Invoices
+        return await _dbContext.Invoices
             .OrderByDescending(i => i.EndDateUtc)
             .Where(i => i.SubscriptionId == subscriptionId)
             .FirstOrDefaultAsync();
-        return invoice;
     }
 
     public async Task<Invoice?> GetFirstInvoiceAsync(Guid subscriptionId)
     {
-        var invoice = await _dbContext.Invoices
+        return await _dbContext.Invoices
             .OrderBy(i => i.StartDateUtc)
             .Where(i => i.SubscriptionId == subscriptionId)
             .FirstOrDefaultAsync();
-        return invoice;
     }
 
     public async Task<Invoice?> GetFirstPendingInvoiceAsync(Guid subscriptionId)
     {
         // Any state other than Complete counts as pending, so the earliest not-yet-finished invoice is
         // returned.
-        var invoice = await _dbContext.Invoices
+        return await _dbContext.Invoices
             .OrderBy(i => i.StartDateUtc)
             .Where(i => i.SubscriptionId == subscriptionId && i.ProcessingStateCode != EnumEncoding.GetCode(InvoiceProcessingStates.Complete))
             .FirstOrDefaultAsync();
-        return invoice;
     }
 
     /// <summary>
@@ -141,10 +136,9 @@ public class InvoicesRepository
     /// </summary>
     public async Task<InvoiceTransactionDto?> GetFirstUnbilledTransactionAsync(Guid subscriptionId, InvoicePeriod period, CancellationToken ct = default)
     {
-        var firstTransaction = await unbilledTransactions
+        return await unbilledTransactions
             .Where(t => t.SubscriptionId == subscriptionId && t.DateUtc >= period.StartDate.UtcDateTime && t.DateUtc < period.EndDate.UtcDateTime)
             .FirstOrDefaultAsync(t => t.SubscriptionId == subscriptionId, ct);
-        return firstTransaction;
     }
 
     /// <summary>
@@ -153,10 +147,9 @@ public class InvoicesRepository
     /// </summary>
     public async Task<List<InvoiceTransactionDto>> GetUnbilledTransactionsAsync(Guid subscriptionId, Invoice period, DateTimeOffset timeReference, int batchSize, CancellationToken ct = default)
     {
-        var transactions = await unbilledTransactions
+        return await unbilledTransactions
             .Where(t => t.SubscriptionId == subscriptionId && t.DateUtc >= period.StartDateUtc && t.DateUtc < period.EndDateUtc && t.DateUtc < timeReference.UtcDateTime)
             .Take(batchSize)
             .ToListAsync(ct);
-        return transactions;
     }
 }

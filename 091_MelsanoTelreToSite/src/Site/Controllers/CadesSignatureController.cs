@@ -143,8 +143,7 @@ public class CadesSignatureController(
         var documentSignature = await entitiesRepository.GetRequiredDocumentSignatureStateAsync(remoteTokenProvider.GetRemoteSignatureStateId(token));
         await authorizationService.RequirePermissionAsync(User, documentSignature, Permissions.SignatureComplete);
 
-        var result = await signatureCompatibilityService.CompleteSignatureAsync(documentSignature, signature, outStream);
-        return result;
+        return await signatureCompatibilityService.CompleteSignatureAsync(documentSignature, signature, outStream);
     }
 
     [HttpPost("RequiredHashes")]

@@ -31,8 +31,7 @@ public class BioEnrollmentBatchesRepository
 
     public async Task<BioEnrollmentBatch?> GetByIdAsync(Guid id, CancellationToken ct = default)
     {
-        var entity = await dbContext.BioEnrollmentBatches.FirstOrDefaultAsync(bbe => bbe.Id == id, ct);
-        return entity;
+        return await dbContext.BioEnrollmentBatches.FirstOrDefaultAsync(bbe => bbe.Id == id, ct);
     }
 
     /// <summary>

@@ -70,7 +70,7 @@ namespace Melsano.TelreTo.Site.Services.Bio.ManualValidation {
             var rows = await statsService.GetAnalystRowsAsync(analyst.Id, searchParams);
             var (asAnalyst, asManager) = rows;
 
-            var model = new BioManualValidationAnalystDetailsModel() {
+            return new BioManualValidationAnalystDetailsModel() {
                 AnalystId = analyst.Id,
                 UserId = analyst.UserId,
                 Status = analyst.Status,
@@ -79,7 +79,6 @@ namespace Melsano.TelreTo.Site.Services.Bio.ManualValidation {
                 AsAnalyst = asAnalyst,
                 AsManager = asManager,
             };
-            return model;
         }
 
         public async Task<PaginatedSearchResponse<BioManualValidationAnalystStatusChangeModel>> ListStatusChangesAsync(

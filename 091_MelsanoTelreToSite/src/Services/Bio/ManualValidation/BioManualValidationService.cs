@@ -376,12 +376,11 @@ public partial class BioManualValidationService : IBioManualValidationService {
 			var status = EnumEncoding.GetValue<BioManualValidationStatuses>(analysis.ValidationStatusCode!.Trim());
 			// A Cancelled analysis whose validation was resolved some other way gives the client
 			// no closed reason.
-			BioManualValidationClosedReasons? reason = status switch {
+			return status switch {
 				BioManualValidationStatuses.Expired => BioManualValidationClosedReasons.Expired,
 				BioManualValidationStatuses.Abandoned => BioManualValidationClosedReasons.Abandoned,
 				_ => null,
 			};
-			return reason;
 		}
 		return null;
 	}

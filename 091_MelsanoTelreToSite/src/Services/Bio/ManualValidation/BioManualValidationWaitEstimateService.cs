@@ -120,8 +120,7 @@ public partial class BioManualValidationWaitEstimateService {
 		// Analysts whose last poll is older than the presence timeout are treated as gone even if
 		// their status is still Online.
 		DateTime presenceCutoffUtc = (timeProvider.Now - bioConfig.Value.ManualValidation.AnalystPresenceTimeout).UtcDateTime;
-		int count = await dbContext.BioManualValidationAnalysts.Where(a => a.StatusCode == onlineCode && a.DateLastPollUtc >= presenceCutoffUtc).CountAsync();
-		return count;
+		return await dbContext.BioManualValidationAnalysts.Where(a => a.StatusCode == onlineCode && a.DateLastPollUtc >= presenceCutoffUtc).CountAsync();
 	}
 
 	/// <summary>
@@ -139,13 +138,12 @@ public partial class BioManualValidationWaitEstimateService {
 		DateTime validationTimeoutCutoffUtc = (timeProvider.Now - settings.ValidationTimeout - settings.TimeoutGracePeriod).UtcDateTime;
 		Guid validationId = validation.Id;
 		DateTime dateEnqueuedUtc = validation.DateEnqueuedUtc;
-		int count = await dbContext
+		return await dbContext
 			.BioManualValidations
 			.Where(v => v.StatusCode == pendingCode || v.StatusCode == inAnalysisCode)
 			.Where(v => v.DateEnqueuedUtc >= validationTimeoutCutoffUtc && v.DateEnqueuedUtc < dateEnqueuedUtc)
 			.Where(v => v.Id != validationId)
 			.CountAsync();
-		return count;
 	}
 
 	/// <summary>

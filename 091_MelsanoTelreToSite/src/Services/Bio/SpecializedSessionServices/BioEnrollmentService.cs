@@ -523,7 +523,7 @@ namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices
             {
                 throw new NotImplementedException();
             }
-            var model = new BioEnrollmentSessionStatusModel
+            return new BioEnrollmentSessionStatusModel
             {
                 SessionId = session.Id,
                 LivenessStatus = livenessStatus,
@@ -536,7 +536,6 @@ namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices
                 ResultDataAvailable = session.HasResultBlob,
                 Failure = session.Failure,
             };
-            return model;
         }
 
         /// <inheritdoc/>

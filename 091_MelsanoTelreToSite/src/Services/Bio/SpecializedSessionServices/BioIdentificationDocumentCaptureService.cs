@@ -108,14 +108,13 @@ public class BioIdentificationDocumentCaptureService(
     {
         // Once a result blob exists (ResultBlobVersion > 0), image URLs come from the stored
         // result. Otherwise the document is loaded from the provider.
-        var model = new BioSessionSensitiveDataModel
+        return new BioSessionSensitiveDataModel
         {
             Document = session.ResultBlobVersion > 0 ?
                 this.GetSessionSensitiveDataFromResult(
                     session, await this.bioSessionsRepository.GetBioSessionResultDataAsync(session)) :
                 await GetCapturedDocumentSensitiveDataFromSessionAsync(session)
         };
-        return model;
     }
 
     public BioSensitiveIdentificationDocumentDataModel?

@@ -314,7 +314,7 @@ namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices
                 throw new ApiException(ErrorCodesV2.Unsupported, $"Identification session expected", null, null);
             }
 
-            var result = new BioIdentificationSessionStatusModel
+            return new BioIdentificationSessionStatusModel
             {
                 SessionId = session.Id,
                 Success = session.SuccessIfEnded,
@@ -323,7 +323,6 @@ namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices
                 IdentifiedSubjectIdentifier = session.SubjectIdentifier,
                 ResultDataAvailable = session.HasResultBlob
             };
-            return result;
         }
 
         protected override Task GenerateResultReportAsync(BioIdentificationSession session, Stream outStream, bool forceRegeneration)
@@ -348,8 +347,7 @@ namespace Melsano.TelreTo.Site.Services.Bio.SpecializedSessionServices
         {
             var sub = await subscriptionCache.GetAsync(session.SubscriptionId);
             ensureIdentificationsEnabled(sub);
-            var records = await faceTecAbisService.EnrollAsync(sub, session, face);
-            return records;
+            return await faceTecAbisService.EnrollAsync(sub, session, face);
         }
 
         /// <summary>

@@ -116,13 +116,11 @@ public class BioLivenessService : SpecializedBioSessionServiceBase<BioLivenessSe
         // throws NotImplementedException.
         if (session.FaceLivenessProvider == FaceLivenessProviders.FaceTec)
         {
-            LoadedFaceReference? face = await _faceTecService.LoadLastCapturedFaceAsync(session, onlySuccessfull, loadData: true);
-            return face;
+            return await _faceTecService.LoadLastCapturedFaceAsync(session, onlySuccessfull, loadData: true);
         }
         else if (session.FaceLivenessProvider == FaceLivenessProviders.FortFace)
         {
-            LoadedFaceReference? face = await _fortFaceService.LoadLastCapturedFaceAsync(session, onlySuccessfull, loadAttemptData: true);
-            return face;
+            return await _fortFaceService.LoadLastCapturedFaceAsync(session, onlySuccessfull, loadAttemptData: true);
         }
         else
         {
@@ -284,7 +282,7 @@ public class BioLivenessService : SpecializedBioSessionServiceBase<BioLivenessSe
             }
         }
 
-        LivenessSessionStatusModel checkerStatusInfo = new()
+        return new()
         {
             SessionId = session.Id,
             Success = session.SuccessIfEnded,
@@ -292,7 +290,6 @@ public class BioLivenessService : SpecializedBioSessionServiceBase<BioLivenessSe
             IdCaptureStatus = await _faceTecService.GetFaceTecIdScanSessionStatusAsync(session),
             ResultDataAvailable = session.HasResultBlob
         };
-        return checkerStatusInfo;
     }
 
     protected override async Task GenerateResultReportAsync(BioLivenessSession session, Stream outStream, bool forceRegeneration)
