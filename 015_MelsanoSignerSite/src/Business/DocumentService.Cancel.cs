@@ -57,7 +57,7 @@ public partial class DocumentService
         if (telrivikConfig.Enabled)
         {
             jobScheduler.Enqueue<ICancelTelrivikSessionsJob>(j =>
-                j.RunForDocumentAsync(doc.SubscriptionId, doc.Id, (Guid?)null, JobCancellationToken.Null));
+                j.RunForDocumentAsync(doc.SubscriptionId, doc.Id, null, JobCancellationToken.Null));
         }
     }
 }

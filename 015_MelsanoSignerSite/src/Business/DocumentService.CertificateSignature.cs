@@ -276,7 +276,7 @@ namespace Melsano.Signer.Site.Business
 
             // Evidences are built before signing with no ticket. Location and IP therefore come
             // only from the request and ipAddress.
-            var evidences = await GetSignatureEvidencesModelAsync(request.Evidences, ipAddress, (FlowActionDto.FlowActionTicket)null, user, flowAction);
+            var evidences = await GetSignatureEvidencesModelAsync(request.Evidences, ipAddress, null, user, flowAction);
 
             // Create the certificate with key for the signature and use it
             var signerCert = new PKCertificateWithKey(pkCert, certificateService.GetHsmPrivateKey(certificate, request.HsmPin));

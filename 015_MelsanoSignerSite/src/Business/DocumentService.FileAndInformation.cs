@@ -523,7 +523,7 @@ namespace Melsano.Signer.Site.Business {
 
             // On an active document, a null ExpirationDate in the request clears the expiration.
             DateTimeOffset? newExpirationDate = isDocumentInStatusToValidateExpirationDate
-                ? (request.ExpirationDate != null ? getExpirationDate(request.ExpirationDate.Value.DateTime) : (DateTimeOffset?)null)
+                ? (request.ExpirationDate != null ? getExpirationDate(request.ExpirationDate.Value.DateTime) : null)
                 : document.ExpirationDate;
 
             if (isDocumentInStatusToValidateExpirationDate && newExpirationDate != document.ExpirationDate) {

@@ -244,7 +244,7 @@ public partial class ElectronicSignatureAuthenticationService
         {
             case BioSessionTypes.Liveness:
                 var completeLivenessSessionStatus = await restBioService.CompleteLivenessSessionAsync(completeTicket);
-                completeStatusModel = completeLivenessSessionStatus as BioSessionStatusModel;
+                completeStatusModel = completeLivenessSessionStatus;
 
                 if (completeLivenessSessionStatus.Success == true)
                 {
@@ -267,7 +267,7 @@ public partial class ElectronicSignatureAuthenticationService
                 break;
             case BioSessionTypes.IdentificationDocumentCapture:
                 var completeIdentificationDocumentCaptureSessionStatus = await restBioService.CompleteIdentificationDocumentCaptureSessionAsync(completeTicket);
-                completeStatusModel = completeIdentificationDocumentCaptureSessionStatus as BioSessionStatusModel;
+                completeStatusModel = completeIdentificationDocumentCaptureSessionStatus;
                 if (completeIdentificationDocumentCaptureSessionStatus.Success == true && !completeIdentificationDocumentCaptureSessionStatus.ResultDataAvailable)
                 {
                     throw new InvalidOperationException("Expected result data being available on bio server");

@@ -125,7 +125,7 @@ public class PaymentGatewayOperationService
 	/// The repository value is taken as UTC and given a zero offset.
 	/// </summary>
 	private static DateTimeOffset? toOffset(DateTime? utc) =>
-		utc.HasValue ? (DateTimeOffset?)new DateTimeOffset(utc.Value, TimeSpan.Zero) : null;
+		utc.HasValue ? new DateTimeOffset(utc.Value, TimeSpan.Zero) : null;
 
 	private static string? truncate(string? value, int maxLength) =>
 		value is not null && value.Length > maxLength ? value.Substring(0, maxLength) : value;

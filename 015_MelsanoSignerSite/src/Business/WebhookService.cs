@@ -990,7 +990,7 @@ public class WebhookService
         var type = eventType ?? WebhookTypes.Test;
 
         var data = type == WebhookTypes.Test
-            ? (object)new WebhookTestModel
+            ? new WebhookTestModel
             {
                 OrganizationId = subscription.Id,
                 WebhookId = webhookId,

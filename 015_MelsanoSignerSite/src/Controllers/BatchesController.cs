@@ -238,7 +238,7 @@ public class BatchesController : BusinessController
 		// The model below is built from the same batch instance passed here. It therefore shows
 		// whatever state the service left on that instance when this call returned.
 		await this.batchService.StartSignatureCompletionAsync(batch, request, this.RemoteIpAddress);
-		return this.modelConverter.ToModel((DocumentBatch)batch);
+		return this.modelConverter.ToModel(batch);
 	}
 
 	/// <summary>
@@ -296,7 +296,7 @@ public class BatchesController : BusinessController
 		request.Ticket = await this.documentService.ResolveGroupLinkBatchTicketAsync(request.Ticket, request.UserId, forceGenerate: true);
 
 		var batch = await this.batchService.CreatePublicSignatureBatchAsync(request);
-		var model = this.modelConverter.ToModel((DocumentBatch)batch);
+		var model = this.modelConverter.ToModel(batch);
 		return model;
 	}
 

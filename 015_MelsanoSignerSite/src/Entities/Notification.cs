@@ -65,7 +65,7 @@ public class Notification
     {
         get => StatusUpdateDate?.UtcDateTime;
         // Null stays null; any other value is read as UTC with a zero offset.
-        set => StatusUpdateDate = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : (DateTimeOffset?)null;
+        set => StatusUpdateDate = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null;
     }
 
     /// <summary>
@@ -144,7 +144,7 @@ public class Notification
         get => SendDate?.UtcDateTime;
         // SendDate being set is what makes the derived Status Sent when no status is persisted, so
         // clearing it moves the notification back to PlannedToSend.
-        set => SendDate = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : (DateTimeOffset?)null;
+        set => SendDate = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null;
     }
 
     /// <summary>

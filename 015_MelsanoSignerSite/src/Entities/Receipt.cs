@@ -33,7 +33,7 @@ namespace Melsano.Signer.Site.Entities
         {
             // A null column leaves PendingAction null, and only a non-null code is decoded, so
             // rows without a pending action round-trip unchanged.
-            set => PendingAction = value == null ? null : (ReceiptPendingActionTypes?)EnumEncoding.GetValue<ReceiptPendingActionTypes>(value);
+            set => PendingAction = value == null ? null : EnumEncoding.GetValue<ReceiptPendingActionTypes>(value);
             get => PendingAction == null ? null : EnumEncoding.GetCode(PendingAction.Value);
         }
 
@@ -46,7 +46,7 @@ namespace Melsano.Signer.Site.Entities
         [MaxLength(11)]
         public string FlowStatusCode
         {
-            set => FlowStatus = value == null ? null : (FlowReceiptStatus?)EnumEncoding.GetValue<FlowReceiptStatus>(value);
+            set => FlowStatus = value == null ? null : EnumEncoding.GetValue<FlowReceiptStatus>(value);
             get => FlowStatus == null ? null : EnumEncoding.GetCode(FlowStatus.Value);
         }
 

@@ -412,7 +412,7 @@ public class TelrivikService
         // below are multiples of it.
         var centimeters = 28.347476094276093;
 
-        var paperWidth = (float)PdfStructureUtils.GetPageSize(pdf, stampPage).Item1;
+        var paperWidth = PdfStructureUtils.GetPageSize(pdf, stampPage).Item1;
 
         var margin = 1 * centimeters;
 
