@@ -30,8 +30,7 @@ namespace Melsano.Signer.Site.Business
         {
             // The comparison runs in the database, so its case sensitivity follows the column's
             // collation.
-            var blocked = await dbContext.BlockedRecipients.AnyAsync(r => r.Recipient == recipient);
-            return blocked;
+            return await dbContext.BlockedRecipients.AnyAsync(r => r.Recipient == recipient);
         }
 
         public async Task CreateAsync(string recipient, string? ip)

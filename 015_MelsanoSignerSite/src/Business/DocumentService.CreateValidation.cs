@@ -283,8 +283,7 @@ namespace Melsano.Signer.Site.Business
             if (string.IsNullOrEmpty(storageId))
                 return null;
 
-            var settings = await jsonService.GetOrganizationTagsSettingsAsync(storageId);
-            return settings;
+            return await jsonService.GetOrganizationTagsSettingsAsync(storageId);
         }
         async Task validateTagRequirementAsync(Subscription sub, List<DocumentTagData>? tags, DocumentValidationOverrides? overrides)
         {

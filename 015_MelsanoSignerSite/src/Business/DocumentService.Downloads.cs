@@ -341,8 +341,7 @@ public partial class DocumentService
 
         return events.ConvertAll(e =>
         {
-            var r = mc.ToModel(e);
-            return r;
+            return mc.ToModel(e);
         });
     }
 

@@ -379,10 +379,8 @@ public partial class DocumentService
             searchParams.QueryType = DocumentQueryTypes.ImmutableId;
         }
 
-        var response =
-            await documentRepository.SelectRecoverablePaginatedAsync(restorationScope, searchParams, isDeleted,
+        return await documentRepository.SelectRecoverablePaginatedAsync(restorationScope, searchParams, isDeleted,
                 business.CurrentAgent.Id);
-        return response;
     }
 
     /// <summary>

@@ -71,8 +71,7 @@ public class DocxService
     private WordprocessingDocument openDocx(Stream file, bool isEditable)
     {
         try {
-            var d = WordprocessingDocument.Open(file, isEditable);
-            return d;
+            return WordprocessingDocument.Open(file, isEditable);
         }
         catch (Exception e) when (
             e is DocumentFormat.OpenXml.Packaging.OpenXmlPackageException

@@ -151,8 +151,7 @@ public partial class ElectronicSignatureAuthenticationService
         var user = business.UserAgent();
         var flowAction = await getFlowActionAndValidateAllowedUsersAsync(flowActionId, user, true);
 
-        var response = await generateElectronicSignatureBioSessionAsync(flowAction, user, flowAction.Document, sessionType);
-        return response;
+        return await generateElectronicSignatureBioSessionAsync(flowAction, user, flowAction.Document, sessionType);
     }
 
     public async Task<ElectronicSignatureStartBioSessionResponse> PublicGenerateFlowActionBioSessionAsync(string ticket, string sessionType)
@@ -164,15 +163,13 @@ public partial class ElectronicSignatureAuthenticationService
         var flowAction = await flowActionRepository.SelectByIdAsync(ticketData.FlowActionId, true);
         var user = flowActionService.GetActionUser(flowAction, ticketData.RuleUserId);
 
-        var response = await generateElectronicSignatureBioSessionAsync(flowAction, user, flowAction.Document, sessionType);
-        return response;
+        return await generateElectronicSignatureBioSessionAsync(flowAction, user, flowAction.Document, sessionType);
     }
 
     private async Task<ElectronicSignatureStartBioSessionResponse> generateElectronicSignatureBioSessionAsync(FlowAction flowAction, User user, Document doc, string sessionType)
     {
         var requiredAuths = await flowActionService.ValidateBasicElectronicSignatureDataAsync(flowAction, user, doc);
-        var response = await generateElectronicSignatureBioSessionAsync(flowAction, user, doc, batch: null, sessionType, requiredAuths.RequireLiveness, requiredAuths.RequireIdScan);
-        return response;
+        return await generateElectronicSignatureBioSessionAsync(flowAction, user, doc, batch: null, sessionType, requiredAuths.RequireLiveness, requiredAuths.RequireIdScan);
     }
 
     public async Task<ElectronicSignatureStartBioSessionResponse> GenerateElectronicSignatureBatchBioSessionAsync(ElectronicSignatureBatch batch, ElectronicSignatureBatchArguments documentsBatch, string sessionType)
@@ -181,8 +178,7 @@ public partial class ElectronicSignatureAuthenticationService
 
         var doc = await documentRepository.SelectByIdAsync(documentsBatch.Documents[0].DocumentId);
 
-        var response = await generateElectronicSignatureBioSessionAsync(null, user, doc, batch, sessionType, batch.RequireLiveness, batch.RequireIdScan);
-        return response;
+        return await generateElectronicSignatureBioSessionAsync(null, user, doc, batch, sessionType, batch.RequireLiveness, batch.RequireIdScan);
     }
 
     private async Task<ElectronicSignatureStartBioSessionResponse> generateElectronicSignatureBioSessionAsync(FlowAction flowAction, User user, Document doc, ElectronicSignatureBatch batch, string sessionTypeStr, bool requiresLiveness, bool requiresIdScan)

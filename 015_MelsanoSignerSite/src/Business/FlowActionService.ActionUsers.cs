@@ -55,7 +55,7 @@ public partial class FlowActionService
 
         // Rule types pick their member by rule-user Id; a ruleUserId that matches no member throws
         // instead of returning null.
-        var user = flowAction switch
+        return flowAction switch
         {
             Signer signer => signer.User,
             Approver approver => approver.User,
@@ -63,7 +63,6 @@ public partial class FlowActionService
             ApproverRule approverRule => GetApproverRuleUser(approverRule, ruleUserId).User,
             _ => throw new NotSupportedException($"Unsupported type: {flowAction.GetType()}"),
         };
-        return user;
     }
 
     public bool IsCentralizedTicket(string ticket)
@@ -114,7 +113,7 @@ public partial class FlowActionService
         if (flowAction == null)
             throw exception.Api(ErrorCodes.FlowActionNotFound);
 
-        var phone = flowAction switch
+        return flowAction switch
         {
             Signer signer => signer.Phone,
             SignRule signRule => GetSignRuleUser(signRule, ruleUserId).Phone,
@@ -122,7 +121,6 @@ public partial class FlowActionService
             ApproverRule _ => null,
             _ => throw new NotSupportedException($"Unsupported type: {flowAction.GetType()}"),
         };
-        return phone;
     }
 
     /// <summary>
@@ -134,7 +132,7 @@ public partial class FlowActionService
         if (flowAction == null)
             throw exception.Api(ErrorCodes.FlowActionNotFound);
 
-        var phone = flowAction switch
+        return flowAction switch
         {
             Signer signer => signer.Phone,
             SignRule signRule => GetSignRuleUserByUserId(signRule, userId).Phone,
@@ -142,7 +140,6 @@ public partial class FlowActionService
             ApproverRule _ => null,
             _ => throw new NotSupportedException($"Unsupported type: {flowAction.GetType()}"),
         };
-        return phone;
     }
 
     public SignRuleUser GetSignRuleUser(SignRule signRule, Guid? ruleUserId)
@@ -191,7 +188,7 @@ public partial class FlowActionService
         if (flowAction == null)
             throw exception.Api(ErrorCodes.FlowActionNotFound);
 
-        var emailAddress = flowAction switch
+        return flowAction switch
         {
             Signer signer => signer.EmailAddress ?? signer.User.EmailAddress,
             SignRule signRule => GetSignRuleUserEmail(signRule, ruleUserId),
@@ -199,7 +196,6 @@ public partial class FlowActionService
             ApproverRule approverRule => GetApproverRuleUserEmail(approverRule, ruleUserId),
             _ => throw new NotSupportedException($"Unsupported type: {flowAction.GetType()}"),
         };
-        return emailAddress;
     }
 
     public void ValidateIsPendingForUser(FlowAction flowAction, User user)

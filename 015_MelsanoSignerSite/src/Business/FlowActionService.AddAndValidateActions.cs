@@ -29,8 +29,7 @@ public partial class FlowActionService
         // Observers are optional here; a null list adds nobody.
         if (observers is not null) participants.AddRange(observers.Select(o => o.User));
 
-        var usersDict = await userService.FindOrCreateParticipantsAsync(participants, disablePendingActionNotifications, subscription, true);
-        return usersDict;
+        return await userService.FindOrCreateParticipantsAsync(participants, disablePendingActionNotifications, subscription, true);
     }
 
     public void AddActions<T>(Document doc, List<T> actionsToAdd, List<ObserverCreateModel> observersToAdd, Dictionary<Guid, User> usersDict, Agent? docCreator = null, string? fileUploadId = null) where T : FlowActionCreateModel

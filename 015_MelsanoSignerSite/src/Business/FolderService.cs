@@ -484,13 +484,11 @@ namespace Melsano.Signer.Site.Business
                 if (currentUser != null)
                 {
                     var rolesFromSubscription = claims.GetRoles<Roles>(folderSubscription.Id);
-                    var folder = await folderRepository.CreateAsync(newFolderName, folderSubscription.Id, currentUser.Id, rolesFromSubscription, null, false, null);
-                    return folder;
+                    return await folderRepository.CreateAsync(newFolderName, folderSubscription.Id, currentUser.Id, rolesFromSubscription, null, false, null);
                 }
                 else
                 {
-                    var folder = await folderRepository.CreateAsync(newFolderName, folderSubscription.Id, null, null, null, false, null);
-                    return folder;
+                    return await folderRepository.CreateAsync(newFolderName, folderSubscription.Id, null, null, null, false, null);
                 }
             }
 

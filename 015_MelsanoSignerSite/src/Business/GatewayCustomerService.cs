@@ -57,8 +57,7 @@ namespace Melsano.Signer.Site.Business
 
             try
             {
-                var creditcard = await paymentGatewayService.CreateCustomerCreditcardAsync(gatewayCustomer, request.CreditcardToken, billingIdentificationJsonStorageId, request.SetAsDefault, null, saveChanges);
-                return creditcard;
+                return await paymentGatewayService.CreateCustomerCreditcardAsync(gatewayCustomer, request.CreditcardToken, billingIdentificationJsonStorageId, request.SetAsDefault, null, saveChanges);
             }
             catch (PaymentGatewayException e)
             {

@@ -681,8 +681,7 @@ namespace Melsano.Signer.Site.Business
         {
             byte[] detailsContent = await blobStorage.GetAsync(BlobStorageFolders.InvoiceDetailsJson, invoice.DetailsJsonStorageId);
 
-            InvoiceDetailsDto details = InvoiceDetailsDto.Deserialize(detailsContent);
-            return details;
+            return InvoiceDetailsDto.Deserialize(detailsContent);
         }
 
         /// <summary>

@@ -1524,30 +1524,26 @@ namespace Melsano.Signer.Site.Business
             switch (userNotificationDto.Type)
             {
                 case ParticipantNotificationType.FlowActionSigner:
-                    var pendingSignatureNotifications = concludedDocuments
+                    return concludedDocuments
                         ? await notificationRepository.CreateDocumentConcludedNotificationsAsync(doc, user)
                         : await notificationRepository.CreatePendingSignatureNotificationsAsync(doc,
                         userNotificationDto.FlowActionId!.Value, user, userNotificationDto.RecipientType, userNotificationDto.RuleUserId);
-                    return pendingSignatureNotifications;
 
                 case ParticipantNotificationType.FlowActionApprover:
-                    var pendingApprovalNotifications = concludedDocuments
+                    return concludedDocuments
                         ? await notificationRepository.CreateDocumentConcludedNotificationsAsync(doc, user)
                         : await notificationRepository.CreatePendingApprovalNotificationsAsync(doc,
                             user, userNotificationDto.FlowActionId!.Value, approverRuleUserId: userNotificationDto.RuleUserId);
-                    return pendingApprovalNotifications;
 
                 case ParticipantNotificationType.Observer:
-                    var observerNotifications = concludedDocuments
+                    return concludedDocuments
                         ? await notificationRepository.CreateDocumentConcludedNotificationsAsync(
                             doc, user.EmailAddress, user.UserId, socialNameFormatter.GetDisplayName(user), userNotificationDto.ObserverId!.Value)
                         : await notificationRepository.CreateAddedObserverNotificationsAsync(doc, user, userNotificationDto.ObserverId!.Value);
-                    return observerNotifications;
                 case ParticipantNotificationType.DocumentCreator:
                     if (concludedDocuments)
                     {
-                        var creatorNotifications = await notificationRepository.CreateDocumentConcludedNotificationsAsync(doc, user.EmailAddress, user.UserId, socialNameFormatter.GetDisplayName(user));
-                        return creatorNotifications;
+                        return await notificationRepository.CreateDocumentConcludedNotificationsAsync(doc, user.EmailAddress, user.UserId, socialNameFormatter.GetDisplayName(user));
                     }
                     break;
             }

@@ -184,10 +184,9 @@ namespace Melsano.Signer.Site.Business
             var reminderSettings = string.IsNullOrEmpty(setting?.Value)
                 ? null
                 : await _jsonService.GetReminderSettingsAsync(setting.Value);
-            var notificationPeriodInDays = reminderSettings is not null
+            return reminderSettings is not null
                 ? reminderSettings.PeriodInDays
                 : reminderConfig.DefaultReminderPeriodInDays;
-            return notificationPeriodInDays;
         }
     }
 }

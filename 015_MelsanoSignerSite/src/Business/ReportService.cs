@@ -105,10 +105,9 @@ namespace Melsano.Signer.Site.Business
             {
                 queryParameters["filename"] = filename;
             }
-            var ticketLocation = accessTicketProvider.GetDownloadLink($"/api/reports/{id}",
+            return accessTicketProvider.GetDownloadLink($"/api/reports/{id}",
                 QueryString.Create(queryParameters)
             );
-            return ticketLocation;
         }
 
         #endregion

@@ -141,8 +141,7 @@ namespace Melsano.Signer.Site.Business
             if (string.IsNullOrEmpty(strId))
                 return null;
 
-            var image = await signatureImageRepository.SelectByIdAsync(new Guid(strId), true);
-            return image;
+            return await signatureImageRepository.SelectByIdAsync(new Guid(strId), true);
         }
 
         /// <summary>
@@ -196,8 +195,7 @@ namespace Melsano.Signer.Site.Business
             //user logged might not be the same user that is signing
             var user = flowActionService.GetActionUser(action, ticketData.RuleUserId);
 
-            var result = await GetDefaultSignatureImageModelAsync(user, action.Document.SubscriptionId);
-            return result;
+            return await GetDefaultSignatureImageModelAsync(user, action.Document.SubscriptionId);
         }
 
         /// <summary>

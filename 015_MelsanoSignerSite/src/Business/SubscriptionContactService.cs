@@ -30,8 +30,7 @@ public class SubscriptionContactService(
 
     public async Task<PaginatedSearchResponse<ContactModel>> SelectPaginatedContactsAsync(Guid subscriptionId, PaginatedSearchParams searchParams)
     {
-        var result = await subscriptionContactRepository.SelectPaginatedContactsAsync(subscriptionId, searchParams);
-        return result;
+        return await subscriptionContactRepository.SelectPaginatedContactsAsync(subscriptionId, searchParams);
     }
 
     public async Task<PaginatedSearchResponse<ParticipantSearchItem>> SearchParticipantsAsync(Guid subscriptionId, AdvancedSearchParameters searchParams)
@@ -66,8 +65,7 @@ public class SubscriptionContactService(
 
     public async Task<ContactModel> GetContactAsync(Guid subscriptionId, Guid contactId)
     {
-        var result = await subscriptionContactRepository.GetContactAsync(subscriptionId, contactId);
-        return result;
+        return await subscriptionContactRepository.GetContactAsync(subscriptionId, contactId);
     }
 
     public async Task<ContactModel> CreateContactAsync(Guid subscriptionId, CreateContactRequest request)

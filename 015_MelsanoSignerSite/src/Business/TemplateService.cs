@@ -331,8 +331,7 @@ public class TemplateService
     public async Task<MemoryStream> FillFieldsFileAsync(MemoryStream file, Dictionary<string, string> valuesDictionary)
     {
         var fieldsFilledFileContent = this.docxService.ReplaceKeysWithValues(file, valuesDictionary);
-        var pdfContent = await this.ConvertToPDFAsync(fieldsFilledFileContent);
-        return pdfContent;
+        return await this.ConvertToPDFAsync(fieldsFilledFileContent);
     }
 
     public async Task<MemoryStream> ConvertToPDFAsync(MemoryStream file)

@@ -195,8 +195,7 @@ namespace Melsano.Signer.Site.Business
                 CreatedBySubscriptionId = data.CreatedBySubscriptionId
             };
 
-            User user = await business.CreateUserAsync(userData);
-            return user;
+            return await business.CreateUserAsync(userData);
         }
 
         /// <summary>
@@ -964,8 +963,7 @@ namespace Melsano.Signer.Site.Business
 
         public async Task<string> SetAuthenticatorAsync()
         {
-            string id = await userRepository.SetAuthenticatorAsync(business.UserAgent());
-            return id;
+            return await userRepository.SetAuthenticatorAsync(business.UserAgent());
         }
 
         /// <summary>

@@ -59,8 +59,7 @@ public class BatchesController : BusinessController
 		var batch = await this.batchService.CreateSignatureBatchAsync(request);
 		// The cast selects the DocumentBatch overload of ToModel, because the service's return
 		// value does not have that static type.
-		var model = this.modelConverter.ToModel((DocumentBatch)batch);
-		return model;
+		return this.modelConverter.ToModel((DocumentBatch)batch);
 	}
 
 	/// <summary>
@@ -75,8 +74,7 @@ public class BatchesController : BusinessController
 		var batch = await this.batchService.CreateElectronicSignatureBatchAsync(request, false);
 		// No ticket is passed for batches created by an authenticated caller. The public creation
 		// path below passes its resolved ticket instead.
-		var model = await this.batchService.GetElectronicSignatureBatchModelAsync(batch, null);
-		return model;
+		return await this.batchService.GetElectronicSignatureBatchModelAsync(batch, null);
 	}
 
 	/// <summary>
@@ -89,8 +87,7 @@ public class BatchesController : BusinessController
 	public async Task<DocumentBatchModel> StartElectronicSignatureBatchAsync(BatchElectronicSignatureRequest request, Guid id)
 	{
 		var batch = await this.batchService.StartElectronicSignatureBatchAsync(id, base.RemoteIpAddress, request);
-		var model = this.modelConverter.ToModel(batch);
-		return model;
+		return this.modelConverter.ToModel(batch);
 	}
 
 	[AllowAnonymous]
@@ -98,8 +95,7 @@ public class BatchesController : BusinessController
 	[Microsoft.AspNetCore.RateLimiting.EnableRateLimiting("FixedRequestsWindowPerIP")]
 	public async Task<SendAuthenticationCodeResponse> SendElectronicSignatureAuthenticationCodeAsync([FromRoute] Guid id, [FromBody] BaseSendAuthenticationCodeRequest request)
 	{
-		var model = await this.batchService.SendElectronicSignatureBatchAuthenticationCodeAsync(id, request.Resend, request.RecipientType);
-		return model;
+		return await this.batchService.SendElectronicSignatureBatchAuthenticationCodeAsync(id, request.Resend, request.RecipientType);
 	}
 
 	[AllowAnonymous]
@@ -118,8 +114,7 @@ public class BatchesController : BusinessController
 	[Microsoft.AspNetCore.RateLimiting.EnableRateLimiting("FixedRequestsWindowPerIP")]
 	public async Task<ElectronicSignaturePixAuthenticationResponse> GenerateElectronicSignaturePixAuthenticationAsync([FromRoute] Guid id)
 	{
-		var response = await this.batchService.GenerateElectronicSignatureBatchPixAuthenticationAsync(id);
-		return response;
+		return await this.batchService.GenerateElectronicSignatureBatchPixAuthenticationAsync(id);
 	}
 
 	[AllowAnonymous]
@@ -127,8 +122,7 @@ public class BatchesController : BusinessController
 	[Microsoft.AspNetCore.RateLimiting.EnableRateLimiting("FixedRequestsWindowPerIP")]
 	public async Task<ElectronicSignatureStartBioSessionResponse> GenerateElectronicSignatureBioSessionAsync([FromRoute] Guid id, [FromBody] BatchElectronicSignatureStartBioSessionRequest request)
 	{
-		var model = await this.batchService.GenerateElectronicSignatureBatchBioSessionAsync(id, request);
-		return model;
+		return await this.batchService.GenerateElectronicSignatureBatchBioSessionAsync(id, request);
 	}
 
 	[AllowAnonymous]
@@ -148,8 +142,7 @@ public class BatchesController : BusinessController
 		// Anonymous routes load the batch by id alone. The authenticated routes below use the
 		// GetMy lookups instead.
 		var batch = await this.batchRepository.GetElectronicSignatureBatchAsync(id);
-		var model = await this.batchService.GetElectronicSignatureBatchResultsAsync(batch);
-		return model;
+		return await this.batchService.GetElectronicSignatureBatchResultsAsync(batch);
 	}
 
 	[HttpGet("restorations/{id}/results")]
@@ -158,31 +151,27 @@ public class BatchesController : BusinessController
 		// Authenticated route, so it uses the GetMy lookup rather than the plain id lookup used by
 		// the anonymous results route.
 		var batch = await this.batchRepository.GetMyRestorationBatchAsync(id);
-		var model = await this.batchService.GetRestorationBatchResultsAsync(batch);
-		return model;
+		return await this.batchService.GetRestorationBatchResultsAsync(batch);
 	}
 
 	[HttpGet]
 	public async Task<PaginatedSearchResponse<DocumentBatchModel>> GetDocumentBatches([FromQuery] PaginatedSearchParams searchParams)
 	{
-		var response = await this.batchRepository.GetBatchesPaginatedAsync(searchParams);
-		return response;
+		return await this.batchRepository.GetBatchesPaginatedAsync(searchParams);
 	}
 
 	[HttpGet("signatures/{id}/arguments")]
 	public async Task<SignatureBatchArgumentsModel> GetSignatureBatchArgumentsAsync([FromRoute] Guid id)
 	{
 		var batch = await this.batchRepository.GetMySignatureBatchAsync(id);
-		var model = await this.batchService.GetArgumentsModelAsync(batch);
-		return model;
+		return await this.batchService.GetArgumentsModelAsync(batch);
 	}
 
 	[HttpGet("electronic-signatures/{id}/arguments")]
 	public async Task<ElectronicSignatureBatchArgumentsModel> GetElectronicSignatureBatchArgumentsAsync([FromRoute] Guid id)
 	{
 		var batch = await this.batchRepository.GetMyElectronicSignatureBatchAsync(id);
-		var model = await this.batchService.GetArgumentsModelAsync(batch);
-		return model;
+		return await this.batchService.GetArgumentsModelAsync(batch);
 	}
 
 	[HttpGet("ongoing")]
@@ -190,8 +179,7 @@ public class BatchesController : BusinessController
 	{
 		var batches = await this.batchRepository.GetOngoingBatchesAsync();
 		// Each batch is converted one by one. No ongoing batches yields an empty list, not null.
-		var models = batches.ConvertAll(b => this.modelConverter.ToModel(b));
-		return models;
+		return batches.ConvertAll(b => this.modelConverter.ToModel(b));
 	}
 
 	/// <summary>
@@ -202,8 +190,7 @@ public class BatchesController : BusinessController
 	{
 		var ongoingBatches = await this.batchRepository.GetOngoingBatchesAsync();
 		// The service filters the ongoing batches by the requested document ids.
-		var models = await this.batchService.GetSignatureBatchesDocumentsAsync(ongoingBatches, request.DocumentIds);
-		return models;
+		return await this.batchService.GetSignatureBatchesDocumentsAsync(ongoingBatches, request.DocumentIds);
 	}
 
 	[AllowAnonymous]
@@ -213,8 +200,7 @@ public class BatchesController : BusinessController
 	{
 		// Anonymous progress lookup keyed only by the batch id, rate-limited per IP.
 		var batch = await this.batchRepository.GetBatchAsync(id);
-		var model = this.modelConverter.ToModel(batch);
-		return model;
+		return this.modelConverter.ToModel(batch);
 	}
 
 	/// <summary>
@@ -265,8 +251,7 @@ public class BatchesController : BusinessController
 	public async Task<BatchStepResult<StartSignatureResponse>> GetToSignHashesAsync([FromRoute] Guid id)
 	{
 		var batch = await this.batchRepository.GetSignatureBatchAsync(id);
-		var model = await this.batchService.GetBatchToSignHashesAsync(batch);
-		return model;
+		return await this.batchService.GetBatchToSignHashesAsync(batch);
 	}
 
 	[AllowAnonymous]
@@ -275,15 +260,13 @@ public class BatchesController : BusinessController
 	public async Task<BatchStepResult<CompleteSignatureResponse>> GetCompletedDocumentsAsync([FromRoute] Guid id)
 	{
 		var batch = await this.batchRepository.GetSignatureBatchAsync(id);
-		var toSignModel = await this.batchService.GetBatchCompletedDocumentsAsync(batch, true);
-		return toSignModel;
+		return await this.batchService.GetBatchCompletedDocumentsAsync(batch, true);
 	}
 
 	[HttpGet("documents")]
 	public async Task<List<BatchDocumentList>> GetDocumentListFromParams([FromQuery] DocumentListParameters listParameters)
 	{
-		var docs = await this.batchService.GetBatchDocumentsByParamsAsync(listParameters);
-		return docs;
+		return await this.batchService.GetBatchDocumentsByParamsAsync(listParameters);
 	}
 
 	[AllowAnonymous]
@@ -296,8 +279,7 @@ public class BatchesController : BusinessController
 		request.Ticket = await this.documentService.ResolveGroupLinkBatchTicketAsync(request.Ticket, request.UserId, forceGenerate: true);
 
 		var batch = await this.batchService.CreatePublicSignatureBatchAsync(request);
-		var model = this.modelConverter.ToModel(batch);
-		return model;
+		return this.modelConverter.ToModel(batch);
 	}
 
 	[AllowAnonymous]
@@ -310,7 +292,6 @@ public class BatchesController : BusinessController
 
 		// Unlike the authenticated creation, the resolved ticket is passed along when building the
 		// model.
-		var model = await this.batchService.GetElectronicSignatureBatchModelAsync(batch, request.Ticket);
-		return model;
+		return await this.batchService.GetElectronicSignatureBatchModelAsync(batch, request.Ticket);
 	}
 }

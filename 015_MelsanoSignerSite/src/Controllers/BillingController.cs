@@ -151,8 +151,7 @@ public class BillingController : BusinessController
 			settings.PendingBillingPlan.GatewayInvoiceId = pendingInvoice?.Id;
 		}
 
-		var model = mc.ToModel(info, settings, sub, User);
-		return model;
+		return mc.ToModel(info, settings, sub, User);
 	}
 
 	/// <summary>
@@ -202,8 +201,7 @@ public class BillingController : BusinessController
 	{
 		// Anonymous, with no billing-enabled check and no organization. The result does not depend
 		// on the caller.
-		var model = await billingService.GetBillingPlanAsync();
-		return model;
+		return await billingService.GetBillingPlanAsync();
 	}
 
 	/// <summary>

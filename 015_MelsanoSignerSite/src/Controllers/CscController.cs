@@ -62,8 +62,7 @@ namespace Melsano.Signer.Site.Controllers
         public async Task<CscUserCredentialsResponse> GetCscUserCredentials(string provider, string userId)
         {
             CscServiceConfig config = cscConfig.Value.Services[provider];
-            CscUserCredentialsResponse response = await cscService.GetUserCredentialsAsync(config, userId);
-            return response;
+            return await cscService.GetUserCredentialsAsync(config, userId);
         }
 
         [AllowAnonymous]
@@ -71,16 +70,14 @@ namespace Melsano.Signer.Site.Controllers
         public async Task<CscUserCredentialsResponse> GetCscUserCredentialsPublic(string provider, string userId, [FromQuery] string ticket)
         {
             CscServiceConfig config = cscConfig.Value.Services[provider];
-            CscUserCredentialsResponse response = await cscService.GetUserCredentialsAsync(config, userId, ticket);
-            return response;
+            return await cscService.GetUserCredentialsAsync(config, userId, ticket);
         }
 
         [HttpPost("{provider}/users/{userId}/certificates")]
         public async Task<CscUserCertificatesResponse> GetCscUserCertificates(string provider, string userId, CscUserCertificatesRequest request)
         {
             CscServiceConfig config = cscConfig.Value.Services[provider];
-            CscUserCertificatesResponse response = await cscService.GetUserCertificatesAsync(config, userId, request);
-            return response;
+            return await cscService.GetUserCertificatesAsync(config, userId, request);
         }
 
         [AllowAnonymous]
@@ -88,24 +85,21 @@ namespace Melsano.Signer.Site.Controllers
         public async Task<CscUserCertificatesResponse> GetCscUserCertificatesPublic(string provider, string userId, CscUserCertificatesRequest request)
         {
             CscServiceConfig config = cscConfig.Value.Services[provider];
-            CscUserCertificatesResponse response = await cscService.GetUserCertificatesAsync(config, userId, request);
-            return response;
+            return await cscService.GetUserCertificatesAsync(config, userId, request);
         }
 
         [HttpPost("{provider}/documents/{docId}/signature")]
         public async Task<StartSignatureResponse> StartSignature(string provider, Guid docId, CscStartSignatureRequest request)
         {
             CscServiceConfig config = cscConfig.Value.Services[provider];
-            StartSignatureResponse response = await cscService.StartSignatureAsync(config, request, docId);
-            return response;
+            return await cscService.StartSignatureAsync(config, request, docId);
         }
 
         [HttpPost("{provider}/documents/{docId}/signature/completion")]
         public async Task<CompleteSignatureResponse> CompleteSignature(string provider, Guid docId, CscCompleteSignatureRequest request)
         {
             CscServiceConfig config = cscConfig.Value.Services[provider];
-            CompleteSignatureResponse response = await cscService.CompleteSignatureAsync(config, request, docId, RemoteIpAddress);
-            return response;
+            return await cscService.CompleteSignatureAsync(config, request, docId, RemoteIpAddress);
         }
 
         [AllowAnonymous]
@@ -115,8 +109,7 @@ namespace Melsano.Signer.Site.Controllers
             request.Ticket = await documentService.ResolveGroupLinkTicketAsync(request.Ticket, request.UserId, request.FlowActionId, key, true);
 
             CscServiceConfig config = cscConfig.Value.Services[provider];
-            StartSignatureResponse response = await cscService.StartPublicSignatureAsync(config, request, key, RemoteIpAddress);
-            return response;
+            return await cscService.StartPublicSignatureAsync(config, request, key, RemoteIpAddress);
         }
 
         [AllowAnonymous]
@@ -124,40 +117,35 @@ namespace Melsano.Signer.Site.Controllers
         public async Task<CompleteSignatureResponse> CompletePublicSignature(string provider, string key, CscCompleteSignatureRequest request)
         {
             CscServiceConfig config = cscConfig.Value.Services[provider];
-            CompleteSignatureResponse response = await cscService.CompletePublicSignatureAsync(config, request, key, RemoteIpAddress);
-            return response;
+            return await cscService.CompletePublicSignatureAsync(config, request, key, RemoteIpAddress);
         }
 
         [HttpPost("{provider}/terms-of-use/signature")]
         public async Task<StartSignatureResponse> StartTermsOfUseSignature(string provider, TermsOfUseStartCscSignatureRequest request)
         {
             CscServiceConfig config = cscConfig.Value.Services[provider];
-            StartSignatureResponse response = await cscService.StartTermsOfUseSignatureAsync(config, request);
-            return response;
+            return await cscService.StartTermsOfUseSignatureAsync(config, request);
         }
 
         [HttpPost("{provider}/terms-of-use/signature/completion")]
         public async Task<CompleteSignatureResponse> CompleteTermsOfUseSignature(string provider, CscCompleteSignatureRequest request)
         {
             CscServiceConfig config = cscConfig.Value.Services[provider];
-            CompleteSignatureResponse response = await cscService.CompleteTermsOfUseSignatureAsync(config, request, RemoteIpAddress);
-            return response;
+            return await cscService.CompleteTermsOfUseSignatureAsync(config, request, RemoteIpAddress);
         }
 
         [HttpPost("{provider}/fast-signature/batch")]
         public async Task<CscFastSignatureBatchStartResponse> StartFastSignatureBatch(string provider, CscFastSignatureBatchStartRequest request)
         {
             CscServiceConfig config = cscConfig.Value.Services[provider];
-            CscFastSignatureBatchStartResponse response = await cscService.StartFastSignatureBatchAsync(config, request, User);
-            return response;
+            return await cscService.StartFastSignatureBatchAsync(config, request, User);
         }
 
         [HttpPost("{provider}/fast-signature/batch/completion")]
         public async Task<CscFastSignatureBatchCompletionResponse> CompleteFastSignatureBatch(string provider, CscFastSignatureBatchCompletionRequest request)
         {
             CscServiceConfig config = cscConfig.Value.Services[provider];
-            CscFastSignatureBatchCompletionResponse response = await cscService.CompleteFastSignatureBatchAsync(config, request, User);
-            return response;
+            return await cscService.CompleteFastSignatureBatchAsync(config, request, User);
         }
 
         [HttpPost("{provider}/signatures/batch")]

@@ -27,24 +27,21 @@ namespace Melsano.Signer.Site.Controllers
         [HttpPost]
         public async Task<CreateDocumentGroupResponse> Create(CreateDocumentGroupRequest request)
         {
-            var response = await documentService.CreateGroupAsync(request, User);
-            return response;
+            return await documentService.CreateGroupAsync(request, User);
         }
 
         [DocumentedApi]
         [HttpGet("{id}")]
         public async Task<DocumentGroupModel> Get(Guid id)
         {
-            var response = await documentService.GetGroupModelAsync(id, User);
-            return response;
+            return await documentService.GetGroupModelAsync(id, User);
         }
 
         [DocumentedApi]
         [HttpPost("{id}/centralized-link")]
         public async Task<CentralizedLinkResponse> GetCentralizedLink(Guid id, DocumentGroupCentralizedLinkRequest request)
         {
-            var response = await documentService.GetGroupCentralizedLinkAsync(id, request, User);
-            return response;
+            return await documentService.GetGroupCentralizedLinkAsync(id, request, User);
         }
 
         [DocumentedApi]
@@ -53,8 +50,7 @@ namespace Melsano.Signer.Site.Controllers
         [EnableRateLimiting("FixedRequestsWindowPerIP")]
         public async Task<DocumentGroupCentralizedSigningInfoModel> GetCentralizedInfo([FromQuery] string ticket)
         {
-            var response = await documentService.GetGroupCentralizedInfoAsync(ticket);
-            return response;
+            return await documentService.GetGroupCentralizedInfoAsync(ticket);
         }
 
         [AllowAnonymous]
@@ -62,8 +58,7 @@ namespace Melsano.Signer.Site.Controllers
         [EnableRateLimiting("FixedRequestsWindowPerIP")]
         public async Task<DocumentGroupCentralizedTicketResponse> GetCentralizedTicket(DocumentGroupCentralizedTicketRequest request)
         {
-            var response = await documentService.GetGroupLinkTicketAsync(request);
-            return response;
+            return await documentService.GetGroupLinkTicketAsync(request);
         }
     }
 }

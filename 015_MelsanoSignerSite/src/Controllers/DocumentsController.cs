@@ -103,8 +103,7 @@ public class DocumentsController : BusinessController
 	[HttpGet("{id}")]
 	public async Task<DocumentModel> Get(Guid id)
 	{
-		var document = await documentService.GetDocumentModelByIdAsync(id, User);
-		return document;
+		return await documentService.GetDocumentModelByIdAsync(id, User);
 	}
 
 	[HttpGet("{id}/import-data")]
@@ -153,8 +152,7 @@ public class DocumentsController : BusinessController
 
 		await authService.RequirePermissionAsync(User, doc, Permissions.EditSigningFlow);
 
-		var response = await documentService.EditFlowAsync(doc, request, acceptFootnoteVisualRepresentation);
-		return response;
+		return await documentService.EditFlowAsync(doc, request, acceptFootnoteVisualRepresentation);
 	}
 
 	[DocumentedApi]
@@ -183,8 +181,7 @@ public class DocumentsController : BusinessController
 	[DocumentedApi]
 	public async Task<PaginatedSearchResponse<DocumentListModel>> List([FromQuery] DocumentListParameters searchParams)
 	{
-		var paginated = await documentService.ListAsync(searchParams, User);
-		return paginated;
+		return await documentService.ListAsync(searchParams, User);
 	}
 
 	[HttpGet("recent")]
@@ -192,8 +189,7 @@ public class DocumentsController : BusinessController
 		[FromQuery] PaginatedSearchParams searchParams)
 	{
 		var user = BusinessService.UserAgent();
-		var paginated = await documentUserRepository.SelectRecentPaginatedByUserAsync(user.Id, searchParams, User);
-		return paginated;
+		return await documentUserRepository.SelectRecentPaginatedByUserAsync(user.Id, searchParams, User);
 	}
 
 	[HttpGet("recent/pending")]
@@ -234,16 +230,14 @@ public class DocumentsController : BusinessController
 		var doc = await documentRepository.SelectByIdAsync(id);
 
 		await authService.RequirePermissionAsync(User, doc, Permissions.AddAttachments);
-		var att = await attachmentService.CreateAsync(doc, request);
-		return att;
+		return await attachmentService.CreateAsync(doc, request);
 	}
 
 	[HttpPost]
 	[Route("/api/v2/documents")]
 	public async Task<CreateDocumentsResponse> CreateV2(CreateDocumentRequest request)
 	{
-		var models = await documentService.CreateAsync(request, User);
-		return models;
+		return await documentService.CreateAsync(request, User);
 	}
 
 	[HttpPost("generation")]
@@ -256,16 +250,14 @@ public class DocumentsController : BusinessController
 	[HttpPost("import")]
 	public async Task<ImportDocumentBatchResponse> ImportDocumentsAsync(ImportDocumentBatchRequest request)
 	{
-		var models = await documentService.ImportDocumentsAsync(request, User);
-		return models;
+		return await documentService.ImportDocumentsAsync(request, User);
 	}
 
 	[HttpPost("generation/file")]
 	public async Task<DocumentGenerationValidationModel> ValidateGenerateFile(UploadModel request,
 		[FromQuery] bool requireFilename = false, [FromQuery] Guid? templateId = null)
 	{
-		var model = await documentService.ValidateGenerationFileAsync(request, requireFilename, templateId);
-		return model;
+		return await documentService.ValidateGenerationFileAsync(request, requireFilename, templateId);
 	}
 
 	[HttpGet("generation/{id}")]
@@ -285,8 +277,7 @@ public class DocumentsController : BusinessController
 			await authService.RequirePermissionAsync(User, template, Permissions.CreateFromTemplate);
 		}
 
-		var url = await documentService.GenerateCsvTemplateAsync(id, filename.RemoveFileExtension(), template);
-		return url;
+		return await documentService.GenerateCsvTemplateAsync(id, filename.RemoveFileExtension(), template);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
@@ -366,15 +357,13 @@ public class DocumentsController : BusinessController
 	[HttpPost("batch/resume")]
 	public async Task<List<BatchItemResultModel>> ResumeBatch(ResumeDocumentBatchRequest request)
 	{
-		var models = await documentService.ResumeDocumentBatchAsync(request, User);
-		return models;
+		return await documentService.ResumeDocumentBatchAsync(request, User);
 	}
 
 	[HttpPost("batch/delete")]
 	public async Task<List<BatchItemResultModel>> DeleteBatch(List<Guid> ids)
 	{
-		var models = await documentService.DeleteDocumentsAsync(ids, User);
-		return models;
+		return await documentService.DeleteDocumentsAsync(ids, User);
 	}
 
 	[DocumentedApi]
@@ -391,8 +380,7 @@ public class DocumentsController : BusinessController
 	[HttpPost("batch/folder")]
 	public async Task<List<BatchItemResultModel>> MoveBatch(MoveDocumentBatchRequest request)
 	{
-		var models = await documentService.MoveBatchToFolderAsync(request, User);
-		return models;
+		return await documentService.MoveBatchToFolderAsync(request, User);
 	}
 
 	[AllowAnonymous]
@@ -400,8 +388,7 @@ public class DocumentsController : BusinessController
 	[EnableRateLimiting("FixedRequestsWindowPerIP")]
 	public async Task<List<BatchItemResultModel>> ApproveBatch(BatchApprovalRequest request)
 	{
-		var models = await documentService.ApproveBatchAsync(request);
-		return models;
+		return await documentService.ApproveBatchAsync(request);
 	}
 
 	[AllowAnonymous]
@@ -409,51 +396,44 @@ public class DocumentsController : BusinessController
 	[EnableRateLimiting("FixedRequestsWindowPerIP")]
 	public async Task<List<BatchItemResultModel>> RefuseBatch(BatchRefusalRequest request)
 	{
-		var models = await documentService.RefuseBatchAsync(request);
-		return models;
+		return await documentService.RefuseBatchAsync(request);
 	}
 
 	[HttpPost("{id}/signature/certificate")]
 	public async Task<StartSignatureResponse> StartSignature(Guid id, StartSignatureRequest request)
 	{
-		var response = await documentService.StartDocumentSignatureAsync(id, request);
-		return response;
+		return await documentService.StartDocumentSignatureAsync(id, request);
 	}
 
 	[HttpPost("{id}/signature")]
 	public async Task<CompleteSignatureResponse> CompleteSignature(Guid id, CompleteSignatureRequest request)
 	{
 		var doc = await documentRepository.SelectByIdAsync(id);
-		var response = await documentService.CompleteDocumentSignatureAsync(doc, request, RemoteIpAddress);
-		return response;
+		return await documentService.CompleteDocumentSignatureAsync(doc, request, RemoteIpAddress);
 	}
 
 	[HttpPost("fast-signature/certificate")]
 	public async Task<StartSignatureResponse> StartFastSignature(StartFastSignatureRequest request)
 	{
-		var response = await documentService.StartFastSignatureAsync(request, User);
-		return response;
+		return await documentService.StartFastSignatureAsync(request, User);
 	}
 
 	[HttpPost("fast-signature")]
 	public async Task<CompleteFastSignatureResponse> CompleteFastSignature(CompleteFastSignatureRequest request)
 	{
-		var response = await documentService.CompleteFastSignatureAsync(request, User);
-		return response;
+		return await documentService.CompleteFastSignatureAsync(request, User);
 	}
 
 	[HttpPost("fast-signature/hsm")]
 	public async Task<HsmFastSignatureResponse> HsmFastSignature(HsmFastSignatureRequest request)
 	{
-		var response = await documentService.HsmFastSignatureAsync(request, User);
-		return response;
+		return await documentService.HsmFastSignatureAsync(request, User);
 	}
 
 	[HttpPost("fast-signature/tsp")]
 	public async Task<CompleteFastSignatureResponse> TspFastSignature(TspFastSignatureRequest request)
 	{
-		var response = await documentService.TspFastSignatureAsync(request, User);
-		return response;
+		return await documentService.TspFastSignatureAsync(request, User);
 	}
 
 	[HttpPost("{id}/electronic-signature")]
@@ -466,8 +446,7 @@ public class DocumentsController : BusinessController
 	public async Task<HsmSignatureResponse> HsmSignature(Guid id, HsmSignatureRequest request)
 	{
 		var doc = await documentRepository.SelectByIdAsync(id, false, true);
-		var response = await documentService.HsmSignatureAsync(doc, request, RemoteIpAddress);
-		return response;
+		return await documentService.HsmSignatureAsync(doc, request, RemoteIpAddress);
 	}
 
 	[HttpPost("{id}/approval")]
@@ -482,8 +461,7 @@ public class DocumentsController : BusinessController
 	[HttpGet("scan-session/{scanSessionId}")]
 	public async Task<LoadScanSessionResponse> LoadScanSession(Guid scanSessionId)
 	{
-		var response = await scanService.LoadScanSessionAsync(scanSessionId);
-		return response;
+		return await scanService.LoadScanSessionAsync(scanSessionId);
 	}
 
 	[HttpGet("{id}/scan-info")]
@@ -495,23 +473,20 @@ public class DocumentsController : BusinessController
 			return new Scanner.Api.Documents.DocumentLookupResponse { Success = false };
 		}
 
-		var response = await scanService.GetScannedDocumentInfoAsync(doc.Key);
-		return response;
+		return await scanService.GetScannedDocumentInfoAsync(doc.Key);
 	}
 
 	[HttpPost("create-scan-session")]
 	public async Task<string> CreateScanSession(CreateScanSessionRequest request)
 	{
-		var redirectUrl = await scanService.CreateScanSessionAsync(request.RelativeReturnUrl, request.Multifile);
-		return redirectUrl;
+		return await scanService.CreateScanSessionAsync(request.RelativeReturnUrl, request.Multifile);
 	}
 
 	[DocumentedApi]
 	[HttpGet("{id}/signatures-details")]
 	public async Task<DocumentSignaturesInfoModel> GetSignaturesDetails(Guid id)
 	{
-		var response = await documentService.GetSignaturesInfoAsync(id, User);
-		return response;
+		return await documentService.GetSignaturesInfoAsync(id, User);
 	}
 
 	[DocumentedApi]
@@ -534,8 +509,7 @@ public class DocumentsController : BusinessController
 	{
 		var doc = await documentRepository.SelectSimpleSubscriptionByIdAsync(id);
 		await authService.RequirePermissionAsync(User, doc, Permissions.SendApproval);
-		var marks = await documentMarkService.GetDocumentMarksAsync(id);
-		return marks;
+		return await documentMarkService.GetDocumentMarksAsync(id);
 	}
 
 	[HttpGet("/api/v2/documents/{id}/ticket")]
@@ -593,8 +567,7 @@ public class DocumentsController : BusinessController
 
 		await authService.RequirePermissionAsync(User, doc, Permissions.SendApproval);
 
-		var result = (FileStreamResult)await getFileOrPreviewAsync(id, type);
-		return result;
+		return (FileStreamResult)await getFileOrPreviewAsync(id, type);
 	}
 
 	[DocumentedApi]
@@ -665,8 +638,7 @@ public class DocumentsController : BusinessController
 		var permission = doc.IsDeleted ? Permissions.RestoreDocument : Permissions.SendApproval;
 		await authService.RequirePermissionAsync(User, doc, permission);
 
-		var models = await documentService.GetDocumentEventsAsync(doc.Id);
-		return models;
+		return await documentService.GetDocumentEventsAsync(doc.Id);
 	}
 
 	[HttpGet("{id}/events/{eventId}")]
@@ -677,18 +649,15 @@ public class DocumentsController : BusinessController
 		var permission = doc.IsDeleted ? Permissions.RestoreDocument : Permissions.SendApproval;
 		await authService.RequirePermissionAsync(User, doc, permission);
 
-		var model = await documentService.GetDocumentEventDetailsAsync(doc.Id, eventId);
-		return model;
+		return await documentService.GetDocumentEventDetailsAsync(doc.Id, eventId);
 	}
 
 	[HttpPost("authentication-code")]
 	public async Task<SendAuthenticationCodeResponse> SendElectronicSignatureAuthenticationCode(
 		SendAuthenticationCodeRequest request)
 	{
-		var response =
-			await electronicSignatureAuthenticationService.SendFlowActionAuthenticationCodeAsync(request.FlowActionId,
+		return await electronicSignatureAuthenticationService.SendFlowActionAuthenticationCodeAsync(request.FlowActionId,
 				request.Resend, request.RecipientType, User);
-		return response;
 	}
 
 	[HttpPost("sms-authentication-code")]
@@ -703,16 +672,14 @@ public class DocumentsController : BusinessController
 	public async Task<ElectronicSignaturePixAuthenticationResponse> GenerateElectronicSignaturePixAuthentication(
 		ElectronicSignaturePixAuthenticationRequest request)
 	{
-		var response = await electronicSignatureAuthenticationService.GenerateFlowActionPixAuthenticationAsync(request.FlowActionId);
-		return response;
+		return await electronicSignatureAuthenticationService.GenerateFlowActionPixAuthenticationAsync(request.FlowActionId);
 	}
 
 	[HttpPost("bio-session")]
 	public async Task<ElectronicSignatureStartBioSessionResponse>
 		GenerateElectronicSignatureBioSession(ElectronicSignatureStartBioSessionRequest request)
 	{
-		var response = await electronicSignatureAuthenticationService.GenerateFlowActionBioSessionAsync(request.FlowActionId, request.SessionType);
-		return response;
+		return await electronicSignatureAuthenticationService.GenerateFlowActionBioSessionAsync(request.FlowActionId, request.SessionType);
 	}
 
 	[HttpPost("biometric-consent")]
@@ -745,8 +712,7 @@ public class DocumentsController : BusinessController
 	public async Task<PaginatedSearchResponse<DocumentListModel>> ListRecoverable(
 		[FromQuery] DocumentListParameters searchParams, [FromQuery] bool allOrganizations = false)
 	{
-		var paginated = await documentService.ListRecoverableAsync(searchParams, User, allOrganizations);
-		return paginated;
+		return await documentService.ListRecoverableAsync(searchParams, User, allOrganizations);
 	}
 
 	[HttpGet("recovery-permissions")]
@@ -759,8 +725,7 @@ public class DocumentsController : BusinessController
 	public async Task<List<BatchDocumentsModel>> ListOngoingRestorations(BatchOnGoingDocumentsRequest request)
 	{
 		var scope = documentService.GetRestorationScope(User);
-		var models = await documentBatchService.GetOngoingRestorationsAsync(scope, request.DocumentIds);
-		return models;
+		return await documentBatchService.GetOngoingRestorationsAsync(scope, request.DocumentIds);
 	}
 
 	[HttpPost("restorations")]
@@ -779,168 +744,147 @@ public class DocumentsController : BusinessController
 	{
 		var doc = await documentRepository.SelectByIdAsync(id);
 		await authService.RequirePermissionAsync(User, doc, Permissions.SendApproval);
-		var sl = await documentService.GetShareLinkAsync(doc, request);
-		return sl;
+		return await documentService.GetShareLinkAsync(doc, request);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("attachments/{id}/file")]
 	public async Task<IActionResult> DownloadAttachment(Guid id)
 	{
-		var result = await getAttachmentOrPreviewAsync(id);
-		return result;
+		return await getAttachmentOrPreviewAsync(id);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("attachments/{id}/file-preview")]
 	public async Task<IActionResult> DownloadAttachmentPreview(Guid id)
 	{
-		var result = await getAttachmentOrPreviewAsync(id, true);
-		return result;
+		return await getAttachmentOrPreviewAsync(id, true);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("{id}/original")]
 	public async Task<IActionResult> DownloadOriginalDocument(Guid id)
 	{
-		var result = await getFileOrPreviewAsync(id, DocumentDownloadTypes.Original);
-		return result;
+		return await getFileOrPreviewAsync(id, DocumentDownloadTypes.Original);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("{id}/original-preview")]
 	public async Task<IActionResult> DownloadOriginalDocumentPreview(Guid id)
 	{
-		var result = await getFileOrPreviewAsync(id, DocumentDownloadTypes.Original, true);
-		return result;
+		return await getFileOrPreviewAsync(id, DocumentDownloadTypes.Original, true);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("{id}/signatures")]
 	public async Task<IActionResult> DownloadSignedDocument(Guid id)
 	{
-		var result = await getFileOrPreviewAsync(id, DocumentDownloadTypes.WithSignatures);
-		return result;
+		return await getFileOrPreviewAsync(id, DocumentDownloadTypes.WithSignatures);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("{id}/signatures-preview")]
 	public async Task<IActionResult> DownloadSignedDocumentPreview(Guid id)
 	{
-		var result = await getFileOrPreviewAsync(id, DocumentDownloadTypes.WithSignatures, true);
-		return result;
+		return await getFileOrPreviewAsync(id, DocumentDownloadTypes.WithSignatures, true);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("{id}/printer-friendly")]
 	public async Task<IActionResult> DownloadPrinterFriendlyDocument(Guid id)
 	{
-		var result = await getFileOrPreviewAsync(id, DocumentDownloadTypes.Printable);
-		return result;
+		return await getFileOrPreviewAsync(id, DocumentDownloadTypes.Printable);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("{id}/printer-friendly-preview")]
 	public async Task<IActionResult> DownloadPrinterFriendlyDocumentPreview(Guid id)
 	{
-		var result = await getFileOrPreviewAsync(id, DocumentDownloadTypes.Printable, true);
-		return result;
+		return await getFileOrPreviewAsync(id, DocumentDownloadTypes.Printable, true);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("{id}/signatures-manifest")]
 	public async Task<IActionResult> DownloadSignaturesManifestDocument(Guid id)
 	{
-		var result = await getFileOrPreviewAsync(id, DocumentDownloadTypes.SignaturesManifest);
-		return result;
+		return await getFileOrPreviewAsync(id, DocumentDownloadTypes.SignaturesManifest);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("{id}/signatures-manifest-preview")]
 	public async Task<IActionResult> DownloadSignaturesManifestDocumentPreview(Guid id)
 	{
-		var result = await getFileOrPreviewAsync(id, DocumentDownloadTypes.SignaturesManifest, true);
-		return result;
+		return await getFileOrPreviewAsync(id, DocumentDownloadTypes.SignaturesManifest, true);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("{id}/signature-marks")]
 	public async Task<IActionResult> DownloadSignatureMarksDocument(Guid id)
 	{
-		var result = await getFileOrPreviewAsync(id, DocumentDownloadTypes.SignatureMarks);
-		return result;
+		return await getFileOrPreviewAsync(id, DocumentDownloadTypes.SignatureMarks);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("{id}/original-with-marks")]
 	public async Task<IActionResult> DownloadOriginalDocumentWithMarks(Guid id)
 	{
-		var result = await getFileOrPreviewAsync(id, DocumentDownloadTypes.OriginalWithSignatureMarks);
-		return result;
+		return await getFileOrPreviewAsync(id, DocumentDownloadTypes.OriginalWithSignatureMarks);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("{id}/original-with-marks-preview")]
 	public async Task<IActionResult> DownloadOriginalDocumentWithMarksPreview(Guid id)
 	{
-		var result = await getFileOrPreviewAsync(id, DocumentDownloadTypes.OriginalWithSignatureMarks, true);
-		return result;
+		return await getFileOrPreviewAsync(id, DocumentDownloadTypes.OriginalWithSignatureMarks, true);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("{id}/signing-tags")]
 	public async Task<IActionResult> DownloadSigningTags(Guid id)
 	{
-		var result = await getFileOrPreviewAsync(id, DocumentDownloadTypes.SigningTags);
-		return result;
+		return await getFileOrPreviewAsync(id, DocumentDownloadTypes.SigningTags);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("{id}/signing-tags-preview")]
 	public async Task<IActionResult> DownloadSigningTagsPreview(Guid id)
 	{
-		var result = await getFileOrPreviewAsync(id, DocumentDownloadTypes.SigningTags, true);
-		return result;
+		return await getFileOrPreviewAsync(id, DocumentDownloadTypes.SigningTags, true);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("files/{id}")]
 	public async Task<IActionResult> DownloadFile(Guid id)
 	{
-		var result = await getFileOrPreviewAsync(id, DocumentDownloadTypes.Original, false, true);
-		return result;
+		return await getFileOrPreviewAsync(id, DocumentDownloadTypes.Original, false, true);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("files-preview/{id}")]
 	public async Task<IActionResult> DownloadFilePreview(Guid id)
 	{
-		var result = await getFileOrPreviewAsync(id, DocumentDownloadTypes.Original, true, true);
-		return result;
+		return await getFileOrPreviewAsync(id, DocumentDownloadTypes.Original, true, true);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("files/{id}/printer-friendly")]
 	public async Task<IActionResult> DownloadFilePrinterFriendly(Guid id)
 	{
-		var result = await getFileOrPreviewAsync(id, DocumentDownloadTypes.Printable, false, true);
-		return result;
+		return await getFileOrPreviewAsync(id, DocumentDownloadTypes.Printable, false, true);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("files/{id}/printer-friendly-preview")]
 	public async Task<IActionResult> DownloadFilePrinterFriendlyPreview(Guid id)
 	{
-		var result = await getFileOrPreviewAsync(id, DocumentDownloadTypes.Printable, true, true);
-		return result;
+		return await getFileOrPreviewAsync(id, DocumentDownloadTypes.Printable, true, true);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
 	[HttpGet("files/{id}/signature-marks")]
 	public async Task<IActionResult> DownloadFileSignatureMarks(Guid id)
 	{
-		var result = await getFileOrPreviewAsync(id, DocumentDownloadTypes.SignatureMarks, false, true);
-		return result;
+		return await getFileOrPreviewAsync(id, DocumentDownloadTypes.SignatureMarks, false, true);
 	}
 
 	[AuthorizeByAccessTicketAttribute]
@@ -963,8 +907,7 @@ public class DocumentsController : BusinessController
 	[HttpGet("observer")]
 	public async Task<DocumentModel> GetDocumentForObserver(string ticket)
 	{
-		var model = await documentService.RetrieveDocumentFromObserverTicketAsync(ticket, User);
-		return model;
+		return await documentService.RetrieveDocumentFromObserverTicketAsync(ticket, User);
 	}
 
 	[AllowAnonymous]
@@ -972,8 +915,7 @@ public class DocumentsController : BusinessController
 	public async Task<PublicActionInfoModel> GetPublicInfo(string key, [FromQuery] string ticket,
 		[FromQuery] bool getPendingSignatureTickets = false)
 	{
-		var model = await documentService.GetPublicInfoAsync(key, ticket, getPendingSignatureTickets, RemoteIpAddress);
-		return model;
+		return await documentService.GetPublicInfoAsync(key, ticket, getPendingSignatureTickets, RemoteIpAddress);
 	}
 
 	[AllowAnonymous]
@@ -982,8 +924,7 @@ public class DocumentsController : BusinessController
 	public async Task<CentralizedParticipantTicketResponse> GetCentralizedParticipantTicket(
 		string key, CentralizedParticipantTicketRequest request)
 	{
-		var response = await documentService.GetCentralizedParticipantTicketAsync(key, request, RemoteIpAddress);
-		return response;
+		return await documentService.GetCentralizedParticipantTicketAsync(key, request, RemoteIpAddress);
 	}
 
 	[AllowAnonymous]
@@ -991,8 +932,7 @@ public class DocumentsController : BusinessController
 	[EnableRateLimiting("FixedRequestsWindowPerIP")]
 	public async Task<CentralizedSigningInfoModel> GetCentralizedInfo(string key, [FromQuery] string ticket)
 	{
-		var response = await documentService.GetCentralizedInfoAsync(key, ticket, RemoteIpAddress);
-		return response;
+		return await documentService.GetCentralizedInfoAsync(key, ticket, RemoteIpAddress);
 	}
 
 
@@ -1001,8 +941,7 @@ public class DocumentsController : BusinessController
 	[EnableRateLimiting("FixedRequestsWindowPerIP")]
 	public async Task<PublicMultiActionInfoModel> GetBatchDocumentPublicInfoAsync(string ticket)
 	{
-		var model = await documentService.GetPublicBatchInfoAsync(ticket);
-		return model;
+		return await documentService.GetPublicBatchInfoAsync(ticket);
 	}
 
 	[AllowAnonymous]
@@ -1060,8 +999,7 @@ public class DocumentsController : BusinessController
 		var document = await documentRepository.SelectByKeyAsync(key, RemoteIpAddress);
 		var (actionTicket, user) = await flowActionService.DecodeActionTicketForDocumentAsync(ticket, document);
 
-		var marks = documentMarkService.GetMarksForActionTicket(document, actionTicket, user);
-		return marks;
+		return documentMarkService.GetMarksForActionTicket(document, actionTicket, user);
 	}
 
 	[AllowAnonymous]
@@ -1119,8 +1057,7 @@ public class DocumentsController : BusinessController
 	{
 		request.Ticket =
 			await documentService.ResolveGroupLinkTicketAsync(request.Ticket, request.UserId, request.FlowActionId, key);
-		var response = await documentService.StartPublicDocumentSignatureAsync(key, request, RemoteIpAddress);
-		return response;
+		return await documentService.StartPublicDocumentSignatureAsync(key, request, RemoteIpAddress);
 	}
 
 	[AllowAnonymous]
@@ -1128,8 +1065,7 @@ public class DocumentsController : BusinessController
 	public async Task<CompleteSignatureResponse> CompleteSignature(string key, CompleteSignatureRequest request)
 	{
 		var doc = await documentRepository.SelectByKeyAsync(key, RemoteIpAddress);
-		var response = await documentService.CompleteDocumentSignatureAsync(doc, request, RemoteIpAddress, true);
-		return response;
+		return await documentService.CompleteDocumentSignatureAsync(doc, request, RemoteIpAddress, true);
 	}
 
 	[AllowAnonymous]
@@ -1139,8 +1075,7 @@ public class DocumentsController : BusinessController
 	{
 		request.Ticket = await documentService.ResolveGroupLinkTicketAsync(request.Ticket, request.UserId,
 			request.FlowActionId, null, false);
-		var response = await electronicSignatureAuthenticationService.PublicSendAuthenticationCodeAsync(request);
-		return response;
+		return await electronicSignatureAuthenticationService.PublicSendAuthenticationCodeAsync(request);
 	}
 
 	[AllowAnonymous]
@@ -1168,8 +1103,7 @@ public class DocumentsController : BusinessController
 	{
 		request.Ticket = await documentService.ResolveGroupLinkTicketAsync(request.Ticket, request.UserId,
 			request.FlowActionId, null, false);
-		var response = await electronicSignatureAuthenticationService.PublicGenerateFlowActionPixAuthenticationAsync(request);
-		return response;
+		return await electronicSignatureAuthenticationService.PublicGenerateFlowActionPixAuthenticationAsync(request);
 	}
 
 	[AllowAnonymous]
@@ -1179,9 +1113,8 @@ public class DocumentsController : BusinessController
 	{
 		var flowActionId = await documentService.ResolveGroupLinkTicketAsync(request.Ticket, request.UserId,
 			request.FlowActionId, null, false);
-		var response = await electronicSignatureAuthenticationService.PublicGenerateFlowActionBioSessionAsync(
+		return await electronicSignatureAuthenticationService.PublicGenerateFlowActionBioSessionAsync(
 			flowActionId, request.SessionType);
-		return response;
 	}
 	
 	[AllowAnonymous]
@@ -1197,8 +1130,7 @@ public class DocumentsController : BusinessController
 	public async Task<ElectronicSignatureCompleteBioSessionResponse> PublicCompleteElectronicSignatureBioSession(
 		ElectronicSignatureCompleteBioSessionRequest request)
 	{
-		var response = await electronicSignatureAuthenticationService.CompleteElectronicSignatureBioSessionAsync(request.AuthenticationId, request.CompleteTicket);
-		return response;
+		return await electronicSignatureAuthenticationService.CompleteElectronicSignatureBioSessionAsync(request.AuthenticationId, request.CompleteTicket);
 	}
 
 	[AllowAnonymous]
@@ -1225,8 +1157,7 @@ public class DocumentsController : BusinessController
 	[AuthorizeDocumentValidation]
 	public async Task<DocumentSignaturesInfoResponse> GetSignaturesInfoV2(string key, int? offset = null)
 	{
-		var response = await documentService.GetSignaturesInfoAsync(key, RemoteIpAddress, offset);
-		return response;
+		return await documentService.GetSignaturesInfoAsync(key, RemoteIpAddress, offset);
 	}
 
 	[AllowAnonymous]
@@ -1235,8 +1166,7 @@ public class DocumentsController : BusinessController
 	[AuthorizeDocumentValidation(true)]
 	public async Task<List<SignerModel>> GetSignaturesInfo([FromBody] SignaturesInfoRequest request)
 	{
-		var response = await documentService.GetSignaturesInfoAsync(request);
-		return response;
+		return await documentService.GetSignaturesInfoAsync(request);
 	}
 
 	[HttpGet("{id}/refusal")]
@@ -1308,8 +1238,7 @@ public class DocumentsController : BusinessController
 	{
 		var doc = await documentRepository.SelectByIdAsync(id);
 		await authService.RequirePermissionAsync(User, doc, Permissions.ListMeetings);
-		var returned = await meetingService.ListByDocumentIdAsync(id);
-		return returned;
+		return await meetingService.ListByDocumentIdAsync(id);
 	}
 
 	[HttpGet("{id}/meetings/{meetingId}/ticket")]
@@ -1396,8 +1325,7 @@ public class DocumentsController : BusinessController
 	[HttpPost("pending-actions")]
 	public async Task<DocumentPendingFlowActionsResponse> DocumentPendingFlowActions(DocumentPendingFlowActionsRequest request)
 	{
-		var response = await documentService.SelectDocumentPendingFlowActionsAsync(request);
-		return response;
+		return await documentService.SelectDocumentPendingFlowActionsAsync(request);
 	}
 
 	[HttpPost("{id}/participant-signature-removal")]

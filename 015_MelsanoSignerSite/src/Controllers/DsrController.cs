@@ -40,16 +40,14 @@ namespace Melsano.Signer.Site.Controllers
                 throw exception.Api(Api.ErrorCodes.RIDIrequestfieldIsInvalid, model.SubjectRequestType);
             }
 
-            var response = await dsrService.ProcessDsrRequestAsync(model);
-            return response;
+            return await dsrService.ProcessDsrRequestAsync(model);
         }
 
         [HttpGet("{id}")]
         [RequirePermission(Api.Permissions.DsrRequestRead, true)]
         public async Task<DsrResponseModel> DsrRequestPolling(Guid id)
         {
-            var response = await dsrService.VerifyDsrRequestStatusAsync(id);
-            return response;
+            return await dsrService.VerifyDsrRequestStatusAsync(id);
         }
         [HttpGet("{id}/result")]
         [RequirePermission(Api.Permissions.DsrRequestRead, true)]

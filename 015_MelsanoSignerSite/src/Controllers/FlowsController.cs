@@ -58,8 +58,7 @@ public class FlowsController : BusinessController
 		// itself, not on an organization id from the request.
 		var flow = await documentFlowRepository.GetRequiredAsync(id);
 		await authService.RequirePermissionAsync(User, flow, Permissions.Document_Flow_View);
-		var response = await documentFlowService.GetDetailsAsync(flow);
-		return response;
+		return await documentFlowService.GetDetailsAsync(flow);
 	}
 
 	[HttpGet]
@@ -68,8 +67,7 @@ public class FlowsController : BusinessController
 	{
 		// Results are limited to the subscription returned by this check.
 		var subscriptionId = await ValidatePermissionForSubscriptionAsync(organizationId, Permissions.Document_Flow_View);
-		var response = await documentFlowRepository.ListBySubscriptionAsync(searchParams, subscriptionId);
-		return response;
+		return await documentFlowRepository.ListBySubscriptionAsync(searchParams, subscriptionId);
 	}
 
 	[HttpPut("{id}")]

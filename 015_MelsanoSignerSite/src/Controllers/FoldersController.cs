@@ -50,8 +50,7 @@ public class FoldersController : BusinessController
     {
         // The service gets User and applies its own access rules. No permission check is made
         // here.
-        var model = await folderService.GetFoldersPaginatedBySubscriptionAsync( searchParams, User, organizationId, parentId, filterByParent );
-        return model;
+        return await folderService.GetFoldersPaginatedBySubscriptionAsync( searchParams, User, organizationId, parentId, filterByParent );
     }
 
     [HttpGet("search")]
@@ -59,16 +58,14 @@ public class FoldersController : BusinessController
     {
         // Search has no explicit check here. Results are limited to what the current user can
         // access.
-        var result = await folderService.GetFoldersPaginatedByUserAccessAsync( searchParams );
-        return result;
+        return await folderService.GetFoldersPaginatedByUserAccessAsync( searchParams );
     }
 
     [HttpGet("recent")]
     public async Task<FolderRecentResponse> GetUserRecentFolders(int n = 10)
     {
         var user = BusinessService.UserAgent();
-        var folders = await folderRepository.SelectRecentByUserAsync( user.Id, n );
-        return folders;
+        return await folderRepository.SelectRecentByUserAsync( user.Id, n );
     }
 
     [DocumentedApi]
@@ -80,14 +77,13 @@ public class FoldersController : BusinessController
         var folder = await folderRepository.SelectByIdAsync( id, false );
         await authService.RequirePermissionAsync( User, folder, Permissions.FolderContentRead );
 
-        var result = new FolderOrganizationModel()
+        return new FolderOrganizationModel()
         {
             Id = folder.Id,
             Name = folder.Name,
             ParentId = folder.ParentFolderId,
             Organization = await subscriptionRepository.IsPersonalSubscriptionAsync(folder.SubscriptionId) ? null : mc.ToOrganizationModel(folder.Subscription)
         };
-        return result;
 
     }
 

@@ -46,8 +46,7 @@ namespace Melsano.Signer.Site.Controllers
             // The agent is taken from the current request, so these routes need no user id and no
             // extra permission check.
             var agent = businessService.UserAgent();
-            var identifier = await identifierService.GetUserIdentifiersAsync( agent );
-            return identifier;
+            return await identifierService.GetUserIdentifiersAsync( agent );
         }
 
         [HttpGet( "/api/users/{userId:guid}/identifiers" )]
@@ -72,8 +71,7 @@ namespace Melsano.Signer.Site.Controllers
         public async Task<UserIdentifierModel> AddIdentifierAsync(UserIdentifierModel identifier)
         {
             var agent = businessService.UserAgent();
-            var userIdentifier = await identifierService.AddUserIdentifierAsync( agent, identifier );
-            return userIdentifier;
+            return await identifierService.AddUserIdentifierAsync( agent, identifier );
         }
 
         [HttpPost( "/api/users/{userId:guid}/identifiers" )]
@@ -87,8 +85,7 @@ namespace Melsano.Signer.Site.Controllers
             }
 
             var user = await userRepository.SelectByIdAsync( userId );
-            var userIdentifier = await identifierService.AddUserIdentifierAsync( user, identifier );
-            return userIdentifier;
+            return await identifierService.AddUserIdentifierAsync( user, identifier );
         }
 
         /// <summary>
@@ -99,8 +96,7 @@ namespace Melsano.Signer.Site.Controllers
         public async Task<UserIdentifierModel> UpdateIdentifierAsync(Guid identifierId, [FromBody] UserIdentifierModel identifier)
         {
             var agent = businessService.UserAgent();
-            var userIdentifier = await identifierService.UpdateUserIdentifierAsync(agent, identifierId, identifier);
-            return userIdentifier;
+            return await identifierService.UpdateUserIdentifierAsync(agent, identifierId, identifier);
         }
 
         [HttpPut( "/api/users/{userId:guid}/identifiers/{identifierId:guid}" )]
@@ -113,8 +109,7 @@ namespace Melsano.Signer.Site.Controllers
             }
 
             var user = await userRepository.SelectByIdAsync( userId );
-            var userIdentifier = await identifierService.UpdateUserIdentifierAsync( user, identifierId, identifier );
-            return userIdentifier;
+            return await identifierService.UpdateUserIdentifierAsync( user, identifierId, identifier );
         }
 
         [HttpDelete( "{identifierId:guid}" )]

@@ -372,8 +372,7 @@ public class InvoicesController : BusinessController
     {
         // A single job handles all the ids. Hangfire swaps JobCancellationToken.Null for a live
         // token when the job runs. The returned string is the Hangfire job id.
-        var jobId = jobScheduler.Enqueue<IPaymentGatewayJob>(j => j.RunRetryGenerateGatewayInvoicesAsync(request.Ids, JobCancellationToken.Null));
-        return jobId;
+        return jobScheduler.Enqueue<IPaymentGatewayJob>(j => j.RunRetryGenerateGatewayInvoicesAsync(request.Ids, JobCancellationToken.Null));
     }
 
     [HttpPost("gateway-invoices/recover")]

@@ -138,7 +138,6 @@ public class NotificationsController : BusinessController
     public async Task<List<BatchItemResultModel>> CreateFlowActionBatchReminders(CreateFlowActionBatchRemindersRequest request)
     {
         var docs = await documentRepository.SelectByIdsAsync(request.DocumentIds);
-        var result = await notificationService.CreateFlowActionBatchRemindersAsync(docs, this.User);
-        return result;
+        return await notificationService.CreateFlowActionBatchRemindersAsync(docs, this.User);
     }
 }

@@ -251,8 +251,7 @@ public class OrganizationsController : BusinessController
     {
         var user = BusinessService.UserAgent();
         var organizations = await BusinessService.GetAgentSubscriptionsAsync(user);
-        var result = await subscriptionRepository.SelectRecentByUserAsync(user.Id, organizations, n);
-        return result;
+        return await subscriptionRepository.SelectRecentByUserAsync(user.Id, organizations, n);
     }
     #endregion
 
@@ -289,8 +288,7 @@ public class OrganizationsController : BusinessController
         var sub = await subscriptionRepository.SelectByIdAsync(id);
         await authService.RequirePermissionAsync(User, sub, Permissions.ViewSubscriptionDetails);
 
-        var result = await subscriptionAccessRepository.SelectDocumentCreatorsPaginatedAsync(id, searchParams);
-        return result;
+        return await subscriptionAccessRepository.SelectDocumentCreatorsPaginatedAsync(id, searchParams);
     }
     #endregion
 
@@ -315,8 +313,7 @@ public class OrganizationsController : BusinessController
             .Select(sa => sa.SubscriptionId)
             .ToList();
 
-        var result = await subscriptionAccessRepository.SelectDocumentCreatorsPaginatedAsync(organizationIds, searchParams);
-        return result;
+        return await subscriptionAccessRepository.SelectDocumentCreatorsPaginatedAsync(organizationIds, searchParams);
     }
     #endregion
 

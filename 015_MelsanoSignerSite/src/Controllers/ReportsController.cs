@@ -357,8 +357,7 @@ namespace Melsano.Signer.Site.Controllers
             var userAgent = BusinessService.UserAgent();
             // The version id is passed on as given; the service decides whether to build the
             // report now or enqueue it.
-            var ticket = await reportService.GenerateOrEnqueueTermsOfUseReportAsync(userAgent.Id, request.Type, request.TermsOfUseVersionId);
-            return ticket;
+            return await reportService.GenerateOrEnqueueTermsOfUseReportAsync(userAgent.Id, request.Type, request.TermsOfUseVersionId);
         }
     }
 }

@@ -47,8 +47,7 @@ namespace Melsano.Signer.Site.Controllers {
         public async Task<PaginatedSearchResponse<TemplateListModel>> List([FromQuery] PaginatedSearchParams searchParams, Guid? organizationId) {
             // Listing is limited to the subscription resolved from the optional organization id.
             var subscriptionId = await ValidatePermissionForSubscriptionAsync(organizationId, Permissions.ListTemplates);
-            var results = await templateRepository.ListBySubscriptionAsync(searchParams, subscriptionId, User, false);
-            return results;
+            return await templateRepository.ListBySubscriptionAsync(searchParams, subscriptionId, User, false);
         }
 
         [HttpGet("{id}")]
@@ -87,8 +86,7 @@ namespace Melsano.Signer.Site.Controllers {
             // The subscription is only checked here. The processed file is not tied to a template.
             await ValidatePermissionForSubscriptionAsync(request.OrganizationId, Permissions.UseAdvancedTemplateCreation);
             // A missing GeneratePreview value is treated as false.
-            var response = await templateService.ProcessTemplateFileAsync(request.File, request.GeneratePreview.GetValueOrDefault());
-            return response;
+            return await templateService.ProcessTemplateFileAsync(request.File, request.GeneratePreview.GetValueOrDefault());
         }
 
         /// <summary>

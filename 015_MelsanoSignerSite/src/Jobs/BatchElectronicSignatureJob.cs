@@ -93,14 +93,13 @@ public class BatchElectronicSignatureJob : BaseDocumentBatchJob<ElectronicSignat
     {
         // This only matches while the stored status equals the in-memory one. Otherwise it returns
         // 0, and CompletedCount and ResultStorageId are not written either.
-        var rowsAffected = await dbContext.ElectronicSignatureBatches
+        return await dbContext.ElectronicSignatureBatches
             .Where(b => b.Id == batch.Id && b.StatusCode == batch.StatusCode)
             .ExecuteUpdateAsync(setters => setters
                 .SetProperty(b => b.StatusCode, nextStatus.GetCode())
                 .SetProperty(b => b.CompletedCount, batch.CompletedCount)
                 .SetProperty(b => b.ResultStorageId, batch.ResultStorageId)
             );
-        return rowsAffected;
     }
 
     private async Task<BatchItemResultModel> signDocumentAsync(

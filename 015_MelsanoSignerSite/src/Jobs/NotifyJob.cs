@@ -782,8 +782,7 @@ public class NotifyJob : BaseJob, INotifyJob
             return false;
         }
 
-        var blocked = await blockedRecipientService.CheckBlockedAsync(recipient);
-        return blocked;
+        return await blockedRecipientService.CheckBlockedAsync(recipient);
     }
     
     /// <summary>

@@ -82,14 +82,13 @@ public class RestorationBatchJob(
         // The update applies only while the stored status still equals the one read, so a run that
         // lost the race to another status change gets 0 rows. Counters and ResultStorageId are
         // written in the same statement as the status.
-        int rows = await dbContext.RestorationBatches
+        return await dbContext.RestorationBatches
             .Where(b => b.Id == batch.Id && b.StatusCode == batch.StatusCode)
             .ExecuteUpdateAsync(setters => setters
                 .SetProperty(b => b.StatusCode, nextStatus.GetCode())
                 .SetProperty(b => b.CompletedCount, batch.CompletedCount)
                 .SetProperty(b => b.ErrorCount, batch.ErrorCount)
                 .SetProperty(b => b.ResultStorageId, batch.ResultStorageId));
-        return rows;
     }
 
     private async Task<bool> cancelIfRequestedBeforeStartAsync(Guid batchId)

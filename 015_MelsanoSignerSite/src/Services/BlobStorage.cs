@@ -77,8 +77,7 @@ namespace Melsano.Signer.Site.Services
             await using var stream = await underlyingProvider.OpenReadAsync(folder, blobName);
             // The whole blob ends up in memory, so the blob's size is limited by the memory
             // available.
-            var retorno = stream.ToMemoryStream();
-            return retorno;
+            return stream.ToMemoryStream();
         }
 
         public Task<byte[]> GetIfExistsAsync(BlobStorageFolders folder, string blobName)

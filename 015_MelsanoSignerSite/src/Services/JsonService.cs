@@ -99,8 +99,7 @@ namespace Melsano.Signer.Site.Services
                 Recipients = emailsJson
             };
 
-            var id = await UpdateAsync(BlobStorageFolders.DocumentNotifiedEmailsJson, storageId, list);
-            return id;
+            return await UpdateAsync(BlobStorageFolders.DocumentNotifiedEmailsJson, storageId, list);
         }
 
 
@@ -142,8 +141,7 @@ namespace Melsano.Signer.Site.Services
         {
             // The id is always null here, so every call writes a new blob and returns a new id
             // instead of replacing an earlier flow.
-            var id = await UpdateAsync(BlobStorageFolders.DocumentFlows, null, mc.ToJson(model));
-            return id;
+            return await UpdateAsync(BlobStorageFolders.DocumentFlows, null, mc.ToJson(model));
         }
 
         public async Task<DocumentFlowInformation?> GetDocumentFlowDataAsync(string? storageId)
@@ -164,40 +162,34 @@ namespace Melsano.Signer.Site.Services
 
         public async Task<T?> GetSettingsModelAsync<T>(string? storageId) where T : class
         {
-            var json = await GetAsync<T?>(BlobStorageFolders.Settings, storageId);
-            return json;
+            return await GetAsync<T?>(BlobStorageFolders.Settings, storageId);
         }
 
         public async Task<PrinterFriendlySettingsJson?> GetPrinterFriendlySettingsAsync(string? storageId)
         {
-            var json = await GetSettingsModelAsync<PrinterFriendlySettingsJson?>(storageId);
-            return json;
+            return await GetSettingsModelAsync<PrinterFriendlySettingsJson?>(storageId);
         }
 
         public async Task<ReminderSettingsJson?> GetReminderSettingsAsync(string? storageId)
         {
-            var json = await GetSettingsModelAsync<ReminderSettingsJson?>(storageId);
-            return json;
+            return await GetSettingsModelAsync<ReminderSettingsJson?>(storageId);
         }
 
         public async Task<SignatureImageSettingsJson?> GetSignatureImageSettingsAsync(string? storageId)
         {
-            var json = await GetSettingsModelAsync<SignatureImageSettingsJson?>(storageId);
-            return json;
+            return await GetSettingsModelAsync<SignatureImageSettingsJson?>(storageId);
         }
 
         public async Task<OrganizationGeneralSettingsJson?> GetOrganizationGeneralSettingsAsync(string? storageId)
         {
-            var json = await GetSettingsModelAsync<OrganizationGeneralSettingsJson?>(storageId);
-            return json;
+            return await GetSettingsModelAsync<OrganizationGeneralSettingsJson?>(storageId);
         }
 
         public async Task<OrganizationTagsSettingsJson?> GetOrganizationTagsSettingsAsync(string? storageId)
         {
             try
             {
-                var json = await GetSettingsModelAsync<OrganizationTagsSettingsJson?>(storageId);
-                return json;
+                return await GetSettingsModelAsync<OrganizationTagsSettingsJson?>(storageId);
             }
             catch (JsonException e)
             {
@@ -211,14 +203,12 @@ namespace Melsano.Signer.Site.Services
 
         public async Task<ValidationStampSettingsJson?> GetValidationStampSettingsAsync(string? storageId)
         {
-            var json = await GetSettingsModelAsync<ValidationStampSettingsJson?>(storageId);
-            return json;
+            return await GetSettingsModelAsync<ValidationStampSettingsJson?>(storageId);
         }
 
         public async Task<MailSettingsJson?> GetMailSettingsAsync(string? storageId)
         {
-            var json = await GetSettingsModelAsync<MailSettingsJson?>(storageId);
-            return json;
+            return await GetSettingsModelAsync<MailSettingsJson?>(storageId);
         }
 
         /// <summary>
@@ -227,8 +217,7 @@ namespace Melsano.Signer.Site.Services
         /// </summary>
         public async Task<string> UpdateSettingsAsync<T>(string? storageId, T settings)
         {
-            var id = await UpdateAsync(BlobStorageFolders.Settings, storageId, settings);
-            return id;
+            return await UpdateAsync(BlobStorageFolders.Settings, storageId, settings);
         }
 
         public async Task<TrustArbitratorJson> GetTrustArbitratorAsync(Guid storageId)

@@ -160,7 +160,7 @@ namespace Melsano.Signer.Site.Services
 			if (securityContext == null)
 				return null;
 
-			var model = new SecurityContextSimpleModel()
+			return new SecurityContextSimpleModel()
 			{
 				Id = securityContext.Id,
 				AllowDigitalSignature = securityContext.AllowDigitalSignature,
@@ -173,7 +173,6 @@ namespace Melsano.Signer.Site.Services
 				RequireLivenessOnDatavalidAuthentication = securityContext.RequireLivenessOnDatavalidAuthentication,
 				RequireLivenessOnSelfieAuthentication = securityContext.RequireLivenessOnSelfieAuthentication
 			};
-			return model;
 		}
 
 		public CscCertificateModel ToModel(PKCertificate pkCert, string credentialId)
@@ -183,7 +182,7 @@ namespace Melsano.Signer.Site.Services
 			var identifierHandler = identifierHandlerProvider.InferFromCertificate(pkCert);
 
 			var (companyIdentifier, companyName) = identifierHandler.GetCompanyInfoFromPkCertificate(pkCert);
-			var certificate = new CscCertificateModel
+			return new CscCertificateModel
 			{
 				CredentialId = credentialId,
 				Email = pkCert.EmailAddress,
@@ -197,7 +196,6 @@ namespace Melsano.Signer.Site.Services
 				ValidityEndDate = pkCert.ValidityEnd,
 				IsExpired = pkCert.ValidityEnd < DateTimeOffset.Now
 			};
-			return certificate;
 		}
 
 		public CscSignatureBatchArgumentsModel ToCscSignatureBatchArgumentsModel(string provider, string credentialId)
@@ -215,13 +213,12 @@ namespace Melsano.Signer.Site.Services
 			// order. First throws when no entry matches this document's hash, and when two entries
 			// carry the same hash the earlier one wins.
 			var signedHash = signedHashes.First(sh => sh.SignedHash.SequenceEqual(toSignModel.ToSignHash));
-			var model = new DocumentSignatureModel
+			return new DocumentSignatureModel
 			{
 				DocumentId = toSignModel.DocumentId,
 				Token = toSignModel.Token,
 				Signature = signedHash.Signature
 			};
-			return model;
 		}
 
 		private void setTemplateFields(TemplateListModel model, Template template)

@@ -460,7 +460,7 @@ public class PkiMarkHelper
         var userInfoStr = getUserInfoStr(actionDto, visualRepresentationSettings!);
 
 
-        var textPdfMark = new PdfMark
+        return new PdfMark
         {
             MeasurementUnits = PadesMeasurementUnits.Millimeter,
             PageOption = PdfMarkPageOptions.GivenPage,
@@ -486,7 +486,6 @@ public class PkiMarkHelper
                 }
             }
         };
-        return textPdfMark;
     }
 
 

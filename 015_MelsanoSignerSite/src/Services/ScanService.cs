@@ -88,8 +88,7 @@ public class ScanService
 
     public async Task<Melsano.Scanner.Api.Documents.DocumentLookupResponse> GetScannedDocumentInfoAsync(string key)
     {
-        var response = await scannerService.GetDocumentByUidAsync(key);
-        return response;
+        return await scannerService.GetDocumentByUidAsync(key);
     }
 
     public async Task<LoadScanSessionResponse> LoadScanSessionAsync(Guid scanSessionId)

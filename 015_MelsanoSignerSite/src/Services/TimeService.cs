@@ -44,8 +44,7 @@ namespace Melsano.Signer.Site.Services
 
 			// The Date header carries whole seconds, so the last three digits of this millisecond
 			// value are always zero.
-			long milliseconds = timeFromResponse.Value.ToUnixTimeMilliseconds();
-			return milliseconds;
+			return timeFromResponse.Value.ToUnixTimeMilliseconds();
 		}
 
 		public DateTime GetUtcNow() => DateTime.UtcNow;

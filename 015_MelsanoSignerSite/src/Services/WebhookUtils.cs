@@ -24,8 +24,7 @@ namespace Melsano.Signer.Site.Services
 				},
 			};
 
-			var json = JsonConvert.SerializeObject(obj, settings);
-			return json;
+			return JsonConvert.SerializeObject(obj, settings);
 		}
 	}
 }

@@ -48,8 +48,7 @@ namespace Melsano.Signer.Site.Services
 
 		private string serialize(WhatsappMessageJson message)
 		{
-			var json = JsonConvert.SerializeObject(message, this.jsonSettings);
-			return json;
+			return JsonConvert.SerializeObject(message, this.jsonSettings);
 		}
 
 		private WhatsappMessageJson buildMessage(NotificationType notificationType)

@@ -57,8 +57,7 @@ public class BillingPlanRepository
     {
         // Global query filters apply, and with no ordering the row picked is whichever the
         // database returns first if several are marked default.
-        var result = await dbContext.BillingPlans.FirstOrDefaultAsync(bp => bp.IsDefaultPlan);
-        return result;
+        return await dbContext.BillingPlans.FirstOrDefaultAsync(bp => bp.IsDefaultPlan);
     }
 
     #endregion

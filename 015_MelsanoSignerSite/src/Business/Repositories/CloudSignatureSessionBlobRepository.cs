@@ -28,13 +28,12 @@ public class CloudSignatureSessionBlobRepository
     /// </summary>
     public virtual async Task<List<CloudSignatureSessionBlob>> GetExpiredBatchAsync(DateTime cutoffUtc, int batchSize)
     {
-        var list = await dbContext.CloudSignatureSessionBlobs
+        return await dbContext.CloudSignatureSessionBlobs
             .AsNoTracking()
             .Where(b => b.ExpiresAtUtc < cutoffUtc)
             .OrderBy(b => b.ExpiresAtUtc)
             .Take(batchSize)
             .ToListAsync();
-        return list;
     }
 
     public virtual Task RemoveByIdAsync(Guid id)

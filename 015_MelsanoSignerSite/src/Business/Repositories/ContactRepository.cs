@@ -54,9 +54,8 @@ public class ContactRepository
 
     public async Task<List<Guid>> SelectUsersIdsByOwnerAndUsersAsync(Guid ownerId, List<Guid> usersIds)
     {
-        var existing = await dbContext.Contacts.Where(c => c.OwnerId == ownerId && usersIds.Contains(c.UserId))
+        return await dbContext.Contacts.Where(c => c.OwnerId == ownerId && usersIds.Contains(c.UserId))
                                                .Select(c => c.UserId).ToListAsync();
-        return existing;
     }
 
     /// <summary>
@@ -64,8 +63,7 @@ public class ContactRepository
     /// </summary>
     public async Task<Contact?>SelectByOwnerAndUserIdAsync(Guid ownerId, Guid userId)
     {
-        var contact = await dbContext.Contacts.Where(c => c.OwnerId == ownerId && c.UserId == userId)
+        return await dbContext.Contacts.Where(c => c.OwnerId == ownerId && c.UserId == userId)
                                                .FirstOrDefaultAsync();
-        return contact   ;
     }
     }

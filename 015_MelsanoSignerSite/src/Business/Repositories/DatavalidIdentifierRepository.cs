@@ -30,11 +30,10 @@ public class DatavalidIdentifierRepository
     {
         var normalizedIdentifier = identifier.RemoveNonDigits();
 
-        var datavalidIdentifier = await dbContext
+        return await dbContext
                                         .DatavalidIdentifiers
                                         .Where(id => id.Identifier == normalizedIdentifier)
                                         .FirstOrDefaultAsync();
-        return datavalidIdentifier;
     }
 
     /// <summary>

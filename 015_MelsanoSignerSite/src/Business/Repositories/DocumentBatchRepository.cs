@@ -60,13 +60,12 @@ public class DocumentBatchRepository
                 DocumentBatchStatus.CancelRequested
             }.Select(status => EnumEncoding.GetCode(status)).ToArray();
 
-        var ongoingBatches = await dbContext.DocumentBatches
+        return await dbContext.DocumentBatches
                                       .Where(b => ongoingStatus.Contains(b.StatusCode))
                                       .Where(b => b.TotalDocumentsCount > 0)
                                       .OrderByDescending(b => b.DateStartedUtc)
                                       .Take(batchesConfig.Value.MaxOnGoingDocumentBatchesItemsRetrievedFromDatabase)
                                       .ToListAsync();
-        return ongoingBatches;
     }
 
     /// <summary>

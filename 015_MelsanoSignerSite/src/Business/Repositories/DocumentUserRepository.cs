@@ -316,8 +316,7 @@ namespace Melsano.Signer.Site.Business.Repositories {
 						return new();
 				}
 
-				var filteredUserIds = await queryable.Select(u => u.Id).ToListAsync();
-				return filteredUserIds;
+				return await queryable.Select(u => u.Id).ToListAsync();
 			}
 			return null;
 		}
@@ -441,9 +440,8 @@ namespace Melsano.Signer.Site.Business.Repositories {
 				.Include(du => du.Document.Folder)
 				.Include(du => du.Document.Subscription)
 				.Where(du => documentIds.Contains(du.DocumentId));
-			var documentUsers = await orderByDocumentUpdateDate(query, useDenormalizedColumns)
+			return await orderByDocumentUpdateDate(query, useDenormalizedColumns)
 				.ToListAsync();
-			return documentUsers;
 		}
 
 		public async Task<List<Guid>> SelectByDocumentIdsSimpleAsync(Guid userId, IEnumerable<Guid> documentIds) {

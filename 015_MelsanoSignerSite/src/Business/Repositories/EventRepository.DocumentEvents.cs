@@ -67,8 +67,7 @@ namespace Melsano.Signer.Site.Business.Repositories
             // The projection is lazy, so ToModelEvent runs each time the collection is enumerated.
             var collection = items.Select(i =>
             {
-                var report = modelConverter.ToModelEvent(i);
-                return report;
+                return modelConverter.ToModelEvent(i);
             });
 
             return new PaginatedSearchResponse<EventModel<EventTypes, EntityTypes>>(collection, total);

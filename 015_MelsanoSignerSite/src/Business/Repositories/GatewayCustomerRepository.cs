@@ -60,8 +60,7 @@ public class GatewayCustomerRepository
   public async Task<List<GatewayCustomer>> SelectBySubscriptionIdAsync(Guid subscriptionId)
   {
     var query = dbContext.GatewayCustomers.Where(d => d.SubscriptionId == subscriptionId);
-    var customer = await addIncludes(query).ToListAsync();
-    return customer;
+    return await addIncludes(query).ToListAsync();
   }
 
   public async Task<GatewayCustomer> SelectBySubscriptionAndGatewayAsync(Guid subscriptionId)

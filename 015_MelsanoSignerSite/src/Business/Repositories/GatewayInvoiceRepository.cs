@@ -107,31 +107,28 @@ public class GatewayInvoiceRepository
     // Statuses are stored as codes, so the enum list is mapped to codes before the query. The
     // Contains over this local list runs inside the database query.
     var finalCodes = FinalStatuses.Select(st => EnumEncoding.GetCode(st)).ToList();
-    var count = await dbContext.GatewayInvoices
+    return await dbContext.GatewayInvoices
       .CountAsync(i => i.PaymentGatewayCode == gatewayCode &&
                        !finalCodes.Contains(i.StatusCode) && i.GatewayAccountKey == accountKey);
-    return count;
   }
 
   public async Task<int> CountNonFinalOutsideAccountAsync(PaymentGatewayTypes gateway, string accountKey)
   {
     var gatewayCode = EnumEncoding.GetCode(gateway);
     var finalCodes = FinalStatuses.Select(st => EnumEncoding.GetCode(st)).ToList();
-    var count = await dbContext.GatewayInvoices
+    return await dbContext.GatewayInvoices
       .CountAsync(i => i.PaymentGatewayCode == gatewayCode &&
                        !finalCodes.Contains(i.StatusCode) && (i.GatewayAccountKey == null || i.GatewayAccountKey != accountKey));
-    return count;
   }
 
   public async Task<GatewayInvoice> SelectAnyNonFinalOutsideAccountAsync(PaymentGatewayTypes gateway, string accountKey)
   {
     var gatewayCode = EnumEncoding.GetCode(gateway);
     var finalCodes = FinalStatuses.Select(st => EnumEncoding.GetCode(st)).ToList();
-    var invoice = await dbContext.GatewayInvoices
+    return await dbContext.GatewayInvoices
       .Where(i => i.PaymentGatewayCode == gatewayCode &&
                   !finalCodes.Contains(i.StatusCode) && i.GatewayInvoiceKey != null && (i.GatewayAccountKey == null || i.GatewayAccountKey != accountKey))
       .OrderBy(i => i.CreationDateUtc)
       .FirstOrDefaultAsync();
-    return invoice;
   }
 }

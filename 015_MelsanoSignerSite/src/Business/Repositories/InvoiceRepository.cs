@@ -46,23 +46,20 @@ public class InvoiceRepository(
   {
     // An empty id list gives an empty result, and ids with no matching row are left out without an
     // error.
-    List<Invoice> list = await selectInvoices().Include(i => i.GatewayInvoices).Where(i => ids.Contains(i.Id)).ToListAsync();
-    return list;
+    return await selectInvoices().Include(i => i.GatewayInvoices).Where(i => ids.Contains(i.Id)).ToListAsync();
   }
 
   public async Task<Invoice> SelectByIdWithGatewayInvoicesAsync(int id)
   {
     // FirstAsync throws InvalidOperationException when nothing matches, not the InvoiceNotFound
     // error used by SelectByIdAsync.
-    Invoice c = await selectInvoices().Include(i => i.GatewayInvoices).FirstAsync(i => i.Id == id);
-    return c;
+    return await selectInvoices().Include(i => i.GatewayInvoices).FirstAsync(i => i.Id == id);
   }
 
   public async Task<Invoice> SelectByIdWithGatewayInvoicesAndOwnerAsync(int id)
   {
     // Starts from dbContext.Invoices, so InvoiceTotals is not loaded here.
-    Invoice c = await dbContext.Invoices.Include(i => i.Subscription).ThenInclude(s => s.Owner).Include(i => i.GatewayInvoices).FirstAsync(i => i.Id == id);
-    return c;
+    return await dbContext.Invoices.Include(i => i.Subscription).ThenInclude(s => s.Owner).Include(i => i.GatewayInvoices).FirstAsync(i => i.Id == id);
   }
 
   public async Task<Invoice> SelectWithPaymentsByIdAsync(int id)
@@ -79,8 +76,7 @@ public class InvoiceRepository(
 
   public async Task<Invoice> SelectInvoiceByIdWithOwnerAsync(int id)
   {
-    Invoice c = await selectInvoices().Include(i => i.Subscription).ThenInclude(s => s.Owner).FirstAsync(i => i.Id == id);
-    return c;
+    return await selectInvoices().Include(i => i.Subscription).ThenInclude(s => s.Owner).FirstAsync(i => i.Id == id);
   }
 
   public async Task<List<Invoice>> SelectClosedInvoicesAsync(Guid subId)
@@ -88,8 +84,7 @@ public class InvoiceRepository(
       // Status is stored as an encoded code, so the code is worked out first and the database
       // compares against it.
       string closedCode = EnumEncoding.GetCode(InvoiceStatus.Closed);
-      List<Invoice> list = await selectInvoices().Where(i => i.SubscriptionId == subId && i.StatusCode == closedCode).ToListAsync();
-      return list;
+      return await selectInvoices().Where(i => i.SubscriptionId == subId && i.StatusCode == closedCode).ToListAsync();
   }
 
   public async Task<Invoice?> SelectByDateAndSubscriptionAsync(int year, int month, Guid subId, bool includeGatewayInvoices = false)

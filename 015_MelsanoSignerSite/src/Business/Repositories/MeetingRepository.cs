@@ -63,14 +63,12 @@ public class MeetingRepository(
 
   public async Task<List<Meeting>> SelectByIdsAsync(List<Guid> ids)
   {
-    var list = await dbContext.Meetings.Include(m => m.Document).Where(m => ids.Contains(m.Id)).ToListAsync();
-    return list;
+    return await dbContext.Meetings.Include(m => m.Document).Where(m => ids.Contains(m.Id)).ToListAsync();
   }
 
   public async Task<List<Meeting>> SelectByDocumentIdsAsync(List<Guid> ids)
   {
     // Documents are not loaded here, unlike SelectByIdsAsync.
-    var meetings = await dbContext.Meetings.Where(m => ids.Contains(m.DocumentId)).ToListAsync();
-    return meetings;
+    return await dbContext.Meetings.Where(m => ids.Contains(m.DocumentId)).ToListAsync();
   }
 }

@@ -29,8 +29,7 @@ if (!string.IsNullOrEmpty(emailAddress))
 query = query.Where(n => n.Notification.Recipient == emailAddress);
 }
 
-List<NotificationDocument> result = await query.ToListAsync();
-return result;
+return await query.ToListAsync();
 }
 
 public NotificationDocument Create(Notification notification, Document document)

@@ -33,14 +33,12 @@ public partial class SignerTelrivikSessionRepository
     /// </summary>
     public async Task<SignerTelrivikSession> GetAsync(Guid id)
     {
-        var res = await query().FirstOrDefaultAsync(i => i.Id == id);
-        return res;
+        return await query().FirstOrDefaultAsync(i => i.Id == id);
     }
 
     public async Task<SignerTelrivikSession> GetByCodeAsync(string code)
     {
-        var res = await query().FirstOrDefaultAsync(i => i.Code == code);
-        return res;
+        return await query().FirstOrDefaultAsync(i => i.Code == code);
     }
 
     /// <summary>
@@ -49,13 +47,12 @@ public partial class SignerTelrivikSessionRepository
     /// </summary>
     public async Task<SignerTelrivikSession> SelectNotFailedByFlowActionIdAsync(Guid flowActionId, Guid userId)
     {
-        var res = await query()
+        return await query()
             .Where(i => i.FlowActionId == flowActionId)
             .Where(i => i.UserId == userId)
             .Where(i => i.StatusCode != EnumEncoding.GetCode(TelrivikSessionStatus.Failed))
             .OrderByDescending(i => i.CreationDateUtc)
             .FirstOrDefaultAsync();
-        return res;
     }
 
     /// <summary>
@@ -67,7 +64,7 @@ public partial class SignerTelrivikSessionRepository
         Guid documentId,
         Guid? excludingFlowActionId = null)
     {
-        var res = await query()
+        return await query()
             .Where(s => s.FlowAction.Document.SubscriptionId == subscriptionId)
             .Where(s => s.FlowAction.DocumentId == documentId)
             .Where(s => excludingFlowActionId == null || s.FlowActionId != excludingFlowActionId.Value)
@@ -78,12 +75,11 @@ public partial class SignerTelrivikSessionRepository
             .Where(i => i.CancellationDateUtc == null)
             .OrderByDescending(i => i.CreationDateUtc)
             .ToListAsync();
-        return res;
     }
 
     public async Task<List<SignerTelrivikSession>> SelectActiveByFlowActionIdAsync(Guid subscriptionId, Guid flowActionId)
     {
-        var res = await query()
+        return await query()
             .Where(s => s.FlowAction.Document.SubscriptionId == subscriptionId)
             .Where(s => s.FlowActionId == flowActionId)
             .Where(i => i.StatusCode != EnumEncoding.GetCode(TelrivikSessionStatus.Completed))
@@ -93,7 +89,6 @@ public partial class SignerTelrivikSessionRepository
             .Where(i => i.CancellationDateUtc == null)
             .OrderByDescending(i => i.CreationDateUtc)
             .ToListAsync();
-        return res;
     }
 
     /// <summary>

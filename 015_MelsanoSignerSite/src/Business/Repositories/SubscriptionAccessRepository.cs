@@ -235,16 +235,14 @@ public class SubscriptionAccessRepository
     /// </summary>
     public async Task<SubscriptionAccess?> SelectBySubscriptionAndUserIdAsync(Guid subscriptionId, Guid userId)
     {
-        var access = await dbContext.SubscriptionAccess
+        return await dbContext.SubscriptionAccess
             .FirstOrDefaultAsync(sa => sa.SubscriptionId == subscriptionId && sa.AgentId == userId);
-        return access;
     }
 
     public async Task<User?> SelectUserBySubscriptionAndUserIdAsync(Guid subscriptionId, Guid userId)
     {
-        var access = await selectSubscriptionUser(subscriptionId)
+        return await selectSubscriptionUser(subscriptionId)
             .FirstOrDefaultAsync(u => u.Id == userId);
-        return access;
     }
 
     public async Task<int> CountAdministratorsAsync(Guid subscriptionId, Guid? excludedUserId = null)
@@ -259,8 +257,7 @@ public class SubscriptionAccessRepository
         {
             query = query.Where(a => a.AgentId != excludedUserId.Value);
         }
-        var count = await query.CountAsync();
-        return count;
+        return await query.CountAsync();
     }
 
     public SubscriptionAccess CreateAsAdmin(Subscription subscription, Guid agentId)

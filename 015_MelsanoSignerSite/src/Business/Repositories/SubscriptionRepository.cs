@@ -199,7 +199,7 @@ namespace Melsano.Signer.Site.Business.Repositories
                 templates = templates.Where(d => d.CreatedById == user.GetAgentId() || d.IsRestricted == false);
             }
 
-            var result = new OrganizationDetailsModel
+            return new OrganizationDetailsModel
             {
                 TotalPendingDocuments = totalPendingDocuments,
                 TotalConcludedDocuments = totalConcludedDocuments,
@@ -207,7 +207,6 @@ namespace Melsano.Signer.Site.Business.Repositories
                 TotalFolders = dbContext.Folders.Count(f => f.SubscriptionId == id),
                 TotalTemplates = templates.Count()
             };
-            return result;
         }
 
         public async Task<PaginatedSearchResponse<OrganizationInfoModel>> SelectPaginatedAsync(PaginatedSearchParams searchParams, bool personal)
@@ -267,8 +266,7 @@ namespace Melsano.Signer.Site.Business.Repositories
 
         public async Task<bool> IsPersonalSubscriptionAsync(Guid id)
         {
-            var isPersonal = await dbContext.Subscriptions.Where(s => s.Id == id && s.OwnerId != null).AnyAsync();
-            return isPersonal;
+            return await dbContext.Subscriptions.Where(s => s.Id == id && s.OwnerId != null).AnyAsync();
         }
 
         /// <summary>
@@ -317,8 +315,7 @@ namespace Melsano.Signer.Site.Business.Repositories
         public async Task<List<Application>> GetSubscriptionApplicationsAutocompleteAsync(Guid subscriptionId)
         {
             var query = dbContext.Applications.Include(a => a.Subscription).Where(a => a.SubscriptionId == subscriptionId);
-            var list = await query.ToListAsync();
-            return list;
+            return await query.ToListAsync();
         }
     }
 }

@@ -18,13 +18,12 @@ public class TransactionRepository
 
     public async Task<List<Transaction>> SelectByInvoiceIdAsync(int invoiceId)
     {
-        var response = await dbContext.Transactions
+        return await dbContext.Transactions
             .IgnoreQueryFilters()
             .Where(t => t.InvoiceId == invoiceId)
             .Include(t => t.Document.CreatedBy)
             .OrderBy(t => t.Id)
             .ToListAsync();
-        return response;
     }
 
     public async Task<PaginatedSearchResponse<TransactionListItemModel>> SelectPaginatedAsync(

@@ -449,8 +449,7 @@ public class UserRepository
         var typeCode = EnumEncoding.GetCode(type);
         var identifiers = this.dbContext.Identifiers;
         // Has no DeleteDateUtc filter, so soft-deleted identifiers still count as used.
-        var identifierUsed = await identifiers.AnyAsync(i => i.Value == identifier && i.TypeCode == typeCode);
-        return identifierUsed;
+        return await identifiers.AnyAsync(i => i.Value == identifier && i.TypeCode == typeCode);
     }
 
     public Identifier AddOrUpdateIdentifierOfUser(AppUser user, IdentifierTypes type, string value)

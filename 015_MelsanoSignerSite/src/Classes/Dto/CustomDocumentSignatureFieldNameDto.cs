@@ -46,7 +46,6 @@ public class CustomDocumentSignatureFieldNameDto : SignatureFieldNameDto
     {
         // N format gives 32 hex digits with no hyphens or braces, so the GUID adds no extra ':'
         // tokens.
-        var result = $"{BuildPrefix()}:{DocumentId:N}";
-        return result;
+        return $"{BuildPrefix()}:{DocumentId:N}";
     }
 }

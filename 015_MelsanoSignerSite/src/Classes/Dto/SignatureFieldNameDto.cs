@@ -61,8 +61,7 @@ public class CustomSignatureFieldNameDto : SignatureFieldNameDto
 
     public override string ToString()
     {
-        var result = $"{BuildPrefix()}:{FlowActionId:N}:{UserId:N}";
-        return result;
+        return $"{BuildPrefix()}:{FlowActionId:N}:{UserId:N}";
     }
 }
 

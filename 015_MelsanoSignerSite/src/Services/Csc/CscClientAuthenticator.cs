@@ -62,8 +62,7 @@ public class CscClientAuthenticator(IHttpClientFactory httpClientFactory, IOptio
         CscClientException.CheckContent(stringContent, logger, generalConfig.Value.EnableSensitiveDataLogging);
         response.EnsureSuccessStatusCode();
         // The result is assumed non-null; a body of "null" would yield null despite the operator.
-        var result = JsonConvert.DeserializeObject<T>(stringContent)!;
-        return result;
+        return JsonConvert.DeserializeObject<T>(stringContent)!;
     }
 
     public async Task<BearerToken?> GetClientTokenAsync(CscServiceConfig config, CancellationToken cancellationToken = default)

@@ -110,13 +110,11 @@ public class NFSeGatewayService {
     }
 
     public async Task<Stream> GetPdfAsync(Receipt receipt) {
-        Stream stream = ((receipt.ReceiptGateway != ReceiptGatewayTypes.NFEio) ? throw exceptionBuilder.Api(ErrorCodes.SERVICE_INVOICE_INTEGRATION_NOT_IMPLEMENTED) : await nfeioService.GetServiceInvoicePdfAsync(receipt.GatewayReceiptKey));
-        return stream;
+        return ((receipt.ReceiptGateway != ReceiptGatewayTypes.NFEio) ? throw exceptionBuilder.Api(ErrorCodes.SERVICE_INVOICE_INTEGRATION_NOT_IMPLEMENTED) : await nfeioService.GetServiceInvoicePdfAsync(receipt.GatewayReceiptKey));
     }
 
     public async Task<Stream> GetXmlAsync(Receipt receipt) {
-        Stream stream = ((receipt.ReceiptGateway != ReceiptGatewayTypes.NFEio) ? throw exceptionBuilder.Api(ErrorCodes.SERVICE_INVOICE_INTEGRATION_NOT_IMPLEMENTED) : await nfeioService.GetServiceInvoiceXmlAsync(receipt.GatewayReceiptKey));
-        return stream;
+        return ((receipt.ReceiptGateway != ReceiptGatewayTypes.NFEio) ? throw exceptionBuilder.Api(ErrorCodes.SERVICE_INVOICE_INTEGRATION_NOT_IMPLEMENTED) : await nfeioService.GetServiceInvoiceXmlAsync(receipt.GatewayReceiptKey));
     }
 
     /// <summary>

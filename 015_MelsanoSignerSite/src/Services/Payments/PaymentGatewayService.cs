@@ -36,8 +36,7 @@ public partial class PaymentGatewayService
         // New customers go to the currently configured gateway. Later calls use the gateway stored
         // on the customer, so switching gateways leaves existing customers on their original one.
         var provider = getProvider(settingsProvider.Get().General.Gateway);
-        var gatewayCustomerKey = await provider.CreateCustomerAsync(subscriptionId, billingInformation);
-        return gatewayCustomerKey;
+        return await provider.CreateCustomerAsync(subscriptionId, billingInformation);
     }
 
     public async Task UpdateCustomerAsync(GatewayCustomer gatewayCustomer, BillingInformationModel billingInformation)
@@ -93,15 +92,13 @@ public partial class PaymentGatewayService
     public async Task<Creditcard> CreateCustomerCreditcardAsync(GatewayCustomer gatewayCustomer, string cardToken, string billingAddressJsonStorageId = null, bool setAsDefault = false, string? description = null, bool saveChanges = true)
     {
         var provider = getProvider(gatewayCustomer.PaymentGateway);
-        var gatewayCreditcard = await provider.CreateCustomerCreditcardAsync(gatewayCustomer, cardToken, saveChanges, billingAddressJsonStorageId, setAsDefault, description);
-        return gatewayCreditcard;
+        return await provider.CreateCustomerCreditcardAsync(gatewayCustomer, cardToken, saveChanges, billingAddressJsonStorageId, setAsDefault, description);
     }
 
     public async Task<Creditcard> CreateTemporaryCreditcardForCustomerAsync(GatewayCustomer gatewayCustomer, string cardToken, string? description = null)
     {
         var provider = getProvider(gatewayCustomer.PaymentGateway);
-        var gatewayCreditcard = await provider.CreateTemporaryCreditcardForCustomerAsync(gatewayCustomer, cardToken, description);
-        return gatewayCreditcard;
+        return await provider.CreateTemporaryCreditcardForCustomerAsync(gatewayCustomer, cardToken, description);
     }
 
     public async Task RemoveCustomerCreditcardAsync(Creditcard creditcard)
