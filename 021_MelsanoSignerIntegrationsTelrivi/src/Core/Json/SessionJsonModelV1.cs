@@ -75,8 +75,7 @@ namespace Melsano.Signer.Integrations.Telrivik.LocalProxy.Core.Json
 
         public static SessionJsonModelV1 Deserialize(string json)
         {
-            var sessionData = JsonConvert.DeserializeObject<SessionJsonModelV1>(json);
-            return sessionData;
+            return JsonConvert.DeserializeObject<SessionJsonModelV1>(json);
         }
 
         /// <summary>
