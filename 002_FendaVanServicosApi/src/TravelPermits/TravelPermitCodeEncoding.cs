@@ -202,7 +202,7 @@ namespace FendaVan.Servicos.Api.TravelPermits
                 throw new InvalidOperationException($"Cannot encode dates before {Epoch}");
 
             // E.g. 1900-01-31 is 30 days after the epoch, encoded "6B" (30 = 30 + 0*32).
-            return encode((int)(date.Date - Epoch).Days);
+            return encode((date.Date - Epoch).Days);
         }
 
         //Binary data is written as array int conversion values.
