@@ -31,7 +31,7 @@ namespace Melsano.PgccService
 				{
 					// Provider options are read under the service name, so each named service
 					// binds its own child section.
-					var pgccOptions = (IOptionsMonitor<TProviderOptions>)rootServiceProvider.GetRequiredService<IOptionsMonitor<TProviderOptions>>();
+					var pgccOptions = rootServiceProvider.GetRequiredService<IOptionsMonitor<TProviderOptions>>();
 					TProviderOptions options = pgccOptions.Get(name);
 					return rootServiceProvider.GetRequiredService<TProviderFactory>().CreateProvider(name, options);
 				}
