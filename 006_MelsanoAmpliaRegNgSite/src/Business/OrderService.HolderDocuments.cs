@@ -91,7 +91,7 @@ public partial class OrderService : IOrderService
     {
         var holderPhoto = await holderRepository.SelectPhotoByOrderNumberAsync(number);
         // The photo is mapped without any validation data.
-        return holderPhoto is not null ? mc.ToModel(holderPhoto, (List<DocumentValidation>)null) : null;
+        return holderPhoto is not null ? mc.ToModel(holderPhoto, null) : null;
     }
 
     /// <summary>

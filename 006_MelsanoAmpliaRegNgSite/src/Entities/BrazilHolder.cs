@@ -44,7 +44,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
 		[MaxLength(3)]
 		public string IdentificationTypeCode {
 			get { return IdentificationType == null ? null : EnumEncoding.GetCode(IdentificationType.Value); }
-			set { IdentificationType = value == null ? (BrazilIdentificationTypes?) null : EnumEncoding.GetValue<BrazilIdentificationTypes>(value); }
+			set { IdentificationType = value == null ? null : EnumEncoding.GetValue<BrazilIdentificationTypes>(value); }
 		}
 
 		[NotMapped]

@@ -51,7 +51,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
 			set {
 				// Only null is short-circuited here. Any other code goes to EnumEncoding.GetValue
 				// as it is.
-				OrderUnlockReason = value == null ? (OrderUnlockReasons?) null : EnumEncoding.GetValue<OrderUnlockReasons>(value);
+				OrderUnlockReason = value == null ? null : EnumEncoding.GetValue<OrderUnlockReasons>(value);
 			}
 		}
 
@@ -67,7 +67,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
 				return EnumEncoding.GetCode(OrderDeclineReason.Value);
 			}
 			set {
-				OrderDeclineReason = value == null ? (OrderDeclineReasons?) null : EnumEncoding.GetValue<OrderDeclineReasons>(value);
+				OrderDeclineReason = value == null ? null : EnumEncoding.GetValue<OrderDeclineReasons>(value);
 			}
 		}
 
@@ -83,7 +83,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
 				return EnumEncoding.GetCode(OrderPendencyReason.Value);
 			}
 			set {
-				OrderPendencyReason = value == null ? (OrderPendencyReasons?) null : EnumEncoding.GetValue<OrderPendencyReasons>(value);
+				OrderPendencyReason = value == null ? null : EnumEncoding.GetValue<OrderPendencyReasons>(value);
 			}
 		}
 
@@ -99,7 +99,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
 				return EnumEncoding.GetCode(OrderRevocationReason.Value);
 			}
 			set {
-				OrderRevocationReason = value == null ? (OrderRevocationReasons?) null : EnumEncoding.GetValue<OrderRevocationReasons>(value);
+				OrderRevocationReason = value == null ? null : EnumEncoding.GetValue<OrderRevocationReasons>(value);
 			}
 		}
 
@@ -199,7 +199,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
 				return EnumEncoding.GetCode(OtpPurpose.Value);
 			}
 			set {
-				OtpPurpose = value == null ? (OtpPurposes?) null : EnumEncoding.GetValue<OtpPurposes>(value);
+				OtpPurpose = value == null ? null : EnumEncoding.GetValue<OtpPurposes>(value);
 			}
 		}
 
@@ -224,7 +224,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
 				return EnumEncoding.GetCode(NorletraPSBioSource.Value);
 			}
 			set {
-				NorletraPSBioSource = value == null ? (NorletraPSBioSources?) null : EnumEncoding.GetValue<NorletraPSBioSources>(value);
+				NorletraPSBioSource = value == null ? null : EnumEncoding.GetValue<NorletraPSBioSources>(value);
 			}
 		}
 

@@ -20,7 +20,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
 		/// <summary>
 		/// default(DateTime) counts as no birth date given.
 		/// </summary>
-		public DateTime? BirthDateOrNull => BirthDate == default ? (DateTime?) null : BirthDate;
+		public DateTime? BirthDateOrNull => BirthDate == default ? null : BirthDate;
 
 		public abstract GrammaticalGenders GrammaticalGender { get; }
 

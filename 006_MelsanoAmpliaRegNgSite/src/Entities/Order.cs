@@ -206,7 +206,7 @@ public abstract class Order : IEntity, IHasId
 		set
 		{
 			// Null and empty both mean no provider, so an empty code is saved back as null.
-			CryptoDeviceProvider = (string.IsNullOrEmpty(value) ? ((CryptoDeviceProviders?)null) : value.GetValue<CryptoDeviceProviders>());
+			CryptoDeviceProvider = (string.IsNullOrEmpty(value) ? null : value.GetValue<CryptoDeviceProviders>());
 		}
 	}
 
@@ -270,7 +270,7 @@ public abstract class Order : IEntity, IHasId
 		}
 		set
 		{
-			OriginalIssueType = (string.IsNullOrEmpty(value) ? ((IssueTypes?)null) : value.GetValue<IssueTypes>());
+			OriginalIssueType = (string.IsNullOrEmpty(value) ? null : value.GetValue<IssueTypes>());
 		}
 	}
 
@@ -323,7 +323,7 @@ public abstract class Order : IEntity, IHasId
 			// The column value is always treated as UTC, whatever its Kind, and the getter
 			// converts to UTC before storing. For example, 10:00 -03:00 is stored as 13:00 and
 			// read back as 13:00 +00:00. The other *Utc pairs follow the same rule.
-			MaxConfirmationDate = ((value == null) ? ((DateTimeOffset?)null) : new DateTimeOffset(value.Value, TimeSpan.Zero));
+			MaxConfirmationDate = ((value == null) ? null : new DateTimeOffset(value.Value, TimeSpan.Zero));
 		}
 	}
 
@@ -342,7 +342,7 @@ public abstract class Order : IEntity, IHasId
 		}
 		set
 		{
-			IssueDate = ((value == null) ? ((DateTimeOffset?)null) : new DateTimeOffset(value.Value, TimeSpan.Zero));
+			IssueDate = ((value == null) ? null : new DateTimeOffset(value.Value, TimeSpan.Zero));
 		}
 	}
 
@@ -361,7 +361,7 @@ public abstract class Order : IEntity, IHasId
 		}
 		set
 		{
-			ValidationDate = ((value == null) ? ((DateTimeOffset?)null) : new DateTimeOffset(value.Value, TimeSpan.Zero));
+			ValidationDate = ((value == null) ? null : new DateTimeOffset(value.Value, TimeSpan.Zero));
 		}
 	}
 
@@ -380,7 +380,7 @@ public abstract class Order : IEntity, IHasId
 		}
 		set
 		{
-			ConfirmationDate = ((value == null) ? ((DateTimeOffset?)null) : new DateTimeOffset(value.Value, TimeSpan.Zero));
+			ConfirmationDate = ((value == null) ? null : new DateTimeOffset(value.Value, TimeSpan.Zero));
 		}
 	}
 
@@ -598,7 +598,7 @@ public abstract class Order : IEntity, IHasId
 		}
 		set
 		{
-			RevocationDate = ((value == null) ? ((DateTimeOffset?)null) : new DateTimeOffset(value.Value, TimeSpan.Zero));
+			RevocationDate = ((value == null) ? null : new DateTimeOffset(value.Value, TimeSpan.Zero));
 		}
 	}
 
@@ -699,7 +699,7 @@ public abstract class Order : IEntity, IHasId
 		}
 		set
 		{
-			ConfirmationQueueEnterDate = ((value == null) ? ((DateTimeOffset?)null) : new DateTimeOffset(value.Value, TimeSpan.Zero));
+			ConfirmationQueueEnterDate = ((value == null) ? null : new DateTimeOffset(value.Value, TimeSpan.Zero));
 		}
 	}
 
@@ -820,7 +820,7 @@ public abstract class Order : IEntity, IHasId
 		}
 		set
 		{
-			LastResendIssueNotificationDate = ((value == null) ? ((DateTimeOffset?)null) : new DateTimeOffset(value.Value, TimeSpan.Zero));
+			LastResendIssueNotificationDate = ((value == null) ? null : new DateTimeOffset(value.Value, TimeSpan.Zero));
 		}
 	}
 
@@ -839,7 +839,7 @@ public abstract class Order : IEntity, IHasId
 		}
 		set
 		{
-			CertificateValidityStartDate = ((value == null) ? ((DateTimeOffset?)null) : new DateTimeOffset(value.Value, TimeSpan.Zero));
+			CertificateValidityStartDate = ((value == null) ? null : new DateTimeOffset(value.Value, TimeSpan.Zero));
 		}
 	}
 
@@ -858,7 +858,7 @@ public abstract class Order : IEntity, IHasId
 		}
 		set
 		{
-			CertificateValidityEndDate = ((value == null) ? ((DateTimeOffset?)null) : new DateTimeOffset(value.Value, TimeSpan.Zero));
+			CertificateValidityEndDate = ((value == null) ? null : new DateTimeOffset(value.Value, TimeSpan.Zero));
 		}
 	}
 
@@ -1094,7 +1094,7 @@ public abstract class Order : IEntity, IHasId
 		}
 		set
 		{
-			LivenessDate = ((value == null) ? ((DateTimeOffset?)null) : new DateTimeOffset(value.Value, TimeSpan.Zero));
+			LivenessDate = ((value == null) ? null : new DateTimeOffset(value.Value, TimeSpan.Zero));
 		}
 	}
 
@@ -1137,7 +1137,7 @@ public abstract class Order : IEntity, IHasId
 		}
 		set
 		{
-			FaceAuthenticationDate = ((value == null) ? ((DateTimeOffset?)null) : new DateTimeOffset(value.Value, TimeSpan.Zero));
+			FaceAuthenticationDate = ((value == null) ? null : new DateTimeOffset(value.Value, TimeSpan.Zero));
 		}
 	}
 
@@ -1300,7 +1300,7 @@ public abstract class Order : IEntity, IHasId
 		}
 		set
 		{
-			PreValidationDocumentDate = ((value == null) ? ((DateTimeOffset?)null) : new DateTimeOffset(value.Value, TimeSpan.Zero));
+			PreValidationDocumentDate = ((value == null) ? null : new DateTimeOffset(value.Value, TimeSpan.Zero));
 		}
 	}
 
@@ -1358,7 +1358,7 @@ public abstract class Order : IEntity, IHasId
 		set
 		{
 			// Only null means no payment type. An empty string is passed on to GetValue.
-			PaymentType = ((value == null) ? ((PaymentTypes?)null) : value.GetValue<PaymentTypes>());
+			PaymentType = ((value == null) ? null : value.GetValue<PaymentTypes>());
 		}
 	}
 
@@ -1416,7 +1416,7 @@ public abstract class Order : IEntity, IHasId
 		}
 		set
 		{
-			LastResourceUpdateDate = ((value == null) ? ((DateTimeOffset?)null) : new DateTimeOffset(value.Value, TimeSpan.Zero));
+			LastResourceUpdateDate = ((value == null) ? null : new DateTimeOffset(value.Value, TimeSpan.Zero));
 		}
 	}
 
@@ -1441,7 +1441,7 @@ public abstract class Order : IEntity, IHasId
 		}
 		set
 		{
-			VideoIdentificationValidationQueueEnterDate = ((value == null) ? ((DateTimeOffset?)null) : new DateTimeOffset(value.Value, TimeSpan.Zero));
+			VideoIdentificationValidationQueueEnterDate = ((value == null) ? null : new DateTimeOffset(value.Value, TimeSpan.Zero));
 		}
 	}
 
@@ -1509,7 +1509,7 @@ public abstract class Order : IEntity, IHasId
 		}
 		set
 		{
-			ApprovalDate = ((value == null) ? ((DateTimeOffset?)null) : new DateTimeOffset(value.Value, TimeSpan.Zero));
+			ApprovalDate = ((value == null) ? null : new DateTimeOffset(value.Value, TimeSpan.Zero));
 		}
 	}
 

@@ -62,7 +62,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
         public string ActionReasonCode
         {
             get { return ActionReason == null ? null : EnumEncoding.GetCode(ActionReason.Value); }
-            set { ActionReason = value == null ? null : (OrderActionReasons?)EnumEncoding.GetValue<OrderActionReasons>(value); }
+            set { ActionReason = value == null ? null : EnumEncoding.GetValue<OrderActionReasons>(value); }
         }
     }
 }

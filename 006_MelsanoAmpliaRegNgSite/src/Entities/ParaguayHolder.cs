@@ -84,7 +84,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
 		[MaxLength(1)]
 		public string GenderCode {
 			get => Gender == null ? null : EnumEncoding.GetCode(Gender.Value);
-			set => Gender = value == null ? (ParaguayGenderTypes?) null : EnumEncoding.GetValue<ParaguayGenderTypes>(value);
+			set => Gender = value == null ? null : EnumEncoding.GetValue<ParaguayGenderTypes>(value);
 		}
 
 		[MaxLength(100)]

@@ -79,7 +79,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
             }
             set
             {
-                this.Education = string.IsNullOrEmpty(value) ? (EducationLevels?)null : value.GetValue<EducationLevels>();
+                this.Education = string.IsNullOrEmpty(value) ? null : value.GetValue<EducationLevels>();
             }
         }
 
@@ -113,7 +113,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
             }
             set
             {
-                this.TrainingDate = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : (DateTimeOffset?)null;
+                this.TrainingDate = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null;
             }
         }
 

@@ -51,7 +51,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
         public DateTime? UserAcceptanceDateUtc
         {
             get { return this.UserAcceptanceDate?.UtcDateTime; }
-            set { this.UserAcceptanceDate = value == null ? (DateTimeOffset?)null : new DateTimeOffset(value.Value, TimeSpan.Zero); }
+            set { this.UserAcceptanceDate = value == null ? null : new DateTimeOffset(value.Value, TimeSpan.Zero); }
         }
 
         [NotMapped]
@@ -60,7 +60,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
         public DateTime? EndDateUtc
         {
             get { return this.EndDate?.UtcDateTime; }
-            set { this.EndDate = value == null ? (DateTimeOffset?) null : new DateTimeOffset(value.Value, TimeSpan.Zero); }
+            set { this.EndDate = value == null ? null : new DateTimeOffset(value.Value, TimeSpan.Zero); }
         }
 
         [NotMapped]
@@ -83,7 +83,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
             }
             set
             {
-                this.ActionStep = string.IsNullOrEmpty(value) ? (VideoConferenceActionSteps?)null : value.GetValue<VideoConferenceActionSteps>();
+                this.ActionStep = string.IsNullOrEmpty(value) ? null : value.GetValue<VideoConferenceActionSteps>();
             }
         }
 
@@ -93,7 +93,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
         public DateTime? AgreementAcceptanceDateUtc
         {
             get { return this.AgreementAcceptanceDate?.UtcDateTime; }
-            set { this.AgreementAcceptanceDate = value == null ? (DateTimeOffset?)null : new DateTimeOffset(value.Value, TimeSpan.Zero); }
+            set { this.AgreementAcceptanceDate = value == null ? null : new DateTimeOffset(value.Value, TimeSpan.Zero); }
         }
 
         public Guid? AgreementPreviewStorageId { get; set; }
@@ -124,7 +124,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
         public DateTime? RecordingStartDateUtc
         {
             get { return this.RecordingStartDate?.UtcDateTime; }
-            set { this.RecordingStartDate = value == null ? (DateTimeOffset?)null : new DateTimeOffset(value.Value, TimeSpan.Zero); }
+            set { this.RecordingStartDate = value == null ? null : new DateTimeOffset(value.Value, TimeSpan.Zero); }
         }
 
         [NotMapped]
@@ -133,7 +133,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
         public DateTime? RecordingEndDateUtc
         {
             get { return this.RecordingEndDate?.UtcDateTime; }
-            set { this.RecordingEndDate = value == null ? (DateTimeOffset?)null : new DateTimeOffset(value.Value, TimeSpan.Zero); }
+            set { this.RecordingEndDate = value == null ? null : new DateTimeOffset(value.Value, TimeSpan.Zero); }
         }
 
         public Guid? SubtitlesStorageId { get; set; }

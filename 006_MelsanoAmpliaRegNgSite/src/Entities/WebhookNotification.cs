@@ -80,7 +80,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
         public DateTime DateLastAttemptUtc
         {
             get { return this.DateLastAttempt == null ? default(DateTime) : this.DateLastAttempt.Value.UtcDateTime; }
-            set { this.DateLastAttempt = value != default(DateTime) ? new DateTimeOffset(value, TimeSpan.Zero) : (DateTimeOffset?)null; }
+            set { this.DateLastAttempt = value != default(DateTime) ? new DateTimeOffset(value, TimeSpan.Zero) : null; }
         }
 
         public int LastResponseStatusCode { get; set; }
@@ -95,7 +95,7 @@ namespace Melsano.AmpliaRegNg.Site.Entities
         public int LastResponseTimeMilliseconds
         {
             get { return this.LastResponseTime == null ? 0 : (int)this.LastResponseTime.Value.TotalMilliseconds; }
-            set { this.LastResponseTime = value == 0 ? (TimeSpan?)null : TimeSpan.FromMilliseconds(value); }
+            set { this.LastResponseTime = value == 0 ? null : TimeSpan.FromMilliseconds(value); }
         }
 
         public Guid LastErrorResponseBlobId { get; set; }

@@ -50,7 +50,7 @@ public class SafOccurrencesProcessJob : BaseJob, ISafOccurrencesProcessJob
 
     public Task RunAsync(IJobCancellationToken jct)
     {
-        return RunAsync((string?)null, jct, runAsync, autoDisableOnError: false);
+        return RunAsync(null, jct, runAsync, autoDisableOnError: false);
     }
 
     private async Task runAsync(CancellationToken ct)

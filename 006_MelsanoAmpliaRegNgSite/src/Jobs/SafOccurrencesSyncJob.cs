@@ -47,7 +47,7 @@ public class SafOccurrencesSyncJob : BaseJob, ISafOccurrencesSyncJob
 
     public Task RunAsync(IJobCancellationToken jct)
     {
-        return RunAsync((string?)null, jct, ct => runAsync(ct), autoDisableOnError: false);
+        return RunAsync(null, jct, ct => runAsync(ct), autoDisableOnError: false);
     }
 
     private async Task runAsync(CancellationToken ct)

@@ -80,8 +80,8 @@ namespace Melsano.AmpliaRegNg.Site.Services.Formats
             {
                 response.SubjectName = order.Holder.OrganizationName;
                 response.SubjectIdentifier = order.Holder.OrganizationIdentifier;
-                ((PrepareCertificateIssuingResponse)response).HolderName = order.Holder.Name;
-                ((PrepareCertificateIssuingResponse)response).HolderIdentifier = order.Holder.Identifier;
+                response.HolderName = order.Holder.Name;
+                response.HolderIdentifier = order.Holder.Identifier;
             }
             else
             {
