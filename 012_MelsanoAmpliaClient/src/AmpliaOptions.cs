@@ -51,7 +51,7 @@ namespace Melsano.Amplia.Client
         /// </summary>
         internal static TimeSpan? GetTimeoutTimeSpan(this AmpliaOptions options)
         {
-            return string.IsNullOrEmpty(options.Timeout) ? (TimeSpan?) null : TimeSpan.Parse(options.Timeout);
+            return string.IsNullOrEmpty(options.Timeout) ? null : TimeSpan.Parse(options.Timeout);
         }
 
         /// <summary>

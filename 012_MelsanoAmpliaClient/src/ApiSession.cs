@@ -36,7 +36,7 @@ namespace Melsano.Amplia.Client
             {
                 // Ticks are read back with a zero offset, so a time saved as 10:00 at -03:00
                 // restores as 13:00 at +00:00, the same instant.
-                ExpiresOn = value.HasValue ? (DateTimeOffset?)new DateTimeOffset(value.Value, TimeSpan.Zero) : null;
+                ExpiresOn = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null;
             }
         }
 

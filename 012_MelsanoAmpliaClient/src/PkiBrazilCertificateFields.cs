@@ -25,7 +25,7 @@ namespace Melsano.Amplia.Client
             Cnpj = model.Cnpj;
             // DateTime.Parse uses the current culture, so the same text can parse differently or
             // fail on other machines.
-            BirthDate = model.BirthDate == null ? (DateTime?)null : DateTime.Parse(model.BirthDate);
+            BirthDate = model.BirthDate == null ? null : DateTime.Parse(model.BirthDate);
             CompanyName = model.CompanyName;
             OabUF = model.OabUF;
             OabNumero = model.OabNumero;

@@ -21,7 +21,7 @@ namespace Melsano.Amplia.Client
             Cpf = model.Cpf;
             Cnpj = model.Cnpj;
             // Parsed with the current culture; a non-null unparseable date throws FormatException.
-            BirthDate = model.BirthDate == null ? (DateTime?)null : DateTime.Parse(model.BirthDate);
+            BirthDate = model.BirthDate == null ? null : DateTime.Parse(model.BirthDate);
             CompanyName = model.CompanyName;
             OabUF = model.OabUF;
             OabNumero = model.OabNumero;

@@ -8,7 +8,7 @@ namespace Melsano.Amplia.Client
         {
             // Uses local time now; null milliseconds mean no time. Example: 60000 gives one minute
             // from now.
-            return miliseconds == null ? (DateTimeOffset?)null : DateTimeOffset.Now.AddMilliseconds(miliseconds.Value);
+            return miliseconds == null ? null : DateTimeOffset.Now.AddMilliseconds(miliseconds.Value);
         }
     }
 }
