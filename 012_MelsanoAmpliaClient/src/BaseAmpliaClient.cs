@@ -601,8 +601,7 @@ namespace Melsano.Amplia.Client
                                                              x.WithMethod(HttpMethod.Post)
                                                               .WithJsonContent(request);
                                                          });
-            var r = await response.Content.ReadAsAsyncP<ToSignDocumentModel>().ConfigureAwait(false);
-            return r;
+            return await response.Content.ReadAsAsyncP<ToSignDocumentModel>().ConfigureAwait(false);
         }
 
         public async Task<Certificate> CompleteIssueProcedureAgreementSignatureAsync(IssueSession session, byte[] signature)
