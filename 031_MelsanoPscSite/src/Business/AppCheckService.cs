@@ -92,7 +92,7 @@ namespace Melsano.Psc.Site.Business
                 throw exception.Api(ErrorCodes.InvalidAppCheckPayloadIssuer);
 
             // A missing exp becomes 0, which is the Unix epoch, so the token counts as expired.
-            var expirationDate = DateTimeOffset.FromUnixTimeSeconds((long)appCheckToken.Payload.Exp.GetValueOrDefault());
+            var expirationDate = DateTimeOffset.FromUnixTimeSeconds(appCheckToken.Payload.Exp.GetValueOrDefault());
             if (expirationDate < DateTimeOffset.Now)
                 throw exception.Api(ErrorCodes.ExpiredAppCheckToken);
 
