@@ -17,7 +17,7 @@ namespace Melsano.Audit.Client
         public double? TimeoutSeconds
         {
             get => this.Timeout?.TotalSeconds;
-            set => this.Timeout = value != null ? TimeSpan.FromSeconds(value.Value) : (TimeSpan?)null;
+            set => this.Timeout = value != null ? TimeSpan.FromSeconds(value.Value) : null;
         }
 
         public CultureInfo Culture { get; set; }
