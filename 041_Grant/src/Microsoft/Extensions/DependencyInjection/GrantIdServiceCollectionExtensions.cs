@@ -20,14 +20,14 @@ namespace Microsoft.Extensions.DependencyInjection
             services.AddScoped<DisabledGrantIdUserService>();
             // Scoped like its concretes; a singleton here would capture a scoped instance. Enabled
             // is read once per scope.
-            services.AddScoped<IGrantIdUserService>(svcs => (svcs.GetRequiredService<IOptions<GrantIdOptions>>().Value.Enabled ? svcs.GetRequiredService<GrantIdUserService>() : (IGrantIdUserService)svcs.GetRequiredService<DisabledGrantIdUserService>()));
+            services.AddScoped<IGrantIdUserService>(svcs => (svcs.GetRequiredService<IOptions<GrantIdOptions>>().Value.Enabled ? svcs.GetRequiredService<GrantIdUserService>() : svcs.GetRequiredService<DisabledGrantIdUserService>()));
 
             // Configuration Service
             services.AddScoped<GrantIdConfigurationService>();
             services.AddScoped<DisabledGrantIdConfigurationService>();
             // Same per-scope choice as the user service; keep lifetimes matched with the concretes
             // above.
-            services.AddScoped<IGrantIdConfigurationService>(svcs => (svcs.GetRequiredService<IOptions<GrantIdOptions>>().Value.Enabled ? svcs.GetRequiredService<GrantIdConfigurationService>() : (IGrantIdConfigurationService)svcs.GetRequiredService<DisabledGrantIdConfigurationService>()));
+            services.AddScoped<IGrantIdConfigurationService>(svcs => (svcs.GetRequiredService<IOptions<GrantIdOptions>>().Value.Enabled ? svcs.GetRequiredService<GrantIdConfigurationService>() : svcs.GetRequiredService<DisabledGrantIdConfigurationService>()));
         }
     }
 }
