@@ -132,7 +132,7 @@ public class IssueProcedureController : BusinessController
                 ErrorCodes.IssueProcedureCannotBeStartedHasExpired => StartIssueProcedureFailures.OrderExpired,
                 ErrorCodes.IssueProcedureCannotBeStartedMobileNumberNotInformed => StartIssueProcedureFailures.MissingPhoneNumber,
                 ErrorCodes.IssueProcedureCannotBeStartedInvalidStatus => StartIssueProcedureFailures.InvalidStatus,
-                _ => (StartIssueProcedureFailures?)null
+                _ => null
             };
             if (failure.HasValue) {
                 return new StartIssueProcedureResponse4 {

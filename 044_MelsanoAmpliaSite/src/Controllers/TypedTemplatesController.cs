@@ -77,7 +77,7 @@ public abstract partial class TypedTemplatesController<TParameters>(
             Permissions.WriteAsset);
 
         var updatedTemplate = await businessService.UpdateTemplateAsync(template, data,
-            (TParameters)data.Parameters!);
+            data.Parameters!);
 
         return modelConverter.ToModel(updatedTemplate, getTypedParameters(template));
     }

@@ -95,7 +95,7 @@ namespace Melsano.Amplia.Site.Entities
 		/// <summary>
 		/// Read back as UTC with zero offset, whatever Kind the stored DateTime has.
 		/// </summary>
-		public DateTime? CrlIssueJobExpiresOnUtc { get => CrlIssueJobExpiresOn?.UtcDateTime; set => CrlIssueJobExpiresOn = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : (DateTimeOffset?)null; }
+		public DateTime? CrlIssueJobExpiresOnUtc { get => CrlIssueJobExpiresOn?.UtcDateTime; set => CrlIssueJobExpiresOn = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null; }
 
 
 		public int? LatestCrlId { get; set; }

@@ -44,7 +44,7 @@ namespace Melsano.Amplia.Site.Entities
         public DateTime? DateCreatedUtc
         {
             get => DateCreated?.UtcDateTime;
-            set => DateCreated = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : (DateTimeOffset?)null;
+            set => DateCreated = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null;
         }
 
         public string ProtectedState { get; set; }
@@ -88,7 +88,7 @@ namespace Melsano.Amplia.Site.Entities
         public DateTime? DateDeletedUtc
         {
             get => DateDeleted?.UtcDateTime;
-            set => DateDeleted = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : (DateTimeOffset?)null;
+            set => DateDeleted = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null;
         }
 
 
@@ -101,7 +101,7 @@ namespace Melsano.Amplia.Site.Entities
         public DateTime? DatePurgedUtc
         {
             get => DatePurged?.UtcDateTime;
-            set => DatePurged = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : (DateTimeOffset?)null;
+            set => DatePurged = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null;
         }
 
         #endregion MACHINE STATE PROPERTIES

@@ -86,7 +86,7 @@ namespace Melsano.Amplia.Site.Entities
 		public DateTime? DateDeletedUtc
 		{
 			get => DateDeleted?.UtcDateTime;
-			set => DateDeleted = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : (DateTimeOffset?)null;
+			set => DateDeleted = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null;
 		}
 
         [System.ComponentModel.DataAnnotations.Schema.NotMapped]
@@ -166,7 +166,7 @@ namespace Melsano.Amplia.Site.Entities
         public DateTime? ValidityEndUtc
         {
             get => ValidityEnd?.UtcDateTime;
-            set => ValidityEnd = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : (DateTimeOffset?)null;
+            set => ValidityEnd = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null;
         }
 
         [System.ComponentModel.DataAnnotations.Schema.NotMapped]
@@ -175,7 +175,7 @@ namespace Melsano.Amplia.Site.Entities
         public DateTime? ValidityStartUtc
         {
             get => ValidityStart?.UtcDateTime;
-            set => ValidityStart = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : (DateTimeOffset?)null;
+            set => ValidityStart = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null;
         }
 
         /// <summary>

@@ -63,7 +63,7 @@ namespace Melsano.Amplia.Site.Entities
 		public DateTime? DateDeletedUtc
 		{
 			get => DateDeleted?.UtcDateTime;
-			set => DateDeleted = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : (DateTimeOffset?)null;
+			set => DateDeleted = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null;
 		}
 
 		/// <summary>tentativas e bloqueio de senha associadas à alternativa</summary>

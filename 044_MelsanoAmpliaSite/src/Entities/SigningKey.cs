@@ -64,7 +64,7 @@ namespace Melsano.Amplia.Site.Entities
 		public DateTime? DateDeletedUtc
         {
             get => DateDeleted?.UtcDateTime;
-            set => DateDeleted = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : (DateTimeOffset?)null;
+            set => DateDeleted = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null;
         }
 
 
@@ -74,7 +74,7 @@ namespace Melsano.Amplia.Site.Entities
         public DateTime? DatePurgedUtc
         {
             get => DatePurged?.UtcDateTime;
-            set => DatePurged = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : (DateTimeOffset?)null;
+            set => DatePurged = value.HasValue ? new DateTimeOffset(value.Value, TimeSpan.Zero) : null;
         }
 
 		public Guid? PurgeApproverId { get; set; }
@@ -88,7 +88,7 @@ namespace Melsano.Amplia.Site.Entities
 		/// most 3 characters.
 		/// </summary>
 		[MaxLength(3)]
-		public string DeletionReasonCode { get => DeletionReason == null? null : EnumEncoding.GetCode(DeletionReason.Value); set => DeletionReason = value == null ? (KeyDeletionReasons?)null : EnumEncoding.GetValue<KeyDeletionReasons>(value); }
+		public string DeletionReasonCode { get => DeletionReason == null? null : EnumEncoding.GetCode(DeletionReason.Value); set => DeletionReason = value == null ? null : EnumEncoding.GetValue<KeyDeletionReasons>(value); }
 
 		public int? CsrLength { get; set; }
         [MaxLength(40)]
@@ -111,7 +111,7 @@ namespace Melsano.Amplia.Site.Entities
 		/// Unlike DeletionReasonCode, an empty string here also reads back as no type.
 		/// </summary>
 		[MaxLength(3)]
-		public string TypeCode { get => Type == null ? null : EnumEncoding.GetCode(Type.Value); set => Type = string.IsNullOrEmpty(value) ? (KeyTypes?)null : EnumEncoding.GetValue<KeyTypes>(value); }
+		public string TypeCode { get => Type == null ? null : EnumEncoding.GetCode(Type.Value); set => Type = string.IsNullOrEmpty(value) ? null : EnumEncoding.GetValue<KeyTypes>(value); }
 
         /// <summary>
         /// Uses the stored Type when it is present and otherwise reads the type from the CSR public

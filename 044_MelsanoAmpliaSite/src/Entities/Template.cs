@@ -125,8 +125,8 @@ namespace Melsano.Amplia.Site.Entities
         {
             // Fractional seconds are dropped by the int cast, so 90.7 seconds is stored as 90;
             // spans above int.MaxValue seconds, about 68 years, overflow.
-            get { return Validity.HasValue ? (int)Validity.Value.TotalSeconds : (int?)null; }
-            set { Validity = value.HasValue ? TimeSpan.FromSeconds(value.Value) : (TimeSpan?)null; }
+            get { return Validity.HasValue ? (int)Validity.Value.TotalSeconds : null; }
+            set { Validity = value.HasValue ? TimeSpan.FromSeconds(value.Value) : null; }
         }
 
         /// <summary>

@@ -111,7 +111,7 @@ namespace Melsano.Amplia.Site.Entities
         /// Obsolete: Use <see cref="DateLastAttempt"/> instead
         /// </summary>
         [Obsolete("Use DateLastAttempt instead")]
-        public DateTime DateLastAttemptUtc { get => DateLastAttempt?.UtcDateTime ?? default(DateTime); set => DateLastAttempt = value == default(DateTime) ? (DateTimeOffset?)null : new DateTimeOffset(value, TimeSpan.Zero); }
+        public DateTime DateLastAttemptUtc { get => DateLastAttempt?.UtcDateTime ?? default(DateTime); set => DateLastAttempt = value == default(DateTime) ? null : new DateTimeOffset(value, TimeSpan.Zero); }
 
         /// <summary>
         /// Status code of the response from <see cref="WebhookSettings.NotificationUrl"/> in last delivery attempt
@@ -124,7 +124,7 @@ namespace Melsano.Amplia.Site.Entities
         /// A database friendly version of <see cref="LastResponseStatusCodeOrNull"/> which maps null to 0.
         /// </summary>
         [Obsolete("Use LastResponseStatusCodeOrNull instead")]
-        public int LastResponseStatusCode { get => LastResponseStatusCodeOrNull ?? 0; set => LastResponseStatusCodeOrNull = value > 0 ? value : (int?)null; }
+        public int LastResponseStatusCode { get => LastResponseStatusCodeOrNull ?? 0; set => LastResponseStatusCodeOrNull = value > 0 ? value : null; }
 
         /// <summary>
         /// Response time of in last delivery attempt
@@ -135,7 +135,7 @@ namespace Melsano.Amplia.Site.Entities
         /// <summary>
         /// <inheritdoc cref="LastResponseTime" path="/summary" />, in miliseconds
         /// </summary>
-        public int LastResponseTimeMilliseconds { get => LastResponseTime.HasValue ? (int)LastResponseTime.Value.TotalMilliseconds : 0; set => LastResponseTime = value != 0 ? TimeSpan.FromMilliseconds(value) : (TimeSpan?)null; }
+        public int LastResponseTimeMilliseconds { get => LastResponseTime.HasValue ? (int)LastResponseTime.Value.TotalMilliseconds : 0; set => LastResponseTime = value != 0 ? TimeSpan.FromMilliseconds(value) : null; }
 
         /// <summary>
         /// ID of a <see cref="Transactor.Get(Guid, SubscriptionSpecifier)">stored blob</see> containing the response sent by the remote website in response
@@ -150,7 +150,7 @@ namespace Melsano.Amplia.Site.Entities
         /// as that property is not mapped)
         /// </summary>
         [Obsolete("Use LastErrorResponseBlobIdOrNull instead")]
-        public Guid LastErrorResponseBlobId { get => LastErrorResponseBlobIdOrNull ?? Guid.Empty; set => LastErrorResponseBlobIdOrNull = value != Guid.Empty ? value : (Guid?)null; }
+        public Guid LastErrorResponseBlobId { get => LastErrorResponseBlobIdOrNull ?? Guid.Empty; set => LastErrorResponseBlobIdOrNull = value != Guid.Empty ? value : null; }
 
         /// <summary>
         /// Total number of attempts to deliver this event 

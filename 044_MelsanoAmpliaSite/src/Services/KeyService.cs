@@ -219,7 +219,7 @@ public class KeyService {
             throw new ApiException(ErrorCodes.KeyStoreNotSupportsPartition, "The key store " + keyStore.Name + " does not support PIN protection");
         }
 
-        await checkKeyNameAvailabilityAsync((Guid)requestContext.RequestSubscription.Value.NormalSubscriptionId, request.Name);
+        await checkKeyNameAvailabilityAsync(requestContext.RequestSubscription.Value.NormalSubscriptionId, request.Name);
 
         string keyDetails;
         Func<IKeyStoreCsp, string, Task<KeyStoreParameters>> genKeyAsync;
@@ -227,9 +227,9 @@ public class KeyService {
             int keySize;
             var defaultKeySize = ampliaConfig.Value.DefaultKeySize;
             if (request.Size.HasValue) {
-                if (!keyStoreConfig.EffectiveSupportedKeySizes.Contains((int)request.Size.Value))
+                if (!keyStoreConfig.EffectiveSupportedKeySizes.Contains(request.Size.Value))
                     throw new ApiException(ErrorCodes.KeySizeNotSupported, $"Key size not supported: {request.Size}. The supported key sizes are {string.Join(", ", keyStoreConfig.EffectiveSupportedKeySizes)}");
-                keySize = (int)request.Size.Value;
+                keySize = request.Size.Value;
             } else {
                 // Without a requested size, the configured default is used if supported. Otherwise
                 // the first supported size at or above the default, in list order, is used. For
@@ -261,7 +261,7 @@ public class KeyService {
         } else if (request.KeyType == KeyTypes.AES) {
             // For AES, the size defaults to 256 and is not checked against the store's supported
             // sizes.
-            int keySize = (int)(request.Size ?? 256);
+            int keySize = request.Size ?? 256;
             keyDetails = $"{keySize} bits";
             genKeyAsync = (csp, kid) => csp.CreateAesKey(kid, keySize);
         } else {
@@ -272,7 +272,7 @@ public class KeyService {
         if (isPinProtected) {
             // The partition is only added to the repository here. It is saved together with the
             // key in addKeyAsync.
-            keyStorePartition = await CreateKeyStorePartitionAsync(keyStore, (Guid)requestContext.RequestSubscription.Value.NormalSubscriptionId, pin, puk);
+            keyStorePartition = await CreateKeyStorePartitionAsync(keyStore, requestContext.RequestSubscription.Value.NormalSubscriptionId, pin, puk);
         } else {
             keyStorePartition = await entitiesRepository.GetOrCreateRootPartitionAsync(keyStore.Name);
         }
@@ -560,7 +560,7 @@ public class KeyService {
 
     public async Task<SigningKey> RegisterKeyAsync(string name, KeyParametersModel parametersModel) {
         requestContext.EnsureNormalSubscriptionSpecified();
-        await checkKeyNameAvailabilityAsync((Guid)requestContext.RequestSubscription.Value.NormalSubscriptionId, name);
+        await checkKeyNameAvailabilityAsync(requestContext.RequestSubscription.Value.NormalSubscriptionId, name);
 
         KeyStoreParameters keyStoreParams = decodeKeyStoreParameters(parametersModel.KeyStoreParameters);
         IKeyStore keyStore = keyStoreProvider.FindKeyStore(parametersModel.KeyStore);
@@ -612,10 +612,10 @@ public class KeyService {
             throw new ApiException(ErrorCodes.KeyStoreNotSupportsPartition, "The key store " + keyStore.Name + " does not support PIN protection");
         }
 
-        await checkKeyNameAvailabilityAsync((Guid)requestContext.RequestSubscription.Value.NormalSubscriptionId, name);
+        await checkKeyNameAvailabilityAsync(requestContext.RequestSubscription.Value.NormalSubscriptionId, name);
 
         KeyStorePartition keyStorePartition = isPinProtected
-            ? await CreateKeyStorePartitionAsync(keyStore, (Guid)requestContext.RequestSubscription.Value.NormalSubscriptionId, pin, puk)
+            ? await CreateKeyStorePartitionAsync(keyStore, requestContext.RequestSubscription.Value.NormalSubscriptionId, pin, puk)
             : await entitiesRepository.GetOrCreateRootPartitionAsync(keyStore.Name);
 
         var keyId = combProvider.Create();
@@ -646,7 +646,7 @@ public class KeyService {
 
         var key = new SigningKey {
             Id = id,
-            SubscriptionId = (Guid)requestContext.RequestSubscription.Value.NormalSubscriptionId,
+            SubscriptionId = requestContext.RequestSubscription.Value.NormalSubscriptionId,
             Name = name,
             Partition = partition,
             Type = keyInfo.Type,

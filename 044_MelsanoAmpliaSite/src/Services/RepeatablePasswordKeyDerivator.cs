@@ -201,7 +201,7 @@ namespace Melsano.Amplia.Site.Services {
             return (((uint)buffer[offset + 0]) << 24)
                 | (((uint)buffer[offset + 1]) << 16)
                 | (((uint)buffer[offset + 2]) << 8)
-                | ((uint)buffer[offset + 3]);
+                | buffer[offset + 3];
         }
     }
 }
