@@ -64,7 +64,7 @@ namespace Melsano.AmpliaRegNg.Client {
         /// </summary>
         public double? TimeoutSeconds {
             get { return Timeout?.TotalSeconds; }
-            set { Timeout = value.HasValue ? (TimeSpan?)TimeSpan.FromSeconds(value.Value) : null; }
+            set { Timeout = value.HasValue ? TimeSpan.FromSeconds(value.Value) : null; }
         }
 
         /// <summary>
