@@ -82,7 +82,7 @@ namespace Melsano.Spa.Engine.DataStorage
             var provider = 
                 typeof(TProvider).GetConstructor(new[] { typeof(IConfiguration) }) is { } ctor
                 ? (IDatabaseProvider<TAppDbContext>)ctor.Invoke(new object[] { _configuration })
-                : (IDatabaseProvider<TAppDbContext>)Activator.CreateInstance<TProvider>()!;
+                : Activator.CreateInstance<TProvider>()!;
 
             AddProvider(provider, isDefault);
         }

@@ -81,14 +81,14 @@ public class EngineEntitiesRepository<TAppDbContext, TSubscription, TAgent, TUse
     {
         // AddAsync only matters for value generators that need the database; like Add, nothing is
         // written until SaveChangesAsync.
-        return await DbContext.AddAsync((object)entity!);
+        return await DbContext.AddAsync(entity!);
     }
 
     public virtual void DeleteEntity<T>(T entity)
     {
         // Marking the entry Deleted attaches an untracked entity as well; the row is only removed
         // on the next SaveChangesAsync.
-        DbContext.Entry((object)entity!).State = EntityState.Deleted;
+        DbContext.Entry(entity!).State = EntityState.Deleted;
     }
 
     public virtual Task<TUser?> GetUserBySubjectAsync(string sub)
