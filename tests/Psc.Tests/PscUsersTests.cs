@@ -49,7 +49,7 @@ public sealed class PscUsersTests : PscHostTests
     private static SignInResult signIn(bool succeeded)
     {
         var r = (SignInResult)Activator.CreateInstance(typeof(SignInResult), nonPublic: true)!;
-        (r.Succeeded, r.AccessTokenKey, r.RefreshTokenKey, r.FailReason) = (succeeded, "ak", "rk", succeeded ? null : (SignInFailReasons?)SignInFailReasons.UserCanceled);
+        (r.Succeeded, r.AccessTokenKey, r.RefreshTokenKey, r.FailReason) = (succeeded, "ak", "rk", succeeded ? null : SignInFailReasons.UserCanceled);
         return r;
     }
 

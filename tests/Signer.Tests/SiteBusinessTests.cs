@@ -190,7 +190,7 @@ public class SiteBusinessTests : SignerHostTests
         Assert.Equal(ErrorCodes.DOCUMENT_NOT_DELETED, refused.ErrorCode);
         Assert.Equal(("contracts", false), (result.FolderName, result.OriginalFolderNotFound));
         var restored = await scope.ServiceProvider.GetRequiredService<AppDbContext>().Documents.AsNoTracking().SingleAsync(d => d.Id == deleted.Id);
-        Assert.Equal((false, folder.Id, (Guid?)null), (restored.IsDeleted, restored.FolderId, restored.DeletedFromFolderId));
+        Assert.Equal((false, folder.Id, null), (restored.IsDeleted, restored.FolderId, restored.DeletedFromFolderId));
     }
 
     private static string file(string type, string recordingType, string name)
