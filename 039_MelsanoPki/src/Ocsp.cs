@@ -712,6 +712,10 @@ namespace Melsano.Pki {
                 gen.AddRequest(cert);
             }
 
+            if (nonce != null) {
+                gen.SetNonce(nonce.Value);
+            }
+
             var request = gen.Generate();
 
             return request.GetDerEncoded();

@@ -16,4 +16,14 @@ public class OcspStatusTests
         Assert.Null(status.RevocationReason);
         Assert.Equal(new DateTimeOffset(when), status.RevocationDate);
     }
+
+    [Fact]
+    public void RequestCarriesTheGivenNonce()
+    {
+        var request = new Org.BouncyCastle.Ocsp.OcspReq(OcspRequestEncoding.Encode(new List<Certificate>(), 42));
+        var nonce = request.RequestExtensions?.GetExtension(OcspObjectIdentifiers.PkixOcspNonce);
+        Assert.NotNull(nonce);
+        var value = Asn1OctetString.GetInstance(nonce.GetParsedValue()).GetOctets();
+        Assert.Equal(BitConverter.GetBytes(42L), value);
+    }
 }
