@@ -1025,7 +1025,7 @@ namespace Melsano.Pki.Cades
 					var editor = CadesSignatureEditor.Open(timestamp);
 					editor.AdjustReferencesAndValues(timestamp.Signers.First(), policy);
 					timestampToKeep = editor.GetSignature() as CadesTimestamp;
-					tsToKeep.Add(timestampToKeep);
+					tsToKeep.Add(timestamp);
 					break;
 				}
 				catch (Exception ex)
@@ -1056,7 +1056,7 @@ namespace Melsano.Pki.Cades
 					var encodedTs = CadesTimestamp.Open(attr.AttrValues[0].GetEncoded());
 					// Archive timestamp attributes are dropped when their decoded token equals one
 					// of the tried timestamps. Untried archive timestamps are kept.
-					if (!tsToKeep.Any(t => t.Equals(encodedTs)))
+					if (!tsToKeep.Any(t => t.EncodedValue.SequenceEqual(encodedTs.EncodedValue)))
 					{
 						attrsToKeep.Add(attr);
 					}
