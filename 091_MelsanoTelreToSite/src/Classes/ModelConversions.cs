@@ -1123,8 +1123,13 @@ namespace Melsano.TelreTo.Site.Classes
 			}
 			else if (!String.IsNullOrEmpty(resource.Url))
 			{
+				Uri uri;
+				if (!Uri.TryCreate(resource.Url, UriKind.Absolute, out uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
+				{
+					throw new Exception("Invalid url: " + resource.Url);
+				}
 				var wc = new System.Net.WebClient();
-				return wc.DownloadData(resource.Url);
+				return wc.DownloadData(uri);
 			}
 			else
 			{
