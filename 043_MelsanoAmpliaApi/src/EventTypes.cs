@@ -48,7 +48,7 @@ namespace Melsano.Amplia.Api
         [Code("CA_U")] CAUpdated,
         [Code("CA_D")] CADeleted,
         [Code("CA_A")] CAActivated,
-        [Code("CA_D")] CADeactivated,
+        [Code("CA_DA")] CADeactivated,
         [Code("TEM_C")] TemplateCreated,
         [Code("TEM_U")] TemplateUpdated,
         [Code("TEM_D")] TemplateDeleted,

@@ -35,6 +35,9 @@ public sealed class CAsTests : AmpliaHostTests
         Assert.True((await dbAsync(db => db.Set<CA>().FindAsync(ca.Id).AsTask()))!.IsActive);
         var events = await controller<EventsController>(scope).GetCAEvents(ca.Id);
         Assert.Equal(new[] { EventTypes.CAActivated, EventTypes.CADeactivated }.Order(), events.Select(e => e.Type).Order());
+        using var later = host.Services.CreateScope();
+        var stored = await controller<EventsController>(later).GetCAEvents(ca.Id);
+        Assert.Equal(new[] { EventTypes.CAActivated, EventTypes.CADeactivated }.Order(), stored.Select(e => e.Type).Order());
     }
 
     [Fact]
