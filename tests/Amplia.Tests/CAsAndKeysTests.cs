@@ -15,6 +15,8 @@ namespace Amplia.Tests;
 /// </summary>
 public sealed class CAsAndKeysTests : AmpliaHostTests
 {
+    protected override string[] Settings => ["--KeyStores:Kms:Type=GoogleKMS"];
+
     [Fact]
     // A root CA (api/root-cas) is issued on its key's CSR, which the site makes here: it stops at the same place.
     public async Task RsaKeyCreationStopsAtTheLicenceWhenTheKeySignsItsCsrAndIsNotRecorded()
@@ -28,6 +30,16 @@ public sealed class CAsAndKeysTests : AmpliaHostTests
 
         Assert.Empty(await keys.List());
         var size = await Assert.ThrowsAsync<ApiException>(() => keys.Post(new CreateKeyRequest { Name = "odd", Size = 1000 }));
+        Assert.Equal(ErrorCodes.KeySizeNotSupported, size.ErrorCode);
+    }
+
+    [Fact]
+    public async Task CloudKmsStoreOffersOnlyTheRsaSizesItCanCreate()
+    {
+        using var scope = host.Services.CreateScope();
+        var keys = controller<KeysController>(scope);
+
+        var size = await Assert.ThrowsAsync<ApiException>(() => keys.Post(new CreateKeyRequest { Name = "kms-key", Size = 3072, KeyStore = "Kms" }));
         Assert.Equal(ErrorCodes.KeySizeNotSupported, size.ErrorCode);
     }
 

@@ -25,7 +25,7 @@ public class GoogleKmsKeyStoreConfig : KeyStoreConfig {
     /// Default RSA sizes in bits and EC curves by OID that this store offers unless the
     /// configuration overrides them.
     /// </summary>
-    public override List<int> DefaultSupportedKeySizes { get; } = new List<int> { 2048, 3072, 4096 };
+    public override List<int> DefaultSupportedKeySizes { get; } = new List<int> { 2048, 4096 };
 
     public override List<string> DefaultSupportedCurves { get; } = new List<string> { "1.2.840.10045.3.1.7", "1.3.132.0.34" };
 
