@@ -1111,6 +1111,27 @@ public class RegNgSiteJobsTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task EventData_TheAuthoritysAuditorReadsItsEventsData_AnApplicationWithoutEventsViewCannot()
+    {
+        var auditor = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.Auditor);
+        var sales = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.ElectronicRegistrationAuthority);
+        int eventId;
+        using (var scope = host.Services.CreateScope())
+        {
+            var (recorded, _) = scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Business.Repositories.EntitiesRepository>().AddEvent(
+                null!, EventTypes.OrderDocumentValidationCompleted, EntityTypes.Order, Guid.NewGuid(), new Melsano.Spa.Engine.SubscriptionSpecifier(raId), "done", new EventData { ReasonDesc = "checked" });
+            await scope.ServiceProvider.GetRequiredService<AppDbContext>().SaveChangesAsync();
+            eventId = recorded.Id;
+        }
+
+        var read = await sendAsync(auditor, HttpMethod.Get, $"api/events/{eventId}/data");
+
+        Assert.Equal(HttpStatusCode.OK, read.StatusCode);
+        Assert.Contains("checked", await read.Content.ReadAsStringAsync());
+        Assert.Equal(HttpStatusCode.Forbidden, (await sendAsync(sales, HttpMethod.Get, $"api/events/{eventId}/data")).StatusCode);
+    }
+
+    [Fact]
     public async Task RegistrationAgentRules_OneActiveAgentPerUser_APlaceOfTheAuthority_ARole_CertificationAuthorityConfirmationOnlyForConfirmationAgents()
     {
         var coordinator = new User { Id = Guid.NewGuid(), Name = "Coordinator", Subject = "sub-coord", EmailAddress = "coord@example.com" };

@@ -168,6 +168,7 @@ public class EventsController : ControllerBase
 	public async Task<EventDataModel> GetEventData(int id)
 	{
 		var event_data = await entitiesRepository.GetEventDataAsync(id);
+		if (event_data != null) await authService.RequirePermissionAsync(User, event_data.Event.SubscriptionSpecifier, Permissions.ViewEvents);
 		return event_data == null ? null : mc.ToModel(event_data);
 	}
 
