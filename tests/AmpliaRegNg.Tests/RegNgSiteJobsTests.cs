@@ -1111,6 +1111,26 @@ public class RegNgSiteJobsTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task CoordinatorCount_AnAgentsOtherRolesAreUpdated_ThoughTheAuthorityHasTwoCoordinators()
+    {
+        var users = new[] { "bia", "caio", "dani" }.Select(n => new User { Id = Guid.NewGuid(), Name = n, Subject = "sub-" + n, EmailAddress = n + "@example.com" }).ToArray();
+        using (var scope = host.Services.CreateScope())
+        {
+            var db = scope.ServiceProvider.GetRequiredService<AppDbContext>();
+            db.AddRange(users);
+            db.AddRange(users.Select((u, i) => new SubscriptionAccess { Agent = u, AgentId = u.Id, SubscriptionId = raId, Roles = i < 2 ? [Roles.Coordinator] : [Roles.ValidationAgent] }));
+            await db.SaveChangesAsync();
+        }
+        using var check = host.Services.CreateScope();
+        var checkDb = check.ServiceProvider.GetRequiredService<AppDbContext>();
+
+        var failure = await check.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Business.SubscriptionAccessService>().UpdateAgentSubscriptionAccessAsync(
+            await checkDb.Users.SingleAsync(u => u.Id == users[2].Id), await checkDb.RegistrationAuthorities.SingleAsync(r => r.Id == raId), [Roles.ValidationAgent, Roles.Supervisor]);
+
+        Assert.Null(failure);
+    }
+
+    [Fact]
     public async Task EventData_TheAuthoritysAuditorReadsItsEventsData_AnApplicationWithoutEventsViewCannot()
     {
         var auditor = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.Auditor);

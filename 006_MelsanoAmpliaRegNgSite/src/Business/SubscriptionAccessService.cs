@@ -150,7 +150,7 @@ public class SubscriptionAccessService(AppDbContext dbContext, SubscriptionAcces
             if (!roles.Contains(Roles.Coordinator) && !allowRemoveLastCoordiantor && coordinatorCount == 0)
                 return UpdateUserSubAccessFailure.AuthorityMustHaveCoordinator;
 
-            if (coordinatorCount > 1)
+            if (roles.Contains(Roles.Coordinator) && coordinatorCount > 1)
                 return UpdateUserSubAccessFailure.AgentIsUniqueCoordinator;
         }
 
