@@ -203,6 +203,36 @@ public class RegNgOrdersTests : IAsyncLifetime
         Assert.Equal("S-1", (await check.ServiceProvider.GetRequiredService<OrderRepository>().RequiredSelectByNumberAsync(number)).SaleNumber);
     }
 
+    /// <summary>A query result file of the order's holder, its source (the query's raw response) stored.</summary>
+    async Task addQueryResultFileAsync(string number, HolderFileTypes type, string source)
+    {
+        using var scope = scopeOfAna();
+        var order = await scope.ServiceProvider.GetRequiredService<OrderRepository>().RequiredSelectByNumberAsync(number);
+        var sourceId = Guid.NewGuid();
+        await scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Services.BlobStorage>().PutStringAsync(Melsano.AmpliaRegNg.Site.Classes.BlobStorageFolders.HolderFileSources, sourceId, source);
+        order.Holder.OrganizationIdentifier = "11444777000161";
+        scope.ServiceProvider.GetRequiredService<AppDbContext>().HolderFiles.Add(new HolderFile
+        {
+            Id = Guid.NewGuid(), HolderId = order.HolderId, FileName = "query", MimeType = "application/pdf", Type = type.ToString(),
+            CreationDate = DateTimeOffset.UtcNow, SourceStorageId = sourceId, SourceSignatureStorageId = Guid.NewGuid(),
+        });
+        await scope.ServiceProvider.GetRequiredService<AppDbContext>().SaveChangesAsync();
+    }
+
+    [Fact]
+    public async Task CnpjEnterpriseQuery_TheHoldersStoredResultIsRead_NotQueriedAgain()
+    {
+        var number = await createOrderAsync();
+        await addQueryResultFileAsync(number, HolderFileTypes.CnpjEnterpriseQueryResult, "{\"ni\":\"11444777000161\",\"nomeEmpresarial\":\"EMPRESA LTDA\"}");
+        using var scope = scopeOfAna();
+        var order = await scope.ServiceProvider.GetRequiredService<OrderRepository>().RequiredSelectByNumberAsync(number);
+
+        var (response, result) = await scope.ServiceProvider.GetRequiredService<OrderService>().QueryCnpjEnterpriseAsync(order);
+
+        Assert.True(response.Success);
+        Assert.Equal("EMPRESA LTDA", result.NomeEmpresarial);
+    }
+
     [Fact]
     public void IssuedOrder_IsOperativeOnceItsValidityHasStarted()
     {

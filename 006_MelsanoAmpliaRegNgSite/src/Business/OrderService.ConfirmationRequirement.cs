@@ -170,7 +170,7 @@ namespace Melsano.AmpliaRegNg.Site.Business
             try
             {
                 // SourceStorageId is non-null because the query filters on it.
-                var buffer = await blobStorage.GetStringAsync(BlobStorageFolders.HolderFiles, queryResultFile.SourceStorageId.Value);
+                var buffer = await blobStorage.GetStringAsync(BlobStorageFolders.HolderFileSources, queryResultFile.SourceStorageId.Value);
                 result = serproService.DecodeCnpjEnterpriseV2Result(buffer);
             }
             catch (Exception ex)
