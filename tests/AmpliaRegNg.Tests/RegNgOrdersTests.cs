@@ -53,14 +53,14 @@ public class RegNgOrdersTests : IAsyncLifetime
         return scope;
     }
 
-    async Task<string> createOrderAsync()
+    async Task<string> createOrderAsync(string cpf = "12345678909")
     {
         using var scope = scopeOfAna();
         var ra = await scope.ServiceProvider.GetRequiredService<RegistrationAuthorityRepository>().SelectRequiredByIdAsync(raId);
         var created = await scope.ServiceProvider.GetRequiredService<OrderService>().CreateAsync(ra, Melsano.Amplia.Api.CertificateFormats.BrazilStandardV2, new OrderCreateRequest<BrazilOrderCreateParameters>
         {
             CertificateType = new CertificateTypeReference { Id = typeId }, IssueType = IssueTypes.Presential, Validity = new PeriodModel { Years = 1 },
-            Parameters = new BrazilOrderCreateParameters { Cpf = "12345678909", Name = "FULANO DE TAL", BirthDate = "1980-01-02" },
+            Parameters = new BrazilOrderCreateParameters { Cpf = cpf, Name = "FULANO DE TAL", BirthDate = "1980-01-02" },
             Contact = new Melsano.AmpliaRegNg.Api.Contact.ContactData { EmailAddress = "fulano@example.com", Phone = "+5561955555555" },
         });
         return created.Number;
@@ -231,6 +231,19 @@ public class RegNgOrdersTests : IAsyncLifetime
 
         Assert.True(response.Success);
         Assert.Equal("EMPRESA LTDA", result.NomeEmpresarial);
+    }
+
+    [Fact]
+    public async Task SerproSignatureValidationCommand_AnotherHoldersQueryResultIsNotTheOrders()
+    {
+        var number = await createOrderAsync();
+        await addQueryResultFileAsync(await createOrderAsync("52998224725"), HolderFileTypes.ICPBQueryResult, "{}");
+        using var scope = scopeOfAna();
+        var command = ActivatorUtilities.CreateInstance<Melsano.AmpliaRegNg.Site.Commands.GetSerproSignatureValidationCommand>(scope.ServiceProvider);
+
+        var error = await Assert.ThrowsAnyAsync<Exception>(() => command.RunAsync([number]));
+
+        Assert.Equal($"Order {number} does not have any serpro validation signature", error.Message);
     }
 
     [Fact]

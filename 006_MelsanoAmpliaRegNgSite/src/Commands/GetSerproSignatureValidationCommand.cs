@@ -50,12 +50,12 @@ public class GetSerproSignatureValidationCommand : ICommand
         if (order == null)
             throw new Exception($"Order {orderNumber} does not exists");
 
-        // Takes the newest ICPBQueryResult holder file that has both a stored source and a stored
-        // signature. The HasValue filters guarantee that the .Value reads below succeed.
+        // Takes the newest ICPBQueryResult file of the order's holder that has both a stored source
+        // and a stored signature. The HasValue filters guarantee that the .Value reads below succeed.
         HolderFile? queryDoc = await
             dbContext.HolderFiles
                      .Include(hf => hf.Holder)
-                     .Where(hf => hf.TypeCode == HolderFileTypes.ICPBQueryResult.GetCode() &&
+                     .Where(hf => hf.HolderId == order.HolderId && hf.TypeCode == HolderFileTypes.ICPBQueryResult.GetCode() &&
                                   hf.SourceSignatureStorageId.HasValue && hf.SourceStorageId.HasValue)
                      .OrderByDescending(hf => hf.CreationDateUtc)
                      .FirstOrDefaultAsync();
