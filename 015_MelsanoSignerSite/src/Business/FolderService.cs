@@ -429,7 +429,7 @@ namespace Melsano.Signer.Site.Business
                 case DeleteAction.NoAction:
                     // At most the first 100 deleted document ids are sent to the webhook.
                     var docIds = folderDocs.Take(100).Select(d => d.Id).ToList();
-                    await webhookService.ProcessDeletedDocumentWebhookAsync(docIds, DocumentsDeletedAction.MoveDocuments, subscription);
+                    await webhookService.ProcessDeletedDocumentWebhookAsync(docIds, DocumentsDeletedAction.DeletedByFolder, subscription);
                     break;
             }
             return;
