@@ -62,6 +62,16 @@ public class NotificationsController(
     [HttpPost("/api/documents/notify-batch")]
     public async Task BatchNotify(BatchNotificationRequest request)
     {
+        var documents = await documentRepository.SelectByIdsAsync(request.DocumentIds);
+        foreach (var document in documents)
+        {
+            await authService.RequirePermissionAsync(User, document, request.ActionType switch
+            {
+                DocumentBatchActionTypes.Cancel => Permissions.Cancel,
+                DocumentBatchActionTypes.Refuse => Permissions.Refuse,
+                _ => Permissions.DOCUMENT_UPDATE
+            });
+        }
         await notificationService.BatchNotificationAsync(request, null);
     }
 
