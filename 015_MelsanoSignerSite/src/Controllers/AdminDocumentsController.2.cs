@@ -27,7 +27,7 @@ public class AdminDocumentsController : BusinessController
     /// Queues a background job and returns its id at once; the reprocessing itself runs later.
     /// </summary>
     [HttpPost("reprocess-failed-expirations")]
-    [RequirePermission(Permissions.DocumentStateSetCancelPermanently)]
+    [RequirePermission(Permissions.ManageSystemConfigs)]
     public string ReprocessFailedExpirations([FromBody] string blobKey)
     {
         // The job receives a null cancellation token, so it is not tied to this request and keeps
