@@ -75,7 +75,7 @@ namespace Melsano.Signer.Site.Jobs
                 {
                     // Locks the row for update so a concurrent change cannot interleave with the
                     // restore.
-                    var doc = await documentRepository.SelectByIdAsync(docId, forUpdate: true);
+                    var doc = await documentRepository.SelectByIdAsync(docId, includeDeleted: true, forUpdate: true);
 
                     // Documents not currently deleted are skipped, so repeating the job is
                     // harmless.
