@@ -415,7 +415,7 @@ namespace Melsano.Signer.Site.Services
 		)
 		{
 			// Each round validates up to this many signatures starting at offset. Rounds continue
-			// until one returns nothing, the time or count limit is reached, or offset reaches
+			// until one validates no signature, the time or count limit is reached, or offset reaches
 			// 1000.
 			var signaturesPerRound = this.generalConfig.Value.NumberSignaturesPerValidationRound;
 			var signers = new List<SignerDto>();
@@ -427,12 +427,11 @@ namespace Melsano.Signer.Site.Services
 			int n;
 			do
 			{
-				var parsedSigners = await this.parseAndValidateSignersAsync(signedFile, policy, parsedFlowActions, docFlowActions, validationContext, offset: offset, n: signaturesPerRound);
+				var (parsedSigners, validated) = await this.parseAndValidateSignersAsync(signedFile, policy, parsedFlowActions, docFlowActions, validationContext, offset: offset, n: signaturesPerRound);
 				signers.AddRange(parsedSigners);
-				// n counts only the signers that were recognised, not the signatures that were
-				// validated. A round made up entirely of unrecognised signatures therefore ends
-				// the loop, and offset advances by fewer than the number of signatures validated.
-				n = parsedSigners.Count;
+				// n counts the signatures that were validated, recognised or not, so the next round
+				// starts after them and only a round that finds no more signatures ends the loop.
+				n = validated;
 				offset += n;
 
 				// If a specific offset was passed, we don't want to ignore the stop validations on the loop, because we want to receive just the report related to that one signer
@@ -457,7 +456,7 @@ namespace Melsano.Signer.Site.Services
 		/// <summary>
 		/// Validates the document signer(s) when using field name information
 		/// </summary>
-		private async Task<List<SignerDto>> parseAndValidateSignersAsync(
+		private async Task<(List<SignerDto> signers, int validated)> parseAndValidateSignersAsync(
 			MemoryStream signedFile,
 			IPadesPolicyMapperBySignerInfo policy,
 			List<Entities.FlowAction> parsedFlowActions,
@@ -508,7 +507,7 @@ namespace Melsano.Signer.Site.Services
 				}
 			}
 
-			return signers;
+			return (signers, validation.Count);
 		}
 
 		private async Task<List<SignerDto>> parseSignersFromDataObjectFormatAsync(List<(Melsano.Pki.Xml.XmlSignature item1, ValidationResults item2)> xmlSigners,
