@@ -282,7 +282,7 @@ public partial class DocumentService
                 notList.Add(new ParticipantNotificationConfigDto()
                 {
                     User = notificationUserDto,
-                    Type = ParticipantNotificationType.Observation,
+                    Type = ParticipantNotificationType.Observer,
                     ObserverId = o.Id
                 });
             });

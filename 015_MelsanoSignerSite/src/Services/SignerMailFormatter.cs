@@ -466,7 +466,7 @@ public class SignerMailFormatter
 
                 // Each document shows at most one sign link and one approve link: the first action
                 // of each type in its group.
-                var signAction = group.FirstOrDefault(fa => fa.Type == ParticipantNotificationType.Sign);
+                var signAction = group.FirstOrDefault(fa => fa.Type == ParticipantNotificationType.FlowActionSigner);
                 if (signAction != null)
                 {
                     // Every listed action issues its own e-mail ticket, bound to the recipient
@@ -479,7 +479,7 @@ public class SignerMailFormatter
                     anchors.Add(signActionAnchor);
                 }
 
-                var approveAction = group.FirstOrDefault(fa => fa.Type == ParticipantNotificationType.Approve);
+                var approveAction = group.FirstOrDefault(fa => fa.Type == ParticipantNotificationType.FlowActionApprover);
                 if (approveAction != null)
                 {
                     var approveActionTicket = await flowActionTicketProvider.IssueEmailTicketAsync(approveAction.FlowActionId!.Value, recipientEmail, approveAction.RuleUserId);
@@ -589,7 +589,7 @@ public class SignerMailFormatter
                     Uri uri;
                     // Observers get their own ticketed link. Every other participant is sent to
                     // the public validation page of the document.
-                    if (action.Type == ParticipantNotificationType.Observe)
+                    if (action.Type == ParticipantNotificationType.Observer)
                     {
                         uri = await mailFormatter.GetPublicObserverUriAsync(doc, action.ObserverId!.Value, observerTicketProvider);
                     }

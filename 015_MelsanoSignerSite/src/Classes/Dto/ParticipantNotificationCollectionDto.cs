@@ -29,14 +29,14 @@ public class ParticipantNotificationCollectionDto
     { 
         get
         {
-            return Collection.FindAll(n => n.Type != ParticipantNotificationType.ObserverAccess);
+            return Collection.FindAll(n => n.Type != ParticipantNotificationType.Observer);
         }
     }
     public List<ParticipantNotificationDto> CollectionObservers
     {
         get
         {
-            return Collection.FindAll(c => c.Type == ParticipantNotificationType.ObserverAccess);
+            return Collection.FindAll(c => c.Type == ParticipantNotificationType.Observer);
         }
     }
     public int CountDocuments { get; private set; }
@@ -58,7 +58,7 @@ public class ParticipantNotificationCollectionDto
 
     public void Add(ParticipantNotificationDto item)
     {
-        if (item.Type != ParticipantNotificationType.ObserverAccess)
+        if (item.Type != ParticipantNotificationType.Observer)
         {
             if (lastFlowActionDocumentId != item.Doc.Id)
             {
