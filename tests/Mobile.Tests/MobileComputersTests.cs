@@ -74,6 +74,17 @@ public class MobileComputersTests
 		Assert.False(await AppDatabase.Instance.HasSessionAsync(guid.ToString()));
 	}
 
+	[Fact]
+	public async Task PairedComputerIsFoundByItsSessionGuid()
+	{
+		var guid = Guid.NewGuid();
+		await AppDatabase.Instance.SaveSessionAsync(new Session { Guid = guid.ToString(), Browser = "chrome", UpdateDateUtc = DateTime.UtcNow });
+
+		var session = await AppDatabase.Instance.GetSessionAsync(guid);
+		Assert.Equal("chrome", session.Browser);
+		await AppDatabase.Instance.DeleteSessionAsync(session.Id);
+	}
+
 	// Pairing as the computers page does it with a scanned code (name:version:session id:computer's key X):
 	// the phone registers with the cloud relay (a fake one on this machine), connects to the session and
 	// stores it, and the page lists the computer.

@@ -95,8 +95,9 @@ namespace Melsano.WebPkiApp.Base.Database {
 		}
 
 		public async Task<Session> GetSessionAsync(Guid guid) {
+			var id = guid.ToString();
 			return await lockedQuery(() =>
-				DatabaseConnection.Table<Session>().FirstOrDefaultAsync(s => new Guid(s.Guid) == guid)
+				DatabaseConnection.Table<Session>().FirstOrDefaultAsync(s => s.Guid == id)
 			);
 		}
 
