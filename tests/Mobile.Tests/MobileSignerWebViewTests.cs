@@ -4,7 +4,8 @@ using Melsano.WebPkiApp.Base;
 namespace Mobile.Tests;
 
 // 085's rules of the signer web view: which links are document downloads (allowed MIME types, file
-// name from Content-Disposition) and which URLs are the trust service's OAuth callback.
+// name from Content-Disposition), which URLs are the trust service's OAuth callback, and how long the
+// cookies it loads live.
 public class MobileSignerWebViewTests
 {
 	[Fact]
@@ -37,5 +38,12 @@ public class MobileSignerWebViewTests
 
 		Assert.True(TrustServiceUtil.IsSignerSetOAuthCookieUri(new Uri("https://signer.example/tsp-callback?STATE=x")));
 		Assert.False(TrustServiceUtil.IsSignerSetOAuthCookieUri(new Uri("https://signer.example/tsp-callback?code=x")));
+	}
+
+	[Fact]
+	public void CookieMaxAgeIsSeconds()
+	{
+		var cookie = Assert.Single(WebViewUtil.ParseCookies("session=abc; max-age=3600")).ToNet();
+		Assert.True(cookie.Expires > DateTime.UtcNow.AddMinutes(59));
 	}
 }

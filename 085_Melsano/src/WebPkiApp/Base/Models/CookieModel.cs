@@ -62,9 +62,9 @@ namespace Melsano.WebPkiApp.Base.Models
             }
             else if (MaxAge.HasValue)
             {
-                // MaxAge is read as milliseconds here, while ToString writes it unchanged as
-                // Max-Age; an explicit Expires wins over MaxAge.
-                cookie.Expires = DateTime.UtcNow + TimeSpan.FromMilliseconds(MaxAge.Value);
+                // MaxAge is in seconds, as ToString writes it unchanged as Max-Age; an explicit
+                // Expires wins over MaxAge.
+                cookie.Expires = DateTime.UtcNow + TimeSpan.FromSeconds(MaxAge.Value);
             }
 
             return cookie;
