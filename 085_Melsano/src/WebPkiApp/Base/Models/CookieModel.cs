@@ -79,7 +79,7 @@ namespace Melsano.WebPkiApp.Base.Models
             if (!string.IsNullOrEmpty(Domain))
                 stringBuilder.Append("; Domain=" + Domain);
             if (this.Expires.HasValue)
-                stringBuilder.Append("; Expires=" + this.Expires.Value.ToString(JSDateFormat, new System.Globalization.CultureInfo("en-US").DateTimeFormat));
+                stringBuilder.Append("; Expires=" + this.Expires.Value.ToUniversalTime().ToString(JSDateFormat, new System.Globalization.CultureInfo("en-US").DateTimeFormat));
             if (MaxAge.HasValue)
                 stringBuilder.Append(string.Format("; Max-Age={0}", this.MaxAge.Value));
             if (!string.IsNullOrEmpty(SameSite))
