@@ -306,7 +306,7 @@ namespace Melsano.WebPkiApp.Base
                 // An unparseable date is ignored rather than failing the whole parse.
                 if (k.Equals("expires", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (DateTimeOffset.TryParseExact(v, CookieModel.JSDateFormat, System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat, DateTimeStyles.AllowWhiteSpaces, out DateTimeOffset date))
+                    if (DateTimeOffset.TryParseExact(v, CookieModel.JSDateFormat, System.Globalization.CultureInfo.InvariantCulture.DateTimeFormat, DateTimeStyles.AllowWhiteSpaces | DateTimeStyles.AssumeUniversal, out DateTimeOffset date))
                         currentCookie.Expires = date.UtcDateTime;
                     continue;
                 }
