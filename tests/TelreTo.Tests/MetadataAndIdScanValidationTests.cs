@@ -37,4 +37,18 @@ public class MetadataAndIdScanValidationTests
         };
         Assert.Equal(0, new ExpectedMrzIdNumberValidationStrategy().ComputeContribution(ctx));
     }
+
+    [Fact]
+    public void Expiry_check_fails_a_two_sided_document_with_no_expiry_date_on_either_side()
+    {
+        var ctx = new FaceTecIdScanValidationContext
+        {
+            CurrentDocumentSide = FaceTecIdScanDocumentSides.Back,
+            CurrentFields = new IdentificationDocumentFields(),
+            FrontChosenFields = new IdentificationDocumentFields(),
+        };
+        Assert.Equal(0, new DateOfExpirationValidationStrategy(new Clock()).ComputeContribution(ctx));
+    }
+
+    private class Clock : Melsano.Abstractions.ITimeProvider { public DateTimeOffset Now => DateTimeOffset.UtcNow; }
 }

@@ -50,8 +50,14 @@ public class DateOfExpirationValidationStrategy : FaceTecIdScanValidationStrateg
 			return -1;
 		}
 
-		// Anything that reaches here without a date scores 1, such as the back side with no expiry
-		// field.
+		// The front deferred to the back, so a document with no expiry date on either side fails.
+		if (ctx.CurrentDocumentSide == FaceTecIdScanDocumentSides.Back &&
+			ctx.CurrentFields?.DateOfExpiration == null && ctx.FrontChosenFields?.DateOfExpiration == null)
+		{
+			return 0;
+		}
+
+		// A back with no expiry field whose front carried the date scores 1.
 		if (ctx.CurrentFields?.DateOfExpiration != null &&
 			ctx.CurrentFields.DateOfExpiration < _timeProvider.Now)
 		{
