@@ -50,5 +50,13 @@ public class MetadataAndIdScanValidationTests
         Assert.Equal(0, new DateOfExpirationValidationStrategy(new Clock()).ComputeContribution(ctx));
     }
 
+    [Fact]
+    public void Mrz_given_names_match_the_one_token_the_front_merged_them_into()
+    {
+        var mrz = IdentificationDocumentMrzData.TryParse(Melsano.TelreTo.Site.Classes.IdentificationDocumentMrzFormats.TD1,
+            "IDPRY1234567<<<<<<<<<<<<<<<<<<", "8504122M3001017PRY<<<<<<<<<<<4", "SILVA<<JOAO<PEDRO<<<<<<<<<<<<<");
+        Assert.True(MrzNameCorroborationMatcher.Matches(mrz, new IdentificationDocumentFields { FullName = "JOAOPEDRO SILVA" }, null));
+    }
+
     private class Clock : Melsano.Abstractions.ITimeProvider { public DateTimeOffset Now => DateTimeOffset.UtcNow; }
 }

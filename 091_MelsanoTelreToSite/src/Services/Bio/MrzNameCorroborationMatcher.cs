@@ -214,9 +214,8 @@ namespace Melsano.TelreTo.Site.Services.Bio
                         return true;
                     }
 
-                    // After a direct match fails downstream, merged widths are not tried at this
-                    // index.
-                    continue;
+                    // After a direct match fails downstream, the merged widths are still tried at
+                    // this index: "JOAO" prefixes "JOAOPEDRO", which only "JOAO"+"PEDRO" matches.
                 }
 
                 // An MRZ given-name unit spanning 2-3 front tokens
