@@ -5,6 +5,7 @@ using Melsano.TelreTo.Site.Entities;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
+using System.Collections.Concurrent;
 using IFaceTecHttpClient = Melsano.TelreTo.Site.Classes.FaceTec.IFaceTecHttpClient;
 
 namespace Melsano.TelreTo.Site.Services.FaceTec;
@@ -40,13 +41,13 @@ public class FaceTecEncryptionKeyManager
     /// Maps public key thumbprints to their corresponding database key IDs.
     /// Updated whenever a key record is looked up or created.
     /// </summary>
-    private readonly Dictionary<string, Guid> knownKeys;
+    private readonly ConcurrentDictionary<string, Guid> knownKeys;
 
     /// <summary>
     /// Maps FaceTec endpoints to their corresponding database key IDs. Populated when <see cref="GetCurrentEncryptionKeyIdAsync"/>
     /// is called with a different endpoint than what's currently cached.
     /// </summary>
-    private readonly Dictionary<string, Guid> expectedKeys;
+    private readonly ConcurrentDictionary<string, Guid> expectedKeys;
 
     public FaceTecEncryptionKeyManager(
         IServiceProvider serviceProvider,
