@@ -10,8 +10,8 @@ using Microsoft.Extensions.DependencyInjection;
 namespace Amplia.Tests;
 
 /// <summary>
-/// Key import (api/keys/pkcs8, api/keys/aes), CAdES on a key, and decryption with a key of
-/// the Database key store, up to where the PKI SDK licence stops them.
+/// Key import (api/keys/pkcs8, api/keys/aes), CAdES on a key, decryption with a key of the
+/// Database key store, up to where the PKI SDK licence stops them, and a deleted key's purge approval.
 /// </summary>
 public sealed class KeyOperationsTests : AmpliaHostTests
 {
@@ -59,6 +59,19 @@ public sealed class KeyOperationsTests : AmpliaHostTests
         Assert.Equal("one"u8.ToArray(), one.Plaintext);
         Assert.Equal(["two", "three"], batch.Plaintexts.Select(p => System.Text.Encoding.UTF8.GetString(p)));
         Assert.Equal(ErrorCodes.KEY_INVALID_PARAMETERS, otherKey.ErrorCode);
+    }
+
+    [Fact]
+    public async Task DeletedKeysPurgeIsApprovedByTheAdministrator()
+    {
+        var key = await seedKeyAsync("old");
+        using var scope = host.Services.CreateScope();
+        var keys = controller<KeysController>(scope);
+
+        await keys.Delete(key.Id);
+        await keys.ConfirmPurge(new ConfirmKeyPurgeRequest { Ids = [key.Id] });
+
+        Assert.Equal(ana.Id, (await dbAsync(db => db.Set<Melsano.Amplia.Site.Entities.SigningKey>().FindAsync(key.Id).AsTask()))!.PurgeApproverId);
     }
 
     [Fact]

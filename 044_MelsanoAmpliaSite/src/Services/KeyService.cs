@@ -971,9 +971,9 @@ public class KeyService {
     /// <param name="user">The current user from the current request, that is required for checking permissions.</param>
     /// <exception cref="ApiException"></exception>
     public async Task ApproveKeyPurgeAsync(List<Guid> keyIds, ClaimsPrincipal user) {
-        // The keys are loaded without deleted keys, as elsewhere. Missing ids fail the whole
-        // request before anything is saved.
-        var keys = await entitiesRepository.GetKeysAsync(keyIds, includeDeleted: false);
+        // The keys are loaded with deleted keys, since only deleted keys can be purged. Missing
+        // ids fail the whole request before anything is saved.
+        var keys = await entitiesRepository.GetKeysAsync(keyIds, includeDeleted: true);
 
         // Ensure that all the keys belongs to a key store
         // that supports deletion before logging
