@@ -1152,6 +1152,28 @@ public class RegNgSiteJobsTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task EventData_TheSuspectedFaceBiometricsIsServedAsTheImageItIs()
+    {
+        var auditor = await RegNgSite.ApplicationKeyAsync(host, raId, Roles.Auditor);
+        var blobId = Guid.NewGuid();
+        int eventId;
+        using (var scope = host.Services.CreateScope())
+        {
+            await scope.ServiceProvider.GetRequiredService<BlobStorage>().PutAsync(BlobStorageFolders.OrderSuspectedFaceBiometrics, blobId.ToString(), [0x89, 0x50, 0x4E, 0x47]);
+            var (recorded, _) = scope.ServiceProvider.GetRequiredService<Melsano.AmpliaRegNg.Site.Business.Repositories.EntitiesRepository>().AddEvent(
+                null!, EventTypes.MarkedAsSuspect, EntityTypes.Order, Guid.NewGuid(), new Melsano.Spa.Engine.SubscriptionSpecifier(raId), null, new EventData { SuspectedFaceBiometricsBlobId = blobId, SuspectedFaceBiometricsMimeType = "image/png" });
+            await scope.ServiceProvider.GetRequiredService<AppDbContext>().SaveChangesAsync();
+            eventId = recorded.Id;
+        }
+        var data = System.Text.Json.JsonDocument.Parse(await (await sendAsync(auditor, HttpMethod.Get, $"api/events/{eventId}/data")).Content.ReadAsStringAsync());
+
+        var download = await http.GetAsync(data.RootElement.GetProperty("suspectedFaceBiometrics").GetProperty("location").GetString() + "&preview=false");
+
+        Assert.Equal(HttpStatusCode.OK, download.StatusCode);
+        Assert.Equal(("image/png", blobId + ".png"), (download.Content.Headers.ContentType!.MediaType, download.Content.Headers.ContentDisposition!.FileName));
+    }
+
+    [Fact]
     public async Task RegistrationAgentRules_OneActiveAgentPerUser_APlaceOfTheAuthority_ARole_CertificationAuthorityConfirmationOnlyForConfirmationAgents()
     {
         var coordinator = new User { Id = Guid.NewGuid(), Name = "Coordinator", Subject = "sub-coord", EmailAddress = "coord@example.com" };

@@ -366,7 +366,7 @@ public partial class OrderService : IOrderService
         }
 
         var stream = await blobStorage.OpenReadAsync(BlobStorageFolders.OrderSuspectedFaceBiometrics, eventData.SuspectedFaceBiometricsBlobId!.Value);
-        return (stream, fileNames.Value.Agreement, "application/pdf");
+        return (stream, eventData.SuspectedFaceBiometricsBlobId.Value.ToString() + Util.GetExtension(eventData.SuspectedFaceBiometricsMimeType), eventData.SuspectedFaceBiometricsMimeType);
     }
 
     public async Task<(Stream stream, string fileName, string contentType)> GetSignedValidationAgreementFileAsync(Order order)
