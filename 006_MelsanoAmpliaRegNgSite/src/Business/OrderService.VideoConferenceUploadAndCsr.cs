@@ -239,8 +239,8 @@ namespace Melsano.AmpliaRegNg.Site.Business
                 reasons.Add(Api.ConfirmationRequirementReasons.IsPoorMan);
 
 
-            // The CNPJ consulted depends only on the site name, not on the order.
-            string cnpj = generalConfig.Value.SiteName == "renvotix" ? "07.656.252/0001-61" : "28.119.730/0001-67";
+            // The CNPJ consulted is the order's own organization identifier.
+            string cnpj = order.Holder.OrganizationIdentifier;
 
             var cnpjSerproResult = await serproService.ConsultCnpjAsync(cnpj);
 
