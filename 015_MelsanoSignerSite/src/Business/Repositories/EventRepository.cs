@@ -59,11 +59,12 @@ public partial class EventRepository
 	public async Task<PaginatedSearchResponse<EventModel>> SelectByDocumentNameAsync( PaginatedSearchParams parameters,
 		Guid? subscriptionId, EventTypes? operation = null )
 	{
-		// Details is lowercased but Term is not, so a Term containing capitals never matches.
+		// Details and the term are both lowercased, so the search ignores case.
+		var term = parameters.Q?.ToLower();
 		var events = dbContext.Events
 			.IgnoreQueryFilters()
 			.AsNoTracking()
-			.Where( e => e.SubscriptionId == subscriptionId && e.Details.ToLower().Contains( parameters.Q ) );
+			.Where( e => e.SubscriptionId == subscriptionId && e.Details.ToLower().Contains( term ) );
 
 		if ( operation.HasValue )
 		{
