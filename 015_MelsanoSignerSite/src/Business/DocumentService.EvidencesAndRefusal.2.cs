@@ -201,6 +201,9 @@ public partial class DocumentService
             }
             catch (Exception ex)
             {
+                // Entities tracked while refusing the failed document are detached so later
+                // documents in the batch do not save them.
+                dbContext.DetachAllEntities();
                 string result = "";
                 if (ex is ApiException apiException)
                 {
