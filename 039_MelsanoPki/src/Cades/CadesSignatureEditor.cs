@@ -198,7 +198,7 @@ namespace Melsano.Pki.Cades
 			// add the unsigned attributes
 			var unsigned = new BC.Asn1.Asn1EncodableVector();
 
-			foreach (BC.Asn1.Asn1Encodable unsignedAttr in si.UnauthenticatedAttributes)
+			foreach (BC.Asn1.Asn1Encodable unsignedAttr in si.UnauthenticatedAttributes ?? BC.Asn1.DerSet.Empty)
 			{
 				// decode the attribute
 				BC.Asn1.Cms.Attribute attr = BC.Asn1.Cms.Attribute.GetInstance(unsignedAttr);
@@ -280,7 +280,7 @@ namespace Melsano.Pki.Cades
 				si = BC.Asn1.Cms.SignerInfo.GetInstance(encodable);
 
 				bool mustRebuildSi = false;
-				foreach (BC.Asn1.Asn1Encodable unsignedAttr in si.UnauthenticatedAttributes)
+				foreach (BC.Asn1.Asn1Encodable unsignedAttr in si.UnauthenticatedAttributes ?? BC.Asn1.DerSet.Empty)
 				{
 					// decode the attribute
 					BC.Asn1.Cms.Attribute attr = BC.Asn1.Cms.Attribute.GetInstance(unsignedAttr);
