@@ -18,6 +18,9 @@ namespace Melsano.Pki.Tsl.Xml
 
 			// Extract Tsp Information:
 			var xmlTspInformation = XmlUtil.GetChilds(xmlTspInstance, "TSPInformation").FirstOrDefault();
+			if (xmlTspInformation != null) {
+				TspInfo = new XmlTspInformation(xmlTspInformation);
+			}
 
 			var nsmgr = TslNsManager.GetManager(xmlTspInstance.OwnerDocument);
 			XmlNodeList tspServiceNodeList = xmlTspInstance.SelectNodes("TSPServices/TSPService", nsmgr);
