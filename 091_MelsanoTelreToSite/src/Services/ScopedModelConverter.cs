@@ -82,9 +82,9 @@ public class ScopedModelConverter(
 
     public async Task<SecurityContextModel> ToFullModelAsync(SecurityContext securityContext)
     {
-        // Only items of type X509Certificate are loaded, so other security context item types
-        // never show up in the full model.
-        var itens = await entitiesRepository.GetSecurityContextItemsAsync(securityContext.Id, SecurityContextItemTypes.X509Certificate);
+        // Only items of type TrustedRoot are loaded, as the service stores the roots it adds, so
+        // other security context item types never show up in the full model.
+        var itens = await entitiesRepository.GetSecurityContextItemsAsync(securityContext.Id, SecurityContextItemTypes.TrustedRoot);
         return modelConverter.ToModel(securityContext, itens);
     }
 
