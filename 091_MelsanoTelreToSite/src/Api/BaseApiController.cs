@@ -128,7 +128,7 @@ namespace Melsano.TelreTo.Site.Api
         /// <summary>
         /// Builds p =&gt; p.SortField at runtime and calls Queryable.OrderBy or OrderByDescending
         /// on it. Expression.Property throws ArgumentException if T has no property of that name,
-        /// and this is not the NotSupportedException caught in Paginate.
+        /// which Paginate turns into the invalid sort field error.
         /// </summary>
         private IQueryable<T> orderByField<T>(IQueryable<T> q, PaginatedRequest request)
         {
@@ -170,13 +170,13 @@ namespace Melsano.TelreTo.Site.Api
             // if the required index exceeds the number of entities, fallback to the first page
             if (firstIndex >= totalCount) firstIndex = 0;
 
-            if (!string.IsNullOrEmpty(request?.SortField)) query = orderByField(query, request);
-
             try
             {
+                if (!string.IsNullOrEmpty(request?.SortField)) query = orderByField(query, request);
+
                 // Skip/Take run in the database, and EF requires an ordered query for Skip. A
-                // missing sort field throws NotSupportedException here, when the query runs, not
-                // when the sort is built.
+                // missing sort field throws NotSupportedException here, when the query runs; a
+                // sort field that names no property throws ArgumentException when the sort is built.
                 var list = await query.Skip(firstIndex).Take(pageSize).ToListAsync();
                 return new PaginatedList<T>
                 {
@@ -185,7 +185,7 @@ namespace Melsano.TelreTo.Site.Api
                     TotalCount = totalCount
                 };
             }
-            catch (NotSupportedException ex)
+            catch (Exception ex) when (ex is NotSupportedException || ex is ArgumentException)
             {
                 throw new TelreToException(ErrorCodes.InvalidSortField, "Invalid sort field. The sort field provided could not be found in the query", ex);
             }
