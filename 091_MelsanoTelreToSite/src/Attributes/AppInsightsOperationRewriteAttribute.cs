@@ -31,9 +31,9 @@ namespace Melsano.TelreTo.Site.Attributes
                 var actionName = formatOperationName(actionExecutedContext.ActionContext);
                 var currentTelemetry = HttpContext.Current.GetRequestTelemetry();
                 currentTelemetry.Context.Operation.Name = actionName;
-                // The operation Id is also set to the route, so every call to one route shares the
-                // same Id.
-                currentTelemetry.Context.Operation.Id = actionName;
+                // The request telemetry itself is renamed too; its operation Id stays the request's
+                // own, so its dependencies and traces keep their correlation.
+                currentTelemetry.Name = actionName;
             }
             catch (Exception ex)
             {
