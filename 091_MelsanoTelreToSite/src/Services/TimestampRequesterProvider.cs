@@ -402,6 +402,9 @@ namespace Melsano.TelreTo.Site.Services {
 
             var message = encodeMessage(signature);
             using var socket = new Socket(SocketType.Stream, ProtocolType.Tcp);
+            // A reply is awaited as long as the Tsp providers' HTTP clients wait (HttpClient's default
+            // 100 seconds); a provider that stays silent then fails and the next one is tried.
+            socket.ReceiveTimeout = 100_000;
             // SerproSocket socket only supports unencrypted connection
             await socket.ConnectAsync(providerOptions.Url, 318);
             await socket.SendAsync(message, SocketFlags.None);
