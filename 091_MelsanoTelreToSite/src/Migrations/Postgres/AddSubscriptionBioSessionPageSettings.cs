@@ -14,19 +14,24 @@ namespace Melsano.TelreTo.Site.Migrations.Postgres
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            // Dropping the column deletes every stored flag value, and nothing here copies them
-            // into the new JSON column, so the logo setting is lost when this migration is
-            // applied.
-            migrationBuilder.DropColumn(
-                name: "ShowLogoInBioSession",
-                table: "Subscriptions");
-
             // Nullable so existing rows get null rather than a default.
             migrationBuilder.AddColumn<string>(
                 name: "BioSessionPageSettingsJson",
                 table: "Subscriptions",
                 type: "text",
                 nullable: true);
+
+            // Each stored flag is copied into the new JSON settings as ShowLogo before its column
+            // is dropped; rows without a flag keep null, and so the configured page settings.
+            migrationBuilder.Sql(@"
+                UPDATE ""Subscriptions""
+                SET ""BioSessionPageSettingsJson"" = '{""ShowLogo"":' || ""ShowLogoInBioSession""::text || '}'
+                WHERE ""ShowLogoInBioSession"" IS NOT NULL;
+            ");
+
+            migrationBuilder.DropColumn(
+                name: "ShowLogoInBioSession",
+                table: "Subscriptions");
         }
 
         /// <inheritdoc />

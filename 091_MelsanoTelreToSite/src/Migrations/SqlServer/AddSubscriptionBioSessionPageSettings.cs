@@ -13,18 +13,24 @@ namespace Melsano.TelreTo.Site.Migrations.SqlServer
         /// <inheritdoc />
         protected override void Up(MigrationBuilder migrationBuilder)
         {
-            // Dropping this column discards every stored flag value, and nothing copies it into
-            // the new JSON column, so the setting is not carried over.
-            migrationBuilder.DropColumn(
-                name: "ShowLogoInBioSession",
-                table: "Subscriptions");
-
             // Nullable, so existing rows get NULL here and no default value is needed.
             migrationBuilder.AddColumn<string>(
                 name: "BioSessionPageSettingsJson",
                 table: "Subscriptions",
                 type: "nvarchar(max)",
                 nullable: true);
+
+            // Each stored flag is copied into the new JSON settings as ShowLogo before its column
+            // is dropped; rows without a flag keep NULL, and so the configured page settings.
+            migrationBuilder.Sql(@"
+                UPDATE Subscriptions
+                SET BioSessionPageSettingsJson = CASE WHEN ShowLogoInBioSession = 1 THEN N'{""ShowLogo"":true}' ELSE N'{""ShowLogo"":false}' END
+                WHERE ShowLogoInBioSession IS NOT NULL;
+            ");
+
+            migrationBuilder.DropColumn(
+                name: "ShowLogoInBioSession",
+                table: "Subscriptions");
         }
 
         /// <inheritdoc />
