@@ -16,7 +16,7 @@ namespace Melsano.AmpliaRegNg.Site.Migrations.SqlServer
             // bounded nvarchar instead of nvarchar(max).
             migrationBuilder.AddColumn<string>(
                 name: "ExternalVideoconferenceUrl",
-                table: "Order",
+                table: "Orders",
                 maxLength: 4000,
                 nullable: true);
         }
@@ -29,7 +29,7 @@ namespace Melsano.AmpliaRegNg.Site.Migrations.SqlServer
             // only an empty column.
             migrationBuilder.DropColumn(
                 name: "ExternalVideoconferenceUrl",
-                table: "Order");
+                table: "Orders");
         }
         #endregion
     }
