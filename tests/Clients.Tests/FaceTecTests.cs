@@ -134,5 +134,7 @@ public class FaceTecTests
         Assert.True(valid<FaceTecMatch2d2dRequest>("""{"image0":"AQ==","image1":"Ag==","minMatchLevel":0}"""));
         Assert.False(valid<FaceTecMatch3d2dFacePortraitRequest>("""{"subjectIdentifier":"ana","image":"AQ=="}"""));
         Assert.True(valid<FaceTecMatch3d2dFacePortraitRequest>("""{"subjectIdentifier":"ana","image":"AQ==","minMatchLevel":3}"""));
+        Assert.False(valid<FaceTecMatch3d2dIdScanRequest>("""{"subjectIdentifier":"ana","idScan":"AQ=="}"""));
+        Assert.True(valid<FaceTecMatch3d2dIdScanRequest>("""{"subjectIdentifier":"ana","idScan":"AQ==","minMatchLevel":3}"""));
     }
 }
