@@ -51,6 +51,23 @@ public sealed class DinamoKeyStoreCommandsTests : AmpliaHostTests
     }
 
     [Fact]
+    // A partition made with a PIN alone, as api/keys/protected makes it, has no PUK lock: it counts no PUK failures.
+    public async Task LockCheckOfAPartitionWithoutAPukReportsItsPinLock()
+    {
+        KeyStorePartition partition;
+        using (var scope = host.Services.CreateScope())
+        {
+            partition = await scope.ServiceProvider.GetRequiredService<KeyService>().CreateKeyStorePartitionAsync("Hsm", subscription.Id, "12345678");
+            await scope.ServiceProvider.GetRequiredService<EntitiesRepository>().SaveChangesAsync();
+        }
+        var csv = Path.Combine(Directory.CreateTempSubdirectory("amplia-lock").FullName, "locks.csv");
+
+        Assert.Equal(0, await runAsync("check-key-store-partitions-lock", "--partition", partition.Name, "--output-path", csv));
+
+        Assert.Equal($"{partition.Id},{partition.Name},False,0,False,0,False,0", Assert.Single(File.ReadAllLines(csv).Skip(1)));
+    }
+
+    [Fact]
     public void AdminListsTheConfiguredKeyStoresWithTheDefaultMarked()
     {
         using var scope = host.Services.CreateScope();

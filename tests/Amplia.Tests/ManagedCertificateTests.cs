@@ -125,6 +125,23 @@ public sealed class ManagedCertificateTests : AmpliaHostTests
     }
 
     [Fact]
+    // A partition made with a PIN alone, as api/keys/protected makes it, has no PUK lock.
+    public async Task PartitionWithoutAPukConnectsWithItsPinAndCountsAWrongOne()
+    {
+        using var scope = host.Services.CreateScope();
+        var keys = scope.ServiceProvider.GetRequiredService<KeyService>();
+        var created = await keys.CreateKeyStorePartitionAsync("Database", subscription.Id, "1234");
+        await scope.ServiceProvider.GetRequiredService<EntitiesRepository>().SaveChangesAsync();
+        var partition = await dbAsync(db => db.Set<KeyStorePartition>().SingleAsync(p => p.Id == created.Id));
+
+        using var csp = await keys.ConnectKeyStorePartitionPinAsync(partition, new PinOrPuk("1234", null));
+        var wrong = await Assert.ThrowsAsync<KeyStorePartitionAuthenticationException>(() => keys.ConnectKeyStorePartitionPinAsync(partition, new PinOrPuk("4321", null)));
+
+        Assert.Null(partition.PukLock);
+        Assert.Equal(ManagedCertificateAuthenticationFailures.PinOrPuk, wrong.Failure);
+    }
+
+    [Fact]
     public async Task WrongSmsCodesLockTheSmsSignInAndAnUnconfirmedSessionIsRefused()
     {
         var cert = await seedAsync();

@@ -157,7 +157,7 @@ public class CheckKeyStorePartitionsLockCommand : ICommand
 
         if (isMisaligned(partition, lockStatus))
         {
-            Console.WriteLine($"Partition {partition.Name} ({partition.Id}) has misaligned lock states (found {lockStatus.FailedAttempts} failed attempts while Amplia only counts {partition.PinLock.FailedAttempts + partition.PukLock.FailedAttempts} attempts)");
+            Console.WriteLine($"Partition {partition.Name} ({partition.Id}) has misaligned lock states (found {lockStatus.FailedAttempts} failed attempts while Amplia only counts {partition.PinLock.FailedAttempts + (partition.PukLock?.FailedAttempts ?? 0)} attempts)");
         }
         else
         {
@@ -177,12 +177,12 @@ public class CheckKeyStorePartitionsLockCommand : ICommand
     /// </summary>
     private bool isMisaligned(KeyStorePartition partition, KeyStorePartitionLockStatus status)
     {
-        return status.FailedAttempts > partition.PinLock.FailedAttempts + partition.PukLock.FailedAttempts
+        return status.FailedAttempts > partition.PinLock.FailedAttempts + (partition.PukLock?.FailedAttempts ?? 0)
             || (
                 status.IsLocked
                 && (
                     partition.PinLock.GetState(timeProvider, certificateManagementConfig.Value.PinAuth).IsLocked == false
-                    || partition.PukLock.GetState(timeProvider, certificateManagementConfig.Value.PukAuth).IsLocked == false
+                    || partition.PukLock?.GetState(timeProvider, certificateManagementConfig.Value.PukAuth).IsLocked == false
                 )
             );
     }
@@ -228,7 +228,7 @@ public class CheckKeyStorePartitionsLockCommand : ICommand
         results.Add(new CheckResult(partition.Id, partition.Name,
             lockStatus.IsLocked, lockStatus.FailedAttempts,
             partition.PinLock.GetState(timeProvider, certificateManagementConfig.Value.PinAuth).IsLocked, partition.PinLock.FailedAttempts,
-            partition.PukLock.GetState(timeProvider, certificateManagementConfig.Value.PukAuth).IsLocked, partition.PukLock.FailedAttempts));
+            partition.PukLock?.GetState(timeProvider, certificateManagementConfig.Value.PukAuth).IsLocked ?? false, partition.PukLock?.FailedAttempts ?? 0));
     }
 
     private void parseArgs(List<string> args)

@@ -404,7 +404,7 @@ public class KeyService {
         // true only when exactly 1 remains, and it goes to the key store and to the preventive
         // lock.
         int remainingAttempts = certificateManagementConfig.Value.PinAuth.MaxFailedAttempts + certificateManagementConfig.Value.PukAuth.MaxFailedAttempts
-            - (partition.PinLock.FailedAttempts + partition.PukLock.FailedAttempts);
+            - (partition.PinLock.FailedAttempts + (partition.PukLock?.FailedAttempts ?? 0));
         bool hasRemainingAttempts = remainingAttempts > 0;
         bool isLastAttempt = remainingAttempts == 1;
 
