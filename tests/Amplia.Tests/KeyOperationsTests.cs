@@ -5,6 +5,8 @@ using Melsano.Amplia.Site.Controllers;
 using Melsano.Amplia.Site.KeyStores;
 using Melsano.Pki;
 using Melsano.Amplia.Site.Classes;
+using Melsano.Amplia.Site.Entities;
+using Melsano.Amplia.Site.Services;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace Amplia.Tests;
@@ -39,6 +41,20 @@ public sealed class KeyOperationsTests : AmpliaHostTests
         Assert.Equal(ErrorCodes.ImportedKeyInvalidFormat, notKey.ErrorCode);
         Assert.Equal(ErrorCodes.KEY_SIZE_INVALID, size.ErrorCode);
         Assert.Equal(["aes"], (await keys.List()).Select(k => k.Name));
+    }
+
+    [Fact]
+    // The import stops at the licence when the key signs its CSR, after the key was put into its partition.
+    public async Task Pkcs8ImportWithAPinPutsTheKeyInAPinProtectedPartition()
+    {
+        using var scope = host.Services.CreateScope();
+        controller<KeysController>(scope);
+        using var rsa = RSA.Create(2048);
+
+        await Assert.ThrowsAsync<LicenseException>(() => scope.ServiceProvider.GetRequiredService<KeyService>().ImportPkcs8KeyAsync(new ImportPkcs8KeyRequest { Name = "rsa", Pkcs8 = rsa.ExportPkcs8PrivateKeyPem() }, pin: "1234"));
+
+        var partition = Assert.Single(scope.ServiceProvider.GetRequiredService<AppDbContext>().ChangeTracker.Entries<KeyStorePartition>()).Entity;
+        Assert.False(partition.IsRoot);
     }
 
     [Fact]

@@ -599,7 +599,7 @@ public class KeyService {
             throw new ApiException(ErrorCodes.ImportedKeyInvalidFormat, ex.Message, innerException: ex);
         }
 
-        return await importKeyAsync(request.Name, request.KeyStore, (csp, kid) => csp.ImportKeyAsync(kid, rsa));
+        return await importKeyAsync(request.Name, request.KeyStore, (csp, kid) => csp.ImportKeyAsync(kid, rsa), pin, puk);
     }
 
     private async Task<SigningKey> importKeyAsync(string name, string keyStoreName, Func<IKeyStoreCsp, string, Task<KeyStoreParameters>> importActionAsync, string pin = null, string puk = null) {
